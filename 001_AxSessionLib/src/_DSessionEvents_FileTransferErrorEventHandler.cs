@@ -1,0 +1,4 @@
+namespace AxSessionLib
+{
+    public delegate void _DSessionEvents_FileTransferErrorEventHandler(object sender, _DSessionEvents_FileTransferErrorEvent e);
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Shared.Logger
+{
+    public interface IFileLoggerConfigFactory
+    {
+        IFileLoggerConfigProcessor CreateConfigProcessor(string configFileName);
+    }
+}

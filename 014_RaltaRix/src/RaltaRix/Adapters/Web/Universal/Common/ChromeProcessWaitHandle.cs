@@ -1,0 +1,8 @@
+using System.Threading;
+
+namespace RaltaRix.Adapters.Web.Universal.Common
+{
+    class ChromeProcessWaitHandle : WaitHandle
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.RobotRuntimeHelper.Services
+{
+    public interface IRobotRuntimeHelperService
+    {
+        void ShowForm();
+        void HideForm();
+
+    }
+}

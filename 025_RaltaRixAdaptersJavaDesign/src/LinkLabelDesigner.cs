@@ -1,0 +1,21 @@
+using System;
+
+namespace RaltaRix.Adapters.Java.Design
+{
+    /// <summary>
+    /// Represents the designer for the <see cref="RaltaRix.Adapters.Java.Controls.LinkLabel"/> control.
+    /// </summary>
+    public class LinkLabelDesigner : Virtual.Design.VirtualControlDesigner
+    {
+        /// <summary>
+        /// Gets the control type supported by this designer.
+        /// </summary>
+        /// <value>
+        /// The control type.
+        /// </value>
+        public override System.Type GetControlType()
+        {
+            return typeof(Controls.LinkLabel);
+        }
+    }
+}

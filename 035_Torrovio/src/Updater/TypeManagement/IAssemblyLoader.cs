@@ -1,0 +1,31 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+namespace Torrovio.Updater.TypeManagement
+{
+    public interface IAssemblyLoader : IDisposable
+    {
+        void SubscribeToDomainEvents(Func<string, _Assembly> assemblyResolve, Action<_Assembly> assemblyLoaded, Action domainUnload);
+
+        bool ReferencesAppDomainCreated { get; }
+
+        void CreateReferencesAppDomain();
+
+        _Assembly Load(string assemblyName);
+
+        _Assembly LoadFrom(string assemblyFileName);
+
+        bool IsQualifiedProductAssembly(string assemblyfileName);
+
+        bool IsQualifiedProductAssembly(AssemblyName assemblyName);
+
+        bool IsThirdPartyAssembly(AssemblyName assemblyName);
+
+        string[] GetAssemblyReferences(string assemblyFileName);
+
+        byte[] GetExecutingAssemblyPublicKeyToken();
+
+        byte[] GetPublicKeyToken(_Assembly assembly);
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using RaltaRix.Adapters.Windows.Design;
+
+namespace RaltaRix.Adapters.Siebel6.Design
+{
+   public class CSSIconBarTargetDesigner : WindowDesigner
+   {
+      #region Methods
+
+      public override Type GetControlType()
+      {
+         return typeof(RaltaRix.Adapters.Controls.ListBox);
+      }
+
+      #endregion Methods
+   }
+}

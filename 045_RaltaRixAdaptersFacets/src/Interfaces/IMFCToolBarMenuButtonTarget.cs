@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Facets.Interfaces
+{
+    public interface IMFCToolBarMenuButtonTarget
+    {
+        void PerformClickTopLevelItem(int itemIndex);
+    }
+}

@@ -1,0 +1,11 @@
+namespace RaltaRix.Adapters.Baan.Design
+{
+    using System;
+    using RaltaRix.Adapters.Controls;
+    using RaltaRix.Adapters.Windows.Design;
+
+    public class TsGridDesigner : WindowDesigner
+    {
+        public override Type GetControlType() => typeof(Grid);
+    }
+}

@@ -1,0 +1,9 @@
+using RaltaRix.CrossPlatform.Prototypes;
+
+namespace RaltaRix.ExpressTranslators
+{
+	public class ExtensionDesignMetadata
+	{
+		public TypePrototypeSlim DiscoverableType { get; set; }
+	}
+}

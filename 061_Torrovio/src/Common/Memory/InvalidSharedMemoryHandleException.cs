@@ -1,0 +1,11 @@
+using System;
+
+namespace Torrovio.Common.Memory
+{
+	public class InvalidSharedMemoryHandleException : ApplicationException
+	{
+		public InvalidSharedMemoryHandleException()
+		{
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Services;
+
+namespace Torrovio.Tools.Services
+{
+    [Service(typeof(IContainerTypeService), ServiceType.Ctor, SupportedContainers.All)]
+    public class ToolsContainerTypeService : IContainerTypeService
+    {
+        public ContainerType GetContainerType()
+        {
+            return ContainerType.Tools;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.RpaService.Service.Services
+{
+	interface IRpaService
+	{
+		void Start();
+		void Stop();
+	}
+}

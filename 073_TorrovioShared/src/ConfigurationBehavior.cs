@@ -1,0 +1,8 @@
+namespace Torrovio.Shared
+{
+    public enum ConfigurationBehavior
+    {
+        CopyIfNewer,
+        DoNotCopy
+    }
+}

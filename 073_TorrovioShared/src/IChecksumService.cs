@@ -1,0 +1,8 @@
+namespace Torrovio.Shared
+{
+    public interface IChecksumService
+    {
+        string GenerateFileChecksum(string path);
+        string GenerateChecksum(string content);
+    }
+}

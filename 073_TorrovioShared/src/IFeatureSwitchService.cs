@@ -1,0 +1,8 @@
+namespace Torrovio.Shared
+{
+    public interface IFeatureSwitchService
+    {
+        bool IsEnabled(string featureName);
+        bool IsEnabled(string featureName, bool defaultStatus);
+    }
+}

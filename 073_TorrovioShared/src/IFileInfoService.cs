@@ -1,0 +1,7 @@
+namespace Torrovio.Shared
+{
+    public interface IFileInfoService
+    {
+        long GetFileSize(string filePath);
+    }
+}

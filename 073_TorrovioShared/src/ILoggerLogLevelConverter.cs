@@ -1,0 +1,8 @@
+namespace Torrovio.Shared
+{
+    public interface ILoggerLogLevelConverter
+    {
+        LogLevel GetLogLevelFromTraceLevel(string traceLevel);
+        string GetTraceLevelFromLogLevel(LogLevel logLevel);
+    }
+}

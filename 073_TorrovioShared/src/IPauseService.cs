@@ -1,0 +1,7 @@
+namespace Torrovio.Shared
+{
+    public interface IPauseService
+    {
+        void Sleep(int milliseconds);
+    }
+}

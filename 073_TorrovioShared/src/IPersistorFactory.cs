@@ -1,0 +1,7 @@
+namespace Torrovio.Shared
+{
+    public interface IPersistorFactory
+    {
+        IPersistor CreatePersistor();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Shared
+{
+    public interface ISyncEventFactory
+    {
+        ISyncEvent CreateAutoResetEvent(bool initialState);
+        ISyncEvent CreateManualResetEvent(bool initialState);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading;
+
+namespace Torrovio.Shared
+{
+    public interface IThreadFactory
+    {
+        IThread CreateThread(ParameterizedThreadStart action);
+        IThread CreateThread(ThreadStart threadStart);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Shared
+{
+    public interface IZipFileFactory
+    {
+        IZipFile Create(string filePath);
+    }
+}

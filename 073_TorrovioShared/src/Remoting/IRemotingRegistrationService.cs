@@ -1,0 +1,7 @@
+namespace Torrovio.Shared.Remoting
+{
+    public interface IRemotingRegistrationService
+    {
+        void RegisterServices(IDIContainer container);
+    }
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Security.Providers.BeyondTrust
+{
+    public enum MatchingMethod
+    {
+        Application,
+
+        AccountName
+    }
+}

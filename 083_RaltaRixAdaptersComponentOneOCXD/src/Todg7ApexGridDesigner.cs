@@ -1,0 +1,20 @@
+using System;
+using RaltaRix.Adapters.Controls;
+using RaltaRix.Adapters.Windows.Design;
+
+namespace RaltaRix.Adapters.ComponentOneOCX.Design;
+public class Todg7ApexGridDesigner : WindowDesigner
+{
+    #region Members
+
+    #endregion
+
+
+    /// <summary>
+    /// Returns the default type of control this designer is for
+    /// </summary>
+    public override Type GetControlType()
+    {
+        return typeof(Grid);
+    }
+}

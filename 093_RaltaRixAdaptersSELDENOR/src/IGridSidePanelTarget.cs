@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.SELDENOR
+{
+	public interface IGridSidePanelTarget
+	{
+		bool GetRowStatus(int row);
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+
+namespace RaltaRix.Virtual.Interfaces
+{
+    public class IpcAsyncAttribute : Attribute
+    {
+        public IpcAsyncAttribute()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace RaltaRix.Adapters.ExpressTranslators;
+
+public interface IExpressTranslatorUpdateService
+{
+    bool UpdateProject(bool forceUpdate);
+}

@@ -1,0 +1,6 @@
+namespace RaltaRix.Adapters;
+
+public interface ICustomDesignValue
+{
+    string GetCustomDisplayValue(string aliasName);
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace RaltaRix.Adapters;
+
+public interface ISuspendResumer
+{
+    void Resume();
+
+    void NotifyResumeTimeout(double timeout, MethodInvoker timerElapsedCallback);
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Adapters;
+
+public interface ITargetBase
+{
+    string UniqueId
+    {
+        get;
+    }
+}

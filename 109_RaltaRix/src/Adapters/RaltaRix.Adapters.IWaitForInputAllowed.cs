@@ -1,0 +1,6 @@
+namespace RaltaRix.Adapters;
+
+public interface IWaitForInputAllowed
+{
+    bool WaitForInputAllowed(int timeout);
+}

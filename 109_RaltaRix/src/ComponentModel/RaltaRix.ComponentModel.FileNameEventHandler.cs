@@ -1,0 +1,3 @@
+namespace RaltaRix.ComponentModel;
+
+public delegate void FileNameEventHandler(object sender, FileNameEventArgs e);

@@ -1,0 +1,9 @@
+namespace RaltaRix.Configuration;
+
+public enum ConfigurationSettingsSource
+{
+    Ambient,
+    Runtime,
+    Common,
+    Analytics
+}

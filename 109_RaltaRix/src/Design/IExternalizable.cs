@@ -1,0 +1,14 @@
+using VeracodeAttributes;
+
+namespace RaltaRix.Design
+{
+    #region IExternalizable
+
+    public interface IExternalizable
+    {
+        bool IsExternal
+        { get; set; }
+    }
+    #endregion
+
+}

@@ -1,0 +1,3 @@
+namespace RaltaRix.Design;
+
+public delegate void ComponentDesignerEventHandler(object sender, ComponentDesignerEventArgs e);

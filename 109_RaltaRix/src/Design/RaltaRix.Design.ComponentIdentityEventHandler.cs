@@ -1,0 +1,3 @@
+namespace RaltaRix.Design;
+
+public delegate void ComponentIdentityEventHandler(object sender, ComponentIdentityEventArgs e);

@@ -1,0 +1,3 @@
+namespace RaltaRix.Design;
+
+public delegate void ComponentTaskEventHandler(object sender, ComponentTaskEventArgs args);

@@ -1,0 +1,7 @@
+namespace RaltaRix.Design;
+
+public enum ComponentTaskOperationType
+{
+    Add,
+    Remove
+}

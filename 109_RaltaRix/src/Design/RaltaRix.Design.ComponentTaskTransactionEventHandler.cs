@@ -1,0 +1,3 @@
+namespace RaltaRix.Design;
+
+public delegate void ComponentTaskTransactionEventHandler(object sender, ComponentTransactionTaskEventArgs args);

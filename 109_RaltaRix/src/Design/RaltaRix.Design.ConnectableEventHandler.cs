@@ -1,0 +1,3 @@
+namespace RaltaRix.Design;
+
+public delegate void ConnectableEventHandler(object sender, ConnectableEventArgs e);

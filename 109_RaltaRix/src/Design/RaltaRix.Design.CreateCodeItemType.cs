@@ -1,0 +1,8 @@
+namespace RaltaRix.Design;
+
+public enum CreateCodeItemType
+{
+    ExpressTranslator,
+    Extension,
+    CodeFile
+}

@@ -1,0 +1,10 @@
+namespace RaltaRix.Design;
+
+public enum CreateItemType
+{
+    Automation,
+    PublicAutomation,
+    ExpressTranslator,
+    Extension,
+    CodeFile
+}

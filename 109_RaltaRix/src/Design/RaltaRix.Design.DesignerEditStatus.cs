@@ -1,0 +1,6 @@
+namespace RaltaRix.Design;
+
+public enum DesignerEditStatus
+{
+    Normal, Suspended
+}

@@ -1,0 +1,2 @@
+namespace RaltaRix.Design;
+public delegate void DesignerEditStatusChangedEventHandler(object sender, DesignerEditStatusChangedEventArgs e);

@@ -1,0 +1,3 @@
+namespace RaltaRix.Design;
+
+public delegate void DesignerRenamedEventHandler(object sender, DesignerRenamedEventArgs e);

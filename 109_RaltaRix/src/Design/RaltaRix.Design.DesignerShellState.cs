@@ -1,0 +1,9 @@
+namespace RaltaRix.Design;
+
+public enum DesignerShellState
+{
+    Default = 0,
+    Designing,
+    Running,
+    Debugging
+}

@@ -1,0 +1,3 @@
+namespace RaltaRix.Design;
+
+public delegate void ExceptionThrownHandler(object sender, ExceptionThrownEventArgs e);

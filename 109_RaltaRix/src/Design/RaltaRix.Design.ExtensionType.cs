@@ -1,0 +1,8 @@
+namespace RaltaRix.Design;
+
+public enum ExtensionType
+{
+    Primary,
+    Secondary,
+    DesignTime
+}

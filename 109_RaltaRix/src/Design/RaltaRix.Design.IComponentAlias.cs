@@ -1,0 +1,13 @@
+namespace RaltaRix.Design;
+
+public interface IComponentAlias
+{
+    bool UseAlias
+    {
+        get; set;
+    }
+    string AliasName
+    {
+        get; set;
+    }
+}

@@ -1,0 +1,9 @@
+using RaltaRix.Solution;
+
+namespace RaltaRix.Design;
+
+public interface IComponentTaskTransaction
+{
+    void Commit();
+    void Cancel();
+}

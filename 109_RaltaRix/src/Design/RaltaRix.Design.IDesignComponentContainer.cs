@@ -1,0 +1,11 @@
+using System.ComponentModel;
+
+namespace RaltaRix.Design;
+
+public interface IDesignComponentContainer : IContainer
+{
+    /// <summary>
+    /// Gets the owner of this contianer.
+    /// </summary>
+    IDesignComponent DesignComponent { get; }
+}

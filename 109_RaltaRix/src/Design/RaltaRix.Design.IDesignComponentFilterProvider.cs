@@ -1,0 +1,6 @@
+namespace RaltaRix.Design;
+
+public interface IDesignComponentFilterProvider
+{
+    ComponentIdentityCollection GetFilteredOutIds();
+}

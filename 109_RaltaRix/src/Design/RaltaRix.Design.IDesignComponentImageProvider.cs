@@ -1,0 +1,10 @@
+using System.Drawing;
+
+namespace RaltaRix.Design;
+
+public interface IDesignComponentImageProvider
+{
+	Image[] GetImages();
+
+	int GetCurrentImage();
+}

@@ -1,0 +1,6 @@
+namespace RaltaRix.Design;
+
+public interface IDesignerShellContextService
+{
+	bool IsContextActive(ShellContext context);
+}

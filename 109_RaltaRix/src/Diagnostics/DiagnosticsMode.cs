@@ -1,0 +1,6 @@
+namespace RaltaRix.Diagnostics
+{
+    public enum DiagnosticsMode { Off, On }
+
+    internal enum PublishSource { Trace, Exception }
+}

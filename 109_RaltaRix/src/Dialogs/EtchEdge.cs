@@ -1,0 +1,4 @@
+namespace RaltaRix.Dialogs
+{
+    public enum EtchEdge { Top, Bottom }
+}

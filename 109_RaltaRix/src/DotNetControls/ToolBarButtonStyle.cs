@@ -1,0 +1,4 @@
+namespace RaltaRix.DotNetControls
+{
+    public enum ToolBarButtonStyle { PushButton = 1, ToggleButton, Separator, DropDownButton }
+}

@@ -1,0 +1,5 @@
+using System;
+
+namespace RaltaRix;
+
+public delegate void GenericEventHandler(Type eventType, object instance, object[] args);

@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using RaltaRix.DynamicMembers;
+
+namespace RaltaRix.Reflection.SystemMembers
+{
+    /// <summary>
+    /// Sets an IndexerMethodInfo for use with dynamically created MethodInfo lists for a type
+    /// </summary>
+    public class SetItemMethodInfo : MethodInfo
+    {
+        /// <summary>
+        /// The wrapped indexer is never null after construction.
+        /// </summary>
+        private System.Reflection.PropertyInfo mPropertyInfo;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SetItemMethodInfo"/> class.
+        /// </summary>
+        /// <param name="propInfo">Indexer PropertyInfo</param>
+        public SetItemMethodInfo(PropertyInfo propInfo)
+        {
+            if (propInfo == null)
+            {
+                throw new ArgumentNullException("propInfo");
+            }
+
+            mPropertyInfo = propInfo;
+        }
+
+        /// <summary>
+        /// When overridden in a derived class, invokes the reflected method or constructor with the given parameters.
+        /// </summary>
+        /// <param name="obj">The object on which to invoke the method or constructor.</param>
+        /// <param name="invokeAttr">A bitmask that is a combination of 0 or more bit flags from <see cref="T:System.Reflection.BindingFlags" />. If <paramref name="binder" /> is null, this parameter is also assigned the default binder.</param>
+        /// <param name="binder">An object that enables the binding, coercion of argument types, invocation of members, and retrieval of <see cref="T:System.Reflection.MemberInfo" /> objects through reflection. If <paramref name="binder" /> is null, the default binder is used.</param>
+        /// <param name="parameters">An array of arguments that matches in number, order, and type the parameters of the method or constructor to invoke. If there are no parameters. this should be null.</param>
+        /// <param name="culture">The default binder ignores this parameter. This parameter is necessary when you invoke a method that has a string parameter with a different culture. For example, if you call a method that expects a <see cref="T:System.Double" /> argument and pass in a numeric string parameter, the string would have to be converted from a string format in culture A to an Int in culture B. Passing the CultureInfo object for culture A on the call allows genuine numbers in different cultures to be successfully converted.</param>
+        /// <returns>
+        /// Always null.
+        /// </returns>
+        public override object Invoke(object obj, BindingFlags invokeAttr, Binder binder, object[] parameters, CultureInfo culture)
+        {
+            // parameters holds the index arguments followed by the value, matching GetParameters.
+            // For this[int, string], {3, "k", v} becomes index {3, "k"} and value v. An empty
+            // array gives a negative size and throws OverflowException, and null throws
+            // NullReferenceException.
+            object[] newParams = new object[parameters.Length - 1];
+            for (int index = 0; index < parameters.Length - 1; index++)
+            {
+                newParams[index] = parameters[index];
+            }
+            // Setting an indexer that has no setter throws ArgumentException from
+            // PropertyInfo.SetValue.
+            mPropertyInfo.SetValue(obj, parameters[parameters.Length - 1], newParams);
+            // Indexer setters return nothing, so Invoke reports null.
+            return null;
+        }
+
+        /// <summary>
+        /// For a method, this will return the type of the return type.
+        /// </summary>
+        /// <returns>
+        /// An object that represents the type of the return type of the method.
+        /// </returns>
+        public override Type ReturnType
+        {
+            get
+            {
+                return typeof(void);
+            }
+        }
+
+        /// <summary>
+        /// Gets the type where the method is declared.
+        /// </summary>
+        /// <returns>
+        /// An object that represents the class where the method is declared.
+        /// </returns>
+        public override Type DeclaringType
+        {
+            get
+            {
+                // This matches GetItemMethodInfo, so the get and set pair report the same
+                // declaring type.
+                return mPropertyInfo.DeclaringType;
+            }
+        }
+
+        /// <summary>
+        /// When overridden in a derived class, indicates whether one or more instance of <paramref name="attributeType" /> is defined on this member.
+        /// </summary>
+        /// <param name="attributeType">The Type object to which the custom attributes are applied.</param>
+        /// <param name="inherit">true to search this member's inheritance chain to find the attributes; otherwise, false. This parameter is ignored for properties and events; see Remarks.</param>
+        /// <returns>
+        /// true if one or more instance of <paramref name="attributeType" /> is defined on this member; otherwise, false.
+        /// </returns>
+        public override bool IsDefined(Type attributeType, bool inherit)
+        {
+            // This agrees with GetCustomAttributes, which returns no attributes.
+            return false;
+        }
+
+        /// <summary>
+        /// Gets a string representing the name of the current method.
+        /// </summary>
+        /// <returns>
+        /// A string containing the name of this method.
+        /// </returns>
+        public override string Name
+        {
+            get
+            {
+                // This is not the compiler's accessor name set_Item, so the entry is found only as
+                // SetItem.
+                return "SetItem";
+            }
+        }
+
+        /// <summary>
+        /// For a method, this gets the type that was used to obtain the <see cref="T:System.Reflection.MethodInfo" /> (<see cref="T:System.Type" /> object), which is not necessarily the Type object where the method is declared.
+        /// </summary>
+        /// <returns>
+        /// An object that represents the type associated with the <see cref="T:System.Reflection.MethodInfo" />.
+        /// </returns>
+        public override Type ReflectedType
+        {
+            get
+            {
+                // This reports the declaring type, so an inherited indexer names the base class
+                // here too.
+                return mPropertyInfo.DeclaringType;
+            }
+        }
+
+        /// <summary>
+        /// When implemented by a derived class, returns the attributes for this method.
+        /// </summary>
+        /// <returns>
+        /// The attributes for this method.
+        /// </returns>
+        public override MethodAttributes Attributes
+        {
+            get
+            {
+                // PrivateScope is zero, so IsPublic and IsStatic report false.
+                return MethodAttributes.PrivateScope;
+            }
+        }
+
+        /// <summary>
+        /// Returns the implementation flags for this method.
+        /// </summary>
+        /// <returns>
+        /// The implementation flags for this method.
+        /// </returns>
+        public override MethodImplAttributes GetMethodImplementationFlags()
+        {
+            return MethodImplAttributes.IL;
+        }
+
+        /// <summary>
+        /// When implemented by a derived class, gets the parameters of the specified method.
+        /// </summary>
+        /// <returns>
+        /// An array of <see cref="T:System.Reflection.ParameterInfo" /> containing information that matches the signature of the method (or constructor) reflected by this <see cref="T:System.Reflection.MethodBase" /> instance.
+        /// </returns>
+        public override ParameterInfo[] GetParameters()
+        {
+            // The index parameters are copied into a list so the value parameter can be appended
+            // after them.
+            List<ParameterInfo> parmInfos = new List<ParameterInfo>(mPropertyInfo.GetIndexParameters());
+
+            // The value goes last, at position Count, which is the slot Invoke reads it from. For
+            // this[int i] the signature is (i, value), at positions 0 and 1.
+            ParameterInfo value = new DynamicParameterInfo("value", mPropertyInfo.PropertyType, true, false, parmInfos.Count);
+            parmInfos.Add(value);
+            return parmInfos.ToArray();
+        }
+
+        /// <summary>
+        /// When overridden in a derived class, returns the <see cref="T:System.Reflection.MethodInfo" /> for the method on the direct or indirect base class in which the method represented by this instance was first declared.
+        /// </summary>
+        /// <returns>
+        /// Always null.
+        /// </returns>
+        public override System.Reflection.MethodInfo GetBaseDefinition()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Gets a handle to the internal metadata representation of a method.
+        /// </summary>
+        /// <returns>A default <see cref="T:System.RuntimeMethodHandle" />.</returns>
+        public override System.RuntimeMethodHandle MethodHandle
+        {
+            get
+            {
+                // This is an empty handle, because no runtime method stands behind this entry.
+                return new System.RuntimeMethodHandle();
+            }
+        }
+
+        /// <summary>
+        /// Gets a custom attribute provider object for the method's return type.
+        /// </summary>
+        /// <returns>Always null.</returns>
+        public override System.Reflection.ICustomAttributeProvider ReturnTypeCustomAttributes
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Returns an array of all custom attributes associated with this member.
+        /// </summary>
+        /// <param name="inherit">Currently ignored on all members. No attributes are inherited.</param>
+        /// <returns>And empty array.</returns>
+        public override object[] GetCustomAttributes(bool inherit)
+        {
+            Attribute[] attributeArray = new Attribute[0];
+            return attributeArray;
+        }
+
+        /// <summary>
+        /// Returns an array of custom attributes specified by type that are associated with this member.
+        /// </summary>
+        /// <param name="attributeType">The type representing the attribute.</param>
+        /// <param name="inherit">Currently ignored on all members. No attributes are inherited.</param>
+        /// <returns>And empty array.</returns>
+        public override object[] GetCustomAttributes(Type attributeType, bool inherit)
+        {
+            Attribute[] attributeArray = new Attribute[0];
+            return attributeArray;
+        }
+    }
+}

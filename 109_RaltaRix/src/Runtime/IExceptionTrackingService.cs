@@ -1,0 +1,10 @@
+using System;
+using VeracodeAttributes;
+
+namespace RaltaRix.Runtime
+{
+    public interface IExceptionTrackingService
+    {
+        void ReportException(Exception ex);
+    }
+}

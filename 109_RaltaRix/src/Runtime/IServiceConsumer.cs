@@ -1,0 +1,9 @@
+using System;
+
+namespace RaltaRix.Runtime
+{
+    public interface IServiceConsumer
+    {
+        void Initialize(IServiceProvider serviceProvider);
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Serialization
+{
+	public enum SerializationState
+	{
+		Read,
+		Write
+	}
+}

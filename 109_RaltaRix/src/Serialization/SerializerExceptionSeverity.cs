@@ -1,0 +1,8 @@
+namespace RaltaRix.Serialization
+{
+	public enum SerializerExceptionSeverity : byte
+	{
+		Normal,
+		Catastrophic
+	}
+}

@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace RaltaRix.Server.Clients
+{
+    public interface IDelegatingHandler
+    {
+        DelegatingHandler Handler { get; }
+    }
+}

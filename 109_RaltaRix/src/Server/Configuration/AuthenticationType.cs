@@ -1,0 +1,10 @@
+namespace RaltaRix.Server.Configuration
+{
+    public enum AuthenticationType
+    {
+        None,
+        Basic,
+        Kerberos,
+        Idp
+    }
+}

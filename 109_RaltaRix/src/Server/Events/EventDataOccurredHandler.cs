@@ -1,0 +1,4 @@
+namespace RaltaRix.Server.Events
+{
+	public delegate void EventDataOccurredHandler(object sender, EventDataArgs args);
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Server.Events
+{
+	public delegate void WinHookEventHandler(object sender, IWinHookEventArgs args);
+}

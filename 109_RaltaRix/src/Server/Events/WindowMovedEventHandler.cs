@@ -1,0 +1,4 @@
+namespace RaltaRix.Server.Events
+{
+	public delegate void WindowMoveEventHandler(object sender, IWindowMoveEventArgs args);
+}

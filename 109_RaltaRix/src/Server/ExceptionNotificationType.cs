@@ -1,0 +1,10 @@
+namespace RaltaRix.Server
+{
+    public enum ExceptionNotificationType
+    {
+        None = 0,
+        CredentialErrorsOnly = 1,
+        ConnectionErrorsOnly = 2,
+        All = 3,
+    }
+}

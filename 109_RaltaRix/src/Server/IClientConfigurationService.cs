@@ -1,0 +1,8 @@
+namespace RaltaRix.Server
+{
+    public interface IClientConfigurationService
+    {
+        bool DownloadConfigIfNeeded();
+        bool DownloadConfigIfNeeded(string directory);
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Server
+{
+    public interface IPackageEnvironmentMetadata
+    {
+        void AddOverride(string designComponentName, string componentName, string propertyName, string propertyValue);
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Server
+{
+    public enum PackageSecurityType
+    {
+        Generated,
+        Custom
+    }
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Services
+{
+    public delegate void DesignComponentDelegate(IReparentingManager reparentingManager);
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Services
+{
+	public delegate void HttpEventHandler(object sender, HttpEventArgs args);
+}

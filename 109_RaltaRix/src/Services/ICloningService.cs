@@ -1,0 +1,10 @@
+using System.ComponentModel;
+using RaltaRix.Design;
+
+namespace RaltaRix.Services
+{
+	public interface ICloningService
+	{
+		IComponent CloneInstance(ComponentIdentity instanceUniqueId);
+	}
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Services
+{
+    public interface IFileManagementService
+    {
+        bool DeleteFile(string fileName);
+
+        bool RenameFile(string oldFileName, string newFileName);
+    }
+}

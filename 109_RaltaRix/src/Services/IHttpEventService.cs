@@ -1,0 +1,7 @@
+namespace RaltaRix.Services
+{
+    public interface IHttpEventService
+    {
+        event HttpEventHandler OnEventReceived;
+    }
+}

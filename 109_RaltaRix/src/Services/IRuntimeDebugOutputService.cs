@@ -1,0 +1,7 @@
+namespace RaltaRix.Services
+{
+	public interface IRuntimeDebugOutputService
+	{
+		void Publish(string message);
+	}
+}

@@ -1,0 +1,9 @@
+using RaltaRix.Design;
+
+namespace RaltaRix.Services
+{
+    public interface ITargetEnvironmentService
+    {
+        TargetEnvironment GetTargetEnvironment();
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Services
+{
+    public interface IUIDialogsService
+    {
+        void ShowAboutBox();
+    }
+}

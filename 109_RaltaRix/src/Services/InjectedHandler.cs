@@ -1,0 +1,9 @@
+namespace RaltaRix.Services
+{
+	internal enum InjectedHandler
+	{
+		None,
+		Primary,
+		Regular
+	}
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Services
+{
+	public delegate void ProcessEventHandler(object sender, ProcessEventArgs args);
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Services
+{
+    public enum ResourceType
+    {
+        ImportTypeMap,
+        Events,
+        MessageManifest
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Adapters.Events
+{
+    public enum AdapterStartErrorType
+    {
+        Other,
+        MessagingHostTimedOut
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Events
+{
+    public interface IAdapterEventHandler
+    {
+        void HandleEventProxyEvent(TargetEventOccurredEventArgs eventArgs);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace RaltaRix.Adapters.Events
+{
+    public interface IAdapterEventService : IDisposable
+    {
+        bool IsConfiguredType(System.Type type);
+    }
+}

@@ -1,0 +1,11 @@
+namespace RaltaRix.Adapters.ExpressTranslators
+{
+    public enum SignatureStatus
+    {
+        Valid,
+        NotSigned,
+        Invalid,
+        NotChecked,
+        UnsignedBuild
+    }
+}

@@ -1,0 +1,14 @@
+namespace RaltaRix.Adapters
+{
+	public enum GenericEventsSupport
+	{
+		/// <summary>
+		/// <see cref="Adapter.GenericHandler">GenericHandler</see> receives events from DirectDispatcher.
+		/// </summary>
+		Direct,
+		/// <summary>
+		/// <see cref="Adapter.GenericHandler">GenericHandler</see> will receive events from UI Automation.
+		/// </summary>
+		AutomationEvents
+	}
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters
+{
+	public interface IAdapterExtender
+	{
+		void Initialize(IAdapter adapter);
+	}
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Adapters
+{
+	public interface IBlockable
+	{
+		bool IsBlocked { get; }
+		
+	}
+}

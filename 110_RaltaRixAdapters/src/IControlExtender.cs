@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters
+{
+	public interface IControlExtender
+	{
+		void Initialize(IControl control);
+	}
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters
+{
+	public interface IInterrogationAvailability
+	{
+        bool CanInterrogate(out string reason);
+	}
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Adapters
+{
+    public interface IMatchInProcess : IMatchControl
+    {
+        ITarget FindMatchingTargetInProcess(ITargetProvider provider);
+        bool MatchInProcess(ITargetProvider provider);
+    }
+}

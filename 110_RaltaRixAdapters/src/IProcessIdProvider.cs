@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters
+{
+    public interface IProcessIdProvider
+    {
+        int Pid { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters
+{
+    public interface IProvideVBControlName
+    {
+        string VBControlName { get; }
+    }
+}

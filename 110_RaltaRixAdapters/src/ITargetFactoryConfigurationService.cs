@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace RaltaRix.Adapters
+{
+    public interface ITargetFactoryConfigurationService
+    {
+        IList<ITargetFactoryConfigurationData> AllFactories { get; }
+        IList<ITargetFactoryConfigurationData> SearchFactories(string moduleName, System.Version version);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace RaltaRix.Adapters
+{
+    public interface ITargetFactoryService
+    {
+        ICollection<ITargetFactory> Factories { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace RaltaRix.Adapters
+{
+    public interface ITranslatorConfigurationService
+    {
+        IList<ITranslatorData> SearchTranslators(string type, ITargetFactory factory);
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Adapters
+{
+    public interface IUwaInfoProvider
+    {
+        bool WillListenToIe();
+        bool SkippedListeningToIe();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+namespace RaltaRix.Adapters
+{
+    public interface IVirtualTargetProvider : ITargetProvider
+    {
+        ICollection GetVirtualTargets();
+    }
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Adapters
+{
+    public enum MonitorEventsMode
+    {
+        None = 0,
+        InterrogatedControls,
+        AllControls
+    }
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Adapters
+{
+    public delegate ISuspendResumer SuspendInterrogationHandler(SuspendInterrogationEventArgs args);
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Adapters
+{
+    public delegate void TargetEventHandler(object sender, TargetEventArgs args);
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Adapters.Targets
+{
+    public delegate void GridTargetEventHandler(object sender, GridEventArgs args);
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Targets
+{
+    public interface IContextMenuPanelTarget : IPanelTarget
+    {
+        void InvokeMenuItem(string menu);
+    }
+}

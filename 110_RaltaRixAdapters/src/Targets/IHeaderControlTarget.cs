@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Targets
+{
+    public interface IHeaderControlTarget : IControlTarget
+    {
+        void ClickHeader(int column);
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Targets
+{
+    public interface IListControlExTarget
+    {
+        string SelectedItem { get; set; }
+    }
+}

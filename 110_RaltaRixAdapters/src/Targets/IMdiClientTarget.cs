@@ -1,0 +1,10 @@
+namespace RaltaRix.Adapters.Targets
+{
+    [NormalizedEventsName("MDI Client")]
+    public interface IMdiClientTarget : IControlTarget
+    {
+        void TileChildrenHorizontally();
+        void TileChildrenVertically();
+        void CascadeChildren();
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Targets
+{
+    public interface IMenuBarTarget : IControlTarget
+    {
+        void PerformClickByPath(string path);
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Targets
+{
+    public interface IRichTextBoxTarget : ITextBoxBaseTarget
+    {
+        string Rtf { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.Targets
+{
+    public interface ISynchronousTabStripTarget
+    {
+        void SetSelectedIndex(int tabIndex, int timeout);
+    }
+}

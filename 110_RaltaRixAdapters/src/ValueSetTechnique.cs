@@ -1,0 +1,10 @@
+namespace RaltaRix.Adapters
+{
+    public enum ValueSetTechnique
+    {
+        None=0,
+        Method,
+        Property,
+        MethodsForTrueFalse
+    }
+}

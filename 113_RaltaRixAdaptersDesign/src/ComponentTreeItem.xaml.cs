@@ -1,0 +1,221 @@
+using RaltaRix.Design;
+using RaltaRix.ApplicationFramework;
+using RaltaRix.Adapters.Virtual;
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+
+namespace RaltaRix.Adapters.Design
+{
+  public partial class ComponentTreeItem : TreeViewItem, IDisposable
+  {
+    private ComponentTree mComponentTree;
+    private InterrogationForm mForm;
+    private ControlBase mControlBase;
+
+    public System.ComponentModel.IComponent Component { get; set; }
+
+    public string ComponentName
+    {
+      get => txtControl.Text;
+      set => txtControl.Text = value;
+    }
+
+    public System.Windows.Media.ImageSource ImageControlSource => imgControl.Source;
+
+    public Visibility ImageMatchVisibility => imgMatch.Visibility;
+
+    public Visibility ImageCloneVisibility => imgClone.Visibility;
+
+    public Visibility ImageCloneFilledVisibility => imgCloneFilled.Visibility;
+
+    private bool IsClone
+    {
+      get
+      {
+        if (!(Component is ICloneableControl cloneableControl))
+          return false;
+        IKeyProvider keyProvider = cloneableControl;
+        return keyProvider != null && keyProvider.UseKeys;
+      }
+    }
+
+    public ComponentTreeItem(System.ComponentModel.IComponent component, ComponentTree owner, InterrogationForm form)
+    {
+      this.InitializeComponent();
+      this.mForm = form;
+      this.mComponentTree = owner;
+      string str = component.Site?.Name;
+      this.txtControl.Text = str;
+      this.txtControl.ToolTip = str;
+      this.imgControl.Source = (System.Windows.Media.ImageSource)this.ConvertToBitmapImage(RaltaRix.ImageHelper.GetSmallImageFromAttribute(component.GetType()));
+      this.Component = component;
+      this.UpdateCloneImageVisibility();
+      this.mControlBase = this.Component as ControlBase;
+      if (this.mControlBase == null)
+        return;
+      this.mControlBase.Created += new EventHandler(this.MatchControl_Created);
+      this.mControlBase.Initialized += new EventHandler(this.MatchControl_Initialized);
+      this.mControlBase.Destroyed += new EventHandler<ControlDestroyedEventArgs>(this.MatchControl_Destroyed);
+    }
+
+    private void MatchControl_Created(object sender, EventArgs e)
+    {
+      this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
+      {
+        this.imgMatch.Visibility = Visibility.Visible;
+        bool flag = this.IsClone;
+        if (flag)
+          this.UpdateCloneImageVisibility();
+        InterrogationForm mForm1 = this.mForm;
+        if (mForm1 != null)
+          mForm1.CacheTargetType();
+        ComponentTree mComponentTree = this.mComponentTree;
+        if (mComponentTree == null)
+          return;
+        if (mComponentTree.SelectedItem == this)
+        {
+          mComponentTree.IsSelectedItemMatched = true;
+          if (flag)
+          {
+            mComponentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
+            mComponentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;
+          }
+          InterrogationForm mForm2 = this.mForm;
+          if (mForm2 == null)
+            return;
+          mForm2.RefreshFormTarget();
+        }
+      }));
+    }
+
+    private void MatchControl_Initialized(object sender, EventArgs e)
+    {
+      this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
+      {
+        InterrogationForm mForm = this.mForm;
+        if (mForm == null)
+          return;
+        mForm.CacheTargetType();
+      }));
+    }
+
+    private void MatchControl_Destroyed(object sender, ControlDestroyedEventArgs e)
+    {
+      this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
+      {
+        this.imgMatch.Visibility = Visibility.Collapsed;
+        bool flag = this.IsClone;
+        if (flag)
+          this.UpdateCloneImageVisibility();
+        InterrogationForm mForm1 = this.mForm;
+        if (mForm1 != null)
+          mForm1.CacheTargetType();
+        ComponentTree mComponentTree = this.mComponentTree;
+        if (mComponentTree == null)
+          return;
+        if (mComponentTree.SelectedItem == this)
+        {
+          mComponentTree.IsSelectedItemMatched = false;
+          if (flag)
+          {
+            mComponentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
+            mComponentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;
+          }
+          InterrogationForm mForm2 = this.mForm;
+          if (mForm2 == null)
+            return;
+          mForm2.RefreshFormTarget();
+        }
+      }));
+    }
+
+    public void RefreshMatchedImageVisibility()
+    {
+      MatchControl matchControl = this.GetMatchControl(this.Component as IControl);
+      if (matchControl != null && matchControl.Target != null)
+        this.imgMatch.Visibility = matchControl.IsMatch(matchControl.Target) ? Visibility.Visible : Visibility.Collapsed;
+      if (!this.IsClone)
+        return;
+      this.UpdateCloneImageVisibility();
+    }
+
+		/// <summary>
+		/// Updates the visibility of the <see cref="imgClone"/> and <see cref="imgCloneFilled"/> images to be based on the clone control and its clone children.
+		/// </summary>
+		public void UpdateCloneImageVisibility()
+    {
+      if (!(this.Component is IControl component))
+        return;
+      if (!this.IsClone)
+      {
+        this.imgClone.Visibility = Visibility.Collapsed;
+        this.imgCloneFilled.Visibility = Visibility.Collapsed;
+      }
+      else
+      {
+        IControl control = component;
+        if (!control.IsCreated)
+        {
+          this.imgClone.Visibility = Visibility.Visible;
+          this.imgCloneFilled.Visibility = Visibility.Collapsed;
+        }
+        else
+        {
+          ControlList clones = ((ICloneableControl) control).Clones;
+					lock (clones.SyncRoot)
+					{
+						if (clones.Count > 0)
+						{
+							this.imgClone.Visibility = Visibility.Collapsed;
+							this.imgCloneFilled.Visibility = Visibility.Visible;
+						}
+						else
+						{
+							this.imgClone.Visibility = Visibility.Visible;
+							this.imgCloneFilled.Visibility = Visibility.Collapsed;
+						}
+					}
+				}
+      }
+    }
+
+    public void Dispose()
+    {
+      if (this.mControlBase != null)
+      {
+        this.mControlBase.Created -= new EventHandler(this.MatchControl_Created);
+        this.mControlBase.Initialized -= new EventHandler(this.MatchControl_Initialized);
+        this.mControlBase.Destroyed -= new EventHandler<ControlDestroyedEventArgs>(this.MatchControl_Destroyed);
+        this.mControlBase = (ControlBase) null;
+      }
+      this.mForm = (InterrogationForm) null;
+      this.mComponentTree = (ComponentTree) null;
+    }
+
+    private BitmapImage ConvertToBitmapImage(System.Drawing.Image img)
+    {
+      using (MemoryStream memoryStream = new MemoryStream())
+      {
+        img.Save((Stream) memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+        memoryStream.Position = 0L;
+        BitmapImage bitmapImage = new BitmapImage();
+        bitmapImage.BeginInit();
+        bitmapImage.StreamSource = (Stream) memoryStream;
+        bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+        bitmapImage.EndInit();
+        return bitmapImage;
+      }
+    }
+
+    private MatchControl GetMatchControl(IControl control)
+    {
+      if (control == null)
+        return (MatchControl) null;
+      return control is MatchControl matchControl ? matchControl : this.GetMatchControl(control.Parent);
+    }
+  }
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Adapters.Design
+{
+    internal delegate void SuspendInterrogationDelegate(string title, bool allowInterrogation);
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Adapters.Design
+{
+    public delegate void UndoTransactionEventHandler(object sender, UndoTransactionEventArgs args);
+}

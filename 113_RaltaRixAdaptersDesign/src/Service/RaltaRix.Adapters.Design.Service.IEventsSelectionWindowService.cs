@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using RaltaRix.Adapters.Design.Models;
+
+namespace RaltaRix.Adapters.Design.Service
+{
+    public interface IEventsSelectionWindowService
+    {
+        IEnumerable<string> ShowWindow(EventsSelectionConfigModel configModel);
+    }
+}

@@ -1,0 +1,82 @@
+using RaltaRix.Adapters.Controls;
+using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.DotNet.WPF.Targets;
+using System.ComponentModel;
+using RaltaRix.TypeManagement;
+
+namespace RaltaRix.Adapters.DotNet.WPF.Controls
+{
+    /// <summary>
+    /// Represents a <see cref="System.Windows.Controls.ComboBox"/>.
+    /// </summary>
+    public class WPFComboBox : ComboBox
+    {
+        /// <summary> 
+        /// Gets the <see cref="IItemsControlTarget"/> target.
+        /// </summary>
+        /// <remarks>
+        /// Useful for holding data structures that are tied to
+        /// a ComboBoxItem for use when querying the state of an item.
+        /// </remarks>
+        [Browsable( false )]
+        [DesignerSerializationVisibility( DesignerSerializationVisibility.Hidden )]
+        [MemberVisibility( MemberVisibilityLevel.Runtime )]
+        public virtual IItemsControlTarget ItemsControlTarget
+        {
+            get
+            {
+                return this.Target as IItemsControlTarget;
+            }
+        }
+
+        /// <summary>
+        /// Gets the item contents by column for a given item at index in a WPF <see cref="IItemsControlTarget"/>.
+        /// </summary>
+        /// <param name="index">The index of the item for which to get content.</param>
+        /// <returns>An array of strings of text by column.</returns>
+        [MemberVisibility( MemberVisibilityLevel.User )]
+        public virtual string[] GetItemContent( int index )
+        {
+            IItemsControlTarget target = VerifyItemsControlTarget();
+            return target.GetItemContent( index );
+        }
+
+        /// <summary>
+        /// Verifies that there is a WPF <see cref="IItemsControlTarget"/>.
+        /// </summary>
+        [MemberVisibility( MemberVisibilityLevel.Runtime )]
+        public virtual IItemsControlTarget VerifyItemsControlTarget()
+        {
+            return this.VerifyTarget() as IItemsControlTarget;
+        }
+
+        /// <summary>
+        /// Opens the WPF ComboBox.
+        /// </summary>
+        public virtual void OpenComboBox()
+        {
+            IWPFComboBoxTarget target = VerifyWPFComboBoxTarget();
+            target.Open();
+        }
+
+        /// <summary>
+        /// Closes the WPF ComboBox.
+        /// </summary>
+        public virtual void CloseComboBox()
+        {
+            IWPFComboBoxTarget target = VerifyWPFComboBoxTarget();
+            target.Close();
+        }
+
+        /// <summary>
+        /// Verifies that there is a WPF ComboBox.
+        /// </summary>
+        [MemberVisibility( MemberVisibilityLevel.Runtime )]
+        private IWPFComboBoxTarget VerifyWPFComboBoxTarget()
+        {
+            return this.VerifyComboBoxTarget() as IWPFComboBoxTarget;
+        }
+
+    } //class
+
+} // namespace

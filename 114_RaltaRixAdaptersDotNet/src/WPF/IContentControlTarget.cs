@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.DotNet.WPF
+{
+    public interface IContentControlTarget
+    {
+        string[] Content { get; }
+    }
+}

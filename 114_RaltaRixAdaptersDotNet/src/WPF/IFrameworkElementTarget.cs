@@ -1,0 +1,8 @@
+namespace RaltaRix.Adapters.DotNet.WPF
+{
+    public interface IFrameworkElementTarget
+    {
+        bool ClickContextMenuItem(int index);
+        bool ClickContextMenuItem(string text);
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Adapters.DotNet.WPF
+{
+    public interface IItemsControlTarget
+    {
+        string[] GetItemContent(int index);
+    }
+}

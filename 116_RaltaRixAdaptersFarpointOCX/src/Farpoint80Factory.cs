@@ -1,0 +1,57 @@
+namespace RaltaRix.Adapters.FarpointOCX
+{
+	using System;
+
+	using RaltaRix;
+	using RaltaRix.Adapters;
+	using RaltaRix.Adapters.Windows;  
+	using RaltaRix.Diagnostics;
+	using RaltaRix.TypeManagement;
+
+	/// <summary>
+	/// Summary description for FarpointSpread80Factory.
+	/// </summary>
+	[TargetFactory("Farpoint 8.0 Spreadsheet Factory", 
+		 "fpSPR80.ocx", new string[] { "RaltaRix.Translators.Farpoint.Spread80.x32.dll" })]
+	public class Farpoint80Factory : RaltaRix.Adapters.Virtual.BaseVirtualTargetFactory
+	{
+		private const string FARPOINTSPREAD80_TRANSLATOR = "RaltaRix.Translators.Farpoint.Spread80.dll";
+    private const string FARPOINTSPREAD80_TRANSLATOR_32 = "RaltaRix.Translators.Farpoint.Spread80.x32.dll";
+
+    [MemberVisibility(MemberVisibilityLevel.Hidden)]
+    public override ITarget CreateTarget(Type targetType, ITarget defaultTarget)
+		{   
+			Diagnostic.TraceVerbose(TraceCategory.ADAPTERS, GetType().Name + ".CreateTarget()");
+			if (targetType == typeof(IWindow) && defaultTarget is IWindow)
+			{
+				IWindow win = (IWindow)defaultTarget;
+				string vwTypeName = base.GetVirtualWindowTypeName(win);
+				if (String.Compare(vwTypeName, "SPR32A80_SpreadSheet", StringComparison.InvariantCultureIgnoreCase) == 0)
+				{
+					Diagnostic.TraceInfo(TraceCategory.ADAPTERS, GetType().Name + ".CreateTarget(), Creating target for {0:X8}, [{1}]", win.Handle.ToInt32(), win.WindowClassName);
+					FarpointSpread80Target target = (FarpointSpread80Target)base.TargetContainer.CreateTarget(typeof(FarpointSpread80Target));
+					if (target != null)
+					{
+						target.Initialize(win.Handle, base.VirtualBroker, InvokeManager, GenericEventsSupport.Visible);
+						target.InitializeVirtual();
+					}
+					return target;
+				}
+			}
+			return null;
+		}
+
+    public override void Initialize(ITarget target)
+    {
+      base.Initialize(target);
+      this.Adapter.AddFileReference(PathEx.FixAssemblyName(FARPOINTSPREAD80_TRANSLATOR, false));
+		}
+		protected override FileToInject[] VirtualTranslatorFilesToInject
+		{
+			get
+			{
+				return new FileToInject[] { new FileToInject(FARPOINTSPREAD80_TRANSLATOR, true) };
+			}
+		}
+	}
+}

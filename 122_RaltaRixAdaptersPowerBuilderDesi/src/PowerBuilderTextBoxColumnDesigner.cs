@@ -1,0 +1,32 @@
+using System;
+using RaltaRix.Adapters.Windows.Design;
+using RaltaRix.Adapters.Windows;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Design;
+using Torrovio.Exceptions;
+using System.ComponentModel.Design;
+using RaltaRix.Adapters.PowerBuilder.MatchRules;
+using RaltaRix.Adapters.PowerBuilder.VirtualMatchRules;
+using RaltaRix.Adapters.Virtual.Design;
+using RaltaRix.Adapters.Virtual.VirtualMatchRules;
+using RaltaRix.Adapters.Virtual.VirtualTargets;
+
+namespace RaltaRix.Adapters.PowerBuilder.Design
+{
+	/// <summary>
+	/// Interfaces with the UI to create MatchRules for the <see cref="IControl"/> represented by <see cref="PowerBuilderTextBoxTarget"/>.
+	/// </summary>
+	public class PowerBuilderTextBoxColumnDesigner : PowerBuilderDataGridChildDesigner
+	{
+
+		/// <summary>
+		/// Returns the System.Type of the <see cref="IControl"/>.
+		/// </summary>
+		/// <returns></returns>
+		public override Type GetControlType()
+		{
+			return typeof(RaltaRix.Adapters.DataGrid.TextBoxColumn);
+		}
+
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using RaltaRix.Adapters.Remedy.Controls;
+using RaltaRix.Adapters.Virtual.Design;
+
+namespace RaltaRix.Adapters.Remedy.Design
+{
+    public class RemedyStaticTextDesigner : VirtualButtonDesigner
+    {
+        public override Type GetControlType()
+        {
+            return typeof(RemedyStaticText);
+        }
+    }
+}

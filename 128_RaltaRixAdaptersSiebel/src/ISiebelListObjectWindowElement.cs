@@ -1,0 +1,8 @@
+using System;
+namespace RaltaRix.Adapters.Siebel
+{
+	public interface ISiebelListObjectWindowElement
+	{
+		event EventHandler ObjectWindowFoundList;
+	}
+}

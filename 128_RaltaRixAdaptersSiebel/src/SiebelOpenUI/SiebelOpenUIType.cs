@@ -1,0 +1,12 @@
+namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
+{
+  public enum SiebelOpenUIType
+  {
+    NavControl,
+    NavItem,
+    View,
+    List,
+    Control,
+    Unsupported
+  }
+}

@@ -1,0 +1,12 @@
+using RaltaRix.Design;
+using RaltaRix.TypeManagement;
+
+namespace RaltaRix.Adapters.Siebel
+{
+	public class SiebelTextBox : SiebelControl
+	{
+		public SiebelTextBox()
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using RaltaRix.Adapters.Targets;
+
+namespace RaltaRix.Adapters.TeamCenterMockup.Interfaces
+{
+	public interface IVirtualVPProcessTreeViewTarget
+	{
+		void ExportProcessDocSummary();
+		void ShowProperties();
+	}
+}

@@ -1,0 +1,19 @@
+namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.COM
+{
+   #region Using Directives
+
+   using RaltaRix.Adapters.Text.WinHllapi;
+
+   #endregion
+
+   public enum EXTRACOMHostType
+   {
+      TN3270m2, 
+      TN3270m3,
+      TN3270m4,
+      TN3270m5,
+      TN5250m2,
+      TN5250m5,
+      UNIX
+   }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections;
+
+namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.Common
+{
+    internal class PositionSorter : IComparer
+    {
+        #region IComparer Members
+
+        int IComparer.Compare(Object x, Object y)
+        {
+            AxFieldInfo field1 = (AxFieldInfo)x;
+            AxFieldInfo field2 = (AxFieldInfo)y;
+            int returnVal = field2.StartOffset.CompareTo(field1.StartOffset);
+            return returnVal;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Controls;
+using RaltaRix.Adapters.Design;
+
+namespace RaltaRix.Adapters.Virtual.Design
+{
+    public class VirtualGridDesigner : VirtualControlDesigner
+    {
+        public override Type GetControlType()
+        {
+            return typeof(Grid);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Adapters.Web
+{
+    public class HtmlInputFileElement : HtmlInputElement
+    {
+		#region properties
+        #endregion properties
+	}
+}

@@ -1,0 +1,28 @@
+using RaltaRix.Adapters.Targets;
+
+namespace RaltaRix.Adapters.Web
+{
+    public class HtmlInputImageElement : HtmlInputElement, IImageTarget
+    {
+        #region data members
+        #endregion data members
+        #region properties
+            #region IBasicControlTarget members
+                #region Size
+                int IBasicControlTarget.Height
+                {
+                    get { return Height; }
+                    set { Height = value; }
+                }
+                int IBasicControlTarget.Width
+                {
+                    get { return Width; }
+                    set { Width = value; }
+                }
+                #endregion Size
+            #endregion IBasicControlTarget members
+        #endregion properties
+        #region methods
+        #endregion methods
+	}
+}

@@ -1,0 +1,14 @@
+namespace RaltaRix.Adapters.Web
+{
+	public class TableSchemaDataCell : TableSchemaCell
+	{
+		#region public methods
+		public override object Clone()
+		{
+			var clone = new TableSchemaDataCell();
+			PopulateClone(clone);
+			return clone;
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,8 @@
+using Interop;
+using mshtml;
+
+namespace RaltaRix.Adapters.Web.Wrappers;
+
+public class HtmlFormElement2Wrapper : BaseWrapper
+{
+}

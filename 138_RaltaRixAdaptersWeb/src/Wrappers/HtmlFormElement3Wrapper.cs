@@ -1,0 +1,16 @@
+namespace RaltaRix.Adapters.Web.Wrappers
+{
+    using mshtml;
+    using RaltaRix;
+    using RaltaRix.Utilities.Extensions;
+    using RaltaRix.Adapters.Win32.Wrappers;
+    using MSAA = Accessibility;
+
+    /// <summary>
+    /// Added to support the batch selector <see cref="RaltaRix.Adapters.Web.Mutators.RefreshWebControlSelector"/>
+    /// to enable changes to the elements in the form that have happened without the use of the submit javascript function and without the form refreshing.
+    /// </summary>
+    public class HtmlFormElement3Wrapper : BaseWrapper, mshtml.IHTMLFormElement3
+    {
+    }
+}

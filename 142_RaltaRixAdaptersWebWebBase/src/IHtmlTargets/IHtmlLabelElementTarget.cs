@@ -1,0 +1,10 @@
+namespace RaltaRix.Adapters.Web.WebBase.IHtmlTargets
+{
+    /// <summary>
+    /// An HTML label element target.
+    /// </summary>
+    public interface IHtmlLabelElementTarget : IHtmlElementTarget
+    {
+        IHtmlFormElementTarget FormElement { get; }
+    }
+}

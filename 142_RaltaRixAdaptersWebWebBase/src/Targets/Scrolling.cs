@@ -1,0 +1,11 @@
+namespace RaltaRix.Adapters.Web.WebBase.Targets
+{
+    public enum Scrolling
+    {
+        Auto,
+
+        Yes,
+
+        No,
+    }
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Adapters.Windows.Reparenting
+{
+    public enum OriginalWindowType
+    {
+        OTHER,
+        TOPLEVEL,
+        POPUP
+    }
+}

@@ -1,0 +1,11 @@
+namespace RaltaRix.Adapters.Windows.Reparenting
+{
+    public enum WindowStatus
+    {
+        Created,
+        Candidate,
+        Reported,
+        Reparented,
+        Other
+    }
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Automation
+{
+	public enum AIGenerated
+	{
+		None,
+		NewlyGenerated,
+		Generated
+	}
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation
+{
+	public delegate void AllowEditEventHandler(object sender, AllowEditEventArgs e);
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Automation
+{
+	public enum AutomationAvailability
+	{
+		AllAutomations = 0,
+		ParentAutomationOnly = 1,
+	}
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation
+{
+	public delegate void ComponentRemovingEventHandler(object sender, ComponentRemovingEventArgs e);
+}

@@ -1,0 +1,12 @@
+namespace RaltaRix.Automation
+{
+	public enum ConnectionBlockColor
+	{
+		Default,
+		Property,
+		Method,
+		Event,
+		EntryExitPoint,
+	}
+
+}

@@ -1,0 +1,12 @@
+namespace RaltaRix.Automation
+{
+	public enum ConnectionType
+	{
+		BadLink,
+		EventLink,
+		PropagationLink,
+		PropertyLink,
+		DecisionEventLink
+	}
+
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation.Debugging
+{
+	public delegate void BreakpointEventHandler(object sender, BreakpointEventArgs e);
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace RaltaRix.Automation.Debugging
+{
+    public class DebugLinkEventArgs : EventArgs
+    {
+        public Design.ComponentIdentity AutomationId { get; }
+        public int LinkPartId { get; }
+
+        public int ThreadId { get; }
+        public StepMode StepMode { get; }
+        public BreakpointInfo Breakpoint { get; }
+
+        public DebugLinkEventArgs(Design.ComponentIdentity automationId, int linkPartId, int threadId, StepMode stepMode, BreakpointInfo breakpoint)
+        {
+            this.AutomationId = automationId;
+            this.LinkPartId = linkPartId;
+            this.ThreadId = threadId;
+            this.Breakpoint = breakpoint;
+            this.StepMode = stepMode;
+        }
+    }
+}

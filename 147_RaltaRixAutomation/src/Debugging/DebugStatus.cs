@@ -1,0 +1,9 @@
+namespace RaltaRix.Automation.Debugging
+{
+	public enum DebugStatus
+	{
+		Stopped,
+		Running,
+		Paused
+	}
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation
+{
+	public delegate void ExecutionEventHandler(object sender, ExecutionEventArgs e);
+}

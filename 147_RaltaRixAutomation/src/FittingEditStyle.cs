@@ -1,0 +1,10 @@
+namespace RaltaRix.Automation
+{
+	public enum FittingEditStyle
+	{
+		Never = 0,
+		Always = 1,
+		WhenNotLinked = 2,
+	}
+
+}

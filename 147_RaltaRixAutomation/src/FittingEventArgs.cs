@@ -1,0 +1,23 @@
+using RaltaRix.Programmability;
+using System;
+
+namespace RaltaRix.Automation
+{
+    public class FittingEventArgs : EventArgs
+    {
+        private BaseFitting mFitting;
+
+        /// <summary>
+        /// The fitting is stored as passed; null is not rejected.
+        /// </summary>
+        public FittingEventArgs(BaseFitting fitting)
+        {
+            this.mFitting = fitting;
+        }
+
+        public BaseFitting Fitting
+        {
+            get { return this.mFitting; }
+        }
+    }
+}

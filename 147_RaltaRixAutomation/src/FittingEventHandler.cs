@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation
+{
+	public delegate void FittingEventHandler(object sender, FittingEventArgs e);
+}

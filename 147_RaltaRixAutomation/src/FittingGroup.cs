@@ -1,0 +1,10 @@
+namespace RaltaRix.Automation
+{
+	public enum FittingGroup
+	{
+		Header,
+		Body,
+		Unknown,
+	}
+
+}

@@ -1,0 +1,5 @@
+namespace RaltaRix.Automation
+{
+	public delegate void FittingRenameEventHandler(object sender, FittingRenameEventArgs e);
+
+}

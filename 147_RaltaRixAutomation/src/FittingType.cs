@@ -1,0 +1,12 @@
+using System;
+namespace RaltaRix.Automation
+{
+	public enum FittingType
+	{
+		Header,
+		Body,
+		Exception,
+		Key
+	}
+
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Automation
+{
+	public interface IAutomationBehaviorService
+	{
+		bool ShouldSuppressErrors(IAutomator automator);
+	}
+
+}

@@ -1,0 +1,11 @@
+using System;
+using RaltaRix.Design;
+
+namespace RaltaRix.Automation
+{
+	public interface IAutomationDocumentCreator
+	{
+		IAutomationDocument CreateAutomationDocument(IDesignComponent owner, IServiceProvider serviceProvider);
+	}
+
+}

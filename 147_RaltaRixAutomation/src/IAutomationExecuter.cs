@@ -1,0 +1,13 @@
+using System;
+namespace RaltaRix.Automation
+{
+	public interface IAutomationExecuter
+	{
+		bool ProjectMatches(string projectName);
+		bool ExecuteAutomation(string automationName, params object[] args);
+		string GetProjectName();
+
+		Version GetProjectDeploymentVersion();
+	}
+
+}

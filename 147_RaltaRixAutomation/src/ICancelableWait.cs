@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation
+{
+	public interface ICancelableWait
+	{
+		void CancelWait();
+	}
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation
+{
+	public interface IConnectableHostMessageProvider
+	{
+		string Message { get; }
+	}
+}

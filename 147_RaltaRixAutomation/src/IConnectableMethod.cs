@@ -1,0 +1,11 @@
+using Torrovio.RaltaRix;
+
+namespace RaltaRix.Automation
+{
+	public interface IConnectableMethod : IConnectableHost
+	{
+		LinqMethodInfo LinqMethodInfo { get; set; }
+		bool IsLinqMethod { get; }
+	}
+
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation
+{
+	public interface IConnectableProperties : IConnectableHost
+	{
+		string DefaultValues { get; set; }
+	}
+}

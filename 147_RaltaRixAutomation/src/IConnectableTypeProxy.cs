@@ -1,0 +1,8 @@
+namespace RaltaRix.Automation
+{
+	public interface IConnectableTypeProxy : IConnectableHost
+	{
+		string ProxiedTypeName { get; set; }
+	}
+
+}

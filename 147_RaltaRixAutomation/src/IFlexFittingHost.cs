@@ -1,0 +1,10 @@
+namespace RaltaRix.Automation
+{
+	public interface IFlexFittingHost
+	{
+		void RemoveFittings(BaseFitting[] fittings);
+
+		void AddFitting();
+	}
+
+}

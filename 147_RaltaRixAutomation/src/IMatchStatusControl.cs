@@ -1,0 +1,10 @@
+namespace RaltaRix.Automation
+{
+	public interface IMatchStatusControl
+	{
+		int NumberOfMatches { get; }
+		bool IsAdapterRunning { get; }
+		bool IsMatched { get; }
+	}
+
+}

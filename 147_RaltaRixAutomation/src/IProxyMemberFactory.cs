@@ -1,0 +1,9 @@
+using System.Reflection;
+
+namespace RaltaRix.Automation
+{
+	public interface IProxyMemberFactory
+	{
+		MemberInfo CreateMember(IConnectableHost connectableHost, string memberName, MemberTypes memberType);
+	}
+}

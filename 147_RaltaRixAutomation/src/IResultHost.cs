@@ -1,0 +1,9 @@
+using RaltaRix.Design;
+
+namespace RaltaRix.Automation
+{
+	public interface IResultHost
+	{
+		ComponentIdentity GetResultProxyId();
+	}
+}

@@ -1,0 +1,9 @@
+namespace RaltaRix.Automation
+{
+	public interface IWaitControl
+	{
+		bool IsCreated { get; }
+		bool WaitForCreate(int milliseconds);
+	}
+
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation
+{
+	public delegate void LinkExceptionEventHander(object sender, LinkExceptionEventArgs args);
+}

@@ -1,0 +1,9 @@
+#region
+using System.Collections.Generic;
+#endregion
+namespace RaltaRix.Automation.Services;
+
+public interface IPropertyValueDecryptorService
+{
+	Dictionary<string, string> DecryptPropertyValue(string encryptedValue);
+}

@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation
+{
+	public delegate void SessionEventHandler(object sender, SessionEventArgs args);
+}

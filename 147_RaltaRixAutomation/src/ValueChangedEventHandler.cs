@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation
+{
+	public delegate void ValueChangedEventHander(object sender, ValueChangedEventArgs e);
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace RaltaRix.Automation
+{
+    public class ZoomScaleChangeEventArgs : EventArgs
+    {
+        public bool IsZoomIn { get; set; }
+    }
+}

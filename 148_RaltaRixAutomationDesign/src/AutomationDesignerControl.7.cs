@@ -1,0 +1,678 @@
+using Northwoods.Go;
+using RaltaRix;
+using RaltaRix.Automation.Debugging;
+using RaltaRix.Automation.Design.ConnectionBlocks;
+using RaltaRix.Automation.Design.Services;
+using RaltaRix.ComponentModel;
+using RaltaRix.Design;
+using RaltaRix.Diagnostics;
+using RaltaRix.Reflection;
+using RaltaRix.UI;
+using RaltaRix.Utils;
+using RaltaRix.Utils.Extensions;
+using Torrovio.RaltaRix.Design;
+using Torrovio.RaltaRix.Design.Models;
+using Torrovio.RaltaRix.Services;
+using Torrovio.Shared;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.ComponentModel.Design.Serialization;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Printing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Controls.Primitives;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace RaltaRix.Automation.Design
+{
+  public partial class AutomationDesignerControl : GoView, IAutomationView, IAutomationDesigner, IConnectionService,
+    RaltaRix.Design.IToolboxComponentCreator, IAutomationToolboxBridge
+  {
+    /// <summary>
+    /// Converts a selected connection block to a placeholder, retaining connections and the configured instance name.
+    /// </summary>
+    /// <param name="block">The selected connection block.</param>
+    /// <exception cref="ArgumentNullException"><paramref name="block" /> is null.</exception>
+    public void ConvertToPlaceholder(ConnectionBlock block)
+    {
+      if (block == null)
+        throw new ArgumentNullException(nameof (block));
+      ComponentIdentity oldId = block.ConnectableHost.InstanceUniqueId;
+      string dn = block.ConnectableHost.DisplayName;
+      string iname = block.ConnectableHost.InstanceTypeName;
+      string blockIName = block.InstanceName;
+      ComponentIdentity newId = ComponentIdentity.Generate("Placeholder");
+      block.ConnectableHost.InstanceUniqueId = newId;
+      block.ConnectableHost.IsNonInstantiatedPlaceholder = true;
+      block.ConnectableHost.ClearControlBoundParameterDefaults();
+      block.ConnectableHost.InstanceTypeName = iname;
+      block.ConnectableHost.DisplayName = dn;
+      block.InstanceName = blockIName;
+      this.mDocument.UpdateBlockInstanceId(block, oldId, newId);
+      if (block is CustomConnectionBlock customConnectionBlock)
+      {
+        foreach (EditableFittingBlock editableFittingBlock in customConnectionBlock.BodyFittings.OfType<EditableFittingBlock>().Where<EditableFittingBlock>((Func<EditableFittingBlock, bool>) (f =>
+        {
+          if (!f.Edited)
+            return false;
+          Type typeToEdit = f.TypeToEdit;
+          return (object) typeToEdit != null && typeToEdit.IsDefined(typeof (ControlBoundParameterAttribute), true);
+        })).ToList<EditableFittingBlock>())
+          editableFittingBlock.ResetChanges();
+      }
+      block.Resync();
+    }
+
+    /// <summary>Creates and adds a new entry-point block on the document.</summary>
+    /// <param name="location">Canvas location (view coordinates) where the block will be placed.</param>
+    /// <returns>The added <see cref="T:RaltaRix.Automation.Design.ConnectionBlocks.EntryPointBlock" /> or null if it could not be created.</returns>
+    public EntryPointBlock AddEntryPoint(Point location)
+    {
+      Point docPoint = Point.Truncate(this.ConvertViewToDoc(location));
+      DesignerTransaction transaction = this.mDesignerHost.CreateTransaction("Add Entry Point");
+      try
+      {
+        EntryPoint component = new EntryPoint();
+        component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+        GoObject entryPoint = this.AddComponentToDocument((object) component, ComponentIdentity.Empty, typeof (EntryPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, connectNode: false);
+        this.Selection.Clear();
+        return entryPoint as EntryPointBlock;
+      }
+      catch
+      {
+        transaction.Cancel();
+        transaction = (DesignerTransaction) null;
+        return (EntryPointBlock) null;
+      }
+      finally
+      {
+        transaction?.Commit();
+      }
+    }
+
+    /// <summary>Creates and adds a new exit-point block on the document.</summary>
+    /// <param name="location">Canvas location (view coordinates) where the block will be placed.</param>
+    /// <param name="name">Optional display name to set on the created exit point.</param>
+    /// <returns>The added <see cref="T:RaltaRix.Automation.Design.ConnectionBlocks.ExitPointBlock" /> or null if it could not be created.</returns>
+    public ExitPointBlock AddExitPoint(Point location, string name = null)
+    {
+      Point docPoint = Point.Truncate(this.ConvertViewToDoc(location));
+      DesignerTransaction transaction = this.mDesignerHost.CreateTransaction("Add Exit Point");
+      try
+      {
+        ExitPoint component = new ExitPoint();
+        component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+        ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId((IComponent) component);
+        ExitPointBlock exitPointBlock = this.AddComponentToDocument((object) component, uniqueId, typeof (ExitPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, connectNode: false) as ExitPointBlock;
+        if (!string.IsNullOrWhiteSpace(name))
+          component.DisplayName = name;
+        this.Selection.Clear();
+        return exitPointBlock;
+      }
+      catch
+      {
+        transaction.Cancel();
+        transaction = (DesignerTransaction) null;
+        return (ExitPointBlock) null;
+      }
+      finally
+      {
+        transaction?.Commit();
+      }
+    }
+
+    /// <summary>Gets the entry-point component for the current document.</summary>
+    /// <returns>The <see cref="T:RaltaRix.Automation.Design.EntryPoint" /> for the automation, or null if not present.</returns>
+    public EntryPoint GetEntryPoint() => this.mAutomator.GetEntryPoint();
+
+    /// <summary>Gets all exit-point components for the current document.</summary>
+    /// <returns>A collection of <see cref="T:RaltaRix.Automation.Design.ExitPoint" /> instances.</returns>
+    public ICollection<ExitPoint> GetExitPoints() => this.mAutomator.GetExitPoints();
+
+    /// <summary>Creates and adds a new label host on the document.</summary>
+    /// <param name="location">Canvas location (view coordinates) where the label host will be placed.</param>
+    /// <param name="labelName">Optional initial name for the label; if empty, the block will enter rename mode.</param>
+    /// <returns>The added <see cref="T:Northwoods.Go.GoObject" /> representing the label block, or null on failure.</returns>
+    public GoObject AddLabelHost(Point location, string labelName = "")
+    {
+      Point docPoint = Point.Truncate(this.ConvertViewToDoc(location));
+      LabelHost component = new LabelHost();
+      component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+      if (!string.IsNullOrWhiteSpace(labelName))
+        component.LabelName = labelName;
+      ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId((IComponent) component);
+      GoObject labelHost = this.AddComponentToDocument((object) component, uniqueId, typeof (LabelHost), Array.Empty<MemberInfo>(), (string) null, docPoint, connectNode: true);
+      this.Selection.Clear();
+      if (labelHost is IConnectionBlock connectionBlock && string.IsNullOrWhiteSpace(labelName))
+        connectionBlock.StartRenaming();
+      return labelHost;
+    }
+
+    /// <summary>Creates and adds a jump block targeting the specified label component.</summary>
+    /// <param name="labelId">The identity of the label instance to jump to.</param>
+    /// <returns>The added <see cref="T:Northwoods.Go.GoObject" /> representing the jump block, or null on failure.</returns>
+    public GoObject AddJump(ComponentIdentity labelId)
+    {
+      Point docPoint = Point.Truncate(this.ConvertViewToDoc(new Point(this.mMenuPopupPoint.X, this.mMenuPopupPoint.Y)));
+      return this.AddJump(labelId, docPoint);
+    }
+
+    /// <summary>Creates and adds a jump block at a specific document point targeting the specified label component.</summary>
+    /// <param name="labelId">The identity of the label instance to jump to.</param>
+    /// <param name="docPoint">The document (not view) point at which to insert the jump block.</param>
+    /// <returns>The added <see cref="T:Northwoods.Go.GoObject" /> representing the jump block, or null on failure.</returns>
+    public GoObject AddJump(ComponentIdentity labelId, Point docPoint)
+    {
+      JumpHost component = new JumpHost();
+      component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+      IComponentIndexService service = ((IComponent) this.mAutomator).Site.GetService(typeof (IComponentIndexService)) as IComponentIndexService;
+      if (service == null)
+        throw new ServiceNotAvailableException(typeof (IComponentIndexService));
+      IComponent instance = service.GetInstance(labelId);
+      if (instance == null)
+        throw new NullReferenceException("Could not find label by ID: " + (object) labelId);
+      MethodInfo method1 = RaltaRix.Reflection.Reflector.GetMethod(LabelHost.METHOD_NAME, (object) instance);
+      if (method1 == (MethodInfo) null)
+        throw new NullReferenceException("Could not find dyanmic 'GoToLabel()' method for label.");
+      GoObject jump = this.AddComponentToDocument((object) component, labelId, typeof (LabelHost), new MemberInfo[1]
+      {
+        (MemberInfo) method1
+      }, (string) null, docPoint, connectNode: true);
+      this.Selection.Clear();
+      return jump;
+    }
+
+    /// <summary>
+    /// Cuts the selected connection blocks from the document
+    /// </summary>
+    public void Cut()
+    {
+      if (!this.CanModify() || !this.Copy())
+        return;
+      this.DeleteSelection(this.Selection);
+    }
+
+    /// <summary>
+    /// Copies the selected connection blocks to the clipboard
+    /// </summary>
+    public bool Copy()
+    {
+      if (!this.CanModify())
+        return false;
+      bool flag = false;
+      ICollection selectedComponents = this.GetSelectedComponents();
+      ArrayList arrayList = new ArrayList();
+      foreach (GoObject goObject in (IEnumerable<GoObject>) this.Selection)
+      {
+        if (goObject is GoSubGraph goSubGraph && !((GoObject) goSubGraph).IsExpanded)
+        {
+          ((GoGroup) goSubGraph).Expand();
+          arrayList.Add((object) goSubGraph);
+        }
+      }
+      if (selectedComponents.Count > 0)
+      {
+        float top = this.Selection.Primary.Top;
+        float left = this.Selection.Primary.Left;
+        float right = this.Selection.Primary.Right;
+        float bottom = this.Selection.Primary.Bottom;
+        foreach (GoObject goObject in (IEnumerable<GoObject>) this.Selection)
+        {
+          if ((double) goObject.Top < (double) top)
+            top = goObject.Top;
+          if ((double) goObject.Left < (double) left)
+            left = goObject.Left;
+          if ((double) goObject.Right > (double) right)
+            right = goObject.Right;
+          if ((double) goObject.Bottom > (double) bottom)
+            bottom = goObject.Bottom;
+        }
+        IDesignerSerializationService service = this.mDesignerHost.GetService<IDesignerSerializationService>(true);
+        ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner((IComponent) this.mDesignerHost.RootComponent);
+        Dictionary<string, object> dictionary = new Dictionary<string, object>();
+        dictionary.Add("CopiedBounds", (object) new RectangleF(left, top, right - left, bottom - top));
+        ArrayList arrayList1 = new ArrayList(selectedComponents);
+        arrayList1.Insert(0, (object) new DesignerSerializationOptions(false, false, true, (object) dictionary));
+        designer.StartCopySerialization();
+        object data;
+        try
+        {
+          data = service.Serialize((ICollection) arrayList1);
+        }
+        finally
+        {
+          designer.EndCopySerialization();
+        }
+        DataObject dataObject = new DataObject(AutomationDesignerControl.COPY_PASTE_FORMAT, data);
+        Clipboard.SetDataObject((object) dataObject, false);
+        flag = true;
+      }
+      foreach (GoSubGraph goSubGraph in arrayList)
+        ((GoGroup) goSubGraph).Collapse();
+      return flag;
+    }
+
+    /// <summary>
+    /// Pastes connection blocks from the clipboard that were previously copied or cut
+    /// </summary>
+    public void Paste(Point location = default (Point))
+    {
+      if (!this.CanModify())
+        return;
+      ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner((IComponent) this.mDesignerHost.RootComponent);
+      designer.StartPasteTransaction();
+      try
+      {
+        IDataObject dataObject = Clipboard.GetDataObject();
+        if (dataObject == null || !dataObject.GetDataPresent(AutomationDesignerControl.COPY_PASTE_FORMAT))
+          return;
+        IDesignerSerializationService serializationService = this.mDesignerHost.GetService(typeof (IDesignerSerializationService)) as IDesignerSerializationService;
+        if (serializationService == null)
+          throw new ServiceNotAvailableException(typeof (IDesignerSerializationService));
+        object data = dataObject.GetData(AutomationDesignerControl.COPY_PASTE_FORMAT);
+        if (data == null)
+          return;
+        ICollection collection = serializationService.Deserialize(data);
+        ArrayList arrayList = new ArrayList(collection);
+        Dictionary<string, object> dictionary = (Dictionary<string, object>) arrayList[0];
+        if (dictionary == null)
+          return;
+        arrayList.RemoveAt(0);
+        RectangleF rectangleF = (RectangleF) dictionary["CopiedBounds"];
+        List<XmlNode> serializationData = new List<XmlNode>(arrayList.Count);
+        foreach (object obj in arrayList)
+        {
+          if (obj is XmlNode xmlNode)
+            serializationData.Add(xmlNode);
+        }
+        if (!location.IsEmpty)
+        {
+          float right = (float) location.X - rectangleF.Left + ((GoView) this).DocExtent.X;
+          float num = (float) location.Y - rectangleF.Top + ((GoView) this).DocExtent.Y;
+          this.Paste(serializationData, right, num);
+        }
+        else
+          this.Paste(serializationData, rectangleF);
+      }
+      finally
+      {
+        designer.EndPasteTransaction();
+      }
+    }
+
+    /// <summary>
+    /// Can a breakpoint be toggled for the user-selected object?
+    /// </summary>
+    /// <returns>true if the user's selection meets the criteria expected; false otherwise</returns>
+    public bool CanToggleBreakpoint()
+    {
+      return this.mSelectionService?.PrimarySelection is AutomationLink;
+    }
+
+    /// <summary>
+    /// Toggle whether a breakpoint is defined on the selected link on the design surface.
+    /// </summary>
+    public void ToggleBreakpoint()
+    {
+      IBreakpointService service = ((IDesignComponent) this.mAutomator).ServiceContainer.GetService(typeof (IBreakpointService)) as IBreakpointService;
+      if (service == null)
+        throw new ServiceNotAvailableException(typeof (IBreakpointService));
+      if (this.mSelectionService == null || !(this.mSelectionService.PrimarySelection is AutomationLink primarySelection))
+        return;
+      service.ToggleBreakpoint(this.AutomationDocument.Automator.UniqueId, primarySelection.PartID);
+    }
+
+    /// <summary>
+    /// Clear all statement breakpoints
+    /// </summary>
+    public void ClearBreakpoints()
+    {
+      string message = $"Do you want to delete all '{this.AutomationDocument.Automator.Name}' breakpoints?";
+      if (!this.mMessageService.ShowMessageConfirmation(message))
+        return;
+      IBreakpointService service = ((IDesignComponent) this.mAutomator).ServiceContainer.GetService(typeof (IBreakpointService)) as IBreakpointService;
+      if (service == null)
+        throw new ServiceNotAvailableException(typeof (IBreakpointService));
+      service.RemoveBreakpoints(this.AutomationDocument.Automator.UniqueId);
+    }
+
+    /// <summary>
+    /// Reverts the most recent action
+    /// </summary>
+    public override void Undo() => this.mUndoEngineService.Undo();
+
+    /// <summary>
+    /// Reapplies the most recently undone action
+    /// </summary>
+    public override void Redo() => this.mUndoEngineService.Redo();
+
+    /// <summary>
+    /// Swaps a connection block to a new block of the same kind, retaining the connected blocks in place of the replaced block.
+    /// </summary>
+    /// <param name="block">The block to replace.</param>
+    public void ReplaceBlock(ConnectionBlock block)
+    {
+      if (block == null)
+        throw new ArgumentNullException(nameof (block));
+      bool isControlBlock;
+      if (!this.CanReplaceBlock(block, out isControlBlock))
+        return;
+      ConnectableHost connectableHost = block.ConnectableHost;
+      if (isControlBlock)
+      {
+        ComponentIdentity instanceUniqueId = connectableHost.InstanceUniqueId;
+        object instance = this.mCompIndexService.GetInstance(instanceUniqueId);
+        string displayName;
+        if (block.ConnectableHost.IsPlaceholder)
+          displayName = block.ConnectableHost.DisplayName;
+        else
+          displayName = !(instance is IComponent component) ? this.mCompIndexService.GetName(instanceUniqueId) : HierarchyHelper.GetDisplayName(component);
+        Point clientPoint = this.ConvertDocToView(new PointF((float) Convert.ToInt32(((GoObject) block).Bounds.Left), (float) Convert.ToInt32(((GoObject) block).Bounds.Top)));
+        Point point1 = this.PointToScreen(clientPoint);
+        Point point2 = new Point(Convert.ToInt32((float) point1.X + ((GoObject) block).Width), point1.Y);
+        MemberSelection memberSelection = this.mAutomationUIBridge.PromptUserForMemberSelect(instanceUniqueId, displayName, instance ?? connectableHost.InstanceType, connectableHost.MemberInfos, point2.X, point2.Y);
+        IEnumerable<MemberInfo> selectedMembers = memberSelection?.SelectedMembers;
+        if (selectedMembers == null)
+          return;
+        this.ReplaceConnectionBlock(block, selectedMembers.ToArray<MemberInfo>(), memberSelection.SubPropertyName, true);
+      }
+      else
+      {
+        MemberInfo[] member = connectableHost.InstanceType.GetMember(connectableHost.MemberInfo.Name);
+        MethodBase method = this.mAutomationUIBridge.ShowMethodOverloadWindow(member, connectableHost.MemberInfo);
+        if (method == (MethodBase) null || connectableHost.MemberInfo == (MemberInfo) method)
+          return;
+        this.ReplaceConnectionBlock(block, new MemberInfo[1]
+        {
+          (MemberInfo) method
+        }, (string) null, false);
+      }
+    }
+
+    /// <summary>
+    /// Identify any ConnectionBlocks (TestFailed, TestSuccessful) in the unit test and updates the automation to accommodate the use of the new unit testing blocks.
+    /// </summary>
+    public bool UpdateLegacyUnitTest()
+    {
+      DesignerTransaction transaction = this.mDesignerHost.CreateTransaction("Update legacy unit test blocks.");
+      try
+      {
+        EntryPoint entryPoint = this.mAutomator.GetEntryPoint();
+        if (entryPoint == null || !entryPoint.UnitTest)
+          return true;
+        List<IConnectionBlock> list = this.GetBlocks().Where<IConnectionBlock>((Func<IConnectionBlock, bool>) (b =>
+        {
+          Type instanceType = b.ConnectableHost.InstanceType;
+          if ((object) instanceType == null)
+            return false;
+          string fullName = instanceType.FullName;
+          return fullName == "RaltaRix.UnitTesting.TestFailed" || fullName == "RaltaRix.UnitTesting.TestSuccessful";
+        })).ToList<IConnectionBlock>();
+        if (!list.Any<IConnectionBlock>())
+        {
+          Diagnostic.TraceError(TraceCategory.UNIT_TESTING, "Update legacy unit test failed for the automation: " + this.Automator.Name + " : There are no 'TestFailed' or 'TestSuccessful' blocks in the automation");
+          return false;
+        }
+        IConnectionBlock blockFlow1 = (IConnectionBlock) null;
+        IConnectionBlock blockFlow2 = (IConnectionBlock) null;
+        this.CreateExitAndErrorFlow(ref blockFlow1, ref blockFlow2);
+        foreach (IConnectionBlock oldBlock in list)
+        {
+          IConnectionBlock blockFlow = oldBlock.ConnectableHost.InstanceType?.FullName == "RaltaRix.UnitTesting.TestFailed" ? blockFlow1 : blockFlow2;
+          this.ReplaceLegacyTestBlocks(oldBlock, blockFlow);
+        }
+        entryPoint.UnitTest = false;
+        transaction.Commit();
+        return true;
+      }
+      catch
+      {
+        transaction.Cancel();
+        throw;
+      }
+      finally
+      {
+        ((IDisposable) transaction)?.Dispose();
+      }
+    }
+
+    /// <summary>
+    /// Determines whether the specified connection block can be replaced.
+    /// </summary>
+    /// <param name="block">The block to evaluate.</param>
+    /// <param name="isControlBlock">
+    /// True if the block represents a control-bound instance; otherwise false.
+    /// </param>
+    /// <returns>True if replacement is allowed; otherwise false.</returns>
+    public bool CanReplaceBlock(ConnectionBlock block, out bool isControlBlock)
+    {
+      isControlBlock = false;
+      if (this.IsReadOnly || this.IsDebuggerActive())
+        return false;
+      ConnectableHost connectableHost = block.ConnectableHost;
+      if (connectableHost?.InstanceType == (Type) null)
+      {
+        Diagnostic.TraceWarning(TraceCategory.AUTOMATION, "Failed to get instance type of the selected block.");
+        return false;
+      }
+      ReplaceableHostAttribute customAttribute = connectableHost.InstanceType.GetCustomAttribute<ReplaceableHostAttribute>();
+      if (customAttribute != null && !customAttribute.Replaceable)
+        return false;
+      if (connectableHost.InstanceUniqueId == ComponentIdentity.Empty)
+      {
+        Type serviceType;
+        if (!ServiceTypeHelper.IsServiceType(connectableHost.InstanceType, out serviceType) && !connectableHost.IsStaticMember)
+        {
+          Diagnostic.TraceWarning(TraceCategory.AUTOMATION, "Failed to replace the selected block.");
+          return false;
+        }
+        if (connectableHost.InstanceType.GetMember(connectableHost.MemberInfo.Name).Length == 1)
+          return false;
+      }
+      else
+      {
+        isControlBlock = true;
+        if (connectableHost is ConnectableToDoMethod)
+          return false;
+        if (connectableHost.IsPlaceholder)
+          return true;
+        if (this.mCompIndexService.GetInstance(connectableHost.InstanceUniqueId) == null)
+        {
+          Diagnostic.TraceWarning(TraceCategory.AUTOMATION, "Failed to replace the selected block.");
+          return false;
+        }
+      }
+      return true;
+    }
+
+    /// <summary>
+    /// Add a flash selection overlay block to the automation document containing the specified bounds
+    /// </summary>
+    /// <param name="bounds">The bounds representing the selected connection blocks</param>
+    public void SetAutopilotSelectionBounds(RectangleF bounds)
+    {
+      if (this.mAutopilotSelectionOverlay != null)
+      {
+        this.mDocument.Remove((GoObject) this.mAutopilotSelectionOverlay);
+        this.mAutopilotSelectionOverlay = (AutopilotSelectionOverlay) null;
+      }
+      if (bounds == RectangleF.Empty)
+      {
+        if (this.mHighlightedBlocks.Count <= 0)
+          return;
+        this.mHighlightedBlocks.ForEach((Action<IConnectionBlock>) (b => b.Unhighlight()));
+        this.mHighlightedBlocks.Clear();
+      }
+      else
+      {
+        this.mAutopilotSelectionOverlay = new AutopilotSelectionOverlay(bounds, this.mAutomationThemeService.AutopilotSelectionOverlayColor);
+        this.mDocument.Add((GoObject) this.mAutopilotSelectionOverlay);
+      }
+    }
+
+    /// <summary>
+    /// Get information about the selected connection blocks including block count, read-only status, selection bounds location, and part GUIDs
+    /// </summary>
+    /// <returns>An instance of Torrovio.RaltaRix.Design.Models.AutopilotSelectionInfo representing the selection.</returns>
+    public AutopilotSelectionInfo GetAutopilotSelectionInfo()
+    {
+      Point location = Point.Empty;
+      IConnectionBlock[] selection1 = this.Selection.OfType<IConnectionBlock>().ToArray<IConnectionBlock>();
+      GoObject[] array1 = ((IEnumerable) selection1).OfType<GoObject>().ToArray<GoObject>();
+      RectangleF empty = RectangleF.Empty;
+      if (array1.Length != 0)
+      {
+        float val1_1 = ((IEnumerable<GoObject>) array1).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Left));
+        float val1_2 = ((IEnumerable<GoObject>) array1).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Top));
+        float val1_3 = ((IEnumerable<GoObject>) array1).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Right));
+        float val1_4 = ((IEnumerable<GoObject>) array1).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Bottom));
+        empty = RectangleF.FromLTRB(val1_1, val1_2, val1_3, val1_4);
+        PointF clientPoint = new PointF((float) (((double) val1_1 + (double) val1_3) / 2.0), val1_4);
+        PointF point = clientPoint;
+        Point point1 = this.ConvertDocToView(point);
+        location = this.PointToScreen(point1);
+      }
+      AutomationDocument document = this.AutomationDocument;
+      document.BeginSuppressChangeEvents();
+      try
+      {
+        if (!this.mIsReadOnly)
+        {
+          this.SetAutopilotSelectionBounds(empty);
+          Array.ForEach<GoObject>(array1, (Action<GoObject>) (goObject => document.DefaultLayer.MoveAfter((GoObject) null, goObject)));
+          foreach (IConnectionBlock connectionBlock in selection1)
+          {
+            connectionBlock.SetHighlight(HighlightType.Selected);
+            this.mHighlightedBlocks.Add(connectionBlock);
+          }
+        }
+      }
+      finally
+      {
+        document.EndSuppressChangeEvents();
+      }
+      return new AutopilotSelectionInfo()
+      {
+        IsReadOnly = this.mIsReadOnly,
+        SelectedBlockCount = selection1.Length,
+        ScreenPoint = location,
+        SelectedBlockPartIds = (IEnumerable<int>) ((IEnumerable<IConnectionBlock>) selection1).Select<IConnectionBlock, int>((Func<IConnectionBlock, int>) (b => b.PartID)).ToArray<int>()
+      };
+    }
+
+    public static IConnectionBlock CreateBlock(
+      IConnectableHost connectableHost,
+      IServiceProvider serviceProvider)
+    {
+      if (connectableHost == null)
+        throw new ArgumentNullException(nameof (connectableHost));
+      IConnectionBlock connectionBlock;
+      ConnectionBlockAttribute attribute = (ConnectionBlockAttribute) null;
+      if (connectableHost.MemberInfos?.Length > 0 && connectableHost.MemberInfos[0] != (MemberInfo) null)
+        attribute = Attribute.GetCustomAttribute(connectableHost.MemberInfos[0], typeof (ConnectionBlockAttribute), true) as ConnectionBlockAttribute;
+      if (!typeof (IConnectableHost).IsAssignableFrom(connectableHost.InstanceType) && attribute == null && connectableHost.InstanceType != (Type) null)
+        attribute = HierarchyHelper.GetSingleAttribute(connectableHost.InstanceType, typeof (ConnectionBlockAttribute), true) as ConnectionBlockAttribute;
+      if (attribute == null)
+        attribute = HierarchyHelper.GetSingleAttribute(((object) connectableHost).GetType(), typeof (ConnectionBlockAttribute), true) as ConnectionBlockAttribute;
+      Type type = (Type) null;
+      if (connectableHost.MemberInfos?.Length > 0 && connectableHost.MemberInfos[0] is RaltaRix.DynamicMembers.IDynamicMember)
+      {
+        string blockTypeName = ((RaltaRix.DynamicMembers.IDynamicMember) connectableHost.MemberInfos[0]).BlockTypeName;
+        if (string.IsNullOrEmpty(blockTypeName))
+        {
+          if (attribute != null)
+            type = attribute.BlockType;
+        }
+        else
+        {
+          ITypeResolutionService service = serviceProvider.GetService(typeof (ITypeResolutionService)) as ITypeResolutionService;
+          if (service == null)
+            throw new ServiceNotAvailableException(typeof (ITypeResolutionService));
+          type = service.GetType(blockTypeName);
+        }
+      }
+      else if (attribute != null)
+        type = attribute.BlockType;
+      if (type != (Type) null)
+      {
+        object instance = Activator.CreateInstance(type);
+        if (!(instance is IConnectionBlock))
+          throw new InvalidCastException("Connection block does not implement IConnectionBlock.");
+        if (!(instance is GoObject))
+          throw new InvalidCastException("Connection block does not implement IConnectionBlock.");
+        connectionBlock = (IConnectionBlock) instance;
+        if (connectionBlock is IChangeableNameBlock)
+        {
+          if (attribute.DefaultName != string.Empty)
+            ((IChangeableNameBlock) connectionBlock).DefaultName = attribute.DefaultName;
+          if (attribute.CanEditDisplayName)
+            ((IChangeableNameBlock) connectionBlock).CanEditName = attribute.CanEditDisplayName;
+        }
+      }
+      else
+        connectionBlock = (IConnectionBlock) new ConnectionBlock();
+      return connectionBlock;
+    }
+
+    public static GoSubGraph GetSubGraph(GoObject goObject)
+    {
+      GoSubGraph subGraph = (GoSubGraph) null;
+      for (GoObject goObject1 = goObject.ParentNode; goObject1 != null; goObject1 = goObject1.Parent)
+      {
+        subGraph = goObject1 as GoSubGraph;
+        if (subGraph != null)
+          break;
+      }
+      return subGraph;
+    }
+
+    public static Cursor Cursor_FromText(string text, Font font)
+    {
+      int num1 = 5;
+      Graphics graphics1;
+      Bitmap bitmap1;
+      SizeF sizeF;
+      using (bitmap1 = new Bitmap(1, 1))
+      {
+        graphics1 = Graphics.FromImage((Image) bitmap1);
+        sizeF = graphics1.MeasureString(text, font);
+        graphics1.Dispose();
+      }
+      Bitmap bitmap2 = new Bitmap((int) sizeF.Width + 2 * num1, (int) sizeF.Height + 2);
+      Graphics graphics2 = Graphics.FromImage((Image) bitmap2);
+      graphics2.FillRectangle(Brushes.Black, 2, 2, bitmap2.Width - 2, bitmap2.Height - 2);
+      graphics2.FillRectangle(Brushes.Navy, 0, 0, bitmap2.Width - 2, bitmap2.Height - 2);
+      graphics2.DrawString(text, font, Brushes.AliceBlue, (float) num1, 0.0f);
+      graphics2.Dispose();
+      return new Cursor(bitmap2.GetHicon());
+    }
+
+    protected override void OnKeyUp(KeyEventArgs e)
+    {
+      if (e.KeyCode == Keys.ControlKey)
+      {
+        if (this.mLinkingPort != null)
+          ((Control) this).Cursor = Cursors.Default;
+        if (this.mPanningActivated)
+        {
+          this.mPanningActivated = false;
+          if (Control.MouseButtons == MouseButtons.Left)
+            this.StopAutoScroll();
+        }
+      }
+      base.OnKeyUp(e);
+    }
+
+    private void AutomationDesignerControl_MouseEnter(object sender, EventArgs e)
+    {
+      this.mNewHScrollBar.IsEnabled = true;
+      this.mNewVScrollBar.IsEnabled = true;
+    }
+  }
+}

@@ -1,0 +1,35 @@
+using System;
+
+using RaltaRix;
+
+using RaltaRix.TypeManagement;
+using RaltaRix.Design;
+using RaltaRix.Design.Serialization;
+using RaltaRix.Design.UITypeEditors;
+using RaltaRix.Automation;
+using RaltaRix.Automation.Serialization;
+using RaltaRix.Automation.Design.ConnectionBlocks;
+using RaltaRix.Automation.Design.Services;
+using RaltaRix.Automation.Design.UITypeEditors;
+
+namespace RaltaRix.Automation.Design
+{
+	[Serializable()]
+	public class CatchHostDesignInfo : ConnectableHostDesignInfo
+	{
+		#region Construction
+		public CatchHostDesignInfo()
+		{
+
+		}
+		#endregion
+
+		#region Properties
+
+		public override bool CanRenameInstance
+		{
+			get	{	return false;	}
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,9 @@
+using RaltaRix.Design;
+using Torrovio.RaltaRix.Design.Data.Entities;
+using System;
+using System.ComponentModel.Design.Serialization;
+
+namespace RaltaRix.Automation.Design.ConnectionBlocks
+{
+    public delegate void CancelParamTypeChangeHandler(Object sender, CancelParamTypeChangeArgs e);
+}

@@ -1,0 +1,10 @@
+using Torrovio.RaltaRix.Design.Data.Entities;
+using System.Collections.Generic;
+
+namespace RaltaRix.Automation.Design.ConnectionBlocks
+{
+    public interface ICatchBlock : IFlexFittingBlock
+    {
+        IEnumerable<IFittingBlock> GetExceptionFittings();
+    }
+}

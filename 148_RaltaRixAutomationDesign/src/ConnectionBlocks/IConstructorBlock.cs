@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation.Design.ConnectionBlocks
+{
+    public interface IConstructorBlock : IStandardConnectionBlock
+    {
+        string ConstructorName { get; }
+    }
+}

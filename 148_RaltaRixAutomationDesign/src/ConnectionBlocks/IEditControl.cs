@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation.Design.ConnectionBlocks
+{
+    public interface IEditControl
+    {
+        bool EndEdit();
+    }
+}

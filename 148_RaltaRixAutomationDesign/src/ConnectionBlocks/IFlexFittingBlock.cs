@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation.Design.ConnectionBlocks
+{
+    public interface IFlexFittingBlock : IStandardConnectionBlock
+    {
+        IFittingBlock AddNewFitting();
+    }
+}

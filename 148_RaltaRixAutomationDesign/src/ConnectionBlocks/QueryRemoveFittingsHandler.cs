@@ -1,0 +1,8 @@
+using RaltaRix.Design;
+using Torrovio.RaltaRix.Design.Data.Entities;
+using System.ComponentModel.Design.Serialization;
+
+namespace RaltaRix.Automation.Design.ConnectionBlocks
+{
+    public delegate void QueryRemoveFittingsHandler(object sender, CancelFittingsRemoveEventArgs e);
+}

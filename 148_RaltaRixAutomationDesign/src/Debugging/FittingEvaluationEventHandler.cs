@@ -1,0 +1,4 @@
+namespace RaltaRix.Automation.Design.Debugging
+{
+    public delegate void FittingEvaluationEventHandler(IEvaluationFitting fitting);
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Automation.Design
+{
+    public interface IDecisionEventPort : IConnectionPort
+    {
+        string DecisionValue { get; }
+        string ParentMemberName { get; }
+    }
+}

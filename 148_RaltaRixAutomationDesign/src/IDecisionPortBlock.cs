@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation.Design
+{
+    public interface IDecisionPortBlock
+    {
+        DecisionEventPort GetDecisionPort(string parentMemberName, string decisionValue);
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Automation.Design
+{
+    public interface IPostLinkDeserialization
+    {
+        void OnLinksDeserialized();
+
+    }
+}

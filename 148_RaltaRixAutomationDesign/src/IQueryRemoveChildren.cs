@@ -1,0 +1,9 @@
+using Northwoods.Go;
+
+namespace RaltaRix.Automation.Design
+{
+    public interface IQueryRemoveChildren
+    {
+        bool CanRemoveChildren(GoObject[] children);
+    }
+}

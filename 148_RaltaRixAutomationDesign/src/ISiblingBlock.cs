@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation.Design
+{
+    public interface ISiblingBlock
+    {
+        bool DeleteSiblingsOnRemove { get; }
+    }
+}

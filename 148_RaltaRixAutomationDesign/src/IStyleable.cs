@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation.Design
+{
+    public interface IStyleable
+    {
+        void UpdateStyle();
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaRix.Automation.Design
+{
+    public enum ToolboxItemProviders
+    {
+        ObjectInspector, ObjectExplorer, Toolbox
+    }
+}

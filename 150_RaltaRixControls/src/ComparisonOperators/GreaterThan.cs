@@ -1,0 +1,44 @@
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Design;
+
+using RaltaRix.Design;
+using RaltaRix.Automation;
+using RaltaRix.Serialization;
+using RaltaRix.TypeManagement;
+
+namespace RaltaRix.Controls.ComparisonOperators
+{
+	/// <summary>
+	/// GreaterThan Component.  Determines if the first value is greater than
+	/// the second value.
+	/// </summary>
+	[ToolboxItemNameAttribute("Greater Than"), 
+	ToolboxBitmapAttribute(typeof(GreaterThan), "GreaterThan.bmp"), 
+	ToolboxItemFilter("RaltaRix.Automation.Automator",ToolboxItemFilterType.Require)]
+	public class GreaterThan : CompareNumberToStaticValue
+	{
+		/// <summary>
+		/// Gets the block text.
+		/// </summary>
+		/// <value></value>
+		/// <returns>">"</returns>
+		public override string BlockText
+		{
+			get{ return ">"; }
+		}
+
+		/// <summary>
+		/// Performs comparison.
+		/// </summary>
+		/// <param name="value1">The first value.</param>
+		/// <param name="value2">The second value.</param>
+		/// <returns></returns>
+		protected override bool DoComparison(object value1, object value2)
+		{
+			double dbl1 = SafeConvertToDouble(value1);
+			double dbl2 = SafeConvertToDouble(value2);
+			return dbl1 > dbl2;
+		}
+	}
+}

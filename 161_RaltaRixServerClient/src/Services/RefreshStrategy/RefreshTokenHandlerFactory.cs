@@ -1,0 +1,22 @@
+using Torrovio.Authentication.RefreshStrategy;
+using Torrovio.Shared;
+
+namespace RaltaRix.Server.Client.Services.RefreshStrategy
+{
+    public class RefreshTokenHandlerFactory : IRefreshTokenHandlerFactory
+    {
+        private readonly ITokenRefreshStrategyResolver mRefreshTokenStrategyResolver;
+        private readonly ILogger mLogger;
+
+        public RefreshTokenHandlerFactory(ITokenRefreshStrategyResolver refreshTokenStrategyResolver, ILogger logger)
+        {
+            mRefreshTokenStrategyResolver = refreshTokenStrategyResolver;
+            mLogger = logger;
+        }
+
+        public RefreshTokenHandler CreateHandler()
+        {
+            return new RefreshTokenHandler(mRefreshTokenStrategyResolver, mLogger);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel;
+using VeracodeAttributes;
+
+namespace RaltaRix.ComponentModel
+{
+    /// <summary>
+    /// The dynamic equivalent to <see cref="TypeDescriptor"/>.  It provides equivalent APIs to the above class
+    /// for maximum compatibility.
+    /// </summary>
+    [TorrovioVeracode(Severity = TorrovioVeracodeAttribute.TORROVIO_VC_LEVEL_OK_HIGH, Comment = "addressed")]
+    public static class Descriptor
+    {
+        /// <summary>
+        /// Returns a type converter for the specified type.
+        /// </summary>
+        /// <param name="type">The type to retrieve a converter for.</param>
+        /// <returns>A <see cref="TypeConverter"/> to use for converting the type.</returns>
+        public static TypeConverter GetConverter(Type type)
+        {
+            return TypeDescriptor.GetConverter(type);
+        }
+    }
+}

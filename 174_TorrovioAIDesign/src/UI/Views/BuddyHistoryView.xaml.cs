@@ -1,0 +1,20 @@
+using Torrovio.Core.UI.Controls;
+using Torrovio.RaltaRix;
+using System.Windows;
+using System.Windows.Controls;
+using Torrovio.Core.UI.Navigation;
+
+namespace Torrovio.AI.Design.UI.Views
+{
+    /// <summary>
+    /// Interaction logic for BuddyHistoryView.xaml
+    /// </summary>
+    [Service(typeof(BuddyHistoryView), ServiceType.User, SupportedContainers.Workbench)]
+    public partial class BuddyHistoryView : TorrovioUserControl
+    {
+        public BuddyHistoryView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Torrovio.Design.Models;
+
+namespace Torrovio.Applications.Design.Services;
+
+[Service(typeof(IQueryParameterTypeService), ServiceType.Design, SupportedContainers.Designer)]
+public class QueryParameterTypeService : IQueryParameterTypeService
+{
+    private readonly Dictionary<QueryParameterType, Type> mQueryParameterTypeDictionary = new()
+    {
+        {QueryParameterType.Text, typeof(string)},
+        {QueryParameterType.Secured, typeof(SensitiveData)},
+    };
+
+    public Type? GetParameterType(QueryParameterType queryParameterType)
+    {
+        if (!Enum.IsDefined(typeof(QueryParameterType), queryParameterType))
+        {
+            throw new ArgumentException("Invalid query parameter type", nameof(queryParameterType));
+        }
+
+        return !mQueryParameterTypeDictionary.TryGetValue(queryParameterType, out var parameterType) ? null : parameterType;
+    }
+}

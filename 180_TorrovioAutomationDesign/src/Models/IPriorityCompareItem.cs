@@ -1,0 +1,7 @@
+namespace Torrovio.Automation.Design.Models
+{
+    public interface IPriorityCompareItem
+    {
+        bool PriorityCompare { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+using Torrovio.RaltaRix;
+
+namespace Torrovio.Automation.Design.Services;
+
+[Service(typeof(IRecentMemberPrioritizationService), ServiceType.Design, SupportedContainers.Studio)]
+public class RecentMemberPrioritizationService : IRecentMemberPrioritizationService { }

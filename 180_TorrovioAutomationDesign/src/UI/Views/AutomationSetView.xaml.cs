@@ -1,0 +1,20 @@
+using Torrovio.Automation.Design.Utilities;
+using Torrovio.Core;
+using Torrovio.Core.UI.Controls;
+using Torrovio.RaltaRix;
+
+namespace Torrovio.Automation.Design.UI.Views
+{
+    /// <summary>
+    /// Interaction logic for AutomationSetView.xaml
+    /// </summary>
+    [DesignerView(400, ".pAutomationSet", KnownFileType.pAutomationSet, SupportsImport = true, IsContainer = true, ContainerSupportedFileTypes = new KnownFileType[] { KnownFileType.pAutomation, KnownFileType.pNative }, ContainerSupportsAssets = true)]
+    [Service(typeof(AutomationSetView), ServiceType.Design, SupportedContainers.Pag)]
+    public partial class AutomationSetView : TorrovioUserControl
+    {
+        public AutomationSetView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

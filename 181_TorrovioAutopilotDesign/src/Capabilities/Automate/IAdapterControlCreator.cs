@@ -1,0 +1,6 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Automate;
+
+public interface IAdapterControlCreator
+{
+    bool CreateAdapterControls(IComputerUseSession session);
+}

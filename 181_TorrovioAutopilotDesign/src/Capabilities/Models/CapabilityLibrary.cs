@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Torrovio.Autopilot.Design.Capabilities.Models
+{
+    public class CapabilityLibrary
+    {
+        public Dictionary<string, CapabilityProfile> Capabilities { get; } = new();
+    }
+}

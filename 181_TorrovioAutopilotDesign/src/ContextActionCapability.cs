@@ -1,0 +1,8 @@
+namespace Torrovio.Autopilot.Design
+{
+    public enum ContextActionCapability
+    { 
+        UpdateAutomation,
+        GenerateUnitTest
+    }
+}

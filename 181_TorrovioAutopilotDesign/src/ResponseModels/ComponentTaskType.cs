@@ -1,0 +1,8 @@
+namespace Torrovio.Autopilot.Design.ResponseModels;
+
+public enum ComponentTaskType
+{
+    Application,
+    ExcelConnector,
+    Automation
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Autopilot.Design.ResponseModels
+{
+  public class SummaryResponse
+  {
+    public string Summary { get; set; }
+
+  }
+}

@@ -1,0 +1,26 @@
+using Torrovio.Autopilot.Design.UI.Windows;
+using Torrovio.Core.Shared.Services;
+using Torrovio.RaltaRix;
+using Torrovio.Studio.Exports;
+using System.Windows;
+
+namespace Torrovio.Autopilot.Design.Services
+{
+    [Service(typeof(IAICallTrackerService), ServiceType.SingletonSupportingReset)]
+    public class AICallTrackerService(IDialogService dialogService, IWindowManagementService windowManagementService) : IAICallTrackerService
+    {
+        private readonly IDialogService mDialogService = dialogService;
+        private readonly IWindowManagementService mWindowManagementService = windowManagementService;
+
+        public void ShowWindow()
+        {
+            if (mWindowManagementService.GetWindow<AICallTrackerWindow>() is not null)
+            {
+                mWindowManagementService.RestoreWindow<AICallTrackerWindow>();
+                return;
+            }
+
+            mDialogService.ShowWindow<AICallTrackerWindow>();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.Autopilot.Design.Services;
+
+/// <summary>
+/// Handles UI interactions with AutomationDesigner.
+/// </summary>
+public interface IAutomationDesignerUIService
+{
+    void ShowSummaryView();
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+using RaltaRix.Design;
+using RaltaRix.Design.Components;
+
+using Torrovio.Autopilot.Design.ResponseModels;
+using Torrovio.Autopilot.Design.Services.Plugin;
+
+namespace Torrovio.Autopilot.Design.Services;
+
+/// <summary>
+/// Encapsulates access to components that can operate with a Computer Use session.
+/// </summary>
+public interface IAutopilotEnabledComponentService
+{
+    /// <summary>
+    /// Gets the project components that support Computer Use IDesigners.
+    /// </summary>
+    public IReadOnlyList<ProjectComponent> GetAutopilotEnabledComponents();
+}

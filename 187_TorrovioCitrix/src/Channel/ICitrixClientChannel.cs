@@ -1,0 +1,7 @@
+namespace Torrovio.Citrix.Channel
+{
+    public interface ICitrixClientChannel
+    {
+        void SetupListener(string contextId);
+    }
+}

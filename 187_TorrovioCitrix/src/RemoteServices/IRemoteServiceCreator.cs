@@ -1,0 +1,10 @@
+using Torrovio.Shared.Remoting.Common;
+using System;
+
+namespace Torrovio.Citrix.RemoteServices
+{
+    public interface IRemoteServiceCreator
+    {
+        IProxyObject CreateRemoteServiceProxy(Type serviceType);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Citrix.Services
+{
+    public interface IPnfInitializerService
+    {
+        string InitializePnfServices();
+    }
+}

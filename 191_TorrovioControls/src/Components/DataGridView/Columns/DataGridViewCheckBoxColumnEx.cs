@@ -1,0 +1,26 @@
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+using Torrovio.RaltaRix;
+using System.Windows.Forms;
+
+namespace Torrovio.Controls.Components.DataGridView.Columns;
+
+[ObjectExplorerSelectionChange(true)]
+[ExcludeFromCodeCoverage]
+public class DataGridViewCheckBoxColumnEx : DataGridViewCheckBoxColumn
+{
+	[Editor("Torrovio.Design.UI.Editors.PropertyGridEditor, Torrovio.Design", typeof(System.Drawing.Design.UITypeEditor))]
+	public override System.Windows.Forms.DataGridViewCellStyle DefaultCellStyle
+	{
+		get => base.DefaultCellStyle;
+		set
+		{
+			base.DefaultCellStyle = value;
+
+			if (bool.TryParse(value.NullValue?.ToString(), out var nullValue))
+			{
+				base.DefaultCellStyle.NullValue = nullValue;
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+#nullable enable
+using System.Diagnostics.CodeAnalysis;
+
+namespace Torrovio.Controls.RestApi.TorrovioApi.Models;
+
+[ExcludeFromCodeCoverage]
+public enum TorrovioApiAuthenticationMode
+{
+	Basic = 0,
+	OAuth,
+	RobotManager,
+}

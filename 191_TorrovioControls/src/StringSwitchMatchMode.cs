@@ -1,0 +1,30 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Torrovio.Controls;
+
+/// <summary>
+/// String switch match mode.
+/// </summary>
+[ExcludeFromCodeCoverage]
+public enum StringSwitchMatchMode
+{
+	/// <summary>
+	/// Simple match mode.
+	/// </summary>
+	Simple = 0,
+
+	/// <summary>
+	/// Contains match mode.
+	/// </summary>
+	Contains,
+
+	/// <summary>
+	/// StartsWith match mode.
+	/// </summary>
+	StartsWith,
+
+	/// <summary>
+	/// EndsWith match mode.
+	/// </summary>
+	EndsWith,
+}

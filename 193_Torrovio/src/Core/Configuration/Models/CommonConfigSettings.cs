@@ -1,0 +1,7 @@
+namespace Torrovio.Core.Configuration.Models
+{
+    public class CommonConfigSettings
+    {
+        public ManifestSettings Manifest { get; set; }
+    }
+}

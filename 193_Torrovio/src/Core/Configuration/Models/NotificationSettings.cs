@@ -1,0 +1,7 @@
+namespace Torrovio.Core.Configuration.Models
+{
+    public class NotificationSettings
+    {
+        public string SuppressAdapterExceptions { get; set; }
+    }
+}

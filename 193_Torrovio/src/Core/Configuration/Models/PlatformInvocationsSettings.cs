@@ -1,0 +1,7 @@
+namespace Torrovio.Core.Configuration.Models
+{
+    public class PlatformInvocationsSettings
+    {
+        public string UseMessagingService { get; set; }
+    }
+}

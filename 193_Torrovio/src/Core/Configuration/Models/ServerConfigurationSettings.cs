@@ -1,0 +1,7 @@
+namespace Torrovio.Core.Configuration.Models
+{
+    public class ServerConfigurationSettings
+    {
+        public ServersSettings Servers { get; set; }
+    }
+}

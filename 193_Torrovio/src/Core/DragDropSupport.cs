@@ -1,0 +1,10 @@
+namespace Torrovio.Core
+{
+    public enum DragDropSupport
+    {
+        None,
+        Drag,
+        Drop,
+        DragAndDrop
+    }
+}

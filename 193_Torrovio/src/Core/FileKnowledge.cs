@@ -1,0 +1,52 @@
+using System.ComponentModel;
+
+namespace Torrovio.Core
+{
+    public static class FileConsts
+    {
+        public const string UI_CONNECTORS = @"UI Connectors";
+        public const string EXTENSIONS = @"Extensions";
+        public const string ASSETS = @"Assets";
+        public const string MISCELLANEOUS = @"Miscellaneous Files";
+        public const string UNIT_TESTS = @"Unit tests";
+    }
+
+    public enum KnownFileType
+    {
+        Unknown,
+        [Description("Automation")]
+        Automation,
+        [Description("Form")]
+        WinForm,
+        [Description("Application bar")]
+        AppBar,
+        [Description("Project Configuration")]
+        Configuration,
+        [Description("Application")]
+        Adapter,
+        [Description("Globals")]
+        GlobalContainer,
+        [Description("Asset globals")]
+        AssetGlobalContainer,
+        [Description("Miscellaneous")]
+        Miscellaneous,
+        [Description("Code")]
+        Code,
+        [Description("Xml document")]
+        Xml,
+        [Description("Text document")]
+        Text,
+        [Description("Citrix context")]
+        CitrixContext,
+        [Description("Configuration")]
+        EnvironmentOverrides,
+        [Description("Text application")]
+        TextAdapter,
+        [Description("Utility")]
+        AutomationSet,
+        [Description("Unit tests")]
+        TestExplorer,
+        [Description("Project")]
+        ProjectAsset
+    }
+}

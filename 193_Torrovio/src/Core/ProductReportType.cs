@@ -1,0 +1,9 @@
+namespace Torrovio.Core
+{
+    public enum ProductReportType
+    {
+        Include,
+        AlwaysInclude,
+        ExcludeFromStudio
+    }
+}

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using Newtonsoft.Json;
+using Torrovio.Core.Shared.ViewModels;
+using Torrovio.Shared;
+using Assembly = System.Reflection.Assembly;
+
+namespace Torrovio.Core.Shared.Services
+{
+    /// <summary>
+    /// Registers services and ui components via attribute or convention
+    /// </summary>
+    public abstract class RegistrationService<T> : IRegistrationService<T>
+        where T : new()
+    {
+        #region Abstract/Public Properties
+
+        public abstract bool RegisterPlugin(out string error);
+
+        public RegistrationService(IDIContainer container)
+        {
+            if (container == null) throw new ArgumentNullException(nameof(container));
+            Container = container;
+            AppDomain.CurrentDomain.AssemblyResolve += AssemblyResolve;
+            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += ReflectionOnlyAssemblyResolve;
+        }
+
+        public IDIContainer Container { get; private set; }
+
+        #endregion
+
+        #region Public Methods
+
+        public virtual void RegisterStartupServices(string[] arguments, T options)
+        {
+            if (options == null) options = new T();
+            Container.AddSingleton<IArgumentsService>(() =>
+                {
+                    return new ArgumentsService(arguments);
+                });
+            Container.AddSingleton<T>(() =>
+                {
+                    return options;
+                });
+        }
+
+        public virtual void RegisterRequiredServices(params Assembly[] assemblies)
+        {
+            Container.RegisterCoreServices();
+
+            foreach (var assembly in GetQualifiedAssemblies(assemblies, false))
+            {
+                var classTypes = assembly.GetExportedTypes()
+                    .Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<RegistrationAttribute>(false).Any());
+
+                foreach (var type in classTypes)
+                {
+                    foreach (var attribute in type.GetCustomAttributes<RegistrationAttribute>(false))
+                    {
+                        var interfaces = attribute.InterfaceTypes;
+
+                        if (!interfaces.Any())
+                        {
+                            interfaces = type.GetInterfaces();
+                        }
+
+                        if (!interfaces.Any())
+                        {
+                            throw new ApplicationException($"{type} does not implement any interfaces");
+                        }
+
+                        if (interfaces.Count() == 1)
+                        {
+                            var interfaceType = interfaces.FirstOrDefault();
+                            var classType = GetGenericServiceType(interfaceType, type);
+
+                            if (attribute.RegistrationType == RegistrationType.Singleton)
+                            {
+                                Container.AddSingleton(interfaceType, classType);
+                            }
+                            else
+                            {
+                                Container.AddTransient(interfaceType, classType);
+                            }
+                        }
+                        else if (attribute.RegistrationType == RegistrationType.Singleton)
+                        {
+                            Container.AddSingleton(type);
+
+                            foreach (var interfaceType in interfaces)
+                            {
+                                Container.AddSingleton(interfaceType, () =>
+                                    {
+                                        return Container.GetInstance(type);
+                                    });
+                            }
+                        }
+                        else
+                        {
+                            foreach (var interfaceType in interfaces)
+                            {
+                                Container.AddTransient(interfaceType, GetGenericServiceType(interfaceType, type));
+                            }
+                        }
+                    }
+                }
+            }
+
+            var logger = Container.GetInstance<ILogger>();
+            try
+            {
+                logger.Initialize();
+            }
+            catch (ConfigurationFileException cfe)
+            {
+                // Rethrowing the exception as this is a fatal error
+                throw new ApplicationException($"{cfe.Message}\r\n\r\nYou can either edit or delete the '{cfe.FilePath}' to resolve it and then restart the application.", cfe);
+            }
+            catch (JsonReaderException jre)
+            {
+                string message = $"A configuration file contains an invalid value and Robot Studio cannot continue. Robot Studio will close when you dismiss this message.\r\n\r\n" +
+                    $"To resolve this error, open the {logger.ConfigFileName} file in a text editor and replace the invalid value " +
+                    $"'{jre.Path}' that is found on line # {jre.LineNumber} at position {jre.LinePosition}.\r\n\r\n" +
+                    $"Error message: {jre.Message.Replace($" Path '{jre.Path}', line {jre.LineNumber}, position {jre.LinePosition}.", "")}";
+                throw new ApplicationException(message, jre);
+            }
+        }
+
+        public void RegisterUI(params Assembly[] assemblies)
+        {
+            foreach (var assembly in GetQualifiedAssemblies(assemblies, true))
+            {
+                var types = assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && !t.IsAbstract);
+
+                var viewModelTypes = types.Where(t => typeof(BindableBase).IsAssignableFrom(t) && t.Name.EndsWith("ViewModel")).ToList();
+                viewModelTypes.ForEach(t => Container.AddTransient(t));
+
+                var windowTypes = types.Where(t => typeof(Window).IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
+                windowTypes.ForEach(t => Container.AddTransient(t));
+            }
+
+            Container.ResolveDependencies();
+            ViewModelLocator.Initialize(Container);
+        }
+
+        public virtual void CreateMonitorServices()
+        {
+        }
+
+        #endregion Public Methods
+
+        #region Protected Virtual Methods
+
+        [ExcludeFromCodeCoverage]
+        protected virtual IEnumerable<Assembly> GetUIAssemblies()
+        {
+            return new List<Assembly>()
+            {
+                Assembly.Load(CORE_UI_ASSEMBLY)
+            };
+        }
+
+        #endregion Protected Virtual Methods
+
+        #region Private Methods
+
+        private Assembly AssemblyResolve(object sender, ResolveEventArgs args)
+        {
+            string path = args.RequestingAssembly.Location;
+            if (!File.Exists(path)) return null;
+
+            string dllname = args.Name.Split(',', StringSplitOptions.RemoveEmptyEntries)[0];
+            if (dllname.EndsWith(".resources", StringComparison.OrdinalIgnoreCase)) return null;
+
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            for (int i = assemblies.Length - 1; i >= 0; i--)
+            {
+                if (assemblies[i].FullName == args.Name)
+                {
+                    return assemblies[i];
+                }
+            }
+
+            path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), $"{dllname}.dll");
+            if (!File.Exists(path)) return null;
+            return Assembly.LoadFrom(path);
+        }
+
+        /// <summary>
+        /// Handles reflection-only resolution by loading the requesting assembly's file
+        /// into a new assembly load context.
+        /// </summary>
+        [ExcludeFromCodeCoverage]
+        private Assembly ReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args)
+        {
+            string path = args.RequestingAssembly.Location;
+            if (!File.Exists(path)) return null;
+            var loadContext = new System.Runtime.Loader.AssemblyLoadContext(path);
+            return loadContext.LoadFromAssemblyPath(path);
+        }
+
+        private IEnumerable<Assembly> GetQualifiedAssemblies(IEnumerable<Assembly> assemblies, bool uiAssemblies)
+        {
+            List<Assembly> coreAssemblies = new List<Assembly>()
+            {
+                Assembly.GetExecutingAssembly(),
+                typeof(RegistrationService<T>).Assembly,
+                Assembly.Load(CORE_UI_ASSEMBLY),
+                Assembly.GetEntryAssembly()
+            };
+
+            if (uiAssemblies)
+            {
+                var uiAssemblyList = GetUIAssemblies();
+
+                if (uiAssemblyList != null)
+                {
+                    coreAssemblies.AddRange(uiAssemblyList);
+                }
+            }
+
+            if (assemblies != null && assemblies.Count() > 0)
+            {
+                coreAssemblies.AddRange(assemblies);
+            }
+
+            return coreAssemblies.Where(a => a != null).Distinct();
+        }
+
+        private Type GetGenericServiceType(Type interfaceType, Type type)
+        {
+            if (interfaceType.IsGenericType && type.IsGenericType)
+            {
+                var generics = interfaceType.GetGenericArguments();
+
+                if (generics != null && generics.Length > 0)
+                {
+                    type = type.MakeGenericType(generics);
+                }
+            }
+
+            return type;
+        }
+
+        #endregion Private Methods
+
+        #region Private Fields
+
+        private const string CORE_UI_ASSEMBLY = "Torrovio.Core.UI";
+
+        #endregion Private Fields
+    }
+}

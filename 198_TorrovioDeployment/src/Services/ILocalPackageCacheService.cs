@@ -1,0 +1,7 @@
+namespace Torrovio.Deployment.Services
+{
+    public interface ILocalPackageCacheService
+    {
+        string GetUserPackageLocation(string packageLocation);
+    }
+}

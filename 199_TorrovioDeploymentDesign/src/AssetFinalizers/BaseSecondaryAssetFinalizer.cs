@@ -1,0 +1,25 @@
+using RaltaRix.Design;
+using Torrovio.RaltaRix;
+using Torrovio.Deployment.Design.Models;
+using Torrovio.Deployment.Design.Services;
+
+namespace Torrovio.Deployment.Design.AssetFinalizers;
+
+public abstract class BaseSecondaryAssetFinalizer : IAssetFinalizer, IStartupInitialization
+{
+    private readonly IAssetFinalizerManager mAssetFinalizerManager;
+
+    public abstract void FinalizeAsset(ComponentIdentity compId);
+
+    public abstract bool Supports(PackageType packageType);
+    
+    protected BaseSecondaryAssetFinalizer(IAssetFinalizerManager assetFinalizerManager)
+    {
+        mAssetFinalizerManager = assetFinalizerManager;
+    }
+
+    public void Initialize()
+    {
+        mAssetFinalizerManager.RegisterSecondaryFinalizer(this);
+    }
+}

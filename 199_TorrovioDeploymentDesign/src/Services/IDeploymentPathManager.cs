@@ -1,0 +1,6 @@
+namespace Torrovio.Deployment.Design.Services;
+
+public interface IDeploymentPathManager
+{
+    string DeployPath { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Design.CompareOperators
+{
+    public enum CompareOptions
+    {
+        None = 0,
+        IgnoreCase
+    }
+}

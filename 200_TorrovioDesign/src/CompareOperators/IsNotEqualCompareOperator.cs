@@ -1,0 +1,17 @@
+using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Query;
+
+namespace Torrovio.Design.CompareOperators
+{
+    /// <summary>The IsNotEqual CompareOperator</summary>
+    [Relationship(10)]
+    [Service(typeof(IIsNotEqualCompareOperator), ServiceType.Singleton, SupportedContainers.RunTime | SupportedContainers.Studio)]
+    public class IsNotEqualCompareOperator : BaseEqualCompareOperator, IIsNotEqualCompareOperator
+    {
+        /// <inheritdoc />
+        public override CompareOperator Id { get; } = CompareOperator.IsNotEqual;
+
+        /// <inheritdoc />
+        public override bool IsInverseComparison { get; } = true;
+    }
+}

@@ -1,0 +1,9 @@
+using RaltaRix.Design;
+
+namespace Torrovio.Design.Messages
+{
+    public class AIBannerDismissedMessage
+    {
+        public ComponentIdentity Id { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.Design.Messages
+{
+    public class CapabilityExecutionCanceledMessage
+    {
+        public CapabilityExecutionCanceledMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using RaltaRix.Design;
+
+namespace Torrovio.Design.Messages
+{
+    public class DesignComponentViewModelDisposedMessage
+    {
+        public DesignComponentViewModelDisposedMessage(IDesignComponent designComponent)
+        {
+            if (designComponent == null)
+                throw new ArgumentNullException(nameof(designComponent));
+
+            DesignComponent = designComponent;
+        }
+
+        public IDesignComponent DesignComponent { get; private set; }
+    }
+}

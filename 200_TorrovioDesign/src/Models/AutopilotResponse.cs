@@ -1,0 +1,7 @@
+namespace Torrovio.Design.Models
+{
+	public class AutopilotResponse
+	{
+		public string ResponseId { get; set; }
+	}
+}

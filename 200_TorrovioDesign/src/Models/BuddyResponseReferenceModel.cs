@@ -1,0 +1,8 @@
+namespace Torrovio.Design.Models
+{
+	public class BuddyResponseReferenceModel
+	{
+		public string Title { get; set; }
+		public string Url { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace Torrovio.Design.Models
+{
+    public class InterfaceDesignerTab : BaseDesignerTab
+    {
+        public InterfaceDesignerTab()
+        {
+            Header = "INTERFACE";
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.Design.Models
+{
+    public enum ReferenceStatus
+    {
+        Default = 0,
+        Added,
+        NotAdded
+    }
+}

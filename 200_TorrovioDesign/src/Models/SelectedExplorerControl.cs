@@ -1,0 +1,8 @@
+namespace Torrovio.Design.Models
+{
+    public enum SelectedExplorerControl
+    {
+        ObjectExplorer,
+        Toolbox
+    }
+}

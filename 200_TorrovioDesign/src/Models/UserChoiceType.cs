@@ -1,0 +1,9 @@
+namespace Torrovio.Design.Models
+{
+    public enum UserChoiceType
+    {
+        Message,
+        List,
+        MultiSelect
+    }
+}

@@ -1,0 +1,10 @@
+using RaltaRix.Design;
+
+namespace Torrovio.Design.Models
+{
+    public class ViolationLocation
+    {
+        public ComponentIdentity ComponentId { get; set; }
+        public int PartId { get; set; } = -1;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Design.Services
+{
+    public enum AutomationFormat
+    {
+        Xml = 0,
+        Rasl
+    }
+}

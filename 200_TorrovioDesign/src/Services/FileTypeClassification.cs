@@ -1,0 +1,11 @@
+namespace Torrovio.Design.Services
+{
+    public enum FileTypeClassification
+    {
+        Default = 0,
+        PublicMethod,
+        PrivateMethod,
+        ApplicationForm,
+        Asset
+    }
+}

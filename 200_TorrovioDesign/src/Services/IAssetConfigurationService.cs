@@ -1,0 +1,8 @@
+namespace Torrovio.Design.Services
+{
+    public interface IAssetConfigurationService
+    {
+        bool IsConfigured();
+        string GetAssetPath();
+    }
+}

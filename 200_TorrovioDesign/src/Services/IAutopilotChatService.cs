@@ -1,0 +1,6 @@
+namespace Torrovio.Design.Services;
+
+public interface IAutopilotChatService
+{
+    void ProcessPrompt(string prompt);
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Torrovio.Design.Services;
+
+public interface IDesignerTabChangeService
+{
+    event EventHandler<ActiveTabChangedArgs> ActiveTabChanged;
+}

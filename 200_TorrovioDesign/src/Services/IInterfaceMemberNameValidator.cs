@@ -1,0 +1,6 @@
+namespace Torrovio.Design.Services;
+
+public interface IInterfaceMemberNameValidator
+{
+    bool IsValidMemberName(string containerId, string name, out string errorMessage);
+}

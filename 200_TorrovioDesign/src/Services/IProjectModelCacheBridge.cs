@@ -1,0 +1,7 @@
+namespace Torrovio.Design.Services;
+
+public interface IProjectModelCacheBridge
+{
+    void LockCache();
+    void UnlockCache();
+}

@@ -1,0 +1,6 @@
+namespace Torrovio.Design.Services;
+
+public interface IResourceFactory
+{
+    IResourceManager CreateResources(string uri, string name, bool createIfMissing, bool autoSave);
+}

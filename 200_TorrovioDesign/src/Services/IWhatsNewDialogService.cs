@@ -1,0 +1,6 @@
+namespace Torrovio.Design.Services;
+
+public interface IWhatsNewDialogService
+{
+    void ShowWhatsNewDialog();
+}

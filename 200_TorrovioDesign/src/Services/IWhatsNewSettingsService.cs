@@ -1,0 +1,6 @@
+namespace Torrovio.Design.Services;
+
+public interface IWhatsNewSettingsService
+{
+    void Save();
+}

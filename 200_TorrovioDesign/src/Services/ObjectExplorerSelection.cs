@@ -1,0 +1,9 @@
+namespace Torrovio.Design.Services
+{
+    public enum ObjectExplorerSelection
+    {
+        None,
+        Component,
+        Dependency
+    }
+}

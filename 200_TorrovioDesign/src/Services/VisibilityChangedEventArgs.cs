@@ -1,0 +1,14 @@
+using System;
+
+namespace Torrovio.Design.Services
+{
+    public class VisibilityChangedEventArgs: EventArgs
+    {
+        public VisibilityChangedEventArgs(bool isVisible)
+        {
+            IsVisible = isVisible;
+        }
+
+        public bool IsVisible { get; private set; }
+    }
+}

@@ -1,0 +1,35 @@
+#region Imports
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+using Torrovio.Core.UI.Controls;
+using Torrovio.Studio.UI.Behaviors;
+using Torrovio.Studio.UI.Controls;
+using Torrovio.Studio.UI.Utils;
+using Torrovio.Studio.UI.Data;
+using Torrovio.RaltaRix;
+#endregion
+
+
+namespace Torrovio.Design.UI
+{
+  /// <summary>
+  /// Interaction logic for TreeViewEditorWindow.xaml
+  /// </summary>
+  //Disable resharper from attempting to convert strings to text keys
+  //ReSharper disable LocalizableElement
+  [Service(typeof(Torrovio.Design.UI.TreeViewEditorWindow), ServiceType.Singleton, SupportedContainers.Design)]
+  public partial class TreeViewEditorWindow : TorrovioWindow
+  {
+    /// <summary>
+    /// Registered as a design-container singleton, so one instance is shared. Its only content is
+    /// the tree view declared in the XAML.
+    /// </summary>
+    public TreeViewEditorWindow()
+    {
+      // Builds the XAML tree; the treeView field is null until this runs.
+      InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Design.ViewModels
+{
+    public enum DesignerMode
+    {
+        ContentControl,
+        TabControl
+    }
+}

@@ -1,0 +1,6 @@
+namespace Torrovio.Diagnostics.EnvironmentService.Interfaces;
+
+public interface IAnalysisService
+{
+    List<DataModels.ProcessAnalysis> FindInjectedProcesses();
+}

@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using Torrovio.Diagnostics.Common.Interfaces;
+
+namespace Torrovio.Diagnostics.ProcessService.UI.Monitor
+{
+    public partial class DebuggerSetupView : UserControl, IDiagnosticsView
+    {
+        const string VIEW_NAME = "Debugger Setup";
+
+        public DebuggerSetupView()
+        {
+            InitializeComponent();
+        }
+
+        public UserControl View => this;
+
+        public string ViewName => VIEW_NAME;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torrovio.LegacyUpgrade.Shared.Models
+{
+    public enum StepResult
+    {
+        Success,
+        Error,
+        ErrorAbort,
+        AlreadyRun,
+        Warning
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.LegacyUpgrade.Shared.Services
+{
+    public interface ILogFileLauncher
+    {
+        void ShowLog();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.LegacyUpgrade.Shared.Services
+{
+    public interface IUpgradeInfoService
+    {
+        void Initialize(string projectDirectory);
+        string ProjectDirectory { get; }
+    }
+}

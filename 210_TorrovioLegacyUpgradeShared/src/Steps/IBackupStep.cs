@@ -1,0 +1,7 @@
+namespace Torrovio.LegacyUpgrade.Shared.Steps
+{
+    public interface IBackupStep : ILegacyUpgradeStep
+    {
+        string GetBackupDirectoryName();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Torrovio.LegacyUpgrade.Shared.ViewModels
+{
+    /// <summary>
+    /// Represents the status of an upgrade process.
+    /// </summary>
+    public enum UpgradeStatus
+    {
+        NotStarted,
+        InProgress,
+        Complete
+    }
+}

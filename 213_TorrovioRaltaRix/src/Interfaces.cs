@@ -1,0 +1,450 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using Torrovio.RaltaRix.Query;
+
+namespace Torrovio.RaltaRix
+{
+    /// <summary>
+    /// Indicates allowed execution types for a type supporting the <see cref="ScriptMethodInfo"/>
+    /// metadata.
+    /// </summary>
+    [Flags]
+    public enum AllowedExecutionType
+    {
+        All = 7,
+        Scoped = 6,
+        Unscoped = 1,
+        Application = 2,
+        AutomationSet = 4
+    }
+
+    /// <summary>
+    /// An indication how to interpret the value of the <see cref="RaltaRixApplicationAttribute"/>
+    /// constructor parameter.
+    /// </summary>
+    public enum ApplicationNameType
+    {
+        /// <summary>
+        /// Indicates that the parameter is a literal value of the application item.
+        /// </summary>
+        Name,
+
+        /// <summary>
+        /// Indicates that the parameter is a property name to query for at runtime from the
+        /// <see cref="Torrovio.AppConfigurationSetting"/> indexer.
+        /// </summary>
+        PropertyName,
+    }
+
+    /// <summary>
+    /// Defines the different kinds of controls RaltaRix supports.
+    /// </summary>
+    public enum ControlType
+    {
+        Adapter = 0,
+        Factory = 1
+    }
+
+    /// <summary>
+    /// An indication for the kind of design component represented by a design component identifier.
+    /// </summary>
+    public enum DesignComponentKind
+    {
+        Automation = 0,
+        Adapter = 1,
+        Form = 2,
+        GlobalContainer = 3,
+        AssetGlobalContainer = 4,
+        CitrixContext = 5,
+        AutomationSet = 6,
+        TestExplorer = 7,
+    }
+
+    /// <summary>
+    /// An indication for the kind of design component represented by a design component identifier
+    /// and a sub-kinding for an adapter.
+    /// </summary>
+    public enum DesignComponentSubKind
+    {
+        None = 0,
+        WindowsAdapter = 1,
+        TextAdapter = 2,
+        IEAdapter = 3,
+        WebAdapter = 4
+    }
+
+    /// <summary>
+    /// A centralized location for the mapping of RaltaRix drag-drop formats.
+    /// </summary>
+    public static class DragDropFormats
+    {
+        /// <summary>
+        /// The drag-drop format registered for the Object Explorer.
+        /// </summary>
+        public const string OBJECT_EXPLORER = "TORROVIO_OE_ITEM";
+
+        /// <summary>
+        /// The drag-drop format registered for the Toolbox.
+        /// </summary>
+        public const string TOOLBOX = "TORROVIO_TB_ITEM";
+
+        /// <summary>
+        /// The drag-drop format registered by .NET for the Toolbox.
+        /// </summary>
+        public const string SYSTEM_TOOLBOX = "CF_TOOLBOXITEMCONTAINER_CONTENTS";
+
+        /// <summary>
+        /// The drag-drop format registered for the Global container Editor and View container UI.
+        /// </summary>
+        public const string GLOBAL_CONTAINER = "TORROVIO_GLOBAL_CONTAINER";
+
+        /// <summary>
+        /// The drag-drop format registered for the Recording Assistant palette controls.
+        /// </summary>
+        public const string RECORDING_ASSISTANT = "TORROVIO_RECORDING_ASSISTANT";
+
+        /// <summary>
+        /// The drag-drop format registered for the Manage Properties Editor.
+        /// </summary>
+        public const string MANAGE_PROPERTIES = "TORROVIO_MANAGE_PROPERTIES";
+
+        /// <summary>
+        /// The drag-drop format registered for the Query Editor.
+        /// </summary>
+        public const string QUERY_EDITOR = "TORROVIO_QUERY_EDITOR";
+
+        /// <summary>
+        /// The drag and drop format registered for the Test Cases in the Test Explorer.
+        /// </summary>
+        public const string TEST_CASE_REORDER = "TORROVIO_TEST_CASE_REORDER";
+
+        /// <summary>
+        /// The drag-drop format registered for Review Task control in the Test Explorer.
+        /// </summary>
+        public const string REVIEW_TASK = "TORROVIO_REVIEW_TASK";
+    }
+
+    [Serializable]
+    public enum EventSource
+    {
+        Runtime = 0x1,
+        Adapter = 0x2,
+        Custom = 0x3,
+        Process = 0x4,
+        HighLevel = 0x5,
+        Aspect = 0x6,
+        ProcessHighLevel = 0x7,
+        ActivityIntelligence = 0x8,
+        Operational = 0x9,
+        All = 0x100
+    }
+
+    public interface IAutopilotHierarchyProviderComponent
+    {
+        string Technology
+        {
+            get;
+        }
+
+        string GetHierarchy();
+    }
+
+    /// <summary>
+    /// Represents the properties of the executable bridge for an RaltaRix adapter.
+    /// </summary>
+    public interface IBaseAdapterBridge
+    {
+        /// <summary>
+        /// Gets the path to the executable.
+        /// </summary>
+        string ExePath { get; }
+
+        /// <summary>
+        /// Gets the underlying process Id.
+        /// </summary>
+        int ProcessId { get; }
+
+        /// <summary>
+        /// Gets or sets the setting for Xray Vision.
+        /// </summary>
+        bool EnableXrayVision { get; set; }
+
+        /// <summary>
+        /// Gets or sets advanced configuration settings for adapter.
+        /// </summary>
+        string AdvancedConfiguration { get; set; }
+    }
+
+    public interface IDelayedInitialization
+    {
+        void Initialize();
+    }
+
+    public interface IFabricatedEventSender
+    {
+        void FireEvent(FabricatedEvent eventName);
+    }
+
+    /// <summary>
+    /// Indicates whether a design component can be hidden from the toolbox in certain
+    /// containers.
+    /// </summary>
+    public interface IHideableControl
+    {
+        PaletteVisibility PaletteVisibility { get; set; }
+    }
+
+    /// <summary>
+    /// Used to provide a second initialization point to preserve backward compatibility.
+    /// </summary>
+    public interface ILegacyStartupInitialization
+    {
+        void Initialize();
+    }
+
+    /// <summary>
+    /// A service to show the LINQ editor.
+    /// </summary>
+    public interface ILinqEditorService
+    {
+        /// <summary>
+        /// Shows the LINQ method editor with the provided data.
+        /// </summary>
+        /// <param name="methodInfo">The method, query or ordering clause to modify.</param>
+        /// <param name="linqQueryMethodInfo">When specified, the parameter contains the query specific information; otherwise, it is null.</param>
+        /// The value returned by the method will be assigned back to the 'console.net line'.
+        string ShowLinqEditor(LinqMethodInfo methodInfo, ILinqQueryMethodInfo linqQueryMethodInfo);
+    }
+
+    /// <summary>
+    /// Operations provided by an CitrixRunTime instance in the Runtime Engine.
+    /// </summary>
+    public interface IRuntimeEvents
+    {
+        /// <summary>
+        /// Gets the context identifier of the runtime.
+        /// </summary>
+        string ContextId { get; }
+        event System.EventHandler ProjectStarted;
+        event System.EventHandler ProjectStopped;
+        event System.EventHandler ProjectLoaded;
+        event System.ComponentModel.CancelEventHandler ProjectStopping;
+    }
+
+    /// <summary>
+    /// General method information for a type implementing the IScriptMethodInfo ("Tracked Script Operation") design-time metadata.
+    /// </summary>
+    public interface IScriptMethodInfo : ITorrovioMember
+    {
+        void ValidateScript(string codeFragment);
+        string GetScriptCode(string codeFragment);
+    }
+
+    /// <summary>
+    /// Marker interface to express whether the inherent sensitivity of the design component is true or not.
+    /// </summary>
+    public interface ISensitiveControl
+    {
+        bool InherentlySensitive { get; }
+    }
+
+    /// <summary>
+    /// Provides design component information to the host application.
+    /// </summary>
+    /// <remarks>
+    /// This is a legacy work-around; under normal circumstances, this interface is not required. As of OS91 and OS912, an exception arises for controls derived from the RecordableStaticControl automations where the events collection is populated prior to initialization, it appears. Behavior does not implement this work-around--the controls implement their own.
+    /// </remarks>
+    public interface IStartupInitialization
+    {
+        void Initialize();
+    }
+
+    /// <summary>
+    /// Represents the type of LINQ method we are dealing with, querying or ordering.
+    /// </summary>
+    public enum LinqMethodType
+    {
+        Default, // Invalid for querying and ordering methods
+        Querying,
+        Ordering
+    }
+
+    /// <summary>
+    /// Static class to define constants used by LINQ queries
+    /// </summary>
+    public static class LinqQueryConsts
+    {
+        public const string QUERY_PARAMETER_NAME = "query";
+    }
+
+    /// <summary>
+    /// Indicates whether a design component can be hidden from the toolbox in certain
+    /// </summary>
+    public enum PaletteVisibility
+    {
+        Default,
+        AlwaysHide,
+        AlwaysShow
+    }
+
+    /// <summary>
+    /// Centralized category names for common standardized under certain circumstances.
+    /// </summary>
+    public static class PropertyViewerCategoryConsts
+    {
+        /// <summary>
+        /// Assisted sign-on category.
+        /// </summary>
+        public const string ASSISTED_SIGN_ON = "Assisted sign-on";
+
+        /// <summary>
+        /// Assisted sign-on Direct Connect category.
+        /// </summary>
+        public const string BROWSER = "Browser";
+
+        /// <summary>
+        /// Credentials category.
+        /// </summary>
+        public const string CREDENTIALS = "Credentials";
+
+        /// <summary>
+        /// Debug category.
+        /// </summary>
+        public const string DEBUG = "Debug";
+
+        /// <summary>
+        /// Dialog Dismissal
+        /// </summary>
+        public const string DIALOG_DISMISSAL = "Dialog dismissal";
+
+        /// <summary>
+        /// Run settings category.
+        /// </summary>
+        public const string STARTUP = "Startup";
+
+        /// <summary>
+        /// Automation Start and Stop.
+        /// </summary>
+        public const string START_AND_STOP = "Start and stop";
+
+        public const string START_MY_DAY = "Start my day";
+
+        /// <summary>
+        /// Timeout behavior category.
+        /// </summary>
+        public const string TIMEOUT_BEHAVIOR = "Timeout behavior";
+
+        /// <summary>
+        /// X-ray Vision category.
+        /// </summary>
+        public const string XRAY_VISION = "X-ray vision";
+
+        /// <summary>
+        /// Multiprofile Support category.
+        /// </summary>
+        public const string MULTIPROFILE = "Browser profiles";
+
+        /// <summary>
+        /// Adapter Html Events category
+        /// </summary>
+        public const string HTML_EVENTS = "HTML Events";
+    }
+
+    /// <summary>
+    /// Centralized category names for common standardized under certain circumstances.
+    /// </summary>
+    public static class PropertyViewerFilterConsts
+    {
+        /// <summary>
+        /// Main category.
+        /// </summary>
+        public const string MAIN = "Main";
+
+        /// <summary>
+        /// Web Interface properites category.
+        /// </summary>
+        public const string WEB_INTERFACE = "WebInterface";
+
+        /// <summary>
+        /// Storefront properites category.
+        /// </summary>
+        public const string STOREFRONT = "StoreFront";
+    }
+
+    /// <summary>
+    /// An indication for how to treat the property/DataColumn.
+    /// </summary>
+    public enum RequiredPropertyInputType
+    {
+        /// <summary>
+        /// The value is a string that is entered via a control.
+        /// </summary>
+        TextInput,
+
+        /// <summary>
+        /// The value is a path to the file and the editor needs to use a file selector control.
+        /// </summary>
+        FileBrowse,
+    }
+
+    public enum ServicePromotionMode
+    {
+        None,
+        Promote
+    }
+
+    public enum ServiceType
+    {
+        Singleton,
+        Transient
+    }
+
+    /// <summary>
+    /// Enumeeration members designating included containers.
+    /// </summary>
+    [Flags]
+    public enum SupportedContainers
+    {
+        None = 0,
+        RuntimeEngine = 0x1,
+        Studio = 0x2,
+        Designer = 0x4,
+        Recording = 0x8,
+        RuntimeApplication = 0x10,
+        StudioRuntime = 0x3,
+        All = 0x1F
+    }
+
+    /// <summary>
+    /// Design time indication for the FiltersProperty metadata per property.
+    /// </summary>
+    [Flags]
+    [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+    public enum ToolboxCategoryFilter
+    {
+        All = 127,
+        AllAutomations = Automation | ScopedAutomation | AutomationSet,
+        Automation = 1,
+        ScopedAutomation = 2,
+        AutomationSet = 4,
+        WinForms = 8,
+        GlobalContainer = 16,
+        AssetGlobalContainer = 32,
+        ScopedContainer = 64
+    }
+
+    /// <summary>
+    /// Enum containing information about the preference to use keys or query
+    /// in DesignComponentReferenceMetadata
+    /// </summary>
+    public enum UseKeysOrQuery
+    {
+        [System.ComponentModel.DataAnnotations.Display(Name = "None")]
+        None = 0,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Use Keys")]
+        UseKeys = 1,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Use Query")]
+        UseQuery = 2
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Torrovio.RaltaRix.Services
+{
+    public interface IInstanceTypeChangedService
+	{
+		event EventHandler<InstanceTypeChangedArgs> InstanceTypeChanged;
+		void OnInstanceTypeChanged(string instanceId);
+	}
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.RaltaRix.Services
+{
+    public interface IInteractionManagerService
+    {
+        string GetInteractionConfigurationFile();
+        bool InteractionConfigurationExists();
+        string GetInteractionConfigurationXml();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Reflection;
+
+namespace Torrovio.RaltaRix.Services
+{
+    public interface IPublicAssemblyResolver
+	{
+		Assembly ResolveAssembly( AssemblyName assemblyName);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.RaltaRix.Services
+{
+    public interface IQpdfLoaderService
+    {
+        bool EnsureLoaded();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Torrovio.RaltaRix.Services
+{
+    public enum ShutdownBehavior
+	{
+		Immediate,
+
+		WaitForAutomations
+	}
+
+	public interface IRuntimeTerminationService
+    {
+        void Terminate(int timeout);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Drawing;
+
+namespace Torrovio.RaltaRix.Services
+{
+    public interface IWinFormDesignerThemeService
+    {
+        Color WinFormDesignerBackColor { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.RaltaRix.Settings
+{
+    public interface IProjectSettingsFilePathService
+	{
+		string SettingsFilePath { get; }
+	}
+}

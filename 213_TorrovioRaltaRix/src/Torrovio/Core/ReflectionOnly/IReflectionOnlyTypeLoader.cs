@@ -1,0 +1,7 @@
+namespace Torrovio.Core.ReflectionOnly
+{
+    public interface IReflectionOnlyTypeLoader
+    {
+        IReflectionOnlyType LoadTypeByName(string assemblyPath, string typeName);
+    }
+}

@@ -1,0 +1,17 @@
+namespace Torrovio.RaltaRix.Design;
+
+/// <summary>
+/// The order differs from IAutomationToolboxBridge, so map values by name, not by number.
+/// </summary>
+public enum ToolboxActionType
+{
+    AddConstructor,
+    AddLabel,
+    AddJumpToNewLabel,
+    AddEntryPoint,
+    AddExitPoint,
+    AddNewSubAutomation,
+    AddComment,
+    AddToDo,
+    AddPlaceholder
+}

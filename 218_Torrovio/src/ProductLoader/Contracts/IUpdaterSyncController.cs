@@ -1,0 +1,7 @@
+namespace Torrovio.ProductLoader.Contracts
+{
+    public interface IUpdaterSyncController
+    {
+        bool WaitForReady();
+    }
+}

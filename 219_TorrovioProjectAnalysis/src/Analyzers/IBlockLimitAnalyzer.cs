@@ -1,0 +1,11 @@
+namespace Torrovio.ProjectAnalysis.Analyzers
+{
+    public interface IBlockLimitAnalyzer: IAutomationAnalyzer
+    {
+        int BlockLimit
+        {
+            get;
+            set;
+        }
+    }
+}

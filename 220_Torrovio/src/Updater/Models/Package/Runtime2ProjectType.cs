@@ -1,0 +1,11 @@
+namespace Torrovio.Updater.Models.Package
+{
+	/// <summary>
+	/// Implicit values: Runtime is 0 and AgileDesktop is 1.
+	/// </summary>
+	internal enum Runtime2ProjectType
+	{
+		Runtime,
+		AgileDesktop
+	}
+}

@@ -1,0 +1,10 @@
+using System.ComponentModel;
+using Torrovio.PropertyViewer.Models;
+
+namespace Torrovio.PropertyViewer.Services
+{
+    public interface IPropertyViewerLoaderService
+    {
+        PropertyViewerData GetModel(IComponent component);
+    }
+}

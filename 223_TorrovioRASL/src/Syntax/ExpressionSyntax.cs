@@ -1,0 +1,9 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class ExpressionSyntax : SyntaxNode
+    {
+        public ExpressionSyntax()
+        {
+        }
+    }
+}

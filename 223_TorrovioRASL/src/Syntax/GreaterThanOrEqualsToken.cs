@@ -1,0 +1,7 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class GreaterThanOrEqualsToken : ComparisonToken
+    {
+        public override string Value => ">=";
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class GreaterThanToken : ComparisonToken
+    {
+        public override string Value => ">";
+    }
+}

@@ -1,0 +1,16 @@
+using Torrovio.RASL.Parser;
+
+namespace Torrovio.RASL.Syntax
+{
+    public class IncludeKeywordSyntax : KeywordSyntax
+    {
+        public IncludeKeywordSyntax() : base(Keyword.Include)
+        {
+        }
+
+        public override string ToString()
+        {
+            return "include";
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class LessThanToken : ComparisonToken
+    {
+        public override string Value { get { return "<"; } }
+    }
+}

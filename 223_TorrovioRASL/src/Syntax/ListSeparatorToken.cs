@@ -1,0 +1,12 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class ListSeparatorToken : TokenSyntax
+    {
+        public ListSeparatorToken(string value)
+        {
+            this.Value = value;
+        }
+
+        public override string Value { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class StatementSyntax : SyntaxNode
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using Torrovio.RASL.Parser;
+
+namespace Torrovio.RASL.Syntax
+{
+    public class WaitAllSyntax : BaseWaitSyntax
+    {
+        public WaitAllSyntax() : this(null)
+        {
+        }
+
+        public WaitAllSyntax(BodySyntax bodySyntax) : this(null, bodySyntax)
+        {
+        }
+
+        public WaitAllSyntax(ParameterListSyntax parameterList, BodySyntax bodySyntax) : base(Keyword.WaitAll, parameterList, bodySyntax)
+        {
+        }
+    }
+}

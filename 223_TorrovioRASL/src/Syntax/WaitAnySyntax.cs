@@ -1,0 +1,19 @@
+using Torrovio.RASL.Parser;
+
+namespace Torrovio.RASL.Syntax
+{
+    public class WaitAnySyntax : BaseWaitSyntax
+    {
+        public WaitAnySyntax(ParameterListSyntax parameterList, BodySyntax bodySyntax) : base(Keyword.WaitAny, parameterList, bodySyntax)
+        {
+        }
+
+        public WaitAnySyntax() : this(null)
+        {
+        }
+
+        public WaitAnySyntax(BodySyntax bodySyntax) : this(null, bodySyntax)
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Torrovio.RASL.Design.Library.Models;
+using RaltaRix.Design;
+
+namespace Torrovio.RASL.Design.Recording.Models;
+
+public class RecordingApplicationModel
+{
+    public ComponentIdentity Id { get; set; }
+    public string Name { get; set; }
+    public string Path { get; set; }
+    public TechnologyType Technology { get; set; }
+    public List<AutomationModel> Automations { get; set; }
+}

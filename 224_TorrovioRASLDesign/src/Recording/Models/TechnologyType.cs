@@ -1,0 +1,8 @@
+namespace Torrovio.RASL.Design.Recording.Models;
+
+public enum TechnologyType
+{
+    Windows,
+    Web,
+    Text
+}

@@ -1,0 +1,11 @@
+namespace Torrovio.RASL.Design.Recording.Models;
+
+public enum UserEventType
+{
+    Click,
+    ValueChanged,
+    Copy,
+    Paste,
+    SelectionChanged,
+    Focused
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.RASL.Design.Recording.ViewModels;
+
+public enum ApprovalStatus
+{
+    Approved,
+    PendingApproval
+}

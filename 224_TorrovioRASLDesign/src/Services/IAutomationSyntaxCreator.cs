@@ -1,0 +1,17 @@
+namespace Torrovio.RASL.Design.Services;
+using Torrovio.RASL.Syntax;
+
+using global::RaltaRix.Automation.Design;
+using global::RaltaRix.Automation.Design.Services;
+using global::RaltaRix.Automation.Design.Events;
+
+using Torrovio.RASL.Design.BlockSyntaxCreators;
+using Torrovio.RASL.Design.SyntaxProcessors;
+
+
+public interface IAutomationSyntaxCreator {
+
+	AutomationSyntax CreateSyntax(IDesignAutomationDocument automationDocument);
+
+	AutomationSyntax CreateSyntax(IDesignAutomationDocument automationDocument, out ISyntaxCreationSession session);
+}

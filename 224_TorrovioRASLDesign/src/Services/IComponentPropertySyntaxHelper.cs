@@ -1,0 +1,9 @@
+namespace Torrovio.RASL.Design.Services;
+using global::RaltaRix.Shared;
+using Torrovio.RASL.Syntax;
+
+using System.ComponentModel;
+
+public interface IComponentPropertySyntaxHelper {
+	void CreatePropertyAssignments(NewSyntax newSyntax, IComponent component);
+}

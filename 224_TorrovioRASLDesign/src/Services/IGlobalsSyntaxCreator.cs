@@ -1,0 +1,7 @@
+namespace Torrovio.RASL.Design.Services;
+using global::RaltaRix.Automation;
+using Torrovio.RASL.Syntax;
+
+public interface IGlobalsSyntaxCreator {
+	GlobalsSyntax Create(IAutomator automator);
+}

@@ -1,0 +1,13 @@
+namespace Torrovio.Recording.Models
+{
+    public enum LoginControlType
+    {
+        None,
+
+        UserName,
+
+        Password,
+
+        Login
+    }
+}

@@ -1,0 +1,9 @@
+using Torrovio.Recording.Models;
+
+namespace Torrovio.Recording.Services
+{
+    public interface IStepInfoService
+    {
+        void SetInfo(Step step, bool suppressLogging = false);
+    }
+}

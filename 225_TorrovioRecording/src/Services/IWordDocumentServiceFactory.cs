@@ -1,0 +1,7 @@
+namespace Torrovio.Recording.Services
+{
+    public interface IWordDocumentServiceFactory
+    {
+        IWordDocumentService Create(string docPath);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.Recording.Services
+{
+    public enum LoginDetectionState 
+    {
+        Removed,
+
+        Detected,
+    }
+}

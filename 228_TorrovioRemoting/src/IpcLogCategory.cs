@@ -1,0 +1,7 @@
+namespace Torrovio.Remoting
+{
+    public static class IPCLogCategory
+    {
+        public static readonly string IPC = "IPC";
+    }
+}

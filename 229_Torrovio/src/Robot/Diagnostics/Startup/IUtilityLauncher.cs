@@ -1,0 +1,9 @@
+using System;
+
+namespace Torrovio.Robot.Diagnostics.Startup
+{
+    public interface IUtilityLauncher
+    {
+        void LaunchUtility(Type serviceType, string[] args);
+    }
+}

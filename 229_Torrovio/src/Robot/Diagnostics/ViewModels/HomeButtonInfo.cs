@@ -1,0 +1,13 @@
+namespace Torrovio.Robot.Diagnostics.ViewModels
+{
+    public class HomeButtonInfo : BaseButtonInfo
+    {
+        #region Properties
+        public override string Name => "Home";
+
+        public override string ShortName => this.Name;
+
+        public override string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Home_64x.png";
+        #endregion        
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.Robot.Diagnostics.ViewModels
+{
+    public interface INavButtonInfo
+    {
+        string Name { get; }
+        string ShortName { get; }
+        string ImageSource { get; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Torrovio.Studio.ViewModels
+{
+    /// <summary>
+    /// Determines how an added item relates to a container
+    /// </summary>
+    public enum AddToContainerType
+    {
+        /// <summary>
+        /// Explicit values; keep them stable when adding members.
+        /// </summary>
+        Add = 0,
+        AlwaysAdd = 1,
+        DoNotAdd = 2
+    }
+}

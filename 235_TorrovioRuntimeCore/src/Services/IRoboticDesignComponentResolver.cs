@@ -1,0 +1,11 @@
+using Torrovio.Core.Extensions.RaltaRix.Bundles;
+using OS = global::RaltaRix;
+using System.Collections.Generic;
+
+namespace Torrovio.Runtime.Core.Services
+{
+    public interface IRoboticDesignComponentResolver
+    {
+        IEnumerable<OS.Design.IDesignComponent> GetRoboticDesignComponents();
+    }
+}

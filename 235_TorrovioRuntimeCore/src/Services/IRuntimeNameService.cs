@@ -1,0 +1,7 @@
+namespace Torrovio.Runtime.Core.Services
+{
+    public interface IRuntimeNameService
+    {
+        string RuntimeFriendlyName { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Torrovio.Updater.Configuration
+{
+    internal interface IConfiguration
+    {
+        string GetValue(string key);
+        string GetValue(string section, string key);
+        T GetValue<T>(string key);
+        T GetValue<T>(string section, string key);
+    }
+}

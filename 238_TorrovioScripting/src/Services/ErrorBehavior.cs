@@ -1,0 +1,9 @@
+namespace Torrovio.Scripting.Services
+{
+    public enum ErrorBehavior
+    {
+        Log,
+        Display,
+        Throw
+    }
+}

@@ -1,0 +1,9 @@
+using Torrovio.Design.UI.Controls;
+
+namespace Torrovio.Scripting.Design.UI.Controls
+{
+    public class ScriptXmlEditorControl : BaseEditorControl
+    {
+        public override SyntaxMode Syntax => SyntaxMode.XmlSyntax;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Updater.Models.Package
+{
+	internal enum Runtime3ProjectType
+    {        
+        Runtime,
+        AgileDesktop
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Shared.Remoting.Channels.DomainSockets
+{
+	public interface IDomainSocketCleanupService
+	{
+		void CloseSocket(string socketPath);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Shared.Remoting.Channels.DomainSockets
+{
+	public interface IGrpcServer
+	{
+		void Close();
+	}
+}

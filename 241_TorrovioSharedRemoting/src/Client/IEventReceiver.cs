@@ -1,0 +1,7 @@
+namespace Torrovio.Shared.Remoting.Client
+{
+    public interface IEventReceiver
+    {
+        string Receive(string messageData);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Shared.Remoting.Common
+{
+    public interface IProxyInitialize
+    {
+        void Initialize(string proxyId, string remoteId, string clientId);
+    }
+}

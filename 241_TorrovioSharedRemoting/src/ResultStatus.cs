@@ -1,0 +1,9 @@
+namespace Torrovio.Shared.Remoting
+{
+    public enum ResultStatus
+    {
+        Unknown,
+        Success,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Shared.Remoting.Server
+{
+    public interface IRemotingServerInitialize
+    {
+        void Initialize(string serverName);
+    }
+}

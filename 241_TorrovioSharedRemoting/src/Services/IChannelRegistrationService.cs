@@ -1,0 +1,9 @@
+using Torrovio.Shared.Remoting.Channels;
+
+namespace Torrovio.Shared.Remoting.Services
+{
+    public interface IChannelRegistrationService
+    {
+        void RegisterServices(Torrovio.Shared.IDIContainer container, System.Type channelType);
+    }
+}

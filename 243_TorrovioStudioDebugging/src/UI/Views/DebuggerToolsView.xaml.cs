@@ -1,0 +1,16 @@
+using Torrovio.Core.UI.Controls;
+using Torrovio.Design.Services;
+using Torrovio.RaltaRix;
+using Torrovio.Studio.Debugging.Services;
+using Torrovio.Studio.Debugging.UI.Support;
+using Torrovio.Studio.Debugging.UI.ViewModels;
+using System.Windows;
+
+namespace Torrovio.Studio.Debugging.UI.Views
+{
+    [Service(typeof(IDebuggerToolsView), ServiceType.Service, SupportedContainers.DDI)]
+    public partial class DebuggerToolsView : TorrovioUserControl, IDebuggerToolsView
+    {
+        public DebuggerToolsView() => InitializeComponent();
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+using System.Drawing.Design;
+
+using Torrovio.Core.Shared.Services;
+using Torrovio.Design.UI.Windows;
+
+using Torrovio.Studio.Shared.Extensions;
+
+namespace Torrovio.Studio.Plugin.Imports.Data
+{
+	[ExcludeFromCodeCoverage]
+	public class ReferencesEditor : UITypeEditor
+	{
+		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context) => UITypeEditorEditStyle.Modal;
+
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+		{
+			if (provider == null)
+			{
+				return value;
+			}
+
+			IDialogService dialog = provider.GetService<IDialogService>();
+
+			dialog.ShowDialog<ManageReferencesWindow, bool>(null);
+
+			return null;
+		}
+	}
+}

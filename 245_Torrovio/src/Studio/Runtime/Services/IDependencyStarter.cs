@@ -1,0 +1,11 @@
+using RaltaRix.Design;
+
+namespace Torrovio.Studio.Runtime.Services
+{
+    public interface IDependencyStarter
+    {
+        DependencyStartupToken StartDependencies(IDesignComponent designComp);
+
+        void FinalizeDependencies(DependencyStartupToken token);
+    }
+}

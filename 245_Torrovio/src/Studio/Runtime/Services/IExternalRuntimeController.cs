@@ -1,0 +1,9 @@
+namespace Torrovio.Studio.Runtime.Services
+{
+    public interface IExternalRuntimeController
+    {
+        bool Start();
+
+        void Stop();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Studio.Runtime.Services
+{
+    public interface IReplayManager
+    {
+        void ClearReplay();
+        void LoadReplay(bool playbackLastSession);
+    }
+}

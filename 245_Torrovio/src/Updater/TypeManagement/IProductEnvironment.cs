@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Torrovio.Updater.TypeManagement
+{
+    internal interface IProductEnvironment
+    {
+        ICollection<string> GetProducts();
+
+        string GetApplicationPath();
+
+        string GetProductPath(string productName, bool throwOnError = true);
+
+        string GetProductTestPath(string productName);
+
+        string GetCachePath(string productName);
+    }
+}

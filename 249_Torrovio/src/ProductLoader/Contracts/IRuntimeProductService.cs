@@ -1,0 +1,24 @@
+using System;
+
+namespace Torrovio.ProductLoader.Contracts
+{
+    internal interface IRuntimeProductService
+    {
+        /// <summary>
+        /// productName is passed by ref, so the call may replace the caller's value.
+        /// </summary>
+        bool ValidateRuntimeProduct(ref string productName, Version version);
+
+        string GetLatestInstalledProductName();
+
+        string GetLatestSupportedProductName();
+
+        Version GetLatestSupportedProductVersion();
+
+        string GetProductName(int? majorVersion);
+
+        object GetSpecializedPackageManifest(string productName, Version runtimeVersion, string packageManifestJson);
+
+        string GetPackageManifestName(string productName);
+    }
+}

@@ -1,0 +1,20 @@
+using Torrovio.Core.Shared.ViewModels;
+using Torrovio.Toolbox.Services;
+
+using System.Diagnostics;
+
+namespace Torrovio.Toolbox.Models;
+
+[DebuggerDisplay("{Type}")]
+public class ToolboxManagerItemModel : ModelBindableBase
+{
+  public ToolboxManagerItemModel(Type type)
+  {
+    ArgumentNullException.ThrowIfNull(type);
+
+    Type = type;
+  }
+
+  public Type Type { get; }
+  public IToolboxManagerControl? Content { get; set; }
+}

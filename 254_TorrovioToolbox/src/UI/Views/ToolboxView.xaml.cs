@@ -1,0 +1,18 @@
+namespace Torrovio.Toolbox.UI.Views
+{
+    using Core.Security;
+    using Design.UI;
+    using Design.UI.Controls;
+    using RaltaRix;
+    using System.Windows;
+    using System.Windows.Controls;
+    using Toolbox.Services;
+
+    public partial class ToolboxView : ExplorerViewControl
+    {
+        public ToolboxView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaRix.Translators
+{
+    public enum TraceLevel : int
+    {
+        Info  = 0,
+        Error = 1
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrovio.UIAutomation
+{
+    /// <summary>
+    /// Similar to Windows Ancillary Broker.
+    /// </summary>
+    public class UIAutomationAncillaryBroker
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrovio.Upgrade.Services
+{
+    public interface ILegacyBinarySerializationService
+    {
+        object Deserialize(byte[] array);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Torrovio.Web.MessagingHost.Messaging
+{
+    public enum InvokeDestination
+    {
+        JavaScriptBroker,           
+        BridgeScript,               
+        ContentScript,
+        BackgroundScript,
+        MessagingHost,
+        DocumentTranslator
+    }
+}

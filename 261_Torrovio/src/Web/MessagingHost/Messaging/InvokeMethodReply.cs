@@ -1,0 +1,10 @@
+namespace Torrovio.Web.MessagingHost.Messaging
+{
+    public class InvokeMethodReply : InvokeMessageBase
+    {
+        public string InvokeResultJson { get; set; }
+        public InvokeMethodReply()
+		{
+		}
+    }
+}

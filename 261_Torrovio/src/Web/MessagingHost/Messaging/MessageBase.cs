@@ -1,0 +1,10 @@
+namespace Torrovio.Web.MessagingHost.Messaging
+{
+    public class MessageBase
+    {
+        public MessageType MessageType { get; set; }
+        public MessageBase()
+        {
+        }
+    }
+}

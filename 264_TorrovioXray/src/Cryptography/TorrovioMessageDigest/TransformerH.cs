@@ -1,0 +1,27 @@
+namespace Torrovio.Xray.Cryptography.TorrovioMessageDigest
+{
+  internal class TransformerH : HashTransformerBase
+  {
+    public TransformerH( Digest digest)
+      : base( digest )
+    {
+    }
+
+    public override void GetTransValues( uint i )
+    {
+      K = ( 3 * i + 5 ) % 0x10;
+      I = i + 0x21;
+      var num = i % 4;
+      S = (ushort)( ( num * 7 ) + 4 );
+      if( num > 1 )
+      {
+        S -= 2;
+      }
+    }
+
+    public override uint TransformValues( uint a, uint b, uint c, uint d )
+    {
+      return b + ByteHelper.RotateLeft( ( a + ( ( b ^ c ) ^ d ) ) + mDigest.XBlock[(int)K] + BinSin( I - 1 ), S );
+    }
+  }
+}

@@ -1,0 +1,8 @@
+namespace Torrovio.Xray.Cryptography
+{
+    public enum XrayHashingAlgorithm
+    {
+        PMD,
+        SHA512
+    }
+}

@@ -1,0 +1,40 @@
+using RaltaRix;
+using System;
+using System.Collections.Generic;
+
+namespace Torrovio.Xray
+{
+    static class Utilities
+    {
+        private const string ClassName = "Utilities";
+
+        public static string GetMethodName(string className, string methodName)
+        {
+            return $"{className}.{methodName} [X-ray]";
+        }
+
+        public static void TraceException(Exception ex)
+        {
+            string methodName = $"{ClassName}.{nameof(TraceException)}";
+            int count = 1;
+            Exception inner = ex;
+            while (inner != null)
+            {
+                Log.Error("--------------------------------------------------");
+                Log.Errorf("{0}.  Exception Information", count);
+                Log.Errorf("Type:    {0}", inner.GetType());
+                Log.Error($"Message: {inner.Message}");
+                Log.Error($"Stack Trace:");
+                string str = inner.StackTrace ?? string.Empty;
+                string[] lines = str.Split('\n');
+                foreach (var line in lines)
+                {
+                    Log.Error($"   {line}");
+                }
+
+                inner = inner.InnerException;
+                ++count;
+            }
+        }
+    }
+}

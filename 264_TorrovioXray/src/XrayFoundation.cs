@@ -1,0 +1,29 @@
+using System;
+using System.IO.Compression;
+using Torrovio.Xray.MessageService;
+using Torrovio.Xray.CrawlerService;
+using System.Diagnostics.CodeAnalysis;
+using System.Security;
+using Torrovio.Xray.Deployment;
+using Torrovio.Remoting;
+
+namespace Torrovio.Xray
+{
+    public interface IntrinsicSerializable
+    {
+        bool Changed { get; set; }
+        object GetValue();
+    }
+
+    [Serializable]
+    public enum XrayDataType
+    {
+        Config = 1,
+        TAD = 2,
+        Db = 4,
+        Master = 8,
+        Placeholder = 16
+    }
+
+    public enum XrayFileSearchResult { FilesNotFoundOrCreated, FilesCreated, FilesFound, FileCreationDelayed }
+}

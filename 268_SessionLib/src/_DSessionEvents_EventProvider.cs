@@ -1,0 +1,932 @@
+namespace SessionLib
+{
+
+    using System;
+    using System.ComponentModel;
+    using System.Runtime.InteropServices;
+    using System.Runtime.InteropServices.ComTypes;
+    using System.Collections;
+    using System.Threading;
+    
+    
+    /// <summary>
+    ///Event _DSessionEvents_EventProvider implementation
+    ///</summary>		
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("tlbimp", "6.1.7601.17514")]
+    [EditorBrowsableAttribute(EditorBrowsableState.Never)]
+    internal sealed partial class _DSessionEvents_EventProvider : 
+        global::SessionLib._DSessionEvents_Event, 
+        System.IDisposable
+    {
+        private IConnectionPointContainer m_ConnectionPointContainer;
+
+        private ArrayList m_aEventSinkHelpers;
+
+        private IConnectionPoint m_ConnectionPoint;
+
+        private void Init()
+        {
+            IConnectionPoint pCP = null;
+            Guid g = new Guid(new byte[] {
+                        60,
+                        181,
+                        70,
+                        4,
+                        3,
+                        76,
+                        208,
+                        17,
+                        145,
+                        120,
+                        2,
+                        96,
+                        140,
+                        106,
+                        18,
+                        239});
+            Guid tmp0 = g;
+            m_ConnectionPointContainer.FindConnectionPoint(ref tmp0, out pCP);
+            m_ConnectionPoint = ((IConnectionPoint)(pCP));
+            m_aEventSinkHelpers = new ArrayList();
+        }
+
+        public void add_GotDRIFTMessage(global::SessionLib._DSessionEvents_GotDRIFTMessageEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_GotDRIFTMessageDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_GotDRIFTMessage(global::SessionLib._DSessionEvents_GotDRIFTMessageEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_GotDRIFTMessageDelegate != null) 
+                                        && ((bool)(helper.m_GotDRIFTMessageDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_GotData(global::SessionLib._DSessionEvents_GotDataEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_GotDataDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_GotData(global::SessionLib._DSessionEvents_GotDataEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_GotDataDelegate != null) 
+                                        && ((bool)(helper.m_GotDataDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_GotDRIFTError(global::SessionLib._DSessionEvents_GotDRIFTErrorEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_GotDRIFTErrorDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_GotDRIFTError(global::SessionLib._DSessionEvents_GotDRIFTErrorEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_GotDRIFTErrorDelegate != null) 
+                                        && ((bool)(helper.m_GotDRIFTErrorDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_GotTrapKey(global::SessionLib._DSessionEvents_GotTrapKeyEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_GotTrapKeyDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_GotTrapKey(global::SessionLib._DSessionEvents_GotTrapKeyEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_GotTrapKeyDelegate != null) 
+                                        && ((bool)(helper.m_GotTrapKeyDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_GotTrapFunction(global::SessionLib._DSessionEvents_GotTrapFunctionEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_GotTrapFunctionDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_GotTrapFunction(global::SessionLib._DSessionEvents_GotTrapFunctionEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_GotTrapFunctionDelegate != null) 
+                                        && ((bool)(helper.m_GotTrapFunctionDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_GotResponse(global::SessionLib._DSessionEvents_GotResponseEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_GotResponseDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_GotResponse(global::SessionLib._DSessionEvents_GotResponseEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_GotResponseDelegate != null) 
+                                        && ((bool)(helper.m_GotResponseDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferCmdDone(global::SessionLib._DSessionEvents_FileTransferCmdDoneEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferCmdDoneDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferCmdDone(global::SessionLib._DSessionEvents_FileTransferCmdDoneEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferCmdDoneDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferCmdDoneDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferExeDone(global::SessionLib._DSessionEvents_FileTransferExeDoneEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferExeDoneDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferExeDone(global::SessionLib._DSessionEvents_FileTransferExeDoneEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferExeDoneDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferExeDoneDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferEnd(global::SessionLib._DSessionEvents_FileTransferEndEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferEndDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferEnd(global::SessionLib._DSessionEvents_FileTransferEndEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferEndDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferEndDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferError(global::SessionLib._DSessionEvents_FileTransferErrorEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferErrorDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferError(global::SessionLib._DSessionEvents_FileTransferErrorEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferErrorDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferErrorDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferProcessed(global::SessionLib._DSessionEvents_FileTransferProcessedEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferProcessedDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferProcessed(global::SessionLib._DSessionEvents_FileTransferProcessedEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferProcessedDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferProcessedDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferRetries(global::SessionLib._DSessionEvents_FileTransferRetriesEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferRetriesDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferRetries(global::SessionLib._DSessionEvents_FileTransferRetriesEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferRetriesDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferRetriesDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferStart(global::SessionLib._DSessionEvents_FileTransferStartEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferStartDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferStart(global::SessionLib._DSessionEvents_FileTransferStartEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferStartDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferStartDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void add_FileTransferUnload(global::SessionLib._DSessionEvents_FileTransferUnloadEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_FileTransferUnloadDelegate = A_1;
+                m_aEventSinkHelpers.Add(helper);
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public void remove_FileTransferUnload(global::SessionLib._DSessionEvents_FileTransferUnloadEventHandler A_1)
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if ((m_aEventSinkHelpers != null))
+                {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt))
+                    {
+                        do 
+                        {
+                            global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if ((((helper.m_FileTransferUnloadDelegate != null) 
+                                        && ((bool)(helper.m_FileTransferUnloadDelegate.Equals(A_1))))))
+                            {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                                if ((cnt > 1))
+                                {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                m_ConnectionPoint = null;
+                                m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < cnt));
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
+        }
+
+        public _DSessionEvents_EventProvider(object A_1)
+        {
+            m_ConnectionPointContainer = ((IConnectionPointContainer)(A_1));
+        }
+
+        public void Dispose()
+        {
+            Finalize();
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}
