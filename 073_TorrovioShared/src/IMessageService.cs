@@ -5,8 +5,8 @@ namespace Torrovio.Shared {
     public interface IMessageService {
         string Caption { get; }
         void ShowError(string message);
-        void ShowError(string category, System.Exception ex);
-        void ShowError(string category, System.Exception ex, string message);
+        void ShowError(string category, global::System.Exception ex);
+        void ShowError(string category, global::System.Exception ex, string message);
         void ShowMessage(string message);
         void ShowMessage(string message, string caption);
         bool ShowMessageConfirmation(string message);

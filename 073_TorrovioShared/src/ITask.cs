@@ -11,11 +11,11 @@ namespace Torrovio.Shared
         bool IsCanceled { get; }
         bool IsFaulted { get; }
 
-        Task ContinueWith(System.Action<Task> continuationAction);
-        Task ContinueWith(System.Action<Task> continuationAction, CancellationToken cancellationToken);
-        Task ContinueWith(System.Action<Task> continuationAction, TaskScheduler scheduler);
-        Task ContinueWith(System.Action<Task> continuationAction, TaskContinuationOptions continuationOptions);
-        Task ContinueWith(System.Action<Task> continuationAction, CancellationToken cancellationToken, TaskContinuationOptions continuationOptions, TaskScheduler scheduler);
+        Task ContinueWith(global::System.Action<Task> continuationAction);
+        Task ContinueWith(global::System.Action<Task> continuationAction, CancellationToken cancellationToken);
+        Task ContinueWith(global::System.Action<Task> continuationAction, TaskScheduler scheduler);
+        Task ContinueWith(global::System.Action<Task> continuationAction, TaskContinuationOptions continuationOptions);
+        Task ContinueWith(global::System.Action<Task> continuationAction, CancellationToken cancellationToken, TaskContinuationOptions continuationOptions, TaskScheduler scheduler);
         void Wait();
         void Start();
         void RunSynchronously();

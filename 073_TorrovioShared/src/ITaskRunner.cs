@@ -6,16 +6,16 @@ namespace Torrovio.Shared
 {
     public interface ITaskRunner
     {
-        ITask Run(System.Action action);
-        ITask Run(System.Action action, CancellationToken cancellationToken);
+        ITask Run(global::System.Action action);
+        ITask Run(global::System.Action action, CancellationToken cancellationToken);
 
-		ITask Run(System.Func<Task> function);
-		ITask Run(System.Func<Task> function, CancellationToken cancellationToken);
+		ITask Run(global::System.Func<Task> function);
+		ITask Run(global::System.Func<Task> function, CancellationToken cancellationToken);
 
-        ITask Run(System.Action action, CancellationToken cancellationToken, TaskCreationOptions creationOptions);
+        ITask Run(global::System.Action action, CancellationToken cancellationToken, TaskCreationOptions creationOptions);
 
-        ITask<TResult> Run<TResult>(System.Func<TResult> function);
-        ITask<TResult> Run<TResult>(System.Func<TResult> function, CancellationToken cancellationToken);
+        ITask<TResult> Run<TResult>(global::System.Func<TResult> function);
+        ITask<TResult> Run<TResult>(global::System.Func<TResult> function, CancellationToken cancellationToken);
 
         void WaitAll(IEnumerable<ITask> tasks);
         void WaitAll(IEnumerable<ITask> tasks, CancellationToken cancellationToken);

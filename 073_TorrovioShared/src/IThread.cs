@@ -19,7 +19,7 @@ namespace Torrovio.Shared
 
         void Interrupt();
         void Join();
-        void Join(System.TimeSpan timespan);
+        void Join(global::System.TimeSpan timespan);
         void Join(int millisecondsTimeout);
 
         void Start();

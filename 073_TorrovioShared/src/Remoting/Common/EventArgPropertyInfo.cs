@@ -17,9 +17,9 @@ namespace Torrovio.Shared.Remoting.Common
 		protected internal EventArgPropertyInfo(string propertyName, ObjectInfo valueObjectInfo)
 		{
 			if (string.IsNullOrWhiteSpace(propertyName))
-				throw new System.ArgumentNullException(nameof(propertyName));
+				throw new global::System.ArgumentNullException(nameof(propertyName));
 			PropertyName = propertyName;
-			ValueObjectInfo = valueObjectInfo ?? throw new System.ArgumentNullException(nameof(valueObjectInfo));
+			ValueObjectInfo = valueObjectInfo ?? throw new global::System.ArgumentNullException(nameof(valueObjectInfo));
 		}
 	}
 }
