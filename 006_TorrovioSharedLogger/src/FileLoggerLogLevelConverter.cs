@@ -7,17 +7,17 @@ namespace Torrovio.Shared.Logger
             switch (traceLevel)
             {
                 case "0":
-                    return LogLevel.None;
+                    return LogLevel.Off;
                 case "1":
                     return LogLevel.Error;
                 case "2":
-                    return LogLevel.Warning;
+                    return LogLevel.Warn;
                 case "3":
                     return LogLevel.Info;
                 case "4":
                     return LogLevel.Debug;
                 default:
-                    return LogLevel.Trace;
+                    return LogLevel.All;
             }
         }
 
@@ -25,11 +25,11 @@ namespace Torrovio.Shared.Logger
         {
             switch (logLevel)
             {
-                case LogLevel.None:
+                case LogLevel.Off:
                     return "0";
                 case LogLevel.Error:
                     return "1";
-                case LogLevel.Warning:
+                case LogLevel.Warn:
                     return "2";
                 case LogLevel.Info:
                     return "3";

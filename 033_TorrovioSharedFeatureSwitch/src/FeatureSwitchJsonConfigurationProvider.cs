@@ -73,7 +73,7 @@ namespace Torrovio.Shared.FeatureSwitch
                     throw new ApplicationException(string.Format("Missing {0} assembly attribute", typeof(FeatureSwitchAttribute)));
                 }
 
-                var configFilePath = Path.Combine(mConfigurationLocationService.GetUserLocation(ConfigurationLocation.RoamingAppData),
+                var configFilePath = Path.Combine(mConfigurationLocationService.GetUserLocation(ConfigurationLocation.ApplicationData),
                     featureSwitchAttribute.ConfigFileName);
 
                 var json = mPersistenceService.Load(configFilePath);

@@ -22,27 +22,27 @@ namespace Torrovio.Shared.Configuration
         {
             switch (configurationLocation)
             {
-                case ConfigurationLocation.FolderApplicationData:
+                case ConfigurationLocation.ApplicationData:
                     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DALRERA_FOLDER);
-                case ConfigurationLocation.FolderLocalApplicationData:
+                case ConfigurationLocation.LocalApplicationData:
                     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DALRERA_FOLDER);
-                case ConfigurationLocation.FolderCommonApplicationData:
+                case ConfigurationLocation.CommonApplicationData:
                     string folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DALRERA_COMMON_FOLDER);
                     if (!mDirectoryService.DirectoryExists(folderPath))
                     {
                         mDirectoryService.CreateDirectory(folderPath);
                     }
                     return folderPath;
-                case ConfigurationLocation.FolderProgramFiles:
-                case ConfigurationLocation.FolderMachineConfiguration:
+                case ConfigurationLocation.HomeDrive:
+                case ConfigurationLocation.SystemDrive:
                     return Path.Combine(Path.GetPathRoot(Environment.SystemDirectory)!, DALRERA_FOLDER);
-                case ConfigurationLocation.FolderMyDocuments:
+                case ConfigurationLocation.MyDocuments:
                     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), DALRERA_FOLDER);
-                case ConfigurationLocation.FolderPublicDocuments:
+                case ConfigurationLocation.Public:
                     return Path.Combine(Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments))!, DALRERA_FOLDER);
-                case ConfigurationLocation.FolderTemp:
+                case ConfigurationLocation.Temp:
                     return Path.Combine(Path.Combine(Path.GetTempPath()), DALRERA_FOLDER);
-                case ConfigurationLocation.Application:
+                case ConfigurationLocation.Installation:
                     return GetApplicationLocation();
                 case ConfigurationLocation.Absolute:
                     bool success = mCommonConfigConfigurationLocationService.GetConfigurationLocation(out ConfigurationLocation? location, out string? path);

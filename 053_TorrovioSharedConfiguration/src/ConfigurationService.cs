@@ -99,7 +99,7 @@ namespace Torrovio.Shared.Configuration
                 }
 
                 // Seed the user file from the install file and load it
-                if (configurationBehavior == ConfigurationBehavior.SeedIfLaterVersion)
+                if (configurationBehavior == ConfigurationBehavior.CopyIfNewer)
                 {
                     mFileService.CopyFile(installConfigPath, userConfigPath, true);
                     bool loadedFromUserConfig = LoadInstanceAndVersion(userConfigPath, name, out instance, out _, out string? errorMessage);
@@ -136,7 +136,7 @@ namespace Torrovio.Shared.Configuration
             if (installOk && userOk)
             {
                 // If want Seed behavior, and Install version is later replace user file
-                if (configurationBehavior == ConfigurationBehavior.SeedIfLaterVersion && installVersion > userVersion)
+                if (configurationBehavior == ConfigurationBehavior.CopyIfNewer && installVersion > userVersion)
                 {
                     try
                     {
@@ -302,9 +302,9 @@ namespace Torrovio.Shared.Configuration
                 }
 
                 ConfigurationLocation? useLocation;
-                if (attribute.ConfigurationLocation == ConfigurationLocation.Application)
+                if (attribute.ConfigurationLocation == ConfigurationLocation.Installation)
                 {
-                    useLocation = ConfigurationLocation.Application;
+                    useLocation = ConfigurationLocation.Installation;
                 }
                 else if (!mCommonConfigConfigurationLocationService.GetConfigurationLocation(out useLocation))
                 {
@@ -331,13 +331,13 @@ namespace Torrovio.Shared.Configuration
                     configLocation = GetFallbackAppData();
                 }
                 userConfigPath = Path.Combine(mConfigurationLocationService.GetUserLocation(configLocation.Value), fileName);
-                configurationBehavior = ConfigurationBehavior.SeedIfLaterVersion;
+                configurationBehavior = ConfigurationBehavior.CopyIfNewer;
             }
             else
             {
                 fileName = null!;
                 userConfigPath = null!;
-                configurationBehavior = ConfigurationBehavior.Custom;
+                configurationBehavior = ConfigurationBehavior.DoNotCopy;
             }
         }
 
@@ -347,7 +347,7 @@ namespace Torrovio.Shared.Configuration
                 SharedLoggerConsts.CONFIGURATION,
                  $"ConfigurationLocation directory does not exist. Falling back to ApplicationData.");
 
-            return ConfigurationLocation.FolderApplicationData;
+            return ConfigurationLocation.ApplicationData;
         }
     }
 }

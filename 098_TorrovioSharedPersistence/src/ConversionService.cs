@@ -99,7 +99,7 @@ namespace Torrovio.Shared.Persistence
                 }
 
                 using (var sw = new StringWriterWithEncoding(encoding))
-                using (var xwt = new XmlTextWriter(sw) { Formatting = System.Xml.Formatting.Indented })
+                using (var xwt = new XmlTextWriter(sw) { Formatting = global::System.Xml.Formatting.Indented })
                 {
                     doc.Save(xwt);
                     return sw.ToString();

@@ -78,7 +78,7 @@ namespace Torrovio.Shared.Persistence
 
             var settings = serializationType == SerializationType.Formatted
                 ? mSettings
-                : (serializationType == SerializationType.FullDefault ? mSettingsDefaults : mSettingsNoFormatting);
+                : (serializationType == SerializationType.DefaultValue ? mSettingsDefaults : mSettingsNoFormatting);
 
             settings = GetConverterSettings(settings, converters);
 
@@ -88,7 +88,7 @@ namespace Torrovio.Shared.Persistence
 
         public string Serialize(object instance, string data, string name)
         {
-            return Serialize(instance, data, name, SerializationType.Partial);
+            return Serialize(instance, data, name, SerializationType.Instance | SerializationType.Formatted);
         }
 
         public string Serialize(object instance, string data, string name, SerializationType serializationType)
@@ -110,7 +110,7 @@ namespace Torrovio.Shared.Persistence
 
             var json = Deserialize<JObject>(data);
 
-            if (serializationType.HasFlag(SerializationType.Replace))
+            if (serializationType.HasFlag(SerializationType.Instance))
             {
                 var serialized = Serialize(instance);
                 var tokens = JToken.Parse(serialized);
@@ -124,12 +124,12 @@ namespace Torrovio.Shared.Persistence
                     json.Add(name, tokens);
                 }
             }
-            else if (serializationType.HasFlag(SerializationType.Merge) && json.TryGetValue(name, out var current))
+            else if (serializationType.HasFlag(SerializationType.Properties) && json.TryGetValue(name, out var current))
             {
                 // Only merge complex objects.
                 if (current is JObject obj)
                 {
-                    var defaultSerialized = Serialize(instance, SerializationType.FullDefault);
+                    var defaultSerialized = Serialize(instance, SerializationType.DefaultValue);
                     var defaultJson = JToken.Parse(defaultSerialized);
                     var propertyInfos = instance.GetType().GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
 

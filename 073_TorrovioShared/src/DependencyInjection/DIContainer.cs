@@ -104,10 +104,23 @@ namespace Torrovio.Shared.DependencyInjection
         {
             get
             {
+                yield return Core<ILogger, Torrovio.Shared.Logger.FileLogger>();
+                yield return Core<ILoggerFactory, Torrovio.Shared.Logger.FileLoggerFactory>();
+                yield return Core<ILoggerOptionsService, Torrovio.Shared.Logger.LoggerOptionsService>();
+                yield return Core<ILoggerLogLevelConverter, Torrovio.Shared.Logger.FileLoggerLogLevelConverter>();
+                yield return Core<Torrovio.Shared.Logger.IFileLoggerConfigFactory, Torrovio.Shared.Logger.FileLoggerConfigFactory>();
                 yield return Core<IFileService, Torrovio.Shared.System.Services.FileService>();
+                yield return Core<IDirectoryService, Torrovio.Shared.System.Services.DirectoryService>();
                 yield return Core<IWaitService, Torrovio.Shared.System.Services.WaitService>();
                 yield return Core<IZipFileFactory, Torrovio.Shared.System.Services.ZipFileFactory>();
+                yield return Core<ISerializerService, Torrovio.Shared.Persistence.SerializerService>();
+                yield return Core<IConversionService, Torrovio.Shared.Persistence.ConversionService>();
+                yield return Core<IPersistorFactory, Torrovio.Shared.Persistence.PersistorFactory>();
                 yield return Core<IPersistenceService, Torrovio.Shared.Persistence.PersistenceService>();
+                yield return Core<IConfigurationLocationService, Torrovio.Shared.Configuration.ConfigurationLocationService>();
+                yield return Core<Torrovio.Shared.Configuration.ICommonConfigConfigurationLocationService, Torrovio.Shared.Configuration.CommonConfigConfigurationLocationService>();
+                yield return Core<IConfigurationService, Torrovio.Shared.Configuration.ConfigurationService>();
+                yield return Core<Torrovio.Shared.FeatureSwitch.IFeatureSwitchConfigurationFactory, Torrovio.Shared.FeatureSwitch.FeatureSwitchConfigurationFactory>();
                 yield return Core<IFeatureSwitchService, Torrovio.Shared.FeatureSwitch.FeatureSwitchService>();
             }
         }
