@@ -68,7 +68,7 @@ namespace RaltaRix.Adapters
 
         #region Private Methods
 
-        private string GetRealKey(Design.ComponentIdentity id, string key)
+        private string GetRealKey(RaltaRix.Design.ComponentIdentity id, string key)
         {
             return string.Format("{0}+{1}", id, key);
         }
@@ -97,7 +97,7 @@ namespace RaltaRix.Adapters
 
         #region IControlKeyManager Members
 
-        public void AssociateKeyWithControl(Design.ComponentIdentity id, IControl instance, string key)
+        public void AssociateKeyWithControl(RaltaRix.Design.ComponentIdentity id, IControl instance, string key)
         {
             lock (mSyncRoot)
             {
@@ -113,7 +113,7 @@ namespace RaltaRix.Adapters
             }
         }
 
-        public void DisassociateKeyWithControl(Design.ComponentIdentity id, string key)
+        public void DisassociateKeyWithControl(RaltaRix.Design.ComponentIdentity id, string key)
         {
             if (mIsDisposed == true)
             {
@@ -135,7 +135,7 @@ namespace RaltaRix.Adapters
             }
         }
 
-        public void ReassociateKeyWithControl(Design.ComponentIdentity id, IControl instance, string oldKey, string newKey)
+        public void ReassociateKeyWithControl(RaltaRix.Design.ComponentIdentity id, IControl instance, string oldKey, string newKey)
         {
             lock (mSyncRoot)
             {
@@ -144,7 +144,7 @@ namespace RaltaRix.Adapters
             }
         }
 
-        public IControl GetControl(Design.ComponentIdentity id, string key)
+        public IControl GetControl(RaltaRix.Design.ComponentIdentity id, string key)
         {
             IControl control = null;
             lock (mSyncRoot)
@@ -159,7 +159,7 @@ namespace RaltaRix.Adapters
             return control;
         }
 
-        public bool IsKeyAssociatedWithControl(Design.ComponentIdentity id, string key)
+        public bool IsKeyAssociatedWithControl(RaltaRix.Design.ComponentIdentity id, string key)
         {
             bool isAssociated = false;
             lock (mSyncRoot)

@@ -1815,7 +1815,7 @@ namespace RaltaRix.Adapters
 		/// <returns>
 		///   <c>true</c> if [is prototype CREATED] [the specified prototype control]; otherwise, <c>false</c>.
 		/// </returns>
-		private bool? IsPrototypeCreated(MatchControl prototypeControl, Design.ComponentIdentity cloneControlId)
+		private bool? IsPrototypeCreated(MatchControl prototypeControl, RaltaRix.Design.ComponentIdentity cloneControlId)
 		{
 			bool? prototypeCreated = null;
 			if (ExtendedProperty.GetUniqueId(prototypeControl) == cloneControlId)

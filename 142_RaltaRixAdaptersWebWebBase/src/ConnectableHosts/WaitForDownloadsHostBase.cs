@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using Torrovio.UIAutomation;
 using RaltaRix.Automation;
+using RaltaRix.Design;
 using System.Collections;
 using System.Reflection;
 using System.Threading.Tasks;

@@ -8,7 +8,7 @@ namespace RaltaRix.Automation.Debugging
         /// <summary>
         /// The id of the Automation process with the breakpoint.
         /// </summary>
-        public Design.ComponentIdentity AutomationId { get; set; }
+        public RaltaRix.Design.ComponentIdentity AutomationId { get; set; }
         /// <summary>
         /// The id of the link
         /// </summary>
@@ -27,13 +27,13 @@ namespace RaltaRix.Automation.Debugging
         /// <summary>
         /// The id for the destination block for the link
         /// </summary>
-        public Design.ComponentIdentity ToBlockId { get; set; }
+        public RaltaRix.Design.ComponentIdentity ToBlockId { get; set; }
         /// <summary>
         /// The id for the source block from the link.
         /// </summary>
-        public Design.ComponentIdentity FromBlockId { get; set; }
-        public Design.ComponentIdentity FromComponentId { get; set; }
-        public Design.ComponentIdentity ToComponentId { get; set; }
+        public RaltaRix.Design.ComponentIdentity FromBlockId { get; set; }
+        public RaltaRix.Design.ComponentIdentity FromComponentId { get; set; }
+        public RaltaRix.Design.ComponentIdentity ToComponentId { get; set; }
         public string FromBlockName { get; set; }
         public string ToBlockName { get; set; }
         public string FromComponentName { get; set; }

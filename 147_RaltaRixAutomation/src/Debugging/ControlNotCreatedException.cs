@@ -3,11 +3,11 @@ namespace RaltaRix.Automation.Debugging
 {
 	public class ControlNotCreatedException: System.ApplicationException
 	{
-		public Design.ComponentIdentity ControlId { get; }
+		public RaltaRix.Design.ComponentIdentity ControlId { get; }
 
-		public ControlNotCreatedException(Design.ComponentIdentity controlId)
+		public ControlNotCreatedException(RaltaRix.Design.ComponentIdentity controlId)
 		{
-			if (Design.ComponentIdentity.IsNullOrEmpty(controlId))
+			if (RaltaRix.Design.ComponentIdentity.IsNullOrEmpty(controlId))
 			{
 				throw new ArgumentNullException(nameof(controlId));
 			}

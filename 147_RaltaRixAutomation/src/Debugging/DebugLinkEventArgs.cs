@@ -4,14 +4,14 @@ namespace RaltaRix.Automation.Debugging
 {
     public class DebugLinkEventArgs : EventArgs
     {
-        public Design.ComponentIdentity AutomationId { get; }
+        public RaltaRix.Design.ComponentIdentity AutomationId { get; }
         public int LinkPartId { get; }
 
         public int ThreadId { get; }
         public StepMode StepMode { get; }
         public BreakpointInfo Breakpoint { get; }
 
-        public DebugLinkEventArgs(Design.ComponentIdentity automationId, int linkPartId, int threadId, StepMode stepMode, BreakpointInfo breakpoint)
+        public DebugLinkEventArgs(RaltaRix.Design.ComponentIdentity automationId, int linkPartId, int threadId, StepMode stepMode, BreakpointInfo breakpoint)
         {
             this.AutomationId = automationId;
             this.LinkPartId = linkPartId;

@@ -9,7 +9,7 @@ namespace Torrovio.Autopilot.Design.ViewModels
     using Torrovio.Core.Shared.ViewModels;
     using Torrovio.RaltaRix;
     using Torrovio.Shared;
-    using RaltaRix.Design;
+    using global::RaltaRix.Design;
 
     /// <summary>
     /// The view model for update automation context action.

@@ -79,7 +79,7 @@ public class AddDependenciesStep : BaseStep, IAddDependenciesStep
                 var xDocument = new XDocument().Parse(content);
                 var rootNode = xDocument.Root;
 
-                var instanceIds = rootNode.Descendants().Where(e => e.Name.LocalName == DesignCompXmlConsts.INSTANCE_ID_NODE).Select(e => new RaltaRix.Design.ComponentIdentity(e.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE).Value)).Except(new List<RaltaRix.Design.ComponentIdentity> { new RaltaRix.Design.ComponentIdentity("EMPTY") });
+                var instanceIds = rootNode.Descendants().Where(e => e.Name.LocalName == DesignCompXmlConsts.INSTANCE_ID_NODE).Select(e => new global::RaltaRix.Design.ComponentIdentity(e.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE).Value)).Except(new List<global::RaltaRix.Design.ComponentIdentity> { new global::RaltaRix.Design.ComponentIdentity("EMPTY") });
 
                 var automationHeaderNodeId = mDesignComponentHelperService.GetFileComponentId(automationFile);
 

@@ -9,6 +9,7 @@ using Torrovio.Core.Extensions;
 using Torrovio.LegacyUpgrade.Shared.Models;
 using Torrovio.LegacyUpgrade.Shared.Services;
 using Torrovio.RaltaRix;
+using RaltaRix.Design;
 using Torrovio.RaltaRix.Design;
 using Torrovio.Shared;
 using Torrovio.Tools.Services;

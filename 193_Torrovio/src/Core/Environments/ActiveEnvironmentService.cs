@@ -1,6 +1,6 @@
 namespace Torrovio.Core.Environments
 {
-    using RaltaRix.Design;
+    using global::RaltaRix.Design;
     using Torrovio.Core.Serialization.Serializer;
     using Torrovio.Core.Services;
     using Torrovio.Shared;

@@ -1,6 +1,6 @@
 namespace Torrovio.Core.Extensions
 {
-    using RaltaRix.Design;
+    using global::RaltaRix.Design;
     using System.ComponentModel;
     using System.ComponentModel.Design;
     using System.Diagnostics.CodeAnalysis;

@@ -4,7 +4,7 @@ namespace Torrovio.Core.RaltaRixServices
     using System.Collections.Generic;
     using System.ComponentModel;
     using RaltaRix;
-    using RaltaRix.Design;
+    using global::RaltaRix.Design;
     using Torrovio.RaltaRix;
 
     /// <summary>
