@@ -39,7 +39,7 @@ namespace RaltaRix.Adapters.Siebel
         static readonly object mAfterLastLineEvent = new object();
         #region Events
 
-        [Design.MemberAlias("Siebel.WindowFound")]
+        [RaltaRix.Design.MemberAlias("Siebel.WindowFound")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Private)]
 		public event EventHandler ObjectWindowFound
 		{
@@ -53,7 +53,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.ActiveRowChanging")]
+		[RaltaRix.Design.MemberAlias("Siebel.ActiveRowChanging")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListRowCancelEventHandler ActiveRowChanging
 		{
@@ -67,7 +67,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.ActiveRowChanged")]
+		[RaltaRix.Design.MemberAlias("Siebel.ActiveRowChanged")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListRowEventHandler ActiveRowChanged
 		{
@@ -81,7 +81,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.SortingColumn")]
+		[RaltaRix.Design.MemberAlias("Siebel.SortingColumn")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListColumnSortCancelEventHandler SortingColumn
 		{
@@ -95,7 +95,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.ColumnSorted")]
+		[RaltaRix.Design.MemberAlias("Siebel.ColumnSorted")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListColumnSortEventHandler ColumnSorted
 		{
@@ -109,7 +109,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.ClickingCell")]
+		[RaltaRix.Design.MemberAlias("Siebel.ClickingCell")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListCellCancelEventHandler ClickingCell
 		{
@@ -123,7 +123,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.CellClick")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellClick")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListCellEventHandler CellClick
 		{
@@ -137,7 +137,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.ClickingCellLink")]
+		[RaltaRix.Design.MemberAlias("Siebel.ClickingCellLink")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListCellCancelEventHandler ClickingCellLink
 		{
@@ -151,7 +151,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.CellLinkClick")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellLinkClick")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListCellEventHandler CellLinkClick
 		{
@@ -165,7 +165,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.CellControlGotFocus")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellControlGotFocus")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListCellEventHandler CellControlGotFocus
 		{
@@ -179,7 +179,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.CellControlLostFocus")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellControlLostFocus")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListCellEventHandler CellControlLostFocus
 		{
@@ -193,7 +193,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-		[Design.MemberAlias("Siebel.CellControlPopupDisplayed")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellControlPopupDisplayed")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public event SiebelListCellEventHandler CellControlPopupDisplayed
 		{
@@ -207,7 +207,7 @@ namespace RaltaRix.Adapters.Siebel
 			}
 		}
 
-        [Design.MemberAlias("Siebel.BeforeLineUp")]
+        [RaltaRix.Design.MemberAlias("Siebel.BeforeLineUp")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.ComponentModel.CancelEventHandler BeforeLineUp
         {
@@ -221,7 +221,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.BeforeLineDown")]
+        [RaltaRix.Design.MemberAlias("Siebel.BeforeLineDown")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.ComponentModel.CancelEventHandler BeforeLineDown
         {
@@ -235,7 +235,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.AfterLineUp")]
+        [RaltaRix.Design.MemberAlias("Siebel.AfterLineUp")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.EventHandler AfterLineUp
         {
@@ -249,7 +249,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.AfterLineDown")]
+        [RaltaRix.Design.MemberAlias("Siebel.AfterLineDown")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.EventHandler AfterLineDown
         {
@@ -263,7 +263,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.BeforePageUp")]
+        [RaltaRix.Design.MemberAlias("Siebel.BeforePageUp")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.ComponentModel.CancelEventHandler BeforePageUp
         {
@@ -277,7 +277,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.BeforePageDown")]
+        [RaltaRix.Design.MemberAlias("Siebel.BeforePageDown")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.ComponentModel.CancelEventHandler BeforePageDown
         {
@@ -291,7 +291,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.AfterPageUp")]
+        [RaltaRix.Design.MemberAlias("Siebel.AfterPageUp")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.EventHandler AfterPageUp
         {
@@ -305,7 +305,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.AfterPageDown")]
+        [RaltaRix.Design.MemberAlias("Siebel.AfterPageDown")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.EventHandler AfterPageDown
         {
@@ -330,7 +330,7 @@ namespace RaltaRix.Adapters.Siebel
 
         #endregion
 
-        [Design.MemberAlias("Siebel.BeforeFirstLine")]
+        [RaltaRix.Design.MemberAlias("Siebel.BeforeFirstLine")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.ComponentModel.CancelEventHandler BeforeFirstLine
         {
@@ -343,7 +343,7 @@ namespace RaltaRix.Adapters.Siebel
                 Events.RemoveHandler(mBeforeFirstLineEvent, value);
             }
         }
-        [Design.MemberAlias("Siebel.BeforeLastLine")]
+        [RaltaRix.Design.MemberAlias("Siebel.BeforeLastLine")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.ComponentModel.CancelEventHandler BeforeLastLine
         {
@@ -357,7 +357,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.AfterFirstLine")]
+        [RaltaRix.Design.MemberAlias("Siebel.AfterFirstLine")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.EventHandler AfterFirstLine
         {
@@ -371,7 +371,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        [Design.MemberAlias("Siebel.AfterLastLine")]
+        [RaltaRix.Design.MemberAlias("Siebel.AfterLastLine")]
         [TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
         public event System.EventHandler AfterLastLine
         {
@@ -500,7 +500,7 @@ namespace RaltaRix.Adapters.Siebel
 				/// <summary>
 		/// Gets the Number of rows to Display for a dynamic list.
 		/// </summary>
-		[Design.MemberAlias("Siebel.DisplayRows")]
+		[RaltaRix.Design.MemberAlias("Siebel.DisplayRows")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -516,7 +516,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <summary>
 		/// Gets the Number of columns to Display.
 		/// </summary>
-		[Design.MemberAlias("Siebel.Columns")]
+		[RaltaRix.Design.MemberAlias("Siebel.Columns")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -532,7 +532,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <summary>
 		/// Gets the Number of visible rows.
 		/// </summary>
-		[Design.MemberAlias("Siebel.Rows")]
+		[RaltaRix.Design.MemberAlias("Siebel.Rows")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -551,7 +551,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// </summary>
 		/// <exception cref="ArgumentOutOfRangeException">When Value is less than or equal to 0</exception>
 		/// <exception cref="ArgumentOutOfRangeException">When Value is greater that the number of visible rows</exception>
-		[Design.MemberAlias("Siebel.ActiveRow")]
+		[RaltaRix.Design.MemberAlias("Siebel.ActiveRow")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -587,7 +587,7 @@ namespace RaltaRix.Adapters.Siebel
         /// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
         /// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
         /// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-        [Design.MemberAlias("Siebel.GetCellValue")]
+        [RaltaRix.Design.MemberAlias("Siebel.GetCellValue")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public string GetCellValue(int row, int column)
 		{
@@ -619,7 +619,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-		[Design.MemberAlias("Siebel.GetCellEditValue")]
+		[RaltaRix.Design.MemberAlias("Siebel.GetCellEditValue")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public string GetCellEditValue(int row, int column)
 		{
@@ -648,7 +648,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// </returns>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-		[Design.MemberAlias("Siebel.GetHeading")]
+		[RaltaRix.Design.MemberAlias("Siebel.GetHeading")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public string GetHeading(int column)
 		{
@@ -670,7 +670,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <returns>
 		/// An array of strings containing the column names for the list.
 		/// </returns>
-		[Design.MemberAlias("Siebel.GetHeadings")]
+		[RaltaRix.Design.MemberAlias("Siebel.GetHeadings")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public string[] GetHeadings()
 		{
@@ -680,7 +680,7 @@ namespace RaltaRix.Adapters.Siebel
 			return items;
 		}
 
-		[Design.MemberAlias("Siebel.GetColumnFromHeading")]
+		[RaltaRix.Design.MemberAlias("Siebel.GetColumnFromHeading")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public int GetColumnFromHeading(string Heading)
 		{
@@ -692,7 +692,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <summary>
 		/// Gets an int array containing the selected rows (1 based)
 		/// </summary>
-		[Design.MemberAlias("Siebel.GetSelectedRows")]
+		[RaltaRix.Design.MemberAlias("Siebel.GetSelectedRows")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public int[] GetSelectedRows()
 		{
@@ -705,7 +705,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// Sets the selected rows (1 based) on the List control based on the supplied index values.
 		/// </summary>
 		/// <param name="rows">An int array containing the row numbers to select.</param>
-		[Design.MemberAlias("Siebel.SetSelectedRows")]
+		[RaltaRix.Design.MemberAlias("Siebel.SetSelectedRows")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void SetSelectedRows(int[] rows)
 		{
@@ -718,7 +718,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// Sets the selected rows (1 based) on the List control based on the supplied string of comma-delimited index values.
 		/// </summary>
 		/// <param name="rows">A string containing comma-delimited row numbers to select - must be numeric values only.</param>
-		[Design.MemberAlias("Siebel.SetSelectedRows")]
+		[RaltaRix.Design.MemberAlias("Siebel.SetSelectedRows")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void SetSelectedRows(string rows)
 		{
@@ -745,7 +745,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <summary>
 		/// Scrolls the grid up a line.
 		/// </summary>
-		[Design.MemberAlias("Siebel.LineUp")]
+		[RaltaRix.Design.MemberAlias("Siebel.LineUp")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void LineUp()
 		{
@@ -756,7 +756,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <summary>
 		/// Scrolls the grid down a line.
 		/// </summary>
-		[Design.MemberAlias("Siebel.LineDown")]
+		[RaltaRix.Design.MemberAlias("Siebel.LineDown")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void LineDown()
 		{
@@ -767,7 +767,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <summary>
 		/// Scrolls the grid up a page.
 		/// </summary>
-		[Design.MemberAlias("Siebel.PageUp")]
+		[RaltaRix.Design.MemberAlias("Siebel.PageUp")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void PageUp()
 		{
@@ -778,7 +778,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <summary>
 		/// Scrolls the grid down a page.
 		/// </summary>
-		[Design.MemberAlias("Siebel.PageDown")]
+		[RaltaRix.Design.MemberAlias("Siebel.PageDown")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void PageDown()
 		{
@@ -796,7 +796,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-		[Design.MemberAlias("Siebel.SetCellValue")]
+		[RaltaRix.Design.MemberAlias("Siebel.SetCellValue")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void SetCellValue(int row, int column, string value)
 		{
@@ -829,7 +829,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-		[Design.MemberAlias("Siebel.SetCellValue")]
+		[RaltaRix.Design.MemberAlias("Siebel.SetCellValue")]
 		[MemberVisibility(MemberVisibilityLevel.FrameworkOnly)]
 		[Obsolete]
 		public void SetCellValue(int row, int column, string value, string editValue, bool isLink)
@@ -846,7 +846,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-		[Design.MemberAlias("Siebel.CellPerformClick")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellPerformClick")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void CellPerformClick(int row, int column)
 		{
@@ -876,7 +876,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
 
-		[Design.MemberAlias("Siebel.CellLinkPerformClick")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellLinkPerformClick")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void CellLinkPerformClick(int row, int column)
 		{
@@ -905,7 +905,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-		[Design.MemberAlias("Siebel.CellExpandCollapseRow")]
+		[RaltaRix.Design.MemberAlias("Siebel.CellExpandCollapseRow")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		[Description("Clicks the icon within a cell that causes the row to toggle expanding/collapsing.")]
 		
@@ -937,7 +937,7 @@ namespace RaltaRix.Adapters.Siebel
         /// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
         /// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
         /// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-        [Design.MemberAlias("Siebel.CellShowPopup")]
+        [RaltaRix.Design.MemberAlias("Siebel.CellShowPopup")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void CellShowPopup(int row, int column)
 		{
@@ -967,7 +967,7 @@ namespace RaltaRix.Adapters.Siebel
 		/// <exception cref="ArgumentOutOfRangeException">Row cannot be greater than the number of visible rows.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be less than or equal to zero.</exception>
 		/// <exception cref="ArgumentOutOfRangeException">Column cannot be greater than the number of available columns.</exception>
-		[Design.MemberAlias("Siebel.SetActiveCell")]
+		[RaltaRix.Design.MemberAlias("Siebel.SetActiveCell")]
 		[TypeManagement.MemberVisibility(TypeManagement.MemberVisibilityLevel.Published)]
 		public void SetActiveCell(int row, int column)
 		{

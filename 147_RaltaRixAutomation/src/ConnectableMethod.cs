@@ -31,7 +31,7 @@ using Torrovio.Shared.Remoting.Common;
 namespace RaltaRix.Automation
 {
     [Serializable]
-    [Design.Replacable(true)]
+    [RaltaRix.Design.Replacable(true)]
     [ConnectionBlock("RaltaRix.Automation.Design.ConnectionBlocks.MethodBlock", "RaltaRix.Automation.Design")]
     [ConnectableDesignInfo("RaltaRix.Automation.Design.ConnectableMethodDesignInfo", "RaltaRix.Automation.Design")]
     public class ConnectableMethod : ConnectableWorker, IConnectableMethod, IConnectableHost

@@ -11,7 +11,7 @@ namespace RaltaRix.Adapters.Targets
 	public interface ITreeViewTarget
 		: IControlTarget
 	{
-		[Design.ListType( typeof( ITreeViewTargetNode ) )]
+		[RaltaRix.Design.ListType( typeof( ITreeViewTargetNode ) )]
 		IList Nodes{ get; }
 		ITreeViewTargetNode SelectedNode{ get; }
 		#region Methods
@@ -32,7 +32,7 @@ namespace RaltaRix.Adapters.Targets
         string[] FullPath { get; }
         bool IsExpanded { get; }
         bool IsSelected { get; }
-        [Design.ListType( typeof( ITreeViewTargetNode ) )]
+        [RaltaRix.Design.ListType( typeof( ITreeViewTargetNode ) )]
         IList Nodes { get; }
         ITreeViewTargetNode Parent { get; }
         string Text { get; }
