@@ -9,7 +9,7 @@ namespace Torrovio.Controls.Variables
     using System.ComponentModel;
     using System.Drawing;
     using System.Reflection;
-    using RaltaRix.Design;
+    using global::RaltaRix.Design;
 
     /// <summary>
     /// Connectable Automation String Class.
