@@ -8,7 +8,7 @@ namespace RaltaRix.Utils.Extensions
     /// <summary>
     /// Extension methods for types, members and parameters.
     /// </summary>
-    public static class TypeExtension
+    public static partial class TypeExtensions
     {
         private static readonly Type[] sSimpleTypes =
         {
