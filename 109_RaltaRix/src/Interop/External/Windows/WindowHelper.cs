@@ -1,0 +1,152 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+
+namespace RaltaRix.Interop.External.Windows
+{
+    /// <summary>
+    /// Helpers over the window functions of user32.dll.
+    /// </summary>
+    public static class WindowHelper
+    {
+        /// <summary>The scale factor unit: 10000 stands for 100 %.</summary>
+        private const int SCALE_UNIT = 10000;
+        private const int DEFAULT_DPI = 96;
+        private const int MAX_CLASS_NAME = 256;
+
+        [DllImport("user32.dll")]
+        private static extern bool IsZoomed(IntPtr hWnd);
+
+        /// <summary>
+        /// The screen's scaling (horizontal in X, vertical in Y) in units of 1/10000:
+        /// 10000 for 100 %, 15000 for 150 %.
+        /// </summary>
+        public static Point CombinedScaleFactor
+        {
+            get
+            {
+                using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+                {
+                    return new Point((int)Math.Round(graphics.DpiX * SCALE_UNIT / DEFAULT_DPI),
+                                     (int)Math.Round(graphics.DpiY * SCALE_UNIT / DEFAULT_DPI));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The window's handle as text, e.g. HWND:001DF402.
+        /// </summary>
+        public static string HwndToString(IntPtr hwnd)
+        {
+            return string.Format("HWND:{0:X8}", hwnd.ToInt64());
+        }
+
+        /// <summary>
+        /// The process id as text, e.g. PID:4711.
+        /// </summary>
+        public static string PidToString(int pid)
+        {
+            return string.Format("PID:{0}", pid);
+        }
+
+        public static int GetProcessIdByHandle(IntPtr hwnd)
+        {
+            int processId = 0;
+            User.GetWindowThreadProcessId(hwnd, ref processId);
+            return processId;
+        }
+
+        /// <summary>
+        /// The window's rectangle in screen coordinates.
+        /// </summary>
+        public static Rectangle GetScreenRectangle(IntPtr hwnd)
+        {
+            var rect = new RECT();
+            if (!User.GetWindowRect(hwnd, ref rect))
+                return Rectangle.Empty;
+            return Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right, rect.Bottom);
+        }
+
+        public static bool IsMinimized(IntPtr hwnd)
+        {
+            return User.IsIconic(hwnd);
+        }
+
+        public static bool IsMaximized(IntPtr hwnd)
+        {
+            return IsZoomed(hwnd);
+        }
+
+        public static string GetWindowText(IntPtr hwnd, int maxLength)
+        {
+            var text = new StringBuilder(maxLength + 1);
+            User.GetWindowText(hwnd, text, text.Capacity);
+            return text.ToString();
+        }
+
+        public static string GetWindowClassName(IntPtr hwnd)
+        {
+            var className = new StringBuilder(MAX_CLASS_NAME);
+            User.GetClassName(hwnd, className, className.Capacity);
+            return className.ToString();
+        }
+
+        /// <summary>
+        /// The top-level window that holds the window (the window itself when it has no parent).
+        /// </summary>
+        public static IntPtr GetTopParentForm(IntPtr hwnd)
+        {
+            IntPtr top = hwnd;
+            for (IntPtr parent = User.GetParent(hwnd); parent != IntPtr.Zero; parent = User.GetParent(parent))
+                top = parent;
+            return top;
+        }
+
+        /// <summary>
+        /// Divides the rectangle by the screen's scale factor (see <see cref="CombinedScaleFactor"/>);
+        /// without the combined factor the rectangle stays as it is.
+        /// </summary>
+        public static void ReduceByScalingFactor(ref Rectangle rectangle, bool useCombinedScaleFactor)
+        {
+            if (!useCombinedScaleFactor)
+                return;
+            Point factor = CombinedScaleFactor;
+            rectangle = Rectangle.FromLTRB(
+                rectangle.Left * SCALE_UNIT / factor.X,
+                rectangle.Top * SCALE_UNIT / factor.Y,
+                rectangle.Right * SCALE_UNIT / factor.X,
+                rectangle.Bottom * SCALE_UNIT / factor.Y);
+        }
+
+        /// <summary>
+        /// Waits until the process shows a visible top-level window and gives its title and class.
+        /// </summary>
+        /// <exception cref="InvalidOperationException">The process exited first.</exception>
+        /// <exception cref="TimeoutException">No such window within the timeout.</exception>
+        public static void WaitForToplevelVisible(Process process, out string windowTitle, out string windowClass, int timeoutMs, int pollIntervalMs)
+        {
+            if (process == null)
+                throw new ArgumentNullException(nameof(process));
+            var watch = Stopwatch.StartNew();
+            while (true)
+            {
+                process.Refresh();
+                if (process.HasExited)
+                    throw new InvalidOperationException(string.Format("Process {0} exited before it showed a window.", PidToString(process.Id)));
+                IntPtr hwnd = process.MainWindowHandle;
+                if (hwnd != IntPtr.Zero && User.IsWindowVisible(hwnd))
+                {
+                    windowTitle = GetWindowText(hwnd, 512);
+                    windowClass = GetWindowClassName(hwnd);
+                    return;
+                }
+                if (watch.ElapsedMilliseconds >= timeoutMs)
+                    throw new TimeoutException(string.Format("No visible window of process {0} within {1} ms.", PidToString(process.Id), timeoutMs));
+                Thread.Sleep(pollIntervalMs);
+            }
+        }
+    }
+}
