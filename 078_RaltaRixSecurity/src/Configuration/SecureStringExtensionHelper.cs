@@ -23,7 +23,7 @@ namespace RaltaRix.Security.Configuration
 			}
 			
 			// ReSharper disable once JoinDeclarationAndInitializer
-			nint valuePtr = nint.Zero;
+			nint valuePtr = IntPtr.Zero;
 			try
 			{
 				valuePtr = Marshal.SecureStringToGlobalAllocUnicode(thisSecureString);

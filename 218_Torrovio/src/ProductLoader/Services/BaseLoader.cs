@@ -11,6 +11,7 @@ namespace Torrovio.ProductLoader.Services
   using Torrovio.Updater.Client;
   using Torrovio.Updater.Configuration;
   using Torrovio.Updater.Models;
+  using Torrovio.Updater.Models.Client;
   using Torrovio.Updater.Services;
   using Torrovio.Updater.TypeManagement;
   using Torrovio.Updater.Utils.Services;

@@ -13,7 +13,7 @@ using Torrovio.Updater.Models;
 using Torrovio.Updater.Models.Package;
 using Torrovio.Updater.Services;
 using Torrovio.Updater.TypeManagement;
-using Torrovio.Updater.Utils.Extensions;
+using RaltaRix.Security.Configuration;
 using Torrovio.Updater.Utils.Services;
 using Torrovio.UpdaterService.Client;
 
@@ -176,7 +176,7 @@ namespace Torrovio.ProductLoader.Services
                 string defaultLoadFile;
 
                 // If the lopad package has reporting information available, default to the Rpa Agile Desktop, else Torrovio.Loader.Rpa.exe
-                if (packageManifest?.ProjectType == Runtime2ProjectType.Rpa)
+                if (packageManifest?.ProjectType == Runtime2ProjectType.AgileDesktop)
                     defaultLoadFile = "Torrovio.RobotAgileDesktop.exe";
                 else
                     defaultLoadFile = ProductManifest.LaunchExe;

@@ -11,7 +11,7 @@ using Torrovio.Updater.Models.Client;
 using Torrovio.Updater.Models.Package;
 using Torrovio.Updater.Services;
 using Torrovio.Updater.TypeManagement;
-using Torrovio.Updater.Utils.Extensions;
+using RaltaRix.Security.Configuration;
 using Torrovio.Updater.Utils.Services;
 using System.IO;
 

@@ -3,7 +3,7 @@ namespace Torrovio.Updater.Models.Package
     /// <summary>
     /// Runtime v2 version project types.
     /// </summary>
-    internal enum Runtime2ProjectType
+    public enum Runtime2ProjectType
     {
         /// <summary>
         /// Runtime version.

@@ -262,7 +262,7 @@ namespace Torrovio.Updater.TypeManagement
 
                 // Get the runtime framework folder (latest if there are many)
                 var latestNetCoreVersion = RuntimeEnvironment.GetRuntimeDirectory();
-                var dotnetName = latestNetCoreVersion.Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries).Last();
+                var dotnetName = latestNetCoreVersion.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).Last();
 
                 // Get the windows dektop folder
                 var windowsDesktopRoot = Path.Combine(latestNetCoreVersion, @"..\..\");

@@ -4,7 +4,7 @@ using System.Reflection;
 namespace Torrovio.Updater.TypeManagement;
 
 [Flags]
-internal enum AssemblyResolverFlag
+public enum AssemblyResolverFlag
 {
     None = 0,
     AssemblyResolution = 1,
@@ -12,7 +12,7 @@ internal enum AssemblyResolverFlag
     PrioritizeSubfolders = 4,
 }
 
-internal interface IAssemblyLoader : IDisposable
+public interface IAssemblyLoader : IDisposable
 {
     void SubscribeToDomainEvents(Func<string, Assembly> assemblyResolve, Action<Assembly> assemblyLoaded);
     Assembly Load(string assemblyName);

@@ -12,7 +12,7 @@ using log4net.Util;
 namespace Torrovio.Updater.TypeManagement
 {
     [Serializable]
-    class ProductAssemblyResolver : IDisposable
+    public class ProductAssemblyResolver : IDisposable
     {
         private readonly System.Collections.Concurrent.ConcurrentDictionary<string, System.Reflection.Assembly> mProcessedAssemblies =
             new System.Collections.Concurrent.ConcurrentDictionary<string, System.Reflection.Assembly>(StringComparer.OrdinalIgnoreCase);

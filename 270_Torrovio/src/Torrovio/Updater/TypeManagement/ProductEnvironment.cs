@@ -156,7 +156,7 @@ namespace Torrovio.Updater.TypeManagement
                 
                 if (name.StartsWith(TORROVIO_PRODUCT_ENV_VAR, StringComparison.OrdinalIgnoreCase))
                 {
-                    string productName = name[TORROVIO_PRODUCT_ENV_VAR.Length..];
+                    string productName = name.Substring(TORROVIO_PRODUCT_ENV_VAR.Length);
 
                     StringBuilder corrected = new StringBuilder(productName);
 
@@ -309,7 +309,7 @@ namespace Torrovio.Updater.TypeManagement
 
             if (cache.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                cache = cache[..^1];
+                cache = cache.Substring(0, cache.Length - 1);
             }
 
             return cache;

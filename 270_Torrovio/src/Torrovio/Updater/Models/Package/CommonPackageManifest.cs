@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Torrovio.Updater.Models.Package
 {
-    internal class CommonPackageManifest
+    public class CommonPackageManifest
     {
         public virtual string? PackageName { get; set; }
         

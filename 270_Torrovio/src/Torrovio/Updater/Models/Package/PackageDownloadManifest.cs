@@ -4,7 +4,7 @@ using System.Security;
 
 namespace Torrovio.Updater.Models.Package
 {
-    internal class PackageDownloadManifest : IDisposable
+    public class PackageDownloadManifest : IDisposable
     {
         public bool IsBasicAuth { get; set; } = false;
 

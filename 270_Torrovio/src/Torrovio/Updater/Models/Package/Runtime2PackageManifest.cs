@@ -5,7 +5,7 @@ using System.ComponentModel;
 
 namespace Torrovio.Updater.Models.Package
 {
-    internal class Runtime2PackageManifest : CommonPackageManifest
+    public class Runtime2PackageManifest : CommonPackageManifest
     {
         [JsonProperty("Id")]
         public string? ProjectId { get; set; }
