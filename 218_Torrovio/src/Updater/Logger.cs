@@ -6,7 +6,6 @@ using log4net.Appender;
 using log4net.Config;
 using log4net.Core;
 using log4net.Layout;
-using log4net.Repository.Hierarchy;
 using Torrovio.Updater.Configuration;
 
 namespace Torrovio.Updater
@@ -37,9 +36,9 @@ namespace Torrovio.Updater
                 return;
             }
 
-            XmlConfigurator.Configure(repository);
-            if (repository.Configured && ((Hierarchy)repository).Root.Appenders.Count > 0)
+            if (System.Configuration.ConfigurationManager.GetSection("log4net") != null)
             {
+                XmlConfigurator.Configure(repository);
                 return;
             }
 

@@ -69,8 +69,9 @@ namespace Torrovio.Updater.TypeManagement
         /// Initializes a new instance of the product design environment class.
         /// </summary>
         /// <param name="configuration">Represents configuration of the product design environment.</param>
+        /// <remarks>Outside Windows there are no machine-level variables (Mono returns none); the product variables come with the process environment.</remarks>
         public ProductEnvironment(IConfiguration configuration)
-            : this(configuration, EnvironmentVariableTarget.Machine)
+            : this(configuration, Environment.OSVersion.Platform == PlatformID.Win32NT ? EnvironmentVariableTarget.Machine : EnvironmentVariableTarget.Process)
         {
         }
 
