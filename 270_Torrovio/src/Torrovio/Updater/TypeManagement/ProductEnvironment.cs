@@ -69,8 +69,9 @@ namespace Torrovio.Updater.TypeManagement
         /// Initializes a new instance of the product design environment class.
         /// </summary>
         /// <param name="configuration">Represents configuration of the product design environment.</param>
+        /// <remarks>Outside Windows there are no machine-level variables (Mono returns none); the product variables come with the process environment.</remarks>
         public ProductEnvironment(IConfiguration configuration)
-            : this(configuration, EnvironmentVariableTarget.Machine)
+            : this(configuration, Environment.OSVersion.Platform == PlatformID.Win32NT ? EnvironmentVariableTarget.Machine : EnvironmentVariableTarget.Process)
         {
         }
 
@@ -156,7 +157,7 @@ namespace Torrovio.Updater.TypeManagement
                 
                 if (name.StartsWith(TORROVIO_PRODUCT_ENV_VAR, StringComparison.OrdinalIgnoreCase))
                 {
-                    string productName = name[TORROVIO_PRODUCT_ENV_VAR.Length..];
+                    string productName = name.Substring(TORROVIO_PRODUCT_ENV_VAR.Length);
 
                     StringBuilder corrected = new StringBuilder(productName);
 
@@ -309,7 +310,7 @@ namespace Torrovio.Updater.TypeManagement
 
             if (cache.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                cache = cache[..^1];
+                cache = cache.Substring(0, cache.Length - 1);
             }
 
             return cache;
