@@ -98,14 +98,6 @@ namespace RaltaRix.DynamicMembers
 
     #region Interfaces
 
-    public interface IDynamicEventInfo
-    {
-        Type EventHandlerType { get; }
-        void AddEventHandler(object target, Delegate handler);
-        void RemoveEventHandler(object target, Delegate handler);
-
-    }
-
     public delegate bool ValidateConnectionHandler(DynamicPropertyInfo propInfo, ComponentIdentity fromConnectableID, PropertyInfo fromPropInfo);
 
     #endregion
