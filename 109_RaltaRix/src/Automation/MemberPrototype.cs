@@ -3,31 +3,16 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
-using RaltaRix.Compiler;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Extensions;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
-using RaltaRix.WinForms.Models.Editing.Design;
 using RaltaRix.Automation;
-using RaltaRix.Designer;
-using RaltaRix.Model;
 using RaltaRix.Runtime;
 using RaltaRix.Security;
-using RaltaRix.Services.Ribbon;
-using RaltaRix.Models.Ribbon;
-using RaltaRix.Xaml.Models.Flags;
 using Newtonsoft.Json;
 using System.ComponentModel;
-using RaltaRix.Models.Editing.Design;
 using RaltaRix.Design;
-using RaltaRix.Models.Events;
-using RaltaRix.Models.Events.Watches;
-using RaltaRix.Design.Services.Designer;
-using RaltaRix.Models.Editing.Selection;
-using RaltaRix.Models.Images;
-using RaltaRix.Models.Editing.Implementations;
-using RaltaRix.Models.Automation;
 
 namespace RaltaRix.Automation
 {

@@ -10,7 +10,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml;
 
-using RaltaRix.Control;
 
 #endregion Using Directives
 

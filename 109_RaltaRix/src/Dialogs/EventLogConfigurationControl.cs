@@ -3,7 +3,6 @@
 using System;
 using System.Windows.Forms;
 
-using RaltaRix.Context;
 using RaltaRix.Services;
 using RaltaRix.Configuration;
 using RaltaRix.Diagnostics;

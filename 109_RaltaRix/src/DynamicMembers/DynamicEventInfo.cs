@@ -18,7 +18,6 @@ using RaltaRix.Serialization;
 using RaltaRix.Serialization.CodeDom;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
-using RaltaRix.Wrapper;
 using IServiceProvider = System.IServiceProvider;
 
 namespace RaltaRix.DynamicMembers

@@ -13,7 +13,6 @@ using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using RaltaRix.Serialization;
 using RaltaRix.Serialization.CodeDom;
-using RaltaRix.Serialization.Metadata;
 using RaltaRix.Utils;
 
 namespace RaltaRix.DynamicMembers

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using RaltaRix;
 using RaltaRix.Design;
-using RaltaRix.Log;
 using RaltaRix.Serialization;
 using RaltaRix.Serialization.CodeDom;
 using RaltaRix.TypeManagement;

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Linq;
 using Newtonsoft.Json;
 using RaltaRix.Serialization;
-using RaltaRix.TypeResolution;
 using RaltaRix.Utils.Extensions;
 using TypeExtensions = RaltaRix.Utils.Extensions.TypeExtensions;
 

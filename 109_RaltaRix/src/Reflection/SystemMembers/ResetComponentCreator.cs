@@ -7,7 +7,6 @@ using RaltaRix.Design;
 using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
-using RaltaRix.Designer;
 
 namespace RaltaRix.Reflection.SystemMembers
 {
