@@ -1589,12 +1589,26 @@ namespace Torrovio.RaltaRix
         /// <summary>
         /// Whether the service is a singleton
         /// </summary>
-        public ServiceType ServiceType { get; }
+        public ServiceType ServiceType { get; set; }
 
         /// <summary>
         /// What sorts of containers the service supports
         /// </summary>
-        public SupportedContainers SupportedContainers { get; }
+        public SupportedContainers SupportedContainers { get; set; }
+
+        /// <summary>
+        /// Whether the service is a singleton (the name some services set it by)
+        /// </summary>
+        public ServiceType Type { get => this.ServiceType; set => this.ServiceType = value; }
+
+        /// <summary>
+        /// What sorts of containers the service supports (the names some services set it by)
+        /// </summary>
+        public SupportedContainers Containers { get => this.SupportedContainers; set => this.SupportedContainers = value; }
+
+        public SupportedContainers ContainerFilter { get => this.SupportedContainers; set => this.SupportedContainers = value; }
+
+        public SupportedContainers ExecuteFor { get => this.SupportedContainers; set => this.SupportedContainers = value; }
 
         /// <summary>
         /// Whether or not the service allows promotions to be enabled on a global basis or on a per-project/
@@ -1609,6 +1623,19 @@ namespace Torrovio.RaltaRix
         /// <param name="interfaceType">The interface type which this service will service</param>
         /// <param name="serviceType">Whether the service is a singleton</param>
         /// <param name="supportedContainers">Which containers that this service will support</param>
+        /// <param name="interfaceType">The interface type which this service will service; a singleton in all containers</param>
+        public ServiceAttribute(global::System.Type interfaceType)
+            : this(interfaceType, ServiceType.Singleton, SupportedContainers.All)
+        {
+        }
+
+        /// <param name="interfaceType">The interface type which this service will service, in all containers</param>
+        /// <param name="serviceType">Whether the service is a singleton</param>
+        public ServiceAttribute(global::System.Type interfaceType, ServiceType serviceType)
+            : this(interfaceType, serviceType, SupportedContainers.All)
+        {
+        }
+
         public ServiceAttribute(global::System.Type interfaceType, ServiceType serviceType, SupportedContainers supportedContainers)
         {
             this.InterfaceType = interfaceType ?? throw new global::System.ArgumentNullException("interfaceType");

@@ -8,12 +8,9 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using System.Windows;
 using Torrovio.Diagnostics;
-using Torrovio.RaltaRix.Events;
 using Torrovio.RaltaRix.Query;
 using Torrovio.Recording;
 using Torrovio.Shared;
-using Torrovio.Shared.Metadata;
-using Torrovio.Shared.Metadata.Interception;
 
 namespace Torrovio.RaltaRix.Services
 {

@@ -1,0 +1,9 @@
+
+
+namespace Torrovio.Core.Services
+{
+    public interface ILogParser
+    {
+        IEnumerable<LogLineModel> ParseLog(string logFileName, TraceLevel logLevel, out string header);
+    }
+}
