@@ -4,6 +4,6 @@ namespace Torrovio.Shared.Remoting.Services
 {
     public interface IChannelRegistrationService
     {
-        void RegisterServices(Torrovio.Shared.IDIContainer container, System.Type channelType);
+        void RegisterServices(Torrovio.Shared.IDIContainer container, global::System.Type channelType);
     }
 }
