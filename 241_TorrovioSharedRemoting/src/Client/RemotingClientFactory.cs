@@ -27,7 +27,7 @@ namespace Torrovio.Shared.Remoting.Client
         {
             if (!container.Primary)
             {
-                throw new System.ApplicationException("Scoped DIContainer cannot be used to create remoting client.  Use Primary container instead");
+                throw new global::System.ApplicationException("Scoped DIContainer cannot be used to create remoting client.  Use Primary container instead");
             }
 
             container.AddSingleton(typeof(IClientChannel), typeof(TChannel));

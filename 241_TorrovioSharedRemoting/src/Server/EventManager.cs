@@ -220,7 +220,7 @@ namespace Torrovio.Shared.Remoting.Server
 				SenderObjectInfo = senderObjectInfo
 			};
 
-			var eventArgProperties = eventArgs.GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+			var eventArgProperties = eventArgs.GetType().GetProperties(global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance);
 			foreach (var eventArgProperty in eventArgProperties)
 			{
 				var eventArgsValue = eventArgProperty.GetValue(eventArgs, null);

@@ -26,11 +26,11 @@ namespace Torrovio.Shared.Remoting.Server
         {
             if (string.IsNullOrWhiteSpace(objectId))
             {
-                throw new System.ArgumentNullException("objectId");
+                throw new global::System.ArgumentNullException("objectId");
             }
             if (objectInstance == null)
             {
-                throw new System.ArgumentNullException("objectInstance");
+                throw new global::System.ArgumentNullException("objectInstance");
             }
             var entry = mDiProvider.GetInstance<IObjectDictionaryEntry>();
             ((IObjectDictionaryEntryInitialize)entry).Initialize(objectId, objectInstance);

@@ -49,7 +49,7 @@ namespace Torrovio.Shared.Remoting.Server
         {
             get
             {
-                mLock.TryEnterReadLock(System.Threading.Timeout.Infinite);
+                mLock.TryEnterReadLock(global::System.Threading.Timeout.Infinite);
                 try
                 {
                     return mEntryFromId.Count;
@@ -71,7 +71,7 @@ namespace Torrovio.Shared.Remoting.Server
         {
             get
             {
-                mLock.TryEnterReadLock(System.Threading.Timeout.Infinite);
+                mLock.TryEnterReadLock(global::System.Threading.Timeout.Infinite);
                 try
                 {
                     return mEntryFromId.Values.Count(r => r.ReferenceCount > 0);
@@ -111,7 +111,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("clientId");
             }
-            mLock.TryEnterWriteLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterWriteLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 IObjectDictionaryEntry entry;
@@ -155,7 +155,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("clientId");
             }
-            mLock.TryEnterWriteLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterWriteLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 IObjectDictionaryEntry entry;
@@ -203,7 +203,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("objectInstance");
             }
-            mLock.TryEnterWriteLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterWriteLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 if (mEntryFromId.ContainsKey(objectId))
@@ -247,7 +247,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("objectId");
             }
-            mLock.TryEnterWriteLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterWriteLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 IObjectDictionaryEntry entry;
@@ -284,7 +284,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("clientId");
             }
-            mLock.TryEnterWriteLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterWriteLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 // remove references to client objects
@@ -313,7 +313,7 @@ namespace Torrovio.Shared.Remoting.Server
         /// </remarks>
         public void ForceClear()
         {
-            mLock.TryEnterWriteLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterWriteLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 mEntryFromId.Clear();
@@ -356,7 +356,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("objectId");
             }
-            mLock.TryEnterReadLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterReadLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 IObjectDictionaryEntry entry;
@@ -392,7 +392,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("obj");
             }
-            mLock.TryEnterReadLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterReadLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 IObjectDictionaryEntry entry;
@@ -422,7 +422,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("obj");
             }
-            mLock.TryEnterReadLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterReadLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 return mEntryFromObject.ContainsKey(obj);
@@ -447,7 +447,7 @@ namespace Torrovio.Shared.Remoting.Server
         /// <param name="objectId">The object identifier.</param>
         private void RemoveObject(string objectId)
         {
-            mLock.TryEnterWriteLock(System.Threading.Timeout.Infinite);
+            mLock.TryEnterWriteLock(global::System.Threading.Timeout.Infinite);
             try
             {
                 IObjectDictionaryEntry entry;

@@ -120,7 +120,7 @@ namespace Torrovio.Shared.Remoting.Services
 
 				if (value is string)
 				{
-					return System.Convert.FromBase64String(value as string);
+					return global::System.Convert.FromBase64String(value as string);
 				}
 
 				return Array.Empty<byte>();
@@ -138,7 +138,7 @@ namespace Torrovio.Shared.Remoting.Services
 			{
 				if (value.GetType() != destinationType)
 				{
-					return System.Convert.ChangeType(value, destinationType);
+					return global::System.Convert.ChangeType(value, destinationType);
 				}
 			}
 			catch (InvalidCastException e)

@@ -124,7 +124,7 @@ namespace Torrovio.Shared.Remoting.Services
 				}
 			}
 
-			return e ?? new UnexpectedException(returnInfo.ErrorMessage, exceptionDetail: null);
+			return e ?? new UnexpectedException(returnInfo.ErrorMessage, objectId: null);
 		}
 
 		private void ApplyStructChanges(ObjectInfo objectInfo, object structInstance)

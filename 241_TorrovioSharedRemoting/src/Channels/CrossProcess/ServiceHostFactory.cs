@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using Binding = System.ServiceModel.Channels.Binding;
 
 namespace Torrovio.Shared.Remoting.Channels.CrossProcess
 {
