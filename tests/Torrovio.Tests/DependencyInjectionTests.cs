@@ -1,6 +1,7 @@
 using System;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
+using Torrovio.RpaService.Common;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -111,6 +112,29 @@ namespace Torrovio.Tests
             Assert.Equal(0, stub.Count(out var name));
             Assert.Null(name);
             Assert.Null(stub.Name);
+        }
+
+        [Fact]
+        public void RpaServiceStartupBuildsItsServicesAndLogger()
+        {
+            // as RpaServiceProgram.Main starts
+            var container = new DIContainer();
+            container.AddSingleton(() => new ContainerRegistrationService(container));
+            container.GetInstance<ContainerRegistrationService>().RegisterCommonServices();
+
+            var logger = container.GetInstance<ILogger>();
+            try
+            {
+                Assert.True(logger.Initialized);
+                Loggers.Info("service started");
+                logger.Dispose();
+                Assert.Matches(@"Info\t\| .* \| .*service started", System.IO.File.ReadAllText(logger.LogFileName));
+            }
+            finally
+            {
+                logger.Dispose();
+                System.IO.File.Delete(logger.LogFileName);
+            }
         }
     }
 }
