@@ -3,6 +3,7 @@ using System.Text;
 
 using Newtonsoft.Json;
 
+using RaltaRix;
 using Torrovio.Interop;
 using Torrovio.Shared;
 
