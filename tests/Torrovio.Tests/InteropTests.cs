@@ -5,6 +5,8 @@ using System.Threading;
 using Newtonsoft.Json;
 using Torrovio.Interop;
 using Torrovio.IPC.Services;
+using Torrovio.Ipc;
+using Torrovio.Memory;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -90,6 +92,40 @@ namespace Torrovio.Tests
                 client.SendObject(new Pair { A = 1 }, null);
                 Assert.True(posted.Wait(2000));
             }
+        }
+
+        private class DoublingServer : Torrovio.Ipc.RemotingServer
+        {
+            public DoublingServer(string queue) : base(queue, new IntPtr(1)) { }
+
+            protected override bool HandleMessage(int messageId, ulong messageData, ref ulong functionResult, bool isSynchronous)
+            {
+                if (messageId == 2) throw new InvalidOperationException("cannot double " + messageData);
+                functionResult = messageData * 2;
+                return messageId == 1;
+            }
+        }
+
+        private class Client : RemotingClient
+        {
+            public Client(string queue) : base(queue, new IntPtr(1)) { }
+            public ulong Call(int messageId, ulong data) => CallMethod(messageId, data);
+        }
+
+        [Fact]
+        public void RemotingCallReturnsTheResultOrRaisesTheServersException()
+        {
+            SharedMemory.Initialize(null);
+            var queue = NewEndpoint();
+            var server = new DoublingServer(queue);
+            server.Start();
+            var client = new Client(queue);
+
+            Assert.Equal(42ul, client.Call(1, 21));
+            var unknown = Assert.ThrowsAny<Exception>(() => client.Call(3, 1));
+            Assert.Contains("did not know how to process message ID 0x3", unknown.Message);
+            var failed = Assert.ThrowsAny<Exception>(() => client.Call(2, 5));
+            Assert.Contains("cannot double 5", failed.Message);
         }
     }
 }

@@ -48,11 +48,14 @@ namespace Torrovio.Interop
             mServer = null;
         }
 
-        private Tuple<uint, byte[]> Handle(int methodId, byte[] message)
+        /// <summary>
+        /// The answer buffer is as large as the caller's, at most the queue's buffer size; a post gets none.
+        /// </summary>
+        private Tuple<uint, byte[]> Handle(int methodId, byte[] message, int answerCapacity)
         {
             message = message ?? new byte[0];
-            var answer = new byte[mBufferSize];
-            DataReceived?.Invoke(mName, message, (uint)message.Length, answer, (uint)answer.Length);
+            var answer = answerCapacity < 0 ? null : new byte[Math.Min(answerCapacity, mBufferSize)];
+            DataReceived?.Invoke(mName, message, (uint)message.Length, answer, (uint)(answer?.Length ?? 0));
             return Tuple.Create(RpcInterop.RPC_SUCCESS, answer);
         }
     }

@@ -33,6 +33,7 @@ namespace Torrovio.Interop
         private const int GET_FILE_LOCATION = 3;
         private const int CONNECT_TIMEOUT = 1000;
         private const int FILE_LOCATION_TIMEOUT = 5000;
+        private const int FILE_LOCATION_ANSWER_SIZE = 16384;
 
         private static string sSearchPath;
 
@@ -62,7 +63,7 @@ namespace Torrovio.Interop
         {
             answerLength = 0;
             byte[] response;
-            var status = Send(endpoint, methodId, message, false, (int)timeout, out response);
+            var status = Send(endpoint, methodId, message, answer?.Length ?? 0, (int)timeout, out response);
             if (status == RPC_SUCCESS && response != null)
             {
                 if (answer == null || response.Length > answer.Length)
@@ -81,7 +82,7 @@ namespace Torrovio.Interop
         public static uint TorrovioRpcEzPostMessage(string endpoint, uint methodId, byte[] message)
         {
             byte[] response;
-            return Send(endpoint, methodId, message, true, CONNECT_TIMEOUT, out response);
+            return Send(endpoint, methodId, message, -1, CONNECT_TIMEOUT, out response);
         }
 
         /// <summary>
@@ -93,7 +94,7 @@ namespace Torrovio.Interop
         {
             if (handler == null) throw new ArgumentNullException(nameof(handler));
 
-            var server = new RpcPipeServer(endpoint, (int)maxMessageSize, (methodId, request) =>
+            var server = new RpcPipeServer(endpoint, (int)maxMessageSize, (methodId, request, answerCapacity) =>
             {
                 var input = Marshal.AllocHGlobal(Math.Max(1, request?.Length ?? 0));
                 try
@@ -151,7 +152,7 @@ namespace Torrovio.Interop
             var request = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { ImageName = imageName, Version = "1.0", TFM = tfm }));
             byte[] response;
             var endpoint = CONFIG_SERVER_PREFIX + System.Diagnostics.Process.GetCurrentProcess().Id;
-            if (Send(endpoint, GET_FILE_LOCATION, request, false, FILE_LOCATION_TIMEOUT, out response) == RPC_SUCCESS && response != null)
+            if (Send(endpoint, GET_FILE_LOCATION, request, FILE_LOCATION_ANSWER_SIZE, FILE_LOCATION_TIMEOUT, out response) == RPC_SUCCESS && response != null)
             {
                 var path = JsonConvert.DeserializeAnonymousType(Encoding.UTF8.GetString(response), new { ImagePath = "" }).ImagePath;
                 if (!string.IsNullOrEmpty(path))
@@ -177,9 +178,10 @@ namespace Torrovio.Interop
         }
 
         /// <summary>
-        /// One exchange: request [methodId][post][length][bytes], answer [status][length][bytes] (length -1: none).
+        /// One exchange: request [methodId][answer capacity, -1 for a post][length][bytes], answer [status][length][bytes]
+        /// (length -1: none).
         /// </summary>
-        internal static uint Send(string endpoint, uint methodId, byte[] message, bool post, int timeout, out byte[] response)
+        internal static uint Send(string endpoint, uint methodId, byte[] message, int answerCapacity, int timeout, out byte[] response)
         {
             response = null;
             using (var pipe = new NamedPipeClientStream(".", PipeName(endpoint), PipeDirection.InOut))
@@ -195,7 +197,7 @@ namespace Torrovio.Interop
 
                 var writer = new BinaryWriter(pipe);
                 writer.Write(methodId);
-                writer.Write(post);
+                writer.Write(answerCapacity);
                 WriteBytes(writer, message);
                 writer.Flush();
 
@@ -243,13 +245,14 @@ namespace Torrovio.Interop
     {
         private readonly string mPipeName;
         private readonly int mMaxMessageSize;
-        private readonly Func<int, byte[], Tuple<uint, byte[]>> mHandler;
+        private readonly Func<int, byte[], int, Tuple<uint, byte[]>> mHandler;
         private readonly SemaphoreSlim mHandlers;
         private volatile bool mRunning;
         private NamedPipeServerStream mListening;
         private Thread mThread;
 
-        public RpcPipeServer(string endpoint, int maxMessageSize, Func<int, byte[], Tuple<uint, byte[]>> handler, int concurrentHandlers = 4)
+        /// <param name="handler">Gets the method id, the message and the caller's answer capacity (-1 for a post).</param>
+        public RpcPipeServer(string endpoint, int maxMessageSize, Func<int, byte[], int, Tuple<uint, byte[]>> handler, int concurrentHandlers = 4)
         {
             mPipeName = RpcInterop.PipeName(endpoint);
             mMaxMessageSize = maxMessageSize;
@@ -296,7 +299,8 @@ namespace Torrovio.Interop
                     var reader = new BinaryReader(pipe);
                     var writer = new BinaryWriter(pipe);
                     var methodId = reader.ReadUInt32();
-                    var post = reader.ReadBoolean();
+                    var answerCapacity = reader.ReadInt32();
+                    var post = answerCapacity < 0;
                     var length = reader.ReadInt32();
                     if (mMaxMessageSize > 0 && length > mMaxMessageSize)
                     {
@@ -317,7 +321,7 @@ namespace Torrovio.Interop
                     Tuple<uint, byte[]> result;
                     try
                     {
-                        result = mHandler((int)methodId, request);
+                        result = mHandler((int)methodId, request, answerCapacity);
                     }
                     catch (Exception)
                     {

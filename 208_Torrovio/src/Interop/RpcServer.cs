@@ -45,7 +45,7 @@ namespace Torrovio.Interop
             Stop();
         }
 
-        private Tuple<uint, byte[]> Handle(int methodId, byte[] request)
+        private Tuple<uint, byte[]> Handle(int methodId, byte[] request, int answerCapacity)
         {
             var handler = OnRpcMessage;
             if (handler == null)
