@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using RaltaRix.Reflection;
-using RaltaRix.Agent.Injection;
 using RaltaRix.IDE.Services;
 using RaltaRix.Solution;
 using RaltaRix.Utils;
