@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.ComponentModel;
 using System.Windows.Media.Imaging;
 using System.IO;
+using RaltaRix.Design;
 
 namespace RaltaRix.Adapters.Design
 {
