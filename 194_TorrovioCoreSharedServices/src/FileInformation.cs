@@ -1,0 +1,44 @@
+namespace Torrovio.Core.Shared
+{
+    /// <summary>
+    /// Kind of designer a workspace file opens in.
+    /// </summary>
+    public enum DesignerType
+    {
+        Design,
+        Automation,
+        DesignComponent,
+        DesignComponentXml,
+        Nested,
+        Control,
+        Rule,
+        IDE,
+        Application,
+        Component
+    }
+
+    /// <summary>
+    /// A file of the workspace index: its path, the id of the component it holds, the designer it opens in,
+    /// and the data loaded from it while it is open.
+    /// </summary>
+    public class FileInformation
+    {
+        public FileInformation(string path, string id, DesignerType type)
+        {
+            Path = path;
+            Id = id;
+            Type = type;
+        }
+
+        public string Path { get; set; }
+
+        public string Id { get; set; }
+
+        public DesignerType Type { get; set; }
+
+        /// <summary>
+        /// The loaded content of the file (an automator, a design component ...), or null while it is not loaded.
+        /// </summary>
+        public object Data { get; set; }
+    }
+}
