@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows;
 using Newtonsoft.Json;
 using Torrovio.Core.Shared.ViewModels;
+using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Shared;
 using Assembly = System.Reflection.Assembly;
 
@@ -174,7 +175,7 @@ namespace Torrovio.Core.Shared.Services
             string path = args.RequestingAssembly.Location;
             if (!File.Exists(path)) return null;
 
-            string dllname = args.Name.Split(',', StringSplitOptions.RemoveEmptyEntries)[0];
+            string dllname = args.Name.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0];
             if (dllname.EndsWith(".resources", StringComparison.OrdinalIgnoreCase)) return null;
 
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
@@ -193,15 +194,14 @@ namespace Torrovio.Core.Shared.Services
 
         /// <summary>
         /// Handles reflection-only resolution by loading the requesting assembly's file
-        /// into a new assembly load context.
+        /// for reflection only.
         /// </summary>
         [ExcludeFromCodeCoverage]
         private Assembly ReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args)
         {
             string path = args.RequestingAssembly.Location;
             if (!File.Exists(path)) return null;
-            var loadContext = new System.Runtime.Loader.AssemblyLoadContext(path);
-            return loadContext.LoadFromAssemblyPath(path);
+            return Assembly.ReflectionOnlyLoadFrom(path);
         }
 
         private IEnumerable<Assembly> GetQualifiedAssemblies(IEnumerable<Assembly> assemblies, bool uiAssemblies)

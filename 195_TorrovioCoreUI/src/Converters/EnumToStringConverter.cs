@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
+using Binding = System.Windows.Data.Binding;
 
 namespace Torrovio.Core.UI.Converters
 {

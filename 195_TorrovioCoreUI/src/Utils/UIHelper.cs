@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media;
+using TreeView = System.Windows.Controls.TreeView;
 using Torrovio.Core.UI.Extensions;
 
 namespace Torrovio.Core.UI.Utils
