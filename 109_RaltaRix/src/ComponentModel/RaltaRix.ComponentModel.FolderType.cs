@@ -18,5 +18,6 @@ public enum FolderType
     Templates,
     Pictures,
     Music,
-    Desktop
+    Desktop,
+    PublicFolder
 }
