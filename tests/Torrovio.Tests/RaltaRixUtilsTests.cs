@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Linq;
+using System.Reflection;
+using RaltaRix;
+using RaltaRix.ComponentModel;
+using RaltaRix.Utils;
+using RaltaRix.Utils.Extensions;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class RaltaRixUtilsTests
+    {
+        private enum Colour
+        {
+            [Description("Light red")] Red,
+            Green,
+        }
+
+        [Flags]
+        private enum Access { None = 0, Read = 1, Write = 2, Execute = 4 }
+
+        [Fact]
+        public void AttributeHelperFindsTheFirstAttributeOfTheAskedType()
+        {
+            Assert.Equal("Light red", AttributeHelper.GetEnumAttribute<DescriptionAttribute>(Colour.Red).Description);
+            Assert.Null(AttributeHelper.GetEnumAttribute<DescriptionAttribute>(Colour.Green));
+            Assert.Null(AttributeHelper.GetAttribute<DescriptionAttribute>(null));
+        }
+
+        [Fact]
+        public void SafeForEachLetsTheActionChangeTheSequence()
+        {
+            var items = new List<int> { 1, 2, 3 };
+            items.ForEach(i => items.Remove(i), true);
+            Assert.Empty(items);
+
+            var again = new List<int> { 1, 2, 3 };
+            Assert.Throws<InvalidOperationException>(() => ((IEnumerable<int>)again).ForEach(i => again.Remove(i), false));
+        }
+
+        [Fact]
+        public void SplitCutsIntoPiecesOfAtMostTheSize()
+        {
+            var pieces = new[] { 1, 2, 3, 4, 5 }.Split(2).ToList();
+            Assert.Equal(new[] { 2, 2, 1 }, pieces.Select(p => p.Length));
+            Assert.Equal(5, pieces[2][0]);
+            Assert.Throws<ArgumentOutOfRangeException>(() => new[] { 1 }.Split(0).ToList());
+        }
+
+        [Fact]
+        public void RealExceptionIsUnwrappedFromReflection()
+        {
+            var inner = new FormatException("bad");
+            Assert.Same(inner, new TargetInvocationException(new TargetInvocationException(inner)).GetRealException());
+            var aggregate = new AggregateException(inner, new ArgumentException());
+            Assert.Same(aggregate, aggregate.GetRealException());
+        }
+
+        [Fact]
+        public void SecureStringsKeepNullAndEmptyApart()
+        {
+            Assert.Null("".ToSecureString());
+            Assert.Equal(0, "".ToSecureStringAllowEmpty().Length);
+            Assert.Null(((string)null).ToSecureStringAllowEmpty());
+            Assert.Equal("p@ss", "p@ss".ToSecureString().FromSecureString());
+            Assert.Null(((System.Security.SecureString)null).FromSecureString());
+        }
+
+        [Fact]
+        public void ServiceLookupThrowsOnlyWhenAsked()
+        {
+            var container = new ServiceContainer();
+            Assert.Null(container.GetService<IComparer<int>>());
+            Assert.Throws<ServiceNotAvailableException>(() => container.GetService<IComparer<int>>(true));
+            container.AddService<IComparer<int>>(Comparer<int>.Default);
+            Assert.Same(Comparer<int>.Default, container.GetService<IComparer<int>>(true));
+        }
+
+        [Fact]
+        public void StringRulesCompareAndQuoteAsNamed()
+        {
+            Assert.True("ABC".EqualsIgnoreCase("abc"));
+            Assert.False(((string)null).ContainsIgnoreCase("a"));
+            Assert.Equal("x-y-X", "aby-X".Replace("AB", "x-", StringComparison.OrdinalIgnoreCase));
+            Assert.Equal("\"C:\\a b\"", "C:\\a b".AddQuotes());
+            Assert.Equal("\"C:\\a b\"", "\"C:\\a b\"".AddQuotes());
+            Assert.Equal("C:\\a b", "  \"C:\\a b\" ".TrimAndRemoveQuotes());
+            Assert.Equal("?a=1&b=x%20y", new Dictionary<string, string> { { "a", "1" }, { "b", "x y" } }.ToQueryString());
+            Assert.False("<a>".IsValidXml(out string error));
+            Assert.NotNull(error);
+            Assert.Equal("a".To64BitHash(), "a".To64BitHash());
+            Assert.NotEqual("a".To64BitHash(), "b".To64BitHash());
+        }
+
+        [Fact]
+        public void FlagsAndTypeRules()
+        {
+            Assert.True((Access.Read | Access.Write).HasAnyFlag(Access.Write | Access.Execute));
+            Assert.False(Access.Read.HasAnyFlag(Access.Execute));
+            Assert.True((Access.Read | Access.Execute).GetFlags().SequenceEqual(new[] { Access.Read, Access.Execute }));
+            Assert.Equal("Light red", Colour.Red.GetEnumDescription());
+
+            Assert.True(typeof(int?).IsSimple());
+            Assert.True(typeof(Uri).IsComplex());
+            Assert.False(typeof(string).IsComplex());
+            Assert.True(typeof(DateTime).IsStruct());
+            Assert.Equal(0, typeof(int).GetDefaultValue());
+            Assert.Null(typeof(string).GetDefaultValue());
+            Assert.Equal(typeof(int), typeof(int[]).MakeByRefType().GetFundamentalType(true));
+            Assert.Equal(typeof(int[]), typeof(int[]).MakeByRefType().GetFundamentalType(false));
+        }
+
+        [Fact]
+        public void ExpandableFilePathKeepsItsFolder()
+        {
+            string temp = System.IO.Path.GetTempPath().TrimEnd(System.IO.Path.DirectorySeparatorChar);
+            string file = System.IO.Path.Combine(temp, "data.xml");
+
+            var path = new ExpandableFilePath(file);
+            Assert.Equal(FolderType.None, path.Folder);
+            path.Folder = ExpandableFilePath.GetFolderType(path.FilePath);
+            Assert.Equal(FolderType.Temporary, path.Folder);
+
+            string text = path.ToString();
+            Assert.StartsWith("%Temporary%", text);
+            ExpandableFilePath back = text;
+            Assert.Equal(file, (string)back);
+            Assert.Equal(FolderType.Temporary, back.Folder);
+            Assert.True(ExpandableFilePath.Empty.IsEmpty);
+            Assert.True(back != ExpandableFilePath.Empty);
+            Assert.Equal("%Nowhere%\\x", ExpandableFilePath.ConvertFromFolderTypePath("%Nowhere%\\x"));
+        }
+
+        [Fact]
+        public void FrameworkShimsBehaveAsTheLaterFramework()
+        {
+            Assert.Throws<ArgumentNullException>(() => ArgumentNullException.ThrowIfNull(null, "x"));
+            Assert.Throws<ArgumentException>(() => ArgumentException.ThrowIfNullOrWhiteSpace(" "));
+            int n = System.Security.Cryptography.RandomNumberGenerator.GetInt32(3, 5);
+            Assert.InRange(n, 3, 4);
+        }
+    }
+}
