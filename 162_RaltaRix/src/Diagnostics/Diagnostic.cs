@@ -18,7 +18,7 @@ namespace RaltaRix.Diagnostics{
 	///    A set of methods and properties that help you trace
 	///    the execution of your code.
 	/// </devdoc>
-	public static class Diagnostic
+	public static partial class Diagnostic
 	{
 		private static bool? mPNFIsAvailable = null;
 
@@ -732,14 +732,14 @@ namespace RaltaRix.Diagnostics{
 		private static void PublishInternalMessage (PublishSource source, TraceLevel msgType, string category, string designComp, string comp, string msg, string longMsg, string tag)
 		{
 			if (mPNFIsAvailable == true)
-				PublishInternalMessageImpl (source, msgType, category, msg,  longMsg, tag);
+				PublishInternalMessageImpl (source, msgType, category, designComp, comp, msg,  longMsg, tag);
 			else
 			{
 				//Check to see if PNF is available...
 				if (!mPNFIsAvailable.HasValue)
 					try
 					{
-						PublishInternalMessageImpl (source, msgType, category, msg, longMsg, tag);
+						PublishInternalMessageImpl (source, msgType, category, designComp, comp, msg, longMsg, tag);
 						mPNFIsAvailable = true;
 					}
 					catch (FileNotFoundException)
@@ -750,14 +750,14 @@ namespace RaltaRix.Diagnostics{
 				//If no PNF is available, simply revert to System.Diagnostics as a fallback
 				if (mPNFIsAvailable == false)
 				{
-					string fallbackOutput = FormatFallbackMessage (category, null, null, msg, longMsg, tag);
+					string fallbackOutput = FormatFallbackMessage (category, designComp, comp, msg, longMsg, tag);
 					System.Diagnostics.Trace.WriteLine (fallbackOutput);
 				}
 			}
 		}
 
 		// This is called by every external Diagnostic call (through PublishInternalMessage)
-		private static void PublishInternalMessageImpl (PublishSource source, TraceLevel msgType, string category, string msg, string longMsg, string tag) {
+		private static void PublishInternalMessageImpl (PublishSource source, TraceLevel msgType, string category, string designComp, string comp, string msg, string longMsg, string tag) {
 			if (MessageLogged != null) {
 				var args = new LogMessageEventArgs() {
 					MessageType = msgType,
@@ -774,7 +774,10 @@ namespace RaltaRix.Diagnostics{
 
 			LogInitialMessages ();
 
-			string consolidatedMessage = FormatFallbackMessage(category, null, null, msg, longMsg, tag);
+			string consolidatedMessage = FormatFallbackMessage(category, designComp, comp, msg, longMsg, tag);
+			if (PublishToLogger(msgType, category, consolidatedMessage))
+				return;
+
 			if (!Torrovio.Interop.ScoutInterop.IsInitialized) {
 				System.Diagnostics.Trace.WriteLine($"[{msgType}] {consolidatedMessage}");
 				return;
