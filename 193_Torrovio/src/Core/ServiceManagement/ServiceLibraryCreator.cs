@@ -209,11 +209,11 @@ namespace Torrovio.Core.ServiceManagement
                 // service interface type
                 var ifaceType = (Type)attr.GetConstructorParamValue(0);
 
-                // is singleton or transient
-                var serviceType = (ServiceType)attr.GetConstructorParamValue(1);
+                // is singleton or transient (a singleton where the attribute names only the interface)
+                var serviceType = attr.ArgumentCount > 1 ? (ServiceType)attr.GetConstructorParamValue(1) : ServiceType.Singleton;
 
-                // supported container types
-                var supportedContainers = (SupportedContainers)attr.GetConstructorParamValue(2);
+                // supported container types (all where the attribute names none)
+                var supportedContainers = attr.ArgumentCount > 2 ? (SupportedContainers)attr.GetConstructorParamValue(2) : SupportedContainers.All;
 
                 var ifaceEntry = new ServiceInterfaceEntry
                 {
