@@ -4,7 +4,5 @@
 namespace RaltaRix.Collections { }
 namespace RaltaRix.Collections.Generic { }
 namespace RaltaRix.Extensions { }
-namespace RaltaRix.Resources { }
-namespace RaltaRix.Resources.Serialization { }
 namespace RaltaRix.Utility { }
 namespace RaltaRix.Utils.Extensions.Reflection { }

@@ -18,7 +18,6 @@ using RaltaRix.Utils.Extensions;
 using RaltaRix.Automation.Attributes;
 using System.ComponentModel.Design;
 using System.ComponentModel;
-using RaltaRix.Resources.Serialization;
 using RaltaRix.Automation.Design.Services;
 using Torrovio.RaltaRix.Design;
 using ConnectionPoints = RaltaRix.Automation.Design.DynamicUI.Data.ConnectionPoints;

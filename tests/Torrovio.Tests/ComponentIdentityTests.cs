@@ -79,7 +79,7 @@ namespace Torrovio.Tests
         public void GeneratedIdsArePrefixedUniqueAndUppercaseAlphanumeric()
         {
             ComponentIdentity first = ComponentIdentity.Generate("Script");
-            ComponentIdentity second = ComponentIdentity.Generate(new Component());
+            ComponentIdentity second = ComponentIdentity.Generate(new System.ComponentModel.Component());
 
             Assert.Matches(new Regex("^Script-[A-Z0-9]{15}$"), first.ToString());
             Assert.Matches(new Regex("^Component-[A-Z0-9]{15}$"), second.ToString());

@@ -13,7 +13,6 @@ using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
-using RaltaRix.Resources;
 using RaltaRix.Serialization;
 using RaltaRix.Serialization.CodeDom;
 using RaltaRix.TypeManagement;

@@ -7,7 +7,6 @@ using RaltaRix.DynamicCode;
 using RaltaRix.Runtime;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
-using RaltaRix.Resources;
 
 namespace RaltaRix.Utils {
 	/// <summary>

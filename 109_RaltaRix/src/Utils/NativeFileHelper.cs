@@ -4,7 +4,6 @@ using System.Text;
 using RaltaRix.TypeManagement;
 using Microsoft.Win32;
 using System.Configuration;
-using RaltaRix.Resources;
 using Torrovio.Core.Shared.Services;
 using RaltaRix.Utils.Extensions;
 

@@ -10,7 +10,6 @@ namespace RaltaRix.Adapters.Design.Editors
     using RaltaRix.Design;
 	using RaltaRix.Extensions;
 	using RaltaRix.Automation;
-    using RaltaRix.Resources;
 
     /// <summary>
     /// An editor form for a data table query.

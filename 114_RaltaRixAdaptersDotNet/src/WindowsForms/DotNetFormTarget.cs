@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Torrovio.Remoting;
-using RaltaRix.Resources;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Virtual.VerbModele;

@@ -10,7 +10,6 @@ using RaltaRix.Utils;
 using RaltaRix.Adapters;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
-using RaltaRix.Resources;
 using RaltaRix.Automation;
 using RaltaRix.Adapters.Targets.TargetSearching;
 using RaltaRix.Adapters.Targets.Strokes;
