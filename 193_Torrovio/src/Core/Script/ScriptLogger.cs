@@ -1,3 +1,4 @@
+using Torrovio.RaltaRix;
 using RaltaRix;
 using Torrovio.Shared;
 using System.Diagnostics.CodeAnalysis;

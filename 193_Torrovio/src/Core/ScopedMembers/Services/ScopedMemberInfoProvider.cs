@@ -1,3 +1,4 @@
+using Torrovio.RaltaRix;
 using RaltaRix;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
