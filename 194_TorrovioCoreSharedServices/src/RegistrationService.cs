@@ -162,7 +162,7 @@ namespace Torrovio.Core.Shared.Services
         {
             return new List<Assembly>()
             {
-                Assembly.Load(CORE_UI_ASSEMBLY)
+                typeof(Torrovio.Core.UI.Controls.TorrovioWindow).Assembly
             };
         }
 
@@ -210,7 +210,7 @@ namespace Torrovio.Core.Shared.Services
             {
                 Assembly.GetExecutingAssembly(),
                 typeof(RegistrationService<T>).Assembly,
-                Assembly.Load(CORE_UI_ASSEMBLY),
+                typeof(Torrovio.Core.UI.Controls.TorrovioWindow).Assembly,
                 Assembly.GetEntryAssembly()
             };
 
@@ -251,7 +251,7 @@ namespace Torrovio.Core.Shared.Services
 
         #region Private Fields
 
-        private const string CORE_UI_ASSEMBLY = "Torrovio.Core.UI";
+        // The core UI classes stand in this library, not in an assembly of their own.
 
         #endregion Private Fields
     }
