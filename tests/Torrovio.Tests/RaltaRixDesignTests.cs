@@ -1,0 +1,61 @@
+using System;
+using System.ComponentModel;
+using RaltaRix.Design;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class RaltaRixDesignTests
+    {
+        [Fact]
+        public void TargetFrameworkShowsAndReadsItsDescription()
+        {
+            // The property grid finds the converter through the enum's TypeConverter attribute.
+            TypeConverter converter = TypeDescriptor.GetConverter(typeof(TargetFramework));
+
+            Assert.IsType<TargetFrameworkConverter>(converter);
+            Assert.Equal(".NET Framework 4.8", converter.ConvertToString(TargetFramework.v48));
+            Assert.Equal(TargetFramework.v472, converter.ConvertFromString(".NET Framework 4.7.2"));
+            Assert.Equal(TargetFramework.v461, converter.ConvertFromString("v4.6.1"));
+            // Neither a description nor a short name: the enum's own names still read.
+            Assert.Equal(TargetFramework.v47, converter.ConvertFromString("v47"));
+            Assert.ThrowsAny<Exception>(() => converter.ConvertFromString(".NET Framework 9"));
+        }
+
+        [Fact]
+        public void ReferenceServiceFollowsTheContainer()
+        {
+            using (var container = new System.ComponentModel.Container())
+            {
+                var first = new Component();
+                var second = new System.Windows.Forms.Timer();
+                container.Add(first, "first");
+                container.Add(second, "second");
+                var service = new ReferenceService(container);
+
+                Assert.Same(second, service.GetReference("second"));
+                Assert.Equal("first", service.GetName(first));
+                Assert.Equal(new object[] { second }, service.GetReferences(typeof(System.Windows.Forms.Timer)));
+                Assert.Equal(2, service.GetReferences().Length);
+
+                container.Remove(first);
+                Assert.Null(service.GetComponent(first));
+                Assert.Null(service.GetName(first));
+                Assert.Null(service.GetReference("first"));
+                Assert.Null(service.GetReference(null));
+            }
+        }
+
+        [Fact]
+        public void ConnectableTypeResolvesByNameWhereItsAssemblyIsMerged()
+        {
+            // The assembly named in the attribute no longer exists on its own: the type is found by its full name.
+            var byName = new ConnectableTypeAttribute("RaltaRix.Design.ReferenceService", "RaltaRix.Design");
+            Assert.Same(typeof(ReferenceService), byName.Type);
+
+            Assert.Same(typeof(Component), new ConnectableTypeAttribute(typeof(Component)).Type);
+            Assert.Null(new ConnectableTypeAttribute("RaltaRix.Automation.NoSuchHost", "RaltaRix.Automation").Type);
+            Assert.Throws<ArgumentNullException>(() => new ConnectableTypeAttribute(null, "RaltaRix.Automation"));
+        }
+    }
+}
