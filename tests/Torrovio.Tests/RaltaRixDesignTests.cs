@@ -27,7 +27,7 @@ namespace Torrovio.Tests
         {
             using (var container = new System.ComponentModel.Container())
             {
-                var first = new Component();
+                var first = new System.ComponentModel.Component();
                 var second = new System.Windows.Forms.Timer();
                 container.Add(first, "first");
                 container.Add(second, "second");
@@ -53,7 +53,7 @@ namespace Torrovio.Tests
             var byName = new ConnectableTypeAttribute("RaltaRix.Design.ReferenceService", "RaltaRix.Design");
             Assert.Same(typeof(ReferenceService), byName.Type);
 
-            Assert.Same(typeof(Component), new ConnectableTypeAttribute(typeof(Component)).Type);
+            Assert.Same(typeof(System.ComponentModel.Component), new ConnectableTypeAttribute(typeof(System.ComponentModel.Component)).Type);
             Assert.Null(new ConnectableTypeAttribute("RaltaRix.Automation.NoSuchHost", "RaltaRix.Automation").Type);
             Assert.Throws<ArgumentNullException>(() => new ConnectableTypeAttribute(null, "RaltaRix.Automation"));
         }
