@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 
 using RaltaRix.Interop.External.Windows;
-using RaltaRix.Utilities;
 
 namespace Torrovio.Interop
 {
