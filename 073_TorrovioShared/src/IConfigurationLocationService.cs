@@ -18,6 +18,27 @@ namespace Torrovio.Shared
         Public,
         Temp,
         Installation,
-        Absolute
+        Absolute,
+
+        // The same locations under the names the configuration models and services use for them.
+        User = ApplicationData,
+        UserProfile = ApplicationData,
+        AppData = ApplicationData,
+        Roaming = ApplicationData,
+        Current = ApplicationData,
+        Static = ApplicationData,
+        Custom = ApplicationData,
+        Both = ApplicationData,
+        Default = ApplicationData,
+        LocalUser = LocalApplicationData,
+        LocalUserAppData = LocalApplicationData,
+        Machine = CommonApplicationData,
+        ProgramData = CommonApplicationData,
+        App = Installation,
+        Application = Installation,
+        ApplicationConfiguration = Installation,
+        ProductConfigurationFiles = Installation,
+        Internal = Installation,
+        None = Installation
     }
 }
