@@ -286,6 +286,12 @@ namespace Torrovio.Interop
                 {
                     return;
                 }
+                catch (Exception)
+                {
+                    // the pipe could not be opened or the connection broke at once: listen again
+                    Thread.Sleep(10);
+                    continue;
+                }
                 ThreadPool.QueueUserWorkItem(_ => Serve(pipe));
             }
         }
@@ -340,9 +346,9 @@ namespace Torrovio.Interop
                         writer.Flush();
                     }
                 }
-                catch (IOException)
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
                 {
-                    // the caller went away
+                    // the caller went away, or the server was stopped during the exchange
                 }
             }
         }
