@@ -218,7 +218,7 @@ namespace RaltaRix.Common.Utils
         /// <param name="regType">Type of value.</param>
         /// <param name="marshaledValue">Raw value.</param>
         /// <param name="cbData">Size of raw value.</param>
-        private void MarshalValueForSetValue(object o, out int regType, out IntPtr marshaledValue, out int cbData)
+        private void MarshalValueForSetValue(object o, out uint regType, out IntPtr marshaledValue, out int cbData)
         {
             if ((o is short) || (o is int) || (o is ushort) || (o is uint))
             {
