@@ -358,7 +358,7 @@ namespace Torrovio.Remoting
                     break;
                 case VARENUM.VT_BSTR:
                     {
-                        if (this.bstrVal.Value < 0)
+                        if (this.bstrVal.ToIntPtr().ToInt64() < 0)
                         {
                             string textError = string.Format("Invalid shared memory handle specified for string type variant: {0}", this.bstrVal);
 

@@ -303,7 +303,7 @@ namespace Torrovio.Remoting
       if (uri.IsBrokerUri)
       {
         //means that the event was sent to the broker
-        nint hWndValue = new nint((int)uri.ObjectId);
+        nint hWndValue = new IntPtr((int)uri.ObjectId);
         if (User.IsWindow(hWndValue))
         {
           hWnd = hWndValue;

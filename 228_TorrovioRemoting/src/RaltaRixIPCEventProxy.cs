@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using RaltaRix.Virtual.DataBinding.Inference;
 
 namespace Torrovio.Remoting
 {

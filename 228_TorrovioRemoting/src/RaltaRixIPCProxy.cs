@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Design;
 using System.Reflection;
 using RaltaRix.Virtual;
-using RaltaRix.Virtual.DataBinding.Inference;
 using RaltaRix.Interop.External.Windows;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -284,7 +283,7 @@ namespace Torrovio.Remoting
                     return dispatchProxy.SupportsDirectGenericEvents;
 				}					
 				else
-					Diagnostic.TraceError(RaltaRix.Diagnostics.TraceCategory.EVENTS,
+					Diagnostic.TraceError(global::RaltaRix.Diagnostics.TraceCategory.EVENTS,
 					string.Format("RaltaRixIPCProxy.ControlSupportsGenericEvents: DispatchProxy for TransparentProxy {0} is not an RaltaRixIPCProxy", virtualInterface.GetType()));
 
 			}
