@@ -39,12 +39,26 @@ namespace Torrovio.Shared.Remoting.Services
 			return mMessageTypeFromName.Values;
 		}
 
+		// The types of the Torrovio.Shared.Remoting assembly this code was once built as: the library now also holds
+		// WPF views, whose types a runtime without WPF (Mono) cannot load.
+		private static IEnumerable<Type> GetRemotingTypes(global::System.Reflection.Assembly assembly)
+		{
+			Type[] types;
+			try
+			{
+				types = assembly.GetTypes();
+			}
+			catch (global::System.Reflection.ReflectionTypeLoadException e)
+			{
+				types = e.Types;
+			}
+			return types.Where(t => t != null && t.Namespace != null && t.Namespace.StartsWith("Torrovio.Shared.Remoting", StringComparison.Ordinal));
+		}
+
 		private void BuildMessageTypeDictionary()
 		{
 			mMessageTypeFromName.Clear();
-			IEnumerable<Type> messageTypes = typeof(ProxyMessage)
-				.Assembly
-				.GetTypes()
+			IEnumerable<Type> messageTypes = GetRemotingTypes(typeof(ProxyMessage).Assembly)
 				.Where(t => typeof(ProxyMessage).IsAssignableFrom(t) && (t.IsAbstract == false));
 
 			foreach (Type type in messageTypes)
