@@ -30,11 +30,11 @@ namespace Torrovio.Remoting
 			}
 
 			mRemoteServerEndpointName   = remoteServerEndpointName;
-			mRemoteServerEndpoint	   = new IpcClient(remoteServerEndpointName, IpcTransport.LPC, searchPath);
+			mRemoteServerEndpoint	   = new IpcClient(remoteServerEndpointName, IpcTransport.Lpc, searchPath);
 
 
 			mLocalServerEndpointName	= localServerEndpointName;
-			mLocalServerEndpoint		= new IpcServer(localServerEndpointName, IpcTransport.LPC, searchPath);
+			mLocalServerEndpoint		= new IpcServer(localServerEndpointName, IpcTransport.Lpc, searchPath);
 			mLocalServerEndpoint.DataReceived += new IpcCallbackDelegate(OnDataReceived);
 			mLocalServerEndpoint.CreateQueue();		 
 		}
@@ -64,6 +64,36 @@ namespace Torrovio.Remoting
 			mRemoteServerEndpoint.Send(sendBuffer, null);
 
 			return true;
+		}
+		//------------------------------------------------------------------------
+		protected override bool SendAsynchronous(InvokeTransportContainer invokeContainer, IInvokeWait invokeWait)
+		{
+			return SendAsynchronous(invokeContainer);
+		}
+		//------------------------------------------------------------------------
+		protected override SynchronousSendResult SendSynchronous(InvokeTransportContainer invokeContainer)
+		{
+			return SendSynchronous(invokeContainer, 0);
+		}
+		//------------------------------------------------------------------------
+		// The queue answers once the other side has handled the call; the result stands in the call's shared memory.
+		protected override SynchronousSendResult SendSynchronous(InvokeTransportContainer invokeContainer, int timeout)
+		{
+			byte[] sendBuffer = IpcClient.GetBufferForObject(invokeContainer, true);
+			try
+			{
+				mRemoteServerEndpoint.Send(sendBuffer, new byte[sendBuffer.Length]);
+			}
+			catch(ApplicationException)
+			{
+				return SynchronousSendResult.NotHandled;
+			}
+			return SynchronousSendResult.HandledCorrectly;
+		}
+		//------------------------------------------------------------------------
+		protected override SynchronousSendResult SendEvent(InvokeTransportContainer invokeContainer, nint hwnd)
+		{
+			return SendSynchronous(invokeContainer);
 		}
 		//------------------------------------------------------------------------
 		protected override String GetEndpointDescription()
