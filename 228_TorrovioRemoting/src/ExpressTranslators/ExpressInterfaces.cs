@@ -13,23 +13,15 @@ namespace Torrovio.Remoting.ExpressTranslators
 
         string NativeControlTypeName { get; }
 
-        string NativeControlVersion { get; }
-
         bool IsAttached { get; }
 
         event EventHandler<ExpressEventArgs> DynamicEventFired;
 
         ReturnInfo GetProperty(ulong handle, string propertyName);
 
-        ReturnInfo GetStaticProperty(string typeName, string propertyName);
-
         ReturnInfo SetProperty(ulong handle, string propertyName, ObjectInfo objectInfo);
 
-        ReturnInfo SetStaticProperty(string typeName, string propertyName, ObjectInfo objectInfo);
-
         ReturnInfo InvokeMethod(ulong handle, string methodName, IEnumerable<ObjectInfo> objectInfoParams);
-
-        ReturnInfo InvokeStaticMethod(string typeName, string methodName, IEnumerable<ObjectInfo> objectInfoParams);
 
         ReturnInfo CreateRemoteInstance(string typeName, IEnumerable<ObjectInfo> objectInfoParams);
 
@@ -38,8 +30,6 @@ namespace Torrovio.Remoting.ExpressTranslators
         void SubscribeToEvent(ulong handle, string eventName);
 
         void UnsubscribeFromEvent(ulong handle, string eventName);
-
-        void DereferenceObject(ulong handle);
 
         void DisposeObject(ulong handle);
     }
