@@ -45,7 +45,6 @@ namespace Torrovio.Remoting
             InvokeTransportContainer container;
             using (SharedMemory containerMemory = new SharedMemory(invokeMessage, false))
             {
-                containerMemory.FreeOnDispose = false;
                 container = (InvokeTransportContainer)containerMemory.ReadStructure(typeof(InvokeTransportContainer));
             }
             return HandleMessageReceivedSynchronous(container);
