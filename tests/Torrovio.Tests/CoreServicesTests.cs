@@ -27,6 +27,11 @@ namespace Torrovio.Tests
         [Service(typeof(IFirst), ServiceType.OnDemand, SupportedContainers.Runtime)]
         public class OnDemandService : IFirst { }
 
+        [Service(typeof(IFirst), Type = ServiceType.Prototype)]
+        [Service(typeof(ISecond), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+        [Service(typeof(IThird), Containers = SupportedContainers.Recording, PromotionMode = ServicePromotionMode.Promote)]
+        public class NamedArgumentService : IFirst, ISecond, IThird { }
+
         private class TypeView : IReflectionOnlyType
         {
             public TypeView(IReflectionOnlyAssembly assembly, Type type) { Assembly = assembly; Type = type; }
@@ -72,6 +77,20 @@ namespace Torrovio.Tests
             var onDemand = entries.Single(c => c.TypeName == typeof(OnDemandService).FullName);
             Assert.Empty(onDemand.SingletonEntries);
             Assert.Equal(SupportedContainers.RuntimeEngine, onDemand.TransientEntries.Single().SupportedContainers);
+        }
+
+        [Fact]
+        public void ServiceLibraryReadsKindAndContainersSetByName()
+        {
+            var entry = Creator().CreateLibraryForAssembly(new AssemblyView(true, typeof(NamedArgumentService))).AssemblyEntries.Single().ClassEntries.Single();
+
+            var first = entry.TransientEntries.Single();
+            Assert.Equal(typeof(IFirst).FullName, first.TypeName);
+            Assert.Equal(SupportedContainers.All, first.SupportedContainers);
+            Assert.Equal(SupportedContainers.Designer, entry.SingletonEntries.Single(e => e.TypeName == typeof(ISecond).FullName).SupportedContainers);
+            var third = entry.SingletonEntries.Single(e => e.TypeName == typeof(IThird).FullName);
+            Assert.Equal(SupportedContainers.Recording, third.SupportedContainers);
+            Assert.Equal(ServicePromotionMode.Promote, third.PromotionMode);
         }
 
         [Fact]

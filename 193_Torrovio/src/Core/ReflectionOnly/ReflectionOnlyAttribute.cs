@@ -33,5 +33,18 @@ namespace Torrovio.Core.ReflectionOnly
         }
 
         public int ArgumentCount => mAttributeData.ConstructorArguments.Count;
+
+        public object GetNamedArgumentValue(string name)
+        {
+            foreach (var argument in mAttributeData.NamedArguments)
+            {
+                if (argument.MemberName == name)
+                {
+                    return argument.TypedValue.Value;
+                }
+            }
+
+            return null;
+        }
     }
 }

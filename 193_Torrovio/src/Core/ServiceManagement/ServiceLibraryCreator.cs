@@ -210,10 +210,13 @@ namespace Torrovio.Core.ServiceManagement
                 var ifaceType = (Type)attr.GetConstructorParamValue(0);
 
                 // is singleton or transient (a singleton where the attribute names only the interface)
-                var serviceType = attr.ArgumentCount > 1 ? (ServiceType)attr.GetConstructorParamValue(1) : ServiceType.Singleton;
+                var serviceType = attr.ArgumentCount > 1 ? (ServiceType)attr.GetConstructorParamValue(1)
+                    : (ServiceType?)(int?)NamedValue(attr, nameof(ServiceAttribute.ServiceType), nameof(ServiceAttribute.Type)) ?? ServiceType.Singleton;
 
                 // supported container types (all where the attribute names none)
-                var supportedContainers = attr.ArgumentCount > 2 ? (SupportedContainers)attr.GetConstructorParamValue(2) : SupportedContainers.All;
+                var supportedContainers = attr.ArgumentCount > 2 ? (SupportedContainers)attr.GetConstructorParamValue(2)
+                    : (SupportedContainers?)(int?)NamedValue(attr, nameof(ServiceAttribute.SupportedContainers), nameof(ServiceAttribute.Containers),
+                        nameof(ServiceAttribute.ContainerFilter), nameof(ServiceAttribute.ExecuteFor)) ?? SupportedContainers.All;
 
                 var ifaceEntry = new ServiceInterfaceEntry
                 {
@@ -227,6 +230,10 @@ namespace Torrovio.Core.ServiceManagement
                     ifaceEntry.PromotionMode =
                         (ServicePromotionMode)attr.GetConstructorParamValue(3); // for backward compatibility
                 }
+                else if (NamedValue(attr, nameof(ServiceAttribute.PromotionMode)) is int promotionMode)
+                {
+                    ifaceEntry.PromotionMode = (ServicePromotionMode)promotionMode;
+                }
 
                 if (serviceType == ServiceType.Singleton)
                 {
@@ -239,6 +246,12 @@ namespace Torrovio.Core.ServiceManagement
             }
 
             return classEntry;
+        }
+
+        // the value a [Service] attribute sets by name (Type = ..., Containers = ...), or null where it sets none
+        private static object NamedValue(IReflectionOnlyAttribute attr, params string[] names)
+        {
+            return names.Select(attr.GetNamedArgumentValue).FirstOrDefault(v => v != null);
         }
 
         #endregion

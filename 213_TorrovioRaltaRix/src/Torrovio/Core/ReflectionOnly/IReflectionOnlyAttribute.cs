@@ -5,5 +5,6 @@ namespace Torrovio.Core.ReflectionOnly
         string AttributeTypeName { get; }
         object? GetConstructorParamValue(int position);
         int ArgumentCount { get; }
+        object? GetNamedArgumentValue(string name);
     }
 }
