@@ -5,7 +5,9 @@ namespace RaltaRix.Server
         Unknown = -1,
         Disconnected = 0,
         Connected = 1,
-        CredentialError = 2,
+        CredentialsError = 2,
+        SettingsUpdatedConnectionLost = 3,
         ConnectionError = 4,
+        WorkOffline = 5,
     }
 }

@@ -318,7 +318,7 @@ namespace RaltaRix.Server
 
                 var authEnabledServerType = GetEnabledAuthenticationServer();
                 var authServerItem = authEnabledServerType == null ? null : GetServerConfigurationItem(authEnabledServerType.Value);
-                var idpServerItem = GetEnabledServerItem(ServerType.Idp);
+                var idpServerItem = GetEnabledServerItem(ServerType.IdP);
 
                 mAuthenticationType = GetAuthenticationType(authServerItem, idpServerItem);
 

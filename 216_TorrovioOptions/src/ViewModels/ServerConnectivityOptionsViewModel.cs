@@ -751,7 +751,7 @@ namespace Torrovio.Options.ViewModels
                 {
                     mUIThreadInvoker.Invoke(() => 
                     { 
-                        RaiseError(mServerConnectionService.ConnectionManagerStatus == ConnectionManagerStatus.AuthenticationFailed
+                        RaiseError(mServerConnectionService.ConnectionManagerStatus == ConnectionManagerStatus.CredentialsError
                                     ? "Failed to authenticate with server." 
                                     : "Failed to connect to server.");
                     });

@@ -94,7 +94,7 @@ namespace Torrovio.RobotManager.Services
                 throw new ArgumentNullException(nameof(endPoint));
             }
 
-            ServerConfigurationItem serverItem = mServerConnectionService.GetServerConfigurationItem(ServerType.MLS);
+            ServerConfigurationItem serverItem = mServerConnectionService.GetServerConfigurationItem(ServerType.RobotManager);
             string urlPath = mRobotManagerEndpointsService.GetEndpoint(serverItem?.BaseUrl, endPoint, true);            
             string url = RESTClient.UrlCombine(serverItem?.BaseUrl, urlPath);
 

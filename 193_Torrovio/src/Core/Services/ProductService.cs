@@ -62,7 +62,7 @@ public class ProductService : IProductService
 
         var productVersions = new Dictionary<string, Version>();
 
-        var productTypes = Enum.GetValues<ProductType>();
+        var productTypes = (ProductType[])Enum.GetValues(typeof(ProductType));
         var availableProducts = mUpdaterService.GetProducts();
         foreach (var enumItem in productTypes)
         {
