@@ -1,12 +1,18 @@
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System;
+using Torrovio.Core.Configuration.Processors;
+using Torrovio.Core.Configuration;
 using Torrovio.Core.ReflectionOnly;
 using Torrovio.Core.ServiceManagement;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.System.Services;
+using Torrovio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -128,6 +134,87 @@ namespace Torrovio.Tests
             Assert.Equal("robot user", service.Unprotect(protectedText, false));
             Assert.Null(service.Protect(null, false));
             Assert.Equal(string.Empty, service.Unprotect(string.Empty, false));
+        }
+    }
+
+    public class RuntimeConfigTests : IDisposable
+    {
+        private readonly string mUser = Path.Combine(Path.GetTempPath(), "RuntimeConfigUser" + Guid.NewGuid().ToString("N"));
+        private readonly string mInstall = Path.Combine(Path.GetTempPath(), "RuntimeConfigInstall" + Guid.NewGuid().ToString("N"));
+
+        public RuntimeConfigTests()
+        {
+            Directory.CreateDirectory(mUser);
+            Directory.CreateDirectory(mInstall);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mUser, true);
+            Directory.Delete(mInstall, true);
+        }
+
+        private class Locations : IConfigurationLocationService, IConfigurationService
+        {
+            private readonly string mUser, mInstall;
+            public Locations(string user, string install) { mUser = user; mInstall = install; }
+            public string GetApplicationLocation() => mInstall;
+            public string GetBaseUserPath() => mUser;
+            public string GetUserLocation(ConfigurationLocation configurationLocation) => throw new NotSupportedException();
+            public string GetBaseUserLocation(ConfigurationLocation configurationLocation) => throw new NotSupportedException();
+            public bool Save(object instance) => throw new NotSupportedException();
+            public bool Load<T>(out T instance) => throw new NotSupportedException();
+            public bool Load<T>(out string path, out T instance) => throw new NotSupportedException();
+            public bool Load<T>(string name, out T instance) => throw new NotSupportedException();
+            public bool Load<T>(string name, out string path, out T instance) => throw new NotSupportedException();
+            public string GetUserPath<T>() => throw new NotSupportedException();
+            public string GetUserPath() => throw new NotSupportedException();
+        }
+
+        private RuntimeConfigLoaderService CreateLoader(out ILogger logger)
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            container.ResolveDependencies();
+            logger = container.GetInstance<ILogger>();
+            var locations = new Locations(mUser, mInstall);
+            return new RuntimeConfigLoaderService(logger, locations, locations, new FileService(logger));
+        }
+
+        [Fact]
+        public void ProcessorsFillTheModelFromTheUserCopyBeforeTheInstalledOne()
+        {
+            File.WriteAllText(Path.Combine(mInstall, "TorrovioRuntimeConfig.xml"),
+                "<configuration><TrayIcon><ShowTrayIcon>true</ShowTrayIcon><HotKey>installed</HotKey></TrayIcon></configuration>");
+            File.WriteAllText(Path.Combine(mUser, "TorrovioRuntimeConfig.xml"),
+                "<?xml version='1.0'?><configuration><Logging Enabled='true' /><TrayIcon><ShowTrayIcon>False</ShowTrayIcon><HotKey>Ctrl+Alt+R</HotKey><FileName>robot.ico</FileName></TrayIcon>"
+                + "<StartMyDay><AllowLocalApplications>true</AllowLocalApplications><ShowPathColumn>yes</ShowPathColumn></StartMyDay></configuration>");
+            var loader = CreateLoader(out var logger);
+            new RuntimeConfigTrayIconProcessor(logger, loader).Initialize();
+
+            var model = loader.GetModel();
+            Assert.False(model.TrayIcon.ShowTrayIcon);
+            Assert.Equal("Ctrl+Alt+R", model.TrayIcon.HotKey);
+            Assert.Equal("robot.ico", model.TrayIcon.FileName);
+            Assert.Same(model, loader.GetModel());
+
+            // a processor registered after the model was made still fills its section; an unreadable flag keeps the default
+            new RuntimeConfigStartMyDayProcessor(logger, loader).Initialize();
+            Assert.True(model.StartMyDay.AllowLocalApplications);
+            Assert.False(model.StartMyDay.ShowPathColumn);
+        }
+
+        [Fact]
+        public void MissingOrBrokenConfigLeavesTheProcessorsTheirDefaults()
+        {
+            File.WriteAllText(Path.Combine(mUser, "TorrovioRuntimeConfig.xml"), "<configuration><TrayIcon>");
+            var loader = CreateLoader(out var logger);
+            new RuntimeConfigTrayIconProcessor(logger, loader).Initialize();
+
+            var model = loader.GetModel();
+            Assert.True(model.TrayIcon.ShowTrayIcon);
+            Assert.Null(model.TrayIcon.HotKey);
+            Assert.Throws<ArgumentNullException>(() => loader.RegisterProcessor(null));
         }
     }
 }
