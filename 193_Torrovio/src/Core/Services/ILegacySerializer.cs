@@ -1,4 +1,4 @@
-
+using System.Xml.XPath;
 
 namespace Torrovio.Core.Services
 {

@@ -2,6 +2,7 @@ using Torrovio.Core.Configuration.Models;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Configuration;
 using Torrovio.Shared;
+using Torrovio.Core.Shared.Model.Interfaces;
 using System;
 using System.Drawing;
 

@@ -1,5 +1,6 @@
 using Torrovio.RaltaRix;
 using RaltaRix;
+using Torrovio.RaltaRix.Services;
 using RaltaRix.Services;
 using RaltaRix.Utils;
 using Torrovio.Core.ScopedMembers.Models;

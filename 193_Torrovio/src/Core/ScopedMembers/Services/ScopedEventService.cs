@@ -1,8 +1,11 @@
 using RaltaRix;
 using RaltaRix.Services;
+using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Services;
 
 namespace Torrovio.Core.ScopedMembers.Services;
 
+[RaltaRix.Service(typeof(IScopedEventService), ServiceType.Singleton, SupportedContainers.Contained | SupportedContainers.Runtime)]
 public class ScopedEventService : IScopedEventService
 {
     public event EventHandler<ScopedEventArgs>? EventFired;

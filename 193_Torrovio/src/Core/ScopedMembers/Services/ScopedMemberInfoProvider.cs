@@ -1,5 +1,6 @@
 using Torrovio.RaltaRix;
 using RaltaRix;
+using Torrovio.RaltaRix.Services;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Core.ComponentServices;

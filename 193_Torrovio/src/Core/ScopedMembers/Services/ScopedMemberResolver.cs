@@ -1,5 +1,6 @@
 using Torrovio.RaltaRix;
 using RaltaRix;
+using Torrovio.RaltaRix.Services;
 using RaltaRix.CrossPlatform.Prototypes;
 using RaltaRix.Design;
 using RaltaRix.Services;
