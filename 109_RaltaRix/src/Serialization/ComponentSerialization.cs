@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using RaltaRix.Design;
 using RaltaRix.Utils;
-using RaltaRix.CodeAnalysis.CSharp;
 using System.ComponentModel.Design.Serialization;
 using RaltaRix.TypeManagement;
 

@@ -671,16 +671,6 @@ namespace RaltaRix.TypeManagement
         event ReferenceRemovedEventHandler ReferenceRemoved;
     }
 
-    ///<summary>
-    ///Delegate for handling the addition of a reference.
-    ///</summary>
-    public delegate void ReferenceAddedEventHandler(object sender, ReferencesChangedEventArgs e);
-
-    ///<summary>
-    ///Delegate for handling the removal of a reference.
-    ///</summary>
-    public delegate void ReferenceRemovedEventHandler(object sender, ReferencesChangedEventArgs e);
-
     #region Type Dictionary
 
     ///<summary>
