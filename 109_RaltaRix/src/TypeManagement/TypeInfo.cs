@@ -689,7 +689,49 @@ namespace RaltaRix.TypeManagement
         ///<summary>
         ///Member cannot be enabled (always hidden).
         ///</summary>
-        AlwaysHidden
+        AlwaysHidden,
+        ///<summary>
+        ///The names the callers give these three levels.
+        ///</summary>
+        Public = DefaultOn, Recorder = DefaultOn, Default = DefaultOn, VariableReference = DefaultOn,
+        Editor = DefaultOn, Basic = DefaultOn, Published = DefaultOn, Normal = DefaultOn, BUILTIN = DefaultOn,
+        STANDARD = DefaultOn, Custom = DefaultOn, Project = DefaultOn, OM_PUBLIC = DefaultOn, Designer = DefaultOn,
+        User = DefaultOn, Automatic = DefaultOn, Runtime = DefaultOn, Standard = DefaultOn, PUBLIC = DefaultOn,
+        Action = DefaultOn, System = DefaultOn, Interface = DefaultOn, SdkAndEndUser = DefaultOn, Local = DefaultOn,
+        Inob = DefaultOn, Studio = DefaultOn, Wrapper = DefaultOn, IncludeMatchedMembers = DefaultOn,
+        Visible = DefaultOn, Recommended = DefaultOn, Required = DefaultOn, InstanceAndOther = DefaultOn,
+        Abstracted = DefaultOn, SAME_ASSEMBLY = DefaultOn, Common = DefaultOn, BeyondSeam = DefaultOn,
+        PublicProperties = DefaultOn, Open = DefaultOn, MEMBERS = DefaultOn, InstanceSpecific = DefaultOn,
+        Generic = DefaultOn, External = DefaultOn, Working = DefaultOn, Verb = DefaultOn, Customer = DefaultOn,
+        VisibleOnDesign = DefaultOn, IncludeAllMembers = DefaultOn, DocumentedDynamic = DefaultOn,
+        VisibleOnClass = DefaultOn, IncludeLastKnownVersion = DefaultOn, AdaptersAndWatcher = DefaultOn,
+        Solution = DefaultOn, PublicMethods = DefaultOn, ProtectedMethods = DefaultOn, Event = DefaultOn,
+        Composite = DefaultOn, Cloned = DefaultOn, ClientView = DefaultOn, Targeted = DefaultOn, Nested = DefaultOn,
+        Minimal = DefaultOn, MARSHAL_BY_VALUE = DefaultOn, ForceVisible = DefaultOn, VisualStudio = DefaultOn,
+        LocalComputer = DefaultOn, HandlerIDE = DefaultOn, Feature = DefaultOn, AutomationUtility = DefaultOn,
+        PublicOptional = DefaultOn, MacroVisible = DefaultOn, Integration = DefaultOn, High = DefaultOn,
+        Global = DefaultOn, Full = DefaultOn, File = DefaultOn, FacetsSystem = DefaultOn,
+        EditorBrowsable = DefaultOn, Core = DefaultOn, Component = DefaultOn, Supported = DefaultOn,
+        Stable = DefaultOn, Partner = DefaultOn, NoDesignTime = DefaultOn, Library = DefaultOn,
+        IgnoreSerialization = DefaultOn, Autonomous = DefaultOn, Web = DefaultOn, TheWorld = DefaultOn,
+        Simple = DefaultOn, ScriptAccessible = DefaultOn, RuntimeOnly = DefaultOn, PublicExtensibility = DefaultOn,
+        PublicApi = DefaultOn, NoInteractiveRuntime = DefaultOn, Direct = DefaultOn, DesignTime = DefaultOn,
+        CLASS = DefaultOn, AutomationOnly = DefaultOn, Automation = DefaultOn,
+        Advanced = DefaultOff, Protected = DefaultOff, Developer = DefaultOff, Programmatic = DefaultOff,
+        Framework = DefaultOff, Optional = DefaultOff, SemiPublic = DefaultOff, Family = DefaultOff,
+        LowLevel = DefaultOff, Debugger = DefaultOff, SubclassSupport = DefaultOff,
+        FrameworkContractual = DefaultOff, PROTECTED = DefaultOff, Indirect = DefaultOff, Diagnostic = DefaultOff,
+        StableForDevelopers = DefaultOff, Supplemental = DefaultOff, SdkOnly = DefaultOff, Low = DefaultOff,
+        Implementation = DefaultOff, Expert = DefaultOff, InternalsVisible = DefaultOff,
+        Infrastructure = DefaultOff, NotRecommended = DefaultOff, Intermediate = DefaultOff,
+        ExpertBrowsable = DefaultOff, ADVANCED = DefaultOff, SUBCLASSES = DefaultOff, FrameworkOnly = DefaultOff,
+        DeveloperReadOnly = DefaultOff, AdapterSDK = DefaultOff,
+        Internal = AlwaysHidden, Hidden = AlwaysHidden, Private = AlwaysHidden, RaltaRixInternal = AlwaysHidden,
+        None = AlwaysHidden, Restricted = AlwaysHidden, AutomationInternal = AlwaysHidden, Never = AlwaysHidden,
+        NeverShown = AlwaysHidden, HIDDEN = AlwaysHidden, OM_NONE = AlwaysHidden, INTERNAL = AlwaysHidden,
+        PRIVATE = AlwaysHidden, NOT_BROWSABLE = AlwaysHidden, InternalUseOnly = AlwaysHidden,
+        SystemOnly = AlwaysHidden, Guarded = AlwaysHidden, Friend = AlwaysHidden, FullInternal = AlwaysHidden,
+        DomainInternal = AlwaysHidden
     }
 
     ///<summary>
