@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows;
 using Newtonsoft.Json;
 using Torrovio.Core.Shared.ViewModels;
+using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Shared;
 using Assembly = System.Reflection.Assembly;
 
@@ -161,7 +162,7 @@ namespace Torrovio.Core.Shared.Services
         {
             return new List<Assembly>()
             {
-                Assembly.Load(CORE_UI_ASSEMBLY)
+                typeof(Torrovio.Core.UI.Controls.TorrovioWindow).Assembly
             };
         }
 
@@ -174,7 +175,7 @@ namespace Torrovio.Core.Shared.Services
             string path = args.RequestingAssembly.Location;
             if (!File.Exists(path)) return null;
 
-            string dllname = args.Name.Split(',', StringSplitOptions.RemoveEmptyEntries)[0];
+            string dllname = args.Name.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0];
             if (dllname.EndsWith(".resources", StringComparison.OrdinalIgnoreCase)) return null;
 
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
@@ -193,15 +194,14 @@ namespace Torrovio.Core.Shared.Services
 
         /// <summary>
         /// Handles reflection-only resolution by loading the requesting assembly's file
-        /// into a new assembly load context.
+        /// for reflection only.
         /// </summary>
         [ExcludeFromCodeCoverage]
         private Assembly ReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args)
         {
             string path = args.RequestingAssembly.Location;
             if (!File.Exists(path)) return null;
-            var loadContext = new System.Runtime.Loader.AssemblyLoadContext(path);
-            return loadContext.LoadFromAssemblyPath(path);
+            return Assembly.ReflectionOnlyLoadFrom(path);
         }
 
         private IEnumerable<Assembly> GetQualifiedAssemblies(IEnumerable<Assembly> assemblies, bool uiAssemblies)
@@ -210,7 +210,7 @@ namespace Torrovio.Core.Shared.Services
             {
                 Assembly.GetExecutingAssembly(),
                 typeof(RegistrationService<T>).Assembly,
-                Assembly.Load(CORE_UI_ASSEMBLY),
+                typeof(Torrovio.Core.UI.Controls.TorrovioWindow).Assembly,
                 Assembly.GetEntryAssembly()
             };
 
@@ -251,7 +251,7 @@ namespace Torrovio.Core.Shared.Services
 
         #region Private Fields
 
-        private const string CORE_UI_ASSEMBLY = "Torrovio.Core.UI";
+        // The core UI classes stand in this library, not in an assembly of their own.
 
         #endregion Private Fields
     }

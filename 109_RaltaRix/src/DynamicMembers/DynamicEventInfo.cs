@@ -13,12 +13,10 @@ using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
-using RaltaRix.Resources;
 using RaltaRix.Serialization;
 using RaltaRix.Serialization.CodeDom;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
-using RaltaRix.Wrapper;
 using IServiceProvider = System.IServiceProvider;
 
 namespace RaltaRix.DynamicMembers

@@ -1,0 +1,220 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System;
+using Torrovio.Core.Configuration.Processors;
+using Torrovio.Core.Configuration;
+using Torrovio.Core.ReflectionOnly;
+using Torrovio.Core.ServiceManagement;
+using Torrovio.Core.Services;
+using Torrovio.RaltaRix;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.System.Services;
+using Torrovio.Shared;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class CoreServicesTests
+    {
+        public interface IFirst { }
+        public interface ISecond { }
+        public interface IThird { }
+        public interface IFourth { }
+
+        [Service(typeof(IFirst), ServiceType.Singleton, SupportedContainers.Studio)]
+        [Service(typeof(ISecond), ServiceType.Transient, SupportedContainers.RuntimeEngine, ServicePromotionMode.Promote)]
+        [Service(typeof(IThird))]
+        [Service(typeof(IFourth), ServiceType.GloballyShared)]
+        public class SampleService : IFirst, ISecond, IThird, IFourth { }
+
+        [Service(typeof(IFirst), ServiceType.OnDemand, SupportedContainers.Runtime)]
+        public class OnDemandService : IFirst { }
+
+        [Service(typeof(IFirst), Type = ServiceType.Prototype)]
+        [Service(typeof(ISecond), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+        [Service(typeof(IThird), Containers = SupportedContainers.Recording, PromotionMode = ServicePromotionMode.Promote)]
+        public class NamedArgumentService : IFirst, ISecond, IThird { }
+
+        private class TypeView : IReflectionOnlyType
+        {
+            public TypeView(IReflectionOnlyAssembly assembly, Type type) { Assembly = assembly; Type = type; }
+            public IReflectionOnlyAssembly Assembly { get; }
+            public Type Type { get; }
+            public string FullName => Type.FullName;
+            public bool HasAttribute<T>() => GetAttributes<T>().Any();
+            public IEnumerable<IReflectionOnlyAttribute> GetAttributes() => Type.GetCustomAttributesData().Select(a => new ReflectionOnlyAttribute(a));
+            public IEnumerable<IReflectionOnlyAttribute> GetAttributes<T>() => GetAttributes().Where(a => a.AttributeTypeName == typeof(T).FullName);
+        }
+
+        private class AssemblyView : IReflectionOnlyAssembly
+        {
+            private readonly Type[] mTypes;
+            private readonly bool mServiceAssembly;
+            public AssemblyView(bool serviceAssembly, params Type[] types) { mServiceAssembly = serviceAssembly; mTypes = types; }
+            public string FullName => "Torrovio.Sample";
+            public AssemblyName GetName() => new AssemblyName(FullName);
+            public IEnumerable<IReflectionOnlyType> GetTypes() => mTypes.Select(t => new TypeView(this, t));
+            public IEnumerable<IReflectionOnlyType> GetTypesWithAttribute<T>() => GetTypes().Where(t => t.HasAttribute<T>());
+            public bool HasAttribute<T>() => mServiceAssembly && typeof(T) == typeof(ServiceAssemblyAttribute);
+        }
+
+        private static ServiceLibraryCreator Creator() => new ServiceLibraryCreator(null, null, null, null);
+
+        [Fact]
+        public void ServiceLibraryFilesEachAttributeFormAsSingletonOrTransient()
+        {
+            var library = Creator().CreateLibraryForAssembly(new AssemblyView(true, typeof(SampleService), typeof(OnDemandService)));
+
+            var entries = library.AssemblyEntries.Single().ClassEntries;
+            var sample = entries.Single(c => c.TypeName == typeof(SampleService).FullName);
+            var first = sample.SingletonEntries.Single(e => e.TypeName == typeof(IFirst).FullName);
+            Assert.Equal(SupportedContainers.Studio, first.SupportedContainers);
+            var second = sample.TransientEntries.Single();
+            Assert.Equal(typeof(ISecond).FullName, second.TypeName);
+            Assert.Equal(ServicePromotionMode.Promote, second.PromotionMode);
+            // the short forms: a singleton in every container unless the attribute says otherwise
+            Assert.Equal(SupportedContainers.All, sample.SingletonEntries.Single(e => e.TypeName == typeof(IThird).FullName).SupportedContainers);
+            Assert.Equal(SupportedContainers.All, sample.SingletonEntries.Single(e => e.TypeName == typeof(IFourth).FullName).SupportedContainers);
+            Assert.Equal(3, sample.SingletonEntries.Count);
+            // any kind other than a singleton is registered as a transient
+            var onDemand = entries.Single(c => c.TypeName == typeof(OnDemandService).FullName);
+            Assert.Empty(onDemand.SingletonEntries);
+            Assert.Equal(SupportedContainers.RuntimeEngine, onDemand.TransientEntries.Single().SupportedContainers);
+        }
+
+        [Fact]
+        public void ServiceLibraryReadsKindAndContainersSetByName()
+        {
+            var entry = Creator().CreateLibraryForAssembly(new AssemblyView(true, typeof(NamedArgumentService))).AssemblyEntries.Single().ClassEntries.Single();
+
+            var first = entry.TransientEntries.Single();
+            Assert.Equal(typeof(IFirst).FullName, first.TypeName);
+            Assert.Equal(SupportedContainers.All, first.SupportedContainers);
+            Assert.Equal(SupportedContainers.Designer, entry.SingletonEntries.Single(e => e.TypeName == typeof(ISecond).FullName).SupportedContainers);
+            var third = entry.SingletonEntries.Single(e => e.TypeName == typeof(IThird).FullName);
+            Assert.Equal(SupportedContainers.Recording, third.SupportedContainers);
+            Assert.Equal(ServicePromotionMode.Promote, third.PromotionMode);
+        }
+
+        [Fact]
+        public void ServiceLibrarySkipsAssembliesNotMarkedAsServiceAssemblies()
+        {
+            Assert.Empty(Creator().CreateLibraryForAssembly(new AssemblyView(false, typeof(SampleService))).AssemblyEntries);
+            Assert.Empty(Creator().CreateLibraryForAssembly(new AssemblyView(true, typeof(CoreServicesTests))).AssemblyEntries);
+            Assert.Throws<ArgumentNullException>(() => Creator().CreateLibraryForAssembly((IReflectionOnlyAssembly)null));
+        }
+
+        public enum Sample
+        {
+            [Description("Described value")]
+            Described,
+            Plain
+        }
+
+        [Fact]
+        public void EnumServiceReadsDescriptionsAndAttributes()
+        {
+            var service = new EnumService();
+            Assert.Equal("Described value", service.GetDescription(Sample.Described));
+            Assert.Equal("Plain", service.GetDescription(Sample.Plain));
+            Assert.Equal("Described value", service.GetAttribute<Sample, DescriptionAttribute>(Sample.Described).Description);
+            Assert.Null(service.GetAttribute<Sample, DescriptionAttribute>(Sample.Plain));
+            Assert.Throws<ArgumentNullException>(() => service.GetDescription(null));
+        }
+
+        [Fact]
+        public void DataProtectionRoundTripsAndPassesNull()
+        {
+            var service = new DataProtectionService();
+            var protectedText = service.Protect("robot user", false);
+            Assert.NotEqual("robot user", protectedText);
+            Assert.Equal("robot user", service.Unprotect(protectedText, false));
+            Assert.Null(service.Protect(null, false));
+            Assert.Equal(string.Empty, service.Unprotect(string.Empty, false));
+        }
+    }
+
+    public class RuntimeConfigTests : IDisposable
+    {
+        private readonly string mUser = Path.Combine(Path.GetTempPath(), "RuntimeConfigUser" + Guid.NewGuid().ToString("N"));
+        private readonly string mInstall = Path.Combine(Path.GetTempPath(), "RuntimeConfigInstall" + Guid.NewGuid().ToString("N"));
+
+        public RuntimeConfigTests()
+        {
+            Directory.CreateDirectory(mUser);
+            Directory.CreateDirectory(mInstall);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mUser, true);
+            Directory.Delete(mInstall, true);
+        }
+
+        private class Locations : IConfigurationLocationService, IConfigurationService
+        {
+            private readonly string mUser, mInstall;
+            public Locations(string user, string install) { mUser = user; mInstall = install; }
+            public string GetApplicationLocation() => mInstall;
+            public string GetBaseUserPath() => mUser;
+            public string GetUserLocation(ConfigurationLocation configurationLocation) => throw new NotSupportedException();
+            public string GetBaseUserLocation(ConfigurationLocation configurationLocation) => throw new NotSupportedException();
+            public bool Save(object instance) => throw new NotSupportedException();
+            public bool Load<T>(out T instance) => throw new NotSupportedException();
+            public bool Load<T>(out string path, out T instance) => throw new NotSupportedException();
+            public bool Load<T>(string name, out T instance) => throw new NotSupportedException();
+            public bool Load<T>(string name, out string path, out T instance) => throw new NotSupportedException();
+            public string GetUserPath<T>() => throw new NotSupportedException();
+            public string GetUserPath() => throw new NotSupportedException();
+        }
+
+        private RuntimeConfigLoaderService CreateLoader(out ILogger logger)
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            container.ResolveDependencies();
+            logger = container.GetInstance<ILogger>();
+            var locations = new Locations(mUser, mInstall);
+            return new RuntimeConfigLoaderService(logger, locations, locations, new FileService(logger));
+        }
+
+        [Fact]
+        public void ProcessorsFillTheModelFromTheUserCopyBeforeTheInstalledOne()
+        {
+            File.WriteAllText(Path.Combine(mInstall, "TorrovioRuntimeConfig.xml"),
+                "<configuration><TrayIcon><ShowTrayIcon>true</ShowTrayIcon><HotKey>installed</HotKey></TrayIcon></configuration>");
+            File.WriteAllText(Path.Combine(mUser, "TorrovioRuntimeConfig.xml"),
+                "<?xml version='1.0'?><configuration><Logging Enabled='true' /><TrayIcon><ShowTrayIcon>False</ShowTrayIcon><HotKey>Ctrl+Alt+R</HotKey><FileName>robot.ico</FileName></TrayIcon>"
+                + "<StartMyDay><AllowLocalApplications>true</AllowLocalApplications><ShowPathColumn>yes</ShowPathColumn></StartMyDay></configuration>");
+            var loader = CreateLoader(out var logger);
+            new RuntimeConfigTrayIconProcessor(logger, loader).Initialize();
+
+            var model = loader.GetModel();
+            Assert.False(model.TrayIcon.ShowTrayIcon);
+            Assert.Equal("Ctrl+Alt+R", model.TrayIcon.HotKey);
+            Assert.Equal("robot.ico", model.TrayIcon.FileName);
+            Assert.Same(model, loader.GetModel());
+
+            // a processor registered after the model was made still fills its section; an unreadable flag keeps the default
+            new RuntimeConfigStartMyDayProcessor(logger, loader).Initialize();
+            Assert.True(model.StartMyDay.AllowLocalApplications);
+            Assert.False(model.StartMyDay.ShowPathColumn);
+        }
+
+        [Fact]
+        public void MissingOrBrokenConfigLeavesTheProcessorsTheirDefaults()
+        {
+            File.WriteAllText(Path.Combine(mUser, "TorrovioRuntimeConfig.xml"), "<configuration><TrayIcon>");
+            var loader = CreateLoader(out var logger);
+            new RuntimeConfigTrayIconProcessor(logger, loader).Initialize();
+
+            var model = loader.GetModel();
+            Assert.True(model.TrayIcon.ShowTrayIcon);
+            Assert.Null(model.TrayIcon.HotKey);
+            Assert.Throws<ArgumentNullException>(() => loader.RegisterProcessor(null));
+        }
+    }
+}
