@@ -13,7 +13,7 @@ namespace Torrovio.Remoting
     /// </summary>
     public class InvokeWait : IInvokeWait, IDisposable
     {
-        private const string ASYNC_EVENT_NAME_PREFIX = "Torrovio_Translator_Wait_";
+        internal const string ASYNC_EVENT_NAME_PREFIX = "Torrovio_Translator_Wait_";
         /// <summary>
         /// For a sync. call the same thread will wait for the invoke completion.
         /// But for a async call, if the thread don't wait for the invoke completion (e.g. event notification), we don't create invoke id until the first time wait is called

@@ -47,7 +47,23 @@ namespace Torrovio.Remoting
             {
                 container = (InvokeTransportContainer)containerMemory.ReadStructure(typeof(InvokeTransportContainer));
             }
-            return HandleMessageReceivedSynchronous(container);
+            bool handled = HandleMessageReceivedSynchronous(container);
+
+            // A call sent with BeginInvoke (posted) waits on the named event of its invoke id.
+            uint invokeId;
+            using (SharedMemory payloadMemory = new SharedMemory(container.PayloadHandle))
+            {
+                invokeId = ((BaseMessage)payloadMemory.ReadStructure(typeof(BaseMessage))).Id;
+            }
+            EventWaitHandle invokeCompleted;
+            if (EventWaitHandle.TryOpenExisting(InvokeWait.ASYNC_EVENT_NAME_PREFIX + invokeId, out invokeCompleted))
+            {
+                using (invokeCompleted)
+                {
+                    invokeCompleted.Set();
+                }
+            }
+            return handled;
         }
 
         protected override string GetEndpointDescription()
