@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using Torrovio.Core.Shared.Presentation;
 using Torrovio.Shared;
 
 namespace Torrovio.Core.Shared.Services

@@ -1,5 +1,4 @@
 using System;
-using Torrovio.Core.Shared.Diagnostics;
 using Torrovio.Core.Shared.Models;
 using Torrovio.Shared;
 

@@ -6,6 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Torrovio.Core.UI.Controls;
 using Torrovio.Core.UI.Services;
+using Torrovio.Studio.UI.Services;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Data.PropertyGrid;
 
