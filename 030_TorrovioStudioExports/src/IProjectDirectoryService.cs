@@ -1,0 +1,11 @@
+using Torrovio.Shared;
+
+namespace Torrovio.Studio.Exports
+{
+    /// <summary>
+    /// The directory service of the project's directories.
+    /// </summary>
+    public interface IProjectDirectoryService : IDirectoryService
+    {
+    }
+}
