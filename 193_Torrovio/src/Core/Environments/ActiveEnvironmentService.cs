@@ -1,12 +1,12 @@
 namespace Torrovio.Core.Environments
 {
     using global::RaltaRix.Design;
-    using Torrovio.Core.Serialization.Serializer;
     using Torrovio.Core.Services;
     using Torrovio.Shared;
     using System;
     using System.Linq;
 
+    [Torrovio.RaltaRix.Service(typeof(IActiveEnvironmentService))]
     public class ActiveEnvironmentService : IActiveEnvironmentService
     {
         private readonly ILogger mLogger;

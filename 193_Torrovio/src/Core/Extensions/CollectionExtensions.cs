@@ -1,6 +1,6 @@
 namespace Torrovio.Core.Extensions
 {
-    using RaltaRix.Utils.Extensions;
+    using global::RaltaRix.Utils.Extensions;
     using System.Collections.Generic;
 
     public static class CollectionExtensions

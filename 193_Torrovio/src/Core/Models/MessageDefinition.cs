@@ -1,6 +1,5 @@
 namespace Torrovio.Core.Models
 {
-    using Torrovio.Core.Serialization.Serializer;
     using System.Windows.Forms;
 
     /// <summary>

@@ -1,9 +1,9 @@
 namespace Torrovio.Core.RaltaRixServices
 {
-    using RaltaRix;
-    using RaltaRix.Properties;
-    using RaltaRix.Services;
-    using RaltaRix.Utils;
+    using global::RaltaRix;
+    using global::RaltaRix.Properties;
+    using global::RaltaRix.Services;
+    using global::RaltaRix.Utils;
     using Torrovio.RaltaRix;
     using Torrovio.Shared;
     using System;

@@ -1,5 +1,7 @@
-
-
+using System.Net;
+using System.Net.Http;
+using System.Security;
+using Torrovio.Core.Models;
 namespace Torrovio.Core.Services
 {
     public interface IHttpClientService

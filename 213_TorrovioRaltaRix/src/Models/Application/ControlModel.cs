@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using Torrovio.RaltaRix.Models.ControlTypes.Models;
+using Torrovio.RaltaRix.Models.ControlTypes;
 using Torrovio.Shared;
 using System;
 using System.Collections.Generic;

@@ -3,9 +3,7 @@ using System.Linq;
 using System.Reflection;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Design;
-using Torrovio.RaltaRix.BaseServices;
 using Torrovio.RaltaRix.Services;
-using Torrovio.RaltaRix.DynamicMembers;
 
 namespace Torrovio.Core.ScopedMembers.MemberInfos
 {
