@@ -41,7 +41,7 @@ namespace Torrovio.Core.Environments
                 return DEFAULT;
             }
 
-            if (!mProjectContentService.TryGetContent(EnvironmentConsts.ENVIRONMENTS_FILE, out var content))
+            if (!mProjectContentService.TryGetContent(EnvironmentConsts.ENVIRONMENTS_FILE, out string content))
             {
                 return DEFAULT;
             }
@@ -85,7 +85,7 @@ namespace Torrovio.Core.Environments
                 return;
             }
 
-            if (!mProjectContentService.TryGetContent(EnvironmentConsts.ENVIRONMENTS_FILE, out var content))
+            if (!mProjectContentService.TryGetContent(EnvironmentConsts.ENVIRONMENTS_FILE, out string content))
             {
                 // With no environments file, the active environment is left as it was. Nothing is
                 // logged and no event is raised.
