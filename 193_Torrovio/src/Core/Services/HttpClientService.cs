@@ -260,7 +260,7 @@ namespace Torrovio.Core.Services
                 {
                     using (var fs = File.OpenRead(multipartInfoFile.FilePath))
                     {
-                        var fileContent = new ByteArrayContent(fs.ToArray());
+                        var fileContent = new ByteArrayContent(new BinaryReader(fs).ReadBytes((int)fs.Length));
                         fileContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
                         {
                             Name = "\"" + multipartInfo.MultipartName + "\"",
