@@ -6,6 +6,9 @@ using System.Reflection;
 using System;
 using Torrovio.Core.Configuration.Processors;
 using Torrovio.Core.Configuration;
+using Torrovio.Core.Environments;
+using RaltaRix.Design;
+using Torrovio.Shared.Persistence;
 using Torrovio.Core.ReflectionOnly;
 using Torrovio.Core.ServiceManagement;
 using Torrovio.Core.Services;
@@ -215,6 +218,110 @@ namespace Torrovio.Tests
             Assert.True(model.TrayIcon.ShowTrayIcon);
             Assert.Null(model.TrayIcon.HotKey);
             Assert.Throws<ArgumentNullException>(() => loader.RegisterProcessor(null));
+        }
+    }
+
+    public class CoreEnvironmentTests
+    {
+        private class ProjectContent : IProjectContentService
+        {
+            private readonly string mEnvironments;
+            public ProjectContent(string environments) { mEnvironments = environments; }
+            public bool TryGetContent(string relativePath, out string content)
+            {
+                content = relativePath == EnvironmentConsts.ENVIRONMENTS_FILE ? mEnvironments : null;
+                return content != null;
+            }
+            public bool TryGetContent(string relativePath, out byte[] data) => throw new NotSupportedException();
+            public bool TryGetContentById(string designCompId, out string content) => throw new NotSupportedException();
+            public string GetContentById(string designCompId) => throw new NotSupportedException();
+            public bool TryGetAllRelativeFilePaths(out string fileList) => throw new NotSupportedException();
+            public bool TryGetFilePaths(out IEnumerable<string> files) => throw new NotSupportedException();
+            public bool TryGetPathById(string designCompId, out string filePath) => throw new NotSupportedException();
+            public bool TryGetIdByPath(string filePath, out string designCompId) => throw new NotSupportedException();
+            public bool IsDesignComponent(string fileId) => throw new NotSupportedException();
+            public bool IsDesignComponent(string fileId, bool throwOnError) => throw new NotSupportedException();
+            public IEnumerable<string> GetIdsInDirectory(string directory, bool includeSubdirectories) => throw new NotSupportedException();
+            public IEnumerable<string> GetFileIds(bool onlyDesignComps) => throw new NotSupportedException();
+            public bool Contains(string id) => throw new NotSupportedException();
+        }
+
+        private static ActiveEnvironmentService Create(string environments)
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            container.ResolveDependencies();
+            return new ActiveEnvironmentService(container.GetInstance<ILogger>(), new ProjectContent(environments), new SerializerService());
+        }
+
+        [Fact]
+        public void ActiveEnvironmentIsChosenByNameFromTheEnvironmentsFile()
+        {
+            var model = new EnvironmentOverrideModel();
+            model.Environments.Add(new EnvironmentInformation { Id = new ComponentIdentity("EnvironmentInformation-1"), Name = "Test" });
+            model.Environments.Add(new EnvironmentInformation { Id = new ComponentIdentity("EnvironmentInformation-2"), Name = "Production" });
+            var service = Create(new SerializerService().Serialize(model));
+            var changes = 0;
+            service.ActiveEnvironmentChanged += (s, e) => changes++;
+
+            Assert.Equal("Default", service.GetActiveEnvironmentName());
+            service.SetActiveEnvironment("Production");
+            Assert.Equal(new ComponentIdentity("EnvironmentInformation-2"), service.GetActiveEnvironment());
+            Assert.Equal("Production", service.GetActiveEnvironmentName());
+
+            // an unknown name keeps the environment that was active; no name clears it
+            service.SetActiveEnvironment("Staging");
+            Assert.Equal("Production", service.GetActiveEnvironmentName());
+            service.SetActiveEnvironment((string)null);
+            Assert.True(ComponentIdentity.IsNullOrEmpty(service.GetActiveEnvironment()));
+            Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void WithoutAnEnvironmentsFileNothingBecomesActive()
+        {
+            var service = Create(null);
+            var changes = 0;
+            service.ActiveEnvironmentChanged += (s, e) => changes++;
+            service.SetActiveEnvironment("Production");
+            Assert.True(ComponentIdentity.IsNullOrEmpty(service.GetActiveEnvironment()));
+            Assert.Equal(0, changes);
+        }
+
+        [Fact]
+        public void FileStreamProviderTakesPathsAndFileUris()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "StreamProvider" + Guid.NewGuid().ToString("N") + ".bin");
+            try
+            {
+                var writer = new FileStreamProvider();
+                writer.Initialize(path);
+                using (var stream = writer.CreateStream()) { stream.WriteByte(42); }
+
+                var reader = new FileStreamProvider();
+                reader.Initialize(new Uri(path).AbsoluteUri);
+                using (var stream = reader.OpenStream()) { Assert.Equal(42, stream.ReadByte()); }
+
+                Assert.Throws<InvalidOperationException>(() => new FileStreamProvider().OpenStream());
+                Assert.Throws<ArgumentNullException>(() => new FileStreamProvider().Initialize(" "));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void TimerServiceRunsTheActionOnceAfterTheDelay()
+        {
+            var fired = new System.Threading.ManualResetEventSlim();
+            var count = 0;
+            var started = DateTime.UtcNow;
+            new TimerService().RunDelayedAction(() => { System.Threading.Interlocked.Increment(ref count); fired.Set(); }, 100);
+            Assert.True(fired.Wait(5000));
+            Assert.True(DateTime.UtcNow - started >= TimeSpan.FromMilliseconds(90));
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(1, count);
         }
     }
 }
