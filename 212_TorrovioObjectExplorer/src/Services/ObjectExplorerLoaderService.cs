@@ -563,7 +563,7 @@ namespace Torrovio.ObjectExplorer.Services
             {
                 throw new ArgumentNullException(nameof(component));
             }
-            if (!mHierarchyHelperService.CanShow(component, ShowType.RaltarixComponent))
+            if (!mHierarchyHelperService.CanShow(component, ShowType.ObjectExplorer))
             {
                 return false;
             }

@@ -31,7 +31,7 @@ namespace Torrovio.PropertyViewer.Services
             }
 
             var model = new PropertyViewerData();
-            if (mHierarchyHelperService.CanShow(component, ShowType.Selected))
+            if (mHierarchyHelperService.CanShow(component, ShowType.PropertyViewer))
             {
                 model.Components.Add(new PropertyViewerItemModel()
                 {
@@ -42,7 +42,7 @@ namespace Torrovio.PropertyViewer.Services
             var children = mHierarchyHelperService.GetAllChildren(component);
             foreach (var child in children)
             {
-                if (!mHierarchyHelperService.CanShow(child, ShowType.Selected))
+                if (!mHierarchyHelperService.CanShow(child, ShowType.PropertyViewer))
                 {
                     continue;
                 }

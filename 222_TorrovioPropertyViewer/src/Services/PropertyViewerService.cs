@@ -143,7 +143,7 @@ namespace Torrovio.PropertyViewer.Services
             }
 
             var cs = this.mHierarchyHelperService;
-            if (!cs.CanShow(component, ShowType.Selected))
+            if (!cs.CanShow(component, ShowType.PropertyViewer))
             {
                 return false;
             }

@@ -1,7 +1,6 @@
 using Torrovio.RaltaRix;
 using Torrovio.Core;
 using Torrovio.Core.Extensions;
-using Torrovio.Core.Loggers;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
 using Torrovio.Runtime.Core.Services;

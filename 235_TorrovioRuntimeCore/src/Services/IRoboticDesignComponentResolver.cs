@@ -1,4 +1,3 @@
-using Torrovio.Core.Extensions.RaltaRix.Bundles;
 using OS = global::RaltaRix;
 using System.Collections.Generic;
 

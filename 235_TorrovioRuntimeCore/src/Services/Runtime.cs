@@ -1203,7 +1203,7 @@ namespace Torrovio.Runtime.Core.Services
             return this.MessageLoop.GetWindow();
         }
 
-        public WinForms.IWin32Window GetMainWin32Window()
+        public System.Windows.Forms.IWin32Window GetMainWin32Window()
         {
             var window = this.GetMainWindow();
             if (window == null)
