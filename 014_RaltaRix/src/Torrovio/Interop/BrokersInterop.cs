@@ -125,6 +125,11 @@ public class BrokersInterop
 	public const int WM_OS_MENU_UPDATED = 0x800E;
 	public const int WM_OS_ADAPTER_REQUEST = 0x800F;
 
+	// Standard window messages the brokers watch for.
+	public const int WM_SETREDRAW = 0x000B;
+	public const int WM_SETTEXT = 0x000C;
+	public const int WM_SHOWWINDOW = 0x0018;
+
 	public readonly static int WM_OS_SET_KEYBOARD_STATE = User.RegisterWindowMessage("WM_OS_SET_KEYBOARD_STATE");
 	public readonly static int WM_OS_ATTACH_WINDOW = User.RegisterWindowMessage("WM_OS_ATTACH_WND");
 	public readonly static int WM_OS_DETACH_WINDOW = User.RegisterWindowMessage("WM_OS_DETACH_WND");
@@ -339,6 +344,47 @@ public class BrokersInterop
 		RtfText = 0x1,
 		PlainText = 0x2
 	};
+
+	/// <summary>
+	/// Mouse buttons of <see cref="PerformClickData.btn"/> and <see cref="PerformClick"/>, as the MK_ key state bits.
+	/// </summary>
+	public static class MouseButton
+	{
+		public const int BtnLeft = 0x0001;
+		public const int BtnRight = 0x0002;
+	}
+
+	/// <summary>
+	/// Notification codes and flags of the common controls' window messages.
+	/// </summary>
+	public static class WindowMessages
+	{
+		public enum ListViewEvents
+		{
+			LVN_ENDLABELEDITA = -106,
+			LVN_ITEMACTIVATE = -114,
+			LVN_ENDLABELEDITW = -176
+		}
+
+		[Flags]
+		public enum ListViewNextItemFlags
+		{
+			LVNI_SELECTED = 0x0002
+		}
+	}
+
+	/// <summary>
+	/// Window style bits of the common controls.
+	/// </summary>
+	public static class ControlStyles
+	{
+	}
+
+	[Flags]
+	public enum ListViewStyles : long
+	{
+		LVS_SINGLESEL = 0x0004
+	}
 
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public class ToolTipData
