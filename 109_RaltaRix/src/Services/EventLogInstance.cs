@@ -1,6 +1,5 @@
 using System;
 using MSDIAGNOSTICS = System.Diagnostics;
-using RaltaRix.Services.Logging;
 namespace RaltaRix.Services {
   public class EventLogInstance : ICloneable, IDisposable {
     public const string DEFAULT_MACHINE_NAME = ".";
