@@ -5,7 +5,6 @@ using RaltaRix.Utils.Extensions;
 using System.Text;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
-using capabilities = RaltaRix.Common.Capabilities;
 
 namespace RaltaRix.Serialization
 {

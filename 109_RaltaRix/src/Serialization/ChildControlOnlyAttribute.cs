@@ -1,6 +1,5 @@
 using System;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.DataModel;
 
 namespace RaltaRix.Serialization
 {

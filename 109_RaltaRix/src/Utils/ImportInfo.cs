@@ -2,8 +2,6 @@ using System;
 using System.Reflection;
 using System.Reflection.Emit;
 using Torrovio.Core.Shared.Services;
-using RaltaRix.Debug;
-using RaltaRix.DynamicCode;
 using RaltaRix.Runtime;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;

@@ -24,5 +24,21 @@ namespace RaltaRix.Utils.Extensions
                 stream.CopyTo(file);
             }
         }
+
+        /// <summary>
+        /// The bytes of the stream: all of a memory stream, else those from its current position to its end.
+        /// </summary>
+        public static byte[] ToArray(this Stream stream)
+        {
+            if (stream == null)
+                throw new ArgumentNullException(nameof(stream));
+            if (stream is MemoryStream memoryStream)
+                return memoryStream.ToArray();
+            using (var copy = new MemoryStream())
+            {
+                stream.CopyTo(copy);
+                return copy.ToArray();
+            }
+        }
     }
 }
