@@ -5,9 +5,7 @@ using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
 using System.Reflection;
 using System.Windows.Forms;
-using Torrovio.Compiler ;
 using RaltaRix.Design;
-using RaltaRix.Compiler;
 
 namespace RaltaRix.Runtime
 {

@@ -1,11 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RaltaRix.Diagnostics;
-using RaltaRix.Rdm.Common;
 using RaltaRix.Security;
 using RaltaRix.Server;
-using Torrovio.Service.Contracts.Job.RaltaRix;
-using Torrovio.Service.Contracts.Util;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
