@@ -127,6 +127,34 @@ namespace RaltaRix.Runtime
             mServiceContainer.RemoveService(serviceType, true);
         }
 
+        #region IRuntimeContainer implementation
+        /// <summary>
+        /// An isolated container stands in no runtime context.
+        /// </summary>
+        public IRuntimeContext RuntimeContext
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The component sited in this container under the name, or null.
+        /// </summary>
+        public IComponent GetComponent(string name)
+        {
+            foreach (IComponent component in mComponents)
+            {
+                if (component.Site != null && component.Site.Name == name)
+                    return component;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The path of the file of the design component held in this container.
+        /// </summary>
+        public string DesignComponentFilePath { get; set; }
+        #endregion
+
         /// <summary>
         /// The root component that has been sited in this container (does not exist outside of designer)
         /// </summary>

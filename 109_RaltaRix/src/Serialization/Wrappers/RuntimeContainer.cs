@@ -39,6 +39,11 @@ namespace RaltaRix.Serialization.Wrappers
 			}
 		}
 		
+		/// <summary>
+		/// The path of the file of the design component held in this container.
+		/// </summary>
+		public string DesignComponentFilePath { get; set; }
+
 		public IDesignComponent DesignComponent
 		{
 			get
