@@ -148,7 +148,7 @@ namespace RaltaRix.Design
                 //only resolve if in site mode.
                 if (Site != null && !ComponentSite.InBuildMode(this))
                 {
-                    IExtendedTypeResolutionService typeResolutionService = Site.GetService<IExtendedTypeResolutionService>(throwExceptionOnMissing: true);
+                    IExtendedTypeResolutionService typeResolutionService = Site.GetService<IExtendedTypeResolutionService>(throwOnError: true);
                     Type newType = typeResolutionService.GetType(value);
                     ProxiedType = newType;
 
@@ -158,7 +158,7 @@ namespace RaltaRix.Design
                     //and or reforming a project.
                     if(undoService != null && undoService.UndoInProgress)
                     {
-                        var indexService = Site.GetService<IComponentIndexService>(throwExceptionOnMissing: true);
+                        var indexService = Site.GetService<IComponentIndexService>(throwOnError: true);
                         indexService.Add(this);
                     }
                 }
@@ -175,7 +175,7 @@ namespace RaltaRix.Design
 				{
 					if(mProxiedType == null)
 					{
-                        IExtendedTypeResolutionService ts = Site.GetService<IExtendedTypeResolutionService>(throwExceptionOnMissing: true);
+                        IExtendedTypeResolutionService ts = Site.GetService<IExtendedTypeResolutionService>(throwOnError: true);
 
 						Type t = ts.GetType(this.mProxiedTypeName);
 
@@ -388,7 +388,7 @@ namespace RaltaRix.Design
                     return (comp as Torrovio.RaltaRix.ISensitiveControl)?.InherentlySensitive == true;
                 if (this.mProxiedType == null)
                     return false;
-                service = Site.GetService<ISensitiveDataService>(throwExceptionOnMissing: true);
+                service = Site.GetService<ISensitiveDataService>(throwOnError: true);
                 return service.IsSensitive(this.mProxiedType);
 
             }
@@ -407,7 +407,7 @@ namespace RaltaRix.Design
             if (instanceValueInfo != null && instanceValueInfo.PropertyType != null && instanceValueInfo.PropertyType.Assembly == args.OldAssembly.Assembly)
             {
                 //Attempt to load the type that instanceValueInfo.PropertyType will be set when we attempt to find the new type
-                Type newType =Site?.GetService< ITypeResolutionService>(throwExceptionOnMissing: true)?.GetType(instanceValueInfo.PropertyType.FullName);
+                Type newType =Site?.GetService< ITypeResolutionService>(throwOnError: true)?.GetType(instanceValueInfo.PropertyType.FullName);
                 //If we don't find the old assembly reset the TypeProxy since we won't be able to get it
                 if (newType == null)
                     this.mProxiedTypeName = null;

@@ -104,7 +104,7 @@ public class AutomationDesignerMonitor : Torrovio.Design.Services.IAutomationDes
             return;
         }
 
-        mAutomationCodeSerializer.Serialize(((System.ComponentModel.IComponent)designComponent).Site.GetService<IDIContainer>(throwIfNull: true), e.FileInfo.Path);
+        mAutomationCodeSerializer.Serialize(((System.ComponentModel.IComponent)designComponent).Site.GetService<IDIContainer>(throwOnError: true), e.FileInfo.Path);
     }
 
     private void WorkspaceIndexService_FileRenamed(object sender, FileRenamedEventArgs e)

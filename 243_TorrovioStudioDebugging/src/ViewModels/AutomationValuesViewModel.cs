@@ -299,10 +299,10 @@ public class AutomationValuesViewModel : BindableBase, IDisposable
         var automator = mComponentDictionaryService.GetDesignComponent<IAutomator>(automationId, loadIfNecessary: true);
 
         var connectable = mComponentDictionaryService.Get(connectableId, loadIfNecessary: true);
-        var selectionService = automator.Site.GetService<ISelectionService>(loadIfNecessary: true);
+        var selectionService = automator.Site.GetService<ISelectionService>();
         selectionService.SetSelectedComponents(new[] { connectable });
 
-        var designer = automator.Site.GetService<IAutomationDesigner>(loadIfNecessary: true);
+        var designer = automator.Site.GetService<IAutomationDesigner>();
         mUiThreadInvoker.Invoke(() => designer.ScrollToVisible(partId));
     }
 

@@ -299,7 +299,7 @@ internal static class ServerConfigurationItemManager
 
     private static void LoadManifest(IServiceProvider serviceProvider)
     {
-        var configService = serviceProvider.GetService<ICommonConfigService>(throwIfFail: true);
+        var configService = serviceProvider.GetService<ICommonConfigService>(throwOnError: true);
 
         if (!configService.ConfigurationFileIsValid)
         {

@@ -20,7 +20,7 @@ public class PropertyGridEditor : UITypeEditor
 			return value;
 		}
 
-		var dialogService = provider.GetService<IDialogService>(throwNotFoundException: true);
+		var dialogService = provider.GetService<IDialogService>(throwOnError: true);
 
 		var result = dialogService.ShowDialog<PropertyGridEditorWindow, object?>(value);
 
