@@ -143,5 +143,36 @@ namespace Torrovio.Tests
             int n = System.Security.Cryptography.RandomNumberGenerator.GetInt32(3, 5);
             Assert.InRange(n, 3, 4);
         }
+
+        [Fact]
+        public void MessageQueueConfigurationNeedsVendorAndConnection()
+        {
+            var configuration = new global::RaltaRix.Messaging.MessageQueueConfiguration { VendorType = "MSMQ" };
+            Assert.False(configuration.IsValid);
+            configuration.ConnectionString = @".\private$\queue";
+            Assert.True(configuration.IsValid);
+            Assert.Equal("MSMQ", TypeDescriptor.GetConverter(configuration).ConvertToString(configuration));
+            Assert.Contains(TypeDescriptor.GetConverter(configuration).GetProperties(configuration).Cast<PropertyDescriptor>(), p => p.Name == "IsPublisher");
+        }
+
+        [Fact]
+        public void BinaryFormatterSerializerRoundTripsThroughTheSerializerService()
+        {
+            var serializer = new global::RaltaRix.Serialization.BinaryFormatterSerializer(new Torrovio.Shared.Persistence.SerializerService());
+            byte[] bytes = serializer.Serialize(new Version(1, 2, 3));
+            var stream = new System.IO.MemoryStream(bytes);
+            stream.Position = stream.Length;
+            Assert.Equal(new Version(1, 2, 3), serializer.Deserialize<Version>(stream));
+            Assert.Equal(new Version(1, 2, 3), serializer.Deserialize(bytes, typeof(Version)));
+            Assert.Throws<ArgumentNullException>(() => { serializer.Serialize(null); });
+        }
+
+        [Fact]
+        public void OleMessageFilterRetriesOnlyCallsRejectedForLater()
+        {
+            global::RaltaRix.Interop.External.Windows.IOleMessageFilter filter = new global::RaltaRix.Interop.External.Windows.OleMessageFilter();
+            Assert.Equal(99, filter.RetryRejectedCall(IntPtr.Zero, 0, 2));
+            Assert.Equal(-1, filter.RetryRejectedCall(IntPtr.Zero, 0, 1));
+        }
     }
 }
