@@ -6,8 +6,6 @@ using RaltaRix.Utils;
 using RaltaRix.Diagnostics;
 using Torrovio.RaltaRix;
 using RaltaRix.Configuration;
-using Torrovio.Core.Shared.Util;
-using RaltaRix.Diagnostics.Interfaces;
 
 namespace RaltaRix
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using Torrovio.RaltaRix.Configuration;
 using RaltaRix.Diagnostics;
-using RaltaRix.Win32;
 using Torrovio.Shared;
 
 public static class ConfigurationFileSettings

@@ -28,7 +28,6 @@ namespace RaltaRix.Serialization
     using RaltaRix.DynamicMembers;
     using RaltaRix.Reflection;
     using RaltaRix.Reflection.SystemMembers;
-    using RaltaRix.Transform;
     using RaltaRix.TypeManagement;
     using RaltaRix.Utils;
     using RaltaRix.Utils.Extensions;

@@ -379,6 +379,18 @@ namespace RaltaRix.TypeManagement
 		}
 
 		/// <summary>
+		/// Get the file name of the dynamic assembly with the specified identifier.
+		/// </summary>
+		/// <param name="id">The identifier (the assembly's name).</param>
+		/// <returns>The assembly file name in the dynamic assemblies folder, or null without an identifier.</returns>
+		public string GetAssemblyFileName( string id )
+		{
+			if (string.IsNullOrEmpty( id ))
+				return null;
+			return Path.Combine( EnvironmentProperties.DynamicAssemblyPath, id + ".dll" );
+		}
+
+		/// <summary>
 		/// Adds the reference.
 		/// </summary>
 		/// <param name="component">The component.</param>

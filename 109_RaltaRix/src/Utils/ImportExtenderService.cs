@@ -5,7 +5,6 @@ using System.ComponentModel.Design;
 using System.Resources;
 
 using RaltaRix.Design;
-using RaltaRix.Diagnostics.Extensions;
 using RaltaRix.Utils.Extensions;
 using System.Collections.Generic;
 using RaltaRix.Runtime;
