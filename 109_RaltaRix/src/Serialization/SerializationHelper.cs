@@ -97,7 +97,7 @@ public static class SerializationHelper
     /// <param name="navigator"></param>
     /// <param name="xpath"></param>
     /// <returns></returns>
-    public static XPathNavigator SelectSingleNavigator(XPathNavigator navigator, string xpath)
+    public static XPathNavigator SelectSingleNavigator(this XPathNavigator navigator, string xpath)
     {
         var navigators = SelectXPathNavigators(navigator, null, xpath, true);
         if (navigators != null && navigators.Length > 0)
@@ -114,7 +114,7 @@ public static class SerializationHelper
     /// <param name="manager"></param>
     /// <param name="xpath"></param>
     /// <returns></returns>
-    public static XPathNavigator SelectSingleNavigator(XPathNavigator navigator, XmlNamespaceManager manager,  string xpath)
+    public static XPathNavigator SelectSingleNavigator(this XPathNavigator navigator, XmlNamespaceManager manager,  string xpath)
     {
         var navigators = SelectXPathNavigators(navigator, manager, xpath, true);
         if (navigators != null && navigators.Length > 0)
@@ -157,7 +157,7 @@ public static class SerializationHelper
     /// <param name="attributeName"></param>
     /// <param name="defaultValue"></param>
     /// <returns></returns>
-    public static string GetAttributeValue(XPathNavigator navigator, string attributeName, string defaultValue = null)
+    public static string GetAttributeValue(this XPathNavigator navigator, string attributeName, string defaultValue = null)
     {
         return GetAttributeValue(navigator, attributeName, false, defaultValue);
     }
@@ -174,7 +174,7 @@ public static class SerializationHelper
     /// <param name="ignoreCase"></param>
     /// <param name="defaultValue"></param>
     /// <returns></returns>
-    public static string GetAttributeValue(XPathNavigator navigator, string attributeName, bool ignoreCase, string defaultValue = null)
+    public static string GetAttributeValue(this XPathNavigator navigator, string attributeName, bool ignoreCase, string defaultValue = null)
     {
         if (navigator == null)
         {

@@ -111,7 +111,7 @@ namespace RaltaRix.Services
 			// The body is copied into a MemoryStream and rewound, so the caller gets a seekable
 			// stream that outlives the response stream disposed here. The caller owns the returned
 			// stream.
-			using (Stream rs = resp.Content.ReadAsStream())
+			using (Stream rs = resp.Content.ReadAsStreamAsync().Result)
 			{
 				MemoryStream stream = new MemoryStream(HTTP_BUFFER_SIZE);
 				byte[] buffer = new byte[rHTTP_BUFFER_SIZE];
