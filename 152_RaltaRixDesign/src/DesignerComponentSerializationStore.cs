@@ -202,7 +202,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
         {
             var data = new SerializerWriteData(host, new XmlDocument(), true, host.RootComponent, host.Container)
             {
-                Flags = SerializationFlags.SuppressTopLevelId | SerializationFlags.SerializeDefaults | SerializationFlags.SerializePropertiesOnly
+                Flags = SerializationFlags.SuppressTopLevelId | SerializationFlags.SerializeUndoOnlyObjects | SerializationFlags.SpecifiedPropertiesOnly
             };
             data.SpecifiedProperties.Add(prop.Name);
             node = Serializer.WriteObject(value, false, data);
@@ -381,7 +381,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
             var compCreator = new UndoComponentCreator(comp);
             var readData = new SerializerReadData(serviceProvider, null, compCreator)
             {
-                Flags = SerializationFlags.SerializePropertiesOnly | SerializationFlags.SerializeDefaults
+                Flags = SerializationFlags.SpecifiedPropertiesOnly | SerializationFlags.SerializeUndoOnlyObjects
             };
             readData.SpecifiedProperties.Add(propName);
 
@@ -413,7 +413,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
             var compCreator = new UndoComponentCreator(comp);
             var readData = new SerializerReadData(serviceProvider, null, compCreator)
             {
-                Flags = SerializationFlags.SerializeDefaults
+                Flags = SerializationFlags.SerializeUndoOnlyObjects
             };
             Serializer.ReadObject(propNode.CreateNavigator(), false, false, compCreator, null, string.Empty, true, readData);
         }
@@ -565,18 +565,18 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
                             }
                             if (instance == null)
                             {
-                                undoType = UndoType.Recreate;
+                                undoType = UndoType.AddObject;
                                 CreateInstance(ref instance, host, data, out node);
                             }
                             else
                             {
-                                undoType = UndoType.AllProperties;
+                                undoType = UndoType.FullRestore;
                             }
 
                             if (instance is IComponent)
                             {
                                 container.Add((IComponent)instance);
-                                if (undoType == UndoType.AllProperties)
+                                if (undoType == UndoType.FullRestore)
                                 {
                                     RestoreAllProperties((IComponent)instance, host, data);
                                 }
@@ -588,7 +588,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
                             if (instance is IComponent)
                             {
                                 //fix for DPM5507
-                                if (!recycle && undoType == UndoType.Recreate)
+                                if (!recycle && undoType == UndoType.AddObject)
                                 {
                                     var control = instance as Control;
                                     if (control != null)
@@ -633,7 +633,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
                                     PropertyDescriptor prop = TypeDescriptor.GetProperties(instance)[data.Name];
                                     if (recycle)
                                     {
-                                        PostUndo(host, instance, prop, UndoType.Property, serviceProvider);
+                                        PostUndo(host, instance, prop, UndoType.PropertyChange, serviceProvider);
                                     }
                                 }
                             }
@@ -676,7 +676,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
 
                                         if (recycle)
                                         {
-                                            PostUndo(host, instance, prop, UndoType.Property, serviceProvider);
+                                            PostUndo(host, instance, prop, UndoType.PropertyChange, serviceProvider);
                                         }
                                     }
                                     #endregion

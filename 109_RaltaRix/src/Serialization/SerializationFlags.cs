@@ -8,6 +8,7 @@ namespace RaltaRix.Serialization
 		Default							= 0,
 		SerializeUndoOnlyObjects		= 1,
 		IgnoreCustomSerialization		= 2,
-		SpecifiedPropertiesOnly			= 4
+		SpecifiedPropertiesOnly			= 4,
+		SuppressTopLevelId				= 8
 	}
 }

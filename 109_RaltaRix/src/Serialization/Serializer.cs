@@ -1026,10 +1026,13 @@ namespace RaltaRix.Serialization
                 return false;
             }
 
+            // The first component written is the top-level one; its id may be left out.
+            bool suppressId = data.Components.Count == 0 &&
+              (data.Flags & SerializationFlags.SuppressTopLevelId) == SerializationFlags.SuppressTopLevelId;
             data.Components[comp] = comp.Site.Name;
             SerializationHelper.AddAttribute(compNode, NAME_ATTRIBUTE, comp.Site.Name);
 
-            if (!isNested)
+            if (!isNested && !suppressId)
             {
                 ComponentIdentity id = ExtendedProperty.GetId(comp);
                 if (id != null)
@@ -1042,7 +1045,7 @@ namespace RaltaRix.Serialization
                       ExtendedProperty.Id, comp));
                 }
             }
-            else
+            else if (isNested)
             {
                 string ownerId = ((INestedContainer)comp.Site.Container).Owner.Site.Name;
                 SerializationHelper.AddAttribute(compNode, OWNER_ATTRIBUTE, ownerId);

@@ -84,7 +84,7 @@ namespace RaltaRix.Pdf.PdfConnector.Design
         /// <param name="serviceProvider">Allows you to access anything in the host's serviceProvider implementation</param>
         public void OnUndo(object sender, object obj, MemberDescriptor member, UndoType undoType, IServiceProvider serviceProvider)
         {
-            if (undoType != UndoType.Undo)
+            if (undoType != UndoType.AddObject)
                 return;
 
             // Restore the document type on its connector.

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using VeracodeAttributes;
 
 namespace RaltaRix.ComponentModel
@@ -11,6 +12,11 @@ namespace RaltaRix.ComponentModel
     [TorrovioVeracode(Severity = TorrovioVeracodeAttribute.TORROVIO_VC_LEVEL_OK_HIGH, Comment = "addressed")]
     public static class Descriptor
     {
+        /// <summary>
+        /// The service that type converters resolve type names through; null until the host sets one.
+        /// </summary>
+        public static ITypeResolutionService TypeResolutionService { get; set; }
+
         /// <summary>
         /// Returns a type converter for the specified type.
         /// </summary>
