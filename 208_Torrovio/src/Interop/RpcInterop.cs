@@ -249,6 +249,7 @@ namespace Torrovio.Interop
         private readonly SemaphoreSlim mHandlers;
         private volatile bool mRunning;
         private NamedPipeServerStream mListening;
+        private NamedPipeServerStream mSpare;
         private Thread mThread;
 
         /// <param name="handler">Gets the method id, the message and the caller's answer capacity (-1 for a post).</param>
@@ -278,7 +279,9 @@ namespace Torrovio.Interop
                 NamedPipeServerStream pipe;
                 try
                 {
-                    pipe = new NamedPipeServerStream(mPipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte);
+                    // a spare instance keeps the endpoint open while the connected one is handed off
+                    pipe = mSpare ?? NewInstance();
+                    mSpare = NewInstance();
                     mListening = pipe;
                     pipe.WaitForConnection();
                 }
@@ -289,11 +292,18 @@ namespace Torrovio.Interop
                 catch (Exception)
                 {
                     // the pipe could not be opened or the connection broke at once: listen again
+                    mSpare?.Dispose();
+                    mSpare = null;
                     Thread.Sleep(10);
                     continue;
                 }
                 ThreadPool.QueueUserWorkItem(_ => Serve(pipe));
             }
+        }
+
+        private NamedPipeServerStream NewInstance()
+        {
+            return new NamedPipeServerStream(mPipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte);
         }
 
         private void Serve(NamedPipeServerStream pipe)
@@ -361,6 +371,7 @@ namespace Torrovio.Interop
             }
             mRunning = false;
             mListening?.Dispose();
+            mSpare?.Dispose();
             mThread?.Join(1000);
         }
     }
