@@ -28,7 +28,6 @@ namespace RaltaRix.Serialization
     using RaltaRix.DynamicMembers;
     using RaltaRix.Reflection;
     using RaltaRix.Reflection.SystemMembers;
-    using RaltaRix.Transform;
     using RaltaRix.TypeManagement;
     using RaltaRix.Utils;
     using RaltaRix.Utils.Extensions;
@@ -1026,10 +1025,13 @@ namespace RaltaRix.Serialization
                 return false;
             }
 
+            // The first component written is the top-level one; its id may be left out.
+            bool suppressId = data.Components.Count == 0 &&
+              (data.Flags & SerializationFlags.SuppressTopLevelId) == SerializationFlags.SuppressTopLevelId;
             data.Components[comp] = comp.Site.Name;
             SerializationHelper.AddAttribute(compNode, NAME_ATTRIBUTE, comp.Site.Name);
 
-            if (!isNested)
+            if (!isNested && !suppressId)
             {
                 ComponentIdentity id = ExtendedProperty.GetId(comp);
                 if (id != null)
@@ -1042,7 +1044,7 @@ namespace RaltaRix.Serialization
                       ExtendedProperty.Id, comp));
                 }
             }
-            else
+            else if (isNested)
             {
                 string ownerId = ((INestedContainer)comp.Site.Container).Owner.Site.Name;
                 SerializationHelper.AddAttribute(compNode, OWNER_ATTRIBUTE, ownerId);
