@@ -19,8 +19,6 @@ using RaltaRix.Services;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
-using RaltaRix.Utils.ExtensionsV2;
-using RaltaRix.Utils.SafeCollectionInvoke;
 using RaltaRix.Runtime;
 using System.Runtime.Serialization;
 using System.Windows.Forms;

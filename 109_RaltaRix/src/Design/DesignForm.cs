@@ -20,7 +20,6 @@ using RaltaRix.Runtime;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Utils.Extensions.Reflection;
-using RaltaRix.Utils.Serialization;
 using Torrovio.Exceptions;
 using System.Windows.Forms.PropertyGridInternal;
 using System.Resources;
