@@ -11,6 +11,7 @@ using System.Xml;
 using System.Xml.XPath;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
+using RaltaRix.ComponentModel;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
 using RaltaRix.Serialization;
