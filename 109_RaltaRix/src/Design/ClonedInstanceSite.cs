@@ -64,7 +64,7 @@ namespace RaltaRix.Design
 			if (site != null)
 				return site.UniqueId;
 
-			return ComponentIdentity.GetUniqueId(component);
+			return ExtendedProperty.GetUniqueId(component);
 		}
 	}
 }
