@@ -156,7 +156,7 @@ namespace Torrovio.Core.ReflectionOnly
                 var runtimeFolder = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
                 
                 // Fetching the version of .NET in use. This is needed to locate the correct Windows Desktop runtime folder.
-                var dotnetRuntimeFolder = runtimeFolder.Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries).Last();
+                var dotnetRuntimeFolder = runtimeFolder.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).Last();
                 
                 // Set the root Program Files path.
                 var netFolderTemp = Path.Combine(runtimeFolder, @"..\..\");

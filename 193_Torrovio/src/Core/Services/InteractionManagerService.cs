@@ -49,7 +49,7 @@ namespace Torrovio.Core.Services
 
         public string GetInteractionConfigurationXml()
         {
-            if (mProjectContentService.TryGetContent(INTERACTION_CONFIGURATION_FILE, out var xmlContent))
+            if (mProjectContentService.TryGetContent(INTERACTION_CONFIGURATION_FILE, out string xmlContent))
             {
                 return xmlContent;
             }

@@ -33,28 +33,28 @@ namespace Torrovio.Core.Services
         /// <inheritdoc />
         public Version GetPNFVersion()
         {
-            return !this.mProductService.GetProductVersions(searchDefault: false).TryGetValue(PNF_KEY_NAME, out var pnfVersion) ? this.mDefaultVersion : pnfVersion;
+            return !this.mProductService.GetProductVersions(includeRequiredProducts: false).TryGetValue(PNF_KEY_NAME, out var pnfVersion) ? this.mDefaultVersion : pnfVersion;
         }
 
         /// <inheritdoc />
         public Version GetPBEVersion()
         {
-            return !this.mProductService.GetProductVersions(searchDefault: false).TryGetValue(PBE_KEY_NAME, out var pbeVersion) ? this.mDefaultVersion : pbeVersion;
+            return !this.mProductService.GetProductVersions(includeRequiredProducts: false).TryGetValue(PBE_KEY_NAME, out var pbeVersion) ? this.mDefaultVersion : pbeVersion;
         }
 
         public Version GetRPAServiceVersion()
         {
-            return !this.mProductService.GetProductVersions(searchDefault: false).TryGetValue(PRA_KEY_NAME, out var version) ? this.mDefaultVersion : version;
+            return !this.mProductService.GetProductVersions(includeRequiredProducts: false).TryGetValue(PRA_KEY_NAME, out var version) ? this.mDefaultVersion : version;
         }
 
         public Version GetSyncEngineVersion()
         {
-            return !this.mProductService.GetProductVersions(searchDefault: false).TryGetValue(PSE_KEY_NAME, out var version) ? this.mDefaultVersion : version;
+            return !this.mProductService.GetProductVersions(includeRequiredProducts: false).TryGetValue(PSE_KEY_NAME, out var version) ? this.mDefaultVersion : version;
         }
 
         public Version GetOCRVersion()
         {
-            return !this.mProductService.GetProductVersions(searchDefault: false).TryGetValue(POCR_KEY_NAME, out var version) ? this.mDefaultVersion : version;
+            return !this.mProductService.GetProductVersions(includeRequiredProducts: false).TryGetValue(POCR_KEY_NAME, out var version) ? this.mDefaultVersion : version;
         }
 
         public Version GetChromeVersion()
