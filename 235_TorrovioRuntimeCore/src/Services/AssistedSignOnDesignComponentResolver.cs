@@ -24,7 +24,7 @@ public class AssistedSignOnDesignComponentResolver(IDIProvider diProvider, IComp
 	public IEnumerable<IDesignComponent> GetAsoEnabledDesignComponents()
 	{
 		IRuntimePackage runtimePackage = mDiProvider.GetInstance<IRuntimePackage>();
-		PackageManifest manifest = runtimePackage.GetManifest(preferScript: true);
+		PackageManifest manifest = runtimePackage.GetManifest(throwIfNotFound: true);
 		return manifest.Files.Where((FileManifest f) => f.IsAsoEnabled && string.IsNullOrEmpty(f.ContextId)).Select(delegate(FileManifest f)
 		{
 			mLogger.LogInformation<AssistedSignOnDesignComponentResolver>(RuntimeLoggerConsts.RUNTIME, "File '" + f.Id + "' is ASO enabled.");

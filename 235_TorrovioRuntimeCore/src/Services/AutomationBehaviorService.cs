@@ -18,7 +18,7 @@ public class AutomationBehaviorService(IRuntimePackage runtimePackage) : IAutoma
 		{
 			throw new ArgumentNullException("automator");
 		}
-		PackageManifest manifest = mRuntimePackage.GetManifest(preferScript: false);
+		PackageManifest manifest = mRuntimePackage.GetManifest(throwIfNotFound: false);
 		if (manifest != null && manifest.SuppressErrorBehavior != SuppressErrorBehavior.Default)
 		{
 			return manifest.SuppressErrorBehavior == SuppressErrorBehavior.On;

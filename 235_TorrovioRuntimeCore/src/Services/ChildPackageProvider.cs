@@ -22,7 +22,7 @@ public class ChildPackageProvider(IRuntimePackage runtimePackage, IPackageLoader
 
 	public IEnumerable<IRuntimePackage> GetChildPackages()
 	{
-		PackageManifest manifest = mRuntimePackage.GetManifest(preferScript: false);
+		PackageManifest manifest = mRuntimePackage.GetManifest(throwIfNotFound: false);
 		IEnumerable<FileManifest> enumerable = manifest?.Files.Where((FileManifest f) => f.FileType == PackageFileType.Package);
 		if (enumerable == null || !enumerable.Any())
 		{
@@ -61,7 +61,7 @@ public class ChildPackageProvider(IRuntimePackage runtimePackage, IPackageLoader
 		PackageManifest manifest;
 		try
 		{
-			manifest = package.GetManifest(preferScript: true);
+			manifest = package.GetManifest(throwIfNotFound: true);
 		}
 		catch (Exception exception)
 		{

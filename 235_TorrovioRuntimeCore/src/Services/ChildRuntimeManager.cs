@@ -107,7 +107,7 @@ public class ChildRuntimeManager(IChildPackageProvider childPackageProvider, IRu
 			{
 				mRuntimes.ForEach(delegate(IRuntime r)
 				{
-					((IDisposable)r.GetService<IDIContainer>(required: true)).Dispose();
+					((IDisposable)r.GetService<IDIContainer>(true)).Dispose();
 				});
 			}
 			mRuntimes = null;

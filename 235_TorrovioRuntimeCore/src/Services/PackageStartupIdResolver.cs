@@ -25,7 +25,7 @@ public class PackageStartupIdResolver(IProjectSettingsService projectSettingsSer
 		{
 			throw new ArgumentNullException("package");
 		}
-		PackageManifest manifest = package.GetManifest(preferScript: true);
+		PackageManifest manifest = package.GetManifest(throwIfNotFound: true);
 		if (string.IsNullOrEmpty(contextId))
 		{
 			return (from f in manifest.Files

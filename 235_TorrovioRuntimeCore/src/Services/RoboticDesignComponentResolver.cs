@@ -22,7 +22,7 @@ public class RoboticDesignComponentResolver(IDIProvider diProvider, ILogger logg
 	public IEnumerable<IDesignComponent> GetRoboticDesignComponents()
 	{
 		IRuntimePackage runtimePackage = mDiProvider.GetInstance<IRuntimePackage>();
-		PackageManifest manifest = runtimePackage.GetManifest(preferScript: true);
+		PackageManifest manifest = runtimePackage.GetManifest(throwIfNotFound: true);
 		return manifest.Files.Where((FileManifest f) => f.FileType == PackageFileType.DesignComponent && mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Robotic) && string.IsNullOrEmpty(f.ContextId)).Select(delegate(FileManifest f)
 		{
 			mLogger.LogInformation<RoboticDesignComponentResolver>(RuntimeLoggerConsts.RUNTIME, $"File '{f.Id}' is 'IRoboticComponent'.");

@@ -47,7 +47,7 @@ namespace Torrovio.Runtime.Core.Services
 
             var relativePath = KnownFolderConsts.PUBLIC_ASSEMBLIES + $"\\{name}";
             var dllPath = relativePath + ".dll";
-            if (!mProjectContentService.TryGetContent(dllPath, out var assemblyData))
+            if (!mProjectContentService.TryGetContent(dllPath, out byte[] assemblyData))
             {
                 dllPath = relativePath + ".exe";
                 mProjectContentService.TryGetContent(dllPath, out assemblyData);

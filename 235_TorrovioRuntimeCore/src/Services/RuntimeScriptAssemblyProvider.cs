@@ -41,7 +41,7 @@ namespace Torrovio.Runtime.Core.Services
             if (string.IsNullOrEmpty(assemblyId))
                 throw new ArgumentNullException(nameof(assemblyId));
 
-            if (mProjectContentService.TryGetContent(assemblyId, out var assemblyBytes))
+            if (mProjectContentService.TryGetContent(assemblyId, out byte[] assemblyBytes))
                 return assemblyBytes;
             
             return null;

@@ -11,7 +11,7 @@ namespace Torrovio.Runtime.Core.Services
     {
         private readonly ISyncEventFactory mSyncEventFactory;
         private bool mDisposing;
-        private RuntimeStatus mStatus = RuntimeStatus.Uninitialized;
+        private RuntimeStatus mStatus = RuntimeStatus.Unknown;
         private readonly List<RuntimeStatusWaitInfo> mWaitList = new List<RuntimeStatusWaitInfo>();
 
         public RuntimeStatusService(ISyncEventFactory syncEventFactory)
