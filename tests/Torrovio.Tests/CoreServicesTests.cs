@@ -205,6 +205,13 @@ namespace Torrovio.Tests
             new RuntimeConfigStartMyDayProcessor(logger, loader).Initialize();
             Assert.True(model.StartMyDay.AllowLocalApplications);
             Assert.False(model.StartMyDay.ShowPathColumn);
+            Assert.True(loader.ConfigurationFileIsValid);
+
+            // a reload reads the file again into a new model
+            File.Delete(Path.Combine(mUser, "TorrovioRuntimeConfig.xml"));
+            loader.Reload();
+            Assert.Equal("installed", loader.GetRuntimeConfigModel().TrayIcon.HotKey);
+            Assert.Equal(Path.Combine(mUser, "Projects", "1.2"), loader.GetPackageDownloadDirectory(new Version(1, 2)));
         }
 
         [Fact]
@@ -217,6 +224,7 @@ namespace Torrovio.Tests
             var model = loader.GetModel();
             Assert.True(model.TrayIcon.ShowTrayIcon);
             Assert.Null(model.TrayIcon.HotKey);
+            Assert.False(loader.ConfigurationFileIsValid);
             Assert.Throws<ArgumentNullException>(() => loader.RegisterProcessor(null));
         }
     }

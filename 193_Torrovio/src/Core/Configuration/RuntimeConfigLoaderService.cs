@@ -15,7 +15,8 @@ namespace Torrovio.Core.Configuration
     /// beside the product) and lets each registered processor copy its section into the runtime config model.
     /// </summary>
     [Service(typeof(IRuntimeConfigLoaderService), ServiceType.Singleton, SupportedContainers.All)]
-    public class RuntimeConfigLoaderService : IRuntimeConfigLoaderService
+    [Service(typeof(IRuntimeConfigService), ServiceType.Singleton, SupportedContainers.All)]
+    public class RuntimeConfigLoaderService : IRuntimeConfigLoaderService, IRuntimeConfigService
     {
         private readonly ILogger mLogger;
         private readonly IConfigurationService mConfigurationService;
@@ -25,6 +26,7 @@ namespace Torrovio.Core.Configuration
         private readonly object mLock = new object();
         private RuntimeConfigSettings mSettings;
         private RuntimeConfigModel mModel;
+        private bool mFileIsValid;
 
         public RuntimeConfigLoaderService(ILogger logger, IConfigurationService configurationService,
             IConfigurationLocationService configurationLocationService, IFileService fileService)
@@ -81,8 +83,54 @@ namespace Torrovio.Core.Configuration
             }
         }
 
+        /// <inheritdoc/>
+        public bool ConfigurationFileIsValid
+        {
+            get
+            {
+                GetModel();
+                return mFileIsValid;
+            }
+        }
+
+        /// <inheritdoc/>
+        public RuntimeConfigModel GetRuntimeConfigModel()
+        {
+            return GetModel();
+        }
+
+        /// <inheritdoc/>
+        public void Reload()
+        {
+            lock (mLock)
+            {
+                mModel = null;
+                GetModel();
+            }
+        }
+
+        /// <inheritdoc/>
+        public string GetPackageDownloadBaseDirectory()
+        {
+            var userPath = mConfigurationService.GetBaseUserPath();
+            return string.IsNullOrEmpty(userPath) ? null : Path.Combine(userPath, KnownFolderConsts.PROJECT_DOWNLOAD);
+        }
+
+        /// <inheritdoc/>
+        public string GetPackageDownloadDirectory(Version runtimeVersion)
+        {
+            if (runtimeVersion == null)
+            {
+                throw new ArgumentNullException(nameof(runtimeVersion));
+            }
+
+            var basePath = GetPackageDownloadBaseDirectory();
+            return basePath == null ? null : Path.Combine(basePath, runtimeVersion.ToString());
+        }
+
         private RuntimeConfigSettings LoadSettings()
         {
+            mFileIsValid = false;
             var fileName = RuntimeLoggerConsts.LOG_CONFIG;
             foreach (var location in new[] { mConfigurationService.GetBaseUserPath(), mConfigurationLocationService.GetApplicationLocation() })
             {
@@ -103,6 +151,7 @@ namespace Torrovio.Core.Configuration
                     document.LoadXml(mFileService.ReadAllText(path));
                     var settings = JsonConvert.DeserializeObject<RuntimeConfigSettings>(JsonConvert.SerializeXmlNode(document.DocumentElement));
                     mLogger.LogInformation<RuntimeConfigLoaderService>(RuntimeLoggerConsts.CONFIGURATION, $"Loaded runtime config '{path}'.");
+                    mFileIsValid = settings != null;
                     return settings ?? new RuntimeConfigSettings();
                 }
                 catch (Exception ex)
