@@ -322,17 +322,17 @@ namespace RaltaRix.Automation.Design
 
                         switch (sma.StartingPoint)
                         {
-                            case OffsetStartingPoint.Lower_Left:
+                            case OffsetStartingPoint.LowerLeft:
                             default:
                                 offsetPosition = new Point(position.X, position.Y);
                                 break;
-                            case OffsetStartingPoint.Lower_Right:
+                            case OffsetStartingPoint.LowerRight:
                                 offsetPosition = new Point(position.X + (int) newBlock.Width, position.Y);
                                 break;
-                            case OffsetStartingPoint.Upper_Left:
+                            case OffsetStartingPoint.UpperLeft:
                                 offsetPosition = new Point(position.X, position.Y - (int) newBlock.Height);
                                 break;
-                            case OffsetStartingPoint.Upper_Right:
+                            case OffsetStartingPoint.UpperRight:
                                 offsetPosition = new Point(position.X + (int) newBlock.Width,
                                                            position.Y - (int) newBlock.Height);
                                 break;
@@ -469,17 +469,17 @@ namespace RaltaRix.Automation.Design
 
                         switch (sma.StartingPoint)
                         {
-                            case OffsetStartingPoint.Lower_Left:
+                            case OffsetStartingPoint.LowerLeft:
                             default:
                                 offsetPosition = new Point(position.X, position.Y);
                                 break;
-                            case OffsetStartingPoint.Lower_Right:
+                            case OffsetStartingPoint.LowerRight:
                                 offsetPosition = new Point(position.X + (int)newBlock.Width, position.Y);
                                 break;
-                            case OffsetStartingPoint.Upper_Left:
+                            case OffsetStartingPoint.UpperLeft:
                                 offsetPosition = new Point(position.X, position.Y - (int)newBlock.Height);
                                 break;
-                            case OffsetStartingPoint.Upper_Right:
+                            case OffsetStartingPoint.UpperRight:
                                 offsetPosition = new Point(position.X + (int)newBlock.Width,
                                                            position.Y - (int)newBlock.Height);
                                 break;

@@ -91,14 +91,15 @@ namespace RaltaRix.Design
 
 		/// <summary>
 		/// The id of the component inside its design component: the part after the first '\'.
-		/// <see cref="Empty"/> for a design component id.
+		/// An id without '\' is a design component id and is its own child, so ParentId == ChildId
+		/// tells a design component id from the id of a component inside one.
 		/// </summary>
 		public ComponentIdentity ChildId
 		{
 			get
 			{
 				int index = mId.IndexOf(Separator);
-				return index == -1 ? Empty : new ComponentIdentity(mId.Substring(index + 1));
+				return index == -1 ? this : new ComponentIdentity(mId.Substring(index + 1));
 			}
 		}
 

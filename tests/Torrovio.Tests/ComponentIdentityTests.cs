@@ -36,10 +36,11 @@ namespace Torrovio.Tests
             Assert.Equal("Automation-ABC", child.ParentId.ToString());
             Assert.Equal(@"Button-XYZ\Inner", child.ChildId.ToString());
 
-            // A design component id is its own parent and has no child part.
+            // A design component id is its own parent and its own child; a child id is not.
             var design = new ComponentIdentity("Automation-ABC");
             Assert.Equal(design, design.ParentId);
-            Assert.True(ComponentIdentity.IsNullOrEmpty(design.ChildId));
+            Assert.True(design.ParentId == design.ChildId);
+            Assert.False(child.ParentId == child.ChildId);
 
             ComponentIdentity.SplitId(design, out ComponentIdentity designId, out ComponentIdentity internalId);
             Assert.True(ComponentIdentity.IsNullOrEmpty(designId));

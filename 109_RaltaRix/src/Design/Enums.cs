@@ -4,7 +4,7 @@ namespace RaltaRix.Design
 {
     #region OffsetStartingPoint
 
-    public enum OffsetStartingPoint { UpperLeft, UpperRight, LowerLeft, LowerRight }
+    public enum OffsetStartingPoint { UpperLeft, UpperRight, LowerLeft, LowerRight, Below }
 
     #endregion
 
