@@ -11,12 +11,13 @@ namespace Torrovio.Updater.Services
     {
         private readonly Process mProcess;
         private readonly ManualResetEvent mExited = new ManualResetEvent(false);
+        private bool mDisposed;
 
         public LaunchedProcess(Process process)
         {
             mProcess = process;
             mProcess.EnableRaisingEvents = true;
-            mProcess.Exited += (sender, args) => mExited.Set();
+            mProcess.Exited += OnExited;
             if (mProcess.HasExited)
             {
                 mExited.Set();
@@ -34,8 +35,25 @@ namespace Torrovio.Updater.Services
             mProcess.WaitForExit();
         }
 
+        private void OnExited(object sender, System.EventArgs args)
+        {
+            // the process may end after its loader let go of it
+            lock (mExited)
+            {
+                if (!mDisposed)
+                {
+                    mExited.Set();
+                }
+            }
+        }
+
         public void Dispose()
         {
+            lock (mExited)
+            {
+                mDisposed = true;
+            }
+            mProcess.Exited -= OnExited;
             mProcess.Dispose();
             mExited.Dispose();
         }
