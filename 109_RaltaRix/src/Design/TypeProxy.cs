@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 using Torrovio.RaltaRix.Services;
 using System.ComponentModel.Design;
 using RaltaRix.Utils;
+using RaltaRix.Utils.Extensions;
 using RaltaRix.Services;
 using Torrovio.RaltaRix;
 

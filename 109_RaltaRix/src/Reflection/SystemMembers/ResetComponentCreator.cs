@@ -7,6 +7,7 @@ using RaltaRix.Design;
 using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
+using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Reflection.SystemMembers
 {
