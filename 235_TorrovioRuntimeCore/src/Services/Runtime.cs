@@ -2,6 +2,7 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Debugging;
 using RaltaRix.Robotics;
 using RaltaRix.Server;
+using RaltaRix.Events;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Core;
 using Torrovio.Core.ComponentServices;
