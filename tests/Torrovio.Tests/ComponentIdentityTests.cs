@@ -97,5 +97,20 @@ namespace Torrovio.Tests
             Assert.True(dependency.Id == new ComponentIdentity(@"Automation-ABC\Button-XYZ").ParentId);
             Assert.Null(new DesignComponentDependency("Automation-ABC").ProjectId);
         }
+
+        [Fact]
+        public void ComponentSiteRunsOnlyWhenSitedAndNotBuilding()
+        {
+            var running = new System.ComponentModel.Component();
+            running.Site = new ComponentSite(running, "Running", new System.ComponentModel.Design.ServiceContainer(), null);
+            Assert.True(ComponentSite.InRuntimeMode(running));
+            Assert.False(ComponentSite.InDesignMode(running));
+
+            ((ComponentSite)running.Site).BuildMode = true;
+            Assert.True(ComponentSite.InBuildMode(running));
+            Assert.False(ComponentSite.InRuntimeMode(running));
+
+            Assert.False(ComponentSite.InRuntimeMode(new System.ComponentModel.Component()));
+        }
     }
 }
