@@ -28,7 +28,7 @@ namespace RaltaRix.Office
     /// Provides the base functionality of the Microsoft Office components.
     /// </summary>
 	[System.ComponentModel.ToolboxItemFilter("RaltaRix.Automation.Automator", System.ComponentModel.ToolboxItemFilterType.Require)]	
-	[Scope(ConnectableScope.StateMachine, true)]
+	[Scope(ConnectableScope.Global, true)]
 	public abstract class MicrosoftOfficeBase: Component, IPostInitialization, IDynamicMemberProvider
 	{
 		#region Fields

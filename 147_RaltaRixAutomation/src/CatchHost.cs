@@ -29,7 +29,7 @@ namespace RaltaRix.Automation
     [ToolboxBitmap(typeof(CatchHost), "Catch.ico")]
     [ConnectionBlock("RaltaRix.Automation.Design.ConnectionBlocks.CatchBlock", "RaltaRix.Automation.Design")]
     [ConnectableDesignInfo("RaltaRix.Automation.Design.CatchHostDesignInfo", "RaltaRix.Automation.Design")]
-    [Scope(ConnectableScope.Controlled, true, false)]
+    [Scope(ConnectableScope.Local, true, false)]
     [MemberRemovedBehavior(false)]
     [DesignerCategory("Code")]
     public class CatchHost : FlexFittingHost, IDynamicEventHandler

@@ -39,7 +39,7 @@ namespace RaltaRix.Automation
     [Resettable(false)]
     [ObjectExplorer(false)]
     [PropertyViewer(false)]
-    [Scope(ConnectableScope.Any, true)]
+    [Scope(ConnectableScope.Global, true)]
     [RecreateOnUndo(true)]
     [ConnectableDesignInfo("RaltaRix.Automation.Design.ConnectableHostDesignInfo", "RaltaRix.Automation.Design")]
     [ToolboxItem(false)]
@@ -2433,7 +2433,7 @@ namespace RaltaRix.Automation
             }
 
             ConnectableScope scope = ExtendedProperty.GetScope(inst);
-            if (scope == ConnectableScope.Any)
+            if (scope == ConnectableScope.Global)
             {
                 return inst;
             }

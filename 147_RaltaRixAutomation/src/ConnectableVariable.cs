@@ -27,7 +27,7 @@ namespace RaltaRix.Automation
     [PropertyViewer(true)]
     [DesignName("Variable")]
     [DesignTimeVisible(true)]
-    [Scope(ConnectableScope.Application)]
+    [Scope(ConnectableScope.Global)]
     [RemoveWithBlock(false)]
     [StartingMember("Value", MemberTypes.Property)]
     [DefaultConnectableMember("Value", MemberTypes.Property)]

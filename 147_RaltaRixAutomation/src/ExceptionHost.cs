@@ -23,7 +23,7 @@ namespace RaltaRix.Automation
 	[ToolboxBitmap(typeof(ExceptionHost), "Catch.ico")]
 	[ConnectionBlock("RaltaRix.Automation.Design.ConnectionBlocks.IfExceptionBlock", "RaltaRix.Automation.Design")]
 	[ConnectableDesignInfo("RaltaRix.Automation.Design.CatchHostDesignInfo", "RaltaRix.Automation.Design")]
-    [Scope(ConnectableScope.OnWhiteList, true, false)]
+    [Scope(ConnectableScope.Local, true, false)]
     [MemberRemovedBehavior(false)]
     public class ExceptionHost: CatchHost
 	{

@@ -10,7 +10,7 @@ using System.ComponentModel;
 namespace RaltaRix.Automation
 {
     [PropertyViewer(false)]
-    [Scope(ConnectableScope.ParentAutomationOnly, true)]
+    [Scope(ConnectableScope.Local, true)]
     [AutomationAvailablity(AutomationAvailability.ParentAutomationOnly)]
     [DesignTimeVisible(false)]
     public class HiddenTypeProxy : TypeProxy, IPostUndo

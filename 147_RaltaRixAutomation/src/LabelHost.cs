@@ -26,7 +26,7 @@ namespace RaltaRix.Automation
 	[ConnectionBlock("RaltaRix.Automation.Design.ConnectionBlocks.LabelBlock", "RaltaRix.Automation.Design", true)]
 	[ObjectExplorer(true)]
 	[Fixup(FixupMode.BeforeStart)]
-	[Scope(ConnectableScope.TopmostLocal, true)]
+	[Scope(ConnectableScope.Local, true)]
 	[ObjectExplorerContainer(true, false)]
 	[ObjectExplorerAutoAddChildren(false)]
 	[DebuggerShowComponentName(false)]

@@ -8,7 +8,7 @@ namespace RaltaRix.Automation
 	/// <summary>
 	/// Inherit from this class when you need a proxy to manage internal instances of other proxies.  
 	/// </summary>
-	[Scope(ConnectableScope.Project, false)]
+	[Scope(ConnectableScope.Global, false)]
 	public class ScopedTypeProxy : TypeProxy
 	{
 		/// <summary>

@@ -18,7 +18,7 @@ namespace RaltaRix.Automation
     /// </summary>
     [ConnectionBlock( "RaltaRix.Automation.Design.ConnectionBlocks.WaitForEventBlock", "RaltaRix.Automation.Design" )]
     [RestrictStepInto( true )]
-    [Scope( ConnectableScope.ProcessRelative, true )]
+    [Scope( ConnectableScope.Local, true )]
     public class WaitForEvent : ConnectableEvent, IWaitForEvent, ICancelableWait
     {
         public event ExecutionEventHandler StartingSetup;

@@ -12,7 +12,7 @@ namespace RaltaRix.Automation
     /// wait for Torrovio raising events prior to any downstream actions that need to occur.
     /// </summary>
     [RestrictStepInto( true )]
-    [Scope( ConnectableScope.ClientScript, true )]
+    [Scope( ConnectableScope.Local, true )]
     public class WaitForNonStandardEvent : NonStandardEvent, IWaitForEvent, ICancelableWait
     {
         public event ExecutionEventHandler StartingSetup;

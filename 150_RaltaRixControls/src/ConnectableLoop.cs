@@ -11,7 +11,7 @@ using Torrovio.RaltaRix.Services;
 namespace RaltaRix.Controls
 {
 	[ToolboxBitmap(typeof(ConnectableLoop), "Loop.ico")]
-	[Scope(ConnectableScope.AllProcesses)]
+	[Scope(ConnectableScope.Global)]
 	[ObjectExplorer(true)]
 	[DesignerCategory("Code")]
 	[Serializable]

@@ -5,7 +5,7 @@ using RaltaRix.Design;
 namespace RaltaRix.Controls
 {
 	[ToolboxBitmap(typeof(Counter), "Counter.bmp")]
-    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.SingleProcess)]
+    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.Global)]
     [System.ComponentModel.ToolboxItemFilter("RaltaRix.Automation.Automator", System.ComponentModel.ToolboxItemFilterType.Require)]
     public class Counter : System.ComponentModel.Component
 	{

@@ -15,7 +15,7 @@ namespace RaltaRix.Controls
 {
     [ToolboxBitmap(typeof(CredentialStore), "CredentialStore.ico")]
     [System.ComponentModel.ToolboxItemFilter("RaltaRix.Automation.Automator", System.ComponentModel.ToolboxItemFilterType.Require)]
-    [Scope(RaltaRix.Design.ConnectableScope.SingleProcess)]
+    [Scope(RaltaRix.Design.ConnectableScope.Global)]
     public class CredentialStore : Component, IPostDeserialization, ISensitiveControl
     {
         private bool mInitialized;

@@ -11,7 +11,7 @@ namespace RaltaRix.Controls
     /// <summary>
     ///Provides a way to create a critical section shared by automation threads.
     /// </summary>
-    [Scope(ConnectableScope.Application, true)]
+    [Scope(ConnectableScope.Global, true)]
     [ToolboxBitmap(typeof(Lock), "Lock.ico")]
     [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
     public class Lock : Component

@@ -12,7 +12,7 @@ namespace RaltaRix.Controls
 	/// <summary>
 	/// Provides logic for signalling common synchronization primitives to other periphials in the process.
 	/// </summary>
-	[ScopeAttribute(ConnectableScope.Script,true),
+	[ScopeAttribute(ConnectableScope.Local,true),
 	ToolboxItemFilter("RaltaRix.Automation.Automator",ToolboxItemFilterType.Require),
 	ToolboxBitmap(typeof(Signal),"Signal.ico")
 	]

@@ -23,7 +23,7 @@ namespace RaltaRix.Controls
     [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
     [DesignName("Variable")]
     [DefaultConnectableMember("Value", MemberTypes.Property), StartingMember("Value", MemberTypes.Property)]
-    [Scope(ConnectableScope.Instance)]
+    [Scope(ConnectableScope.Local)]
     [ConnectionBlockColor(ConnectionBlockColor.Blue)]
     [Browsable(false)]
     [DesignerCategory("Code")]

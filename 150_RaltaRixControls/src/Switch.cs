@@ -8,7 +8,7 @@ using Torrovio.RaltaRix;
 
 namespace RaltaRix.Controls
 {
-    [ToolboxItem(true), ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require), RaltaRix.Automation.ConnectionBlock("RaltaRix.Controls.Design.ConnectionBlocks.SwitchBlock", "RaltaRix.Controls.Design"), RaltaRix.Design.Scope(ConnectableScope.Automator | ConnectableScope.Automation, true, false)]
+    [ToolboxItem(true), ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require), RaltaRix.Automation.ConnectionBlock("RaltaRix.Controls.Design.ConnectionBlocks.SwitchBlock", "RaltaRix.Controls.Design"), RaltaRix.Design.Scope(ConnectableScope.Local | ConnectableScope.Local, true, false)]
     [RaltaRix.Automation.ConnectionBlockColor(ConnectionBlockColor.Green)]
     [MemberRemovedBehaviorAttribute(false)]
     public class Switch : BaseSwitch

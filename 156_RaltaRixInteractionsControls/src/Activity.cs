@@ -17,7 +17,7 @@ namespace RaltaRix.Interactions.Controls
 	/// <summary>
 	/// A control that manages the current activity in an interaction on behalf of an automator
 	/// </summary>
-    [Scope(ConnectableScope.Web, true)]
+    [Scope(ConnectableScope.Global, true)]
     [System.Drawing.ToolboxBitmap(typeof(Activity), "Activity.bmp")]
     [ToolboxItemFilter("RaltaRix.Automation.Automator", System.ComponentModel.ToolboxItemFilterType.Require)]
     public class Activity : BaseActivity, IBeforeRaiseEvent

@@ -21,7 +21,7 @@ namespace RaltaRix.Interactions.Controls
    /// <para>Base control for interactions</para>
    /// </summary>
    [Designer("Torrovio.Interactions.Controls.Design.InteractionComponentDesigner, Torrovio.Interactions.Controls.Design")]
-   [Scope(ConnectableScope.Object)]
+   [Scope(ConnectableScope.Local)]
    public abstract class BaseActivity : Component, IDynamicMemberProvider, IDynamicPropertyHandler, IDynamicMethodHandler, IPostDeserialization, IPostInitialization, IInteractionConfigConsumer
    {
       private string mActivityName = "None";

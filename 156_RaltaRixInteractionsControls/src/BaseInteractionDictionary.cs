@@ -21,7 +21,7 @@ namespace RaltaRix.Interactions.Controls
    /// Base component for InteractionDictionary 
    /// </summary>
    [Designer("Torrovio.Interactions.Controls.Design.InteractionManagerDesigner, Torrovio.Interactions.Controls.Design")]
-   [Scope(ConnectableScope.Object)]
+   [Scope(ConnectableScope.Local)]
    [Singleton(true)]
    [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
    public abstract class BaseInteractionDictionary : System.ComponentModel.Component, IInteractionDictionary, IDynamicPropertyHandler, IDynamicEventHandler, IPostInitialization, IInteractionConfigConsumer, INotifyToolCreate, IPostDeserialization

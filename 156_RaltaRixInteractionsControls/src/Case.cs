@@ -20,7 +20,7 @@ using RaltaRix.Interactions.Robotics;
 namespace RaltaRix.Interactions.Controls
 {
     [ToolboxBitmap(typeof(Case), "Case.bmp")]
-    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.Host)]
+    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.Global)]
     public class Case : Component, IDynamicMemberProvider, Torrovio.RaltaRix.ISensitiveControl
     {
         #region CONSTANTS

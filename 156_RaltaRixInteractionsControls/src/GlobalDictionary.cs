@@ -10,7 +10,7 @@ using RaltaRix.TypeManagement;
 namespace RaltaRix.Interactions.Controls
 {
     [ToolboxBitmap(typeof(GlobalDictionary), "GlobalDictionary.bmp")]
-    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.Host, true)]
+    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.Global, true)]
     public class GlobalDictionary : BaseInteractionDictionary
     {
         #region CONSTANTS

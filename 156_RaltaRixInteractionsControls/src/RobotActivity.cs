@@ -13,7 +13,7 @@ using Torrovio.RaltaRix;
 
 namespace RaltaRix.Interactions.Controls
 {
-    [Scope(ConnectableScope.App, true)]
+    [Scope(ConnectableScope.Global, true)]
     public class RobotActivity : Activity, IRobotActivity
     {
         #region Public Members

@@ -18,7 +18,7 @@ namespace RaltaRix.Interactions.Controls
     [ToolboxBitmap(typeof(RobotManagerRestClient), "RobotManagerRestClient.bmp")]
     [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
     [ToolboxItem(true)]
-    [Scope(ConnectableScope.App)]
+    [Scope(ConnectableScope.Global)]
     [DesignerCategory("Code")]
     public class RobotManagerRestClient : RestClientBase, ISensitiveControl
     {

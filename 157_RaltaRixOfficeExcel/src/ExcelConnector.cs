@@ -35,7 +35,7 @@ namespace RaltaRix.Office.Excel
     [TypeConverter(typeof(ExcelConnectorConverter))]
     [System.ComponentModel.Description("Provides access to Microsoft Excel via Open Office Xml format.")]
     [DesignerCategory("Code")]
-    [Scope(ConnectableScope.Both, true)]
+    [Scope(ConnectableScope.Local | ConnectableScope.Global, true)]
     public class ExcelConnector : Component
         , IPostInitialization
         , IExtendedComponentContainer

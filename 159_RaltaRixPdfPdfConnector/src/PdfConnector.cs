@@ -29,7 +29,7 @@ namespace RaltaRix.Pdf.PdfConnector;
 /// Automation connector to manipulate and retrieve data from PDFs.
 /// </summary>
 [DesignerCategory("Code")]
-[Scope(ConnectableScope.Application, true)]
+[Scope(ConnectableScope.Global, true)]
 [ToolboxBitmap(typeof(PdfConnector), "PdfConnector.png")]
 [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
 [Designer("RaltaRix.Pdf.PdfConnector.Design.PdfConnectorDesigner, RaltaRix.Pdf.PdfConnector.Design")]

@@ -14,7 +14,7 @@ namespace RaltaRix.UnitTesting
 	/// Base class for designing a connectable test result.
 	/// </summary>
 	[ToolboxItem(true)]
-	[Scope(ConnectableScope.EntryPoint, true, false)]
+	[Scope(ConnectableScope.Local, true, false)]
 	public abstract class BaseTestResult : ConnectableWorker, IConnectableHostMessageProvider
 	{
 		private string mMessage = string.Empty;

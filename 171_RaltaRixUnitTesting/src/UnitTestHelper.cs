@@ -19,7 +19,7 @@ namespace RaltaRix.UnitTesting
 	/// <summary>
 	/// Component to assist in unit test cases
 	/// </summary>
-	[Scope(ConnectableScope.EntryPoint, true)]
+	[Scope(ConnectableScope.Local, true)]
 	[ToolboxItem(true)]
 	[ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
 	public class UnitTestHelper : Component, IDynamicMemberProvider, RaltaRix.DynamicMembers.IDynamicPropertyHandler, IPostDeserialization

@@ -15,7 +15,7 @@ namespace Torrovio.Controls
 	[ConnectionBlockColor(ConnectionBlockColor.BubbleGumPink)]
 	[ToolboxItemFilter(typeof(global::RaltaRix.Automation.Automator).FullName, ToolboxItemFilterType.Require)]
 	[ConnectionBlock("RaltaRix.Controls.Design.ConnectionBlocks.SwitchBlock", "RaltaRix.Controls.Design")]
-	[Scope(ConnectableScope.SelfAndChildren, true, false)]
+	[Scope(ConnectableScope.Local, true, false)]
 	[ExcludeFromCodeCoverage]
 	[MemberRemovedBehavior(false)]
 	public class StringSwitch : BaseSwitch

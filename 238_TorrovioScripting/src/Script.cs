@@ -11,7 +11,7 @@ namespace Torrovio.Scripting
     [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
     [Designer("Torrovio.Scripting.Design.ScriptDesigner, Torrovio.Scripting.Design")]
     [DesignerCategory("Code")]
-    [Scope(ConnectableScope.Developer, true)]
+    [Scope(ConnectableScope.Local, true)]
     [DynamicMembers]
     [ExcludeFromCodeCoverage]
     public class Script : Component, IScriptComponent

@@ -11,7 +11,7 @@ namespace RaltaRix.ApplicationFramework.ExpectedWorkHours
     /// Component that forwards to IExpectedWorkHoursService; the service is set only in
     /// OnDeserializationComplete.
     /// </summary>
-    [Scope(ConnectableScope.Application)]
+    [Scope(ConnectableScope.Global)]
     [ToolboxBitmap(typeof(ExpectedWorkHours), "ExpectedWorkHours.ico")]
     public class ExpectedWorkHours : Component, IPostDeserialization
     {

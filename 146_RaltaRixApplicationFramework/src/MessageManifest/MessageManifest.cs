@@ -17,7 +17,7 @@ namespace RaltaRix.ApplicationFramework.MessageManifest
     /// or in design mode, fails on a null field.
     /// </summary>
     [Singleton(true)]
-    [Scope(ConnectableScope.ApplicationInteractions)]
+    [Scope(ConnectableScope.Global)]
     [ToolboxBitmap(typeof (MessageManifest),"MessageManifest.ico")]
     public class MessageManifest : Component, IMessageManifest, IPostDeserialization
     {

@@ -30,7 +30,7 @@ namespace RaltaRix.Controls.CallScripting
 		ToolboxItem(true),
 		ObjectExplorer(true),
 		ConnectionBlockColor(ConnectionBlockColor.Yellow),
-		Scope(ConnectableScope.WorkFlow),
+		Scope(ConnectableScope.Local),
 	]
 	public class CallScript : 
 		ConnectableWorker, IDynamicPropertyProvider

@@ -18,7 +18,7 @@ namespace RaltaRix.Controls.ComparisonOperators
 	[ToolboxItem(true)]
 	[ObjectExplorer(false)]
 	[ConnectionBlock("RaltaRix.Controls.Design.ConnectionBlocks.ComparisonBlock", "RaltaRix.Controls.Design")]
-	[Scope(ConnectableScope.WorkFlow, true)]
+	[Scope(ConnectableScope.Local, true)]
 	public abstract class CompareToStaticValue : ConnectableWorker
 	{
 		#region Events ............................................................

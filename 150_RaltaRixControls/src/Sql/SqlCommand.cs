@@ -26,7 +26,7 @@ namespace RaltaRix.Controls.Sql
     [DesignTimeVisible(true)]
     [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
 	[ToolboxItem(true)]
-	[Scope(ConnectableScope.Automator, true)]
+	[Scope(ConnectableScope.Local, true)]
     [ObjectExplorer(true)]
     public class SqlCommand : ConnectableWorker, IDynamicPropertyProvider
     {

@@ -29,7 +29,7 @@ namespace RaltaRix.Controls.Threading
     [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
     [ConnectionBlock("RaltaRix.Controls.Design.ConnectionBlocks.ParallelProcessBlock", "RaltaRix.Controls.Design")]
     [RestrictStepInto(true)]
-    [Scope(ConnectableScope.Application, true, false)]
+    [Scope(ConnectableScope.Global, true, false)]
     [Torrovio.RaltaRix.MemberRemovedBehavior(false)]
     public class ParallelProcess : ConnectableWorker, IDynamicEventHandler
     {

@@ -22,7 +22,7 @@ using Torrovio.RaltaRix;
 namespace RaltaRix.Controls.XML
 {
     [AutomationDisplayName("XmlDocument")]
-    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.Both, true)]
+    [RaltaRix.Design.Scope(RaltaRix.Design.ConnectableScope.Local | RaltaRix.Design.ConnectableScope.Global, true)]
     [ToolboxItem(true)]
     [DesignTimeVisible(true)]
     [ToolboxBitmap(typeof(XmlDocumentComponent), "Xml.ico")]

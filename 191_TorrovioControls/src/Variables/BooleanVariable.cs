@@ -11,7 +11,7 @@ namespace Torrovio.Controls.Variables
     [DesignName("Bool")]
 	[DefaultConnectableMember("Value", System.Reflection.MemberTypes.Property)]
 	[StartingMember("Value", System.Reflection.MemberTypes.Property)]
-	[Scope(ConnectableScope.SelfOnly)]
+	[Scope(ConnectableScope.Local)]
 	[Browsable(false)]
 	public class BooleanVariable : BaseVariable<bool>
 	{

@@ -12,7 +12,7 @@ namespace Torrovio.Controls.Variables
     [DesignName("Char")]
 	[DefaultConnectableMember("Value", System.Reflection.MemberTypes.Property)]
 	[StartingMember("Value", System.Reflection.MemberTypes.Property)]
-	[Scope(ConnectableScope.SelfOnly)]
+	[Scope(ConnectableScope.Local)]
 	[Browsable(false)]
 	public class CharVariable : BaseVariable<char>
 	{

@@ -16,7 +16,7 @@ namespace Torrovio.Controls.Variables
     DesignName("DateTime"),
     DefaultConnectableMember(nameof(Value), System.Reflection.MemberTypes.Property),
     StartingMember(nameof(Value), System.Reflection.MemberTypes.Property),
-    Scope(ConnectableScope.Screen),
+    Scope(ConnectableScope.Local),
     Browsable(false)
     ]
     public class DateTimeVariable : BaseVariable<DateTime>

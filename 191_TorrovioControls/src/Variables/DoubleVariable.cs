@@ -13,7 +13,7 @@ namespace Torrovio.Controls.Variables
     DesignName("Double"),
     DefaultConnectableMember(nameof(Value), System.Reflection.MemberTypes.Property),
     StartingMember(nameof(Value), System.Reflection.MemberTypes.Property),
-    Scope(ConnectableScope.Screen),
+    Scope(ConnectableScope.Local),
     Browsable(false)
     ]
     public class DoubleVariable : BaseVariable<double>

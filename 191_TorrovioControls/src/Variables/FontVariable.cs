@@ -14,7 +14,7 @@ namespace Torrovio.Controls.Variables
     DesignName("Font"),
     DefaultConnectableMember(nameof(Value), System.Reflection.MemberTypes.Property),
     StartingMember(nameof(Value), System.Reflection.MemberTypes.Property),
-    Scope(ConnectableScope.Screen),
+    Scope(ConnectableScope.Local),
     Browsable(false)
     ]
     public class FontVariable : BaseVariable<Font>

@@ -15,7 +15,7 @@ namespace Torrovio.Controls.Variables
     DesignName("RichText"),
     DefaultConnectableMember(nameof(Value), System.Reflection.MemberTypes.Property),
     StartingMember(nameof(Value), System.Reflection.MemberTypes.Property),
-    Scope(ConnectableScope.Screen),
+    Scope(ConnectableScope.Local),
     Browsable(false)
     ]
     public class RichTextVariable : BaseVariable<RichText>

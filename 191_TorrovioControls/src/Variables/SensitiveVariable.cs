@@ -16,7 +16,7 @@ namespace Torrovio.Controls.Variables
     DesignName("Sensitive"),
     DefaultConnectableMember(nameof(Value), System.Reflection.MemberTypes.Property),
     StartingMember(nameof(Value), System.Reflection.MemberTypes.Property),
-    Scope(ConnectableScope.Screen)
+    Scope(ConnectableScope.Local)
     ]
     public class SensitiveVariable : BaseVariable<SensitiveData>,
         ISensitiveControl

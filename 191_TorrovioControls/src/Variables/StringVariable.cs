@@ -20,7 +20,7 @@ namespace Torrovio.Controls.Variables
     [DesignName("String")]
     [DefaultConnectableMember("Value", MemberTypes.Property)]
     [StartingMember("Value", MemberTypes.Property)]
-    [Scope(ConnectableScope.Shared)]
+    [Scope(ConnectableScope.Global)]
     [Browsable(false)]
     public class StringVariable
         : BaseVariable<string>

@@ -42,7 +42,7 @@ namespace Torrovio.GlobalContainer.Design.Services
             IComponent component = toolboxItem.CreateComponents(this.mDesignerHost).FirstOrDefault<IComponent>();
             if (component != null)
             {
-                ExtendedProperty.SetValue(component, ExtendedProperty.Scope, ConnectableScope.Container);
+                ExtendedProperty.SetValue(component, ExtendedProperty.Scope, ConnectableScope.Global);
             }
 
             // Only a string[] value is used; a value of any other type is skipped silently. Each
@@ -86,7 +86,7 @@ namespace Torrovio.GlobalContainer.Design.Services
             IComponent component = this.mDesignerHost.CreateComponent(type, name);
             if (component != null)
             {
-                ExtendedProperty.SetValue(component, ExtendedProperty.Scope, ConnectableScope.Container);
+                ExtendedProperty.SetValue(component, ExtendedProperty.Scope, ConnectableScope.Global);
             }
 
             return component;
