@@ -823,7 +823,7 @@ namespace RaltaRix.Adapters.Design
 
         public bool HandlesCommand(CustomCommandType command)
         {
-            if (command == CustomCommandType.CreateTargetControl)
+            if (command == CustomCommandType.Delete)
             {
                 ITargetFactory target = mSelectionService.PrimarySelection as ITargetFactory;
                 if (target != null && target.IsCreated)
@@ -834,7 +834,7 @@ namespace RaltaRix.Adapters.Design
 
         public bool IsCommandSupported(CustomCommandType command)
         {
-            if (command == CustomCommandType.CreateTargetControl)
+            if (command == CustomCommandType.Delete)
             {
                 ITargetFactory target = mSelectionService.PrimarySelection as ITargetFactory;
                 if (target != null && target.IsCreated)
@@ -847,7 +847,7 @@ namespace RaltaRix.Adapters.Design
 
         public void InvokeCommand(CustomCommandType command)
         {
-            if (command == CustomCommandType.CreateTargetControl)
+            if (command == CustomCommandType.Delete)
             {
                 ITargetFactory target = mSelectionService.PrimarySelection as ITargetFactory;
                 if (target != null && target.IsCreated)

@@ -117,7 +117,7 @@ namespace RaltaRix.Adapters.Text.Design
             {
                 throw new ServiceNotAvailableException(typeof(IDesignerShell));
             }
-            this.mDesigning = this.mDesignerShell.State == DesignerShellState.Designer;
+            this.mDesigning = this.mDesignerShell.State == DesignerShellState.Designing;
             this.mDesignerShell.StateChange += DesignerShell_StateChange;
 
         }
@@ -263,7 +263,7 @@ namespace RaltaRix.Adapters.Text.Design
 
         private void DesignerShell_StateChange(object sender, StateChangeEventArg e)
         {
-            if (e.CurrentState == DesignerShellState.Designer)
+            if (e.CurrentState == DesignerShellState.Designing)
                 this.mDesigning = true;
             else
                 this.mDesigning = false;

@@ -705,7 +705,7 @@ namespace RaltaRix.Adapters.Web
 				if ( serv != null )
 				{
 					TargetEnvironment envd = serv.GetTargetEnvironment();
-					if ( envd < TargetEnvironment.SQI )
+					if ( envd < TargetEnvironment.Driver )
 					{
 						return new System.ComponentModel.TypeConverter.StandardValuesCollection( new WebAdapterStartMethod[ 1 ] ); //Jam it empty to call it out as a bogus setting
 					}

@@ -451,7 +451,7 @@ namespace RaltaRix.Automation.Design
 
         private void ShellThemeService_ThemeChanged(object sender, EventArgs e)
         {
-            BackColor = mShellThemeService.GetAutomationColor(AutomationColors.BackgroundColor);
+            BackColor = mShellThemeService.GetAutomationColor(AutomationColors.DesignerBack);
             ShellStateUpdate();
         }
 

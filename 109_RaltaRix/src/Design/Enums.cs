@@ -45,13 +45,13 @@ namespace RaltaRix.Design
 
     #region Synchronicity
 
-    public enum Synchronicity { DefaultSynchronous, DefaultAsynchronous }
+    public enum Synchronicity { DefaultSynchronous, DefaultAsynchronous, Synchronous, Asynchronous, UIThread, Automatic, Studio }
 
     #endregion
 
     #region TargetEnvironment
 
-    public enum TargetEnvironment { NoDriver = 1, Branded, Driver }
+    public enum TargetEnvironment { NoDriver = 1, Branded, Driver, Design, Runtime, Web, Server }
 
     #endregion
 

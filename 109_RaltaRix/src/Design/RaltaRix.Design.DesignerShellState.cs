@@ -5,5 +5,8 @@ public enum DesignerShellState
     Default = 0,
     Designing,
     Running,
-    Debugging
+    Debugging,
+    Starting,
+    Exiting,
+    LoggedOut
 }

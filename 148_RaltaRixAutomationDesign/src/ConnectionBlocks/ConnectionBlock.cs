@@ -691,7 +691,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             IComponentTaskService taskService = this.ConnectableHost.Site.GetService<RaltaRix.Design.IComponentTaskService>(false);
 
             if (taskService != null)
-                foreach (ComponentTask task in taskService.GetTasks(TaskListCategory.Errors, this.ConnectableHost.InstanceUniqueId))
+                foreach (ComponentTask task in taskService.GetTasks(TaskListCategory.Error, this.ConnectableHost.InstanceUniqueId))
                 {
                     errors += Environment.NewLine + task.Message;
                     if (!mErrorReported)
@@ -708,8 +708,8 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     errors += Environment.NewLine + error;
                     if (taskService != null)
                     {
-                        taskService.AddTask(TaskListCategory.Errors, ConnectableHost.Automator.UniqueId,
-                            ConnectableHost.UniqueId, error, ComponentTaskTopic.Error, AutomationValidator.OnTaskNavigation);
+                        taskService.AddTask(TaskListCategory.Error, ConnectableHost.Automator.UniqueId,
+                            ConnectableHost.UniqueId, error, ComponentTaskTopic.AutomationValidation, AutomationValidator.OnTaskNavigation);
                     }
                     if (!mErrorReported)
                     {

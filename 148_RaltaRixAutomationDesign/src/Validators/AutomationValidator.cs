@@ -22,7 +22,7 @@ namespace RaltaRix.Automation.Design.Validators
         private const string COMPONENT_OUT_OF_SCOPE_MSG_FMT = "Component '{0}' is out of scope.";
         private const string COMPONENT_UNBOUND_MSG_FMT = "Component '{0}' is not bound to an instance.";
 		private const string COMPONENT_UNBOUND_REFERENCE_MSG_FMT = "Component '{0}' is not bound to an instance due to missing project reference '{1}'";
-		private const ComponentTaskTopic TASK_TOPIC = ComponentTaskTopic.BindComponent;
+		private const ComponentTaskTopic TASK_TOPIC = ComponentTaskTopic.AutomationValidation;
 		private readonly IServiceProvider mServiceProvider;
 		private readonly IComponentIndexService mComponentIndexService;
 		private readonly IComponentTaskService mComponentTaskService;
