@@ -11,7 +11,6 @@ using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Security;
-using RaltaRix.Design.Serialization;
 using RaltaRix.Serialization;
 using RaltaRix.Serialization.CodeDom;
 using RaltaRix.Storage;

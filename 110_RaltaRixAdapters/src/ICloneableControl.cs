@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using RaltaRix.ComponentModel;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Design;
-using RaltaRix.Design.Runtime;
 using RaltaRix.Automation;
 using RaltaRix.Serialization;
 

@@ -11,7 +11,6 @@ using System.ComponentModel.Design.Serialization;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Design;
 using RaltaRix.Utils;
-using RaltaRix.Design.Serialization;
 using System.Linq;
 using RaltaRix.TypeManagement;
 using RaltaRix.Serialization.Json;

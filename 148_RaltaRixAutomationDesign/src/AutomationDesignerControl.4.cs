@@ -23,7 +23,6 @@ using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix.Services;
 
-using RaltaRix.Design.Commprehensions;
 
 using RaltaRix.Diagnostics;
 using Torrovio.Shared;

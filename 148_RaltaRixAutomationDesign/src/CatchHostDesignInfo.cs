@@ -4,8 +4,6 @@ using RaltaRix;
 
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
-using RaltaRix.Design.Serialization;
-using RaltaRix.Design.UITypeEditors;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Serialization;
 using RaltaRix.Automation.Design.ConnectionBlocks;

@@ -8,7 +8,6 @@ using RaltaRix;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Design;
-using RaltaRix.Design.Serialization;
 using RaltaRix.Reflection;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;

@@ -2,8 +2,6 @@ using RaltaRix;
 
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
-using RaltaRix.Design.Serialization;
-using RaltaRix.Design.UITypeEditors;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using RaltaRix.Automation.Design.Services;

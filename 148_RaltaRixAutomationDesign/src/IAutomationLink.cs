@@ -4,7 +4,6 @@ using RaltaRix.Automation;
 
 
 using RaltaRix.Extensions;
-using RaltaRix.Design.Extensions;
 
 using Torrovio.RaltaRix;
 

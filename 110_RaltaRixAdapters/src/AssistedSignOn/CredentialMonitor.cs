@@ -4,7 +4,6 @@ using Broker = Torrovio.RaltaRix.Services;
 using RaltaRix.ApplicationFramework.AssistedSignOn;
 using RaltaRix;
 using RaltaRix.Design;
-using RaltaRix.Design.Runtime;
 using RaltaRix.Automation;
 using RaltaRix.Diagnostics;
 using RaltaRix.Security;

@@ -8,7 +8,6 @@ using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
 using RaltaRix.Adapters.Find;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Design.Serialization;
 
 namespace RaltaRix.Adapters.Controls
 {

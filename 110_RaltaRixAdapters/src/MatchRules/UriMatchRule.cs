@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 using RaltaRix.Design;
-using RaltaRix.Design.TypeEditors;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils.Extensions;
 using System.Diagnostics.CodeAnalysis;

@@ -8,7 +8,6 @@ using System.Drawing.Design;
 using RaltaRix.Adapters.Reference;
 using RaltaRix.Adapters.Targets.Interfaces;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Design.Editors;
 using RaltaRix.Adapters.Design.Editors;
 using Torrovio.Remoting;
 using Torrovio.Remoting.Interfaces;

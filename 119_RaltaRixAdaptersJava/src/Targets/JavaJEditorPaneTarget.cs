@@ -9,7 +9,6 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Internal;
 using RaltaRix.Internal.IWindows;
 using System.Drawing.Design;
-using RaltaRix.Design.Editors;
 using RaltaRix.Adapters.Targets.Interfaces.CoreTargets;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Interop.External.Windows;

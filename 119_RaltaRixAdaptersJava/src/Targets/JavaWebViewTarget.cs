@@ -10,7 +10,6 @@ using RaltaRix.Adapters.Java.Interfaces;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
-using RaltaRix.Design.Editors;
 using RaltaRix.Adapters.Targets.Interfaces;
 
 using RaltaRix.Adapters.Windows;

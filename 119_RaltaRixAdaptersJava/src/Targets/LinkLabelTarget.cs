@@ -6,7 +6,6 @@ using RaltaRix.Adapters.Virtual;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using RaltaRix.Design.Editors;
 using RaltaRix.Internal;
 using RaltaRix.Internal.IWindows;
 using RaltaRix.Internal.TargetInterfaces;

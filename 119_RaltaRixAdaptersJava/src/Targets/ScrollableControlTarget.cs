@@ -6,7 +6,6 @@ using System.ComponentModel;
 using Torrovio.Remoting;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Windows.TargetInterfaces;
-using RaltaRix.Design.Editors;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Internal;

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using Torrovio.Remoting;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Design;
-using RaltaRix.Design.Adapters;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;

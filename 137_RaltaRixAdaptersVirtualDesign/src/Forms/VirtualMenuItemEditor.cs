@@ -9,7 +9,6 @@ using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Design;
 using RaltaRix.Utils;
-using RaltaRix.Design.Helpers;
 using Torrovio.Exceptions;
 
 namespace RaltaRix.Adapters.Virtual.Design.Forms

@@ -2,7 +2,6 @@ using System;
 
 using RaltaRix;
 
-using RaltaRix.Design.ActivityUI;
 
 namespace RaltaRix.Adapters.Web.Design.TableDesign;
 

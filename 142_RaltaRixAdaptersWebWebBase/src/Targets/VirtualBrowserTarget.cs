@@ -20,7 +20,6 @@ using System.Linq;
 using Torrovio.Remoting;
 using Torrovio.Windows.Broker.Interop;
 using Torrovio.RaltaRix.Services;
-using RaltaRix.Design.XrayData;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters.Web.WebBase.Controls;

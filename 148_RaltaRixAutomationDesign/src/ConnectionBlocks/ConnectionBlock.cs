@@ -17,7 +17,6 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 	using RaltaRix;
 	using RaltaRix.Automation;
 	using RaltaRix.Design;
-	using RaltaRix.Design.Interfaces;
 	using RaltaRix.DynamicMembers;
 	using RaltaRix.Reflection;
 	using RaltaRix.Serialization;

@@ -10,7 +10,6 @@ using RaltaRix.Automation.Design.Debugging;
 using RaltaRix.Automation.Utils;
 using RaltaRix.Design;
 using IServiceProvider = System.IServiceProvider;
-using RaltaRix.Design.ComponentFactories;
 using RaltaRix.Testing.BindingTestingFramework;
 using System.Xml;
 using RaltaRix.Automation.Serialization;

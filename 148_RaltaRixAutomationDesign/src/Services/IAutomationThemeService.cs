@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using RaltaRix.Visual.Blocks;
 using RaltaRix.Automation.Design.Blocks;
 using RaltaRix.Automation.Design.Designers;
-using RaltaRix.Design.Services;
 
 namespace RaltaRix.Automation.Design.Services
 {

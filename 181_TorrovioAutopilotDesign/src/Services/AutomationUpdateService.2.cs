@@ -5,7 +5,6 @@ using System.Threading;
 
 using RaltaRix.Automation;
 using RaltaRix.Design;
-using RaltaRix.Design.Components;
 
 using Torrovio.Autopilot.Design.Capabilities.Automate;
 using Torrovio.Autopilot.Design.Models;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using RaltaRix.Design;
-using RaltaRix.Design.Components;
 
 using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.Autopilot.Design.Services.Plugin;

@@ -2,7 +2,6 @@ using System.Windows;
 
 using RaltaRix.Automation;
 using RaltaRix.Design;
-using RaltaRix.Design.Components;
 
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Models;

@@ -4,7 +4,6 @@ using System.Windows;
 
 using RaltaRix.Automation;
 using RaltaRix.Design;
-using RaltaRix.Design.Components;
 
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Autopilot.Design.ResponseModels;

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 
 using RaltaRix.Automation;
 using RaltaRix.Design;
-using RaltaRix.Design.Components;
 
 using Torrovio.AI.Interop.OpenAI.Prompting.Models;
 using Torrovio.Autopilot.Design.Capabilities;

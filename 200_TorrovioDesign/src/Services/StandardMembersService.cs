@@ -1,6 +1,5 @@
 using RaltaRix.ApplicationFramework;
 using RaltaRix.Automation;
-using RaltaRix.Design.Services;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Design.Models;

@@ -1,5 +1,4 @@
 using RaltaRix.Automation;
-using RaltaRix.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 

@@ -3,7 +3,6 @@ using Torrovio.RaltaRix;
 using Torrovio.Studio.Exports;
 using System;
 
-using OsDesignServices = RaltaRix.Design.Services;
 using OsFrameworkServices = RaltaRix.Services;
 
 namespace Torrovio.Studio.Plugin.Imports;

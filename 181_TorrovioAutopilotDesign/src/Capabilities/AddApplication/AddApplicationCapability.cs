@@ -8,7 +8,6 @@ using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Design;
-using RaltaRix.Design.Adapters.Windows;
 using Torrovio.Shared;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
