@@ -17,7 +17,6 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 	using RaltaRix;
 	using RaltaRix.Automation;
 	using RaltaRix.Design;
-	using RaltaRix.Design.Interfaces;
 	using RaltaRix.DynamicMembers;
 	using RaltaRix.Reflection;
 	using RaltaRix.Serialization;
@@ -691,7 +690,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             IComponentTaskService taskService = this.ConnectableHost.Site.GetService<RaltaRix.Design.IComponentTaskService>(false);
 
             if (taskService != null)
-                foreach (ComponentTask task in taskService.GetTasks(TaskListCategory.Errors, this.ConnectableHost.InstanceUniqueId))
+                foreach (ComponentTask task in taskService.GetTasks(TaskListCategory.Error, this.ConnectableHost.InstanceUniqueId))
                 {
                     errors += Environment.NewLine + task.Message;
                     if (!mErrorReported)
@@ -708,8 +707,8 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     errors += Environment.NewLine + error;
                     if (taskService != null)
                     {
-                        taskService.AddTask(TaskListCategory.Errors, ConnectableHost.Automator.UniqueId,
-                            ConnectableHost.UniqueId, error, ComponentTaskTopic.Error, AutomationValidator.OnTaskNavigation);
+                        taskService.AddTask(TaskListCategory.Error, ConnectableHost.Automator.UniqueId,
+                            ConnectableHost.UniqueId, error, ComponentTaskTopic.AutomationValidation, AutomationValidator.OnTaskNavigation);
                     }
                     if (!mErrorReported)
                     {
