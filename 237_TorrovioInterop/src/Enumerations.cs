@@ -109,6 +109,7 @@ namespace Torrovio.Interop
       Adapters      = 0x00800000,
       Framework     = 0x01000000,
       CitrixDriver  = 0x02000000,
+      Robot         = 0x04000000,
       Initialization= 0x20000000,
       // And for script usage
       Debug         = 0x40000000,
