@@ -15,7 +15,7 @@ namespace RaltaRix.Adapters.Controls
     [DesignerCategory("Code")]
     [ToolboxItem(false)]
     [ToolboxBitmap(typeof(System.Windows.Forms.Button))]
-    public class Button : RaltaRix.Adapters.Control, ICredentialButton
+    public class Button : RaltaRix.Adapters.Controls.Control, ICredentialButton
     {
         /// <summary>
         /// Gets the type of target to which this control is able to attach.

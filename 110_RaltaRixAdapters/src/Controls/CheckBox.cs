@@ -17,7 +17,7 @@ namespace RaltaRix.Adapters.Controls
     [DesignerCategory("Code")]
     [ToolboxItem(false)]
     [ToolboxBitmap(typeof(System.Windows.Forms.CheckBox))]
-    public class CheckBox : RaltaRix.Adapters.Control, IRobotInspectorCheckStateControl
+    public class CheckBox : RaltaRix.Adapters.Controls.Control, IRobotInspectorCheckStateControl
     {
         /// <summary>
         /// Identifies the CheckedChanged event.
