@@ -17,7 +17,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using ControlRequest = Torrovio.RaltaRix.Models.Application.ControlRequest;
-using TreeNodeOperation = RaltaRix.Virtual.Interfaces.TreeNodeOperation;
 
 namespace RaltaRix.Adapters.Virtual.VirtualTargets
 {
