@@ -1,0 +1,97 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using RaltaRix.Adapters.Design;
+using RaltaRix.Adapters.Virtual.VirtualMatchRules;
+using RaltaRix.Adapters.Virtual.VirtualTargets;
+
+namespace RaltaRix.Adapters.Virtual.Design
+{
+	/// <summary>
+	/// Designer of a virtual target (a control inside a virtual control container). The specific
+	/// designers of part 137 derive from it and name the control type to create.
+	/// </summary>
+	public class VirtualControlDesigner : InterrogationTargetDesigner
+	{
+		private VirtualControl mVirtualControl;
+
+		/// <summary>The virtual target this designer designs.</summary>
+		public VirtualControl VirtualControl
+		{
+			get { return mVirtualControl; }
+		}
+
+		public override void Initialize(IComponent component)
+		{
+			mVirtualControl = component as VirtualControl;
+			if (mVirtualControl == null)
+				throw new ApplicationException("Component is not a VirtualControl.");
+
+			base.Initialize(component);
+		}
+
+		public override Type GetControlType()
+		{
+			return typeof(RaltaRix.Adapters.Controls.Control);
+		}
+
+		/// <summary>
+		/// Matches a virtual control by its id where the target has one, else by its label.
+		/// </summary>
+		public override bool CreateControlMatchRules(IMatchControl control, ITargetProvider provider, MatchRuleOption matchRuleOption)
+		{
+			if (!string.IsNullOrEmpty(VirtualControl.ID))
+			{
+				VirtualControlIdMatchRule idRule = new VirtualControlIdMatchRule();
+				idRule.Initialize(VirtualControl);
+				control.MatchRules.Add(idRule);
+				return true;
+			}
+
+			VirtualControlLabelMatchRule labelRule = new VirtualControlLabelMatchRule();
+			labelRule.Initialize(VirtualControl);
+			if (string.IsNullOrEmpty(labelRule.Text))
+				return false;
+			control.MatchRules.Add(labelRule);
+			return true;
+		}
+
+		protected override ITarget GetParentTarget(IControl control)
+		{
+			return VirtualControl.ParentTarget;
+		}
+
+		public override void FlashHighlight()
+		{
+			Highlight();
+		}
+
+		/// <summary>
+		/// In debug matching only a target under the parent of the selected control may be picked, in
+		/// replace mode only one whose control type fits the selected control.
+		/// </summary>
+		protected override bool AllowSelection(string mode)
+		{
+			IControl selectedControl = MatchRuleDebuggerService.SelectedControl;
+			switch (mode)
+			{
+				case DEBUG_MATCHING_MODE:
+					if (selectedControl == null)
+						return false;
+					if (selectedControl.Parent == null)
+						return VirtualControl.ParentTarget == null;
+					return selectedControl.Parent.Target != null && selectedControl.Parent.Target == VirtualControl.ParentTarget;
+				case REPLACE_CONTROL_MODE:
+					return selectedControl != null && selectedControl.GetType().IsAssignableFrom(GetControlType());
+				default:
+					return true;
+			}
+		}
+
+		/// <summary>A virtual control has no child designers of its own: the point falls on it if selectable.</summary>
+		public override IInterrogationTargetDesigner GetDesignerAtPoint(Point pt, string mode)
+		{
+			return AllowSelection(mode) ? this : null;
+		}
+	}
+}
