@@ -5,6 +5,9 @@ namespace RaltaRix.Adapters
         None=0,
         Method,
         Property,
-        MethodsForTrueFalse
+        MethodsForTrueFalse,
+        // Names other parts use for None: the property is not set back.
+        Default = None,
+        NONE = None
     }
 }

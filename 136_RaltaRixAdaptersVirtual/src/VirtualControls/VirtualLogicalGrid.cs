@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Linq;
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Targets.Collections;
 using RaltaRix.Adapters.Virtual.VirtualInterop;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Windows;

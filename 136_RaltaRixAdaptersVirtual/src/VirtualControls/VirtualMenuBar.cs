@@ -3,7 +3,6 @@ using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Recording.NativeMethods;
 using RaltaRix.Adapters.Recording.Tracing;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Targets.Collections;
 using RaltaRix.Adapters.Targets.Pointers;
 using RaltaRix.Adapters.Virtual.VirtualInterop;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
