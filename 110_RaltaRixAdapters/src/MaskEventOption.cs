@@ -4,6 +4,7 @@ namespace RaltaRix.Adapters
     {
         Inherit  = 0, // Default
         True     = 1,
-        False    = 2
+        False    = 2,
+        Ignore   = Inherit // the name the events configuration editor uses: the control follows its type's settings
     }
 }
