@@ -127,5 +127,54 @@ namespace Torrovio.Tests
             var failed = Assert.ThrowsAny<Exception>(() => client.Call(2, 5));
             Assert.Contains("cannot double 5", failed.Message);
         }
+
+        [Fact]
+        public void ScoutTracesOnlyTheSourcesInItsMask()
+        {
+            var output = new System.IO.StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(output);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                ScoutInterop.Initialize(System.IO.Path.GetTempPath());
+                ScoutInterop.trcSourceMask = TraceSource.Robot | TraceSource.IPC;
+                ScoutInterop.Trace(TraceSource.Web, TraceLevel.Error, "dropped");
+                ScoutInterop.Trace(TraceSource.Robot, (TraceLevel)15, "kept {0}", 1);
+                ScoutInterop.Trace(TraceSource.Robot, TraceLevel.None, "no level");
+                ScoutInterop.TraceException(TraceSource.IPC, new InvalidOperationException("outer", new TimeoutException("inner")));
+                listener.Flush();
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+                ScoutInterop.trcSourceMask = TraceSource.All;
+            }
+
+            var text = output.ToString();
+            Assert.DoesNotContain("dropped", text);
+            Assert.DoesNotContain("no level", text);
+            Assert.Contains("[Warning] [Robot]", text);
+            Assert.Contains("kept 1", text);
+            Assert.Contains("1) System.InvalidOperationException: outer", text);
+            Assert.Contains("2) System.TimeoutException: inner", text);
+        }
+
+        [Fact]
+        public void ScoutReadsTheBitnessFromThePeHeader()
+        {
+            // mscorlib is a PE32 image; a file with no PE header is refused
+            Assert.False(ScoutInterop.Is64BitModule(typeof(object).Assembly.Location));
+            var notAnImage = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(notAnImage, "MZ but nothing more");
+                Assert.Throws<BadImageFormatException>(() => ScoutInterop.Is64BitModule(notAnImage));
+                Assert.Null(ScoutInterop.AnalyzeDllExports(notAnImage));
+            }
+            finally
+            {
+                System.IO.File.Delete(notAnImage);
+            }
+        }
     }
 }
