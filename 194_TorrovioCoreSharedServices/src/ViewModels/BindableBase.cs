@@ -30,7 +30,7 @@ namespace Torrovio.Core.Shared.ViewModels
         /// <summary>
         /// The DI provider the view model was made with, or null.
         /// </summary>
-        protected IDIProvider ServiceProvider { get; }
+        public IDIProvider ServiceProvider { get; }
 
         /// <inheritdoc />
         public event PropertyChangedEventHandler PropertyChanged;
