@@ -69,8 +69,8 @@ public class DesignerSerializationService : IDesignerSerializationService, IDisp
 			ArrayList objectsToSerialize = new ArrayList(objects);
 			// The options object goes first only when there is something to serialize and no
 			// options object is already there; an empty collection gets none.
-			if (objectsToSerialize.Count > 0 && (!(objectsToSerialize[0] is DesignerSerializationOptions))) {
-				objectsToSerialize.Insert(0, new DesignerSerializationOptions(true, false, false, null));
+			if (objectsToSerialize.Count > 0 && (!(objectsToSerialize[0] is global::RaltaRix.Design.DesignerSerializationOptions))) {
+				objectsToSerialize.Insert(0, new global::RaltaRix.Design.DesignerSerializationOptions(true, false, false, null));
 			}
 
 			// serialize each object in the collection.
