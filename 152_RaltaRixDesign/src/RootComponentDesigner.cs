@@ -68,6 +68,7 @@ namespace RaltaRix.Design
 
         void IToolboxUser.ToolPicked(ToolboxItem tool)
         {
+            ToolPicked(tool);
         }
 
         /// <summary>
