@@ -122,6 +122,7 @@ namespace Torrovio.Shared.DependencyInjection
                 yield return Core<IConfigurationService, Torrovio.Shared.Configuration.ConfigurationService>();
                 yield return Core<Torrovio.Shared.FeatureSwitch.IFeatureSwitchConfigurationFactory, Torrovio.Shared.FeatureSwitch.FeatureSwitchConfigurationFactory>();
                 yield return Core<IFeatureSwitchService, Torrovio.Shared.FeatureSwitch.FeatureSwitchService>();
+                yield return Core<ICompressionService, CompressionService>();
             }
         }
 
