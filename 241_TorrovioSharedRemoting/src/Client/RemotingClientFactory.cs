@@ -33,6 +33,7 @@ namespace Torrovio.Shared.Remoting.Client
             container.AddSingleton(typeof(IClientChannel), typeof(TChannel));
             mChannelRegistrationService.RegisterServices(container, typeof(TChannel));
 
+            AddSingleton<ITypeHelperService, TypeHelperService>(container);
             AddSingleton<ITypeResolver, TypeResolver>(container);
             AddSingleton<IConversionHelper, ConversionHelper>(container);
             AddSingleton<IObjectInfoHelper, ObjectInfoHelper>(container);

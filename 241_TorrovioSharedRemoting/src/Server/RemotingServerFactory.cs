@@ -63,6 +63,7 @@ namespace Torrovio.Shared.Remoting.Server
             AddSingleton<IEventManager, EventManager>(container);
             AddSingleton<IReturnInfoFactory, ReturnInfoFactory>(container);
             AddSingleton<IMemberResolver, MemberResolver>(container);
+            AddSingleton<ITypeHelperService, TypeHelperService>(container);
             AddSingleton<ITypeResolver, TypeResolver>(container);
             AddSingleton<IConversionHelper, ConversionHelper>(container);
             AddSingleton<IObjectInfoHelper, ObjectInfoHelper>(container);
