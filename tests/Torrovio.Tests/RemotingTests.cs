@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Torrovio.Remoting;
 using Torrovio.Remoting.ExpressTranslators;
@@ -21,6 +22,70 @@ namespace Torrovio.Tests
         }
 
         private static readonly IpcUri sControl = new IpcUri(0x10, 2, 3, 4);
+
+        public interface ICalculator
+        {
+            int Add(int a, int b);
+            string Caption { get; }
+            void Fail();
+        }
+
+        // the broker in the application: answers the calls written into shared memory
+        private sealed class CalculatorBroker : IInvokeNotification
+        {
+            public nint GetTopLevelHwndForObject(ulong objectId) => IntPtr.Zero;
+
+            public void InvokeReceived(ref FastInvokeMethod call)
+            {
+                if (!call.Uri.Equals(sControl))
+                    throw new InvalidOperationException("unknown object " + call.Uri);
+                switch (call.Name)
+                {
+                    case "Add":
+                        call.mFastInvokeMessage.SetReturnMessage(Convert.ToInt32(call.Args[0].GetValue(true)) + Convert.ToInt32(call.Args[1].GetValue(true)), typeof(int));
+                        break;
+                    case "Caption":
+                        call.mFastInvokeMessage.SetReturnMessage("Calculator", typeof(string));
+                        break;
+                    default:
+                        throw new InvalidOperationException("broker cannot " + call.Name);
+                }
+            }
+
+            public void EventSubscriptionReceived(ref FastAddEventHandler eventSubscriptionNotice) { }
+
+            public void EventUnsubscriptionReceived(ref FastRemoveEventHandler eventUnsubscriptionNotice) { }
+        }
+
+        // a transport that hands the call container straight to the receiving side of the same service
+        private sealed class LoopbackInvokeManagementService : InvokeManagementServiceBase
+        {
+            public LoopbackInvokeManagementService(IInvokeNotification broker) : base(broker, null) { }
+            protected override string GetEndpointDescription() => "loopback";
+            protected override void SetupTransport() { }
+            protected override bool SendAsynchronous(InvokeTransportContainer invokeContainer) => false;
+            protected override bool SendAsynchronous(InvokeTransportContainer invokeContainer, IInvokeWait invokeWait) => false;
+            protected override SynchronousSendResult SendSynchronous(InvokeTransportContainer invokeContainer) => SendSynchronous(invokeContainer, 0);
+            protected override SynchronousSendResult SendSynchronous(InvokeTransportContainer invokeContainer, int timeout) =>
+                HandleMessageReceivedSynchronous(invokeContainer) ? SynchronousSendResult.HandledCorrectly : SynchronousSendResult.NotHandled;
+            protected override SynchronousSendResult SendEvent(InvokeTransportContainer invokeContainer, nint hwnd) => SendSynchronous(invokeContainer);
+        }
+
+        [Fact]
+        public void ProxyCallsReachTheBrokerThroughSharedMemoryAndComeBack()
+        {
+            var call = Task.Run(() =>
+            {
+                var calculator = RaltaRixIPCProxy.CreateProxy<ICalculator>(sControl, new LoopbackInvokeManagementService(new CalculatorBroker()), true);
+
+                Assert.Equal(5, calculator.Add(2, 3));
+                Assert.Equal("Calculator", calculator.Caption);
+                var remote = Assert.ThrowsAny<ApplicationException>(() => calculator.Fail());
+                Assert.Equal("broker cannot Fail", remote.Message);
+            });
+
+            Assert.True(call.Wait(TimeSpan.FromSeconds(30)), "the loopback call did not come back");
+        }
 
         [Fact]
         public void TranslatorAnswerReachesTheAdapterAsJson()
