@@ -287,6 +287,10 @@ namespace RaltaRix.Design
 				// Unless the name is assembly-qualified, Type.GetType searches only the calling
 				// assembly and the core library.
 				mType = Type.GetType(mTypeName, false, false);
+				// The assembly named may now be merged into another one: look the full name up there.
+				int comma = mTypeName.IndexOf(',');
+				for (int i = 0; mType == null && comma > 0 && i < AppDomain.CurrentDomain.GetAssemblies().Length; i++)
+					mType = AppDomain.CurrentDomain.GetAssemblies()[i].GetType(mTypeName.Substring(0, comma).Trim(), false);
 			}
 			if (mType != null)
 			{

@@ -112,5 +112,19 @@ namespace Torrovio.Tests
 
             Assert.False(ComponentSite.InRuntimeMode(new System.ComponentModel.Component()));
         }
+
+        [ObjectExplorerGroupMember(ObjectExplorerGroupName.Data)]
+        private class DataGroupMember { }
+
+        [Fact]
+        public void ObjectExplorerGroupsMatchByMembershipOrByType()
+        {
+            // A manual group takes only the types that name it; a typed group takes what derives from its type.
+            Assert.True(new ObjectExplorerGroupingAttribute(ObjectExplorerGroupName.Data).Evaluate(typeof(DataGroupMember), null));
+            Assert.False(new ObjectExplorerGroupingAttribute(ObjectExplorerGroupName.Events).Evaluate(typeof(DataGroupMember), null));
+            Assert.False(new ObjectExplorerGroupingAttribute(ObjectExplorerGroupName.Data).Evaluate(typeof(System.ComponentModel.Component), null));
+            Assert.True(new ObjectExplorerGroupingAttribute(ObjectExplorerGroupName.Components).Evaluate(typeof(System.ComponentModel.Component), null));
+            Assert.False(new ObjectExplorerGroupingAttribute(ObjectExplorerGroupName.Components).Evaluate(typeof(string), null));
+        }
     }
 }
