@@ -1,3 +1,4 @@
+using Torrovio.Core.UI.Services;
 using RaltaRix.Automation;
 using RaltaRix.Design;
 #nullable disable

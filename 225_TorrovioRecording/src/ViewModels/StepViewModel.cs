@@ -1,5 +1,6 @@
 namespace Torrovio.Recording.ViewModels
 {
+    using Torrovio.Shared;
     using Torrovio.RaltaRix.Models;
     using System;
     using System.Collections.Generic;

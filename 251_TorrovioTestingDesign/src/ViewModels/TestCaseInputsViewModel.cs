@@ -1,3 +1,4 @@
+using Torrovio.Core.Shared.Services;
 using Torrovio.Design.Exceptions;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;

@@ -1,3 +1,4 @@
+using Torrovio.Shared;
 using RaltaRix.Design;
 using Torrovio.Autopilot.Design.Capabilities.AddApplication;
 using Torrovio.Autopilot.Design.Models;

@@ -1,3 +1,4 @@
+using Torrovio.Shared;
 using Torrovio.RaltaRix;
 using Torrovio.Design.Services;
 using Torrovio.Autopilot.Design.Capabilities.Run.RunProject;

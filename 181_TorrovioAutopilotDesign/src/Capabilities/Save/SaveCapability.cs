@@ -1,3 +1,4 @@
+using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;

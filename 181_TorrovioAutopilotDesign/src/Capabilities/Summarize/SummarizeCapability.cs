@@ -1,3 +1,4 @@
+using Torrovio.Shared;
 using Torrovio.Design.Services;
 using Torrovio.Autopilot.Design.Services;
 using Torrovio.Autopilot.Design.Models;

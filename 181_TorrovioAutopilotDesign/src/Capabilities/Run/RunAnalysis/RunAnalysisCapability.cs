@@ -1,3 +1,4 @@
+using Torrovio.Shared;
 using Torrovio.RaltaRix;
 using Torrovio.Autopilot.Design.Capabilities.Analyze;
 

@@ -1,3 +1,4 @@
+using Torrovio.Shared;
 using Torrovio.Autopilot.Design.Services;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Studio.Shared;
