@@ -150,7 +150,7 @@ namespace RaltaRix.Utils
                     IntPtr unknownPtr = Marshal.GetIUnknownForObject(instance);
                     if (unknownPtr != IntPtr.Zero)
                     {
-                        Marshal.QueryInterface(unknownPtr, in iid, out IntPtr intPtr);
+                        Marshal.QueryInterface(unknownPtr, ref iid, out IntPtr intPtr);
 
                         if (intPtr != IntPtr.Zero)
                         {

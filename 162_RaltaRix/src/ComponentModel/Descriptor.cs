@@ -26,5 +26,15 @@ namespace RaltaRix.ComponentModel
         {
             return TypeDescriptor.GetConverter(type);
         }
+
+        /// <summary>
+        /// Returns a type converter for the type of the specified component.
+        /// </summary>
+        /// <param name="component">The component to retrieve a converter for.</param>
+        /// <returns>A <see cref="TypeConverter"/> to use for converting the component.</returns>
+        public static TypeConverter GetConverter(object component)
+        {
+            return TypeDescriptor.GetConverter(component);
+        }
     }
 }

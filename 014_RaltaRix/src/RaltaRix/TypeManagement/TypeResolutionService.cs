@@ -798,7 +798,7 @@ namespace RaltaRix.TypeManagement
             // handle script assemblies
             if (resolvedType == (Type)null && mScriptTypeLoader != null)
             {
-                Type[] scriptTypes = mScriptTypeLoader.GetScriptTypes();
+                Type[] scriptTypes = mScriptTypeLoader.GetScriptTypes().ToArray();
                 foreach (Type scriptType in scriptTypes)
                 {
                     string scriptFullTypeName, scriptAssemblyName;
