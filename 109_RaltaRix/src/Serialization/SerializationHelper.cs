@@ -130,7 +130,7 @@ public static class SerializationHelper
     /// <param name="navigator"></param>
     /// <param name="xpath"></param>
     /// <returns></returns>
-    public static XPathNavigator[] SelectNavigators(XPathNavigator navigator, string xpath)
+    public static XPathNavigator[] SelectNavigators(this XPathNavigator navigator, string xpath)
     {
         return SelectXPathNavigators(navigator, null, xpath, false);
     }

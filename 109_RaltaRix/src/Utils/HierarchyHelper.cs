@@ -799,7 +799,7 @@ namespace RaltaRix.Utils;
 
         private static string GetTypeInfo(Type type)
         {
-            Type fundamentalType = Torrovio.Data.TypeHelper.GetReferencedType(type);
+            Type fundamentalType = RaltaRix.Utils.TypeHelper.GetReferencedType(type);
             if (!fundamentalType.IsGenericType)
             {
                 return fundamentalType.Name;
@@ -811,7 +811,7 @@ namespace RaltaRix.Utils;
             for (int i = 0; i < types.Length; i++)
             {
                 Type subtype = types[i];
-                s += Torrovio.Data.TypeHelper.GetReferencedType(subtype).Name;
+                s += RaltaRix.Utils.TypeHelper.GetReferencedType(subtype).Name;
                 if (i < types.Length - 1)
                 {
                     s += ",";

@@ -104,7 +104,7 @@ namespace RaltaRix.DynamicMembers.Extensions
     /// Provide an instance and member info, attempt to get the instance
     /// that declares the member info provided.
     /// </summary>
-    public static object GetInstance(object instance, MemberInfo memberInfo)
+    public static object GetInstance(this object instance, MemberInfo memberInfo)
     {
       VerifyInitialized();
       if (instance == null)
@@ -187,7 +187,7 @@ namespace RaltaRix.DynamicMembers.Extensions
     /// <summary>
     /// Provided a member info determine if it's an extension.
     /// </summary>
-    public static bool IsExtension(MemberInfo memberInfo)
+    public static bool IsExtension(this MemberInfo memberInfo)
     {
       if (memberInfo == null)
       { throw new ArgumentNullException("memberInfo"); }
