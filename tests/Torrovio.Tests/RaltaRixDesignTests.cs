@@ -57,5 +57,31 @@ namespace Torrovio.Tests
             Assert.Null(new ConnectableTypeAttribute("RaltaRix.Automation.NoSuchHost", "RaltaRix.Automation").Type);
             Assert.Throws<ArgumentNullException>(() => new ConnectableTypeAttribute(null, "RaltaRix.Automation"));
         }
+
+        [ProvidesKey("Screen")]
+        [ProvidesKey("Window")]
+        private class KeyedBase : System.ComponentModel.Component
+        {
+        }
+
+        [UnProvidesKey("Screen")]
+        private class KeyedDerived : KeyedBase
+        {
+        }
+
+        [ProvidesKey("Screen")]
+        [ProvidesKey("Screen", true)]
+        private class KeyedTwice : System.ComponentModel.Component
+        {
+        }
+
+        [Fact]
+        public void ProvidesKeysHonourUnProvidesAndRefuseTwice()
+        {
+            var names = Array.ConvertAll(global::RaltaRix.Utils.HierarchyHelper.GetProvidesKeyAttributes(typeof(KeyedDerived)), a => a.Name);
+            Assert.Equal(new[] { "Window" }, names);
+            Assert.Equal(2, global::RaltaRix.Utils.HierarchyHelper.GetProvidesKeyAttributes(typeof(KeyedBase)).Length);
+            Assert.Throws<ApplicationException>(() => global::RaltaRix.Utils.HierarchyHelper.GetProvidesKeyAttributes(typeof(KeyedTwice)));
+        }
     }
 }
