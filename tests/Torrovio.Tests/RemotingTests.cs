@@ -74,6 +74,7 @@ namespace Torrovio.Tests
         [Fact]
         public void ProxyCallsReachTheBrokerThroughSharedMemoryAndComeBack()
         {
+            Torrovio.Memory.SharedMemory.Initialize(null);
             var call = Task.Run(() =>
             {
                 var calculator = RaltaRixIPCProxy.CreateProxy<ICalculator>(sControl, new LoopbackInvokeManagementService(new CalculatorBroker()), true);
