@@ -138,7 +138,7 @@ namespace RaltaRix
 			switch (platform)
 			{
 				case RuntimePlatform.Default:
-				case RuntimePlatform.x86:
+				case RuntimePlatform.x32:
 					executableName = GetString(RUNTIME_EXECUTABLE_NAME);
 					break;
 				case RuntimePlatform.x64:

@@ -5,6 +5,7 @@ using System.ComponentModel.Design;
 using System.Xml;
 using System.Xml.XPath;
 using RaltaRix.Serialization;
+using RaltaRix.Services;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
 

@@ -20,6 +20,7 @@ using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Runtime;
+using Torrovio.Interop.Services;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;

@@ -46,10 +46,10 @@ namespace RaltaRix.Design
     [ToolboxBitmap(typeof(Form))]
     [ToolboxItem(false)]
     [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Prevent)]
-    [ToolboxCategory(ToolboxCategoryFilter.NoToolbox)]
+    [ToolboxCategory(0)]
     [DesignTimeVisible(false)]
     [DesignerHelper("RaltaRix.Design.DesignFormDesignerHelper, RaltaRix.Design")]
-    [DesignComponentInfo(DesignComponentKind.UI)]
+    [DesignComponentInfo(DesignComponentKind.Form)]
     [ResetStateExcludeProperties("WindowTarget", "Visible", "Parent", "BindingContext")]
     public class DesignForm : System.Windows.Forms.Form, IDesignComponent, IComponentResetExcludeProvider
     {
