@@ -127,7 +127,7 @@ public static class ReparentingHelper
         User.MoveWindow(windowHandle, 0, 0, width, height, true);
 
         RefreshWindow(windowHandle);
-        User.SendMessage(windowHandle, (int)WindowsMessage.WM_SETFOCUS, 0, 0);
+        User.SendMessage(windowHandle, (int)WindowMessages.WM_SETFOCUS, 0, 0);
         return isResizable;
     }
 

@@ -88,6 +88,7 @@ namespace RaltaRix.Interop.External.Windows
 
     public enum WindowMessages
     {
+        WM_SETFOCUS = 0x0007,
         WM_NOTIFY = 0x004E,
         WM_LBUTTONUP = 0x0202,
         WM_LBUTTONDBLCLK = 0x0203,

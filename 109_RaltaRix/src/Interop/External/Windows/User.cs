@@ -43,7 +43,7 @@ namespace RaltaRix.Interop.External.Windows
         public static extern int GetClassName(IntPtr hWnd, StringBuilder lpClassName, int nMaxCount);
 
         [DllImport(USER32)]
-        public static extern bool GetClientRect(IntPtr hWnd, ref RECT lpRect);
+        public static extern int GetClientRect(IntPtr hWnd, ref RECT lpRect);
 
         [DllImport(USER32)]
         public static extern bool GetCursorPos(out POINT lpPoint);
@@ -121,7 +121,7 @@ namespace RaltaRix.Interop.External.Windows
         public static extern bool RedrawWindow(IntPtr hWnd, IntPtr lprcUpdate, IntPtr hrgnUpdate, uint flags);
 
         [DllImport(USER32)]
-        public static extern bool RedrawWindow(IntPtr hWnd, ref RECT lprcUpdate, IntPtr hrgnUpdate, uint flags);
+        public static extern bool RedrawWindow(IntPtr hWnd, ref RECT lprcUpdate, IntPtr hrgnUpdate, RedrawWindowFlags flags);
 
         [DllImport(USER32, CharSet = CharSet.Unicode)]
         public static extern int RegisterWindowMessage(string lpString);
@@ -143,6 +143,12 @@ namespace RaltaRix.Interop.External.Windows
 
         [DllImport(USER32, CharSet = CharSet.Unicode)]
         public static extern int SendMessage(IntPtr hWnd, uint msg, int wParam, string lParam);
+
+        [DllImport(USER32)]
+        public static extern int SendMessage(IntPtr hWnd, WM msg, int wParam, IntPtr lParam);
+
+        [DllImport(USER32)]
+        public static extern IntPtr SendMessage(IntPtr hWnd, WM msg, IntPtr wParam, IntPtr lParam);
 
         [DllImport(USER32)]
         public static extern bool SetForegroundWindow(IntPtr hWnd);
