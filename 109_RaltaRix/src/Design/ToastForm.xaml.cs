@@ -64,12 +64,12 @@ namespace RaltaRix.Design
 				mCurrentToast.StyleToast(style);
 				mCurrentToast.SetIcon(icon);
 				mCurrentToast.Show();
-			}));
+			}), null);
 		}
 
 		public static void ClearToast()
 		{
-			if (mCurrentToast != null) SafeInvokeHelper.Invoke(SafeInvokeHelper.InvokeControl, (Action)(() => mCurrentToast.KillToast()));
+			if (mCurrentToast != null) SafeInvokeHelper.Invoke(SafeInvokeHelper.InvokeControl, (Action)(() => mCurrentToast.KillToast()), null);
 		}
 
 		private void StyleToast(ToastWindowStyle style)
