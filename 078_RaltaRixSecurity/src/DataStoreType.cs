@@ -48,6 +48,8 @@ namespace RaltaRix.Security
 		/// <summary>
 		/// Reads from the BEYONDTRUST application password repository.
 		/// </summary>
-		BeyondTrust
+		BeyondTrust,
+
+		ASO
 	}
 }

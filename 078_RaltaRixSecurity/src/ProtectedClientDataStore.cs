@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Contracts.Security;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.Mime;
 using System.Security;
 using System.Security.Cryptography;
-using RaltaRix.Messaging.Adapters.Exceptions;
 using RaltaRix.Security.Configuration;
 
 namespace RaltaRix.Security

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Contracts.Security;
 using System.Diagnostics;
 using RaltaRix.Security.Configuration;
 

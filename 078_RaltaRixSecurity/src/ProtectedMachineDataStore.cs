@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using J = Newtonsoft.Json.JsonPropertyAttribute;
-using System.Data.Contracts.Security;
 using System.DirectoryServices.AccountManagement;
 using System.Diagnostics;
 using System.Security;

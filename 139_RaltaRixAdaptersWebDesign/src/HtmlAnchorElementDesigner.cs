@@ -10,7 +10,6 @@ using System.CodeDom;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.ComponentModel.Design;
-using Microsoft.mshtml;
 using Torrovio.Interop;
 using System.Windows.Forms.Design;
 using System.Diagnostics.CodeAnalysis;

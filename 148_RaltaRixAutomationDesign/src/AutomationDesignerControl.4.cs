@@ -30,9 +30,7 @@ using Torrovio.RaltaRix.Design;
 using System.Windows.Forms.Design.Behavior;
 using RaltaRix.DynamicMembers;
 using Torrovio.RaltaRix.Design.PdcModels;
-using NetExtender.Utils.Resolvers;
 
-using ManagedWinapi.Torrovio.Windows;
 using Torrovio.RaltaRix.Automation;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design.Models;

@@ -19,7 +19,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         object Run(string p0, object p1, object p2, object p3, object p4, object p5);
         float Top { get; set; }
         object Version { get; }
-        object Visible { get; set; }
+        Microsoft.Office.Core.MsoTriState Visible { get; set; }
         float Width { get; set; }
     }
 

@@ -27,7 +27,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         public virtual object Run(string p0, object p1, object p2, object p3, object p4, object p5) => throw NoInstance();
         public virtual float Top { get => throw NoInstance(); set => throw NoInstance(); }
         public virtual object Version { get => throw NoInstance(); }
-        public virtual object Visible { get => throw NoInstance(); set => throw NoInstance(); }
+        public virtual Microsoft.Office.Core.MsoTriState Visible { get => throw NoInstance(); set => throw NoInstance(); }
         public virtual float Width { get => throw NoInstance(); set => throw NoInstance(); }
     }
 }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using RaltaRix.Security.Utility;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

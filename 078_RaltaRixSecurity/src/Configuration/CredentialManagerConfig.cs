@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using RaltaRix.Security.Exceptions;
-using RaltaRix.Security.Utility;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Xml.Serialization;

@@ -5,9 +5,7 @@ using System.Security.Cryptography;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Diagnostics.CodeAnalysis;
-using RaltaRix.Security.Utility;
 using System.Linq;
-using RaltaRix.Security.Exceptions;
 
 namespace RaltaRix.Security.Configuration
 {

@@ -23,7 +23,6 @@ using RaltaRix.Virtual.Web.Interfaces;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters.Windows;
 using Torrovio.Windows.Broker;
-using Interop.UIAutomationClient;
 using Torrovio.UIAutomation.Automation;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using System.Security.Cryptography;
