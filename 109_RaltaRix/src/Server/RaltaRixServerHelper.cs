@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices.AccountManagement;
 using System.IO;
+using AuthenticationType = RaltaRix.Server.Configuration.AuthenticationType;
 
 namespace RaltaRix.Server
 {
@@ -52,18 +53,18 @@ namespace RaltaRix.Server
 
             // In the design environment RPA has priority over CWA.
             if (EnvironmentProperties.DesignEnvironment
-                && ServerConfigurationItemManager.GetServerConfigurationItem(ServerType.Rpa) is not null
-                && ServerConfigurationItemManager.IsConfigured(ServerType.Rpa)
-                && ServerConfigurationItemManager.IsEnabled(ServerType.Rpa))
+                && ServerConfigurationItemManager.GetServerConfigurationItem(ServerType.TorrovioDevServer) is not null
+                && ServerConfigurationItemManager.IsConfigured(ServerType.TorrovioDevServer)
+                && ServerConfigurationItemManager.IsEnabled(ServerType.TorrovioDevServer))
             {
-                return ServerType.Rpa;
+                return ServerType.TorrovioDevServer;
             }
 
-            if (ServerConfigurationItemManager.GetServerConfigurationItem(ServerType.Cwa) is not null
-                && ServerConfigurationItemManager.IsConfigured(ServerType.Cwa)
-                && ServerConfigurationItemManager.IsEnabled(ServerType.Cwa))
+            if (ServerConfigurationItemManager.GetServerConfigurationItem(ServerType.RobotManager) is not null
+                && ServerConfigurationItemManager.IsConfigured(ServerType.RobotManager)
+                && ServerConfigurationItemManager.IsEnabled(ServerType.RobotManager))
             {
-                return ServerType.Cwa;
+                return ServerType.RobotManager;
             }
 
             return null;
@@ -167,8 +168,8 @@ namespace RaltaRix.Server
             // the values (since these OA's will support ADFS and SAML)
             if (provider == null && technology == null)
             {
-                provider = IdpProvider.Adfs;
-                technology = IdpTechnology.Saml;
+                provider = IdpProvider.Sts;
+                technology = IdpTechnology.WsTrustFeb2005;
             }
 
             return (provider, technology);
@@ -207,8 +208,8 @@ namespace RaltaRix.Server
             {
                 case AuthenticationType.Basic:
                     return AuthenticationType.Basic;
-                case AuthenticationType.SingleSignOn:
-                    return AuthenticationType.SingleSignOn;
+                case AuthenticationType.Kerberos:
+                    return AuthenticationType.Kerberos;
                 default:
                     return AuthenticationType.Basic;
             }
@@ -219,7 +220,7 @@ namespace RaltaRix.Server
             if (item == null)
                 throw new ArgumentNullException(nameof(item));
 
-            if ((item.Name != ServerType.Rpa && item.Name != ServerType.Cwa)
+            if ((item.Name != ServerType.TorrovioDevServer && item.Name != ServerType.RobotManager)
                 || string.IsNullOrWhiteSpace(item.BaseUrl))
             {
                 return;
@@ -340,9 +341,9 @@ namespace RaltaRix.Server
                 else
                 {
                     // Check if server is configured and enabled as well as RPA Enabled
-                    return ServerConfigurationItemManager.IsConfigured(ServerType.Cwa)
-                        && ServerConfigurationItemManager.IsEnabled(ServerType.Cwa)
-                        && ServerConfigurationItemManager.IsRpaEnabled(ServerType.Cwa);
+                    return ServerConfigurationItemManager.IsConfigured(ServerType.RobotManager)
+                        && ServerConfigurationItemManager.IsEnabled(ServerType.RobotManager)
+                        && ServerConfigurationItemManager.IsRpaEnabled(ServerType.RobotManager);
                 }
             }
         }
@@ -356,7 +357,7 @@ namespace RaltaRix.Server
             {
                 if (mRobotName != null) return mRobotName;
 
-                mRobotName = ServerConfigurationItemManager.GetFormattedRobotName(ServerType.Cwa);
+                mRobotName = ServerConfigurationItemManager.GetFormattedRobotName(ServerType.RobotManager);
                 return mRobotName;
             }
             set
@@ -374,7 +375,7 @@ namespace RaltaRix.Server
             {
                 if (mRobotWorkgroup != null) return mRobotWorkgroup;
 
-                mRobotWorkgroup = ServerConfigurationItemManager.GetWorkgroup(ServerType.Cwa);
+                mRobotWorkgroup = ServerConfigurationItemManager.GetWorkgroup(ServerType.RobotManager);
                 return mRobotWorkgroup;
             }
             set
@@ -399,7 +400,7 @@ namespace RaltaRix.Server
                     mSuppressUnattendedDialog = false;
                     return (bool)mSuppressUnattendedDialog;
                 }
-                mSuppressUnattendedDialog = ServerConfigurationItemManager.IsRpaNotificationsSuppressed(ServerType.Cwa);
+                mSuppressUnattendedDialog = ServerConfigurationItemManager.IsRpaNotificationsSuppressed(ServerType.RobotManager);
                 RaltaRix.Diagnostics.Diagnostic.TraceInfo(TraceCategory.CONFIGURATION, "In RPA mode, notifications will " + (((bool)mSuppressUnattendedDialog) ? string.Empty : "not ") + "be suppressed.");
                 return (bool)mSuppressUnattendedDialog;
             }

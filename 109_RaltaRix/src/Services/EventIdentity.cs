@@ -22,6 +22,7 @@ namespace RaltaRix.Services
 
         // Diagnostics messages (3000 - 3999)
         public const int DIAGNOSTICS_APPLICATION_ERROR = 3001;
+        public const int MISSING_PDB_FILE = 3002;
 
         // Robot worker service messages (4000 - 4999)
         public const int SERVICE_STARTUP = 4001;

@@ -4,6 +4,7 @@ using RaltaRix.Utils.Extensions;
 using RaltaRix.Server.Clients;
 using RaltaRix.Server.Configuration;
 using Torrovio.Authentication.Configurations;
+using AuthenticationType = RaltaRix.Server.Configuration.AuthenticationType;
 
 namespace RaltaRix.Server.Clients
 {

@@ -270,7 +270,7 @@ namespace RaltaRix.Server.Clients
             {
                 if (exception == null) throw new ArgumentNullException(nameof(exception));
                 Success = false;
-                StatusCode = exception.StatusCode ?? default(HttpStatusCode);
+                StatusCode = default(HttpStatusCode); // on .NET Framework the exception carries no status code
                 Exception = exception;
             }
 
@@ -330,7 +330,7 @@ namespace RaltaRix.Server.Clients
 
                 if (Exception != null)
                 {
-                    message.Append($"Error Type '{Exception.HttpRequestError}'. ");
+                    message.Append($"Error Type '{(Exception.InnerException as WebException)?.Status}'. ");
                     message.Append($"Error Message '{Exception.Message}'.");
                 }
 
@@ -342,7 +342,7 @@ namespace RaltaRix.Server.Clients
             /// </summary>
             private void ProcessHeaders(HttpResponseHeaders headers)
             {
-                foreach (var value in headers) Headers.AddPlain(value.Key, string.Join(',', value.Value));
+                foreach (var value in headers) Headers.AddPlain(value.Key, string.Join(",", value.Value));
             }
         }
     }
