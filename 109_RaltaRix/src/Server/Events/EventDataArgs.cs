@@ -237,7 +237,7 @@ namespace RaltaRix.Server.Events
         public EventDataArgs(Guid processKey, string processName, ProcessState processState, string eventName, TimeZoneInfo timeZone,
                 Guid contextIdentity, object contextKey, DateTime contextStartTimeStamp, TimeSpan contextTimeSinceStart, string contextLastEventName,
                 DateTime contextLastEventTimeStamp, TimeSpan contextTimeSinceLastEvent, EventMetadata metadata)
-            : this(eventName, EventSource.Server, timeZone, contextIdentity, contextKey, contextStartTimeStamp, contextTimeSinceStart,
+            : this(eventName, EventSource.Process, timeZone, contextIdentity, contextKey, contextStartTimeStamp, contextTimeSinceStart,
                 contextLastEventName, contextLastEventTimeStamp, contextTimeSinceLastEvent, metadata)
         {
             mProcessKey = processKey;
@@ -248,7 +248,7 @@ namespace RaltaRix.Server.Events
         public EventDataArgs(Guid processKey, string processName, ProcessState processState, string eventName, DateTime eventTimeStamp, TimeZoneInfo timeZone,
                 Guid contextIdentity, object contextKey, DateTime contextStartTimeStamp, TimeSpan contextTimeSinceStart, string contextLastEventName,
                 DateTime contextLastEventTimeStamp, TimeSpan contextTimeSinceLastEvent, EventMetadata metadata)
-            : this(eventName, EventSource.Server, eventTimeStamp, timeZone, contextIdentity, contextKey, contextStartTimeStamp, contextTimeSinceStart,
+            : this(eventName, EventSource.Process, eventTimeStamp, timeZone, contextIdentity, contextKey, contextStartTimeStamp, contextTimeSinceStart,
                 contextLastEventName, contextLastEventTimeStamp, contextTimeSinceLastEvent, metadata)
         {
             mProcessKey = processKey;
@@ -268,7 +268,7 @@ namespace RaltaRix.Server.Events
         }
 
         public EventDataArgs(Guid processKey, string processName, ProcessState processState, string eventName)
-            : this(eventName, EventSource.Server, TimeZoneInfo.Local)
+            : this(eventName, EventSource.Process, TimeZoneInfo.Local)
         {
             mProcessKey = processKey;
             mProcessName = processName;
@@ -800,7 +800,7 @@ namespace RaltaRix.Server.Events
             string timeZoneName = nRoot.Attributes[TIME_ZONE_ATTR].Value;
             if (string.IsNullOrEmpty(timeZoneName))
                 timeZone = TimeZoneInfo.Local;
-            EventSource eventSource = EventSource.Type;
+            EventSource eventSource = EventSource.Custom;
             try { eventSource = (EventSource)Enum.Parse(typeof(EventSource), nRoot.Attributes[EVENT_SOURCE_ATTR].Value); }
             catch { }
             string eventSequenceString = nRoot.Attributes[EVENT_SEQUENCE_ATTR].Value;
