@@ -1,5 +1,6 @@
 using System;
 using Torrovio.Authentication.RefreshStrategy;
+using Torrovio.Authentication.Contracts;
 using Torrovio.Authentication.TokenProviders;
 using Torrovio.Shared;
 

@@ -1,6 +1,7 @@
 namespace Torrovio.Authentication.Services;
 
 using System.Net;
+using System.Net.Http;
 using Torrovio.Authentication.Contracts;
 using Torrovio.Shared;
 

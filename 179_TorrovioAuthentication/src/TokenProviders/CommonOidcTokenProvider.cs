@@ -2,6 +2,7 @@ using Torrovio.Authentication.Configurations;
 using Torrovio.Authentication.Configurations.Models;
 using Torrovio.Authentication.Services;
 using Torrovio.Authentication.Tokens;
+using Torrovio.Authentication.Utils;
 using Torrovio.Shared;
 using System;
 using System.Threading.Tasks;
@@ -133,7 +134,7 @@ namespace Torrovio.Authentication.TokenProviders
         /// <returns>True if the token is valid, otherwise false.</returns>
         public bool IsTokenValid(AuthenticationToken token)
         {
-            ArgumentNullException.ThrowIfNull(token);
+            if (token == null) throw new ArgumentNullException(nameof(token));
 
             // Set only after a token exchange has been started, so before that no token counts as
             // valid.
@@ -178,7 +179,7 @@ namespace Torrovio.Authentication.TokenProviders
             {
                 // Runs of spaces yield empty parts, which are dropped, so "openid  profile" gives
                 // two scopes.
-                var parts = clientDetails.Scope.Split(' ', StringSplitOptions.None);
+                var parts = clientDetails.Scope.Split(new[] { ' ' }, StringSplitOptions.None);
                 foreach (var part in parts)
                 {
                     if (!string.IsNullOrWhiteSpace(part)) scopesList.Add(part);

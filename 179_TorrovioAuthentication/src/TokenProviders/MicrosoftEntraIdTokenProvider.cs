@@ -113,7 +113,7 @@ namespace Torrovio.Authentication.TokenProviders
         /// <returns>True if the token is valid, otherwise false.</returns>
         public bool IsTokenValid(AuthenticationToken token)
         {
-            ArgumentNullException.ThrowIfNull(token);
+            if (token == null) throw new ArgumentNullException(nameof(token));
 
             // Set only after a token exchange has been started, so before that no token counts as
             // valid.
@@ -151,7 +151,7 @@ namespace Torrovio.Authentication.TokenProviders
                 mLogger.LogError<MicrosoftEntraIdTokenProvider>("Authentication", "No scope value received from server.");
                 return null;
             }
-            var scopeArray = clientDetails.Scope.Split(' ', StringSplitOptions.None);
+            var scopeArray = clientDetails.Scope.Split(new[] { ' ' }, StringSplitOptions.None);
             foreach (var scope in scopeArray)
             {
                 if (!string.IsNullOrWhiteSpace(scope))

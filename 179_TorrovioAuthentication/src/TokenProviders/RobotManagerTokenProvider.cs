@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Torrovio.Authentication.Configurations;
+using Torrovio.Authentication.Contracts;
 using Torrovio.Authentication.Configurations.Models;
 using Torrovio.Authentication.Services;
 using Torrovio.Authentication.Tokens;

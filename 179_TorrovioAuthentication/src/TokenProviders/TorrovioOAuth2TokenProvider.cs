@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Torrovio.Authentication.Configurations;
+using Torrovio.Authentication.Contracts;
 using Torrovio.Authentication.Services;
 using Torrovio.Authentication.Tokens;
 using Torrovio.Authentication.Utils;
