@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using RaltaRix;
+using RaltaRix.Events;
+using RaltaRix.Server.Events;
+using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Configuration;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class RaltaRixEventsTests
+    {
+        private class MemoryCache : BaseCacheProvider
+        {
+            public readonly List<byte[]> Stored = new List<byte[]>();
+
+            public override long GetCachedBatchCount()
+            {
+                lock (Stored) return Stored.Count;
+            }
+
+            public override void DeleteBatch(object batchId)
+            {
+                lock (Stored) Stored.Remove((byte[])batchId);
+            }
+
+            protected override void InternalCacheBatch(byte[] eventBatch)
+            {
+                lock (Stored) Stored.Add(eventBatch);
+            }
+
+            protected override object InternalReadOldestBatch(out byte[] eventBatch)
+            {
+                lock (Stored)
+                {
+                    eventBatch = Stored.Count == 0 ? new byte[0] : Stored[0];
+                    return Stored.Count == 0 ? null : Stored[0];
+                }
+            }
+        }
+
+        /// <summary>Joins the event names of a batch; fails the first sends it is told to.</summary>
+        private class Consumer : BaseEventConsumer
+        {
+            public int Failures;
+            public readonly List<string> Sent = new List<string>();
+
+            protected override byte[] SerializeBatch(ICollection<EventDataArgs> eventBatch)
+            {
+                return Encoding.UTF8.GetBytes(string.Join(",", eventBatch.Select(e => e.EventName).OrderBy(n => n)));
+            }
+
+            protected override bool SendBatch(byte[] batchData)
+            {
+                lock (Sent)
+                {
+                    if (Failures-- > 0) return false;
+                    Sent.Add(Encoding.UTF8.GetString(batchData));
+                    return true;
+                }
+            }
+        }
+
+        private static MemoryCache NewCache(bool encrypt)
+        {
+            var cache = new MemoryCache();
+            cache.Initialize(new ServiceContainer(), new CacheProviderModel { Encrypt = encrypt, WaitWhenEmpty = 10, WaitOnError = 10 });
+            return cache;
+        }
+
+        [Fact]
+        public void BatchThatFailsToSendIsCachedAndSentLater()
+        {
+            var events = new EventDataService(null);
+            var services = new ServiceContainer();
+            services.AddService(typeof(IEventDataService), events);
+            var cache = NewCache(false);
+            var settings = new ConsumerModel
+            {
+                BatchSize = 2, SendFailuresBeforeWaiting = 5,
+                EventSources = { EventSource.Runtime },
+                CacheProvider = new CacheProviderModel { WaitWhenEmpty = 10, WaitOnError = 10 },
+            };
+            var consumer = new Consumer { Failures = 1 };
+            consumer.Initialize(services, settings, cache);
+            try
+            {
+                events.OnEventDataOccurred(this, new EventDataArgs("filtered", EventSource.Adapter));
+                events.OnEventDataOccurred(this, new EventDataArgs("a", EventSource.Runtime));
+                events.OnEventDataOccurred(this, new EventDataArgs("b", EventSource.Runtime));
+
+                for (int i = 0; i < 500 && (consumer.Sent.Count == 0 || cache.GetCachedBatchCount() > 0); i++)
+                    Thread.Sleep(10);
+
+                Assert.Equal(new[] { "a,b" }, consumer.Sent);
+                Assert.Equal(0, cache.GetCachedBatchCount());
+            }
+            finally
+            {
+                consumer.Stop();
+            }
+        }
+
+        [Fact]
+        public void InitializeRefusesMissingServiceAndASecondCall()
+        {
+            Assert.Throws<ServiceNotAvailableException>(() =>
+                new Consumer().Initialize(new ServiceContainer(), new ConsumerModel(), null));
+
+            var cache = NewCache(false);
+            Assert.Throws<ApplicationException>(() => cache.Initialize(new ServiceContainer(), new CacheProviderModel()));
+        }
+
+        [Fact]
+        public void EncryptedBatchesCarryTheHeaderAndReadBackPlain()
+        {
+            byte[] data = Encoding.UTF8.GetBytes("<Events/>");
+
+            var encrypted = NewCache(true);
+            encrypted.CacheBatch(data);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 1, 2, 3, 4, 1, 2, 3, 4 }, encrypted.Stored[0].Take(12));
+            Assert.NotEqual(data, encrypted.Stored[0].Skip(12));
+            byte[] read;
+            encrypted.ReadOldestBatch(out read);
+            Assert.Equal(data, read);
+
+            var plain = NewCache(false);
+            plain.CacheBatch(data);
+            Assert.Same(data, plain.Stored[0]);
+            plain.ReadOldestBatch(out read);
+            Assert.Equal(data, read);
+        }
+    }
+}
