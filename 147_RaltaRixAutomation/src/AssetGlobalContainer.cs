@@ -15,8 +15,8 @@ namespace RaltaRix.Automation
 	[System.ComponentModel.ToolboxItem(false)]
 	[Runnable(false)]
 	[Importable(false)]
-	[ToolboxCategory(ToolboxCategoryFilter.ExtendedGlobal)]
-	[DesignComponentInfo(DesignComponentKind.RaltaRix)]
+	[ToolboxCategory(ToolboxCategoryFilter.AssetGlobalContainer)]
+	[DesignComponentInfo(DesignComponentKind.AssetGlobalContainer)]
 	[PropertyViewer(false)]
 	public class AssetGlobalContainer : GlobalContainer 
 	{

@@ -43,11 +43,11 @@ using System.Xml.XPath;
 [DesignerCategory("Code")]
 [ToolboxBitmap(typeof(Automator), "Automator.ico")]
 [ToolboxItem(false)]
-[ToolboxCategory(ToolboxCategoryFilter.Corral)]
+[ToolboxCategory(ToolboxCategoryFilter.Automation)]
 [Importable(false)]
-[KnownDynamicMemberNames("Run")]
+[KnownDynamicMemberNames(new[] { "Run" })]
 [ApplicationName("Automation")]
-[DesignComponentInfo(DesignComponentKind.Corral)]
+[DesignComponentInfo(DesignComponentKind.Automation)]
 public class Automator : DesignComponent, IAutomator
     {
         [Browsable(false)]

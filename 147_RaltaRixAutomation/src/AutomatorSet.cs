@@ -6,8 +6,6 @@ using RaltaRix.Design;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Services;
-using RaltaRix.Tasks;
-using RaltaRix.Utils.Xml;
 using RaltaRix.Security;
 using RaltaRix.TypeManagement;
 
@@ -26,8 +24,8 @@ namespace RaltaRix.Automation
     [Runnable(false)]
     [Importable(false)]
 
-    [ToolboxCategory(ToolboxCategoryFilter.Proxy)]
-    [DesignComponentInfo(DesignComponentKind.Project)]
+    [ToolboxCategory(ToolboxCategoryFilter.AutomationSet)]
+    [DesignComponentInfo(DesignComponentKind.AutomationSet)]
 
 	[PropertyViewer(false)]
 	[ScopedContainer]
@@ -176,7 +174,7 @@ namespace RaltaRix.Automation
 		/// </summary>
 		/// <param name="eventName">The event to fire.</param>
         [MemberVisibility(MemberVisibilityLevel.Public)]
-		[AllowedExecution(AllowedExecutionType.Design | AllowedExecutionType.Unknown)]
+		[AllowedExecution(AllowedExecutionType.Application | AllowedExecutionType.AutomationSet)]
 		public void FireEvent(FabricatedEvent eventName)
 		{
 			if(eventName == null){ throw new ArgumentNullException("eventName"); }

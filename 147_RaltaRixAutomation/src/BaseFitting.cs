@@ -4,7 +4,6 @@ using System.Reflection;
 using RaltaRix;
 using RaltaRix.Reflection;
 using RaltaRix.Design;
-using RaltaRix.Tasks;
 
 namespace RaltaRix.Automation
 {

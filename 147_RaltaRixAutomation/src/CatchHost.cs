@@ -10,7 +10,6 @@ using RaltaRix;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
 using RaltaRix.Utils;
-using RaltaRix.Utils.Xml;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Security;
 using RaltaRix.TypeManagement;

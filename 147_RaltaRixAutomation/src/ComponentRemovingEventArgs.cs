@@ -3,7 +3,6 @@ using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using System.ComponentModel.Design;
 using RaltaRix.Utils;
-using RaltaRix.Utilities;
 using System.Windows.Forms;
 using System.Collections.Concurrent;
 

@@ -21,13 +21,11 @@ using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;
 using RaltaRix.Reflection;
 using RaltaRix.Reflection.SystemMembers;
-using RaltaRix.Security.Cryptography;
 using RaltaRix.Security;
 using RaltaRix.Utils;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Collections;
-using RaltaRix.Globalization;
 using Torrovio.Shared.Remoting.Common;
 using RaltaRix.Automation;
 

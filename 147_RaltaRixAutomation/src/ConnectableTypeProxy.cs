@@ -8,7 +8,6 @@ using System.ComponentModel.Design;
 using RaltaRix.Utils;
 using RaltaRix.Reflection;
 using RaltaRix.Design;
-using RaltaRix.Exceptions;
 
 using RaltaRix.Utils.Extensions;
 using Torrovio.Exceptions;

@@ -7,11 +7,9 @@ using System.Reflection;
 
 using RaltaRix.ComponentModel;
 using RaltaRix.Design;
-using RaltaRix.Exceptions;
 using RaltaRix.Reflection;
 using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;
-using RaltaRix.UI.ComponentModel;
 
 #endregion
 
@@ -160,7 +158,7 @@ namespace RaltaRix.Automation
         [DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Visible)]
         [MemberVisibility(MemberVisibilityLevel.Advanced)]
         [Browsable(false)]
-        [Encryption(EncryptionMethod.Standard)]
+        [Encryption(EncryptionMethod.Simple)]
         public string ValueText
         {
             get

@@ -13,7 +13,6 @@ using RaltaRix.Design;
 using RaltaRix.Utils;
 using System.Linq;
 using RaltaRix.TypeManagement;
-using RaltaRix.Serialization.Json;
 using RaltaRix.Serialization;
 using RaltaRix.Automation.Profiling;
 using RaltaRix.Automation.Links;

@@ -12,7 +12,6 @@ using RaltaRix.ComponentModel;
 using RaltaRix.Diagnostics;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
-using RaltaRix.Globalization;
 using RaltaRix.Reflection;
 using RaltaRix.Reflection.SystemMembers;
 using RaltaRix.Serialization;

@@ -1,4 +1,3 @@
-using RaltaRix.Programmability;
 using RaltaRix.TypeManagement;
 using System;
 using System.Collections.Generic;

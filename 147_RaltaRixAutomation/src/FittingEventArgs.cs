@@ -1,4 +1,3 @@
-using RaltaRix.Programmability;
 using System;
 
 namespace RaltaRix.Automation

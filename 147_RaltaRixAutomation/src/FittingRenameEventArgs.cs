@@ -1,4 +1,3 @@
-using RaltaRix.Programmability;
 
 namespace RaltaRix.Automation
 {

@@ -16,8 +16,8 @@ namespace RaltaRix.Automation
     [ToolboxItem(false)]
     [Runnable(false)]
     [Importable(false)]
-    [ToolboxCategory(ToolboxCategoryFilter.AutomationOnly)]
-    [DesignComponentInfo(DesignComponentKind.RaltaRix)]
+    [ToolboxCategory(ToolboxCategoryFilter.GlobalContainer)]
+    [DesignComponentInfo(DesignComponentKind.GlobalContainer)]
     [PropertyViewer(false)]
     public class GlobalContainer : DesignComponent
     {

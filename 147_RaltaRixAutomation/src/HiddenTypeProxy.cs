@@ -1,6 +1,5 @@
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
-using Torrovio.RaltaRix.Attributes;
 using Torrovio.RaltaRix.Services;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;

@@ -4,7 +4,7 @@ using Torrovio.RaltaRix.Models;
 namespace RaltaRix.Automation
 {
 	public interface IAutomator
-		: Design.IDesignComponent, 
+		: RaltaRix.Design.IDesignComponent, 
 		  System.ComponentModel.Design.IExtenderProviderService,
 		  Serialization.CodeDom.ICodeDomDataProvider
 	{

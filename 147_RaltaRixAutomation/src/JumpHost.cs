@@ -4,10 +4,8 @@ using System.Reflection;
 using System.Collections;
 using System.Windows.Forms;
 using Torrovio.Shared;
-using RaltaRix.Envoys;
 using RaltaRix.Runtime;
 using RaltaRix.Design;
-using RaltaRix.Content;
 using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Automation

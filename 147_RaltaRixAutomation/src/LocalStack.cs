@@ -7,7 +7,6 @@ using System.ComponentModel;
 using RaltaRix.Design;
 using RaltaRix.Services;
 using RaltaRix.Diagnostics;
-using RaltaRix.GenericSites;
 using RaltaRix.Serialization;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Automation.Links;

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
 using RaltaRix.Diagnostics;
-using RaltaRix.Automation.DesignInfos;
 using RaltaRix.Automation.Links;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Utils;
-using RaltaRix.Utils.Reflection;
 using RaltaRix.Serialization;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
@@ -27,7 +25,7 @@ namespace RaltaRix.Automation
 		public event ExecutionEventHandler Raised;
         public event EventHandler EventReceived;
 
-        static RaltaRix.EventHandlerTypeFactory mEventHandlerTypeFactory = new EventHandlerTypeFactory("RaltaRix");
+        static RaltaRix.ComponentModel.EventHandlerTypeFactory mEventHandlerTypeFactory = new RaltaRix.ComponentModel.EventHandlerTypeFactory("RaltaRix");
         private Hashtable mEventRecFromInstance = new Hashtable();
         protected Hashtable mParameterMembers = new Hashtable(4);
         protected EventInfo mEventInfo;

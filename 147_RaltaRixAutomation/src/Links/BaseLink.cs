@@ -1,4 +1,3 @@
-using RaltaRix.Automation.Links.Runtime;
 using System;
 using RaltaRix.Design;
 using System.Windows.Forms.Design;

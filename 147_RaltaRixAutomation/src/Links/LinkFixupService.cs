@@ -12,11 +12,11 @@ namespace RaltaRix.Automation.Links
     public class LinkFixupService : ILinkFixupService
     {
         private const string ERROR_DETAILS = "\r\nAutomation: {0}\r\nComponent: {1}\r\nMember Name: {2}\r\nLinkPartID: {3}";
-        private readonly Design.IComponentIndexService mComponentIndexService;
+        private readonly RaltaRix.Design.IComponentIndexService mComponentIndexService;
         private readonly IServiceProvider mServiceProvider;
         private readonly Reflection.IMemberService mMemberService;
 
-        public LinkFixupService(Design.IComponentIndexService componentIndexService, IServiceProvider serviceProvider, Reflection.IMemberService memberService)
+        public LinkFixupService(RaltaRix.Design.IComponentIndexService componentIndexService, IServiceProvider serviceProvider, Reflection.IMemberService memberService)
         {
             mComponentIndexService = componentIndexService;
             mServiceProvider = serviceProvider;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Threading;
 using RaltaRix.DynamicMembers;
-using RaltaRix.PlaybackLogging;
 using RaltaRix.Reflection.SystemMembers;
 using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix.Configuration;
@@ -24,7 +23,7 @@ namespace RaltaRix.Automation.Links
         #endregion
 
         private readonly IPlaybackLogger mPlaybackLogger;
-        private readonly Services.ISensitiveDataService mSensitiveDataService;
+        private readonly RaltaRix.Services.ISensitiveDataService mSensitiveDataService;
         private TypeConverter mSourceConverter;
         private TypeConverter mTargetConverter;
         private Type mTargetType = typeof (object);

@@ -3,7 +3,6 @@ using Torrovio.RaltaRix;
 using RaltaRix.Utils;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
-using RaltaRix.Isolation;
 
 namespace RaltaRix.Automation.Profiling
 {
