@@ -48,7 +48,7 @@ using System.Xml.XPath;
 [KnownDynamicMemberNames(new[] { "Run" })]
 [ApplicationName("Automation")]
 [DesignComponentInfo(DesignComponentKind.Automation)]
-public class Automator : DesignComponent, IAutomator
+public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDynamicMemberProvider
     {
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -478,7 +478,7 @@ public class Automator : DesignComponent, IAutomator
 					continue;
 				//if we don't have a static fixup we also don't need an early fixup
 				var fixupAttr = c.GetType().GetAttributes<FixupAttribute>(true).FirstOrDefault();
-				if (fixupAttr != null && fixupAttr.FixupMode == FixupMode.Early) {
+				if (fixupAttr != null && fixupAttr.FixupMode == FixupMode.BeforeStart) {
 					if (idh.IsPlaceholder == false)
 						idh.Fixup(Site);
 				}
@@ -535,7 +535,7 @@ public class Automator : DesignComponent, IAutomator
             // Decision links are registered on the source ConnectableHost. They are not entered in
             // the per-host event link maps, so GetOutputEventLinks and GetInputEventLinks do not
             // return them.
-            ConnectableHost.AddDecisionLink((ConnectableHost)runtimeLink.SourcePortInfo.ConnectableHost, (EventLink)decisionEventLink);
+            ConnectableHost.AddDecisionLink((ConnectableHost)runtimeLink.SourcePortInfo.ConnectableHost, decisionEventLink);
             this.mEventLinkFromPartID[decisionEventLink.RuntimeLink.PartId] = (EventLink)decisionEventLink;
             return (BaseLink)decisionEventLink;
         }
@@ -1169,7 +1169,7 @@ public class Automator : DesignComponent, IAutomator
             var scriptTypeLoader = this.Site.GetService<IScriptTypeLoader>(true);
 
             var containerTypeService = this.Site.GetService<IContainerTypeService>(true);
-            if (containerTypeService.GetContainerType() == ContainerType.Activity) {
+            if (containerTypeService.GetContainerType() == ContainerType.Tools) {
                 scriptTypeLoader.GetScriptTypes(null, false);
             }
             else {

@@ -590,7 +590,7 @@ namespace RaltaRix.Automation
             }
             catch (Exception ex)
             {
-                IRuntimeStatusService runtimeStatusService = this.mRuntimeStatusService;
+                Torrovio.RaltaRix.Services.IRuntimeStatusService runtimeStatusService = this.mRuntimeStatusService;
                 Torrovio.RaltaRix.Services.RuntimeStatus status = runtimeStatusService.GetStatus();
                 bool isStateTransition = this.mDisposing 
                                         || this.Site == null

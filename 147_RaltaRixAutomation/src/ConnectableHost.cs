@@ -1556,7 +1556,7 @@ namespace RaltaRix.Automation
                 object connectableEventInstance = GetComponentIndexService(connectableEvent).GetInstance(connectableEvent.InstanceUniqueId);
                 string fullName = connectableEventInstance is ComponentTypeInfo componentTypeInfo
                     ? componentTypeInfo.FullName
-                    : (string)ExtendedProperty.GetValue(connectableEventInstance, ExtendedProperty.FullName, string.Empty);
+                    : (string)ExtendedProperty.GetValue((IComponent)connectableEventInstance, ExtendedProperty.FullName, string.Empty);
                 decisionSourceDictionary.Add(fullName, connectableEventInstance);
 
                 foreach (string uniqueId in connectableEvent.OtherEventSourceIds)
@@ -1564,7 +1564,7 @@ namespace RaltaRix.Automation
                     object otherSource = GetComponentIndexService(connectableEvent).GetInstance(new ComponentIdentity(uniqueId));
                     string fullNameComponent = otherSource is ComponentTypeInfo cti
                         ? cti.FullName
-                        : (string)ExtendedProperty.GetValue(otherSource, ExtendedProperty.FullName, string.Empty);
+                        : (string)ExtendedProperty.GetValue((IComponent)otherSource, ExtendedProperty.FullName, string.Empty);
                     decisionSourceDictionary.Add(fullNameComponent, otherSource);
                 }
 
@@ -2389,7 +2389,7 @@ namespace RaltaRix.Automation
 
         #region GetInstance
         [MemberVisibility(MemberVisibilityLevel.Protected)]
-        public static IComponent GetBaseInstance(IConnectableHost connectableHost, ExecutionEventArgs executionArgs)
+        public static IComponent GetBaseInstance(IConnectableHost connectableHost, ExecutionEventArgs executionArgs = null)
         {
             if (connectableHost == null)
             {
@@ -2536,8 +2536,8 @@ namespace RaltaRix.Automation
             foreach (MemberPrototype memberProto in mMemberPrototypes)
             {
                 MemberInfo info;
-                info = GetMatchingMember(memberProto, MemberFlags.Instance | MemberFlags.Static | MemberFlags.Public) ??
-                    GetMatchingMember(memberProto, MemberFlags.NonPublic);
+                info = GetMatchingMember(memberProto, MemberFlags.System | MemberFlags.Dynamic | MemberFlags.Extension) ??
+                    GetMatchingMember(memberProto, MemberFlags.All);
                 if (info == null)
                 {
                     memberProto.MatchingMember = null;

@@ -158,7 +158,7 @@ namespace RaltaRix.Automation
                         }
                         if (sensitive && encryptionMethod == EncryptionMethod.None)
                         {
-                            encryptionMethod = EncryptionMethod.Default;
+                            encryptionMethod = EncryptionMethod.Simple;
                         }
                         if (encrypt)
                         {

@@ -125,10 +125,10 @@ namespace RaltaRix.Automation
             }
          }
 
-         Design.TypeProxy newTypeProxy;
+         RaltaRix.Design.TypeProxy newTypeProxy;
          if ((newTypeProxy = newComp as TypeProxy) != null)
          {
-            Design.TypeProxy instance = (TypeProxy)mCompIndexService.GetInstance(compId);
+            RaltaRix.Design.TypeProxy instance = (TypeProxy)mCompIndexService.GetInstance(compId);
             newTypeProxy.SetInstance(instance.GetInstance());
          }
 

@@ -211,7 +211,7 @@ namespace RaltaRix.Automation
             {
                 RuntimeStatus status = mRuntimeStatusService.GetStatus();
 
-                bool unloading = mDisposing || Site == null || status == RuntimeStatus.Closing || status == RuntimeStatus.NotLoaded;
+                bool unloading = mDisposing || Site == null || status == RuntimeStatus.Stopping || status == RuntimeStatus.Stopped;
                 if (unloading)
                 {
                     Diagnostic.TraceWarning(TraceCategory.AUTOMATION, this, "Exception was thrown while stopping project.  Suppressed for clean shut down.");

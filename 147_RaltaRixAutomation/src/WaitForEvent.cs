@@ -321,7 +321,7 @@ namespace RaltaRix.Automation
 
             object boundInstance;
             if (mClonesFireEvents)
-                boundInstance = ConnectableHost.GetWorkingInstance(mWaitForEvent, e);
+                boundInstance = ConnectableHost.GetWorkingInstance((ConnectableHost)mWaitForEvent, e);
             else
             {
                 boundInstance = mWaitForEvent.GetInstance(e);

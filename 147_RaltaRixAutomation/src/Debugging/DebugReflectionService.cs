@@ -77,7 +77,7 @@ namespace RaltaRix.Automation.Debugging
 
 		private object GetInstance(ComponentIdentity compId, string instancePropName)
 		{
-			var inst = this.mComponentIndexService.GetInstance(compId);
+			object inst = this.mComponentIndexService.GetInstance(compId);
 
 			if (inst == null) throw new BaseApplicationException("Could not find component with ID: " + compId);
 

@@ -270,8 +270,8 @@ namespace RaltaRix.Automation.Links
          else
             oTypeOrInstance = mSourcePrototype;
          
-         if(oTypeOrInstance is Design.TypeProxy)
-            return (((Design.TypeProxy)oTypeOrInstance).GetInstance());
+         if(oTypeOrInstance is RaltaRix.Design.TypeProxy)
+            return (((RaltaRix.Design.TypeProxy)oTypeOrInstance).GetInstance());
 
          return oTypeOrInstance;
       }
@@ -292,8 +292,8 @@ namespace RaltaRix.Automation.Links
          else
             oTypeOrInstance = mTargetPrototype;
 
-         if(oTypeOrInstance is Design.TypeProxy)
-            return (((Design.TypeProxy)oTypeOrInstance).GetInstance());
+         if(oTypeOrInstance is RaltaRix.Design.TypeProxy)
+            return (((RaltaRix.Design.TypeProxy)oTypeOrInstance).GetInstance());
 
          return oTypeOrInstance;         
       }

@@ -540,7 +540,7 @@ namespace RaltaRix.Automation.Links
         /// <param name="host"></param>
         private bool IsChildOfTryCatch(ConnectableHost host)
         {
-            foreach(var inputLink in host.InputLinks)
+            foreach(BaseLink inputLink in host.InputLinks)
             {
                 var sourceHost = inputLink.SourceHost as ConnectableHost;
 

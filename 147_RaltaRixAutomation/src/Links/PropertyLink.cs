@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using System.Threading;
+using RaltaRix.ComponentModel;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Reflection.SystemMembers;
 using RaltaRix.Utils.Extensions;
@@ -67,7 +68,7 @@ namespace RaltaRix.Automation.Links
             }
 
             mPlaybackLogger = serviceProvider.GetService<IPlaybackLogger>(true);
-            mSensitiveDataService = serviceProvider.GetService<Services.ISensitiveDataService>(true);
+            mSensitiveDataService = serviceProvider.GetService<RaltaRix.Services.ISensitiveDataService>(true);
             mRuntimeConfigService = ((Component)mAutomator).Site.GetService<IRuntimeConfigService>(true);
         }
         #endregion
@@ -108,8 +109,8 @@ namespace RaltaRix.Automation.Links
                         //--------------------------------
                         // Establish source and target types for conversion
                         //--------------------------------
-                        mSourceType = Design.BehaveAsTypeAttribute.GetPropertyType(SourceProperty);
-                        mTargetType = Design.BehaveAsTypeAttribute.GetPropertyType(TargetProperty);
+                        mSourceType = RaltaRix.Design.BehaveAsTypeAttribute.GetPropertyType(SourceProperty);
+                        mTargetType = RaltaRix.Design.BehaveAsTypeAttribute.GetPropertyType(TargetProperty);
 
                         // try setting the source type to the instance type to help with casting.
                         // This was required to address issue #822

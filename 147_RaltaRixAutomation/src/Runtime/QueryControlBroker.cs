@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using RaltaRix.Design;
 using RaltaRix.Services;
 using RaltaRix.Utils;
+using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Automation.Runtime
 {
@@ -112,7 +113,7 @@ namespace RaltaRix.Automation.Runtime
       if (comp.GetUniqueId() == compId)
         return comp;
 
-      var children = comp.GetControlList();
+      var children = HierarchyHelper.GetControlList(comp);
 
       if(children != null)
       {

@@ -47,7 +47,7 @@ namespace RaltaRix.Automation.Services
                             {
                                 Convert.FromBase64String(innerValue);
 
-                                innerValue = Encryptor.Decrypt(innerValue, "ENCRYPTION_KEY_PLACEHOLDER", EncryptionMethod.Msdn);
+                                innerValue = Encryptor.Decrypt(innerValue, "ENCRYPTION_KEY_PLACEHOLDER", EncryptionMethod.Simple);
 
                                 value = innerValue;
                             }

@@ -10,6 +10,7 @@ using RaltaRix.Design;
 using RaltaRix.Automation;
 using RaltaRix.Reflection;
 using RaltaRix.Utils;
+using RaltaRix.Utils.Extensions;
 using RaltaRix.Diagnostics;
 
 namespace RaltaRix.IDE.Services
