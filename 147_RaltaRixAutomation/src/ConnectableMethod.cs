@@ -973,7 +973,7 @@ namespace RaltaRix.Automation
             }
             catch (Exception ex)
             {
-                Exception realEx = ExceptionHelper.GetRealException(ex);
+                Exception realEx = ex.GetRealException();
 
                 Diagnostic.TraceInfo(TraceCategory.AUTOMATION, this.Automator, ConnectableHost.GetBaseInstance(this, e), this.DisplayName + ": Exception invoking method - " + realEx.Message);
 

@@ -62,7 +62,7 @@ namespace RaltaRix.Automation
 					return string.Empty;
 				}
 
-				return ExceptionHelper.GetRealException(mException).Message;
+				return mException.GetRealException().Message;
 			}
 		}
 

@@ -248,9 +248,9 @@ namespace RaltaRix.Automation.Links
                     }
                     catch (Exception ex)
                     {
-                        LinkExceptionEventArgs exceptionEventArgs = new LinkExceptionEventArgs(this, sender, ExceptionHelper.GetRealException(ex), e);
+                        LinkExceptionEventArgs exceptionEventArgs = new LinkExceptionEventArgs(this, sender, ex.GetRealException(), e);
 
-                        var exception = ExceptionHelper.GetRealException(ex);
+                        var exception = ex.GetRealException();
                         {
                             if (!(exception is AutomationException))
                             {
@@ -502,7 +502,7 @@ namespace RaltaRix.Automation.Links
             }
             catch (Exception ex)
             {
-                var linkExceptionEventArgs = new LinkExceptionEventArgs(this, sender, ExceptionHelper.GetRealException(ex), e);
+                var linkExceptionEventArgs = new LinkExceptionEventArgs(this, sender, ex.GetRealException(), e);
                 mAutomator.OnExceptionThrown(ex, new LinkExceptionEventArgs(this, linkExceptionEventArgs, ex, e));
             }
             finally

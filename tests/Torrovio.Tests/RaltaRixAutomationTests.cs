@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using RaltaRix;
+using RaltaRix.Automation;
+using RaltaRix.Automation.Services;
+using RaltaRix.Design;
+using RaltaRix.DynamicMembers;
+using RaltaRix.Serialization;
+using RaltaRix.Utils;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class RaltaRixAutomationTests
+    {
+        private static readonly ComponentIdentity HostId = new ComponentIdentity("Automation-1\\Host-1");
+
+        [Fact]
+        public void DecryptorSplitsRowsJoinsEscapedPipesAndDecryptsWrappedValues()
+        {
+            string secret = Encryptor.Encrypt("p|w", "ENCRYPTION_KEY_PLACEHOLDER", EncryptionMethod.Simple);
+            var values = new PropertyValueDecryptorService().DecryptPropertyValue(
+                "User=bob|Note=a&|b|Password=$[" + secret + "]|Plain=$[not base64!]|NoEquals");
+
+            Assert.Equal("bob", values["User"]);
+            Assert.Equal("a|b", values["Note"]);
+            Assert.Equal("p|w", values["Password"]);
+            Assert.Equal("$[not base64!]", values["Plain"]);
+            Assert.Equal(4, values.Count);
+            Assert.Throws<ArgumentNullException>(() => new PropertyValueDecryptorService().DecryptPropertyValue(""));
+        }
+
+        [Fact]
+        public void FittingsMatchOnComponentMemberNameAndType()
+        {
+            var services = new ServiceContainer();
+            var text = new DataFitting(HostId, new PropertyConnectionInfo("Value", typeof(string), true, true, null), services);
+            var sameText = new DataFitting(HostId, new PropertyConnectionInfo("Value", typeof(string), true, true, "x"), services);
+            var number = new DataFitting(HostId, new PropertyConnectionInfo("Value", typeof(int), true, true, 0), services);
+            var otherHost = new DataFitting(new ComponentIdentity("Automation-1\\Host-2"), new PropertyConnectionInfo("Value", typeof(string), true, true, null), services);
+
+            Assert.True(text.Matches(sameText));
+            Assert.False(text.Matches(number));
+            Assert.False(text.Matches(otherHost));
+            Assert.Throws<ServiceNotAvailableException>(() => new DataFitting(HostId, new PropertyConnectionInfo("Value", typeof(string), true, true, null), null));
+        }
+
+        [Fact]
+        public void PropertyConnectionInfoKeepsAValuePerComponentAndTellsOnlyOfChanges()
+        {
+            var info = new PropertyConnectionInfo("Count", typeof(int), true, true, 5);
+            var first = new System.ComponentModel.Component();
+            var second = new System.ComponentModel.Component();
+            var changed = new List<object>();
+            info.ValueChanged += (sender, e) => changed.Add(sender);
+
+            info.SetValue(first, 7, null);
+            info.SetValue(first, 7, null);
+            info.SetValue(second, 5, null);
+
+            Assert.Equal(7, info.GetValue(first, null));
+            Assert.Equal(5, info.GetValue(second, null));
+            Assert.Equal(new object[] { first }, changed);
+        }
+
+        [Fact]
+        public void EditableFittingReportsTypedValuesAndReset()
+        {
+            var info = new CallbackPropertyInfo("Timeout", typeof(int), true, true, name => 30, (name, value) => { });
+            var fitting = new EditableFitting(HostId, info, FittingEditStyle.WhenNotLinked, "30", "Timeout", false, new ServiceContainer());
+            var seen = new List<ValueChangedEventArgs>();
+            int resets = 0;
+            fitting.ValueChanged += (sender, e) => seen.Add(e);
+            fitting.FittingReset += (sender, e) => resets++;
+
+            fitting.OnValueChanged(10);
+            fitting.OnValueChanged(20);
+            Assert.True(fitting.StartAsEdited);
+            Assert.Equal(10, seen[1].OldValue);
+            Assert.Equal(20, seen[1].NewValue);
+
+            fitting.OnReset();
+            Assert.False(fitting.StartAsEdited);
+            Assert.Equal(1, resets);
+            Assert.Same(info, fitting.InMember);
+            Assert.Same(info, fitting.OutMember);
+        }
+
+        [Fact]
+        public void ExceptionTypeInfoConvertsFromTextAndNeedsTypeResolutionToResolve()
+        {
+            var info = (ExceptionTypeInfo)TypeDescriptor.GetConverter(typeof(ExceptionTypeInfo)).ConvertFromString("System.InvalidOperationException");
+            Assert.Equal("System.InvalidOperationException", TypeDescriptor.GetConverter(info).ConvertToString(info));
+
+            Assert.Throws<ServiceNotAvailableException>(() => info.ResolveExceptionType(new ServiceContainer()));
+        }
+    }
+}
