@@ -10,6 +10,7 @@ using RaltaRix.Automation.Design.DesignTimeTypes;
 using RaltaRix.Design;
 using RaltaRix.Text;
 using RaltaRix.Utils.Extensions;
+using Northwoods.Go;
 
 namespace RaltaRix.Automation.Design
 {
