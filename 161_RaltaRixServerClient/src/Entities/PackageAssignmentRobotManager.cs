@@ -22,7 +22,7 @@ namespace RaltaRix.Server.Client.Entities
 
         public PackageAssignmentRobotManager()
         {
-            Server = ServerType.PEGARULES;
+            Server = ServerType.RobotManager;
         }
 
         #endregion

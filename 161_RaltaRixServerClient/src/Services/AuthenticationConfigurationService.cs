@@ -72,7 +72,7 @@ namespace RaltaRix.Server.Client.Services
 
             samlTokenRequestCfg.ProviderType = IdpProvider.Sts;
             samlTokenRequestCfg.ProviderTechnology = Enum.TryParse(wsTrustVersion, out IdpTechnology adfsTech)
-                ? adfsTech : IdpTechnology.Ws1_3;
+                ? adfsTech : IdpTechnology.WsTrust13;
             samlTokenRequestCfg.ServerUrl = oAuthUrl;
             samlTokenRequestCfg.ServerProxy = oAuthProxy;
 
@@ -114,8 +114,8 @@ namespace RaltaRix.Server.Client.Services
             {
                 robotConfig = IsDomainJoined() ? GetDomainUserConfig() : GetLocalUserConfig();
             }
-            robotConfig.ProviderType = IdpProvider.Certificate;
-            robotConfig.ProviderTechnology = IdpTechnology.Wsfed;
+            robotConfig.ProviderType = IdpProvider.RobotManager;
+            robotConfig.ProviderTechnology = IdpTechnology.Certificate;
             robotConfig.ServerUrl = baseUrl;
             robotConfig.ServerProxy = proxyUri;
             robotConfig.CertificateIdentifier = certName;

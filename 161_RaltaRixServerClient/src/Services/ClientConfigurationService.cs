@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using RaltaRix.Diagnostics;
 using RaltaRix.Server.Configuration;
-using RaltaRix.Services.CoreServices;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
 using Torrovio.RaltaRix;
@@ -52,7 +51,7 @@ namespace RaltaRix.Server.Client.Services
 
             var serverConfigItem = RaltaRixServerHelper.GetServerConfigurationItem(ServerType.RobotManager);
             var getConfigUri = RobotManagerEndpointHelper.GetEndpoint(serverConfigItem.BaseUrl, "runtimeConfigs",
-                includeApiRoute: true);
+                throwIfNotFound: true);
 
             if (!Directory.Exists(directory))
             {

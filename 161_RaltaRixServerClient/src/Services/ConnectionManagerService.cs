@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using RaltaRix.Diagnostics;
-using RaltaRix.Exceptions;
 using RaltaRix.Server;
 using RaltaRix.Server.Client.Entities;
 using RaltaRix.Server.Client.Properties;
@@ -8,7 +7,6 @@ using RaltaRix.Server.Client.Services.RefreshStrategy;
 using RaltaRix.Server.Clients;
 using RaltaRix.Server.Configuration;
 using RaltaRix.Services;
-using RaltaRix.Soap.Helper;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Authentication.Configurations;
@@ -251,7 +249,7 @@ namespace RaltaRix.Server.Client.Services
         /// <returns>Indicates if authentication was successful.</returns>
         public bool Authenticate(
             ServerType? serverType = null,
-            OperatorType operatorType = OperatorType.Status,
+            OperatorType operatorType = OperatorType.Regular,
             bool force = false)
         {
             ServerConfigurationItem serverItem = (serverType == null)
@@ -282,7 +280,7 @@ namespace RaltaRix.Server.Client.Services
             // Get configuration based on Auth Server settings.
             switch (authType)
             {
-                case AuthenticationType.BasicAuthentication:
+                case AuthenticationType.Basic:
 
                     // Throw exception if using basic, but credentials aren't available,
                     if (mUsername.IsNullOrEmpty() || mPassword.IsNullOrEmpty())
@@ -298,8 +296,8 @@ namespace RaltaRix.Server.Client.Services
                     this.mAuthOptionsService.SetConfiguration(type, operatorType, basicConfig);
                     break;
 
-                case AuthenticationType.ADFS:
-                    type = Torrovio.Authentication.Configurations.AuthenticationType.Windows;
+                case AuthenticationType.Kerberos:
+                    type = Torrovio.Authentication.Configurations.AuthenticationType.Kerberos;
                     string principalName = RaltaRixServerHelper.IsRpaEnabled
                         ? RaltaRixServerHelper.RobotName
                         : RaltaRixServerHelper.CurrentUserPrincipalName;
@@ -312,9 +310,9 @@ namespace RaltaRix.Server.Client.Services
                     break;
 
 
-                case AuthenticationType.SSO:
+                case AuthenticationType.Idp:
 
-                    type = Torrovio.Authentication.Configurations.AuthenticationType.SSO;
+                    type = Torrovio.Authentication.Configurations.AuthenticationType.Idp;
 
                     var (providerType, providerTechnology) = RaltaRixServerHelper.GetServerItemIdpProviderInfo(idpServerItem);
 
@@ -322,7 +320,7 @@ namespace RaltaRix.Server.Client.Services
                     {
                         // Use certificate for Robot (i.e. client) authentication, use basic auth with certificate info
                         // to request a STS token for the Robot, use STS token to request auth token from server.
-                        case IdpProvider.ADFS when providerTechnology == IdpTechnology.WsTrust:
+                        case IdpProvider.RobotManager when providerTechnology == IdpTechnology.Certificate:
                             var (subject, issuer, thumbprint) = RaltaRixServerHelper.GetServerItemCertificateInfo(idpServerItem);
                             var idpRmCertificateConfiguration = mAuthenticationConfigurationService.GetIdpRmCertConfiguration(
                                 serverItem.BaseUrl,
@@ -335,10 +333,10 @@ namespace RaltaRix.Server.Client.Services
                             break;
 
                         // Use user interactive (non-headless) mode
-                        case IdpProvider.Generic when providerTechnology == IdpTechnology.WsFederation:
+                        case IdpProvider.Common when providerTechnology == IdpTechnology.OidcAuthorizationCode:
                             var idpAdfsConfiguration = mAuthenticationConfigurationService.GetIdpConfiguration(
-                                IdpProvider.Generic,
-                                IdpTechnology.WsFederation,
+                                IdpProvider.Common,
+                                IdpTechnology.OidcAuthorizationCode,
                                 serverItem.BaseUrl,
                                 serverItem.ProxyUri,
                                 idpServerItem.BaseUrl,
@@ -348,10 +346,10 @@ namespace RaltaRix.Server.Client.Services
                             break;
 
                         // Use user interactive (non-headless) mode
-                        case IdpProvider.EntraId when providerTechnology == IdpTechnology.WsFederation:
+                        case IdpProvider.EntraId when providerTechnology == IdpTechnology.OidcAuthorizationCode:
                             var idpEntraIdConfiguration = mAuthenticationConfigurationService.GetIdpEntraIdConfiguration(
                                 IdpProvider.EntraId,
-                                IdpTechnology.WsFederation,
+                                IdpTechnology.OidcAuthorizationCode,
                                 serverItem.BaseUrl,
                                 serverItem.ProxyUri,
                                 null, // tenantId
@@ -362,7 +360,7 @@ namespace RaltaRix.Server.Client.Services
 
                         // Request a SAML token from the STS using the configured WS-Trust version.
                         case IdpProvider.Sts:
-                            if (providerTechnology != IdpTechnology.WsTrust13 && providerTechnology != IdpTechnology.WsTrust2005)
+                            if (providerTechnology != IdpTechnology.WsTrust13 && providerTechnology != IdpTechnology.WsTrustFeb2005)
                             {
                                 throw new ApplicationException($"Unsupported WS-Trust technology '{providerTechnology}'.");
                             }
@@ -643,7 +641,7 @@ namespace RaltaRix.Server.Client.Services
         /// Gets information about IdP type and technology based on currently set client-side configuration.
         /// </summary>
         /// <returns><see cref="ValueTuple<>"/> containing <see cref="IdpProvider"/> and <see cref="IdpTechnology"/>.</returns>
-        public (IdpProvider? providerInfo, IdpTechnology? technologyInfo) GetIdpProviderInfo()
+        public (IdpProvider? provider, IdpTechnology? technology) GetIdpProviderInfo()
         {
             return RaltaRixServerHelper.GetServerItemIdpProviderInfo(GetIdpServerItem());
         }
@@ -707,10 +705,10 @@ namespace RaltaRix.Server.Client.Services
                     return false;
                 }
 
-                mAuthOptionsService.SetConfiguration(Torrovio.Authentication.Configurations.AuthenticationType.SSO, OperatorType.Status, idpConfiguration);
+                mAuthOptionsService.SetConfiguration(Torrovio.Authentication.Configurations.AuthenticationType.Idp, OperatorType.Regular, idpConfiguration);
                 AuthenticationOptions authOptions = mAuthOptionsService.GetAuthenticationTokenAsync(
-                    Torrovio.Authentication.Configurations.AuthenticationType.SSO,
-                    OperatorType.Status).Result;
+                    Torrovio.Authentication.Configurations.AuthenticationType.Idp,
+                    OperatorType.Regular).Result;
 
                 if (authOptions?.Token == null)
                 {
@@ -763,7 +761,7 @@ namespace RaltaRix.Server.Client.Services
                 return true;
             }
 
-            if (server == ServerType.Primary || server == ServerType.Auth)
+            if (server == ServerType.RobotManager || server == ServerType.TorrovioDevServer)
             {
                 Diagnostic.TraceVerbose(TraceCategory.OSS, $"ConnectionManagerService.RefreshActiveSession: Reauthenticating...");
 
@@ -931,16 +929,16 @@ namespace RaltaRix.Server.Client.Services
 
             var primaryServerItem = new ServerConfigurationItem()
             {
-                Name = ServerType.Primary,
+                Name = ServerType.RobotManager,
                 BaseUrl = serverUrl,
                 Enabled = true,
             };
             
                 // Indicate use of basic installer agent authentication type.
                 // For Connect usage only, use API outside of ServerConfigurationItem class to survive refresh cache.
-                primaryServerItem.OptionalAttributes[nameof(AuthenticationType)] = AuthenticationType.BasicAuthentication.ToString();
+                primaryServerItem.OptionalAttributes[nameof(AuthenticationType)] = AuthenticationType.Basic.ToString();
 
-                SetServerConfigurationItem(primaryServerItem, ServerType.Primary);
+                SetServerConfigurationItem(primaryServerItem, ServerType.RobotManager);
 
                 var idpServerItem = new ServerConfigurationItem()
                 {
@@ -951,10 +949,10 @@ namespace RaltaRix.Server.Client.Services
 
                 var authServerItem = new ServerConfigurationItem()
                 {
-                    Name = ServerType.Auth,
+                    Name = ServerType.TorrovioDevServer,
                     Enabled = false // don't use authentication server
                 };
-                SetServerConfigurationItem(authServerItem, ServerType.Auth);
+                SetServerConfigurationItem(authServerItem, ServerType.TorrovioDevServer);
 
                 SyncServerConfigurationItems();
 
@@ -965,7 +963,7 @@ namespace RaltaRix.Server.Client.Services
             SetBasicCredentials(userName.ToSecureString(), password);
 
 
-            return this.Connect(ServerType.Primary, true, ExceptionNotificationType.None, showProgressBar: false, allowPartialConnection: false, force: true);
+            return this.Connect(ServerType.RobotManager, true, ExceptionNotificationType.None, showProgressBar: false, allowPartialConnection: false, force: true);
         }
 
         /// <summary>
@@ -982,7 +980,7 @@ namespace RaltaRix.Server.Client.Services
             bool allowPartialConnection,
             bool force)
         {
-            var authServer = GetAuthServerItem()?.Name ?? ServerType.None;
+            var authServer = GetAuthServerItem()?.Name ?? ServerType.Undefined;
 
             return Connect(
                 authServer,
@@ -1012,7 +1010,7 @@ namespace RaltaRix.Server.Client.Services
         {
             var result = false;
 
-            if (authServer == ServerType.None)
+            if (authServer == ServerType.Undefined)
             {
                 Diagnostic.TraceError(TraceCategory.OSS, $"{nameof(ConnectionManagerService)}.{nameof(Connect)}: Error authenticating. No valid server configuration.");
                 return false;
@@ -1038,7 +1036,7 @@ namespace RaltaRix.Server.Client.Services
 
                     User user = null;
 
-                    if (authServer == ServerType.Primary || authServer == ServerType.Auth)
+                    if (authServer == ServerType.RobotManager || authServer == ServerType.TorrovioDevServer)
                     {
                         result = ConnectToRobotManager(authServer, exceptionNotificationType, handleExceptions, allowPartialConnection, force, out user);
                     }
@@ -1192,7 +1190,7 @@ namespace RaltaRix.Server.Client.Services
 
             return GetEndpoints(
                 httpConfig,
-                AuthenticationType.BasicAuthentication,
+                AuthenticationType.Basic,
                 baseUrl,
                 excludeOperatorId: false,
                 ExceptionNotificationType.None,
@@ -1281,7 +1279,7 @@ namespace RaltaRix.Server.Client.Services
 
         private bool NeedsReauthentication(ServerType server)
         {
-            if (server != ServerType.Primary && server != ServerType.Auth)
+            if (server != ServerType.RobotManager && server != ServerType.TorrovioDevServer)
             {
                 throw new ApplicationException($"Server {server} is not supported.");
             }
@@ -1291,7 +1289,7 @@ namespace RaltaRix.Server.Client.Services
 
             switch (authType)
             {
-                case AuthenticationType.BasicAuthentication:
+                case AuthenticationType.Basic:
 
                     if (mUsername == null || mPassword == null)
                         return true; // No credentials cached.
@@ -1304,14 +1302,14 @@ namespace RaltaRix.Server.Client.Services
 
                     return false; // Credentials have not changed.
 
-                case AuthenticationType.SSO:
+                case AuthenticationType.Idp:
                     if (AuthenticationOptions == null)
                         return true; // No authentication options cached.
 
                     return false;
 
                 case AuthenticationType.None:
-                case AuthenticationType.ADFS:
+                case AuthenticationType.Kerberos:
                     return false;
 
                 default:
@@ -1341,7 +1339,7 @@ namespace RaltaRix.Server.Client.Services
 
             try
             {
-                if (!this.Authenticate(server, OperatorType.Status, force))
+                if (!this.Authenticate(server, OperatorType.Regular, force))
                 {
                     throw new ApplicationException("Failed to authenticate.");
                 }
@@ -1358,7 +1356,7 @@ namespace RaltaRix.Server.Client.Services
 
                 switch (authType)
                 {
-                    case AuthenticationType.BasicAuthentication:
+                    case AuthenticationType.Basic:
                         user = new User { Id = AuthenticationOptions.Username.FromSecureString() };
 
                         response = ExecuteConnectionEndpoint(
@@ -1367,7 +1365,7 @@ namespace RaltaRix.Server.Client.Services
                             httpConfig);
                         break;
 
-                    case AuthenticationType.ADFS:
+                    case AuthenticationType.Kerberos:
                         user = new User { Id = AuthenticationOptions.Username.FromSecureString() };
 
                         httpConfig.UseDefaultCredentials = true;
@@ -1379,7 +1377,7 @@ namespace RaltaRix.Server.Client.Services
                         break;
 
 
-                    case AuthenticationType.SSO:
+                    case AuthenticationType.Idp:
                         var idpConfiguration = AuthenticationConfiguration as IdpConfiguration;
                         if (idpConfiguration == null)
                         {
@@ -1392,9 +1390,9 @@ namespace RaltaRix.Server.Client.Services
                             : new User { Id = RaltaRixServerHelper.CurrentUserPrincipalName };
 
                         var (providerType, providerTechnology) = (idpConfiguration.ProviderType, idpConfiguration.ProviderTechnology);
-                        if (providerType == IdpProvider.ADFS && providerTechnology == IdpTechnology.WsTrust)
+                        if (providerType == IdpProvider.RobotManager && providerTechnology == IdpTechnology.Certificate)
                         {
-                            Diagnostic.TraceVerbose(TraceCategory.OSS, $"Connecting to server '{server}' using authentication type '{authType}' provider type '{IdpProvider.ADFS}' technology '{IdpTechnology.WsTrust}'.");
+                            Diagnostic.TraceVerbose(TraceCategory.OSS, $"Connecting to server '{server}' using authentication type '{authType}' provider type '{IdpProvider.RobotManager}' technology '{IdpTechnology.Certificate}'.");
 
                             // Check if using basic or SSO Robot Manager package.
                             if (mIsRmCertAuthUsingBasicPackage == null)
@@ -1536,8 +1534,8 @@ namespace RaltaRix.Server.Client.Services
         private void InternalHandleException(Exception ex, out bool authServerResponded, bool handleExceptions, ExceptionNotificationType notifyType)
         {
             bool showLogsOnly = (notifyType == ExceptionNotificationType.None); // don't show any error message
-            bool showProcessIndicator = (notifyType == ExceptionNotificationType.All || notifyType == ExceptionNotificationType.UiOnly); // show message for credential and response errors
-            bool showErrorMessage = (notifyType == ExceptionNotificationType.All || notifyType == ExceptionNotificationType.FileOnly); // show message for communication errors
+            bool showProcessIndicator = (notifyType == ExceptionNotificationType.All || notifyType == ExceptionNotificationType.CredentialErrorsOnly); // show message for credential and response errors
+            bool showErrorMessage = (notifyType == ExceptionNotificationType.All || notifyType == ExceptionNotificationType.ConnectionErrorsOnly); // show message for communication errors
 
             ConnectionManagerStatus connectionState;
             bool showMessage;
@@ -1611,12 +1609,12 @@ namespace RaltaRix.Server.Client.Services
                 //  - Runtime uses Primary server
 
                 if (EnvironmentProperties.DesignEnvironment
-                    && mServerConfigurationItems.TryGetValue(ServerType.Auth, out var item)
+                    && mServerConfigurationItems.TryGetValue(ServerType.TorrovioDevServer, out var item)
                     && item.Enabled)
                 {
                     return item;
                 }
-                else if (mServerConfigurationItems.TryGetValue(ServerType.Primary, out item)
+                else if (mServerConfigurationItems.TryGetValue(ServerType.RobotManager, out item)
                     && item.Enabled)
                 {
                     return item;
@@ -1760,7 +1758,7 @@ namespace RaltaRix.Server.Client.Services
 
                 switch (authType)
                 {
-                    case AuthenticationType.BasicAuthentication:
+                    case AuthenticationType.Basic:
 
                         url = RESTClient.UrlCombine(baseUrl, TORROVIO_ROBOT_GET_ENDPOINTS_BASIC_PATH);
                         Diagnostic.TraceInfo(TraceCategory.OSS, $"Get endpoints details. URL: '{url}', Authentication type: '{authType}'");
@@ -1768,7 +1766,7 @@ namespace RaltaRix.Server.Client.Services
                         response = RESTClient.ExecuteRequest(url, "GET", null, httpConfig, true);
                         break;
 
-                    case AuthenticationType.ADFS:
+                    case AuthenticationType.Kerberos:
 
                         url = RESTClient.UrlCombine(baseUrl, TORROVIO_ROBOT_GET_ENDPOINTS_SSO_PATH);
                         Diagnostic.TraceInfo(TraceCategory.OSS, $"Get endpoints details. URL: '{url}', Authentication type: '{authType}'");
@@ -1776,7 +1774,7 @@ namespace RaltaRix.Server.Client.Services
                         response = RESTClient.ExecuteRequest(url, "GET", null, httpConfig, true);
                         break;
 
-                    case AuthenticationType.SSO:
+                    case AuthenticationType.Idp:
 
                         var idpConfiguration = AuthenticationConfiguration as IdpConfiguration;
                         if (idpConfiguration == null)
@@ -1789,7 +1787,7 @@ namespace RaltaRix.Server.Client.Services
 
                         var (providerType, providerTechnology) = (idpConfiguration.ProviderType, idpConfiguration.ProviderTechnology);
 
-                        if (providerType == IdpProvider.ADFS && providerTechnology == IdpTechnology.WsTrust)
+                        if (providerType == IdpProvider.RobotManager && providerTechnology == IdpTechnology.Certificate)
                         {
                             // Check if using basic or SSO Robot Manager package.
                             if (mIsRmCertAuthUsingBasicPackage == null)

@@ -1,8 +1,5 @@
 using System;
 using Torrovio.Authentication.Configurations;
-using Torrovio.Authentication.Configurations.Provider;
-using Torrovio.Authentication.Configurations.RuleSecurity;
-using Torrovio.Authentication.Configurations.Web;
 using System.Security;
 
 namespace RaltaRix.Server.Client.Services

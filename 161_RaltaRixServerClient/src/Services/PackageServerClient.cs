@@ -1,12 +1,10 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RaltaRix;
-using RaltaRix.DataServices.Entities.Authentication;
 using RaltaRix.Diagnostics;
 using RaltaRix.Server.Client.Entities;
 using RaltaRix.Server.Clients;
 using RaltaRix.Server.Configuration;
-using RaltaRix.Server.Wrappers;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -14,7 +12,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using Torrovio.Authentication.Configurations;
-using Torrovio.Authentication.CoreServices.Configurations;
 using ServerType = Torrovio.RaltaRix.Configuration.ServerType;
 
 namespace RaltaRix.Server.Client.Services
@@ -175,7 +172,7 @@ namespace RaltaRix.Server.Client.Services
                                 CONFIG_FILE_EXTENSION,
                                 configFiles,
                                 customHeaders,
-                                RaltaRixServerHelper.AuthenticationType == RaltaRix.Server.Configuration.AuthenticationType.UsernameApiToken);
+                                RaltaRixServerHelper.AuthenticationType == RaltaRix.Server.Configuration.AuthenticationType.Kerberos);
 
                 LogWebResponse(packageUploadPath, response);
 
@@ -197,7 +194,7 @@ namespace RaltaRix.Server.Client.Services
                                 errorMessage = "The Robot Manager configured in the CommonConfig.xml does not support the package server feature.";
                                 break;
 
-                            case HttpStatusCode.UnprocessableEntity:
+                            case (HttpStatusCode)422: // Unprocessable Entity
                                 errorMessage = "There was a problem saving your deployment package to the Package Server. Please refer to the logs on the Package Server for details.";
                                 break;
 

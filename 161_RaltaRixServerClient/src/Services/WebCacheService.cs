@@ -15,10 +15,8 @@ using global::System.Security.Cryptography;
 using global::System.Text;
 using global::System.Xml;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.CaseManagement;
 using Torrovio.RaltaRix.Configuration;
 using Torrovio.RaltaRix.Services;
-using Torrovio.RaltaRix.Shared;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Modes;
@@ -49,7 +47,7 @@ namespace RaltaRix.Server.Client.Services
                 var headers = new CustomHeaders();
                 headers.AddPlain(SERVER_CACHE_HEADER_TYPE, cacheValue);
 
-                return InvokeServiceCallWithAuthHeader(url, HttpVerb.GET.ToString(), ContentType.APPLICATION_XML, headers);
+                return InvokeServiceCallWithAuthHeader(url, "GET", RESTClient.ContentTypes.XML, headers);
             }
         }
 
@@ -272,7 +270,7 @@ namespace RaltaRix.Server.Client.Services
             Diagnostic.TraceInfo(TraceCategory.OSS, "Cache for file '" + fileLocation + "' did not match server configuration. Downloaded file from the server.");
 
             // Binary content is saved as is, without XML validation.
-            if (contentType == ContentType.APPLICATION_OCTET_STREAM)
+            if (contentType == RESTClient.ContentTypes.BIN)
             {
                 if (!SaveRobotManagerResponseBin(response, packageSecurityInfo, fileLocation))
                 {
@@ -294,7 +292,7 @@ namespace RaltaRix.Server.Client.Services
             {
                 var responseContent = ReadResponseContent(response);
                 var torrovioChange7A09002 = new char[] { '\r', '\n' };
-                if (ContentType.APPLICATION_XML == contentType && !responseContent.Contains(Environment.NewLine))
+                if (RESTClient.ContentTypes.XML == contentType && !responseContent.Contains(Environment.NewLine))
                 {
                     responseContent = string.Join(Environment.NewLine, responseContent.Split(torrovioChange7A09002));
                 }
@@ -351,7 +349,7 @@ namespace RaltaRix.Server.Client.Services
                 {
                     switch (packageSecurityInfo.PackageAssignment.PackageVersionEncryptionStatus)
                     {
-                        case PackageSecurityType.Encryption:
+                        case PackageSecurityType.Generated:
                             var encryptedContent = response.ByteArrayContent;
 
                             if (response.Headers.ContainsHeader(INIT_VECTOR_KEY))
@@ -378,7 +376,7 @@ namespace RaltaRix.Server.Client.Services
                 {
                     switch (packageSecurityInfo.PackageAssignment.PackageVersionSignedStatus)
                     {
-                        case PackageSecurityType.Encryption:
+                        case PackageSecurityType.Generated:
 
                             if (!response.Headers.ContainsHeader(SIGNATURE_HEADER_KEY)
                                 || string.IsNullOrWhiteSpace(response.Headers[SIGNATURE_HEADER_KEY]))

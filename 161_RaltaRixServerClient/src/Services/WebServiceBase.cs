@@ -2,14 +2,12 @@ using System;
 using System.Security.Principal;
 using Torrovio.RaltaRix;
 using Newtonsoft.Json;
-using Torrovio.RaltaRix.Extensibility;
 using Torrovio.RaltaRix.Configuration;
 using RaltaRix.Configuration;
 using RaltaRix.Diagnostics;
 using RaltaRix.Server.Clients;
 using RaltaRix.Server.Configuration;
 using RaltaRix.Utils;
-using ConnectionManager;
 
 namespace RaltaRix.Server.Client.Services
 {
@@ -108,7 +106,7 @@ namespace RaltaRix.Server.Client.Services
                 ProxyUri = mProxyUri,
                 ContentType = contentType,
                 Accept = accept,
-                UseDefaultCredentials = RaltaRixServerHelper.AuthenticationType == AuthenticationType.DOMAIN
+                UseDefaultCredentials = RaltaRixServerHelper.AuthenticationType == AuthenticationType.Kerberos
             };
             
             var result = RESTClient.ExecuteRequest(fullUrl, method, body, config, true);
@@ -152,7 +150,7 @@ namespace RaltaRix.Server.Client.Services
             }
 
             string error;
-            if (!RaltaRixServerHelper.ConnectionManagerService.RefreshActiveSession(mServer.Value, ExceptionNotificationType.NOTIFY, forceRefresh: false, out error))
+            if (!RaltaRixServerHelper.ConnectionManagerService.RefreshActiveSession(mServer.Value, ExceptionNotificationType.All, force: false, out error))
             {
                 throw new ApplicationException($"No active session for server '{mServer}'. Reauthentication failed. Error: {error}");
             }

@@ -1,6 +1,7 @@
 using RaltaRix.Server.Configuration;
 using Torrovio.Authentication.Configurations;
 using Torrovio.RaltaRix.Configuration;
+using AuthenticationType = RaltaRix.Server.Configuration.AuthenticationType;
 
 namespace RaltaRix.Server.Client.Services.RefreshStrategy
 {
@@ -8,15 +9,15 @@ namespace RaltaRix.Server.Client.Services.RefreshStrategy
     {
         public override bool CanRefreshToken()
         {
-            if (RaltaRixServerHelper.AuthenticationType != AuthenticationType.ADFS)
+            if (RaltaRixServerHelper.AuthenticationType != AuthenticationType.Idp)
             {
                 return false;
             }
 
-            var serverConfig = RaltaRixServerHelper.GetServerConfigurationItem(ServerType.Torrovio);
+            var serverConfig = RaltaRixServerHelper.GetServerConfigurationItem(ServerType.IdP);
             var idpProvider = RaltaRixServerHelper.GetServerItemIdpProviderInfo(serverConfig).Item1;
 
-            return idpProvider == IdpProvider.Microsoft_Entra_Id;
+            return idpProvider == IdpProvider.EntraId;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace RaltaRix.Server.Client.Services.RefreshStrategy
 {
     public class RefreshTokenHandler : TokenHandler
     {
-        public override bool IsIdpEnabled => RaltaRixServerHelper.AuthenticationType == AuthenticationType.ADFS;
+        public override bool IsIdpEnabled => RaltaRixServerHelper.AuthenticationType == AuthenticationType.Idp;
 
         public RefreshTokenHandler(ITokenRefreshStrategyResolver refreshTokenStrategyResolver, ILogger logger)
             : base(refreshTokenStrategyResolver, logger)
