@@ -6,7 +6,7 @@ namespace RaltaRix.Adapters.Windows
     /// <summary>
     /// Represents a document, which is the root node of an HTML page.
     /// </summary>
-    public interface IHtmlDocumentTarget : RaltaRix.ITarget
+    public interface IHtmlDocumentTarget : RaltaRix.Adapters.ITarget
     {
         /// <summary>
         /// The document's address, kept as a plain string.

@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using Torrovio.Interop;
 
 namespace RaltaRix.Adapters.Windows;

@@ -1,3 +1,5 @@
+using System.Collections;
+
 namespace RaltaRix.Adapters.Windows;
 
 /// <summary>

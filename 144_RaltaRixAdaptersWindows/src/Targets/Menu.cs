@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics;
 using RaltaRix;
 using RaltaRix.Adapters;
-using Action=RaltaRix.Action;
 using RaltaRix.Automation;
-using Keys=RaltaRix.Keys;
-using KeyboardDevice=RaltaRix.KeyboardDevice;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
 

@@ -1,0 +1,11 @@
+using RaltaRix.Adapters.Targets;
+
+namespace RaltaRix.Adapters.Windows.Targets
+{
+	/// <summary>
+	/// An item of a context (popup) menu.
+	/// </summary>
+	public interface IContextMenuItemTarget : IMenuItemTarget
+	{
+	}
+}
