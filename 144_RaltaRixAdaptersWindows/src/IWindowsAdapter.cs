@@ -1,5 +1,4 @@
 using RaltaRix.Adapters.Xray;
-using RaltaRix.Shared;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,4 @@
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Windows.Office;
-using RaltaRix.Adapters.Windows.Wcf;
-using RaltaRix.Adapters.Windows.WindowsForms;
 using System;
 using System.ComponentModel.Design;
 

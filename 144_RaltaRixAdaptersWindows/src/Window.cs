@@ -11,6 +11,7 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
+using RaltaRix.Adapters.Windows.Win32;
 
 namespace RaltaRix.Adapters.Windows
 {
@@ -201,7 +202,7 @@ namespace RaltaRix.Adapters.Windows
 
 		public virtual WindowCharacterSet CharacterSet
 		{
-			get { return IsWindowUnicode(mHandle) ? WindowCharacterSet.Unicode : WindowCharacterSet.ANSI; }
+			get { return NativeMethods.IsWindowUnicode(mHandle) ? WindowCharacterSet.Unicode : WindowCharacterSet.ANSI; }
 		}
 
 		public int ControlId
@@ -257,7 +258,7 @@ namespace RaltaRix.Adapters.Windows
 			get
 			{
 				StringBuilder sb = new StringBuilder(256);
-				return RealGetWindowClass(mHandle, sb, sb.Capacity) > 0 ? sb.ToString() : WindowClassName;
+				return NativeMethods.RealGetWindowClass(mHandle, sb, sb.Capacity) > 0 ? sb.ToString() : WindowClassName;
 			}
 		}
 
@@ -352,7 +353,7 @@ namespace RaltaRix.Adapters.Windows
 				if (parent != IntPtr.Zero && (Style & WS_CHILD) != 0)
 				{
 					POINT pt = new POINT { X = rect.Left, Y = rect.Top };
-					ScreenToClient(parent, ref pt);
+					NativeMethods.ScreenToClient(parent, ref pt);
 					rect.Location = new Point(pt.X, pt.Y);
 				}
 				return rect;
@@ -450,14 +451,14 @@ namespace RaltaRix.Adapters.Windows
 			get { return (Style & WS_DISABLED) == 0; }
 			set
 			{
-				EnableWindow(mHandle, value);
+				NativeMethods.EnableWindow(mHandle, value);
 				FireEvent(EnabledChangedEvent, EventArgs.Empty);
 			}
 		}
 
 		public virtual bool Focused
 		{
-			get { return GetFocusedWindow() == mHandle; }
+			get { return WindowMethods.GetFocusedWindow() == mHandle; }
 		}
 
 		public virtual void Activate()
@@ -472,11 +473,11 @@ namespace RaltaRix.Adapters.Windows
 		public virtual void Focus()
 		{
 			int targetThread = User.GetWindowThreadProcessId(mHandle, out int pid);
-			int thisThread = GetCurrentThreadId();
+			int thisThread = NativeMethods.GetCurrentThreadId();
 			bool attached = targetThread != thisThread && User.AttachThreadInput(thisThread, targetThread, 1);
 			try
 			{
-				SetFocus(mHandle);
+				NativeMethods.SetFocus(mHandle);
 			}
 			finally
 			{
@@ -735,7 +736,7 @@ namespace RaltaRix.Adapters.Windows
 		#region Messages
 		public IntPtr PostMessage(int uMsg, IntPtr wParam, IntPtr lParam)
 		{
-			return PostMessageW(mHandle, uMsg, wParam, lParam) ? new IntPtr(1) : IntPtr.Zero;
+			return NativeMethods.PostMessageW(mHandle, uMsg, wParam, lParam) ? new IntPtr(1) : IntPtr.Zero;
 		}
 
 		public int PostMessage(int uMsg, int wParam, int lParam)
@@ -745,7 +746,7 @@ namespace RaltaRix.Adapters.Windows
 
 		public IntPtr SendMessage(int uMsg, IntPtr wParam, IntPtr lParam)
 		{
-			return SendMessageW(mHandle, uMsg, wParam, lParam);
+			return NativeMethods.SendMessageW(mHandle, uMsg, wParam, lParam);
 		}
 
 		public int SendMessage(int uMsg, int wParam, int lParam)
@@ -755,7 +756,7 @@ namespace RaltaRix.Adapters.Windows
 
 		protected IntPtr SendMessage(int uMsg, IntPtr wParam, string lParam)
 		{
-			return SendMessageString(mHandle, uMsg, wParam, lParam);
+			return NativeMethods.SendMessageString(mHandle, uMsg, wParam, lParam);
 		}
 
 		public virtual void SetForegroundWindow()
@@ -1162,13 +1163,13 @@ namespace RaltaRix.Adapters.Windows
 		private Point ClientToScreenPoint(Point client)
 		{
 			POINT pt = new POINT { X = client.X, Y = client.Y };
-			ClientToScreen(mHandle, ref pt);
+			NativeMethods.ClientToScreen(mHandle, ref pt);
 			return new Point(pt.X, pt.Y);
 		}
 
 		protected static int MakeLParam(int low, int high)
 		{
-			return (high << 16) | (low & 0xFFFF);
+			return WindowMethods.MakeLParam(low, high);
 		}
 
 		private void PostMouse(int downMsg, int upMsg, int buttons, int x, int y)
@@ -1181,71 +1182,10 @@ namespace RaltaRix.Adapters.Windows
 		private bool SendMouse(int downMsg, int upMsg, int buttons, int x, int y, int timeout)
 		{
 			IntPtr lParam = new IntPtr(MakeLParam(x, y));
-			return SendMessageTimeout(mHandle, downMsg, new IntPtr(buttons), lParam, SMTO_ABORTIFHUNG, timeout, out IntPtr result) != IntPtr.Zero
-				&& SendMessageTimeout(mHandle, upMsg, IntPtr.Zero, lParam, SMTO_ABORTIFHUNG, timeout, out result) != IntPtr.Zero;
+			return NativeMethods.SendMessageTimeout(mHandle, downMsg, new IntPtr(buttons), lParam, NativeMethods.SMTO_ABORTIFHUNG, timeout, out IntPtr result) != IntPtr.Zero
+				&& NativeMethods.SendMessageTimeout(mHandle, upMsg, IntPtr.Zero, lParam, NativeMethods.SMTO_ABORTIFHUNG, timeout, out result) != IntPtr.Zero;
 		}
 
-		/// <summary>
-		/// The window with the keyboard focus in the foreground thread.
-		/// </summary>
-		private static IntPtr GetFocusedWindow()
-		{
-			GUITHREADINFO info = new GUITHREADINFO();
-			info.cbSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(GUITHREADINFO));
-			return GetGUIThreadInfo(0, ref info) ? info.hwndFocus : IntPtr.Zero;
-		}
-
-		private const int SMTO_ABORTIFHUNG = 0x0002;
-
-		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
-		private struct GUITHREADINFO
-		{
-			public int cbSize;
-			public int flags;
-			public IntPtr hwndActive;
-			public IntPtr hwndFocus;
-			public IntPtr hwndCapture;
-			public IntPtr hwndMenuOwner;
-			public IntPtr hwndMoveSize;
-			public IntPtr hwndCaret;
-			public RECT rcCaret;
-		}
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern bool GetGUIThreadInfo(int idThread, ref GUITHREADINFO lpgui);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern bool IsWindowUnicode(IntPtr hWnd);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-		private static extern int RealGetWindowClass(IntPtr hwnd, StringBuilder pszType, int cchType);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern bool EnableWindow(IntPtr hWnd, bool bEnable);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern IntPtr SetFocus(IntPtr hWnd);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern bool ScreenToClient(IntPtr hWnd, ref POINT lpPoint);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern bool ClientToScreen(IntPtr hWnd, ref POINT lpPoint);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "PostMessageW")]
-		private static extern bool PostMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessageW")]
-		private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessageW", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-		private static extern IntPtr SendMessageString(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
-
-		[System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessageTimeoutW")]
-		private static extern IntPtr SendMessageTimeout(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam, int flags, int timeout, out IntPtr result);
-
-		[System.Runtime.InteropServices.DllImport("kernel32.dll")]
-		private static extern int GetCurrentThreadId();
 		#endregion
 	}
 }

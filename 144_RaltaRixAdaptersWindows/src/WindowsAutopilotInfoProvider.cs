@@ -1,3 +1,6 @@
+using Torrovio.RaltaRix.Models.Application;
+using Torrovio.RaltaRix.Models.ControlTypes;
+using System.Drawing;
 using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Adapters.Windows;

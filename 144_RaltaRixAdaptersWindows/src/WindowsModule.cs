@@ -1,3 +1,6 @@
+using System.ComponentModel;
+using System.Diagnostics;
+
 namespace RaltaRix.Adapters.Windows;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using Torrovio.Interop;
 using Torrovio.Shared;
 using System;
-using Trace=Torrovio.Trace.Trace4Net;
 using RaltaRix.Interop.External.Windows;
 
 namespace RaltaRix.Adapters.Windows;

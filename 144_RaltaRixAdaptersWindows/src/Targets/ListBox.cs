@@ -6,7 +6,6 @@ namespace RaltaRix.Adapters.Windows.Targets {
     using System.ComponentModel;
     using System.Drawing;
 
-    using RaltaRix.Desktop;
     using RaltaRix.Diagnostics;
     using RaltaRix.Interop.External.Windows;
     using RaltaRix.Adapters.Targets;

@@ -5,7 +5,6 @@ namespace RaltaRix.Adapters.Windows.Targets {
   using System.Drawing;
 
   using RaltaRix.Adapters.Targets;
-  using RaltaRix.Desktop;
 
   [ToolboxBitmap(typeof(System.Windows.Forms.ListBox))]
   [Designer("RaltaRix.Adapters.Windows.Design.ListBoxDesigner,RaltaRix.Adapters.Windows.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]

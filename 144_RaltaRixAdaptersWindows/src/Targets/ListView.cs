@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Torrovio.Interop;
 using Torrovio.Memory;
-using RaltaRix.Adapters.Attributes;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Diagnostics;
 using Torrovio.RaltaRix.Models.Application;

@@ -1,10 +1,8 @@
 using Torrovio.Interop;
 using Torrovio.Memory;
-using Torrovio.Models.Session;
 using Torrovio.RaltaRix.Models.Application;
 using System;
 using System.ComponentModel;
-using Torrovio.RaltaRix.Attributes;
 using System.ComponentModel.Design;
 using System.Drawing;
 using System.Windows.Forms;

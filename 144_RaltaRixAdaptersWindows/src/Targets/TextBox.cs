@@ -1,7 +1,5 @@
 using Torrovio.Interop;
-using Torrovio.Models.Session;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Attributes;
 using Torrovio.RaltaRix.Models.Application;
 using System;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using Torrovio.Interop;
-using Torrovio.RaltaRix.Attributes;
 using Torrovio.RaltaRix.Models.Application;
 using System;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using Torrovio.Interop;
 using Torrovio.Memory;
-using Torrovio.Models.Session;
 using Torrovio.RaltaRix.Models.Application;
 using System;
 using System.Collections;
