@@ -1,0 +1,113 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Threading;
+
+using RaltaRix.Diagnostics;
+
+namespace RaltaRix.Adapters.Windows
+{
+	/// <summary>
+	/// The adapter of a Windows application: it starts the application (or monitors it) as <see cref="StartMethod"/>
+	/// says, and makes the targets of its windows through the process.
+	/// </summary>
+	public class WindowsAdapter : WindowsAdapterBase
+	{
+		private const int VisibilityPollInterval = 100;
+
+		private IAutopilotInfoProvider mAutopilotInfoProvider;
+
+		#region Start properties
+		[DefaultValue("")]
+		public virtual string Path { get; set; } = string.Empty;
+
+		[DefaultValue("")]
+		public virtual string Arguments { get; set; } = string.Empty;
+
+		[DefaultValue("")]
+		public virtual string WorkingDirectory { get; set; } = string.Empty;
+
+		/// <summary>
+		/// The path of the program the started one launches in turn (a launcher's target), empty if it is the same.
+		/// </summary>
+		[DefaultValue("")]
+		public virtual string TargetPath { get; set; } = string.Empty;
+
+		[DefaultValue(WindowsProcessStartMethod.Start)]
+		public virtual WindowsProcessStartMethod StartMethod { get; set; } = WindowsProcessStartMethod.Start;
+
+		/// <summary>
+		/// Whether the designer resolves Path, WorkingDirectory and TargetPath against the project.
+		/// </summary>
+		[DefaultValue(true)]
+		public virtual bool ResolvePath { get; set; } = true;
+		#endregion
+
+		/// <summary>
+		/// Builds the application model of this adapter for the autopilot; a windows provider by default.
+		/// </summary>
+		[Browsable(false)]
+		public IAutopilotInfoProvider AutopilotInfoProvider
+		{
+			get
+			{
+				if (mAutopilotInfoProvider == null)
+					mAutopilotInfoProvider = new WindowsAutopilotInfoProvider(this);
+
+				return mAutopilotInfoProvider;
+			}
+			set { mAutopilotInfoProvider = value; }
+		}
+
+		/// <summary>
+		/// Starts the application and takes its process into the adapter.
+		/// </summary>
+		protected virtual WindowsProcess StartProcess()
+		{
+			WindowsProcess process = new WindowsProcess();
+			if (Site != null)
+				Site.Container?.Add(process);
+
+			if (!process.Start(StartMethod, Path, Arguments, WorkingDirectory, TargetPath, StartTimeout))
+				throw new ProcessStartTimeoutException($"{FriendlyName}: {Path} did not start within {StartTimeout} ms.");
+
+			AddProcess(process);
+			return process;
+		}
+
+		/// <summary>
+		/// Waits until a window of the adapter's processes is visible; false if none is within the start timeout.
+		/// </summary>
+		public virtual bool WaitForVisibility()
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (watch.ElapsedMilliseconds < StartTimeout)
+			{
+				foreach (IWindowsProcess process in Processes)
+				{
+					foreach (IWindow window in process.Windows)
+					{
+						if (window.Visible)
+							return true;
+					}
+				}
+				Thread.Sleep(VisibilityPollInterval);
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Waits until the application takes input: each process must go idle within the timeouts (seconds).
+		/// </summary>
+		/// <exception cref="TimeoutException">A process did not go idle.</exception>
+		public virtual void AssureIsInteractable(int lastCompellingEventTimeout, int maxIdleTimeout)
+		{
+			int timeout = Math.Max(lastCompellingEventTimeout, maxIdleTimeout) * 1000;
+			foreach (IWindowsProcess process in Processes)
+			{
+				if (!process.HasExited && !process.WaitForInteractable(timeout))
+					throw new TimeoutException($"{FriendlyName}: process {((IProcessIdProvider)process).Pid} did not become interactable within {timeout} ms.");
+			}
+		}
+	}
+}
