@@ -14,24 +14,6 @@ using Newtonsoft.Json;
 
 namespace RaltaRix.Security
 {
-    public enum DataStoreType
-    {
-        ASO = 0,
-        DPL,
-        Client,
-        CyberArk,
-        BeyondTrust
-    }
-
-    public enum CredentialParameterType
-    {
-        Default = 0,
-        Workgroup,
-        AdapterFriendlyName,
-        RobotWorkgroup,
-        Multiple
-    }
-
     public class CredentialParameter
     {
         private readonly Dictionary<string, string> mExtraData = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);

@@ -2,7 +2,6 @@ namespace RaltaRix.Adapters
 {
     using System;
 
-	using RaltaRix.Channel;
 
     /// <summary>
     /// Event argument class containing a new target.

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
+using System.Threading;
 using System.Threading.Tasks;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
@@ -34,6 +35,7 @@ namespace RaltaRix.Adapters
 		private ControlExtenderHelper mExtenderHelper;
 		private string mExtender;
 		private bool mIsCreated;
+		private readonly ManualResetEvent mCreatedHandle = new ManualResetEvent(false);
 		private int mTimeout = DEFAULT_TIMEOUT;
 		private IAdapter mAdapter;
 
@@ -264,6 +266,16 @@ namespace RaltaRix.Adapters
 			return target;
 		}
 
+		/// <summary>Returns the target; without one, throws when throwIfNotCreated is set and returns null otherwise.</summary>
+		protected virtual ITarget VerifyTarget(bool throwIfNotCreated)
+		{
+			if (throwIfNotCreated)
+				return VerifyTarget();
+
+			ITarget target = Target;
+			return target == null || target.IsDisposed ? null : target;
+		}
+
 		/// <summary>Tells the design-time matching status which controls are matched.</summary>
 		public virtual void NotifyMatchingService()
 		{
@@ -318,9 +330,18 @@ namespace RaltaRix.Adapters
 			remove { RemoveEventHandler(DestroyedEvent, value); }
 		}
 
+		/// <summary>Set while the control is created; reset when it loses or changes its target.</summary>
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public WaitHandle WaitHandle
+		{
+			get { return mCreatedHandle; }
+		}
+
 		protected virtual void OnCreated(EventArgs args)
 		{
 			mIsCreated = true;
+			mCreatedHandle.Set();
 			FireEvent(CreatedEvent, args);
 		}
 
@@ -340,6 +361,7 @@ namespace RaltaRix.Adapters
 		protected void ResetCreatedState()
 		{
 			mIsCreated = false;
+			mCreatedHandle.Reset();
 		}
 
 		#endregion
@@ -360,7 +382,7 @@ namespace RaltaRix.Adapters
 		/// Adds a handler; the first handler of the event hooks the target event through
 		/// attachTargetEvent, when the control is attached (RegisterEvents does so on a later attach).
 		/// </summary>
-		protected void AddEventHandler(object key, Delegate value, Action attachTargetEvent)
+		protected void AddEventHandler(object key, Delegate value, System.Windows.Forms.MethodInvoker attachTargetEvent)
 		{
 			lock (mSyncRoot)
 			{
@@ -372,7 +394,7 @@ namespace RaltaRix.Adapters
 		}
 
 		/// <summary>Removes a handler; the last one unhooks the target event through detachTargetEvent.</summary>
-		protected void RemoveEventHandler(object key, Delegate value, Action detachTargetEvent)
+		protected void RemoveEventHandler(object key, Delegate value, System.Windows.Forms.MethodInvoker detachTargetEvent)
 		{
 			lock (mSyncRoot)
 			{
@@ -411,11 +433,6 @@ namespace RaltaRix.Adapters
 			if (callback != null)
 				task = task.ContinueWith(callback);
 			return task;
-		}
-
-		protected virtual Task FireEventAsynchronously(object key, EventArgs args, Action callback)
-		{
-			return FireEventAsynchronously(key, args, callback == null ? null : new Action<Task>(t => callback()));
 		}
 
 		#endregion

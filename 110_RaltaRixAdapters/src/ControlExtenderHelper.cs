@@ -1,10 +1,7 @@
 using System;
-using Torrovio.Shared.Interop;
 using RaltaRix.Automation;
-using RaltaRix.FrameworkAPI;
 using RaltaRix.Diagnostics;
 using Torrovio.Diagnostics;
-using Torrovio.Shared.Data;
 using RaltaRix.Extensions;
 using Torrovio.Shared.Logging;
 

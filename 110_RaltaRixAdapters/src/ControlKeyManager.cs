@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using RaltaRix.Automation;
-using RaltaRix.FrameworkAPI;
 
 namespace RaltaRix.Adapters
 {

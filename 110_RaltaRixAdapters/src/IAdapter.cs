@@ -13,7 +13,6 @@ using RaltaRix.DynamicMembers;
 using RaltaRix.Security;
 using RaltaRix.Serialization;
 using RaltaRix.Serialization.CodeDom;
-using RaltaRix.Storage;
 using RaltaRix.Adapters.Xray;
 
 namespace RaltaRix.Adapters

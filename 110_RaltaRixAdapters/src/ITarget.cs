@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Threading;
-using RaltaRix.Modeling.Controls;
 
 namespace RaltaRix.Adapters
 {

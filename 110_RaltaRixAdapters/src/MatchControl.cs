@@ -427,7 +427,7 @@ namespace RaltaRix.Adapters
 				{
 					case UseKeysOrQuery.None:
 						{
-							if (oldUseKeysOrQuery == UseKeysOrQuery.Query)
+							if (oldUseKeysOrQuery == UseKeysOrQuery.UseQuery)
 							{
 								MessageBox.Show(NOT_ALLOWED_MESSAGE, MATCHRULE_INFO_HEADER, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								return;
@@ -439,7 +439,7 @@ namespace RaltaRix.Adapters
 
 					case UseKeysOrQuery.UseKeys:
 						{
-							if (oldUseKeysOrQuery == UseKeysOrQuery.Query)
+							if (oldUseKeysOrQuery == UseKeysOrQuery.UseQuery)
 							{
 								MessageBox.Show(NOT_ALLOWED_MESSAGE, MATCHRULE_INFO_HEADER, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								return;
@@ -470,7 +470,7 @@ namespace RaltaRix.Adapters
 						}
 						break;
 
-					case UseKeysOrQuery.Query:
+					case UseKeysOrQuery.UseQuery:
 						{
 							if (IsMatched)
 							{
@@ -507,7 +507,7 @@ namespace RaltaRix.Adapters
 				}
 
 				//add executequery method if query is enabled
-				if (mUseKeysOrQuery == UseKeysOrQuery.Query)
+				if (mUseKeysOrQuery == UseKeysOrQuery.UseQuery)
 				{
 					AddDynamicQueryExecuteMethod();
 				}
@@ -539,7 +539,7 @@ namespace RaltaRix.Adapters
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[MemberVisibility(MemberVisibilityLevel.Public)]
-		public virtual bool CanExecuteQuery { get { return UseKeysOrQuery == UseKeysOrQuery.Query; } }
+		public virtual bool CanExecuteQuery { get { return UseKeysOrQuery == UseKeysOrQuery.UseQuery; } }
 
 		/// <summary>
 		/// Gets or sets a value indicating whether [use keys].
@@ -911,7 +911,7 @@ namespace RaltaRix.Adapters
 		[MemberVisibility(MemberVisibilityLevel.Public)]
 		public virtual bool AttachInternal(ITarget target)
 		{
-			MatchControl self = UseKeysOrQuery != UseKeysOrQuery.Query ? SetupCloning(target) : this;
+			MatchControl self = UseKeysOrQuery != UseKeysOrQuery.UseQuery ? SetupCloning(target) : this;
 
 			if (self.Target != null)
 				return true;
@@ -1216,7 +1216,7 @@ namespace RaltaRix.Adapters
 		/// <returns>A control instance matching the key.</returns>
 		[MemberVisibility(MemberVisibilityLevel.Public)]
 		[Description("Gets the unique key instance for the control")]
-		public virtual IComponent GetKeyInstance(Design.Key key)
+		public virtual IComponent GetKeyInstance(RaltaRix.Design.Key key)
 		{
 			if (key == null)
 			{
@@ -1402,7 +1402,7 @@ namespace RaltaRix.Adapters
 				}
 
 				var statusService = Site.GetService<Torrovio.RaltaRix.Services.IRuntimeStatusService>(true);
-				if (statusService.GetStatus() == Torrovio.RaltaRix.Services.RuntimeStatus.Executing)
+				if (statusService.GetStatus() == Torrovio.RaltaRix.Services.RuntimeStatus.Started)
 				{
 					var services = Site.GetService<Torrovio.RaltaRix.Services.IRuntimeServiceProvider>(true);
 					var tracker = services.TryGetInstance<Automation.IExecutionTracker>();

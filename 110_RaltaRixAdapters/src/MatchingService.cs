@@ -229,7 +229,7 @@ namespace RaltaRix.Adapters
         {
             bool matched = false;
             MatchControl matchControl = control as MatchControl;
-            if (matchControl != null && matchControl.UseKeysOrQuery == Torrovio.RaltaRix.UseKeysOrQuery.AlwaysUseQuery && !executingQuery)
+            if (matchControl != null && matchControl.UseKeysOrQuery == Torrovio.RaltaRix.UseKeysOrQuery.UseQuery && !executingQuery)
             {
                 return matched;
             }

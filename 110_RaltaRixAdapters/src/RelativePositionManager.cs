@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Targets;
+using RaltaRix.Adapters.MatchRules;
 using RaltaRix.Design;
 using RaltaRix.ApplicationFramework;
 

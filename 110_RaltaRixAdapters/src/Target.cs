@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using RaltaRix.Diagnostics;
-using RaltaRix.Exceptions;
 using RaltaRix.ApplicationFramework;
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
@@ -11,6 +10,7 @@ using RaltaRix.Services;
 using System.Windows.Forms.Design;
 using System.Threading;
 using Torrovio.Exceptions;
+using RaltaRix.Utils.Extensions;
 using System.Threading.Tasks;
 
 namespace RaltaRix.Adapters

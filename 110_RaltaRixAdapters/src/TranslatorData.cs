@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torrovio.Shared.Service;
 using System.Xml.XPath;
 using System.IO;
 using System.Xml.Schema;

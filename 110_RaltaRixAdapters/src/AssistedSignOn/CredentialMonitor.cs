@@ -83,7 +83,7 @@ namespace RaltaRix.Adapters.AssistedSignOn
 			mTestStatusService = adapter.Site.GetService(typeof(Broker.ITestStatusService)) as Broker.ITestStatusService;
 
 			string friendlyName = String.IsNullOrEmpty(adapter.FriendlyName) ? ApplicationKey : adapter.FriendlyName;
-			mCredentialParameter = new CredentialParameter(CredentialParameterType.Adapter, friendlyName, adapter.UniqueId.ToString(), "");
+			mCredentialParameter = new CredentialParameter(CredentialParameterType.AdapterFriendlyName, friendlyName, adapter.UniqueId.ToString(), "");
 
 			//
 			// Create the mappings from controls to what type they are

@@ -7,6 +7,7 @@ using RaltaRix.TypeManagement;
 using System.Windows.Forms;
 using RaltaRix.Design;
 using RaltaRix.RobotInspector;
+using RaltaRix.ComponentModel;
 
 
 namespace RaltaRix.Adapters.Controls

@@ -6,6 +6,7 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.TypeManagement;
 using System.Windows.Forms;
 using RaltaRix.Design;
+using RaltaRix.ComponentModel;
 
 
 namespace RaltaRix.Adapters.Controls

@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Windows.Forms;
 using Torrovio.Exceptions;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Logging.PLogTraceHelpers;
 using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Adapters.Controls

@@ -157,9 +157,17 @@ namespace RaltaRix.Adapters.Controls
 			VerifyControlTarget().SendKeys(keys, true);
 		}
 
-		public virtual Image GetScreenShot()
+		public virtual System.Drawing.Image GetScreenShot()
 		{
 			return VerifyControlTarget().GetScreenShot();
+		}
+
+		/// <summary>
+		/// Whether the text matches the wildcard pattern, in which '*' stands for any text; the case counts.
+		/// </summary>
+		public static bool CompareWildcardString(string wildcard, string text)
+		{
+			return TextMatchHelper.IsMatch(TextMatchMode.Wildcard, text, wildcard, false, System.Globalization.CultureInfo.InvariantCulture, false, false);
 		}
 
 		/// <summary>Sets the value the recorder took from the control; for a plain control, its text.</summary>

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.TypeManagement;
+using RaltaRix.ComponentModel;
 
 namespace RaltaRix.Adapters.Controls
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Automation.Utility;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
@@ -9,6 +8,7 @@ using Torrovio.Shared;
 using System;
 using System.Data;
 using Description = System.ComponentModel.DescriptionAttribute;
+using RaltaRix.ComponentModel;
 
 namespace RaltaRix.Adapters.Controls
 {

@@ -3,10 +3,8 @@ using System.ComponentModel;
 using System.Drawing;
 using RaltaRix;
 using RaltaRix.Design;
-using RaltaRix.Odata;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
-using RaltaRix.Adapters.Find;
 using RaltaRix.Adapters.Targets;
 
 namespace RaltaRix.Adapters.Controls
@@ -137,8 +135,8 @@ namespace RaltaRix.Adapters.Controls
 		[MemberVisibility(MemberVisibilityLevel.Internal)]
 		public override Torrovio.RaltaRix.UseKeysOrQuery UseKeysOrQuery 
 		{
-			// Pinned to DoNotUse for the same reason as UseKeys, and assignments are dropped.
-			get {return Torrovio.RaltaRix.UseKeysOrQuery.DoNotUse;}
+			// Pinned to None for the same reason as UseKeys, and assignments are dropped.
+			get {return Torrovio.RaltaRix.UseKeysOrQuery.None;}
 			set{} // ignore it
 		}
 		#endregion

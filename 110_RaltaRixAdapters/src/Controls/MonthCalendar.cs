@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using RaltaRix;
 using RaltaRix.Design;
-using RaltaRix.Odata;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
-using RaltaRix.Adapters.Find;
 using RaltaRix.Adapters.Targets;
 
 namespace RaltaRix.Adapters.Controls

@@ -5,6 +5,7 @@ using RaltaRix.ApplicationFramework.AssistedSignOn;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using Torrovio.RaltaRix;
+using RaltaRix.ComponentModel;
 
 namespace RaltaRix.Adapters.Controls
 {

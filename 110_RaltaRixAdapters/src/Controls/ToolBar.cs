@@ -52,7 +52,7 @@ namespace RaltaRix.Adapters.Controls
 
 			// Only the first button with the identifier is returned, even if several share it.
 			// Each call wraps that button in a new ToolBarButton instance.
-			foreach (var button in toolbarTarget.Buttons)
+			foreach (IToolBarButtonTarget button in toolbarTarget.Buttons)
 			{
 				if (button.ButtonId != buttonId) 
                     continue;
@@ -76,7 +76,7 @@ namespace RaltaRix.Adapters.Controls
 			var toolbarTarget = VerifyToolBarTarget();
 			ToolBarButton toolbarControl = null;
 
-			foreach (var button in toolbarTarget.Buttons)
+			foreach (IToolBarButtonTarget button in toolbarTarget.Buttons)
 			{
 			    // The != operator on strings is an ordinal, case-sensitive comparison. A null
 			    // buttonText matches only a button whose text is null.

@@ -192,8 +192,8 @@ namespace RaltaRix.Adapters.Controls
         [ Browsable(false), ExtendedMetadata(true), MemberVisibility(MemberVisibilityLevel.Developer) ]
         public override UseKeysOrQuery UseKeysOrQuery
         {
-            // Always UseDefault. The setter discards the value.
-            get { return UseKeysOrQuery.UseDefault; }
+            // Always None, the default. The setter discards the value.
+            get { return UseKeysOrQuery.None; }
             set { }
         }
 

@@ -764,7 +764,7 @@ namespace RaltaRix.Adapters.Controls
         /// <summary>
         /// Raised when a cell is clicked with the mouse.
         /// </summary>
-        [ExpeditorPropertyDefinition("TreeGridCellClick", ValueSource.EventArgs, "Row,Column,Path")]
+        [ExpeditorPropertyDefinition("TreeGridCellClick", ValueSource.EventArgs, "Row,Column,Path", ValueSetTechnique.None, "")]
         [Description("Fires when a cell is clicked with the mouse.")]
         public event TreeGridTargetEventHandler TreeGridCellClicked
         {
@@ -784,7 +784,7 @@ namespace RaltaRix.Adapters.Controls
         /// <summary>
         /// Raised when a cell is double-clicked with the mouse.
         /// </summary>
-        [ExpeditorPropertyDefinition("TreeGridCellDoubleClick", ValueSource.EventArgs, "Row,Column,Path")]
+        [ExpeditorPropertyDefinition("TreeGridCellDoubleClick", ValueSource.EventArgs, "Row,Column,Path", ValueSetTechnique.None, "")]
         [Description("Fires when a cell is double-clicked with the mouse.")]
         public event TreeGridTargetEventHandler TreeGridCellDoubleClicked
         {
@@ -801,7 +801,7 @@ namespace RaltaRix.Adapters.Controls
         /// <summary>
         /// Raised when a cell is selected with the mouse or keyboard.
         /// </summary>
-        [ExpeditorPropertyDefinition("TreeGridCellSelect", ValueSource.EventArgs, "Row,Column,Path")]
+        [ExpeditorPropertyDefinition("TreeGridCellSelect", ValueSource.EventArgs, "Row,Column,Path", ValueSetTechnique.None, "")]
         [Description("Fires when a cell is selected with the mouse or keyboard.")]
         public event TreeGridTargetEventHandler TreeGridCellSelected
         {

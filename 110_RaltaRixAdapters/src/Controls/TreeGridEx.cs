@@ -5,7 +5,6 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Security;
-using RaltaRix.Targets;
 using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Adapters.Controls

@@ -1,4 +1,3 @@
-using RaltaRix.Automation.Framework;
 using RaltaRix.CrossPlatform.Prototypes;
 using System;
 

@@ -157,7 +157,7 @@ namespace RaltaRix.Adapters.Interop
 						info.GetTypeAttr(out typeAttributePointer);
 
 						var typeAttributes =
-							(TYPEATTR)Marshal.PtrToStructure(typeAttributePointer, typeof(TYPEATTR));
+							(System.Runtime.InteropServices.ComTypes.TYPEATTR)Marshal.PtrToStructure(typeAttributePointer, typeof(System.Runtime.InteropServices.ComTypes.TYPEATTR));
 						type = FindTypeInAssembly(typeAttributes.guid, assembly);
 						
 					} 

@@ -1,4 +1,4 @@
-namespace RaltaRix.Modeling.Controls
+namespace RaltaRix.Adapters
 {
 	/// <summary>
 	/// Marks a target that groups the targets under it into one logical unit (a form, a document,

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using RaltaRix.Modeling.Controls;
 
 namespace RaltaRix.Adapters.Targets
 {

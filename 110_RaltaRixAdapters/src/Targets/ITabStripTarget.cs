@@ -6,7 +6,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a TabStrip framework node.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Tab Strip")]
+	[NormalizedEventsNameAttribute("Tab Strip")]
 	public interface ITabStripTarget 
 		: IControlTarget
 	{

@@ -5,7 +5,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a TextBoxBase framework node.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Text Box")]
+	[NormalizedEventsNameAttribute("Text Box")]
 	public interface ITextBoxBaseTarget
 		: IControlTarget
 	{

@@ -9,7 +9,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a ToolBar button framework object.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Tool Bar Button")]
+	[NormalizedEventsNameAttribute("Tool Bar Button")]
 	public interface IToolBarButtonTarget : ITarget
 	{
 		#region Properties

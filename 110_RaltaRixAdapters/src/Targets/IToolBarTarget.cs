@@ -6,7 +6,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a ToolBar framework object.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Tool Bar")]
+	[NormalizedEventsNameAttribute("Tool Bar")]
 	public interface IToolBarTarget: IControlTarget, ILogicalContainer
 	{
 		#region Properties

@@ -6,7 +6,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a TrackBar framework node.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Track Bar")]
+	[NormalizedEventsNameAttribute("Track Bar")]
 	public interface ITrackBarTarget
 		: IControlTarget
 	{

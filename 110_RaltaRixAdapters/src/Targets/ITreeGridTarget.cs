@@ -3,7 +3,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a TreeGrid framework object.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Tree Grid")]
+	[NormalizedEventsNameAttribute("Tree Grid")]
 	public interface ITreeGridTarget : IGridTarget
 	{
 		#region Properties

@@ -5,7 +5,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a checkable TreeNode framework node.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Tree View Checked")]
+	[NormalizedEventsNameAttribute("Tree View Checked")]
 	public interface ITreeViewCheckedTarget
 		: ITreeViewTarget
 	{

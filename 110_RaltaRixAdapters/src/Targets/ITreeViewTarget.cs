@@ -7,7 +7,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a TreeView framework node.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Tree View")]
+	[NormalizedEventsNameAttribute("Tree View")]
 	public interface ITreeViewTarget
 		: IControlTarget
 	{

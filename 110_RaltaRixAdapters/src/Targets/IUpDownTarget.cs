@@ -3,7 +3,7 @@ namespace RaltaRix.Adapters.Targets
 	/// <summary>
 	/// Interface that provides programmatic access to a UpDown framework node.
 	/// </summary>
-	[Attributes.NormalizedEventsNameAttribute("Up Down")]
+	[NormalizedEventsNameAttribute("Up Down")]
 	public interface IUpDownTarget
 		: IControlTarget
 	{

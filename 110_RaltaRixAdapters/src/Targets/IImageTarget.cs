@@ -1,0 +1,10 @@
+namespace RaltaRix.Adapters.Targets
+{
+    /// <summary>
+    /// An image or picture element.
+    /// </summary>
+    [NormalizedEventsName("Image")]
+    public interface IImageTarget : IControlTarget
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace RaltaRix.Adapters.Targets
+{
+    /// <summary>
+    /// A static text label.
+    /// </summary>
+    [NormalizedEventsName("Label")]
+    public interface ILabelTarget : IControlTarget
+    {
+    }
+}
