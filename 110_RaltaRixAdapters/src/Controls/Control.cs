@@ -163,11 +163,16 @@ namespace RaltaRix.Adapters.Controls
 		}
 
 		/// <summary>
-		/// Whether the text matches the wildcard pattern, in which '*' stands for any text; the case counts.
+		/// Whether the whole text matches the wildcard pattern, in which '*' stands for any run of
+		/// characters and '?' for one character; the case counts.
 		/// </summary>
 		public static bool CompareWildcardString(string wildcard, string text)
 		{
-			return TextMatchHelper.IsMatch(TextMatchMode.Wildcard, text, wildcard, false, System.Globalization.CultureInfo.InvariantCulture, false, false);
+			if (wildcard == null || text == null)
+				return wildcard == text;
+
+			string pattern = "^" + System.Text.RegularExpressions.Regex.Escape(wildcard).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+			return System.Text.RegularExpressions.Regex.IsMatch(text, pattern, System.Text.RegularExpressions.RegexOptions.Singleline);
 		}
 
 		/// <summary>Sets the value the recorder took from the control; for a plain control, its text.</summary>
