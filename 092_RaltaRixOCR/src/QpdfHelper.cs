@@ -185,12 +185,12 @@ namespace RaltaRix.OCR
                 //Copy the output into managed memory
                 Marshal.Copy(outputPtr, processedBytes, 0, outputLength);
 
-                string processedOutput = Encoding.Latin1.GetString(processedBytes);
+                string processedOutput = Encoding.GetEncoding(28591).GetString(processedBytes);
 
                 //Neutralize text-showing operators
                 processedOutput = Regex.Replace(processedOutput, "TJ[\r]?\n", "JT\n", RegexOptions.IgnoreCase);
 
-                MemoryStream processedStream = new MemoryStream(Encoding.Latin1.GetBytes(processedOutput));
+                MemoryStream processedStream = new MemoryStream(Encoding.GetEncoding(28591).GetBytes(processedOutput));
 
                 return processedStream;
             }

@@ -33,7 +33,7 @@ namespace Torrovio.Core.ComponentServices
             {
                 if (!mInitialized)
                 {
-                    List<ServiceInformation> servicesInformationCollection = mDIProvider.GetRegisteredServices();
+                    IEnumerable<ServiceInformation> servicesInformationCollection = mDIProvider.GetRegisteredServices();
 
                     foreach (ServiceInformation serviceInformation in servicesInformationCollection)
                     {

@@ -79,7 +79,7 @@ namespace Torrovio.Core.ComponentServices
 
         public IEnumerable<MemberInfo> GetMember(string memberName, MemberTypes memberType, object instance)
         {
-            return GetMember(memberName, memberType, instance, MemberFlags.HiddenMembers | MemberFlags.SystemMembers | MemberFlags.DynamicMembers | MemberFlags.ExtensionMembers);
+            return GetMember(memberName, memberType, instance, MemberFlags.AlwaysHidden | MemberFlags.System | MemberFlags.Dynamic | MemberFlags.Extension);
         }
 
         public IEnumerable<MemberInfo> GetMember(string memberName, MemberTypes memberType, object instance, MemberFlags memberFlags)
@@ -104,17 +104,17 @@ namespace Torrovio.Core.ComponentServices
 
         public PropertyInfo GetProperty(string propertyName, object instance)
         {
-            return GetProperty(propertyName, instance, MemberFlags.HiddenMembers | MemberFlags.SystemMembers | MemberFlags.DynamicMembers | MemberFlags.ExtensionMembers);
+            return GetProperty(propertyName, instance, MemberFlags.AlwaysHidden | MemberFlags.System | MemberFlags.Dynamic | MemberFlags.Extension);
         }
 
         public IEnumerable<MethodInfo> GetMethod(string methodName, object instance)
         {
-            return GetMethod(methodName, instance, MemberFlags.HiddenMembers | MemberFlags.SystemMembers | MemberFlags.DynamicMembers | MemberFlags.ExtensionMembers);
+            return GetMethod(methodName, instance, MemberFlags.AlwaysHidden | MemberFlags.System | MemberFlags.Dynamic | MemberFlags.Extension);
         }
 
         public EventInfo GetEvent(string eventName, object instance)
         {
-            return GetEvent(eventName, instance, MemberFlags.HiddenMembers | MemberFlags.SystemMembers | MemberFlags.DynamicMembers | MemberFlags.ExtensionMembers);
+            return GetEvent(eventName, instance, MemberFlags.AlwaysHidden | MemberFlags.System | MemberFlags.Dynamic | MemberFlags.Extension);
         }
 
         public IEnumerable<PropertyInfo> GetProperties(object instanceOrType, MemberFlags memberFlags, PropertyFlags propertyFlags)
@@ -142,7 +142,7 @@ namespace Torrovio.Core.ComponentServices
             foreach (PropertyInfo propInfo in properties)
             {
                 //skip hidden properties
-                if (!memberFlags.HasFlag(MemberFlags.HiddenMembers))
+                if (!memberFlags.HasFlag(MemberFlags.AlwaysHidden))
                 {
                     object[] attributes = mAttributeDictionaryService.GetCustomAttributes(propInfo, type, true);
                     if (attributes.Any(attribute => attribute is MemberVisibilityAttribute && ((MemberVisibilityAttribute)attribute).Level == MemberVisibilityLevel.Hidden))
@@ -150,16 +150,16 @@ namespace Torrovio.Core.ComponentServices
                 }
 
                 // Handle indexed properties             
-                if (propertyFlags.HasFlag(PropertyFlags.IncludeIndexedProperties) || propInfo.GetIndexParameters().Length == 0)
+                if (propertyFlags.HasFlag(PropertyFlags.Index) || propInfo.GetIndexParameters().Length == 0)
                 {
                     //add inherited properties if not flagged
-                    if (propertyFlags.HasFlag(PropertyFlags.InheritedProperties) || mReflectorService.IsLowestProperty(type, propInfo))
+                    if (propertyFlags.HasFlag(PropertyFlags.Lowest) || mReflectorService.IsLowestProperty(type, propInfo))
                         filteredProperties.Add(propInfo);
                 }
             }
 
             // Check for dynamic members
-            if (memberFlags.HasFlag(MemberFlags.DynamicMembers))
+            if (memberFlags.HasFlag(MemberFlags.Dynamic))
             {
                 var dynamicTypeInstance = instanceOrType as IDynamicMemberProvider;
                 if (dynamicTypeInstance?.DynamicMembers != null)
@@ -167,7 +167,7 @@ namespace Torrovio.Core.ComponentServices
                     foreach (PropertyInfo propInfo in dynamicTypeInstance.DynamicMembers.GetProperties())
                     {
                         //skip hidden dynamic properties
-                        if (!memberFlags.HasFlag(MemberFlags.HiddenMembers))
+                        if (!memberFlags.HasFlag(MemberFlags.AlwaysHidden))
                         {
                             DynamicPropertyInfo dynamicPropInfo = propInfo as DynamicPropertyInfo;
                             if (dynamicPropInfo != null && dynamicPropInfo.Visibility == MemberVisibilityLevel.Hidden)
@@ -180,11 +180,11 @@ namespace Torrovio.Core.ComponentServices
             }
 
             // Check for system properties
-            if (memberFlags.HasFlag(MemberFlags.SystemMembers))
+            if (memberFlags.HasFlag(MemberFlags.System))
                 filteredProperties.AddRange(mReflectorService.GetSystemProperties(instanceOrType));
 
             //Get extension properties
-            if (memberFlags.HasFlag(MemberFlags.ExtensionMembers))
+            if (memberFlags.HasFlag(MemberFlags.Extension))
             {
                 Type[] extensionTypes = mExtensionHelperService.GetExtensionTypes(instanceOrType);
                 foreach (Type extensionType in extensionTypes)
@@ -192,7 +192,7 @@ namespace Torrovio.Core.ComponentServices
             }
 
             // Check for component specific members
-            if (memberFlags.HasFlag(MemberFlags.DynamicMembers))
+            if (memberFlags.HasFlag(MemberFlags.Dynamic))
             {
                 if (instanceOrType is IDesignComponent designComponent && designComponent.Site != null)
                 {
@@ -229,18 +229,18 @@ namespace Torrovio.Core.ComponentServices
             //remove hidden methods and private accessor methods (get_XXX|set_XXX|add_XXX|remove_XXX)
             for (int i = methods.Count - 1; i >= 0; i--)
             {
-                bool remove = !memberFlags.HasFlag(MemberFlags.HiddenMembers) && mAttributeDictionaryService.GetCustomAttributes(methods[i], type, true).Any(attribute => attribute is MemberVisibilityAttribute && ((MemberVisibilityAttribute)attribute).Level == MemberVisibilityLevel.Hidden);
+                bool remove = !memberFlags.HasFlag(MemberFlags.AlwaysHidden) && mAttributeDictionaryService.GetCustomAttributes(methods[i], type, true).Any(attribute => attribute is MemberVisibilityAttribute && ((MemberVisibilityAttribute)attribute).Level == MemberVisibilityLevel.Hidden);
                 bool privateAccessor = methods[i].IsSpecialName;
                 if (remove || privateAccessor)
                     methods.RemoveAt(i);
             }
 
             // Check for system member
-            if (memberFlags.HasFlag(MemberFlags.SystemMembers))
+            if (memberFlags.HasFlag(MemberFlags.System))
                 methods.AddRange(mReflectorService.GetSystemMethods(instanceOrType));
 
             // Check for dynamic members
-            if (memberFlags.HasFlag(MemberFlags.DynamicMembers))
+            if (memberFlags.HasFlag(MemberFlags.Dynamic))
             {
                 var dynamicTypeInstance = instanceOrType as IDynamicMemberProvider;
                 if (dynamicTypeInstance?.DynamicMembers != null)
@@ -248,7 +248,7 @@ namespace Torrovio.Core.ComponentServices
                     foreach (MethodInfo methodInfo in dynamicTypeInstance.DynamicMembers.GetMethods())
                     {
                         //skip hidden dynamic methods
-                        if (!memberFlags.HasFlag(MemberFlags.HiddenMembers))
+                        if (!memberFlags.HasFlag(MemberFlags.AlwaysHidden))
                         {
                             DynamicMethodInfo dynamicMethodInfo = methodInfo as DynamicMethodInfo;
                             if (dynamicMethodInfo != null && dynamicMethodInfo.Visibility == MemberVisibilityLevel.Hidden)
@@ -261,7 +261,7 @@ namespace Torrovio.Core.ComponentServices
             }
 
             //Get extension methods
-            if (memberFlags.HasFlag(MemberFlags.ExtensionMembers))
+            if (memberFlags.HasFlag(MemberFlags.Extension))
             {
                 Type[] extensionTypes = mExtensionHelperService.GetExtensionTypes(instanceOrType);
                 foreach (Type extensionType in extensionTypes)
@@ -271,7 +271,7 @@ namespace Torrovio.Core.ComponentServices
             }
 
             // Check for component specific members (includes project scoped)
-            if (memberFlags.HasFlag(MemberFlags.DynamicMembers))
+            if (memberFlags.HasFlag(MemberFlags.Dynamic))
             {
                 if (instanceOrType is IDesignComponent designComponent && designComponent.Site != null)
                 {
@@ -292,7 +292,7 @@ namespace Torrovio.Core.ComponentServices
                 }
             }
 
-            if (memberFlags.HasFlag(MemberFlags.DynamicMembers))
+            if (memberFlags.HasFlag(MemberFlags.Dynamic))
                 methods.AddRange(mScriptMethodService.GetScriptMethods(type));
 
             return methods;
@@ -303,10 +303,10 @@ namespace Torrovio.Core.ComponentServices
             if (designComponent == null)
                 throw new ArgumentNullException("designComponent");
 
-            if (!mComponentInfoService.IsDesignComponentKind(designComponent, Torrovio.RaltaRix.DesignComponentKind.FlowComponent))
+            if (!mComponentInfoService.IsDesignComponentKind(designComponent, Torrovio.RaltaRix.DesignComponentKind.Automation))
                 return null;
 
-            return GetMethods(designComponent, MemberFlags.DynamicMembers).SingleOrDefault(m => m is IDynamicMember && !(m is EntryPointMethodInfo));
+            return GetMethods(designComponent, MemberFlags.Dynamic).SingleOrDefault(m => m is IDynamicMember && !(m is EntryPointMethodInfo));
         }
 
         public bool ContainsExitPoint(IDesignComponent designComponent)
@@ -342,14 +342,14 @@ namespace Torrovio.Core.ComponentServices
             //remove hidden events and private accessor methods (get_XXX|set_XXX|add_XXX|remove_XXX)
             for (int i = events.Count - 1; i >= 0; i--)
             {
-                bool remove = !memberFlags.HasFlag(MemberFlags.HiddenMembers) && mAttributeDictionaryService.GetCustomAttributes(events[i], type, true).Any(attribute => attribute is MemberVisibilityAttribute && ((MemberVisibilityAttribute)attribute).Level == MemberVisibilityLevel.Hidden);
+                bool remove = !memberFlags.HasFlag(MemberFlags.AlwaysHidden) && mAttributeDictionaryService.GetCustomAttributes(events[i], type, true).Any(attribute => attribute is MemberVisibilityAttribute && ((MemberVisibilityAttribute)attribute).Level == MemberVisibilityLevel.Hidden);
                 bool privateAccessor = events[i].IsSpecialName;
                 if (remove || privateAccessor)
                     events.RemoveAt(i);
             }
 
             // Check for dynamic members
-            if (memberFlags.HasFlag(MemberFlags.DynamicMembers))
+            if (memberFlags.HasFlag(MemberFlags.Dynamic))
             {
                 var dynamicTypeInstance = instanceOrType as IDynamicMemberProvider;
                 if (dynamicTypeInstance?.DynamicMembers != null)
@@ -357,7 +357,7 @@ namespace Torrovio.Core.ComponentServices
                     foreach (EventInfo eventInfo in dynamicTypeInstance.DynamicMembers.GetEvents())
                     {
                         //skip hidden dynamic events
-                        if (!memberFlags.HasFlag(MemberFlags.HiddenMembers))
+                        if (!memberFlags.HasFlag(MemberFlags.AlwaysHidden))
                         {
                             DynamicEventInfo dynamicEventInfo = eventInfo as DynamicEventInfo;
                             if (dynamicEventInfo != null && dynamicEventInfo.Visibility == MemberVisibilityLevel.Hidden)
@@ -370,7 +370,7 @@ namespace Torrovio.Core.ComponentServices
             }
 
             //Get extension events
-            if (memberFlags.HasFlag(MemberFlags.ExtensionMembers))
+            if (memberFlags.HasFlag(MemberFlags.Extension))
             {
                 Type[] extensionTypes = mExtensionHelperService.GetExtensionTypes(instanceOrType);
                 foreach (Type extensionType in extensionTypes)
@@ -378,7 +378,7 @@ namespace Torrovio.Core.ComponentServices
             }
 
             // Check for component specific members
-            if (memberFlags.HasFlag(MemberFlags.DynamicMembers))
+            if (memberFlags.HasFlag(MemberFlags.Dynamic))
             {
                 if (instanceOrType is IDesignComponent designComponent && designComponent.Site != null)
                 {
@@ -433,7 +433,7 @@ namespace Torrovio.Core.ComponentServices
             if (placeholder != null && placeholder.IsPlaceholder(instance))
                 return placeholder.GetProperty(propertyName, instance);
 
-            PropertyInfo[] properties = GetProperties(instance, memberFlags, PropertyFlags.IncludeIndexedProperties | PropertyFlags.InheritedProperties)
+            PropertyInfo[] properties = GetProperties(instance, memberFlags, PropertyFlags.Index | PropertyFlags.Lowest)
                     .Where(p => p.Name == propertyName).ToArray();
 
             //On a performance machine, this could return 2 properties, one from the base and one from the type.

@@ -73,18 +73,18 @@ namespace Torrovio.Core.ComponentServices
             string containerId;
             var isScoped = mScopedAutomationHelper.IsScoped(automationId, out containerId);
             if (!isScoped)
-                return restrictions.AllowedExecutionType.HasFlag(AllowedExecutionType.External);
+                return restrictions.AllowedExecutionType.HasFlag(AllowedExecutionType.Unscoped);
 
             // Scoped it must be Private or Internal to get past here
-            if (!restrictions.AllowedExecutionType.HasAnyFlag(AllowedExecutionType.Internal | AllowedExecutionType.Private))
+            if (!restrictions.AllowedExecutionType.HasAnyFlag(AllowedExecutionType.Application | AllowedExecutionType.AutomationSet))
                 return false;
 
             // Check if the expected execution context is correct
             var containerKind = mComponentInfoService.GetDesignComponentKind(new ComponentIdentity(containerId));
-            if (containerKind == DesignComponentKind.Composite && !restrictions.AllowedExecutionType.HasFlag(AllowedExecutionType.Internal))
+            if (containerKind == DesignComponentKind.Adapter && !restrictions.AllowedExecutionType.HasFlag(AllowedExecutionType.Application))
                 return false;
 
-            if (containerKind == DesignComponentKind.Component && !restrictions.AllowedExecutionType.HasFlag(AllowedExecutionType.Private))
+            if (containerKind == DesignComponentKind.AutomationSet && !restrictions.AllowedExecutionType.HasFlag(AllowedExecutionType.AutomationSet))
                 return false;
 
             // Component may not be an IComponent e.g. if it's a service being executed

@@ -5,6 +5,7 @@ using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Services;
+using System.IO;
 using System.Reflection;
 
 namespace Torrovio.Core.ScopedMembers.Services;
@@ -61,7 +62,7 @@ public class AutomationMemberInfoService : IAutomationMemberInfoService
             return false;
         }
 
-        var designComponent = mComponentDictionaryService.GetDesignComponentNoStart(componentId, throwOnNotFound: true);
+        var designComponent = mComponentDictionaryService.GetDesignComponentNoStart(componentId, throwIfNotFound: true);
 
         methodInfo = mReflectorService
                         .GetDynamicMethods(designComponent)
@@ -105,7 +106,7 @@ public class AutomationMemberInfoService : IAutomationMemberInfoService
             return false;
         }
 
-        var designComponent = mComponentDictionaryService.GetDesignComponentNoStart(componentId, throwOnNotFound: true);
+        var designComponent = mComponentDictionaryService.GetDesignComponentNoStart(componentId, throwIfNotFound: true);
 
         methodInfo = mReflectorService
             .GetDynamicMethods(designComponent)

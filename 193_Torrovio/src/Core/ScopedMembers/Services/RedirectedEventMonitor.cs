@@ -48,7 +48,7 @@ public class RedirectedEventMonitor : IRedirectedEventMonitor, RaltaRix.IStartup
 
     private void ProcessEvent(Models.RedirectedEventModel redirectedEventModel)
     {
-        var component = mComponentDictionary.Get(redirectedEventModel.DirectedFromId, throwOnNotFound: false);
+        var component = mComponentDictionary.Get(redirectedEventModel.DirectedFromId, throwIfNotFound: false);
 
         if (component == null)
         {

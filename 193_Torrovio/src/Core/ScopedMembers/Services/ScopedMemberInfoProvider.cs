@@ -100,7 +100,7 @@ public class ScopedMemberInfoProvider : IScopedMemberInfoProvider
 
     private IEnumerable<PropertyInfo> GetFabricatedPropertyInfos(ComponentIdentity ownerId)
     {
-        var designComponent = mComponentDictionary.GetDesignComponent(ownerId, throwOnNotFound: false);
+        var designComponent = mComponentDictionary.GetDesignComponent(ownerId, throwIfNotFound: false);
 
         if (designComponent == null)
         {
@@ -111,7 +111,7 @@ public class ScopedMemberInfoProvider : IScopedMemberInfoProvider
         var getters = new List<ScopedAutomationInfo>();
         var setters = new List<ScopedAutomationInfo>();
 
-        var scopedAutomationIds = mScopedAutomationHelper.GetScopedAutomationIds(designComponent, includeTargetedAutomations: true);
+        var scopedAutomationIds = mScopedAutomationHelper.GetScopedAutomationIds(designComponent, includePrivate: true);
 
         foreach (var automationId in scopedAutomationIds)
         {
