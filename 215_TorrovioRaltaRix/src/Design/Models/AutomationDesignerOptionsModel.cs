@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Torrovio.RaltaRix.Design.Models;
 
-[Configuration("TorrovioStudioConfig")]
+[Configuration("TorrovioStudioConfig", ConfigurationLocation.Default)]
 public class AutomationDesignerOptionsModel : ICloneable
 {
     /// <summary>
