@@ -1,0 +1,134 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Reflection;
+using Moq;
+using RaltaRix.Design;
+using Torrovio.Core.ComponentServices;
+using Torrovio.Core.Services;
+using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Services;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.System.Services;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class CoreComponentServicesTests
+    {
+        private class ScopedHelper : IScopedAutomationHelper
+        {
+            public string Container;
+            public string InstanceContainer;
+            public System.Collections.Generic.IEnumerable<string> GetScopedAutomationIds(IComponent designComponent, bool includePrivate) => throw new NotSupportedException();
+            public System.Collections.Generic.IEnumerable<string> GetScopedAutomationIds(string designComponentId, bool includePrivate) => throw new NotSupportedException();
+            public bool IsScoped(string componentId) => IsScoped(componentId, out _);
+            public bool IsScoped(string componentId, out string containerId)
+            {
+                containerId = componentId == "auto" ? Container : InstanceContainer;
+                return containerId != null;
+            }
+        }
+
+        public class Target : System.ComponentModel.Component
+        {
+            [AllowedExecution(AllowedExecutionType.Unscoped)] public void External() { }
+            [AllowedExecution(AllowedExecutionType.AutomationSet)] public void InSet() { }
+            [AllowedExecution(AllowedExecutionType.Application)] public void InApplication() { }
+        }
+
+        private static bool CanExecute(string member, string container, DesignComponentKind kind, string instanceContainer = null)
+        {
+            var helper = new ScopedHelper { Container = container, InstanceContainer = instanceContainer };
+            var info = new Mock<IComponentInfoService>();
+            info.Setup(i => i.GetDesignComponentKind(It.IsAny<ComponentIdentity>())).Returns(kind);
+            info.Setup(i => i.GetUniqueId(It.IsAny<IComponent>())).Returns(new ComponentIdentity("instance"));
+            var evaluator = new ScopedExecutionEvaluator(helper, info.Object, new DIContainer());
+            return evaluator.CanExecute("auto", typeof(Target), new Target(), typeof(Target).GetMethod(member));
+        }
+
+        [Fact]
+        public void ScopedExecutionFollowsTheMembersAllowedExecution()
+        {
+            // an automation outside any container runs only unscoped members
+            Assert.True(CanExecute(nameof(Target.External), null, DesignComponentKind.Automation));
+            Assert.False(CanExecute(nameof(Target.InSet), null, DesignComponentKind.Automation));
+
+            // inside an automation set: set members of the same set only
+            Assert.False(CanExecute(nameof(Target.External), "set", DesignComponentKind.AutomationSet, "set"));
+            Assert.True(CanExecute(nameof(Target.InSet), "set", DesignComponentKind.AutomationSet, "set"));
+            Assert.False(CanExecute(nameof(Target.InSet), "set", DesignComponentKind.AutomationSet, "other"));
+            Assert.False(CanExecute(nameof(Target.InSet), "set", DesignComponentKind.AutomationSet));
+            Assert.False(CanExecute(nameof(Target.InApplication), "set", DesignComponentKind.AutomationSet, "set"));
+
+            // inside an application
+            Assert.True(CanExecute(nameof(Target.InApplication), "app", DesignComponentKind.Adapter, "app"));
+            Assert.False(CanExecute(nameof(Target.InSet), "app", DesignComponentKind.Adapter, "app"));
+        }
+
+        public class Delayed : IDelayedInitialization, CoreServicesTests.IFirst
+        {
+            public static int Count;
+            public void Initialize() { Count++; }
+        }
+
+        [Fact]
+        public void DelayedServicesAreInitializedOnce()
+        {
+            var container = new DIContainer();
+            container.AddSingleton<CoreServicesTests.IFirst, Delayed>();
+            Delayed.Count = 0;
+            var service = new DelayedInitializationService(container);
+            service.InitializeServices();
+            service.InitializeServices();
+            Assert.Equal(1, Delayed.Count);
+        }
+
+        private class FixedVersionProductService : ProductService
+        {
+            public FixedVersionProductService(IContainerTypeService containerType)
+                : base(new Torrovio.Core.Services.UpdaterService(), new EnumService(), new FileService(null), new DirectoryService(null), containerType) { }
+            protected override Version GetFileVersion(string path) => new Version(1, 5);
+        }
+
+        [Fact]
+        public void ProductVersionsComeFromTheInstalledProductsAndTheirCache()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "core193-" + Guid.NewGuid().ToString("N"));
+            var ocr = Directory.CreateDirectory(Path.Combine(root, "ocr")).FullName;
+            var runtime = Directory.CreateDirectory(Path.Combine(root, "runtime")).FullName;
+            File.WriteAllText(Path.Combine(ocr, "version.txt"), "3.1.0");
+            File.WriteAllText(Path.Combine(runtime, "Torrovio.RobotRuntime.exe"), "");
+            // 2.0 is still downloading (no version.ready): the highest ready cache version is 1.8
+            Directory.CreateDirectory(Path.Combine(runtime, "Cache", "2.0.0.0"));
+            Directory.CreateDirectory(Path.Combine(runtime, "Cache", "1.8"));
+            File.WriteAllText(Path.Combine(runtime, "Cache", "1.8", "version.ready"), "");
+            Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_OCR_Essentials", ocr);
+            Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", runtime);
+            try
+            {
+                var runtimeHost = new Mock<IContainerTypeService>();
+                runtimeHost.Setup(c => c.GetContainerType()).Returns(ContainerType.Runtime);
+                var versions = new FixedVersionProductService(runtimeHost.Object).GetProductVersions(true);
+
+                Assert.Equal(new Version(3, 1, 0), versions["Torrovio Robotics OCR Essentials"]);
+                Assert.Equal(new Version(1, 8), versions["Torrovio Robot Runtime R25"]);
+                Assert.True(versions.ContainsKey("Torrovio Synchronization Engine"));
+                Assert.Null(versions["Torrovio Synchronization Engine"]);
+                Assert.False(versions.ContainsKey("Torrovio Robot Studio R25"));
+
+                var studioHost = new Mock<IContainerTypeService>();
+                studioHost.Setup(c => c.GetContainerType()).Returns(ContainerType.Studio);
+                var studio = new FixedVersionProductService(studioHost.Object).GetProductVersions(false);
+                Assert.False(studio.ContainsKey("Torrovio Robot Runtime R25"));
+                Assert.False(studio.ContainsKey("Torrovio Synchronization Engine"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_OCR_Essentials", null);
+                Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", null);
+                Directory.Delete(root, true);
+            }
+        }
+    }
+}
