@@ -3,7 +3,9 @@ using System.Net.Http;
 using System.Security;
 using RaltaRix.Server;
 using RaltaRix.Server.Configuration;
+using Torrovio.Authentication.Configurations;
 using Torrovio.RaltaRix.Configuration;
+using AuthenticationType = RaltaRix.Server.Configuration.AuthenticationType;
 
 namespace Torrovio.Core.Services
 {

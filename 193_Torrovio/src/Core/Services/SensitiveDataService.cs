@@ -42,7 +42,7 @@ namespace Torrovio.Core.Services
 			{
 				throw new ArgumentNullException("component");
 			}
-			return component.GetSensitive();
+			return ExtendedProperty.GetSensitive(component);
 		}
 
 		/// <summary>

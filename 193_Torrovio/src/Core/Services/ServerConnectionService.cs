@@ -4,7 +4,9 @@ using System.Security;
 using RaltaRix.Server;
 using RaltaRix.Server.Configuration;
 using Torrovio.RaltaRix;
+using Torrovio.Authentication.Configurations;
 using Torrovio.RaltaRix.Configuration;
+using AuthenticationType = RaltaRix.Server.Configuration.AuthenticationType;
 
 namespace Torrovio.Core.Services
 {
