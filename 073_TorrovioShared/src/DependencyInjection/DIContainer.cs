@@ -112,6 +112,7 @@ namespace Torrovio.Shared.DependencyInjection
                 yield return Core<IFileService, Torrovio.Shared.System.Services.FileService>();
                 yield return Core<IDirectoryService, Torrovio.Shared.System.Services.DirectoryService>();
                 yield return Core<IWaitService, Torrovio.Shared.System.Services.WaitService>();
+                yield return Core<IPauseService, Torrovio.Shared.System.Services.PauseService>();
                 yield return Core<IZipFileFactory, Torrovio.Shared.System.Services.ZipFileFactory>();
                 yield return Core<ISerializerService, Torrovio.Shared.Persistence.SerializerService>();
                 yield return Core<IConversionService, Torrovio.Shared.Persistence.ConversionService>();

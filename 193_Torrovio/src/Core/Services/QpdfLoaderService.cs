@@ -16,6 +16,7 @@ namespace Torrovio.Core.Services;
 /// <summary>
 /// Implementation of <see cref="IQpdfLoaderService"/>.
 /// </summary>
+[Service(typeof(IQpdfLoaderService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Runtime)]
 [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
 public class QpdfLoaderService : IQpdfLoaderService, IStartupInitialization
 {
