@@ -5,6 +5,7 @@ using System.Reflection;
 using Moq;
 using RaltaRix.Design;
 using Torrovio.Core.ComponentServices;
+using Torrovio.Core.ScopedMembers.Services;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
@@ -64,6 +65,39 @@ namespace Torrovio.Tests
             // inside an application
             Assert.True(CanExecute(nameof(Target.InApplication), "app", DesignComponentKind.Adapter, "app"));
             Assert.False(CanExecute(nameof(Target.InSet), "app", DesignComponentKind.Adapter, "app"));
+        }
+
+        public class Accessors
+        {
+            public int Get() => 0;
+            public void Set(int value) { }
+            public void Run() { }
+        }
+
+        private static AutomationMemberInfoService MemberInfo(string name, string method)
+        {
+            var info = new Mock<IComponentInfoService>();
+            info.Setup(i => i.GetName(It.IsAny<ComponentIdentity>())).Returns(name);
+            var dictionary = new Mock<IComponentDictionaryService>();
+            dictionary.Setup(d => d.GetDesignComponentNoStart(It.IsAny<ComponentIdentity>(), true)).Returns(new Mock<IDesignComponent>().Object);
+            var reflector = new Mock<IReflectorService>();
+            reflector.Setup(r => r.GetDynamicMethods(It.IsAny<object>())).Returns(new[] { typeof(Accessors).GetMethod(method) });
+            return new AutomationMemberInfoService(new ScopedHelper(), info.Object, dictionary.Object, reflector.Object, null);
+        }
+
+        [Fact]
+        public void ScopedPropertyAccessorsAreNamedAutomationsOfTheRightShape()
+        {
+            Assert.True(MemberInfo("Total_Get", nameof(Accessors.Get)).TryGetGetterInfo("auto", out var name, out var method));
+            Assert.Equal("Total", name);
+            Assert.Equal(nameof(Accessors.Get), method.Name);
+            Assert.True(MemberInfo("Total_set", nameof(Accessors.Set)).TryGetSetterInfo("auto", out name, out _));
+            Assert.Equal("Total", name);
+
+            Assert.False(MemberInfo("_Get", nameof(Accessors.Get)).TryGetGetterInfo("auto", out _, out _));
+            Assert.False(MemberInfo("Total_Get", nameof(Accessors.Run)).TryGetGetterInfo("auto", out _, out _));
+            Assert.False(MemberInfo("Total_Set", nameof(Accessors.Get)).TryGetSetterInfo("auto", out _, out _));
+            Assert.False(MemberInfo("Total", nameof(Accessors.Get)).TryGetGetterInfo("auto", out _, out _));
         }
 
         public class Delayed : IDelayedInitialization, CoreServicesTests.IFirst
