@@ -30,5 +30,17 @@ namespace Torrovio.Deployment
         Overrides,
         Miscellaneous,
         Resource,
+        /// <summary>
+        /// An assembly (.dll) of the project, such as its scripts assembly
+        /// </summary>
+        Assembly,
+        /// <summary>
+        /// A child package (.zip) nested in the package
+        /// </summary>
+        Package,
+        /// <summary>
+        /// A project package started with the package
+        /// </summary>
+        ProjectPackage,
     }
 }

@@ -93,7 +93,7 @@ namespace Torrovio.Runtime.Core.Playback
             mReplayService?.StartSession(sessionInfo);
 
             // Serializing start session info to be compatible with old logging versions
-            string serializedStep = mSerializerService.Serialize(sessionInfo, SerializationType.Json);
+            string serializedStep = mSerializerService.Serialize(sessionInfo, SerializationType.None);
             mLogger.LogInformation<PlaybackLogger>(RuntimeLoggerConsts.PLAYBACK, PlaybackConsts.START_SESSION_LOG_TAG +
                                                                                 PlaybackConsts.LOG_SEPARATOR +
                                                                                 serializedStep);
@@ -121,7 +121,7 @@ namespace Torrovio.Runtime.Core.Playback
             mReplayService?.StopSession(sessionInfo);
 
             // Serializing stop session info to be compatible with old logging versions
-            string serializedStep = mSerializerService.Serialize(sessionInfo, SerializationType.Json);
+            string serializedStep = mSerializerService.Serialize(sessionInfo, SerializationType.None);
             mLogger.LogInformation<PlaybackLogger>(RuntimeLoggerConsts.PLAYBACK, PlaybackConsts.STOP_SESSION_LOG_TAG +
                                                                                  PlaybackConsts.LOG_SEPARATOR +
                                                                                  serializedStep);
@@ -151,7 +151,7 @@ namespace Torrovio.Runtime.Core.Playback
             mReplayService?.AddStep(executionStep);
 
             // Serializing playback step to be compatible with old logging versions
-            string serializedStep = mSerializerService.Serialize(executionStep, SerializationType.Json);
+            string serializedStep = mSerializerService.Serialize(executionStep, SerializationType.None);
             mLogger.LogInformation<PlaybackLogger>(RuntimeLoggerConsts.PLAYBACK, PlaybackConsts.STEP_LOG_TAG +
                                                                                  PlaybackConsts.LOG_SEPARATOR +
                                                                                  serializedStep);
@@ -186,7 +186,7 @@ namespace Torrovio.Runtime.Core.Playback
             mReplayService?.AddStep(dataStep);
 
             // Serializing playback step to be compatible with old logging versions
-            string serializedStep = mSerializerService.Serialize(dataStep, SerializationType.Json);
+            string serializedStep = mSerializerService.Serialize(dataStep, SerializationType.None);
             mLogger.LogInformation<PlaybackLogger>(RuntimeLoggerConsts.PLAYBACK, PlaybackConsts.STEP_LOG_TAG +
                                                                                  PlaybackConsts.LOG_SEPARATOR +
                                                                                  serializedStep);
@@ -266,7 +266,7 @@ namespace Torrovio.Runtime.Core.Playback
             mReplayService?.AddStep(step);
 
             // Serializing playback step to be compatible with old logging versions
-            string serializedStep = mSerializerService.Serialize(step, SerializationType.Json);
+            string serializedStep = mSerializerService.Serialize(step, SerializationType.None);
             mLogger.LogInformation<PlaybackLogger>(RuntimeLoggerConsts.PLAYBACK, description +
                                                                                  PlaybackConsts.LOG_SEPARATOR +
                                                                                  serializedStep);
