@@ -53,7 +53,7 @@ namespace Torrovio.Runtime.Core.Services
             var scriptAssemblies = assemblies.Where(f => ScriptingConsts.SCRIPTS_ASSEMBLY_NAME.Equals(Path.GetFileName(Path.GetDirectoryName(f.File))));
             foreach (var assembly in scriptAssemblies)
             {
-                if (mProjectContentService.TryGetContent(assembly.File, out var data))
+                if (mProjectContentService.TryGetContent(assembly.File, out byte[] data))
                 {
                     try
                     {
