@@ -5,10 +5,14 @@ using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Security;
+using System.IO;
+using RaltaRix.Design;
 using Torrovio.Core.Services;
+using Torrovio.Deployment;
 using Torrovio.Deployment.Services;
 using Torrovio.RaltaRix.Configuration;
 using Torrovio.RaltaRix.Services;
+using Torrovio.RaltaRix.Settings;
 using Torrovio.RobotManager.Services;
 using Torrovio.RobotManager.WebSocket;
 using Torrovio.Runtime.Core;
@@ -195,6 +199,57 @@ namespace Torrovio.Tests
             setup.StartWithContext();
 
             Assert.Equal(expected ? 1 : 0, setup.WebSocket.Count("Start"));
+        }
+    
+        private static IRuntimePackage Package(string name, params FileManifest[] files)
+        {
+            var manifest = new PackageManifest { Name = name };
+            manifest.Files.AddRange(files);
+            var package = Fake.Of<IRuntimePackage>(out var fake);
+            fake.Returns("GetManifest", manifest).Returns("get_Name", name)
+                .On("TryGetStreamById", args => { args[1] = new MemoryStream(); return !((string)args[0]).StartsWith("missing"); });
+            return package;
+        }
+
+        [Fact]
+        public void StartupIdsFollowTheContextAndItsForcePreloadSetting()
+        {
+            var package = Package("p",
+                new FileManifest { Id = "a", IsStartupFile = true },
+                new FileManifest { Id = "b", FileType = PackageFileType.ProjectPackage },
+                new FileManifest { Id = "c" },
+                new FileManifest { Id = "d", ContextId = "ctx", IsStartupFile = true },
+                new FileManifest { Id = "e", ContextId = "ctx" });
+            var settings = Fake.Of<IProjectSettingsService>(out var settingsFake);
+            bool forcePreload = false;
+            settingsFake.On("GetSettingValue", args => (string)args[0] == ProjectSettingsConsts.CONTEXT_FORCE_PRELOAD && forcePreload);
+            var resolver = new PackageStartupIdResolver(settings);
+            string Ids(string contextId) => string.Join(",", resolver.GetStartupIds(package, contextId).Select(id => id.ToString()));
+
+            Assert.Equal("a,b", Ids(null));
+            Assert.Equal("d", Ids("ctx"));
+            forcePreload = true;
+            Assert.Equal("d,e", Ids("ctx"));
+        }
+
+        [Fact]
+        public void NestedChildPackageThatFailsIsSkippedButATopLevelOneThrows()
+        {
+            var nested = Package("nested");
+            var child = Package("child",
+                new FileManifest { Id = "missing1", File = "gone.zip", FileType = PackageFileType.Package },
+                new FileManifest { Id = "n", File = "nested.zip", FileType = PackageFileType.Package });
+            var loader = Fake.Of<IPackageLoader>(out var loaderFake);
+            loaderFake.On("TryLoadPackage", args => { args[2] = (string)args[1] == "child.zip" ? child : nested; return true; });
+            var root = Package("root",
+                new FileManifest { Id = "c", File = "child.zip", FileType = PackageFileType.Package },
+                new FileManifest { Id = "x", File = "x.dll", FileType = PackageFileType.Assembly });
+
+            var all = new ChildPackageProvider(root, loader, Fake.Of<ILogger>()).GetAllChildPackages();
+
+            Assert.Equal(new[] { "child", "nested" }, all.Select(p => p.Name));
+            var broken = Package("root", new FileManifest { Id = "missing2", File = "child.zip", FileType = PackageFileType.Package });
+            Assert.Throws<ApplicationException>(() => new ChildPackageProvider(broken, loader, Fake.Of<ILogger>()).GetChildPackages());
         }
     }
 }
