@@ -23,7 +23,7 @@ public class RoboticDesignComponentResolver(IDIProvider diProvider, ILogger logg
 	{
 		IRuntimePackage runtimePackage = mDiProvider.GetInstance<IRuntimePackage>();
 		PackageManifest manifest = runtimePackage.GetManifest(throwIfNotFound: true);
-		return manifest.Files.Where((FileManifest f) => f.FileType == PackageFileType.DesignComponent && mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Robotic) && string.IsNullOrEmpty(f.ContextId)).Select(delegate(FileManifest f)
+		return manifest.Files.Where((FileManifest f) => f.FileType == PackageFileType.DesignComponent && mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Adapter) && string.IsNullOrEmpty(f.ContextId)).Select(delegate(FileManifest f)
 		{
 			mLogger.LogInformation<RoboticDesignComponentResolver>(RuntimeLoggerConsts.RUNTIME, $"File '{f.Id}' is 'IRoboticComponent'.");
 			return mComponentInfoService.GetDesignComponent(new ComponentIdentity(f.Id));
