@@ -16,7 +16,9 @@ using Torrovio.RaltaRix.Settings;
 using Torrovio.RobotManager.Services;
 using Torrovio.RobotManager.WebSocket;
 using Torrovio.Runtime.Core;
+using Torrovio.Runtime.Core.Playback;
 using Torrovio.Runtime.Core.Services;
+using Torrovio.Shared.Persistence;
 using Torrovio.Shared;
 using Xunit;
 
@@ -250,6 +252,24 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { "child", "nested" }, all.Select(p => p.Name));
             var broken = Package("root", new FileManifest { Id = "missing2", File = "child.zip", FileType = PackageFileType.Package });
             Assert.Throws<ApplicationException>(() => new ChildPackageProvider(broken, loader, Fake.Of<ILogger>()).GetChildPackages());
+        }
+    
+        [Fact]
+        public void PlaybackDataStepIsLoggedAsOneJsonLineWithSensitiveDataMasked()
+        {
+            var logger = Fake.Of<ILogger>(out var loggerFake);
+            var lines = new List<string>();
+            loggerFake.On("LogInformation", args => { lines.Add((string)args[args.Length - 1]); return null; });
+            var playbackLogger = new PlaybackLogger(logger, new SerializerService(), Fake.Of<IDIProvider>());
+            var step = new global::RaltaRix.Automation.PlaybackStepInfo { AutomationId = new ComponentIdentity("a1"), SessionId = "s1", Description = "typed" };
+
+            playbackLogger.AddDataStep(step, "secret-value", true);
+
+            var line = Assert.Single(lines);
+            Assert.DoesNotContain("\n", line);
+            Assert.DoesNotContain("secret-value", line);
+            Assert.Contains("[Sensitive]", line);
+            Assert.StartsWith(PlaybackConsts.STEP_LOG_TAG + PlaybackConsts.LOG_SEPARATOR + "{", line);
         }
     }
 }
