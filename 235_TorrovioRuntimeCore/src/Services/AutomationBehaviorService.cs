@@ -21,7 +21,7 @@ public class AutomationBehaviorService(IRuntimePackage runtimePackage) : IAutoma
 		PackageManifest manifest = mRuntimePackage.GetManifest(throwIfNotFound: false);
 		if (manifest != null && manifest.SuppressErrorBehavior != SuppressErrorBehavior.Default)
 		{
-			return manifest.SuppressErrorBehavior == SuppressErrorBehavior.On;
+			return manifest.SuppressErrorBehavior == SuppressErrorBehavior.AlwaysSuppress;
 		}
 		return automator.SuppressErrors;
 	}

@@ -229,13 +229,13 @@ namespace Torrovio.Runtime.Core.Services
 
             var runtimeState = mRuntimeStatusService.GetStatus();
 
-            if (runtimeState is not (RuntimeStatus.Unloaded or RuntimeStatus.Stopped))
+            if (runtimeState is not (RuntimeStatus.Unknown or RuntimeStatus.Stopped))
             {
                 mLogger.LogError<Runtime>(RuntimeLoggerConsts.RUNTIME, $"Cannot start Runtime when current Runtime Status is {runtimeState}");
                 return;
             }
 
-            mRuntimeStatusService.SetStatus(RuntimeStatus.Loading);
+            mRuntimeStatusService.SetStatus(RuntimeStatus.Starting);
 
             ContextId = startArguments.ContextId;
 
@@ -294,7 +294,7 @@ namespace Torrovio.Runtime.Core.Services
         public bool Stop(bool forceStop = false)
         {
             var runtimeState = mRuntimeStatusService.GetStatus();
-            if (runtimeState is not (RuntimeStatus.Loading or RuntimeStatus.Started))
+            if (runtimeState is not (RuntimeStatus.Starting or RuntimeStatus.Started))
             {
                 mLogger.LogError<Runtime>(RuntimeLoggerConsts.RUNTIME, $"Cannot stop Runtime when current Runtime Status is {runtimeState}");
                 return true;
@@ -329,7 +329,7 @@ namespace Torrovio.Runtime.Core.Services
 
             switch (currentStatus)
             {
-                case RuntimeStatus.Loading:
+                case RuntimeStatus.Starting:
                     mRuntimeStatusService.WaitForStatus(RuntimeStatus.Started);
                     break;
                 case RuntimeStatus.Started:
@@ -754,8 +754,8 @@ namespace Torrovio.Runtime.Core.Services
 
             //order the StartUpIds, We want our automations first if one is a root automation
             var startupIds = mStartupIdResolver.GetStartupIds(ContextId);
-            startupIds = startupIds.OrderBy(id => mComponentInfoService.IsDesignComponentKind(id, DesignComponentKind.Context) ? -1 :
-                mComponentInfoService.IsDesignComponentKind(id, DesignComponentKind.Automator) ? 0 : 1);
+            startupIds = startupIds.OrderBy(id => mComponentInfoService.IsDesignComponentKind(id, DesignComponentKind.CitrixContext) ? -1 :
+                mComponentInfoService.IsDesignComponentKind(id, DesignComponentKind.Automation) ? 0 : 1);
 
             var designComponents = new List<IDesignComponent>();
             foreach (var id in startupIds)
@@ -811,7 +811,7 @@ namespace Torrovio.Runtime.Core.Services
             mTaskRunner.Run(() =>
             {
                 var testStatusService = mDIProvider.TryGetInstance<ITestStatusService>();
-                if (testStatusService != null && testStatusService.GetStatus() != TestStatus.NotBegun)
+                if (testStatusService != null && testStatusService.GetStatus() != TestStatus.NotTesting)
                 {
                     return;
                 }
@@ -1014,8 +1014,8 @@ namespace Torrovio.Runtime.Core.Services
             // 2.  Non-Automations
             var components =
                 mComponentDictionary.GetDesignComponents()
-                    .Where(c => !mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.Context))
-                    .OrderBy(c => mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.Automator) ? 0 : 1);
+                    .Where(c => !mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.CitrixContext))
+                    .OrderBy(c => mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.Automation) ? 0 : 1);
 
             bool startingAutomations = false;
             bool startingNonAutomations = false;
@@ -1025,7 +1025,7 @@ namespace Torrovio.Runtime.Core.Services
                 var componentKind = mComponentInfoService.GetDesignComponentKind(component);
 
                 // Log the type of automations that we are starting
-                if (!startingAutomations && componentKind == DesignComponentKind.Automator)
+                if (!startingAutomations && componentKind == DesignComponentKind.Automation)
                 {
                     mLogger.LogDebug<Runtime>(RuntimeLoggerConsts.RUNTIME, "Starting Automations...");
                     startingAutomations = true;
@@ -1067,8 +1067,8 @@ namespace Torrovio.Runtime.Core.Services
             // 2.  Non-Automations
             var components =
                 mComponentDictionary.GetDesignComponents()
-                    .Where(c => !mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.Context))
-                    .OrderBy(c => mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.Automator)
+                    .Where(c => !mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.CitrixContext))
+                    .OrderBy(c => mComponentInfoService.IsDesignComponentKind(c, DesignComponentKind.Automation)
                         ? 0
                         : 1);
 
@@ -1080,7 +1080,7 @@ namespace Torrovio.Runtime.Core.Services
                 var componentKind = mComponentInfoService.GetDesignComponentKind(component);
 
                 // Log the type of automations that we are stopping
-                if (!stoppingAutomations && componentKind == DesignComponentKind.Automator)
+                if (!stoppingAutomations && componentKind == DesignComponentKind.Automation)
                 {
                     mLogger.LogDebug<Runtime>(RuntimeLoggerConsts.RUNTIME, "Stopping Automations...");
                     stoppingAutomations = true;

@@ -105,7 +105,7 @@ namespace Torrovio.Runtime.Core.Services
                 IComponentInfoService componentInfoService = mDIProvider.GetInstance<IComponentInfoService>();
                 //Don't start test run services. The TestRunner should Start the test run config component on demand. 
                 if (testRunConfigService == null ||
-                    !componentInfoService.IsDesignComponentKind(designComponent, DesignComponentKind.Test))
+                    !componentInfoService.IsDesignComponentKind(designComponent, DesignComponentKind.TestExplorer))
                 {
                     Logger.LogInformation<RuntimeComponentDictionary>(RuntimeLoggerConsts.RUNTIME, $"{nameof(ComponentDictionaryService)} - starting design component after it was dynamically loaded. Name: {designComponent.FullName} Id: {designComponent.UniqueId}");
                     designComponent.Start();
