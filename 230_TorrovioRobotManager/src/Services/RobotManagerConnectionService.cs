@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Security;
 using RaltaRix.Robotics;
 using RaltaRix.Server;
+using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
