@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Security;
+using System.IO;
+using RaltaRix.Design;
+using Torrovio.Core.Services;
+using Torrovio.Deployment;
+using Torrovio.Deployment.Services;
+using Torrovio.RaltaRix.Configuration;
+using Torrovio.RaltaRix.Services;
+using Torrovio.RaltaRix.Settings;
+using Torrovio.RobotManager.Services;
+using Torrovio.RobotManager.WebSocket;
+using Torrovio.Runtime.Core;
+using Torrovio.Runtime.Core.Playback;
+using Torrovio.Runtime.Core.Services;
+using Torrovio.Shared.Persistence;
+using Torrovio.Shared;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class RuntimeCoreTests
+    {
+        /// <summary>
+        /// A loose fake of an interface: records calls, answers from set-up handlers, and otherwise returns
+        /// the default value, or another loose fake where the return type is an interface.
+        /// </summary>
+        private class Fake : RealProxy
+        {
+            private readonly Dictionary<string, Func<object[], object>> mHandlers = new Dictionary<string, Func<object[], object>>();
+            private readonly Dictionary<string, object> mAutoFakes = new Dictionary<string, object>();
+            private readonly Dictionary<string, Delegate> mEvents = new Dictionary<string, Delegate>();
+            public readonly List<string> Calls = new List<string>();
+
+            private Fake(Type type) : base(type) { }
+
+            public static T Of<T>(out Fake fake)
+            {
+                fake = new Fake(typeof(T));
+                return (T)fake.GetTransparentProxy();
+            }
+
+            public static T Of<T>() => Of<T>(out _);
+
+            public Fake On(string name, Func<object[], object> handler) { mHandlers[name] = handler; return this; }
+
+            public Fake Returns(string name, object value) => On(name, _ => value);
+
+            public int Count(string name) => Calls.Count(c => c == name);
+
+            public void Raise(string eventName, params object[] args) => mEvents[eventName].DynamicInvoke(args);
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var method = (MethodInfo)call.MethodBase;
+                Calls.Add(method.Name);
+                object result;
+                if (method.Name.StartsWith("add_"))
+                {
+                    mEvents[method.Name.Substring(4)] = (Delegate)call.Args[0];
+                    result = null;
+                }
+                else if (mHandlers.TryGetValue(method.Name, out var handler))
+                {
+                    result = handler(call.Args);
+                }
+                else if (method.ReturnType.IsInterface)
+                {
+                    var key = method.Name + method.ReturnType.FullName;
+                    if (!mAutoFakes.TryGetValue(key, out result))
+                    {
+                        result = mAutoFakes[key] = new Fake(method.ReturnType).GetTransparentProxy();
+                    }
+                }
+                else
+                {
+                    result = method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+                }
+                var args = call.Args;
+                return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
+            }
+        }
+
+        private class ControllerSetup
+        {
+            public Fake RobotManager, Termination, StartupLoader, WebSocket, Logoff, Runtime, ContainerFactory;
+            public RuntimeConfigModel Config = new RuntimeConfigModel();
+            public IRuntime RuntimeInstance;
+            public RuntimeController Controller;
+
+            public ControllerSetup()
+            {
+                var robotManager = Fake.Of<IRobotManagerConnectionService>(out RobotManager);
+                var termination = Fake.Of<IRuntimeTerminationService>(out Termination);
+                var startupLoader = Fake.Of<IStartupPackageLoader>(out StartupLoader);
+                var webSocket = Fake.Of<IRobotManagerWebSocketService>(out WebSocket);
+                var logoff = Fake.Of<IWindowsLogoffService>(out Logoff);
+                RuntimeInstance = Fake.Of<IRuntime>(out Runtime);
+                var container = Fake.Of<IDIContainer>(out var containerFake);
+                containerFake.On("GetInstance", _ => RuntimeInstance);
+                var containerFactory = Fake.Of<IRuntimeContainerFactory>(out ContainerFactory);
+                ContainerFactory.Returns("CreateContainer", container);
+                var configService = Fake.Of<IRuntimeConfigService>(out var configFake);
+                configFake.On("GetRuntimeConfigModel", _ => Config);
+                StartupLoader.On("LoadStartupPackage", args => { args[1] = false; return null; });
+                RobotManager.On("Connect", args => { args[7] = false; return false; });
+
+                Controller = new RuntimeController(Fake.Of<IPackageLoader>(), robotManager, Fake.Of<ILogger>(), configService, termination,
+                    Fake.Of<IWaitService>(), logoff, Fake.Of<IRuntimeContextIdResolver>(), Fake.Of<IRuntimeOptionsService>(), containerFactory,
+                    webSocket, startupLoader, Fake.Of<IDIProvider>(), Fake.Of<IMessageService>(), Fake.Of<IRuntimeSplashScreenService>(),
+                    Fake.Of<ILocalPackageCacheService>());
+            }
+
+            /// <summary>Initializes with a context id, so that a runtime is started without a package.</summary>
+            public void StartWithContext(bool connectedRobot = false)
+            {
+                if (connectedRobot)
+                {
+                    RobotManager.Returns("get_IsConnected", true).Returns("get_IsRpa", true);
+                }
+                Controller.Initialize(new RuntimeOptions { ContextId = "ctx", RunOffline = true });
+            }
+        }
+
+        [Fact]
+        public void RobotThatCannotConnectTerminatesTheRuntimeBeforeLoadingAPackage()
+        {
+            var setup = new ControllerSetup();
+            setup.Config.AppSettings.RuntimeShutdownTimeout = 42;
+            setup.RobotManager.Returns("get_IsConfigured", true).Returns("get_IsRpa", true);
+            int timeout = 0;
+            setup.Termination.On("Terminate", args => { timeout = (int)args[0]; return null; });
+
+            setup.Controller.Initialize(new RuntimeOptions { RobotOperatorId = "robot1", ServerPassword = "" });
+
+            Assert.Equal(1, setup.RobotManager.Count("Connect"));
+            Assert.Equal(42, timeout);
+            Assert.Equal(0, setup.StartupLoader.Count("LoadStartupPackage"));
+        }
+
+        [Fact]
+        public void AttendedRuntimeThatCannotConnectStillLoadsItsStartupPackage()
+        {
+            var setup = new ControllerSetup();
+            setup.RobotManager.Returns("get_IsConfigured", true);
+
+            setup.Controller.Initialize(new RuntimeOptions { ServerPassword = "" });
+
+            Assert.Equal(1, setup.StartupLoader.Count("LoadStartupPackage"));
+            Assert.Equal(0, setup.Termination.Count("Terminate"));
+            Assert.Equal(0, setup.ContainerFactory.Count("CreateContainer"));
+        }
+
+        [Fact]
+        public void ImmediateRobotStopWhileWaitingForAutomationsOnlyStopsTheWaiting()
+        {
+            var setup = new ControllerSetup();
+            setup.StartWithContext(connectedRobot: true);
+            setup.Runtime.Returns("get_IsWaitingForAutomations", true);
+
+            setup.RobotManager.Raise("RobotStopped", null, true);
+
+            Assert.Equal(1, setup.Runtime.Count("StopWaitingForAutomations"));
+            Assert.Equal(0, setup.Runtime.Count("Stop"));
+            Assert.Equal(0, setup.Termination.Count("Terminate"));
+            Assert.Equal(0, setup.Logoff.Count("LogoffWindows"));
+        }
+
+        [Fact]
+        public void GracefulRobotStopWaitsForAutomationsThenTerminatesAndLogsOff()
+        {
+            var setup = new ControllerSetup();
+            setup.StartWithContext(connectedRobot: true);
+
+            setup.RobotManager.Raise("RobotStopped", null, false);
+
+            Assert.Equal(1, setup.Runtime.Count("WaitForAutomations"));
+            Assert.Equal(1, setup.Runtime.Count("Stop"));
+            Assert.Equal(1, setup.Termination.Count("Terminate"));
+            Assert.Equal(1, setup.Logoff.Count("LogoffWindows"));
+        }
+
+        [Theory]
+        [InlineData(true, false, true, true)]
+        [InlineData(true, true, true, false)]
+        [InlineData(false, false, true, false)]
+        [InlineData(true, false, false, false)]
+        public void MessagingWebSocketStartsOnlyForAConnectedNonRpaRuntimeWithMessagingEnabled(bool connected, bool rpa, bool messaging, bool expected)
+        {
+            var setup = new ControllerSetup();
+            setup.Config.PlatformInvocations.UseMessagingService = messaging;
+
+            setup.RobotManager.Returns("get_IsConnected", connected).Returns("get_IsRpa", rpa);
+
+            setup.StartWithContext();
+
+            Assert.Equal(expected ? 1 : 0, setup.WebSocket.Count("Start"));
+        }
+    
+        private static IRuntimePackage Package(string name, params FileManifest[] files)
+        {
+            var manifest = new PackageManifest { Name = name };
+            manifest.Files.AddRange(files);
+            var package = Fake.Of<IRuntimePackage>(out var fake);
+            fake.Returns("GetManifest", manifest).Returns("get_Name", name)
+                .On("TryGetStreamById", args => { args[1] = new MemoryStream(); return !((string)args[0]).StartsWith("missing"); });
+            return package;
+        }
+
+        [Fact]
+        public void StartupIdsFollowTheContextAndItsForcePreloadSetting()
+        {
+            var package = Package("p",
+                new FileManifest { Id = "a", IsStartupFile = true },
+                new FileManifest { Id = "b", FileType = PackageFileType.ProjectPackage },
+                new FileManifest { Id = "c" },
+                new FileManifest { Id = "d", ContextId = "ctx", IsStartupFile = true },
+                new FileManifest { Id = "e", ContextId = "ctx" });
+            var settings = Fake.Of<IProjectSettingsService>(out var settingsFake);
+            bool forcePreload = false;
+            settingsFake.On("GetSettingValue", args => (string)args[0] == ProjectSettingsConsts.CONTEXT_FORCE_PRELOAD && forcePreload);
+            var resolver = new PackageStartupIdResolver(settings);
+            string Ids(string contextId) => string.Join(",", resolver.GetStartupIds(package, contextId).Select(id => id.ToString()));
+
+            Assert.Equal("a,b", Ids(null));
+            Assert.Equal("d", Ids("ctx"));
+            forcePreload = true;
+            Assert.Equal("d,e", Ids("ctx"));
+        }
+
+        [Fact]
+        public void NestedChildPackageThatFailsIsSkippedButATopLevelOneThrows()
+        {
+            var nested = Package("nested");
+            var child = Package("child",
+                new FileManifest { Id = "missing1", File = "gone.zip", FileType = PackageFileType.Package },
+                new FileManifest { Id = "n", File = "nested.zip", FileType = PackageFileType.Package });
+            var loader = Fake.Of<IPackageLoader>(out var loaderFake);
+            loaderFake.On("TryLoadPackage", args => { args[2] = (string)args[1] == "child.zip" ? child : nested; return true; });
+            var root = Package("root",
+                new FileManifest { Id = "c", File = "child.zip", FileType = PackageFileType.Package },
+                new FileManifest { Id = "x", File = "x.dll", FileType = PackageFileType.Assembly });
+
+            var all = new ChildPackageProvider(root, loader, Fake.Of<ILogger>()).GetAllChildPackages();
+
+            Assert.Equal(new[] { "child", "nested" }, all.Select(p => p.Name));
+            var broken = Package("root", new FileManifest { Id = "missing2", File = "child.zip", FileType = PackageFileType.Package });
+            Assert.Throws<ApplicationException>(() => new ChildPackageProvider(broken, loader, Fake.Of<ILogger>()).GetChildPackages());
+        }
+    
+        [Fact]
+        public void PlaybackDataStepIsLoggedAsOneJsonLineWithSensitiveDataMasked()
+        {
+            var logger = Fake.Of<ILogger>(out var loggerFake);
+            var lines = new List<string>();
+            loggerFake.On("LogInformation", args => { lines.Add((string)args[args.Length - 1]); return null; });
+            var playbackLogger = new PlaybackLogger(logger, new SerializerService(), Fake.Of<IDIProvider>());
+            var step = new global::RaltaRix.Automation.PlaybackStepInfo { AutomationId = new ComponentIdentity("a1"), SessionId = "s1", Description = "typed" };
+
+            playbackLogger.AddDataStep(step, "secret-value", true);
+
+            var line = Assert.Single(lines);
+            Assert.DoesNotContain("\n", line);
+            Assert.DoesNotContain("secret-value", line);
+            Assert.Contains("[Sensitive]", line);
+            Assert.StartsWith(PlaybackConsts.STEP_LOG_TAG + PlaybackConsts.LOG_SEPARATOR + "{", line);
+        }
+    }
+}
