@@ -9,6 +9,11 @@ namespace RaltaRix.Adapters
 		/// <summary>
 		/// <see cref="Adapter.GenericHandler">GenericHandler</see> will receive events from UI Automation.
 		/// </summary>
-		AutomationEvents
+		AutomationEvents,
+		/// <summary>
+		/// The default a virtual control container gives its child controls: their generic events come
+		/// through the container the usual way.
+		/// </summary>
+		Standard
 	}
 }

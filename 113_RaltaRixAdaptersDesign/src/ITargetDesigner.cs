@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel.Design;
 using System.Windows.Forms.Design;
-using Core.Binding.Interface;
 using RaltaRix.Adapters;
-using Torrovio.RaltaRix.Admin;
 
 namespace RaltaRix.Adapters.Design {
     /// <summary>

@@ -1,12 +1,9 @@
 using RaltaRix.Adapters.ExpressTranslators;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Virtual.BlockTracking;
-using RaltaRix.Adapters.Virtual.XRayVision;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Adapters.Xray;
 using RaltaRix.Diagnostics;
-using RaltaRix.Exceptions;
 using RaltaRix.Services;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;

@@ -3,8 +3,6 @@ using System;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Controls;
 
-using Torrovio.Shared.Adapters;
-using Torrovio.Shared.Adapters.ProxyManager;
 
 namespace RaltaRix.Adapters.Virtual.Design
 {

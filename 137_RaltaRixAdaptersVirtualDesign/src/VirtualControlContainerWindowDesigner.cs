@@ -16,13 +16,10 @@ using RaltaRix.Adapters.Xray;
 using RaltaRix.Diagnostics;
 using RaltaRix.Extensions;
 using RaltaRix.Services;
-using RaltaRix.Utils.Collections;
 using RaltaRix.Utils.Extensions;
 
 using Torrovio.Exceptions;
 using Torrovio.Shared;
-using Torrovio.Shared.Adapters.ProxyManager;
-using Torrovio.Shared.Utilities;
 using Torrovio.Xray;
 using Torrovio.Xray.Service;
 

@@ -5,7 +5,6 @@ using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Targets;
 using Torrovio.Exceptions;
-using RaltaRix.Adapters.Interfaces;
 using RaltaRix.Adapters.Windows;
 
 namespace RaltaRix.Adapters.Virtual.Design

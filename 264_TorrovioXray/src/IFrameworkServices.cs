@@ -31,8 +31,6 @@ namespace Torrovio.Xray
     }
 
     public delegate bool GetAttributeValueDelegate(IFrameworkServices frameworkServices, object o, out object attributeValue);
-    public delegate void GeneralTargetEventHandler(object sender, GeneralTargetEventArgs args);
-    public delegate void GeneralVirtualTargetEventHandler(object sender, GeneralVirtualTargetEventArgs args);
 
     public interface IFrameworkServices
     {

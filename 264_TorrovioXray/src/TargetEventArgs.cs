@@ -2,6 +2,9 @@ using System;
 
 namespace Torrovio.Xray
 {
+    public delegate void GeneralTargetEventHandler(object sender, GeneralTargetEventArgs args);
+    public delegate void GeneralVirtualTargetEventHandler(object sender, GeneralVirtualTargetEventArgs args);
+
     /// <summary>
     /// Carries a target and its parent, fixed at construction; either may be null. Members are
     /// virtual so a subclass can supply them differently.

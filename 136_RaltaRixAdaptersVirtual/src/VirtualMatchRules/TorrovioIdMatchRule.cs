@@ -6,7 +6,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using RaltaRix.TypeManagement;
-using RaltaRix.Serializer;
 using System.Drawing.Design;
 
 #endregion

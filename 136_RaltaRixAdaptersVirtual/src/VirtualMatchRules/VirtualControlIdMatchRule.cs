@@ -2,7 +2,6 @@
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
-using RaltaRix.Serializer;
 using RaltaRix.TypeManagement;
 using System.ComponentModel;
 using System.Drawing.Design;

@@ -1,7 +1,6 @@
 #region Using Directives
 
 using RaltaRix.Adapters.Virtual.VirtualTargets;
-using RaltaRix.Location;
 using System.ComponentModel;
 
 #endregion

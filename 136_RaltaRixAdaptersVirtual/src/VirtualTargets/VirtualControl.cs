@@ -22,7 +22,6 @@ using Newtonsoft.Json;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.ExpressTranslators;
-using RaltaRix.Adapters.Reflection;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Xray;
 using RaltaRix.Adapters.Windows;

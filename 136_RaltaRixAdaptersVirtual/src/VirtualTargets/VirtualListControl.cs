@@ -1,5 +1,4 @@
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Controllers;
 using RaltaRix.Diagnostics;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;

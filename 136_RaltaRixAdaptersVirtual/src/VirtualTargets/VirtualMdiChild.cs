@@ -1,14 +1,11 @@
 using System;
 using System.ComponentModel;
 using Torrovio.Remoting;
-using Torrovio.Xray.Interception.Events;
 using System.Collections.Generic;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Diagnostics;
 using RaltaRix.Virtual.Interfaces;
-using RaltaRix.Virtual.SharedMemory.Structs;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Adapters.Windows.WindowsTargets;
 using RaltaRix.Adapters.Virtual.VirtualControls;
 using System.Windows.Forms;
 using System.Data.Common;

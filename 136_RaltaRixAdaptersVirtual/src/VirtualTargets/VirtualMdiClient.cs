@@ -1,13 +1,10 @@
 using System.ComponentModel;
 using Torrovio.Remoting;
-using Torrovio.Xray.Interception.Events;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Diagnostics;
 using RaltaRix.Virtual.Interfaces;
-using RaltaRix.Virtual.SharedMemory.Structs;
 
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Adapters.Windows.WindowsTargets;
 
 using System.Data.Common;
 using RaltaRix.Extensions;

@@ -2,12 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using Torrovio.Remoting;
-using Torrovio.Xray.Interception.Events;
 using System.Collections.Generic;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Diagnostics;
 using RaltaRix.Virtual.Interfaces;
-using RaltaRix.Virtual.SharedMemory.Structs;
 
 using System.Windows.Forms;
 

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
-using RaltaRix.Templates.Adapters;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Windows.Win32;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Utils;
 using Torrovio.RaltaRix.Services;

@@ -7,7 +7,6 @@ using RaltaRix.Diagnostics;
 using System.Drawing;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Utils.Extensions;
-using NativeMethods = RaltaRix.Adapters.NativeMethods;
 using Torrovio.RaltaRix.Models.Application;
 using Torrovio.RaltaRix.Services;
 

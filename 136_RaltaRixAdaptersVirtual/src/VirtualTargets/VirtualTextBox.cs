@@ -4,7 +4,6 @@ using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Utils;
 using RaltaRix.Diagnostics;
-using RaltaRix.Templates.Adapters;
 using Torrovio.RaltaRix;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Utils.Extensions;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using RaltaRix.Utils;
-using RaltaRix.Templates.Adapters;
 using Torrovio.RaltaRix;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters.Targets;

@@ -14,7 +14,6 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Virtual.Interfaces;
-using RaltaRix.Virtual.Interfaces.Serialization;
 
 using Value = System.Int32;
 

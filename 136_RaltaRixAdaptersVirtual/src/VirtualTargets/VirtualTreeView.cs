@@ -5,7 +5,6 @@ using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Extensions;
-using RaltaRix.Virtual.Interfaces.Serialization;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.RaltaRix.Models.Application;
 
