@@ -14,6 +14,15 @@ namespace RaltaRix.Adapters
 		/// The default a virtual control container gives its child controls: their generic events come
 		/// through the container the usual way.
 		/// </summary>
-		Standard
+		Standard,
+		/// <summary>
+		/// <see cref="Adapter.GenericHandler">GenericHandler</see> receives the events a virtual control raises
+		/// through its container, as a control that cannot dispatch them directly does.
+		/// </summary>
+		Virtual,
+		/// <summary>
+		/// No generic events: the child controls of a virtual control container raise none.
+		/// </summary>
+		None
 	}
 }

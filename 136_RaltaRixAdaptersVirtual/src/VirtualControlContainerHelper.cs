@@ -227,7 +227,7 @@ namespace RaltaRix.Adapters.Virtual
             }
 
             // process based on the message type
-            if (transportContainer.MessageId == IPCTranslatorMessageId.CreateControl)
+            if (transportContainer.MessageId == IPCTranslatorMessageId.ControlCreated)
             {
                 this.ProcessMessage(customMessageData, queueing, transportContainer as InvokeTransportContainer?, ref change);
 
@@ -236,7 +236,7 @@ namespace RaltaRix.Adapters.Virtual
                     this.mContainer.Process.ResetIdle(IdleChange.ChildrenExists);
                 }
             }
-            else if (transportContainer.MessageId == IPCTranslatorMessageId.DestroyControl)
+            else if (transportContainer.MessageId == IPCTranslatorMessageId.ControlDeleted)
             {
                 change |= IdleChange.ExistsChanged;
 
@@ -269,7 +269,7 @@ namespace RaltaRix.Adapters.Virtual
             }
 
             // If this message was not queued when it was received, don't process it a second time
-            if (transportContainer.MessageId != IPCTranslatorMessageId.CreateControl && customMessageData != null && !queueing)
+            if (transportContainer.MessageId != IPCTranslatorMessageId.ControlCreated && customMessageData != null && !queueing)
             {
                 this.ProcessMessage(customMessageData, false, transportContainer as InvokeTransportContainer?, ref change);
             }
@@ -330,7 +330,7 @@ namespace RaltaRix.Adapters.Virtual
                 change |= IdleChange.ExistsChanged;
 
                 VirtualControlReparentedMessage reparentedMessage = (VirtualControlReparentedMessage)customMessageData;
-                this.ReparentTarget(reparentedMessage.Uri, reparentedMessage.ParentUri);
+                this.ReparentTarget(reparentedMessage.Uri, reparentedMessage.NewParentUri);
             }
             else if (!queueing && customMessageData is VirtualControlReplacedMessage)
             {
@@ -419,7 +419,7 @@ namespace RaltaRix.Adapters.Virtual
 
             switch (container.MessageId)
             {
-                case IPCTranslatorMessageId.CreateControl:
+                case IPCTranslatorMessageId.ControlCreated:
                     // load the transport container into shared memory
                     using (var createdMemory = new SharedMemory(container.PayloadHandle.ToIntPtr()))
                     {
@@ -427,7 +427,7 @@ namespace RaltaRix.Adapters.Virtual
                         customMessageData = createdMessage;
                     }
                     break;
-                case IPCTranslatorMessageId.DestroyControl:
+                case IPCTranslatorMessageId.ControlDeleted:
                     // load the transport container into shared memory
                     using (var destroyedMemory = new SharedMemory(container.PayloadHandle.ToIntPtr()))
                     {
@@ -435,7 +435,7 @@ namespace RaltaRix.Adapters.Virtual
                         customMessageData = destroyedMessage;
                     }
                     break;
-                case IPCTranslatorMessageId.DestroyControlAll:
+                case IPCTranslatorMessageId.ChildrenDestroyed:
                     // load the transport container into shared memory
                     using (var destroyedAllMemory = new SharedMemory(container.PayloadHandle.ToIntPtr()))
                     {
@@ -488,7 +488,7 @@ namespace RaltaRix.Adapters.Virtual
                     }
                     
                     break;
-                case IPCTranslatorMessageId.Reparented:
+                case IPCTranslatorMessageId.ControlReparented:
                     // load the transport container into shared memory
                     using (var reparentedMemory = new SharedMemory(container.PayloadHandle.ToIntPtr()))
                     {
@@ -496,7 +496,7 @@ namespace RaltaRix.Adapters.Virtual
                         customMessageData = reparentedMessage;
                     }
                     break;
-                case IPCTranslatorMessageId.Replaced:
+                case IPCTranslatorMessageId.ControlReplaced:
                     // load the transport container into shared memory
                     using (var replacedMemory = new SharedMemory(container.PayloadHandle.ToIntPtr()))
                     {
@@ -504,7 +504,7 @@ namespace RaltaRix.Adapters.Virtual
                         customMessageData = replacedMessage;
                     }
                     break;
-                case IPCTranslatorMessageId.Changed:
+                case IPCTranslatorMessageId.ControlChanged:
                     // load the transport container into shared memory
                     using (var changedMemory = new SharedMemory(container.PayloadHandle.ToIntPtr()))
                     {
@@ -512,7 +512,7 @@ namespace RaltaRix.Adapters.Virtual
                         customMessageData = changedMessage;
                     }
                     break;
-                case IPCTranslatorMessageId.CreateControlInWindow:
+                case IPCTranslatorMessageId.WindowControlCreated:
                     // load the transport container into shared memory
                     using (var windowMemory = new SharedMemory(container.PayloadHandle.ToIntPtr()))
                     {
