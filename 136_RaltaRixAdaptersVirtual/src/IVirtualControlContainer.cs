@@ -34,6 +34,10 @@ namespace RaltaRix.Adapters.Virtual
 		/// <summary>Marshals calls to the thread that owns the container.</summary>
 		ISynchronizeInvoke SynchronizeInvoke { get; }
 
+		/// <summary>Whether a virtual target whose parent cannot be found yet is parented to the container itself
+		/// (else it waits in the orphan list for its parent).</summary>
+		bool ParentOrphanTargetsToRoot { get; }
+
 		/// <summary>Name of the native window class of the container.</summary>
 		string NativeWindowName { get; }
 

@@ -13,6 +13,7 @@ namespace RaltaRix.Adapters.Virtual
     using RaltaRix.Adapters.Virtual.VirtualInterop;
     using RaltaRix.Adapters.Virtual.VirtualTargets;
     using RaltaRix.Adapters.Windows;
+    using RaltaRix.Interop.External.Windows;
     using RaltaRix.Design;
     using RaltaRix.Utils.Extensions;
     using Torrovio.Memory;

@@ -24,7 +24,7 @@ namespace Torrovio.Remoting
 
         private static readonly int WM_OS_IPC_INVOKE = User.RegisterWindowMessage("WM_OS_IPC_INVOKE");
 
-        private readonly IntPtr mTargetWindow;
+        private IntPtr mTargetWindow;
 
         public WindowsMessageInvokeManagementService(IntPtr targetWindow, IInvokeNotification subscriber)
             : this(null, targetWindow, subscriber)
@@ -64,6 +64,33 @@ namespace Torrovio.Remoting
                 }
             }
             return handled;
+        }
+
+        /// <summary>
+        /// The window the calls and events are sent to; a container that hands its invoke window on sets it.
+        /// </summary>
+        public IntPtr WindowHandle
+        {
+            get { return mTargetWindow; }
+            set { mTargetWindow = value; }
+        }
+
+        /// <summary>
+        /// Reads the event a RaiseEvent transport container carries without raising it; null if it holds none.
+        /// </summary>
+        public IRaiseEvent HandleParseRaiseEvent(InvokeTransportContainer container)
+        {
+            IRaiseEvent raiseEvent;
+            HandleMessageReceivedInternal(container, true, out raiseEvent);
+            return raiseEvent;
+        }
+
+        /// <summary>
+        /// Raises an event read before (HandleParseRaiseEvent) to its subscribed delegate; false if none took it.
+        /// </summary>
+        public bool HandleRaiseEvent(IRaiseEvent raiseEvent)
+        {
+            return InvokeRaiseEvent(raiseEvent);
         }
 
         protected override string GetEndpointDescription()

@@ -2,6 +2,7 @@ using System;
 using Torrovio.Interop;
 using Torrovio.Remoting;
 using RaltaRix.Adapters.Windows;
+using RaltaRix.Interop.External.Windows;
 
 namespace RaltaRix.Adapters.Virtual.VirtualInterop
 {

@@ -163,6 +163,6 @@ public class VirtualControlLabelMatchRule : VirtualControlMatchRule
     /// <returns></returns>
     private VirtualControl[] GetLabels(VirtualControl control, LocationMode mode, bool searchLabelsOnly)
     {
-        return (control.GetLabels(control, mode, this.Tolerance, searchLabelsOnly));
+        return (control.GetLabels(control, (RaltaRix.Virtual.Interfaces.LocationMode)mode, this.Tolerance, searchLabelsOnly));
     }
 }

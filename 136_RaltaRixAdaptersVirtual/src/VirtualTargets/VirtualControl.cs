@@ -748,7 +748,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 
         public override void AddControlMetadata( ControlModel controlModel )
         {
-            ArgumentNullException.ThrowIfNull( controlModel, nameof( controlModel ) );
+            if( controlModel == null ) throw new ArgumentNullException( nameof( controlModel ) );
 
             base.AddControlMetadata( controlModel );
             controlModel.Metadata[ "BoundingRectangle" ] = ScreenRectangle;
@@ -1201,12 +1201,12 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             return mVirtualControl.GetTextBuffer( ref mObjectId, bufferSize );
         }
 
-        public virtual Image GetScreenShot()
+        public virtual System.Drawing.Image GetScreenShot()
         {
             return this.GetScreenShot( true );
         }
 
-        public virtual Image GetScreenShot( bool drawRectangle )
+        public virtual System.Drawing.Image GetScreenShot( bool drawRectangle )
         {
             IWindow window = VirtualControlContainer;
             if( window == null )

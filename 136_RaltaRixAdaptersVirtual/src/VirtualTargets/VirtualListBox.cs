@@ -121,7 +121,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 
         public override void AddControlMetadata(Torrovio.RaltaRix.Models.Application.ControlModel controlModel)
         {
-            ArgumentNullException.ThrowIfNull(controlModel, "controlModel");
+            if (controlModel == null) throw new ArgumentNullException("controlModel");
 
             base.AddControlMetadata(controlModel);
 

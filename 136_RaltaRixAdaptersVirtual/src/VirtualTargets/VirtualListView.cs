@@ -393,7 +393,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 
         public override void AddControlMetadata(Torrovio.RaltaRix.Models.Application.ControlModel controlModel)
         {
-            ArgumentNullException.ThrowIfNull(controlModel, "controlModel");
+            if (controlModel == null) throw new ArgumentNullException("controlModel");
 
             base.AddControlMetadata(controlModel);
 
@@ -500,7 +500,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 
         protected virtual void RaiseUpdated(Object sender, EventArgs args)
         {
-            RaltaRix.Process.Idle -= RaiseUpdated;
+            Process.Idle -= RaiseUpdated;
             mRaiseUpdatedOnIdle = false;
             OnUpdated(EventArgs.Empty);
         }
@@ -508,7 +508,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
         {
             if (mRaiseUpdatedOnIdle == false)
             {
-                RaltaRix.Process.Idle += RaiseUpdated;
+                Process.Idle += RaiseUpdated;
                 mRaiseUpdatedOnIdle = true;
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using RaltaRix.Utils;
+using RaltaRix.ComponentModel;
 using Torrovio.RaltaRix;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters.Targets;

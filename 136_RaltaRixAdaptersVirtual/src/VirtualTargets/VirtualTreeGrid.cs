@@ -22,7 +22,7 @@ using Value = System.Int32;
 namespace RaltaRix.Adapters.Virtual.VirtualTargets
 {
 	#region VirtualTreeGrid
-	[ToolboxBitmap(typeof(ListView))]
+	[ToolboxBitmap(typeof(System.Windows.Forms.ListView))]
 	[Designer(VirtualDesignerDefinitions.DESIGNERS_NAMESPACE + ".VirtualTreeGridDesigner," + VirtualDesignerDefinitions.DESIGNER_REFERENCE, VirtualDesignerDefinitions.DESIGNER_REFERENCE)]	
 	public class VirtualTreeGrid : VirtualGrid, ITreeGridTarget
 	{

@@ -5,6 +5,7 @@ using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Extensions;
+using RaltaRix.Virtual.Interfaces.Serialization;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.RaltaRix.Models.Application;
 
@@ -15,7 +16,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using ControlRequest = Torrovio.RaltaRix.Models.Application.ControlRequest;
 
 namespace RaltaRix.Adapters.Virtual.VirtualTargets
 {
