@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Core.Binding.Interface;
 using RaltaRix.Adapters;
 
 namespace RaltaRix.Adapters.Design {

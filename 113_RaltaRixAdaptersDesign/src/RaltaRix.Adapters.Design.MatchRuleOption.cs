@@ -4,6 +4,8 @@ namespace RaltaRix.Adapters.Design
     {
         None = 0,
         CreateTorrovioId = 1,
-        UseKeysOrQuery = 2
+        UseKeysOrQuery = 2,
+        /// <summary>Match by the class of the control only, not by its Torrovio id.</summary>
+        Class = 3
     }
 }

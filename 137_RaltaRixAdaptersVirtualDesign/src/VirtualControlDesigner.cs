@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using RaltaRix.Adapters.Design;
+using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Virtual.VirtualMatchRules;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 
@@ -88,10 +90,57 @@ namespace RaltaRix.Adapters.Virtual.Design
 			}
 		}
 
-		/// <summary>A virtual control has no child designers of its own: the point falls on it if selectable.</summary>
+		/// <summary>
+		/// The designer of the child target under the point gets the point first; if it has none, the point
+		/// falls on this control if it is selectable.
+		/// </summary>
 		public override IInterrogationTargetDesigner GetDesignerAtPoint(Point pt, string mode)
 		{
+			IInterrogationTargetDesigner child = GetChildDesignerAtPoint(pt);
+			if (child != null && child != this)
+			{
+				IInterrogationTargetDesigner result = child.GetDesignerAtPoint(pt, mode);
+				if (result != null)
+					return result;
+			}
 			return AllowSelection(mode) ? this : null;
+		}
+
+		/// <summary>
+		/// The designer of the visible child target whose screen rectangle holds the point; each such child is
+		/// passed on with the area of its rectangle.
+		/// </summary>
+		protected virtual IInterrogationTargetDesigner GetChildDesignerAtPoint(Point point)
+		{
+			Dictionary<IControlTarget, int> answerControls = new Dictionary<IControlTarget, int>();
+			foreach (ITarget child in VirtualControl.GetTargets())
+			{
+				IControlTarget childTarget = child as IControlTarget;
+				if (childTarget == null || !childTarget.Visible)
+					continue;
+				Rectangle bounds = childTarget.ScreenRectangle;
+				if (bounds.Contains(point))
+					answerControls[childTarget] = bounds.Width * bounds.Height;
+			}
+			return GetChildDesignerFromControls(answerControls);
+		}
+
+		/// <summary>
+		/// Picks the designer among the children under the point: the smallest one, which lies on top.
+		/// </summary>
+		protected virtual IInterrogationTargetDesigner GetChildDesignerFromControls(Dictionary<IControlTarget, int> answerControls)
+		{
+			IControlTarget smallest = null;
+			int smallestArea = int.MaxValue;
+			foreach (KeyValuePair<IControlTarget, int> answer in answerControls)
+			{
+				if (answer.Value < smallestArea)
+				{
+					smallest = answer.Key;
+					smallestArea = answer.Value;
+				}
+			}
+			return smallest == null ? null : TargetDesignerContainer.GetDesigner(smallest) as IInterrogationTargetDesigner;
 		}
 	}
 }

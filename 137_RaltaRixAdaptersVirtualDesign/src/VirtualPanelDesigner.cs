@@ -79,7 +79,7 @@ namespace RaltaRix.Adapters.Virtual.Design
                 IControl newLogicalGrid = ConvertToLogicalGrid(virtualControl);
                 if (newLogicalGrid != null)
                 {
-                    IComponent parent = virtualControl.Parent ?? virtualControl.Adapter;
+                    IComponent parent = (IComponent)virtualControl.Parent ?? virtualControl.Adapter;
                     ControlList controls = virtualControl.Controls;
                     PropertyDescriptor pd = TypeDescriptor.GetProperties(parent)["Controls"];
                     var list = pd.GetValue(parent) as IList;

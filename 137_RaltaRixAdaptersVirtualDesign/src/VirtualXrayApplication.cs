@@ -43,7 +43,7 @@ namespace RaltaRix.Adapters.Virtual.Design
         public event GeneralVirtualTargetEventHandler TargetDestroyed;
         public event EventHandler ApplicationInitialized;
         public event EventHandler ApplicationClosed;
-        public event EventHandler<XrayEventArgs> XrayEvent;
+        public event EventHandler<Torrovio.Xray.XrayEventArgs> XrayEvent;
 
         #endregion
 
@@ -217,7 +217,7 @@ namespace RaltaRix.Adapters.Virtual.Design
             if (Enum.TryParse<TraceLevel>(eventLevel, out var level))
             {
                 Diagnostic.Trace(level, TraceCategory.XRAY, mProcess.Adapter, $"{eventType}: {eventDetails}");
-                XrayEvent?.Invoke(this, new XrayEventArgs(eventType, eventDetails, level));
+                XrayEvent?.Invoke(this, new Torrovio.Xray.XrayEventArgs(eventType, eventDetails, level));
             }
             else
             {
