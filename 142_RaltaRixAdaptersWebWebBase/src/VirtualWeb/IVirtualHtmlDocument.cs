@@ -1,0 +1,14 @@
+using System;
+using System.Runtime.InteropServices;
+using RaltaRix.Virtual.Interfaces;
+
+namespace RaltaRix.Virtual.Web.Interfaces
+{
+    /// <summary>
+    /// A document (page or frame content) in the browser.
+    /// </summary>
+    [ComVisible(true)]
+    public interface IVirtualHtmlDocument : IVirtualHtmlObject
+    {
+    }
+}
