@@ -22,7 +22,6 @@ using Newtonsoft.Json;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.ExpressTranslators;
-using RaltaRix.Adapters.Reflection;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Xray;
 using RaltaRix.Adapters.Windows;
@@ -749,7 +748,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 
         public override void AddControlMetadata( ControlModel controlModel )
         {
-            ArgumentNullException.ThrowIfNull( controlModel, nameof( controlModel ) );
+            if( controlModel == null ) throw new ArgumentNullException( nameof( controlModel ) );
 
             base.AddControlMetadata( controlModel );
             controlModel.Metadata[ "BoundingRectangle" ] = ScreenRectangle;
@@ -1202,12 +1201,12 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             return mVirtualControl.GetTextBuffer( ref mObjectId, bufferSize );
         }
 
-        public virtual Image GetScreenShot()
+        public virtual System.Drawing.Image GetScreenShot()
         {
             return this.GetScreenShot( true );
         }
 
-        public virtual Image GetScreenShot( bool drawRectangle )
+        public virtual System.Drawing.Image GetScreenShot( bool drawRectangle )
         {
             IWindow window = VirtualControlContainer;
             if( window == null )
