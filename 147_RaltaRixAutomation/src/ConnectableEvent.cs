@@ -9,9 +9,7 @@ using RaltaRix.Automation.Links;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Diagnostics;
-using RaltaRix.NestedControls;
 using RaltaRix.Reflection;
-using RaltaRix.SpanIDE.Remoting;
 using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
@@ -592,7 +590,7 @@ namespace RaltaRix.Automation
             }
             catch (Exception ex)
             {
-                IRuntimeStatusService runtimeStatusService = this.mRuntimeStatusService;
+                Torrovio.RaltaRix.Services.IRuntimeStatusService runtimeStatusService = this.mRuntimeStatusService;
                 Torrovio.RaltaRix.Services.RuntimeStatus status = runtimeStatusService.GetStatus();
                 bool isStateTransition = this.mDisposing 
                                         || this.Site == null

@@ -21,13 +21,11 @@ using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;
 using RaltaRix.Reflection;
 using RaltaRix.Reflection.SystemMembers;
-using RaltaRix.Security.Cryptography;
 using RaltaRix.Security;
 using RaltaRix.Utils;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Collections;
-using RaltaRix.Globalization;
 using Torrovio.Shared.Remoting.Common;
 using RaltaRix.Automation;
 
@@ -160,7 +158,7 @@ namespace RaltaRix.Automation
                         }
                         if (sensitive && encryptionMethod == EncryptionMethod.None)
                         {
-                            encryptionMethod = EncryptionMethod.Default;
+                            encryptionMethod = EncryptionMethod.Simple;
                         }
                         if (encrypt)
                         {

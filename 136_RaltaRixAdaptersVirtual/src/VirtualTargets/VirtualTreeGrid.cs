@@ -14,7 +14,6 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Virtual.Interfaces;
-using RaltaRix.Virtual.Interfaces.Serialization;
 
 using Value = System.Int32;
 
@@ -23,7 +22,7 @@ using Value = System.Int32;
 namespace RaltaRix.Adapters.Virtual.VirtualTargets
 {
 	#region VirtualTreeGrid
-	[ToolboxBitmap(typeof(ListView))]
+	[ToolboxBitmap(typeof(System.Windows.Forms.ListView))]
 	[Designer(VirtualDesignerDefinitions.DESIGNERS_NAMESPACE + ".VirtualTreeGridDesigner," + VirtualDesignerDefinitions.DESIGNER_REFERENCE, VirtualDesignerDefinitions.DESIGNER_REFERENCE)]	
 	public class VirtualTreeGrid : VirtualGrid, ITreeGridTarget
 	{
