@@ -35,11 +35,11 @@ namespace Torrovio.Web.MessagingHost.Runtime19_1
         private Process mMessagingHost19_1;
         private object mLock = new object();
         private PipeReader19_1 mChildReader;
-        private RaltaRix.Adapters.Web.Universal.Service.BrowserType mBrowserType;
+        private global::RaltaRix.Adapters.Web.Universal.Service.BrowserType mBrowserType;
         private int mParentProcessId;
         private NamedPipeServerStream mPipe; 
 
-        public MessagingHost19_1(RaltaRix.Adapters.Web.Universal.Service.BrowserType browserType)
+        public MessagingHost19_1(global::RaltaRix.Adapters.Web.Universal.Service.BrowserType browserType)
         {
             mBrowserType = browserType;
             mParentProcessId = Process.GetCurrentProcess().Id;

@@ -7,7 +7,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using RaltaRix.Adapters.Web.Universal.Service;
-using RaltaRix.Translators.Web.MessagingHost.Messaging;
+using Torrovio.Web.MessagingHost;
+using Torrovio.Web.MessagingHost.Messaging;
 
 using System.IO.Pipes;
 
