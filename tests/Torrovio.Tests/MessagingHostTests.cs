@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Text;
+using Moq;
+using RaltaRix.Translators.Web.MessagingHost;
+using Torrovio.Web.MessagingHost;
+using Torrovio.Web.MessagingHost.Messaging;
+using Xunit;
+using ChildCommandLine = RaltaRix.Translators.Web.MessagingHost.CommandLine;
+using ChildMessagingHost = RaltaRix.Translators.Web.MessagingHost.MessagingHost;
+
+namespace Torrovio.Tests
+{
+    public class MessagingHostTests
+    {
+        private static void WriteFrame(Stream stream, string json)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(json);
+            stream.Write(BitConverter.GetBytes(body.Length), 0, 4);
+            stream.Write(body, 0, body.Length);
+        }
+
+        private static byte[] ReadExactly(Stream stream, int count)
+        {
+            var buffer = new byte[count];
+            for (int read = 0, n; read < count; read += n)
+            {
+                n = stream.Read(buffer, read, count - read);
+                Assert.NotEqual(0, n);
+            }
+            return buffer;
+        }
+
+        [Fact]
+        public void ChildHostExchangesNativeMessagingFramesWithItsParentOverThePipe()
+        {
+            // the parent (MessagingHost19_1) serves the pipe that the child's command line names
+            string pipeName = "Parent_" + Guid.NewGuid().ToString("N");
+            using (var parent = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+            {
+                var connected = parent.WaitForConnectionAsync();
+                ChildMessagingHost.GetMessagingHostInstance().CommandLine = new ChildCommandLine(new[]
+                    { "TorrovioMessagingHostChild", "browserType:Chrome", "server:" + pipeName, "childStoppedEvent:stop" });
+
+                Assert.False(new PipeWriter().WriteJson("not json"));
+                Assert.True(new PipeWriter().WriteObject(new { messageType = (int)MessageType.FeatureFlags }));
+                Assert.True(connected.Wait(10000));
+                int length = BitConverter.ToInt32(ReadExactly(parent, 4), 0);
+                Assert.Equal("{\"messageType\":13}", Encoding.UTF8.GetString(ReadExactly(parent, length)));
+
+                // a frame that is no JSON is skipped, the reply after it reaches the handler, and the closed pipe ends the reading
+                WriteFrame(parent, "garbage");
+                WriteFrame(parent, "{\"messageType\":1,\"transactionId\":7,\"invokeResultJson\":\"42\"}");
+                parent.Flush();
+                parent.Disconnect();
+
+                var handler = new Mock<IVirtualControlExtensionMessageHandler>();
+                new PipeReader(handler.Object).Run();
+                handler.Verify(h => h.HandleInvokeReply(It.Is<InvokeMethodReply>(r => r.TransactionId == 7 && r.InvokeResultJson == "42")), Times.Once);
+                handler.VerifyNoOtherCalls();
+            }
+        }
+    }
+}
