@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Microsoft.IdentityModel.Tokens;
 using RaltaRix.Server;
+using RaltaRix.Server.Client.Services;
 using RaltaRix.Server.Configuration;
 using Torrovio.Authentication.Configurations;
 using Torrovio.Authentication.Configurations.Models;
@@ -338,6 +339,70 @@ namespace Torrovio.Tests
             Assert.Equal((IdpProvider.EntraId, IdpTechnology.OidcAuthorizationCode), RaltaRixServerHelper.GetServerItemIdpProviderInfo(idp));
             RaltaRixServerHelper.SetServerItemProviderType(idp, "Okta");
             Assert.Throws<NotSupportedException>(() => RaltaRixServerHelper.GetServerItemIdpProviderInfo(idp));
+        }
+
+        private sealed class Configurations : IAuthenticationConfigurationService
+        {
+            public readonly List<string> Calls = new();
+            public string TokenServer;
+
+            public BasicConfiguration GetBasicConfiguration(SecureString userName, SecureString password, Uri proxyUri)
+            {
+                Calls.Add("basic");
+                return new BasicConfiguration { UserName = userName, Password = password };
+            }
+
+            public IdpConfiguration GetIdpStsSamlConfiguration(string stsUrl, string stsProxy, string oAuthUrl, Uri oAuthProxy, string wsTrustVersion)
+            {
+                Calls.Add($"sts {stsUrl} {wsTrustVersion}");
+                return new IdpConfiguration { ProviderType = IdpProvider.Sts, ServerUrl = TokenServer, ClientId = "c", ClientSecret = "s", GrantType = "g", Assertion = "a" };
+            }
+
+            public IdpConfiguration GetIdpRmCertConfiguration(string baseUrl, Uri proxyUri, string identity, string certName, string storeName, string storeLocation)
+            {
+                Calls.Add($"rm {identity} {certName} {storeName} {storeLocation}");
+                return new UnattendedRobotConfiguration { ProviderType = IdpProvider.RobotManager, ProviderTechnology = IdpTechnology.Certificate, ServerUrl = baseUrl,
+                    ClientId = identity, CertificateIdentifier = certName, CertificateStoreName = storeName, CertificateStoreLocation = storeLocation };
+            }
+
+            public IdpConfiguration GetIdpConfiguration(IdpProvider provider, IdpTechnology technology, string oauthServerUrl, Uri oauthServerProxy, string idpServerUrl, Uri idpServerProxy) => throw new NotSupportedException();
+
+            public IdpConfiguration GetIdpEntraIdConfiguration(IdpProvider provider, IdpTechnology technology, string oauthServerUrl, Uri oauthServerProxy, string idpServerUrl, Uri idpServerProxy) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void ConnectionManagerPicksTheSignInFromTheStoredServerItems()
+        {
+            using var server = new StandInServer();
+            server.Routes[TokenPath] = _ => "{\"access_token\":\"sso\",\"expires_in\":3600}";
+            var configurations = new Configurations { TokenServer = server.Url };
+            var manager = new ConnectionManagerService(mContainer, null, mContainer.GetInstance<IAuthenticationOptionsService>(), configurations, null, null, mContainer.GetInstance<ILogger>());
+            var rm = new ServerConfigurationItem { Name = ServerType.RobotManager, BaseUrl = "https://rm.example", Enabled = true };
+            var idp = new ServerConfigurationItem { Name = ServerType.IdP, BaseUrl = "https://sts.example/adfs", Enabled = false };
+            manager.SetServerConfigurationItem(rm, ServerType.RobotManager);
+            manager.SetServerConfigurationItem(idp, ServerType.IdP);
+
+            // Basic needs the credentials set first.
+            Assert.Throws<ApplicationException>(() => manager.Authenticate(ServerType.RobotManager, OperatorType.Regular, true));
+            manager.SetBasicCredentials(Secure("bob"), Secure("pw"));
+            Assert.True(manager.Authenticate(ServerType.RobotManager, OperatorType.Regular, true));
+            Assert.Equal("bob", Plain(manager.AuthenticationOptions.Username));
+
+            // An enabled IdP item with the values the option page stores: an STS SAML token is exchanged.
+            idp.Enabled = true;
+            RaltaRixServerHelper.SetServerItemProviderType(idp, "STS");
+            RaltaRixServerHelper.SetServerItemTechnology(idp, "WsTrust13");
+            Assert.True(manager.Authenticate(ServerType.RobotManager, OperatorType.Regular, true));
+            Assert.Equal("sso", Plain(manager.AuthenticationOptions.Token.AccessToken));
+            Assert.Equal(IdpProvider.Sts, manager.GetIdpProviderInfo().provider);
+
+            // STS only speaks WS-Trust; a robot certificate goes to Robot Manager, and fails without the certificate.
+            RaltaRixServerHelper.SetServerItemTechnology(idp, "Certificate");
+            Assert.Throws<ApplicationException>(() => manager.Authenticate(ServerType.RobotManager, OperatorType.Regular, true));
+            RaltaRixServerHelper.SetServerItemProviderType(idp, "RobotManager");
+            RaltaRixServerHelper.SetServerItemCertificateInfo(idp, "robot-cert", "My", "LocalMachine");
+            Assert.False(manager.Authenticate(ServerType.RobotManager, OperatorType.Regular, true));
+            Assert.Equal(new[] { "basic", "sts https://sts.example/adfs WsTrust13", "rm bob robot-cert My LocalMachine" }, configurations.Calls);
         }
     }
 }
