@@ -6,7 +6,7 @@ namespace Torrovio.Web.MessagingHost
 {
     /// <summary>
     /// The browser extension's native messaging host: one a process, started by the browser
-    /// (<see cref="Program"/>). It holds what the browser and the extension told it about itself.
+    /// (Program.Main). It holds what the browser and the extension told it about itself.
     /// </summary>
     public partial class MessagingHost
     {
