@@ -96,5 +96,22 @@ namespace Torrovio.Tests
 
             Assert.Throws<ServiceNotAvailableException>(() => info.ResolveExceptionType(new ServiceContainer()));
         }
+
+        [Fact]
+        public void DefaultValuesPersistAsOneElementEachAndReadBack()
+        {
+            var document = new System.Xml.XmlDocument();
+            Assert.Null(new DefaultValueCollection().Serialize(document, "DefaultValues", null));
+
+            var values = new DefaultValueCollection { { "timeout", "30" }, { "name", "a<b" } };
+            var element = values.Serialize(document, "DefaultValues", null);
+            Assert.Equal(2, element.ChildNodes.Count);
+
+            var read = new DefaultValueCollection { { "stale", "1" } };
+            read.Deserialize(new System.Xml.XPath.XPathDocument(new System.IO.StringReader(element.OuterXml)).CreateNavigator().SelectSingleNode("DefaultValues"), null);
+            Assert.Equal(2, read.Count);
+            Assert.Equal("30", read["timeout"]);
+            Assert.Equal("a<b", read["name"]);
+        }
     }
 }
