@@ -10,6 +10,7 @@ namespace RaltaRix.Automation.Caching { }
 namespace RaltaRix.Automation.Compilation { }
 namespace RaltaRix.Automation.Constants { }
 namespace RaltaRix.Automation.Extensibility { }
+namespace RaltaRix.Automation.Model { }
 namespace RaltaRix.Automation.Framework { }
 namespace RaltaRix.Automation.Policy { }
 namespace RaltaRix.Automation.Primitives { }
