@@ -171,6 +171,7 @@ namespace RaltaRix.Automation
             StartAsEdited = defaultSet;
             TypeEditor = editor;
             Prototype = prototype;
+            FittingBlockType = "RaltaRix.Automation.Design.ConnectionBlocks.EditableFittingBlock";
         }
         #endregion
     }
