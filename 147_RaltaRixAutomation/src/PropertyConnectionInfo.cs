@@ -7,8 +7,9 @@ using RaltaRix.DynamicMembers;
 namespace RaltaRix.Automation
 {
     /// <summary>
-    /// A property a connectable adds for a fitting: it holds a value for each component it is
-    /// read from or written to, starting from its default value, and tells when one changes.
+    /// A property a connectable adds for a fitting. On a component that handles its dynamic
+    /// properties the value is that component's property of the same name; on any other object it
+    /// is held here for each object, starting from the default value. It tells when a value changes.
     /// </summary>
     public class PropertyConnectionInfo : SerializablePropertyInfo
     {
@@ -45,6 +46,10 @@ namespace RaltaRix.Automation
         #region Public Overrides
         public override object GetValue(object obj, BindingFlags invokeAttr, Binder binder, object[] index, CultureInfo culture)
         {
+            if (obj is IDynamicPropertyHandler handler)
+            {
+                return handler.GetPropertyValue(mName, string.Empty);
+            }
             if (obj != null && mValueFromInstance.TryGetValue(obj, out StrongBox<object> box))
             {
                 return box.Value;
@@ -58,12 +63,18 @@ namespace RaltaRix.Automation
             {
                 throw new ArgumentNullException("obj");
             }
-            StrongBox<object> box = mValueFromInstance.GetValue(obj, o => new StrongBox<object>(mDefaultValue));
-            if (Equals(box.Value, value))
+            if (Equals(GetValue(obj, invokeAttr, binder, index, culture), value))
             {
                 return;
             }
-            box.Value = value;
+            if (obj is IDynamicPropertyHandler handler)
+            {
+                handler.SetPropertyValue(mName, value, string.Empty);
+            }
+            else
+            {
+                mValueFromInstance.GetValue(obj, o => new StrongBox<object>(mDefaultValue)).Value = value;
+            }
             ValueChanged?.Invoke(obj, EventArgs.Empty);
         }
         #endregion

@@ -63,6 +63,28 @@ namespace Torrovio.Tests
             Assert.Equal(7, info.GetValue(first, null));
             Assert.Equal(5, info.GetValue(second, null));
             Assert.Equal(new object[] { first }, changed);
+
+            // A component that handles its dynamic properties holds the value itself.
+            var handler = new PropertyHandler();
+            info.SetValue(handler, 9, null);
+            Assert.Equal(9, handler.Values["Count"]);
+            handler.Values["Count"] = 11;
+            Assert.Equal(11, info.GetValue(handler, null));
+        }
+
+        private class PropertyHandler : IDynamicPropertyHandler
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+            public object GetPropertyValue(string propertyName, string source)
+            {
+                return Values.TryGetValue(propertyName, out object value) ? value : null;
+            }
+
+            public void SetPropertyValue(string propertyName, object newValue, string source)
+            {
+                Values[propertyName] = newValue;
+            }
         }
 
         [Fact]
