@@ -79,7 +79,7 @@ namespace Torrovio.Core.ComponentServices
             }
 
             //The componet is part of a scoped component library that is shared across all scopes.
-            if (string.IsNullOrEmpty(parentScope) && mComponentInfoService.IsDesignComponentKind(compParentId, DesignComponentKind.ComponentLibrary))
+            if (string.IsNullOrEmpty(parentScope) && mComponentInfoService.IsDesignComponentKind(compParentId, DesignComponentKind.GlobalContainer))
             {
                 return true;
             }
@@ -88,7 +88,7 @@ namespace Torrovio.Core.ComponentServices
             // and therefore, it will not be a dependency of the parent.  "parent" = host.  Check to see if it's
             // a container member (i.e., is the automation id a dependency of the guest's parent (host)).
             var parentDVC = mComponentDictionary.GetDesignComponent(automationIdById, true);
-            if (!parentDVC.ComponentInfo.Dependencies.Any((DesignComponentDependency d) => d.Id == compParentId))
+            if (!parentDVC.ComponentInfo.Dependencies.Any((global::RaltaRix.DesignComponentDependency d) => d.Id == compParentId))
             {
                 return false;
             }
