@@ -7,6 +7,8 @@ using System.Runtime.Remoting.Proxies;
 using System.Security;
 using System.IO;
 using RaltaRix.Design;
+using RaltaRix.Events;
+using RaltaRix.Server.Events;
 using Torrovio.Core.Services;
 using Torrovio.Deployment;
 using Torrovio.Deployment.Services;
@@ -270,6 +272,38 @@ namespace Torrovio.Tests
             Assert.DoesNotContain("secret-value", line);
             Assert.Contains("[Sensitive]", line);
             Assert.StartsWith(PlaybackConsts.STEP_LOG_TAG + PlaybackConsts.LOG_SEPARATOR + "{", line);
+        }
+    
+        public class RecordingConsumer : BaseEventConsumer
+        {
+            protected override byte[] SerializeBatch(ICollection<EventDataArgs> eventBatch) => new byte[0];
+            protected override bool SendBatch(byte[] batchData) => true;
+        }
+
+        [Fact]
+        public void EnabledConfiguredEventConsumersAreLoadedAndStoppedAndABadOneIsOnlyLogged()
+        {
+            var config = new RuntimeConfigModel();
+            var consumerType = typeof(RecordingConsumer);
+            config.EventConsumers.Consumers.Add(new ConsumerModel { Enabled = true, Type = consumerType.FullName, Assembly = consumerType.Assembly.FullName, BatchSize = 10 });
+            config.EventConsumers.Consumers.Add(new ConsumerModel { Enabled = false, Type = consumerType.FullName, Assembly = consumerType.Assembly.FullName });
+            config.EventConsumers.Consumers.Add(new ConsumerModel { Enabled = true, Type = "No.Such.Consumer" });
+            var configService = Fake.Of<IRuntimeConfigService>(out var configFake);
+            configFake.Returns("GetRuntimeConfigModel", config);
+            var eventData = Fake.Of<IEventDataService>(out var eventDataFake);
+            var provider = Fake.Of<IDIProvider>(out var providerFake);
+            providerFake.On("GetService", args => (Type)args[0] == typeof(IEventDataService) ? eventData : null);
+            var logger = Fake.Of<ILogger>(out var loggerFake);
+            var helper = new EventConsumerHelper(configService, provider, logger);
+
+            helper.LoadConsumers();
+            // Give the consumer's queue thread time to wait for its first batch: stopped before that, it waits its full exit timeout.
+            System.Threading.Thread.Sleep(300);
+            helper.StopConsumers();
+
+            Assert.Equal(1, eventDataFake.Count("add_EventDataOccurred"));
+            Assert.Equal(1, eventDataFake.Count("remove_EventDataOccurred"));
+            Assert.Equal(1, loggerFake.Count("LogError"));
         }
     }
 }

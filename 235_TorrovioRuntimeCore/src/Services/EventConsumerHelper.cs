@@ -1,4 +1,5 @@
 using RaltaRix.Events;
+using Torrovio.Core;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Configuration;
 using Torrovio.Shared;
