@@ -8,6 +8,8 @@ using System.Security;
 using System.IO;
 using RaltaRix.Design;
 using RaltaRix.Events;
+using RaltaRix.Robotics;
+using RaltaRix.Server;
 using RaltaRix.Server.Events;
 using Torrovio.Core.Services;
 using Torrovio.Deployment;
@@ -304,6 +306,133 @@ namespace Torrovio.Tests
             Assert.Equal(1, eventDataFake.Count("add_EventDataOccurred"));
             Assert.Equal(1, eventDataFake.Count("remove_EventDataOccurred"));
             Assert.Equal(1, loggerFake.Count("LogError"));
+        }
+    
+        private class LoaderSetup
+        {
+            public Fake RobotManager, PackageLoader, Messages;
+            public RuntimeConfigModel Config = new RuntimeConfigModel();
+            public StartupPackageLoader Loader;
+            public bool ConfirmOffline;
+
+            public LoaderSetup(bool connected = false, ConnectionManagerStatus status = ConnectionManagerStatus.Connected)
+            {
+                var robotManager = Fake.Of<IRobotManagerConnectionService>(out RobotManager);
+                RobotManager.Returns("get_IsConnected", connected);
+                var packageLoader = Fake.Of<IPackageLoader>(out PackageLoader);
+                PackageLoader.On("TryLoadPackage", args => { args[1] = Fake.Of<IRuntimePackage>(); args[2] = null; return true; });
+                var messages = Fake.Of<IMessageService>(out Messages);
+                Messages.On("ShowMessageConfirmation", _ => ConfirmOffline);
+                var configService = Fake.Of<IRuntimeConfigService>(out var configFake);
+                configFake.On("GetRuntimeConfigModel", _ => Config);
+                var server = Fake.Of<IServerConnectionService>(out var serverFake);
+                serverFake.Returns("get_ConnectionManagerStatus", status);
+                var cache = Fake.Of<ILocalPackageCacheService>(out var cacheFake);
+                cacheFake.On("GetUserPackageLocation", args => args[0]);
+                Loader = new StartupPackageLoader(packageLoader, robotManager, Fake.Of<ILogger>(), configService, messages, server, cache);
+            }
+
+            public IRuntimePackage Load(RuntimeOptions options, out bool shutdown) => Loader.LoadStartupPackage(options, out shutdown);
+        }
+
+        [Theory]
+        [InlineData(WorkOfflineMode.Never, false, true)]
+        [InlineData(WorkOfflineMode.Prompt, false, true)]
+        [InlineData(WorkOfflineMode.Prompt, true, false)]
+        [InlineData(WorkOfflineMode.Always, false, false)]
+        public void UnconnectedRuntimeRunsOfflineOnlyAsTheConfigurationAllows(WorkOfflineMode mode, bool userConfirms, bool expectShutdown)
+        {
+            var setup = new LoaderSetup { ConfirmOffline = userConfirms };
+            setup.Config.AppSettings.AllowRunOffline = mode;
+            setup.Config.AppSettings.AllowRunWithNoPackage = true;
+
+            setup.Load(new RuntimeOptions(), out var shutdown);
+
+            Assert.Equal(expectShutdown, shutdown);
+        }
+
+        [Fact]
+        public void StartupProjectIsLoadedWithItsEnvironmentAndNoPackageAtAllShutsDown()
+        {
+            var setup = new LoaderSetup(connected: true);
+            setup.Config.AppSettings.StartupProject = "start.zip";
+            setup.Config.AppSettings.StartupEnvironment = "Test";
+            var options = new RuntimeOptions();
+
+            Assert.NotNull(setup.Load(options, out var shutdown));
+            Assert.False(shutdown);
+            Assert.Equal("Test", options.ActiveEnvironmentName);
+
+            setup.Config.AppSettings.StartupProject = null;
+            Assert.Null(setup.Load(new RuntimeOptions(), out shutdown));
+            Assert.True(shutdown);
+            Assert.Equal(1, setup.Messages.Count("ShowMessage"));
+        }
+
+        [Fact]
+        public void LoginRetryIsCanceledOnlyWhenTheUserChoseToWorkOffline()
+        {
+            var offline = new LoaderSetup(status: ConnectionManagerStatus.WorkOffline);
+            var online = new LoaderSetup(status: ConnectionManagerStatus.CredentialsError);
+            var offlineArgs = new System.ComponentModel.CancelEventArgs();
+            var onlineArgs = new System.ComponentModel.CancelEventArgs();
+
+            offline.RobotManager.Raise("RetryLogin", null, offlineArgs);
+            online.RobotManager.Raise("RetryLogin", null, onlineArgs);
+
+            Assert.True(offlineArgs.Cancel);
+            Assert.False(onlineArgs.Cancel);
+        }
+
+        [Fact]
+        public void RobotManagerConnectionRetriesAFailedLoginUntilAHandlerCancels()
+        {
+            var server = Fake.Of<IServerConnectionService>(out var serverFake);
+            serverFake.Returns("Connect", false);
+            var connection = new RobotManagerConnectionService(server, Fake.Of<IDIProvider>(), Fake.Of<ILogger>());
+            int retries = 0;
+            connection.RetryLogin += (s, e) => e.Cancel |= ++retries == 2;
+
+            Assert.False(connection.Connect(null, null, null, false, null, null, null, out var authCanceled));
+            Assert.Equal(2, retries);
+            Assert.Equal(2, serverFake.Count("Connect"));
+            Assert.False(connection.IsRpa);
+            Assert.False(authCanceled);
+        }
+
+        [Fact]
+        public void RobotOperatorIsRegisteredAndItsCanceledSignInIsReported()
+        {
+            var server = Fake.Of<IServerConnectionService>(out var serverFake);
+            serverFake.Returns("Connect", true);
+            var robotics = Fake.Of<IRoboticsService>(out var roboticsFake);
+            string registered = null;
+            roboticsFake.On("RegisterRobot", args => { registered = (string)args[0]; args[4] = true; return false; });
+            var provider = Fake.Of<IDIProvider>(out var providerFake);
+            providerFake.On("TryGetInstance", _ => robotics);
+            var connection = new RobotManagerConnectionService(server, provider, Fake.Of<ILogger>());
+
+            Assert.False(connection.Connect("robot1", "wg", "1", false, null, null, null, out var authCanceled));
+            Assert.True(authCanceled);
+            Assert.True(connection.IsRpa);
+            Assert.Equal("robot1", registered);
+        }
+
+        [Fact]
+        public void RobotManagerPackageComesFromTheGivenAssignmentElseFromTheServerUnlessServerPackagesAreOff()
+        {
+            var repository = Fake.Of<IClientPackageRepositoryService>(out var repositoryFake);
+            repositoryFake.On("VerifyUserPackage", args => { args[1] = "assigned.zip"; args[2] = null; return true; })
+                .On("GetPackageToRun", _ => Fake.Of<IPackageAssignment>())
+                .On("GetUserPackage", args => { args[1] = "server.zip"; return true; });
+            var provider = Fake.Of<IDIProvider>(out var providerFake);
+            providerFake.On("TryGetInstance", _ => repository);
+            var connection = new RobotManagerConnectionService(Fake.Of<IServerConnectionService>(), provider, Fake.Of<ILogger>());
+
+            Assert.Equal("assigned.zip", connection.GetPackage(true, "{}", out _));
+            Assert.Null(connection.GetPackage(true, null, out _));
+            Assert.Equal("server.zip", connection.GetPackage(false, null, out var assignment));
+            Assert.NotNull(assignment);
         }
     }
 }
