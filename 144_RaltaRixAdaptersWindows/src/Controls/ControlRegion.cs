@@ -36,7 +36,7 @@ public class ControlRegion : ControlBase
     /// Occurs when the control is clicked. 
     /// </summary>
     [Description("Occurs when the control is clicked. ")]
-    [ExpeditorPropertyDefinition("Click", ValueSetTechnique.NoSetter, "PerformClick")]
+    [ExpeditorPropertyDefinition("Click", ValueSetTechnique.Method, "PerformClick")]
     [Synchronicity(Synchronicity.Asynchronous)]
     public event EventHandler Click
     {
@@ -76,7 +76,7 @@ public class ControlRegion : ControlBase
     /// Occurs when the control is double-clicked. 
     /// </summary>
     [Description("Occurs when the control is double-clicked. ")]
-    [ExpeditorPropertyDefinition("DoubleClick", ValueSetTechnique.NoSetter, "PerformDoubleClick")]
+    [ExpeditorPropertyDefinition("DoubleClick", ValueSetTechnique.Method, "PerformDoubleClick")]
     public event EventHandler DoubleClick
     {
         add { AddEventHandler(ControlRegion.DoubleClickEvent, value); }
@@ -151,7 +151,7 @@ public class ControlRegion : ControlBase
     /// is released. 
     /// </summary>
     [Description("Occurs when the mouse pointer is over the control and a mouse button is released. ")]
-    [ExpeditorPropertyDefinition("MouseUp", ValueSource.Event, "Button", ValueSetTechnique.None, "")]
+    [ExpeditorPropertyDefinition("MouseUp", ValueSource.EventArgs, "Button", ValueSetTechnique.None, "")]
     public event System.Windows.Forms.MouseEventHandler MouseUp
     {
         add { AddEventHandler(ControlRegion.MouseUpEvent, value); }
@@ -163,7 +163,7 @@ public class ControlRegion : ControlBase
     /// is pressed.
     /// </summary>
     [Description("Occurs when the mouse pointer is over the control and a mouse button is pressed.")]
-    [ExpeditorPropertyDefinition("MouseDown", ValueSource.Event, "Button", ValueSetTechnique.None, "")]
+    [ExpeditorPropertyDefinition("MouseDown", ValueSource.EventArgs, "Button", ValueSetTechnique.None, "")]
     public event System.Windows.Forms.MouseEventHandler MouseDown
     {
         add { AddEventHandler(ControlRegion.MouseDownEvent, value); }

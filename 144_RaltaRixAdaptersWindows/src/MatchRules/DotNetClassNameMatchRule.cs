@@ -10,7 +10,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a window by its .NET window class name.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.Default, null, true, false)]
     [Description(".NET Window Class Name Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class DotNetClassNameMatchRule : WindowMatchRule

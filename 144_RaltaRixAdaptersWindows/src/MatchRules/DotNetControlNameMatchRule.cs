@@ -12,7 +12,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// </summary>
     [Description(".NET Control Name Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
-    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.Default, null, true, false)]
     public class DotNetControlNameMatchRule : TextMatchRule
     {
         #region IsMatch

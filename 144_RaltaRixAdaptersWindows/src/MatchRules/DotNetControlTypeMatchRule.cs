@@ -9,7 +9,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a window by the type of its .NET control.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.Default, null, true, false)]
     [Description(".NET Control Type Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class DotNetControlTypeMatchRule : WindowMatchRule

@@ -12,7 +12,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a window by the text of a label placed next to it.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.Default, null, true, false)]
     [Description("Control Label Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class LabelMatchRule : WindowMatchRule

@@ -10,7 +10,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a menu item by its menu item id.
     /// </summary>
-    [MatchRuleAttribute(typeof(MenuItem), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(MenuItem), MatchRuleAllow.Default, null, true, false)]
     [Description("Menu Item Id Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class MenuItemIdMatchRule : MatchRule

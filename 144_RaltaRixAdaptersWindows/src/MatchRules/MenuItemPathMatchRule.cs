@@ -10,7 +10,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a menu item by its menu path.
     /// </summary>
-    [MatchRuleAttribute(typeof(MenuItem), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(MenuItem), MatchRuleAllow.Default, null, true, false)]
     [Description("Menu Item Path Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class MenuItemPathMatchRule : MatchRule

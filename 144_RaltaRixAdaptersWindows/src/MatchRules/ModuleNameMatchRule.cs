@@ -9,7 +9,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a module by its name.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindowsModule), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindowsModule), MatchRuleAllow.Default, null, true, false)]
     [Description("Module Name Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class ModuleNameMatchRule : RaltaRix.Adapters.MatchRules.TextMatchRule

@@ -9,7 +9,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a module by its file version.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindowsModule), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindowsModule), MatchRuleAllow.Default, null, true, false)]
     [Description("Module Version Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class ModuleVersionMatchRule : RaltaRix.Adapters.MatchRules.TextMatchRule

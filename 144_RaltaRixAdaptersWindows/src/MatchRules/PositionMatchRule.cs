@@ -12,7 +12,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a window by the location of its bounds.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.Default, null, true, false)]
     [Description("Position Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class PositionMatchRule : WindowMatchRule, IAssemblyReferenceProvider

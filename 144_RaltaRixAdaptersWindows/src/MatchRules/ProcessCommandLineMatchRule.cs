@@ -7,7 +7,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a process by its command line.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindowsProcess), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindowsProcess), MatchRuleAllow.Default, null, true, false)]
     [Description("Process Command Line Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class ProcessCommandLineMatchRule : RaltaRix.Adapters.MatchRules.TextMatchRule

@@ -8,7 +8,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a process by its name, ignoring case.
     /// </summary>
-    [MatchRuleAttribute(typeof(IWindowsProcess), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(IWindowsProcess), MatchRuleAllow.Default, null, true, false)]
     [Description("Process Name Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class ProcessNameMatchRule : MatchRule

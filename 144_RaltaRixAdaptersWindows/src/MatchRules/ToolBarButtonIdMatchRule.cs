@@ -11,7 +11,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
     /// <summary>
     /// Matches a toolbar button by its button id.
     /// </summary>
-    [MatchRuleAttribute(typeof(RaltaRix.Adapters.Windows.Targets.ToolBarButton), MatchRuleAllow.None, null, true, false)]
+    [MatchRuleAttribute(typeof(RaltaRix.Adapters.Windows.Targets.ToolBarButton), MatchRuleAllow.Default, null, true, false)]
     [Description("Tool Bar Button Id Match Rule")]
     [ToolboxItem(false), DesignerCategory("Code")]
     public class ToolBarButtonIdMatchRule : MatchRule

@@ -6,7 +6,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules;
 /// Matches only when both the style and the extended style equal the stored values exactly.
 /// </summary>
 [Description("Window Extended Style Match Rule")]
-[MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.Include)]
+[MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.IncludeWithMatchRules)]
 public class WindowExtendedStyleMatchRule : WindowMatchRule
 {
     // Members.

@@ -5,7 +5,7 @@ using System.ComponentModel;
 /// <summary>
 /// Base for rules that apply only to IWindow targets.
 /// </summary>
-[MatchRuleAttribute(typeof(IWindow), RaltaRix.MatchRuleAllow.Include)]
+[MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.IncludeWithMatchRules)]
 [DesignerCategory("Code")]
 [ToolboxItem(false)]
 public abstract class WindowMatchRule : MatchRule

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using RaltaRix.Diagnostics;
 
 [Description("Window Text Match Rule")]
-[MatchRuleAttribute(typeof(IWindow), RaltaRix.MatchRuleAllow.Include)]
+[MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.IncludeWithMatchRules)]
 [DesignerCategory("Code")]
 [ToolboxItem(false)]
 public class WindowTextMatchRule : RaltaRix.Adapters.MatchRules.TextMatchRule

@@ -7,7 +7,7 @@ using RaltaRix.Diagnostics;
 /// Compares only the WindowType. Style flags and text play no part in this rule.
 /// </summary>
 [Description("Window Style Match Rule")]
-[MatchRuleAttribute(typeof(IWindow), RaltaRix.MatchRuleAllow.Include)]
+[MatchRuleAttribute(typeof(IWindow), MatchRuleAllow.IncludeWithMatchRules)]
 public class WindowTypeMatchRule : WindowMatchRule
 {
     #region WindowStyleMatchRule Members
