@@ -11,7 +11,7 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
-using RaltaRix.Adapters.Windows.Win32;
+using NativeMethods = RaltaRix.Adapters.Windows.Win32.NativeMethods;
 
 namespace RaltaRix.Adapters.Windows
 {
@@ -352,9 +352,9 @@ namespace RaltaRix.Adapters.Windows
 				IntPtr parent = ParentHandle;
 				if (parent != IntPtr.Zero && (Style & WS_CHILD) != 0)
 				{
-					POINT pt = new POINT { X = rect.Left, Y = rect.Top };
+					POINT pt = new POINT { x = rect.Left, y = rect.Top };
 					NativeMethods.ScreenToClient(parent, ref pt);
-					rect.Location = new Point(pt.X, pt.Y);
+					rect.Location = new Point(pt.x, pt.y);
 				}
 				return rect;
 			}
@@ -472,7 +472,8 @@ namespace RaltaRix.Adapters.Windows
 		/// </summary>
 		public virtual void Focus()
 		{
-			int targetThread = User.GetWindowThreadProcessId(mHandle, out int pid);
+			int pid = 0;
+			int targetThread = User.GetWindowThreadProcessId(mHandle, ref pid);
 			int thisThread = NativeMethods.GetCurrentThreadId();
 			bool attached = targetThread != thisThread && User.AttachThreadInput(thisThread, targetThread, 1);
 			try
@@ -672,7 +673,7 @@ namespace RaltaRix.Adapters.Windows
 		public virtual void ShowContextMenu(int x, int y)
 		{
 			Point screen = ClientToScreenPoint(new Point(x, y));
-			PostMessage(WM_CONTEXTMENU, mHandle, MakeLParam(screen.X, screen.Y));
+			PostMessage(WM_CONTEXTMENU, mHandle, new IntPtr(MakeLParam(screen.X, screen.Y)));
 		}
 
 		public void ShowTooltip(string text, string title, ToolTipIcon icon, Color textColor, Color backgroundColor, ToolTipAnchorPosition anchorPosition, int maxWidth)
@@ -699,17 +700,14 @@ namespace RaltaRix.Adapters.Windows
 			Point screen;
 			switch (anchorPosition)
 			{
-				case ToolTipAnchorPosition.Top:
-					screen = new Point(rectangle.Left + rectangle.Width / 2, rectangle.Top);
+				case ToolTipAnchorPosition.TopRight:
+					screen = new Point(rectangle.Right, rectangle.Top);
 					break;
-				case ToolTipAnchorPosition.Left:
-					screen = new Point(rectangle.Left, rectangle.Top + rectangle.Height / 2);
-					break;
-				case ToolTipAnchorPosition.Right:
-					screen = new Point(rectangle.Right, rectangle.Top + rectangle.Height / 2);
+				case ToolTipAnchorPosition.BottomLeft:
+					screen = new Point(rectangle.Left, rectangle.Bottom);
 					break;
 				default:
-					screen = new Point(rectangle.Left + rectangle.Width / 2, rectangle.Bottom);
+					screen = new Point(rectangle.Right, rectangle.Bottom);
 					break;
 			}
 			Rectangle window = ScreenRectangle;
@@ -741,7 +739,7 @@ namespace RaltaRix.Adapters.Windows
 
 		public int PostMessage(int uMsg, int wParam, int lParam)
 		{
-			return User.PostMessage(mHandle, uMsg, wParam, lParam) ? 1 : 0;
+			return User.PostMessage(mHandle, uMsg, new IntPtr(wParam), new IntPtr(lParam)) ? 1 : 0;
 		}
 
 		public IntPtr SendMessage(int uMsg, IntPtr wParam, IntPtr lParam)
@@ -1162,9 +1160,9 @@ namespace RaltaRix.Adapters.Windows
 
 		private Point ClientToScreenPoint(Point client)
 		{
-			POINT pt = new POINT { X = client.X, Y = client.Y };
+			POINT pt = new POINT { x = client.X, y = client.Y };
 			NativeMethods.ClientToScreen(mHandle, ref pt);
-			return new Point(pt.X, pt.Y);
+			return new Point(pt.x, pt.y);
 		}
 
 		protected static int MakeLParam(int low, int high)

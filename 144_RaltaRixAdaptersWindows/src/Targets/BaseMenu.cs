@@ -120,7 +120,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 				info.cch = text.Capacity;
 				GetMenuItemInfo(hMenu, index, true, ref info);
 
-				MenuItem item = (MenuItem)((ITarget)mWindow).TargetContainer.CreateTarget(GetMenuItemType());
+				MenuItem item = (MenuItem)((Target)mWindow).TargetContainer.CreateTarget(GetMenuItemType());
 				mAllItems.Add(item);
 				MenuItem[] subitems = readPopups && info.hSubMenu != IntPtr.Zero
 					? ReadItems(info.hSubMenu, item, readPopups) : new MenuItem[0];

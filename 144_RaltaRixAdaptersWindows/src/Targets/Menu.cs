@@ -115,7 +115,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 			this.Initialize();
 
 			if(this.Window != null && this.Window.Control != null)
-				foreach(RaltaRix.Adapters.Controls.IControl menu in this.Window.Control.Controls)
+				foreach(RaltaRix.Adapters.IControl menu in this.Window.Control.Controls)
 					if(!mMatchingService.MatchControl(menu, this.Window, false))
 						if(menu is RaltaRix.Adapters.Controls.MenuItem && ((RaltaRix.Adapters.Controls.MenuItem)menu).IsZombie == true)
 							((RaltaRix.Adapters.Controls.MenuItem)menu).Detach();
