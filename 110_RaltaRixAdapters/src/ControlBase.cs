@@ -494,6 +494,14 @@ namespace RaltaRix.Adapters
 			VerifyExtenderHelper().SetPropertyValue(propertyName, newValue, sourceString);
 		}
 
+		/// <summary>The helper that services the extender's members, or null when no extender is set.</summary>
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public ControlExtenderHelper ExtenderHelper
+		{
+			get { return mExtenderHelper; }
+		}
+
 		private ControlExtenderHelper VerifyExtenderHelper()
 		{
 			if (mExtenderHelper == null)

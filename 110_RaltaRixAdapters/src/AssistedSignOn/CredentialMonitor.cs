@@ -8,6 +8,7 @@ using RaltaRix.Automation;
 using RaltaRix.Diagnostics;
 using RaltaRix.Security;
 using RaltaRix.Adapters.Controls;
+using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Adapters.AssistedSignOn
 {
