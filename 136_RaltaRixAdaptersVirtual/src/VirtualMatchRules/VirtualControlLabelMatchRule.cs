@@ -1,7 +1,6 @@
 #region Using Directives
 
 using RaltaRix.Adapters.Virtual.VirtualTargets;
-using RaltaRix.Location;
 using System.ComponentModel;
 
 #endregion
@@ -164,6 +163,6 @@ public class VirtualControlLabelMatchRule : VirtualControlMatchRule
     /// <returns></returns>
     private VirtualControl[] GetLabels(VirtualControl control, LocationMode mode, bool searchLabelsOnly)
     {
-        return (control.GetLabels(control, mode, this.Tolerance, searchLabelsOnly));
+        return (control.GetLabels(control, (RaltaRix.Virtual.Interfaces.LocationMode)mode, this.Tolerance, searchLabelsOnly));
     }
 }

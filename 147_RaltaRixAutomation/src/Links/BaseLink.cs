@@ -1,4 +1,3 @@
-using RaltaRix.Automation.Links.Runtime;
 using System;
 using RaltaRix.Design;
 using System.Windows.Forms.Design;
@@ -271,8 +270,8 @@ namespace RaltaRix.Automation.Links
          else
             oTypeOrInstance = mSourcePrototype;
          
-         if(oTypeOrInstance is Design.TypeProxy)
-            return (((Design.TypeProxy)oTypeOrInstance).GetInstance());
+         if(oTypeOrInstance is RaltaRix.Design.TypeProxy)
+            return (((RaltaRix.Design.TypeProxy)oTypeOrInstance).GetInstance());
 
          return oTypeOrInstance;
       }
@@ -293,8 +292,8 @@ namespace RaltaRix.Automation.Links
          else
             oTypeOrInstance = mTargetPrototype;
 
-         if(oTypeOrInstance is Design.TypeProxy)
-            return (((Design.TypeProxy)oTypeOrInstance).GetInstance());
+         if(oTypeOrInstance is RaltaRix.Design.TypeProxy)
+            return (((RaltaRix.Design.TypeProxy)oTypeOrInstance).GetInstance());
 
          return oTypeOrInstance;         
       }
