@@ -16,7 +16,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using ControlRequest = Torrovio.RaltaRix.Models.Application.ControlRequest;
 
 namespace RaltaRix.Adapters.Virtual.VirtualTargets
 {

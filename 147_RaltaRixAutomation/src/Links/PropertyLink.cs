@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using System.Threading;
+using RaltaRix.ComponentModel;
 using RaltaRix.DynamicMembers;
-using RaltaRix.PlaybackLogging;
 using RaltaRix.Reflection.SystemMembers;
 using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix.Configuration;
@@ -24,7 +24,7 @@ namespace RaltaRix.Automation.Links
         #endregion
 
         private readonly IPlaybackLogger mPlaybackLogger;
-        private readonly Services.ISensitiveDataService mSensitiveDataService;
+        private readonly RaltaRix.Services.ISensitiveDataService mSensitiveDataService;
         private TypeConverter mSourceConverter;
         private TypeConverter mTargetConverter;
         private Type mTargetType = typeof (object);
@@ -68,7 +68,7 @@ namespace RaltaRix.Automation.Links
             }
 
             mPlaybackLogger = serviceProvider.GetService<IPlaybackLogger>(true);
-            mSensitiveDataService = serviceProvider.GetService<Services.ISensitiveDataService>(true);
+            mSensitiveDataService = serviceProvider.GetService<RaltaRix.Services.ISensitiveDataService>(true);
             mRuntimeConfigService = ((Component)mAutomator).Site.GetService<IRuntimeConfigService>(true);
         }
         #endregion
@@ -109,8 +109,8 @@ namespace RaltaRix.Automation.Links
                         //--------------------------------
                         // Establish source and target types for conversion
                         //--------------------------------
-                        mSourceType = Design.BehaveAsTypeAttribute.GetPropertyType(SourceProperty);
-                        mTargetType = Design.BehaveAsTypeAttribute.GetPropertyType(TargetProperty);
+                        mSourceType = RaltaRix.Design.BehaveAsTypeAttribute.GetPropertyType(SourceProperty);
+                        mTargetType = RaltaRix.Design.BehaveAsTypeAttribute.GetPropertyType(TargetProperty);
 
                         // try setting the source type to the instance type to help with casting.
                         // This was required to address issue #822
