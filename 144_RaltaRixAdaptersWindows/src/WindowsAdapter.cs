@@ -15,8 +15,6 @@ namespace RaltaRix.Adapters.Windows
 	{
 		private const int VisibilityPollInterval = 100;
 
-		private IAutopilotInfoProvider mAutopilotInfoProvider;
-
 		#region Start properties
 		[DefaultValue("")]
 		public virtual string Path { get; set; } = string.Empty;
@@ -43,20 +41,20 @@ namespace RaltaRix.Adapters.Windows
 		public virtual bool ResolvePath { get; set; } = true;
 		#endregion
 
-		/// <summary>
-		/// Builds the application model of this adapter for the autopilot; a windows provider by default.
-		/// </summary>
-		[Browsable(false)]
-		public IAutopilotInfoProvider AutopilotInfoProvider
+		protected override IAutopilotInfoProvider CreateDefaultAutopilotInfoProvider()
 		{
-			get
-			{
-				if (mAutopilotInfoProvider == null)
-					mAutopilotInfoProvider = new WindowsAutopilotInfoProvider(this);
+			return new WindowsAutopilotInfoProvider(this);
+		}
 
-				return mAutopilotInfoProvider;
-			}
-			set { mAutopilotInfoProvider = value; }
+		/// <summary>
+		/// Starts the application, unless the adapter only monitors the processes that start by themselves.
+		/// </summary>
+		protected override bool StartAdapter()
+		{
+			if (StartMethod != WindowsProcessStartMethod.MonitorAll)
+				StartProcess();
+
+			return true;
 		}
 
 		/// <summary>

@@ -60,17 +60,8 @@ namespace RaltaRix.Adapters.Windows
 		[DefaultValue(false)]
 		public virtual bool HideApplicationAtRuntime { get; set; }
 
-		[DefaultValue(false)]
-		public virtual bool EnableMatchInProcess { get; set; }
-
 		[DefaultValue("")]
 		public virtual string IeRematchEvents { get; set; } = string.Empty;
-
-		[DefaultValue(false)]
-		public virtual bool IgnoreMainBrowser { get; set; }
-
-		[DefaultValue(false)]
-		public virtual bool IgnoreJavaScriptFrames { get; set; }
 
 		[Browsable(false)]
 		public bool HTMLEventsEnabled { get; set; }
@@ -127,6 +118,125 @@ namespace RaltaRix.Adapters.Windows
 		public virtual int GetIntAdvancedConfigOption(string key, int defaultValue)
 		{
 			return int.TryParse(GetAdvancedConfigOption(key), out int value) ? value : defaultValue;
+		}
+		#endregion
+
+		#region Start, show and hide
+		private IAutopilotInfoProvider mAutopilotInfoProvider;
+		private bool mAutopilotInfoProviderIsDefault;
+
+		protected WindowsAdapterBase()
+		{
+			PerformStart += (sender, e) => e.Cancel = !StartAdapter();
+		}
+
+		/// <summary>
+		/// Starts what the adapter drives; false if it could not. The base has nothing to start.
+		/// </summary>
+		protected virtual bool StartAdapter()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// Starts the adapter if it is not running; returns whether it runs.
+		/// </summary>
+		public virtual bool AssureIsRunning()
+		{
+			if (!IsRunning)
+				Start();
+
+			return IsRunning;
+		}
+
+		/// <summary>Shows the top level windows of the adapter's processes.</summary>
+		public virtual void Show()
+		{
+			ShowTopLevelWindows(SW_SHOW);
+		}
+
+		/// <summary>Hides the top level windows of the adapter's processes.</summary>
+		public virtual void Hide()
+		{
+			ShowTopLevelWindows(SW_HIDE);
+		}
+
+		private const int SW_HIDE = 0;
+		private const int SW_SHOW = 5;
+
+		private void ShowTopLevelWindows(int command)
+		{
+			foreach (IWindowsProcess process in mProcesses)
+			{
+				foreach (IWindow window in process.Windows)
+				{
+					if (window.Parent == null)
+						User.ShowWindow(window.Handle, command);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The references every windows adapter project builds with.
+		/// </summary>
+		protected IList<string> GetBaseBuildReferences()
+		{
+			return new List<string> { typeof(WindowsAdapterBase).Assembly.GetName().Name + ".dll" };
+		}
+
+		/// <summary>
+		/// The references the project of this adapter builds with; added when the adapter is loaded.
+		/// </summary>
+		protected virtual IList<string> GetDefaultBuildReferences()
+		{
+			return GetBaseBuildReferences();
+		}
+
+		public override void OnDeserializationComplete(object sender)
+		{
+			base.OnDeserializationComplete(sender);
+			foreach (string reference in GetDefaultBuildReferences())
+				AddBuildReference(reference);
+		}
+
+		/// <summary>
+		/// Builds the application model of this adapter for the autopilot. A provider set replaces the default one;
+		/// whether it replaces one set before, <see cref="ShouldSetAutopilotInfoProvider"/> says.
+		/// </summary>
+		[Browsable(false)]
+		public IAutopilotInfoProvider AutopilotInfoProvider
+		{
+			get
+			{
+				if (mAutopilotInfoProvider == null)
+				{
+					mAutopilotInfoProvider = CreateDefaultAutopilotInfoProvider();
+					mAutopilotInfoProviderIsDefault = true;
+				}
+				return mAutopilotInfoProvider;
+			}
+			set
+			{
+				if (ShouldSetAutopilotInfoProvider(mAutopilotInfoProvider, value))
+				{
+					mAutopilotInfoProvider = value;
+					mAutopilotInfoProviderIsDefault = false;
+				}
+			}
+		}
+
+		/// <summary>The provider made when none was set; none in the base.</summary>
+		protected virtual IAutopilotInfoProvider CreateDefaultAutopilotInfoProvider()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Whether a provider set replaces the current one: only the default one, or none, is replaced.
+		/// </summary>
+		protected virtual bool ShouldSetAutopilotInfoProvider(IAutopilotInfoProvider current, IAutopilotInfoProvider value)
+		{
+			return current == null || mAutopilotInfoProviderIsDefault;
 		}
 		#endregion
 
@@ -241,6 +351,20 @@ namespace RaltaRix.Adapters.Windows
 				mFocusedWindow = null;
 
 			FireEvent(WindowDestroyedEvent, args);
+		}
+
+		/// <summary>
+		/// The processes of the adapter and their top level windows and modules.
+		/// </summary>
+		public override ICollection GetTargets(IControl control)
+		{
+			ArrayList targets = new ArrayList();
+			foreach (IWindowsProcess process in mProcesses)
+			{
+				targets.Add(process);
+				targets.AddRange(process.GetTargets(control));
+			}
+			return targets;
 		}
 
 		public virtual void WindowGotFocus(IWindow window)

@@ -185,6 +185,19 @@ namespace RaltaRix.Adapters.Windows.Reparenting
 		}
 
 		/// <summary>
+		/// This method returns the handle to the window that a reparented modal window is modal to (its owner).
+		/// </summary>
+		/// <param name="windowHandle">A handle to a reparented window.</param>
+		/// <returns>The owner window, IntPtr.Zero if the window has none.</returns>
+		public IntPtr GetWindowToWhichWindowIsModal(IntPtr windowHandle)
+		{
+			if (mTrackedWindows.ContainsKey(windowHandle))
+				return RaltaRix.Adapters.Windows.Win32.NativeMethods.GetWindow(windowHandle, RaltaRix.Adapters.Windows.Win32.NativeMethods.GW_OWNER);
+
+			throw new BaseApplicationException(string.Format("Window 0x{0:X} not found", windowHandle.ToInt64()));
+		}
+
+		/// <summary>
 		/// This method is called by the reparenting container to notify the adapter that a reparented 
 		/// window is no longer visible
 		/// </summary>

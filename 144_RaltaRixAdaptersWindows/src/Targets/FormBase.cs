@@ -4,6 +4,7 @@ using System.ComponentModel;
 
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Interop.External.Windows;
+using NativeMethods = RaltaRix.Adapters.Windows.Win32.NativeMethods;
 
 namespace RaltaRix.Adapters.Windows.Targets
 {
@@ -15,8 +16,6 @@ namespace RaltaRix.Adapters.Windows.Targets
 		private const int SW_MAXIMIZE = 3;
 		private const int SW_MINIMIZE = 6;
 		private const int SW_RESTORE = 9;
-		private const int GW_HWNDNEXT = 2;
-		private const int GW_HWNDPREV = 3;
 
 		private static readonly object ClosingEvent = new object();
 		private static readonly object DeactivatedEvent = new object();
@@ -115,7 +114,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 		/// </summary>
 		public IFormBaseTarget GetFormBelow()
 		{
-			return FindForm(GW_HWNDNEXT);
+			return FindForm(NativeMethods.GW_HWNDNEXT);
 		}
 
 		/// <summary>
@@ -123,7 +122,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 		/// </summary>
 		public IFormBaseTarget GetFormAbove()
 		{
-			return FindForm(GW_HWNDPREV);
+			return FindForm(NativeMethods.GW_HWNDPREV);
 		}
 
 		/// <summary>
@@ -151,7 +150,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 			if (adapter == null)
 				return null;
 
-			for (IntPtr hwnd = GetWindow(Handle, direction); hwnd != IntPtr.Zero; hwnd = GetWindow(hwnd, direction))
+			for (IntPtr hwnd = NativeMethods.GetWindow(Handle, direction); hwnd != IntPtr.Zero; hwnd = NativeMethods.GetWindow(hwnd, direction))
 			{
 				IFormBaseTarget form = adapter.GetWindow(hwnd) as IFormBaseTarget;
 				if (form != null)
@@ -205,8 +204,5 @@ namespace RaltaRix.Adapters.Windows.Targets
 			add { AddEventHandler(FormLostFocusEvent, value); }
 			remove { RemoveEventHandler(FormLostFocusEvent, value); }
 		}
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern IntPtr GetWindow(IntPtr hWnd, int uCmd);
 	}
 }

@@ -44,6 +44,33 @@ namespace RaltaRix.Adapters.Windows.Targets
     }
     #endregion
 
+    /// <summary>
+    /// Clicks the button with the given text.
+    /// </summary>
+    public void PerformClick(string buttonText)
+    {
+      FindButton(buttonText).PerformClick();
+    }
+
+    /// <summary>
+    /// Shows the drop down menu of the button with the given text: a click on the arrow at the button's right edge.
+    /// </summary>
+    public void ShowDropDownMenu(string buttonText)
+    {
+      Rectangle rect = FindButton(buttonText).Rectangle;
+      PerformClick(rect.Right - 2, rect.Top + rect.Height / 2);
+    }
+
+    private ToolBarButton FindButton(string buttonText)
+    {
+      foreach (ToolBarButton button in Buttons)
+      {
+        if (button.Text == buttonText)
+          return button;
+      }
+      throw new ArgumentException($"The tool bar has no button '{buttonText}'.", nameof(buttonText));
+    }
+
     protected virtual void InitializeButtons()
     {
       if (!mInitialized)

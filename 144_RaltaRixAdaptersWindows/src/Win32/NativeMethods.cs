@@ -13,6 +13,12 @@ namespace RaltaRix.Adapters.Windows.Win32
 	public static class NativeMethods
 	{
 		public const int SMTO_ABORTIFHUNG = 0x0002;
+		public const int GW_HWNDNEXT = 2;
+		public const int GW_HWNDPREV = 3;
+		public const int GW_OWNER = 4;
+
+		[DllImport("user32.dll")]
+		public static extern IntPtr GetWindow(IntPtr hWnd, int uCmd);
 
 		[StructLayout(LayoutKind.Sequential)]
 		public struct GUITHREADINFO
