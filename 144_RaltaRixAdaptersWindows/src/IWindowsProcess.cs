@@ -26,6 +26,7 @@ namespace RaltaRix.Adapters.Windows
         bool ReparentApplication { get; set; }
         bool Is64Bit { get; }
         string CommandLine { get; }
+        string Name { get; }
 
         IWindow GetWindow(IntPtr hwnd);
         IWindow GetWindowOrEnqueuedWindow(IntPtr hwnd);

@@ -11,6 +11,7 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
+using Torrovio.Interop;
 using NativeMethods = RaltaRix.Adapters.Windows.Win32.NativeMethods;
 
 namespace RaltaRix.Adapters.Windows
@@ -25,6 +26,10 @@ namespace RaltaRix.Adapters.Windows
 	public class Window : Target, IWindow
 	{
 		#region Window message and style constants
+		protected const int WM_SIZE = 0x0005;
+		protected const int SIZE_MAXIMIZED = 2;
+		protected const int WM_COMMAND = 0x0111;
+		protected const int WM_NOTIFY = 0x004E;
 		protected const int WM_SETTEXT = 0x000C;
 		protected const int WM_GETTEXT = 0x000D;
 		protected const int WM_GETTEXTLENGTH = 0x000E;
@@ -102,6 +107,7 @@ namespace RaltaRix.Adapters.Windows
 		private bool mIsCreatedByChild;
 		private readonly ManualResetEvent mInitializedSignal = new ManualResetEvent(false);
 		private ToolTip mToolTip;
+		private bool mWindowAttached;
 		#endregion
 
 		#region Initialization
@@ -528,6 +534,18 @@ namespace RaltaRix.Adapters.Windows
 			FireEvent(ClickEvent, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Posts a left button click at the client point with the given key state in the button messages' wParam.
+		/// </summary>
+		public virtual void PerformClick(int x, int y, int keyStatus)
+		{
+			if (!RaiseCancelable(ClickingEvent))
+				return;
+
+			PostMouse(WM_LBUTTONDOWN, WM_LBUTTONUP, MK_LBUTTON | (keyStatus & 0xFFFF), x, y);
+			FireEvent(ClickEvent, EventArgs.Empty);
+		}
+
 		public bool PerformSynchronousClick()
 		{
 			return PerformSynchronousClick(DefaultSynchronousTimeout);
@@ -757,6 +775,53 @@ namespace RaltaRix.Adapters.Windows
 			return NativeMethods.SendMessageString(mHandle, uMsg, wParam, lParam);
 		}
 
+		public int SendMessage(int uMsg, int wParam, IntPtr lParam)
+		{
+			return NativeMethods.SendMessageW(mHandle, uMsg, new IntPtr(wParam), lParam).ToInt32();
+		}
+
+		public int SendMessage(int uMsg, IntPtr wParam, int lParam)
+		{
+			return NativeMethods.SendMessageW(mHandle, uMsg, wParam, new IntPtr(lParam)).ToInt32();
+		}
+
+		public int SendMessage(WM uMsg, int wParam, int lParam)
+		{
+			return SendMessage((int)uMsg, wParam, lParam);
+		}
+
+		/// <summary>
+		/// Sends a message whose lParam is a text buffer (the window writes into it, or reads it).
+		/// </summary>
+		public int SendMessage(int uMsg, int wParam, StringBuilder lParam)
+		{
+			return NativeMethods.SendMessageBuffer(mHandle, uMsg, new IntPtr(wParam), lParam).ToInt32();
+		}
+
+		/// <summary>
+		/// Posts the parent the WM_COMMAND notification this control sends when the user changes it.
+		/// </summary>
+		public void PostCommandMessage(IntPtr hwndParent, int notifyCode)
+		{
+			PostCommandMessage(hwndParent, notifyCode, ControlId);
+		}
+
+		/// <summary>
+		/// Posts the parent a WM_COMMAND notification with the given code and control (or command) id.
+		/// </summary>
+		public void PostCommandMessage(IntPtr hwndParent, int notifyCode, int id)
+		{
+			NativeMethods.PostMessageW(hwndParent, WM_COMMAND, new IntPtr(MakeLParam(id, notifyCode)), mHandle);
+		}
+
+		/// <summary>
+		/// Has the broker send the parent the WM_NOTIFY notification with the given code from this control.
+		/// </summary>
+		public int SendNotificationMessage(IntPtr hwndParent, int code)
+		{
+			return NativeMethods.SendMessageW(mHandle, BrokersInterop.WM_OS_SEND_NOTIFY, new IntPtr(code), hwndParent).ToInt32();
+		}
+
 		public virtual void SetForegroundWindow()
 		{
 			if (WindowHelper.IsMinimized(mHandle))
@@ -791,6 +856,41 @@ namespace RaltaRix.Adapters.Windows
 		internal ICustomMessageHandler CustomMessageHandler
 		{
 			get { return GetCustomMessageHandler(); }
+		}
+
+		/// <summary>
+		/// Asks the broker to report the messages of this window, once.
+		/// </summary>
+		protected void AttachWindow()
+		{
+			if (!mWindowAttached && mHandle != IntPtr.Zero)
+			{
+				NativeMethods.SendMessageW(mHandle, BrokersInterop.WM_OS_ATTACH_WINDOW, IntPtr.Zero, IntPtr.Zero);
+				mWindowAttached = true;
+			}
+		}
+
+		/// <summary>
+		/// Adds a handler of an event that the window's messages raise; the window's messages are reported from then on.
+		/// </summary>
+		protected void AttachWindowAndAddEventHandler(object key, Delegate handler)
+		{
+			AttachWindow();
+			AddEventHandler(key, handler);
+		}
+
+		/// <summary>
+		/// True when the window's messages are worth processing: the target is attached to a control or a handler
+		/// asked for them.
+		/// </summary>
+		protected bool ShouldProcessMessages
+		{
+			get { return IsAttached || mWindowAttached; }
+		}
+
+		protected void FireWindowsMessageProcessedEvent(WindowsMessageEventArgs args)
+		{
+			FireEvent(WindowsMessageProcessedEvent, args);
 		}
 
 		public virtual void OnWindowsMessageReceived(WindowsMessageEventArgs args)

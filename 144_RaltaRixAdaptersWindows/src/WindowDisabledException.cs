@@ -23,7 +23,7 @@ public class WindowDisabledException : BaseApplicationException
 	/// Initializes a new instance of the <see cref="WindowDisabledException"/> class.
 	/// </summary>
 	/// <param name="hwnd">The hwnd.</param>
-	public WindowDisabledException(nint hwnd) : this(String.Format(MESSAGE, hwnd.ToInt32()))
+	public WindowDisabledException(nint hwnd) : this(String.Format(MESSAGE, ((IntPtr)hwnd).ToInt32()))
 	{
 	}
 

@@ -1,3 +1,6 @@
+using Newtonsoft.Json;
+using RaltaRix.Diagnostics;
+using Torrovio.Shared;
 using Torrovio.RaltaRix.Models.Application;
 using Torrovio.RaltaRix.Models.ControlTypes;
 using System.Drawing;
@@ -59,7 +62,7 @@ public class WindowsAutopilotInfoProvider : IAutopilotInfoProvider
         var elementReferenceId = 0;
 
         // Process all top-level targets recursively
-        IEnumerable<object> allTargets = WindowsAdapter.GetTargets(null)!;
+        IEnumerable<object> allTargets = WindowsAdapter.GetTargets(null)!.Cast<object>();
         foreach (object target in allTargets)
         {
             // Cast to ITarget to access properties and methods
@@ -168,7 +171,7 @@ public class WindowsAutopilotInfoProvider : IAutopilotInfoProvider
     /// <param name="controlModel">The control model to to set metadata on.</param>
     protected virtual void AddMetadata(ITarget target, ControlModel controlModel)
     {
-        ArgumentNullException.ThrowIfNull(controlModel, nameof(controlModel));
+        if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
         target.AddControlMetadata(controlModel);
     }
 

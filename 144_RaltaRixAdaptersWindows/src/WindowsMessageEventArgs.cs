@@ -8,10 +8,24 @@ namespace RaltaRix.Adapters.Windows
     public class WindowsMessageEventArgs : EventArgs
     {
         private readonly IWindowsMessage mWindowsMessage;
+        private readonly IWindow mWindow;
 
-        public WindowsMessageEventArgs(IWindowsMessage windowsMessage)
+        public WindowsMessageEventArgs(IWindowsMessage windowsMessage) : this(null, windowsMessage)
         {
+        }
+
+        public WindowsMessageEventArgs(IWindow window, IWindowsMessage windowsMessage)
+        {
+            mWindow = window;
             mWindowsMessage = windowsMessage;
+        }
+
+        /// <summary>
+        /// The window the message was sent to, if its target is known.
+        /// </summary>
+        public IWindow Window
+        {
+            get { return mWindow; }
         }
 
         /// <summary>

@@ -26,6 +26,9 @@ namespace RaltaRix.Adapters.Windows
 		private const int WS_CHILD = 0x40000000;
 		private const int GWL_STYLE = -16;
 		private const int WM_CLOSE = 0x0010;
+		private const int SW_HIDE = 0;
+		private const int SW_SHOWNA = 8;
+		private const int SW_SHOW = 5;
 
 		private static readonly object CreatedEvent = new object();
 		private static readonly object DestroyedEvent = new object();
@@ -271,6 +274,22 @@ namespace RaltaRix.Adapters.Windows
 			mWindows.Add(result);
 			mEnqueuedWindows.Add(result);
 			return result;
+		}
+
+		/// <summary>
+		/// Hides a window of the process (a pop up of a reparented window, say).
+		/// </summary>
+		public void HideWindow(IWindow window)
+		{
+			User.ShowWindow(window.Handle, SW_HIDE);
+		}
+
+		/// <summary>
+		/// Shows a window of the process, activating it or not.
+		/// </summary>
+		public void ShowWindow(IWindow window, bool activate)
+		{
+			User.ShowWindow(window.Handle, activate ? SW_SHOW : SW_SHOWNA);
 		}
 
 		/// <summary>

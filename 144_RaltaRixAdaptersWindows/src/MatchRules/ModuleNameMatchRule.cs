@@ -63,7 +63,7 @@ namespace RaltaRix.Adapters.Windows.MatchRules
             else
             {
                 Text.Text = module.Name;
-                Text.Mode = TextMatchMode.EqualTo;
+                Text.Mode = TextMatchMode.Simple;
                 Text.IgnoreCase = true;
             }
             base.Initialize(control, module);

@@ -1,4 +1,5 @@
 using RaltaRix.Diagnostics;
+using RaltaRix.Interop.External.Windows;
 using Torrovio.Interop;
 using Torrovio.Memory;
 using System;

@@ -6,6 +6,8 @@ using RaltaRix.Design;
 using RaltaRix.Services;
 using RaltaRix.Common.Utils;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Targets;
+using RaltaRix.Interop.External.Windows;
 using System.Windows.Forms;
 using Torrovio.Exceptions;
 
@@ -1104,7 +1106,7 @@ namespace RaltaRix.Adapters.Windows.Reparenting
 
 						// The owner was only reported for its popups - have it rechecked once the process is idle
 						if (ownerInfo.WindowStatus == WindowStatus.Reported && ownerInfo.PopUpWindows.Count == 0)
-							window.Process.ResetIdle(IdleChange.WindowDestroyed);
+							window.Process.ResetIdle(IdleChange.HierarchyChanged);
 					}
 				}
 			}

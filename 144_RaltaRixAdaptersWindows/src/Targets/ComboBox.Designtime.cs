@@ -72,7 +72,7 @@ public class ComboBox : ListControl, IComboBoxTarget
             int msg = args.WindowsMessage.Msg;
             if (msg == 0x111)
             {
-                wParam = Conversion.HiWord(args.WindowsMessage.WParamIpcPtr.ToInt32());
+                wParam = Conversion.HiWord(args.WindowsMessage.WParamIpcPtr.ToIntPtr().ToInt32());
                 if (wParam == 1)
                 {
                     Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, Adapter,
@@ -125,7 +125,7 @@ public class ComboBox : ListControl, IComboBoxTarget
 
     public override void AddControlMetadata(ControlModel controlModel)
     {
-        ArgumentNullException.ThrowIfNull(controlModel, "controlModel");
+        if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
         base.AddControlMetadata(controlModel);
 
         bool ownerDrawn =
@@ -177,7 +177,7 @@ public class ComboBox : ListControl, IComboBoxTarget
             memory.FreeAllOnDispose = true;
             str = memory.ReadStringUnicode();
         }
-        return str.Split('\n', StringSplitOptions.None);
+        return str.Split(new[] { '\n' }, StringSplitOptions.None);
     }
 
     #region Properties

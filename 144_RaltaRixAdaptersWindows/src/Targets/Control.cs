@@ -179,7 +179,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 				switch(wm.Msg)
 				{
 					case BrokersInterop.WM_SETREDRAW:
-                        if(wm.WParamIpcPtr.ToInt32() > 0)
+                        if(wm.WParamIpcPtr.ToIntPtr().ToInt32() > 0)
                         {
                             Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, (IDesignComponent)Adapter, (IComponent)null,
                                 string.Format("COntrol - Received Message - {0}, msg: WM_SETREDRAW, MatchOnIdle=true", WindowHelper.HwndToString(this.Handle)));
@@ -195,15 +195,15 @@ namespace RaltaRix.Adapters.Windows.Targets
                         if (wm.WParamPtr != IntPtr.Zero && wm.LParamPtr == IntPtr.Zero)
                         {
                             Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, (IDesignComponent)Adapter, (IComponent)null,
-                                string.Format("Control - Received Message - {0}, msg: WM_SHOWWINDOW, wParam: {1:X8}, lParam: {2:X8}", WindowHelper.HwndToString(args.WindowsMessage.Hwnd), args.WindowsMessage.WParamIpcPtr.ToInt32(), args.WindowsMessage.LParamIpcPtr.ToInt32()));
+                                string.Format("Control - Received Message - {0}, msg: WM_SHOWWINDOW, wParam: {1:X8}, lParam: {2:X8}", WindowHelper.HwndToString(args.WindowsMessage.Hwnd), args.WindowsMessage.WParamIpcPtr.ToIntPtr().ToInt32(), args.WindowsMessage.LParamIpcPtr.ToIntPtr().ToInt32()));
                             MatchOnIdle = true;
                         }
                         break;
-					case RaltaRix.Interop.Constants.Windows.Messages.WM_SIZE:
-                        if (wm.WParamIpcPtr.ToInt32() == RaltaRix.Interop.Constants.Windows.Sizing.SIZE_MAXIMIZED)
+					case WM_SIZE:
+                        if (wm.WParamIpcPtr.ToIntPtr().ToInt32() == SIZE_MAXIMIZED)
                         {
                             Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, (IDesignComponent)Adapter, (IComponent)null,
-                                string.Format("Control - Received Message - {0}, msg: WM_SIZE (SIZE_MAXIMIZED), wParam: {1:X8}, lParam: {2:X8}", WindowHelper.HwndToString(args.WindowsMessage.Hwnd), args.WindowsMessage.WParamIpcPtr.ToInt32(), args.WindowsMessage.LParamIpcPtr.ToInt32()));
+                                string.Format("Control - Received Message - {0}, msg: WM_SIZE (SIZE_MAXIMIZED), wParam: {1:X8}, lParam: {2:X8}", WindowHelper.HwndToString(args.WindowsMessage.Hwnd), args.WindowsMessage.WParamIpcPtr.ToIntPtr().ToInt32(), args.WindowsMessage.LParamIpcPtr.ToIntPtr().ToInt32()));
                             MatchOnIdle = true;
                         }
                         break;
@@ -452,9 +452,9 @@ namespace RaltaRix.Adapters.Windows.Targets
 
 			BrokersInterop.CommandResponse resp = new BrokersInterop.CommandResponse();
 			resp.hwnd = new IpcHandle(hwnd);
-			resp.hdc = IpcHandle.Zero;
+			resp.hdc = new IpcHandle(0);
 			resp.command = BrokersInterop.WM_OS_CAPTURE_BITMAP;
-			resp.result = IpcPointer.Zero;
+			resp.result = new IpcPointer(0);
 			resp.hMemory = new IpcHandle(SharedMemory.INVALID_MEMORY);
 			resp.memSize = 0;
 			resp.count = 0;
@@ -555,9 +555,9 @@ namespace RaltaRix.Adapters.Windows.Targets
 
 			BrokersInterop.CommandResponse resp = new BrokersInterop.CommandResponse();
 			resp.hwnd = new IpcHandle(hwnd);
-			resp.hdc = IpcHandle.Zero;
+			resp.hdc = new IpcHandle(0);
 			resp.command = BrokersInterop.WM_OS_CAPTURE_GDI_TEXT;
-			resp.result = IpcPointer.Zero;
+			resp.result = new IpcPointer(0);
 			resp.hMemory = new IpcHandle(mem.Handle);
 			resp.memSize = 512;
 			resp.rect = rect;
@@ -604,7 +604,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 			resp.hwnd = new IpcHandle(hwnd);
 			resp.hdc = new IpcHandle(IntPtr.Zero);
 			resp.command = BrokersInterop.WM_OS_CAPTURE_GDI_TEXT_DIRECT;
-			resp.result = IpcPointer.Zero;
+			resp.result = new IpcPointer(0);
 			resp.hMemory = new IpcHandle(mem.Handle);
 			resp.memSize = 512;
 			resp.rect = rect;

@@ -22,6 +22,19 @@ namespace RaltaRix.Adapters.Windows.Targets {
     public class ListBox : ListControl, IListBoxTarget {
 
       private const int LBS_OWNERDRAWFIXED = 0x0010;
+      private const int LBS_MULTIPLESEL = 0x0008;
+      private const int LBS_EXTENDEDSEL = 0x0800;
+      private const int LB_SETSEL = 0x0185;
+      private const int LB_SETCURSEL = 0x0186;
+      private const int LB_GETSEL = 0x0187;
+      private const int LB_GETCURSEL = 0x0188;
+      private const int LB_GETTEXT = 0x0189;
+      private const int LB_GETTEXTLEN = 0x018A;
+      private const int LB_GETCOUNT = 0x018B;
+      private const int LB_GETSELCOUNT = 0x0190;
+      private const int LB_SETTOPINDEX = 0x0197;
+      private const int LB_GETITEMRECT = 0x0198;
+      private const int LBN_SELCHANGE = 1;
       private const int LBS_OWNERDRAWVARIABLE = 0x0020;
 
       private const int LB_ADDSTRING = 0x0180;
@@ -156,7 +169,7 @@ namespace RaltaRix.Adapters.Windows.Targets {
         if (ShouldProcessMessages) {
           switch (args.WindowsMessage.Msg) {
             case WM_COMMAND: 
-                  int wmCommand = RaltaRix.Interop.External.Windows.Conversion.HiWord(args.WindowsMessage.WParamIpcPtr.ToInt32());
+                  int wmCommand = RaltaRix.Interop.External.Windows.Conversion.HiWord(args.WindowsMessage.WParamIpcPtr.ToIntPtr().ToInt32());
                   if (wmCommand == LBN_SELCHANGE) {
                     Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, Adapter, null, "ListBox - Received Command Message - " + WindowHelper.HwndToString(args.WindowsMessage.Hwnd) + ", command: LBN_SELCHANGE");
                     OnSelectedIndexChanged(EventArgs.Empty);
@@ -255,7 +268,7 @@ namespace RaltaRix.Adapters.Windows.Targets {
       }
 
       public override void AddControlMetadata(ControlModel controlModel) {
-        ArgumentNullException.ThrowIfNull(controlModel, nameof(controlModel));
+        if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
 
         base.AddControlMetadata(controlModel);
 

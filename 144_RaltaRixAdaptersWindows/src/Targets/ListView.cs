@@ -314,7 +314,7 @@ public class ListView : Control, IListViewTarget
     /// <param name="controlModel"></param>
     public override void AddControlMetadata(ControlModel controlModel)
     {
-        ArgumentNullException.ThrowIfNull(controlModel);
+        if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
 
         base.AddControlMetadata(controlModel);
 
@@ -486,7 +486,7 @@ public class ListView : Control, IListViewTarget
                             WindowHelper.HwndToString(args.WindowsMessage.Hwnd),
                             GetMessageString(args.WindowsMessage.Msg)));
 
-                        int mask = args.WindowsMessage.LParamIpcPtr.ToInt32();
+                        int mask = args.WindowsMessage.LParamIpcPtr.ToIntPtr().ToInt32();
                         if ((mask & 0x0001) == 0x0001)
                         {
                             lock (SyncRoot)
@@ -498,7 +498,7 @@ public class ListView : Control, IListViewTarget
                         RaiseUpdatedOnIdle();
                         break;
                     }
-                case (int)WindowMessages.WM_NOTIFY:
+                case (int)RaltaRix.Interop.External.Windows.WindowMessages.WM_NOTIFY:
                     NMHDR nmhdr = (NMHDR)args.WindowsMessage.LParam;
                     Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, Adapter, null,
                         string.Format("ListView - Received Notification Message - {0}, code: {1}",

@@ -23,11 +23,11 @@ namespace RaltaRix.Adapters.Windows.Targets
         {
             get
             {
-                return GetRtf(RtfOption.Raw);
+                return GetRtf(RtfOption.RtfText);
             }
             set
             {
-                SetRtf(value, RtfOption.Raw);
+                SetRtf(value, RtfOption.RtfText);
             }
         }
 
@@ -35,11 +35,11 @@ namespace RaltaRix.Adapters.Windows.Targets
         {
             get
             {
-                return GetRtf(RtfOption.Text);
+                return GetRtf(RtfOption.PlainText);
             }
             set
             {
-                SetRtf(value, RtfOption.Text);
+                SetRtf(value, RtfOption.PlainText);
             }
         }
         #endregion

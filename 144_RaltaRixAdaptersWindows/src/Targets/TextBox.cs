@@ -56,7 +56,7 @@ namespace RaltaRix.Adapters.Windows.Targets
     #region ITargetBase Members
     public override void AddControlMetadata(ControlModel controlModel)
     {
-      ArgumentNullException.ThrowIfNull(controlModel);
+      if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
 
       base.AddControlMetadata(controlModel);
 

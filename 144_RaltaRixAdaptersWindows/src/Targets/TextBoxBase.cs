@@ -116,7 +116,7 @@ namespace RaltaRix.Adapters.Windows.Targets
     #region ITargetBase Members
     public override void AddControlMetadata(ControlModel controlModel)
     {
-      ArgumentNullException.ThrowIfNull(controlModel);
+      if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
 
       base.AddControlMetadata(controlModel);
 
@@ -138,7 +138,7 @@ namespace RaltaRix.Adapters.Windows.Targets
       }
       else if (windowMessage == WM_COMMAND)
       {
-        Int32 notificationCode = Conversion.HiWord(message.WParamIpcPtr.ToInt32());
+        Int32 notificationCode = Conversion.HiWord(message.WParamIpcPtr.ToIntPtr().ToInt32());
         switch (notificationCode)
         {
           case EN_CHANGE:

@@ -161,11 +161,11 @@ namespace RaltaRix.Adapters.Windows.Targets
       switch (message.Msg)
       {
         case WM_COMMAND:
-          Int32 codeNotify = Conversion.HiWord(message.WParamIpcPtr.ToInt32());
+          Int32 codeNotify = Conversion.HiWord(message.WParamIpcPtr.ToIntPtr().ToInt32());
           if (codeNotify != 0)
             break;
 
-          Int32 id = Conversion.LoWord(message.WParamIpcPtr.ToInt32());
+          Int32 id = Conversion.LoWord(message.WParamIpcPtr.ToIntPtr().ToInt32());
 
           Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, Adapter, null,
             "ToolBar - Received Command Message - {0}, command: 0", WindowHelper.HwndToString(message.Hwnd));
@@ -185,7 +185,7 @@ namespace RaltaRix.Adapters.Windows.Targets
           }
           break;
         case TB_ENABLEBUTTON:
-          Int32 buttonId = message.WParamIpcPtr.ToInt32();
+          Int32 buttonId = message.WParamIpcPtr.ToIntPtr().ToInt32();
 
           foreach (ToolBarButton enabledButton in Buttons)
           {

@@ -214,7 +214,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 					// fsStyle stores the style
 					if ( (tbButton.fsStyle & (int)TBSTYLE.CHECK) == (int)TBSTYLE.CHECK )
 					{
-						return ToolBarButtonStyle.Toggle;
+						return ToolBarButtonStyle.ToggleButton;
 					}
 					else if ( (tbButton.fsStyle & (int)TBSTYLE.DROPDOWN) == (int)TBSTYLE.DROPDOWN )
 					{

@@ -64,6 +64,9 @@ namespace RaltaRix.Adapters.Windows.Win32
 		[DllImport("user32.dll", EntryPoint = "SendMessageW", CharSet = CharSet.Unicode)]
 		public static extern IntPtr SendMessageString(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
 
+		[DllImport("user32.dll", EntryPoint = "SendMessageW", CharSet = CharSet.Unicode)]
+		public static extern IntPtr SendMessageBuffer(IntPtr hWnd, int msg, IntPtr wParam, StringBuilder lParam);
+
 		[DllImport("user32.dll", EntryPoint = "SendMessageTimeoutW")]
 		public static extern IntPtr SendMessageTimeout(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam, int flags, int timeout, out IntPtr result);
 

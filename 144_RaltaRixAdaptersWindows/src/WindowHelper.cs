@@ -5,7 +5,9 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
-namespace RaltaRix.Interop.External.Windows
+using RaltaRix.Interop.External.Windows;
+
+namespace RaltaRix.Adapters.Windows
 {
     /// <summary>
     /// Helpers over the window functions of user32.dll.
@@ -148,5 +150,115 @@ namespace RaltaRix.Interop.External.Windows
                 Thread.Sleep(pollIntervalMs);
             }
         }
+
+        private const int GWL_STYLE = -16;
+        private const int GWL_EXSTYLE = -20;
+        private const int WS_POPUP = unchecked((int)0x80000000);
+        private const int WS_EX_TOPMOST = 0x00000008;
+        private const int WS_EX_TOOLWINDOW = 0x00000080;
+        private const int GW_OWNER = 4;
+        private const int WM_CLOSE = 0x0010;
+        private const int WM_SYSCOMMAND = 0x0112;
+        private const int SC_CLOSE = 0xF060;
+        private const int SMTO_ABORTIFHUNG = 0x0002;
+        private const string MenuClassName = "#32768";
+
+        /// <summary>The window styles (GWL_STYLE).</summary>
+        public static int GetStyle(IntPtr hwnd)
+        {
+            return User.GetWindowLong(hwnd, GWL_STYLE);
+        }
+
+        /// <summary>The extended window styles (GWL_EXSTYLE).</summary>
+        public static int GetExtendedStyle(IntPtr hwnd)
+        {
+            return User.GetWindowLong(hwnd, GWL_EXSTYLE);
+        }
+
+        public static bool IsVisible(IntPtr hwnd)
+        {
+            return User.IsWindowVisible(hwnd);
+        }
+
+        public static bool IsPopUp(IntPtr hwnd)
+        {
+            return (GetStyle(hwnd) & WS_POPUP) != 0;
+        }
+
+        /// <summary>True for the window of a popup menu (class #32768).</summary>
+        public static bool IsSysMenu(IntPtr hwnd)
+        {
+            return GetWindowClassName(hwnd) == MenuClassName;
+        }
+
+        /// <summary>True for the drop down list of a combo box, native or of a browser.</summary>
+        public static bool IsDropdown(IntPtr hwnd)
+        {
+            string className = GetWindowClassName(hwnd);
+            return className == "ComboLBox" || className == "Internet Explorer_TridentLstBox";
+        }
+
+        public static bool IsTopMost(IntPtr hwnd)
+        {
+            return (GetExtendedStyle(hwnd) & WS_EX_TOPMOST) != 0;
+        }
+
+        public static bool IsToolWindow(IntPtr hwnd)
+        {
+            return (GetExtendedStyle(hwnd) & WS_EX_TOOLWINDOW) != 0;
+        }
+
+        public static IntPtr GetParent(IntPtr hwnd)
+        {
+            return User.GetParent(hwnd);
+        }
+
+        /// <summary>The owner of a top level window, IntPtr.Zero if it has none.</summary>
+        public static IntPtr GetOwner(IntPtr hwnd)
+        {
+            return GetWindow(hwnd, GW_OWNER);
+        }
+
+        public static bool GetEnabled(IntPtr hwnd)
+        {
+            return IsWindowEnabled(hwnd);
+        }
+
+        /// <summary>Brings the window to the foreground, restoring it first if it is minimized.</summary>
+        public static bool SetForegroundWindow(IntPtr hwnd)
+        {
+            if (IsMinimized(hwnd))
+                User.OpenIcon(hwnd);
+
+            return User.SetForegroundWindow(hwnd);
+        }
+
+        /// <summary>
+        /// Closes the window and waits up to timeoutSeconds for it to go: forced, WM_CLOSE is sent; otherwise the
+        /// close of the system menu is posted, as the user would choose it. Returns whether the window is gone.
+        /// </summary>
+        public static bool CloseWindowSync(IntPtr hwnd, bool forceClose, int timeoutSeconds)
+        {
+            int timeout = timeoutSeconds * 1000;
+            if (forceClose)
+                SendMessageTimeout(hwnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero, SMTO_ABORTIFHUNG, timeout, out IntPtr result);
+            else
+                User.PostMessage(hwnd, WM_SYSCOMMAND, new IntPtr(SC_CLOSE), IntPtr.Zero);
+
+            Stopwatch watch = Stopwatch.StartNew();
+            while (User.IsWindow(hwnd) && watch.ElapsedMilliseconds < timeout)
+                Thread.Sleep(50);
+
+            return !User.IsWindow(hwnd);
+        }
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetWindow(IntPtr hWnd, int uCmd);
+
+        [DllImport("user32.dll")]
+        private static extern bool IsWindowEnabled(IntPtr hWnd);
+
+        [DllImport("user32.dll", EntryPoint = "SendMessageTimeoutW")]
+        private static extern IntPtr SendMessageTimeout(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam, int flags, int timeout, out IntPtr result);
     }
 }
