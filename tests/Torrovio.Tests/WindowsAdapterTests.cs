@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Linq;
+using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Design;
 using RaltaRix.Services;
@@ -62,6 +63,45 @@ namespace Torrovio.Tests
             Assert.Empty(Offered(TargetEnvironment.Runtime));
             // Without an environment service every method is offered.
             Assert.Equal(3, Offered(null).Length);
+        }
+
+        private class FakeTarget : Target
+        {
+            public IntPtr Hwnd;
+            public override ITarget ParentTarget => null;
+            public override nint GetHandle() => Hwnd;
+        }
+
+        private sealed class FakeReplacer : FakeTarget, ITargetReplacer
+        {
+            public ITarget Replacement;
+            public IntPtr ReplacementHwnd => Hwnd;
+            public void OnReplacementCreated(ITarget target) => Replacement = target;
+        }
+
+        [Fact]
+        public void ReplacementIsHandedToTheReplacerOfItsWindowWhicheverComesFirst()
+        {
+            var manager = new ReplacementTargetManager();
+            manager.AddTypeToTrack("CefBrowser");
+
+            // The replacer waits; a target of a tracked type for its window replaces it, one of another type does not.
+            var waiting = new FakeReplacer { Hwnd = new IntPtr(10) };
+            Assert.Null(manager.GetOrTrackReplacement(waiting));
+            manager.OnTargetCreated(new FakeTarget { Hwnd = new IntPtr(10) }, "Other");
+            Assert.Null(waiting.Replacement);
+            var replacement = new FakeTarget { Hwnd = new IntPtr(10) };
+            manager.OnTargetCreated(replacement, "cefbrowser");
+            Assert.Same(replacement, waiting.Replacement);
+
+            // A replacement created first is kept for the replacer that asks, once; a disposed one is forgotten.
+            var early = new FakeTarget { Hwnd = new IntPtr(20) };
+            manager.OnTargetCreated(early, "CefBrowser");
+            Assert.Same(early, manager.GetOrTrackReplacement(new FakeReplacer { Hwnd = new IntPtr(20) }));
+            var gone = new FakeTarget { Hwnd = new IntPtr(30) };
+            manager.OnTargetCreated(gone, "CefBrowser");
+            gone.Dispose();
+            Assert.Null(manager.GetOrTrackReplacement(new FakeReplacer { Hwnd = new IntPtr(30) }));
         }
     }
 }
