@@ -45,5 +45,44 @@ namespace Torrovio.Tests
             Assert.Equal(0, name.CompareTo(new EventName("Click")));
             Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => name.CompareTo(42));
         }
+
+        private class TestAdapter : Adapter
+        {
+            public override System.Collections.ICollection GetTargets(IControl control)
+            {
+                return new ITarget[0];
+            }
+        }
+
+        [Fact]
+        public void AdapterKeepsEachXrayMasterNameOnceAndTellsOfChanges()
+        {
+            var adapter = new TestAdapter();
+            int changes = 0;
+            adapter.XrayMasterNamesChanged += (s, e) => changes++;
+
+            Assert.True(adapter.AddXrayMasterName("Orders"));
+            Assert.True(adapter.AddXrayMasterName("Invoices"));
+            Assert.False(adapter.AddXrayMasterName("orders"));
+            Assert.Equal("Orders,Invoices", adapter.XrayMasterNames);
+
+            adapter.RemoveXrayMasterName("ORDERS");
+            adapter.RemoveXrayMasterName("Missing");
+            Assert.Equal("Invoices", adapter.XrayMasterNames);
+            adapter.RemoveXrayMasterName("Invoices");
+            Assert.Null(adapter.XrayMasterNames);
+            Assert.Equal(4, changes);
+        }
+
+        [Fact]
+        public void SelfHealingNeedsXrayVisionAndExtenderMembersNeedAnExtender()
+        {
+            var adapter = new TestAdapter { EnableRuntimeSelfHealing = true };
+            Assert.False(adapter.ShouldSelfHealingBeEnabled);
+            adapter.EnableXrayVision = true;
+            Assert.True(adapter.ShouldSelfHealingBeEnabled);
+
+            Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => adapter.GetPropertyValue("Any", null));
+        }
     }
 }
