@@ -32,3 +32,8 @@ namespace RaltaRix.Adapters
         private string mApplicationName;
     }
 }
+
+namespace RaltaRix.Adapters
+{
+	public delegate void ApplicationControlHandler(ApplicationControlEventArgs args);
+}

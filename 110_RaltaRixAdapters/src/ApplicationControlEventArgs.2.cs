@@ -1,4 +1,0 @@
-namespace RaltaRix.Adapters
-{
-	public delegate void ApplicationControlHandler(ApplicationControlEventArgs args);
-}
