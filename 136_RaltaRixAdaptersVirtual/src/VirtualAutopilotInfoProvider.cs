@@ -13,7 +13,7 @@ namespace RaltaRix.Adapters.Virtual
         {
         }
 
-        public override RaltaRix.ITargetBase GetTargetById(string uriString)
+        public override RaltaRix.Adapters.ITargetBase GetTargetById(string uriString)
         {
             Torrovio.Remoting.IpcUri uri;
             if (Torrovio.Remoting.IpcUri.Parse(uriString, out uri))
@@ -35,7 +35,7 @@ namespace RaltaRix.Adapters.Virtual
             throw new UriMissingException("Failed to get target for URI = " + uriString);
         }
 
-        protected override bool ShouldBuildControlModel(RaltaRix.ITarget target, RaltaRix.ITargetProvider targetProvider)
+        protected override bool ShouldBuildControlModel(RaltaRix.Adapters.ITarget target, RaltaRix.Adapters.ITargetProvider targetProvider)
         {
             if (target != null && base.ShouldBuildControlModel(target, targetProvider))
             {
@@ -51,7 +51,7 @@ namespace RaltaRix.Adapters.Virtual
 
                     if (hwnd != IntPtr.Zero && targetProvider != null)
                     {
-                        var targets = targetProvider.GetTargets(null).Cast<RaltaRix.ITarget>();
+                        var targets = targetProvider.GetTargets(null).Cast<RaltaRix.Adapters.ITarget>();
 
                         bool isVirtualWithHandle = targets.Any(t =>
                                 t.GetHandle() == hwnd && IsVirtualTarget(t));
@@ -64,7 +64,7 @@ namespace RaltaRix.Adapters.Virtual
             return false;
         }
 
-        private bool IsVirtualTarget(RaltaRix.ITarget target)
+        private bool IsVirtualTarget(RaltaRix.Adapters.ITarget target)
         {
             return target is VirtualObject || target is VirtualControlContainer;
         }

@@ -46,6 +46,15 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 		}
 	#endregion
 		/// <summary>
+		/// Gets the buttons of the toolbar: its child targets.
+		/// </summary>
+		[Browsable(false)]
+		public System.Collections.IList Buttons
+		{
+			get { return GetTargets(); }
+		}
+
+		/// <summary>
 		/// Performs the Click action on the Toolbar
 		/// </summary>
 		/// <param name="buttonText"></param>

@@ -187,6 +187,17 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             }
         }
 
+        /// <summary>
+        /// Checks the node known by the given handle: a virtual tree node's handle is its TreeNodeId.
+        /// </summary>
+        public void CheckNode(IntPtr nodeHandle)
+        {
+            VirtualTreeNode node = GetNode(new TreeNodeId((ulong)nodeHandle.ToInt64()));
+            if (node == null)
+                throw new ArgumentException("The tree view has no node " + nodeHandle + ".", nameof(nodeHandle));
+            node.CheckNode();
+        }
+
         protected VirtualTreeNode GetNode(TreeNodeId nodeId)
         {
             // Id 0 is the root or "no node", and is never resolved to a VirtualTreeNode.

@@ -16,6 +16,17 @@ using System.Windows.Forms;
     "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
 public class VirtualTreeViewChecked : VirtualTreeView, ITreeViewCheckedTarget
 {
+    /// <summary>
+    /// The checked state of the node known by the given handle (its TreeNodeId).
+    /// </summary>
+    public int GetNodeCheckedState(System.IntPtr nodeHandle)
+    {
+        VirtualTreeCheckedNode node = this.GetNode(new TreeNodeId((ulong)nodeHandle.ToInt64())) as VirtualTreeCheckedNode;
+        if (node == null)
+            throw new System.ArgumentException("The tree view has no checkable node " + nodeHandle + ".", nameof(nodeHandle));
+        return node.GetNodeCheckedState();
+    }
+
     #region protected Methods
 
     /// <summary>
