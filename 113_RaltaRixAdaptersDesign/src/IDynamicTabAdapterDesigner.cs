@@ -20,7 +20,12 @@ namespace RaltaRix.Adapters.Design
         /// <summary>
         /// Virtual (mainframe emulation) controls
         /// </summary>
-        VirtualControls
+        VirtualControls,
+
+        /// <summary>
+        /// Rectangles of the virtual controls of a virtual control container, which are no IControl objects
+        /// </summary>
+        Rectangles
     }
 
     /// <summary>
