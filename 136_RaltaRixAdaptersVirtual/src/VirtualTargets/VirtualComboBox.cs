@@ -24,7 +24,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
         }
 
         [Description("Gets the number of items in the combo box.")]
-        public int Count
+        public virtual int Count
         {
             get { return mVirtualComboBox.GetCount(ref mObjectId); }
         }
