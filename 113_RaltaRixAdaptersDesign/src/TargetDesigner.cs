@@ -359,7 +359,7 @@ namespace RaltaRix.Adapters
 		/// <summary>
 		/// The base name made an identifier, with a number added if the project holds that name already.
 		/// </summary>
-		protected string CreateUniqueName(string baseName)
+		protected virtual string CreateUniqueName(string baseName)
 		{
 			string name = MakeIdentifier(baseName);
 			if (string.IsNullOrEmpty(name))
