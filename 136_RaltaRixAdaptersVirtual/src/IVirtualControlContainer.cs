@@ -12,9 +12,10 @@ namespace RaltaRix.Adapters.Virtual
 	/// <summary>
 	/// A window of the application that holds virtual controls: it creates the virtual targets for the
 	/// virtual interfaces the broker hands over, keeps them, passes their input on, and reports when they
-	/// come and go. VirtualControlContainer and InternetExplorerServerVirtualContainer implement it.
+	/// come and go; it parses and processes the window messages of its virtual controls (ICustomMessageHandler).
+	/// VirtualControlContainer and InternetExplorerServerVirtualContainer implement it.
 	/// </summary>
-	public interface IVirtualControlContainer : IWindow
+	public interface IVirtualControlContainer : IWindow, ICustomMessageHandler
 	{
 		/// <summary>Occurs when a virtual target of the container is created.</summary>
 		event GeneralVirtualTargetEventHandler TargetCreated;
@@ -62,8 +63,5 @@ namespace RaltaRix.Adapters.Virtual
 
 		void RaiseException(Exception ex);
 		void DestroyVirtualTarget(VirtualObject target);
-
-		object ParseMessage(ref Message message, bool queueing, ref IdleChange idleChange);
-		void ProcessDequeuedMessage(object messageData, ref IdleChange idleChange);
 	}
 }

@@ -737,7 +737,7 @@ namespace RaltaRix.Adapters.Virtual
 
         public override void AddControlMetadata(ControlModel controlModel)
         {
-            ArgumentNullException.ThrowIfNull(controlModel, nameof(controlModel));
+            if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
             base.AddControlMetadata(controlModel);
             controlModel.Metadata["Name"] = this.Text;
         }

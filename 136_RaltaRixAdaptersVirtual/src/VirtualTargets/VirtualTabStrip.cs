@@ -121,7 +121,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 
         public override void AddControlMetadata(ControlModel controlModel)
         {
-            ArgumentNullException.ThrowIfNull(controlModel, nameof(controlModel));
+            if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
             base.AddControlMetadata(controlModel);
             var tabs = Tabs;
             controlModel.Metadata["Count"] = tabs.Length;

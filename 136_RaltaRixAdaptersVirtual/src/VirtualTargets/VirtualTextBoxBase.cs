@@ -102,7 +102,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 
         public override void AddControlMetadata(ControlModel controlModel)
         {
-            ArgumentNullException.ThrowIfNull(controlModel, nameof(controlModel));
+            if (controlModel == null) throw new ArgumentNullException(nameof(controlModel));
             base.AddControlMetadata(controlModel);
             controlModel.Metadata["MaxLength"] = MaxLength;
             controlModel.Metadata["ReadOnly"] = ReadOnly;
