@@ -7,7 +7,6 @@ using System.ComponentModel;
 using RaltaRix.Design;
 using RaltaRix.Services;
 using RaltaRix.Diagnostics;
-using RaltaRix.GenericSites;
 using RaltaRix.Serialization;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Automation.Links;
@@ -126,10 +125,10 @@ namespace RaltaRix.Automation
             }
          }
 
-         Design.TypeProxy newTypeProxy;
+         RaltaRix.Design.TypeProxy newTypeProxy;
          if ((newTypeProxy = newComp as TypeProxy) != null)
          {
-            Design.TypeProxy instance = (TypeProxy)mCompIndexService.GetInstance(compId);
+            RaltaRix.Design.TypeProxy instance = (TypeProxy)mCompIndexService.GetInstance(compId);
             newTypeProxy.SetInstance(instance.GetInstance());
          }
 

@@ -157,9 +157,22 @@ namespace RaltaRix.Adapters.Controls
 			VerifyControlTarget().SendKeys(keys, true);
 		}
 
-		public virtual Image GetScreenShot()
+		public virtual System.Drawing.Image GetScreenShot()
 		{
 			return VerifyControlTarget().GetScreenShot();
+		}
+
+		/// <summary>
+		/// Whether the whole text matches the wildcard pattern, in which '*' stands for any run of
+		/// characters and '?' for one character; the case counts.
+		/// </summary>
+		public static bool CompareWildcardString(string wildcard, string text)
+		{
+			if (wildcard == null || text == null)
+				return wildcard == text;
+
+			string pattern = "^" + System.Text.RegularExpressions.Regex.Escape(wildcard).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+			return System.Text.RegularExpressions.Regex.IsMatch(text, pattern, System.Text.RegularExpressions.RegexOptions.Singleline);
 		}
 
 		/// <summary>Sets the value the recorder took from the control; for a plain control, its text.</summary>
