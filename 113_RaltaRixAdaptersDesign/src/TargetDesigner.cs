@@ -172,12 +172,9 @@ namespace RaltaRix.Adapters
 		#region Control creation
 
 		/// <summary>
-		/// The type of the project control created for the target.
+		/// The type of the project control created for the target; each designer names it.
 		/// </summary>
-		public virtual Type GetControlType()
-		{
-			return typeof(RaltaRix.Adapters.Controls.Control);
-		}
+		public abstract Type GetControlType();
 
 		/// <summary>
 		/// Creates the control of the target with a name made unique from CreateUniqueName.
