@@ -1,3 +1,12 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Drawing;
+using System.Linq;
+using Moq;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Virtual.VirtualInterop;
 using Torrovio.Interop;
 using Torrovio.Memory;
@@ -58,6 +67,99 @@ namespace Torrovio.Tests
             Assert.Equal("TextChanged", read.EventName);
             Assert.Equal(sControl, read.Uri);
             Assert.Equal(args, read.UnmarshalArguments());
+        }
+    
+        private sealed class ModeDesigner : InterrogationTargetDesigner
+        {
+            public bool Allow = true;
+            public readonly System.Collections.Generic.List<string> Calls = new System.Collections.Generic.List<string>();
+
+            public override Type GetControlType() => typeof(object);
+            public override IInterrogationTargetDesigner GetDesignerAtPoint(Point pt, string mode) => this;
+            public override void FlashHighlight() { }
+            protected override bool AllowSelection(string mode) => Allow;
+            protected override void Invert() => Calls.Add("Invert");
+            public override IControl InvokeCreateControl() { Calls.Add("Create"); return null; }
+            public override bool ReplaceControl(IControl control) { Calls.Add("Replace " + control.Name); return true; }
+        }
+
+        private static Mock<ITarget> SitedTarget(params (Type service, object instance)[] services)
+        {
+            var site = new Mock<ISite>();
+            foreach (var (service, instance) in services)
+                site.Setup(s => s.GetService(service)).Returns(instance);
+            var target = new Mock<ITarget>();
+            target.Setup(t => t.Site).Returns(site.Object);
+            return target;
+        }
+
+        [Fact]
+        public void ClickOnATargetCreatesDebugsOrReplacesAsTheInterrogationModeSays()
+        {
+            var selected = new Mock<IControl>();
+            selected.Setup(c => c.Name).Returns("okButton");
+            var debugger = new Mock<IMatchRuleDebuggerService>();
+            debugger.SetupProperty(d => d.SelectedTarget);
+            debugger.Setup(d => d.SelectedControl).Returns(selected.Object);
+            var target = SitedTarget((typeof(IMatchRuleDebuggerService), debugger.Object));
+            var designer = new ModeDesigner();
+            designer.Initialize(target.Object);
+
+            designer.OnMouseUp(InterrogationTargetDesigner.DEFAULT_MODE);
+            designer.OnMouseUp(InterrogationTargetDesigner.REPLACE_CONTROL_MODE);
+            Assert.Null(debugger.Object.SelectedTarget);
+            designer.OnMouseUp(InterrogationTargetDesigner.DEBUG_MATCHING_MODE);
+            Assert.Same(target.Object, debugger.Object.SelectedTarget);
+            Assert.Equal(new[] { "Invert", "Create", "Invert", "Replace okButton", "Invert" }, designer.Calls);
+
+            designer.Calls.Clear();
+            designer.Allow = false;
+            designer.OnMouseEnter(InterrogationTargetDesigner.DEFAULT_MODE);
+            designer.OnMouseUp(InterrogationTargetDesigner.DEFAULT_MODE);
+            Assert.Empty(designer.Calls);
+        }
+
+        public class TextRule : MatchRule
+        {
+            public string Text;
+            public override void Initialize(IControl control, ITarget target) => Text = target.Text;
+            public override bool IsMatch(ITarget target) => target.Text == Text;
+        }
+
+        private sealed class RuleDesigner : InterrogationTargetDesigner
+        {
+            public override Type GetControlType() => typeof(object);
+            public override IInterrogationTargetDesigner GetDesignerAtPoint(Point pt, string mode) => this;
+            public override void FlashHighlight() { }
+            protected override bool AllowSelection(string mode) => true;
+            public bool Validate(IMatchControl control, ITargetProvider provider) => CreateAndValidateMatchRule(typeof(TextRule), control, provider);
+        }
+
+        [Fact]
+        public void AMatchRuleIsKeptOnlyWhenTheControlThenFindsItsTargetAlone()
+        {
+            var host = new Mock<IDesignerHost>();
+            host.Setup(h => h.CreateComponent(It.IsAny<Type>())).Returns((Type type) => (IComponent)Activator.CreateInstance(type));
+            var target = SitedTarget((typeof(IDesignerHost), host.Object));
+            target.Setup(t => t.Text).Returns("OK");
+            var designer = new RuleDesigner();
+            designer.Initialize(target.Object);
+
+            var control = new Mock<IMatchControl>();
+            var rules = new MatchRuleList(control.Object);
+            control.Setup(c => c.MatchRules).Returns(rules);
+            control.Setup(c => c.IsMatch(It.IsAny<ITarget>())).Returns((ITarget t) => rules.Cast<MatchRule>().All(r => r.IsMatch(t)));
+            var other = new Mock<ITarget>();
+            var provider = new Mock<ITargetProvider>();
+            provider.Setup(p => p.GetTargets(control.Object)).Returns(new ArrayList { target.Object, other.Object });
+
+            other.Setup(t => t.Text).Returns("OK");
+            Assert.False(designer.Validate(control.Object, provider.Object));
+            Assert.Equal(0, rules.Count);
+
+            other.Setup(t => t.Text).Returns("Cancel");
+            Assert.True(designer.Validate(control.Object, provider.Object));
+            Assert.Equal("OK", ((TextRule)rules[0]).Text);
         }
     }
 }
