@@ -28,7 +28,7 @@ public class WindowList : IList
 	}
 
 	/// <summary> The window with the specified Handle </summary>
-	public IWindow? GetByHwnd(IntPtr hwnd)
+	public IWindow? GetWindowByHandle(IntPtr hwnd)
 	{
 		if (mItemsByKey.ContainsKey(hwnd))
 			return mItemsByKey[hwnd];
@@ -83,7 +83,7 @@ public class WindowList : IList
 	/// <summary> Removes the window with the specified HWND from the collection. </summary>
 	public void Remove(IntPtr hwnd)
 	{
-		IWindow? item = GetByHwnd(hwnd);
+		IWindow? item = GetWindowByHandle(hwnd);
 		if (item != null)
 			Remove(item);
 	}

@@ -214,7 +214,7 @@ namespace RaltaRix.Adapters.Windows
 		{
 			lock (SyncRoot)
 			{
-				IWindow window = mWindows.GetByHwnd(hwnd);
+				IWindow window = mWindows.GetWindowByHandle(hwnd);
 				if (window == null && hwnd != IntPtr.Zero && User.IsWindow(hwnd) && WindowHelper.GetProcessIdByHandle(hwnd) == mPid)
 					window = CreateWindow(hwnd);
 
@@ -228,7 +228,7 @@ namespace RaltaRix.Adapters.Windows
 		public IWindow GetWindowOrEnqueuedWindow(IntPtr hwnd)
 		{
 			lock (SyncRoot)
-				return mEnqueuedWindows.GetByHwnd(hwnd) ?? GetWindow(hwnd);
+				return mEnqueuedWindows.GetWindowByHandle(hwnd) ?? GetWindow(hwnd);
 		}
 
 		/// <summary>

@@ -100,7 +100,7 @@ namespace RaltaRix.Adapters.Windows
 		[Browsable(false)]
 		protected ITargetContainer TargetContainer
 		{
-			get { return mProcess != null ? mProcess.ProcessTargetContainer : Target?.TargetContainer; }
+			get { return mProcess != null ? mProcess.ProcessTargetContainer : (Target as RaltaRix.Adapters.Target)?.TargetContainer; }
 		}
 
 		/// <summary>

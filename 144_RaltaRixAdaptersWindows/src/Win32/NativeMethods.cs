@@ -16,6 +16,21 @@ namespace RaltaRix.Adapters.Windows.Win32
 		public const int GW_HWNDNEXT = 2;
 		public const int GW_HWNDPREV = 3;
 		public const int GW_OWNER = 4;
+		public const int GW_CHILD = 5;
+		public const int GCLP_HMODULE = -16;
+		public const int WM_NCHITTEST = 0x0084;
+
+		/// <summary>GetClassLongPtr, which 32 bit Windows exports as GetClassLong.</summary>
+		public static IntPtr GetClassLongPtr(IntPtr hWnd, int nIndex)
+		{
+			return IntPtr.Size == 8 ? GetClassLongPtr64(hWnd, nIndex) : new IntPtr(GetClassLong32(hWnd, nIndex));
+		}
+
+		[DllImport("user32.dll", EntryPoint = "GetClassLongPtrW")]
+		private static extern IntPtr GetClassLongPtr64(IntPtr hWnd, int nIndex);
+
+		[DllImport("user32.dll", EntryPoint = "GetClassLongW")]
+		private static extern int GetClassLong32(IntPtr hWnd, int nIndex);
 
 		[DllImport("user32.dll")]
 		public static extern IntPtr GetWindow(IntPtr hWnd, int uCmd);
