@@ -243,8 +243,8 @@ namespace RaltaRix.Adapters.Windows.Design
 				if( this.Window.Windows.Count > 0 )
 				{
 					// 5 = first child window, 2 = next sibling window
-					IntPtr hWnd = RaltaRix.Interop.External.Windows.User.GetWindow( this.Window.Handle, 5 );
-					for( ; hWnd != IntPtr.Zero; hWnd = RaltaRix.Interop.External.Windows.User.GetWindow( hWnd, 2 ) ) 
+					IntPtr hWnd = RaltaRix.Adapters.Windows.Win32.NativeMethods.GetWindow( this.Window.Handle, 5 );
+					for( ; hWnd != IntPtr.Zero; hWnd = RaltaRix.Adapters.Windows.Win32.NativeMethods.GetWindow( hWnd, 2 ) ) 
 					{ 
 						IWindow child = this.Window.Windows.GetWindowByHandle( hWnd );
 						if( child != null && child.Visible )
@@ -252,7 +252,7 @@ namespace RaltaRix.Adapters.Windows.Design
 							if( child.ScreenRectangle.Contains( point ) )
 							{
 								int hitTestResult = 0;
-								RaltaRix.Interop.External.Windows.User.SendMessageTimeout( child.Handle, RaltaRix.Interop.External.Windows.Constants.WM_NCHITTEST, 0, RaltaRix.Interop.External.Windows.Conversion.MakeInt( point.X, point.Y ), 0, 100, ref hitTestResult );
+								RaltaRix.Adapters.Windows.Win32.NativeMethods.SendMessageTimeout( child.Handle, RaltaRix.Adapters.Windows.Win32.NativeMethods.WM_NCHITTEST, 0, RaltaRix.Interop.External.Windows.Conversion.MakeInt( point.X, point.Y ), 0, 100, ref hitTestResult );
 								if( hitTestResult != -1 )
 								{
 									result = this.TargetDesignerContainer.GetDesigner(child) as IInterrogationTargetDesigner;
@@ -264,8 +264,8 @@ namespace RaltaRix.Adapters.Windows.Design
 
 					if( result == null )
 					{
-						hWnd = RaltaRix.Interop.External.Windows.User.GetWindow( this.Window.Handle, 5 );
-						for( ; hWnd != IntPtr.Zero; hWnd = RaltaRix.Interop.External.Windows.User.GetWindow( hWnd, 2 ) ) 
+						hWnd = RaltaRix.Adapters.Windows.Win32.NativeMethods.GetWindow( this.Window.Handle, 5 );
+						for( ; hWnd != IntPtr.Zero; hWnd = RaltaRix.Adapters.Windows.Win32.NativeMethods.GetWindow( hWnd, 2 ) ) 
 						{
 							IWindow child = this.Window.Windows.GetWindowByHandle( hWnd );
 							if( child != null && child.Visible )
@@ -500,7 +500,7 @@ namespace RaltaRix.Adapters.Windows.Design
 				
 				for( RaltaRix.Adapters.Windows.Window w = (RaltaRix.Adapters.Windows.Window)this.Window; w.Handle != topFormHandle; w = (RaltaRix.Adapters.Windows.Window)w.Parent )
 				{
-					if( w.WindowType == Adapters.WindowType.Form )
+					if( w.WindowType == Adapters.Windows.WindowType.Form )
 					{
 						w.Activate();
 						break;

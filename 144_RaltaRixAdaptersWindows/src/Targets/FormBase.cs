@@ -22,6 +22,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 		private static readonly object GotForegroundEvent = new object();
 		private static readonly object LostForegroundEvent = new object();
 		private static readonly object FormLostFocusEvent = new object();
+		private static readonly object MenuReloadedEvent = new object();
 
 		private Menu mMenu;
 
@@ -93,7 +94,20 @@ namespace RaltaRix.Adapters.Windows.Targets
 		}
 
 		/// <summary>
-		/// Reads the menu bar again and returns its items.
+		/// The items of the menu bar, as last read.
+		/// </summary>
+		[Browsable(false)]
+		public MenuItem[] MenuItems
+		{
+			get
+			{
+				Menu menu = Menu;
+				return menu != null ? menu.Items : new MenuItem[0];
+			}
+		}
+
+		/// <summary>
+		/// Reads the menu bar again, raises MenuReloaded and returns its items.
 		/// </summary>
 		public virtual IMenuItemTarget[] RefreshMenuItems()
 		{
@@ -102,11 +116,18 @@ namespace RaltaRix.Adapters.Windows.Targets
 				return new IMenuItemTarget[0];
 
 			menu.Refresh();
+			FireEvent(MenuReloadedEvent, EventArgs.Empty);
 			List<IMenuItemTarget> items = new List<IMenuItemTarget>();
 			foreach (MenuItem item in menu.Items)
 				items.Add(item);
 
 			return items.ToArray();
+		}
+
+		public event EventHandler MenuReloaded
+		{
+			add { AddEventHandler(MenuReloadedEvent, value); }
+			remove { RemoveEventHandler(MenuReloadedEvent, value); }
 		}
 
 		/// <summary>

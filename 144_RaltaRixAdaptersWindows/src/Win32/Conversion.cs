@@ -11,6 +11,12 @@ namespace RaltaRix.Interop.External.Windows
 			return value & 0xFFFF;
 		}
 
+		/// <summary>Packs two 16 bit values into one, as MAKELONG (MAKELPARAM) does.</summary>
+		public static int MakeInt(int low, int high)
+		{
+			return (high << 16) | (low & 0xFFFF);
+		}
+
 		/// <summary>The high-order word, as HIWORD does.</summary>
 		public static int HiWord(int value)
 		{

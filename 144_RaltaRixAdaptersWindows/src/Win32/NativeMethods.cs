@@ -83,6 +83,9 @@ namespace RaltaRix.Adapters.Windows.Win32
 		public static extern IntPtr SendMessageBuffer(IntPtr hWnd, int msg, IntPtr wParam, StringBuilder lParam);
 
 		[DllImport("user32.dll", EntryPoint = "SendMessageTimeoutW")]
+		public static extern IntPtr SendMessageTimeout(IntPtr hWnd, int msg, int wParam, int lParam, int flags, int timeout, ref int result);
+
+		[DllImport("user32.dll", EntryPoint = "SendMessageTimeoutW")]
 		public static extern IntPtr SendMessageTimeout(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam, int flags, int timeout, out IntPtr result);
 
 		[DllImport("kernel32.dll")]

@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using RaltaRix.Adapters.Design;
-using RaltaRix.Logging;
-using RaltaRix.Runtimes;
 using FormBase = RaltaRix.Adapters.Windows.Targets.FormBase;
 using MenuItem = RaltaRix.Adapters.Windows.Targets.MenuItem;
 
