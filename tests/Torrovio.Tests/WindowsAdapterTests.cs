@@ -4,6 +4,7 @@ using System.ComponentModel.Design;
 using System.Linq;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
+using RaltaRix.Adapters.Windows.Models;
 using RaltaRix.Design;
 using RaltaRix.Services;
 using Xunit;
@@ -102,6 +103,37 @@ namespace Torrovio.Tests
             manager.OnTargetCreated(gone, "CefBrowser");
             gone.Dispose();
             Assert.Null(manager.GetOrTrackReplacement(new FakeReplacer { Hwnd = new IntPtr(30) }));
+        }
+
+        [Fact]
+        public void StartupConfigTakesTheSeenTitleAndClassAndComparesRuleByRule()
+        {
+            var model = new ProcessIdentifierModel { Enabled = true, ExePath = "emu.exe" };
+            model.MatchRules.Add(new ProcessIdentifierMatchRule("Window Title", new TextMatchData { Text = "old" }));
+            model.MatchRules.Add(new ProcessIdentifierMatchRule("Other", new TextMatchData { Text = "kept" }));
+
+            model.ReplaceMatchRules("Session A", "PCSWS");
+
+            Assert.Equal(new[] { "Window Title", "Other", "Class Name" }, model.MatchRules.Select(r => r.Name).ToArray());
+            Assert.Equal(new[] { "Session A", "kept", "PCSWS" }, model.MatchRules.Select(r => r.TextMatchData.Text).ToArray());
+
+            var copy = new ProcessIdentifierModel { Enabled = true, ExePath = "emu.exe" };
+            copy.ReplaceMatchRules("Session A", "PCSWS");
+            Assert.False(model.IsEqual(copy));
+            copy.MatchRules.Insert(1, new ProcessIdentifierMatchRule("Other", new TextMatchData { Text = "kept" }));
+            Assert.True(model.IsEqual(copy));
+            copy.MatchRules[2].TextMatchData.Text = "Other class";
+            Assert.False(model.IsEqual(copy));
+        }
+
+        [Fact]
+        public void CodePageIsReadByItsLeadingNumberAndNoneShowsEmpty()
+        {
+            var converter = new CodePageConverter();
+            Assert.Equal(1252, converter.ConvertFrom("1252 - Western European (Windows)"));
+            Assert.Equal(0, converter.ConvertFrom("  "));
+            Assert.Equal(string.Empty, converter.ConvertTo(0, typeof(string)));
+            Assert.StartsWith("65001", (string)converter.ConvertTo(65001, typeof(string)));
         }
     }
 }
