@@ -28,6 +28,7 @@ namespace RaltaRix.Adapters.Windows
 		private readonly Dictionary<string, string> mAdvancedConfigOptions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		private IWindow mFocusedWindow;
 		private IntPtr mSelectedReparentedWindow;
+		private readonly ExcludedProcessList mExcludedProcesses = new ExcludedProcessList();
 
 		#region Options
 		[DefaultValue(false)]
@@ -283,11 +284,20 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Whether the adapter leaves the process alone; by default it hooks every process it was given.
+		/// The processes the adapter does not hook.
+		/// </summary>
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public ExcludedProcessList ExcludedProcesses
+		{
+			get { return mExcludedProcesses; }
+		}
+
+		/// <summary>
+		/// Whether the adapter leaves the process alone: one its excluded processes name.
 		/// </summary>
 		public virtual bool ExcludesProcess(IWindowsProcess process)
 		{
-			return false;
+			return mExcludedProcesses.IsExcluded(process);
 		}
 
 		/// <summary>

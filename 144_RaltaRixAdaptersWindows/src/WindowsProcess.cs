@@ -360,8 +360,8 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Asks the enabled factories, those that want to come last after the others, for a target to use instead of
-		/// the default one; the first answer wins. Returns null if none answers.
+		/// Asks the enabled factories that do not exclude this process, those that want to come last after the others,
+		/// for a target to use instead of the default one; the first answer wins. Returns null if none answers.
 		/// </summary>
 		public ITarget CreateTarget(Type targetType, ITarget defaultTarget)
 		{
@@ -374,6 +374,9 @@ namespace RaltaRix.Adapters.Windows
 				foreach (ITargetFactory factory in factories)
 				{
 					if (!factory.Enabled || factory.InvokeAfterAll != afterAll)
+						continue;
+
+					if (factory is WindowsTargetFactory windowsFactory && windowsFactory.ExcludedProcesses.IsExcluded(this))
 						continue;
 
 					ITarget target = factory.CreateTarget(targetType, defaultTarget);

@@ -18,6 +18,7 @@ namespace RaltaRix.Adapters.Windows
 		private bool? mInvokeAfterAll;
 		private readonly TranslatorDataList mTranslators = new TranslatorDataList();
 		private IWindowsProcess mProcess;
+		private readonly ExcludedProcessList mExcludedProcesses = new ExcludedProcessList();
 
 		/// <summary>
 		/// The files to inject, once computed by <see cref="FilesToInject"/>; cleared by <see cref="ClearFilesToInjectCache"/>.
@@ -83,6 +84,15 @@ namespace RaltaRix.Adapters.Windows
 		public void ClearFilesToInjectCache()
 		{
 			FilesToInjectCache = null;
+		}
+
+		/// <summary>
+		/// The processes this factory makes no targets for.
+		/// </summary>
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public ExcludedProcessList ExcludedProcesses
+		{
+			get { return mExcludedProcesses; }
 		}
 
 		/// <summary>
