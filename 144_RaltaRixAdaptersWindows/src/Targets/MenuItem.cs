@@ -161,6 +161,23 @@ namespace RaltaRix.Adapters.Windows.Targets
 			FireEvent(ClickEvent, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// The control under the parent item's (or the window's) control that matches this item, null if none does.
+		/// </summary>
+		public IControl FindMatchingControl()
+		{
+			ITarget parent = (ITarget)mParent ?? mWindow;
+			if (parent == null || parent.Control == null)
+				return null;
+
+			foreach (IControl child in parent.Control.Controls)
+			{
+				if (child is MatchControl matchControl && matchControl.IsMatch(this))
+					return matchControl;
+			}
+			return null;
+		}
+
 		public override string ToString()
 		{
 			return Path;
