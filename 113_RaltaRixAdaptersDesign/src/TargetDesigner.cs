@@ -172,12 +172,9 @@ namespace RaltaRix.Adapters
 		#region Control creation
 
 		/// <summary>
-		/// The type of the project control created for the target.
+		/// The type of the project control created for the target; each designer names it.
 		/// </summary>
-		public virtual Type GetControlType()
-		{
-			return typeof(RaltaRix.Adapters.Controls.Control);
-		}
+		public abstract Type GetControlType();
 
 		/// <summary>
 		/// Creates the control of the target with a name made unique from CreateUniqueName.
@@ -359,7 +356,7 @@ namespace RaltaRix.Adapters
 		/// <summary>
 		/// The base name made an identifier, with a number added if the project holds that name already.
 		/// </summary>
-		protected string CreateUniqueName(string baseName)
+		protected virtual string CreateUniqueName(string baseName)
 		{
 			string name = MakeIdentifier(baseName);
 			if (string.IsNullOrEmpty(name))

@@ -11,7 +11,8 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
-using RaltaRix.Adapters.Windows.Win32;
+using Torrovio.Interop;
+using NativeMethods = RaltaRix.Adapters.Windows.Win32.NativeMethods;
 
 namespace RaltaRix.Adapters.Windows
 {
@@ -25,6 +26,10 @@ namespace RaltaRix.Adapters.Windows
 	public class Window : Target, IWindow
 	{
 		#region Window message and style constants
+		protected const int WM_SIZE = 0x0005;
+		protected const int SIZE_MAXIMIZED = 2;
+		protected const int WM_COMMAND = 0x0111;
+		protected const int WM_NOTIFY = 0x004E;
 		protected const int WM_SETTEXT = 0x000C;
 		protected const int WM_GETTEXT = 0x000D;
 		protected const int WM_GETTEXTLENGTH = 0x000E;
@@ -102,6 +107,7 @@ namespace RaltaRix.Adapters.Windows
 		private bool mIsCreatedByChild;
 		private readonly ManualResetEvent mInitializedSignal = new ManualResetEvent(false);
 		private ToolTip mToolTip;
+		private bool mWindowAttached;
 		#endregion
 
 		#region Initialization
@@ -352,9 +358,9 @@ namespace RaltaRix.Adapters.Windows
 				IntPtr parent = ParentHandle;
 				if (parent != IntPtr.Zero && (Style & WS_CHILD) != 0)
 				{
-					POINT pt = new POINT { X = rect.Left, Y = rect.Top };
+					POINT pt = new POINT { x = rect.Left, y = rect.Top };
 					NativeMethods.ScreenToClient(parent, ref pt);
-					rect.Location = new Point(pt.X, pt.Y);
+					rect.Location = new Point(pt.x, pt.y);
 				}
 				return rect;
 			}
@@ -472,7 +478,8 @@ namespace RaltaRix.Adapters.Windows
 		/// </summary>
 		public virtual void Focus()
 		{
-			int targetThread = User.GetWindowThreadProcessId(mHandle, out int pid);
+			int pid = 0;
+			int targetThread = User.GetWindowThreadProcessId(mHandle, ref pid);
 			int thisThread = NativeMethods.GetCurrentThreadId();
 			bool attached = targetThread != thisThread && User.AttachThreadInput(thisThread, targetThread, 1);
 			try
@@ -524,6 +531,18 @@ namespace RaltaRix.Adapters.Windows
 				return;
 
 			PostMouse(WM_LBUTTONDOWN, WM_LBUTTONUP, MK_LBUTTON, x, y);
+			FireEvent(ClickEvent, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Posts a left button click at the client point with the given key state in the button messages' wParam.
+		/// </summary>
+		public virtual void PerformClick(int x, int y, int keyStatus)
+		{
+			if (!RaiseCancelable(ClickingEvent))
+				return;
+
+			PostMouse(WM_LBUTTONDOWN, WM_LBUTTONUP, MK_LBUTTON | (keyStatus & 0xFFFF), x, y);
 			FireEvent(ClickEvent, EventArgs.Empty);
 		}
 
@@ -672,7 +691,7 @@ namespace RaltaRix.Adapters.Windows
 		public virtual void ShowContextMenu(int x, int y)
 		{
 			Point screen = ClientToScreenPoint(new Point(x, y));
-			PostMessage(WM_CONTEXTMENU, mHandle, MakeLParam(screen.X, screen.Y));
+			PostMessage(WM_CONTEXTMENU, mHandle, new IntPtr(MakeLParam(screen.X, screen.Y)));
 		}
 
 		public void ShowTooltip(string text, string title, ToolTipIcon icon, Color textColor, Color backgroundColor, ToolTipAnchorPosition anchorPosition, int maxWidth)
@@ -699,17 +718,14 @@ namespace RaltaRix.Adapters.Windows
 			Point screen;
 			switch (anchorPosition)
 			{
-				case ToolTipAnchorPosition.Top:
-					screen = new Point(rectangle.Left + rectangle.Width / 2, rectangle.Top);
+				case ToolTipAnchorPosition.TopRight:
+					screen = new Point(rectangle.Right, rectangle.Top);
 					break;
-				case ToolTipAnchorPosition.Left:
-					screen = new Point(rectangle.Left, rectangle.Top + rectangle.Height / 2);
-					break;
-				case ToolTipAnchorPosition.Right:
-					screen = new Point(rectangle.Right, rectangle.Top + rectangle.Height / 2);
+				case ToolTipAnchorPosition.BottomLeft:
+					screen = new Point(rectangle.Left, rectangle.Bottom);
 					break;
 				default:
-					screen = new Point(rectangle.Left + rectangle.Width / 2, rectangle.Bottom);
+					screen = new Point(rectangle.Right, rectangle.Bottom);
 					break;
 			}
 			Rectangle window = ScreenRectangle;
@@ -741,7 +757,7 @@ namespace RaltaRix.Adapters.Windows
 
 		public int PostMessage(int uMsg, int wParam, int lParam)
 		{
-			return User.PostMessage(mHandle, uMsg, wParam, lParam) ? 1 : 0;
+			return User.PostMessage(mHandle, uMsg, new IntPtr(wParam), new IntPtr(lParam)) ? 1 : 0;
 		}
 
 		public IntPtr SendMessage(int uMsg, IntPtr wParam, IntPtr lParam)
@@ -757,6 +773,53 @@ namespace RaltaRix.Adapters.Windows
 		protected IntPtr SendMessage(int uMsg, IntPtr wParam, string lParam)
 		{
 			return NativeMethods.SendMessageString(mHandle, uMsg, wParam, lParam);
+		}
+
+		public int SendMessage(int uMsg, int wParam, IntPtr lParam)
+		{
+			return NativeMethods.SendMessageW(mHandle, uMsg, new IntPtr(wParam), lParam).ToInt32();
+		}
+
+		public int SendMessage(int uMsg, IntPtr wParam, int lParam)
+		{
+			return NativeMethods.SendMessageW(mHandle, uMsg, wParam, new IntPtr(lParam)).ToInt32();
+		}
+
+		public int SendMessage(WM uMsg, int wParam, int lParam)
+		{
+			return SendMessage((int)uMsg, wParam, lParam);
+		}
+
+		/// <summary>
+		/// Sends a message whose lParam is a text buffer (the window writes into it, or reads it).
+		/// </summary>
+		public int SendMessage(int uMsg, int wParam, StringBuilder lParam)
+		{
+			return NativeMethods.SendMessageBuffer(mHandle, uMsg, new IntPtr(wParam), lParam).ToInt32();
+		}
+
+		/// <summary>
+		/// Posts the parent the WM_COMMAND notification this control sends when the user changes it.
+		/// </summary>
+		public void PostCommandMessage(IntPtr hwndParent, int notifyCode)
+		{
+			PostCommandMessage(hwndParent, notifyCode, ControlId);
+		}
+
+		/// <summary>
+		/// Posts the parent a WM_COMMAND notification with the given code and control (or command) id.
+		/// </summary>
+		public void PostCommandMessage(IntPtr hwndParent, int notifyCode, int id)
+		{
+			NativeMethods.PostMessageW(hwndParent, WM_COMMAND, new IntPtr(MakeLParam(id, notifyCode)), mHandle);
+		}
+
+		/// <summary>
+		/// Has the broker send the parent the WM_NOTIFY notification with the given code from this control.
+		/// </summary>
+		public int SendNotificationMessage(IntPtr hwndParent, int code)
+		{
+			return NativeMethods.SendMessageW(mHandle, BrokersInterop.WM_OS_SEND_NOTIFY, new IntPtr(code), hwndParent).ToInt32();
 		}
 
 		public virtual void SetForegroundWindow()
@@ -793,6 +856,41 @@ namespace RaltaRix.Adapters.Windows
 		internal ICustomMessageHandler CustomMessageHandler
 		{
 			get { return GetCustomMessageHandler(); }
+		}
+
+		/// <summary>
+		/// Asks the broker to report the messages of this window, once.
+		/// </summary>
+		protected void AttachWindow()
+		{
+			if (!mWindowAttached && mHandle != IntPtr.Zero)
+			{
+				NativeMethods.SendMessageW(mHandle, BrokersInterop.WM_OS_ATTACH_WINDOW, IntPtr.Zero, IntPtr.Zero);
+				mWindowAttached = true;
+			}
+		}
+
+		/// <summary>
+		/// Adds a handler of an event that the window's messages raise; the window's messages are reported from then on.
+		/// </summary>
+		protected void AttachWindowAndAddEventHandler(object key, Delegate handler)
+		{
+			AttachWindow();
+			AddEventHandler(key, handler);
+		}
+
+		/// <summary>
+		/// True when the window's messages are worth processing: the target is attached to a control or a handler
+		/// asked for them.
+		/// </summary>
+		protected bool ShouldProcessMessages
+		{
+			get { return IsAttached || mWindowAttached; }
+		}
+
+		protected void FireWindowsMessageProcessedEvent(WindowsMessageEventArgs args)
+		{
+			FireEvent(WindowsMessageProcessedEvent, args);
 		}
 
 		public virtual void OnWindowsMessageReceived(WindowsMessageEventArgs args)
@@ -1162,9 +1260,9 @@ namespace RaltaRix.Adapters.Windows
 
 		private Point ClientToScreenPoint(Point client)
 		{
-			POINT pt = new POINT { X = client.X, Y = client.Y };
+			POINT pt = new POINT { x = client.X, y = client.Y };
 			NativeMethods.ClientToScreen(mHandle, ref pt);
-			return new Point(pt.X, pt.Y);
+			return new Point(pt.x, pt.y);
 		}
 
 		protected static int MakeLParam(int low, int high)

@@ -26,6 +26,9 @@ namespace RaltaRix.Adapters.Windows
 		private const int WS_CHILD = 0x40000000;
 		private const int GWL_STYLE = -16;
 		private const int WM_CLOSE = 0x0010;
+		private const int SW_HIDE = 0;
+		private const int SW_SHOWNA = 8;
+		private const int SW_SHOW = 5;
 
 		private static readonly object CreatedEvent = new object();
 		private static readonly object DestroyedEvent = new object();
@@ -211,7 +214,7 @@ namespace RaltaRix.Adapters.Windows
 		{
 			lock (SyncRoot)
 			{
-				IWindow window = mWindows.GetByHwnd(hwnd);
+				IWindow window = mWindows.GetWindowByHandle(hwnd);
 				if (window == null && hwnd != IntPtr.Zero && User.IsWindow(hwnd) && WindowHelper.GetProcessIdByHandle(hwnd) == mPid)
 					window = CreateWindow(hwnd);
 
@@ -225,7 +228,7 @@ namespace RaltaRix.Adapters.Windows
 		public IWindow GetWindowOrEnqueuedWindow(IntPtr hwnd)
 		{
 			lock (SyncRoot)
-				return mEnqueuedWindows.GetByHwnd(hwnd) ?? GetWindow(hwnd);
+				return mEnqueuedWindows.GetWindowByHandle(hwnd) ?? GetWindow(hwnd);
 		}
 
 		/// <summary>
@@ -271,6 +274,22 @@ namespace RaltaRix.Adapters.Windows
 			mWindows.Add(result);
 			mEnqueuedWindows.Add(result);
 			return result;
+		}
+
+		/// <summary>
+		/// Hides a window of the process (a pop up of a reparented window, say).
+		/// </summary>
+		public void HideWindow(IWindow window)
+		{
+			User.ShowWindow(window.Handle, SW_HIDE);
+		}
+
+		/// <summary>
+		/// Shows a window of the process, activating it or not.
+		/// </summary>
+		public void ShowWindow(IWindow window, bool activate)
+		{
+			User.ShowWindow(window.Handle, activate ? SW_SHOW : SW_SHOWNA);
 		}
 
 		/// <summary>
@@ -341,8 +360,8 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Asks the enabled factories, those that want to come last after the others, for a target to use instead of
-		/// the default one; the first answer wins. Returns null if none answers.
+		/// Asks the enabled factories that do not exclude this process, those that want to come last after the others,
+		/// for a target to use instead of the default one; the first answer wins. Returns null if none answers.
 		/// </summary>
 		public ITarget CreateTarget(Type targetType, ITarget defaultTarget)
 		{
@@ -355,6 +374,9 @@ namespace RaltaRix.Adapters.Windows
 				foreach (ITargetFactory factory in factories)
 				{
 					if (!factory.Enabled || factory.InvokeAfterAll != afterAll)
+						continue;
+
+					if (factory is WindowsTargetFactory windowsFactory && windowsFactory.ExcludedProcesses.IsExcluded(this))
 						continue;
 
 					ITarget target = factory.CreateTarget(targetType, defaultTarget);
