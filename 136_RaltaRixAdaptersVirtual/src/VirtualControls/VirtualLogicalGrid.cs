@@ -485,12 +485,12 @@ namespace RaltaRix.Adapters.Virtual.VirtualControls
         {
             add
             {
-                AddEventHandler(GridCellClickedEvent, value, new Action(() => LogicalGridCellClicked += OnLogicalGridCellClicked));
+                AddEventHandler(GridCellClickedEvent, value, new System.Windows.Forms.MethodInvoker(() => LogicalGridCellClicked += OnLogicalGridCellClicked));
             }
 
             remove
             {
-                RemoveEventHandler(GridCellClickedEvent, value, new Action(() => LogicalGridCellClicked -= OnLogicalGridCellClicked));
+                RemoveEventHandler(GridCellClickedEvent, value, new System.Windows.Forms.MethodInvoker(() => LogicalGridCellClicked -= OnLogicalGridCellClicked));
             }
         }
 
@@ -503,12 +503,12 @@ namespace RaltaRix.Adapters.Virtual.VirtualControls
         {
             add
             {
-                AddEventHandler(GridCellDoubleClickedEvent, value, new Action(() => LogicalGridCellDoubleClicked += OnLogicalGridCellDoubleClicked));
+                AddEventHandler(GridCellDoubleClickedEvent, value, new System.Windows.Forms.MethodInvoker(() => LogicalGridCellDoubleClicked += OnLogicalGridCellDoubleClicked));
             }
 
             remove
             {
-                RemoveEventHandler(GridCellDoubleClickedEvent, value, new Action(() => LogicalGridCellDoubleClicked -= OnLogicalGridCellDoubleClicked));
+                RemoveEventHandler(GridCellDoubleClickedEvent, value, new System.Windows.Forms.MethodInvoker(() => LogicalGridCellDoubleClicked -= OnLogicalGridCellDoubleClicked));
             }
         }
         /// <summary>
