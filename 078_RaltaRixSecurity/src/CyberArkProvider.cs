@@ -164,7 +164,7 @@ namespace RaltaRix.Security
 				if (passwordChars != null && passwordChars.Length > 0)
 				{
 					credentialProperties.Add("Password", new string(passwordChars));
-					Array.Clear(passwordChars);
+					Array.Clear(passwordChars, 0, passwordChars.Length);
 					isPasswordset = true;
 				}
 

@@ -50,6 +50,31 @@ namespace RaltaRix.Security
 		/// </summary>
 		BeyondTrust,
 
-		ASO
+		ASO,
+
+		/// <summary>
+		/// Registration Operator credentials are set up by the user from the RPA page and a dialog.
+		/// </summary>
+		RpaPageAndCredentialsSetUp,
+
+		/// <summary>
+		/// Registration Operator credentials are set up by the user from a dialog.
+		/// </summary>
+		RpaCredentialsSetUp,
+
+		/// <summary>
+		/// Credentials are configured in the RPA credential store portal.
+		/// </summary>
+		RpaCredentialStore,
+
+		/// <summary>
+		/// Credentials are configured in the Azure portal.
+		/// </summary>
+		Azure,
+
+		/// <summary>
+		/// Credentials are configured in an Azure Key Vault.
+		/// </summary>
+		AzureKeyVault
 	}
 }

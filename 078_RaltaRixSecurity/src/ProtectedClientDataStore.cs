@@ -302,7 +302,7 @@ namespace RaltaRix.Security
                 configClone.ReplacePlaceholder(ROBOT_INDEX, mRobotIndex);
                 return configClone;
             }
-            if (parameter.ParameterType == CredentialParameterType.AdapterName)
+            if (parameter.ParameterType == CredentialParameterType.AdapterFriendlyName)
             {
                 if (string.IsNullOrEmpty(parameter.Value))
                 {

@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.RegularExpressions;
 using System.Text.Unicode;
+using RaltaRix.Utils.Extensions;
 
 
 namespace RaltaRix.Security.Configuration

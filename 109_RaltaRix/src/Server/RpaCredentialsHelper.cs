@@ -89,7 +89,7 @@ namespace RaltaRix.Server
             mInitialized = true;
 
             mSecureDataStoreService = serviceProvider.GetService<ISecureDataStoreService>();
-            mSecureDataStore = mSecureDataStoreService.GetStore(DataStoreType.RpaCredentialsSetUp);
+            mSecureDataStore = mSecureDataStoreService.GetStore(DataStoreType.RpaCredentialsSetUp, SourceComponent.RegistrationOperator);
         }
 
         /// <summary>
