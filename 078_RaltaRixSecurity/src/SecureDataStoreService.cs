@@ -165,7 +165,12 @@ namespace RaltaRix.Security
         {
             mStores.Clear();
 
-            IEnumerable<Type> Types = typeof(SecureDataStoreService).Assembly.GetTypes().Where(t => typeof(ISecureDataStore).IsAssignableFrom(t)).DefaultIfEmpty();
+            // The stores now share one assembly with types whose references may not load here (WPF
+            // under Mono): only the loadable types of this library's namespace are looked at.
+            Type[] allTypes;
+            try { allTypes = typeof(SecureDataStoreService).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { allTypes = e.Types; }
+            IEnumerable<Type> Types = allTypes.Where(t => t != null && t.Namespace == typeof(SecureDataStoreService).Namespace && typeof(ISecureDataStore).IsAssignableFrom(t)).DefaultIfEmpty();
             if (Types != null)
             {
                 foreach (Type t in Types)
