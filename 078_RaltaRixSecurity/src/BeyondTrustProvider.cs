@@ -62,8 +62,9 @@ namespace RaltaRix.Security
 				Logger.TraceInfo($"{PROVIDER_NAME}: Requesting credentials for {credential.Name} from {PROVIDER_NAME}");
 
 				var workgroup = credential[WORKGROUP];
-				var apiGroup = ReadSignInEntry(API_GROUP_ENTRY, SourceComponent.BeyondTrustAPIGroup, workgroup);
-				var runas = ReadSignInEntry(RUNAS_USER_ENTRY, SourceComponent.BeyondTrustRunasUser, workgroup);
+				ISecureDataStoreService service = new SecureDataStoreService(Logger);
+				var apiGroup = ReadSignInEntry(service, API_GROUP_ENTRY, SourceComponent.BeyondTrustAPIGroup, workgroup);
+				var runas = ReadSignInEntry(service, RUNAS_USER_ENTRY, SourceComponent.BeyondTrustRunasUser, workgroup);
 				if (apiGroup == null || runas == null)
 				{
 					Logger.TraceError($"{PROVIDER_NAME}: '{API_GROUP_ENTRY}' and '{RUNAS_USER_ENTRY}' credentials must be set.");
@@ -144,9 +145,8 @@ namespace RaltaRix.Security
 			return JsonConvert.DeserializeObject<ManagedAccount>(Send(client, new HttpRequestMessage(HttpMethod.Get, query)));
 		}
 
-		private static SecureDataEntry ReadSignInEntry(string entryName, SourceComponent source, string workgroup)
+		private static SecureDataEntry ReadSignInEntry(ISecureDataStoreService service, string entryName, SourceComponent source, string workgroup)
 		{
-			ISecureDataStoreService service = new SecureDataStoreService(Logger);
 			var store = service.GetStore(DataStoreType.Machine, source);
 			store.Load<CredentialStoreSecureDataEntryCollection>();
 

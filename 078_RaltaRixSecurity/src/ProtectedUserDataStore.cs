@@ -188,6 +188,8 @@ namespace RaltaRix.Security
 
         /// <summary>
         /// Replaces the collection with the file's entries; a missing file gives an empty collection.
+        /// T names SecureDataEntry or CredentialStoreSecureDataEntryCollection: the file holds the
+        /// collection of entries either way.
         /// </summary>
         public void Load<T>()
         {
