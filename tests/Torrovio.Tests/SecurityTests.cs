@@ -140,15 +140,16 @@ namespace Torrovio.Tests
         public void PasswordDateChangesOnlyWithThePassword()
         {
             var store = UserStore("dates");
-            store.SetCredentials("App", new SecureDataEntry { UserName = "u", Password = "p1", DatePasswordChanged = new DateTime(2020, 1, 1) });
-            var first = store.GetDatePasswordChanged("App", out bool set);
+            var past = new DateTime(2020, 1, 1);
+            store.SetCredentials("App", new SecureDataEntry { UserName = "u", Password = "p1" });
+            store.CredentialCollection["App"].DatePasswordChanged = past;
 
             store.SetCredentials("App", new SecureDataEntry { UserName = "u2", Password = "p1" });
-            Assert.Equal(first, store.GetDatePasswordChanged("App", out _));
+            Assert.Equal(past, store.GetDatePasswordChanged("App", out bool set));
+            Assert.True(set);
 
             store.SetCredentials("App", new SecureDataEntry { UserName = "u2", Password = "p2" });
-            Assert.True(set);
-            Assert.True(store.GetDatePasswordChanged("App", out _) > first);
+            Assert.True(store.GetDatePasswordChanged("App", out _) > past);
             Assert.Null(store.GetDatePasswordChanged("Other", out bool otherSet));
             Assert.False(otherSet);
         }
