@@ -6,6 +6,8 @@ using RaltaRix.Design;
 using RaltaRix.Services;
 using RaltaRix.Common.Utils;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Targets;
+using RaltaRix.Interop.External.Windows;
 using System.Windows.Forms;
 using Torrovio.Exceptions;
 
@@ -180,6 +182,19 @@ namespace RaltaRix.Adapters.Windows.Reparenting
 		{
 			if (mTrackedWindows.ContainsKey(windowHandle))
 				return mTrackedWindows[windowHandle].IWindow.ParentHandle;
+
+			throw new BaseApplicationException(string.Format("Window 0x{0:X} not found", windowHandle.ToInt64()));
+		}
+
+		/// <summary>
+		/// This method returns the handle to the window that a reparented modal window is modal to (its owner).
+		/// </summary>
+		/// <param name="windowHandle">A handle to a reparented window.</param>
+		/// <returns>The owner window, IntPtr.Zero if the window has none.</returns>
+		public IntPtr GetWindowToWhichWindowIsModal(IntPtr windowHandle)
+		{
+			if (mTrackedWindows.ContainsKey(windowHandle))
+				return RaltaRix.Adapters.Windows.Win32.NativeMethods.GetWindow(windowHandle, RaltaRix.Adapters.Windows.Win32.NativeMethods.GW_OWNER);
 
 			throw new BaseApplicationException(string.Format("Window 0x{0:X} not found", windowHandle.ToInt64()));
 		}
@@ -1091,7 +1106,7 @@ namespace RaltaRix.Adapters.Windows.Reparenting
 
 						// The owner was only reported for its popups - have it rechecked once the process is idle
 						if (ownerInfo.WindowStatus == WindowStatus.Reported && ownerInfo.PopUpWindows.Count == 0)
-							window.Process.ResetIdle(IdleChange.WindowDestroyed);
+							window.Process.ResetIdle(IdleChange.HierarchyChanged);
 					}
 				}
 			}

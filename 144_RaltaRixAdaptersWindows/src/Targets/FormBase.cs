@@ -4,6 +4,7 @@ using System.ComponentModel;
 
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Interop.External.Windows;
+using NativeMethods = RaltaRix.Adapters.Windows.Win32.NativeMethods;
 
 namespace RaltaRix.Adapters.Windows.Targets
 {
@@ -15,14 +16,13 @@ namespace RaltaRix.Adapters.Windows.Targets
 		private const int SW_MAXIMIZE = 3;
 		private const int SW_MINIMIZE = 6;
 		private const int SW_RESTORE = 9;
-		private const int GW_HWNDNEXT = 2;
-		private const int GW_HWNDPREV = 3;
 
 		private static readonly object ClosingEvent = new object();
 		private static readonly object DeactivatedEvent = new object();
 		private static readonly object GotForegroundEvent = new object();
 		private static readonly object LostForegroundEvent = new object();
 		private static readonly object FormLostFocusEvent = new object();
+		private static readonly object MenuReloadedEvent = new object();
 
 		private Menu mMenu;
 
@@ -94,7 +94,20 @@ namespace RaltaRix.Adapters.Windows.Targets
 		}
 
 		/// <summary>
-		/// Reads the menu bar again and returns its items.
+		/// The items of the menu bar, as last read.
+		/// </summary>
+		[Browsable(false)]
+		public MenuItem[] MenuItems
+		{
+			get
+			{
+				Menu menu = Menu;
+				return menu != null ? menu.Items : new MenuItem[0];
+			}
+		}
+
+		/// <summary>
+		/// Reads the menu bar again, raises MenuReloaded and returns its items.
 		/// </summary>
 		public virtual IMenuItemTarget[] RefreshMenuItems()
 		{
@@ -103,6 +116,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 				return new IMenuItemTarget[0];
 
 			menu.Refresh();
+			FireEvent(MenuReloadedEvent, EventArgs.Empty);
 			List<IMenuItemTarget> items = new List<IMenuItemTarget>();
 			foreach (MenuItem item in menu.Items)
 				items.Add(item);
@@ -110,12 +124,18 @@ namespace RaltaRix.Adapters.Windows.Targets
 			return items.ToArray();
 		}
 
+		public event EventHandler MenuReloaded
+		{
+			add { AddEventHandler(MenuReloadedEvent, value); }
+			remove { RemoveEventHandler(MenuReloadedEvent, value); }
+		}
+
 		/// <summary>
 		/// The next form of this adapter below this one in the z-order.
 		/// </summary>
 		public IFormBaseTarget GetFormBelow()
 		{
-			return FindForm(GW_HWNDNEXT);
+			return FindForm(NativeMethods.GW_HWNDNEXT);
 		}
 
 		/// <summary>
@@ -123,7 +143,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 		/// </summary>
 		public IFormBaseTarget GetFormAbove()
 		{
-			return FindForm(GW_HWNDPREV);
+			return FindForm(NativeMethods.GW_HWNDPREV);
 		}
 
 		/// <summary>
@@ -151,7 +171,7 @@ namespace RaltaRix.Adapters.Windows.Targets
 			if (adapter == null)
 				return null;
 
-			for (IntPtr hwnd = GetWindow(Handle, direction); hwnd != IntPtr.Zero; hwnd = GetWindow(hwnd, direction))
+			for (IntPtr hwnd = NativeMethods.GetWindow(Handle, direction); hwnd != IntPtr.Zero; hwnd = NativeMethods.GetWindow(hwnd, direction))
 			{
 				IFormBaseTarget form = adapter.GetWindow(hwnd) as IFormBaseTarget;
 				if (form != null)
@@ -205,8 +225,5 @@ namespace RaltaRix.Adapters.Windows.Targets
 			add { AddEventHandler(FormLostFocusEvent, value); }
 			remove { RemoveEventHandler(FormLostFocusEvent, value); }
 		}
-
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		private static extern IntPtr GetWindow(IntPtr hWnd, int uCmd);
 	}
 }

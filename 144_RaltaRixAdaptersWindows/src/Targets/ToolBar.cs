@@ -44,6 +44,33 @@ namespace RaltaRix.Adapters.Windows.Targets
     }
     #endregion
 
+    /// <summary>
+    /// Clicks the button with the given text.
+    /// </summary>
+    public void PerformClick(string buttonText)
+    {
+      FindButton(buttonText).PerformClick();
+    }
+
+    /// <summary>
+    /// Shows the drop down menu of the button with the given text: a click on the arrow at the button's right edge.
+    /// </summary>
+    public void ShowDropDownMenu(string buttonText)
+    {
+      Rectangle rect = FindButton(buttonText).Rectangle;
+      PerformClick(rect.Right - 2, rect.Top + rect.Height / 2);
+    }
+
+    private ToolBarButton FindButton(string buttonText)
+    {
+      foreach (ToolBarButton button in Buttons)
+      {
+        if (button.Text == buttonText)
+          return button;
+      }
+      throw new ArgumentException($"The tool bar has no button '{buttonText}'.", nameof(buttonText));
+    }
+
     protected virtual void InitializeButtons()
     {
       if (!mInitialized)
@@ -134,11 +161,11 @@ namespace RaltaRix.Adapters.Windows.Targets
       switch (message.Msg)
       {
         case WM_COMMAND:
-          Int32 codeNotify = Conversion.HiWord(message.WParamIpcPtr.ToInt32());
+          Int32 codeNotify = Conversion.HiWord(message.WParamIpcPtr.ToIntPtr().ToInt32());
           if (codeNotify != 0)
             break;
 
-          Int32 id = Conversion.LoWord(message.WParamIpcPtr.ToInt32());
+          Int32 id = Conversion.LoWord(message.WParamIpcPtr.ToIntPtr().ToInt32());
 
           Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, Adapter, null,
             "ToolBar - Received Command Message - {0}, command: 0", WindowHelper.HwndToString(message.Hwnd));
@@ -158,7 +185,7 @@ namespace RaltaRix.Adapters.Windows.Targets
           }
           break;
         case TB_ENABLEBUTTON:
-          Int32 buttonId = message.WParamIpcPtr.ToInt32();
+          Int32 buttonId = message.WParamIpcPtr.ToIntPtr().ToInt32();
 
           foreach (ToolBarButton enabledButton in Buttons)
           {
