@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using RaltaRix.Adapters.Web.Universal.Service;
 using RaltaRix.Adapters.Web.Universal.Common;
 using RaltaRix.Diagnostics;
-using RaltaRix.Interop.External.PInvoke.Windows;
 using RaltaRix.Interop.External.Windows;
 using RaltaRix.Utils.Extensions;
 using System;
