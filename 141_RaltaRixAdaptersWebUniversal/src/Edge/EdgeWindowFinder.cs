@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using Newtonsoft.Json.Linq;
 using RaltaRix.Adapters.Web.WebBase;
 using RaltaRix.Utils;
