@@ -1,10 +1,11 @@
 using RaltaRix.Adapters.Targets;
 using System;
+using System.ComponentModel;
 using System.ComponentModel.Design;
 
 namespace RaltaRix.Adapters.Windows
 {
-    public interface IWindowsProcess : ILogicalContainer, ITargetProvider, IProcessIdProvider
+    public interface IWindowsProcess : ITarget, ILogicalContainer, ITargetProvider, IProcessIdProvider, ISynchronizeInvoke
     {
         IServiceProvider ServiceProvider { get; }
         ITargetContainer ProcessTargetContainer { get; }
@@ -26,7 +27,6 @@ namespace RaltaRix.Adapters.Windows
         bool ReparentApplication { get; set; }
         bool Is64Bit { get; }
         string CommandLine { get; }
-        string Name { get; }
 
         IWindow GetWindow(IntPtr hwnd);
         IWindow GetWindowOrEnqueuedWindow(IntPtr hwnd);

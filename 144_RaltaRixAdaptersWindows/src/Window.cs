@@ -322,6 +322,15 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
+		/// True while the window's process is not known (the window is not bound to a hooked process).
+		/// </summary>
+		[Browsable(false)]
+		protected bool NoProcess
+		{
+			get { return Process == null; }
+		}
+
+		/// <summary>
 		/// True if the window and all its parents are visible: the adapter only matches visible windows.
 		/// </summary>
 		[Browsable(false)]

@@ -156,6 +156,7 @@ namespace RaltaRix.Adapters.Windows
         private const int WS_POPUP = unchecked((int)0x80000000);
         private const int WS_EX_TOPMOST = 0x00000008;
         private const int WS_EX_TOOLWINDOW = 0x00000080;
+        private const int GW_HWNDPREV = 3;
         private const int GW_OWNER = 4;
         private const int WM_CLOSE = 0x0010;
         private const int WM_SYSCOMMAND = 0x0112;
@@ -178,6 +179,18 @@ namespace RaltaRix.Adapters.Windows
         public static bool IsVisible(IntPtr hwnd)
         {
             return User.IsWindowVisible(hwnd);
+        }
+
+        /// <summary>
+        /// The place of the window in the z-order among its siblings: 0 for the topmost, growing downwards.
+        /// </summary>
+        public static int GetZOrder(IntPtr hwnd)
+        {
+            int z = 0;
+            for (IntPtr above = GetWindow(hwnd, GW_HWNDPREV); above != IntPtr.Zero; above = GetWindow(above, GW_HWNDPREV))
+                z++;
+
+            return z;
         }
 
         public static bool IsPopUp(IntPtr hwnd)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Diagnostics;
+using System.Threading;
 
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Diagnostics;
@@ -552,6 +553,96 @@ namespace RaltaRix.Adapters.Windows
 		}
 		#endregion
 
+		#region ISynchronizeInvoke
+		private readonly System.Collections.Concurrent.BlockingCollection<InvokeResult> mInvokeQueue = new System.Collections.Concurrent.BlockingCollection<InvokeResult>();
+		private Thread mInvokeThread;
+
+		/// <summary>
+		/// True unless the caller runs on the process's thread: the one thread that handles the process's calls, in
+		/// the order they were made.
+		/// </summary>
+		public bool InvokeRequired
+		{
+			get { return mInvokeThread == null || Thread.CurrentThread != mInvokeThread; }
+		}
+
+		public IAsyncResult BeginInvoke(Delegate method, object[] args)
+		{
+			InvokeResult result = new InvokeResult(method, args);
+			lock (mInvokeQueue)
+			{
+				if (mInvokeThread == null)
+				{
+					mInvokeThread = new Thread(RunInvokeQueue) { IsBackground = true, Name = "WindowsProcess " + mPid };
+					mInvokeThread.Start();
+				}
+			}
+			mInvokeQueue.Add(result);
+			return result;
+		}
+
+		public object EndInvoke(IAsyncResult result)
+		{
+			InvokeResult invoke = (InvokeResult)result;
+			invoke.AsyncWaitHandle.WaitOne();
+			if (invoke.Exception != null)
+				throw new System.Reflection.TargetInvocationException(invoke.Exception);
+
+			return invoke.Value;
+		}
+
+		public object Invoke(Delegate method, object[] args)
+		{
+			if (!InvokeRequired)
+				return method.DynamicInvoke(args);
+
+			return EndInvoke(BeginInvoke(method, args));
+		}
+
+		private void RunInvokeQueue()
+		{
+			foreach (InvokeResult invoke in mInvokeQueue.GetConsumingEnumerable())
+				invoke.Run();
+		}
+
+		private sealed class InvokeResult : IAsyncResult
+		{
+			private readonly Delegate mMethod;
+			private readonly object[] mArgs;
+			private readonly ManualResetEvent mDone = new ManualResetEvent(false);
+
+			public InvokeResult(Delegate method, object[] args)
+			{
+				mMethod = method;
+				mArgs = args;
+			}
+
+			public object Value { get; private set; }
+			public Exception Exception { get; private set; }
+			public object AsyncState { get { return null; } }
+			public WaitHandle AsyncWaitHandle { get { return mDone; } }
+			public bool CompletedSynchronously { get { return false; } }
+			public bool IsCompleted { get; private set; }
+
+			public void Run()
+			{
+				try
+				{
+					Value = mMethod.DynamicInvoke(mArgs);
+				}
+				catch (System.Reflection.TargetInvocationException ex)
+				{
+					Exception = ex.InnerException ?? ex;
+				}
+				finally
+				{
+					IsCompleted = true;
+					mDone.Set();
+				}
+			}
+		}
+		#endregion
+
 		#region Events
 		public event EventHandler Created
 		{
@@ -615,6 +706,8 @@ namespace RaltaRix.Adapters.Windows
 
 				if (mTargetContainer != null)
 					mTargetContainer.Dispose();
+
+				mInvokeQueue.CompleteAdding();
 			}
 			base.Dispose(disposing);
 		}
