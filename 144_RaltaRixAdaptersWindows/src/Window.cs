@@ -515,14 +515,17 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Reads the window text; a bufferSize of 0 or less reads all of it.
+		/// Reads the window text, at most bufferSize - 1 characters; a bufferSize of 0 or less reads all of it.
 		/// </summary>
 		public virtual string GetText(int bufferSize)
 		{
+			// WM_GETTEXT, unlike GetWindowText, also reads the text of controls of other processes.
 			if (bufferSize <= 0)
-				bufferSize = User.GetWindowTextLength(mHandle) + 1;
+				bufferSize = SendMessage(WM_GETTEXTLENGTH, 0, 0) + 1;
 
-			return WindowHelper.GetWindowText(mHandle, bufferSize);
+			StringBuilder text = new StringBuilder(bufferSize);
+			SendMessage(WM_GETTEXT, bufferSize, text);
+			return text.ToString();
 		}
 
 		public void PerformClick()

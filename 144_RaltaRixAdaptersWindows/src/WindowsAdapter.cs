@@ -62,7 +62,7 @@ namespace RaltaRix.Adapters.Windows
 		/// </summary>
 		protected virtual WindowsProcess StartProcess()
 		{
-			WindowsProcess process = new WindowsProcess();
+			WindowsProcess process = new WindowsProcess(this);
 			if (Site != null)
 				Site.Container?.Add(process);
 

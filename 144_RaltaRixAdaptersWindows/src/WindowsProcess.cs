@@ -55,6 +55,18 @@ namespace RaltaRix.Adapters.Windows
 		private bool mOleMessageFilterRequested;
 
 		#region Initialization
+		public WindowsProcess()
+		{
+		}
+
+		/// <summary>
+		/// A process of the adapter, to be started with <see cref="Start"/>.
+		/// </summary>
+		public WindowsProcess(IWindowsAdapter adapter)
+		{
+			mAdapter = adapter;
+		}
+
 		/// <summary>
 		/// Binds the target to a running process of the adapter.
 		/// </summary>
