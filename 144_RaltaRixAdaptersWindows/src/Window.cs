@@ -58,6 +58,7 @@ namespace RaltaRix.Adapters.Windows
 		protected const int SW_HIDE = 0;
 		protected const int SW_SHOW = 5;
 		protected const int VK_RETURN = 0x0D;
+		protected const int VK_LBUTTON = 0x01;
 		private const int DefaultSynchronousTimeout = 5000;
 		#endregion
 
@@ -547,14 +548,16 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Posts a left button click at the client point with the given key state in the button messages' wParam.
+		/// Posts a left button click at the client point; the broker first gives the left button the key state
+		/// (as GetKeyState reports it) that the window's thread sees while it handles the click.
 		/// </summary>
 		public virtual void PerformClick(int x, int y, int keyStatus)
 		{
 			if (!RaiseCancelable(ClickingEvent))
 				return;
 
-			PostMouse(WM_LBUTTONDOWN, WM_LBUTTONUP, MK_LBUTTON | (keyStatus & 0xFFFF), x, y);
+			PostMessage(BrokersInterop.WM_OS_SET_KEYBOARD_STATE, VK_LBUTTON, keyStatus);
+			PostMouse(WM_LBUTTONDOWN, WM_LBUTTONUP, MK_LBUTTON, x, y);
 			FireEvent(ClickEvent, EventArgs.Empty);
 		}
 
