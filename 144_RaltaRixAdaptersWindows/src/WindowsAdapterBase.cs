@@ -150,6 +150,20 @@ namespace RaltaRix.Adapters.Windows
 			return IsRunning;
 		}
 
+		/// <summary>
+		/// Stops the adapter's processes as StopMethod says (their child processes too when the adapter hooks
+		/// them), then the adapter.
+		/// </summary>
+		public override void Stop()
+		{
+			foreach (IWindowsProcess process in new ArrayList(mProcesses))
+			{
+				if (!process.HasExited)
+					process.Stop(StopMethod, CloseTimeout, TerminateTimeout, HookChildProcesses, false);
+			}
+			base.Stop();
+		}
+
 		/// <summary>Shows the top level windows of the adapter's processes.</summary>
 		public virtual void Show()
 		{
