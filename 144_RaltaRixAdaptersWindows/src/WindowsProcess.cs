@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Threading;
 
 using RaltaRix.Adapters.Windows.Targets;
+using NativeMethods = RaltaRix.Adapters.Windows.Win32.NativeMethods;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
 
@@ -17,8 +18,8 @@ namespace RaltaRix.Adapters.Windows
 	/// and modules, in its own target container, and asks the registered target factories for more specific ones.
 	/// </summary>
 	/// <remarks>
-	/// Stands in for the process side of the native broker: windows and modules are read from the process when asked
-	/// for, not reported by hooks injected into it.
+	/// Stands in for the process side of the native broker: windows are found by looking at the process every idle
+	/// timeout and modules when asked for, not reported by hooks injected into it.
 	/// </remarks>
 	[TargetDescription(0, "Id", "Pid", "{0:X8}")]
 	[TargetDescription(1, "Name", "Name")]
@@ -53,6 +54,8 @@ namespace RaltaRix.Adapters.Windows
 		private readonly Dictionary<uint, CustomIpcMessageEventHandler> mCustomIpcHandlers = new Dictionary<uint, CustomIpcMessageEventHandler>();
 		private int mCreateSequence;
 		private bool mOleMessageFilterRequested;
+		private Timer mScanTimer;
+		private const int DefaultScanInterval = 250;
 
 		#region Initialization
 		public WindowsProcess()
@@ -79,6 +82,48 @@ namespace RaltaRix.Adapters.Windows
 			mProcess.Exited += OnProcessExited;
 			OnInitialized(EventArgs.Empty);
 			FireEvent(CreatedEvent, EventArgs.Empty);
+
+			int interval = adapter != null && adapter.IdleTimeout > 0 ? adapter.IdleTimeout : DefaultScanInterval;
+			mScanTimer = new Timer(state => BeginInvoke(new Action(ScanWindows), null), null, interval, interval);
+		}
+
+		/// <summary>
+		/// One look at the process's windows: targets are made for new ones and announced, vanished ones are
+		/// announced destroyed; then the process is idle, with the change seen.
+		/// </summary>
+		private void ScanWindows()
+		{
+			if (HasExited || IsDisposed)
+				return;
+
+			List<IntPtr> handles = new List<IntPtr>();
+			User.EnumWindows((hwnd, lParam) =>
+			{
+				if (WindowHelper.GetProcessIdByHandle(hwnd) == mPid)
+				{
+					handles.Add(hwnd);
+					NativeMethods.EnumChildWindows(hwnd, (child, childParam) => { handles.Add(child); return true; }, IntPtr.Zero);
+				}
+				return true;
+			}, 0);
+
+			IdleChange change = IdleChange.None;
+			foreach (IWindow window in new ArrayList(mWindows))
+			{
+				if (!User.IsWindow(window.Handle))
+				{
+					OnWindowDestroyed(window);
+					change |= IdleChange.HierarchyChanged;
+				}
+			}
+			foreach (IntPtr hwnd in handles)
+			{
+				if (!mWindows.Contains(hwnd) && GetWindow(hwnd) != null)
+					change |= IdleChange.HierarchyChanged;
+			}
+
+			GetEnqueuedCreatedWindows();
+			ResetIdle(change);
 		}
 
 		private void OnProcessExited(object sender, EventArgs e)
@@ -715,6 +760,9 @@ namespace RaltaRix.Adapters.Windows
 			{
 				if (mProcess != null)
 					mProcess.Exited -= OnProcessExited;
+
+				if (mScanTimer != null)
+					mScanTimer.Dispose();
 
 				if (mTargetContainer != null)
 					mTargetContainer.Dispose();

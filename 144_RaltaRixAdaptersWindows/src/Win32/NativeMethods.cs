@@ -35,6 +35,11 @@ namespace RaltaRix.Adapters.Windows.Win32
 		[DllImport("user32.dll")]
 		public static extern IntPtr GetWindow(IntPtr hWnd, int uCmd);
 
+		public delegate bool EnumChildProc(IntPtr hwnd, IntPtr lParam);
+
+		[DllImport("user32.dll")]
+		public static extern bool EnumChildWindows(IntPtr hWndParent, EnumChildProc lpEnumFunc, IntPtr lParam);
+
 		[StructLayout(LayoutKind.Sequential)]
 		public struct GUITHREADINFO
 		{
