@@ -15,6 +15,8 @@ namespace RaltaRix.Adapters.Windows
 	{
 		private const int VisibilityPollInterval = 100;
 
+		private Timer mMonitorTimer;
+
 		#region Start properties
 		[DefaultValue("")]
 		public virtual string Path { get; set; } = string.Empty;
@@ -47,14 +49,52 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Starts the application, unless the adapter only monitors the processes that start by themselves.
+		/// Starts the application, or, monitoring all, takes in every process of its program as it appears.
 		/// </summary>
 		protected override bool StartAdapter()
 		{
 			if (StartMethod != WindowsProcessStartMethod.MonitorAll)
+			{
 				StartProcess();
-
+			}
+			else
+			{
+				int interval = IdleTimeout > 0 ? IdleTimeout : VisibilityPollInterval;
+				mMonitorTimer = new Timer(state => MonitorProcesses(), null, 0, interval);
+			}
 			return true;
+		}
+
+		/// <summary>
+		/// Takes in the running processes of the adapter's program that it does not have yet.
+		/// </summary>
+		protected virtual void MonitorProcesses()
+		{
+			string programName = System.IO.Path.GetFileNameWithoutExtension(Path ?? string.Empty);
+			if (programName.Length == 0)
+				return;
+
+			foreach (Process running in Process.GetProcessesByName(programName))
+			{
+				lock (Processes.SyncRoot)
+				{
+					if (ContainsProcess(running.Id))
+						continue;
+
+					WindowsProcess process = new WindowsProcess(this);
+					process.Initialize(this, running);
+					AddProcess(process);
+				}
+			}
+		}
+
+		public override void Stop()
+		{
+			Timer timer = Interlocked.Exchange(ref mMonitorTimer, null);
+			if (timer != null)
+				timer.Dispose();
+
+			base.Stop();
 		}
 
 		/// <summary>
