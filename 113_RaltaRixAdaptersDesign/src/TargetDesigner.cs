@@ -545,6 +545,24 @@ namespace RaltaRix.Adapters
 		#region Verbs
 
 		/// <summary>
+		/// Shows the form in which the methods of the target are called by hand.
+		/// </summary>
+		public void ShowTestTargetMethods(object sender)
+		{
+			if (Target == null)
+			{
+				Diagnostic.TraceError("TargetDesigner.ShowTestTargetMethods() - Target is null, will not show test methods form.");
+				return;
+			}
+
+			// The form is disposed once the dialog closes.
+			using (TestMethodsForm form = new TestMethodsForm(Target))
+			{
+				UIService.ShowDialog(form);
+			}
+		}
+
+		/// <summary>
 		/// Adds the verbs of the designer; the base offers none.
 		/// </summary>
 		protected virtual void AddVerbs(IList<DesignerVerb> verbs)
