@@ -14,6 +14,10 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         /// <summary>
         /// Passed in via command line arguments
         /// </summary>
-        CommandLine
+        CommandLine,
+        /// <summary>
+        /// The application's own data under %LOCALAPPDATA% (Electron, which has no browser profiles)
+        /// </summary>
+        LocalAppData
     }
 }
