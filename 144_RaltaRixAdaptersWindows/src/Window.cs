@@ -58,6 +58,7 @@ namespace RaltaRix.Adapters.Windows
 		protected const int SW_HIDE = 0;
 		protected const int SW_SHOW = 5;
 		protected const int VK_RETURN = 0x0D;
+		protected const int VK_LBUTTON = 0x01;
 		private const int DefaultSynchronousTimeout = 5000;
 		#endregion
 
@@ -322,6 +323,15 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
+		/// True while the window's process is not known (the window is not bound to a hooked process).
+		/// </summary>
+		[Browsable(false)]
+		protected bool NoProcess
+		{
+			get { return Process == null; }
+		}
+
+		/// <summary>
 		/// True if the window and all its parents are visible: the adapter only matches visible windows.
 		/// </summary>
 		[Browsable(false)]
@@ -506,14 +516,17 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Reads the window text; a bufferSize of 0 or less reads all of it.
+		/// Reads the window text, at most bufferSize - 1 characters; a bufferSize of 0 or less reads all of it.
 		/// </summary>
 		public virtual string GetText(int bufferSize)
 		{
+			// WM_GETTEXT, unlike GetWindowText, also reads the text of controls of other processes.
 			if (bufferSize <= 0)
-				bufferSize = User.GetWindowTextLength(mHandle) + 1;
+				bufferSize = SendMessage(WM_GETTEXTLENGTH, 0, 0) + 1;
 
-			return WindowHelper.GetWindowText(mHandle, bufferSize);
+			StringBuilder text = new StringBuilder(bufferSize);
+			SendMessage(WM_GETTEXT, bufferSize, text);
+			return text.ToString();
 		}
 
 		public void PerformClick()
@@ -535,14 +548,16 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Posts a left button click at the client point with the given key state in the button messages' wParam.
+		/// Posts a left button click at the client point; the broker first gives the left button the key state
+		/// (as GetKeyState reports it) that the window's thread sees while it handles the click.
 		/// </summary>
 		public virtual void PerformClick(int x, int y, int keyStatus)
 		{
 			if (!RaiseCancelable(ClickingEvent))
 				return;
 
-			PostMouse(WM_LBUTTONDOWN, WM_LBUTTONUP, MK_LBUTTON | (keyStatus & 0xFFFF), x, y);
+			PostMessage(BrokersInterop.WM_OS_SET_KEYBOARD_STATE, VK_LBUTTON, keyStatus);
+			PostMouse(WM_LBUTTONDOWN, WM_LBUTTONUP, MK_LBUTTON, x, y);
 			FireEvent(ClickEvent, EventArgs.Empty);
 		}
 
