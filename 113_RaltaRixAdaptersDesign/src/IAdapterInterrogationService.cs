@@ -1,4 +1,3 @@
-using Torrovio.RaltaRix.Adapters;
 
 namespace RaltaRix.Adapters.Design {
     /// <summary>

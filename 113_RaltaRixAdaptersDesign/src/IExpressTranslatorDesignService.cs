@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Torrovio.RaltaRix.Adapters;
 
 namespace RaltaRix.Adapters.Design {
     /// <summary>

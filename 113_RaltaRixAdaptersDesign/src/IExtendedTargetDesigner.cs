@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Torrovio.RaltaRix.Adapters;
 
 namespace RaltaRix.Adapters.Design {
     /// <summary>

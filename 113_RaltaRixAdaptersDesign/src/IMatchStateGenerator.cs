@@ -1,5 +1,4 @@
 using Torrovio.RaltaRix.Applications.Models;
-using Torrovio.RaltaRix.Adapters;
 using RaltaRix.Diagnostics;
 
 namespace RaltaRix.Adapters.Design {
