@@ -52,6 +52,16 @@ namespace RaltaRix.Adapters.Design
         }   //DoTargetDestroyed()
 
 
+        void TargetDestroyedEventHandler(object sender, TargetEventArgs args)
+        {
+            T target = args.Target as T;
+            if (target == null || !mTargets.Remove(target))
+                return;
+            target.TargetContainer.TargetDestroyed -= TargetDestroyedEventHandler;
+            DoTargetDestroyed(target);
+        }   //TargetDestroyedEventHandler()
+
+
         IList<T> mTargets = new List<T>();
         TargetEventHandler mTargetCreated;
         TargetEventHandler mTargetDestroyed;
