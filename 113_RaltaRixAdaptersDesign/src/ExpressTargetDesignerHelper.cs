@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Design;
 
-using RaltaRix.Adapters.Design.ExpressTranslators;
 using RaltaRix.Adapters.ExpressTranslators;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils.Extensions;

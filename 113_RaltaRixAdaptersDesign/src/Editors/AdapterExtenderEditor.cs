@@ -5,11 +5,9 @@ namespace RaltaRix.Adapters.Design.Editors
     using System.ComponentModel.Design;
     using System.Drawing.Design;
 
-    using Torrovio.Core.Shared.Trace;
     using Torrovio.RaltaRix;
 
     using RaltaRix.Extensions;
-    using RaltaRix.Trace;
     using RaltaRix.Utils.Extensions;
 
     /// <summary>

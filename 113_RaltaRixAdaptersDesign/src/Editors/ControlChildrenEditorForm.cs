@@ -17,7 +17,6 @@ namespace RaltaRix.Adapters.Design.Editors
     using RaltaRix.Extensions;
     using RaltaRix.Windows;
 
-    using Torrovio.Core.Shared.Trace;
 
     /// <summary>
     /// An editor form for a <see cref="IControl"/>'.<see cref="IControl.Children"/>.

@@ -6,11 +6,9 @@ namespace RaltaRix.Adapters.Design.Editors
     using System.Drawing.Design;
     using System.Windows.Forms;
 
-    using Torrovio.Core.Shared.Trace;
     using Torrovio.RaltaRix;
 
     using RaltaRix.Extensions;
-    using RaltaRix.Trace;
     using RaltaRix.Utils.Extensions;
 
     /// <summary>

@@ -5,7 +5,6 @@ namespace RaltaRix.Adapters.Design.Editors
     using System.Windows.Forms;
     using System.Collections.Generic;
 
-    using Torrovio.Core.Shared.Trace;
 
     using RaltaRix.Design;
 	using RaltaRix.Extensions;
