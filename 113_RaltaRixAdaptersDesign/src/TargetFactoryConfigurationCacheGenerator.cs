@@ -13,7 +13,6 @@ using RaltaRix.Utils.Extensions;
 
 using Torrovio.Core.ReflectionOnly;
 using Torrovio.Exceptions;
-using Torrovio.Resources;
 
 #endregion
 

@@ -7,7 +7,6 @@ using System.Globalization;
 
 using RaltaRix.Diagnostics;
 
-using Torrovio.Resources;
 
 #endregion
 
@@ -216,7 +215,7 @@ namespace RaltaRix.Adapters.Design
             {
                 try
                 {
-                    TextMatchMode m = TextMatchMode.StringEquals;
+                    TextMatchMode m = TextMatchMode.Simple;
                     if (mode != null
                         && mode.Trim() != "")
                     {
@@ -225,7 +224,7 @@ namespace RaltaRix.Adapters.Design
                         m = (TextMatchMode)Enum.Parse(typeof(TextMatchMode), mode!, true);
                     }
 
-                    return TextMatchHelper.IsMatch(m, text, rule!, true, CultureInfo.InvariantCulture);
+                    return TextMatchHelper.IsMatch(m, text, rule!, true, CultureInfo.InvariantCulture, true);
                 }
                 catch (Exception ex)
                 {

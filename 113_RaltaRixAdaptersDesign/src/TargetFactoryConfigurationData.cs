@@ -9,7 +9,6 @@ using System.Reflection;
 
 using Torrovio.Core.ReflectionOnly;
 using Torrovio.Exceptions;
-using Torrovio.Resources;
 
 #endregion
 
@@ -181,7 +180,7 @@ namespace RaltaRix.Adapters.Design
                 }
                 else
                 {
-                    this.mModuleMatchMode = TextMatchMode.StringEquals;
+                    this.mModuleMatchMode = TextMatchMode.Simple;
                 }
             }
             else
@@ -215,7 +214,7 @@ namespace RaltaRix.Adapters.Design
                 }
                 else
                 {
-                    this.mVersionMatchMode = TextMatchMode.StringEquals;
+                    this.mVersionMatchMode = TextMatchMode.Simple;
                 }
             }
 
