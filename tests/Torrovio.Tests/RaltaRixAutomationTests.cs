@@ -135,5 +135,33 @@ namespace Torrovio.Tests
             Assert.Equal("30", read["timeout"]);
             Assert.Equal("a<b", read["name"]);
         }
+
+        [Fact]
+        public void ExecutionTrackerCompletesASessionOnceWhenItsLastArgsLeave()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(IComponentIndexService), new Torrovio.Core.RaltaRixServices.ComponentIndexService(null, null));
+            services.AddService(typeof(IClonedInstanceBroker), new global::RaltaRix.Automation.Runtime.ClonedInstanceBroker(services, null));
+            var automator = new Automator();
+            automator.Site = new ComponentSite(automator, "Automation", services, null);
+            var stack = new LocalStack(automator);
+            var tracker = new ExecutionTracker(null);
+            var completed = new List<Guid>();
+            var done = new System.Threading.ManualResetEvent(false);
+            tracker.SessionCompleted += (sender, e) => { lock (completed) completed.Add(e.SessionId); done.Set(); };
+
+            var outer = new ExecutionEventArgs(null, stack, null);
+            var inner = new ExecutionEventArgs(null, stack, outer);
+            tracker.RegisterArgs(inner);
+            Assert.Same(inner, tracker.GetCurrentExecutionContext());
+            Assert.False(tracker.WaitForExecution(false, 0));
+
+            tracker.UnregisterArgs(inner);
+            Assert.True(done.WaitOne(5000));
+            Assert.True(tracker.WaitForExecution(false, 0));
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(new[] { stack.SessionId }, completed);
+            Assert.Throws<ApplicationException>(() => tracker.UnregisterArgs(inner));
+        }
     }
 }
