@@ -163,5 +163,21 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { stack.SessionId }, completed);
             Assert.Throws<ApplicationException>(() => tracker.UnregisterArgs(inner));
         }
+
+        [Fact]
+        public void VariableConvertsValuesToItsTypeAndShowsThemAsText()
+        {
+            var variable = new ConnectableVariable();
+            variable.VariableType = typeof(int);
+
+            variable.SetDataValue("Value", "42", null);
+            Assert.Equal(42, variable.GetDataValue("Value", null));
+            Assert.Equal("42", variable.ValueText);
+            Assert.Equal(42, variable.GetPropertyValue("Int32", null));
+
+            variable.SetPropertyValue("Value", null, null);
+            Assert.Equal(string.Empty, variable.ValueText);
+            Assert.Throws<FormatException>(() => variable.SetDataValue("Value", "forty", null));
+        }
     }
 }
