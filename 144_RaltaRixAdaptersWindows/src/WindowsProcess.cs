@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Diagnostics;
+using System.Threading;
 
 using RaltaRix.Adapters.Windows.Targets;
+using NativeMethods = RaltaRix.Adapters.Windows.Win32.NativeMethods;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
 
@@ -16,8 +18,8 @@ namespace RaltaRix.Adapters.Windows
 	/// and modules, in its own target container, and asks the registered target factories for more specific ones.
 	/// </summary>
 	/// <remarks>
-	/// Stands in for the process side of the native broker: windows and modules are read from the process when asked
-	/// for, not reported by hooks injected into it.
+	/// Stands in for the process side of the native broker: windows are found by looking at the process every idle
+	/// timeout and modules when asked for, not reported by hooks injected into it.
 	/// </remarks>
 	[TargetDescription(0, "Id", "Pid", "{0:X8}")]
 	[TargetDescription(1, "Name", "Name")]
@@ -26,6 +28,9 @@ namespace RaltaRix.Adapters.Windows
 		private const int WS_CHILD = 0x40000000;
 		private const int GWL_STYLE = -16;
 		private const int WM_CLOSE = 0x0010;
+		private const int SW_HIDE = 0;
+		private const int SW_SHOWNA = 8;
+		private const int SW_SHOW = 5;
 
 		private static readonly object CreatedEvent = new object();
 		private static readonly object DestroyedEvent = new object();
@@ -49,8 +54,22 @@ namespace RaltaRix.Adapters.Windows
 		private readonly Dictionary<uint, CustomIpcMessageEventHandler> mCustomIpcHandlers = new Dictionary<uint, CustomIpcMessageEventHandler>();
 		private int mCreateSequence;
 		private bool mOleMessageFilterRequested;
+		private Timer mScanTimer;
+		private const int DefaultScanInterval = 250;
 
 		#region Initialization
+		public WindowsProcess()
+		{
+		}
+
+		/// <summary>
+		/// A process of the adapter, to be started with <see cref="Start"/>.
+		/// </summary>
+		public WindowsProcess(IWindowsAdapter adapter)
+		{
+			mAdapter = adapter;
+		}
+
 		/// <summary>
 		/// Binds the target to a running process of the adapter.
 		/// </summary>
@@ -63,6 +82,48 @@ namespace RaltaRix.Adapters.Windows
 			mProcess.Exited += OnProcessExited;
 			OnInitialized(EventArgs.Empty);
 			FireEvent(CreatedEvent, EventArgs.Empty);
+
+			int interval = adapter != null && adapter.IdleTimeout > 0 ? adapter.IdleTimeout : DefaultScanInterval;
+			mScanTimer = new Timer(state => BeginInvoke(new Action(ScanWindows), null), null, interval, interval);
+		}
+
+		/// <summary>
+		/// One look at the process's windows: targets are made for new ones and announced, vanished ones are
+		/// announced destroyed; then the process is idle, with the change seen.
+		/// </summary>
+		private void ScanWindows()
+		{
+			if (HasExited || IsDisposed)
+				return;
+
+			List<IntPtr> handles = new List<IntPtr>();
+			User.EnumWindows((hwnd, lParam) =>
+			{
+				if (WindowHelper.GetProcessIdByHandle(hwnd) == mPid)
+				{
+					handles.Add(hwnd);
+					NativeMethods.EnumChildWindows(hwnd, (child, childParam) => { handles.Add(child); return true; }, IntPtr.Zero);
+				}
+				return true;
+			}, 0);
+
+			IdleChange change = IdleChange.None;
+			foreach (IWindow window in new ArrayList(mWindows))
+			{
+				if (!User.IsWindow(window.Handle))
+				{
+					OnWindowDestroyed(window);
+					change |= IdleChange.HierarchyChanged;
+				}
+			}
+			foreach (IntPtr hwnd in handles)
+			{
+				if (!mWindows.Contains(hwnd) && GetWindow(hwnd) != null)
+					change |= IdleChange.HierarchyChanged;
+			}
+
+			GetEnqueuedCreatedWindows();
+			ResetIdle(change);
 		}
 
 		private void OnProcessExited(object sender, EventArgs e)
@@ -211,7 +272,7 @@ namespace RaltaRix.Adapters.Windows
 		{
 			lock (SyncRoot)
 			{
-				IWindow window = mWindows.GetByHwnd(hwnd);
+				IWindow window = mWindows.GetWindowByHandle(hwnd);
 				if (window == null && hwnd != IntPtr.Zero && User.IsWindow(hwnd) && WindowHelper.GetProcessIdByHandle(hwnd) == mPid)
 					window = CreateWindow(hwnd);
 
@@ -225,7 +286,7 @@ namespace RaltaRix.Adapters.Windows
 		public IWindow GetWindowOrEnqueuedWindow(IntPtr hwnd)
 		{
 			lock (SyncRoot)
-				return mEnqueuedWindows.GetByHwnd(hwnd) ?? GetWindow(hwnd);
+				return mEnqueuedWindows.GetWindowByHandle(hwnd) ?? GetWindow(hwnd);
 		}
 
 		/// <summary>
@@ -271,6 +332,22 @@ namespace RaltaRix.Adapters.Windows
 			mWindows.Add(result);
 			mEnqueuedWindows.Add(result);
 			return result;
+		}
+
+		/// <summary>
+		/// Hides a window of the process (a pop up of a reparented window, say).
+		/// </summary>
+		public void HideWindow(IWindow window)
+		{
+			User.ShowWindow(window.Handle, SW_HIDE);
+		}
+
+		/// <summary>
+		/// Shows a window of the process, activating it or not.
+		/// </summary>
+		public void ShowWindow(IWindow window, bool activate)
+		{
+			User.ShowWindow(window.Handle, activate ? SW_SHOW : SW_SHOWNA);
 		}
 
 		/// <summary>
@@ -341,8 +418,8 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Asks the enabled factories, those that want to come last after the others, for a target to use instead of
-		/// the default one; the first answer wins. Returns null if none answers.
+		/// Asks the enabled factories that do not exclude this process, those that want to come last after the others,
+		/// for a target to use instead of the default one; the first answer wins. Returns null if none answers.
 		/// </summary>
 		public ITarget CreateTarget(Type targetType, ITarget defaultTarget)
 		{
@@ -355,6 +432,9 @@ namespace RaltaRix.Adapters.Windows
 				foreach (ITargetFactory factory in factories)
 				{
 					if (!factory.Enabled || factory.InvokeAfterAll != afterAll)
+						continue;
+
+					if (factory is WindowsTargetFactory windowsFactory && windowsFactory.ExcludedProcesses.IsExcluded(this))
 						continue;
 
 					ITarget target = factory.CreateTarget(targetType, defaultTarget);
@@ -530,6 +610,96 @@ namespace RaltaRix.Adapters.Windows
 		}
 		#endregion
 
+		#region ISynchronizeInvoke
+		private readonly System.Collections.Concurrent.BlockingCollection<InvokeResult> mInvokeQueue = new System.Collections.Concurrent.BlockingCollection<InvokeResult>();
+		private Thread mInvokeThread;
+
+		/// <summary>
+		/// True unless the caller runs on the process's thread: the one thread that handles the process's calls, in
+		/// the order they were made.
+		/// </summary>
+		public bool InvokeRequired
+		{
+			get { return mInvokeThread == null || Thread.CurrentThread != mInvokeThread; }
+		}
+
+		public IAsyncResult BeginInvoke(Delegate method, object[] args)
+		{
+			InvokeResult result = new InvokeResult(method, args);
+			lock (mInvokeQueue)
+			{
+				if (mInvokeThread == null)
+				{
+					mInvokeThread = new Thread(RunInvokeQueue) { IsBackground = true, Name = "WindowsProcess " + mPid };
+					mInvokeThread.Start();
+				}
+			}
+			mInvokeQueue.Add(result);
+			return result;
+		}
+
+		public object EndInvoke(IAsyncResult result)
+		{
+			InvokeResult invoke = (InvokeResult)result;
+			invoke.AsyncWaitHandle.WaitOne();
+			if (invoke.Exception != null)
+				throw new System.Reflection.TargetInvocationException(invoke.Exception);
+
+			return invoke.Value;
+		}
+
+		public object Invoke(Delegate method, object[] args)
+		{
+			if (!InvokeRequired)
+				return method.DynamicInvoke(args);
+
+			return EndInvoke(BeginInvoke(method, args));
+		}
+
+		private void RunInvokeQueue()
+		{
+			foreach (InvokeResult invoke in mInvokeQueue.GetConsumingEnumerable())
+				invoke.Run();
+		}
+
+		private sealed class InvokeResult : IAsyncResult
+		{
+			private readonly Delegate mMethod;
+			private readonly object[] mArgs;
+			private readonly ManualResetEvent mDone = new ManualResetEvent(false);
+
+			public InvokeResult(Delegate method, object[] args)
+			{
+				mMethod = method;
+				mArgs = args;
+			}
+
+			public object Value { get; private set; }
+			public Exception Exception { get; private set; }
+			public object AsyncState { get { return null; } }
+			public WaitHandle AsyncWaitHandle { get { return mDone; } }
+			public bool CompletedSynchronously { get { return false; } }
+			public bool IsCompleted { get; private set; }
+
+			public void Run()
+			{
+				try
+				{
+					Value = mMethod.DynamicInvoke(mArgs);
+				}
+				catch (System.Reflection.TargetInvocationException ex)
+				{
+					Exception = ex.InnerException ?? ex;
+				}
+				finally
+				{
+					IsCompleted = true;
+					mDone.Set();
+				}
+			}
+		}
+		#endregion
+
 		#region Events
 		public event EventHandler Created
 		{
@@ -591,8 +761,13 @@ namespace RaltaRix.Adapters.Windows
 				if (mProcess != null)
 					mProcess.Exited -= OnProcessExited;
 
+				if (mScanTimer != null)
+					mScanTimer.Dispose();
+
 				if (mTargetContainer != null)
 					mTargetContainer.Dispose();
+
+				mInvokeQueue.CompleteAdding();
 			}
 			base.Dispose(disposing);
 		}

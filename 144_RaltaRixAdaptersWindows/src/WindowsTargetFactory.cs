@@ -18,6 +18,7 @@ namespace RaltaRix.Adapters.Windows
 		private bool? mInvokeAfterAll;
 		private readonly TranslatorDataList mTranslators = new TranslatorDataList();
 		private IWindowsProcess mProcess;
+		private readonly ExcludedProcessList mExcludedProcesses = new ExcludedProcessList();
 
 		/// <summary>
 		/// The files to inject, once computed by <see cref="FilesToInject"/>; cleared by <see cref="ClearFilesToInjectCache"/>.
@@ -86,6 +87,15 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
+		/// The processes this factory makes no targets for.
+		/// </summary>
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public ExcludedProcessList ExcludedProcesses
+		{
+			get { return mExcludedProcesses; }
+		}
+
+		/// <summary>
 		/// The process whose windows this factory creates targets for.
 		/// </summary>
 		[Browsable(false)]
@@ -100,7 +110,7 @@ namespace RaltaRix.Adapters.Windows
 		[Browsable(false)]
 		protected ITargetContainer TargetContainer
 		{
-			get { return mProcess != null ? mProcess.ProcessTargetContainer : Target?.TargetContainer; }
+			get { return mProcess != null ? mProcess.ProcessTargetContainer : (Target as RaltaRix.Adapters.Target)?.TargetContainer; }
 		}
 
 		/// <summary>
