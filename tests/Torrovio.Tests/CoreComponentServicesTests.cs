@@ -2,11 +2,16 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
+using System.Linq;
 using Moq;
+using RaltaRix.Automation;
+using RaltaRix.Reflection;
+using RaltaRix.TypeManagement;
 using RaltaRix.Design;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.ScopedMembers.Services;
 using Torrovio.Core.Services;
+using Torrovio.Core.TypeManagement;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Shared.DependencyInjection;
@@ -98,6 +103,85 @@ namespace Torrovio.Tests
             Assert.False(MemberInfo("Total_Get", nameof(Accessors.Run)).TryGetGetterInfo("auto", out _, out _));
             Assert.False(MemberInfo("Total_Set", nameof(Accessors.Get)).TryGetSetterInfo("auto", out _, out _));
             Assert.False(MemberInfo("Total", nameof(Accessors.Get)).TryGetGetterInfo("auto", out _, out _));
+        }
+
+        public class BaseThing { public int Value { get; set; } }
+        public class Thing : BaseThing
+        {
+            public new string Value { get; set; }
+            public int Plain { get; set; }
+            [MemberVisibility(MemberVisibilityLevel.Hidden)] public int Secret { get; set; }
+            public int this[int index] => index;
+        }
+
+        [Fact]
+        public void MemberPropertiesFollowTheHiddenIndexAndLowestFlags()
+        {
+            var attributes = new Mock<IAttributeDictionaryService>();
+            attributes.Setup(a => a.GetCustomAttributes(It.IsAny<MemberInfo>(), It.IsAny<Type>(), It.IsAny<bool>()))
+                .Returns((MemberInfo m, Type t, bool inherit) => m.GetCustomAttributes(inherit));
+            var service = new MemberService(new ReflectorService(), null, attributes.Object, null, null, null, null, new DIContainer());
+
+            var plain = service.GetProperties(typeof(Thing), MemberFlags.None, PropertyFlags.None).ToList();
+            Assert.Equal(new[] { "Plain", "Value" }, plain.Select(p => p.Name).OrderBy(n => n));
+            Assert.Equal(typeof(Thing), plain.Single(p => p.Name == "Value").DeclaringType);
+
+            var all = service.GetProperties(typeof(Thing), MemberFlags.AlwaysHidden, PropertyFlags.Index | PropertyFlags.Lowest).ToList();
+            Assert.Equal(new[] { "Item", "Plain", "Secret", "Value", "Value" }, all.Select(p => p.Name).OrderBy(n => n));
+        }
+
+        [Sensitive] public class SecretService { }
+        public class OpenService { [Sensitive] public string Password { get; set; } public string Name { get; set; } }
+
+        private static bool IsSensitiveService(Type instanceType, string member)
+        {
+            var host = new Mock<IConnectableHost>();
+            host.Setup(h => h.IsHostingService()).Returns(true);
+            host.Setup(h => h.InstanceType).Returns(instanceType);
+            host.Setup(h => h.MemberInfo).Returns(instanceType.GetProperty(member ?? "Name"));
+            var index = new Mock<IComponentIndexService>();
+            index.Setup(i => i.GetInstance(It.Is<ComponentIdentity>(c => c.ToString() == "host"))).Returns(host.Object);
+            return new SensitiveDataService(index.Object).IsSensitive(new ComponentIdentity("host"));
+        }
+
+        [Fact]
+        public void ServiceConnectablesAreSensitiveByTheirTypeOrMember()
+        {
+            Assert.True(IsSensitiveService(typeof(SecretService), null));
+            Assert.True(IsSensitiveService(typeof(OpenService), nameof(OpenService.Password)));
+            Assert.False(IsSensitiveService(typeof(OpenService), nameof(OpenService.Name)));
+            Assert.False(new SensitiveDataService(new Mock<IComponentIndexService>().Object).IsSensitive(new ComponentIdentity("unknown")));
+        }
+
+        [ScopedContainer] public class ScopedSet : System.ComponentModel.Component { }
+
+        [Fact]
+        public void ScopedAutomationsAreThoseInAScopedContainersFolder()
+        {
+            var types = new System.Collections.Generic.Dictionary<string, Type>
+            {
+                ["set"] = typeof(ScopedSet), ["pub"] = typeof(Automator), ["priv"] = typeof(Automator),
+                ["form"] = typeof(System.ComponentModel.Component), ["free"] = typeof(Automator)
+            };
+            var content = new Mock<IProjectContentService>();
+            content.Setup(c => c.GetFileIds(true)).Returns(types.Keys);
+            var setPath = Path.Combine("p", "Set", "set.xml");
+            content.Setup(c => c.TryGetPathById("set", out setPath)).Returns(true);
+            content.Setup(c => c.GetIdsInDirectory(Path.Combine("p", "Set"), true)).Returns(new[] { "set", "pub", "priv", "form" });
+            content.Setup(c => c.IsDesignComponent(It.IsAny<string>())).Returns(true);
+            var helper = new Mock<IDesignComponentHelperService>();
+            helper.Setup(h => h.GetDesignComponentType(It.IsAny<ComponentIdentity>(), true)).Returns((ComponentIdentity id, bool _) => types[id.ToString()]);
+            var reader = new Mock<IComponentInfoReader>();
+            reader.Setup(r => r.GetIsExternal(It.Is<ComponentIdentity>(id => id.ToString() == "pub"))).Returns(true);
+            var scoped = new ScopedAutomationHelper(content.Object, helper.Object, reader.Object);
+
+            Assert.Equal(new[] { "pub" }, scoped.GetScopedAutomationIds("set", false));
+            Assert.Equal(new[] { "pub", "priv" }, scoped.GetScopedAutomationIds("set", true));
+            Assert.True(scoped.IsScoped("priv\\button", out var container));
+            Assert.Equal("set", container);
+            Assert.True(scoped.IsScoped("form"));
+            Assert.False(scoped.IsScoped("set"));
+            Assert.False(scoped.IsScoped("free"));
         }
 
         public class Delayed : IDelayedInitialization, CoreServicesTests.IFirst
