@@ -7,7 +7,6 @@ namespace RaltaRix.Adapters.Design.Editors
 
     using Torrovio.Interop;
 
-    using RaltaRix.Windows;
 
     /// <summary>
     /// An editor for <see cref="IControl"/>.<see cref="IControl.Children"/>.

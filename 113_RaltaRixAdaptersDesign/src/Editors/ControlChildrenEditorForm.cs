@@ -15,7 +15,6 @@ namespace RaltaRix.Adapters.Design.Editors
     using RaltaRix.Adapters.Virtual.Design;
     using RaltaRix.Design;
     using RaltaRix.Extensions;
-    using RaltaRix.Windows;
 
 
     /// <summary>
