@@ -64,7 +64,7 @@ namespace RaltaRix.Adapters.Design
 			if (SelectedControl == null || !mAdapter.IsRunning)
 				return;
 
-			if (SelectedControl.IsCreated && (SelectedControl as MatchControl).UseKeysOrQuery != UseKeysOrQuery.Keys)
+			if (SelectedControl.IsCreated && (SelectedControl as MatchControl).UseKeysOrQuery != UseKeysOrQuery.UseKeys)
 				SelectedControl.Detach();
 
 			ITargetProvider targetProvider = SelectedControl.Parent?.Target as ITargetProvider;

@@ -1,4 +1,5 @@
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 using RaltaRix.Adapters.Xray;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils.Extensions;
