@@ -31,7 +31,7 @@ namespace RaltaRix.Adapters.Design.UserControls
                     mVirtualListSizeFieldInfo.SetValue(this, value);
 
                     if (IsHandleCreated && !DesignMode)
-                        Windows.User.SendMessage(Handle, LVM_SETITEMCOUNT, value, LVSICF_NOSCROLL);
+                        RaltaRix.Interop.External.Windows.User.SendMessage(Handle, LVM_SETITEMCOUNT, value, LVSICF_NOSCROLL);
                 }
             }
         }
