@@ -41,7 +41,9 @@ namespace Torrovio.Tests
             private readonly Dictionary<string, Delegate> mEvents = new Dictionary<string, Delegate>();
             public readonly List<string> Calls = new List<string>();
 
-            private Fake(Type type) : base(type) { }
+            private readonly Type mType;
+
+            private Fake(Type type) : base(type) { mType = type; }
 
             public static T Of<T>(out Fake fake)
             {
@@ -50,6 +52,29 @@ namespace Torrovio.Tests
             }
 
             public static T Of<T>() => Of<T>(out _);
+
+            /// <summary>Creates T through its constructor, with the given objects where they fit and loose fakes elsewhere
+            /// (null for an interface that names WPF types, which Mono cannot proxy).</summary>
+            public static T Build<T>(params object[] given)
+            {
+                var parameters = typeof(T).GetConstructors().Single().GetParameters();
+                return (T)Activator.CreateInstance(typeof(T), parameters.Select(p =>
+                    given.FirstOrDefault(g => p.ParameterType.IsAssignableFrom(
+                        System.Runtime.Remoting.RemotingServices.GetRealProxy(g) is Fake fake ? fake.mType : g.GetType())) ?? (CanFake(p.ParameterType) ? new Fake(p.ParameterType).GetTransparentProxy() : null)).ToArray());
+            }
+
+            private static bool CanFake(Type type)
+            {
+                try
+                {
+                    return type.GetInterfaces().Concat(new[] { type }).SelectMany(i => i.GetMethods())
+                        .All(m => m.ReturnType != null && m.GetParameters().All(p => p.ParameterType != null));
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
 
             public Fake On(string name, Func<object[], object> handler) { mHandlers[name] = handler; return this; }
 
@@ -433,6 +458,54 @@ namespace Torrovio.Tests
             Assert.Null(connection.GetPackage(true, null, out _));
             Assert.Equal("server.zip", connection.GetPackage(false, null, out var assignment));
             Assert.NotNull(assignment);
+        }
+    
+        [Fact]
+        public void RuntimeStartsOnlyFromAnUnloadedOrStoppedStateAndExecutesOnlyOnceStarting()
+        {
+            var status = Fake.Of<IRuntimeStatusService>(out var statusFake);
+            statusFake.Returns("GetStatus", RuntimeStatus.Started);
+            var runtime = Fake.Build<Torrovio.Runtime.Core.Services.Runtime>(status);
+
+            runtime.Start("ctx", new RuntimeInfo());
+
+            Assert.Equal(0, statusFake.Count("SetStatus"));
+            statusFake.Returns("GetStatus", RuntimeStatus.Stopping);
+            Assert.Throws<RuntimeAbortedException>(() => runtime.ExecuteAutomation(new ComponentIdentity("a1"), new object[0]));
+            Assert.True(runtime.Stop());
+        }
+
+        [Theory]
+        [InlineData(ShutdownBehavior.WaitForAutomations, 1)]
+        [InlineData(ShutdownBehavior.Immediate, 0)]
+        public void RuntimeWaitsForRunningAutomationsOnlyWhenConfiguredTo(ShutdownBehavior behavior, int waits)
+        {
+            var config = new RuntimeConfigModel();
+            config.AppSettings.ShutdownBehavior = behavior;
+            var configService = Fake.Of<IRuntimeConfigService>(out var configFake);
+            configFake.Returns("GetRuntimeConfigModel", config);
+            var tracker = Fake.Of<global::RaltaRix.Automation.IExecutionTracker>(out var trackerFake);
+            var runtime = Fake.Build<Torrovio.Runtime.Core.Services.Runtime>(configService, tracker);
+
+            runtime.WaitForAutomations();
+
+            Assert.Equal(waits, trackerFake.Count("WaitForExecution"));
+            Assert.False(runtime.IsWaitingForAutomations);
+        }
+
+        [Theory]
+        [InlineData(SuppressErrorBehavior.Default, true, true)]
+        [InlineData(SuppressErrorBehavior.Default, false, false)]
+        [InlineData(SuppressErrorBehavior.AlwaysSuppress, false, true)]
+        [InlineData(SuppressErrorBehavior.NeverSuppress, true, false)]
+        public void PackageSuppressErrorBehaviourOverridesTheAutomatorsOwnSetting(SuppressErrorBehavior behavior, bool automatorSuppresses, bool expected)
+        {
+            var package = Package("p");
+            package.GetManifest().SuppressErrorBehavior = behavior;
+            var automator = Fake.Of<global::RaltaRix.Automation.IAutomator>(out var automatorFake);
+            automatorFake.Returns("get_SuppressErrors", automatorSuppresses);
+
+            Assert.Equal(expected, new AutomationBehaviorService(package).ShouldSuppressErrors(automator));
         }
     }
 }
