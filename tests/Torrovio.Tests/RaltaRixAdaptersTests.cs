@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Events;
+using Moq;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -83,6 +84,50 @@ namespace Torrovio.Tests
             Assert.True(adapter.ShouldSelfHealingBeEnabled);
 
             Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => adapter.GetPropertyValue("Any", null));
+        }
+
+        private class TestGrid : global::RaltaRix.Adapters.Controls.Grid
+        {
+            public global::RaltaRix.Adapters.Targets.IGridTarget GridTarget;
+
+            protected override global::RaltaRix.Adapters.Targets.IGridTarget VerifyGridTarget()
+            {
+                return GridTarget;
+            }
+        }
+
+        [Fact]
+        public void GridAliasesRepeatedHeadersAndFindsRowsByExpression()
+        {
+            string[] headers = { "Name", "Qty", "Qty" };
+            string[,] cells = { { "Pen", "5", "1" }, { "Ink", "7", "2" } };
+            var target = new Mock<global::RaltaRix.Adapters.Targets.IGridTarget>();
+            target.Setup(t => t.ColumnCount).Returns(3);
+            target.Setup(t => t.RowCount).Returns(2);
+            target.Setup(t => t.GetColumnHeader(It.IsAny<int>())).Returns((int c) => headers[c]);
+            target.Setup(t => t.GetCellValue(It.IsAny<int>(), It.IsAny<int>())).Returns((int r, int c) => cells[r, c]);
+            var grid = new TestGrid { GridTarget = target.Object };
+
+            Assert.Equal(new[] { "Name", "Qty", "Qty_1" }, grid.ColumnHeaders);
+            Assert.Equal("Ink", grid.GetCellValue("Qty = '7'", "Name"));
+            Assert.Equal("2", grid.GetCellValue(1, "Qty_1"));
+            Assert.Equal(new[] { 0, 1 }, grid.FindRows("Qty_1 > '0'"));
+            Assert.Equal(1, grid.FindRow("Name", "Ink"));
+
+            Assert.Throws<ExpressionMatchNotFoundException>(() => grid.FindRow("Name = 'Cap'"));
+            Assert.Throws<ExpressionMatchNotFoundException>(() => grid.FindRow(0, "Cap"));
+            Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => grid.GetCellValue(0, "Price"));
+        }
+
+        [Theory]
+        [InlineData("Ca*", "Cat", true)]
+        [InlineData("C?t", "Cut", true)]
+        [InlineData("ca*", "Cat", false)]
+        [InlineData("Cat", "Cats", false)]
+        [InlineData("a.b", "axb", false)]
+        public void WildcardStringsMatchTheWholeText(string wildcard, string text, bool expected)
+        {
+            Assert.Equal(expected, global::RaltaRix.Adapters.Controls.Control.CompareWildcardString(wildcard, text));
         }
     }
 }
