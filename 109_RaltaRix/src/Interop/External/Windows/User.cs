@@ -123,6 +123,9 @@ namespace RaltaRix.Interop.External.Windows
         [DllImport(USER32)]
         public static extern bool RedrawWindow(IntPtr hWnd, ref RECT lprcUpdate, IntPtr hrgnUpdate, RedrawWindowFlags flags);
 
+        [DllImport(USER32)]
+        public static extern int RegisterHotKey(IntPtr hWnd, int id, int fsModifiers, int vk);
+
         [DllImport(USER32, CharSet = CharSet.Unicode)]
         public static extern int RegisterWindowMessage(string lpString);
 
@@ -164,6 +167,9 @@ namespace RaltaRix.Interop.External.Windows
 
         [DllImport(USER32)]
         public static extern void SwitchToThisWindow(IntPtr hWnd, bool fAltTab);
+
+        [DllImport(USER32)]
+        public static extern bool UnregisterHotKey(IntPtr hWnd, int id);
 
         /// <summary>
         /// The process that owns the window, or null when the window has none.

@@ -1,0 +1,54 @@
+using System;
+using RaltaRix.TypeManagement;
+using Torrovio.Core.AssemblyServices;
+using Torrovio.Core.Services;
+using Torrovio.RaltaRix.Services;
+using Torrovio.Shared;
+
+namespace Torrovio.Core.ServiceManagement
+{
+    /// <summary>
+    /// Registers the services needed to load all other services, and the container loader itself
+    /// </summary>
+    public class BootstrapServiceLoader : IBootstrapServiceLoader
+    {
+        #region Methods
+
+        /// <summary>
+        ///     Registers the bootstrap services, each only where it is not added yet, and returns the container loader.
+        /// </summary>
+        public IContainerLoader LoadBootstrapServices(IDIContainer container)
+        {
+            if (container == null)
+            {
+                throw new ArgumentNullException("container");
+            }
+
+            if (!container.Registered)
+            {
+                container.RegisterCoreServices();
+            }
+
+            AddIfMissing<IExtendedTypeResolutionService, TypeResolutionService>(container);
+            AddIfMissing<IAssemblyHelperService, AssemblyHelperService>(container);
+            AddIfMissing<IAssemblyQualificationService, AssemblyQualificationService>(container);
+            AddIfMissing<IAssemblyLoaderService, AssemblyLoaderService>(container);
+            AddIfMissing<IServiceLibraryCreator, ServiceLibraryCreator>(container);
+            AddIfMissing<IKnownFolderService, KnownFolderService>(container);
+            AddIfMissing<IContainerLoader, ContainerLoader>(container);
+
+            return container.GetInstance<IContainerLoader>();
+        }
+
+        private static void AddIfMissing<TInterface, TImplementation>(IDIContainer container)
+            where TImplementation : class, TInterface
+        {
+            if (!container.IsAdded(typeof(TInterface)))
+            {
+                container.AddSingleton<TInterface, TImplementation>();
+            }
+        }
+
+        #endregion
+    }
+}
