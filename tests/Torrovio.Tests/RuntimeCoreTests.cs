@@ -507,5 +507,51 @@ namespace Torrovio.Tests
 
             Assert.Equal(expected, new AutomationBehaviorService(package).ShouldSuppressErrors(automator));
         }
+
+        private class OverriddenComponent : System.ComponentModel.Component
+        {
+            public string Url { get; set; } = "http://design";
+        }
+
+        [Fact]
+        public void DesignComponentGetsOnlyItsOwnActiveEnvironmentOverridesBeforeItIsInitialized()
+        {
+            var environmentId = new ComponentIdentity("env");
+            var componentId = new ComponentIdentity("comp");
+            var component = new OverriddenComponent();
+            var model = new Torrovio.Core.Environments.EnvironmentOverrideModel();
+            model.Environments.Add(new Torrovio.Core.Environments.EnvironmentInformation
+            {
+                Id = environmentId,
+                Overrides =
+                {
+                    new Torrovio.Core.Environments.EnvironmentOverride { ComponentId = componentId, DesignComponentName = "Main", PropertyName = "Url", ValueText = "http://test" },
+                    new Torrovio.Core.Environments.EnvironmentOverride { ComponentId = componentId, DesignComponentName = "Other", PropertyName = "Url", ValueText = "http://other" },
+                }
+            });
+            var environment = Fake.Of<Torrovio.Core.Environments.IActiveEnvironmentService>(out var environmentFake);
+            environmentFake.Returns("GetActiveEnvironment", environmentId);
+            var content = Fake.Of<IProjectContentService>(out var contentFake);
+            contentFake.On("TryGetContent", args => { args[1] = "overrides"; return true; });
+            var serializer = Fake.Of<ISerializerService>(out var serializerFake);
+            serializerFake.Returns("Deserialize", model);
+            var designComponent = Fake.Of<IDesignComponent>(out var designComponentFake);
+            designComponentFake.Returns("get_Name", "Main");
+            var dictionary = Fake.Of<Torrovio.Core.ComponentServices.IComponentDictionaryService>(out var dictionaryFake);
+            dictionaryFake.Returns("GetDesignComponentNoStart", designComponent)
+                .On("TryGet", args => { args[1] = args[0].Equals(componentId) ? component : null; return args[1] != null; });
+            var conversion = Fake.Of<ITypeConversionService>(out var conversionFake);
+            conversionFake.On("ConvertTo", args => args[0]);
+            var overrideLoader = Fake.Build<Torrovio.Core.Environments.DesignComponentOverrideLoader>(environment, content, serializer, dictionary, conversion);
+            var diProvider = Fake.Of<IDIProvider>(out var diProviderFake);
+            diProviderFake.Returns("GetInstance", overrideLoader);
+            string urlAtInitialize = null;
+            var designLoader = Fake.Of<Torrovio.Core.ComponentServices.IDesignComponentLoader>(out var designLoaderFake);
+            designLoaderFake.On("Initialize", _ => { urlAtInitialize = component.Url; return null; });
+
+            Fake.Build<RuntimeDesignComponentProvider>(designLoader, diProvider).Initialize(designComponent);
+
+            Assert.Equal("http://test", urlAtInitialize);
+        }
     }
 }
