@@ -1,4 +1,5 @@
 using RaltaRix.Adapters;
+using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Virtual;
 using RaltaRix.Virtual.Interfaces;

@@ -6,6 +6,7 @@ using RaltaRix.Adapters.Associations;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation;
+using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Design;
 using RaltaRix.Virtual.Web.Interfaces;

@@ -1,3 +1,4 @@
+using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Targets;
 using System.ComponentModel;
 using RaltaRix.Utility;
