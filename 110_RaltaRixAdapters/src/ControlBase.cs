@@ -146,6 +146,11 @@ namespace RaltaRix.Adapters
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public virtual bool ForwardObjectExplorerEvent { get; set; } = true;
 
+		[DefaultValue(false)]
+		[Category("Behavior")]
+		[Description("Whether the control lets go of its target when the target is hidden.")]
+		public virtual bool UnmatchOnHidden { get; set; }
+
 		/// <summary>Type name of the express connector that drives this control at design time.</summary>
 		[Browsable(false)]
 		public string UIConnectorType { get; set; }

@@ -43,6 +43,9 @@ namespace RaltaRix.Adapters
 		/// <summary>Whether changes of the control are forwarded to the object explorer.</summary>
 		bool ForwardObjectExplorerEvent { get; set; }
 
+		/// <summary>Whether the control lets go of its target when the target is hidden.</summary>
+		bool UnmatchOnHidden { get; set; }
+
 		bool Attach(ITarget target);
 		void Detach();
 		void Detach(bool destroyControl);
