@@ -161,5 +161,33 @@ namespace Torrovio.Tests
             Assert.True(designer.Validate(control.Object, provider.Object));
             Assert.Equal("OK", ((TextRule)rules[0]).Text);
         }
-    }
+        private sealed class ThrowingRule : global::RaltaRix.Adapters.Virtual.VirtualMatchRules.VirtualControlMatchRule
+        {
+            public bool Throw;
+            public int Calls;
+            public override void Initialize(global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl virtualControl) { }
+            public override bool IsMatch(global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl virtualControl)
+            {
+                Calls++;
+                if (Throw)
+                    throw new InvalidOperationException("outer", new TimeoutException("broker gone"));
+                return true;
+            }
+        }
+
+        [Fact]
+        public void AVirtualControlRuleMatchesOnlyVirtualControlsAndAFailingMatchIsNoMatch()
+        {
+            var rule = new ThrowingRule();
+            Assert.False(rule.IsMatch(new Mock<ITarget>().Object));
+            Assert.Equal(0, rule.Calls);
+
+            var control = (global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl)System.Runtime.Serialization.FormatterServices
+                .GetUninitializedObject(typeof(global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl));
+            Assert.True(rule.IsMatch((ITarget)control));
+            rule.Throw = true;
+            Assert.False(rule.IsMatch((ITarget)control));
+            Assert.Equal(2, rule.Calls);
+        }
+}
 }
