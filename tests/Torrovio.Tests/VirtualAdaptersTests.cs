@@ -184,10 +184,11 @@ namespace Torrovio.Tests
 
             var control = (global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl)System.Runtime.Serialization.FormatterServices
                 .GetUninitializedObject(typeof(global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl));
+            GC.SuppressFinalize(control);
             Assert.True(rule.IsMatch((ITarget)control));
             rule.Throw = true;
             Assert.False(rule.IsMatch((ITarget)control));
             Assert.Equal(2, rule.Calls);
         }
-}
+    }
 }
