@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 using Torrovio.RaltaRix;
+using Torrovio.Design.Services;
 
 namespace Torrovio.Testing.Services
 {

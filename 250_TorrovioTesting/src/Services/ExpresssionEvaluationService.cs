@@ -5,6 +5,7 @@ using System.Linq;
 using System.Linq.Dynamic.Core.Exceptions;
 using System.Text.RegularExpressions;
 using Torrovio.RaltaRix;
+using Torrovio.Design.Services;
 
 namespace Torrovio.Testing.Services
 {
