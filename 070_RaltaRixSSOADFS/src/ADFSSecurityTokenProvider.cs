@@ -9,6 +9,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Federation;
 using System.ServiceModel.Security;
+using WSTrustChannelFactory = System.ServiceModel.Federation.WSTrustChannelFactory;
 
 namespace RaltaRix.SSO.ADFS
 {

@@ -17,6 +17,7 @@ using Torrovio.Core.Shared.Services;
 
 namespace RaltaRix.Server.Client.Services
 {
+    [Torrovio.RaltaRix.Service(typeof(IAuthenticationConfigurationService), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer)]
     public class AuthenticationConfigurationService : IAuthenticationConfigurationService
     {
         private readonly ISecurityTokenProvider mSecurityTokenProvider;

@@ -1,6 +1,7 @@
 using System;
 using RaltaRix.TypeManagement;
 using Torrovio.Core.AssemblyServices;
+using Torrovio.Core.ReflectionOnly;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
@@ -36,6 +37,13 @@ namespace Torrovio.Core.ServiceManagement
             AddIfMissing<IServiceLibraryCreator, ServiceLibraryCreator>(container);
             AddIfMissing<IKnownFolderService, KnownFolderService>(container);
             AddIfMissing<IContainerLoader, ContainerLoader>(container);
+
+            // the service library creator reads the assemblies through these, one loader for each read (it disposes it)
+            if (!container.IsAdded(typeof(IReflectionOnlyAssemblyLoader)))
+            {
+                container.AddTransient<IReflectionOnlyAssemblyLoader, ReflectionOnlyAssemblyLoader>();
+                container.AddTransient<IReflectionOnlyAssembly, ReflectionOnlyAssembly>();
+            }
 
             return container.GetInstance<IContainerLoader>();
         }
