@@ -11,6 +11,7 @@ using RaltaRix.Design;
 using Torrovio.Shared.Persistence;
 using Torrovio.Core.ReflectionOnly;
 using Torrovio.Core.ServiceManagement;
+using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared.DependencyInjection;
@@ -108,6 +109,71 @@ namespace Torrovio.Tests
             Assert.Empty(Creator().CreateLibraryForAssembly(new AssemblyView(false, typeof(SampleService))).AssemblyEntries);
             Assert.Empty(Creator().CreateLibraryForAssembly(new AssemblyView(true, typeof(CoreServicesTests))).AssemblyEntries);
             Assert.Throws<ArgumentNullException>(() => Creator().CreateLibraryForAssembly((IReflectionOnlyAssembly)null));
+        }
+
+        // the product library as the reflection-only loader presents it, from the types Mono can load
+        private class ProductAssemblyView : IReflectionOnlyAssembly
+        {
+            private readonly Assembly mAssembly;
+            public ProductAssemblyView(Assembly assembly) { mAssembly = assembly; }
+            public string FullName => mAssembly.FullName;
+            public AssemblyName GetName() => mAssembly.GetName();
+            public IEnumerable<IReflectionOnlyType> GetTypes()
+            {
+                Type[] types;
+                try { types = mAssembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                return types.Select(t => new TypeView(this, t));
+            }
+            public IEnumerable<IReflectionOnlyType> GetTypesWithAttribute<T>() => GetTypes().Where(t => t.HasAttribute<T>() && Loads(t.Type));
+            private static bool Loads(Type type)
+            {
+                try { return typeof(IStartupInitialization).IsAssignableFrom(type) || true; }
+                catch (TypeLoadException) { return false; }
+            }
+            public bool HasAttribute<T>() => mAssembly.GetCustomAttributesData().Any(a => a.AttributeType.FullName == typeof(T).FullName);
+        }
+
+        [Fact]
+        public void RuntimeContainerStartupCreatesTheConnectionManager()
+        {
+            // as RuntimeRegistrationService.RegisterRequiredServices builds the runtime container, less what needs WPF, which Mono
+            // lacks: RegistrationService<T> itself (of its [Registration] classes, DialogService and MainWindowService, which hold
+            // WPF windows, stand as none), the reflection-only loader (it reads the .NET WindowsDesktop runtime folder) and
+            // WpfUIService (a mock of the UI service stands in)
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            container.AddSingleton<IDialogService>(() => null, false);
+            container.AddSingleton<IMainWindowService>(() => null, false);
+            container.AddSingleton(() => new Moq.Mock<System.Windows.Forms.Design.IUIService>().Object);
+            var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
+            var product = typeof(ServiceLibraryCreator).Assembly;
+            var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
+            // the runtime's other startup services, run after the legacy one, wait on services nothing registers yet (ITaskRunner...)
+            library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
+                || c.TypeName != typeof(LegacyStartupInitialization).FullName && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
+
+            // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager
+            loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
+
+            Assert.IsType<global::RaltaRix.Server.Client.Services.ConnectionManagerService>(global::RaltaRix.Server.RaltaRixServerHelper.ConnectionManagerService);
+        }
+
+        [Fact]
+        public void EqualityServiceTellsWhetherARecordedValueChanged()
+        {
+            var service = new EqualityService(new TypeConversionService());
+            Assert.True(service.CheckEquality(null, null, false));
+            Assert.False(service.CheckEquality(null, "", false));
+            Assert.True(service.CheckEquality(new DateTime(2024, 5, 1), new DateTime(2024, 5, 1), false));
+            Assert.False(service.CheckEquality(new DateTime(2024, 5, 1), new DateTime(2024, 5, 2), false));
+            Assert.True(service.CheckEquality("Robot", "ROBOT", true));
+            Assert.False(service.CheckEquality("Robot", "ROBOT", false));
+            // a value of another type is compared in the type of the first one
+            Assert.True(service.CheckEquality("42", 42, false));
+            Assert.False(service.CheckEquality(42, "43", false));
+            // the selected indices of a list box: item by item
+            Assert.True(service.CheckEquality(new List<int> { 1, 3 }, new List<int> { 1, 3 }, false));
+            Assert.False(service.CheckEquality(new List<int> { 1, 3 }, new List<int> { 1 }, false));
         }
 
         public enum Sample
