@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torrovio.Xray.MessageService;
 using Torrovio.Xray.Common;
+using Torrovio.Remoting;
 
 #pragma warning disable 1591 // ignore lack of comments on public code
 
