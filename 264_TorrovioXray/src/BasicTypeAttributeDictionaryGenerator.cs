@@ -11,13 +11,13 @@ namespace Torrovio.Xray
         {
         }
 
-        public static TypeAttributeDictionary CreateTad(RaltaRix.Services.IProjectXrayContentBridgeService service, Assembly assembly, Type baseType)
+        public static TypeAttributeDictionary CreateTad(global::RaltaRix.Services.IProjectXrayContentBridgeService service, Assembly assembly, Type baseType)
         {
             BasicTypeAttributeDictionaryGenerator generator = new BasicTypeAttributeDictionaryGenerator(null);
             generator.Generate(service, assembly, baseType);
             return generator.mMasterTypeAttributeDictionary;
         }
-        public static TypeAttributeDictionary CreateTad(RaltaRix.Services.IProjectXrayContentBridgeService service, Assembly assembly)
+        public static TypeAttributeDictionary CreateTad(global::RaltaRix.Services.IProjectXrayContentBridgeService service, Assembly assembly)
         {
             return CreateTad(service, assembly, null);
         }

@@ -178,9 +178,9 @@ namespace Torrovio.Xray
 
         [DesignMethod("NotifyXrayEvent")]
         void NotifyXrayEvent(
-            string eventName,
-            string eventDetails,
-            System.Diagnostics.TraceLevel eventLevel);
+            string key,
+            string description,
+            System.Diagnostics.TraceLevel severity);
 
         [DesignMethod("CompareState")]
         string ObjectToString(

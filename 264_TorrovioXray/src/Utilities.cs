@@ -21,8 +21,8 @@ namespace Torrovio.Xray
             while (inner != null)
             {
                 Log.Error("--------------------------------------------------");
-                Log.Errorf("{0}.  Exception Information", count);
-                Log.Errorf("Type:    {0}", inner.GetType());
+                Log.Error($"{count}.  Exception Information");
+                Log.Error($"Type:    {inner.GetType()}");
                 Log.Error($"Message: {inner.Message}");
                 Log.Error($"Stack Trace:");
                 string str = inner.StackTrace ?? string.Empty;

@@ -4,10 +4,8 @@ using RaltaRix.Services;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Torrovio.Xray.DataLoaders;
-using Torrovio.Xray.OperationModes;
 using System.ComponentModel;
 using System.Drawing.Design;
-using Torrovio.Orchestrator.Interop;
 
 namespace Torrovio.Xray
 {

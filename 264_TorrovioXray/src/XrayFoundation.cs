@@ -1,7 +1,6 @@
 using System;
 using System.IO.Compression;
 using Torrovio.Xray.MessageService;
-using Torrovio.Xray.CrawlerService;
 using System.Diagnostics.CodeAnalysis;
 using System.Security;
 using Torrovio.Xray.Deployment;

@@ -1,4 +1,5 @@
 using RaltaRix.Services;
+using RaltaRix.Utils;
 
 namespace Torrovio.Xray
 {
@@ -22,6 +23,22 @@ namespace Torrovio.Xray
         /// Gets the path of the master file.
         /// </summary>
         public string FileName { get; }
+
+        /// <summary>
+        /// Gets the path of the configuration file: the master's folder and Xray guid (the file name up to
+        /// its first dot) with the configuration file extension.
+        /// </summary>
+        public string ConfigurationFile
+        {
+            get
+            {
+                int folderLength = FileName.LastIndexOfAny(new[] { '\\', '/' }) + 1;
+                string name = FileName.Substring(folderLength);
+                int dotIndex = name.IndexOf('.');
+                string xrayGuid = dotIndex == -1 ? name : name.Substring(0, dotIndex);
+                return FileName.Substring(0, folderLength) + xrayGuid + "." + XrayFileHelper.XRAY_CONFIG_FILE_EXTENSION;
+            }
+        }
 
         /// <summary>
         /// Opens an Xray master file.
