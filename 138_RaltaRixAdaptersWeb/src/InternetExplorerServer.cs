@@ -19,7 +19,6 @@ using IServiceProvider = RaltaRix.Adapters.Web.NativeInterfaces.IServiceProvider
 using RaltaRix.Interop.External.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Design;
-using RaltaRix.Interop.Torrovio.Remoting;
 using Torrovio.InProcIPC;
 using Torrovio.Interop;
 using Torrovio.Interop.Services;

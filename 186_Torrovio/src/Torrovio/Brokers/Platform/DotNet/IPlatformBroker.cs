@@ -1,6 +1,5 @@
 using System;
 
-using RaltaRix.Interop.External.FoundationServices;
 using RaltaRix.Translators;
 using RaltaRix.Translators.DotNet.Virtual;
 using Torrovio.Remoting;
