@@ -10,6 +10,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using RaltaRix.ApplicationFramework.AssistedSignOn;
+using RaltaRix.ApplicationFramework.StartMyDay;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.DynamicMembers;
@@ -28,7 +29,7 @@ namespace RaltaRix.Adapters
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]
-	public abstract class Adapter : DesignComponent, IAdapter
+	public abstract class Adapter : DesignComponent, IAdapter, IStartMyDayAdapter
 	{
 		/// <summary>File extension of an Xray master file.</summary>
 		public const string XRAY_FILE_EXTENSION = ".xray";
@@ -48,6 +49,7 @@ namespace RaltaRix.Adapters
 		private bool mEnableXrayVision;
 		private string mXrayMasterNames;
 		private string mXrayChecksumId;
+		private StartOptions mStartMyDay;
 
 		#region Controls
 
@@ -252,6 +254,32 @@ namespace RaltaRix.Adapters
 				mIsStopping = false;
 			}
 		}
+
+		/// <summary>How StartMyDay treats the application of the adapter.</summary>
+		[DefaultValue(StartOptions.None)]
+		[Category("Behavior")]
+		public virtual StartOptions StartMyDay
+		{
+			get { return mStartMyDay; }
+			set
+			{
+				if (mStartMyDay == value)
+					return;
+				var oldValue = mStartMyDay;
+				mStartMyDay = value;
+				StartMyDayChanged?.Invoke(this, new StartMyDayChangedEventArgs(oldValue));
+			}
+		}
+
+		/// <summary>Shown as not applicable in the designer while StartMyDay starts the application.</summary>
+		[TypeConverter(typeof(StartOnProjectStartConverter))]
+		public override bool StartOnProjectStart
+		{
+			get { return base.StartOnProjectStart; }
+			set { base.StartOnProjectStart = value; }
+		}
+
+		public event EventHandler<StartMyDayChangedEventArgs> StartMyDayChanged;
 
 		/// <summary>Raised when the application of the adapter loses the focus.</summary>
 		public event AdapterLostFocusEventHandler AdapterLostFocus;

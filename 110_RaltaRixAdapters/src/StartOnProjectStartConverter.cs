@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using Torrovio.RaltaRix;
-using RaltaRix.ApplicationFramework;
+using StartMyDay = RaltaRix.ApplicationFramework.StartMyDay;
 using RaltaRix.Design;
 
 namespace RaltaRix.Adapters
