@@ -1,5 +1,13 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using RaltaRix.Adapters.Interop;
+using RaltaRix.ApplicationFramework.StartMyDay;
+using RaltaRix.Interop.External.COM;
+using RaltaRix.Utils.Interop;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Events;
 using Moq;
@@ -84,6 +92,85 @@ namespace Torrovio.Tests
             Assert.True(adapter.ShouldSelfHealingBeEnabled);
 
             Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => adapter.GetPropertyValue("Any", null));
+        }
+
+        private static ISite DesignSite(object service = null)
+        {
+            var site = new Mock<ISite>();
+            site.Setup(s => s.DesignMode).Returns(true);
+            site.Setup(s => s.GetService(It.IsAny<Type>())).Returns((Type t) => service != null && t.IsInstanceOfType(service) ? service : null);
+            return site.Object;
+        }
+
+        [Fact]
+        public void StartOnProjectStartShowsNotApplicableWhileStartMyDayStartsTheAdapterInDesign()
+        {
+            var adapter = new TestAdapter();
+            StartOptions? oldValue = null;
+            adapter.StartMyDayChanged += (s, e) => oldValue = e.OldValue;
+            var property = TypeDescriptor.GetProperties(adapter)["StartOnProjectStart"];
+            var context = new Mock<ITypeDescriptorContext>();
+            context.Setup(c => c.Instance).Returns(adapter);
+            TypeConverter converter = property.Converter;
+
+            adapter.StartMyDay = StartOptions.Start;
+            Assert.Equal(StartOptions.None, oldValue);
+            Assert.Equal("True", converter.ConvertTo(context.Object, null, true, typeof(string)));
+            Assert.True(converter.GetStandardValuesSupported(context.Object));
+
+            adapter.Site = DesignSite();
+            Assert.Equal("N/A. StartMyDay is set to 'Start'", converter.ConvertTo(context.Object, null, true, typeof(string)));
+            Assert.False(converter.GetStandardValuesSupported(context.Object));
+            Assert.Equal("False", converter.ConvertTo(null, null, false, typeof(string)));
+
+            adapter.StartMyDay = StartOptions.None;
+            Assert.Equal(StartOptions.Start, oldValue);
+            Assert.Equal("True", converter.ConvertTo(context.Object, null, true, typeof(string)));
+            Assert.True(converter.GetStandardValuesSupported(context.Object));
+        }
+
+        [Guid("5B1C8E0A-3D7F-4E2B-9A61-0C4D2E8F7A13")]
+        public class ImportedCoClass { }
+
+        [Fact]
+        public void TypeLibraryImporterFindsTheCoClassByGuidInTheResolvedAssemblyFallingBackToIDispatch()
+        {
+            string name = "ImportedLib", doc = null, helpFile = null;
+            int helpId = 0;
+            var lib = new Mock<ITypeLib>();
+            lib.Setup(l => l.GetDocumentation(-1, out name, out doc, out helpId, out helpFile));
+
+            var attr = new System.Runtime.InteropServices.ComTypes.TYPEATTR { guid = typeof(ImportedCoClass).GUID };
+            IntPtr attrPointer = Marshal.AllocHGlobal(Marshal.SizeOf(attr));
+            Marshal.StructureToPtr(attr, attrPointer, false);
+            ITypeLib containing = lib.Object;
+            int index = 0;
+            var info = new Mock<ITypeInfo>();
+            info.Setup(i => i.GetContainingTypeLib(out containing, out index));
+            info.Setup(i => i.GetTypeAttr(out attrPointer));
+
+            var resolution = new Mock<ITypeResolutionService>();
+            resolution.Setup(r => r.GetAssembly(It.Is<AssemblyName>(n => n.Name == "ImportedLib"), false)).Returns(typeof(ImportedCoClass).Assembly);
+
+            var classInfo = new Mock<IProvideClassInfo>();
+            classInfo.Setup(c => c.GetClassInfo()).Throws(new COMException());
+            var dispatch = classInfo.As<IDispatch>();
+            dispatch.Setup(d => d.GetTypeInfo(0, 0)).Returns(info.Object);
+
+            try
+            {
+                var component = new Mock<IComponent>();
+                component.Setup(c => c.Site).Returns(DesignSite(resolution.Object));
+                Assert.Equal(typeof(ImportedCoClass), TypeLibraryImporter.GetTypeForObject(component.Object, classInfo.Object));
+                info.Verify(i => i.ReleaseTypeAttr(attrPointer));
+
+                component.Setup(c => c.Site).Returns(DesignSite());
+                Assert.Null(TypeLibraryImporter.GetTypeForObject(component.Object, classInfo.Object));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(attrPointer);
+            }
         }
 
         private class TestGrid : global::RaltaRix.Adapters.Controls.Grid
