@@ -159,7 +159,7 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common
         public void ShowRunningObjectTable()
         {
             IRunningObjectTable runningObjectTable;
-            Ole.GetRunningObjectTable(0, out runningObjectTable);
+            GetRunningObjectTable(0, out runningObjectTable);
 
             IEnumMoniker enumMoniker;
             runningObjectTable.EnumRunning(out enumMoniker);
@@ -168,7 +168,7 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common
             var monikers = new IMoniker[1];
             var fetched = new IntPtr(0);
             IBindCtx bindCtx;
-            Ole.CreateBindCtx(0, out bindCtx); // numReserved must be 0
+            CreateBindCtx(0, out bindCtx); // numReserved must be 0
             while (enumMoniker.Next(1, monikers, fetched) == 0)
             {
                 string name;

@@ -5,20 +5,6 @@ using System.Runtime.InteropServices.ComTypes;
 namespace RaltaRix.Interop.External.Windows
 {
     /// <summary>
-    /// Functions of ole32.dll.
-    /// </summary>
-    public static class Ole
-    {
-        private const string OLE32 = "ole32.dll";
-
-        [DllImport(OLE32)]
-        public static extern int GetRunningObjectTable(int reserved, out IRunningObjectTable prot);
-
-        [DllImport(OLE32)]
-        public static extern int CreateBindCtx(int reserved, out IBindCtx ppbc);
-    }
-
-    /// <summary>
     /// Functions of oleacc.dll: an object handed to another process as the LRESULT of a window message.
     /// </summary>
     public static class OleAcc
@@ -37,14 +23,20 @@ namespace RaltaRix.Interop.External.Windows
     /// </summary>
     public static class RotInterop
     {
+        [DllImport("ole32.dll")]
+        private static extern int GetRunningObjectTable(int reserved, out IRunningObjectTable prot);
+
+        [DllImport("ole32.dll")]
+        private static extern int CreateBindCtx(int reserved, out IBindCtx ppbc);
+
         /// <summary>
         /// The object registered in the Running Object Table under the given display name (a running
         /// document's file name, compared case-insensitively), or null if none is.
         /// </summary>
         public static object GetObjectFromRot(string name)
         {
-            Marshal.ThrowExceptionForHR(Ole.GetRunningObjectTable(0, out IRunningObjectTable rot));
-            Marshal.ThrowExceptionForHR(Ole.CreateBindCtx(0, out IBindCtx bindCtx));
+            Marshal.ThrowExceptionForHR(GetRunningObjectTable(0, out IRunningObjectTable rot));
+            Marshal.ThrowExceptionForHR(CreateBindCtx(0, out IBindCtx bindCtx));
             rot.EnumRunning(out IEnumMoniker enumMoniker);
             enumMoniker.Reset();
             var monikers = new IMoniker[1];
