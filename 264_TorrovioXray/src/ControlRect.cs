@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace Torrovio.Xray
 {
@@ -37,12 +38,16 @@ namespace Torrovio.Xray
 
         public int Height { get; set; }
 
+        [JsonIgnore]
         public int Left => X;
 
+        [JsonIgnore]
         public int Top => Y;
 
+        [JsonIgnore]
         public int Right => X + Width;
 
+        [JsonIgnore]
         public int Bottom => Y + Height;
 
         /// <summary>

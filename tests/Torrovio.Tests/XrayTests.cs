@@ -166,7 +166,7 @@ namespace Torrovio.Tests
         public void ALoadedGhostDatabaseLinksParentsAndGraphVerticesToTheLoadedGhosts()
         {
             GhostList.Clear();
-            var container = new Ghost { TorrovioId = 5000, ParentId = Ghost.RootGhost.TorrovioId };
+            var container = new Ghost { TorrovioId = 5000, ParentId = Ghost.RootGhost.TorrovioId, ControlRect = new ControlRect(10, 20, 100, 50) };
             var child = new Ghost { TorrovioId = 5001, ParentId = 5000 };
             var graph = new Graph();
             Vertex byName = graph.AddVertex("Name");
@@ -187,6 +187,11 @@ namespace Torrovio.Tests
             Assert.Same(Ghost.RootGhost, loadedContainer.Parent);
             Assert.Same(loadedChild, Assert.Single(GhostList.GetChildren(loadedContainer)));
             Assert.Equal(3u, GhostList.Version);
+
+            // The saved rectangle still holds the controls inside it, and no control reaching past it.
+            Assert.True(loadedContainer.ControlRect.Contains(new ControlRect(12.4, 22, 98, 48)));
+            Assert.False(loadedContainer.ControlRect.Contains(new ControlRect(12, 22, 99, 48)));
+            Assert.False(new ControlRect(12, 22, 10, 10).Contains(loadedContainer.ControlRect));
 
             Graph loadedGraph = loadedContainer.Graph;
             Assert.Equal(3, loadedGraph.VertexCount());

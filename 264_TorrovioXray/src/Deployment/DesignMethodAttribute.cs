@@ -15,38 +15,39 @@ namespace Torrovio.Xray.Deployment
     }
 
     /// <summary>
-    /// Marks a framework service member as a design method, by the name (and the name of the
-    /// method it stands in for) under which it is exposed, and where it may be run.
+    /// Marks a framework service member as a design method: the category it is listed under
+    /// ("Framework", "Config", "UIDetails", ...), the name of the method when it differs from the
+    /// member's, and where it may be run.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
     public class DesignMethodAttribute : Attribute
     {
-        public DesignMethodAttribute(string name)
-            : this(name, name)
+        public DesignMethodAttribute(string category)
         {
+            Category = category;
         }
 
-        public DesignMethodAttribute(string name, string methodName)
+        public DesignMethodAttribute(string category, string name)
+            : this(category)
         {
             Name = name;
-            MethodName = methodName;
         }
 
-        public DesignMethodAttribute(string name, ExecutionScope scope)
-            : this(name)
+        public DesignMethodAttribute(string category, ExecutionScope scope)
+            : this(category)
         {
             Scope = scope;
         }
 
         /// <summary>
-        /// Gets the name the design method is exposed under.
+        /// Gets the category the design method is listed under.
         /// </summary>
-        public string Name { get; }
+        public string Category { get; }
 
         /// <summary>
-        /// Gets the name of the method called for it.
+        /// Gets the name of the method; null when it is the member's own name.
         /// </summary>
-        public string MethodName { get; }
+        public string Name { get; }
 
         /// <summary>
         /// Gets where the method may be run; None when the method sets no scope.
