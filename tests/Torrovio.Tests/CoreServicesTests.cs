@@ -148,8 +148,10 @@ namespace Torrovio.Tests
             var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
             var product = typeof(ServiceLibraryCreator).Assembly;
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
-            // the runtime's other startup services, run after the legacy one, wait on services nothing registers yet (ITaskRunner...)
+            // the runtime's other startup services, run after the legacy one, wait on services nothing registers yet (ITaskRunner...);
+            // Runtime is registered as IRuntimeWindowService, which it does not implement (with it, its WPF members fail under Mono)
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
+                || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
                 || c.TypeName != typeof(LegacyStartupInitialization).FullName && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
 
             // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager
