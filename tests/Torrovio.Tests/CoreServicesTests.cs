@@ -125,9 +125,10 @@ namespace Torrovio.Tests
                 return types.Select(t => new TypeView(this, t));
             }
             public IEnumerable<IReflectionOnlyType> GetTypesWithAttribute<T>() => GetTypes().Where(t => t.HasAttribute<T>() && Loads(t.Type));
+            // a type whose fields or members name WPF types does not load under Mono
             private static bool Loads(Type type)
             {
-                try { return typeof(IStartupInitialization).IsAssignableFrom(type) || true; }
+                try { typeof(IStartupInitialization).IsAssignableFrom(type); return true; }
                 catch (TypeLoadException) { return false; }
             }
             public bool HasAttribute<T>() => mAssembly.GetCustomAttributesData().Any(a => a.AttributeType.FullName == typeof(T).FullName);
