@@ -5,6 +5,11 @@ namespace Torrovio.Shared
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class ConfigurationAttribute : Attribute
     {
+        public ConfigurationAttribute(string fileName)
+        : this(fileName, ConfigurationLocation.Default)
+        {
+        }
+
         public ConfigurationAttribute(string fileName, ConfigurationLocation configurationLocation)
         : this(fileName, configurationLocation, ConfigurationBehavior.CopyIfNewer)
         {

@@ -159,12 +159,17 @@ namespace Torrovio.Core.ReflectionOnly
                 var dotnetRuntimeFolder = runtimeFolder.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).Last();
                 
                 // Set the root Program Files path.
-                var netFolderTemp = Path.Combine(runtimeFolder, @"..\..\");
-                var netFolderPath = Path.GetFullPath(Directory.GetDirectories(netFolderTemp, "*WindowsDesktop.App*", SearchOption.TopDirectoryOnly).First());
+                var netFolderTemp = Path.Combine(runtimeFolder, "..", "..");
+                var netFolderPath = Directory.GetDirectories(netFolderTemp, "*WindowsDesktop.App*", SearchOption.TopDirectoryOnly).FirstOrDefault();
+                // .NET Framework has no Windows Desktop runtime: its WPF assemblies stand in the framework folder's WPF subfolder.
+                var desktopFolder = netFolderPath != null ? Path.Combine(Path.GetFullPath(netFolderPath), dotnetRuntimeFolder) : Path.Combine(runtimeFolder, "WPF");
 
                 runtimeFiles.AddRange(Directory.GetFiles(runtimeFolder, "*.dll"));
                 // Add the Windows Desktop runtime files to the list of files to load.
-                runtimeFiles.AddRange(Directory.GetFiles(Path.Combine(netFolderPath, dotnetRuntimeFolder), "*.dll"));
+                if (Directory.Exists(desktopFolder))
+                {
+                    runtimeFiles.AddRange(Directory.GetFiles(desktopFolder, "*.dll"));
+                }
                 mSystemAssemblyIndex = runtimeFiles.Count();
 
                 // Local path.
