@@ -139,8 +139,8 @@ namespace Torrovio.Tests
         {
             // as RuntimeRegistrationService.RegisterRequiredServices builds the runtime container, less what needs WPF, which Mono
             // lacks: RegistrationService<T> itself (of its [Registration] classes, DialogService and MainWindowService, which hold
-            // WPF windows, stand as none), the reflection-only loader (it reads the .NET WindowsDesktop runtime folder) and
-            // WpfUIService (a mock of the UI service stands in)
+            // WPF windows, stand as none) and WpfUIService (a mock of the UI service stands in); the library is read from the loaded
+            // product, as Mono's CustomAttributeData does not read the attributes of the reflection-only (MetadataLoadContext) types
             var container = new DIContainer();
             container.RegisterCoreServices();
             container.AddSingleton<IDialogService>(() => null, false);
@@ -150,7 +150,7 @@ namespace Torrovio.Tests
             var product = typeof(ServiceLibraryCreator).Assembly;
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
             // the runtime's other startup services, run after the legacy one, wait on services nothing registers yet (ITaskRunner...);
-            // Runtime is registered as IRuntimeWindowService, which it does not implement (with it, its WPF members fail under Mono)
+            // Runtime implements IRuntimeWindowService, which names WPF's Window: Mono cannot load its type
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
                 || c.TypeName != typeof(LegacyStartupInitialization).FullName && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
@@ -159,6 +159,52 @@ namespace Torrovio.Tests
             loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
 
             Assert.IsType<global::RaltaRix.Server.Client.Services.ConnectionManagerService>(global::RaltaRix.Server.RaltaRixServerHelper.ConnectionManagerService);
+            // the runtime program hands its start options to the container's options service (App.OnStartup)
+            var options = new global::Torrovio.Runtime.Core.RuntimeOptions();
+            container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeOptionsService>().SetOptions(options);
+            Assert.Same(options, container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeOptionsService>().GetOptions());
+        }
+
+        [Fact]
+        public void ReflectionOnlyLoaderResolvesAgainstTheFrameworkFolderWhereNoWindowsDesktopRuntimeStands()
+        {
+            // .NET Framework (and Mono) has no WindowsDesktop.App runtime folder: the framework folder and its WPF subfolder serve
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            new BootstrapServiceLoader().LoadBootstrapServices(container);
+            using (var loader = container.GetInstance<IReflectionOnlyAssemblyLoader>())
+            {
+                Assert.NotNull(loader.LoadByName(typeof(ServiceLibraryCreator).Assembly.GetName().Name));
+                Assert.Contains(loader.GetAssemblyNames(true), f => Path.GetFileName(f) == "mscorlib.dll");
+            }
+        }
+
+        [Fact]
+        public void EveryServiceClassImplementsWhatItIsRegisteredAs()
+        {
+            // the container refuses a class registered as an interface it does not implement, and with it the whole container
+            Type[] types;
+            try { types = typeof(ServiceLibraryCreator).Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var wrong = types.SelectMany(t => CustomAttributeData.GetCustomAttributes(t).Where(a => a.AttributeType == typeof(ServiceAttribute))
+                .Select(a => (Type)a.ConstructorArguments[0].Value).Where(i => !i.IsAssignableFrom(t)).Select(i => t.FullName + " as " + i.FullName));
+            Assert.Empty(wrong);
+        }
+
+        [Fact]
+        public void ServerConnectionServiceStandsInTheContainersOfTheConnectionManagerItWraps()
+        {
+            var entries = Creator().CreateLibraryForAssembly(new AssemblyView(true, typeof(ServerConnectionService),
+                typeof(global::RaltaRix.Server.Client.Services.ConnectionManagerService))).AssemblyEntries.Single().ClassEntries;
+            Assert.Equal(entries[1].SingletonEntries.Single().SupportedContainers, entries[0].SingletonEntries.Single().SupportedContainers);
+        }
+
+        [Fact]
+        public void ConfigurationNamedByFileNameAloneIsReadFromTheUserLocation()
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            var path = container.GetInstance<IConfigurationService>().GetUserPath<global::Torrovio.Applications.Recording.Models.RecordersTargetConfig>();
+            Assert.Equal("RecordersTargetConfig.json", Path.GetFileName(path));
         }
 
         [Fact]

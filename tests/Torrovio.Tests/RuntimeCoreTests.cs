@@ -460,7 +460,22 @@ namespace Torrovio.Tests
             Assert.NotNull(assignment);
         }
     
-        [Fact]
+        /// <summary>Runtime implements IRuntimeWindowService, whose members name WPF's Window: where WPF is missing (Mono)
+        /// Runtime's type cannot load, and the facts about Runtime itself are skipped.</summary>
+        private static readonly string sWithoutWpf = Type.GetType("System.Windows.Window, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null
+            ? "Runtime implements IRuntimeWindowService, which names WPF's Window; this runtime has no WPF" : null;
+
+        public sealed class RuntimeFactAttribute : FactAttribute
+        {
+            public RuntimeFactAttribute() { Skip = sWithoutWpf; }
+        }
+
+        public sealed class RuntimeTheoryAttribute : TheoryAttribute
+        {
+            public RuntimeTheoryAttribute() { Skip = sWithoutWpf; }
+        }
+
+        [RuntimeFact]
         public void RuntimeStartsOnlyFromAnUnloadedOrStoppedStateAndExecutesOnlyOnceStarting()
         {
             var status = Fake.Of<IRuntimeStatusService>(out var statusFake);
@@ -475,7 +490,7 @@ namespace Torrovio.Tests
             Assert.True(runtime.Stop());
         }
 
-        [Theory]
+        [RuntimeTheory]
         [InlineData(ShutdownBehavior.WaitForAutomations, 1)]
         [InlineData(ShutdownBehavior.Immediate, 0)]
         public void RuntimeWaitsForRunningAutomationsOnlyWhenConfiguredTo(ShutdownBehavior behavior, int waits)

@@ -35,7 +35,7 @@ namespace Torrovio.Runtime.Core.Services
     [global::Torrovio.RaltaRix.Service(typeof(IRuntimeWindowService), ServiceType.Singleton, SupportedContainers.Runtime)]
     [global::Torrovio.RaltaRix.Service(typeof(IRuntimeEvents), ServiceType.Singleton, SupportedContainers.Runtime)]
     [global::Torrovio.RaltaRix.Service(typeof(IRuntimeServiceProvider), ServiceType.Singleton, SupportedContainers.Runtime)]
-    public class Runtime : IRuntime
+    public class Runtime : IRuntime, IRuntimeWindowService
     {
         #region Fields
         private string mProjectId = null;
