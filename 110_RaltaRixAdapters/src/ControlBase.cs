@@ -1,10 +1,14 @@
 using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
+using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
+using RaltaRix.Adapters.Targets;
+using Newtonsoft.Json;
+using Torrovio.RaltaRix.Applications.Models;
 
 namespace RaltaRix.Adapters
 {
@@ -16,7 +20,7 @@ namespace RaltaRix.Adapters
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]
-	public abstract class ControlBase : DesignComponent, IControl, IControlBase, IDynamicEventHandler, IDynamicMethodHandler, IDynamicPropertyHandler
+	public abstract class ControlBase : DesignComponent, IControl, IControlBase, IDynamicEventHandler, IDynamicMethodHandler, IDynamicPropertyHandler, IMatchStateControl
 	{
 		/// <summary>Milliseconds a control waits for its target unless told otherwise.</summary>
 		public const int DEFAULT_TIMEOUT = 30000;
@@ -150,6 +154,11 @@ namespace RaltaRix.Adapters
 		[Category("Behavior")]
 		[Description("Whether the control lets go of its target when the target is hidden.")]
 		public virtual bool UnmatchOnHidden { get; set; }
+
+		/// <summary>Whether the designer shows the control without children even where its target could hold some.</summary>
+		[Browsable(false)]
+		[DefaultValue(false)]
+		public virtual bool TreatAsNonContainer { get; set; }
 
 		/// <summary>Type name of the express connector that drives this control at design time.</summary>
 		[Browsable(false)]
@@ -512,6 +521,60 @@ namespace RaltaRix.Adapters
 			if (mExtenderHelper == null)
 				throw new Torrovio.Exceptions.BaseApplicationException(string.Format("The control {0} has no extender for dynamic members.", Name));
 			return mExtenderHelper;
+		}
+
+		#endregion
+
+		#region Match states
+
+		private string mMatchStates;
+
+		/// <summary>
+		/// The match states recorded for this control and its children: the JSON of a
+		/// <see cref="MatchStateDictionary"/>, or null when none is recorded.
+		/// </summary>
+		[ReadOnly(true)]
+		[DefaultValue(null)]
+		[Category("Behavior")]
+		[Description("The match states recorded for the control and its children.")]
+		[Editor("Torrovio.Applications.Design.Editors.MatchStatesEditor, Torrovio.Applications.Design", typeof(System.Drawing.Design.UITypeEditor))]
+		public virtual string MatchStates
+		{
+			get { return mMatchStates; }
+			set { mMatchStates = value; }
+		}
+
+		public MatchStateDictionary GetMatchStates()
+		{
+			return string.IsNullOrWhiteSpace(mMatchStates)
+				? new MatchStateDictionary()
+				: JsonConvert.DeserializeObject<MatchStateDictionary>(mMatchStates) ?? new MatchStateDictionary();
+		}
+
+		public void AddMatchState(RootMatchState state)
+		{
+			MatchStateDictionary matchStates = GetMatchStates();
+			matchStates.AddMatchState(state);
+			MatchStates = JsonConvert.SerializeObject(matchStates);
+		}
+
+		public void RemoveMatchState(string compId)
+		{
+			if (string.IsNullOrWhiteSpace(mMatchStates))
+				return;
+			MatchStateDictionary matchStates = GetMatchStates();
+			matchStates.RemoveMatchState(compId);
+			MatchStates = JsonConvert.SerializeObject(matchStates);
+		}
+
+		/// <summary>
+		/// Copies the screen area of the control's target; optionally outlines it. Null when the
+		/// target is not one that can take a screenshot.
+		/// </summary>
+		public virtual Image GetScreenShot(bool drawRectangle)
+		{
+			IBasicControlTarget target = Target as IBasicControlTarget;
+			return target != null ? target.GetScreenShot(drawRectangle) : null;
 		}
 
 		#endregion

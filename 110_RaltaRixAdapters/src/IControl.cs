@@ -46,6 +46,9 @@ namespace RaltaRix.Adapters
 		/// <summary>Whether the control lets go of its target when the target is hidden.</summary>
 		bool UnmatchOnHidden { get; set; }
 
+		/// <summary>Whether the designer shows the control without children even where its target could hold some.</summary>
+		bool TreatAsNonContainer { get; set; }
+
 		bool Attach(ITarget target);
 		void Detach();
 		void Detach(bool destroyControl);
