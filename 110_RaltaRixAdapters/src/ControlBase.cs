@@ -31,6 +31,9 @@ namespace RaltaRix.Adapters
 		[EventName("Destroyed")]
 		protected static readonly object DestroyedEvent = new object();
 
+		[EventName("Initialized")]
+		protected static readonly object InitializedEvent = new object();
+
 		private readonly object mSyncRoot = new object();
 		private IControl mParent;
 		private ITarget mTarget;
@@ -200,6 +203,7 @@ namespace RaltaRix.Adapters
 					DetachTarget();
 				AttachTarget(target);
 			}
+			OnInitialized(EventArgs.Empty);
 		}
 
 		/// <summary>Detaches the control, and its children, and raises Destroyed.</summary>
@@ -344,12 +348,24 @@ namespace RaltaRix.Adapters
 			remove { RemoveEventHandler(DestroyedEvent, value); }
 		}
 
+		[Description("Occurs when the control takes a target without matching.")]
+		public event EventHandler Initialized
+		{
+			add { AddEventHandler(InitializedEvent, value); }
+			remove { RemoveEventHandler(InitializedEvent, value); }
+		}
+
 		/// <summary>Set while the control is created; reset when it loses or changes its target.</summary>
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public WaitHandle WaitHandle
 		{
 			get { return mCreatedHandle; }
+		}
+
+		protected virtual void OnInitialized(EventArgs args)
+		{
+			FireEvent(InitializedEvent, args);
 		}
 
 		protected virtual void OnCreated(EventArgs args)
@@ -533,7 +549,6 @@ namespace RaltaRix.Adapters
 		/// The match states recorded for this control and its children: the JSON of a
 		/// <see cref="MatchStateDictionary"/>, or null when none is recorded.
 		/// </summary>
-		[ReadOnly(true)]
 		[DefaultValue(null)]
 		[Category("Behavior")]
 		[Description("The match states recorded for the control and its children.")]

@@ -26,6 +26,7 @@ namespace RaltaRix.Adapters.Design
 	using RaltaRix.Design;
 	using RaltaRix.Adapters.Design.Interrogation;
 	using RaltaRix.Adapters.Virtual.VirtualMatchRules;
+	using Key = System.Windows.Input.Key;
 
 	/// <summary>
 	/// Interrogation dialog that displays adapter component and its properties.
@@ -323,7 +324,7 @@ namespace RaltaRix.Adapters.Design
 						{
 							this.AddMode(mode);
 						},
-						failOnDictionaryModification: false);
+						safe: true);
 
 			if (!string.IsNullOrWhiteSpace(mInterrogationOptions.SelectedMode))
 			{
@@ -1365,7 +1366,7 @@ namespace RaltaRix.Adapters.Design
 				{
 					if (type != objectType) // Only when its not the same.
 					{
-						mStandardMembersService.CopyType(from: type, to: objectType);
+						mStandardMembersService.CopyType(type, objectType);
 					}
 					return collection.Where((property) =>
 					{
@@ -1639,9 +1640,9 @@ namespace RaltaRix.Adapters.Design
 					}
 					else if (e.Member.Name == "UseKeysOrQuery" && e.Component is MatchControl matchItem)
 					{
-						if (e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.Query) && matchItem.UseKeysOrQuery != Torrovio.RaltaRix.UseKeysOrQuery.Query)
+						if (e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.UseQuery) && matchItem.UseKeysOrQuery != Torrovio.RaltaRix.UseKeysOrQuery.UseQuery)
 							return;
-						else if (e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.TorrovioIds) && matchItem.UseKeysOrQuery != Torrovio.RaltaRix.UseKeysOrQuery.TorrovioIds)
+						else if (e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.UseKeys) && matchItem.UseKeysOrQuery != Torrovio.RaltaRix.UseKeysOrQuery.UseKeys)
 							return;
 
 						var cloneableControl = e.Component as ICloneableControl;
@@ -1653,7 +1654,7 @@ namespace RaltaRix.Adapters.Design
 						// has modified for xray.
 						if (((IXrayHost)((IControl)matchItem).Adapter).EnableXrayVision &&
 							(matchItem.DoMatchRulesNeedReplacing() &&
-							 !e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.Legacy) && 
+							 !e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.None) && 
 							 !e.OldValue.Equals(matchItem.UseKeysOrQuery)) &&
 							ContainsTorrovioIdMatchRule(matchItem))
 						{
@@ -1661,8 +1662,8 @@ namespace RaltaRix.Adapters.Design
 						}
 
 						// Both legacy and query will be updated with latest.
-						if (e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.TorrovioIds) ||
-							e.OldValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.TorrovioIds))
+						if (e.NewValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.UseKeys) ||
+							e.OldValue.Equals(Torrovio.RaltaRix.UseKeysOrQuery.UseKeys))
 						{
 							matchItem.MatchRules.Clear();
 						}
@@ -1801,7 +1802,7 @@ namespace RaltaRix.Adapters.Design
 					option = MatchRuleOption.UseKeysOrQuery;
 				}
 
-				if (control.UseKeysOrQuery != Torrovio.RaltaRix.UseKeysOrQuery.TorrovioIds)
+				if (control.UseKeysOrQuery != Torrovio.RaltaRix.UseKeysOrQuery.UseKeys)
 				{
 					// Create new up to date match rules
 					targetDesigner.CreateLegacyMatchRules(control, targetProvider, option);

@@ -870,7 +870,7 @@ namespace RaltaRix.Utils;
         /// </summary>
         /// <param name="memberInfo"></param>
         /// <returns></returns>
-        public static string GetMemberDisplayName(MemberInfo memberInfo)
+        public static string GetMemberDisplayName(this MemberInfo memberInfo)
         {
             if (memberInfo == null) { throw new ArgumentNullException("memberInfo"); }
             if (memberInfo.GetCustomAttribute(typeof(MemberAliasAttribute)) is MemberAliasAttribute aliasAttrib)
