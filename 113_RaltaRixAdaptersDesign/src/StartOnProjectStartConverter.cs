@@ -73,7 +73,7 @@ namespace RaltaRix.Adapters.Design
       if (!RaltaRix.Design.ComponentSite.InDesignMode(adapter))
         return false;
 
-      if (adapter.StartMyDay == RaltaRix.ApplicationFramework.StartMyDay.StartOptions.No)
+      if (adapter.StartMyDay == RaltaRix.ApplicationFramework.StartMyDay.StartOptions.None)
         return false;
 
       return true;
