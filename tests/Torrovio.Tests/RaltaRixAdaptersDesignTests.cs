@@ -1,7 +1,17 @@
 using System;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using Moq;
+using Newtonsoft.Json;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Design;
+using RaltaRix.Adapters.ExpressTranslators;
+using RaltaRix.Adapters.Targets;
+using Torrovio.RaltaRix.Applications.Models;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -27,6 +37,99 @@ namespace Torrovio.Tests
             {
                 File.Delete(TargetFactoryConfigurationCache.CachePath);
             }
+        }
+
+        [Fact]
+        public void TabStripWorksItsTargetAndTakesNoOtherKindOfTarget()
+        {
+            var tabStrip = new TabStrip();
+            Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => tabStrip.SelectedIndex);
+            Assert.Throws<NotSupportedException>(() => tabStrip.Initialize(new Mock<IRadioButtonTarget>().Object));
+
+            var target = new Mock<ITabStripTarget>();
+            target.Setup(t => t.Tabs).Returns(new[] { "General", "Advanced" });
+            target.SetupProperty(t => t.SelectedIndex, 0);
+            tabStrip.Initialize(target.Object);
+            tabStrip.SelectedIndex = 1;
+            Assert.Equal(1, target.Object.SelectedIndex);
+            Assert.Equal(new[] { "General", "Advanced" }, tabStrip.Tabs);
+
+            var changed = new System.Threading.ManualResetEventSlim();
+            tabStrip.SelectedIndexChanged += (s, e) => changed.Set();
+            target.Raise(t => t.SelectedIndexChanged += null, EventArgs.Empty);
+            Assert.True(changed.Wait(5000));
+        }
+
+        [Fact]
+        public void CapturedMatchStatesGetNamesAndIdsAndLoseRemovedComponents()
+        {
+            IMatchStateControl control = new TabStrip();
+            control.RemoveMatchState("child");
+            Assert.Null(((ControlBase)control).MatchStates);
+
+            var first = new RootMatchState { CompId = "root" };
+            first.AddChildMatchState(new MatchState { CompId = "child", Matched = true });
+            control.AddMatchState(first);
+            control.AddMatchState(new RootMatchState { CompId = "root" });
+
+            var saved = JsonConvert.DeserializeObject<MatchStateDictionary>(((ControlBase)control).MatchStates);
+            Assert.Equal(new[] { "MatchState1", "MatchState2" }, saved.MatchStates.Select(m => m.FriendlyName));
+            Assert.All(saved.MatchStates, m => Assert.False(string.IsNullOrEmpty(m.Id)));
+            Assert.Single(saved.MatchStates[0].ChildMatchStates);
+
+            control.RemoveMatchState("child");
+            Assert.Empty(control.GetMatchStates().MatchStates[0].ChildMatchStates);
+        }
+
+        [Fact]
+        public void ControlDesignerOffersMatchStateViewingButNoCaptureBeforeTheControlIsMatched()
+        {
+            var designer = new ControlDesigner();
+            designer.Initialize(new TabStrip());
+            string[] verbs = designer.Verbs.Cast<DesignerVerb>().Select(v => v.Text).ToArray();
+            Assert.Contains("View Match States", verbs);
+            Assert.DoesNotContain("Capture Match State", verbs);
+            Assert.DoesNotContain("Get Screenshot", verbs);
+
+            Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => new ControlDesigner().Initialize(new System.ComponentModel.Component()));
+        }
+
+        private sealed class ExpressDesigner : InterrogationTargetDesigner
+        {
+            public override Type GetControlType() => typeof(TabStrip);
+            public override IInterrogationTargetDesigner GetDesignerAtPoint(Point pt, string mode) => this;
+            public override void FlashHighlight() { }
+            protected override bool AllowSelection(string mode) => true;
+            protected override void Invert() { }
+            public override IControl InvokeCreateControl() => null;
+            public override bool ReplaceControl(IControl control) => false;
+        }
+
+        [Fact]
+        public void ExpressTargetKeepsItsDesignerWhenTheStoreHasNoTranslatorForIt()
+        {
+            var store = new Mock<IExpressTranslatorStore>();
+            store.Setup(s => s.GetMatchingEntries("Grid", new Version(2, 0))).Returns(new IExpressTranslatorEntry[0]);
+            var creator = new Mock<IExpressTranslatorCreator>();
+            var site = new Mock<ISite>();
+            site.Setup(s => s.GetService(typeof(IExpressTranslatorStore))).Returns(store.Object);
+            site.Setup(s => s.GetService(typeof(IExpressTranslatorCreator))).Returns(creator.Object);
+            var adapter = new Mock<IAdapter>();
+            adapter.Setup(a => a.Site).Returns(site.Object);
+
+            var target = new Mock<IExpressTarget>();
+            target.SetupProperty(t => t.NativeControlTypeName, "Grid");
+            target.SetupProperty(t => t.NativeControlVersion, new Version(2, 0));
+            var designer = new ExpressDesigner();
+            designer.Initialize(target.Object);
+
+            Assert.Same(designer, ExpressTargetDesignerHelper.LoadExpressTranslatorFromStore(designer, adapter.Object));
+            store.Verify(s => s.GetMatchingEntries("Grid", new Version(2, 0)));
+            creator.Verify(c => c.CreateTranslatorFromStore(It.IsAny<IExpressTranslatorEntry>()), Times.Never());
+
+            var plain = new ExpressDesigner();
+            plain.Initialize(new Mock<ITarget>().Object);
+            Assert.Same(plain, ExpressTargetDesignerHelper.LoadExpressTranslatorFromStore(plain, adapter.Object));
         }
     }
 }
