@@ -683,7 +683,7 @@ namespace RaltaRix.Adapters.Design
                 throw new ApplicationException("AdapterDesigner is not associated with an Adapter.");
             }
 
-            ComponentIdentity id = ExtendedProperty.GetUniqueId(e.Component);
+            ComponentIdentity id = ExtendedProperty.GetUniqueId((IComponent)e.Component);
 
             var srcPath = mWorkspaceIndexBridge.GetPath(id.ToString());
             var srcDir = Path.GetDirectoryName(srcPath);

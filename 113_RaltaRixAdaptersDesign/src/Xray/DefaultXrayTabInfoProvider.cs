@@ -97,7 +97,7 @@ namespace RaltaRix.Adapters.Design.Xray
             }
 
             var technique = ghost.XrayTechniqueUsed;
-            if (technique == XrayTechniqueEnum.Unknown)
+            if (technique == XrayTechniqueEnum.None)
             {
                 technique = DefaultTechnique;
             }
@@ -111,7 +111,7 @@ namespace RaltaRix.Adapters.Design.Xray
                 case XrayTechniqueEnum.AttributePath:
                     AddAttributePathEntry(ghost, descriptionEntries);
                     break;
-                case XrayTechniqueEnum.Neighbor:
+                case XrayTechniqueEnum.Neighbors:
                     AddNeighborsEntry(ghost, descriptionEntries);
                     break;
             }
@@ -122,7 +122,7 @@ namespace RaltaRix.Adapters.Design.Xray
         private bool IsUnidentifiedOrEmptyAttributePath(Ghost ghost, bool forceAttributePath)
         {
             var techniqueUsed = ghost.XrayTechniqueUsed;
-            if (techniqueUsed == XrayTechniqueEnum.Invalid)
+            if (techniqueUsed == XrayTechniqueEnum.Unidentified)
             {
                 return true;
             }
@@ -131,7 +131,7 @@ namespace RaltaRix.Adapters.Design.Xray
             // AttributePath.
             if (forceAttributePath ||
                 techniqueUsed == XrayTechniqueEnum.AttributePath ||
-                techniqueUsed == XrayTechniqueEnum.Unknown && DefaultTechnique == XrayTechniqueEnum.AttributePath)
+                techniqueUsed == XrayTechniqueEnum.None && DefaultTechnique == XrayTechniqueEnum.AttributePath)
             {
                 // The attribute path also counts as empty when the ghost's parent has no graph.
                 return ghost.Parent?.Graph == null || string.IsNullOrEmpty(ghost.AttributePath);

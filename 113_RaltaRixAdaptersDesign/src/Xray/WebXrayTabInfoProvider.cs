@@ -8,7 +8,7 @@ namespace RaltaRix.Adapters.Design.Xray
 	{
 		public override XrayTechniqueEnum DefaultTechnique
 		{
-			get { return XrayTechniqueEnum.Similarity; }
+			get { return XrayTechniqueEnum.AttributeSimilarity; }
 		}
 
 		public override bool SupportsXrayAttributePath
@@ -24,8 +24,8 @@ namespace RaltaRix.Adapters.Design.Xray
 
 			switch (ghost.XrayTechniqueUsed)
 			{
-				case XrayTechniqueEnum.XPath:
-				case XrayTechniqueEnum.Similarity:
+				case XrayTechniqueEnum.AttributePath:
+				case XrayTechniqueEnum.AttributeSimilarity:
 
 					List<XrayTechniquePopupTextEntry> techniquePopupTextEntries = new List<XrayTechniquePopupTextEntry>();
 
@@ -45,7 +45,7 @@ namespace RaltaRix.Adapters.Design.Xray
 						Lines = GetUniqueIdPopupLine(ghost)
 					});
 
-					if (ghost.XrayTechniqueUsed == XrayTechniqueEnum.Similarity || ghost.XrayTechniqueUsed == XrayTechniqueEnum.XPath)
+					if (ghost.XrayTechniqueUsed == XrayTechniqueEnum.AttributeSimilarity || ghost.XrayTechniqueUsed == XrayTechniqueEnum.AttributePath)
 					{
 						// List all of the attributes that were used for Similarity
 						List<string> attributes = new List<string>();
