@@ -541,8 +541,8 @@ namespace RaltaRix.Adapters
 		}
 
 		/// <summary>
-		/// Computes a checksum (SHA-256, hex) over the contents of the master files the adapter names,
-		/// in name order; a master file that does not exist counts as empty.
+		/// Computes a checksum (SHA-256, hex) over the contents of the master files the adapter names, in the
+		/// project's Xray folder, in name order; a master file that does not exist counts as empty.
 		/// </summary>
 		public virtual string GenerateChecksum(IProjectXrayContentBridgeService service)
 		{
@@ -552,7 +552,7 @@ namespace RaltaRix.Adapters
 			var content = new StringBuilder();
 			foreach (string name in GetXrayMasterNameList().OrderBy(name => name, StringComparer.OrdinalIgnoreCase))
 			{
-				string fileName = name + XRAY_FILE_EXTENSION;
+				string fileName = System.IO.Path.Combine(XrayFileHelper.XRAY_FOLDER_NAME, name + XRAY_FILE_EXTENSION);
 				content.Append(name).Append('\n');
 				if (service.RelativeFileExists(fileName))
 					content.Append(service.GetContent(fileName));

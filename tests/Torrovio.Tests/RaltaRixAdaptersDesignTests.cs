@@ -11,6 +11,8 @@ using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.ExpressTranslators;
 using RaltaRix.Adapters.Targets;
+using RaltaRix.Adapters.Xray;
+using RaltaRix.Services;
 using Torrovio.RaltaRix.Applications.Models;
 using Xunit;
 
@@ -130,6 +132,83 @@ namespace Torrovio.Tests
             var plain = new ExpressDesigner();
             plain.Initialize(new Mock<ITarget>().Object);
             Assert.Same(plain, ExpressTargetDesignerHelper.LoadExpressTranslatorFromStore(plain, adapter.Object));
+        }
+
+        private sealed class XrayAdapter : Adapter
+        {
+            public readonly System.Collections.Generic.List<string> Warnings = new System.Collections.Generic.List<string>();
+            public bool Answer = true;
+            public override System.Collections.ICollection GetTargets(IControl control) => new ITarget[0];
+            public override bool ShowXrayWarning(string message, bool showCancel)
+            {
+                Warnings.Add(message);
+                return Answer;
+            }
+        }
+
+        private sealed class XrayFolder : IProjectXrayContentBridgeService
+        {
+            public readonly System.Collections.Generic.Dictionary<string, string> Files = new System.Collections.Generic.Dictionary<string, string>();
+            public string GetContent(string relativePath) => Files[relativePath];
+            public void SetContent(string relativePath, string content) => Files[relativePath] = content;
+            public void CopyContent(string relativePathSource, string relativePathDest, bool overwrite = true) => Files[relativePathDest] = Files[relativePathSource];
+            public void DeleteContent(string relativePath) => Files.Remove(relativePath);
+            public bool RelativeFileExists(string relativePath) => Files.ContainsKey(relativePath);
+            public bool RelativePathExists(string relativePath) => true;
+            public void CreateRelativePath(string relativePath) { }
+            public System.Collections.Generic.IList<string> GetContentFileNames(string relativePath) => Files.Keys.ToList();
+            public string GetImportTADFileName(string originalTadFileName, string importTadFileName) => importTadFileName;
+            public string GetTADContent(string tadFileName) => GetContent(tadFileName);
+            public string GetCompressedContent(string filePath) => GetContent(filePath);
+            public void SetCompressedContent(string filePath, string content) => SetContent(filePath, content);
+        }
+
+        [Fact]
+        public void XrayChecksumsAreSavedForTheAdapterAndChangedOrMissingFilesAreWarnedOf()
+        {
+            string master = Path.Combine("_xray_", "g1.app.xray"), tad = Path.Combine("_xray_", "g1.xrayTad");
+            var folder = new XrayFolder();
+            folder.Files[master] = "master 1";
+            folder.Files[Path.Combine("_xray_", "g1.xrayConfig")] = "{}";
+            folder.Files[Path.Combine("_xray_", "g1.xrayDb.gz")] = "{}";
+            folder.Files[tad] = "{\"AdapterChecksums\":{}}";
+            var adapter = new XrayAdapter { XrayMasterNames = "g1.app" };
+            string saved = null;
+            XrayChecksumManager.RegisterIpcXrayDbSave(adapter, "app", (id, checksum) => (saved = id + "=" + checksum) != null);
+
+            XrayChecksumManager.SaveXrayFileChecksums(folder, adapter, "A1");
+            string checksum = adapter.GenerateChecksum(folder);
+            Assert.Equal("A1=" + checksum, saved);
+            Assert.Equal(checksum, (string)Newtonsoft.Json.Linq.JObject.Parse(folder.Files[tad])["AdapterChecksums"]["A1"]);
+            XrayChecksumManager.ValidateChecksums(folder, adapter, "A1");
+            Assert.Empty(adapter.Warnings);
+
+            folder.Files[master] = "master 2";
+            XrayChecksumManager.ValidateChecksums(folder, adapter, "A1");
+            Assert.Contains(tad, Assert.Single(adapter.Warnings));
+
+            folder.Files.Remove(tad);
+            adapter.Answer = false;
+            XrayChecksumManager.ShowInterrogationMissingXrayFilesWarning(folder, adapter, null, out bool toCancel);
+            Assert.True(toCancel);
+            Assert.Contains("g1.xrayTad", adapter.Warnings.Last());
+        }
+
+        [Fact]
+        public void XrayPopupShowsEveryTechniqueForAnUnidentifiedGhostAndOtherwiseTheOneUsed()
+        {
+            var provider = new global::RaltaRix.Adapters.Design.Xray.DefaultXrayTabInfoProvider();
+            Assert.Null(provider.GetPopupText(Torrovio.Xray.Ghost.RootGhost, false));
+
+            var ghost = new Torrovio.Xray.Ghost { XrayTechniqueUsed = Torrovio.Xray.XrayTechniqueEnum.Unidentified };
+            Assert.Equal(new[] { null, "Control Id", "Attribute Path", "Neighbors" }, provider.GetPopupText(ghost, false).Select(e => e.Header));
+
+            ghost.XrayTechniqueUsed = Torrovio.Xray.XrayTechniqueEnum.Neighbors;
+            Assert.Equal(new[] { null, "Control Id", "Neighbors" }, provider.GetPopupText(ghost, false).Select(e => e.Header));
+
+            ghost.XrayTechniqueUsed = Torrovio.Xray.XrayTechniqueEnum.AttributeSimilarity;
+            Assert.Equal(new[] { null, "Control Id", "Attribute Similarity" },
+                new global::RaltaRix.Adapters.Design.Xray.WebXrayTabInfoProvider().GetPopupText(ghost, false).Select(e => e.Header));
         }
     }
 }
