@@ -21,6 +21,11 @@ namespace RaltaRix.Adapters
 		/// </summary>
 		Virtual,
 		/// <summary>
+		/// The controls of a container raise their events natively (a browser extension, say), and the container
+		/// passes them on to the <see cref="Adapter.GenericHandler">GenericHandler</see>.
+		/// </summary>
+		Native,
+		/// <summary>
 		/// No generic events: the child controls of a virtual control container raise none.
 		/// </summary>
 		None

@@ -1,7 +1,6 @@
 using System;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web.WebBase;
-using RaltaRix.Adapters.Web.Common;
 using Newtonsoft.Json;
 
 namespace RaltaRix.Adapters.Web.WebBase

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web.WebBase.Targets;
-using RaltaRix.Externals;
-using RaltaRix.Adapters.Web.Common;
 using System.Diagnostics.Contracts;
 using RaltaRix.Design;
 using RaltaRix.Adapters.Windows;

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RaltaRix.Adapters.Web.WebBase.Input;
 
 namespace RaltaRix.Adapters.Web.WebBase
 {

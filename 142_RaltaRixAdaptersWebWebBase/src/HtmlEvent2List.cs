@@ -44,12 +44,12 @@ public class HtmlEvent2List : List<HtmlEvent2>, ICustomDesignValue, ICustomToolt
             foreach (string eventValue in events)
             {
                 // If straight parse work fine...
-                if (Enum.TryParse(typeof(HtmlEvent2), eventValue, out var parsedResult))
+                if (Enum.TryParse(eventValue, out HtmlEvent2 parsedResult))
                 {
                     eventListValue.Add((HtmlEvent2)parsedResult);
                 }
                 // Otherwise, try to chop off "on"...
-                else if (eventValue.Length >= 2 && Enum.TryParse(typeof(HtmlEvent2), eventValue.Substring(2), out parsedResult))
+                else if (eventValue.Length >= 2 && Enum.TryParse(eventValue.Substring(2), out parsedResult))
                 {
                     eventListValue.Add((HtmlEvent2)parsedResult);
                 }

@@ -12,7 +12,6 @@ using RaltaRix.Adapters.Xray;
 using System.Linq;
 using RaltaRix.Adapters.Web.WebBase.Controls.Dialogs;
 using RaltaRix.Adapters.Web.WebBase.Controls;
-using RaltaRix.Adapters.Web.WebBase.Asynchronous;
 using Torrovio.Xray;
 using Torrovio.Xray.Service;
 using RaltaRix.Services;
@@ -152,7 +151,7 @@ namespace RaltaRix.Adapters.Web.WebBase
             }
         }
 
-        public static void PublishInnerMostExceptionMessage(Exception ex, IpcUri? uri)
+        public static void PublishInnerMostExceptionMessage(Exception ex, IpcUri? uri = null)
         {
             string exceptionDetails = GetInnermostExceptionDescription(ex);
 

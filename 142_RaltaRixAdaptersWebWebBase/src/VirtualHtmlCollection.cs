@@ -466,8 +466,8 @@ namespace RaltaRix.Adapters.Web.WebBase
       else if (propertyCollectionTimeout < PROPERTY_COLLECTION_MIN_TIMEOUT ||
                propertyCollectionTimeout > PROPERTY_COLLECTION_MAX_TIMEOUT)
       {
-        int clampedTimeout = Math.Clamp(propertyCollectionTimeout,
-          PROPERTY_COLLECTION_MIN_TIMEOUT, PROPERTY_COLLECTION_MAX_TIMEOUT);
+        int clampedTimeout = Math.Min(Math.Max(propertyCollectionTimeout,
+          PROPERTY_COLLECTION_MIN_TIMEOUT), PROPERTY_COLLECTION_MAX_TIMEOUT);
         Diagnostic.TraceWarning(TraceCategory.WEB, adapter,
           $"{methodName}: {PROPERTY_COLLECTION_TIMEOUT_KEY} value should " +
           $"be between {PROPERTY_COLLECTION_MIN_TIMEOUT / 1000.0} to " +

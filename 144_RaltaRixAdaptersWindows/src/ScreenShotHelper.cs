@@ -37,5 +37,19 @@ namespace RaltaRix.Adapters.Windows
 			}
 			return bitmap;
 		}
+
+		/// <summary>
+		/// Copies the screen area of the window that holds a target; optionally outlines the target in it.
+		/// </summary>
+		/// <param name="container">The window that holds the target.</param>
+		/// <param name="target">The target.</param>
+		/// <param name="drawRectangle">True to outline the target.</param>
+		/// <returns>The image, or null if there is no window or it has no area on the screen.</returns>
+		public static Image GetRaltaRixScreenShot(IWindow container, IBasicControlTarget target, bool drawRectangle)
+		{
+			if (container == null)
+				return null;
+			return GetRaltaRixScreenShot(container.Handle, container.ScreenRectangle, target, drawRectangle);
+		}
 	}
 }

@@ -433,7 +433,7 @@ namespace RaltaRix.Adapters.Windows
 			set { Rectangle b = Bounds; b.Size = value; Bounds = b; }
 		}
 
-		public Image GetScreenShot()
+		public virtual Image GetScreenShot()
 		{
 			return GetScreenShot(false);
 		}

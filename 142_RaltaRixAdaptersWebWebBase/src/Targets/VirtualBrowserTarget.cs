@@ -11,14 +11,11 @@ using RaltaRix.Adapters;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Automation;
-using RaltaRix.Adapters.Targets.TargetSearching;
-using RaltaRix.Adapters.Targets.Strokes;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Adapters.Windows;
 using Torrovio.RaltaRix;
 using System.Linq;
 using Torrovio.Remoting;
-using Torrovio.Windows.Broker.Interop;
 using Torrovio.RaltaRix.Services;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Virtual.Interfaces;
@@ -26,7 +23,6 @@ using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation.Dialogs;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Virtual.Web.Interfaces;
-using NativeMethods = Torrovio.Interop.NativeMethods;
 using Torrovio.Interop;
 
 namespace RaltaRix.Adapters.Web.WebBase.Targets;
@@ -68,7 +64,7 @@ public class VirtualBrowserTarget : VirtualControlContainer, IBrowserWindow {
 
         IpcUri uri = IpcUri.GetUriForBroker(this.Handle);
         mBrowser = (IVirtualBrowser)RaltaRixIPCProxy.CreateProxyByType(interfaceType, uri,
-            mContainerHelper.InvokeManager);
+            mContainerHelper.InvokeManager, true);
         HtmlUtilities.GetBrowserRegistry(Adapter).RegisterBrowser(this);
         mCreationDateTime = DateTime.Now;
     }
@@ -174,7 +170,7 @@ public class VirtualBrowserTarget : VirtualControlContainer, IBrowserWindow {
     }
 
     public IVirtualHtmlCollection GetVirtualInterfaceProxy(Type virtualInterface, IpcUri uri) {
-        return RaltaRixIPCProxy.CreateProxy<IVirtualHtmlCollection>(uri, mContainerHelper.InvokeManager);
+        return RaltaRixIPCProxy.CreateProxy<IVirtualHtmlCollection>(uri, mContainerHelper.InvokeManager, true);
     }
 
     #endregion
@@ -439,11 +435,11 @@ public class VirtualBrowserTarget : VirtualControlContainer, IBrowserWindow {
 
     #region Methods
 
-    public override Image GetScreenShot() {
+    public override System.Drawing.Image GetScreenShot() {
         return GetScreenShot(true);
     }
 
-    public override Image GetScreenShot(bool drawRectangle) {
+    public override System.Drawing.Image GetScreenShot(bool drawRectangle) {
         IWindow parent = null;
         parent = base.GetTopParentForm();
 

@@ -81,7 +81,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Controls.Dialogs
 		}
 	}
 
-	[ToolboxBitmap(typeof(MdiClient))]
+	[ToolboxBitmap(typeof(System.Windows.Forms.MdiClient))]
 	[ObjectExplorerCapabilities(SupportsHideOnSingleChild = false)]
 	public abstract class BrowserDialog : RaltaRix.Adapters.Controls.Control
 	{
