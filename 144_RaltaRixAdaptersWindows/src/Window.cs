@@ -326,7 +326,7 @@ namespace RaltaRix.Adapters.Windows
 		/// True while the window's process is not known (the window is not bound to a hooked process).
 		/// </summary>
 		[Browsable(false)]
-		protected bool NoProcess
+		protected virtual bool NoProcess
 		{
 			get { return Process == null; }
 		}

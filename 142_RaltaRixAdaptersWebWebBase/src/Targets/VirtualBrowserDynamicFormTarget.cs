@@ -6,7 +6,6 @@ using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
-using RaltaRix.Adapters.Web.WebBase.Design;
 using RaltaRix.Diagnostics;
 using Torrovio.Exceptions;
 using Torrovio.Remoting;
@@ -169,7 +168,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             {
                 control.Focus();
                 System.Threading.Thread.Sleep(50);
-                SendKeys.SendWait(keys.ToString());
+                System.Windows.Forms.SendKeys.SendWait(keys.ToString());
                 return true;
             }
 

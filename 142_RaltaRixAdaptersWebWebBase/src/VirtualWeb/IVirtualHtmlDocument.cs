@@ -10,5 +10,6 @@ namespace RaltaRix.Virtual.Web.Interfaces
     [ComVisible(true)]
     public interface IVirtualHtmlDocument : IVirtualHtmlObject
     {
+        string GetUrl(ref ObjectUri o);
     }
 }

@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using RaltaRix.Adapters.Virtual;
+using RaltaRix.Adapters.Virtual.VirtualTargets;
+using RaltaRix.Adapters.Windows;
+using RaltaRix.Diagnostics;
+using RaltaRix.Virtual.Web.Interfaces;
+using Torrovio.Remoting;
+using Torrovio.Xray;
+
+namespace RaltaRix.Adapters.Web.WebBase.Targets
+{
+    /// <summary>
+    /// A document of the browser: a top-level page or the content of a frame. It is the target of the
+    /// WebPage controls and, for X-ray, the application its elements belong to.
+    /// </summary>
+    [Designer("RaltaRix.Adapters.Web.WebBase.Design.VirtualHtmlDocumentDesigner,RaltaRix.Adapters.Web.WebBase.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
+    [ToolboxItem(false)]
+    public class VirtualHtmlDocumentTarget : VirtualControl, IWebObject, IHtmlDocumentTarget, IXrayApplication
+    {
+        private const string CLASS_NAME = nameof(VirtualHtmlDocumentTarget);
+
+        private IVirtualHtmlDocument mDocument;
+        private DateTime mCreationDateTime;
+
+        #region Virtual Properties
+        /// <summary>Virtual object class name defined in Virtual.Web.Interfaces.dll</summary>
+        public override string VirtualClassName
+        {
+            get { return "HTMLDocument"; }
+        }
+        #endregion
+
+        public override void Initialize(IpcUri uri, object[] virtualControls, IVirtualControlContainer container)
+        {
+            mDocument = (IVirtualHtmlDocument)GetIVirtualControl(virtualControls);
+            mCreationDateTime = DateTime.Now;
+            base.Initialize(uri, virtualControls, container);
+
+            VirtualBrowserTarget browser = Browser;
+            if (browser != null)
+            {
+                browser.TargetCreated += OnBrowserTargetCreated;
+                browser.TargetDestroyed += OnBrowserTargetDestroyed;
+            }
+            ApplicationInitialized?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                VirtualBrowserTarget browser = Browser;
+                if (browser != null)
+                {
+                    browser.TargetCreated -= OnBrowserTargetCreated;
+                    browser.TargetDestroyed -= OnBrowserTargetDestroyed;
+                }
+                ApplicationClosed?.Invoke(this, EventArgs.Empty);
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Public Properties
+        /// <summary>Gets the native virtual document.</summary>
+        [Browsable(false)]
+        public IVirtualHtmlDocument NativeDocument
+        {
+            get { return mDocument; }
+        }
+
+        /// <summary>Gets the full url of the document, from the interrogation cache when it holds it.</summary>
+        [Description("Gets the full url of the document.")]
+        public string Url
+        {
+            get
+            {
+                if (DocumentInterrogationProperties != null &&
+                    DocumentInterrogationProperties.GetValueForKey(DocumentInterrogationProperties.KEY_URL, out string url, true))
+                {
+                    return url;
+                }
+                return mDocument.GetUrl(ref mObjectId);
+            }
+        }
+
+        /// <summary>Gets the time this target was created.</summary>
+        [Browsable(false)]
+        public DateTime CreationDateTime
+        {
+            get { return mCreationDateTime; }
+        }
+
+        /// <summary>Gets whether this document is the content of a frame (it stands below another document).</summary>
+        [Browsable(false)]
+        public bool IsFrameContentDocument
+        {
+            get { return GetParentDocument() != null; }
+        }
+
+        /// <summary>Gets whether the browser target decided not to track this document (see <see cref="RejectDocument"/>).</summary>
+        [Browsable(false)]
+        public bool IsRejected { get; private set; }
+
+        /// <summary>Gets or sets the cached interrogation properties of this document.</summary>
+        [Browsable(false)]
+        public DocumentInterrogationProperties DocumentInterrogationProperties { get; set; }
+
+        /// <summary>Gets this document.</summary>
+        [Browsable(false)]
+        public VirtualHtmlDocumentTarget Document
+        {
+            get { return this; }
+        }
+
+        /// <summary>Gets the browser this document is in.</summary>
+        [Browsable(false)]
+        public VirtualBrowserTarget Browser
+        {
+            get { return VirtualControlContainer as VirtualBrowserTarget; }
+        }
+        #endregion
+
+        #region Public Methods
+        /// <summary>
+        /// Gets the top-level document this document stands in: the topmost document above it, or itself
+        /// when it is a top-level document.
+        /// </summary>
+        public VirtualHtmlDocumentTarget GetTopLevelDocument()
+        {
+            VirtualHtmlDocumentTarget topDocument = this;
+            VirtualHtmlDocumentTarget parentDocument = GetParentDocument();
+            while (parentDocument != null)
+            {
+                topDocument = parentDocument;
+                parentDocument = parentDocument.GetParentDocument();
+            }
+            return topDocument;
+        }
+
+        /// <summary>
+        /// Marks the document as not tracked: the browser target rejected it (domain or frame reasons), so
+        /// no control is matched to it.
+        /// </summary>
+        public void RejectDocument()
+        {
+            IsRejected = true;
+            Diagnostic.TraceVerbose(TraceCategory.WEB, Adapter, this, $"{CLASS_NAME}.{nameof(RejectDocument)}: {Uri} will not be matched");
+        }
+
+        /// <summary>Traces what identifies the document: its uri, its url and whether it is a frame's content.</summary>
+        public void TraceDocumentDetails()
+        {
+            Diagnostic.TraceInfo(TraceCategory.WEB, Adapter, this,
+                $"{CLASS_NAME}.{nameof(TraceDocumentDetails)}: Uri={Uri}, Url={Url}, FrameContent={IsFrameContentDocument}");
+        }
+
+        /// <summary>Drops the cached interrogation properties.</summary>
+        public void CleanupInterrogationCache()
+        {
+            DocumentInterrogationProperties?.Clear();
+            DocumentInterrogationProperties = null;
+        }
+        #endregion
+
+        #region IHtmlDocumentTarget
+        string IHtmlDocumentTarget.UrlString
+        {
+            get { return Url; }
+        }
+
+        IHtmlDocumentTarget IHtmlDocumentTarget.TopLevelDocument
+        {
+            get { return GetTopLevelDocument(); }
+        }
+
+        /// <summary>Gets the id of the document: the broker id of its uri.</summary>
+        [Browsable(false)]
+        public uint DocumentId
+        {
+            get { return (uint)Uri.BrokerId; }
+        }
+
+        /// <summary>A document of the universal web adapter.</summary>
+        [Browsable(false)]
+        public bool IsUWA
+        {
+            get { return true; }
+        }
+        #endregion
+
+        #region IXrayApplication
+        /// <summary>A target of this document was created.</summary>
+        public event GeneralVirtualTargetEventHandler TargetCreated;
+
+        /// <summary>A target of this document was destroyed.</summary>
+        public event GeneralVirtualTargetEventHandler TargetDestroyed;
+
+        public event EventHandler ApplicationInitialized;
+
+        public event EventHandler ApplicationClosed;
+
+        /// <summary>The X-ray events of the browser's broker are not told per document.</summary>
+        public event EventHandler<XrayEventArgs> XrayEvent;
+
+        /// <summary>The host of the document's url names the application.</summary>
+        [Browsable(false)]
+        public string ApplicationName
+        {
+            get
+            {
+                string url = Url;
+                return System.Uri.TryCreate(url, UriKind.Absolute, out Uri parsed) ? parsed.Host : url;
+            }
+        }
+
+        [Browsable(false)]
+        public bool IsApplicationInitialized
+        {
+            get { return mDocument != null; }
+        }
+
+        [Browsable(false)]
+        public bool XrayEventCachingSupported
+        {
+            get { return false; }
+        }
+
+        [Browsable(false)]
+        public bool XrayIsChildApplication
+        {
+            get { return IsFrameContentDocument; }
+        }
+
+        public void XrayApplyChangeSet(string serializedChangeSet)
+        {
+            Browser?.VirtualBroker?.XrayApplyChangeSet(ref mObjectId, serializedChangeSet);
+        }
+
+        public string XrayGetStatistics()
+        {
+            return Browser?.VirtualBroker?.XrayGetStatistics(ref mObjectId);
+        }
+
+        public string XrayGetMasterFileName()
+        {
+            return Browser?.VirtualBroker?.XrayGetMasterFileName(ref mObjectId);
+        }
+
+        /// <summary>The documents of the frames of this document.</summary>
+        public ICollection<IXrayApplication> XrayGetChildApplications()
+        {
+            List<IXrayApplication> children = new List<IXrayApplication>();
+            VirtualBrowserTarget browser = Browser;
+            if (browser != null)
+            {
+                foreach (ITarget target in browser.VirtualTargets)
+                {
+                    if (target is VirtualHtmlDocumentTarget document && document.GetParentDocument() == this)
+                    {
+                        children.Add(document);
+                    }
+                }
+            }
+            return children;
+        }
+
+        public object XrayGetTarget(IpcUri uri)
+        {
+            return Browser?.GetVirtualTarget(uri, out _);
+        }
+
+        public void XraySaveDatabase()
+        {
+            Browser?.VirtualBroker?.XraySaveDatabase(ref mObjectId);
+        }
+
+        /// <summary>X-ray events of a document are not cached.</summary>
+        public List<string[]> GetCachedXrayEvents()
+        {
+            return new List<string[]>();
+        }
+        #endregion
+
+        private void OnBrowserTargetCreated(object sender, GeneralVirtualTargetEventArgs args)
+        {
+            if (IsInThisDocument(args.Target as ITarget))
+            {
+                TargetCreated?.Invoke(this, args);
+            }
+        }
+
+        private void OnBrowserTargetDestroyed(object sender, GeneralVirtualTargetEventArgs args)
+        {
+            if (IsInThisDocument(args.Target as ITarget))
+            {
+                TargetDestroyed?.Invoke(this, args);
+            }
+        }
+
+        private bool IsInThisDocument(ITarget target)
+        {
+            ITarget parent = target?.ParentTarget;
+            while (parent != null && !(parent is VirtualHtmlDocumentTarget))
+            {
+                parent = parent.ParentTarget;
+            }
+            return parent == this;
+        }
+
+        private VirtualHtmlDocumentTarget GetParentDocument()
+        {
+            ITarget parent = ParentTarget;
+            while (parent != null && !(parent is VirtualHtmlDocumentTarget))
+            {
+                parent = parent.ParentTarget;
+            }
+            return parent as VirtualHtmlDocumentTarget;
+        }
+    }
+}
