@@ -164,6 +164,66 @@ namespace RaltaRix.Adapters.Web
 		}
 
 		/// <summary>
+		/// Targets whose parent target is not known are parented to this container, as VirtualControlContainer does.
+		/// </summary>
+		[Browsable(false)]
+		public virtual bool ParentOrphanTargetsToRoot
+		{
+			get { return true; }
+		}
+
+		/// <summary>
+		/// Gets the target of a virtual interface: the tracked one (or, unless getProcessedTargetOnly, the
+		/// enqueued one); if there is none and getProcessedTargetOnly is false, the target created for it.
+		/// </summary>
+		[Browsable(false)]
+		public virtual ITarget GetVirtualTargetForVirtualInterface(object virtualInterface, bool getProcessedTargetOnly = false)
+		{
+			if (virtualInterface == null) return null;
+
+			IpcUri uri = RaltaRixIPCProxy.GetUri(virtualInterface);
+			IpcUri parentUri = RaltaRixIPCProxy.GetParentUri(virtualInterface);
+
+			ITarget result = this.mContainerHelper.GetVirtualObject(uri);
+			if (result == null)
+			{
+				result = this.mContainerHelper.GetEnqueuedVirtualObject(uri);
+				if (result != null && getProcessedTargetOnly)
+					result = null;
+				else if (result == null && !getProcessedTargetOnly)
+				{
+					Type targetType = RaltaRixIPCProxy.GetAssociatedVirtualTargetType(virtualInterface);
+					if (targetType == null)
+						throw new Torrovio.Exceptions.BaseApplicationException(string.Format("Could not find associated target type from interface {0}", virtualInterface));
+					string nativeTypeName = RaltaRixIPCProxy.GetNativeTypeName(virtualInterface);
+					string nativeVersion = RaltaRixIPCProxy.GetNativeVersion(virtualInterface);
+
+					Type expressType = this.mContainerHelper.GetExpressTranslatorTargetType(nativeTypeName, nativeVersion);
+					if (expressType != null)
+						targetType = expressType;
+
+					result = this.mContainerHelper.CreateTargetFromVirtualInterface(uri, parentUri, targetType, virtualInterface, nativeTypeName, nativeVersion);
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Creates the target of a local virtual interface from its metadata and notes it there.
+		/// </summary>
+		[Browsable(false)]
+		public ITarget GetVirtualTargetForLocalVirtualInterface(object localVirtualInterface, IVirtualInterfaceMetadata metadata)
+		{
+			if (localVirtualInterface == null || metadata == null)
+				return null;
+
+			Type targetType = TypeResolutionService.GetType(metadata.VirtualTargetTypeName);
+			ITarget target = this.mContainerHelper.CreateTargetFromVirtualInterface(metadata.Uri, metadata.ParentUri, targetType, localVirtualInterface, metadata.NativeTypeName, metadata.NativeVersion);
+			metadata.Target = target;
+			return target;
+		}
+
+		/// <summary>
 		/// Returns the Screen Rectangle of the specified target. In this instance
 		/// returns the current screen rectangle.
 		/// </summary>
