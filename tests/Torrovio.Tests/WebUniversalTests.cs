@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using RaltaRix.Adapters.Web.Universal.Common;
@@ -50,6 +51,33 @@ namespace Torrovio.Tests
         {
             Assert.Equal(Environment.UserName + "\\Chrome", ChromiumPolicyPathParser.ExpandVariables("${USER_NAME}\\Chrome", true));
             Assert.Equal(Environment.MachineName + "\\${unknown}", ChromiumPolicyPathParser.ExpandVariables("${machine_name}\\${unknown}", true));
+        }
+
+        // The window list itself comes from user32 (EnumWindows), which Mono does not provide; the rule a
+        // browser window's size and place are compared by runs anywhere.
+        private sealed class ScaledWindowFinder : BrowserWindowFinder
+        {
+            public ScaledWindowFinder() : base(null, false, false)
+            {
+            }
+
+            public bool AreSame(int scaled, int unscaled, bool horizontal, Point scaleFactor)
+            {
+                return AreDimensionsSameWithScaling_Internal(scaled, unscaled, horizontal, 5, scaleFactor);
+            }
+        }
+
+        [Fact]
+        public void BrowserWindowDimensionsMatchWithinToleranceOfTheScaleFactor()
+        {
+            var finder = new ScaledWindowFinder();
+            var scale = new Point(15000, 10000); // 150% across, 100% down
+
+            Assert.True(finder.AreSame(1200, 800, true, scale));
+            Assert.True(finder.AreSame(1205, 800, true, scale));
+            Assert.False(finder.AreSame(1206, 800, true, scale));
+            Assert.True(finder.AreSame(800, 800, false, scale));
+            Assert.False(finder.AreSame(1200, 800, false, scale));
         }
     }
 }
