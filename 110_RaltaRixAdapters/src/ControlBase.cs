@@ -116,6 +116,23 @@ namespace RaltaRix.Adapters
 			get { return mIsCreated; }
 		}
 
+		/// <summary>Waits up to <see cref="Timeout"/> ms for the control to be created.</summary>
+		/// <returns>Whether the control is created.</returns>
+		public bool WaitForCreate()
+		{
+			return WaitForCreate(Timeout);
+		}
+
+		/// <summary>Waits up to the given ms for the control to be created.</summary>
+		/// <returns>Whether the control is created.</returns>
+		public virtual bool WaitForCreate(int milliseconds)
+		{
+			if (IsCreated)
+				return true;
+			mCreatedHandle.WaitOne(milliseconds);
+			return IsCreated;
+		}
+
 		[Browsable(false)]
 		public virtual bool CanMatch
 		{
@@ -341,23 +358,6 @@ namespace RaltaRix.Adapters
 		public WaitHandle WaitHandle
 		{
 			get { return mCreatedHandle; }
-		}
-
-		/// <summary>Waits up to <see cref="Timeout"/> ms for the control to be created.</summary>
-		/// <returns>Whether the control is created.</returns>
-		public bool WaitForCreate()
-		{
-			return WaitForCreate(Timeout);
-		}
-
-		/// <summary>Waits up to the given ms for the control to be created.</summary>
-		/// <returns>Whether the control is created.</returns>
-		public virtual bool WaitForCreate(int milliseconds)
-		{
-			if (IsCreated)
-				return true;
-			mCreatedHandle.WaitOne(milliseconds);
-			return IsCreated;
 		}
 
 		protected virtual void OnCreated(EventArgs args)
