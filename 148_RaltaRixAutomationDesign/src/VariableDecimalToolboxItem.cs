@@ -9,7 +9,6 @@ using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
 using RaltaRix;
 using RaltaRix.Design;
-using DesignUtils = RaltaRix.Utils.ReflectionUtils;
 
 namespace RaltaRix.Automation.Design
 {

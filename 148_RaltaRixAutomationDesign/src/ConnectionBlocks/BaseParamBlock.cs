@@ -23,7 +23,6 @@ using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RaltaRix.Services;
 using RaltaRix.Utils;
-using Assert = RaltaRix.Utils.Assert;
 
 namespace RaltaRix.Automation.Design.ConnectionBlocks
 {
