@@ -149,20 +149,21 @@ namespace Torrovio.Tests
             var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
             var product = typeof(ServiceLibraryCreator).Assembly;
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
-            // the runtime's other startup services, run after the legacy one, wait on services nothing registers yet (ITaskRunner...);
+            // the runtime's other startup services, run after the legacy one, the type resolution and the component dictionary, wait on
+            // services nothing registers yet (ITaskRunner...) or that RegistrationService<T> registers;
             // Runtime implements IRuntimeWindowService, which names WPF's Window: Mono cannot load its type
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
-                || c.TypeName != typeof(LegacyStartupInitialization).FullName && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
+                || !new[] { typeof(LegacyStartupInitialization), typeof(global::Torrovio.Runtime.Core.Services.RuntimeComponentDictionary), typeof(global::RaltaRix.TypeManagement.TypeResolutionService) }.Any(t => t.FullName == c.TypeName)
+                    && c.SingletonEntries.Any() && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
 
-            // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager
+            // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager, then
+            // starts the runtime's one component dictionary (built through the runtime options, started through the component info
+            // service); a failed start throws
             loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
 
             Assert.IsType<global::RaltaRix.Server.Client.Services.ConnectionManagerService>(global::RaltaRix.Server.RaltaRixServerHelper.ConnectionManagerService);
-            // the runtime program hands its start options to the container's options service (App.OnStartup)
-            var options = new global::Torrovio.Runtime.Core.RuntimeOptions();
-            container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeOptionsService>().SetOptions(options);
-            Assert.Same(options, container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeOptionsService>().GetOptions());
+            Assert.Same(container.GetInstance<global::Torrovio.Core.ComponentServices.IComponentDictionaryService>(), container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeComponentDictionary>());
         }
 
         [Fact]
