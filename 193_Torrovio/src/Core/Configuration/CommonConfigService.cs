@@ -15,8 +15,9 @@ namespace Torrovio.Core.Configuration
     /// <c>&lt;Manifest&gt;&lt;ServerConfiguration&gt;&lt;Servers&gt;&lt;Server name="RobotManager" enabled="true" baseURL="..." proxyAddress="..." .../&gt;</c>.
     /// The attributes of a server other than those four are its options.
     /// </summary>
+    [Service(typeof(ICommonConfigLoaderService), ServiceType.Singleton, SupportedContainers.All)]
     [Service(typeof(ICommonConfigService), ServiceType.Singleton, SupportedContainers.All)]
-    public class CommonConfigService : ICommonConfigService
+    public class CommonConfigService : ICommonConfigLoaderService, ICommonConfigService
     {
         private const string COMMON_CONFIG_FILE_NAME = "CommonConfig.xml";
         private const string COMMON_FOLDER = "Dalrera";
@@ -42,6 +43,9 @@ namespace Torrovio.Core.Configuration
         /// The path of the common config file.
         /// </summary>
         public string FilePath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), COMMON_FOLDER, COMMON_CONFIG_FILE_NAME);
+
+        /// <inheritdoc/>
+        public string GetCommonConfigFilePath() => FilePath;
 
         /// <inheritdoc/>
         public bool ConfigurationFileIsValid
