@@ -265,12 +265,15 @@ namespace Torrovio.Updater.TypeManagement
                 var dotnetName = latestNetCoreVersion.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).Last();
 
                 // Get the windows dektop folder
-                var windowsDesktopRoot = Path.Combine(latestNetCoreVersion, @"..\..\");
-                string latestWindowsDesktop = Path.GetFullPath(Directory.GetDirectories(windowsDesktopRoot, "*WindowsDesktop.App*", SearchOption.TopDirectoryOnly).First());
+                var windowsDesktopRoot = Path.Combine(latestNetCoreVersion, "..", "..");
+                string latestWindowsDesktop = Directory.GetDirectories(windowsDesktopRoot, "*WindowsDesktop.App*", SearchOption.TopDirectoryOnly).FirstOrDefault();
+                // .NET Framework has no Windows Desktop runtime: its WPF assemblies stand in the framework folder's WPF subfolder.
+                string desktopFolder = latestWindowsDesktop != null ? Path.Combine(Path.GetFullPath(latestWindowsDesktop), dotnetName) : Path.Combine(latestNetCoreVersion, "WPF");
 
                 // Add the assemblies from the framework folder + windows desktop (so we can load winforms, wpf, etc.) to the reflection only context
                 mQualifiedFiles.AddRange(Directory.GetFiles(latestNetCoreVersion, "*.dll"));
-                mQualifiedFiles.AddRange(Directory.GetFiles(Path.Combine(latestWindowsDesktop, dotnetName), "*.dll"));
+                if (Directory.Exists(desktopFolder))
+                    mQualifiedFiles.AddRange(Directory.GetFiles(desktopFolder, "*.dll"));
 
                 // Also add the assemblies from the assembly path folder
                 mQualifiedFiles.AddRange(Directory.GetFiles(Path.GetDirectoryName(assemblyPath), "*.dll"));
