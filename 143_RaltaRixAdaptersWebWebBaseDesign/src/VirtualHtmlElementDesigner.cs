@@ -47,6 +47,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
     using RaltaRix.Adapters.Windows;
     using RaltaRix.Adapters.Virtual.EndpointDesignTimeContracts;
     using RaltaRix.Adapters.Web.WebBase.Targets.Collections;
+    using IObjectExplorerService = Torrovio.Design.Services.IObjectExplorerUIService;
 
     #endregion
 

@@ -15,6 +15,7 @@ using RaltaRix;
 using RaltaRix.Design;
 using Torrovio.Exceptions;
 using Torrovio.RaltaRix.Services;
+using IObjectExplorerService = Torrovio.Design.Services.IObjectExplorerUIService;
 
 namespace RaltaRix.Adapters.Web.Design.TableDesign
 {
