@@ -46,7 +46,7 @@ namespace Torrovio.UIAutomation.ControlWrappers
       }
 
       //Factory Methods
-      internal UIAutomationControlWrapper(UIAutomationClient.IUIAutomationElement element, IpcUri parentUri, UIAutomationDialogMonitor dialogMonitor, RaltaRix.Adapters.Windows.IWindowsAdapter adapter)
+      internal UIAutomationControlWrapper(UIAutomationClient.IUIAutomationElement element, IpcUri parentUri, UIAutomationDialogMonitor dialogMonitor, global::RaltaRix.Adapters.Windows.IWindowsAdapter adapter)
       {
          if (element == null)
             throw new ArgumentNullException("element");
@@ -613,7 +613,7 @@ namespace Torrovio.UIAutomation.ControlWrappers
 
       #region Protected Fields
       // The adapter that owns this control
-      protected RaltaRix.Adapters.Windows.IWindowsAdapter Adapter { get; set; }
+      protected global::RaltaRix.Adapters.Windows.IWindowsAdapter Adapter { get; set; }
       #endregion Protected Fields
 
       #region Private and Protected Methods

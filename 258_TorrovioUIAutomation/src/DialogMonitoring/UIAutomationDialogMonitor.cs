@@ -9,6 +9,7 @@ using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters;
 using Torrovio.UIAutomation.EventHandlers;
 using RaltaRix.Adapters.Windows;
+using WindowEventHandler = Torrovio.UIAutomation.EventHandlers.WindowEventHandler;
 
 namespace Torrovio.UIAutomation.DialogMonitoring
 {
