@@ -190,5 +190,39 @@ namespace Torrovio.Tests
             Assert.False(rule.IsMatch((ITarget)control));
             Assert.Equal(2, rule.Calls);
         }
+
+        private sealed class DocumentTarget : global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl
+        {
+            public ITarget Up;
+            public override ITarget ParentTarget => Up;
+            public override string Text => "Invoice 42";
+        }
+
+        private sealed class DocumentDesigner : global::RaltaRix.Adapters.Web.WebBase.Design.UIAutomation.VirtualUIAutomationDocumentTargetDesigner
+        {
+            public readonly IDesignerHost Host = Mock.Of<IDesignerHost>(h => h.Container == new System.ComponentModel.Container());
+            protected override IDesignerHost DesignerHost => Host;
+            public string UniqueName() => CreateUniqueName();
+        }
+
+        [Fact]
+        public void ABrowserDocumentIsNamedDocumentOnlyInsideAPrintDialog()
+        {
+            var dialog = (ITarget)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(
+                typeof(global::RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation.Dialogs.VirtualBrowserPrintDialogTarget));
+            GC.SuppressFinalize(dialog);
+            var pane = new Mock<ITarget>();
+            pane.Setup(t => t.ParentTarget).Returns(dialog);
+
+            var printed = new DocumentTarget { Up = pane.Object };
+            var designer = new DocumentDesigner();
+            designer.Initialize(printed);
+            Assert.Equal("Document", designer.UniqueName());
+
+            var page = new DocumentTarget { Up = new Mock<ITarget>().Object };
+            designer = new DocumentDesigner();
+            designer.Initialize(page);
+            Assert.Equal("Invoice42", designer.UniqueName());
+        }
     }
 }
