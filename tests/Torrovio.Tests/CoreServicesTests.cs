@@ -139,8 +139,8 @@ namespace Torrovio.Tests
         {
             // as RuntimeRegistrationService.RegisterRequiredServices builds the runtime container, less what needs WPF, which Mono
             // lacks: RegistrationService<T> itself (of its [Registration] classes, DialogService and MainWindowService, which hold
-            // WPF windows, stand as none), the reflection-only loader (it reads the .NET WindowsDesktop runtime folder) and
-            // WpfUIService (a mock of the UI service stands in)
+            // WPF windows, stand as none) and WpfUIService (a mock of the UI service stands in); the library is read from the loaded
+            // product, as Mono's CustomAttributeData does not read the attributes of the reflection-only (MetadataLoadContext) types
             var container = new DIContainer();
             container.RegisterCoreServices();
             container.AddSingleton<IDialogService>(() => null, false);
@@ -149,16 +149,63 @@ namespace Torrovio.Tests
             var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
             var product = typeof(ServiceLibraryCreator).Assembly;
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
-            // the runtime's other startup services, run after the legacy one, wait on services nothing registers yet (ITaskRunner...);
-            // Runtime is registered as IRuntimeWindowService, which it does not implement (with it, its WPF members fail under Mono)
+            // the runtime's other startup services, run after the legacy one, the type resolution and the component dictionary, wait on
+            // services nothing registers yet (ITaskRunner...) or that RegistrationService<T> registers;
+            // Runtime implements IRuntimeWindowService, which names WPF's Window: Mono cannot load its type
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
-                || c.TypeName != typeof(LegacyStartupInitialization).FullName && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
+                || !new[] { typeof(LegacyStartupInitialization), typeof(global::Torrovio.Runtime.Core.Services.RuntimeComponentDictionary), typeof(global::RaltaRix.TypeManagement.TypeResolutionService) }.Any(t => t.FullName == c.TypeName)
+                    && c.SingletonEntries.Any() && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
 
-            // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager
+            // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager, then
+            // starts the runtime's one component dictionary (built through the runtime options, started through the component info
+            // service); a failed start throws
             loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
 
             Assert.IsType<global::RaltaRix.Server.Client.Services.ConnectionManagerService>(global::RaltaRix.Server.RaltaRixServerHelper.ConnectionManagerService);
+            Assert.Same(container.GetInstance<global::Torrovio.Core.ComponentServices.IComponentDictionaryService>(), container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeComponentDictionary>());
+        }
+
+        [Fact]
+        public void ReflectionOnlyLoaderResolvesAgainstTheFrameworkFolderWhereNoWindowsDesktopRuntimeStands()
+        {
+            // .NET Framework (and Mono) has no WindowsDesktop.App runtime folder: the framework folder and its WPF subfolder serve
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            new BootstrapServiceLoader().LoadBootstrapServices(container);
+            using (var loader = container.GetInstance<IReflectionOnlyAssemblyLoader>())
+            {
+                Assert.NotNull(loader.LoadByName(typeof(ServiceLibraryCreator).Assembly.GetName().Name));
+                Assert.Contains(loader.GetAssemblyNames(true), f => Path.GetFileName(f) == "mscorlib.dll");
+            }
+        }
+
+        [Fact]
+        public void EveryServiceClassImplementsWhatItIsRegisteredAs()
+        {
+            // the container refuses a class registered as an interface it does not implement, and with it the whole container
+            Type[] types;
+            try { types = typeof(ServiceLibraryCreator).Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var wrong = types.SelectMany(t => CustomAttributeData.GetCustomAttributes(t).Where(a => a.AttributeType == typeof(ServiceAttribute))
+                .Select(a => (Type)a.ConstructorArguments[0].Value).Where(i => !i.IsAssignableFrom(t)).Select(i => t.FullName + " as " + i.FullName));
+            Assert.Empty(wrong);
+        }
+
+        [Fact]
+        public void ServerConnectionServiceStandsInTheContainersOfTheConnectionManagerItWraps()
+        {
+            var entries = Creator().CreateLibraryForAssembly(new AssemblyView(true, typeof(ServerConnectionService),
+                typeof(global::RaltaRix.Server.Client.Services.ConnectionManagerService))).AssemblyEntries.Single().ClassEntries;
+            Assert.Equal(entries[1].SingletonEntries.Single().SupportedContainers, entries[0].SingletonEntries.Single().SupportedContainers);
+        }
+
+        [Fact]
+        public void ConfigurationNamedByFileNameAloneIsReadFromTheUserLocation()
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            var path = container.GetInstance<IConfigurationService>().GetUserPath<global::Torrovio.Applications.Recording.Models.RecordersTargetConfig>();
+            Assert.Equal("RecordersTargetConfig.json", Path.GetFileName(path));
         }
 
         [Fact]
