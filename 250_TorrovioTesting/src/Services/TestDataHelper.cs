@@ -8,9 +8,7 @@ using RaltaRix.Serialization;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Design;
 using Torrovio.Design.Models;
-using Torrovio.CoreShared;
 using Torrovio.Shared;
-using Torrovio.Studio.Shared.Extensions;
 using Torrovio.Testing.Models;
 using Newtonsoft.Json;
 
@@ -247,7 +245,7 @@ namespace Torrovio.Testing.Services
 
         private void SetValueText(ParamTestData paramTestData)
         {
-            paramTestData.ValueText = paramTestData.Value == null ? null : mSerializerService.Serialize(paramTestData.Value, SerializationType.Json);
+            paramTestData.ValueText = paramTestData.Value == null ? null : mSerializerService.Serialize(paramTestData.Value, SerializationType.None);
         }
 
         private void SetValue(ParamTestData paramTestData)
