@@ -18,7 +18,6 @@ namespace Torrovio.Testing.Models
         public AIGenerated AIGenerationStatus { get; set; }
         public bool AdvancedConditionEnabled { get; set; }
         public string AdvancedConditionalExpression { get; set; }
-        [JsonIgnore]
         public bool IsExpressionValid { get; set; }
         public List<ComponentIdentity> SupportedEnvironments { get; } = new List<ComponentIdentity>();
         [JsonIgnore]
