@@ -146,21 +146,27 @@ namespace Torrovio.Tests
             container.AddSingleton<IDialogService>(() => null, false);
             container.AddSingleton<IMainWindowService>(() => null, false);
             container.AddSingleton(() => new Moq.Mock<System.Windows.Forms.Design.IUIService>().Object);
+            // nothing registers the runtime program's UI thread invoker yet (the termination service behind the shutdown listener needs it)
+            container.AddSingleton(() => new Moq.Mock<IUIThreadInvoker>().Object);
             var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
             var product = typeof(ServiceLibraryCreator).Assembly;
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
-            // the runtime's other startup services, run after the legacy one, the type resolution and the component dictionary, wait on
-            // services nothing registers yet (ITaskRunner...) or that RegistrationService<T> registers;
+            // the runtime's other startup services, run after the legacy one, the type resolution, the component dictionary, the external
+            // shutdown listener and the test result monitor, wait on services nothing registers yet or that RegistrationService<T> registers;
             // Runtime implements IRuntimeWindowService, which names WPF's Window: Mono cannot load its type
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
-                || !new[] { typeof(LegacyStartupInitialization), typeof(global::Torrovio.Runtime.Core.Services.RuntimeComponentDictionary), typeof(global::RaltaRix.TypeManagement.TypeResolutionService) }.Any(t => t.FullName == c.TypeName)
+                || !new[] { typeof(LegacyStartupInitialization), typeof(global::Torrovio.Runtime.Core.Services.RuntimeComponentDictionary), typeof(global::RaltaRix.TypeManagement.TypeResolutionService),
+                    typeof(global::Torrovio.Runtime.Core.Services.ExternalShutdownService), typeof(global::Torrovio.Autopilot.Design.Services.TestResultMonitor) }.Any(t => t.FullName == c.TypeName)
                     && c.SingletonEntries.Any() && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
 
             // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager, then
             // starts the runtime's one component dictionary (built through the runtime options, started through the component info
-            // service); a failed start throws
+            // service), the listener for an external shutdown (on a task of the task runner) and the test result monitor (on an event of
+            // the sync event factory); a failed start throws
             loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
+            container.GetInstance<global::Torrovio.Runtime.Core.Services.IExternalShutdownService>().StopListening();
+            container.GetInstance<global::Torrovio.Autopilot.Design.Services.ITestResultMonitor>().TestDone();
 
             Assert.IsType<global::RaltaRix.Server.Client.Services.ConnectionManagerService>(global::RaltaRix.Server.RaltaRixServerHelper.ConnectionManagerService);
             Assert.Same(container.GetInstance<global::Torrovio.Core.ComponentServices.IComponentDictionaryService>(), container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeComponentDictionary>());

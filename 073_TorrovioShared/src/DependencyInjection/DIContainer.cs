@@ -82,7 +82,7 @@ namespace Torrovio.Shared.DependencyInjection
         #region Setup
 
         /// <summary>
-        /// Registers the shared services (logging, files, persistence, configuration, feature switches, waits) as
+        /// Registers the shared services (logging, files, persistence, configuration, feature switches, waits, tasks) as
         /// singletons, each only where the service is not added yet, so a service registered before stays.
         /// </summary>
         public void RegisterCoreServices()
@@ -113,6 +113,8 @@ namespace Torrovio.Shared.DependencyInjection
                 yield return Core<IDirectoryService, Torrovio.Shared.System.Services.DirectoryService>();
                 yield return Core<IWaitService, Torrovio.Shared.System.Services.WaitService>();
                 yield return Core<IPauseService, Torrovio.Shared.System.Services.PauseService>();
+                yield return Core<ISyncEventFactory, Torrovio.Shared.System.Services.SyncEventFactory>();
+                yield return Core<ITaskRunner, Torrovio.Shared.System.Services.TaskRunner>();
                 yield return Core<IZipFileFactory, Torrovio.Shared.System.Services.ZipFileFactory>();
                 yield return Core<ISerializerService, Torrovio.Shared.Persistence.SerializerService>();
                 yield return Core<IConversionService, Torrovio.Shared.Persistence.ConversionService>();
