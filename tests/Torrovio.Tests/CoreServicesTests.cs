@@ -232,6 +232,21 @@ namespace Torrovio.Tests
             Assert.False(service.CheckEquality(new List<int> { 1, 3 }, new List<int> { 1 }, false));
         }
 
+        [Fact]
+        public void AutoResetEventKeepsItsSignalWhenAskedWhetherItIsSet()
+        {
+            using (var autoReset = new global::Torrovio.Shared.System.Services.SyncEventFactory().CreateAutoResetEvent(false))
+            {
+                Assert.False(autoReset.IsSet);
+                autoReset.Set();
+                Assert.True(autoReset.IsSet);
+                Assert.True(autoReset.Wait(0));
+                // the wait took the signal
+                Assert.False(autoReset.IsSet);
+                Assert.False(autoReset.Wait(0));
+            }
+        }
+
         public enum Sample
         {
             [Description("Described value")]
