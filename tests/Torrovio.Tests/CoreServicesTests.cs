@@ -157,7 +157,8 @@ namespace Torrovio.Tests
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
                 || !new[] { typeof(LegacyStartupInitialization), typeof(global::Torrovio.Runtime.Core.Services.RuntimeComponentDictionary), typeof(global::RaltaRix.TypeManagement.TypeResolutionService),
-                    typeof(global::Torrovio.Runtime.Core.Services.ExternalShutdownService), typeof(global::Torrovio.Autopilot.Design.Services.TestResultMonitor) }.Any(t => t.FullName == c.TypeName)
+                    typeof(global::Torrovio.Runtime.Core.Services.ExternalShutdownService), typeof(global::Torrovio.Autopilot.Design.Services.TestResultMonitor),
+                    typeof(global::RaltaRix.Automation.Runtime.ClonedInstanceBroker), typeof(global::Torrovio.Core.RaltaRixServices.ComponentIndexService) }.Any(t => t.FullName == c.TypeName)
                     && c.SingletonEntries.Any() && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
 
             // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager, then
@@ -167,6 +168,8 @@ namespace Torrovio.Tests
             loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
             container.GetInstance<global::Torrovio.Runtime.Core.Services.IExternalShutdownService>().StopListening();
             container.GetInstance<global::Torrovio.Autopilot.Design.Services.ITestResultMonitor>().TestDone();
+            // the cloned instance broker, started with the component index, is one for all who ask
+            Assert.Same(container.GetInstance<global::RaltaRix.Automation.IClonedInstanceBroker>(), container.GetInstance<global::RaltaRix.Services.ICloningService>());
 
             Assert.IsType<global::RaltaRix.Server.Client.Services.ConnectionManagerService>(global::RaltaRix.Server.RaltaRixServerHelper.ConnectionManagerService);
             Assert.Same(container.GetInstance<global::Torrovio.Core.ComponentServices.IComponentDictionaryService>(), container.GetInstance<global::Torrovio.Runtime.Core.Services.IRuntimeComponentDictionary>());
