@@ -612,7 +612,7 @@ namespace Torrovio.RaltaRix
         DesignRunActiveLink = Designer,
         DesignSurface = Designer,
         DesignTime = Designer,
-        DesignTimeApplication = Designer | StudioRuntime,
+        DesignTimeApplication = Designer | RuntimeEngine,
         DesignerContainer = Designer,
         DesignerHost = Designer,
         DesignerOnly = Designer,
