@@ -152,7 +152,7 @@ namespace Torrovio.Tests
             var product = typeof(ServiceLibraryCreator).Assembly;
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
             // the runtime's other startup services, run after the legacy one, the type resolution, the component dictionary, the external
-            // shutdown listener and the test result monitor, wait on services nothing registers yet or that RegistrationService<T> registers;
+            // shutdown listener, the test result monitor, the cloned instance broker and the component index, wait on services nothing registers yet or that RegistrationService<T> registers;
             // Runtime implements IRuntimeWindowService, which names WPF's Window: Mono cannot load its type
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
@@ -163,8 +163,8 @@ namespace Torrovio.Tests
 
             // loading the runtime services runs LegacyStartupInitialization, which asks the container for the connection manager, then
             // starts the runtime's one component dictionary (built through the runtime options, started through the component info
-            // service), the listener for an external shutdown (on a task of the task runner) and the test result monitor (on an event of
-            // the sync event factory); a failed start throws
+            // service), the listener for an external shutdown (on a task of the task runner), the test result monitor (on an event of
+            // the sync event factory) and the cloned instance broker (over the component index); a failed start throws
             loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
             container.GetInstance<global::Torrovio.Runtime.Core.Services.IExternalShutdownService>().StopListening();
             container.GetInstance<global::Torrovio.Autopilot.Design.Services.ITestResultMonitor>().TestDone();
