@@ -174,5 +174,46 @@ namespace Torrovio.Tests
             Assert.Equal(99, filter.RetryRejectedCall(IntPtr.Zero, 0, 2));
             Assert.Equal(-1, filter.RetryRejectedCall(IntPtr.Zero, 0, 1));
         }
+            [Fact]
+        public void DiagnosticTracesGoToTheHostsLoggerByLevelAndAreAnnounced()
+        {
+            var logger = new Moq.Mock<Torrovio.Shared.ILogger>();
+            logger.Setup(l => l.LogLevels).Returns(new Dictionary<string, Torrovio.Shared.LogLevel> { ["Web"] = Torrovio.Shared.LogLevel.Warn });
+            var announced = new List<global::RaltaRix.Diagnostics.LogMessageEventArgs>();
+            EventHandler<global::RaltaRix.Diagnostics.LogMessageEventArgs> onLogged = (s, e) => { if (e.Message.StartsWith("diag-test")) announced.Add(e); };
+            global::RaltaRix.Diagnostics.Diagnostic.MessageLogged += onLogged;
+            global::RaltaRix.Diagnostics.Diagnostic.Logger = logger.Object;
+            try
+            {
+                global::RaltaRix.Diagnostics.Diagnostic.TraceError("Web", "diag-test boom", "details");
+                global::RaltaRix.Diagnostics.Diagnostic.TraceVerbose("Web", "diag-test step");
+
+                logger.Verify(l => l.LogError("Web", "Web - diag-test boom, Verbose Message: details"));
+                logger.Verify(l => l.LogDebug("Web", "Web - diag-test step"));
+                Assert.Equal(new[] { "Error", "Verbose" }, announced.Select(a => a.MessageType.ToString()));
+                Assert.Equal("Warning", global::RaltaRix.Diagnostics.Diagnostic.LogLevels["Web"].ToString());
+            }
+            finally
+            {
+                global::RaltaRix.Diagnostics.Diagnostic.Logger = null;
+                global::RaltaRix.Diagnostics.Diagnostic.MessageLogged -= onLogged;
+            }
+            Assert.Empty(global::RaltaRix.Diagnostics.Diagnostic.LogLevels);
+        }
+
+        public class Sample
+        {
+            public string Name { get; set; }
+        }
+
+        [Fact]
+        public void JsonHelperKeepsTheTypesOfWhatItSerializes()
+        {
+            var json = JsonHelper.Serialize(new List<object> { new Sample { Name = "x" }, "a" });
+            var back = Assert.IsType<List<object>>(JsonHelper.Deserialize(json));
+            Assert.Equal("x", Assert.IsType<Sample>(back[0]).Name);
+            Assert.Equal(string.Empty, JsonHelper.Serialize(null));
+            Assert.Null(JsonHelper.Deserialize<List<object>>(""));
+        }
     }
 }
