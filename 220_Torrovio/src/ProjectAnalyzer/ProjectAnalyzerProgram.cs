@@ -20,7 +20,7 @@ namespace Torrovio.ProjectAnalyzer
 		/// Loaded by name at startup; if it cannot be loaded, the exception reaches the catch in
 		/// Start and the exit code is -1.
 		/// </summary>
-		private const string SHELL_ASSEMBLY = "Torrovio.RobotStudio";
+		private const string SHELL_ASSEMBLY = "Torrovio.Product";
 
 		/// <summary>
 		/// Failures use negative codes or 4 and 5. Codes 0 to 3 give the highest severity that was

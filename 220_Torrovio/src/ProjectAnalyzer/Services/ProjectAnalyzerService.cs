@@ -155,7 +155,7 @@ namespace Torrovio.ProjectAnalyzer.Services
 							if(ignoreWarning) continue;
 							report.WarningCount++;
 							break;
-						case ViolationSeverity.Info:
+						case ViolationSeverity.Information:
 							if(ignoreInfo) continue;
 							report.InformationCount++;
 							break;
