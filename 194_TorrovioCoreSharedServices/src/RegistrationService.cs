@@ -56,7 +56,7 @@ namespace Torrovio.Core.Shared.Services
 
             foreach (var assembly in GetQualifiedAssemblies(assemblies, false))
             {
-                var classTypes = assembly.GetExportedTypes()
+                var classTypes = GetLoadableTypes(assembly, true)
                     .Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<RegistrationAttribute>(false).Any());
 
                 foreach (var type in classTypes)
@@ -136,12 +136,12 @@ namespace Torrovio.Core.Shared.Services
         {
             foreach (var assembly in GetQualifiedAssemblies(assemblies, true))
             {
-                var types = assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && !t.IsAbstract);
+                var types = GetLoadableTypes(assembly, false).Where(t => t.IsClass && t.IsPublic && !t.IsAbstract);
 
                 var viewModelTypes = types.Where(t => typeof(BindableBase).IsAssignableFrom(t) && t.Name.EndsWith("ViewModel")).ToList();
                 viewModelTypes.ForEach(t => Container.AddTransient(t));
 
-                var windowTypes = types.Where(t => typeof(Window).IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
+                var windowTypes = types.Where(t => sWindowType != null && sWindowType.IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
                 windowTypes.ForEach(t => Container.AddTransient(t));
             }
 
@@ -162,7 +162,7 @@ namespace Torrovio.Core.Shared.Services
         {
             return new List<Assembly>()
             {
-                typeof(Torrovio.Core.UI.Controls.TorrovioWindow).Assembly
+                typeof(RegistrationService<T>).Assembly
             };
         }
 
@@ -210,7 +210,7 @@ namespace Torrovio.Core.Shared.Services
             {
                 Assembly.GetExecutingAssembly(),
                 typeof(RegistrationService<T>).Assembly,
-                typeof(Torrovio.Core.UI.Controls.TorrovioWindow).Assembly,
+                typeof(RegistrationService<T>).Assembly,
                 Assembly.GetEntryAssembly()
             };
 
@@ -232,6 +232,37 @@ namespace Torrovio.Core.Shared.Services
             return coreAssemblies.Where(a => a != null).Distinct();
         }
 
+        /// <summary>
+        /// The types of the assembly that load: the library also holds WPF types, which a runtime
+        /// without WPF (Mono) cannot load.
+        /// </summary>
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly, bool exportedOnly)
+        {
+            try
+            {
+                return exportedOnly ? assembly.GetExportedTypes() : assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null && (!exportedOnly || t.IsVisible) && IsLoadable(t));
+            }
+        }
+
+        /// <summary>
+        /// False for a type whose fields or bases name WPF types where WPF is missing.
+        /// </summary>
+        private static bool IsLoadable(Type type)
+        {
+            try
+            {
+                return typeof(object).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
         private Type GetGenericServiceType(Type interfaceType, Type type)
         {
             if (interfaceType.IsGenericType && type.IsGenericType)
@@ -251,7 +282,12 @@ namespace Torrovio.Core.Shared.Services
 
         #region Private Fields
 
-        // The core UI classes stand in this library, not in an assembly of their own.
+        // WPF's Window, named by its assembly, so that a runtime without WPF (Mono) finds no window type
+        // instead of failing.
+        private static readonly Type sWindowType = Type.GetType("System.Windows.Window, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", false);
+
+        // The core UI classes stand in this library, not in an assembly of their own; it is named through this
+        // class, since TorrovioWindow (a WPF window) cannot be loaded where WPF is missing (Mono).
 
         #endregion Private Fields
     }
