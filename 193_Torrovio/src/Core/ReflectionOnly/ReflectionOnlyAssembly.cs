@@ -24,7 +24,9 @@ namespace Torrovio.Core.ReflectionOnly
                 throw new ArgumentNullException(nameof(assembly));
             }
 
-            mAttributeTypeNames = CustomAttributeData.GetCustomAttributes(assembly).Select(a => a.AttributeType.FullName).ToList();
+            // Asked of the assembly and its types themselves, and the attribute type read from its constructor: Mono's
+            // static CustomAttributeData.GetCustomAttributes and AttributeType serve runtime assemblies and types only.
+            mAttributeTypeNames = assembly.GetCustomAttributesData().Select(a => a.Constructor.DeclaringType.FullName).ToList();
             mAssemblyFullName = assembly.FullName;
             mAssemblyName = assembly.GetName();
             mTypes = assembly.GetTypes().ToList();
@@ -34,8 +36,8 @@ namespace Torrovio.Core.ReflectionOnly
             {
                 if (!compilerGeneratedTypes.Contains(type))
                 {
-                    var attributes = CustomAttributeData.GetCustomAttributes(type);
-                    if (!attributes.Any(a => a.AttributeType.Name.Equals("CompilerGeneratedAttribute")))
+                    var attributes = type.GetCustomAttributesData();
+                    if (!attributes.Any(a => a.Constructor.DeclaringType.Name.Equals("CompilerGeneratedAttribute")))
                     {
                         continue;
                     }

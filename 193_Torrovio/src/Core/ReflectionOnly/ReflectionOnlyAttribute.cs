@@ -15,7 +15,7 @@ namespace Torrovio.Core.ReflectionOnly
             mAttributeData = attributeData ?? throw new ArgumentNullException(nameof(attributeData));
         }
 
-        public string AttributeTypeName => mAttributeData.AttributeType.FullName;
+        public string AttributeTypeName => mAttributeData.Constructor.DeclaringType.FullName;
 
         public object GetConstructorParamValue(int position)
         {

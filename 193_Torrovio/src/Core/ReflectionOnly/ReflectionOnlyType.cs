@@ -19,7 +19,9 @@ namespace Torrovio.Core.ReflectionOnly
             Type = type ?? throw new ArgumentNullException(nameof(type));
 
             FullName = type.FullName;
-            mAttributes = CustomAttributeData.GetCustomAttributes(type);
+            // Asked of the type itself, and the attribute type read from its constructor: Mono's static
+            // CustomAttributeData.GetCustomAttributes and AttributeType serve runtime types only.
+            mAttributes = type.GetCustomAttributesData();
             mAttributesData = type.GetCustomAttributesData();
         }
 
@@ -31,7 +33,7 @@ namespace Torrovio.Core.ReflectionOnly
 
         public bool HasAttribute<T>()
         {
-            return mAttributes.Any(a => a.AttributeType.FullName == typeof(T).FullName);
+            return mAttributes.Any(a => a.Constructor.DeclaringType.FullName == typeof(T).FullName);
         }
 
         public IEnumerable<IReflectionOnlyAttribute> GetAttributes()
@@ -41,7 +43,7 @@ namespace Torrovio.Core.ReflectionOnly
 
         public IEnumerable<IReflectionOnlyAttribute> GetAttributes<T>()
         {
-            return mAttributesData.Where(ad => ad.AttributeType.FullName == typeof(T).FullName)
+            return mAttributesData.Where(ad => ad.Constructor.DeclaringType.FullName == typeof(T).FullName)
                 .Select(ad => new ReflectionOnlyAttribute(ad));
         }
     }
