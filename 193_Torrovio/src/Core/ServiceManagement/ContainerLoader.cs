@@ -401,7 +401,7 @@ namespace Torrovio.Core.ServiceManagement
             }
 
             var serviceClassType = assembly.GetType(classEntry.TypeName);
-            if (serviceClassType == null)
+            if (serviceClassType == null || !IsLoadable(serviceClassType))
             {
                 mLogger.LogError<ContainerLoader>(RuntimeLoggerConsts.RUNTIME,
                     $"Error loading service class type: {classEntry.TypeName} Assembly: {assembly.FullName}");
@@ -455,6 +455,24 @@ namespace Torrovio.Core.ServiceManagement
                 container.AddTransient(type, serviceClassType);
                 mLogger.LogDebug<ContainerLoader>(RuntimeLoggerConsts.RUNTIME,
                     $"Transient service registered - Interface: {type.FullName} Service: {serviceClassType.FullName}");
+            }
+        }
+
+        /// <summary>
+        /// False for a class whose fields, bases or methods name WPF types where WPF is missing (Mono):
+        /// such a class is found but cannot be loaded.
+        /// </summary>
+        private static bool IsLoadable(Type type)
+        {
+            try
+            {
+                // its fields and bases first: asking the methods of a class that cannot be laid out fails harder
+                return typeof(object).IsAssignableFrom(type)
+                    && type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
 
