@@ -7,6 +7,7 @@ namespace RaltaRix.Automation
 		Method,
 		Event,
 		EntryExitPoint,
+		Yellow,
 	}
 
 }

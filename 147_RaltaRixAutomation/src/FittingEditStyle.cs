@@ -5,6 +5,9 @@ namespace RaltaRix.Automation
 		Never = 0,
 		Always = 1,
 		WhenNotLinked = 2,
+		ReadWrite = 3,
+		Object = 4,
+		EditableDropDown = 5,
 	}
 
 }

@@ -332,7 +332,7 @@ namespace RaltaRix.Controls
 			mItemPropInfo = RaltaRix.Reflection.Reflector.GetDynamicProperty(TYPED_ITEM, this);
 			if (mItemPropInfo == null)
 			{
-				mItemPropInfo = DynamicMembers.AddProperty(TYPED_ITEM, typeof(object), _readable: true, _writeable: false);
+				mItemPropInfo = DynamicMembers.AddProperty(TYPED_ITEM, typeof(object), canRead: true, canWrite: false);
 			}
 
 			mItemFitting = new DataFitting(InstanceUniqueId, mItemPropInfo, "Item", Site);

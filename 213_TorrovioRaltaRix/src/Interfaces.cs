@@ -59,6 +59,12 @@ namespace Torrovio.RaltaRix
         CitrixContext = 5,
         AutomationSet = 6,
         TestExplorer = 7,
+
+        // Further kinds the project analyzers name; no design component of this version carries them.
+        None = -1,
+        Xpress = 8,
+        ReusableAutomation = 9,
+        ReusableAutomationDefinition = 10,
     }
 
     /// <summary>

@@ -35,6 +35,11 @@ namespace Torrovio.Studio.Shared
 
         IEnumerable<FileInformation> GetAllFiles();
 
+        /// <summary>
+        /// The files under a folder of the workspace.
+        /// </summary>
+        IEnumerable<FileInformation> GetAllFiles(string path);
+
         FileInformation GetFile(string path);
 
         FileInformation GetFileById(string id);

@@ -14,8 +14,8 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using global::RaltaRix.Design;
 
 	[Service(typeof(IApplicationMethodAnalyzer))]
-	[Violation("001", ViolationSeverity.Critical, "Invalid member", "Invalid use of property or method in an application method.", "Assets")]
-	[Violation("161", ViolationSeverity.Critical, "Invalid ASO method", "ASO methods or properties invalid for use in an application method.", "Automation content")]
+	[Violation("001", ViolationSeverity.Error, "Invalid member", "Invalid use of property or method in an application method.", "Assets")]
+	[Violation("161", ViolationSeverity.Error, "Invalid ASO method", "ASO methods or properties invalid for use in an application method.", "Automation content")]
 	public class ApplicationMethodAnalyzer : BaseAutomationAnalyzer, IApplicationMethodAnalyzer
 	{
 		private readonly IScopedAutomationHelper mScopedAutomationHelper;
@@ -56,7 +56,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 
 			List<Violation> result = new List<Violation>();
 
-			if (this.mViolationTypeLoaderService.GetSeverity("001") == ViolationSeverity.Off)
+			if (this.mViolationTypeLoaderService.GetSeverity("001") == ViolationSeverity.Ignore)
 			{
 				return result;
 			}
@@ -75,7 +75,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 					continue;
 				}
 
-				if (this.mScopedExecutionEvaluator.CanExecute(automationModel.Id + string.Empty, instanceType))
+				if (this.mScopedExecutionEvaluator.CanExecute(automationModel.Id + string.Empty, instanceType, null, null))
 				{
 					continue;
 				}

@@ -7,9 +7,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using Torrovio.ProjectAnalysis.Services;
 	using Torrovio.ProjectAnalysis.Models;
 	using Torrovio.RaltaRix;
-	using Torrovio.Core.Types;
 	using System.Runtime.CompilerServices;
-	using Torrovio.Core.Types.Reflector;
 	using global::RaltaRix.Design;
 
 	public abstract class BaseAutomationAnalyzer : IAutomationAnalyzer, IStartupInitialization

@@ -3,7 +3,6 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel.Design;
-	using Torrovio.Core.Types;
 	using Torrovio.Design;
 	using Torrovio.RaltaRix;
 	using Torrovio.Design.Models;
@@ -13,7 +12,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using global::RaltaRix.Design;
 
 	[Service(typeof(IBlockLimitAnalyzer))]
-	[Violation("101", ViolationSeverity.Off, "Exceeds block limit", "Automation exceeds user configured maximum number of blocks.", "Best practices")]
+	[Violation("101", ViolationSeverity.Ignore, "Exceeds block limit", "Automation exceeds user configured maximum number of blocks.", "Best practices")]
 	public class BlockLimitAnalyzer : BaseAutomationAnalyzer, IBlockLimitAnalyzer
 	{
 		private readonly IViolationTypeLoaderService mViolationTypeLoaderService;
@@ -35,7 +34,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 
 			List<Violation> result = new List<Violation>();
 
-			if (this.mViolationTypeLoaderService.GetSeverity("101") == ViolationSeverity.Off)
+			if (this.mViolationTypeLoaderService.GetSeverity("101") == ViolationSeverity.Ignore)
 			{
 				return result;
 			}

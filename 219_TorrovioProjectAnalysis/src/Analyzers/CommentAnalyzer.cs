@@ -4,12 +4,8 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using System.Collections.Generic;
 	using System.ComponentModel.Design;
 	using System.Linq;
-	using Torrovio.Core.Resources;
-	using Torrovio.Core.RobotRuntimeHelper;
 	using Torrovio.Design;
 	using Torrovio.RaltaRix;
-	using Torrovio.RaltaRix.Activities;
-	using Torrovio.RaltaRix.ActivityProxies;
 	using Torrovio.Design.Models;
 	using Torrovio.Design.Services;
 	using Torrovio.ProjectAnalysis.Models;
@@ -17,8 +13,8 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using global::RaltaRix.Design;
 
 	[Service(typeof(ICommentAnalyzer))]
-	[Violation("081", ViolationSeverity.Off, "Comments added", "Automation has comments defined.", "Automation content")]
-	[Violation("082", ViolationSeverity.Off, "Comments not added", "Automation has no comments defined.","Automation content")]
+	[Violation("081", ViolationSeverity.Ignore, "Comments added", "Automation has comments defined.", "Automation content")]
+	[Violation("082", ViolationSeverity.Ignore, "Comments not added", "Automation has no comments defined.","Automation content")]
 	public class CommentAnalyzer : BaseAutomationAnalyzer, ICommentAnalyzer
 	{
 		private readonly IViolationTypeLoaderService mViolationTypeLoaderService;
@@ -38,12 +34,12 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 
 			List<Violation> violations = new List<Violation>();
 
-			if (mViolationTypeLoaderService.GetSeverity("081") != ViolationSeverity.Off && automationModel.Comments.Any())
+			if (mViolationTypeLoaderService.GetSeverity("081") != ViolationSeverity.Ignore && automationModel.Comments.Any())
 			{
 				Violation instructionBlockHasComment = ViolationFactory.CreateViolation("081", automationModel.Id);
 				violations.Add(instructionBlockHasComment);
 			}
-			else if(mViolationTypeLoaderService.GetSeverity("082") != ViolationSeverity.Off && !automationModel.Comments.Any())
+			else if(mViolationTypeLoaderService.GetSeverity("082") != ViolationSeverity.Ignore && !automationModel.Comments.Any())
 			{
 				Violation noComment = ViolationFactory.CreateViolation("082", automationModel.Id);
 				violations.Add(noComment);

@@ -24,7 +24,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
     /// <summary>Analyzer that is used to find Automation children with context key related issues.
     /// e.g. when a user has a "Set Key" and it is either set to the "None" keyName or doesn't have a 
     /// linked DynamicMember that matches the KeyName set on the cloned child.</summary>
-    [Service(serviceType: typeof(IContextKeyAnalyzer), serviceContainer: SupportedContainers.Shell)]
+    [Service(typeof(IContextKeyAnalyzer), SupportedContainers = SupportedContainers.Shell)]
     [Violation("091", ViolationSeverity.Error, "Missing context key", "Automation block is missing context key(s).", "Context keys")]
     [Violation("092", ViolationSeverity.Error, "Invalid key: None", "Automation block has an invalid upstream key - KeyName: None.", "Context keys")]
     [Violation("093", ViolationSeverity.Error, "Invalid key: SmartKey", "Automation block has an invalid upstream key - Missing SmartKey.", "Context keys")]
@@ -98,7 +98,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
                     continue;
                 }
 
-                bool isAutomation = mComponentInfoService.IsDesignComponentKind(block.InstanceUniqueId.ParentId, DesignComponentKind.RaltaRix);
+                bool isAutomation = mComponentInfoService.IsDesignComponentKind(block.InstanceUniqueId.ParentId, DesignComponentKind.Automation);
                 bool isReusableObject = mComponentInfoService.IsDesignComponentKind(block.InstanceUniqueId.ParentId, DesignComponentKind.ReusableAutomation) || mComponentInfoService.IsDesignComponentKind(block.InstanceUniqueId.ParentId, DesignComponentKind.ReusableAutomationDefinition);
 
                 if (!isAutomation && !isReusableObject)
@@ -147,7 +147,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
                     string violationId = null;
 
                     // KeyName None is only valid with 'Set Upstream' - [Win: 22524]
-                    if (keyInfo.KeyType == CloneKeyType.KeyName)
+                    if (keyInfo.KeyType == CloneKeyType.Normal)
                     {
                         if (!keyInfo.SetUpstream && mViolationTypeLoaderService.GetSeverity("092") != ViolationSeverity.Ignore &&
                             keyInfo.KeyName == "None" && !IsNoneKeyAllowed(block, memberPrototypes))
@@ -155,7 +155,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
                             violationId = "092";
                         }
                     }
-                    else if (keyInfo.KeyType == CloneKeyType.SmartKey)
+                    else if (keyInfo.KeyType == CloneKeyType.Smart)
                     {
                         if (mViolationTypeLoaderService.GetSeverity("093") != ViolationSeverity.Ignore &&
                             (keyInfo.SetUpstream || string.IsNullOrWhiteSpace(keyInfo.KeyName) || !dynamicMemberNames.Any(n => n.Contains(keyInfo.KeyName))))

@@ -13,7 +13,7 @@ using RaltaRix.Design;
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
     /// <summary>Analyzer that is used to find ConnectionBlockModels whose connectable id contains "Deprecated"</summary>
-    [Service(serviceType: typeof(IDeprecatedBlockAnalyzer), serviceContainer: SupportedContainers.Shell)]
+    [Service(typeof(IDeprecatedBlockAnalyzer), SupportedContainers = SupportedContainers.Shell)]
     [Violation("141", ViolationSeverity.Error, "Deprecated Block", "Automation has deprecated block(s).", "Automation content")]
     public class DeprecatedBlockAnalyzer : BaseAutomationAnalyzer, IDeprecatedBlockAnalyzer
     {

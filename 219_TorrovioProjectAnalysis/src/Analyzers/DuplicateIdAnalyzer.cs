@@ -14,7 +14,7 @@ using RaltaRix.Design;
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
     /// <summary>Analyzes project files for duplicate IDs and ignores asset items</summary>
-    [Service(serviceType: typeof(IDuplicateIdAnalyzer), serviceContainer: SupportedContainers.Shell)]
+    [Service(typeof(IDuplicateIdAnalyzer), SupportedContainers = SupportedContainers.Shell)]
     [Violation("181", ViolationSeverity.Error, "Duplicate ID", "Design component has the same ID as another component", "Runtime", isGlobal: true)]
     public class DuplicateIdAnalyzer : BaseProjectAnalyzer, IDuplicateIdAnalyzer
     {
@@ -38,7 +38,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             var violations = new List<Violation>();
 
             var duplicateIds = new List<string>();
-            var files = mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.Launch && !mAssetManager.IsAssetItem(new ComponentIdentity(f.Id))).ToList();
+            var files = mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.Design && !mAssetManager.IsAssetItem(new ComponentIdentity(f.Id))).ToList();
             foreach (FileInformation file in files)
             {
                 if (duplicateIds.Contains(file.Id))

@@ -72,7 +72,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             
             var severityLevel = this.mViolationTypeLoaderService.GetSeverity("011");
 
-            if (severityLevel != ViolationSeverity.None && mStudioScopedAutomationHelper.IsScoped(automationModel.Id.ToString()))
+            if (severityLevel != ViolationSeverity.Ignore && mStudioScopedAutomationHelper.IsScoped(automationModel.Id.ToString()))
             {
                 if (automationModel.Blocks.Count(b => b.ConnectableType == typeof(ExitPoint)) > 1)
                 {
@@ -83,7 +83,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 
             severityLevel = mViolationTypeLoaderService.GetSeverity("012");
             var isUnitTest = this.AnalysisHelper.GetPropertyValue<bool>(entryPointModel, "UnitTest");
-            if (severityLevel != ViolationSeverity.None && !isUnitTest)
+            if (severityLevel != ViolationSeverity.Ignore && !isUnitTest)
             {
                 if (!automationModel.Blocks.Any(b => b.ConnectableType == typeof(ExitPoint)))
                 {

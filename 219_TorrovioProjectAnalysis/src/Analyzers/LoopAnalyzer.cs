@@ -66,7 +66,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             
             // A ForLoop block needs to be checked to see if the Yielded port is connected. If not, a violation will be added to the list.
             var severityLevel = mViolationTypeLoaderService.GetSeverity("021");
-            if (severityLevel != ViolationSeverity.None)
+            if (severityLevel != ViolationSeverity.Ignore)
             {
                 var forLoopModelsWithoutYieldedLink = automationModel.Blocks.Where(b => b.ConnectableType == typeof(ForLoop) &&
                                                                                         !b.OutputLinks.Any(l => l.IsExecutionLink && l.FromMemberName == "Yielded"));
@@ -79,7 +79,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             
             // Check that the list loop's ItemYielded port is connected.
             severityLevel = mViolationTypeLoaderService.GetSeverity("022");
-            if (severityLevel != ViolationSeverity.None)
+            if (severityLevel != ViolationSeverity.Ignore)
             {
                 var listLoopModelsWithoutYieldedLink = automationModel.Blocks.Where(b => b.ConnectableType == typeof(ListLoop) &&
                                                                                         !b.OutputLinks.Any(l => l.IsExecutionLink && l.FromMemberName == "ItemYielded"));
@@ -92,7 +92,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             
             // Check while loops and do-while loops.
             severityLevel = mViolationTypeLoaderService.GetSeverity("023");
-            if (severityLevel != ViolationSeverity.None)
+            if (severityLevel != ViolationSeverity.Ignore)
             {
                 var whileLoopModelsWithoutYieldedLink = automationModel.Blocks.Where(b => (b.ConnectableType == typeof(WhileLoop) || b.ConnectableType == typeof(DoWhileLoop)) &&
                                                                                         !b.OutputLinks.Any(l => l.IsExecutionLink && l.FromMemberName == "Evaluate"));
@@ -104,7 +104,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             }
             
             severityLevel = mViolationTypeLoaderService.GetSeverity("024");
-            if (severityLevel != ViolationSeverity.None)
+            if (severityLevel != ViolationSeverity.Ignore)
             {
                 var whileLoopModelsWithoutYieldedLink = automationModel.Blocks.Where(b => (b.ConnectableType == typeof(WhileLoop) || b.ConnectableType == typeof(DoWhileLoop)) &&
                                                                                         !b.OutputLinks.Any(l => l.IsExecutionLink && l.FromMemberName == "Iteration"));

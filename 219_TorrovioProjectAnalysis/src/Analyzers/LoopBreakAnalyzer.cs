@@ -55,7 +55,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             }
             var violations = new List<Violation>();
             var severityLevel = mViolationTypeLoaderService.GetSeverity("111");
-            if (severityLevel == ViolationSeverity.None)
+            if (severityLevel == ViolationSeverity.Ignore)
             {
                 return violations;
             }

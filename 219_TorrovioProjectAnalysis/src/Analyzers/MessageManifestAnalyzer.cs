@@ -61,7 +61,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             var violations = new List<Violation>();       
             var invalidViolationSeverity = this.mViolationTypeLoaderService.GetSeverity("121");
             var missingViolationSeverity = this.mViolationTypeLoaderService.GetSeverity("122");
-            if (invalidViolationSeverity == ViolationSeverity.None && missingViolationSeverity == ViolationSeverity.None)
+            if (invalidViolationSeverity == ViolationSeverity.Ignore && missingViolationSeverity == ViolationSeverity.Ignore)
             {
                 return violations;
             }
@@ -80,7 +80,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
                             if (string.IsNullOrWhiteSpace(code))
                             {
                                 var dynamicMessage = block.InputLinks.Any(l => l.ToMemberName == codeMember.Name);
-                                if (missingViolationSeverity != ViolationSeverity.None && !dynamicMessage)
+                                if (missingViolationSeverity != ViolationSeverity.Ignore && !dynamicMessage)
                                 {
                                     var violation = ViolationFactory.CreateViolation("122", block.ConnectableId, block.PartId);
                                     violations.Add(violation);
@@ -91,7 +91,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
                                 var messageDefinition = this.mMessageManifestProvider.GetMessageDefinition(code);
                                 if (messageDefinition == null)
                                 {
-                                    if (invalidViolationSeverity != ViolationSeverity.None)
+                                    if (invalidViolationSeverity != ViolationSeverity.Ignore)
                                     {
                                         var violation = ViolationFactory.CreateViolation("121", block.ConnectableId, block.PartId, "A MessageManifest method is using an invalid message code: " + code);
                                         violations.Add(violation);

@@ -51,7 +51,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             var violations = new List<Violation>();
             
             var severityLevel = mViolationTypeLoaderService.GetSeverity("031");
-            if (severityLevel == ViolationSeverity.None)
+            if (severityLevel == ViolationSeverity.Ignore)
             {
                 return violations;
             }

@@ -54,7 +54,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             var violations = new List<Violation>();
             
             var severityLevel = mViolationTypeLoaderService.GetSeverity("032");
-            if (severityLevel == ViolationSeverity.None)
+            if (severityLevel == ViolationSeverity.Ignore)
             {
                 return violations;
             }

@@ -16,7 +16,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	/// Reports every placeholder block within an <see cref="AutomationModel"/>.
 	/// </summary>
 	[Service(typeof(IPlaceholderBlockAnalyzer))]
-	[Violation("142", ViolationSeverity.Violation, "Contains Placeholder Block", "Automation contains a placeholder block and is not executable.", "Automation content", true)]
+	[Violation("142", ViolationSeverity.Error, "Contains Placeholder Block", "Automation contains a placeholder block and is not executable.", "Automation content", true)]
 	public class PlaceholderBlockAnalyzer : BaseAutomationAnalyzer, IPlaceholderBlockAnalyzer
 	{
 		#region constructors and initialization...

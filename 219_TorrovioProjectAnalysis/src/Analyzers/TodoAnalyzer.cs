@@ -16,7 +16,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	/// Reports every To Do block within an <see cref="AutomationModel"/>.
 	/// </summary>
 	[Service(typeof(ITodoAnalyzer))]
-	[Violation("191", ViolationSeverity.Violation, "Contains To Do block", "Automation contains a To Do block and is not executable.", "Automation content", true)]
+	[Violation("191", ViolationSeverity.Error, "Contains To Do block", "Automation contains a To Do block and is not executable.", "Automation content", true)]
 	public class TodoAnalyzer : BaseAutomationAnalyzer, ITodoAnalyzer
 	{
 		#region constructors and initialization...

@@ -8,9 +8,9 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Extensions;
+using RaltaRix.Utils.Extensions;
 using Torrovio.Core.Services;
 using Torrovio.Core.Shared;
-using Torrovio.Core.Shared.Entity;
 using Torrovio.Design;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
@@ -20,7 +20,6 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Controls;
 using RaltaRix.DynamicMembers;
-using RaltaRix.Native.Windows;
 using RaltaRix.Design;
 using Torrovio.Shared;
 

@@ -182,13 +182,8 @@ namespace Torrovio.ProjectAnalysis.ViewModels
 			var fileType = this.mFileSupportService.GetFileType(path);
 
 			if (
-				fileType == KnownFileType.Connection ||
-				fileType == KnownFileType.Resource ||
-				fileType == KnownFileType.Wpl ||
-				fileType == KnownFileType.Project ||
-				fileType == KnownFileType.Structure ||
-				fileType == KnownFileType.Configuration ||
-				fileType == KnownFileType.Interaction
+				fileType == KnownFileType.ProjectAsset ||
+				fileType == KnownFileType.Configuration
 			)
 			{
 				return false;

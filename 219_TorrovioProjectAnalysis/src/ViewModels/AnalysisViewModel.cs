@@ -179,7 +179,7 @@ namespace Torrovio.ProjectAnalysis.ViewModels
 		
 		protected internal bool RunProjectAnalysisCanExecute(object parameter)
 		{
-			return this.mDebuggerService.State == DebuggerState.Design;
+			return this.mDebuggerService.State == DebuggerState.Inactive;
 		}
 
 		
@@ -213,7 +213,7 @@ namespace Torrovio.ProjectAnalysis.ViewModels
 
 			// NOTE:  We must make sure the designer is open or else what we do next will
 			// throw as it won't find the component.
-			this.mDesignerIndexService.OpenDesigner(automationId.ToString(), focusDesigner: true);
+			this.mDesignerIndexService.OpenDesigner(automationId.ToString(), activate: true);
 
 			var parent = this.mComponentDictionary.GetDesignComponent(this.SelectedViolation.Location.ComponentId.ParentId, true);
 			var component = this.mComponentDictionary.Get(this.SelectedViolation.Location.ComponentId, true);
@@ -224,7 +224,7 @@ namespace Torrovio.ProjectAnalysis.ViewModels
 			// NOTE:  Additionally, we need to scroll to the selected part within the automator if applicable.
 			if (this.SelectedViolation.Location.PartId > 0 && parent is IAutomator)
 			{
-				var automatorEditor = parent.Site.GetService<IAutomationDesigner>(true);
+				var automatorEditor = parent.Site.GetService<global::RaltaRix.Automation.Design.IAutomationView>(true);
 				automatorEditor.ScrollToVisible(this.SelectedViolation.Location.PartId, true);
 			}
 		}
@@ -240,7 +240,7 @@ namespace Torrovio.ProjectAnalysis.ViewModels
 		protected internal void UpdateViolations(IEnumerable<Violation> violations)
 		{
 			this.mSearchText = string.Empty;
-			this.mViolationCollection.AddRange(violations, notify: false);
+			this.mViolationCollection.AddRange(violations);
 			this.RaisePropertyChanged(nameof(Violations));
 		}
 

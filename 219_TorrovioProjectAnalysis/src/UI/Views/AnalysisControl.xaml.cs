@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 using Torrovio.Core.UI.Controls;
 using Torrovio.RaltaRix;
-using Torrovio.ProjectAnalysis.UI.ViewModels;
+using Torrovio.ProjectAnalysis.ViewModels;
 using Torrovio.ProjectAnalysis.UI.Windows;
 
 namespace Torrovio.ProjectAnalysis.UI.Views

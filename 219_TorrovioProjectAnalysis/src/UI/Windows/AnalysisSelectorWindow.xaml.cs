@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 using Torrovio.RaltaRix;
 using Torrovio.Core.UI.Controls;
-using Torrovio.ProjectAnalysis.UI.ViewModels;
+using Torrovio.ProjectAnalysis.ViewModels;
 using Torrovio.ProjectAnalysis.UI.Views;
 
 namespace Torrovio.ProjectAnalysis.UI.Windows

@@ -1,0 +1,6 @@
+namespace Torrovio.ProjectAnalysis.Analyzers
+{
+    public interface IMessageManifestAnalyzer : IAutomationAnalyzer
+    {
+    }
+}
