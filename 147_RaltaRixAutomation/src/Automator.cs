@@ -39,7 +39,7 @@ using System.Xml.XPath;
 ///	where links can be anything from an event -> method call to a property connection.
 /// </summary>
 
-[Designer("RaltaRix.Automation.Design.AutomationRootDesigner, RaltaRix.Automation.Design", typeof(IRootDesigner))]
+[Designer("RaltaRix.Automation.Design.AutomationRootDesigner, Torrovio.Product", typeof(IRootDesigner))]
 [DesignerCategory("Code")]
 [ToolboxBitmap(typeof(Automator), "Automator.ico")]
 [ToolboxItem(false)]

@@ -4,7 +4,6 @@ using System.Text;
 using Torrovio.Core.Shared;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Design.Services;
 using RaltaRix.Diagnostics;
 using RaltaRix.Services;
 using RaltaRix.Utils.Extensions;

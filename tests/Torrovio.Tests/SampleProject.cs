@@ -1,0 +1,82 @@
+using System;
+using System.ComponentModel.Design;
+using System.IO;
+using System.Windows.Forms.Design;
+using RaltaRix.Automation;
+using RaltaRix.Design;
+using RaltaRix.Serialization;
+using RaltaRix.Serialization.Wrappers;
+using RaltaRix.Services;
+using RaltaRix.TypeManagement;
+using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Studio.Plugin.Services;
+using Torrovio.Studio.Shared.Models;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// A small project in the product's own format, made with the product's classes: the project file
+    /// (<c>.torrovioProject</c>, the workspace model the persistence service writes) and two automations
+    /// (<c>.pAutomation</c>), each an Automator with its entry point built on a design surface, serialized
+    /// by the legacy content serializer and saved by the persistence service, as the studio saves them.
+    /// <see cref="TestAutomation"/> is a unit test (its entry point runs as one); <see cref="MainAutomation"/> is not.
+    /// Runs on a display (xvfb-run): the design surface's selection service asks Windows Forms for the keys.
+    /// </summary>
+    public static class SampleProject
+    {
+        public const string Name = "SampleProject";
+        public const string MainAutomation = "Main";
+        public const string TestAutomation = "MainTest";
+        public const string ProjectExtension = ".torrovioProject";
+        public const string AutomationExtension = ".pAutomation";
+
+        /// <summary>
+        /// Creates the project in <paramref name="folder"/>/SampleProject and returns the project file's path.
+        /// </summary>
+        public static string Create(string folder)
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            // The studio's designer shell, its WPF UI service and the sensitive-data index live in the studio,
+            // which is not here: the container's do-nothing stand-ins answer for them.
+            container.StubSingleton<IDesignerShell>();
+            container.StubSingleton<IUIService>();
+            container.StubSingleton<ISensitiveDataService>();
+            container.AddSingleton<ITypeResolutionService>(() => new TypeResolutionService(container));
+            var persistence = container.GetInstance<IPersistenceService>();
+
+            var directory = Path.Combine(folder, Name);
+            var projectFile = Path.Combine(directory, Name + ProjectExtension);
+            if (!persistence.Save(projectFile, new WorkspaceFileInfo { Id = Guid.NewGuid().ToString() }))
+            {
+                throw new IOException("Project file not saved: " + projectFile);
+            }
+
+            SaveAutomation(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), false);
+            SaveAutomation(container, persistence, Path.Combine(directory, TestAutomation + AutomationExtension), true);
+            return projectFile;
+        }
+
+        private static void SaveAutomation(DIContainer container, IPersistenceService persistence, string path, bool unitTest)
+        {
+            using (var surface = new DesignSurface(container))
+            {
+                var host = (IDesignerHost)surface.GetService(typeof(IDesignerHost));
+                var creator = new DesignerHostComponentCreator(container.GetInstance<ITypeResolutionService>(), host);
+
+                var automation = (Automator)creator.CreateComponent(typeof(Automator), Path.GetFileNameWithoutExtension(path));
+                host.AddService(typeof(IDesignComponent), automation);
+                ((IPostInitialization)automation).OnInitializationComplete(automation);
+
+                var entryPoint = (EntryPoint)creator.CreateComponent(typeof(EntryPoint), "entryPoint1");
+                entryPoint.UnitTest = unitTest;
+
+                if (!persistence.Save(path, new LegacyContentSerializer().Serialize(automation)))
+                {
+                    throw new IOException("Automation not saved: " + path);
+                }
+            }
+        }
+    }
+}
