@@ -173,7 +173,7 @@ public class LocalPackageCacheService : ILocalPackageCacheService {
 
         var tempPackageDestinationPath = mFileService.CombinePaths(localBasePackageDownloadPath, packageName);
         var isCopySuccess = mFileService.FileExists(tempPackageDestinationPath) ?
-            mFileService.CopyFile(packageUri, tempPackageDestinationPath, overwrite: true) :
+            mFileService.CopyFile(packageUri, tempPackageDestinationPath, overwriteDestination: true) :
             mFileService.CopyFile(packageUri, tempPackageDestinationPath);
 
         if (!isCopySuccess) {
@@ -197,7 +197,7 @@ public class LocalPackageCacheService : ILocalPackageCacheService {
             return string.Empty;
         }
 
-        var localPackageDownloadPath = mRuntimeConfigService.GetPackageDownloadDirectory(runtimePackage.GetManifest(includeFiles: true).RuntimeVersion);
+        var localPackageDownloadPath = mRuntimeConfigService.GetPackageDownloadDirectory(runtimePackage.GetManifest(throwIfNotFound: true).RuntimeVersion);
         tempPackageStream.Close();
 
         //Clean up temp package

@@ -1,3 +1,4 @@
+using RaltaRix.Utils.Extensions;
 using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.Deployment;
@@ -158,7 +159,7 @@ public class PackageCreator : IPackageCreator, IPackageCreatorInitialize {
 
             CreatePart(manifestStream, PackageManifest.FileName, PackageFileType.Manifest);
 
-            mPackage.Dispose();
+            ((IDisposable)mPackage).Dispose();
             mPackage = null;
         }
 

@@ -1,3 +1,4 @@
+using RaltaRix.Utils.Extensions;
 using Torrovio.Shared;
 using Torrovio.RaltaRix;
 

@@ -1,3 +1,4 @@
+using RaltaRix.Utils.Extensions;
 using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
@@ -80,7 +81,7 @@ public class PackageLoader : IPackageLoader {
             Stream packageStream = packageStreamProvider.OpenStream();
 
             var runtimePackage = mRuntimePackageFactory.Create(packageName, packageUri, packageStream);
-            var runtimeVersion = runtimePackage.GetManifest(includeFiles: true).RuntimeVersion;
+            var runtimeVersion = runtimePackage.GetManifest(throwIfNotFound: true).RuntimeVersion;
 
             return runtimeVersion?.Major == 25; // Return true if the package matches the supported runime.
         }
