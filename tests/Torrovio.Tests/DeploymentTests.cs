@@ -1,0 +1,216 @@
+using System;
+using System.IO;
+using System.IO.Packaging;
+using System.Linq;
+using System.Text;
+using Moq;
+using Torrovio.Core.Services;
+using Torrovio.Deployment;
+using Torrovio.Deployment.Services;
+using Torrovio.RaltaRix.Configuration;
+using Torrovio.RaltaRix.Services;
+using Torrovio.Runtime.Core.Services;
+using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.Persistence;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class DeploymentTests : IDisposable
+    {
+        private readonly string mFolder = Path.Combine(Path.GetTempPath(), "DeploymentTests-" + Guid.NewGuid().ToString("N"));
+        private readonly DIContainer mContainer = new DIContainer();
+
+        public DeploymentTests()
+        {
+            Directory.CreateDirectory(mFolder);
+            // the part's writer and reader as their [Service] attributes register them, over the stream providers they open files with
+            mContainer.AddSingleton<ILogger>(() => new Mock<ILogger>().Object);
+            mContainer.AddSingleton<ISerializerService, SerializerService>();
+            mContainer.AddSingleton<IStreamProviderFactory, StreamProviderFactory>();
+            mContainer.AddTransient<IFileStreamProvider, FileStreamProvider>();
+            mContainer.AddTransient<IRuntimePackage, RuntimePackage>();
+            mContainer.AddTransient<IRuntimePackageFactory, RuntimePackageFactory>();
+            mContainer.AddTransient<IPackageCreator, PackageCreator>();
+            mContainer.AddSingleton<IPackageCreatorFactory, PackageCreatorFactory>();
+            mContainer.AddSingleton<IPackageLoader, PackageLoader>();
+        }
+
+        public void Dispose()
+        {
+            mContainer.Dispose();
+            try { Directory.Delete(mFolder, true); } catch (IOException) { }
+        }
+
+        private DeploymentInfo Info(string projectPath, Version runtimeVersion = null) => new DeploymentInfo
+        {
+            Id = "project-1",
+            Name = "Invoices",
+            Path = projectPath,
+            PackageType = PackageType.Project,
+            DeploymentVersion = new Version(1, 2),
+            BasedOnVersion = new Version(1, 1),
+            VersionHistory = { new Version(1, 0), new Version(1, 1) },
+            RuntimeVersion = runtimeVersion ?? new Version(25, 1, 0, 0),
+            RuntimeProductName = "Runtime",
+        };
+
+        private string WriteFile(string relativePath, string text)
+        {
+            var path = Path.Combine(mFolder, "Project", relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        private string WritePackage(string name, Version runtimeVersion = null)
+        {
+            var file = WriteFile("Automations/Main.xml", "<automation/>");
+            var packagePath = Path.Combine(mFolder, name + DeploymentConsts.PACKAGE_EXTENSION);
+            using (var creator = mContainer.GetInstance<IPackageCreatorFactory>().GetCreator(packagePath, Info(Path.Combine(mFolder, "Project"), runtimeVersion)))
+            {
+                creator.AddFile(file, "main-id", PackageFileType.DesignComponent);
+            }
+            return packagePath;
+        }
+
+        [Fact]
+        public void PackageWrittenByTheCreatorIsReadBackByTheLoader()
+        {
+            var projectPath = Path.Combine(mFolder, "Project");
+            var main = WriteFile("Automations/Main.xml", "<automation name=\"Main\"/>");
+            var test = WriteFile("Automations/Test Main.xml", "<automation name=\"Test\"/>");
+            var packagePath = Path.Combine(mFolder, "Invoices" + DeploymentConsts.PACKAGE_EXTENSION);
+
+            using (var creator = mContainer.GetInstance<IPackageCreatorFactory>().GetCreator(packagePath, Info(projectPath)))
+            {
+                creator.AddFile(main, "main-id", PackageFileType.DesignComponent, new PackageCreatorFileInfo(main) { IsStartupFile = true }, "the start");
+                creator.AddFile(test, "test-id", PackageFileType.DesignComponent);
+                // a virtual file is written from the text it carries, not read from its path
+                creator.AddFile(Path.Combine(projectPath, "Settings/project.settings"), "settings-id", PackageFileType.ProjectSettings,
+                    new PackageCreatorFileInfo("settings") { Virtual = true, VirtualContents = "{ \"a\": 1 }" });
+                creator.AddFile(new byte[] { 1, 2, 3 }, "bin/Scripts.dll", PackageFileType.Assembly);
+                creator.SetFileContextId("TEST-ID", "context-7");
+            }
+
+            Assert.True(mContainer.GetInstance<IPackageLoader>().TryLoadPackage(packagePath, out var package, out var error), error);
+            using (package)
+            {
+                Assert.Equal("Invoices", package.Name);
+                var manifest = package.GetManifest();
+                Assert.Equal(new object[] { "project-1", "Invoices", PackageType.Project, new Version(1, 2), new Version(1, 1), new Version(25, 1, 0, 0), "Runtime" },
+                    new object[] { manifest.Id, manifest.Name, manifest.PackageType, manifest.Version, manifest.BasedOnVersion, manifest.RuntimeVersion, manifest.RuntimeProductName });
+                Assert.Equal(new[] { new Version(1, 0), new Version(1, 1) }, manifest.VersionHistory);
+                // files stand under their path relative to the project; an id left out is the path
+                Assert.Equal(new[] { "Automations/Main.xml", "Automations/Test Main.xml", "Settings/project.settings", "bin/Scripts.dll" }, manifest.Files.Select(f => f.File));
+                Assert.Equal(new[] { "main-id", "test-id", "settings-id", "bin/Scripts.dll" }, manifest.Files.Select(f => f.Id));
+                Assert.True(manifest.Files[0].IsStartupFile);
+                Assert.Equal("the start", manifest.Files[0].Description);
+                Assert.Equal("context-7", manifest.Files[1].ContextId);
+                Assert.Equal(PackageFileType.Assembly, manifest.Files[3].FileType);
+
+                Assert.Equal("<automation name=\"Main\"/>", package.GetTextContentById("main-id"));
+                Assert.True(package.TryGetTextContent("Automations/Test Main.xml", out var testText));
+                Assert.Equal("<automation name=\"Test\"/>", testText);
+                Assert.Equal("{ \"a\": 1 }", package.GetTextContentById("SETTINGS-ID"));
+                Assert.True(package.TryGetBinaryContentById("bin/Scripts.dll", out var bytes));
+                Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
+                Assert.True(package.TryGetStreamById("main-id", out var stream));
+                Assert.Equal(25, stream.Length);
+
+                // what the package does not hold is answered with false, or an error where the caller asks for it outright
+                Assert.False(package.TryGetTextContentById("missing-id", out _));
+                Assert.False(package.TryGetBinaryContent("Automations/Missing.xml", out _));
+                Assert.Throws<ApplicationException>(() => package.GetTextContentById("missing-id"));
+            }
+        }
+
+        [Fact]
+        public void CreatorKeepsTheFirstFileOfAPathAndRefusesAContextForAnUnknownId()
+        {
+            var projectPath = Path.Combine(mFolder, "Project");
+            var first = WriteFile("Rules/Rule.xml", "first");
+            var packagePath = Path.Combine(mFolder, "Rules" + DeploymentConsts.PACKAGE_EXTENSION);
+
+            using (var creator = mContainer.GetInstance<IPackageCreatorFactory>().GetCreator(packagePath, Info(projectPath)))
+            {
+                creator.AddFile(first, "rule", PackageFileType.DesignComponent);
+                File.WriteAllText(first, "second");
+                creator.AddFile(first, "rule-again", PackageFileType.DesignComponent);
+                Assert.Single(creator.GetManifest().Files);
+                Assert.Throws<ApplicationException>(() => creator.SetFileContextId("rule-again", "context"));
+            }
+
+            Assert.True(mContainer.GetInstance<IPackageLoader>().TryLoadPackage(packagePath, out var package));
+            using (package)
+            {
+                Assert.Equal("first", package.GetTextContentById("rule"));
+            }
+        }
+
+        [Fact]
+        public void LoaderReportsAMissingFileAPlainFileAndAPackageWithoutManifest()
+        {
+            var loader = mContainer.GetInstance<IPackageLoader>();
+            var missing = Path.Combine(mFolder, "missing" + DeploymentConsts.PACKAGE_EXTENSION);
+            Assert.False(loader.TryLoadPackage(missing, out var package, out var error));
+            Assert.Null(package);
+            Assert.Equal($"Error loading package from '{missing}'.", error);
+
+            var plain = Path.Combine(mFolder, "plain" + DeploymentConsts.PACKAGE_EXTENSION);
+            File.WriteAllText(plain, "not a package");
+            Assert.False(loader.TryLoadPackage(plain, out package));
+
+            // a zip package that lacks the manifest the creator writes last
+            var bare = Path.Combine(mFolder, "bare" + DeploymentConsts.PACKAGE_EXTENSION);
+            using (var zip = Package.Open(bare, FileMode.Create))
+            {
+                using (var part = zip.CreatePart(PackUriHelper.CreatePartUri(new Uri("a.txt", UriKind.Relative)), "text/plain").GetStream())
+                {
+                    part.Write(Encoding.UTF8.GetBytes("a"), 0, 1);
+                }
+            }
+            Assert.False(loader.TryLoadPackage(File.OpenRead(bare), bare, out package));
+            Assert.Throws<ArgumentNullException>(() => loader.TryLoadPackage(" ", out package));
+        }
+
+        [Fact]
+        public void OnlyAPackageForRuntime25IsValid()
+        {
+            var loader = mContainer.GetInstance<IPackageLoader>();
+            Assert.True(loader.IsValidPackage(WritePackage("current")));
+            Assert.False(loader.IsValidPackage(WritePackage("older", new Version(24, 3, 0, 0))));
+            Assert.False(loader.IsValidPackage(Path.Combine(mFolder, "missing" + DeploymentConsts.PACKAGE_EXTENSION)));
+        }
+
+        [Fact]
+        public void LocalCacheCopiesThePackageIntoTheFolderOfItsRuntimeVersionAndRenewsAChangedCopy()
+        {
+            var downloads = Path.Combine(mFolder, "Downloads");
+            var config = new Mock<IRuntimeConfigService>();
+            config.Setup(c => c.GetPackageDownloadBaseDirectory()).Returns(downloads);
+            config.Setup(c => c.GetPackageDownloadDirectory(It.IsAny<Version>())).Returns((Version v) => Path.Combine(downloads, v.ToString()));
+            var logger = mContainer.GetInstance<ILogger>();
+            var cache = new LocalPackageCacheService(config.Object, new HashService(), new Torrovio.Shared.System.Services.FileService(logger),
+                new Torrovio.Shared.System.Services.DirectoryService(logger), mContainer.GetInstance<IRuntimePackageFactory>(), mContainer.GetInstance<IStreamProviderFactory>(), logger);
+            var deployed = WritePackage("Invoices");
+            var local = Path.Combine(downloads, "25.1.0.0", "Invoices" + DeploymentConsts.PACKAGE_EXTENSION);
+
+            Assert.Equal(local, cache.GetUserPackageLocation(deployed));
+            Assert.Equal(File.ReadAllBytes(deployed), File.ReadAllBytes(local));
+            // the temporary copy that told the runtime version is gone
+            Assert.False(File.Exists(Path.Combine(downloads, "Invoices" + DeploymentConsts.PACKAGE_EXTENSION)));
+
+            // a local copy that differs from the deployed package is replaced; one already in the folder is used as it is
+            File.WriteAllText(local, "changed");
+            Assert.Equal(local, cache.GetUserPackageLocation(deployed));
+            Assert.Equal(File.ReadAllBytes(deployed), File.ReadAllBytes(local));
+            Assert.Equal(local, cache.GetUserPackageLocation(local));
+
+            // without a download folder the deployed package is used where it stands
+            config.Setup(c => c.GetPackageDownloadBaseDirectory()).Returns((string)null);
+            Assert.Equal(deployed, cache.GetUserPackageLocation(deployed));
+        }
+    }
+}
