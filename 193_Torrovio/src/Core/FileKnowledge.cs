@@ -47,6 +47,8 @@ namespace Torrovio.Core
         [Description("Unit tests")]
         TestExplorer,
         [Description("Project")]
-        ProjectAsset
+        ProjectAsset,
+        [Description("Resource")]
+        DesignElementResource
     }
 }

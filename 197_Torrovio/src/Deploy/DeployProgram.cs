@@ -22,7 +22,7 @@ namespace Torrovio.Deploy
         /// <summary>
         /// Assembly of shell being referenced for deployment.
         /// </summary>
-        private const string SHELL_ASSEMBLY = "Torrovio.RobotStudio";
+        private const string SHELL_ASSEMBLY = "Torrovio.Product";
 
         /// <summary>
         /// Unexpected error exit code.

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Torrovio.Core;
-using Torrovio.Core.Plugins;
 using Torrovio.Core.Shared;
 using Torrovio.Core.TypeManagement;
 using Torrovio.Design.Models;
@@ -73,13 +72,13 @@ namespace Torrovio.Studio.Plugin.Services
         throw new ArgumentNullException(nameof(uri));
       }
 
-      return TryGetDesignerViewAttribute(uri, out var attribute) ? attribute.KnownFileType : KnownFileType.None;
+      return TryGetDesignerViewAttribute(uri, out var attribute) ? attribute.KnownFileType : KnownFileType.Unknown;
     }
 
     public KnownFileType GetFileType(uint designerId)
     {
       var designerInfo = GetDesignerInfo(designerId);
-      return designerInfo == null ? KnownFileType.None : designerInfo.Attribute.KnownFileType;
+      return designerInfo == null ? KnownFileType.Unknown : designerInfo.Attribute.KnownFileType;
     }
 
     public IEnumerable<KnownFileType> GetXmlDesignerFileTypes()
@@ -137,7 +136,7 @@ namespace Torrovio.Studio.Plugin.Services
       mDictionary = new Dictionary<string, FileDesignerInfo>(StringComparer.OrdinalIgnoreCase);
 
       var folder = Path.GetDirectoryName(GetType().Assembly.Location);
-      var assemblyTypes = mTypeAttributeDiscoveryService.GetAttributedTypes(folder, "Torrovio.*.Design.dll", typeof(DesignerViewAttribute), false);
+      var assemblyTypes = mTypeAttributeDiscoveryService.GetAttributedTypes(folder, "Torrovio.Product.dll", typeof(DesignerViewAttribute), false);
 
       var designerIds = new Dictionary<uint, Type>();
 
