@@ -62,6 +62,7 @@ namespace Torrovio.Deploy
             Container.AddSingleton<IFileSupportService, FileSupportService>();
 
             Container.AddSingleton<IUniqueIdGenerator, UniqueIdGenerator>();
+            Container.AddSingleton<ILegacyStartupInitialization, LegacyStartupInitialization>();
 
             Container.AddSingleton<IConsoleDeploymentService, ConsoleDeploymentService>();
             Container.AddSingleton<IProjectFileService, ProjectFileService>();
