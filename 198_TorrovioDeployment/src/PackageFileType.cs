@@ -42,5 +42,17 @@ namespace Torrovio.Deployment
         /// A project package started with the package
         /// </summary>
         ProjectPackage,
+        /// <summary>
+        /// The message manifest (MessageManifest.json) of the project or of an asset
+        /// </summary>
+        MessageManifest,
+        /// <summary>
+        /// A file the designer uses and the runtime does not (such as an X-Ray database)
+        /// </summary>
+        DesignTimeOnly,
+        /// <summary>
+        /// A file that stands beside the design components of an asset
+        /// </summary>
+        SupportFile,
     }
 }

@@ -88,8 +88,8 @@ namespace Torrovio.Deployment.Design.Contributors
             {
                 var componentId = new ComponentIdentity(fileInfo.Id);
                 var fileType = mContextHelperService.IsContext(componentId.ToString())
-                                   ? PackageFileType.OptionalSourceFile
-                                   : PackageFileType.RequiredSourceFile;
+                                   ? PackageFileType.Context
+                                   : PackageFileType.DesignComponent;
                 var isStartupFile = mStartupFileAnalyzer.IsStartupFile(fileInfo.Id);
                 var isAsoEnabled = mAsoAnalyzer.IsAsoEnabled(fileInfo.Id);
                 string sFileDescription = mFileInformationService.GetFileDescription(fileInfo.Path);
@@ -137,7 +137,7 @@ namespace Torrovio.Deployment.Design.Contributors
                     continue;
                 }
 
-                packageCreator.AddFile(path, relativePath, string.Empty, PackageFileType.Regular);
+                packageCreator.AddFile(path, relativePath, string.Empty, PackageFileType.Assembly);
             }
         }
 
@@ -157,7 +157,7 @@ namespace Torrovio.Deployment.Design.Contributors
                 var fileName = mFileService.GetFileName(path);
                 var relativePath = mFileService.CombinePaths(KnownFolderConsts.PUBLIC_ASSEMBLIES, fileName);
 
-                packageCreator.AddFile(path, relativePath, string.Empty, PackageFileType.Regular);
+                packageCreator.AddFile(path, relativePath, string.Empty, PackageFileType.Assembly);
             }
         }
 

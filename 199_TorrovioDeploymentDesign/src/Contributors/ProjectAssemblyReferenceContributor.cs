@@ -91,7 +91,7 @@ namespace Torrovio.Deployment.Design.Contributors
                     continue;
                 }
 
-                packageCreator.AddFile(wrapper.Location, relativePath, string.Empty, PackageFileType.Regular);
+                packageCreator.AddFile(wrapper.Location, relativePath, string.Empty, PackageFileType.Assembly);
             }
         }
     }

@@ -58,7 +58,7 @@ namespace Torrovio.Deployment.Design.Contributors
 
             var content = mWorkspaceFileInformationService.GetSettingsContent();
             var projectSettingsFile = Path.Combine(Path.GetDirectoryName(mProjectInformationService.ProjectPath), ProjectSettingsConsts.PROJECT_SETTINGS_FILE);
-            packageCreator.AddFile(projectSettingsFile, string.Empty, PackageFileType.SettingsFile, new PackageCreatorFileInfo(projectSettingsFile) { Virtual = true, VirtualContents = content });
+            packageCreator.AddFile(projectSettingsFile, string.Empty, PackageFileType.ProjectSettings, new PackageCreatorFileInfo(projectSettingsFile) { Virtual = true, VirtualContents = content });
         }
     }
 }

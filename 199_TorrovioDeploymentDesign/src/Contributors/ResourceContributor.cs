@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using RaltaRix;
 using RaltaRix.Collections.Generic;
-using RaltaRix.Core;
 using RaltaRix.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Deployment.Design.Services;
@@ -65,7 +64,7 @@ namespace Torrovio.Deployment.Design.Contributors
 
             foreach (var file in filteredFiles)
             {
-                packageCreator.AddFile(file, null, null, PackageFileType.ResourceFile);
+                packageCreator.AddFile(file, null, null, PackageFileType.Resource);
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using RaltaRix;
-using RaltaRix.Core;
 using RaltaRix.Design;
 using RaltaRix.Services;
 using RaltaRix.TypeManagement;
@@ -101,7 +100,7 @@ namespace Torrovio.Deployment.Design.Contributors
 
                 var assemblyName = string.IsNullOrEmpty(container) ? ScriptingConsts.SCRIPTS_ASSEMBLY_NAME : container;
                 var outputPath = Path.Combine(ScriptingConsts.SCRIPTS_DEPLOYMENT_FOLDER, assemblyName + ".dll");
-                packageCreator.AddFile(assemblyData, outputPath, PackageFileType.Regular);
+                packageCreator.AddFile(assemblyData, outputPath, PackageFileType.Assembly);
 
                 UpdatePublicAssemblies(assemblyData, packageCreator);
             }
@@ -114,7 +113,7 @@ namespace Torrovio.Deployment.Design.Contributors
                     var outputPath = path.Remove(0, deploymentFileResolver.RootDirectory.Length + 1); //Account for path separator
 
                     var data = mAssetManager.ReadAllBytes(path);
-                    packageCreator.AddFile(data, outputPath, PackageFileType.Regular);
+                    packageCreator.AddFile(data, outputPath, PackageFileType.Assembly);
                 }
             }
         }
@@ -149,7 +148,7 @@ namespace Torrovio.Deployment.Design.Contributors
                     continue;
                 }
 
-                packageCreator.AddFile(wrapper.Location, relativePath, string.Empty, PackageFileType.Regular);
+                packageCreator.AddFile(wrapper.Location, relativePath, string.Empty, PackageFileType.Assembly);
             }
         }
     }
