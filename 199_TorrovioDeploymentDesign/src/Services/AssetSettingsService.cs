@@ -1,10 +1,8 @@
 using Torrovio.Core.Shared;
 using Torrovio.Deployment.Design.Models;
-using Torrovio.Deployment.Design.ViewModels;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
-using Torrovio.Studio.Shared.ViewModels;
 using Torrovio.Shared;
 using System;
 
