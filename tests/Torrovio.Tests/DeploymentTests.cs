@@ -4,15 +4,30 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Text;
 using Moq;
+using RaltaRix.Design;
+using Torrovio.Core.AssemblyServices;
+using Torrovio.Core.ComponentServices;
+using Torrovio.Core.Environments;
 using Torrovio.Core.Services;
+using Torrovio.Core.Shared;
+using Torrovio.Core.Shared.Services;
 using Torrovio.Deployment;
+using Torrovio.Deployment.Design.AssetFinalizers;
+using Torrovio.Deployment.Design.Contributors;
+using Torrovio.Deployment.Design.Models;
+using Torrovio.Deployment.Design.Services;
 using Torrovio.Deployment.Services;
+using Torrovio.Design.Services;
 using Torrovio.RaltaRix.Configuration;
+using Torrovio.RaltaRix.Design;
 using Torrovio.RaltaRix.Services;
+using Torrovio.RaltaRix.Settings;
 using Torrovio.Runtime.Core.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
 using Torrovio.Shared.Persistence;
+using Torrovio.Shared.System.Services;
+using Torrovio.Studio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -192,8 +207,8 @@ namespace Torrovio.Tests
             config.Setup(c => c.GetPackageDownloadBaseDirectory()).Returns(downloads);
             config.Setup(c => c.GetPackageDownloadDirectory(It.IsAny<Version>())).Returns((Version v) => Path.Combine(downloads, v.ToString()));
             var logger = mContainer.GetInstance<ILogger>();
-            var cache = new LocalPackageCacheService(config.Object, new HashService(), new Torrovio.Shared.System.Services.FileService(logger),
-                new Torrovio.Shared.System.Services.DirectoryService(logger), mContainer.GetInstance<IRuntimePackageFactory>(), mContainer.GetInstance<IStreamProviderFactory>(), logger);
+            var cache = new LocalPackageCacheService(config.Object, new HashService(), new FileService(logger),
+                new DirectoryService(logger), mContainer.GetInstance<IRuntimePackageFactory>(), mContainer.GetInstance<IStreamProviderFactory>(), logger);
             var deployed = WritePackage("Invoices");
             var local = Path.Combine(downloads, "25.1.0.0", "Invoices" + DeploymentConsts.PACKAGE_EXTENSION);
 
@@ -211,6 +226,108 @@ namespace Torrovio.Tests
             // without a download folder the deployed package is used where it stands
             config.Setup(c => c.GetPackageDownloadBaseDirectory()).Returns((string)null);
             Assert.Equal(deployed, cache.GetUserPackageLocation(deployed));
+        }
+            private string OpenProject(Mock<IAssetFinalizer> finalizer = null)
+        {
+            // the open project as the studio's services present it: its workspace index, information and settings; the
+            // deployment services and contributors of 199 are registered as their [Service] attributes say
+            var projectDirectory = Path.Combine(mFolder, "Project");
+            var projectPath = Path.Combine(projectDirectory, "Invoices" + ProjectSettingsConsts.PROJECT_EXTENSION);
+            var files = new[]
+            {
+                new FileInformation(WriteFile("Automations/Main.xml", "<automation name=\"Main\"/>"), "main", DesignerType.DesignComponent),
+                new FileInformation(WriteFile("Automations/Test Main.xml", "<automation name=\"Test\"/>"), "test", DesignerType.DesignComponent),
+                new FileInformation(WriteFile("Contexts/Web.xml", "<context/>"), "web", DesignerType.DesignComponent),
+                new FileInformation(WriteFile(EnvironmentConsts.ENVIRONMENTS_FILE, "{ \"Environments\": [] }"), "overrides", DesignerType.Design),
+            };
+            WriteFile("Miscellaneous Files/Notes/readme.txt", "notes");
+
+            mContainer.AddSingleton(() => Mock.Of<IWorkspaceIndexService>(w => w.GetAllFiles() == files));
+            mContainer.AddSingleton(() => Mock.Of<IProjectInformationService>(p => p.ProjectPath == projectPath && p.ProjectId == "project-1"));
+            mContainer.AddSingleton(() => Mock.Of<IProjectSettingsService>(p => p.GetSettingValue<Version>(ProjectSettingsConsts.DEPLOYMENT_VERSION) == new Version(1, 3)));
+            mContainer.AddSingleton(() => Mock.Of<IAssetSettingsService>(a => a.GetSettings("project-1", true) == new AssetSettingsModel { Version = "2.1", BasedOnVersion = "2.0", VersionHistory = { "1.0", "2.0" } }));
+            mContainer.AddSingleton(() => Mock.Of<IApplicationInformation>(a => a.ProductVersion == new Version(25, 1, 0, 0)));
+            mContainer.AddSingleton(() => Mock.Of<IRuntimeProductNameService>(r => r.RuntimeProductName == "Runtime"));
+            mContainer.AddSingleton(() => Mock.Of<IContextHelperService>(c => c.IsContext("web") && c.GetContextId("main") == "web"));
+            mContainer.AddSingleton(() => Mock.Of<IStartupFileAnalyzer>(a => a.IsStartupFile("main")));
+            mContainer.AddSingleton(() => Mock.Of<IWorkspaceFileInformationService>(w => w.GetSettingsContent() == "{ \"DeploymentVersion\": \"1.3\" }"));
+            foreach (var type in new[] { typeof(IPublicAssemblyHelperService), typeof(IAssetManager), typeof(IAssistedSignOnAnalyzer), typeof(IFileInformationService), typeof(IComponentInfoService), typeof(IDirectoryFileCollector) })
+            {
+                var mock = (Mock)Activator.CreateInstance(typeof(Mock<>).MakeGenericType(type));
+                mContainer.AddSingleton(type, () => mock.Object);
+            }
+            mContainer.AddSingleton<IFileService, FileService>();
+            mContainer.AddSingleton<IDirectoryService, DirectoryService>();
+            var finalizers = new AssetFinalizerManager();
+            if (finalizer != null)
+            {
+                finalizers.RegisterPrimaryFinalizer(finalizer.Object);
+            }
+            mContainer.AddSingleton<IAssetFinalizerManager>(() => finalizers);
+
+            mContainer.AddSingleton<IDeploymentContributorManager, DeploymentContributorManager>();
+            mContainer.AddSingleton<IPackageBuilder, PackageBuilder>();
+            mContainer.AddTransient<IDeploymentCreator, DeploymentCreator>();
+            mContainer.AddTransient<IDeploymentFileResolver, DeploymentFileResolver>();
+            mContainer.AddTransient<IDesignComponentContributor, DesignComponentContributor>();
+            mContainer.AddTransient<INonDesignComponentContributor, NonDesignComponentContributor>();
+            mContainer.AddTransient<IProjectSettingsContributor, ProjectSettingsContributor>();
+            mContainer.AddTransient<IMiscellaneousContributor, MiscellaneousContributor>();
+            return projectDirectory;
+        }
+
+        [Fact]
+        public void ProjectIsDeployedThroughItsContributorsIntoAPackageTheLoaderReads()
+        {
+            var projectDirectory = OpenProject();
+
+            // no output folder or file name: the project's bin folder and its name with the package extension
+            Assert.True(mContainer.GetInstance<IDeploymentCreator>().Deploy(null, null, false, true, out var created, out var error), error);
+            Assert.Equal(Path.Combine(projectDirectory, "bin", "Invoices" + DeploymentConsts.PACKAGE_EXTENSION), created);
+
+            Assert.True(mContainer.GetInstance<IPackageLoader>().TryLoadPackage(created, out var package));
+            using (package)
+            {
+                var manifest = package.GetManifest();
+                Assert.Equal(new object[] { "project-1", "Invoices", PackageType.Project, new Version(1, 3), new Version(25, 1, 0, 0), SuppressErrorBehavior.AlwaysSuppress },
+                    new object[] { manifest.Id, manifest.Name, manifest.PackageType, manifest.Version, manifest.RuntimeVersion, manifest.SuppressErrorBehavior });
+                // design components by id (a context as one), the environment overrides, the project settings and the miscellaneous files
+                Assert.Equal(new[] { "Automations/Main.xml DesignComponent", "Automations/Test Main.xml DesignComponent", "Contexts/Web.xml Context",
+                    EnvironmentConsts.ENVIRONMENTS_FILE + " Overrides", ProjectSettingsConsts.PROJECT_SETTINGS_FILE + " ProjectSettings", "Miscellaneous Files/Notes/readme.txt Miscellaneous" },
+                    manifest.Files.Select(f => f.File + " " + f.FileType));
+                Assert.Equal(new[] { "main" }, manifest.Files.Where(f => f.IsStartupFile).Select(f => f.Id));
+                Assert.Equal("web", manifest.Files[0].ContextId);
+                Assert.Equal("<automation name=\"Test\"/>", package.GetTextContentById("test"));
+                Assert.True(package.TryGetTextContent(ProjectSettingsConsts.PROJECT_SETTINGS_FILE, out var settings));
+                Assert.Equal("{ \"DeploymentVersion\": \"1.3\" }", settings);
+            }
+        }
+
+        [Fact]
+        public void ProjectDeployedAsAnAssetCarriesItsAssetVersionsAndADeploymentThatCannotBeWrittenFails()
+        {
+            var finalizer = new Mock<IAssetFinalizer>();
+            finalizer.Setup(f => f.Supports(PackageType.ProjectAsset)).Returns(true);
+            OpenProject(finalizer);
+            var creator = mContainer.GetInstance<IDeploymentCreator>();
+            var output = Path.Combine(mFolder, "out");
+
+            Assert.True(creator.Deploy(output, null, true, false, out var created, out var error), error);
+            Assert.Equal(Path.Combine(output, "Invoices" + DeploymentConsts.ASSET_EXTENSION), created);
+            finalizer.Verify(f => f.FinalizeAsset(new ComponentIdentity("project-1")));
+            Assert.True(mContainer.GetInstance<IPackageLoader>().TryLoadPackage(created, out var package));
+            using (package)
+            {
+                var manifest = package.GetManifest();
+                Assert.Equal(new object[] { PackageType.ProjectAsset, new Version(2, 1), new Version(2, 0), SuppressErrorBehavior.Default },
+                    new object[] { manifest.PackageType, manifest.Version, manifest.BasedOnVersion, manifest.SuppressErrorBehavior });
+                Assert.Equal(new[] { new Version(1, 0), new Version(2, 0) }, manifest.VersionHistory);
+            }
+
+            // an output folder that cannot be made (a file stands in its path) fails with its reason
+            var blocked = Path.Combine(WriteFile("blocked", "a file"), "bin");
+            Assert.False(creator.Deploy(blocked, "Invoices.torrovio", out error));
+            Assert.Equal($"Unable to create the output directory '{blocked}'.", error);
         }
     }
 }
