@@ -57,7 +57,7 @@ namespace Torrovio.Core.Shared.Services
             foreach (var assembly in GetQualifiedAssemblies(assemblies, false))
             {
                 var classTypes = GetLoadableTypes(assembly, true)
-                    .Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<RegistrationAttribute>(false).Any());
+                    .Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<RegistrationAttribute>(false).Any() && HasLoadableMethods(t));
 
                 foreach (var type in classTypes)
                 {
@@ -256,6 +256,22 @@ namespace Torrovio.Core.Shared.Services
             try
             {
                 return typeof(object).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// False for a class whose methods name WPF types where WPF is missing (Mono): it cannot be
+        /// created there. Asked of registered classes only, as Mono fails harder on some other types.
+        /// </summary>
+        private static bool HasLoadableMethods(Type type)
+        {
+            try
+            {
+                return type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null;
             }
             catch (TypeLoadException)
             {
