@@ -56,7 +56,12 @@ namespace Torrovio.Core.Shared.Services
 
             foreach (var assembly in GetQualifiedAssemblies(assemblies, false))
             {
-                var classTypes = assembly.GetExportedTypes()
+                // The services now share one assembly with types whose references may not load here (WPF
+                // under Mono): only the loadable exported types are looked at.
+                Type[] exportedTypes;
+                try { exportedTypes = assembly.GetExportedTypes(); }
+                catch (ReflectionTypeLoadException e) { exportedTypes = e.Types.Where(t => t != null && t.IsVisible).ToArray(); }
+                var classTypes = exportedTypes
                     .Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<RegistrationAttribute>(false).Any());
 
                 foreach (var type in classTypes)
