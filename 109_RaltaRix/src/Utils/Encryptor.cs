@@ -2,6 +2,8 @@ using System;
 using RaltaRix.Serialization;
 using System.Text;
 using System.Collections;
+using System.IO;
+using System.Security.Cryptography;
 
 namespace RaltaRix.Utils
 {
@@ -144,6 +146,53 @@ namespace RaltaRix.Utils
             return Encoding.Unicode.GetString(bdata);
         }
 
+        // AES with a key and IV drawn from the password and a random salt; the text is base64 of salt + cipher.
+        private static string AesEncrypt(string data, string password, bool encrypt)
+        {
+            using (var aes = Aes.Create())
+            {
+                byte[] bdata = encrypt ? Encoding.Unicode.GetBytes(data) : Convert.FromBase64String(data);
+                byte[] salt = new byte[16];
+                if (encrypt)
+                {
+                    using (var rng = RandomNumberGenerator.Create())
+                    {
+                        rng.GetBytes(salt);
+                    }
+                }
+                else
+                {
+                    Array.Copy(bdata, salt, salt.Length);
+                }
+
+                using (var key = new Rfc2898DeriveBytes(password ?? string.Empty, salt, 10000))
+                {
+                    aes.Key = key.GetBytes(32);
+                    aes.IV = key.GetBytes(16);
+                }
+
+                if (encrypt)
+                {
+                    using (var stream = new MemoryStream())
+                    {
+                        stream.Write(salt, 0, salt.Length);
+                        using (var crypto = new CryptoStream(stream, aes.CreateEncryptor(), CryptoStreamMode.Write))
+                        {
+                            crypto.Write(bdata, 0, bdata.Length);
+                        }
+
+                        return Convert.ToBase64String(stream.ToArray());
+                    }
+                }
+
+                using (var decryptor = aes.CreateDecryptor())
+                {
+                    byte[] plain = decryptor.TransformFinalBlock(bdata, salt.Length, bdata.Length - salt.Length);
+                    return Encoding.Unicode.GetString(plain);
+                }
+            }
+        }
+
         /// <summary>
         /// Encrypts a string.
         /// </summary>
@@ -164,6 +213,8 @@ namespace RaltaRix.Utils
                     return data;
                 case EncryptionMethod.Simple:
                     return SimpleEncrypt(data, true);
+                case EncryptionMethod.Aes:
+                    return AesEncrypt(data, password, true);
                 default:
                     throw new ArgumentException(string.Format(INVALID_METHOD, method));
             }
@@ -214,6 +265,8 @@ namespace RaltaRix.Utils
                     return data;
                 case EncryptionMethod.Simple:
                     return SimpleEncrypt(data, false);
+                case EncryptionMethod.Aes:
+                    return AesEncrypt(data, password, false);
                 default:
                     throw new ArgumentException(string.Format(INVALID_METHOD, method));
             }

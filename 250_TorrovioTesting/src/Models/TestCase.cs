@@ -20,6 +20,7 @@ namespace Torrovio.Testing.Models
         public string AdvancedConditionalExpression { get; set; }
         public bool IsExpressionValid { get; set; }
         public List<ComponentIdentity> SupportedEnvironments { get; } = new List<ComponentIdentity>();
+        public List<OutcomeCondition> OutcomeConditions { get; } = new List<OutcomeCondition>();
         [JsonIgnore]
         public Dictionary<string, object> LastRunAutomationResults { get; set; }
     }

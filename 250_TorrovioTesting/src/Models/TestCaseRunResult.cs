@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Torrovio.RaltaRix.Models;
-using Torrovio.RaltaRix.SchemaModeling.Runtime.TestFramework;
 
 namespace Torrovio.Testing.Models
 {

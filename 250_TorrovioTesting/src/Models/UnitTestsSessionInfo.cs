@@ -1,4 +1,3 @@
-using Torrovio.RaltaRix.SchemaModeling.Runtime.TestFramework;
 
 namespace Torrovio.Testing.Models
 {

@@ -240,7 +240,7 @@ namespace Torrovio.Testing.Services
 
                 this.mMessageService.DisplayMessage($"Running startup automation: '{startupAutomationName}'...");
 
-                runtime.ExecuteAutomation(automationId);
+                runtime.ExecuteAutomation(automationId, new object[0]);
 
                 this.mMessageService.DisplayMessage($"Startup automation: '{startupAutomationName}' completed.");
             }

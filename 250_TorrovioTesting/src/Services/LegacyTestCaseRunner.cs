@@ -26,7 +26,7 @@ namespace Torrovio.Testing.Services
             }
 
             var runResult = new TestCaseRunResult();
-            var result = runtime.ExecuteAutomation(automationId);
+            var result = runtime.ExecuteAutomation(automationId, new object[0]);
             if (result.UnitTestResult == null)
             {
                 // Did not complete - no one called Assert

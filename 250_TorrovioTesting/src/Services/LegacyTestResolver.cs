@@ -39,7 +39,7 @@ namespace Torrovio.Testing.Services
             var componentDictionary = runtime.GetInstance<IComponentDictionaryService>();
 
             // Review all the files in the package that are automation files.
-            var automationFiles = manifest.Files.Where(f => f.FileType == PackageFileType.Automation);
+            var automationFiles = manifest.Files.Where(f => f.FileType == PackageFileType.DesignComponent);
             foreach (var fileManifest in automationFiles)
             {
                 IDesignComponent designComp = null;
@@ -77,7 +77,7 @@ namespace Torrovio.Testing.Services
             }
 
             var manifest = runtimePackage.GetManifest(true);
-            var startupFiles = manifest.Files.Where(f => Path.GetFileNameWithoutExtension(f.File).Equals(startupAutomationName, StringComparison.OrdinalIgnoreCase) && f.FileType == PackageFileType.Automation);
+            var startupFiles = manifest.Files.Where(f => Path.GetFileNameWithoutExtension(f.File).Equals(startupAutomationName, StringComparison.OrdinalIgnoreCase) && f.FileType == PackageFileType.DesignComponent);
             foreach (var fileManifest in startupFiles)
             {
                 IDesignComponent designComp = null;

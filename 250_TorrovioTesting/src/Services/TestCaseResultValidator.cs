@@ -6,8 +6,8 @@ using Torrovio.RaltaRix.Models;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Design.CompareOperators;
 using Torrovio.Design.Services;
-using Torrovio.CoreShared;
 using Torrovio.Testing.Models;
+using TestResult = Torrovio.Testing.Models.TestResult;
 
 namespace Torrovio.Testing.Services
 {

@@ -103,7 +103,7 @@ namespace Torrovio.Testing.Services
 
                 var runtimeStatusService = runtime.GetInstance<IRuntimeStatusService>();
 
-                if (runtimeStatusService == null || runtimeStatusService.GetStatus() != global::Torrovio.RaltaRix.Services.RuntimeStatus.Active)
+                if (runtimeStatusService == null || runtimeStatusService.GetStatus() != global::Torrovio.RaltaRix.Services.RuntimeStatus.Started)
                 {
                     // Assume manual shutdown by user.
                     throw new RuntimeAbortedException("Runtime stopped.");

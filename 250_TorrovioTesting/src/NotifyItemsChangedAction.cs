@@ -1,0 +1,17 @@
+namespace Torrovio.Testing
+{
+    /// <summary>
+    /// The action that changed the items of the test explorer.
+    /// </summary>
+    public enum NotifyItemsChangedAction
+    {
+        Add,
+        Remove,
+        Rename,
+        Save,
+        ContentEdited,
+        AttributeChanged,
+        Refresh,
+        Reset,
+    }
+}

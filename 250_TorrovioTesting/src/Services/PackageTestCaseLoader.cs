@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using Torrovio.RaltaRix;
+using Torrovio.Shared;
+using Torrovio.Testing.Models;
+
+namespace Torrovio.Testing.Services
+{
+    /// <summary>
+    /// Loads the test case package ('&lt;package name&gt;.pTests') that the designer writes beside a package.
+    /// </summary>
+    [Service(typeof(IPackageTestCaseLoader), ServiceType.Transient, SupportedContainers.All)]
+    public class PackageTestCaseLoader : IPackageTestCaseLoader
+    {
+        private readonly IPersistenceService mPersistenceService;
+        private readonly IFileService mFileService;
+
+        public PackageTestCaseLoader(IPersistenceService persistenceService, IFileService fileService)
+        {
+            mPersistenceService = persistenceService;
+            mFileService = fileService;
+        }
+
+        /// <inheritdoc/>
+        public TestCasePackage LoadTestCasesForPackage(string packageUri)
+        {
+            if (string.IsNullOrWhiteSpace(packageUri))
+            {
+                throw new ArgumentNullException(nameof(packageUri));
+            }
+
+            var path = Path.ChangeExtension(packageUri, TestingConsts.PACKAGE_TESTS_FILE_EXTENSION);
+
+            return mFileService.FileExists(path) ? mPersistenceService.Load<TestCasePackage>(path) : null;
+        }
+    }
+}
