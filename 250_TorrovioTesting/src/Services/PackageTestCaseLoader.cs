@@ -14,11 +14,13 @@ namespace Torrovio.Testing.Services
     {
         private readonly IPersistenceService mPersistenceService;
         private readonly IFileService mFileService;
+        private readonly ITestDataHelper mTestDataHelper;
 
-        public PackageTestCaseLoader(IPersistenceService persistenceService, IFileService fileService)
+        public PackageTestCaseLoader(IPersistenceService persistenceService, IFileService fileService, ITestDataHelper testDataHelper)
         {
             mPersistenceService = persistenceService;
             mFileService = fileService;
+            mTestDataHelper = testDataHelper;
         }
 
         /// <inheritdoc/>
@@ -31,7 +33,12 @@ namespace Torrovio.Testing.Services
 
             var path = Path.ChangeExtension(packageUri, TestingConsts.PACKAGE_TESTS_FILE_EXTENSION);
 
-            return mFileService.FileExists(path) ? mPersistenceService.Load<TestCasePackage>(path) : null;
+            var testCasePackage = mFileService.FileExists(path) ? mPersistenceService.Load<TestCasePackage>(path) : null;
+
+            // The file keeps each value as its text; the runs need the values.
+            testCasePackage?.AutomationTestCases.ForEach(s => s.TestCases.ForEach(mTestDataHelper.ResolveValues));
+
+            return testCasePackage;
         }
     }
 }
