@@ -7,6 +7,10 @@ namespace RaltaRix.Automation
 		Method,
 		Event,
 		EntryExitPoint,
+		Yellow,
+		Green,
+		Blue,
+		BubbleGumPink,
 	}
 
 }

@@ -107,7 +107,7 @@ namespace RaltaRix.Controls
                     throw new NullReferenceException("Could not get DynamicProperty matching the event name: " + eventInfo.Name);
                 }
 
-                EditableFitting fitting = new EditableFitting(UniqueId, propInfo, FittingEditStyle.Object, NOT_DEFINED, NOT_DEFINED, false, Site) {
+                EditableFitting fitting = new EditableFitting(UniqueId, propInfo, FittingEditStyle.Always, NOT_DEFINED, NOT_DEFINED, false, Site) {
                     OutMember = eventInfo,
                     HideInPort = true,
                     Deletable = true,
@@ -156,7 +156,7 @@ namespace RaltaRix.Controls
                     isFitLocked = false;
                 }
 
-                EditableFitting fitting = new EditableFitting(UniqueId, propInfo, FittingEditStyle.Object, value, value, isFitLocked, Site) {
+                EditableFitting fitting = new EditableFitting(UniqueId, propInfo, FittingEditStyle.Always, value, value, isFitLocked, Site) {
                     OutMember = eventInfo,
                     HideInPort = true,
                     Deletable = true,

@@ -63,7 +63,7 @@ namespace RaltaRix.Controls
 			}
 
 		    RuntimeStatus status = mRuntimeStatusService.GetStatus();
-            if (status == RuntimeStatus.Stopping || status == RuntimeStatus.Killing || status == RuntimeStatus.Idle)
+            if (status == RuntimeStatus.Stopping || status == RuntimeStatus.Stopped)
                 return true;
 
 			return false;

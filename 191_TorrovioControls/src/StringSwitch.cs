@@ -13,7 +13,7 @@ namespace Torrovio.Controls
 {
     [ToolboxItem(true)]
 	[ConnectionBlockColor(ConnectionBlockColor.BubbleGumPink)]
-	[ToolboxItemFilter(typeof(global::RaltaRix.Automation.Automator).FullName, ToolboxItemFilterType.Require)]
+	[ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
 	[ConnectionBlock("RaltaRix.Controls.Design.ConnectionBlocks.SwitchBlock", "RaltaRix.Controls.Design")]
 	[Scope(ConnectableScope.Local, true, false)]
 	[ExcludeFromCodeCoverage]
@@ -83,7 +83,7 @@ namespace Torrovio.Controls
 			this.BodyFittings.Add(new DataFitting(this.InstanceUniqueId, dataInfo, base.Site));
 			dataInfo = typeof(StringSwitch).GetProperty("CaseSensitive");
 			FittingCollection bodyFittings = this.BodyFittings;
-			EditableFitting fitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.Boolean, "CaseSensitive", "CaseSensitive", this.CaseSensitive != null, base.Site)
+			EditableFitting fitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.WhenNotLinked, "CaseSensitive", "CaseSensitive", this.CaseSensitive != null, base.Site)
 			{
 				ShowEditedPrefix = true
 			};
@@ -91,7 +91,7 @@ namespace Torrovio.Controls
 			bodyFittings.Add(fitting);
 			dataInfo = typeof(StringSwitch).GetProperty("MatchMode");
 			FittingCollection matchModeFittings = this.BodyFittings;
-			EditableFitting editableFitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.Boolean, "MatchMode", "MatchMode", this.MatchMode != null, base.Site);
+			EditableFitting editableFitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.WhenNotLinked, "MatchMode", "MatchMode", this.MatchMode != null, base.Site);
 			editableFitting.ShowEditedPrefix = true;
 			editableFitting.HideOutPort = true;
 			matchModeFittings.Add(editableFitting);

@@ -5,7 +5,6 @@ namespace Torrovio.Controls;
 /// <summary>
 /// String switch match mode.
 /// </summary>
-[ExcludeFromCodeCoverage]
 public enum StringSwitchMatchMode
 {
 	/// <summary>

@@ -527,6 +527,19 @@ namespace Telerik.Windows.Diagrams.Core
     {
         IList<Point> GetRoutePoints(IConnection connection, bool showLastLine);
     }
+
+    /// <summary>Extensions of sequences.</summary>
+    public static class EnumerableExtensions
+    {
+        /// <summary>Runs <paramref name="action"/> on each item of <paramref name="source"/> in turn.</summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+    }
 }
 
 namespace Telerik.Windows.Data

@@ -96,7 +96,7 @@ namespace RaltaRix.Controls.Threading
                                                             propertyInfo, 
                                                             this.UniqueId, 
                                                             eventInfo,
-                                                            FittingEditStyle.EditableDropDown,
+                                                            FittingEditStyle.WhenNotLinked,
                                                             "Timeout", 
                                                             "Timeout",
                                                             edited, 

@@ -95,7 +95,7 @@ namespace Torrovio.ProjectOverview.Services
 
     private void WorkspaceIndexService_FileRemoved(object sender, FileInformationEventArgs e)
     {
-      if (e?.FileInfo == null || this.mModel == null || e.FileInfo.Type != DesignerType.Normal)
+      if (e?.FileInfo == null || this.mModel == null || e.FileInfo.Type != DesignerType.Design)
         return;
       this.RemoveEvents(e.FileInfo.Id, e.FileInfo.Path);
       this.RemoveEmptyFoldersRecursive(e.FileInfo.Path);
@@ -121,13 +121,13 @@ namespace Torrovio.ProjectOverview.Services
 
     private void UpdateEvents(FileInformation fileInfo, string oldPath, bool cacheUpdated = false)
     {
-      if (fileInfo.Type != DesignerType.Normal)
+      if (fileInfo.Type != DesignerType.Design)
         return;
       if (!cacheUpdated && this.mFileService.GetDirectoryName(fileInfo.Path).Equals(this.mFileService.GetDirectoryName(oldPath), StringComparison.OrdinalIgnoreCase))
       {
         string updatedName = this.mFileService.GetFileNameWithoutExtension(fileInfo.Path);
         IEnumerable<EventItemModel> source;
-        if (this.mFileSupportService.GetFileType(fileInfo.Path) == KnownFileType.Clip)
+        if (this.mFileSupportService.GetFileType(fileInfo.Path) == KnownFileType.Automation)
         {
           source = this.GetEventsByAutomationId(fileInfo.Id);
           source.ForEach<EventItemModel>((Action<EventItemModel>) (eventItemModel => eventItemModel.AutomationName = updatedName), false);
@@ -138,7 +138,7 @@ namespace Torrovio.ProjectOverview.Services
           source.ForEach<EventItemModel>((Action<EventItemModel>) (eventItemModel => eventItemModel.ContainerName = updatedName), false);
         }
       }
-      else if (this.mFileSupportService.GetFileType(fileInfo.Path) == KnownFileType.Clip)
+      else if (this.mFileSupportService.GetFileType(fileInfo.Path) == KnownFileType.Automation)
       {
         this.RemoveEvents(fileInfo.Id, oldPath);
         this.mEventExplorerLoaderService.AddEvents(fileInfo);

@@ -75,7 +75,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
             System.Reflection.MemberInfo memberInfo = (System.Reflection.MemberInfo) null;
             if (memberPrototype != null)
             {
-                memberInfo = this.mMemberService.GetMember(memberPrototype.MemberName, memberPrototype.MemberType, (object) obj, MemberFlags.Instance).FirstOrDefault<System.Reflection.MemberInfo>();
+                memberInfo = this.mMemberService.GetMember(memberPrototype.MemberName, memberPrototype.MemberType, (object) obj, MemberFlags.All).FirstOrDefault<System.Reflection.MemberInfo>();
                 if (memberPrototype.MatchingMember == (System.Reflection.MemberInfo) null)
                     memberPrototype.MatchingMember = memberInfo;
             }

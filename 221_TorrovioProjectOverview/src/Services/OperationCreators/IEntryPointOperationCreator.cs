@@ -1,0 +1,9 @@
+namespace Torrovio.ProjectOverview.Services.OperationCreators
+{
+    /// <summary>
+    /// Creates the operation models of entry point blocks.
+    /// </summary>
+    public interface IEntryPointOperationCreator : IOperationCreator
+    {
+    }
+}

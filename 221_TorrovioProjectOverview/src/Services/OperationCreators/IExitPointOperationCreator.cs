@@ -1,0 +1,9 @@
+namespace Torrovio.ProjectOverview.Services.OperationCreators
+{
+    /// <summary>
+    /// Creates the operation models of exit point blocks.
+    /// </summary>
+    public interface IExitPointOperationCreator : IOperationCreator
+    {
+    }
+}
