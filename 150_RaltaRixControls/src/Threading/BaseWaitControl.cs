@@ -96,7 +96,7 @@ namespace RaltaRix.Controls.Threading
                                                             propertyInfo, 
                                                             this.UniqueId, 
                                                             eventInfo,
-                                                            FittingEditStyle.WhenNotLinked,
+                                                            FittingEditStyle.EditableDropDown,
                                                             "Timeout", 
                                                             "Timeout",
                                                             edited, 
