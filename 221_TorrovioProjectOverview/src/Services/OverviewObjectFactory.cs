@@ -19,7 +19,7 @@ namespace Torrovio.ProjectOverview.Services;
 [Service(
     typeof(IOverviewObjectFactory),
     ServiceType.Component,
-    SupportedContainers.Runtime)]
+    SupportedContainers.Studio)]
 public class OverviewObjectFactory : IOverviewObjectFactory
 {
     #region Fields

@@ -13,7 +13,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators;
 [Service(
     typeof(IComparisonOperationCreator),
     ServiceType.Component,
-    SupportedContainers.Runtime)]
+    SupportedContainers.Studio)]
 public class ComparisonOperationCreator : BaseOperationCreator, IComparisonOperationCreator
 {
     #region Fields

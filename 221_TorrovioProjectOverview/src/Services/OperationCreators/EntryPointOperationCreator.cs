@@ -13,7 +13,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators;
 [Service(
     typeof(IEntryPointOperationCreator),
     ServiceType.Component,
-    SupportedContainers.Runtime)]
+    SupportedContainers.Studio)]
 public class EntryPointOperationCreator : BaseOperationCreator, IEntryPointOperationCreator
 {
     #region Fields

@@ -16,7 +16,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
     /// requested and implicitly wire up it's dependency properties.
     /// </summary>
     /// <remarks><see cref="EventOperationCreator"/> instantiates <see cref="OperationModel"/> instances from <see cref="ConnectionBlockModel"/>, whose <see cref="ConnectionBlockModel.ConnectableType"/> is a <see cref="ConnectableEvent"/>.</remarks>
-    [Service(typeof(IEventOperationCreator), ServiceType.Application, SupportedContainers.Project)]
+    [Service(typeof(IEventOperationCreator), ServiceType.Application, SupportedContainers.Studio)]
     public class EventOperationCreator : BaseOperationCreator, IEventOperationCreator
     {
         #region Constructors

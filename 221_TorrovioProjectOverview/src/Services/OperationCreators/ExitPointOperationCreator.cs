@@ -14,7 +14,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
     /// requested and implicitly wire up it's dependency properties.
     /// </summary>
     /// <remarks><see cref="ExitPointOperationCreator"/> instantiates <see cref="OperationModel"/> instances from <see cref="ConnectionBlockModel"/>, whose <see cref="ConnectionBlockModel.ConnectableType"/> is a <see cref="ExitPoint"/>.</remarks>
-    [Service(typeof(IExitPointOperationCreator), ServiceType.Application, SupportedContainers.Project)]
+    [Service(typeof(IExitPointOperationCreator), ServiceType.Application, SupportedContainers.Studio)]
     public class ExitPointOperationCreator : BaseOperationCreator, IExitPointOperationCreator
     {
         #region Constructors

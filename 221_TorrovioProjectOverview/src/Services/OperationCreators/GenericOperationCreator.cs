@@ -14,7 +14,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
     /// requested and implicitly wire up it's dependency properties.
     /// </summary>
     /// <remarks><see cref="GenericOperationCreator"/> instantiates <see cref="OperationModel"/> instances from any <see cref="ConnectionBlockModel"/>.</remarks>
-    [Service(typeof(IGenericOperationCreator), ServiceType.Application, SupportedContainers.Project)]
+    [Service(typeof(IGenericOperationCreator), ServiceType.Application, SupportedContainers.Studio)]
     public class GenericOperationCreator : BaseOperationCreator, IGenericOperationCreator
     {
         #region Constructors

@@ -14,7 +14,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators;
 [Service(
     typeof(IJumpOperationCreator),
     ServiceType.Component,
-    SupportedContainers.Runtime)]
+    SupportedContainers.Studio)]
 public class JumpOperationCreator : BaseOperationCreator, IJumpOperationCreator
 {
     #region Fields

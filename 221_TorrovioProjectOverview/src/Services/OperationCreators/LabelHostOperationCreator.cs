@@ -6,7 +6,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
 	using Torrovio.ProjectAnalysis.Models;
 	using Torrovio.ProjectOverview.Models;
 
-	[Service(typeof(ILabelHostOperationCreator), ServiceType.SharedInstance, SupportedContainers.WebPortal)]
+	[Service(typeof(ILabelHostOperationCreator), ServiceType.SharedInstance, SupportedContainers.Studio)]
 	public class LabelHostOperationCreator : BaseOperationCreator, ILabelHostOperationCreator
 	{
 		public LabelHostOperationCreator(IComponentInfoService componentInfoService, IComponentDictionaryService componentDictionary)

@@ -6,7 +6,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
 	using Torrovio.ProjectAnalysis.Models;
 	using Torrovio.ProjectOverview.Models;
 
-	[Service(typeof(ILoopOperationCreator), ServiceType.SharedInstance, SupportedContainers.WebPortal)]
+	[Service(typeof(ILoopOperationCreator), ServiceType.SharedInstance, SupportedContainers.Studio)]
 	public class LoopOperationCreator : BaseOperationCreator, ILoopOperationCreator
 	{
 		public LoopOperationCreator(IComponentInfoService componentInfoService, IComponentDictionaryService componentDictionary)

@@ -6,7 +6,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
 	using Torrovio.ProjectAnalysis.Models;
 	using Torrovio.ProjectOverview.Models;
 
-	[Service(typeof(IProxyOperationCreator), ServiceType.SharedInstance, SupportedContainers.WebPortal)]
+	[Service(typeof(IProxyOperationCreator), ServiceType.SharedInstance, SupportedContainers.Studio)]
 	public class ProxyOperationCreator : BaseOperationCreator, IProxyOperationCreator
 	{
 		public ProxyOperationCreator(IComponentInfoService componentInfoService, IComponentDictionaryService componentDictionary)

@@ -6,7 +6,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
 	using Torrovio.ProjectAnalysis.Models;
 	using Torrovio.ProjectOverview.Models;
 
-	[Service(typeof(ITryCatchOperationCreator), ServiceType.SharedInstance, SupportedContainers.WebPortal)]
+	[Service(typeof(ITryCatchOperationCreator), ServiceType.SharedInstance, SupportedContainers.Studio)]
 	public class TryCatchOperationCreator : BaseOperationCreator, ITryCatchOperationCreator
 	{
 		public TryCatchOperationCreator(IComponentInfoService componentInfoService, IComponentDictionaryService componentDictionary)

@@ -6,7 +6,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
 	using Torrovio.ProjectAnalysis.Models;
 	using Torrovio.ProjectOverview.Models;
 
-	[Service(typeof(IWaitForEventOperationCreator), ServiceType.SharedInstance, SupportedContainers.WebPortal)]
+	[Service(typeof(IWaitForEventOperationCreator), ServiceType.SharedInstance, SupportedContainers.Studio)]
 	public class WaitForEventOperationCreator : BaseOperationCreator, IWaitForEventOperationCreator
 	{
 		public WaitForEventOperationCreator(IComponentInfoService componentInfoService, IComponentDictionaryService componentDictionary)

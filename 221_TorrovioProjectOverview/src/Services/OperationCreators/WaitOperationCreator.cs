@@ -6,7 +6,7 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
 	using Torrovio.ProjectAnalysis.Models;
 	using Torrovio.ProjectOverview.Models;
 
-	[Service(typeof(IWaitOperationCreator), ServiceType.SharedInstance, SupportedContainers.WebPortal)]
+	[Service(typeof(IWaitOperationCreator), ServiceType.SharedInstance, SupportedContainers.Studio)]
 	public class WaitOperationCreator : BaseOperationCreator, IWaitOperationCreator
 	{
 		public WaitOperationCreator(IComponentInfoService componentInfoService, IComponentDictionaryService componentDictionary)
