@@ -107,7 +107,16 @@ namespace Torrovio.Core.Services
             var types = new List<Type>();
             var assembly = mAssemblyLoaderService.LoadByName(assemblyName);
 
-            var assemblyTypes = assembly.GetTypes();
+            IEnumerable<Type> assemblyTypes;
+            try
+            {
+                assemblyTypes = assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                // the types that load: the library also holds WPF types, which a runtime without WPF (Mono) cannot load
+                assemblyTypes = e.Types.Where(t => t != null);
+            }
             foreach (var type in assemblyTypes)
             {
                 if (!type.IsClass || type.IsAbstract)
