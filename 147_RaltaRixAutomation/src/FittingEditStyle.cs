@@ -8,6 +8,7 @@ namespace RaltaRix.Automation
 		ReadWrite = 3,
 		Object = 4,
 		EditableDropDown = 5,
+		Boolean = 6,
 	}
 
 }
