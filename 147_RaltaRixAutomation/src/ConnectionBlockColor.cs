@@ -8,6 +8,9 @@ namespace RaltaRix.Automation
 		Event,
 		EntryExitPoint,
 		Yellow,
+		Green,
+		Blue,
+		BubbleGumPink,
 	}
 
 }
