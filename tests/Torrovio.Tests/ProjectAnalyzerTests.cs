@@ -40,10 +40,11 @@ namespace Torrovio.Tests
 
         public void Dispose() => Directory.Delete(mTemp, true);
 
-        [Fact(Skip = "The run stops with exit code -1 before the project opens: the container has no project service "
-            + "(IProjectService needs the studio's IWorkspaceService and IWorkspaceIndexService, which nothing implements), "
-            + "no IProjectInformationService, no IAssetManager (199's AssetManager is not built) and, for 219's analyzers, "
-            + "no IViolationTypeLoaderService, IScopedAutomationHelper or IAutomationModelCreator in this container")]
+        [Fact(Skip = "The run stops with exit code -1 in its container load, before the project opens: the container it loads "
+            + "(SupportedContainers.RaltaRix, read as the runtime engine) starts runtime services whose host services nothing registers "
+            + "(RuntimeContainerFactory) and 219's analyzers, whose IViolationTypeLoaderService is a Development (designer) service; "
+            + "and there is no project service (IProjectService needs the studio's IWorkspaceService and IWorkspaceIndexService, "
+            + "which nothing implements), no IProjectInformationService and no IAssetManager (199's AssetManager is not built)")]
         public void AnalyzerRunOnTheSampleProjectSavesItsReportToTheFile()
         {
             string project = SampleProject.Create(mTemp);
