@@ -160,19 +160,19 @@ namespace Torrovio.RpaService.Common
                 return;
             }
 
-            if (Enum.TryParse(idpConfig.ProviderType, out IdpProvider provider))
+            if (Enum.TryParse(idpConfig.ProviderType, true, out IdpProvider provider))
             {
                 IdpProvider = provider;
             }
 
-            if (Enum.TryParse(idpConfig.Technology, out IdpTechnology technology))
+            if (Enum.TryParse(idpConfig.Technology, true, out IdpTechnology technology))
             {
                 IdpTechnology = technology;
             }
 
-            if (IdpProvider is Authentication.Configurations.IdpProvider.MicrosoftADFS && IdpTechnology is IdpTechnology.CertificateAuthentication)
+            if (IdpProvider is Authentication.Configurations.IdpProvider.Sts && IdpTechnology is Authentication.Configurations.IdpTechnology.Certificate)
             {
-                AuthenticationType = AuthenticationType.ADFS;
+                AuthenticationType = AuthenticationType.Idp;
                 Loggers.Info($"Authentication type: '{AuthenticationType}', IdP provider: '{IdpProvider}', IdP technology: '{IdpTechnology}'");
 
                 return;

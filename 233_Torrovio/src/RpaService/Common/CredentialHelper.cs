@@ -258,7 +258,7 @@ namespace Torrovio.RpaService.Common
         /// <param name="password">Retrieved password</param>
         /// <param name="resolvedWorkgroup">Retrieved workgroup</param>
         /// <returns>True if value was found</returns>
-        public static bool GetCredentials(string entryName, string workgroup, string robotIndex, out string domain, out string userName, out SecureString password, out string resolvedWorkgroup, bool useDpapi = false, CredentialParameterType credType = CredentialParameterType.WorkGroup)
+        public static bool GetCredentials(string entryName, string workgroup, string robotIndex, out string domain, out string userName, out SecureString password, out string resolvedWorkgroup, bool useDpapi = false, CredentialParameterType credType = CredentialParameterType.Workgroup)
         {
             if (string.IsNullOrWhiteSpace(entryName))
                 throw new ArgumentNullException(nameof(entryName));
@@ -444,23 +444,23 @@ namespace Torrovio.RpaService.Common
             switch (entryName)
             {
                 case "RegistrationOperator":
-                    sc = SourceComponent.OperatorRegPagePopup;
+                    sc = SourceComponent.RegistrationOperator;
                     break;
 
                 case "WindowsUser":
-                    sc = SourceComponent.RpacmlValidation;
+                    sc = SourceComponent.WindowsUser;
                     break;
 
                 case "RuntimeUser":
-                    sc = SourceComponent.RpaCmlCredentialRequest;
+                    sc = SourceComponent.RuntimeUser;
                     break;
 
                 case "Beyond Trust API Group":
-                    sc = SourceComponent.BeyondTrustApiGrp;
+                    sc = SourceComponent.BeyondTrustAPIGroup;
                     break;
 
                 case "Beyond Trust Runas User":
-                    sc = SourceComponent.BeyondTrustRunas;
+                    sc = SourceComponent.BeyondTrustRunasUser;
                     break;
 
                 default:
@@ -473,7 +473,7 @@ namespace Torrovio.RpaService.Common
             }
             else
             {
-                store = mSecureDataService.GetStore(DataStoreType.SystemCredentialStore, sc.Value);
+                store = mSecureDataService.GetStore(DataStoreType.Machine, sc.Value);
             }
 
             if (store == null)

@@ -532,8 +532,8 @@ namespace Torrovio.RpaService.Common
                         }
                     }
 
-                    CredentialHelper.GetCredentials(nameof(CredentialParameterType.WindowsUser), workgroup, robotIndex.ToString(), out string domain,
-                        out string username, out System.Security.SecureString _, out string _, false, CredentialParameterType.WindowsUser);
+                    CredentialHelper.GetCredentials("WindowsUser", workgroup, robotIndex.ToString(), out string domain,
+                        out string username, out System.Security.SecureString _, out string _, false, CredentialParameterType.Multiple);
 
                     Loggers.Debug($"Successfully discovered Runtime Proc ID '{runtimeProcess.Id}' in session '{runtimeProcess.SessionId}'. Operator ID '{operatorId}', Robot Index '{robotIndex}', Workgroup '{workgroup}', Windows User '{username}', Windows Domain '{domain}'.");
 
