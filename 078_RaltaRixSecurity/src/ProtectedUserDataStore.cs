@@ -20,6 +20,7 @@ namespace RaltaRix.Security
     {
         private const string FILE_NAME = "SecureDataStore.dat";
         private const string WORKGROUP_ATTRIBUTE = "Workgroup";
+        private const string ROBOT_INDEX = "RobotIndex";
         private string mStoreLocation;
 
         public ProtectedUserDataStore(ISecureDataStoreService service, SourceComponent sourceComponent)
@@ -107,6 +108,8 @@ namespace RaltaRix.Security
 
         /// <summary>
         /// The date the password changed is kept unless the password differs from the stored one.
+        /// A new entry of a workgroup or robot index (ExtraData) joins the stored entry's CredentialEntries,
+        /// replacing the one of the same workgroup and robot index; a new default entry keeps them.
         /// </summary>
         public void SetCredentials(string application, SecureDataEntry entry)
         {
@@ -118,6 +121,21 @@ namespace RaltaRix.Security
             lock (this)
             {
                 CredentialCollection.TryGetValue(application, out var stored);
+                if (stored != entry && (!string.IsNullOrEmpty(entry.Workgroup) || entry.ExtraData.Count > 0))
+                {
+                    stored ??= CredentialCollection[application] = new SecureDataEntry { Name = application };
+                    var item = new CredentialStoreSecureDataItem(entry.UserName, entry.Password, entry.Domain, entry.Workgroup);
+                    foreach (var pair in entry.ExtraData)
+                        item.ExtraData[pair.Key] = pair.Value;
+                    entry.ExtraData.TryGetValue(ROBOT_INDEX, out var robotIndex);
+                    stored.CredentialEntries.RemoveAll(c => string.Equals(c.Workgroup, item.Workgroup, StringComparison.OrdinalIgnoreCase)
+                        && (c.ExtraData.TryGetValue(ROBOT_INDEX, out var index) ? index : null) == robotIndex);
+                    stored.CredentialEntries.Add(item);
+                    return;
+                }
+                if (stored != null && stored != entry && entry.CredentialEntries.Count == 0)
+                    entry.CredentialEntries = stored.CredentialEntries;
+
                 if (stored == null || stored.Password != entry.Password)
                     entry.DatePasswordChanged = DateTime.Now;
                 else
