@@ -55,7 +55,29 @@ namespace Torrovio.RaltaRix.Services
         /// <inheritdoc cref="IAssembly" />
         public IEnumerable<Type> GetTypes()
         {
-            return mAssembly.GetTypes();
+            try
+            {
+                return mAssembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                // Types built on an assembly this machine has not (WPF under Mono) cannot load: the others are returned.
+                return Array.FindAll(ex.Types, t => t != null && Loads(t));
+            }
+        }
+
+        // A type whose fields name a type that cannot load fails when first asked what it implements.
+        private static bool Loads(Type type)
+        {
+            try
+            {
+                typeof(IDisposable).IsAssignableFrom(type);
+                return true;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
         /// <inheritdoc cref="IAssembly" />
         public Type GetType(string typeName)
