@@ -36,7 +36,7 @@ namespace Torrovio.ServerDeploy
         /// The assembly is loaded by name, so this must match the shell assembly's simple name
         /// exactly.
         /// </summary>
-        private const string SHELL_ASSEMBLY = "Torrovio.RobotStudio";
+        private const string SHELL_ASSEMBLY = "Torrovio.Product";
 
         #region Exit Codes
 
