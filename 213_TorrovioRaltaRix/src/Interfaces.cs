@@ -670,7 +670,7 @@ namespace Torrovio.RaltaRix
         RobotManager = RuntimeEngine,
         RobotPackage = RuntimeEngine,
         Robotic = RuntimeEngine,
-        RoboticStudio = Studio,
+        RoboticStudio = StudioRuntime,
         RoboticsAll = All,
         RunTime = RuntimeEngine,
         Runner = RuntimeEngine,

@@ -82,7 +82,8 @@ namespace Torrovio.Shared.DependencyInjection
         #region Setup
 
         /// <summary>
-        /// Registers the shared services (logging, files, persistence, configuration, feature switches, waits, tasks) as
+        /// Registers the shared services (logging, files, persistence, configuration, feature switches, waits, tasks, the
+        /// registration of the remoting services) as
         /// singletons, each only where the service is not added yet, so a service registered before stays.
         /// </summary>
         public void RegisterCoreServices()
@@ -126,6 +127,7 @@ namespace Torrovio.Shared.DependencyInjection
                 yield return Core<Torrovio.Shared.FeatureSwitch.IFeatureSwitchConfigurationFactory, Torrovio.Shared.FeatureSwitch.FeatureSwitchConfigurationFactory>();
                 yield return Core<IFeatureSwitchService, Torrovio.Shared.FeatureSwitch.FeatureSwitchService>();
                 yield return Core<ICompressionService, CompressionService>();
+                yield return Core<Torrovio.Shared.Remoting.IRemotingRegistrationService, Torrovio.Shared.Remoting.Services.RemotingRegistrationService>();
             }
         }
 

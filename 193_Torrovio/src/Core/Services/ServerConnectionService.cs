@@ -79,6 +79,8 @@ namespace Torrovio.Core.Services
 
         public bool GetEndpoints(bool excludeOperatorId, out bool isCredentialError)
         {
+            // the endpoints are requested with the authentication options, prepared from the credentials set
+            mConnectionManagerService.Authenticate();
             return mConnectionManagerService.GetEndpointsForCurrentServer(excludeOperatorId, out isCredentialError);
         }
 
