@@ -620,7 +620,7 @@ namespace Torrovio.RaltaRix
         Desktop = Studio,
         DevStudio = Designer,
         Development = Designer,
-        EmbeddedApplications = RuntimeApplication,
+        EmbeddedApplications = RuntimeEngine,
         EnterpriseUtility = RuntimeEngine,
         Etree = RuntimeEngine,
         Export = RuntimeEngine,

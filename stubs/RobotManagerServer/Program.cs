@@ -1,6 +1,10 @@
 // Stands in for the Robot Manager server (no part of these files) that the product publishes deployment packages
-// to: a plain HTTP server on the address given with --url (the address the product's RobotManager server
-// setting points at, on this machine). It answers the requests the product's publisher sends:
+// to. It listens on the address given with --url, on this machine: the address the product's RobotManager server
+// setting (baseURL in CommonConfig.xml) names. The product reaches that server over HTTPS only (it turns an http
+// address into https), so with an https address this server answers over TLS with a certificate it makes for
+// 127.0.0.1 at start; it writes that certificate (PEM) to server.crt in the store folder and prints its
+// thumbprint, for the client machine to trust (under Mono: cert-sync --user server.crt).
+// It answers the requests the product's publisher sends:
 //   GET  /api/robotics/v1/RM/details            the endpoints of the server (RM_endpoints, by key)
 //   GET  /api/robotics/v1/attended/connection   the connection of an operator
 //   POST the packageBinary_POST endpoint         a package binary (multipart form data, part "PackageFile")
@@ -9,18 +13,31 @@
 // What it is sent is kept under --store: <package id>/<version>/<package file> and metadata.json; a version
 // whose binary is kept already is refused (409).
 //
-//   RobotManagerServer.exe --url http://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD
+//   RobotManagerServer.exe --url https://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD
 //
-// It writes "Listening on <url>" when it is ready and stops when its standard input closes.
+// It writes "Listening on <url>" (and "Certificate <thumbprint>") when it is ready and stops when its
+// standard input closes.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 
 namespace RobotManagerServer
 {
@@ -36,6 +53,7 @@ namespace RobotManagerServer
 
         private static string sStore;
         private static string sAuthorization;
+        private static X509Certificate2 sCertificate;
 
         public static int Main(string[] args)
         {
@@ -46,21 +64,31 @@ namespace RobotManagerServer
             }
 
             if (!options.TryGetValue("--url", out var url) || !options.TryGetValue("--store", out sStore)
-                || !options.TryGetValue("--user", out var user) || !options.TryGetValue("--password", out var password))
+                || !options.TryGetValue("--user", out var user) || !options.TryGetValue("--password", out var password)
+                || !Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != "https" && uri.Scheme != "http"))
             {
-                Console.Error.WriteLine("usage: RobotManagerServer --url http://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD");
+                Console.Error.WriteLine("usage: RobotManagerServer --url https://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD");
                 return 2;
             }
 
             sAuthorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
             Directory.CreateDirectory(sStore);
 
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url.EndsWith("/") ? url : url + "/");
+            var listener = new TcpListener(IPAddress.Parse(uri.Host), uri.Port);
             listener.Start();
+            if (uri.Scheme == "https")
+            {
+                sCertificate = MakeCertificate(uri.Host);
+                File.WriteAllText(Path.Combine(sStore, "server.crt"), "-----BEGIN CERTIFICATE-----\n"
+                    + Convert.ToBase64String(sCertificate.Export(X509ContentType.Cert), Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
+            }
             new Thread(() => Serve(listener)) { IsBackground = true }.Start();
 
             Console.WriteLine("Listening on " + url);
+            if (sCertificate != null)
+            {
+                Console.WriteLine("Certificate " + sCertificate.Thumbprint);
+            }
             Console.Out.Flush();
 
             // runs until whoever started it closes its standard input
@@ -72,47 +100,103 @@ namespace RobotManagerServer
             return 0;
         }
 
-        private static void Serve(HttpListener listener)
+        /// <summary>
+        /// A self-signed server certificate for the host (its name and, for an address, its IP address).
+        /// </summary>
+        private static X509Certificate2 MakeCertificate(string host)
         {
-            while (listener.IsListening)
+            var random = new SecureRandom();
+            var keys = new RsaKeyPairGenerator();
+            keys.Init(new KeyGenerationParameters(random, 2048));
+            AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
+
+            var name = new X509Name("CN=" + host);
+            var generator = new X509V3CertificateGenerator();
+            generator.SetSerialNumber(BigInteger.ProbablePrime(120, random));
+            generator.SetIssuerDN(name);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            generator.SetNotAfter(DateTime.UtcNow.AddYears(1));
+            generator.SetPublicKey(pair.Public);
+            generator.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(
+                IPAddress.TryParse(host, out _) ? new GeneralName(GeneralName.IPAddress, host) : new GeneralName(GeneralName.DnsName, host)));
+            generator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(KeyPurposeID.id_kp_serverAuth));
+            var certificate = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private, random));
+
+            var store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("server", new AsymmetricKeyEntry(pair.Private), new[] { new X509CertificateEntry(certificate) });
+            using (var pfx = new MemoryStream())
             {
-                HttpListenerContext context;
+                store.Save(pfx, "server".ToCharArray(), random);
+                return new X509Certificate2(pfx.ToArray(), "server", X509KeyStorageFlags.Exportable);
+            }
+        }
+
+        private static void Serve(TcpListener listener)
+        {
+            while (true)
+            {
+                TcpClient client;
                 try
                 {
-                    context = listener.GetContext();
+                    client = listener.AcceptTcpClient();
                 }
                 catch (Exception)
                 {
                     return;
                 }
 
+                new Thread(() => Connection(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        /// <summary>
+        /// One request a connection: read, answered, closed.
+        /// </summary>
+        private static void Connection(TcpClient client)
+        {
+            using (client)
+            {
                 try
                 {
-                    Answer(context);
+                    Stream stream = client.GetStream();
+                    if (sCertificate != null)
+                    {
+                        var tls = new SslStream(stream, false);
+                        tls.AuthenticateAsServer(sCertificate, false, SslProtocols.Tls12, false);
+                        stream = tls;
+                    }
+
+                    using (stream)
+                    {
+                        var request = Request.Read(stream);
+                        if (request != null)
+                        {
+                            var (status, body) = Answer(request);
+                            Reply(stream, status, body);
+                        }
+                    }
                 }
                 catch (Exception e)
                 {
-                    Reply(context, 500, new { message = e.Message });
+                    Console.Error.WriteLine(e.Message);
                 }
             }
         }
 
-        private static void Answer(HttpListenerContext context)
+        private static (int, object) Answer(Request request)
         {
-            var request = context.Request;
-            string path = request.Url.AbsolutePath.TrimEnd('/');
-            Console.WriteLine(request.HttpMethod + " " + path);
+            Console.WriteLine(request.Method + " " + request.Path);
 
-            if (request.Headers["Authorization"] != sAuthorization)
+            if (request.Header("Authorization") != sAuthorization)
             {
-                Reply(context, 401, new { message = "The operator's credentials are not valid." });
-                return;
+                return (401, new { message = "The operator's credentials are not valid." });
             }
 
-            Match binary = sBinaryPath.Match(path);
-            if (request.HttpMethod == "GET" && path == DETAILS_PATH)
+            Match binary = sBinaryPath.Match(request.Path);
+            if (request.Method == "GET" && request.Path == DETAILS_PATH)
             {
-                Reply(context, 200, new Dictionary<string, object>
+                return (200, new Dictionary<string, object>
                 {
                     ["PlatformVersion"] = "1.0",
                     ["RobotManagerVersion"] = "1.0",
@@ -123,48 +207,46 @@ namespace RobotManagerServer
                     },
                 });
             }
-            else if (request.HttpMethod == "GET" && path == CONNECTION_PATH)
+
+            if (request.Method == "GET" && request.Path == CONNECTION_PATH)
             {
-                Reply(context, 200, new { connected = true });
+                return (200, new { connected = true });
             }
-            else if (request.HttpMethod == "POST" && binary.Success)
+
+            if (request.Method == "POST" && binary.Success)
             {
-                StoreBinary(context, Uri.UnescapeDataString(binary.Groups[1].Value), Uri.UnescapeDataString(binary.Groups[2].Value));
+                return StoreBinary(request, Uri.UnescapeDataString(binary.Groups[1].Value), Uri.UnescapeDataString(binary.Groups[2].Value));
             }
-            else if (request.HttpMethod == "POST" && path == PACKAGE_ENDPOINT)
+
+            if (request.Method == "POST" && request.Path == PACKAGE_ENDPOINT)
             {
-                StoreMetadata(context);
+                return StoreMetadata(request);
             }
-            else
-            {
-                Reply(context, 404, new { message = $"No endpoint {request.HttpMethod} {path}." });
-            }
+
+            return (404, new { message = $"No endpoint {request.Method} {request.Path}." });
         }
 
         /// <summary>
         /// Keeps the package file (and any config files) of a version that has none kept yet.
         /// </summary>
-        private static void StoreBinary(HttpListenerContext context, string packageId, string version)
+        private static (int, object) StoreBinary(Request request, string packageId, string version)
         {
             string folder = VersionFolder(packageId, version);
             if (folder == null)
             {
-                Reply(context, 400, new { message = "Invalid package id or version." });
-                return;
+                return (400, new { message = "Invalid package id or version." });
             }
 
-            var parts = ReadMultipart(context.Request);
+            var parts = ReadMultipart(request);
             var package = parts.FirstOrDefault(p => p.Name == "PackageFile");
             if (package == null || string.IsNullOrEmpty(package.FileName))
             {
-                Reply(context, 400, new { message = "The request holds no PackageFile." });
-                return;
+                return (400, new { message = "The request holds no PackageFile." });
             }
 
             if (Directory.Exists(folder) && Directory.EnumerateFiles(folder).Any(f => Path.GetFileName(f) != "metadata.json"))
             {
-                Reply(context, 409, new { message = $"Package version {version} already exists." });
-                return;
+                return (409, new { message = $"Package version {version} already exists." });
             }
 
             Directory.CreateDirectory(folder);
@@ -173,32 +255,26 @@ namespace RobotManagerServer
                 File.WriteAllBytes(Path.Combine(folder, Path.GetFileName(part.FileName)), part.Content);
             }
 
-            Reply(context, 200, new { package_id = packageId, version });
+            return (200, new { package_id = packageId, version });
         }
 
         /// <summary>
         /// Keeps the metadata of a package version as metadata.json in the folder of that version.
         /// </summary>
-        private static void StoreMetadata(HttpListenerContext context)
+        private static (int, object) StoreMetadata(Request request)
         {
-            string body;
-            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-            {
-                body = reader.ReadToEnd();
-            }
-
+            string body = Encoding.UTF8.GetString(request.Body);
             var metadata = sJson.Deserialize<Dictionary<string, object>>(body);
             string folder = VersionFolder(metadata.TryGetValue("package_id", out var id) ? id as string : null,
                 metadata.TryGetValue("version", out var version) ? version as string : null);
             if (folder == null)
             {
-                Reply(context, 400, new { message = "The metadata names no valid package_id and version." });
-                return;
+                return (400, new { message = "The metadata names no valid package_id and version." });
             }
 
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "metadata.json"), body);
-            Reply(context, 200, new { package_id = id, version });
+            return (200, new { package_id = id, version });
         }
 
         private static string VersionFolder(string packageId, string version)
@@ -207,14 +283,108 @@ namespace RobotManagerServer
             return valid(packageId) && valid(version) ? Path.Combine(sStore, packageId, version) : null;
         }
 
-        private static void Reply(HttpListenerContext context, int status, object body)
+        private static void Reply(Stream stream, int status, object body)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(sJson.Serialize(body));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            byte[] content = Encoding.UTF8.GetBytes(sJson.Serialize(body));
+            string reason = status == 200 ? "OK" : status == 400 ? "Bad Request" : status == 401 ? "Unauthorized" : status == 404 ? "Not Found" : status == 409 ? "Conflict" : "Error";
+            byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {reason}\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n");
+            stream.Write(head, 0, head.Length);
+            stream.Write(content, 0, content.Length);
+            stream.Flush();
+        }
+
+        /// <summary>
+        /// An HTTP/1.1 request: its method, path, headers and body (by Content-Length or chunked).
+        /// </summary>
+        private class Request
+        {
+            public string Method;
+            public string Path;
+            public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            public byte[] Body = new byte[0];
+
+            public string Header(string name) => Headers.TryGetValue(name, out var value) ? value : null;
+
+            public static Request Read(Stream stream)
+            {
+                string line = ReadLine(stream);
+                if (string.IsNullOrEmpty(line))
+                {
+                    return null;
+                }
+
+                var words = line.Split(' ');
+                var request = new Request { Method = words[0], Path = new Uri(new Uri("http://localhost"), words[1]).AbsolutePath.TrimEnd('/') };
+                while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+                {
+                    int colon = line.IndexOf(':');
+                    if (colon > 0)
+                    {
+                        request.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+                    }
+                }
+
+                if ((request.Header("Expect") ?? string.Empty).IndexOf("100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    byte[] goOn = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                    stream.Write(goOn, 0, goOn.Length);
+                    stream.Flush();
+                }
+
+                var body = new MemoryStream();
+                if ((request.Header("Transfer-Encoding") ?? string.Empty).IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    int size;
+                    while ((size = Convert.ToInt32(ReadLine(stream).Split(';')[0].Trim(), 16)) > 0)
+                    {
+                        Copy(stream, body, size);
+                        ReadLine(stream);
+                    }
+                    while (!string.IsNullOrEmpty(ReadLine(stream)))
+                    {
+                    }
+                }
+                else if (long.TryParse(request.Header("Content-Length"), out long length))
+                {
+                    Copy(stream, body, length);
+                }
+
+                request.Body = body.ToArray();
+                return request;
+            }
+
+            private static string ReadLine(Stream stream)
+            {
+                var bytes = new List<byte>();
+                int b;
+                while ((b = stream.ReadByte()) >= 0 && b != '\n')
+                {
+                    bytes.Add((byte)b);
+                }
+
+                if (b < 0 && bytes.Count == 0)
+                {
+                    return null;
+                }
+
+                return Encoding.ASCII.GetString(bytes.ToArray()).TrimEnd('\r');
+            }
+
+            private static void Copy(Stream from, Stream to, long count)
+            {
+                var buffer = new byte[81920];
+                while (count > 0)
+                {
+                    int read = from.Read(buffer, 0, (int)Math.Min(buffer.Length, count));
+                    if (read <= 0)
+                    {
+                        throw new EndOfStreamException("The request body ended early.");
+                    }
+
+                    to.Write(buffer, 0, read);
+                    count -= read;
+                }
+            }
         }
 
         private class Part
@@ -227,23 +397,18 @@ namespace RobotManagerServer
         /// <summary>
         /// The parts of a multipart/form-data body: each part's name, file name and content.
         /// </summary>
-        private static List<Part> ReadMultipart(HttpListenerRequest request)
+        private static List<Part> ReadMultipart(Request request)
         {
             var parts = new List<Part>();
-            var boundaryMatch = Regex.Match(request.ContentType ?? string.Empty, "boundary=\"?([^\";]+)\"?");
+            var boundaryMatch = Regex.Match(request.Header("Content-Type") ?? string.Empty, "boundary=\"?([^\";]+)\"?");
             if (!boundaryMatch.Success)
             {
                 return parts;
             }
 
-            byte[] body;
-            using (var memory = new MemoryStream())
-            {
-                request.InputStream.CopyTo(memory);
-                body = memory.ToArray();
-            }
-
+            byte[] body = request.Body;
             byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundaryMatch.Groups[1].Value);
+            byte[] headerEndMark = Encoding.ASCII.GetBytes("\r\n\r\n");
             int start = IndexOf(body, delimiter, 0);
             while (start >= 0)
             {
@@ -260,7 +425,7 @@ namespace RobotManagerServer
                     break;
                 }
 
-                int headerEnd = IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), partStart);
+                int headerEnd = IndexOf(body, headerEndMark, partStart);
                 if (headerEnd > 0 && headerEnd < next)
                 {
                     string headers = Encoding.UTF8.GetString(body, partStart, headerEnd - partStart);

@@ -48,10 +48,10 @@ namespace Torrovio.Deployment.Design.Services
             var manifest = package.GetManifest(true);
 
             var knownPackageType = manifest.PackageType == PackageType.Project ?
-                KnownFileType.AssetProject.GetEnumDescription() :
+                KnownFileType.ProjectAsset.GetEnumDescription() :
                 manifest.Id.StartsWithIgnoreCase("AutomationSet") ?
-                    KnownFileType.SmartUtil.GetEnumDescription() :
-                    KnownFileType.Script.GetEnumDescription();
+                    KnownFileType.AutomationSet.GetEnumDescription() :
+                    KnownFileType.Automation.GetEnumDescription();
 
             var meta = new Dictionary<string, string>() {
                 { "package_type", knownPackageType},
@@ -87,10 +87,10 @@ namespace Torrovio.Deployment.Design.Services
             var manifest = package.GetManifest(true);
 
             var knownPackageType = manifest.PackageType == PackageType.Project ?
-                KnownFileType.AssetProject.GetEnumDescription() :
+                KnownFileType.ProjectAsset.GetEnumDescription() :
                 manifest.Id.StartsWithIgnoreCase("AutomationSet") ?
-                    KnownFileType.SmartUtil.GetEnumDescription() :
-                    KnownFileType.Script.GetEnumDescription();
+                    KnownFileType.AutomationSet.GetEnumDescription() :
+                    KnownFileType.Automation.GetEnumDescription();
 
             var versionHistory = string.Join(",", manifest.VersionHistory);
 
