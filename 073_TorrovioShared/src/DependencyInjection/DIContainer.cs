@@ -83,8 +83,8 @@ namespace Torrovio.Shared.DependencyInjection
 
         /// <summary>
         /// Registers the shared services (logging, files, persistence, configuration, feature switches, waits, tasks, the
-        /// registration of the remoting services) as
-        /// singletons, each only where the service is not added yet, so a service registered before stays.
+        /// remoting registration) as singletons, each only where the service is not added yet, so a service registered
+        /// before stays.
         /// </summary>
         public void RegisterCoreServices()
         {
