@@ -1,9 +1,9 @@
 // Stands in for the Robot Manager server (no part of these files) that the product publishes deployment packages
 // to. It listens on the address given with --url, on this machine: the address the product's RobotManager server
 // setting (baseURL in CommonConfig.xml) names. The product reaches that server over HTTPS only (it turns an http
-// address into https), so with an https address this server answers over TLS with a certificate it makes for
-// 127.0.0.1 at start; it writes that certificate (PEM) to server.crt in the store folder and prints its
-// thumbprint, for the client machine to trust (under Mono: cert-sync --user server.crt).
+// address into https), so with an https address this server answers over TLS with a certificate it makes at
+// start for the host of the address; it writes that certificate (PEM) to server.crt in the store folder and
+// prints its thumbprint, for the client machine to trust (under Mono: cert-sync --user server.crt).
 // It answers the requests the product's publisher sends:
 //   GET  /api/robotics/v1/RM/details            the endpoints of the server (RM_endpoints, by key)
 //   GET  /api/robotics/v1/attended/connection   the connection of an operator

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using RaltaRix.Server;
 using RaltaRix.Utils.Extensions;
+using Torrovio.Core.Environments;
 using Torrovio.Core.ReflectionOnly;
 using Torrovio.Core.ServiceManagement;
 using Torrovio.Deployment;
@@ -25,11 +27,12 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The server deploy tool publishing a deployment package to the Robot Manager stand-in
-    /// (stubs/RobotManagerServer), started on a free loopback port that CommonConfig.xml names.
-    /// Each publish runs in an application domain of its own, as the tool runs in a process of its
-    /// own: the server configuration, the connection and the operator's credentials are static
-    /// state read once.
+    /// The server deploy tool: the built ServerDeploy.exe started under Mono, and the publisher its Main asks the
+    /// container for, run step by step as the Main runs it, publishing a package of the sample project to the Robot
+    /// Manager stand-in (stubs/RobotManagerServer). The test starts the stand-in on a free loopback port, names it in
+    /// CommonConfig.xml (the setting the product reads its server from) and trusts its certificate. Each run of the
+    /// publisher has an application domain of its own, as the tool has a process of its own: the server
+    /// configuration, the connection and the operator's credentials are static state, read once.
     /// </summary>
     public class ServerDeployTests : IDisposable
     {
@@ -37,10 +40,10 @@ namespace Torrovio.Tests
         private const string PASSWORD = "secret";
 
         private readonly string mTemp = Path.Combine(Path.GetTempPath(), "ServerDeployTests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<Process> mServers = new List<Process>();
+        private readonly string mUserConfig;
         private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
         private readonly string mSavedCommonConfig;
-        private readonly string mUserConfig;
+        private readonly List<Process> mServers = new List<Process>();
 
         public ServerDeployTests()
         {
@@ -66,32 +69,118 @@ namespace Torrovio.Tests
         }
 
         [Fact]
-        public void PublishesThePackageAndItsCommentToTheServer()
+        public void PublishesThePackageWithItsCommentAndEnvironmentsToTheServer()
         {
-            string package = MakePackage("Invoices");
-            string url = StartServer("store", USER, PASSWORD);
-            WriteCommonConfig(url, true);
+            string package = MakePackage();
+            WriteCommonConfig(StartServer("store", PASSWORD), true);
 
-            var result = Publish(package, "first release", USER, PASSWORD);
+            Assert.Equal("loaded verified connected deployed", Publish(package, "first release"));
 
-            File.WriteAllText("/tmp/sd-result.txt", result); Process.Start("cp", $"-r \"{mTemp}\" /tmp/sd-keep").WaitForExit(); // DEBUG
-            Assert.Equal("loaded verified connected deployed", result);
+            // the stand-in keeps the binary under the package's id and version, and the metadata sent after it
+            string version = Path.Combine(mTemp, "store", "SampleProject", "1.0");
+            Assert.Equal(File.ReadAllBytes(package), File.ReadAllBytes(Path.Combine(version, "SampleProject.torrovio")));
+            var metadata = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(version, "metadata.json")));
+            Assert.Equal(new[] { "SampleProject", "SampleProject", "1.0", "first release", "TORROVIO" },
+                new[] { "package_id", "package_name", "version", "comment", "package_binary_type" }.Select(k => (string)metadata[k]));
+            Assert.Equal("Test", (string)metadata["configs"][0]["config_name"]);
+            Assert.Equal(new[] { "Main", "entryPoint1", "Timeout", "30" },
+                new[] { "dc_name", "component_name", "property", "value" }.Select(k => (string)metadata["configs"][0]["content"][0][k]));
         }
 
-        // ---- the run of the tool, in a domain of its own ----
-
-        private string Publish(string package, string comment, string user, string password)
+        [Fact]
+        public void PackageMissingBlankOrNotAPackageStopsBeforeTheServer()
         {
-            // the user's configuration folder (Mono's trust store of the user among it) is the test's own while the tool runs
-            string userConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string notAPackage = Path.Combine(mTemp, "Notes" + DeploymentConsts.PACKAGE_EXTENSION);
+            File.WriteAllText(notAPackage, "not a package");
+            WriteCommonConfig("https://127.0.0.1:" + FreePort() + "/", true);
+
+            // the Main exits 5, 6 and (for the exception) -1
+            Assert.Equal("file not found", Publish(Path.Combine(mTemp, "Missing" + DeploymentConsts.PACKAGE_EXTENSION), null));
+            Assert.Equal("load error", Publish(notAPackage, null));
+            Assert.StartsWith("System.ArgumentNullException", Publish(" ", null));
+        }
+
+        [Fact]
+        public void ServerTurnedOffInTheSettingStopsBeforeConnecting()
+        {
+            string package = MakePackage();
+            WriteCommonConfig("https://127.0.0.1:" + FreePort() + "/", false);
+
+            // the Main exits 1
+            Assert.Equal("loaded server disabled", Publish(package, null));
+        }
+
+        [Fact]
+        public void CredentialsTheServerRefusesAreACredentialError()
+        {
+            string package = MakePackage();
+            WriteCommonConfig(StartServer("store", "another password"), true);
+
+            // the Main exits 3; the server keeps nothing
+            Assert.Equal("loaded verified credential error", Publish(package, null));
+            Assert.Equal(new[] { "server.crt" }, Directory.GetFileSystemEntries(Path.Combine(mTemp, "store")).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void VersionTheServerHoldsAlreadyFailsTheDeploy()
+        {
+            string package = MakePackage();
+            WriteCommonConfig(StartServer("store", PASSWORD), true);
+
+            Assert.Equal("loaded verified connected deployed", Publish(package, "first"));
+            // the Main exits 4; the metadata of the first stays
+            Assert.Equal("loaded verified connected deploy failed", Publish(package, "second"));
+            Assert.Contains("\"comment\":\"first\"", File.ReadAllText(Path.Combine(mTemp, "store", "SampleProject", "1.0", "metadata.json")));
+        }
+
+        [Fact]
+        public void ProgramWithoutAPackageShowsItsOptionsAndExitsMinus2()
+        {
+            string testDir = AppDomain.CurrentDomain.BaseDirectory;
+            string programDir = Path.Combine(Root(testDir), "programs", "ServerDeploy", "bin", Configuration(testDir), "net48");
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(programDir, "ServerDeploy.exe")}\" -c \"a comment\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            foreach (DictionaryEntry variable in Environment.GetEnvironmentVariables())
+            {
+                if (((string)variable.Key).StartsWith("TORROVIO_", StringComparison.OrdinalIgnoreCase))
+                    info.EnvironmentVariables.Remove((string)variable.Key);
+            }
+            // the tool's assembly resolver asks where the runtime product stands
+            info.EnvironmentVariables["TORROVIO_PRODUCT_Runtime3"] = programDir;
+
+            using (var process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000));
+                Assert.Equal(-2, (int)(sbyte)process.ExitCode);
+                Assert.Contains("Required option 'p, package' is missing", output + error.Result);
+                Assert.Contains("--comment", output);
+            }
+        }
+
+        // ---- the publisher, in a domain of its own ----
+
+        /// <summary>
+        /// Runs the publisher as the Main does (load the package, verify the server settings, connect, deploy) and
+        /// returns the steps it passed, ending with the one that stopped it, or what it threw.
+        /// </summary>
+        private string Publish(string package, string comment)
+        {
+            // the user's configuration folder (Mono's trust store of the user in it) and data folder (the product's log)
+            // are the test's own meanwhile
+            string userConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), userData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(mTemp, "user data"));
             var domain = AppDomain.CreateDomain("ServerDeploy-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
                 domain.SetData("package", package);
                 domain.SetData("comment", comment);
-                domain.SetData("user", user);
-                domain.SetData("password", password);
                 domain.DoCallBack(RunPublisher);
                 return (string)domain.GetData("result");
             }
@@ -99,80 +188,57 @@ namespace Torrovio.Tests
             {
                 AppDomain.Unload(domain);
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", userConfig);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", userData);
             }
         }
 
         private static void RunPublisher()
         {
-            // what the run throws is handed back as text: not every exception of the product crosses domains
-            try { Run(); }
-            catch (Exception e) { AppDomain.CurrentDomain.SetData("result", e.ToString()); }
+            var domain = AppDomain.CurrentDomain;
+            // what the run throws comes back as text: not every exception of the product crosses domains
+            try { domain.SetData("result", RunPublisher((string)domain.GetData("package"), (string)domain.GetData("comment"))); }
+            catch (Exception e) { domain.SetData("result", e.ToString()); }
         }
 
-        private static void Run()
+        private static string RunPublisher(string package, string comment)
         {
-            var domain = AppDomain.CurrentDomain;
-            string package = (string)domain.GetData("package");
-            var steps = new List<string>();
-            var dbg = new StreamWriter("/tmp/sd-console.txt") { AutoFlush = true }; Console.SetOut(dbg); Trace.Listeners.Add(new TextWriterTraceListener(dbg)); Trace.AutoFlush = true; // DEBUG
-            var container = BuildContainer(package, (string)domain.GetData("comment"));
+            var publisher = BuildContainer(package, comment).GetInstance<IConsoleServerDeployService>();
+            // the Registration Operator's credentials, saved in the secure data store as the product saves them
+            RpaCredentialsHelper.SaveRpaCredentials(USER.ToSecureString(), PASSWORD.ToSecureString());
 
-            // the Registration Operator's credentials, saved as the product saves them
-            RpaCredentialsHelper.SaveRpaCredentials(((string)domain.GetData("user")).ToSecureString(), ((string)domain.GetData("password")).ToSecureString());
-
-            foreach (var t in new[] { typeof(Torrovio.Design.Services.IPackageUploadService), typeof(IPackageLoader), typeof(Torrovio.Shared.IFileService), typeof(Torrovio.Core.Services.IServerConnectionService), typeof(IConsoleLogger), typeof(Torrovio.Design.Services.IAssetUploadService), typeof(IPackageServerClient) })
-            { try { container.GetInstance(t); } catch (Exception e) { throw new Exception("DEBUG " + t + ": " + e.Message, e); } }
-            var publisher = container.GetInstance<IConsoleServerDeployService>();
-            if (publisher.LoadPackage(package, out var runtimePackage, out bool fileNotFound, out bool loadError))
+            if (!publisher.LoadPackage(package, out var runtimePackage, out bool fileNotFound, out bool loadError))
+                return fileNotFound ? "file not found" : loadError ? "load error" : "not loaded";
+            using (runtimePackage)
             {
-                steps.Add("loaded");
-                using (runtimePackage)
-                {
-                    if (publisher.VerifyServerSettings(out bool serverDisabled, out bool noCredentials))
-                    {
-                        steps.Add("verified");
-                        if (publisher.ConnectToServer(out bool isCredentialError))
-                        {
-                            steps.Add("connected");
-                            steps.Add(publisher.Deploy(package, runtimePackage, (string)domain.GetData("comment")) ? "deployed" : "deploy failed");
-                            try { steps.Add(RaltaRixServerHelper.ConnectionManagerService.Connect(Torrovio.RaltaRix.Configuration.ServerType.RobotManager, false, ExceptionNotificationType.All, true, true, false).ToString()); } catch (Exception e) { steps.Add(e.ToString()); } // DEBUG
-                        }
-                        else
-                        {
-                            steps.Add(isCredentialError ? "credential error" : "connection error"); steps.Add(RaltaRixServerHelper.GetAuthenticationServerUrl()); try { var r = global::RaltaRix.Server.Clients.RESTClient.ExecuteRequest(RaltaRixServerHelper.GetAuthenticationServerUrl() + "api/robotics/v1/RM/details", "GET", null, global::RaltaRix.Server.Clients.HttpConfigurationHelper.GetBasicHttpConfiguration("operator".ToSecureString(), "secret".ToSecureString(), null)); steps.Add(r.StatusCode.ToString()); } catch (Exception e) { steps.Add(e.ToString()); } // DEBUG
-                        }
-                    }
-                    else
-                    {
-                        steps.Add(serverDisabled ? "server disabled" : noCredentials ? "no credentials" : "not verified");
-                    }
-                }
+                if (!publisher.VerifyServerSettings(out bool serverDisabled, out bool noCredentials))
+                    return "loaded " + (serverDisabled ? "server disabled" : noCredentials ? "no credentials" : "not verified");
+                if (!publisher.ConnectToServer(out bool isCredentialError))
+                    return "loaded verified " + (isCredentialError ? "credential error" : "connection error");
+                return "loaded verified connected " + (publisher.Deploy(package, runtimePackage, comment) ? "deployed" : "deploy failed");
             }
-            else
-            {
-                steps.Add(fileNotFound ? "file not found" : loadError ? "load error" : "not loaded");
-            }
-
-            domain.SetData("result", string.Join(" ", steps));
         }
 
         /// <summary>
         /// The tool's container as ServerDeployRegistrationService builds it (RegisterStartupServices, then
-        /// RegisterRequiredServices of the tools and of the tool), less what needs WPF, which Mono lacks: the
-        /// [Registration] classes RegistrationService&lt;T&gt; finds by reading all types of the product, and the
-        /// service classes whose types name WPF. Of the startup initializations of the container, the two the
-        /// publisher rests on run: the legacy one (server configuration, connection manager) and the security
-        /// one (the secure data store of the operator's credentials).
+        /// RegisterRequiredServices of the tools and of the tool). Built by the tool itself, under Mono the container's
+        /// startup stops where it creates the connection manager: its UI service (WpfUIService) and its credential
+        /// dialog's DialogService name WPF, which Mono lacks. So here, as in the runtime container's test, the UI service
+        /// is a mock, the [Registration] classes that hold WPF windows (DialogService, MainWindowService) stand as none
+        /// (the publisher uses none of the others), and the service classes whose types name WPF are left out. Of the
+        /// container's startup initializations, the two the publisher rests on run: the legacy one (server
+        /// configuration, connection manager) and the security one (the secure data store of the operator's credentials).
         /// </summary>
         private static IDIContainer BuildContainer(string package, string comment)
         {
             var container = new DIContainer();
-            var registration = new ServerDeployRegistrationService(container);
-            registration.RegisterStartupServices(new[] { "-p", package, "-c", comment }, new ServerDeployOptions { DeploymentPackage = package, Comment = comment });
+            new ServerDeployRegistrationService(container).RegisterStartupServices(new[] { "-p", package, "-c", comment },
+                new ServerDeployOptions { DeploymentPackage = package, Comment = comment });
 
             container.StubSingleton<Torrovio.Core.Shared.Services.IProcessingIndicator>();
             container.ResolveDependencies();
             container.RegisterCoreServices();
+            container.AddSingleton<Torrovio.Core.Shared.Services.IDialogService>(() => null, false);
+            container.AddSingleton<Torrovio.Core.Shared.Services.IMainWindowService>(() => null, false);
             var logger = container.GetInstance<ILogger>();
             logger.Initialize();
             global::RaltaRix.Diagnostics.Diagnostic.Initialize(logger);
@@ -183,29 +249,17 @@ namespace Torrovio.Tests
             container.GetInstance<IRemotingRegistrationService>().RegisterServices(container);
             container.AddSingleton<IOriginalServiceProvider, ServerDeployOriginalServiceProvider>();
             container.AddSingleton<IConsoleServerDeployService, ConsoleServerDeployService>();
-            // of the [Registration] classes, DialogService and MainWindowService hold WPF windows: they stand as none
-            container.AddSingleton<Torrovio.Core.Shared.Services.IDialogService>(() => null, false);
-            container.AddSingleton<Torrovio.Core.Shared.Services.IMainWindowService>(() => null, false);
-            // the UI service (WpfUIService, which implements WPF interfaces, is left out) stands as a mock: the connection manager shows its errors there
             container.AddSingleton(() => new Moq.Mock<System.Windows.Forms.Design.IUIService>().Object);
             var loader = container.GetInstance<IBootstrapServiceLoader>().LoadBootstrapServices(container);
 
+            // the product library as the reflection-only loader presents it, from the types Mono can load
             var product = typeof(ServerDeployRegistrationService).Assembly;
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
             var startups = new[] { typeof(global::Torrovio.Core.Services.LegacyStartupInitialization), typeof(global::Torrovio.Core.Services.SecurityServiceInitializer) };
-            library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => !Loads(product.GetType(c.TypeName))
-                || c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
+            library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.SingletonEntries.Any() && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)) && !startups.Any(t => t.FullName == c.TypeName));
-            try { loader.LoadContainerServices(container, library, SupportedContainers.Unity10 | SupportedContainers.Rest4DotNet1); }
-            catch (Exception) { container.GetInstance<IConnectionManagerService>(); throw; } // DEBUG
+            loader.LoadContainerServices(container, library, SupportedContainers.Unity10 | SupportedContainers.Rest4DotNet1);
             return container;
-        }
-
-        private static bool Loads(Type type)
-        {
-            // a type whose fields or members name WPF types does not load under Mono
-            try { typeof(IStartupInitialization).IsAssignableFrom(type); return type != null; }
-            catch (TypeLoadException) { return false; }
         }
 
         private class TypeView : IReflectionOnlyType
@@ -219,7 +273,6 @@ namespace Torrovio.Tests
             public IEnumerable<IReflectionOnlyAttribute> GetAttributes<T>() => GetAttributes().Where(a => a.AttributeTypeName == typeof(T).FullName);
         }
 
-        // the product library as the reflection-only loader presents it, from the types Mono can load
         private class ProductAssemblyView : IReflectionOnlyAssembly
         {
             private readonly Assembly mAssembly;
@@ -234,12 +287,29 @@ namespace Torrovio.Tests
             }
             public IEnumerable<IReflectionOnlyType> GetTypesWithAttribute<T>() => GetTypes().Where(t => t.HasAttribute<T>());
             public bool HasAttribute<T>() => mAssembly.GetCustomAttributesData().Any(a => a.AttributeType.FullName == typeof(T).FullName);
+
+            // a type whose fields or members name WPF types does not load under Mono
+            private static bool Loads(Type type)
+            {
+                try { typeof(IStartupInitialization).IsAssignableFrom(type); return true; }
+                catch (TypeLoadException) { return false; }
+            }
         }
 
-        // ---- input, server and configuration ----
+        // ---- the package, the server and its setting ----
 
-        private string MakePackage(string name)
+        /// <summary>
+        /// The sample project packaged by the product's package writer, as a deployment of it: its two automations
+        /// (Main the start) and an environments file with one environment that overrides one property of Main.
+        /// </summary>
+        private string MakePackage()
         {
+            string projectFile = SampleProject.Create(mTemp);
+            string project = Path.GetDirectoryName(projectFile);
+            string environments = Path.Combine(project, EnvironmentConsts.ENVIRONMENTS_FILE);
+            File.WriteAllText(environments, "{ \"Environments\": [ { \"Id\": \"Environment-1\", \"Name\": \"Test\", \"Overrides\": [ { \"ComponentId\": \"Automator-1\", "
+                + "\"DesignComponentName\": \"Main\", \"ComponentName\": \"entryPoint1\", \"PropertyName\": \"Timeout\", \"ValueText\": \"30\" } ] } ] }");
+
             var container = new DIContainer();
             container.AddSingleton<ILogger>(() => new Moq.Mock<ILogger>().Object);
             container.AddSingleton<ISerializerService, Torrovio.Shared.Persistence.SerializerService>();
@@ -247,36 +317,34 @@ namespace Torrovio.Tests
             container.AddTransient<Torrovio.Core.Services.IFileStreamProvider, Torrovio.Core.Services.FileStreamProvider>();
             container.AddTransient<IPackageCreator, PackageCreator>();
             container.AddSingleton<IPackageCreatorFactory, PackageCreatorFactory>();
-            var project = Path.Combine(mTemp, "Project");
-            Directory.CreateDirectory(project);
-            var main = Path.Combine(project, "Main.xml");
-            File.WriteAllText(main, "<automation/>");
-            var packagePath = Path.Combine(mTemp, name + DeploymentConsts.PACKAGE_EXTENSION);
-            using (var creator = container.GetInstance<IPackageCreatorFactory>().GetCreator(packagePath, new DeploymentInfo
+
+            string packagePath = Path.Combine(mTemp, SampleProject.Name + DeploymentConsts.PACKAGE_EXTENSION);
+            var info = new DeploymentInfo
             {
-                Id = "project-" + name, Name = name, Path = project, PackageType = PackageType.Project,
-                DeploymentVersion = new Version(1, 2), BasedOnVersion = new Version(1, 1), VersionHistory = { new Version(1, 0), new Version(1, 1) },
-                RuntimeVersion = new Version(25, 1, 0, 0), RuntimeProductName = "Runtime",
-            }))
+                Id = "Project-" + SampleProject.Name, Name = SampleProject.Name, Path = project, PackageType = PackageType.Project,
+                DeploymentVersion = new Version(1, 0), RuntimeVersion = new Version(25, 1, 0, 0), RuntimeProductName = "Runtime",
+            };
+            using (var creator = container.GetInstance<IPackageCreatorFactory>().GetCreator(packagePath, info))
             {
-                creator.AddFile(main, "main-id", PackageFileType.DesignComponent);
+                string main = Path.Combine(project, SampleProject.MainAutomation + SampleProject.AutomationExtension);
+                creator.AddFile(main, "Main", PackageFileType.DesignComponent, new PackageCreatorFileInfo(main) { IsStartupFile = true });
+                creator.AddFile(Path.Combine(project, SampleProject.TestAutomation + SampleProject.AutomationExtension), "MainTest", PackageFileType.DesignComponent);
+                creator.AddFile(environments, "Environments", PackageFileType.Overrides);
             }
             return packagePath;
         }
 
-        private string StartServer(string store, string user, string password)
+        /// <summary>
+        /// Starts the stand-in on a free loopback port, keeping what it is sent in the store folder, and has this
+        /// user trust its certificate (made at its start), as a machine trusts its server's: in Mono's trust store
+        /// of the user, whose configuration folder is the test's own while the publisher runs.
+        /// </summary>
+        private string StartServer(string store, string password)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            string url = $"https://127.0.0.1:{port}/";
-
+            string url = "https://127.0.0.1:" + FreePort() + "/";
             string testDir = AppDomain.CurrentDomain.BaseDirectory;
-            string configuration = Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/')));
-            string root = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", ".."));
-            string exe = Path.Combine(root, "stubs", "RobotManagerServer", "bin", configuration, "net48", "RobotManagerServer.exe");
-            var server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --url {url} --store \"{Path.Combine(mTemp, store)}\" --user {user} --password {password}")
+            string exe = Path.Combine(Root(testDir), "stubs", "RobotManagerServer", "bin", Configuration(testDir), "net48", "RobotManagerServer.exe");
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --url {url} --store \"{Path.Combine(mTemp, store)}\" --user {USER} --password \"{password}\"")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
@@ -284,8 +352,7 @@ namespace Torrovio.Tests
             });
             mServers.Add(server);
             Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
-            // this user trusts the stand-in's certificate (made at its start), as a machine trusts its server's: in
-            // Mono's trust store of the user, whose configuration folder is the test's own while the tool runs
+
             var trust = new ProcessStartInfo("cert-sync", $"--quiet --user \"{Path.Combine(mTemp, store, "server.crt")}\"") { UseShellExecute = false };
             trust.EnvironmentVariables["XDG_CONFIG_HOME"] = mUserConfig;
             using (var sync = Process.Start(trust))
@@ -295,6 +362,10 @@ namespace Torrovio.Tests
             return url;
         }
 
+        /// <summary>
+        /// The machine's common config names the Robot Manager at the address; the operator's secure data store
+        /// stands in the test's folder.
+        /// </summary>
         private void WriteCommonConfig(string url, bool enabled)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
@@ -305,5 +376,18 @@ namespace Torrovio.Tests
                 "<Server name=\"IdP\" enabled=\"false\" />" +
                 "</Servers></ServerConfiguration></manifest>");
         }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string Root(string testDir) => Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", ".."));
+
+        private static string Configuration(string testDir) => Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/')));
     }
 }
