@@ -13,7 +13,7 @@ namespace Torrovio.Controls
 {
     [ToolboxItem(true)]
 	[ConnectionBlockColor(ConnectionBlockColor.BubbleGumPink)]
-	[ToolboxItemFilter(typeof(global::RaltaRix.Automation.Automator).FullName, ToolboxItemFilterType.Require)]
+	[ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
 	[ConnectionBlock("RaltaRix.Controls.Design.ConnectionBlocks.SwitchBlock", "RaltaRix.Controls.Design")]
 	[Scope(ConnectableScope.Local, true, false)]
 	[ExcludeFromCodeCoverage]
