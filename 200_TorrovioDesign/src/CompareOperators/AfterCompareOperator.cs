@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using System;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;

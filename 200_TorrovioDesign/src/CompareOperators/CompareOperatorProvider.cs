@@ -1,9 +1,11 @@
+using Torrovio.Testing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Query;
 
 namespace Torrovio.Design.CompareOperators
 {

@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;
 
@@ -9,7 +10,7 @@ namespace Torrovio.Design.CompareOperators
     public class IsEqualCompareOperator : BaseEqualCompareOperator, IIsEqualCompareOperator
     {
         /// <inheritdoc />
-        public override CompareOperator Id { get; } = CompareOperator.IsEqual;
+        public override CompareOperator Id { get; } = CompareOperator.IsEqualTo;
 
         /// <inheritdoc />
         public override bool Compare(object actualValue, object expectedValue)

@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;
 
@@ -9,7 +10,7 @@ namespace Torrovio.Design.CompareOperators
     public class IsNotEqualCompareOperator : BaseEqualCompareOperator, IIsNotEqualCompareOperator
     {
         /// <inheritdoc />
-        public override CompareOperator Id { get; } = CompareOperator.IsNotEqual;
+        public override CompareOperator Id { get; } = CompareOperator.IsNotEqualTo;
 
         /// <inheritdoc />
         public override bool IsInverseComparison { get; } = true;

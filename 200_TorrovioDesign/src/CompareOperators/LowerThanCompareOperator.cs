@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;
 
@@ -10,7 +11,7 @@ namespace Torrovio.Design.CompareOperators
     {
 
         /// <inheritdoc />
-        public override CompareOperator Id { get; } = CompareOperator.LowerThan;
+        public override CompareOperator Id { get; } = CompareOperator.LessThan;
 
         /// <inheritdoc />
         protected override string CodeExpressionOperator

@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;
 
@@ -9,7 +10,7 @@ namespace Torrovio.Design.CompareOperators
     public class LowerThanOrEqualsCompareOperator : BaseNumericCompareOperator, ILowerThanOrEqualsCompareOperator
     {
         /// <inheritdoc />
-        public override CompareOperator Id { get; } = CompareOperator.LowerThanOrEquals;
+        public override CompareOperator Id { get; } = CompareOperator.LessThanOrEquals;
 
         /// <inheritdoc />
         protected override string CodeExpressionOperator

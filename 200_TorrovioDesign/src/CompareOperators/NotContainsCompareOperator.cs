@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using System;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;
@@ -10,7 +11,7 @@ namespace Torrovio.Design.CompareOperators
     public class NotContainsCompareOperator : BaseStringCompareOperator, INotContainsCompareOperator
     {
         /// <inheritdoc />
-        public override CompareOperator Id { get; } = CompareOperator.NotContains;
+        public override CompareOperator Id { get; } = CompareOperator.DoesNotContain;
 
         /// <inheritdoc />
         protected override string CodeExpressionMethod

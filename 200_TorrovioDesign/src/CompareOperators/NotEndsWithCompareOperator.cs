@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using System;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;
@@ -10,7 +11,7 @@ namespace Torrovio.Design.CompareOperators
     public class NotEndsWithCompareOperator : BaseStringCompareOperator, INotEndsWithCompareOperator
     {
         /// <inheritdoc />
-        public override CompareOperator Id { get; } = CompareOperator.NotEndsWith;
+        public override CompareOperator Id { get; } = CompareOperator.DoesNotEndWith;
 
         /// <inheritdoc />
         protected override string CodeExpressionMethod

@@ -1,3 +1,4 @@
+using Torrovio.Testing;
 using System;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Query;
@@ -10,7 +11,7 @@ namespace Torrovio.Design.CompareOperators
     public class NotStartsWithCompareOperator : BaseStringCompareOperator, INotStartsWithCompareOperator
     {
         /// <inheritdoc />
-        public override CompareOperator Id { get; } = CompareOperator.NotStartsWith;
+        public override CompareOperator Id { get; } = CompareOperator.DoesNotStartWith;
 
         /// <inheritdoc />
         protected override string CodeExpressionMethod

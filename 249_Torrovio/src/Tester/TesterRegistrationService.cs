@@ -1,13 +1,10 @@
 using System.Reflection;
 using RaltaRix.Updater;
 using Torrovio.Core;
-using Torrovio.Core.Contracts.Operators;
-using Torrovio.Core.Contracts.Services;
 using Torrovio.Core.ServiceManagement;
 using Torrovio.Core.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Design.CompareOperators;
-using Torrovio.Design.Contracts.Services;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
