@@ -401,7 +401,7 @@ namespace Torrovio.Core.ServiceManagement
             }
 
             var serviceClassType = assembly.GetType(classEntry.TypeName);
-            if (serviceClassType == null || !Loads(serviceClassType))
+            if (serviceClassType == null)
             {
                 mLogger.LogError<ContainerLoader>(RuntimeLoggerConsts.RUNTIME,
                     $"Error loading service class type: {classEntry.TypeName} Assembly: {assembly.FullName}");
@@ -455,22 +455,6 @@ namespace Torrovio.Core.ServiceManagement
                 container.AddTransient(type, serviceClassType);
                 mLogger.LogDebug<ContainerLoader>(RuntimeLoggerConsts.RUNTIME,
                     $"Transient service registered - Interface: {type.FullName} Service: {serviceClassType.FullName}");
-            }
-        }
-
-        /// <summary>
-        /// A class whose fields name types of an assembly missing here (WPF under Mono) does not load: it is left out as one not found.
-        /// </summary>
-        private static bool Loads(Type type)
-        {
-            try
-            {
-                typeof(IStartupInitialization).IsAssignableFrom(type);
-                return true;
-            }
-            catch (TypeLoadException)
-            {
-                return false;
             }
         }
 
