@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Resources;
 
@@ -55,7 +56,15 @@ namespace Torrovio.RaltaRix.Services
         /// <inheritdoc cref="IAssembly" />
         public IEnumerable<Type> GetTypes()
         {
-            return mAssembly.GetTypes();
+            try
+            {
+                return mAssembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                // the types that load: where an assembly some types name is missing (WPF under Mono), the others still do
+                return e.Types.Where(t => t != null);
+            }
         }
         /// <inheritdoc cref="IAssembly" />
         public Type GetType(string typeName)
