@@ -25,12 +25,21 @@ namespace Torrovio.Tests
     {
         private static (int ExitCode, string Output) RunTester(string arguments, string workingDirectory)
         {
+            return Run("Tester", arguments, workingDirectory);
+        }
+
+        /// <summary>
+        /// Starts a built program (Tester.exe, Deploy.exe) with the runtime product pointing at its folder, as the
+        /// tools' assembly resolver needs, and returns its exit code and output.
+        /// </summary>
+        private static (int ExitCode, string Output) Run(string program, string arguments, string workingDirectory)
+        {
             string testDir = AppDomain.CurrentDomain.BaseDirectory;
             string configuration = Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/')));
             string root = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", ".."));
-            string testerDir = Path.Combine(root, "programs", "Tester", "bin", configuration, "net48");
+            string testerDir = Path.Combine(root, "programs", program, "bin", configuration, "net48");
 
-            var info = new ProcessStartInfo("mono", Path.Combine(testerDir, "Tester.exe") + " " + arguments)
+            var info = new ProcessStartInfo("mono", Path.Combine(testerDir, program + ".exe") + " " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -50,6 +59,43 @@ namespace Torrovio.Tests
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return (process.ExitCode, output);
+            }
+        }
+
+        [Fact(Skip = "Under Mono the tester stops while its container loads (exit code -1, the error traced): the console test runner, "
+            + "built at startup, needs the runtime container factory, which needs IMessageService and IRoboticComponentService "
+            + "(nothing implements them), IRemoteServiceLoader (187's RemoteServiceLoader waits on its six remote services) and "
+            + "IWindowManagementService (WPF windows; the studio's RuntimeService, 245, not built); past them the runtime itself "
+            + "implements IRuntimeWindowService, which names WPF's Window, which Mono lacks")]
+        public void TesterRunsTheTestAutomationsOfADeployedPackageAndReportsTheRun()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "TesterTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string project = SampleProject.Create(folder);
+                string output = Path.Combine(folder, "out");
+                Assert.Equal(0, Run("Deploy", $"-p \"{project}\" -o \"{output}\" -d SampleProject.torrovio", folder).ExitCode);
+                string package = Path.Combine(output, "SampleProject.torrovio");
+
+                // MainTest, a unit test, runs; Main, no test, does not
+                var (exitCode, console) = RunTester($"-p \"{package}\" -o results.json", folder);
+                Assert.InRange(exitCode, 0, 1);
+                Assert.Contains($"Test results written to '{Path.Combine(folder, "results.json")}'", console);
+                var run = JObject.Parse(File.ReadAllText(Path.Combine(folder, "results.json")));
+                Assert.Single(run["AutomationTestResults"]);
+
+                // a test or a package that is not there ends the run with an error
+                (exitCode, console) = RunTester($"-p \"{package}\" -t Missing", folder);
+                Assert.Equal(255, exitCode);
+                Assert.Contains("Error running tests. Message: 'Test named: 'Missing' is not found.'", console);
+                (exitCode, console) = RunTester("-p Missing.torrovio", folder);
+                Assert.Equal(255, exitCode);
+                Assert.Contains("Error loading package", console);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 
