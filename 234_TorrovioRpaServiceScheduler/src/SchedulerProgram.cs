@@ -55,13 +55,12 @@ namespace Torrovio.RpaService.Scheduler
                 Parser parser = new Parser((parserSettings) =>
                 {
                     parserSettings.CaseSensitive = false;
-                    parserSettings.MutuallyExclusive = true;
                     parserSettings.HelpWriter = Console.Error;
                 });
 
-                parser.ParseArgumentsStrict(args,
-                        options,
-                        () =>
+                parser.ParseArguments<SchedulerOptions>(args)
+                        .WithParsed(o => options = o)
+                        .WithNotParsed(errors =>
                         {
                             Loggers.Error("Failed to parse command line arguments: '" + string.Join(" ", args) + "'.");
                             Environment.Exit((int)ExitCode.ParseCommandLineException);
@@ -100,9 +99,9 @@ namespace Torrovio.RpaService.Scheduler
                     {
                         string decryptStr = CredentialHelper.Unprotect(options.EncryptedInfo);
                         encryptedInfoData = JObject.Parse(decryptStr);
-                        windowsDomain =  encryptedInfoData.GetValue("WindowsDomain").ToString();
-                        windowsUser = encryptedInfoData.GetValue("WindowsUser").ToString();
-                        windowsPassword = CredentialHelper.ToSecureString(CredentialHelper.Unprotect(encryptedInfoData.GetValue("WindowsPassword").ToString()));
+                        windowsDomain =  encryptedInfoData.GetValue("WindowsDomain", StringComparison.OrdinalIgnoreCase).ToString();
+                        windowsUser = encryptedInfoData.GetValue("WindowsUser", StringComparison.OrdinalIgnoreCase).ToString();
+                        windowsPassword = CredentialHelper.ToSecureString(CredentialHelper.Unprotect(encryptedInfoData.GetValue("WindowsPassword", StringComparison.OrdinalIgnoreCase).ToString()));
                     }
                     catch (Exception ex)
                     {
@@ -113,13 +112,13 @@ namespace Torrovio.RpaService.Scheduler
                 }
                 else
                 {
-                    Loggers.Debug($"{operatorId} - Checking {nameof(Credentials.WINDOWS_USER)} credentials.");
+                    Loggers.Debug($"{operatorId} - Checking {nameof(CredentialEntries.WINDOWS_USER)} credentials.");
 
                     string credError;
 
-                    if (!CredentialHelper.GetCredentials(Credentials.WINDOWS_USER, workgroup, robotIndex?.ToString(), out windowsDomain, out windowsUser, out windowsPassword, out credError) || string.IsNullOrEmpty(windowsUser))
+                    if (!CredentialHelper.GetCredentials(CredentialEntries.WINDOWS_USER, workgroup, robotIndex?.ToString(), out windowsDomain, out windowsUser, out windowsPassword, out credError) || string.IsNullOrEmpty(windowsUser))
                     {
-                        Loggers.Error($"{operatorId} - {Credentials.WINDOWS_USER} credentials for '{workgroup}' workgroup and Robot Index '{robotIndex}' is not available.");
+                        Loggers.Error($"{operatorId} - {CredentialEntries.WINDOWS_USER} credentials for '{workgroup}' workgroup and Robot Index '{robotIndex}' is not available.");
                         return;
                     }
                 }
