@@ -380,7 +380,7 @@ namespace Torrovio.RpaService.Service
         private bool ValidateIdpConfiguration(out string error)
         {
             error = string.Empty;
-            var idpConfig = RaltaRix.Security.Configuration.CredentialManagerConfigHelper.GetCommonSingleton(null).IdpConfig;
+            var idpConfig = global::RaltaRix.Security.Configuration.CredentialManagerConfigHelper.GetCommonSingleton(null).IdpConfig;
             if (string.IsNullOrWhiteSpace(idpConfig.CertificateName) || string.IsNullOrWhiteSpace(idpConfig.CertificateStoreName) || string.IsNullOrWhiteSpace(idpConfig.CertificateStoreLocation))
             {
                 error = $"IdP configuration is missing '{idpConfig.CertificateName}' or '{idpConfig.CertificateStoreName}' or '{idpConfig.CertificateStoreLocation}'.";

@@ -19,7 +19,7 @@ namespace Torrovio.RpaService.Service
         static extern nint GetStdHandle(int nStdHandle);
 
         public static IDIContainer ServiceContainer { get; private set; }
-        static void Main(string[] args)
+        public static void Main(string[] args)
         {
             ServiceContainer = new DIContainer();
             ServiceContainer.AddSingleton(() => { return new ContainerRegistrationService(ServiceContainer); });

@@ -64,7 +64,7 @@ namespace Torrovio.RpaService.Service.Services
 
             return new UnattendedRobotConfiguration
             {
-                ProviderType = IdpProvider.Entra,
+                ProviderType = IdpProvider.RobotManager,
                 ProviderTechnology = IdpTechnology.Certificate,
                 AllowInvalidCertificates = true,
                 ClientId = operatorId,
@@ -99,7 +99,7 @@ namespace Torrovio.RpaService.Service.Services
 
                     break;
                 case AuthenticationType.Idp:
-                    if (AppSettings.IdpProvider == IdpProvider.Entra && AppSettings.IdpTechnology == IdpTechnology.Certificate)
+                    if (AppSettings.IdpProvider == IdpProvider.RobotManager && AppSettings.IdpTechnology == IdpTechnology.Certificate)
                     {
                         if (string.IsNullOrEmpty(operatorId))
                         {

@@ -379,7 +379,7 @@ namespace Torrovio.RpaService.Service.Services
                     return;
                 }
 
-                mSessionManager.Logoff(userId, workgroup, operatorId, forceLogoff: false);
+                mSessionManager.Logoff(userId, workgroup, operatorId, useCustomShutdownTimeout: false);
             }
             catch (Exception e)
             {

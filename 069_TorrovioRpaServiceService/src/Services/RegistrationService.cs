@@ -39,7 +39,7 @@ namespace Torrovio.RpaService.Service.Services
         {
             try
             {
-                AuthenticationOptions authOptions = await mAuthOptionsService.GetAuthenticationTokenAsync(AppSettings.AuthenticationType, OperatorType.Robot);
+                AuthenticationOptions authOptions = await mAuthOptionsService.GetAuthenticationTokenAsync(AppSettings.AuthenticationType, OperatorType.Registration);
 
                 // Check to see if the token is missing/ null
                 if (authOptions == null)

@@ -11,6 +11,6 @@ namespace Torrovio.RpaService.Service.Services.RefreshToken
         {
         }
 
-        public override bool IsIdpEnabled => AppSettings.AuthenticationType == Authentication.Configurations.AuthenticationType.OpenIDConnect;
+        public override bool IsIdpEnabled => AppSettings.AuthenticationType == Authentication.Configurations.AuthenticationType.Idp;
     }
 }

@@ -12,7 +12,7 @@ namespace Torrovio.RpaService.Service.Services.RefreshToken
 
         public override bool CanRefreshToken()
         {
-            return AppSettings.IdpProvider == IdpProvider.PlatformNative;
+            return AppSettings.IdpProvider == IdpProvider.RobotManager;
         }
     }
 }

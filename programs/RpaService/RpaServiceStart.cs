@@ -1,0 +1,14 @@
+namespace Torrovio.RpaService.Service
+{
+    /// <summary>
+    /// The start of Torrovio.RpaService.Service.exe. RpaServiceProgram (069) stands in the library, since the
+    /// service's own classes read its container (RpaServiceProgram.ServiceContainer); this runs its Main.
+    /// </summary>
+    internal static class RpaServiceStart
+    {
+        private static void Main(string[] args)
+        {
+            RpaServiceProgram.Main(args);
+        }
+    }
+}
