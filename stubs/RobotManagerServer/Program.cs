@@ -15,6 +15,7 @@
 //
 //   RobotManagerServer.exe --url https://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD
 //
+// The RPA service's requests (register, profile, heartbeat, commandStatus) are answered in RpaService.cs.
 // It writes "Listening on <url>" (and "Certificate <thumbprint>") when it is ready and stops when its
 // standard input closes.
 using System;
@@ -41,7 +42,7 @@ using Org.BouncyCastle.X509;
 
 namespace RobotManagerServer
 {
-    public static class Program
+    public static partial class Program
     {
         private const string DETAILS_PATH = "/api/robotics/v1/RM/details";
         private const string CONNECTION_PATH = "/api/robotics/v1/attended/connection";
@@ -71,6 +72,7 @@ namespace RobotManagerServer
                 return 2;
             }
 
+            SetRpaOptions(options);
             sAuthorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
             Directory.CreateDirectory(sStore);
 
@@ -92,8 +94,10 @@ namespace RobotManagerServer
             Console.Out.Flush();
 
             // runs until whoever started it closes its standard input
-            while (Console.In.ReadLine() != null)
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
             {
+                QueueRpaCommand(line);
             }
 
             listener.Stop();
@@ -188,6 +192,11 @@ namespace RobotManagerServer
         {
             Console.WriteLine(request.Method + " " + request.Path);
 
+            if (RpaServiceAnswer(request) is (int, object) rpaAnswer)
+            {
+                return rpaAnswer;
+            }
+
             if (request.Header("Authorization") != sAuthorization)
             {
                 return (401, new { message = "The operator's credentials are not valid." });
@@ -204,7 +213,7 @@ namespace RobotManagerServer
                     {
                         new Dictionary<string, string> { ["key"] = "packageBinary_POST", ["end_point"] = PACKAGE_BINARY_ENDPOINT, ["HttpMethod"] = "POST" },
                         new Dictionary<string, string> { ["key"] = "package_POST", ["end_point"] = PACKAGE_ENDPOINT, ["HttpMethod"] = "POST" },
-                    },
+                    }.Concat(RpaServiceEndpoints).ToArray(),
                 });
             }
 
