@@ -38,6 +38,11 @@ namespace Torrovio.RpaService.Common
         private readonly Dictionary<string, RdpSessionInfo> mRdpSessionsByOperatorId = new Dictionary<string, RdpSessionInfo>(StringComparer.OrdinalIgnoreCase);
         private readonly SemaphoreSlim mRdpAccessControl = new SemaphoreSlim(1, 1);
 
+        // The service publishes this class as a single-call remoting object, which remoting creates with no arguments.
+        public SessionManager() : this(false)
+        {
+        }
+
         public SessionManager(bool discoverExistingSessions)
         {
             string secsVal = AppSettings.Settings.ContainsKey(SessionManager.RDP_CREATION_WAIT) ? AppSettings.Settings[SessionManager.RDP_CREATION_WAIT] : string.Empty;
@@ -388,7 +393,7 @@ namespace Torrovio.RpaService.Common
             }
 
             string appArgs = startRuntime ? "-r " : string.Empty;
-            appArgs = $"{appArgs}--sessionId \"{primaryTokenProcess?.SessionId}\" ";
+            appArgs = primaryTokenProcess != null ? $"{appArgs}--sessionId \"{primaryTokenProcess.SessionId}\" " : appArgs;
             
             bool screenLocked = LockScreenHelper.IsScreenLocked(primaryTokenProcess?.SessionId);
             if (screenLocked)
