@@ -117,7 +117,7 @@ namespace Torrovio.RpaService.Tools
                         updatedCreds.UserName = newApp.UserName;
                         // The row's SecureString is disposed once Show returns, so the group must
                         // keep its own copy.
-                        updatedCreds.Password = newApp.Password.Copy();
+                        updatedCreds.Password = newApp.Password?.Copy();
                         updatedCreds.DatePasswordChanged = DateTime.Now;
                     }
                     else
@@ -128,7 +128,7 @@ namespace Torrovio.RpaService.Tools
                             Name = string.IsNullOrWhiteSpace(newApp.Group) ? newApp.AppKey : newApp.Group,
                             Domain = newApp.Domain,
                             UserName = newApp.UserName,
-                            Password = newApp.Password.Copy(),
+                            Password = newApp.Password?.Copy(),
                             Applications = new System.Collections.ObjectModel.Collection<CredentialApplication>()
                                 { newAppItem },
                             DatePasswordChanged = DateTime.Now
