@@ -1,3 +1,4 @@
+using Torrovio.Core.Shared;
 using Torrovio.Shared;
 using System;
 using System.Collections.Generic;
@@ -6,6 +7,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using IStartupInitialization = Torrovio.RaltaRix.IStartupInitialization;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.Common.Services
 {
@@ -57,7 +61,7 @@ namespace Torrovio.Diagnostics.Common.Services
 
             try
             {
-                assemblyTypes = assembly.GetExportedTypes().Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<ServiceAttribute>(false).Any());
+                assemblyTypes = LoadableTypes.Get(assembly, true).Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<ServiceAttribute>(false).Any());
             }
             catch (NotSupportedException exc)
             {
@@ -147,7 +151,7 @@ namespace Torrovio.Diagnostics.Common.Services
 
             try
             {
-                assemblyTypes = assembly.GetExportedTypes().Where(t => t.IsClass && !t.IsAbstract);
+                assemblyTypes = LoadableTypes.Get(assembly, true).Where(t => t.IsClass && !t.IsAbstract);
             }
             catch (NotSupportedException exc)
             {
@@ -167,7 +171,7 @@ namespace Torrovio.Diagnostics.Common.Services
             viewModelTypes.ForEach(t => mDiContainer.AddTransient(t));
 
             // Get Windows
-            List<Type> windowTypes = assemblyTypes.Where(t => typeof(Window).IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
+            List<Type> windowTypes = assemblyTypes.Where(t => LoadableTypes.WindowType != null && LoadableTypes.WindowType.IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
 
             // Assume Window is a transient
             windowTypes.ForEach(t => mDiContainer.AddTransient(t));

@@ -6,6 +6,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
+using IStartupInitialization = Torrovio.RaltaRix.IStartupInitialization;
 
 namespace Torrovio.Diagnostics.Common.Services
 {

@@ -1,5 +1,6 @@
 using CommandLine;
 using Torrovio.Diagnostics.Common.Startup.Services;
+using Torrovio.Core.Shared;
 using Torrovio.Shared;
 using System;
 using System.Collections.Generic;

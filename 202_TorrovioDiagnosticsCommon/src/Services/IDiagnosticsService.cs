@@ -1,5 +1,6 @@
 using Torrovio.Diagnostics.Common.Interfaces;
 using Torrovio.Diagnostics.Common.Services.Utilities;
+using IStartupInitialization = Torrovio.RaltaRix.IStartupInitialization;
 
 namespace Torrovio.Diagnostics.Common.Services;
 

@@ -1,4 +1,5 @@
 using Torrovio.Diagnostics.Common.Startup.Services;
+using Torrovio.Core.Shared;
 using Torrovio.Shared;
 using System;
 using System.Collections.Generic;
@@ -6,6 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using IStartupInitialization = Torrovio.RaltaRix.IStartupInitialization;
 
 namespace Torrovio.Diagnostics.Common.Services
 {
@@ -27,23 +29,23 @@ namespace Torrovio.Diagnostics.Common.Services
         public virtual void RegisterStartupServices(string[] arguments)
         {
             var fileLoggerService = new FileLoggerService(Container);
-            _ = Container.AddSingleton(typeof(IFileLoggerService), () => fileLoggerService);
+            Container.AddSingleton(typeof(IFileLoggerService), () => fileLoggerService);
 
-            _ = Container.AddSingleton(typeof(IFileSystemService), () => new FileSystemService(fileLoggerService));
+            Container.AddSingleton(typeof(IFileSystemService), () => new FileSystemService(fileLoggerService));
 
-            _ = Container.AddSingleton(typeof(IPathService), () => new PathService(Container.GetInstance<IFileSystemService>(), fileLoggerService));
+            Container.AddSingleton(typeof(IPathService), () => new PathService(Container.GetInstance<IFileSystemService>(), fileLoggerService));
 
-            _ = Container.AddSingleton(typeof(ISerializationService), () => new SerializationService());
+            Container.AddSingleton(typeof(ISerializationService), () => new SerializationService());
 
-            _ = Container.AddSingleton(typeof(IConsoleLoggerService), () => new ConsoleLoggerService());
+            Container.AddSingleton(typeof(IConsoleLoggerService), () => new ConsoleLoggerService());
 
-            _ = Container.AddSingleton(typeof(IConfigService), () => new ConfigService(
+            Container.AddSingleton(typeof(IConfigService), () => new ConfigService(
                 Container.GetInstance<ISerializationService>(),
                 Container.GetInstance<IFileSystemService>(),
                 Container.GetInstance<IPathService>(),
                 fileLoggerService));
 
-            _ = Container.AddSingleton<IArgumentsService>(() => new ArgumentsService(arguments));
+            Container.AddSingleton<IArgumentsService>(() => new ArgumentsService(arguments));
 
             ((IStartupInitialization)fileLoggerService).Initialize();
         }
@@ -56,7 +58,7 @@ namespace Torrovio.Diagnostics.Common.Services
 
             foreach (var assembly in qualifiedAssemblies)
             {
-                IEnumerable<Type> assemblyTypes = assembly.GetExportedTypes()
+                IEnumerable<Type> assemblyTypes = LoadableTypes.Get(assembly, true)
                     .Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<RegistrationAttribute>(false).Any());
 
                 foreach (Type type in assemblyTypes)
@@ -82,26 +84,26 @@ namespace Torrovio.Diagnostics.Common.Services
                             switch (registration.RegistrationType)
                             {
                                 case RegistrationType.Singleton:
-                                    _ = Container.AddSingleton(interfaceType, serviceType);
+                                    Container.AddSingleton(interfaceType, serviceType);
                                     break;
                                 default:
-                                    _ = Container.AddTransient(interfaceType, serviceType);
+                                    Container.AddTransient(interfaceType, serviceType);
                                     break;
                             }
                         }
                         else if (registration.RegistrationType == RegistrationType.Singleton)
                         {
-                            _ = Container.AddSingleton(type);
+                            Container.AddSingleton(type);
                             foreach (Type interfaceType in interfaceTypes)
                             {
-                                _ = Container.AddSingleton(interfaceType, () => Container.GetInstance(type));
+                                Container.AddSingleton(interfaceType, () => Container.GetInstance(type));
                             }
                         }
                         else
                         {
                             foreach (Type interfaceType in interfaceTypes)
                             {
-                                _ = Container.AddTransient(interfaceType, GetGenericServiceType(interfaceType, type));
+                                Container.AddTransient(interfaceType, GetGenericServiceType(interfaceType, type));
                             }
                         }
 
@@ -125,18 +127,18 @@ namespace Torrovio.Diagnostics.Common.Services
 
             foreach (var assembly in qualifiedAssemblies)
             {
-                var assemblyTypes = assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && !t.IsAbstract);
+                var assemblyTypes = LoadableTypes.Get(assembly, false).Where(t => t.IsClass && t.IsPublic && !t.IsAbstract);
 
                 List<Type> viewModelTypes = assemblyTypes.Where(t => typeof(BaseNotifyPropertyChanged).IsAssignableFrom(t) && t.Name.EndsWith("ViewModel")).ToList();
 
                 // Assume ViewModel is a transient
-                viewModelTypes.ForEach(t => _ = Container.AddTransient(t));
+                viewModelTypes.ForEach(t => Container.AddTransient(t));
 
                 // Get Windows
-                List<Type> windowTypes = assemblyTypes.Where(t => typeof(Window).IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
+                List<Type> windowTypes = assemblyTypes.Where(t => LoadableTypes.WindowType != null && LoadableTypes.WindowType.IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
 
                 // Assume Window is a transient
-                windowTypes.ForEach(t => _ = Container.AddTransient(t));
+                windowTypes.ForEach(t => Container.AddTransient(t));
             }
 
             Container.ResolveDependencies();

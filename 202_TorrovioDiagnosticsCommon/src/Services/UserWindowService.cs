@@ -1,4 +1,5 @@
 using Torrovio.Diagnostics.Common.Startup.Services;
+using Torrovio.Core.Shared;
 using Torrovio.Shared;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -1,4 +1,3 @@
-using Torrovio.Diagnostics.Common.Service.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,7 +131,7 @@ namespace Torrovio.Diagnostics.Common.Startup.Services
             {
                 if (Path.IsPathRooted(value))
                 {
-                    if (!mFileSystemService.FileExists(value))
+                    if (!mFileSystemService.DirectoryExists(value))
                     {
                         throw new ApplicationException("Invalid " + setting);
                     }

@@ -9,7 +9,7 @@ public interface IFileLoggerService
 {
     void Info(string message, LogCategories category = LogCategories.Default, bool logToConsole = false);
     void Warn(string message, LogCategories category = LogCategories.Default, bool logToConsole = false);
-    void Error(string message, Exception? ex = null, LogCategories category = LogCategories.Default, bool logToConsole = false);
+    void Error(string message, Exception? exception = null, LogCategories category = LogCategories.Default, bool logToConsole = false);
     void Error(Exception ex, LogCategories category = LogCategories.Default, bool logToConsole = false);
     void Debug(string message, LogCategories category = LogCategories.Default, bool logToConsole = false);
     void FatalException(Exception ex);

@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace Torrovio.Diagnostics.Common.Startup.Services;
 
 /// <summary>
@@ -13,7 +15,7 @@ public interface IFileSystemService
     bool CopyFiles(string? sourceDirectory, string? destinationDirectory, string? pattern);
     bool CopyFile(string? sourceFile, string? destinationDirectory);
     bool MoveFile(string? fileToMove, string? destinationDirectory, bool overwriteExisting = false);
-    bool MoveDirectoryContents(string? sourceDir, string? destinationDir, bool includeSubDirectories = false);
+    bool MoveDirectoryContents(string? sourcePath, string? destinationPath, bool includeSubDirectories = false);
     bool DeleteFile(string? path);
     bool CreateTempDirectory(string? directory);
     bool IsDirectoryEmpty(string? path);

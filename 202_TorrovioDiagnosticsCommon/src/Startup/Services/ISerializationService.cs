@@ -133,5 +133,22 @@ public enum LogCategories
     EnvironmentService,
     AssemblyAnalyzer,
     ImageAnalyzer,
-    IntegrationService
+    IntegrationService,
+
+    // Further categories the services log under
+    None,
+    General,
+    Common,
+    Settings,
+    Validation,
+    DataCollection,
+    Process,
+    Monitor,
+    Performance,
+    Environment,
+    ENVIRONMENT,
+    CacheReport,
+    ApplicationDataAction,
+    ApplicationProcessAction,
+    ApplicationServiceAction
 }
