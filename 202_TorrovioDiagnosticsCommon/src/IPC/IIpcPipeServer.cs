@@ -21,6 +21,11 @@ public interface IIpcPipeServer
     event EventHandler<IpcPipeServer.IpcClientMessageReceivedArgs> IpcMessageReceivedEvent;
 
     /// <summary>
+    /// Id of the process that is to connect (the debugger started for it); 0: any.
+    /// </summary>
+    int ExpectedClientProcessId { get; set; }
+
+    /// <summary>
     /// Starts serving the pipe of the given name; false where it cannot be made or is served already.
     /// </summary>
     bool StartPipeServer(string pipeName, int maxClients);

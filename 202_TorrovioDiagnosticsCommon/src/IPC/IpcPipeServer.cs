@@ -1,5 +1,6 @@
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.InteropServices;
 using System.Text;
 using Newtonsoft.Json;
 using Torrovio.Core.Shared;
@@ -40,6 +41,10 @@ public class IpcPipeServer : IIpcPipeServer
     private StreamWriter mWriter;
     private CancellationTokenSource mStop;
 
+    [DllImport("kernel32.dll", SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static extern bool GetNamedPipeClientProcessId(IntPtr pipe, out uint clientProcessId);
+
     public IpcPipeServer(IFileLoggerService fileLoggerService)
     {
         mFileLoggerService = fileLoggerService;
@@ -56,6 +61,12 @@ public class IpcPipeServer : IIpcPipeServer
     /// Identifies this server in the events.
     /// </summary>
     public int ServerId { get; }
+
+    /// <summary>
+    /// Id of the process that is to connect; a client of another process is disconnected. The client's process is
+    /// known through Windows; elsewhere any client is taken.
+    /// </summary>
+    public int ExpectedClientProcessId { get; set; }
 
     public bool StartPipeServer(string pipeName, int maxClients)
     {
@@ -126,6 +137,13 @@ public class IpcPipeServer : IIpcPipeServer
         try
         {
             await pipe.WaitForConnectionAsync(stop);
+            if (!IsExpectedClient(pipe))
+            {
+                pipe.Disconnect();
+                IpcClientDisconnectedEvent?.Invoke(this, new IpcClientDisconnectedArgs(ServerId));
+                return;
+            }
+
             lock (mLock)
             {
                 if (mPipe == pipe)
@@ -170,6 +188,22 @@ public class IpcPipeServer : IIpcPipeServer
             mFileLoggerService.Error($"{CLASS_NAME}: Server {ServerId} lost its pipe", ex, LogCategories.IPC);
             IpcClientDisconnectedEvent?.Invoke(this, new IpcClientDisconnectedArgs(ServerId));
         }
+    }
+
+    private bool IsExpectedClient(NamedPipeServerStream pipe)
+    {
+        if (ExpectedClientProcessId == 0 || Environment.OSVersion.Platform != PlatformID.Win32NT)
+        {
+            return true;
+        }
+
+        if (GetNamedPipeClientProcessId(pipe.SafePipeHandle.DangerousGetHandle(), out uint clientProcessId) && clientProcessId == ExpectedClientProcessId)
+        {
+            return true;
+        }
+
+        mFileLoggerService.Error($"{CLASS_NAME}: Server {ServerId} expected process {ExpectedClientProcessId} to connect, not {clientProcessId}", null, LogCategories.IPC);
+        return false;
     }
 
     /// <summary>
