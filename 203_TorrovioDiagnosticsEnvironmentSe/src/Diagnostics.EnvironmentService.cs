@@ -12,6 +12,8 @@ using System;
 using System.ComponentModel.Design;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.EnvironmentService
 {

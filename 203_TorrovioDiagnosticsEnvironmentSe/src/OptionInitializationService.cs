@@ -1,6 +1,8 @@
 using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.EnvironmentService.Interfaces;
 using Torrovio.Shared;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using IStartupInitialization = Torrovio.RaltaRix.IStartupInitialization;
 
 namespace Torrovio.Diagnostics.EnvironmentService
 {

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using Newtonsoft.Json;
 using Torrovio.Diagnostics.Common.Startup.Services;
 

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 namespace Torrovio.Diagnostics.EnvironmentService.Services
 {

@@ -2,6 +2,7 @@ using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.EnvironmentService.DataModels;
 using Torrovio.Diagnostics.EnvironmentService.Interfaces;
 using System.Collections.Generic;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 namespace Torrovio.Diagnostics.EnvironmentService.Services
 {

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 namespace Torrovio.Diagnostics.EnvironmentService.Services
 {

@@ -2,6 +2,7 @@ using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.EnvironmentService.Interfaces;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 namespace Torrovio.Diagnostics.EnvironmentService.Services
 {

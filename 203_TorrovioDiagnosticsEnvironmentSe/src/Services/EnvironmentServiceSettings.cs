@@ -1,5 +1,5 @@
 using Torrovio.Diagnostics.Common;
-using Torrovio.Diagnostics.Common.Attributes;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 using Torrovio.Diagnostics.Common.Interfaces;
 using Torrovio.Diagnostics.Common.Startup.Services;
 
@@ -33,6 +33,12 @@ public class EnvironmentServiceSettings : AppSettingsBase, IEnvironmentServiceSe
                     method + ": Saved required setting " + "[" + "outputFolder" + " = " +
                     configurationLocation + "]", LogCategories.ApplicationDataAction);
             }
+        }
+
+        public string GetSetting(string key)
+        {
+            GetAllAppSettings().TryGetValue(key, out string value);
+            return value;
         }
     }
 }

@@ -4,6 +4,7 @@ using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Diagnostics.EnvironmentService.Interfaces;
 using System;
 using System.IO;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 namespace Torrovio.Diagnostics.EnvironmentService.Services
 {

@@ -12,6 +12,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.EnvironmentService.Services
 {

@@ -2,6 +2,8 @@ using Torrovio.Diagnostics.EnvironmentService.Interfaces;
 using Torrovio.Diagnostics.EnvironmentService.Models;
 using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.Common.Startup.Services;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.EnvironmentService.Services
 {
