@@ -9,7 +9,6 @@ using Torrovio.Diagnostics.ProcessService.Helpers;
 using Torrovio.Diagnostics.ProcessService.Legacy;
 using Torrovio.Diagnostics.ProcessService.Models;
 using Torrovio.Diagnostics.ProcessService.Services;
-using Torrovio.Diagnostics.ProcessService.Services.Options;
 using Torrovio.Diagnostics.ProcessService.Shared;
 using Torrovio.Diagnostics.ProcessService.Tasks;
 using Torrovio.Diagnostics.ProcessService.UI;
@@ -81,6 +80,31 @@ public class ProcessService : BaseDiagnosticsService, Common.Services.IProcessSe
         mProcessServiceSettingsService.EnsureRequiredDefaults();
 
         mFileLoggerService.Info($"<------------------------------------- SETTINGS INITIALIZED ------------------------------------->");
+    }
+
+    public override void ProcessHeadlessMode(string[] args)
+    {
+        mDumpModeOptionsLoaderService.FilterLegacyArgs(args, out string[] legacyArgs, out string[] utilityArgs);
+
+        Parser parser = mCommandLineService.UtilityCommandParserSettings();
+
+        parser.ParseArguments<DeprecatedLegacyDumpOptions>(legacyArgs)
+            .WithParsed(ProcessDeprecatedLegacyOptions);
+
+        parser.ParseArguments<DumpOptions>(utilityArgs)
+            .WithParsed(options =>
+            {
+                LogAppSettings();
+                ExecuteHeadlessMode(options);
+            })
+            .WithNotParsed(mCommandLineService.ProcessCommandLineError);
+    }
+
+    public override void ProcessUtilityMode(string[] args)
+    {
+        mCommandLineService.UtilityCommandParserSettings().ParseArguments<DumpOptions>(args)
+            .WithParsed(ExecuteUtilityMode)
+            .WithNotParsed(mCommandLineService.ProcessCommandLineError);
     }
 
     private void ParseDefaultSettings()

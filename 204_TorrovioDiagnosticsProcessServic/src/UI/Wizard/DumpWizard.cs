@@ -1,7 +1,7 @@
 using Torrovio.Diagnostics.Common.Interfaces;
 using Torrovio.Diagnostics.Common.Services.Utilities.Process;
 using Torrovio.Diagnostics.Common.Startup.Services;
-using Torrovio.Diagnostics.Common.UI.Navigation.NavigationView;
+using Torrovio.Diagnostics.Common.UI.Navigation;
 using System;
 using System.Windows.Controls;
 
