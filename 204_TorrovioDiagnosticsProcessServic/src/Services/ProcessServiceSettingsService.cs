@@ -97,7 +97,7 @@ namespace Torrovio.Diagnostics.ProcessService.Services
                 {
                     string error = $"Failed to create directory at {diagnosticsPath}";
 
-                    _ = mFileLoggerService.Error(error);
+                    mFileLoggerService.Error(error);
 
                     throw new ApplicationException(error);
                 }
@@ -117,7 +117,7 @@ namespace Torrovio.Diagnostics.ProcessService.Services
         {
             string METHOD_NAME = $"{CLASS_NAME}.EnsureRequiredDefaults";
 
-            _ = mFileLoggerService.Info("<---------------------------------- CUSTOM / REQUIRED SETTINGS ---------------------------------->", LogCategories.Settings);
+            mFileLoggerService.Info("<---------------------------------- CUSTOM / REQUIRED SETTINGS ---------------------------------->", LogCategories.Settings);
 
             Dictionary<string, string> dumpUtilsSettingsRequiringDefaulting = [];
 
@@ -171,7 +171,7 @@ namespace Torrovio.Diagnostics.ProcessService.Services
 
                 string fullPath = mPathService.ExpandDirectoryPath(defaultDirectoryName);
 
-                _ = mFileLoggerService.Warn($"{METHOD_NAME}: Invalid {"OutputDirectory"}, using default {fullPath}", LogCategories.Settings);
+                mFileLoggerService.Warn($"{METHOD_NAME}: Invalid {"OutputDirectory"}, using default {fullPath}", LogCategories.Settings);
 
                 mOutputDirectory = fullPath;
             }
@@ -181,7 +181,7 @@ namespace Torrovio.Diagnostics.ProcessService.Services
                 const DumpMode DEFAULT_DUMP_MODE = DumpMode.DumpNow;
 
                 AddSetting("DumpMode", DEFAULT_DUMP_MODE.ToString());
-                _ = mFileLoggerService.Warn($"{METHOD_NAME}: Invalid {"DumpMode"}, using default {DEFAULT_DUMP_MODE}", LogCategories.Settings);
+                mFileLoggerService.Warn($"{METHOD_NAME}: Invalid {"DumpMode"}, using default {DEFAULT_DUMP_MODE}", LogCategories.Settings);
 
                 dumpUtilsSettingsRequiringDefaulting.Add("DumpMode", DEFAULT_DUMP_MODE.ToString());
 
@@ -194,7 +194,7 @@ namespace Torrovio.Diagnostics.ProcessService.Services
 
                 AddSetting("CaptureScreenshot", captureScreenshot.ToString());
 
-                _ = mFileLoggerService.Warn($"{METHOD_NAME}: Invalid {"CaptureScreenshot"}, using default {captureScreenshot}", LogCategories.Settings);
+                mFileLoggerService.Warn($"{METHOD_NAME}: Invalid {"CaptureScreenshot"}, using default {captureScreenshot}", LogCategories.Settings);
 
                 dumpUtilsSettingsRequiringDefaulting.Add("CaptureScreenshot", captureScreenshot.ToString());
 
@@ -205,7 +205,7 @@ namespace Torrovio.Diagnostics.ProcessService.Services
             {
                 if (!mConfigService.UpdateRoboticsConfigurationServiceSettings(DUMP_UTILS_CONFIG_SECTION_NAME, dumpUtilsSettingsRequiringDefaulting))
                 {
-                    _ = mFileLoggerService.Warn($"{METHOD_NAME}: Failed to update dump settings setting in config file.", LogCategories.Settings);
+                    mFileLoggerService.Warn($"{METHOD_NAME}: Failed to update dump settings setting in config file.", LogCategories.Settings);
                 }
             }
         }
@@ -223,12 +223,12 @@ namespace Torrovio.Diagnostics.ProcessService.Services
             {
                 if (!mConfigService.UpdateRoboticsConfigurationServiceSettings(DUMP_UTILS_CONFIG_SECTION_NAME, mUpdatedConfigSettings))
                 {
-                    _ = mFileLoggerService.Warn($"{METHOD_NAME}: Failed to update dump settings in config file.", LogCategories.Settings);
+                    mFileLoggerService.Warn($"{METHOD_NAME}: Failed to update dump settings in config file.", LogCategories.Settings);
                 }
             }
             catch (Exception ex)
             {
-                _ = mFileLoggerService.Error("Exception encountered while updating dump settings' in RobotDiagnostics.config", ex, LogCategories.Settings);
+                mFileLoggerService.Error("Exception encountered while updating dump settings' in RobotDiagnostics.config", ex, LogCategories.Settings);
             }
         }
 

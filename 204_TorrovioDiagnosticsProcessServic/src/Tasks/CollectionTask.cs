@@ -62,13 +62,13 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 		public override void StartTask(CancellationToken cancelToken)
 		{
 			Status = TaskStatus.Running;
-			mFileLoggerService.Info($"{CLASS_NAME}: CollectionTask has started. Now waiting for other tasks to complete...", freeLog: false);
+			mFileLoggerService.Info($"{CLASS_NAME}: CollectionTask has started. Now waiting for other tasks to complete...", logToConsole: false);
 			mCancelToken = cancelToken;
 			mCollectionCompleteEvent.WaitOne();
 		}
 		public override void CancelTask()
 		{
-			mFileLoggerService.Info($"{CLASS_NAME}: CollectionTask has been cancelled. File collection will be stopped...", freeLog: false);
+			mFileLoggerService.Info($"{CLASS_NAME}: CollectionTask has been cancelled. File collection will be stopped...", logToConsole: false);
 			if(CanCancel())
 			{
 				mStopCollection = true;
@@ -104,7 +104,7 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 
 			if (mStopCollection)
 			{
-				mFileLoggerService.Info($"{methodName}: All other tasks have completed. File collection will not be done", freeLog: false);
+				mFileLoggerService.Info($"{methodName}: All other tasks have completed. File collection will not be done", logToConsole: false);
 
 				// Canceled
 				HandleCancellation(diagnosticsFolder);
@@ -150,7 +150,7 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 					}
 					else
 					{
-						mFileLoggerService.Debug($"{methodName}: Already copied {filePath} to {diagnosticsFolder}", freeLog: false);						
+						mFileLoggerService.Debug($"{methodName}: Already copied {filePath} to {diagnosticsFolder}", logToConsole: false);						
 					}
 				}
 
@@ -262,7 +262,7 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 				mFileSystemService.MoveDirectoryContents(sourceDir: r25CanceledFilesDirectory, destinationDir: r25FilesDirectory);
 				mFileSystemService.SafeDeleteDirectory(r25CanceledFilesDirectory);
 				mFileLoggerService.Info($"{CLASS_NAME}: User chose to preserve the canceled Diagnostic files, saving in '{canceledDirectory}' " +
-						$"to be zipped up with future successful collection", freeLog: false);
+						$"to be zipped up with future successful collection", logToConsole: false);
 				
 				if (!string.IsNullOrEmpty(mLatestZipFile))
 				{

@@ -53,29 +53,29 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 			switch (mDumpTaskProcess.DumpMode)
 			{
 				case DumpMode.DumpNow:
-					mFileLoggerService.Info($"{CLASS_NAME}: Capture dump for process '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}'", freeLog: true);
+					mFileLoggerService.Info($"{CLASS_NAME}: Capture dump for process '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}'", logToConsole: true);
 					break;
 				case DumpMode.DumpOnCrash:
-					mFileLoggerService.Info($"{CLASS_NAME}: Waiting for process '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}' to crash", freeLog: true);
+					mFileLoggerService.Info($"{CLASS_NAME}: Waiting for process '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}' to crash", logToConsole: true);
 					break;
 			}
 
 			mDebuggerService.StartDebugger(mDumpTaskProcess, mServiceSettings.DiagnosticsDumpLocation);
-			mFileLoggerService.Debug($"{CLASS_NAME}: Debugger has been started: '{this}'", freeLog: false);
+			mFileLoggerService.Debug($"{CLASS_NAME}: Debugger has been started: '{this}'", logToConsole: false);
 
 			WaitForDebuggerExit();
-			mFileLoggerService.Debug($"{CLASS_NAME}: Debugger has exited: '{this}'", freeLog: false);
+			mFileLoggerService.Debug($"{CLASS_NAME}: Debugger has exited: '{this}'", logToConsole: false);
 
 			if (mDumpTaskProcess?.DumpPaths != null && mDumpTaskProcess.DumpPaths.Count > 0)
 			{
-				mFileLoggerService.Debug($"{CLASS_NAME}: Dump captured for process '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}'", freeLog: true);
-				mFileLoggerService.Debug($"ProcessTask: DumpPaths: {String.Join(",", mDumpTaskProcess.DumpPaths)}'", freeLog: true);
+				mFileLoggerService.Debug($"{CLASS_NAME}: Dump captured for process '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}'", logToConsole: true);
+				mFileLoggerService.Debug($"ProcessTask: DumpPaths: {String.Join(",", mDumpTaskProcess.DumpPaths)}'", logToConsole: true);
 				
 				TaskResultService.TaskResults(this).AddRange(mDumpTaskProcess.DumpPaths);
 			}
 			else if (mDumpTaskProcess != null)
 			{
-				mFileLoggerService.Info($"Did not capture a dump for '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}', Review log for more details.", freeLog: true);
+				mFileLoggerService.Info($"Did not capture a dump for '{mDumpTaskProcess.Name}' with id '{mDumpTaskProcess.Id}', Review log for more details.", logToConsole: true);
 			}
 			if (Status == TaskStatus.Running) { 
 				// Was not canceled or errored out
@@ -88,10 +88,10 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 		{
 			if (mDebuggerService == null)
 			{
-				mFileLoggerService.Info($"{CLASS_NAME}: Debugger has already exited. Can't cancel Process Task: '{this}'", freeLog: false);
+				mFileLoggerService.Info($"{CLASS_NAME}: Debugger has already exited. Can't cancel Process Task: '{this}'", logToConsole: false);
 				return;
 			}
-			mFileLoggerService.Info($"{CLASS_NAME}: Process Task has been cancelled: '{this}'", freeLog: false);
+			mFileLoggerService.Info($"{CLASS_NAME}: Process Task has been cancelled: '{this}'", logToConsole: false);
 			var exitMessage = new GenerateDumpMessage()
 			{
 				ShouldDumpNow = false,
@@ -99,7 +99,7 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 			};
 			if (mDebuggerService != null)
 			{
-				mFileLoggerService.Debug($"ProcessTask: Sending 'exit' message to the debugger", freeLog: false);
+				mFileLoggerService.Debug($"ProcessTask: Sending 'exit' message to the debugger", logToConsole: false);
 				mDebuggerService?.SendMessage(MessageType.GenerateDump, IpcSerialize.ToJson(exitMessage));
 			}
 			Status = TaskStatus.Canceled;
