@@ -545,11 +545,13 @@ namespace Torrovio.RaltaRix
         Ui,
         Unique = Singleton,
         User,
-        Utility,
         View,
         ViewModel,
         ViewToolbox,
-        WorkspaceService
+        WorkspaceService,
+
+        // the diagnostics' process service: one instance shares the wizard's state with its view models
+        Utility = Singleton
     }
 
     /// <summary>

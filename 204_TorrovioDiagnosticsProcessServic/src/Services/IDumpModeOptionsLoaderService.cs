@@ -6,6 +6,8 @@ using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Diagnostics.ProcessService.Legacy;
 using Torrovio.Diagnostics.ProcessService.Models;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.ProcessService.Services
 {

@@ -10,6 +10,8 @@ using Torrovio.Diagnostics.Common.Services;
 using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Diagnostics.ProcessService.Helpers;
 using Torrovio.Diagnostics.ProcessService.IPC;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.ProcessService.Services
 {

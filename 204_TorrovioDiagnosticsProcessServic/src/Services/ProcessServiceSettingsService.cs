@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.Common.Interfaces;
 using Torrovio.Diagnostics.Common.Startup.Services;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 namespace Torrovio.Diagnostics.ProcessService.Services
 {

@@ -3,6 +3,7 @@ using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.Common.Services;
 using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Diagnostics.ProcessService.Legacy;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 namespace Torrovio.Diagnostics.ProcessService.Services
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.ProcessService.Tasks;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
 
 
 namespace Torrovio.Diagnostics.ProcessService.Services

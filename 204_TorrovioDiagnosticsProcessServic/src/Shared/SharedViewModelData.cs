@@ -137,7 +137,7 @@ namespace Torrovio.Diagnostics.ProcessService.Shared
                 int processIndex = DumpTaskProcesses.IndexOf(dumpTaskProcess);
                 if(processIndex == -1)
                 {
-                    mFileLoggerService.Error($"{METHOD_NAME}: Process given with Name:{dumpTaskProcess.Name} and id:{dumpTaskProcess.Id} not found", ex: default,
+                    mFileLoggerService.Error($"{METHOD_NAME}: Process given with Name:{dumpTaskProcess.Name} and id:{dumpTaskProcess.Id} not found", exception: default,
                                                                               logCategory);
                     return;
                 }

@@ -258,8 +258,8 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 				var r25CanceledFilesDirectory = mPathService.CombinePath(directoryToDelete, VERSION_25);
 				mFileSystemService.SafeCreateDirectory(canceledDirectory);
 				mFileSystemService.SafeCreateDirectory(r25FilesDirectory);
-				mFileSystemService.MoveDirectoryContents(sourceDir: directoryToDelete, destinationDir: canceledDirectory);
-				mFileSystemService.MoveDirectoryContents(sourceDir: r25CanceledFilesDirectory, destinationDir: r25FilesDirectory);
+				mFileSystemService.MoveDirectoryContents(sourcePath: directoryToDelete, destinationPath: canceledDirectory);
+				mFileSystemService.MoveDirectoryContents(sourcePath: r25CanceledFilesDirectory, destinationPath: r25FilesDirectory);
 				mFileSystemService.SafeDeleteDirectory(r25CanceledFilesDirectory);
 				mFileLoggerService.Info($"{CLASS_NAME}: User chose to preserve the canceled Diagnostic files, saving in '{canceledDirectory}' " +
 						$"to be zipped up with future successful collection", logToConsole: false);

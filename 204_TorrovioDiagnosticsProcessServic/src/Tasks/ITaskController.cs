@@ -1,6 +1,5 @@
 using System.Windows.Threading;
 using Torrovio.Diagnostics.Common.Interfaces;
-using Torrovio.Diagnostics.Common.Commands;
 using Torrovio.Diagnostics.Common.Services;
 using Torrovio.Diagnostics.ProcessService.Shared;
 using System;

@@ -9,10 +9,12 @@ using Torrovio.Diagnostics.ProcessService.Services;
 using Torrovio.Shared;
 using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Diagnostics.Common.IPC;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.ProcessService.Tasks
 {
-	[Service(typeof(ProcessTask), Common.ServiceType.PerServiceRequest)]
+	[Service(typeof(ProcessTask), ServiceType.PerServiceRequest)]
 	class ProcessTask : DiagnosticTask
 	{
 		private const string CLASS_NAME = nameof(ProcessTask);
