@@ -251,7 +251,7 @@ public class AnalysisService : IAnalysisService
 
             while (lookingFor)
             {
-                if (mFileSystemService.FileExists(mPathService.CombinePath(testDirectory, loadedModule.Path)) &&
+                if (mFileSystemService.FileExists(mPathService.CombinePath(testDirectory, loadedModule.Name)) &&
                     (mFileSystemService.FileExists(mPathService.CombinePath(testDirectory, VERSION_READY))))
                 {
                     resultsDirectory = testDirectory;
@@ -270,7 +270,7 @@ public class AnalysisService : IAnalysisService
                 }
             }
 
-            string fullPath = mPathService.CombinePath(resultsDirectory, loadedModule.Path);
+            string fullPath = mPathService.CombinePath(resultsDirectory, loadedModule.Name);
             
             bool result = String.Equals(fullPath, loadedModule.Path, StringComparison.OrdinalIgnoreCase);
             

@@ -142,18 +142,23 @@ namespace Torrovio.Diagnostics.EnvironmentService.ViewModels
         internal ImageFacts CollectImage()
         {
             var image = new ImageFacts { EnvironmentVariables = mImageAnalysisService.GetTorrovioEnvironmentVariables() };
+            image.InstalledSoftware = Collect("the installed Torrovio products", mImageAnalysisService.GetTorrovioInstalledSoftware, new Dictionary<string, string>(), image.Errors);
+            image.CacheFolders = Collect("the runtime's cache folders", mImageAnalysisService.AnalyzeCacheFolderContents, new List<CacheFolderResult>(), image.Errors);
+            return image;
+        }
+
+        private T Collect<T>(string what, Func<T> collect, T none, List<string> errors)
+        {
             try
             {
-                image.InstalledSoftware = mImageAnalysisService.GetTorrovioInstalledSoftware();
+                return collect();
             }
             catch (Exception ex)
             {
-                mFileLoggerService.Error($"{CLASS_NAME}: Failed to read the installed Torrovio software", ex, LogCategories.ImageAnalyzer);
-                image.InstalledSoftware = new Dictionary<string, string>();
-                image.InstalledSoftwareError = ex.Message;
+                mFileLoggerService.Error($"{CLASS_NAME}: Failed to read {what}", ex, LogCategories.ImageAnalyzer);
+                errors.Add($"{what} could not be read ({ex.Message})");
+                return none;
             }
-            image.CacheFolders = mImageAnalysisService.AnalyzeCacheFolderContents();
-            return image;
         }
 
         internal void UpdateImage(ImageFacts image)
@@ -181,9 +186,8 @@ namespace Torrovio.Diagnostics.EnvironmentService.ViewModels
             SelectedCacheFolderIndex = -1;
             UpdateCacheReport();
 
-            StatusBarText = image.InstalledSoftwareError == null
-                ? $"Found {EnvironmentVariables.Count} environment variables, {InstalledSoftware.Count} installed products and {CacheFolders.Count} cache folders"
-                : $"Found {EnvironmentVariables.Count} environment variables and {CacheFolders.Count} cache folders; the installed products could not be read: {image.InstalledSoftwareError}";
+            StatusBarText = $"Found {EnvironmentVariables.Count} environment variables, {InstalledSoftware.Count} installed products and {CacheFolders.Count} cache folders"
+                + (image.Errors.Count == 0 ? string.Empty : "; " + string.Join("; ", image.Errors));
             mFileLoggerService.Info($"{CLASS_NAME}: {StatusBarText}", LogCategories.ImageAnalyzer);
             AnalyzeCommandCanExecute = true;
             ExportResultsCommandCanExecute = true;
@@ -224,7 +228,7 @@ namespace Torrovio.Diagnostics.EnvironmentService.ViewModels
         {
             public Dictionary<string, string> EnvironmentVariables { get; set; }
             public Dictionary<string, string> InstalledSoftware { get; set; }
-            public string InstalledSoftwareError { get; set; }
+            public List<string> Errors { get; } = new List<string>();
             public List<CacheFolderResult> CacheFolders { get; set; }
         }
     }
