@@ -11,6 +11,7 @@ namespace RaltaRix.Security
 		Workgroup,
 		RobotWorkgroup,
 		Default,
-		Multiple
+		Multiple,
+		Login
 	}
 }

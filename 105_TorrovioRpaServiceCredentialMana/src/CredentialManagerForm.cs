@@ -404,7 +404,7 @@ namespace Torrovio.RpaService.CredentialManagerUI
                 out string workgroup, out string robotIndex);
 
             return CredentialHelper.GetCredentials(credType, workgroup, robotIndex, out _, out _,
-                out _, out _, true, RaltaRix.Security.CredentialParameterType.Login);
+                out _, out _, true, global::RaltaRix.Security.CredentialParameterType.Login);
         }
 
         private void GetRowData(DataGridViewRow row, out string type, out string userName, out string domain,
