@@ -108,7 +108,7 @@ namespace RaltaRix.Security
 
         /// <summary>
         /// The date the password changed is kept unless the password differs from the stored one.
-        /// A new entry of a workgroup or robot index (ExtraData) joins the stored entry's CredentialEntries,
+        /// A new entry of a workgroup (a comma list: one item a workgroup) or robot index (ExtraData) joins the stored entry's CredentialEntries,
         /// replacing the one of the same workgroup and robot index; a new default entry keeps them.
         /// </summary>
         public void SetCredentials(string application, SecureDataEntry entry)
@@ -124,13 +124,17 @@ namespace RaltaRix.Security
                 if (stored != entry && (!string.IsNullOrEmpty(entry.Workgroup) || entry.ExtraData.Count > 0))
                 {
                     stored ??= CredentialCollection[application] = new SecureDataEntry { Name = application };
-                    var item = new CredentialStoreSecureDataItem(entry.UserName, entry.Password, entry.Domain, entry.Workgroup);
-                    foreach (var pair in entry.ExtraData)
-                        item.ExtraData[pair.Key] = pair.Value;
-                    entry.ExtraData.TryGetValue(ROBOT_INDEX, out var robotIndex);
-                    stored.CredentialEntries.RemoveAll(c => string.Equals(c.Workgroup, item.Workgroup, StringComparison.OrdinalIgnoreCase)
-                        && (c.ExtraData.TryGetValue(ROBOT_INDEX, out var index) ? index : null) == robotIndex);
-                    stored.CredentialEntries.Add(item);
+                    // Workgroups given as a comma list ("Workgroup1, Workgroup2") get one item each.
+                    foreach (var workgroup in (entry.Workgroup ?? string.Empty).Split(',').Select(w => w.Trim()).Where(w => w.Length > 0).DefaultIfEmpty(entry.Workgroup))
+                    {
+                        var item = new CredentialStoreSecureDataItem(entry.UserName, entry.Password, entry.Domain, workgroup);
+                        foreach (var pair in entry.ExtraData)
+                            item.ExtraData[pair.Key] = pair.Value;
+                        entry.ExtraData.TryGetValue(ROBOT_INDEX, out var robotIndex);
+                        stored.CredentialEntries.RemoveAll(c => string.Equals(c.Workgroup, item.Workgroup, StringComparison.OrdinalIgnoreCase)
+                            && (c.ExtraData.TryGetValue(ROBOT_INDEX, out var index) ? index : null) == robotIndex);
+                        stored.CredentialEntries.Add(item);
+                    }
                     return;
                 }
                 if (stored != null && stored != entry && entry.CredentialEntries.Count == 0)
