@@ -109,7 +109,8 @@ namespace RaltaRix.Security
         /// <summary>
         /// The date the password changed is kept unless the password differs from the stored one.
         /// A new entry of a workgroup (a comma list: one item a workgroup) or robot index (ExtraData) joins the stored entry's CredentialEntries,
-        /// replacing the one of the same workgroup and robot index; a new default entry keeps them.
+        /// replacing the one of the same workgroup and robot index; a new default entry keeps them. In the machine
+        /// store the new password becomes that of the user name in every workgroup.
         /// </summary>
         public void SetCredentials(string application, SecureDataEntry entry)
         {
@@ -135,10 +136,13 @@ namespace RaltaRix.Security
                             && (c.ExtraData.TryGetValue(ROBOT_INDEX, out var index) ? index : null) == robotIndex);
                         stored.CredentialEntries.Add(item);
                     }
+                    SetPasswordOfUser(stored, entry.UserName, entry.Password);
                     return;
                 }
                 if (stored != null && stored != entry && entry.CredentialEntries.Count == 0)
                     entry.CredentialEntries = stored.CredentialEntries;
+                if (stored != entry)
+                    SetPasswordOfUser(entry, entry.UserName, entry.Password);
 
                 if (stored == null || stored.Password != entry.Password)
                     entry.DatePasswordChanged = DateTime.Now;
@@ -150,6 +154,20 @@ namespace RaltaRix.Security
 
                 CredentialCollection[application] = entry;
             }
+        }
+
+        /// <summary>
+        /// In the machine store (the RPA service's credentials) a user name has one password in all
+        /// workgroups: a new one replaces it in every item of that user.
+        /// </summary>
+        private void SetPasswordOfUser(SecureDataEntry entry, string userName, string password)
+        {
+            if (Scope != DataStoreType.Machine || string.IsNullOrEmpty(userName))
+                return;
+            if (entry.UserName == userName)
+                entry.Password = password;
+            foreach (var item in entry.CredentialEntries.Where(c => c.UserName == userName))
+                item.Password = password;
         }
 
         public bool IsCredentialsSet(string application)
