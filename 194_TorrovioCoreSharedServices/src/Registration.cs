@@ -9,7 +9,12 @@ namespace Torrovio.Core.Shared
     public enum RegistrationType
     {
         Transient,
-        Singleton
+        Singleton,
+
+        /// <summary>
+        /// A view's service (the diagnostics' utility launcher): registered as a transient.
+        /// </summary>
+        View
     }
 
     /// <summary>

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.Common.Services;
 using Torrovio.Shared;
+using IProcessService = Torrovio.Diagnostics.Common.Services.IProcessService;
 using RaltaRix.Updater;
 
 namespace Torrovio.Robot.Diagnostics.Services

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Torrovio.Core.Shared;
 using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.Common.Services;
 

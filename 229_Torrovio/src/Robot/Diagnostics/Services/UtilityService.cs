@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Torrovio.Core.Shared;
 using Torrovio.Diagnostics.Common;
 using Torrovio.Diagnostics.Common.Services;
 using Torrovio.Diagnostics.Common.Services.Utilities;

@@ -1,5 +1,6 @@
 namespace Torrovio.Robot.Diagnostics.Startup
 {
+	using Torrovio.Core.Shared;
 	using Torrovio.Diagnostics.Common;
 	using Torrovio.Diagnostics.Common.Services;
 	using System;

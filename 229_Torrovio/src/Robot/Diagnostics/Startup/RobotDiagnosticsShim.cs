@@ -10,6 +10,7 @@ using Torrovio.Robot.Diagnostics.UI;
 using Torrovio.Robot.Diagnostics.Services;
 using Torrovio.Robot.Diagnostics.Services.Utilities;
 using Torrovio.Shared;
+using IProcessService = Torrovio.Diagnostics.Common.Services.IProcessService;
 using ExcludeFromCodeCoverage = System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute;
 
 namespace Torrovio.Robot.Diagnostics.Startup

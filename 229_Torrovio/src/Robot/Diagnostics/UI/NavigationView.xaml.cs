@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Torrovio.Diagnostics.Common;
 using System.Windows.Media.Animation;
-using Torrovio.Robot.Diagnostics.Navigation;
 
 
 namespace Torrovio.Robot.Diagnostics.UI
