@@ -139,7 +139,7 @@ namespace Torrovio.Robot.Diagnostics.Startup
             {
                 Source =
                     new Uri(
-                        "pack://application:,,,/Torrovio.Diagnostics.Common;component/Styles/ApplicationResources.xaml"),
+                        "pack://application:,,,/Torrovio.Product;component/202_TorrovioDiagnosticsCommon/src/Styles/ApplicationResources.xaml"),
             });
             
             app.Resources.Add("ApplicationResources", applicationResources);

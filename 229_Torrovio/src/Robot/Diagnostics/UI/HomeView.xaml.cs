@@ -14,5 +14,10 @@ namespace Torrovio.Robot.Diagnostics.UI
             InitializeComponent();
         }
 
+        private void ViewFilter_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            (DataContext as ViewModels.HomeViewModel)?.TextChangedCommand?.Execute(null);
+        }
+
     }
 }
