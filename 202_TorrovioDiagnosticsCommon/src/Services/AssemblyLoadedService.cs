@@ -49,10 +49,16 @@ namespace Torrovio.Diagnostics.Common.Services
             {
                 if (Environment.UserInteractive)
                 {
-                    MessageBox.Show($"{nameof(OnAssemblyLoad)}: Application will exit due to: {exc}", "Fatal Application Exception", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    ShowFatalMessage(exc);
                 }
                 Process.GetCurrentProcess().Kill();
             }
+        }
+
+        // A method of its own: where WPF is missing (Mono) it is this one, not the handler, that cannot be compiled
+        private static void ShowFatalMessage(Exception exc)
+        {
+            MessageBox.Show($"{nameof(OnAssemblyLoad)}: Application will exit due to: {exc}", "Fatal Application Exception", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
         }
 
         private void LoadServicesFromAssembly(Assembly assembly)
@@ -92,7 +98,7 @@ namespace Torrovio.Diagnostics.Common.Services
 
                     switch (serviceAttribute.ServiceType)
                     {
-                        case ServiceType.Singleton:
+                        default: // Singleton, and the kinds the diagnostics services are named by (Main, Utility, ServiceRequiresExclusiveUI)
                             mDiContainer.AddSingleton(interfaceType, serviceType);
                             break;
                         case ServiceType.Transient:
