@@ -28,7 +28,6 @@ namespace Torrovio.RpaService.SessionManager
 				var parser = new Parser(with =>
 				{
 					with.CaseSensitive = false;
-					with.MutuallyExclusive = true;
 					with.HelpWriter = Console.Error;
 				});
 
@@ -38,7 +37,7 @@ namespace Torrovio.RpaService.SessionManager
 					Environment.Exit(-10);
 				}
 
-				if (parser.ParseArgumentsStrict(args, options, () => Environment.Exit(-2)))
+				if (parser.ParseArguments(() => options, args).WithNotParsed(errors => Environment.Exit(-2)).Tag == ParserResultType.Parsed)
 				{
 					if (!options.Start && !options.Stop)
 					{

@@ -10,10 +10,10 @@ namespace Torrovio.RpaService.SessionManager
 	/// </summary>
 	public sealed class SessionManagerOptions : IDisposable
 	{
-		[Option("start", MutuallyExclusiveSet = "command", HelpText = "Logs into Windows and starts Runtime.")]
+		[Option("start", SetName = "start", HelpText = "Logs into Windows and starts Runtime.")]
 		public Boolean Start { get; set; }
 
-		[Option("stop", MutuallyExclusiveSet = "command", HelpText = "Stops Runtime and logs off Windows.")]
+		[Option("stop", SetName = "stop", HelpText = "Stops Runtime and logs off Windows.")]
 		public Boolean Stop { get; set; }
 
 		[Option('d', "domain", HelpText = "Domain for logging in to Windows.")]
@@ -25,9 +25,6 @@ namespace Torrovio.RpaService.SessionManager
 		[Option('p', "password", HelpText = "Password for logging in to Windows.")]
 		public String Password { get; set; }
 
-		[ParserState]
-		public IParserState LastParserState { get; set; }
-
 		/// <summary>
 		/// Indicates if user credentials are provided.
 		/// </summary>
@@ -37,8 +34,7 @@ namespace Torrovio.RpaService.SessionManager
 		/// Prints command line usage.
 		/// </summary>
 		/// <returns></returns>
-		[HelpOption]
-		public String GetUsage() => CommandLine.Text.HelpText.AutoBuild(this, current => CommandLine.Text.HelpText.DefaultParsingErrorsHandler(this, current), false);
+		public String GetUsage() => CommandLine.Text.HelpText.AutoBuild(new Parser().ParseArguments(() => this, new String[0]));
 		
 		#region IDisposable Support
 		public void Dispose()
