@@ -34,7 +34,7 @@ namespace Torrovio.RpaService.SessionManager
 		/// Prints command line usage.
 		/// </summary>
 		/// <returns></returns>
-		public String GetUsage() => CommandLine.Text.HelpText.AutoBuild(new Parser().ParseArguments(() => this, new String[0]));
+		public String GetUsage() => CommandLine.Text.HelpText.AutoBuild(new Parser().ParseArguments(() => this, new String[0]), current => current, example => example);
 		
 		#region IDisposable Support
 		public void Dispose()
