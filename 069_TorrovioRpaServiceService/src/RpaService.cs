@@ -20,6 +20,8 @@ using AppSettings = Torrovio.RpaService.Common.AppSettings;
 
 namespace Torrovio.RpaService.Service
 {
+    using SessionManager = Torrovio.RpaService.Common.SessionManager; // the namespace Torrovio.RpaService.SessionManager would hide the class
+
     internal class RpaService : ServiceBase, IRpaService
     {
         private const string REGISTRATION_FAILURE_LIMIT = "ConsecutiveInvalidLoginLimit";

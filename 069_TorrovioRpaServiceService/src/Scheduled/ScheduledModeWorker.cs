@@ -9,6 +9,8 @@ using Torrovio.RpaService.Common.Scheduling;
 
 namespace Torrovio.RpaService.Service.Scheduled
 {
+	using SessionManager = Torrovio.RpaService.Common.SessionManager; // the namespace Torrovio.RpaService.SessionManager would hide the class
+
 	public class ScheduledModeWorker
 	{
 		enum RuntimeLaunchRetryState

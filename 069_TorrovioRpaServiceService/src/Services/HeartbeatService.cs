@@ -15,6 +15,8 @@ using System.Threading.Tasks;
 
 namespace Torrovio.RpaService.Service.Services
 {
+    using SessionManager = Torrovio.RpaService.Common.SessionManager; // the namespace Torrovio.RpaService.SessionManager would hide the class
+
     /// <summary>
     /// Service to send Heartbeat.
     /// </summary>
