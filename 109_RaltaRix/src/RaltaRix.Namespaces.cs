@@ -6,3 +6,4 @@ namespace RaltaRix.Collections.Generic { }
 namespace RaltaRix.Extensions { }
 namespace RaltaRix.Utility { }
 namespace RaltaRix.Utils.Extensions.Reflection { }
+namespace RaltaRix.Extension.Design { }

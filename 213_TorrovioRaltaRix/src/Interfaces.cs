@@ -65,6 +65,9 @@ namespace Torrovio.RaltaRix
         Xpress = 8,
         ReusableAutomation = 9,
         ReusableAutomationDefinition = 10,
+
+        // The generic (framework) container the runtime helper names; no design component of this version carries it.
+        Container = 11,
     }
 
     /// <summary>

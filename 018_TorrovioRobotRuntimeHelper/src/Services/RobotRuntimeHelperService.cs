@@ -223,7 +223,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                 try
                 {
                     // Reset the result
-                    automation.GetEntryPoint()?.SetPropertyValue("Result", null); // reset the Result before each execution.
+                    automation.GetEntryPoint()?.SetPropertyValue("Result", null, null); // reset the Result before each execution.
 
                     // Execute the automation
                     return automation.InvokeEntryPoint(parameterValues, out executedExitPointName);
@@ -253,7 +253,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             // Without a test status service the helper may run, but any status other than None
             // blocks it. This error is traced even when verbose logging is off.
             ITestStatusService testStatus = mDIProvider.TryGetInstance<ITestStatusService>();
-            if (testStatus != null && testStatus.GetStatus() != TestStatus.None)
+            if (testStatus != null && testStatus.GetStatus() != TestStatus.NotTesting)
             {
                 Diagnostic.TraceError(LOG_CATEGORY, $"Robot RuntimeHelper not available when in Test mode.");
                 return false;
@@ -391,7 +391,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             List<IDesignComponent> scopedAutomatorSets = new List<IDesignComponent>();
             List<IDesignComponent> genericContainers = new List<IDesignComponent>();
 
-            List<string> ids = mProjectContentService.GetFileIds(true);
+            List<string> ids = mProjectContentService.GetFileIds(true).ToList();
 
             foreach (string fileId in ids)
             {
@@ -500,7 +500,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                 // Automations in a set's scope are dropped unless they are external. External ones
                 // take the set's name as container, which overrides any name set above. Ids are
                 // compared as strings.
-                var scopedAutomatorIds = mScopedAutomationHelper.GetScopedAutomationIds(scopedAutomatorSet);
+                var scopedAutomatorIds = mScopedAutomationHelper.GetScopedAutomationIds(scopedAutomatorSet, true);
 
                 for (int i = Automations.Count - 1; i >= 0; i--)
                 {

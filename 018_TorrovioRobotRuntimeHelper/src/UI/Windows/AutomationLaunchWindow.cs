@@ -20,6 +20,7 @@ using Torrovio.RobotRuntimeHelper.Models;
 using Torrovio.RobotRuntimeHelper.Services;
 using Torrovio.RobotRuntimeHelper.UI.Controls;
 using SensitiveData = Torrovio.RaltaRix.SensitiveData;
+using Key = System.Windows.Input.Key;
 
 namespace Torrovio.RobotRuntimeHelper.UI.Windows
 {
