@@ -273,7 +273,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                 // message is shown and no UI thread is created.
                 if(IsCitrixEnvironment())
                 {
-                    MessageBox.Show("Torrovio Robot Runtime Helper is not supported for Citrix environment", MESSAGE_TITLE, MessageBoxButton.OK, MessageBoxImage.Information);
+                    ShowMessage("Torrovio Robot Runtime Helper is not supported for Citrix environment", false);
                     return;
                 }
                 if (mFormThread == null)
@@ -308,7 +308,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             catch (Exception ex)
             {
                 // Shown on the calling thread, not on the helper's UI thread.
-                MessageBox.Show(ex.Message, MESSAGE_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowMessage(ex.Message, true);
                 PublishException(ex);
             }
         }
@@ -323,13 +323,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             InitializeTestHarness();
             try
             {
-                mWindow = new RobotRuntimeHelperWindow(this, mDIProvider);
-                using (mHostForm = new HostForm() { RobotRuntimeHelperWindow = mWindow })
-                {
-                    // Blocks until the form closes; leaving the using block then disposes the
-                    // form.
-                    Forms.Application.Run(mHostForm);
-                }
+                RunHostForm();
             }
             catch (ThreadAbortException)
             {
@@ -339,6 +333,31 @@ namespace Torrovio.RobotRuntimeHelper.Services
             {
                 PublishException(ex);
             }
+        }
+
+        /// <summary>
+        /// Builds the window and runs the hidden host form's message loop. Kept out of
+        /// TestHarnessProc, as the message boxes are kept in ShowMessage: where WPF is missing (Mono)
+        /// only the methods naming its types fail to compile, so the discovery still runs and the
+        /// failure to build the window is caught and published.
+        /// </summary>
+        private void RunHostForm()
+        {
+            mWindow = new RobotRuntimeHelperWindow(this, mDIProvider);
+            using (mHostForm = new HostForm() { RobotRuntimeHelperWindow = mWindow })
+            {
+                // Blocks until the form closes; leaving the using block then disposes the
+                // form.
+                Forms.Application.Run(mHostForm);
+            }
+        }
+
+        /// <summary>
+        /// Shows a message box of the helper on the calling thread, as an error or as information.
+        /// </summary>
+        private static void ShowMessage(string text, bool isError)
+        {
+            MessageBox.Show(text, MESSAGE_TITLE, MessageBoxButton.OK, isError ? MessageBoxImage.Error : MessageBoxImage.Information);
         }
 
         /// <summary>
@@ -581,9 +600,16 @@ namespace Torrovio.RobotRuntimeHelper.Services
         private Thread mFormThread = null;
 
         /// <summary>
-        /// UI instance.
+        /// UI instance. Held as an object so that the service's type loads where WPF's Window is
+        /// missing (Mono); there the window is never built.
         /// </summary>
-        private RobotRuntimeHelperWindow mWindow = null;
+        private object mWindowInstance = null;
+
+        private RobotRuntimeHelperWindow mWindow
+        {
+            get => (RobotRuntimeHelperWindow)mWindowInstance;
+            set => mWindowInstance = value;
+        }
 
         /// <summary>
         /// Replaced in the constructor: true only when a log level is configured for LOG_CATEGORY.
