@@ -20,6 +20,8 @@ using AppSettings = Torrovio.RpaService.Common.AppSettings;
 
 namespace Torrovio.RpaService.Service
 {
+    using SessionManager = Torrovio.RpaService.Common.SessionManager; // the namespace Torrovio.RpaService.SessionManager would hide the class
+
     internal class RpaService : ServiceBase, IRpaService
     {
         private const string REGISTRATION_FAILURE_LIMIT = "ConsecutiveInvalidLoginLimit";
@@ -380,7 +382,7 @@ namespace Torrovio.RpaService.Service
         private bool ValidateIdpConfiguration(out string error)
         {
             error = string.Empty;
-            var idpConfig = RaltaRix.Security.Configuration.CredentialManagerConfigHelper.GetCommonSingleton(null).IdpConfig;
+            var idpConfig = global::RaltaRix.Security.Configuration.CredentialManagerConfigHelper.GetCommonSingleton(null).IdpConfig;
             if (string.IsNullOrWhiteSpace(idpConfig.CertificateName) || string.IsNullOrWhiteSpace(idpConfig.CertificateStoreName) || string.IsNullOrWhiteSpace(idpConfig.CertificateStoreLocation))
             {
                 error = $"IdP configuration is missing '{idpConfig.CertificateName}' or '{idpConfig.CertificateStoreName}' or '{idpConfig.CertificateStoreLocation}'.";

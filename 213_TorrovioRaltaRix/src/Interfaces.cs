@@ -65,6 +65,9 @@ namespace Torrovio.RaltaRix
         Xpress = 8,
         ReusableAutomation = 9,
         ReusableAutomationDefinition = 10,
+
+        // The generic (framework) container the runtime helper names; no design component of this version carries it.
+        Container = 11,
     }
 
     /// <summary>
@@ -626,7 +629,7 @@ namespace Torrovio.RaltaRix
         Desktop = Studio,
         DevStudio = Designer,
         Development = Designer,
-        EmbeddedApplications = RuntimeApplication,
+        EmbeddedApplications = RuntimeEngine,
         EnterpriseUtility = RuntimeEngine,
         Etree = RuntimeEngine,
         Export = RuntimeEngine,
@@ -676,7 +679,7 @@ namespace Torrovio.RaltaRix
         RobotManager = RuntimeEngine,
         RobotPackage = RuntimeEngine,
         Robotic = RuntimeEngine,
-        RoboticStudio = Studio,
+        RoboticStudio = StudioRuntime,
         RoboticsAll = All,
         RunTime = RuntimeEngine,
         Runner = RuntimeEngine,

@@ -15,6 +15,8 @@ using System.Threading.Tasks;
 
 namespace Torrovio.RpaService.Service.Services
 {
+    using SessionManager = Torrovio.RpaService.Common.SessionManager; // the namespace Torrovio.RpaService.SessionManager would hide the class
+
     /// <summary>
     /// Service to send Heartbeat.
     /// </summary>
@@ -379,7 +381,7 @@ namespace Torrovio.RpaService.Service.Services
                     return;
                 }
 
-                mSessionManager.Logoff(userId, workgroup, operatorId, forceLogoff: false);
+                mSessionManager.Logoff(userId, workgroup, operatorId, useCustomShutdownTimeout: false);
             }
             catch (Exception e)
             {

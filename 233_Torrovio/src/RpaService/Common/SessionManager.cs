@@ -38,6 +38,11 @@ namespace Torrovio.RpaService.Common
         private readonly Dictionary<string, RdpSessionInfo> mRdpSessionsByOperatorId = new Dictionary<string, RdpSessionInfo>(StringComparer.OrdinalIgnoreCase);
         private readonly SemaphoreSlim mRdpAccessControl = new SemaphoreSlim(1, 1);
 
+        // The service publishes this class as a single-call remoting object, which remoting creates with no arguments.
+        public SessionManager() : this(false)
+        {
+        }
+
         public SessionManager(bool discoverExistingSessions)
         {
             string secsVal = AppSettings.Settings.ContainsKey(SessionManager.RDP_CREATION_WAIT) ? AppSettings.Settings[SessionManager.RDP_CREATION_WAIT] : string.Empty;
@@ -388,7 +393,7 @@ namespace Torrovio.RpaService.Common
             }
 
             string appArgs = startRuntime ? "-r " : string.Empty;
-            appArgs = $"{appArgs}--sessionId \"{primaryTokenProcess?.SessionId}\" ";
+            appArgs = primaryTokenProcess != null ? $"{appArgs}--sessionId \"{primaryTokenProcess.SessionId}\" " : appArgs;
             
             bool screenLocked = LockScreenHelper.IsScreenLocked(primaryTokenProcess?.SessionId);
             if (screenLocked)
@@ -532,8 +537,8 @@ namespace Torrovio.RpaService.Common
                         }
                     }
 
-                    CredentialHelper.GetCredentials(nameof(CredentialParameterType.WindowsUser), workgroup, robotIndex.ToString(), out string domain,
-                        out string username, out System.Security.SecureString _, out string _, false, CredentialParameterType.WindowsUser);
+                    CredentialHelper.GetCredentials("WindowsUser", workgroup, robotIndex.ToString(), out string domain,
+                        out string username, out System.Security.SecureString _, out string _, false, CredentialParameterType.Multiple);
 
                     Loggers.Debug($"Successfully discovered Runtime Proc ID '{runtimeProcess.Id}' in session '{runtimeProcess.SessionId}'. Operator ID '{operatorId}', Robot Index '{robotIndex}', Workgroup '{workgroup}', Windows User '{username}', Windows Domain '{domain}'.");
 
