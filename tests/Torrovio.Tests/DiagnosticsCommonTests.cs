@@ -92,6 +92,14 @@ namespace Plugin
                 // the service watches for good once started: the test host's later loads are not for it
                 MethodInfo handler = typeof(AssemblyLoadedService).GetMethod("OnAssemblyLoad", BindingFlags.Instance | BindingFlags.NonPublic);
                 AppDomain.CurrentDomain.AssemblyLoad -= (AssemblyLoadEventHandler)Delegate.CreateDelegate(typeof(AssemblyLoadEventHandler), service, handler);
+                try
+                {
+                    File.Delete(path);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // Windows keeps a loaded assembly's file
+                }
             }
         }
 
