@@ -223,7 +223,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                 try
                 {
                     // Reset the result
-                    automation.GetEntryPoint()?.SetPropertyValue("Result", null); // reset the Result before each execution.
+                    automation.GetEntryPoint()?.SetPropertyValue("Result", null, null); // reset the Result before each execution.
 
                     // Execute the automation
                     return automation.InvokeEntryPoint(parameterValues, out executedExitPointName);
@@ -253,7 +253,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             // Without a test status service the helper may run, but any status other than None
             // blocks it. This error is traced even when verbose logging is off.
             ITestStatusService testStatus = mDIProvider.TryGetInstance<ITestStatusService>();
-            if (testStatus != null && testStatus.GetStatus() != TestStatus.None)
+            if (testStatus != null && testStatus.GetStatus() != TestStatus.NotTesting)
             {
                 Diagnostic.TraceError(LOG_CATEGORY, $"Robot RuntimeHelper not available when in Test mode.");
                 return false;
@@ -273,7 +273,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                 // message is shown and no UI thread is created.
                 if(IsCitrixEnvironment())
                 {
-                    MessageBox.Show("Torrovio Robot Runtime Helper is not supported for Citrix environment", MESSAGE_TITLE, MessageBoxButton.OK, MessageBoxImage.Information);
+                    ShowMessage("Torrovio Robot Runtime Helper is not supported for Citrix environment", false);
                     return;
                 }
                 if (mFormThread == null)
@@ -308,7 +308,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             catch (Exception ex)
             {
                 // Shown on the calling thread, not on the helper's UI thread.
-                MessageBox.Show(ex.Message, MESSAGE_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowMessage(ex.Message, true);
                 PublishException(ex);
             }
         }
@@ -323,13 +323,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             InitializeTestHarness();
             try
             {
-                mWindow = new RobotRuntimeHelperWindow(this, mDIProvider);
-                using (mHostForm = new HostForm() { RobotRuntimeHelperWindow = mWindow })
-                {
-                    // Blocks until the form closes; leaving the using block then disposes the
-                    // form.
-                    Forms.Application.Run(mHostForm);
-                }
+                RunHostForm();
             }
             catch (ThreadAbortException)
             {
@@ -339,6 +333,31 @@ namespace Torrovio.RobotRuntimeHelper.Services
             {
                 PublishException(ex);
             }
+        }
+
+        /// <summary>
+        /// Builds the window and runs the hidden host form's message loop. Kept out of
+        /// TestHarnessProc, as the message boxes are kept in ShowMessage: where WPF is missing (Mono)
+        /// only the methods naming its types fail to compile, so the discovery still runs and the
+        /// failure to build the window is caught and published.
+        /// </summary>
+        private void RunHostForm()
+        {
+            mWindow = new RobotRuntimeHelperWindow(this, mDIProvider);
+            using (mHostForm = new HostForm() { RobotRuntimeHelperWindow = mWindow })
+            {
+                // Blocks until the form closes; leaving the using block then disposes the
+                // form.
+                Forms.Application.Run(mHostForm);
+            }
+        }
+
+        /// <summary>
+        /// Shows a message box of the helper on the calling thread, as an error or as information.
+        /// </summary>
+        private static void ShowMessage(string text, bool isError)
+        {
+            MessageBox.Show(text, MESSAGE_TITLE, MessageBoxButton.OK, isError ? MessageBoxImage.Error : MessageBoxImage.Information);
         }
 
         /// <summary>
@@ -391,7 +410,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
             List<IDesignComponent> scopedAutomatorSets = new List<IDesignComponent>();
             List<IDesignComponent> genericContainers = new List<IDesignComponent>();
 
-            List<string> ids = mProjectContentService.GetFileIds(true);
+            List<string> ids = mProjectContentService.GetFileIds(true).ToList();
 
             foreach (string fileId in ids)
             {
@@ -500,7 +519,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                 // Automations in a set's scope are dropped unless they are external. External ones
                 // take the set's name as container, which overrides any name set above. Ids are
                 // compared as strings.
-                var scopedAutomatorIds = mScopedAutomationHelper.GetScopedAutomationIds(scopedAutomatorSet);
+                var scopedAutomatorIds = mScopedAutomationHelper.GetScopedAutomationIds(scopedAutomatorSet, true);
 
                 for (int i = Automations.Count - 1; i >= 0; i--)
                 {
@@ -581,9 +600,16 @@ namespace Torrovio.RobotRuntimeHelper.Services
         private Thread mFormThread = null;
 
         /// <summary>
-        /// UI instance.
+        /// UI instance. Held as an object so that the service's type loads where WPF's Window is
+        /// missing (Mono); there the window is never built.
         /// </summary>
-        private RobotRuntimeHelperWindow mWindow = null;
+        private object mWindowInstance = null;
+
+        private RobotRuntimeHelperWindow mWindow
+        {
+            get => (RobotRuntimeHelperWindow)mWindowInstance;
+            set => mWindowInstance = value;
+        }
 
         /// <summary>
         /// Replaced in the constructor: true only when a log level is configured for LOG_CATEGORY.
