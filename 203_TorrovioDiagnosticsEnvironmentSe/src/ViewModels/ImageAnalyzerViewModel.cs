@@ -7,7 +7,6 @@ using Torrovio.Diagnostics.EnvironmentService.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics.CodeAnalysis;
 using System.Windows.Threading;
 
 namespace Torrovio.Diagnostics.EnvironmentService.ViewModels
@@ -93,15 +92,6 @@ namespace Torrovio.Diagnostics.EnvironmentService.ViewModels
             }
         }
         public bool ExportResultsCommandCanExecute { get; set; }
-
-        [ExcludeFromCodeCoverage]
-        public ImageAnalyzerViewModel()
-        {
-            EnvironmentVariables = new ObservableCollection<KeyValuePair<string, string>>();
-            InstalledSoftware = new ObservableCollection<KeyValuePair<string, string>>();
-            CacheFolders = new ObservableCollection<CacheFolderResult>();
-            EnvironmentVariables.Add(new KeyValuePair<string, string>("TORROVIO_DESIGNER", "designerValue"));
-        }
 
         public ImageAnalyzerViewModel(IImageAnalysisService imageAnalysisService, ICacheFolderResultService cacheFolderResultService,
             IEnvironmentServiceSettingsService environmentServiceSettingsService, IWpfService wpfService, IFileLoggerService fileLoggerService)
