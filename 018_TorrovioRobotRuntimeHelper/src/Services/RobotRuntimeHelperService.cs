@@ -62,7 +62,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                 if (mHostForm != null)
                 {
                     // Invoke the form closing in the UI-thread.
-                    HostForm form = mHostForm;
+                    Forms.Form form = mHostForm;
                     // Invoke runs Close on the form's own thread and blocks until it is done. The
                     // lambda captures a local rather than the field, which is cleared just below.
                     mHostForm.Invoke(new Action(() =>
@@ -590,9 +590,10 @@ namespace Torrovio.RobotRuntimeHelper.Services
         private readonly IScopedAutomationHelper mScopedAutomationHelper;
 
         /// <summary>
-        /// Instance of the Robot Runtime Helper Form.
+        /// Instance of the Robot Runtime Helper Form (a HostForm; held as a Form for the reason given
+        /// at mWindowInstance: HostForm names the WPF window).
         /// </summary>
-        private HostForm mHostForm = null;
+        private Forms.Form mHostForm = null;
 
         /// <summary>
         /// Holder of the threa instance in which the Robot Runtime Helper Window is running.
