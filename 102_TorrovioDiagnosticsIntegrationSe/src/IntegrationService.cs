@@ -4,6 +4,8 @@ using Torrovio.Diagnostics.Common.Interfaces;
 using Torrovio.Diagnostics.Common.Services;
 using Torrovio.Diagnostics.Common.Startup.Services;
 using Torrovio.Shared;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.IntegrationService {
     [Service(typeof(IIntegrationService), ServiceType.Main)]
