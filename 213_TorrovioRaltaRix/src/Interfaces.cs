@@ -470,7 +470,6 @@ namespace Torrovio.RaltaRix
         Local,
         LocalPerThread,
         LocalService,
-        Main,
         ManagedSelfCreated,
         Message,
         Mixed,
@@ -551,7 +550,10 @@ namespace Torrovio.RaltaRix
         WorkspaceService,
 
         // the diagnostics' process service: one instance shares the wizard's state with its view models
-        Utility = Singleton
+        Utility = Singleton,
+
+        // the diagnostics' integration service: the one instance the diagnostics initialize is the one they ask for
+        Main = Singleton
     }
 
     /// <summary>
