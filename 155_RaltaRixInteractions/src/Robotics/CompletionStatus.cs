@@ -11,6 +11,13 @@ namespace RaltaRix.Interactions.Robotics
         Completed,
 
         [Description("Completed with errors")]
-        CompletedWithErrors
+        CompletedWithErrors,
+
+        // the statuses robot activities and the robot manager's automation requests report
+        [Description("Success")]
+        Success,
+
+        [Description("Error")]
+        Error
     }
 }

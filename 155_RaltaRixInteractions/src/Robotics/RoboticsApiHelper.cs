@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RaltaRix.Diagnostics;
-using RaltaRix.Security.Configuration;
+using RobotManagerConfig = RaltaRix.Security.Configuration.RobotManagerConfig;
 using RaltaRix.Server;
 using RaltaRix.Server.Client.Entities;
 using RaltaRix.Server.Clients;

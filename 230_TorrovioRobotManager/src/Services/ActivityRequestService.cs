@@ -139,10 +139,10 @@ namespace Torrovio.RobotManager.Services
                 // blocking call
                 ActivityWorkItem activityWorkItem = interactionHost.StartActivityAndWait(activityName,
                                                                                          activityInput,
-                                                                                         callback: null,
-                                                                                         blockingScheduler: false,
-                                                                                         timeoutInMilliseconds: -1,
-                                                                                         processName: "Robot",
+                                                                                         interactionKey: null,
+                                                                                         allowMultiple: false,
+                                                                                         maxExecutionTime: -1,
+                                                                                         activityType: "Robot",
                                                                                          out modifiedValues);
                 if (activityWorkItem == null)
                 {

@@ -8,7 +8,7 @@ namespace Torrovio.RobotManager.Services
         /// <summary>
         /// Returns reachability; message is always assigned because it is out.
         /// </summary>
-        bool IsAIAvailable(string endPoint, bool showMessage, out string message);
+        bool ConnectToAIServer(string endPoint, bool showMessage, out string message);
         string GetAICompletionUrl(string endPoint);
         System.Net.Http.HttpClient GetAIClient();
     }

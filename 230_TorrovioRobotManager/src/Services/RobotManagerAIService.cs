@@ -1,6 +1,7 @@
 using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix.Services;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Configuration;
 using Torrovio.Shared;
 using RaltaRix.Interactions;
@@ -154,7 +155,7 @@ namespace Torrovio.RobotManager.Services
 
             if (credentialDialogService == null)
             {
-                var connected = mServerConnectionService.Connect(refreshEndpoints: true, throwException: ExceptionNotificationType.DisplayError, ignoreConnectionStatus: true);
+                var connected = mServerConnectionService.Connect(refreshEndpoints: true, throwException: ExceptionNotificationType.All, ignoreConnectionStatus: true);
                 if (!connected)
                 {
                     message = "Failed to connect to server.";
@@ -184,7 +185,7 @@ namespace Torrovio.RobotManager.Services
 
                 mServerConnectionService.SetServerCredentials(userName, password);
                 previousUserName = userName;
-                var result = mServerConnectionService.Connect(refreshEndpoints: true, throwException: ExceptionNotificationType.DisplayError, ignoreConnectionStatus: true);
+                var result = mServerConnectionService.Connect(refreshEndpoints: true, throwException: ExceptionNotificationType.All, ignoreConnectionStatus: true);
                 if (result)
                 {
                     break;

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix.Configuration;
+using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using RaltaRix.Server;
 using RaltaRix.Server.Clients;

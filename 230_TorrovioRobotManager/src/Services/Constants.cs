@@ -1,0 +1,16 @@
+using Torrovio.RaltaRix;
+
+namespace Torrovio.RobotManager.Services
+{
+    /// <summary>
+    /// The containers the robot manager's services are registered in.
+    /// </summary>
+    public static class Constants
+    {
+        public const SupportedContainers RUNTIME = SupportedContainers.Runtime;
+        public const SupportedContainers DEV = SupportedContainers.Development;
+        public const SupportedContainers DESIGN_MODE = SupportedContainers.DesignTime;
+        public const SupportedContainers APPLICATION = SupportedContainers.Application;
+        public const SupportedContainers ALL = SupportedContainers.ALL;
+    }
+}
