@@ -15,7 +15,8 @@
 //
 //   RobotManagerServer.exe --url https://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD
 //
-// The RPA service's requests (register, profile, heartbeat, commandStatus) are answered in RpaService.cs.
+// The RPA service's requests (register, profile, heartbeat, commandStatus) are answered in RpaService.cs, those of
+// the robot manager client services (task models, class fields) in RobotManager.cs.
 // It writes "Listening on <url>" (and "Certificate <thumbprint>") when it is ready and stops when its
 // standard input closes.
 using System;
@@ -213,7 +214,7 @@ namespace RobotManagerServer
                     {
                         new Dictionary<string, string> { ["key"] = "packageBinary_POST", ["end_point"] = PACKAGE_BINARY_ENDPOINT, ["HttpMethod"] = "POST" },
                         new Dictionary<string, string> { ["key"] = "package_POST", ["end_point"] = PACKAGE_ENDPOINT, ["HttpMethod"] = "POST" },
-                    }.Concat(RpaServiceEndpoints).ToArray(),
+                    }.Concat(RpaServiceEndpoints).Concat(RobotManagerEndpoints).ToArray(),
                 });
             }
 
@@ -230,6 +231,11 @@ namespace RobotManagerServer
             if (request.Method == "POST" && request.Path == PACKAGE_ENDPOINT)
             {
                 return StoreMetadata(request);
+            }
+
+            if (RobotManagerAnswer(request) is (int, object) robotManagerAnswer)
+            {
+                return robotManagerAnswer;
             }
 
             return (404, new { message = $"No endpoint {request.Method} {request.Path}." });
@@ -309,6 +315,7 @@ namespace RobotManagerServer
         {
             public string Method;
             public string Path;
+            public string Query;
             public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             public byte[] Body = new byte[0];
 
@@ -323,7 +330,8 @@ namespace RobotManagerServer
                 }
 
                 var words = line.Split(' ');
-                var request = new Request { Method = words[0], Path = new Uri(new Uri("http://localhost"), words[1]).AbsolutePath.TrimEnd('/') };
+                var target = new Uri(new Uri("http://localhost"), words[1]);
+                var request = new Request { Method = words[0], Path = target.AbsolutePath.TrimEnd('/'), Query = target.Query };
                 while (!string.IsNullOrEmpty(line = ReadLine(stream)))
                 {
                     int colon = line.IndexOf(':');
