@@ -65,6 +65,9 @@ namespace Torrovio.RaltaRix
         Xpress = 8,
         ReusableAutomation = 9,
         ReusableAutomationDefinition = 10,
+
+        // The generic (framework) container the runtime helper names; no design component of this version carries it.
+        Container = 11,
     }
 
     /// <summary>
@@ -470,7 +473,6 @@ namespace Torrovio.RaltaRix
         Local,
         LocalPerThread,
         LocalService,
-        Main,
         ManagedSelfCreated,
         Message,
         Mixed,
@@ -545,11 +547,16 @@ namespace Torrovio.RaltaRix
         Ui,
         Unique = Singleton,
         User,
-        Utility,
         View,
         ViewModel,
         ViewToolbox,
-        WorkspaceService
+        WorkspaceService,
+
+        // the diagnostics' process service: one instance shares the wizard's state with its view models
+        Utility = Singleton,
+
+        // the diagnostics' integration service: the one instance the diagnostics initialize is the one they ask for
+        Main = Singleton
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Torrovio.Core.Shared;
 using Torrovio.Shared;
 using System;
 using System.Collections.Generic;
@@ -6,6 +7,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using IStartupInitialization = Torrovio.RaltaRix.IStartupInitialization;
+using ServiceAttribute = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.Diagnostics.Common.Services
 {
@@ -45,10 +49,16 @@ namespace Torrovio.Diagnostics.Common.Services
             {
                 if (Environment.UserInteractive)
                 {
-                    MessageBox.Show($"{nameof(OnAssemblyLoad)}: Application will exit due to: {exc}", "Fatal Application Exception", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    ShowFatalMessage(exc);
                 }
                 Process.GetCurrentProcess().Kill();
             }
+        }
+
+        // A method of its own: where WPF is missing (Mono) it is this one, not the handler, that cannot be compiled
+        private static void ShowFatalMessage(Exception exc)
+        {
+            MessageBox.Show($"{nameof(OnAssemblyLoad)}: Application will exit due to: {exc}", "Fatal Application Exception", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
         }
 
         private void LoadServicesFromAssembly(Assembly assembly)
@@ -57,7 +67,7 @@ namespace Torrovio.Diagnostics.Common.Services
 
             try
             {
-                assemblyTypes = assembly.GetExportedTypes().Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<ServiceAttribute>(false).Any());
+                assemblyTypes = LoadableTypes.Get(assembly, true).Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<ServiceAttribute>(false).Any());
             }
             catch (NotSupportedException exc)
             {
@@ -88,7 +98,7 @@ namespace Torrovio.Diagnostics.Common.Services
 
                     switch (serviceAttribute.ServiceType)
                     {
-                        case ServiceType.Singleton:
+                        default: // Singleton, and the kinds the diagnostics services are named by (Main, Utility, ServiceRequiresExclusiveUI)
                             mDiContainer.AddSingleton(interfaceType, serviceType);
                             break;
                         case ServiceType.Transient:
@@ -147,7 +157,7 @@ namespace Torrovio.Diagnostics.Common.Services
 
             try
             {
-                assemblyTypes = assembly.GetExportedTypes().Where(t => t.IsClass && !t.IsAbstract);
+                assemblyTypes = LoadableTypes.Get(assembly, true).Where(t => t.IsClass && !t.IsAbstract);
             }
             catch (NotSupportedException exc)
             {
@@ -167,7 +177,7 @@ namespace Torrovio.Diagnostics.Common.Services
             viewModelTypes.ForEach(t => mDiContainer.AddTransient(t));
 
             // Get Windows
-            List<Type> windowTypes = assemblyTypes.Where(t => typeof(Window).IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
+            List<Type> windowTypes = assemblyTypes.Where(t => LoadableTypes.WindowType != null && LoadableTypes.WindowType.IsAssignableFrom(t) && t.Name.EndsWith("Window")).ToList();
 
             // Assume Window is a transient
             windowTypes.ForEach(t => mDiContainer.AddTransient(t));
