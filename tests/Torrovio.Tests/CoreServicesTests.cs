@@ -42,16 +42,6 @@ namespace Torrovio.Tests
         [Service(typeof(IThird), Containers = SupportedContainers.Recording, PromotionMode = ServicePromotionMode.Promote)]
         public class NamedArgumentService : IFirst, ISecond, IThird { }
 
-        private class TypeView : IReflectionOnlyType
-        {
-            public TypeView(IReflectionOnlyAssembly assembly, Type type) { Assembly = assembly; Type = type; }
-            public IReflectionOnlyAssembly Assembly { get; }
-            public Type Type { get; }
-            public string FullName => Type.FullName;
-            public bool HasAttribute<T>() => GetAttributes<T>().Any();
-            public IEnumerable<IReflectionOnlyAttribute> GetAttributes() => Type.GetCustomAttributesData().Select(a => new ReflectionOnlyAttribute(a));
-            public IEnumerable<IReflectionOnlyAttribute> GetAttributes<T>() => GetAttributes().Where(a => a.AttributeTypeName == typeof(T).FullName);
-        }
 
         private class AssemblyView : IReflectionOnlyAssembly
         {
@@ -111,28 +101,6 @@ namespace Torrovio.Tests
             Assert.Throws<ArgumentNullException>(() => Creator().CreateLibraryForAssembly((IReflectionOnlyAssembly)null));
         }
 
-        // the product library as the reflection-only loader presents it, from the types Mono can load
-        private class ProductAssemblyView : IReflectionOnlyAssembly
-        {
-            private readonly Assembly mAssembly;
-            public ProductAssemblyView(Assembly assembly) { mAssembly = assembly; }
-            public string FullName => mAssembly.FullName;
-            public AssemblyName GetName() => mAssembly.GetName();
-            public IEnumerable<IReflectionOnlyType> GetTypes()
-            {
-                Type[] types;
-                try { types = mAssembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                return types.Select(t => new TypeView(this, t));
-            }
-            public IEnumerable<IReflectionOnlyType> GetTypesWithAttribute<T>() => GetTypes().Where(t => t.HasAttribute<T>() && Loads(t.Type));
-            // a type whose fields or members name WPF types does not load under Mono
-            private static bool Loads(Type type)
-            {
-                try { typeof(IStartupInitialization).IsAssignableFrom(type); return true; }
-                catch (TypeLoadException) { return false; }
-            }
-            public bool HasAttribute<T>() => mAssembly.GetCustomAttributesData().Any(a => a.AttributeType.FullName == typeof(T).FullName);
-        }
 
         [Fact]
         public void RuntimeContainerStartupCreatesTheConnectionManager()

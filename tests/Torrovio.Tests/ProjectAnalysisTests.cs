@@ -103,16 +103,6 @@ namespace Torrovio.Tests
             public bool HasAttribute<T>() => typeof(T) == typeof(ServiceAssemblyAttribute);
         }
 
-        private class TypeView : IReflectionOnlyType
-        {
-            public TypeView(IReflectionOnlyAssembly assembly, Type type) { Assembly = assembly; Type = type; }
-            public IReflectionOnlyAssembly Assembly { get; }
-            public Type Type { get; }
-            public string FullName => Type.FullName;
-            public bool HasAttribute<T>() => GetAttributes<T>().Any();
-            public IEnumerable<IReflectionOnlyAttribute> GetAttributes() => Type.GetCustomAttributesData().Select(a => new ReflectionOnlyAttribute(a));
-            public IEnumerable<IReflectionOnlyAttribute> GetAttributes<T>() => GetAttributes().Where(a => a.AttributeTypeName == typeof(T).FullName);
-        }
 
         // An automation file as the model creator reads it: the automator and its connectables under <Component>, the
         // diagram's blocks (the connectable's unique id, the part id) and the execution links between the blocks' ports.

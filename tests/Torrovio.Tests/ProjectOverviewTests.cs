@@ -34,16 +34,6 @@ namespace Torrovio.Tests
         // the product library's services of the overview and of the analysis model it reads, as the studio's container loads them
         private class ServiceTypes : IReflectionOnlyAssembly
         {
-            private class TypeView : IReflectionOnlyType
-            {
-                public TypeView(IReflectionOnlyAssembly assembly, Type type) { Assembly = assembly; Type = type; }
-                public IReflectionOnlyAssembly Assembly { get; }
-                public Type Type { get; }
-                public string FullName => Type.FullName;
-                public bool HasAttribute<T>() => GetAttributes<T>().Any();
-                public IEnumerable<IReflectionOnlyAttribute> GetAttributes() => Type.GetCustomAttributesData().Select(a => new ReflectionOnlyAttribute(a));
-                public IEnumerable<IReflectionOnlyAttribute> GetAttributes<T>() => GetAttributes().Where(a => a.AttributeTypeName == typeof(T).FullName);
-            }
 
             private readonly Type[] mTypes = Loadable(typeof(OperationModelFactory).Assembly)
                 .Where(t => t.Namespace != null && t.Namespace.StartsWith("Torrovio.ProjectOverview.Services"))
