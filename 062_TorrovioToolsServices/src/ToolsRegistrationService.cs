@@ -19,6 +19,14 @@ namespace Torrovio.Tools.Services
         public override void RegisterRequiredServices(params Assembly[] assemblies)
         {
             Container.StubSingleton<IProcessingIndicator>();
+            // The WPF UI, dialog and main window services that the container load and the base registration
+            // register cannot load where WPF is missing (Mono): there a do-nothing UI service answers and no
+            // dialog or main window service stands (the tools show none); elsewhere those registrations
+            // replace them. A console tool has no UI thread: what the services would run on it is not run.
+            Container.StubSingleton<System.Windows.Forms.Design.IUIService>();
+            Container.AddSingleton<Torrovio.Core.Shared.Services.IDialogService>(() => null, false);
+            Container.AddSingleton<Torrovio.Core.Shared.Services.IMainWindowService>(() => null, false);
+            Container.StubSingleton<Torrovio.Shared.IUIThreadInvoker>();
 
             Container.ResolveDependencies();
 

@@ -29,15 +29,6 @@ namespace Torrovio.Tester
         /// <param name="assemblies">The assemblies to register core services for.</param>
         public override void RegisterRequiredServices(params Assembly[] assemblies)
         {
-            // The WPF UI, dialog and main window services that the container load and the base registration
-            // register cannot load where WPF is missing (Mono): there a do-nothing UI service answers and no
-            // dialog or main window service stands (this tool shows none); elsewhere those registrations
-            // replace them. A console tool has no UI thread: what the services would run on it is not run.
-            Container.StubSingleton<System.Windows.Forms.Design.IUIService>();
-            Container.AddSingleton<IDialogService>(() => null, false);
-            Container.AddSingleton<IMainWindowService>(() => null, false);
-            Container.StubSingleton<IUIThreadInvoker>();
-
             base.RegisterRequiredServices(assemblies);
 
             // register core services required for startup listener

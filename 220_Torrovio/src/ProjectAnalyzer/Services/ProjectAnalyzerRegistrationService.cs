@@ -30,16 +30,6 @@ namespace Torrovio.ProjectAnalyzer.Services
 			Container.AddSingleton<IFileService, ProjectAnalyzerFileService>();
 			Container.AddSingleton<IDirectoryService, ProjectAnalyzerDirectoryService>();
 			Container.AddSingleton<IDirectoryFileCollector, ProjectAnalyzerDirectoryFileCollector>();
-			// The WPF UI, dialog and main window services that the container load and the base registration
-			// register cannot load where WPF is missing (Mono): there a do-nothing UI service answers and no
-			// dialog or main window service stands (this tool shows none); elsewhere those registrations
-			// replace them.
-			Container.StubSingleton<System.Windows.Forms.Design.IUIService>();
-			Container.AddSingleton<IDialogService>(() => null, false);
-			Container.AddSingleton<IMainWindowService>(() => null, false);
-			// A console tool has no UI thread: what the services would run on it (the analysis's completion
-			// notice) is not run.
-			Container.StubSingleton<IUIThreadInvoker>();
 
 			// The base registration runs after the wrappers are in the container.
 			base.RegisterRequiredServices(assemblies);
