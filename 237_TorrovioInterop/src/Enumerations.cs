@@ -99,6 +99,7 @@ namespace Torrovio.Interop
       Tracing       = 0x00001000,
       Service       = 0x00002000,
       Security      = 0x00004000,
+      InteropServer = 0x00008000,
       BrokerInit    = 0x00010000,
       BrokerHook    = 0x00020000,
       BrokerSubclass= 0x00040000,

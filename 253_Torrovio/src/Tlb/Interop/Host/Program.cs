@@ -1,4 +1,5 @@
 using Torrovio.Interop;
+using RaltaRix.Utils.Interop;
 using Torrovio.Updater.Models.Package;
 using Torrovio.Updater.TypeManagement;
 using System;
