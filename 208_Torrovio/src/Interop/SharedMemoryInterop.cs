@@ -152,6 +152,25 @@ namespace Torrovio.Interop
             }
         }
 
+        /// <summary>
+        /// The blocks this process holds open, by handle, with a copy of each block's bytes (for the shared memory monitor).
+        /// </summary>
+        public static Dictionary<long, byte[]> GetOpenBlocks()
+        {
+            lock (sSync)
+            {
+                var result = new Dictionary<long, byte[]>();
+                foreach (var entry in sBlocks)
+                {
+                    var size = Marshal.ReadInt32(entry.Value.Start);
+                    var contents = new byte[size];
+                    Marshal.Copy(entry.Value.Start + HEADER_SIZE, contents, 0, size);
+                    result[entry.Key] = contents;
+                }
+                return result;
+            }
+        }
+
         private sealed class Block : IDisposable
         {
             private readonly MemoryMappedFile mMap;
