@@ -19,6 +19,12 @@ namespace SharedMemoryMonitor
         public MainForm()
         {
             InitializeComponent();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            // the refresher's thread hands its refreshes to the window, which needs its handle for that
             mRefresher = new MonitorRefresher(this);
         }
 
@@ -35,7 +41,10 @@ namespace SharedMemoryMonitor
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new Action(RefreshDisplay));
+                if (!IsDisposed)
+                {
+                    BeginInvoke(new Action(RefreshDisplay));
+                }
                 return;
             }
 
