@@ -5,14 +5,19 @@ using System.Linq;
 using System.Net.Http;
 using RaltaRix;
 using RaltaRix.Services;
+using Torrovio.Core.Services;
+using Torrovio.Deployment.Services;
+using Torrovio.Shared;
+using Torrovio.Shared.Logger;
+using Torrovio.Shared.Persistence;
 
 namespace Torrovio.Xray.Service
 {
     public class RuntimeFileContentBridgeService : IProjectXrayContentBridgeService
     {
-        private readonly ILogger35 mLogger;
+        private readonly ILogger mLogger;
         private readonly string mProjectPath;
-        private IRuntimePackage35 mLoadedPackage;
+        private IRuntimePackage mLoadedPackage;
         /// <summary>
         /// load package
         /// </summary>
@@ -30,7 +35,7 @@ namespace Torrovio.Xray.Service
                 throw new InvalidOperationException("Project path does not exist");
             }
             mProjectPath = projectPath;
-            mLogger = new WPPLogger();
+            mLogger = new FileLogger(null, false);
             LoadPackage(projectPath);
         }
 
@@ -172,8 +177,8 @@ namespace Torrovio.Xray.Service
 
             if (RelativeFileExists(filePath))
             {
-                var im = new FileStreamProvider35(mLoadedPackage, filePath);
-                return ProjectXrayContentBridgeServiceUtil.DecompressFromStream(im.CreateStream());
+                _ = mLoadedPackage.TryGetStream(filePath, out var stream);
+                return ProjectXrayContentBridgeServiceUtil.DecompressFromStream(stream);
             }
             else
             {
@@ -211,7 +216,7 @@ namespace Torrovio.Xray.Service
             {
                 throw new ArgumentNullException(nameof(packagePath));
             }
-            if (!TryLoadPackage(packagePath, out IRuntimePackage35 runtimePackage))
+            if (!TryLoadPackage(packagePath, out IRuntimePackage runtimePackage))
             {
                 mLogger.LogError<RuntimeFileContentBridgeService>("RUNTIME", $"Failed to load package specified on command line: '{packagePath}'");
             }
@@ -231,17 +236,18 @@ namespace Torrovio.Xray.Service
         /// <param name="runtimePackage"></param>
         /// <returns></returns>
         /// <exception cref="ArgumentNullException"></exception>
-        private bool TryLoadPackage(string packageUri, out IRuntimePackage35 runtimePackage)
+        private bool TryLoadPackage(string packageUri, out IRuntimePackage runtimePackage)
         {
             if (string.IsNullOrEmpty(packageUri)) throw new ArgumentNullException(nameof(packageUri));
 
             try
             {
-                FileStreamProvider35 packageStreamProvider = new FileStreamProvider35(packageUri);
+                FileStreamProvider packageStreamProvider = new FileStreamProvider();
+                packageStreamProvider.Initialize(packageUri);
 
                 string name = System.IO.Path.GetFileNameWithoutExtension(packageUri);
-                runtimePackage = new RuntimePackage35(new SerializerService35(), mLogger);
-                ((RuntimePackage35)runtimePackage).Initialize(name, packageStreamProvider);
+                runtimePackage = new RuntimePackage(new SerializerService(), mLogger);
+                ((RuntimePackage)runtimePackage).Initialize(name, packageUri, packageStreamProvider.OpenStream());
             }
             catch (Exception ex)
             {
