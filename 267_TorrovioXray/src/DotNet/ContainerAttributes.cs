@@ -60,7 +60,7 @@ public static class ContainerAttributes
             // From the Bottom
             relPosIndices.Insert(3, new RelativePositionIndices());
 
-            ccb = ContainerChildBehavior.Uninitialized;
+            ccb = ContainerChildBehavior.Static;
         }
         else
         {
@@ -244,11 +244,11 @@ public static class ContainerAttributes
 
             if (isIdentical)
             {
-                ccb = ContainerChildBehavior.Uninitialized;
+                ccb = ContainerChildBehavior.Static;
             }
             else
             {
-                ccb = ContainerChildBehavior.IsDynamic;
+                ccb = ContainerChildBehavior.Dynamic;
             }
         }
 
