@@ -1,5 +1,4 @@
 using Torrovio.Xray.DataLoaders;
-using Torrovio.Xray.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
