@@ -1,4 +1,4 @@
-using Torrovio.Xray.BusinessLayer;
+using Torrovio.Xray;
 using System;
 using System.Windows.Input;
 namespace Torrovio.Xray.DictionaryEditor;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-using Torrovio.Xray.BusinessLayer;
+using Torrovio.Xray;
 using RaltaRix;
 using RaltaRix.Diagnostics;
 using Torrovio.Xray.DataLoaders;
