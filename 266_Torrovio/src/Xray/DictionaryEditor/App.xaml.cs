@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils.Extensions;
@@ -64,7 +65,7 @@ public partial class App : Application
                 }
             }
         }
-        RaltaRix.Services.IProjectXrayContentBridgeService bridgeService = new Torrovio.Xray.Service.DirectFileContentBridgeService();
+        global::RaltaRix.Services.IProjectXrayContentBridgeService bridgeService = new Torrovio.Xray.Service.DirectFileContentBridgeService();
         var window = new TadEditorWindowV3(devMode, filePath, titlePrefix, bridgeService);
         window.Show();
     }
@@ -74,9 +75,9 @@ public partial class App : Application
 
         // scout requrest a service interface for the native foundation path in order to properly resolve it.
         System.ComponentModel.Design.IServiceContainer serviceContainer = new System.ComponentModel.Design.ServiceContainer();
-        serviceContainer.AddService<RaltaRix.TypeManagement.IExtendedTypeResolutionService>(new RaltaRix.TypeManagement.TypeResolutionService(serviceContainer), false);
-        serviceContainer.AddService<Torrovio.Core.Shared.Services.IProductSearchPathService>(new RaltaRix.Updater.ProductSearchPathService(), false);
-        string path = RaltaRix.Utils.NativeFileHelper.GetNativeSearchPath(serviceContainer);
+        serviceContainer.AddService<global::RaltaRix.TypeManagement.IExtendedTypeResolutionService>(new global::RaltaRix.TypeManagement.TypeResolutionService(serviceContainer), false);
+        serviceContainer.AddService<Torrovio.Core.Shared.Services.IProductSearchPathService>(new global::RaltaRix.Updater.ProductSearchPathService(), false);
+        string path = global::RaltaRix.Utils.NativeFileHelper.GetNativeSearchPath(serviceContainer);
         ScoutInterop.Initialize(path);
     }
 }
