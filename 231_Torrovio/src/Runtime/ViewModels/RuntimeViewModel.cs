@@ -215,7 +215,7 @@ namespace Torrovio.Runtime.ViewModels
 
         protected internal void AboutExecute(object parameter)
         {
-            mDialogService.ShowDialog<AboutWindow, bool>();
+            mDialogService.ShowDialog<AboutWindow, bool>(null);
         }
 
         protected internal void ReportProblemExecute(object parameter)
