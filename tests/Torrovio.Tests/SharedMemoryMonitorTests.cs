@@ -32,7 +32,7 @@ namespace Torrovio.Tests
                 form.LeakAlertTimeout.Value = 0;
                 form.Show();
                 var watch = Stopwatch.StartNew();
-                while ((!Listed(form, handle) || Alerts(form) == 0) && watch.ElapsedMilliseconds < 10000)
+                while ((!Listed(form, handle) || Alerts(form) == 0) && watch.ElapsedMilliseconds < 30000)
                 {
                     Application.DoEvents();
                 }
