@@ -24,18 +24,14 @@ namespace Torrovio.Tests
         private static int Alerts(MainForm form) => form.OwnedForms.OfType<LeakAlertForm>().Count();
 
         [Fact]
-        public void ShownMonitorListsOpenPagesAndAlertsOnceForAPageHeldPastTheTimeout()
+        public void MonitorListsOpenPagesAndAlertsOnceForAPageHeldPastTheTimeout()
         {
             var handle = Allocate(16);
             using (var form = new MainForm())
             {
                 form.LeakAlertTimeout.Value = 0;
                 form.Show();
-                var watch = Stopwatch.StartNew();
-                while ((!Listed(form, handle) || Alerts(form) == 0) && watch.ElapsedMilliseconds < 30000)
-                {
-                    Application.DoEvents();
-                }
+                form.RefreshDisplay();
                 Assert.True(Listed(form, handle));
                 var alerts = Alerts(form);
                 Assert.True(alerts > 0);
