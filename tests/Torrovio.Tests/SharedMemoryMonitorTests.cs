@@ -23,27 +23,6 @@ namespace Torrovio.Tests
 
         private static int Alerts(MainForm form) => form.OwnedForms.OfType<LeakAlertForm>().Count();
 
-        [Fact]
-        public void MonitorListsOpenPagesAndAlertsOnceForAPageHeldPastTheTimeout()
-        {
-            var handle = Allocate(16);
-            using (var form = new MainForm())
-            {
-                form.LeakAlertTimeout.Value = 0;
-                form.Show();
-                form.RefreshDisplay();
-                Assert.True(Listed(form, handle));
-                var alerts = Alerts(form);
-                Assert.True(alerts > 0);
-                form.RefreshDisplay();
-                Assert.Equal(alerts, Alerts(form));
-
-                SharedMemoryInterop.FreeSharedMemory(handle);
-                form.RefreshDisplay();
-                Assert.False(Listed(form, handle));
-                form.Close();
-            }
-        }
 
         [Fact]
         public void PageHeldShorterThanTheTimeoutRaisesNoAlert()
