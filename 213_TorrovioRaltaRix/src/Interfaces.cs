@@ -770,7 +770,26 @@ namespace Torrovio.RaltaRix
         WinForms = 8,
         GlobalContainer = 16,
         AssetGlobalContainer = 32,
-        ScopedContainer = 64
+        ScopedContainer = 64,
+        // the toolbox's categories (254) name these
+        Customer = 128,
+        UserComponent = 256,
+        ContainerScoped = 512,
+        StaticMemberScoped = 1024,
+        DataBindingScoped = 2048,
+        Macro = 4096,
+        UserControl = 8192,
+        Controls = 16384,
+        Forms = 32768,
+        Activity = 65536,
+        Logic = 131072,
+        Decisions = 262144,
+        Link = 524288,
+        Model = 1048576,
+        OnEntry = 2097152,
+        OnExit = 4194304,
+        Toolbox = 8388608,
+        Viewer = 16777216
     }
 
     /// <summary>

@@ -13,11 +13,11 @@ using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
-using Torrovio.RaltaRix.UI;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared.Collections;
 using Torrovio.Toolbox.Models;
 using Torrovio.Toolbox.Services;
+using AssemblyChangedEventArgs = Torrovio.Toolbox.Services.AssemblyChangedEventArgs;
 
 namespace Torrovio.Toolbox.ViewModels
 {

@@ -13,7 +13,6 @@ using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
-using Torrovio.RaltaRix.UI;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared.Extensions;
 using Torrovio.Toolbox.Models;

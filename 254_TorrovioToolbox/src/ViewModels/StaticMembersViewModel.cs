@@ -16,6 +16,7 @@ using Torrovio.Studio.Shared.Collections;
 using Torrovio.Studio.Shared.Extensions;
 using Torrovio.Toolbox.Models;
 using Torrovio.Toolbox.Services;
+using AssemblyChangedEventArgs = Torrovio.Toolbox.Services.AssemblyChangedEventArgs;
 
 namespace Torrovio.Toolbox.ViewModels;
 

@@ -7,16 +7,14 @@ namespace Torrovio.Toolbox.ViewModels
     using Core.UI.DragDrop;
     using RaltaRix;
     using RaltaRix.Design;
-    using RaltaRix.Diagnostics;
+    using global::RaltaRix.Diagnostics;
     using global::RaltaRix.Design;
     using global::RaltaRix.Reflection;
     using RaltaRix.Services;
     using global::RaltaRix.Utils.Extensions;
     using Torrovio.Design;
     using Torrovio.Design.Services;
-    using Torrovio.Design.Services.Searching;
     using Torrovio.Design.ViewModels;
-    using Torrovio.Design.ViewModels.Searching;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -35,7 +33,6 @@ namespace Torrovio.Toolbox.ViewModels
     using Torrovio.Shared;
     using Core = Torrovio.Core;
     using Diag = System.Diagnostics;
-    using Lin = RaltaRix.Logging;
     using IToolboxService = Torrovio.Toolbox.Services.IToolboxService;
     using Torrovio.Studio.Shared;
     using Torrovio.Toolbox.UI.Windows;

@@ -1,6 +1,5 @@
 namespace Torrovio.Toolbox.UI.Views
 {
-    using Core.Security;
     using Design.UI;
     using Design.UI.Controls;
     using RaltaRix;
