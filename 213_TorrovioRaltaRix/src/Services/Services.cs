@@ -17,7 +17,10 @@ namespace Torrovio.RaltaRix.Services
     public enum AutomationComponentKind
     {
         EntryPoint,
-        ExitPoint
+        ExitPoint,
+        // the toolbox's action change service (254) names these
+        Action,
+        Macro
     }
 
     /// <summary>

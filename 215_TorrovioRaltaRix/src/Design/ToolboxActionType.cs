@@ -13,5 +13,10 @@ public enum ToolboxActionType
     AddNewSubAutomation,
     AddComment,
     AddToDo,
-    AddPlaceholder
+    AddPlaceholder,
+    // the toolbox's action items (254) name these
+    ClassView,
+    Ping,
+    StaticMember,
+    UserComponent
 }

@@ -2,6 +2,7 @@ using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Toolbox.Services;
 
 using System.Diagnostics;
+using RaltaRix.Utils.Extensions;
 
 namespace Torrovio.Toolbox.Models;
 

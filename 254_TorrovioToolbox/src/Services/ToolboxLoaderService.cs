@@ -213,7 +213,7 @@ public class ToolboxLoaderService : IToolboxLoaderService
             #endregion
 
             #region Find types which implement Component
-            var types = assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && !t.IsAbstract && typeof(Component).IsAssignableFrom(t));
+            var types = assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && !t.IsAbstract && typeof(System.ComponentModel.Component).IsAssignableFrom(t));
 
             if (!types.Any())
                 continue;

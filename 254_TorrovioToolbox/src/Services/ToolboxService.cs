@@ -5,6 +5,7 @@ using System.Drawing.Design;
 using RaltaRix;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
+using RaltaRix.Utils.Extensions;
 
 using Torrovio.Design;
 using Torrovio.RaltaRix;
@@ -82,7 +83,7 @@ public class ToolboxService : IToolboxService, IDisposable
           return null;
 
         string toolboxItemTypeName = legacyToolboxItemAttribute.ToolboxItemTypeName;
-        toolboxItemTypeName = toolboxItemTypeName.Split(',', StringSplitOptions.TrimEntries)[0];
+        toolboxItemTypeName = toolboxItemTypeName.Split(',')[0].Trim();
 
         if (mTranslationTypeName.ContainsKey(toolboxItemTypeName))
           toolboxItemTypeName = mTranslationTypeName[toolboxItemTypeName];
@@ -190,12 +191,12 @@ public class ToolboxService : IToolboxService, IDisposable
           switch (memberType)
           {
             case System.Reflection.MemberTypes.Method:
-              members = [.. mMemberService.GetMethods(type).Where(info => info.Name == memberName && info.IsStatic == isStatic)];
+              members = [.. mMemberService.GetMethods(type, MemberFlags.None).Where(info => info.Name == memberName && info.IsStatic == isStatic)];
               break;
             case System.Reflection.MemberTypes.Property:
 
               // The GetProperties() method isn't returning the static setter! The workaround is to check if a static get exists.
-              members = [.. mMemberService.GetProperties(type).Where(info =>
+              members = [.. mMemberService.GetProperties(type, MemberFlags.None, PropertyFlags.None).Where(info =>
               {
                 if (!info.Name.Equals(memberName))
                   return false;
@@ -209,7 +210,7 @@ public class ToolboxService : IToolboxService, IDisposable
               )];
               break;
             case System.Reflection.MemberTypes.Event:
-              members = [.. mMemberService.GetEvents(type).Where(info =>
+              members = [.. mMemberService.GetEvents(type, MemberFlags.None).Where(info =>
               {
                 if (info.Name.Equals(memberName) is false)
                   return false;
