@@ -200,6 +200,37 @@ public class ObjectExplorerComponentChangeService : IObjectExplorerComponentChan
         this.Model.UpdateCategoryHiddenItemCount();
     }
 
+    public void DesignComponentAdded(IDesignComponent designComponent, string path)
+    {
+        if(designComponent == null)
+        {
+            throw new ArgumentNullException(nameof(designComponent));
+        }
+
+        if (string.IsNullOrEmpty(path))
+        {
+            return;
+        }
+
+        KnownFileType fileType = mFileSupportService.GetFileType(path);
+        if(fileType != KnownFileType.Form)
+        {
+            return;
+        }
+
+        FileInformation fileInformation = mWorkspaceIndexService.GetFile(path);
+        var containerId = mStudioScopedAutomationHelper.GetScopedContainerId(fileInformation.Id);
+        if(containerId != this.Model.DesignComponentId.ToString())
+        {
+            return;
+        }
+
+        this.mLogger.LogDebug<ObjectExplorerComponentChangeService>(StudioLoggerConsts.OBJECT_EXPLORER, $"Design component '{designComponent.Site?.Name}' added");
+        this.mObjectExplorerLoaderService.AddComponentModel(this.Model, designComponent);
+
+        this.Model.UpdateCategoryHiddenItemCount();
+    }
+
     public void DesignComponentDeleted(IDesignComponent designComponent, string path)
     {
         if(designComponent == null)

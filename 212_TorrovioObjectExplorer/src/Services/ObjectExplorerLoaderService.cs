@@ -11,9 +11,6 @@ using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Collections;
 using Torrovio.Studio.Shared.Extensions;
-using Torrovio.Studio.Shared.Services;
-using Torrovio.Studio.Shared.Services.Exceptions;
-using Torrovio.Studio.Shared.Validations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -572,6 +569,35 @@ namespace Torrovio.ObjectExplorer.Services
                 return false;
             }
             return model.DesignComponentId == componentDesignComponentId || model.FindCategory(componentDesignComponentId, FindCategoryMode.Dependent) != null;
+        }
+
+        /// <summary>
+        /// Updates the dependency categories after the design component's dependencies changed: items of the
+        /// dependencies it no longer has go, those of its new dependencies are added, and each category keeps
+        /// its expanded state.
+        /// </summary>
+        /// <param name="model">The object explorer model</param>
+        /// <param name="designComponent">The design component of the model</param>
+        public void UpdateDependencyModel(ObjectExplorerModel model, IDesignComponent designComponent)
+        {
+            List<CategoryState> categoryState = PruneAutomationDependencies(designComponent, model, false);
+            AddAutomationDependencies(designComponent, model, categoryState);
+        }
+
+        /// <summary>
+        /// Reads the items of one dependency again (it was loaded again): its items are taken out of the
+        /// dependency categories and added anew from the dependent design component.
+        /// </summary>
+        /// <param name="model">The object explorer model</param>
+        /// <param name="dependentDesignComponent">The dependency that was loaded</param>
+        public void RefreshDependencyModel(ObjectExplorerModel model, IDesignComponent dependentDesignComponent)
+        {
+            if (!mComponentDictionaryService.TryGet(model.DesignComponentId, out IDesignComponent designComponent))
+            {
+                return;
+            }
+            List<CategoryState> categoryState = PruneAutomationDependencies(dependentDesignComponent, model, true);
+            AddAutomationDependencies(designComponent, model, categoryState);
         }
 
         /// <summary>

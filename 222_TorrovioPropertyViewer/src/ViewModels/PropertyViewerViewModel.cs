@@ -367,7 +367,7 @@ namespace Torrovio.PropertyViewer.ViewModels
       }
     }
 
-    protected override void Initialize(object data)
+    protected internal override void Initialize(object data)
     {
       base.Initialize(data);
       if (!this.Enabled)
