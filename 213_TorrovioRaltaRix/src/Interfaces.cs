@@ -68,6 +68,8 @@ namespace Torrovio.RaltaRix
 
         // The generic (framework) container the runtime helper names; no design component of this version carries it.
         Container = 11,
+        // The section of a form the object explorer names; no design component of this version carries it.
+        Section = 12,
     }
 
     /// <summary>

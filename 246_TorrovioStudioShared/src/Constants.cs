@@ -41,7 +41,8 @@ namespace Torrovio.Studio.Shared
         AddAsset,
         UpdateAsset,
         RunAnalysis,
-        UpdateLegacyUnitTests
+        UpdateLegacyUnitTests,
+        New,
     }
 
     public interface ICommandInvoker

@@ -17,7 +17,13 @@ namespace Torrovio.Studio.Shared
         Locked,
         DebuggerLaunching,
         DebuggerStarted,
-        Closing
+        Closing,
+        Unknown,
+        OpenDesigner,
+        Initialized,
+        DesignerUnavailable,
+        Debugging,
+        Recovery,
     }
 
     public class StateChangeEventArgs : EventArgs

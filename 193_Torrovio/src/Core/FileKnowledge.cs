@@ -49,6 +49,14 @@ namespace Torrovio.Core
         [Description("Project")]
         ProjectAsset,
         [Description("Resource")]
-        DesignElementResource
+        DesignElementResource,
+        [Description("Skin")]
+        Skin,
+        [Description("Connector")]
+        Connector,
+        [Description("Listener")]
+        Listener,
+        [Description("Page")]
+        Page,
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using RaltaRix.Design;
-using RaltaRix.Utils.Extensions;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Studio.Shared.Collections;
 using Torrovio.Studio.Shared.Extensions;

@@ -48,7 +48,7 @@ public class ObjectExplorerCapabilitiesService : IObjectExplorerCapabilitiesServ
                 return capabilityAttribute.SupportsCreateTypeExtension;
             case ObjectExplorerFeature.CreateComponentExtension:
                 return capabilityAttribute.SupportsCreateComponentExtension;
-            case ObjectExplorerFeature.HideShowComponent:
+            case ObjectExplorerFeature.HideShow:
                 return capabilityAttribute.SupportsHideShow;
             case ObjectExplorerFeature.DragDrop:
                 return capabilityAttribute.SupportsDragDrop;

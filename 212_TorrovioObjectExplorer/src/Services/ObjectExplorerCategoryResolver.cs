@@ -65,7 +65,7 @@ public class ObjectExplorerCategoryResolver : IObjectExplorerCategoryResolver
         }
 
         DesignComponentKind componentKind = mComponentInfoService.GetDesignComponentKind(component.GetDesignComponent());
-        if(componentKind == DesignComponentKind.Reusable)
+        if(componentKind == DesignComponentKind.ReusableAutomation)
         {
             return CategoryType.AssetGlobals;
         }

@@ -213,7 +213,7 @@ public class ObjectExplorerComponentChangeService : IObjectExplorerComponentChan
         }
 
         KnownFileType fileType = mFileSupportService.GetFileType(path);
-        if(fileType != KnownFileType.Form)
+        if(fileType != KnownFileType.WinForm)
         {
             return;
         }
@@ -244,7 +244,7 @@ public class ObjectExplorerComponentChangeService : IObjectExplorerComponentChan
         }
 
         KnownFileType fileType = mFileSupportService.GetFileType(path);
-        if(fileType != KnownFileType.Form)
+        if(fileType != KnownFileType.WinForm)
         {
             return;
         }
@@ -349,7 +349,7 @@ public class ObjectExplorerComponentChangeService : IObjectExplorerComponentChan
 
         if(component is IHideableControl hideable)
         {
-            hideable.PaletteVisibility = PaletteVisibility.Visible;
+            hideable.PaletteVisibility = PaletteVisibility.AlwaysShow;
         }
 
         this.ComponentPaletteVisibilityChanged(component); // flow/section/pageInstructions need this to appear in the list

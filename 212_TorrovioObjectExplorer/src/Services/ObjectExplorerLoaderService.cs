@@ -115,7 +115,7 @@ namespace Torrovio.ObjectExplorer.Services
                 case KnownFileType.Skin:
                     result = GetAutomationModel(designComponent, fileType, true);
                     break;
-                case KnownFileType.Form:
+                case KnownFileType.WinForm:
                 case KnownFileType.Connector:
                     result = GetWinFormModel(designComponent, fileType, true);
                     break;
@@ -457,11 +457,11 @@ namespace Torrovio.ObjectExplorer.Services
                 {
                     case KnownFileType.Automation:
                     case KnownFileType.Skin:
-                    case KnownFileType.Globals:
-                    case KnownFileType.AssetGlobals:
+                    case KnownFileType.GlobalContainer:
+                    case KnownFileType.AssetGlobalContainer:
                         result = model.FindItem(parentDesignComponentId, parentComponentParentId);
                         break;
-                    case KnownFileType.Form:
+                    case KnownFileType.WinForm:
                     case KnownFileType.Connector:
                         {
                             CategoryType categoryType = mObjectExplorerCategoryResolver.GetWinFormCategoryType(component);
@@ -523,7 +523,7 @@ namespace Torrovio.ObjectExplorer.Services
                     case KnownFileType.Skin:
                         result = mObjectExplorerModelHelper.AddCategoryModel(model, CategoryType.Locals);
                         break;
-                    case KnownFileType.Form:
+                    case KnownFileType.WinForm:
                     case KnownFileType.Connector:
                         {
                             result = mObjectExplorerModelHelper.AddCategoryModel(model, mObjectExplorerCategoryResolver.GetWinFormCategoryType(component));
@@ -729,7 +729,7 @@ namespace Torrovio.ObjectExplorer.Services
                         formsCategory = mObjectExplorerModelHelper.CreateCategoryModel(model, CategoryType.Forms, true, false);
                         formIds.ForEach(formId =>
                         {
-                            var formModel = GetWinFormModel(mComponentDictionaryService.GetDesignComponent(new ComponentIdentity(formId), true), KnownFileType.Form, false);
+                            var formModel = GetWinFormModel(mComponentDictionaryService.GetDesignComponent(new ComponentIdentity(formId), true), KnownFileType.WinForm, false);
                             if (formModel.Categories.Count > 0)
                             {
                                 var category = formModel.Categories[0];
@@ -803,7 +803,7 @@ namespace Torrovio.ObjectExplorer.Services
 
             // create the globals category
             ObjectExplorerCategoryModel globalsCategory = mObjectExplorerModelHelper.CreateCategoryModel(designComponent.Id,
-                fileType == KnownFileType.Globals ? CategoryType.Globals : CategoryType.AssetGlobals, !categorize, true);
+                fileType == KnownFileType.GlobalContainer ? CategoryType.Globals : CategoryType.AssetGlobals, !categorize, true);
 
             // add the globals items
             ICollection<ObjectExplorerItemModel> designComponentItems = mObjectExplorerModelHelper.GetComponentModel(designComponent);
@@ -843,7 +843,7 @@ namespace Torrovio.ObjectExplorer.Services
             string globalContainerId = mScopedAutomationHelper.GetScopedContainerId(designComponentId.ToString());
             if (string.IsNullOrEmpty(globalContainerId)) return Enumerable.Empty<string>();
 
-            var formFiles = mWorkspaceIndexService.GetAllFiles(mWorkspaceIndexService.GetFileById(globalContainerId).Path).Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Form);
+            var formFiles = mWorkspaceIndexService.GetAllFiles(mWorkspaceIndexService.GetFileById(globalContainerId).Path).Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.WinForm);
             return formFiles.Select(p => p.Id);
         }
 
@@ -917,7 +917,7 @@ namespace Torrovio.ObjectExplorer.Services
                             dependentDcModel = GetAutomationModel(dependentDesignComponent, fileType, processDependencies: false);
                         }
                         break;
-                    case KnownFileType.Form:
+                    case KnownFileType.WinForm:
                     case KnownFileType.Connector:
                         {
                             category = formsCategory;
@@ -931,8 +931,8 @@ namespace Torrovio.ObjectExplorer.Services
                             dependentDcModel = GetAdapterModel(dependentDesignComponent, fileType, categorize: false);
                         }
                         break;
-                    case KnownFileType.AssetGlobals:
-                    case KnownFileType.Globals:
+                    case KnownFileType.AssetGlobalContainer:
+                    case KnownFileType.GlobalContainer:
                         {
                             category = globalsCategory;
                             dependentDcModel = GetGlobalContainerModel(dependentDesignComponent, fileType, categorize: false);

@@ -87,7 +87,7 @@ namespace Torrovio.ObjectExplorer.Services
 			}
 
 			if (!(component is IDesignComponent)
-				&& !mHierarchyHelperService.CanShow(component))
+				&& !mHierarchyHelperService.CanShow(component, ShowType.ObjectExplorer))
 			{
 				return null;
 			}

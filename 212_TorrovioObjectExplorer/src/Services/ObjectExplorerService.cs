@@ -183,12 +183,12 @@ namespace Torrovio.ObjectExplorer.Services
       public void NotifyItemSelected(ObjectExplorerItemModel item)
       {
          ObjectExplorerSelection selectionType = item == null
-            ? ObjectExplorerSelection.Nothing
+            ? ObjectExplorerSelection.None
             : Model.FindCategory(item) is { } category
                   ? category.IsDependent
-                     ? ObjectExplorerSelection.DependentComponent
+                     ? ObjectExplorerSelection.Dependency
                      : ObjectExplorerSelection.Component
-               : ObjectExplorerSelection.Nothing;
+               : ObjectExplorerSelection.None;
 
          SelectionChanged?.Invoke(this, new ObjectExplorerEventArgs(selectionType, item?.ComponentId?.ToString()));
       }
@@ -349,7 +349,7 @@ namespace Torrovio.ObjectExplorer.Services
             return;
          }
          
-         if (mStudioFileSupportService.GetFileType(designComponent).In(KnownFileType.Form,KnownFileType.Page) ||
+         if (mStudioFileSupportService.GetFileType(designComponent).In(KnownFileType.WinForm,KnownFileType.Page) ||
              mDesignComponentDependenciesService.GetDependencies(component).Contains(e.FileInfo.Id))
          {
             mObjectExplorerComponentChangeService.ComponentDeleted(designComponent);

@@ -55,9 +55,9 @@ namespace Torrovio.ObjectExplorer.Services
          PaletteVisibility paletteVisibility = mComponentInfoService.GetPropertyValue<PaletteVisibility>(component, "PaletteVisibility");
          switch (paletteVisibility)
          {
-            case PaletteVisibility.Hidden:
+            case PaletteVisibility.AlwaysHide:
                return false;
-            case PaletteVisibility.Visible:
+            case PaletteVisibility.AlwaysShow:
                return true;
          }
 
@@ -97,7 +97,7 @@ namespace Torrovio.ObjectExplorer.Services
 
          // If this is a leaf element and the control supports hiding, allow it to be hidden
          return itemModel.Items.Count == 1 &&
-                mObjectExplorerCapabilitiesService.SupportsFeature(component, ObjectExplorerFeature.VisibilityCustomization);
+                mObjectExplorerCapabilitiesService.SupportsFeature(component, ObjectExplorerFeature.HideShow);
       }
    }
 }

@@ -610,7 +610,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 					return Visibility.Collapsed;
 				}
 
-				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.FINDUSAGES))
+				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.FindUsages))
 				{
 					return Visibility.Collapsed;
 				}
@@ -671,7 +671,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 				if (this.SelectedComponent is not null
 					&& this.mObjectExplorerCapabilitiesService is not null
-					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CREATETYPEEXTENSION))
+					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CreateTypeExtension))
 				{
 					return Visibility.Collapsed;
 				}
@@ -708,7 +708,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 				if (this.SelectedComponent is not null
 					&& this.mObjectExplorerCapabilitiesService is not null
-					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CREATECOMPONENTEXTENSION))
+					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CreateComponentExtension))
 				{
 					return Visibility.Collapsed;
 				}
@@ -857,7 +857,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 					return Visibility.Collapsed;
 				}
 
-				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HIDESHOWOBJECT))
+				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HideShow))
 				{
 					return Visibility.Collapsed;
 				}
@@ -867,7 +867,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 					return Visibility.Collapsed;
 				}
 
-				if (this.SelectedComponent is IHideableControl && this.mDesignComponentKind == DesignComponentKind.Palette)
+				if (this.SelectedComponent is IHideableControl && this.mDesignComponentKind == DesignComponentKind.Adapter)
 				{
 					return Visibility.Visible;
 				}
@@ -888,14 +888,14 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 				if (this.SelectedComponent is not null
 					&& this.mObjectExplorerCapabilitiesService is not null
-					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HIDESHOWOBJECT))
+					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HideShow))
 				{
 					return Visibility.Collapsed;
 				}
 
 				if (this.SelectedComponent is IHideableControl designControl)
 				{
-					if (designControl.PaletteVisibility != PaletteVisibility.hsystem)
+					if (designControl.PaletteVisibility != PaletteVisibility.Default)
 					{
 						return Visibility.Visible;
 					}
@@ -1680,7 +1680,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 				return;
 			}
 
-			if (!this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.SHOWINFORMATIONINPROPERTIESVIEWER))
+			if (!this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.PropertyGridEditor))
 			{
 				this.SetPropertyViewerState(false);
 				return;
@@ -1706,8 +1706,8 @@ namespace Torrovio.ObjectExplorer.ViewModels
 		protected internal void HideShowThisObjectExecute(object parameter)
 		{
 			PaletteVisibility paletteVisibility = this.SelectedItem.HiddenFromPalette
-				? PaletteVisibility.displayforced
-				: PaletteVisibility.hideforced;
+				? PaletteVisibility.AlwaysShow
+				: PaletteVisibility.AlwaysHide;
 
 			this.mObjectExplorer.SetItemHiddenState(this.SelectedItem, paletteVisibility);
 
@@ -1717,7 +1717,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 		protected internal void ResetVisibilityExecute(object parameter)
 		{
-			this.mObjectExplorer.SetItemHiddenState(this.SelectedItem, PaletteVisibility.hsystem);
+			this.mObjectExplorer.SetItemHiddenState(this.SelectedItem, PaletteVisibility.Default);
 
 			this.RaisePropertyChanged(nameof(this.HideShowThisObject));
 			this.RaisePropertyChanged(nameof(this.ResetVisibilityVisibility));

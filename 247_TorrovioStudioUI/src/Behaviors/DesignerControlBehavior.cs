@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Studio.UI.Utils;
+using Torrovio.Core.UI.Utils;
 
 namespace Torrovio.Studio.UI.Behaviors
 {

@@ -40,7 +40,7 @@ namespace Torrovio.Studio.UI.Converters
 
                 if (categoryAttribute != null)
                 {
-                    foreach (string category in categoryAttribute.Category.Split(';').Reverse())
+                    foreach (string category in Enumerable.Reverse(categoryAttribute.Category.Split(';')))
                     {
                         //Sorting based on the category order of the component
                         QueryableCollectionViewGroup categoryGroup = sortedGroups.FirstOrDefault(g => g?.Name?.ToString() == category);
