@@ -11,9 +11,6 @@ using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Collections;
 using Torrovio.Studio.Shared.Extensions;
-using Torrovio.Studio.Shared.Services;
-using Torrovio.Studio.Shared.Services.Exceptions;
-using Torrovio.Studio.Shared.Validations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -118,7 +115,7 @@ namespace Torrovio.ObjectExplorer.Services
                 case KnownFileType.Skin:
                     result = GetAutomationModel(designComponent, fileType, true);
                     break;
-                case KnownFileType.Form:
+                case KnownFileType.WinForm:
                 case KnownFileType.Connector:
                     result = GetWinFormModel(designComponent, fileType, true);
                     break;
@@ -460,11 +457,11 @@ namespace Torrovio.ObjectExplorer.Services
                 {
                     case KnownFileType.Automation:
                     case KnownFileType.Skin:
-                    case KnownFileType.Globals:
-                    case KnownFileType.AssetGlobals:
+                    case KnownFileType.GlobalContainer:
+                    case KnownFileType.AssetGlobalContainer:
                         result = model.FindItem(parentDesignComponentId, parentComponentParentId);
                         break;
-                    case KnownFileType.Form:
+                    case KnownFileType.WinForm:
                     case KnownFileType.Connector:
                         {
                             CategoryType categoryType = mObjectExplorerCategoryResolver.GetWinFormCategoryType(component);
@@ -526,7 +523,7 @@ namespace Torrovio.ObjectExplorer.Services
                     case KnownFileType.Skin:
                         result = mObjectExplorerModelHelper.AddCategoryModel(model, CategoryType.Locals);
                         break;
-                    case KnownFileType.Form:
+                    case KnownFileType.WinForm:
                     case KnownFileType.Connector:
                         {
                             result = mObjectExplorerModelHelper.AddCategoryModel(model, mObjectExplorerCategoryResolver.GetWinFormCategoryType(component));
@@ -572,6 +569,35 @@ namespace Torrovio.ObjectExplorer.Services
                 return false;
             }
             return model.DesignComponentId == componentDesignComponentId || model.FindCategory(componentDesignComponentId, FindCategoryMode.Dependent) != null;
+        }
+
+        /// <summary>
+        /// Updates the dependency categories after the design component's dependencies changed: items of the
+        /// dependencies it no longer has go, those of its new dependencies are added, and each category keeps
+        /// its expanded state.
+        /// </summary>
+        /// <param name="model">The object explorer model</param>
+        /// <param name="designComponent">The design component of the model</param>
+        public void UpdateDependencyModel(ObjectExplorerModel model, IDesignComponent designComponent)
+        {
+            List<CategoryState> categoryState = PruneAutomationDependencies(designComponent, model, false);
+            AddAutomationDependencies(designComponent, model, categoryState);
+        }
+
+        /// <summary>
+        /// Reads the items of one dependency again (it was loaded again): its items are taken out of the
+        /// dependency categories and added anew from the dependent design component.
+        /// </summary>
+        /// <param name="model">The object explorer model</param>
+        /// <param name="dependentDesignComponent">The dependency that was loaded</param>
+        public void RefreshDependencyModel(ObjectExplorerModel model, IDesignComponent dependentDesignComponent)
+        {
+            if (!mComponentDictionaryService.TryGet(model.DesignComponentId, out IDesignComponent designComponent))
+            {
+                return;
+            }
+            List<CategoryState> categoryState = PruneAutomationDependencies(dependentDesignComponent, model, true);
+            AddAutomationDependencies(designComponent, model, categoryState);
         }
 
         /// <summary>
@@ -703,7 +729,7 @@ namespace Torrovio.ObjectExplorer.Services
                         formsCategory = mObjectExplorerModelHelper.CreateCategoryModel(model, CategoryType.Forms, true, false);
                         formIds.ForEach(formId =>
                         {
-                            var formModel = GetWinFormModel(mComponentDictionaryService.GetDesignComponent(new ComponentIdentity(formId), true), KnownFileType.Form, false);
+                            var formModel = GetWinFormModel(mComponentDictionaryService.GetDesignComponent(new ComponentIdentity(formId), true), KnownFileType.WinForm, false);
                             if (formModel.Categories.Count > 0)
                             {
                                 var category = formModel.Categories[0];
@@ -777,7 +803,7 @@ namespace Torrovio.ObjectExplorer.Services
 
             // create the globals category
             ObjectExplorerCategoryModel globalsCategory = mObjectExplorerModelHelper.CreateCategoryModel(designComponent.Id,
-                fileType == KnownFileType.Globals ? CategoryType.Globals : CategoryType.AssetGlobals, !categorize, true);
+                fileType == KnownFileType.GlobalContainer ? CategoryType.Globals : CategoryType.AssetGlobals, !categorize, true);
 
             // add the globals items
             ICollection<ObjectExplorerItemModel> designComponentItems = mObjectExplorerModelHelper.GetComponentModel(designComponent);
@@ -817,7 +843,7 @@ namespace Torrovio.ObjectExplorer.Services
             string globalContainerId = mScopedAutomationHelper.GetScopedContainerId(designComponentId.ToString());
             if (string.IsNullOrEmpty(globalContainerId)) return Enumerable.Empty<string>();
 
-            var formFiles = mWorkspaceIndexService.GetAllFiles(mWorkspaceIndexService.GetFileById(globalContainerId).Path).Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Form);
+            var formFiles = mWorkspaceIndexService.GetAllFiles(mWorkspaceIndexService.GetFileById(globalContainerId).Path).Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.WinForm);
             return formFiles.Select(p => p.Id);
         }
 
@@ -891,7 +917,7 @@ namespace Torrovio.ObjectExplorer.Services
                             dependentDcModel = GetAutomationModel(dependentDesignComponent, fileType, processDependencies: false);
                         }
                         break;
-                    case KnownFileType.Form:
+                    case KnownFileType.WinForm:
                     case KnownFileType.Connector:
                         {
                             category = formsCategory;
@@ -905,8 +931,8 @@ namespace Torrovio.ObjectExplorer.Services
                             dependentDcModel = GetAdapterModel(dependentDesignComponent, fileType, categorize: false);
                         }
                         break;
-                    case KnownFileType.AssetGlobals:
-                    case KnownFileType.Globals:
+                    case KnownFileType.AssetGlobalContainer:
+                    case KnownFileType.GlobalContainer:
                         {
                             category = globalsCategory;
                             dependentDcModel = GetGlobalContainerModel(dependentDesignComponent, fileType, categorize: false);
