@@ -381,7 +381,7 @@ namespace Torrovio.Toolbox.ViewModels
 
         public bool CanDragData()
         {
-            if (mStateChangeService != null && mStateChangeService.State == ShellState.ReadOnly)
+            if (mStateChangeService != null && mStateChangeService.State == ShellState.Locked)
             {
                 return false;
             }
