@@ -467,7 +467,8 @@ namespace Torrovio.RaltaRix
         Implementation,
         Infrastructure,
         Instance,
-        InstanceService,
+        // one instance: the manage toolbox window's view models share its service and the custom toolbox it edits
+        InstanceService = Singleton,
         IntellisenseStatistics,
         Internal,
         Isolated,
@@ -601,7 +602,7 @@ namespace Torrovio.RaltaRix
         BaseUnityContainer = RuntimeEngine,
         BizWorks = RuntimeEngine,
         Both = All,
-        Browser = RuntimeEngine,
+        Browser = Studio,
         Buddy = RuntimeEngine,
         COMMON = RuntimeEngine,
         Client = Studio,
