@@ -77,7 +77,7 @@ namespace RaltaRix.Controls
             if (sDStoreService == null)
                 throw new ServiceNotAvailableException(typeof(ISecureDataStoreService));
 
-            this.mSecureDataStore = sDStoreService.GetStore(DataStoreType.AppSystemMachine, SourceComponent.CredentialStore);
+            this.mSecureDataStore = sDStoreService.GetStore(DataStoreType.Machine, SourceComponent.CredentialStore);
 
             this.mInitialized = true;
         }
@@ -102,7 +102,7 @@ namespace RaltaRix.Controls
 			mSecureDataStore.Load<SecureDataEntry>();
 
 			SecureDataEntry entry;
-			if (mSecureDataStore.GetCredentials(name, out entry,	new CredentialParameter(CredentialParameterType.Connect, string.Empty, string.Empty, string.Empty)))
+			if (mSecureDataStore.GetCredentials(name, out entry,	new CredentialParameter(CredentialParameterType.Default, string.Empty, string.Empty, string.Empty)))
 			{
 				userName = entry.UserName;
 				password = entry.Password;
@@ -134,7 +134,7 @@ namespace RaltaRix.Controls
 
 			SecureDataEntry entry;
             // CredentialParameter should exist BEFORE applications start talking to it.
-			CredentialParameter parameter = new CredentialParameter(CredentialParameterType.Connect, name, string.Empty, arguments);
+			CredentialParameter parameter = new CredentialParameter(CredentialParameterType.Default, name, string.Empty, arguments);
 			if (mSecureDataStore.GetCredentials(name, out entry, parameter))
 			{
 				userName = entry.UserName;

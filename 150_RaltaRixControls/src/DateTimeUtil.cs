@@ -4,7 +4,6 @@ using System.Drawing;
 
 using RaltaRix;
 using RaltaRix.TypeManagement;
-using RaltaRix.ActiveScript;
 using System.Globalization;
 
 namespace RaltaRix.Controls

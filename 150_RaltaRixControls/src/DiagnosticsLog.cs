@@ -5,7 +5,6 @@ using System.Diagnostics;
 
 using RaltaRix;
 using RaltaRix.TypeManagement;
-using RaltaRix.ActiveScript;
 using RaltaRix.Diagnostics;
 
 
@@ -21,7 +20,7 @@ namespace RaltaRix.Controls
 
     const string mDefaultCategory = "Automation";
 
-    private DiagnosticsMode mMode = DiagnosticsMode.Enabled;
+    private DiagnosticsMode mMode = DiagnosticsMode.On;
     private TraceLevel mType = TraceLevel.Info;
     private string mCategory = mDefaultCategory;
 
@@ -69,7 +68,7 @@ namespace RaltaRix.Controls
 			this.components = new System.ComponentModel.Container();
 		}
 
-    [Browsable(true), Description("Indicated whether log is On or Off."), Category("Diagnostics"),DefaultValue( DiagnosticsMode.Enabled)]
+    [Browsable(true), Description("Indicated whether log is On or Off."), Category("Diagnostics"),DefaultValue( DiagnosticsMode.On)]
     public DiagnosticsMode Mode
     {
       get{return mMode;}
@@ -98,7 +97,7 @@ namespace RaltaRix.Controls
         return message;
 
       // check whether the log is enabled
-      if (mMode==DiagnosticsMode.Enabled)
+      if (mMode==DiagnosticsMode.On)
       {
         // check wheter the category is empty
         if (mCategory==string.Empty)

@@ -22,7 +22,7 @@ namespace RaltaRix.Controls
 	[ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
 	[DefaultConnectableMember("WriteLog", MemberTypes.Method)]
 	[StartingMember("WriteLog", MemberTypes.Method)]
-	[ToolboxBitmap(typeof(DiagnosticsLog), "DiagnosticsLog.bmp")]
+	[System.Drawing.ToolboxBitmap(typeof(DiagnosticsLog), "DiagnosticsLog.bmp")]
 	public class EventLog : System.ComponentModel.Component, IPostDeserialization, ITableProvider
 	{
 	

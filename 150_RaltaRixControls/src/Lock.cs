@@ -4,7 +4,6 @@ using System.Threading;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
-using RaltaRix.Applications;
 
 namespace RaltaRix.Controls
 {

@@ -5,7 +5,6 @@ using System.ComponentModel.Design;
 using System.Drawing;
 using RaltaRix.Automation;
 using RaltaRix.Design;
-using RaltaRix.Compilation;
 using RaltaRix.TypeManagement;
 using System.Reflection;
 using Torrovio.Interop;

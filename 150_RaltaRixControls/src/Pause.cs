@@ -4,7 +4,6 @@ using System.ComponentModel.Design;
 using System.Drawing;
 using RaltaRix.TypeManagement;
 using RaltaRix.Automation;
-using RaltaRix.Compilation;
 using RaltaRix.Design;
 using RaltaRix.Services;
 

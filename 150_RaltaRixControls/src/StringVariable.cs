@@ -36,7 +36,7 @@ namespace RaltaRix.Controls
         [MemberVisibility(MemberVisibilityLevel.Common)]
         [Description("String value.")]
         [RefreshProperties(RefreshProperties.All)]
-        [Encryption(EncryptionMethod.Intelligent)]//intelligent encryption
+        [Encryption(EncryptionMethod.Simple)]//intelligent encryption
         public String Value
         {
             get

@@ -9,7 +9,6 @@ using RaltaRix.Serialization;
 using RaltaRix.Properties;
 using RaltaRix.Reflection;
 using RaltaRix.Diagnostics;
-using RaltaRix.Globalization;
 
 namespace RaltaRix.Controls
 {

@@ -279,7 +279,7 @@ namespace RaltaRix.Interactions
             {
                 return NotesStatus.RetrievalComplete;
             }
-            else if (activityStatus == ActivityStatus.Executing || activityStatus == ActivityStatus.Queued)
+            else if (activityStatus == ActivityStatus.InProcess || activityStatus == ActivityStatus.Queued)
             {
                 return NotesStatus.InProgress;
             }

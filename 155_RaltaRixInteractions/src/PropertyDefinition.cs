@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using RaltaRix.ComponentModel;
 
 namespace RaltaRix.Interactions
 {

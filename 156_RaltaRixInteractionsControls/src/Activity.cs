@@ -395,6 +395,14 @@ namespace RaltaRix.Interactions.Controls
         }
 
         /// <summary>
+        /// Implements BaseActivity.AddListParamValues(): an activity publishes no Add...Item method.
+        /// </summary>
+        protected override void AddListParamValues(string listParamName, Dictionary<string, object> valueFromParamName)
+        {
+            throw new ApplicationException("Unexpected method name: Add" + listParamName + "Item");
+        }
+
+        /// <summary>
         /// Validates an activity event.
         /// </summary>
         /// <param name="args">The event args to validate.</param>

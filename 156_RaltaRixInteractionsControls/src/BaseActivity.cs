@@ -11,6 +11,7 @@ using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Reflection;
+using RaltaRix.ComponentModel;
 using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;
 using RaltaRix.Interactions;
@@ -351,7 +352,7 @@ namespace RaltaRix.Interactions.Controls
                   continue;
                }
 
-               DynamicPropertyInfo info = new DynamicPropertyInfo(name, type, true, true);
+               DynamicPropertyInfo info = new DynamicPropertyInfo(name, type, true, true, false, MemberVisibilityLevel.DefaultOn);
                properties.Add(info);
             }
             else if (string.Compare(item.Name, "List", true, CultureInfo.InvariantCulture) == 0)

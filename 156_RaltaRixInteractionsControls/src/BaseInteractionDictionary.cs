@@ -24,7 +24,7 @@ namespace RaltaRix.Interactions.Controls
    [Scope(ConnectableScope.Local)]
    [Singleton(true)]
    [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
-   public abstract class BaseInteractionDictionary : System.ComponentModel.Component, IInteractionDictionary, IDynamicPropertyHandler, IDynamicEventHandler, IPostInitialization, IInteractionConfigConsumer, INotifyToolCreate, IPostDeserialization
+   public abstract class BaseInteractionDictionary : System.ComponentModel.Component, IInteractionDictionary, IDynamicMemberProvider, IDynamicPropertyHandler, IDynamicEventHandler, IPostInitialization, IInteractionConfigConsumer, INotifyToolCreate, IPostDeserialization
    {
       #region Private members
 
@@ -312,10 +312,10 @@ namespace RaltaRix.Interactions.Controls
 
             string eventName = BaseInteractionDictionary.GetChangedEventName(name);
 
-            DynamicPropertyInfo info = new DynamicPropertyInfo(name, type, true, true);
+            DynamicPropertyInfo info = new DynamicPropertyInfo(name, type, true, true, false, MemberVisibilityLevel.DefaultOn);
             properties.Add(info);
 
-            DynamicEventInfo eventInfo = new DynamicEventInfo(eventName, this.EventHandlerType);
+            DynamicEventInfo eventInfo = new DynamicEventInfo(eventName, this.EventHandlerType, MemberVisibilityLevel.DefaultOn);
             events.Add(eventInfo);
          }
 

@@ -119,11 +119,11 @@ namespace RaltaRix.Interactions.Controls
                     content = new Dictionary<string, string>()
                 };
 
-                foreach (var field in mPropertyItems)
+                foreach (var @field in mPropertyItems)
                 {
-                    if (!string.IsNullOrWhiteSpace(field.Key) && field.Value != null)
+                    if (!string.IsNullOrWhiteSpace(@field.Key) && @field.Value != null)
                     {
-                        message.content.Add(mRuleNames[field.Key], field.Value);
+                        message.content.Add(mRuleNames[@field.Key], @field.Value);
                     }
                 }
 
@@ -139,7 +139,7 @@ namespace RaltaRix.Interactions.Controls
             {
                 if (!Site.DesignMode && string.IsNullOrWhiteSpace(mServerBaseUrl))
                 {
-                    var baseServerUrl = RaltaRixServerHelper.GetServerBaseUrl(ServerType.Torrovio);
+                    var baseServerUrl = RaltaRixServerHelper.GetServerBaseUrl(ServerType.TorrovioDevServer);
 
                     if (!string.IsNullOrWhiteSpace(baseServerUrl))
                     {
@@ -370,7 +370,7 @@ namespace RaltaRix.Interactions.Controls
                     }
                 }
 
-                response = RESTClient.ExecuteRequest(url, RESTClient.POST, jsonMessage, httpConfiguration);
+                response = RESTClient.ExecuteRequest(url, "POST", jsonMessage, httpConfiguration);
             }
             catch (Exception ex)
             {

@@ -62,7 +62,7 @@ namespace RaltaRix.Interactions.Controls
         {
             base.OnDeserializationComplete(sender);
 
-            if (this.InRuntimeMode())
+            if (ComponentSite.InRuntimeMode(this))
             {
                 IRobotActivityManager robotActivityManager = this.Site?.GetService<IRobotActivityManager>(true);
                 if (robotActivityManager == null)
@@ -116,7 +116,7 @@ namespace RaltaRix.Interactions.Controls
 
         protected override void Dispose(bool disposing)
         {
-            if (this.InRuntimeMode())
+            if (ComponentSite.InRuntimeMode(this))
             {
                 IRobotActivityManager robotActivityManager =
                     this.Site?.GetService<IRobotActivityManager>(false);

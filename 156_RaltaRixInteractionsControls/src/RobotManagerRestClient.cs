@@ -73,7 +73,7 @@ namespace RaltaRix.Interactions.Controls
 
         public RobotManagerRestClient()
         {
-            ServerUriBase = RaltaRixServerHelper.GetServerBaseUrl(ServerType.RobotManagerService);
+            ServerUriBase = RaltaRixServerHelper.GetServerBaseUrl(ServerType.RobotManager);
         }
 
         #endregion

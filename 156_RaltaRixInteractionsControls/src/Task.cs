@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.ComponentModel;
 using RaltaRix;
-using RaltaRix.Data;
 using RaltaRix.Configuration;
 using RaltaRix.Reflection;
 using RaltaRix.Diagnostics;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using RaltaRix;
-using RaltaRix.Data;
 using RaltaRix.Configuration;
 using RaltaRix.Diagnostics;
 using RaltaRix.Serialization;

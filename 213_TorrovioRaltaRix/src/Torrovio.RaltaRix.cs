@@ -817,7 +817,7 @@ namespace Torrovio.RaltaRix
         /// ObjectExplorer
         /// </summary>
         /// <param name="names">List of names to add</param>
-        public KnownDynamicMemberNamesAttribute(string[] names)
+        public KnownDynamicMemberNamesAttribute(params string[] names)
         {
             if (names == null || names.Length == 0)
             {

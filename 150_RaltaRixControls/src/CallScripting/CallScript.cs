@@ -14,7 +14,6 @@ using RaltaRix.Reflection;
 using RaltaRix.Serialization;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
-using RaltaRix.MemberEditor;
 using RaltaRix.Security;
 using RaltaRix.DynamicMembers;
 

@@ -7,10 +7,8 @@ using System.Collections;
 using System.Collections.Generic;
 using RaltaRix;
 using Torrovio.RaltaRix;
-using RaltaRix.KnownTypes;
 using System.Security.Principal;
 using System.Security.Cryptography;
-using RaltaRix.Attributes;
 using RaltaRix.Controls.Data;
 using RaltaRix.Utils;
 

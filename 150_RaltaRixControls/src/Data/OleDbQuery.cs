@@ -2,12 +2,10 @@ using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
 using Torrovio.RaltaRix;
-using RaltaRix.KnownTypes;
 using System.Drawing;
 using System.Collections.Generic;
 using System.ComponentModel;
 using RaltaRix;
-using RaltaRix.Controls.Collections.Generic;
 
 namespace RaltaRix.Controls.Data
 {

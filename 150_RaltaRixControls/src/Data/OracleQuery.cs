@@ -8,11 +8,9 @@ using System.Collections.Generic;
 using Torrovio.RaltaRix;
 using System.Drawing;
 using System.Diagnostics;
-using RaltaRix.KnownTypes;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils;
 using Oracle.ManagedDataAccess.Client;
-using RaltaRix.Controls.Collections.Generic;
 
 namespace RaltaRix.Controls.Data
 {

@@ -5,10 +5,8 @@ using System.ComponentModel;
 using System.Collections;
 using System.Collections.Generic;
 using Torrovio.RaltaRix;
-using RaltaRix.KnownTypes;
 using RaltaRix.Utils;
 using System.Data.SqlClient;
-using RaltaRix.Controls.Collections.Generic;
 
 namespace RaltaRix.Controls.Data
 {

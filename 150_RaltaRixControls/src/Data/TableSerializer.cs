@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using Newtonsoft.Json;
-using RaltaRix.ProcessSelectors;
 
 namespace RaltaRix.Controls.Data
 {

@@ -21,7 +21,6 @@ using RaltaRix.Serialization;
 using RaltaRix.Utils;
 using RaltaRix.Reflection;
 using RaltaRix.TypeManagement;
-using RaltaRix.Utils.Collections;
 
 using Form = System.Windows.Forms.Form;
 using Control = System.Windows.Forms.Control;

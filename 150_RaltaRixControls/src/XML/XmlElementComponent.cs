@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Reflection;
 using RaltaRix.Reflection;
+using RaltaRix.ComponentModel;
 using RaltaRix.Reflection.SystemMembers;
 using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Design;
 using RaltaRix;
-using RaltaRix.Framework.Configuration;
 using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Controls.XML {

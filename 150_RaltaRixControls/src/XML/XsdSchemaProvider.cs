@@ -11,8 +11,6 @@ using RaltaRix;
 using RaltaRix.ComponentModel;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
-using RaltaRix.ErrorHandling;
-using RaltaRix.IO;
 using RaltaRix.TypeManagement;
 using Torrovio.RaltaRix;
 
