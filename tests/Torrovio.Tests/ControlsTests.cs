@@ -1,0 +1,107 @@
+using System;
+using System.Data;
+using System.IO;
+using RaltaRix.Controls;
+using Torrovio.Exceptions;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class ControlsTests : IDisposable
+    {
+        private readonly string mFolder = Path.Combine(Path.GetTempPath(), "ControlsTests_" + Guid.NewGuid().ToString("N"));
+
+        public ControlsTests()
+        {
+            Directory.CreateDirectory(mFolder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mFolder, true);
+        }
+
+        // A table of an Int32 key "Id" (the first field, made key by the collection) and a string "Name".
+        private static LookupTable MakeTable()
+        {
+            var table = new LookupTable();
+            var id = new LookupField();
+            table.Fields.Add(id);
+            id.FieldName = "Id";
+            id.Type = typeof(int).FullName;
+            var name = new LookupField();
+            table.Fields.Add(name);
+            name.FieldName = "Name";
+            return table;
+        }
+
+        private string WriteFile(string name, string text)
+        {
+            string path = Path.Combine(mFolder, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void LookupTableImportsACsvFileIntoItsKeyedColumns()
+        {
+            LookupTable table = MakeTable();
+            string csv = WriteFile("a.csv", "\"Id\",\"Name\"\n\"1\",\"Alpha\"\n\"2\",\"Beta, Jr\"\n");
+
+            table.ImportDelimitedFile(csv, LookupTable.Delimiters.comma, string.Empty, LookupTable.MappingMethod.colnumber, true, out string error);
+
+            Assert.Null(error);
+            DataTable data = table.GetTable();
+            Assert.Equal(2, data.Rows.Count);
+            Assert.Equal("Id", table.KeyField.FieldName);
+            Assert.Equal("Beta, Jr", data.Rows.Find(2)["Name"]);
+            Assert.IsType<int>(data.Rows[0]["Id"]);
+            Assert.Contains("Name", table.TableSchema);
+        }
+
+        [Fact]
+        public void LookupTableImportRefusesAFileThatDoesNotFitAndKeepsItsRows()
+        {
+            LookupTable table = MakeTable();
+            string good = WriteFile("good.csv", "Name;Id\nAlpha;1\nBeta;2\n");
+            table.ImportDelimitedFile(good, LookupTable.Delimiters.semicolon, null, LookupTable.MappingMethod.colname, true, out string error);
+            Assert.Null(error);
+            Assert.Equal("Beta", table.GetTable().Rows.Find(2)["Name"]);
+
+            string tooMany = WriteFile("bad.csv", "3,Gamma\n4,Delta,extra\n");
+            table.ImportDelimitedFile(tooMany, LookupTable.Delimiters.comma, null, LookupTable.MappingMethod.colnumber, false, out error);
+            Assert.Contains("Line 2", error);
+
+            string unknownColumn = WriteFile("names.csv", "Id,Colour\n5,Red\n");
+            table.ImportDelimitedFile(unknownColumn, LookupTable.Delimiters.comma, null, LookupTable.MappingMethod.colname, true, out error);
+            Assert.Contains("Colour", error);
+
+            table.ImportDelimitedFile(good, LookupTable.Delimiters.comma, null, LookupTable.MappingMethod.colname, false, out error);
+            Assert.NotNull(error);
+
+            Assert.Equal(2, table.GetTable().Rows.Count);
+        }
+
+        [Fact]
+        public void LookupFieldsKeepOneKeyAndRefuseADuplicateName()
+        {
+            var fields = new LookupFieldCollection(null);
+            var first = new LookupField();
+            var second = new LookupField();
+            fields.Add(first);
+            fields.Add(second);
+
+            Assert.Equal("NewField1", first.FieldName);
+            Assert.Equal("NewField2", second.FieldName);
+            Assert.True(first.Key);
+            Assert.False(second.Key);
+
+            second.Key = true;
+            Assert.False(first.Key);
+            Assert.True(second.Key);
+
+            Assert.Throws<BaseApplicationException>(() => second.FieldName = "NewField1");
+            Assert.Equal("NewField2", second.FieldName);
+        }
+    }
+}
