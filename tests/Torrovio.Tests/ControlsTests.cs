@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
 using System.Data;
 using System.IO;
+using System.Threading;
+using RaltaRix.Automation;
 using RaltaRix.Controls;
+using RaltaRix.Interactions;
 using Torrovio.Exceptions;
 using Xunit;
 
@@ -102,6 +107,53 @@ namespace Torrovio.Tests
 
             Assert.Throws<BaseApplicationException>(() => second.FieldName = "NewField1");
             Assert.Equal("NewField2", second.FieldName);
+        }
+
+        [Fact]
+        public void NotesServiceSavesAndGetsNotesThroughTheInteractionHost()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(IExecutionTracker), new ExecutionTracker(null));
+            var host = new InteractionHost(services);
+            services.AddService(typeof(IInteractionHost), host);
+            var notes = new NotesService(services);
+
+            var saved = new List<SaveNotesCompletedEventArgs>();
+            notes.SaveNotesCompleted += (s, e) => saved.Add(e);
+            string json = null;
+            var got = new ManualResetEvent(false);
+            notes.GetNotesCompleted += (s, e) => { json = e.Result; got.Set(); };
+            notes.OnGetNotes += (s, e) =>
+            {
+                e.NotesList.AddNote("first", DateTime.Now, "agent");
+                e.NotesList.AddNote("second", DateTime.Now, "agent");
+            };
+
+            host.Start();
+            try
+            {
+                var toSave = new List<Note> { new Note("one", DateTime.Now, "agent", "k1", false), new Note("two", DateTime.Now, "agent", "k2", true) };
+                int transactionId = notes.SaveNotes("call-1", toSave);
+                notes.SaveNotes("call-2", null);
+                Assert.Equal(NotesStatus.NotRequested, notes.GetRequestNotesStatus("call-1"));
+                notes.RequestNotes("call-1");
+
+                Assert.True(got.WaitOne(10000));
+                Assert.True(SpinWait.SpinUntil(() => notes.GetRequestNotesStatus("call-1") == NotesStatus.RetrievalComplete, 10000));
+                Assert.Contains("first", json);
+                Assert.Contains("second", json);
+
+                // No client saves notes here: both come back unsaved; the call without notes is refused.
+                SaveNotesCompletedEventArgs done = Assert.Single(saved);
+                Assert.Equal("call-1", done.Key);
+                Assert.Equal(transactionId, done.TransactionId);
+                Assert.Equal(2, done.UnsavedNotes.Count);
+                Assert.Empty(done.SavedNotes);
+            }
+            finally
+            {
+                host.Stop();
+            }
         }
     }
 }
