@@ -7,6 +7,11 @@ using System.Threading;
 using RaltaRix.Automation;
 using RaltaRix.Controls;
 using RaltaRix.Interactions;
+using RaltaRix.Interactions.Controls;
+using Moq;
+using ISite = System.ComponentModel.ISite;
+using PropertyChangedEventArgs = RaltaRix.Interactions.Controls.PropertyChangedEventArgs;
+using PropertyChangedEventHandler = RaltaRix.Interactions.Controls.PropertyChangedEventHandler;
 using Torrovio.Exceptions;
 using Xunit;
 
@@ -154,6 +159,33 @@ namespace Torrovio.Tests
             {
                 host.Stop();
             }
+        }
+
+        [Fact]
+        public void GlobalDictionariesShareTheGlobalValuesAndRaiseTheirChanges()
+        {
+            var site = new Mock<ISite>();
+            site.Setup(s => s.DesignMode).Returns(false);
+            site.Setup(s => s.GetService(typeof(IGlobalDictionaryService))).Returns(new GlobalDictionaryService());
+            var first = new GlobalDictionary { Site = site.Object };
+            var second = new GlobalDictionary { Site = site.Object };
+            first.OnDeserializationComplete(first);
+            second.OnDeserializationComplete(second);
+
+            first.GetInitialServicingEvent("OnStatusChanged", out object trigger, out System.Reflection.EventInfo fired, null);
+            var changes = new List<PropertyChangedEventArgs>();
+            fired.AddEventHandler(trigger, new PropertyChangedEventHandler((s, e) => changes.Add(e)));
+
+            first.SetPropertyValue("Status", "open", null);
+            Assert.Equal("open", second.GetPropertyValue("Status", null));
+            second.SetPropertyValue("Status", "closed", null);
+
+            Assert.Equal(2, changes.Count);
+            Assert.Equal("open", changes[1].OldValue);
+            Assert.Equal("closed", changes[1].NewValue);
+
+            // one that is not sited refuses to start
+            Assert.Throws<ApplicationException>(() => new GlobalDictionary().OnDeserializationComplete(null));
         }
     }
 }
