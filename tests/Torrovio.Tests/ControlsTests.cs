@@ -187,5 +187,49 @@ namespace Torrovio.Tests
             // one that is not sited refuses to start
             Assert.Throws<ApplicationException>(() => new GlobalDictionary().OnDeserializationComplete(null));
         }
+
+        [Fact]
+        public void ActivitiesRunWhenTheInteractionHostStartsThemAndHandBackTheirValues()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(IExecutionTracker), new ExecutionTracker(null));
+            var host = new InteractionHost(services);
+            services.AddService(typeof(IInteractionHost), host);
+            var site = new Mock<ISite>();
+            site.Setup(s => s.DesignMode).Returns(false);
+            site.Setup(s => s.GetService(It.IsAny<Type>())).Returns((Type t) => services.GetService(t));
+
+            var lookup = new Activity { Site = site.Object, ActivityName = "Lookup" };
+            var greet = new Activity { Site = site.Object, ActivityName = "Greet" };
+            lookup.OnDeserializationComplete(lookup);
+            greet.OnDeserializationComplete(greet);
+            int lookups = 0;
+            lookup.ActivityStarted += (s, e) =>
+            {
+                lookups++;
+                host.SetCurrentActivityValue("Lookup", "name", "Customer " + host.GetCurrentActivityValue<int>("Lookup", "id"));
+            };
+            greet.ActivityStarted += (s, e) => host.SetCurrentActivityValue("Greet", "text", "Hello " + e.InteractionKey);
+
+            host.Start();
+            try
+            {
+                host.StartActivityAndWait("Lookup", new Dictionary<string, object> { { "id", 7 } }, null, false, 10000, "Standard", out var found);
+                ActivityWorkItem greeted = host.StartActivityAndWait("Greet", null, "call-9", false, 10000, "Standard", out var said);
+
+                Assert.Equal("Customer 7", found["name"]);
+                Assert.Equal("Hello call-9", said["text"]);
+                Assert.False(greeted.Canceled);
+                Assert.Equal(1, lookups);
+            }
+            finally
+            {
+                host.Stop();
+            }
+
+            // an activity whose site holds no interaction host refuses to start
+            var bare = new Mock<ISite>();
+            Assert.Throws<ApplicationException>(() => new Activity { Site = bare.Object, ActivityName = "Lookup" }.OnDeserializationComplete(null));
+        }
     }
 }
