@@ -1,5 +1,4 @@
 using System.Linq;
-using Torrovio.RASL.Exceptions;
 using Torrovio.RASL;
 using Torrovio.RASL.Parser;
 using Torrovio.RASL;

@@ -1,6 +1,4 @@
 using System;
-using Torrovio.RASL.Exceptions;
-using Torrovio.RASL.Utils;
 using Torrovio.RASL;
 using Torrovio.RASL;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Torrovio.RASL.Exceptions;
 using Torrovio.RASL;
 using Torrovio.RASL;
 

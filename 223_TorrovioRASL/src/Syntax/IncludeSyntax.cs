@@ -1,9 +1,5 @@
 using System;
-using Torrovio.RASL.CodeGen;
-using Torrovio.RASL.Exceptions;
 using Torrovio.RASL.Parser;
-using Torrovio.RASL.Processor;
-using Torrovio.RASL.Utils;
 using Torrovio.RASL;
 using Torrovio.RASL;
 using Torrovio.RASL;

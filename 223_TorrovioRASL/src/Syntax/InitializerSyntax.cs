@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torrovio.RASL.Exceptions;
 using Torrovio.RASL.Parser;
-using Torrovio.RASL.Utils;
 using Torrovio.RASL;
 using Torrovio.RASL;
 

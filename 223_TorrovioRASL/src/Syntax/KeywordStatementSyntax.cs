@@ -1,4 +1,3 @@
-using Torrovio.RASL.CodeGen;
 using Torrovio.RASL.Parser;
 using Torrovio.RASL;
 using Torrovio.RASL;

@@ -1,4 +1,3 @@
-using Torrovio.RASL.CodeGen;
 using Torrovio.RASL.Parser;
 
 namespace Torrovio.RASL.Syntax

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Torrovio.RASL;
-using Torrovio.RASL.LayoutHosts;
 using Torrovio.RASL.Parser;
 using Torrovio.RASL;
 using RaltaRix.Controls;

@@ -1,5 +1,4 @@
 using System;
-using Torrovio.RASL.Exceptions;
 using Torrovio.RASL.Parser;
 using Torrovio.RASL;
 using Torrovio.RASL;

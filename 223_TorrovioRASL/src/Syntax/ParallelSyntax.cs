@@ -2,7 +2,6 @@ using System;
 using Torrovio.RASL;
 using Torrovio.RASL;
 using Torrovio.RASL;
-using Torrovio.RASL.LayoutHosts;
 using Torrovio.RASL.Parser;
 using Torrovio.RASL;
 

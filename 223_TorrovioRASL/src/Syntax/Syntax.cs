@@ -66,7 +66,7 @@ namespace Torrovio.RASL.Syntax
         {
             if (this is SyntaxNode node)
             {
-                foreach (var child in node.SyntaxParts.ToArray().Reverse())
+                foreach (var child in Enumerable.Reverse(node.SyntaxParts.ToArray()))
                 {
                     if (!(child is SyntaxTrivia))
                         break;

@@ -12,7 +12,7 @@ namespace Torrovio.RASL.Syntax
         {
         }
 
-        public WaitAllSyntax(ParameterListSyntax parameterList, BodySyntax bodySyntax) : base(Keyword.WaitAll, parameterList, bodySyntax)
+        public WaitAllSyntax(ParameterListSyntax parameterList, BodySyntax bodySyntax) : base(Parser.Keyword.WaitAll, parameterList, bodySyntax)
         {
         }
     }

@@ -4,7 +4,7 @@ namespace Torrovio.RASL.Syntax
 {
     public class WaitAnySyntax : BaseWaitSyntax
     {
-        public WaitAnySyntax(ParameterListSyntax parameterList, BodySyntax bodySyntax) : base(Keyword.WaitAny, parameterList, bodySyntax)
+        public WaitAnySyntax(ParameterListSyntax parameterList, BodySyntax bodySyntax) : base(Parser.Keyword.WaitAny, parameterList, bodySyntax)
         {
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CommonExtensions;
 using RaltaRix.Automation;
 using Torrovio.RASL.Parser;
 

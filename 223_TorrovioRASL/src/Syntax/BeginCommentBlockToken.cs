@@ -1,0 +1,10 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class BeginCommentBlockToken : TokenSyntax
+    {
+        public override string Value
+        {
+            get { return "/*"; }
+        }
+    }
+}

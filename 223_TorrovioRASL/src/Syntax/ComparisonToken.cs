@@ -1,0 +1,6 @@
+namespace Torrovio.RASL.Syntax
+{
+    public abstract class ComparisonToken : TokenSyntax
+    {
+    }
+}

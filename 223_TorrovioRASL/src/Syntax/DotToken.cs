@@ -1,0 +1,10 @@
+namespace Torrovio.RASL.Syntax
+{
+    public class DotToken : TokenSyntax
+    {
+        public override string Value
+        {
+            get { return "."; }
+        }
+    }
+}
