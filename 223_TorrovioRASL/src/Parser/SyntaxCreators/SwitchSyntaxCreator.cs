@@ -3,6 +3,7 @@ using System.Linq;
 using Torrovio.RASL.Parser.Services;
 using Torrovio.RASL.Syntax;
 using Service = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.RASL.Parser.SyntaxCreators;
 

@@ -2,6 +2,7 @@ using System;
 using Torrovio.RASL.Parser.Services;
 using Torrovio.RASL.Syntax;
 using Service = Torrovio.RaltaRix.ServiceAttribute;
+using ServiceType = Torrovio.RaltaRix.ServiceType;
 
 namespace Torrovio.RASL.Parser.SyntaxCreators;
 
