@@ -824,7 +824,7 @@ namespace Torrovio.RASL.Parser.Services
 
             var tokenTypes = new Dictionary<Keyword, TokenType>();
 
-            foreach (Keyword kw in Enum.GetValues<Keyword>())
+            foreach (Keyword kw in Enum.GetValues(typeof(Keyword)))
             {
                 if (kw == Keyword.None)
                     continue;

@@ -92,7 +92,7 @@ namespace Torrovio.RASL.Parser.SyntaxCreators
                 return null;
             }
 
-            var result = mSyntaxFactory.CreateSyntax(new TokenBlock(token), SyntaxType, true);
+            var result = mSyntaxFactory.CreateSyntax(new TokenBlock(new[] { token }), SyntaxType, true);
             return result == null ? null : result;
         }
 
