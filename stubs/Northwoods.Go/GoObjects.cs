@@ -61,10 +61,11 @@ namespace Northwoods.Go
         int HandleID { get; set; }
     }
 
+    /// <summary>A Windows Forms control shown by a <see cref="GoControl"/>: it is told its GoControl and view.</summary>
     public interface IGoControlObject
     {
-        GoView View { get; }
-        GoObject EditedObject { get; set; }
+        GoControl GoControl { get; set; }
+        GoView GoView { get; set; }
     }
 
     /// <summary>Base of every diagram object: a rectangle in document coordinates that paints itself.</summary>
@@ -157,10 +158,10 @@ namespace Northwoods.Go
 
         public bool CanView() => Visible && (mParent == null || mParent.CanView());
 
-        public bool Selectable { get; set; } = true;
+        public virtual bool Selectable { get; set; } = true;
         public bool Movable { get; set; } = true;
         public bool Copyable { get; set; } = true;
-        public bool Deletable { get; set; } = true;
+        public virtual bool Deletable { get; set; } = true;
         public bool Resizable { get; set; } = true;
         public bool Reshapable { get; set; } = true;
         public bool Editable { get; set; }
@@ -209,7 +210,7 @@ namespace Northwoods.Go
         /// <summary>What a drag of this object moves: its node when it <see cref="DragsNode"/>, else itself.</summary>
         public virtual GoObject DraggingObject => DragsNode && ParentNode is GoObject node ? node : this;
 
-        public bool CanCopy() => Copyable && (mParent == null || mParent.CanCopy());
+        public virtual bool CanCopy() => Copyable && (mParent == null || mParent.CanCopy());
         public bool CanDelete() => Deletable && (mParent == null || mParent.CanDelete());
         public bool CanMove() => Movable && (mParent == null || mParent.CanMove());
         public bool CanResize() => Resizable && (mParent == null || mParent.CanResize());
@@ -889,7 +890,8 @@ namespace Northwoods.Go
                 control = (Control)Activator.CreateInstance(ControlType);
                 if (control is IGoControlObject goControl)
                 {
-                    goControl.EditedObject = EditedObject;
+                    goControl.GoControl = this;
+                    goControl.GoView = view;
                 }
                 mControls[view] = control;
                 view.Controls.Add(control);
@@ -936,6 +938,19 @@ namespace Northwoods.Go
         public GoObject GoObject => this;
         public IEnumerable<IGoLink> Links => mLinks.ToArray();
         public int LinksCount => mLinks.Count;
+
+        /// <summary>Whether links may start at this port.</summary>
+        public bool IsValidFrom { get; set; } = true;
+        /// <summary>Whether links may end at this port.</summary>
+        public bool IsValidTo { get; set; } = true;
+        /// <summary>Whether a link may join two ports of the same node.</summary>
+        public bool IsValidSelfNode { get; set; }
+        /// <summary>Whether a second link may join the same two ports.</summary>
+        public bool IsValidDuplicateLinks { get; set; }
+        /// <summary>The spot of the port links leave from.</summary>
+        public int FromSpot { get; set; } = MiddleRight;
+        /// <summary>The spot of the port links arrive at.</summary>
+        public int ToSpot { get; set; } = MiddleLeft;
         public IGoNode Node => Parent?.ParentNode;
         public void AddLink(IGoLink link) { if (!mLinks.Contains(link)) mLinks.Add(link); }
         public void RemoveLink(IGoLink link) => mLinks.Remove(link);
@@ -1004,13 +1019,13 @@ namespace Northwoods.Go
 
         public GoObject GoObject => this;
 
-        public IGoPort FromPort
+        public virtual IGoPort FromPort
         {
             get => mFromPort;
             set { mFromPort?.RemoveLink(this); mFromPort = value; mFromPort?.AddLink(this); UpdateRoute(); }
         }
 
-        public IGoPort ToPort
+        public virtual IGoPort ToPort
         {
             get => mToPort;
             set { mToPort?.RemoveLink(this); mToPort = value; mToPort?.AddLink(this); UpdateRoute(); }

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
+using Northwoods.Go;
 using System.Xml;
 using System.Xml.XPath;
 using RaltaRix;

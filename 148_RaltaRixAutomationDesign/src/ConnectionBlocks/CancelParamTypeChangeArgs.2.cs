@@ -1,5 +1,4 @@
 using RaltaRix.Design;
-using Torrovio.RaltaRix.Design.Data.Entities;
 using System;
 using System.ComponentModel.Design.Serialization;
 

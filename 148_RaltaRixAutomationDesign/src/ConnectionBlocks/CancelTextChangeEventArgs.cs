@@ -1,5 +1,4 @@
 using RaltaRix.Design;
-using Torrovio.RaltaRix.Design.Data.Entities;
 using System.ComponentModel.Design.Serialization;
 
 namespace RaltaRix.Automation.Design.ConnectionBlocks

@@ -23,7 +23,6 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 	using RaltaRix.Solution;
 	using RaltaRix.Utils;
 	using RaltaRix.Utils.Extensions;
-    using RaltaRix.Windows.Forms.Extensions;
     using RaltaRix.Automation.Compilation;
 	using RaltaRix.Automation.Design.Debugging;
     using RaltaRix.Automation.Design.Services;

@@ -11,9 +11,6 @@ using System.Xml.XPath;
 
 using Northwoods.Go;
 
-using RaltaRix.Automation.Serialization;
-using RaltaRix.Automation.Utils;
-using RaltaRix.Automation.Utils.ReflectionTypeDescriptions;
 using RaltaRix.Design;
 using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;

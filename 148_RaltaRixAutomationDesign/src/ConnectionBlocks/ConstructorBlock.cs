@@ -5,14 +5,10 @@ using System.Xml.XPath;
 using Northwoods.Go;
 
 using RaltaRix.Automation.Design;
-using RaltaRix.Automation.Design.BindingPersistence;
 using RaltaRix.Automation.Design.Debugging;
-using RaltaRix.Automation.Utils;
 using RaltaRix.Design;
 using IServiceProvider = System.IServiceProvider;
-using RaltaRix.Testing.BindingTestingFramework;
 using System.Xml;
-using RaltaRix.Automation.Serialization;
 using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Automation.Design.ConnectionBlocks

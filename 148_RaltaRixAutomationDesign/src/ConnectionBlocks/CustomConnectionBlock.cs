@@ -21,7 +21,6 @@ using RaltaRix.Design;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Automation.Design.Services;
-using Torrovio.Constants;
 using Torrovio.Exceptions;
 using MessageBox = System.Windows.Forms.MessageBox;
 using Size = System.Drawing.Size;

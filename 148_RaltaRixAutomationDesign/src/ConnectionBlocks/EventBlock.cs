@@ -11,7 +11,6 @@ using RaltaRix;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Design;
-using RaltaRix.Libraries;
 using RaltaRix.Reflection;
 using RaltaRix.Serialization;
 using RaltaRix.Utils;

@@ -24,7 +24,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
   /// ExitPoint Connection Block
   /// </summary>
   public class ExitPointBlock : RaltaRix.Automation.Design.ConnectionBlocks.BaseEntryPointBlock,
-    RaltaRix.Automation.Design.ConnectionBlocks.IQueryBlockRemove, IObjectPosition
+    RaltaRix.Automation.Design.IQueryBlockRemove, IObjectPosition
   {
     #region fields
 
@@ -428,7 +428,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
     /// force updates in the ParamBlockForm.
     /// </summary>
     /// <returns></returns>
-    protected override ICollection<RaltaRix.Automation.Design.ConnectionBlocks.IConnectionBlock>
+    protected override ICollection<RaltaRix.Automation.Design.IConnectionBlock>
       GetAssociatedBlocks()
     {
       var list = new List<IConnectionBlock>( 1 ) { this };
@@ -446,7 +446,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
     /// <param name="parameterFitting">The parameter fitting.</param>
     /// <returns></returns>
     protected override bool IsAssociatedToParameter(
-      RaltaRix.Automation.Design.ConnectionBlocks.IConnectionBlock block,
+      RaltaRix.Automation.Design.IConnectionBlock block,
       ParamFitting parameterFitting )
     {
       //our exit points should never consider entry points as directly associated because 

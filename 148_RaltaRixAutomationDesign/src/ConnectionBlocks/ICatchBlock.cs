@@ -1,4 +1,3 @@
-using Torrovio.RaltaRix.Design.Data.Entities;
 using System.Collections.Generic;
 
 namespace RaltaRix.Automation.Design.ConnectionBlocks

@@ -1,5 +1,4 @@
 using Northwoods.Go;
-using RaltaRix.Misc;
 using System;
 using System.Drawing;
 

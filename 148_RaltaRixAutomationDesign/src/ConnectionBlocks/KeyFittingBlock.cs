@@ -9,6 +9,7 @@ using System.Drawing.Drawing2D;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
+using Northwoods.Go;
 
 namespace RaltaRix.Automation.Design.ConnectionBlocks
 {

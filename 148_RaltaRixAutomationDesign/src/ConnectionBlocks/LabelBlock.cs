@@ -240,7 +240,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 		/// Returns the member info that indicates that Run execution has been completed.
 		/// </summary>
 		/// <returns></returns>
-		protected override Reflection.MemberInfo GetExecutionMember()
+		protected override System.Reflection.MemberInfo GetExecutionMember()
 		{
 			return typeof(LabelHost).GetEvent("Complete");
 		}

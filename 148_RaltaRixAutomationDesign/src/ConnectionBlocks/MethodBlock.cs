@@ -121,11 +121,11 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 		/// <param name="inPort"></param>
 		/// <param name="memberComponentId"></param>
 		/// <returns></returns>
-		public override IConnectionPort GetPort(string memberName, Reflection.MemberTypes memberType, bool inPort, ComponentIdentity memberComponentId)
+		public override IConnectionPort GetPort(string memberName, System.Reflection.MemberTypes memberType, bool inPort, ComponentIdentity memberComponentId)
 		{
 			var retVal = base.GetPort(memberName, memberType, inPort, memberComponentId);
 
-			if (retVal == null && memberType == Reflection.MemberTypes.Property)
+			if (retVal == null && memberType == System.Reflection.MemberTypes.Property)
 			{
 				//dynamic params param don't work off this particular code path since they have dynamic memberinfos
 				//instead match on the alias names of the fittings
@@ -133,7 +133,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 				{
 					if (inPort)
 					{
-						if (fittingBlock.InMemberInfo is IMutableMember && fittingBlock.InMemberInfo.MemberType == Reflection.MemberTypes.Property)
+						if (fittingBlock.InMemberInfo is IMutableMember && fittingBlock.InMemberInfo.MemberType == System.Reflection.MemberTypes.Property)
 						{
 							if (((IMutableMember)fittingBlock.InMemberInfo).AliasName == memberName)
 							{
@@ -144,7 +144,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 					}
 					else
 					{
-						if (fittingBlock.OutMemberInfo is IMutableMember && fittingBlock.OutMemberInfo.MemberType == Reflection.MemberTypes.Property &&
+						if (fittingBlock.OutMemberInfo is IMutableMember && fittingBlock.OutMemberInfo.MemberType == System.Reflection.MemberTypes.Property &&
 							((IMutableMember)fittingBlock.OutMemberInfo).AliasName == memberName)
 						{
 							retVal = fittingBlock.OutPort;
@@ -206,7 +206,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 		/// </summary>
 		private void OnMemberChanged(object sender, MemberChangedEventArgs e)
 		{
-			if (e.OldMemberInfo != (Reflection.MemberInfo)mConnectableMethod.Method) 
+			if (e.OldMemberInfo != (System.Reflection.MemberInfo)mConnectableMethod.Method) 
 			{
 				return;
 			}
@@ -221,7 +221,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 				
 				if (fitting.InPort?.MemberInfo is DynamicPropertyInfo)
 				{
-					Reflection.MemberInfo updatedProperty = mConnectableMethod.DynamicMembers.GetProperty(fitting.InPort.MemberInfo.Name);
+					System.Reflection.MemberInfo updatedProperty = mConnectableMethod.DynamicMembers.GetProperty(fitting.InPort.MemberInfo.Name);
 					if (updatedProperty == null)
 					{
 						throw new ApplicationException("MethodBlock unable to get property for param: '" + fitting.InPort.MemberInfo.Name + "'");
@@ -233,7 +233,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 				//same for out ports but these would only be assets that output data.
 				if (fitting.OutPort?.MemberInfo is DynamicPropertyInfo)
 				{
-					Reflection.MemberInfo updatedProperty = mConnectableMethod.DynamicMembers.GetProperty(fitting.OutPort.MemberInfo.Name);
+					System.Reflection.MemberInfo updatedProperty = mConnectableMethod.DynamicMembers.GetProperty(fitting.OutPort.MemberInfo.Name);
 					if (updatedProperty == null)
 					{
 						throw new ApplicationException("MethodBlock unable to get property for param: '" + fitting.OutPort.MemberInfo.Name + "'");

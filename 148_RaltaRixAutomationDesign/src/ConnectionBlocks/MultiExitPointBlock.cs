@@ -19,9 +19,9 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 		/// Returns the member info that indicates that Run execution has been completed.
 		/// </summary>
 		/// <returns></returns>
-		protected override Reflection.MemberInfo GetExecutionMember()
+		protected override System.Reflection.MemberInfo GetExecutionMember()
 		{
-			return typeof(ExitPoint).GetMethod("DoWork", Reflection.BindingFlags.Public | Reflection.BindingFlags.Instance);
+			return typeof(ExitPoint).GetMethod("DoWork", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
 		}
 	}
 }
