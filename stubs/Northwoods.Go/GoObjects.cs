@@ -1148,6 +1148,13 @@ namespace Northwoods.Go
 
         public GoObject Background => mBackground;
 
+        /// <summary>The text of the comment.</summary>
+        public virtual string Text
+        {
+            get => Label?.Text;
+            set { if (Label != null) Label.Text = value; }
+        }
+
         public Pen Pen
         {
             get => (mBackground as GoShape)?.Pen;

@@ -38,6 +38,7 @@ namespace RaltaRix.Automation.Design
         private const string ASYNCHRONOUS_ATTRIB = "Asynchronous";
         private const string LOG_BEFORE_ATTRIB = "LogBeforeExecution";
         private const string LOG_AFTER_ATTRIB = "LogAfterExecution";
+        private const string LINK_POINTS = "LinkPoints";
 
         private int mIgnoreChangesCount;
         private BreakpointStyle mBreakpointStyle = BreakpointStyle.None;
@@ -358,6 +359,15 @@ namespace RaltaRix.Automation.Design
             if (!string.IsNullOrEmpty(LogAfterExecution)) element.SetAttribute(LOG_AFTER_ATTRIB, LogAfterExecution);
             element.AppendChild(SerializePort(document, FROM_NODE, SourcePort));
             element.AppendChild(SerializePort(document, TO_NODE, TargetPort));
+            XmlElement points = document.CreateElement(LINK_POINTS);
+            var converter = new PointConverter();
+            foreach (PointF point in LinkPoints)
+            {
+                XmlElement pointElement = document.CreateElement("Point");
+                pointElement.SetAttribute("value", converter.ConvertToInvariantString(Point.Round(point)));
+                points.AppendChild(pointElement);
+            }
+            element.AppendChild(points);
             return element;
         }
 
@@ -367,12 +377,9 @@ namespace RaltaRix.Automation.Design
             if (port == null) return element;
             var block = port.ConnectionBlock;
             element.SetAttribute(PART_ID_ATTRIB, XmlConvert.ToString(block?.PartID ?? -1));
-            if (!ComponentIdentity.IsNullOrEmpty(port.ConnectableId))
-                element.SetAttribute(CONNECTABLE_ID_ATTRIB, port.ConnectableId.ToString());
-            if (!ComponentIdentity.IsNullOrEmpty(port.MemberComponentId))
-                element.SetAttribute(MEMBER_COMP_ID_ATTRIB, port.MemberComponentId.ToString());
-            if (port.MemberInfo != null)
-                element.SetAttribute(PORT_TYPE_ATTRIB, port.MemberInfo.MemberType.ToString());
+            element.SetAttribute(CONNECTABLE_ID_ATTRIB, port.ConnectableId.ToString());
+            element.SetAttribute(MEMBER_COMP_ID_ATTRIB, (port.MemberComponentId ?? ComponentIdentity.Empty).ToString());
+            element.SetAttribute(PORT_TYPE_ATTRIB, (port.MemberInfo?.MemberType ?? MemberTypes.Property).ToString());
             element.SetAttribute(PORT_NAME_ATTRIB, port.MemberName);
             if (port is DecisionEventPort decisionPort)
             {
@@ -420,6 +427,18 @@ namespace RaltaRix.Automation.Design
             finally
             {
                 EndIgnoreChanges();
+            }
+            XPathNavigator points = navigator.SelectSingleNode(LINK_POINTS);
+            if (points != null)
+            {
+                var converter = new PointConverter();
+                var list = new List<PointF>();
+                foreach (XPathNavigator point in points.SelectChildren(XPathNodeType.Element))
+                {
+                    string text = point.GetAttribute("value", string.Empty);
+                    if (!string.IsNullOrEmpty(text)) list.Add((Point)converter.ConvertFromInvariantString(text));
+                }
+                if (list.Count >= 2) SetPoints(list.ToArray());
             }
             SetLineStyle();
         }

@@ -64,6 +64,9 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             set { mBorderWidth = value; mRect.Pen = value > 0 ? new Pen(mBorderColor, value) : null; }
         }
 
+        /// <summary>The automation diagram the block stands in.</summary>
+        public AutomationDocument AutomationDocument => Document as AutomationDocument;
+
         /// <summary>Lays the block out at its best width.</summary>
         public virtual void Layout()
         {
