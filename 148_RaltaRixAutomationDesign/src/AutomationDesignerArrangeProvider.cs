@@ -104,7 +104,7 @@ namespace RaltaRix.Automation.Design
 			{
 				Cleanup();
 				if (mFitToView)
-					mAutomationDesignerControl.FitToView();
+					((IAutomationView)mAutomationDesignerControl).FitToView();
 			}
 		}
 

@@ -6,9 +6,7 @@ using System.Drawing.Design;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using RaltaRix.Automation.Design.DesignTimeTypes;
 using RaltaRix.Design;
-using RaltaRix.Text;
 using RaltaRix.Utils.Extensions;
 using Northwoods.Go;
 

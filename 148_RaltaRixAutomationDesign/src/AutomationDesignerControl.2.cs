@@ -15,7 +15,6 @@ using Northwoods.Go;
 using RaltaRix;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Design.ConnectionBlocks;
-using RaltaRix.Automation.Design.RaltaRixAdapterService;
 using RaltaRix.Automation.Design.Services;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
@@ -654,8 +653,6 @@ namespace RaltaRix.Automation.Design
         public bool ArrangeEntryExitBlocks { get; set; }
 
         public AutoArrangeOptions ArrangeOption { get; set; }
-
-        public bool FitToView { get; set; }
 
         public bool IsReadOnly { get { return mIsReadOnly; } }
 

@@ -3,7 +3,6 @@ using Northwoods.Go.Layout;
 using RaltaRix;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using RaltaRix.Design;
-using RaltaRix.ImportAndExport;
 using RaltaRix.Reflection;
 using RaltaRix.Services;
 using RaltaRix.Utils;

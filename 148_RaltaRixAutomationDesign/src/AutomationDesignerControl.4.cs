@@ -17,7 +17,6 @@ using System.Windows.Forms.Design;
 
 using Northwoods.Go;
 using RaltaRix.Automation.Design.ConnectionBlocks;
-using RaltaRix.Automation.Design.Legacy;
 using RaltaRix.Design;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
@@ -29,16 +28,10 @@ using Torrovio.Shared;
 using Torrovio.RaltaRix.Design;
 using System.Windows.Forms.Design.Behavior;
 using RaltaRix.DynamicMembers;
-using Torrovio.RaltaRix.Design.PdcModels;
 
-using Torrovio.RaltaRix.Automation;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design.Models;
-using Torrovio.RaltaRix.UICommon.Design.Commprehensions;
-using Torrovio.RaltaRix.UICommon.Design.Schema;
 using System.Windows.Threading;
-using RaltaRix.Automation.Design.Events;
-using RaltaRix.Automation.Design.ConnectionBlocks.Legacy;
 using RaltaRix.Automation.Design.Services;
 using MouseButtons = System.Windows.Forms.MouseButtons;
 using Point = System.Drawing.Point;

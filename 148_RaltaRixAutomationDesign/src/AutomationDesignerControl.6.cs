@@ -15,13 +15,9 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Reflection;
 using RaltaRix.Automation.Design.ConnectionBlocks;
-using RaltaRix.Automation.Design.Logging;
 using RaltaRix.Diagnostics;
 using Torrovio.RaltaRix.Design;
-using Torrovio.RaltaRix.Expressions.Parser;
 using Torrovio.RaltaRix.Services;
-using Torrovio.RaltaRix.Expressions;
-using Torrovio.RaltaRix.Automation.Design.Dialogs;
 
 namespace RaltaRix.Automation.Design
 {

@@ -7,7 +7,6 @@ using RaltaRix.ComponentModel;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Reflection;
-using RaltaRix.UI;
 using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix.Design;

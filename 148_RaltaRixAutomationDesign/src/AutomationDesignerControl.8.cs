@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
-using RaltaRix.Automation.Design.DynamicUI.Properties;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Reflection;
@@ -20,7 +19,6 @@ using System.ComponentModel.Design;
 using System.ComponentModel;
 using RaltaRix.Automation.Design.Services;
 using Torrovio.RaltaRix.Design;
-using ConnectionPoints = RaltaRix.Automation.Design.DynamicUI.Data.ConnectionPoints;
 using Size = System.Drawing.Size;
 
 namespace RaltaRix.Automation.Design;

@@ -1,6 +1,5 @@
 using Northwoods.Go;
 using RaltaRix.Automation.Design.Properties;
-using RaltaRix.Automation.Design.UndoAction;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.DynamicMembers;

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using RaltaRix.Automation.Design.ConnectionBlocks;
-using IConnectionBlockHostSite=RaltaRix.Automation.Design.ConnectionBlocks.IConnectionBlockHostSite;
 using DecisionBlock=RaltaRix.Automation.Design.ConnectionBlocks.DecisionBlock;
 
 namespace RaltaRix.Automation.Design
@@ -27,7 +26,7 @@ namespace RaltaRix.Automation.Design
     /// <param name="initialCreate">
     /// Whether the instance is being created for the first time.
     /// </param>
-    public override void Initialize(RaltaRix.Automation.Design.IConnectableHost connectableHost, IServiceProvider serviceProvider, bool initialCreate)
+    public override void Initialize(IConnectableHost connectableHost, IServiceProvider serviceProvider, bool initialCreate)
     {
       Type type = typeof(ConnectableBoolDecision);
       base.InitHost(connectableHost, serviceProvider, type, initialCreate);

@@ -5,10 +5,8 @@ using RaltaRix;
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
 using RaltaRix.Automation;
-using RaltaRix.Automation.Serialization;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using RaltaRix.Automation.Design.Services;
-using RaltaRix.Automation.Design.UITypeEditors;
 
 namespace RaltaRix.Automation.Design
 {

@@ -5,8 +5,6 @@ using RaltaRix.Design;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using RaltaRix.Automation.Design.Services;
-using RaltaRix.Automation.Design.UITypeEditors;
-using RaltaRix.Automation.Serialization;
 
 namespace RaltaRix.Automation.Design
 {

@@ -1,5 +1,4 @@
 using RaltaRix.Design;
-using RaltaRix.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,3 +1,5 @@
+using Northwoods.Go;
+
 namespace RaltaRix.Automation.Design
 {
     public interface IContextMenuProvider

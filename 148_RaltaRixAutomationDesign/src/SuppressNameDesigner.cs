@@ -11,12 +11,9 @@ using System.ComponentModel.Design.Serialization;
 
 using Northwoods.Go;
 using RaltaRix.Automation.Attributes;
-using RaltaRix.Automation.Design.Controls;
 using RaltaRix.Utils;
 using RaltaRix.Automation;
-using RaltaRix.Automation.Serialization;
 using RaltaRix.Automation.Variables;
-using RaltaRixIcons = RaltaRix.Automation.Attributes.Icons;
 
 namespace RaltaRix.Automation.Design
 {

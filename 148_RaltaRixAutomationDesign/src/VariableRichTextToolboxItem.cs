@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
 using RaltaRix;
-using RaltaRix.Variables;
 using RaltaRix.Design;
 
 namespace RaltaRix.Automation.Design

@@ -1103,8 +1103,24 @@ namespace Northwoods.Go
         }
     }
 
+    /// <summary>A node that holds other objects (a group); collapsing hides its members.</summary>
     public class GoSubGraph : GoNode
     {
+        public string Text { get; set; } = string.Empty;
+
+        public bool IsExpanded { get; private set; } = true;
+
+        public virtual void Expand()
+        {
+            IsExpanded = true;
+            foreach (var child in this) child.Visible = true;
+        }
+
+        public virtual void Collapse()
+        {
+            IsExpanded = false;
+            foreach (var child in this) child.Visible = false;
+        }
     }
 
     /// <summary>A note with a background shape and a label.</summary>

@@ -429,6 +429,17 @@ namespace Northwoods.Go
         private void OnDocumentChanged(object sender, EventArgs e) => Invalidate();
 
         public GoSelection Selection { get; }
+
+        /// <summary>The cursor the view shows when no tool sets another.</summary>
+        public new Cursor DefaultCursor { get; set; } = Cursors.Default;
+
+        /// <summary>Selects every selectable top-level object of the document.</summary>
+        public virtual void SelectAll()
+        {
+            Selection.Clear();
+            foreach (var obj in Document)
+                if (obj.CanSelect()) Selection.Add(obj);
+        }
         public GoInputEventArgs LastInput { get; private set; } = new GoInputEventArgs();
         public HScrollBar HorizontalScrollBar { get; }
         public VScrollBar VerticalScrollBar { get; }

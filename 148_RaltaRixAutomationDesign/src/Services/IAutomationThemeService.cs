@@ -2,9 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using RaltaRix.Visual.Blocks;
-using RaltaRix.Automation.Design.Blocks;
-using RaltaRix.Automation.Design.Designers;
 
 namespace RaltaRix.Automation.Design.Services
 {

@@ -1,4 +1,3 @@
-using RaltaRix.Automation.Design.Designers;
 namespace RaltaRix.Automation.Design.Services
 {
 	public interface IBlockArranger

@@ -1,5 +1,3 @@
-using RaltaRix.Automation.Design.Blocks;
-using RaltaRix.Density;
 
 using RaltaRix.Design;
 
