@@ -934,6 +934,11 @@ namespace Northwoods.Go
         }
 
         public GoObject GoObject => this;
+        /// <summary>Whether a link may start here, end here, join this port's own node, or double an existing link.</summary>
+        public bool IsValidFrom { get; set; } = true;
+        public bool IsValidTo { get; set; } = true;
+        public bool IsValidSelfNode { get; set; }
+        public bool IsValidDuplicateLinks { get; set; }
         public IEnumerable<IGoLink> Links => mLinks.ToArray();
         public int LinksCount => mLinks.Count;
         public IGoNode Node => Parent?.ParentNode;
@@ -997,12 +1002,13 @@ namespace Northwoods.Go
     }
 
     /// <summary>A line from one port to another.</summary>
-    public class GoLink : GoStroke, IGoLink
+    public class GoLink : GoStroke, IGoLink, IGoIdentifiablePart
     {
         private IGoPort mFromPort;
         private IGoPort mToPort;
 
         public GoObject GoObject => this;
+        public int PartID { get; set; } = -1;
 
         public IGoPort FromPort
         {

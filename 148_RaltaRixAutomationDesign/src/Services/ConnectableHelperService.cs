@@ -78,8 +78,8 @@ namespace RaltaRix.Automation.Design.Services
             var connectionBlockColorAttribute = connectableHost.GetType().GetCustomAttribute<ConnectionBlockColorAttribute>(true);
 
             // Unlike GetDesigner, a missing attribute is not an error here; the host gets
-            // Undefined.
-            if (connectionBlockColorAttribute == null) return ConnectionBlockColor.Undefined;
+            // Default.
+            if (connectionBlockColorAttribute == null) return ConnectionBlockColor.Default;
 
             return connectionBlockColorAttribute.ColorType;
         }

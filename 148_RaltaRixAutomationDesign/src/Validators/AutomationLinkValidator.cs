@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.IO;
 using System.Xml;
+using System.Reflection;
 using System.Xml.XPath;
 
 using Northwoods.Go;
