@@ -936,11 +936,6 @@ namespace Northwoods.Go
         }
 
         public GoObject GoObject => this;
-        /// <summary>Whether a link may start here, end here, join this port's own node, or double an existing link.</summary>
-        public bool IsValidFrom { get; set; } = true;
-        public bool IsValidTo { get; set; } = true;
-        public bool IsValidSelfNode { get; set; }
-        public bool IsValidDuplicateLinks { get; set; }
         public IEnumerable<IGoLink> Links => mLinks.ToArray();
         public int LinksCount => mLinks.Count;
 
