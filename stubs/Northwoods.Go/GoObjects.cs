@@ -1012,12 +1012,13 @@ namespace Northwoods.Go
     }
 
     /// <summary>A line from one port to another.</summary>
-    public class GoLink : GoStroke, IGoLink
+    public class GoLink : GoStroke, IGoLink, IGoIdentifiablePart
     {
         private IGoPort mFromPort;
         private IGoPort mToPort;
 
         public GoObject GoObject => this;
+        public int PartID { get; set; } = -1;
 
         public virtual IGoPort FromPort
         {
