@@ -16,7 +16,10 @@ namespace Torrovio.RaltaRix
         Scoped = 6,
         Unscoped = 1,
         Application = 2,
-        AutomationSet = 4
+        AutomationSet = 4,
+
+        // Runs wherever the runtime calls it (the StartMyDay control service): the evaluator reads it as All.
+        Runtime = All
     }
 
     /// <summary>

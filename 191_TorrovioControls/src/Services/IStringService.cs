@@ -39,10 +39,10 @@ namespace Torrovio.Controls.Services {
         string[] Split(string valueToSplit, string delim, System.StringSplitOptions splitOptions);
         string[] Split(string valueToSplit, string delim, int count, System.StringSplitOptions splitOptions);
         string[] Split(string valueToSplit, int count, System.StringSplitOptions splitOptions, params string[] delim);
-        [RaltaRix.TypeManagement.MemberVisibility(RaltaRix.TypeManagement.MemberVisibilityLevel.Hidden)]
+        [global::RaltaRix.TypeManagement.MemberVisibility(global::RaltaRix.TypeManagement.MemberVisibilityLevel.Hidden)]
         string Join(string sep, System.Collections.IList stringList);
         string Join(string sep, System.Collections.Generic.IEnumerable<string> stringList);
-        [RaltaRix.TypeManagement.MemberVisibility(RaltaRix.TypeManagement.MemberVisibilityLevel.Hidden)]
+        [global::RaltaRix.TypeManagement.MemberVisibility(global::RaltaRix.TypeManagement.MemberVisibilityLevel.Hidden)]
         string Join(string sep, System.Collections.IList stringList, int first, int count);
         string Join(string sep, System.Collections.Generic.IEnumerable<string> stringList, int first, int count);
         bool IsNullOrEmpty(string stringValue);

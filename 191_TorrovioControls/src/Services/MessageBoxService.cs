@@ -45,7 +45,7 @@ namespace Torrovio.Controls.Services
             return MessageBox(topMost, message, caption, MessageBoxButtons.OK);
         }
 
-        [RecordingManualStepParameter("topMost", true)]
+        [RecordingManualStepParameter("topMost", true, false)]
         public DialogResult MessageBox(bool topMost, string message, string caption, MessageBoxButtons buttons)
         {
             return MessageBox(topMost, message, caption, buttons, MessageBoxIcon.Information);

@@ -1,5 +1,4 @@
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Implementation;
 using System;
 using System.Drawing;
 using System.Text.RegularExpressions;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Drawing;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Implementation;
 using Torrovio.RaltaRix.Services;
 using Torrovio.RaltaRix.Settings;
 

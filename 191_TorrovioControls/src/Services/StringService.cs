@@ -1,6 +1,8 @@
 namespace Torrovio.Controls.Services;
 
 using System.Collections;
+using System.Drawing;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Torrovio.Controls.Extensions;

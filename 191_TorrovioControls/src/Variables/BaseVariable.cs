@@ -10,7 +10,7 @@ namespace Torrovio.Controls.Variables
     [DesignerCategory("Code")]
     [Variable]
     [Sensitive]
-    public class BaseVariable<T> : Component, IBaseVariable
+    public class BaseVariable<T> : System.ComponentModel.Component, IBaseVariable
     {
         protected readonly object mValueLock = new object();
 
@@ -19,7 +19,7 @@ namespace Torrovio.Controls.Variables
 
         protected T mValue;
         public virtual event EventHandler<ValueChangedEventArgs<T>> ValueChanged;
-        [Encryption(EncryptionMethod.AesSymmetricKey),
+        [Encryption(EncryptionMethod.Aes),
         MemberVisibility(MemberVisibilityLevel.TheWorld),
         Sensitive,
         RefreshProperties(RefreshProperties.All), 

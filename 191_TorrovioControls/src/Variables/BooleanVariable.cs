@@ -7,7 +7,7 @@ namespace Torrovio.Controls.Variables
 {
 	[ToolboxBitmap(typeof(BooleanVariable), "ConnectableVariable.ico")]
 	[ToolboxItem(false)]
-    [ToolboxItemFilter(typeof(global::RaltaRix.Automation.Automator).FullName, ToolboxItemFilterType.Require)]
+    [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
     [DesignName("Bool")]
 	[DefaultConnectableMember("Value", System.Reflection.MemberTypes.Property)]
 	[StartingMember("Value", System.Reflection.MemberTypes.Property)]

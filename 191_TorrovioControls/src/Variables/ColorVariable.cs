@@ -8,7 +8,7 @@ namespace Torrovio.Controls.Variables
 
     [ToolboxBitmap(typeof(ColorVariable), "ConnectableVariable.ico")]
     [ToolboxItem(false)]
-    [ToolboxItemFilter(typeof(global::RaltaRix.Automation.Automator).FullName, ToolboxItemFilterType.Require)]
+    [ToolboxItemFilter("RaltaRix.Automation.Automator", ToolboxItemFilterType.Require)]
     [DesignName("Color")]
     [DefaultConnectableMember("Value", System.Reflection.MemberTypes.Property)]
     [StartingMember("Value", System.Reflection.MemberTypes.Property)]

@@ -13,7 +13,7 @@ public class StatusStripCollectionItemTypeAttribute : Cfg
 {
 	public StatusStripCollectionItemTypeAttribute() : base(typeof(ToolStripItem)) { }
 
-	public override Type[] GetItemNewTypes()
+	public override System.Collections.Generic.IEnumerable<Type> GetItemNewTypes()
 	{
 		var newItemTypes = new Type[]
 		{

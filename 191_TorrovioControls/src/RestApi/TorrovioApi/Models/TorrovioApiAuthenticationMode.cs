@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Torrovio.Controls.RestApi.TorrovioApi.Models;
 
-[ExcludeFromCodeCoverage]
 public enum TorrovioApiAuthenticationMode
 {
 	Basic = 0,

@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 namespace Torrovio.Controls.RestApi.TorrovioApi.V2.DigitalExperience.Models;
 
 [SuppressMessage("Sonar", "S101", Justification = "Enum should match assessor naming")]
-[ExcludeFromCodeCoverage]
 [Serializable]
 public enum AttachmentCategoryType
 {
