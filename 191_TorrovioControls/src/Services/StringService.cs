@@ -935,7 +935,7 @@ public class StringService : IStringService
 		// Randomly pick the options that must be represented.
 		for (int i = 1; i < characters.Count; i++)
 		{
-			int random = RandomNumberGenerator.GetInt32(options.Length);
+			int random = GetInt32(options.Length);
 			// Linear probing wraps from the last slot to slot 0. It always finds a free slot,
 			// because at most three of the six are filled.
 			while (options[random] != 0)
@@ -954,10 +954,28 @@ public class StringService : IStringService
 		for (int i = 0; i < length; i++)
 		{
 			char[] appendFrom = characters[(int)options[i % options.Length]];
-			int index = RandomNumberGenerator.GetInt32(appendFrom.Length);
+			int index = GetInt32(appendFrom.Length);
 			password[i] = appendFrom[index];
 		}
 		return new string(password);
+	}
+
+	// net48 has no RandomNumberGenerator.GetInt32: a uniform draw from 0 to toExclusive - 1, dropping
+	// the top values that would favour the low numbers.
+	private static int GetInt32(int toExclusive)
+	{
+		using (var rng = RandomNumberGenerator.Create())
+		{
+			uint limit = uint.MaxValue - uint.MaxValue % (uint)toExclusive;
+			var bytes = new byte[4];
+			uint value;
+			do
+			{
+				rng.GetBytes(bytes);
+				value = BitConverter.ToUInt32(bytes, 0);
+			} while (value >= limit);
+			return (int)(value % (uint)toExclusive);
+		}
 	}
 
 	/// <summary>

@@ -27,7 +27,10 @@ namespace Torrovio.RaltaRix.Services
     {
         Studio,
         Runtime,
-        Tools
+        Tools,
+
+        // The IE user desktop (UD) container the StartMyDay control service checks for; no container here reports it.
+        IEUserDesktop
     }
 
     /// <summary>
