@@ -9,6 +9,8 @@ namespace RaltaRix.Automation
 		Object = 4,
 		EditableDropDown = 5,
 		Boolean = 6,
+		// The unit test results' message fitting: edited in a plain text box.
+		DefaultTextBox = 7,
 	}
 
 }

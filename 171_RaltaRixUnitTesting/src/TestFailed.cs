@@ -10,7 +10,6 @@ using RaltaRix;
 using RaltaRix.Design;
 using RaltaRix.Automation;
 using RaltaRix.Collections;
-using RaltaRix.Utils.Helpers;
 
 namespace RaltaRix.UnitTesting
 {

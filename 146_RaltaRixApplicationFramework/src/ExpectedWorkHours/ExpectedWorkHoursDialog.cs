@@ -9,6 +9,7 @@ using RaltaRix.Diagnostics;
 using Control=System.Windows.Forms.Control;
 using Size = System.Drawing.Size;
 using Timer = System.Threading.Timer;
+using StyleHelper = Torrovio.RpaService.Tools.StyleHelper;
 
 namespace RaltaRix.ApplicationFramework.ExpectedWorkHours
 {

@@ -12,7 +12,9 @@ namespace Torrovio.RaltaRix.Services
         NotTesting,
         Testing,
         Succeeded,
-        Failed
+        Failed,
+        // Unit testing is running (UnitTestHelper then also loads the adapters automations depend on).
+        UnitTestActive
     }
 
     public interface ITestStatusService
