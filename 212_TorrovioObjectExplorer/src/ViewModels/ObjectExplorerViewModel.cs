@@ -5,25 +5,18 @@ using Torrovio.Design;
 using Torrovio.Core.UI;
 using Torrovio.Core.UI.DragDrop;
 using Torrovio.Core.UI.Services;
-using Torrovio.Design.Extensions;
-using Torrovio.Design.Constants;
-using Torrovio.Design.Extensions.Configuration.ObjectExplorer;
 using Torrovio.Design.Messages;
 using Torrovio.Design.Services;
 using Torrovio.Design.ViewModels;
 using Torrovio.ObjectExplorer.Services;
-using Torrovio.ObjectExplorer.Constants;
-using Torrovio.ObjectExplorer.Messages;
 using Torrovio.ObjectExplorer.Models;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
-using Torrovio.RaltaRix.Design.Constants;
 using Torrovio.RaltaRix.Design.Models;
 using Torrovio.Shared;
 using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Collections;
-using Torrovio.Studio.Shared.Constants;
 using Torrovio.Studio.Shared.Extensions;
 using RaltaRix.Design;
 using System;
@@ -617,7 +610,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 					return Visibility.Collapsed;
 				}
 
-				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.FINDUSAGES))
+				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.FindUsages))
 				{
 					return Visibility.Collapsed;
 				}
@@ -678,7 +671,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 				if (this.SelectedComponent is not null
 					&& this.mObjectExplorerCapabilitiesService is not null
-					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CREATETYPEEXTENSION))
+					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CreateTypeExtension))
 				{
 					return Visibility.Collapsed;
 				}
@@ -715,7 +708,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 				if (this.SelectedComponent is not null
 					&& this.mObjectExplorerCapabilitiesService is not null
-					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CREATECOMPONENTEXTENSION))
+					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.CreateComponentExtension))
 				{
 					return Visibility.Collapsed;
 				}
@@ -864,7 +857,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 					return Visibility.Collapsed;
 				}
 
-				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HIDESHOWOBJECT))
+				if (this.mObjectExplorerCapabilitiesService is not null && !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HideShow))
 				{
 					return Visibility.Collapsed;
 				}
@@ -874,7 +867,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 					return Visibility.Collapsed;
 				}
 
-				if (this.SelectedComponent is IHideableControl && this.mDesignComponentKind == DesignComponentKind.Palette)
+				if (this.SelectedComponent is IHideableControl && this.mDesignComponentKind == DesignComponentKind.Adapter)
 				{
 					return Visibility.Visible;
 				}
@@ -895,14 +888,14 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 				if (this.SelectedComponent is not null
 					&& this.mObjectExplorerCapabilitiesService is not null
-					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HIDESHOWOBJECT))
+					&& !this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.HideShow))
 				{
 					return Visibility.Collapsed;
 				}
 
 				if (this.SelectedComponent is IHideableControl designControl)
 				{
-					if (designControl.PaletteVisibility != PaletteVisibility.hsystem)
+					if (designControl.PaletteVisibility != PaletteVisibility.Default)
 					{
 						return Visibility.Visible;
 					}
@@ -1687,7 +1680,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 				return;
 			}
 
-			if (!this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.SHOWINFORMATIONINPROPERTIESVIEWER))
+			if (!this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.PropertyGridEditor))
 			{
 				this.SetPropertyViewerState(false);
 				return;
@@ -1713,8 +1706,8 @@ namespace Torrovio.ObjectExplorer.ViewModels
 		protected internal void HideShowThisObjectExecute(object parameter)
 		{
 			PaletteVisibility paletteVisibility = this.SelectedItem.HiddenFromPalette
-				? PaletteVisibility.displayforced
-				: PaletteVisibility.hideforced;
+				? PaletteVisibility.AlwaysShow
+				: PaletteVisibility.AlwaysHide;
 
 			this.mObjectExplorer.SetItemHiddenState(this.SelectedItem, paletteVisibility);
 
@@ -1724,7 +1717,7 @@ namespace Torrovio.ObjectExplorer.ViewModels
 
 		protected internal void ResetVisibilityExecute(object parameter)
 		{
-			this.mObjectExplorer.SetItemHiddenState(this.SelectedItem, PaletteVisibility.hsystem);
+			this.mObjectExplorer.SetItemHiddenState(this.SelectedItem, PaletteVisibility.Default);
 
 			this.RaisePropertyChanged(nameof(this.HideShowThisObject));
 			this.RaisePropertyChanged(nameof(this.ResetVisibilityVisibility));
