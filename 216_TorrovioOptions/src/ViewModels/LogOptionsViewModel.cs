@@ -36,7 +36,7 @@ namespace Torrovio.Options.ViewModels
 		public LogOptionsViewModel()
 		{
 			LogLevels       = new ObservableCollection<LogLevel>();
-			CategoriesModel = new List<LogCategoryModel> { new("Test 1", LogLevel.Information), new("Test 2", LogLevel.Warning) };
+			CategoriesModel = new List<LogCategoryModel> { new("Test 1", LogLevel.Info), new("Test 2", LogLevel.Warn) };
 			mCategories     = new CollectionViewSource { Source = CategoriesModel };
 		}
 
@@ -123,7 +123,7 @@ namespace Torrovio.Options.ViewModels
 
 		public void Initialize()
 		{
-			LogLevels = new ObservableCollection<LogLevel> { LogLevel.Undefined, LogLevel.Exception, LogLevel.Error, LogLevel.Warning, LogLevel.Information };
+			LogLevels = new ObservableCollection<LogLevel> { LogLevel.Off, LogLevel.Error, LogLevel.Warn, LogLevel.Info, LogLevel.Debug };
 
 			mLogConfigService.Initialize(GetLogFilePath());
 

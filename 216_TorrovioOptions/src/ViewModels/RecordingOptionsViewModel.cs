@@ -11,7 +11,7 @@ using Torrovio.Studio.UI;
 
 namespace Torrovio.Options.ViewModels
 {
-	[Service(typeof(RecordingOptionsViewModel), strategy: ServiceType.Transient, supportedContainer: SupportedContainers.NoContainer)]
+	[Service(typeof(RecordingOptionsViewModel), ServiceType.Transient, SupportedContainers.NoContainer)]
 	public class RecordingOptionsViewModel : InputValidationProviderBindableBase, IStartupInitialization, IDisposable
 	{
 		private readonly IRecordingOptionsLoaderService mRecordingOptionsLoaderService;

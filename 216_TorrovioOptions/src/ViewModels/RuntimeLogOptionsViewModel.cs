@@ -7,7 +7,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Options.ViewModels
 {
-	[Service(typeof(RuntimeLogOptionsViewModel), strategy: ServiceType.Transient, supportedContainer: SupportedContainers.NoContainer)]
+	[Service(typeof(RuntimeLogOptionsViewModel), ServiceType.Transient, SupportedContainers.NoContainer)]
 	public class RuntimeLogOptionsViewModel : LogOptionsViewModel
 	{
 		[ExcludeFromCodeCoverage]

@@ -64,7 +64,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     {
       this.mComponents = new DisposableCollectionView((IList) new ObservableCollection<IComponent>()
       {
-        (IComponent) new Component()
+        (IComponent) new System.ComponentModel.Component()
       });
     }
 
@@ -120,7 +120,7 @@ namespace Torrovio.PropertyViewer.ViewModels
       }
       if (this.mStateChangeService != null)
       {
-        this.mStateChangeService.StateChanged -= new StateChangeEventHandler(this.StateChangeService_StateChanged);
+        this.mStateChangeService.StateChanged -= new Torrovio.Studio.Shared.StateChangeEventHandler(this.StateChangeService_StateChanged);
         this.mStateChangeService = (IStateChangeService) null;
       }
       if (this.mComponents != null)
@@ -316,6 +316,16 @@ namespace Torrovio.PropertyViewer.ViewModels
       }
     }
 
+    public Visibility EnvironmentOverrideVisibility
+    {
+      get
+      {
+        if (!this.Initialized || !(this.SelectedPropertyInstance is IComponent) || this.SelectedProperty?.PropertyDescriptor == null)
+          return Visibility.Collapsed;
+        return this.mEnvironmentOverrideEditorUIService.CanOverride(this.SelectedProperty.PropertyDescriptor) ? Visibility.Visible : Visibility.Collapsed;
+      }
+    }
+
     public Visibility RemoveFromStandardVisibility
     {
       get
@@ -403,7 +413,7 @@ namespace Torrovio.PropertyViewer.ViewModels
       ((IServiceContainer) this.Container).AddService(typeof (IPropertyViewerUIService), (object) this);
       if (this.mStateChangeService == null)
         return;
-      this.mStateChangeService.StateChanged += new StateChangeEventHandler(this.StateChangeService_StateChanged);
+      this.mStateChangeService.StateChanged += new Torrovio.Studio.Shared.StateChangeEventHandler(this.StateChangeService_StateChanged);
     }
 
     public event VisibilityChangedEventHandler VisibilityChanged;
@@ -422,7 +432,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     public void ShowDesignComponent()
     {
       VisibilityChanged?.Invoke(this, new VisibilityChangedEventArgs(true));
-      this.Mode = PropertyGridMode.Standard;
+      this.Mode = PropertyGridMode.DesignComponent;
       this.ComponentLabel = (string) null;
       this.IsStandardView = this.IsStandardViewSaved;
       this.EnableGrouping = this.EnableGroupingSaved;
@@ -439,9 +449,9 @@ namespace Torrovio.PropertyViewer.ViewModels
       if (string.IsNullOrWhiteSpace(label))
         throw new ArgumentNullException(nameof (label));
       VisibilityChanged?.Invoke(this, new VisibilityChangedEventArgs(true));
-      if (this.Mode == PropertyGridMode.Properties && this.SelectedComponent == component)
+      if (this.Mode == PropertyGridMode.Component && this.SelectedComponent == component)
         return;
-      this.Mode = PropertyGridMode.Properties;
+      this.Mode = PropertyGridMode.Component;
       this.ComponentLabel = label;
       this.IsStandardView = standardView;
       this.EnableGrouping = !alphaSort;
@@ -495,7 +505,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         this.InitialIsEnabled = this.IsEnabled;
       if (this.Visibility != Visibility.Visible)
         return;
-      bool flag = this.SelectedComponent?.Site != null && this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.Highlight);
+      bool flag = this.SelectedComponent?.Site != null && this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.PropertyGridEditor);
       this.IsEnabled = this.InitialIsEnabled && flag;
     }
 
@@ -614,7 +624,7 @@ namespace Torrovio.PropertyViewer.ViewModels
 
     private void OnSelectionChanged(object sender, EventArgs args)
     {
-      if (this.Mode != PropertyGridMode.Standard)
+      if (this.Mode != PropertyGridMode.DesignComponent)
       {
         this.ShowDesignComponent();
       }
@@ -633,7 +643,7 @@ namespace Torrovio.PropertyViewer.ViewModels
 
     private void RefreshVerbs()
     {
-      this.mUiThreadInvoker.ScheduleInvoke((Delegate) new Action(() =>
+      this.mUiThreadInvoker.ScheduleInvoke(new Action(() =>
       {
         this.Verbs.Clear();
         List<DesignerVerb> verbs = this.DesignerVerbService?.Verbs.ToList<DesignerVerb>();

@@ -277,8 +277,8 @@ namespace Torrovio.Studio.UI.Editors.Services
                 var editor = PropertyDescriptor.GetEditor(editorType) as UITypeEditor ??
                              TypeDescriptor.GetEditor(PropertyDescriptor.PropertyType, typeof(UITypeEditor)) as UITypeEditor;
 
-                if (editor is ConvertibleStandardValuesUIEditor)
-                    editor = new ConvertibleStandardValuesUIEditor(service, this);
+                if (editor is StandardValuesUIEditor)
+                    editor = new StandardValuesUIEditor(service, this);
 
                 Editor = editor;
 

@@ -58,7 +58,7 @@ namespace Torrovio.Studio.UI.Editors.ViewModels
         /// <summary>
         /// Gets the standard values of the class
         /// </summary>
-        public TypeConverter.StandardValuesCollection Items => Converter?.GetStandardValues();
+        public TypeConverter.StandardValuesCollection Items => Converter?.GetStandardValues(PropertyDefinition);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DropDownEditorViewModel"/>
