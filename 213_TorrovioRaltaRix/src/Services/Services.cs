@@ -17,7 +17,10 @@ namespace Torrovio.RaltaRix.Services
     public enum AutomationComponentKind
     {
         EntryPoint,
-        ExitPoint
+        ExitPoint,
+        // the toolbox's action change service (254) names these
+        Action,
+        Macro
     }
 
     /// <summary>
@@ -27,7 +30,10 @@ namespace Torrovio.RaltaRix.Services
     {
         Studio,
         Runtime,
-        Tools
+        Tools,
+
+        // The IE user desktop (UD) container the StartMyDay control service checks for; no container here reports it.
+        IEUserDesktop
     }
 
     /// <summary>
