@@ -612,6 +612,58 @@ namespace Torrovio.Controls.RestApi.TorrovioApi.V2.DigitalExperience
             return GetAttachmentList(workPool.Trim() + " " + caseId.Trim(), out attachments, out statusCode, out response);
         }
 
+        [Description("Retrieves list of attachments of a case.")]
+        public bool GetAttachmentList(string caseHandler, out List<Attachment> attachments, out int statusCode, out string response)
+        {
+            if (string.IsNullOrWhiteSpace(caseHandler))
+                throw new ArgumentNullException("caseHandler");
+
+            attachments = null;
+            statusCode = 0;
+            response = null;
+
+            if (!PrepareAuthenticatedClient())
+                return false;
+
+            caseHandler = caseHandler.ToUpper();
+
+            string url = UrlCombine(FormattedServerUrl, "/cases/" + caseHandler + "/attachments");
+
+            mLogger.LogInformation<TorrovioApiAttachments>(RuntimeLoggerConsts.CONTROLS, $"{Site.Name} - Getting attachments of case '{caseHandler}' using API {ApiName}. Request Url: {url}");
+
+            try
+            {
+                mClient.SetAcceptHeader(new[] { HTTP_CONTENT_JSON });
+                var responseMessage = mClient.Get(url);
+
+                statusCode = (int)responseMessage.StatusCode;
+                response = responseMessage.Content.ReadAsStringAsync().Result;
+
+                mLogger.LogInformation<TorrovioApiAttachments>(RuntimeLoggerConsts.CONTROLS, $"{Site.Name} - Finished getting attachments of case '{caseHandler}'. Success: '{responseMessage.IsSuccessStatusCode}'. Status: '{statusCode}'.");
+
+                if (responseMessage.IsSuccessStatusCode)
+                {
+                    attachments = new List<Attachment>();
+
+                    JObject jsonResponse = JObject.Parse(response);
+
+                    JToken attachmentList = jsonResponse.GetValue("attachments");
+
+                    if (attachmentList != null && attachmentList.Any())
+                        attachments = JsonConvert.DeserializeObject<List<Attachment>>(attachmentList.ToString());
+
+                    mLogger.LogInformation<TorrovioApiAttachments>(RuntimeLoggerConsts.CONTROLS, $"{Site.Name} - Case '{caseHandler}' attachment count: '{attachments.Count}'.");
+                }
+
+                return responseMessage.IsSuccessStatusCode;
+            }
+            catch (Exception ex)
+            {
+                mLogger.LogError<TorrovioApiAttachments>(RuntimeLoggerConsts.CONTROLS, ex, Site.Name + " - Exception thrown while getting attachments of case '" + caseHandler + "'.");
+                return false;
+            }
+        }
+
         private bool DownloadFile(string url, string filePath, out int statusCode, out string response)
         {
             statusCode = 0;
