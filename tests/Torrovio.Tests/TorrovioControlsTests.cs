@@ -1,9 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Moq;
+using Torrovio.Controls.RestApi.TorrovioApi.V2.DigitalExperience;
 using Torrovio.Controls.Services;
 using Torrovio.Controls.Variables;
+using Torrovio.Core.Services;
+using Torrovio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -107,6 +117,117 @@ namespace Torrovio.Tests
             }
             Assert.DoesNotContain(service.GeneratePassword(12, false, false, false), c => !char.IsLower(c));
             Assert.Throws<ArgumentException>(() => service.GeneratePassword(5));
+        }
+    
+        /// <summary>
+        /// A plain stand-in for the server's application API: answers "METHOD path" with the status and body
+        /// the test gives (404 otherwise) and records each request with its Authorization header.
+        /// </summary>
+        private sealed class StandInApi : IDisposable
+        {
+            private readonly HttpListener mListener = new();
+            public readonly Dictionary<string, (int Status, string Body)> Routes = new();
+            public readonly List<string> Requests = new();
+            public string Url { get; }
+
+            public StandInApi()
+            {
+                var socket = new TcpListener(IPAddress.Loopback, 0);
+                socket.Start();
+                Url = $"http://127.0.0.1:{((IPEndPoint)socket.LocalEndpoint).Port}";
+                socket.Stop();
+                mListener.Prefixes.Add(Url + "/");
+                mListener.Start();
+                Task.Run(Serve);
+            }
+
+            private async Task Serve()
+            {
+                while (mListener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await mListener.GetContextAsync(); } catch { return; }
+                    using (var reader = new StreamReader(ctx.Request.InputStream)) reader.ReadToEnd();
+                    string key = ctx.Request.HttpMethod + " " + Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath);
+                    lock (Requests) Requests.Add(key + " " + ctx.Request.Headers["Authorization"]);
+                    var (status, body) = Routes.TryGetValue(key, out var route) ? route : (404, "");
+                    byte[] bytes = Encoding.UTF8.GetBytes(body);
+                    ctx.Response.StatusCode = status;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                }
+            }
+
+            public void Dispose() => mListener.Close();
+        }
+
+        private static TorrovioApiAttachments SitedAttachmentsApi(string serverUrl)
+        {
+            var site = new Mock<ISite>();
+            site.Setup(s => s.Name).Returns("attachments1");
+            var logger = new Mock<ILogger>().Object;
+            var client = new HttpClientService();
+            site.Setup(s => s.GetService(typeof(ILogger))).Returns(logger);
+            site.Setup(s => s.GetService(typeof(IHttpClientService))).Returns(client);
+            var api = new TorrovioApiAttachments { Site = site.Object, ServerUrl = serverUrl + "/", UserName = "robot", Password = "secret" };
+            api.OnInitializationComplete(api);
+            return api;
+        }
+
+        [Fact]
+        public void AttachmentsApiUploadsAddsListsAndDownloadsTheFilesOfACase()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "controls-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string upload = Path.Combine(folder, "invoice.txt");
+                File.WriteAllText(upload, "total 42");
+                using var server = new StandInApi();
+                const string v2 = "/api/application/v2";
+                server.Routes["POST " + v2 + "/attachments/upload"] = (201, "{\"ID\":\"up-1\"}");
+                server.Routes["POST " + v2 + "/cases/POOL C-1/attachments"] = (201, "{}");
+                server.Routes["GET " + v2 + "/cases/POOL C-1/attachments"] = (200,
+                    "{\"attachments\":[{\"ID\":\"LINK-ATTACHMENT A\",\"fileName\":\"a\",\"extension\":\"txt\"},"
+                    + "{\"ID\":\"LINK-ATTACHMENT B\",\"fileName\":\"b.csv\",\"extension\":\"csv\"}]}");
+                server.Routes["GET " + v2 + "/attachments/LINK-ATTACHMENT A"] = (200, "first");
+                server.Routes["GET " + v2 + "/attachments/LINK-ATTACHMENT B"] = (200, "x;y");
+                var api = SitedAttachmentsApi(server.Url);
+
+                Assert.True(api.UploadAndAddAttachment("pool", "c-1", upload, null, "Invoice", "File"));
+                Assert.True(api.GetAttachmentList("pool c-1", out var attachments, out int status, out _));
+                Assert.Equal(200, status);
+                Assert.Equal(new[] { "LINK-ATTACHMENT A", "LINK-ATTACHMENT B" }, attachments.Select(a => a.Id));
+                string into = Path.Combine(folder, "out");
+                Assert.True(api.DownloadAllAttachments("pool c-1", into, false, out int count));
+
+                Assert.Equal(2, count);
+                Assert.Equal("first", File.ReadAllText(Path.Combine(into, "a.txt")));
+                Assert.Equal("x;y", File.ReadAllText(Path.Combine(into, "b.csv")));
+                string basic = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("robot:secret"));
+                Assert.All(server.Requests, r => Assert.EndsWith(basic, r));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void AttachmentsApiRefusesMissingFilesUnknownIdsAndCountsFailedDeletes()
+        {
+            using var server = new StandInApi();
+            const string v2 = "/api/application/v2";
+            server.Routes["GET " + v2 + "/cases/C-2/attachments"] = (200,
+                "{\"attachments\":[{\"ID\":\"LINK-ATTACHMENT A\"},{\"ID\":\"LINK-ATTACHMENT B\"}]}");
+            server.Routes["DELETE " + v2 + "/attachments/LINK-ATTACHMENT A"] = (200, "");
+            var api = SitedAttachmentsApi(server.Url);
+
+            Assert.Throws<FileNotFoundException>(() => api.UploadAttachment(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt"), null, out _, out _, out _));
+            Assert.False(api.DeleteAttachment("OTHER-1", "C-2", out _, out _));
+            Assert.False(api.DeleteAllAttachments("c-2", out int deleted));
+            Assert.Equal(1, deleted);
+            Assert.False(SitedAttachmentsApi("").GetAttachmentList("C-2", out _, out _, out _));
         }
     }
 }
