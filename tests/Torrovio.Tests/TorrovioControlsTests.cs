@@ -39,6 +39,21 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void RichTextVariableTurnsPlainTextIntoRtfAndBack()
+        {
+            var variable = new RichTextVariable();
+
+            string rtf = variable.ConvertToRtf("Dear robot");
+            variable.Value = new RichText(rtf);
+
+            Assert.True(variable.IsRtf(rtf));
+            Assert.False(variable.IsRtf("Dear robot"));
+            Assert.Equal("Dear robot", variable.ConvertToString().TrimEnd());
+            Assert.Equal(10, variable.Text.TrimEnd().Length);
+            Assert.Throws<ArgumentNullException>(() => variable.ConvertToRtf(""));
+        }
+
+        [Fact]
         public void DateTimeVariableParsesByCultureAndComparesToOtherDates()
         {
             var variable = new DateTimeVariable();
