@@ -38,7 +38,7 @@ namespace Torrovio.Tests
                 "\tDone = true;" + NL +
                 "\tdecision(Answer)" + NL + "{" + NL +
                 "\t\tcase Yes :" + NL + "{}" + NL +
-                "\t\tdefault :" + NL + "{}" + NL +
+                "\t\tdefault:" + NL + "{}" + NL +
                 "}" + NL +
                 "}",
                 automation.ToString());

@@ -13,9 +13,8 @@ namespace Torrovio.RASL.Syntax
             Colon = new ColonToken();
             Body = body ?? throw new ArgumentNullException(nameof(body));
 
-            // Written out like a case: keyword, space, colon, then a line break before the body.
+            // Written out as keyword, colon, then a line break before the body.
             SyntaxParts.Add(new KeywordSyntax(Keyword.Default));
-            SyntaxParts.AddSpace();
             SyntaxParts.Add(Colon);
             SyntaxParts.Add(TriviaFactory.NewLine);
             SyntaxParts.Add(Body);
