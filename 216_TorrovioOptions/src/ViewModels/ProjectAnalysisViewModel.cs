@@ -37,7 +37,7 @@ namespace Torrovio.Options.ViewModels
 					Code = "code",
 					Description = "description",
 					Name = "name",
-					Severity = ViolationSeverity.ReviewRequired,
+					Severity = ViolationSeverity.Error,
 					Group = "Assets"
 				}
 			};
@@ -78,7 +78,7 @@ namespace Torrovio.Options.ViewModels
 
 			ViolationSeverities = new(new[]
 			{
-				ViolationSeverity.Low, ViolationSeverity.Medium, ViolationSeverity.High, ViolationSeverity.ReviewRequired
+				ViolationSeverity.Ignore, ViolationSeverity.Information, ViolationSeverity.Warning, ViolationSeverity.Error
 			});
 			
 			mViolationNamesModel = new(model.Select(item => (ViolationTypeModel)item.Clone()));
