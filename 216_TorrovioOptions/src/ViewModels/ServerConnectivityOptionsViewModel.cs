@@ -15,7 +15,6 @@ using Torrovio.Core.Extensions;
 using Torrovio.Core.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
-using Torrovio.Core.UI.HostCommunication;
 using Torrovio.Design;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Configuration;
@@ -27,6 +26,8 @@ using Torrovio.Studio.Shared;
 
 using RaltaRix.Server;
 using RaltaRix.Server.Configuration;
+using AuthenticationType = RaltaRix.Server.Configuration.AuthenticationType;
+using IAuthenticationService = Torrovio.RaltaRix.Services.IAuthenticationService;
 
 namespace Torrovio.Options.ViewModels
 {
@@ -38,7 +39,7 @@ namespace Torrovio.Options.ViewModels
     {
         #region Private Fields
 
-        private static readonly ServerType[] mServerTypes = { ServerType.Air, ServerType.RobotExpress };
+        private static readonly ServerType[] mServerTypes = { ServerType.TorrovioDevServer, ServerType.RobotManager };
         private static readonly string[] mAuthenticationTypes = { AUTH_TYPE_BASIC, AUTH_TYPE_IDP, AUTH_TYPE_KERBEROS };
         private static readonly ObservableCollection<string> mProviderTypes = new(new[] { PROVIDER_STS, PROVIDER_ROBOT_MANAGER, PROVIDER_ENTRA_ID, PROVIDER_COMMON });
         private static readonly ObservableCollection<string> mTechnologiesRobotManager = new(new[] { TECH_CERTIFICATE });
@@ -54,7 +55,7 @@ namespace Torrovio.Options.ViewModels
         private readonly IMessageService mMessageService;
         private readonly IAuthenticationService mAuthenticationService;
         private readonly ISettingsManager mSettingsManager;
-        private readonly RaltaRix.Server.IPackageServerClient mPackageServerClient;
+        private readonly global::RaltaRix.Server.IPackageServerClient mPackageServerClient;
         private readonly IProcessingIndicator mProcessingIndicator;
         private readonly IThreadFactory mThreadFactory;
         private readonly IUIThreadInvoker mUIThreadInvoker;
@@ -152,7 +153,7 @@ namespace Torrovio.Options.ViewModels
         [ExcludeFromCodeCoverage]
         public ServerConnectivityOptionsViewModel()
         {
-            SelectedServer = ServerType.RobotExpress;
+            SelectedServer = ServerType.RobotManager;
             ServerEnabled = true;
             ServerUrl = "address";
             ProxyAddress = "proxy address";
@@ -183,7 +184,7 @@ namespace Torrovio.Options.ViewModels
         /// <param name="uiThreadInvoker">Instance of <see cref="IUIThreadInvoker"/>.</param>
         public ServerConnectivityOptionsViewModel(ICommonConfigService commonConfigService, ICommonConfigLoaderService commonConfigLoaderService, IFileService fileService, ILogger logger, IOptionsService optionsService,
             IServerConnectivityOptionsLoaderService serverConnectivityOptionsLoaderService, ICommandFactory commandFactory, IServerConnectionService serverConnectionService, IMessageService messageService, IAuthenticationService authenticationService,
-            ISettingsManager settingsManager, RaltaRix.Server.IPackageServerClient packageServerClient, IProcessingIndicator processingIndicator, IThreadFactory threadFactory, IUIThreadInvoker uiThreadInvoker)
+            ISettingsManager settingsManager, global::RaltaRix.Server.IPackageServerClient packageServerClient, IProcessingIndicator processingIndicator, IThreadFactory threadFactory, IUIThreadInvoker uiThreadInvoker)
         {
             mCommonConfigService = commonConfigService;
             mCommonConfigLoaderService = commonConfigLoaderService;
@@ -519,12 +520,12 @@ namespace Torrovio.Options.ViewModels
         /// <summary>
         /// Gets the enumeration of supported certificate store names.
         /// </summary>
-        public ObservableCollection<StoreName> CertificateStoreNames { get; } = new(Enum.GetValues<StoreName>());
+        public ObservableCollection<StoreName> CertificateStoreNames { get; } = new(Enum.GetValues(typeof(StoreName)).Cast<StoreName>());
 
         /// <summary>
         /// Gets the enumeration of supported certificate store locations.
         /// </summary>
-        public ObservableCollection<StoreLocation> CertificateStoreLocations { get; } = new(Enum.GetValues<StoreLocation>());
+        public ObservableCollection<StoreLocation> CertificateStoreLocations { get; } = new(Enum.GetValues(typeof(StoreLocation)).Cast<StoreLocation>());
 
         /// <summary>
         /// Gets the command to connect to a given server with the current settings.
@@ -734,7 +735,7 @@ namespace Torrovio.Options.ViewModels
 
             IsConnectEnabled = false;
 
-            mProcessingIndicator.Show("Testing server connectivity...", cancel: false);
+            mProcessingIndicator.Show("Testing server connectivity...");
 
             var thread = mThreadFactory.CreateThread(Connect);
             thread.Start();
