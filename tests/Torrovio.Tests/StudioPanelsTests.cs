@@ -125,5 +125,46 @@ namespace Torrovio.Tests
             Assert.Equal(700, ((RecordingSettings)configuration.Saved[typeof(RecordingSettings)]).RecordingActionHoverDelay);
             Assert.True(page.HasErrors);
         }
+            // Options: the runtime's log settings are read from and written back to its XML configuration; with no
+        // configuration file the page has nothing valid to save.
+        [Fact]
+        public void Options_SaveTheRuntimeLogLevels()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            try
+            {
+                string file = System.IO.Path.Combine(folder, "TorrovioRuntimeConfig.xml");
+                System.IO.File.WriteAllText(file,
+                    "<configuration><Logging Enabled=\"false\"/><LogCategories>" +
+                    "<Category name=\"Runtime\" logLevel=\"1\"/><Category name=\"Adapters\" logLevel=\"3\"/>" +
+                    "</LogCategories></configuration>");
+
+                var service = new RuntimeLogConfigService();
+                service.Initialize(file);
+                Assert.True(service.IsValid);
+                Assert.False(service.IsEnabled);
+                Assert.Equal(LogLevel.Error, service.Categories.Single(c => c.Name == "Runtime").LogLevel);
+
+                service.Categories.Single(c => c.Name == "Adapters").LogLevel = LogLevel.Debug;
+                service.IsEnabled = true;
+                service.Save();
+
+                var reread = new RuntimeLogConfigService();
+                reread.Initialize(file);
+                Assert.True(reread.IsEnabled);
+                Assert.Equal(LogLevel.Debug, reread.Categories.Single(c => c.Name == "Adapters").LogLevel);
+                Assert.Equal(LogLevel.Error, reread.Categories.Single(c => c.Name == "Runtime").LogLevel);
+
+                var missing = new RuntimeLogConfigService();
+                missing.Initialize(System.IO.Path.Combine(folder, "none.xml"));
+                Assert.False(missing.IsValid);
+                Assert.Empty(missing.Categories);
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }
