@@ -32,6 +32,7 @@ namespace Northwoods.Go
 
     public interface IGoNode : IGoGraphPart
     {
+        GoObject ParentNode { get; }
         bool Movable { get; set; }
         IEnumerable<IGoLink> SourceLinks { get; }
         IEnumerable<IGoLink> DestinationLinks { get; }
@@ -188,15 +189,15 @@ namespace Northwoods.Go
         public bool IsTopLevel => mParent == null;
 
         /// <summary>The nearest node among this object and its parents.</summary>
-        public IGoNode ParentNode
+        public GoObject ParentNode
         {
             get
             {
                 for (GoObject obj = this; obj != null; obj = obj.mParent)
                 {
-                    if (obj is IGoNode node)
+                    if (obj is IGoNode)
                     {
-                        return node;
+                        return obj;
                     }
                 }
                 return null;
@@ -756,6 +757,8 @@ namespace Northwoods.Go
         public Color BackgroundColor { get; set; } = Color.White;
         public bool TransparentBackground { get; set; } = true;
         public bool AutoResizes { get; set; } = true;
+        /// <summary>True while the node is being set up (layout and change notices wait).</summary>
+        public bool Initializing { get; set; }
         public bool Multiline { get; set; }
         public bool Wrapping { get; set; }
         public float WrappingWidth { get; set; } = 150;
@@ -951,7 +954,7 @@ namespace Northwoods.Go
         public int FromSpot { get; set; } = MiddleRight;
         /// <summary>The spot of the port links arrive at.</summary>
         public int ToSpot { get; set; } = MiddleLeft;
-        public IGoNode Node => Parent?.ParentNode;
+        public IGoNode Node => Parent?.ParentNode as IGoNode;
         public void AddLink(IGoLink link) { if (!mLinks.Contains(link)) mLinks.Add(link); }
         public void RemoveLink(IGoLink link) => mLinks.Remove(link);
 
@@ -1012,8 +1015,11 @@ namespace Northwoods.Go
     }
 
     /// <summary>A line from one port to another.</summary>
-    public class GoLink : GoStroke, IGoLink
+    public class GoLink : GoStroke, IGoLink, IGoIdentifiablePart
     {
+        /// <summary>The id of the link in its document (-1: none yet).</summary>
+        public int PartID { get; set; } = -1;
+
         private IGoPort mFromPort;
         private IGoPort mToPort;
 
@@ -1139,8 +1145,11 @@ namespace Northwoods.Go
     }
 
     /// <summary>A note with a background shape and a label.</summary>
-    public class GoComment : GoGroup
+    public class GoComment : GoGroup, IGoIdentifiablePart
     {
+        /// <summary>The id of the comment in its document (-1: none yet).</summary>
+        public int PartID { get; set; } = -1;
+
         private GoText mLabel;
         private GoObject mBackground;
 

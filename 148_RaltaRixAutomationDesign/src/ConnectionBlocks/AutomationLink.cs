@@ -23,7 +23,7 @@ namespace RaltaRix.Automation.Design
     /// property) carries a value.
     /// </summary>
     [ToolboxItem(false), DesignTimeVisible(false)]
-    public class AutomationLink : GoLink, IAutomationLink, IGoIdentifiablePart, ICustomSerialization, IServiceProvider
+    public class AutomationLink : GoLink, IAutomationLink, ICustomSerialization, IServiceProvider
     {
         // The names the saved links use (the link validator reads the same ones).
         private const string FROM_NODE = "From";
@@ -55,25 +55,29 @@ namespace RaltaRix.Automation.Design
 
         #region Ports and blocks
 
-        public int PartID { get; set; } = -1;
-
         public int LinkPartId => PartID;
 
-        public ConnectionPort FromConnectionPort => FromPort as ConnectionPort;
+        /// <summary>The port the link was drawn from.</summary>
+        public IConnectionPort FromConnectionPort
+        {
+            get { return FromPort as IConnectionPort; }
+            set { FromPort = (IGoPort)value; }
+        }
 
-        public ConnectionPort ToConnectionPort => ToPort as ConnectionPort;
-
-        IConnectionPort IAutomationLink.FromConnectionPort => FromConnectionPort;
-
-        IConnectionPort IAutomationLink.ToConnectionPort => ToConnectionPort;
+        /// <summary>The port the link was drawn to.</summary>
+        public IConnectionPort ToConnectionPort
+        {
+            get { return ToPort as IConnectionPort; }
+            set { ToPort = (IGoPort)value; }
+        }
 
         /// <summary>The out port the link leaves (whichever end it was drawn from).</summary>
         public ConnectionPort SourcePort
         {
             get
             {
-                ConnectionPort from = FromConnectionPort;
-                ConnectionPort to = ToConnectionPort;
+                ConnectionPort from = FromPort as ConnectionPort;
+                ConnectionPort to = ToPort as ConnectionPort;
                 if (from != null && from.InputPort && to != null && !to.InputPort) return to;
                 return from;
             }
@@ -84,8 +88,8 @@ namespace RaltaRix.Automation.Design
         {
             get
             {
-                ConnectionPort from = FromConnectionPort;
-                ConnectionPort to = ToConnectionPort;
+                ConnectionPort from = FromPort as ConnectionPort;
+                ConnectionPort to = ToPort as ConnectionPort;
                 if (from != null && from.InputPort && to != null && !to.InputPort) return from;
                 return to;
             }
@@ -111,7 +115,7 @@ namespace RaltaRix.Automation.Design
         public bool SendPortConnectionEvents { get; private set; }
 
         /// <summary>True while the link is being taken out of the diagram.</summary>
-        public bool IsRemoving { get; private set; }
+        public bool IsRemoving { get; set; }
 
         public bool Asynchronous { get; set; }
 
@@ -120,7 +124,8 @@ namespace RaltaRix.Automation.Design
         public string LogAfterExecution { get; set; }
 
         /// <summary>The designer view the link is shown in.</summary>
-        public AutomationDesignerControl AutomationDesignerControl => (Document as AutomationDocument)?.AutomationDesignerControl;
+        public AutomationDesignerControl AutomationDesignerControl =>
+            (((Document as AutomationDocument)?.Automator as IComponent)?.Site?.GetService(typeof(IAutomationView))) as AutomationDesignerControl;
 
         public PointF[] LinkPoints => Enumerable.Range(0, PointsCount).Select(GetPoint).ToArray();
 
@@ -196,7 +201,7 @@ namespace RaltaRix.Automation.Design
             get
             {
                 return AutomationDesignerControl as IConnectionService
-                    ?? GetService(typeof(IConnectionService)) as IConnectionService;
+                    ?? GetLinkService(typeof(IConnectionService)) as IConnectionService;
             }
         }
 
@@ -248,7 +253,7 @@ namespace RaltaRix.Automation.Design
             if (first == null) return;
 
             ConnectionPort oldTarget = TargetPort;
-            bool forwards = ToConnectionPort == oldTarget;
+            bool forwards = ToPort == oldTarget;
             if (forwards) ToPort = (IGoPort)first.DefaultExecutionInPort;
             else FromPort = (IGoPort)first.DefaultExecutionInPort;
 
@@ -413,10 +418,11 @@ namespace RaltaRix.Automation.Design
             if (to == null)
                 throw new InvalidAutomationLinkException("Tried to deserialize link but could not find To element.");
 
-            IGoPort fromPort = FindPort(from, false);
-            IGoPort toPort = FindPort(to, true);
+            IEnumerable<IConnectionBlock> blocks = FindBlocks(serviceProvider);
+            IGoPort fromPort = FindPort(from, false, blocks);
+            IGoPort toPort = FindPort(to, true, blocks);
             if (fromPort == null || toPort == null)
-                throw new InvalidAutomationLinkException("Could not find the ports of link " + PartID + ".");
+                return; // the document leaves a link whose ports are not found out
 
             BeginIgnoreChanges();
             try
@@ -444,7 +450,7 @@ namespace RaltaRix.Automation.Design
         }
 
         /// <summary>Finds the port a saved end names on the block of its part id, in the document being read.</summary>
-        private IGoPort FindPort(XPathNavigator navigator, bool inPort)
+        private static IGoPort FindPort(XPathNavigator navigator, bool inPort, IEnumerable<IConnectionBlock> blocks)
         {
             string value = navigator.GetAttribute(PART_ID_ATTRIB, string.Empty);
             if (string.IsNullOrEmpty(value)) return null;
@@ -459,18 +465,26 @@ namespace RaltaRix.Automation.Design
             value = navigator.GetAttribute(MEMBER_COMP_ID_ATTRIB, string.Empty);
             if (!string.IsNullOrEmpty(value)) memberComponentId = new ComponentIdentity(value);
 
-            IConnectionBlock block = FindBlock(partId);
+            IConnectionBlock block = blocks.FirstOrDefault(b => b.PartID == partId);
             if (block == null) return null;
             if (!string.IsNullOrEmpty(decisionValue) && block is IDecisionPortBlock decisionBlock)
                 return decisionBlock.GetDecisionPort(parentMember, decisionValue);
             return block.GetPort(memberName, memberType, inPort, memberComponentId) as IGoPort;
         }
 
-        private IConnectionBlock FindBlock(int partId)
+        /// <summary>
+        /// The blocks the link's ends may name: those of its document, else (a link read before it joins one) those of
+        /// the document of the automation being designed.
+        /// </summary>
+        private IEnumerable<IConnectionBlock> FindBlocks(IServiceProvider serviceProvider)
         {
-            IEnumerable<GoObject> objects = (IEnumerable<GoObject>)Parent ?? Document;
-            return objects?.OfType<IConnectionBlock>().FirstOrDefault(b => b.PartID == partId)
-                ?? Document?.OfType<IConnectionBlock>().FirstOrDefault(b => b.PartID == partId);
+            var document = Document as AutomationDocument;
+            if (document == null)
+            {
+                var host = serviceProvider?.GetService(typeof(IDesignerHost)) as IDesignerHost;
+                document = (host?.RootComponent as Automator)?.AutomationDocument as AutomationDocument;
+            }
+            return document?.GetBlocks() ?? Enumerable.Empty<IConnectionBlock>();
         }
 
         #endregion
@@ -486,7 +500,12 @@ namespace RaltaRix.Automation.Design
             Disposed?.Invoke(this, EventArgs.Empty);
         }
 
-        public object GetService(Type serviceType)
+        /// <summary>A service of the link's site, else of the designer view that shows the link.</summary>
+        public object GetService(Type serviceType) => GetLinkService(serviceType);
+
+        public T GetService<T>() where T : class => GetLinkService(typeof(T)) as T;
+
+        private object GetLinkService(Type serviceType)
         {
             if (serviceType == typeof(IServiceProvider)) return this;
             object service = Site?.GetService(serviceType);

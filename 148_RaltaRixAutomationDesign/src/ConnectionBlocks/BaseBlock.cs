@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Linq;
 
 using Northwoods.Go;
@@ -13,11 +14,17 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
     /// </summary>
     public abstract class BaseBlock : RoundableBlock
     {
-        private readonly GoText mLabel;
+        /// <summary>The label the block shows its text in.</summary>
+        protected ExtendedGoText mLabel;
+
+        /// <summary>How the block is highlighted (as the parent or child of the selected block).</summary>
+        protected HighlightType mHighlightType = HighlightType.None;
+
+        private DebugIndicatorStyle mIndicatorStyle = DebugIndicatorStyle.None;
 
         protected BaseBlock()
         {
-            mLabel = new GoText();
+            mLabel = new ExtendedGoText(this);
             mLabel.Selectable = false;
             mLabel.DragsNode = true;
             mLabel.AutoRescales = false;
@@ -27,8 +34,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         /// <summary>The text of the block as named (the label may show another text, an evaluated value).</summary>
         protected string mText;
 
-        /// <summary>The label the block shows its text in.</summary>
-        public GoText Label => mLabel;
+        public ExtendedGoText Label => mLabel;
 
         /// <summary>The text of the block.</summary>
         public virtual string Text
@@ -45,7 +51,33 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         }
 
         /// <summary>The font of the block's text.</summary>
-        public Font Font => mLabel.Font;
+        public Font Font
+        {
+            get { return mLabel.Font; }
+            set { mLabel.Font = value; }
+        }
+
+        /// <summary>The width of the column the ports stand in at each side of the block.</summary>
+        public float ColumnWidth { get; set; } = 14;
+
+        /// <summary>The space left of an in port.</summary>
+        public float LeftPortMargin { get; set; } = 2;
+
+        /// <summary>The space right of an out port.</summary>
+        public float RightPortMargin { get; set; } = 2;
+
+        /// <summary>Whether the border is drawn.</summary>
+        public bool ShowBorder { get; set; } = true;
+
+        /// <summary>The dash style of the border.</summary>
+        public DashStyle BorderDashStyle { get; set; } = DashStyle.Solid;
+
+        /// <summary>Marks the block the debugger stands on (current) or goes to next.</summary>
+        public DebugIndicatorStyle IndicatorStyle
+        {
+            get { return mIndicatorStyle; }
+            set { mIndicatorStyle = value; InvalidateViews(); }
+        }
 
         /// <summary>The colour of the border drawn around the block.</summary>
         public Color BorderColor
@@ -84,6 +116,45 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         public virtual float GetBestWidth()
         {
             return mLabel.Width;
+        }
+
+        /// <summary>Hides the parts of the block (a collapsed block shows its frame only).</summary>
+        protected virtual void Hide()
+        {
+            foreach (GoObject child in this)
+            {
+                if (child != mRect && child != mLabel) child.Visible = false;
+            }
+        }
+
+        /// <summary>Shows the parts of the block again.</summary>
+        protected virtual void Show()
+        {
+            foreach (GoObject child in this) child.Visible = true;
+        }
+
+        /// <summary>Draws the block, then its border, its highlight and the debugger's mark.</summary>
+        public override void Paint(Graphics g, GoView view)
+        {
+            base.Paint(g, view);
+            RectangleF bounds = mRect.Bounds;
+            if (ShowBorder && BorderWidth > 0)
+            {
+                using (var pen = new Pen(mBorderColor, BorderWidth) { DashStyle = BorderDashStyle })
+                    g.DrawRectangle(pen, bounds.X, bounds.Y, bounds.Width, bounds.Height);
+            }
+            if (mHighlightType != HighlightType.None)
+            {
+                Color color = mHighlightType == HighlightType.Parent ? Color.SteelBlue
+                    : mHighlightType == HighlightType.Child ? Color.SeaGreen : Color.Orange;
+                using (var pen = new Pen(color, 3))
+                    g.DrawRectangle(pen, bounds.X - 2, bounds.Y - 2, bounds.Width + 4, bounds.Height + 4);
+            }
+            if (mIndicatorStyle != DebugIndicatorStyle.None)
+            {
+                using (var brush = new SolidBrush(mIndicatorStyle == DebugIndicatorStyle.Current ? Color.Gold : Color.LightGreen))
+                    g.FillEllipse(brush, bounds.X - 10, bounds.Y + 2, 8, 8);
+            }
         }
 
         /// <summary>The blocks this one depends on (shown highlighted as parents while it is selected).</summary>

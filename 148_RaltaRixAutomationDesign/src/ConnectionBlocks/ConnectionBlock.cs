@@ -350,7 +350,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 {
                     AutomationLink link = new AutomationLink();
                     link.FromPort = linkData.SourcePort;
-                    link.ToPort = fittingBlock.InPort;
+                    link.ToPort = (IGoPort)fittingBlock.InPort;
                     link.PartID = ((AutomationDocument)this.Document).GetNextPartID();
                     this.Document.Add(link);
                 }
@@ -359,7 +359,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 foreach (FittingData.LinkData linkData in fittingData.OutputLinks)
                 {
                     AutomationLink link = new AutomationLink();
-                    link.FromPort = fittingBlock.OutPort;
+                    link.FromPort = (IGoPort)fittingBlock.OutPort;
                     link.ToPort = linkData.TargetPort;
                     link.PartID = ((AutomationDocument)this.Document).GetNextPartID();
                     this.Document.Add(link);

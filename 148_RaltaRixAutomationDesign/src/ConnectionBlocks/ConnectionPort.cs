@@ -22,7 +22,7 @@ namespace RaltaRix.Automation.Design
     public class ConnectionPort : GoPort, IConnectionPort, IStyleable
     {
         private readonly bool mInputPort;
-        private readonly MemberInfo mMemberInfo;
+        private MemberInfo mMemberInfo;
         private readonly IServiceProvider mServiceProvider;
         private ComponentIdentity mMemberComponentId;
         private bool mIsConnectable = true;
@@ -65,7 +65,12 @@ namespace RaltaRix.Automation.Design
 
         public virtual string MemberName => mMemberInfo?.Name ?? string.Empty;
 
-        public MemberInfo MemberInfo => mMemberInfo;
+        /// <summary>The member of the connectable the port stands for (a dynamic member is set anew when it changes).</summary>
+        public MemberInfo MemberInfo
+        {
+            get { return mMemberInfo; }
+            set { mMemberInfo = value; }
+        }
 
         public IConnectableHost ConnectableHost => ConnectionBlock?.Connectable;
 
@@ -130,7 +135,7 @@ namespace RaltaRix.Automation.Design
             get
             {
                 if (mMemberInfo is PropertyInfo property) return property.PropertyType;
-                if (mMemberInfo is FieldInfo field) return field.FieldType;
+                if (mMemberInfo is FieldInfo fieldInfo) return fieldInfo.FieldType;
                 return null;
             }
         }

@@ -619,9 +619,9 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
       IServiceProvider serviceProvider )
     {
       var returnNode = base.Serialize( document, name, serviceProvider );
-      AddBlockTypeAttribute( document, returnNode, GetType() );
-      returnNode.AppendChild( CreateSimpleElement( document, "Title", Title.Text ) );
-      returnNode.AppendChild( CreateSimpleElement( document, "EventName", mEventName ) );
+      ConnectionBlock.AddBlockTypeAttribute( document, returnNode, GetType() );
+      returnNode.AppendChild( ConnectionBlock.CreateSimpleElement( document, "Title", Title.Text ) );
+      returnNode.AppendChild( ConnectionBlock.CreateSimpleElement( document, "EventName", mEventName ) );
 
       return returnNode;
     }
