@@ -757,8 +757,6 @@ namespace Northwoods.Go
         public Color BackgroundColor { get; set; } = Color.White;
         public bool TransparentBackground { get; set; } = true;
         public bool AutoResizes { get; set; } = true;
-        /// <summary>True while the node is being set up (layout and change notices wait).</summary>
-        public bool Initializing { get; set; }
         public bool Multiline { get; set; }
         public bool Wrapping { get; set; }
         public float WrappingWidth { get; set; } = 150;
@@ -1089,6 +1087,8 @@ namespace Northwoods.Go
         public int PartID { get; set; } = -1;
         public string ToolTipText { get; set; }
         public bool AutoResizes { get; set; } = true;
+        /// <summary>True while the node is being set up (layout and change notices wait).</summary>
+        public bool Initializing { get; set; }
 
         public IEnumerable<IGoPort> Ports => AllDescendants(this).OfType<IGoPort>();
 
@@ -1271,8 +1271,12 @@ namespace Northwoods.Go
         /// <summary>True while the button's action runs.</summary>
         public bool ActionActivated { get; set; }
 
+        /// <summary>Whether a click runs the button's action.</summary>
+        public bool ActionEnabled { get; set; } = true;
+
         public override bool OnSingleClick(GoInputEventArgs evt, GoView view)
         {
+            if (!ActionEnabled) return false;
             ActionActivated = true;
             try
             {

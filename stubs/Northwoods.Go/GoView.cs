@@ -741,7 +741,7 @@ namespace Northwoods.Go
 
         internal void RaiseObjectGotSelection(GoObject obj) => OnObjectGotSelection(new GoSelectionEventArgs(obj));
         internal void RaiseObjectLostSelection(GoObject obj) => OnObjectLostSelection(new GoSelectionEventArgs(obj));
-        internal void RaiseObjectEdited(GoObject obj) => OnObjectEdited(new GoSelectionEventArgs(obj));
+        public void RaiseObjectEdited(GoObject obj) => OnObjectEdited(new GoSelectionEventArgs(obj));
         internal void RaiseLinkRelinked(GoObject obj) => OnLinkRelinked(new GoSelectionEventArgs(obj));
 
         private GoInputEventArgs MakeInput(MouseEventArgs e, bool doubleClick = false)

@@ -63,7 +63,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                   if ((this.ConnectableHost == null))
 					return null;
 
-				mEntryPoint = this.ConnectableHost.GetInstance() as EntryPoint;
+				mEntryPoint = this.ConnectableHost.GetInstance(null) as EntryPoint;
 
 				return mEntryPoint;
 			}

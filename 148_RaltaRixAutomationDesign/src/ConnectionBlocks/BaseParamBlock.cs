@@ -24,6 +24,7 @@ using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RaltaRix.Services;
 using RaltaRix.Utils;
+using RaltaRix.ComponentModel;
 
 namespace RaltaRix.Automation.Design.ConnectionBlocks
 {
@@ -397,7 +398,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 
                     //This may not be needed as changes on connected connectableHost is notified from InternalConnectionSite.
                     cserv.OnComponentChanging(block.ConnectableHost, null);
-                    ConnectionBlock.SendLinkChangedEvents(block, cserv);
+                    ConnectionBlock.SendLinkChangedEvents((IGoNode)block, cserv);
                     //Sync subprope with parameter name for the connection blocks.
                     //This is required as sub property is set to param name at runtime(in OnParamBlockFit of UiAutomator.cs)
                     var cBlock = block as CustomConnectionBlock;
@@ -510,7 +511,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                                 cserv.OnComponentChanging(block, null);
                                 //This may not be needed as changes on connected connectableHost is notified from InternalConnectionSite.
                                 cserv.OnComponentChanging(block.ConnectableHost, null);
-                                ConnectionBlock.SendLinkChangedEvents(block, cserv);
+                                ConnectionBlock.SendLinkChangedEvents((IGoNode)block, cserv);
                                 var customBlock = block as CustomConnectionBlock;
 
                                 if (customBlock != null)

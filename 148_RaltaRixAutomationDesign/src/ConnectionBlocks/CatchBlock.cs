@@ -55,7 +55,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             List<AutomationLink> links = new List<AutomationLink>();
             links.Add(link);
             IEnumerable<TryBlock> tryBlock;
-            GetCaughtLinks(link.SourcePort.ParentNode, links, out tryBlock);
+            GetCaughtLinks((IGoNode)link.SourcePort.ParentNode, links, out tryBlock);
             return links;
         }
 

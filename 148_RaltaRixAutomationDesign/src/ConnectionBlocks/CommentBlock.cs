@@ -81,7 +81,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             set
             {
                 AutomationDocument document = (AutomationDocument)this.Document;
-                Anchor = document.FindPartID(value);
+                Anchor = document.FindPartID(value) as GoObject;
             }
         }
         private readonly Color mCommentBlockBorderColor = ColorTranslator.FromHtml("#ffdd33");

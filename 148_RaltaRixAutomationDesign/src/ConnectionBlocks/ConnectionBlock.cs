@@ -1662,7 +1662,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 this.Label.TextColor = HeaderTitleTextColor;
 
             if (fittingsColored)
-                Fittings.ForEach(fitting => { fitting.UpdateStyle(); });
+                Fittings.ForEach<FittingBlock>(fitting => { fitting.UpdateStyle(); });
         }
 
         public virtual GoContextMenuStrip GetMenu(AutomationDesignerControl view)

@@ -245,7 +245,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                         }
 
                         // send out events in case shared variables had links
-                        ConnectionBlock.SendLinkChangedEvents(this, mComponentChangeService);
+                        RaltaRix.Automation.Design.ConnectionBlocks.ConnectionBlock.SendLinkChangedEvents(this, mComponentChangeService);
 
                         // perform the actual work of resetting the value
                         InternalReset();
@@ -693,6 +693,16 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 
             SimpleTypeDescriptorContext context = new SimpleTypeDescriptorContext(mServiceProvider, null);
 		    mEditLabel.OnValueChange(e.NewValue, ConvertHelper.GetConverterText(e.NewValue, context));
+	    }
+
+	    private void ResetMenuItem_Click(object sender, EventArgs e)
+	    {
+		    ResetChanges();
+	    }
+
+	    private void editableFitting_DisplayNameChanged(object sender, EventArgs e)
+	    {
+		    SetDisplayName(this.EditableFitting.DisplayName);
 	    }
 
 	    private void editableFitting_AllowEditChanged(object sender, AllowEditEventArgs e)

@@ -306,7 +306,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 foreach (ComponentIdentity usedId in usedControlIDs)
                 {
                     object usedObject = cis.GetInstance(usedId);
-                    IDesignComponent dc = usedObject.GetDesignComponentForInstance();
+                    IDesignComponent dc = (usedObject as IComponent).GetDesignComponentForInstance();
                     if (!entities.Contains(dc))
                         entities.Add(dc);
                 }

@@ -73,7 +73,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                                 link
                             };
 
-            GetCaughtLinks(link.SourcePort.ParentNode, links);
+            GetCaughtLinks((IGoNode)link.SourcePort.ParentNode, links);
             return links;
         }
 

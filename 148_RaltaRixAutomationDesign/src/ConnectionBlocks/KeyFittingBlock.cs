@@ -528,7 +528,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 object instance = mComponentIndexService.GetInstance( keyRecord.CloneContextId );
 
                 // if this is a cloneable root
-                if( RaltaRix.Utils.HierarchyHelper.IsCloneableRoot( instance ) )
+                if( RaltaRix.Utils.HierarchyHelper.IsCloneableRoot( instance as IComponent ) )
                 {
                     // determine if this key was set upstream.  we'll display it in a different color.
                     bool setUpstream = mUpstreamKeys.Contains( keyRecord.CloneContextId );

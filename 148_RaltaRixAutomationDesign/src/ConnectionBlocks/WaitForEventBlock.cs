@@ -85,7 +85,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             if (!view.CanResizeObjects())
                 return menu;
 
-            if (this.ConnectableHost.GetBaseInstance(null) != null)
+            if (RaltaRix.Automation.ConnectableHost.GetBaseInstance(this.ConnectableHost, null) != null)
             {
                 var item = new ToolStripMenuItem("Do not wait for this event");
                 item.Click += DoNotWaitForEvent_Click;
