@@ -32,6 +32,7 @@ namespace Northwoods.Go
 
     public interface IGoNode : IGoGraphPart
     {
+        GoObject ParentNode { get; }
         bool Movable { get; set; }
         IEnumerable<IGoLink> SourceLinks { get; }
         IEnumerable<IGoLink> DestinationLinks { get; }
@@ -188,15 +189,15 @@ namespace Northwoods.Go
         public bool IsTopLevel => mParent == null;
 
         /// <summary>The nearest node among this object and its parents.</summary>
-        public IGoNode ParentNode
+        public GoObject ParentNode
         {
             get
             {
                 for (GoObject obj = this; obj != null; obj = obj.mParent)
                 {
-                    if (obj is IGoNode node)
+                    if (obj is IGoNode)
                     {
-                        return node;
+                        return obj;
                     }
                 }
                 return null;
@@ -951,7 +952,7 @@ namespace Northwoods.Go
         public int FromSpot { get; set; } = MiddleRight;
         /// <summary>The spot of the port links arrive at.</summary>
         public int ToSpot { get; set; } = MiddleLeft;
-        public IGoNode Node => Parent?.ParentNode;
+        public IGoNode Node => Parent?.ParentNode as IGoNode;
         public void AddLink(IGoLink link) { if (!mLinks.Contains(link)) mLinks.Add(link); }
         public void RemoveLink(IGoLink link) => mLinks.Remove(link);
 
@@ -1014,6 +1015,9 @@ namespace Northwoods.Go
     /// <summary>A line from one port to another.</summary>
     public class GoLink : GoStroke, IGoLink, IGoIdentifiablePart
     {
+        /// <summary>The id of the link in its document (-1: none yet).</summary>
+        public int PartID { get; set; } = -1;
+
         private IGoPort mFromPort;
         private IGoPort mToPort;
 
@@ -1084,6 +1088,8 @@ namespace Northwoods.Go
         public int PartID { get; set; } = -1;
         public string ToolTipText { get; set; }
         public bool AutoResizes { get; set; } = true;
+        /// <summary>True while the node is being set up (layout and change notices wait).</summary>
+        public bool Initializing { get; set; }
 
         public IEnumerable<IGoPort> Ports => AllDescendants(this).OfType<IGoPort>();
 
@@ -1140,8 +1146,11 @@ namespace Northwoods.Go
     }
 
     /// <summary>A note with a background shape and a label.</summary>
-    public class GoComment : GoGroup
+    public class GoComment : GoGroup, IGoIdentifiablePart
     {
+        /// <summary>The id of the comment in its document (-1: none yet).</summary>
+        public int PartID { get; set; } = -1;
+
         private GoText mLabel;
         private GoObject mBackground;
 
@@ -1263,8 +1272,12 @@ namespace Northwoods.Go
         /// <summary>True while the button's action runs.</summary>
         public bool ActionActivated { get; set; }
 
+        /// <summary>Whether a click runs the button's action.</summary>
+        public bool ActionEnabled { get; set; } = true;
+
         public override bool OnSingleClick(GoInputEventArgs evt, GoView view)
         {
+            if (!ActionEnabled) return false;
             ActionActivated = true;
             try
             {
