@@ -77,7 +77,7 @@ namespace RaltaRix.Automation.Design
 		{
 			try
 			{
-				mRetainWrappedBlocks = autoArrangeOption == AutoArrangeOptions.Sort ? true : false;
+				mRetainWrappedBlocks = autoArrangeOption == AutoArrangeOptions.RetainWrappedBlocks ? true : false;
 				if (mArrangeEntryExitBlocks)
 				{
 					ArrangeExitPoints();

@@ -548,7 +548,7 @@ namespace RaltaRix.Automation.Design
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
-    void OnArrange_ExtendLines(object sender, EventArgs e) => mAutomationDesignerArrangeProvider.ArrangeBlocks(Torrovio.RaltaRix.Design.Models.AutoArrangeOptions.Normal);
+    void OnArrange_ExtendLines(object sender, EventArgs e) => mAutomationDesignerArrangeProvider.ArrangeBlocks(Torrovio.RaltaRix.Design.Models.AutoArrangeOptions.ExtendLines);
 
     void OnAskAutopilot(object sender, EventArgs e) => mAutopilotBridge.ShowWindow(((IDesignComponent)mAutomator).Id);
 

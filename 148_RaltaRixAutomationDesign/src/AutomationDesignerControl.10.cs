@@ -109,7 +109,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
     /// </summary>
     public bool IsDebuggerActive()
     {
-        return mDebugger != null && mDebugger.Status != DebugStatus.Inactive;
+        return mDebugger != null && mDebugger.Status != DebugStatus.Stopped;
     }
 
     /// <summary>

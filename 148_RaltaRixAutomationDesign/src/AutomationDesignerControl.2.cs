@@ -397,7 +397,7 @@ namespace RaltaRix.Automation.Design
                                 var dataPropInfo = mLinkingPort.MemberInfo as PropertyInfo;
                                 if (dataPropInfo != null)
                                 {
-                                    var referencedType = mLinkingPort.DataType.GetReferencedType();
+                                    var referencedType = TypeHelper.GetReferencedType(mLinkingPort.DataType);
 
                                     var memberSelection = mAutomationUIBridge.PromptUserForMemberSelect(AutomationId,
                                             mLinkingPort.MemberInfo.GetMemberDisplayName(),
@@ -513,7 +513,7 @@ namespace RaltaRix.Automation.Design
 
             return mObjectExplorerCapabilitiesService.SupportsFeature(
                 component,
-                ObjectExplorerFeature.DragNode);
+                ObjectExplorerFeature.DragDrop);
         }
 
         private RectangleF GetSurroundingRectangle(IEnumerable<GoObject> objects)

@@ -689,7 +689,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
       availabilityAttribute = HierarchyHelper.GetSingleAttribute(fundamentalTypeFromInstance, typeof(AutomationAvailablityAttribute), true) as AutomationAvailablityAttribute;
     }
 
-    if (availabilityAttribute != null && availabilityAttribute.Availability == AutomationAvailability.LocalAutomationsCanOverride)
+    if (availabilityAttribute != null && availabilityAttribute.Availability == AutomationAvailability.ParentAutomationOnly)
     {
       IDesignComponent designComponentForInstance = HierarchyHelper.GetDesignComponentForInstance(obj as System.ComponentModel.IComponent);
       if ((object)designComponentForInstance != (object)this.mAutomator)

@@ -240,9 +240,9 @@ namespace RaltaRix.Automation.Design
 
                         if (comp is IDesignComponent)
                         {
-                            if (block.ConnectableHost.GetBaseInstance(null) != null)
+                            if (ConnectableHost.GetBaseInstance(block.ConnectableHost, null) != null)
                             {
-                                IDesignComponent owner = HierarchyHelper.GetDesignComponentForInstance(block.ConnectableHost.GetBaseInstance(null));
+                                IDesignComponent owner = HierarchyHelper.GetDesignComponentForInstance(ConnectableHost.GetBaseInstance(block.ConnectableHost, null));
                                 if (owner != null && owner.UniqueId == compId)
                                 {
                                     block.Resync();
@@ -502,7 +502,7 @@ namespace RaltaRix.Automation.Design
 
                     if (port != null)
                     {
-                        automationLink.ToConnectionPort = port;
+                        automationLink.ToPort = (IGoPort)port;
                     }
                     else
                     {
@@ -530,7 +530,7 @@ namespace RaltaRix.Automation.Design
 
                     if (port != null)
                     {
-                        automationLink.FromConnectionPort = port;
+                        automationLink.FromPort = (IGoPort)port;
                     }
                     else
                     {
@@ -568,7 +568,7 @@ namespace RaltaRix.Automation.Design
             ArrangeHorizontalMargin = mAutomationDesignerOptionsModel.ArrangeHorizontalMargin;
             ArrangeVerticalMargin = mAutomationDesignerOptionsModel.ArrangeVerticalMargin;
             GridSnapDrag = mAutomationDesignerOptionsModel.SnapToGrid ? GoViewSnapStyle.Jump : GoViewSnapStyle.None;
-            GridStyle = mAutomationDesignerOptionsModel.GridStyle;
+            GridStyle = (GoViewGridStyle)mAutomationDesignerOptionsModel.GridStyle;
             ArrangeOption = mAutomationDesignerOptionsModel.ArrangeDefaultOption;
             ArrangeEntryExitBlocks = mAutomationDesignerOptionsModel.ArrangeEntryExitBlocks;
             EntryPointPosition = mAutomationDesignerOptionsModel.ArrangeEntryBlockPosition;

@@ -845,8 +845,8 @@ namespace RaltaRix.Automation.Design
             GoNode exitPointNode = (GoNode)castTo.ParentNode;
             nodes.Add(exitPointNode);
             // store off the subgraph in case the ports live in the same subgroup
-            GoSubGraph fromSub = this.GetSubGraph((GoObject)fromPort);
-            GoSubGraph toSub = this.GetSubGraph((GoObject)toPort);
+            GoSubGraph fromSub = GetSubGraph((GoObject)fromPort);
+            GoSubGraph toSub = GetSubGraph((GoObject)toPort);
 
             // get a designer transaction to make this operation available in undo
             DesignerTransaction transaction = mDesignerHost.CreateTransaction("Create Automation Link");

@@ -603,7 +603,7 @@ namespace RaltaRix.Automation.Design
 
             for (int i = parentConnectionBlocks.Count - 1; i >= 0; i--)
             {
-                if (sel.Contains(parentConnectionBlocks[i]))
+                if (sel.Contains((GoObject)parentConnectionBlocks[i]))
                 {
                     parentConnectionBlocks.RemoveAt(i);
                 }
@@ -620,7 +620,7 @@ namespace RaltaRix.Automation.Design
 
                 foreach (var parent in parentConnectionBlocks)
                 {
-                    sel.Add(parent);
+                    sel.Add((GoObject)parent);
                 }
             }
 

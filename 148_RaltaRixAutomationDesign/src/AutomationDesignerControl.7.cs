@@ -79,7 +79,7 @@ namespace RaltaRix.Automation.Design
       {
         EntryPoint component = new EntryPoint();
         component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
-        GoObject entryPoint = this.AddComponentToDocument((object) component, ComponentIdentity.Empty, typeof (EntryPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, connectNode: false);
+        GoObject entryPoint = this.AddComponentToDocument((object) component, ComponentIdentity.Empty, typeof (EntryPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, fromObjectInspector: false);
         this.Selection.Clear();
         return entryPoint as EntryPointBlock;
       }
@@ -108,7 +108,7 @@ namespace RaltaRix.Automation.Design
         ExitPoint component = new ExitPoint();
         component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
         ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId((IComponent) component);
-        ExitPointBlock exitPointBlock = this.AddComponentToDocument((object) component, uniqueId, typeof (ExitPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, connectNode: false) as ExitPointBlock;
+        ExitPointBlock exitPointBlock = this.AddComponentToDocument((object) component, uniqueId, typeof (ExitPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, fromObjectInspector: false) as ExitPointBlock;
         if (!string.IsNullOrWhiteSpace(name))
           component.DisplayName = name;
         this.Selection.Clear();
@@ -146,7 +146,7 @@ namespace RaltaRix.Automation.Design
       if (!string.IsNullOrWhiteSpace(labelName))
         component.LabelName = labelName;
       ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId((IComponent) component);
-      GoObject labelHost = this.AddComponentToDocument((object) component, uniqueId, typeof (LabelHost), Array.Empty<MemberInfo>(), (string) null, docPoint, connectNode: true);
+      GoObject labelHost = this.AddComponentToDocument((object) component, uniqueId, typeof (LabelHost), Array.Empty<MemberInfo>(), (string) null, docPoint, fromObjectInspector: false);
       this.Selection.Clear();
       if (labelHost is IConnectionBlock connectionBlock && string.IsNullOrWhiteSpace(labelName))
         connectionBlock.StartRenaming();
@@ -182,7 +182,7 @@ namespace RaltaRix.Automation.Design
       GoObject jump = this.AddComponentToDocument((object) component, labelId, typeof (LabelHost), new MemberInfo[1]
       {
         (MemberInfo) method1
-      }, (string) null, docPoint, connectNode: true);
+      }, (string) null, docPoint, fromObjectInspector: false);
       this.Selection.Clear();
       return jump;
     }

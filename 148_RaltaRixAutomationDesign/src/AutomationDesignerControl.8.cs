@@ -164,7 +164,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
 
         switch (automationGridStyle)
         {
-            case AutomationGridStyle.Dashed:
+            case AutomationGridStyle.Cross:
                 result = GoViewGridStyle.Cross;
 
                 break;
@@ -172,19 +172,19 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
                 result = GoViewGridStyle.None;
 
                 break;
-            case AutomationGridStyle.Lined:
+            case AutomationGridStyle.Dot:
                 result = GoViewGridStyle.Dot;
 
                 break;
-            case AutomationGridStyle.Ticks:
+            case AutomationGridStyle.Line:
                 result = GoViewGridStyle.Line;
 
                 break;
-            case AutomationGridStyle.Dotted:
+            case AutomationGridStyle.HorizontalLine:
                 result = GoViewGridStyle.HorizontalLine;
 
                 break;
-            case AutomationGridStyle.Design:
+            case AutomationGridStyle.VerticalLine:
                 result = GoViewGridStyle.VerticalLine;
 
                 break;
@@ -699,7 +699,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
         }
 
         var memberService = component.Site.GetService<IMemberService>(true);
-        var eventInfo = memberService.GetEvents(component, MemberFlags.Public | MemberFlags.Instance)
+        var eventInfo = memberService.GetEvents(component, MemberFlags.None)
             .First(m => m.Name == name);
 
         IList<IConnectionBlock> blocks = CreateComponentBlock(x, y, component, new MemberInfo[] { eventInfo });
@@ -885,7 +885,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
             throw new ArgumentNullException("toProperty");
         }
 
-        var toPort = toBlock.GetDataPort(toProperty, createIfRequired: true);
+        var toPort = toBlock.GetDataPort(toProperty, true);
         if (toPort == null)
         {
             Diagnostic.TraceError(TraceCategory.AUTOMATION,

@@ -575,13 +575,13 @@ namespace RaltaRix.Automation.Design
                 memberDialogSelection = ShowMemberSelectionDialog();
             }
 
-            IEnumerable<MemberInfo> memberSelection = memberDialogSelection?.SelectedMembers;
-            if(memberSelection == null)
+            IEnumerable<MemberInfo> selectedMembers = memberDialogSelection?.SelectedMembers;
+            if(selectedMembers == null)
             {
                 return null;
             }
 
-            newBlock = AddComponentToDocument(instance, instanceUniqueId, instanceType, memberSelection.ToArray(), memberDialogSelection.SubPropertyName, 
+            newBlock = AddComponentToDocument(instance, instanceUniqueId, instanceType, selectedMembers.ToArray(), memberDialogSelection.SubPropertyName, 
                 Point.Truncate(docPoint), true, true);
 
             SnapToGrid();

@@ -166,6 +166,15 @@ namespace RaltaRix.Automation.Design
 		}
 
 		/// <summary>
+		/// Removes an object from the document or from the group that holds it; <paramref name="removed"/> tells
+		/// whether it stood there.
+		/// </summary>
+		public void Remove(GoObject obj, out bool removed)
+		{
+			removed = obj.Parent != null ? obj.Parent.Remove(obj) : Remove(obj);
+		}
+
+		/// <summary>
 		/// Stops reporting changes of the document to the design until the matching <see cref="EndSuppressChangeEvents"/>.
 		/// </summary>
 		public void BeginSuppressChangeEvents()

@@ -147,56 +147,6 @@ namespace RaltaRix.Automation.Design
 		}
 		#endregion
 
-		/// <summary>
-		/// An entry of the list: a name and the component (or other value) and member it stands for.
-		/// </summary>
-		protected class ListItem
-		{
-			private readonly string mText;
-			private readonly object mValue;
-			private readonly MemberInfo mMemberInfo;
-
-			public ListItem(string text, object value, int imageIndex) : this(text, value, null, imageIndex)
-			{
-			}
-
-			public ListItem(string text, object value, MemberInfo memberInfo, int imageIndex)
-			{
-				mText = text;
-				mValue = value;
-				mMemberInfo = memberInfo;
-				ImageIndex = imageIndex;
-			}
-
-			public int ImageIndex { get; }
-
-			/// <summary>Whether a period may step into the item: a member or a type has no children.</summary>
-			public bool CanHaveChildren
-			{
-				get { return mMemberInfo == null && !(mValue is Type); }
-			}
-
-			public object Value
-			{
-				get { return mValue; }
-			}
-
-			public IComponent GetComponent()
-			{
-				return mValue as IComponent;
-			}
-
-			public MemberInfo GetMemberInfo()
-			{
-				return mMemberInfo;
-			}
-
-			public override string ToString()
-			{
-				return mText;
-			}
-		}
-
 		private class ListItemComparer : IComparer
 		{
 			public int Compare(object x, object y)

@@ -12,6 +12,7 @@ using RaltaRix.Automation.Design.Services;
 using RaltaRix.Utils;
 
 using Northwoods.Go;
+using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Automation.Design
 {
@@ -46,7 +47,7 @@ namespace RaltaRix.Automation.Design
 		{
 			mLink = link ?? throw new ArgumentNullException("link");
             mBreakpointService = link.GetService(typeof(IBreakpointService)) as IBreakpointService;
-            mAutomator = link.GetService<IAutomationDesigner>()?.Automator;
+            mAutomator = ((IServiceProvider)link).GetService<IAutomationDesigner>()?.Automator;
 			
 			if (mAutomator == null)
 				throw new ApplicationException("Unable to resolve automation for link.");

@@ -60,7 +60,7 @@ namespace RaltaRix.Automation.Design
 		{
 			AutomationLink link = View.PickObject(true,false,LastInput.DocPoint,false) as AutomationLink;
 
-			object i = AutomationView.DesignerHost.CreateComponent(typeof(TryHost));
+			System.ComponentModel.IComponent i = AutomationView.DesignerHost.CreateComponent(typeof(TryHost));
 			ComponentIdentity id = ExtendedProperty.GetUniqueId(i);			
 			TryBlock tryBlock = (TryBlock)AutomationView.AddComponentToDocument(i,id,typeof(TryHost),new System.Reflection.MemberInfo[]{},"",LastInput.ViewPoint,false);
 

@@ -188,15 +188,15 @@ namespace Northwoods.Go
         public bool IsTopLevel => mParent == null;
 
         /// <summary>The nearest node among this object and its parents.</summary>
-        public IGoNode ParentNode
+        public GoObject ParentNode
         {
             get
             {
                 for (GoObject obj = this; obj != null; obj = obj.mParent)
                 {
-                    if (obj is IGoNode node)
+                    if (obj is IGoNode)
                     {
-                        return node;
+                        return obj;
                     }
                 }
                 return null;
@@ -951,7 +951,7 @@ namespace Northwoods.Go
         public int FromSpot { get; set; } = MiddleRight;
         /// <summary>The spot of the port links arrive at.</summary>
         public int ToSpot { get; set; } = MiddleLeft;
-        public IGoNode Node => Parent?.ParentNode;
+        public IGoNode Node => Parent?.ParentNode as IGoNode;
         public void AddLink(IGoLink link) { if (!mLinks.Contains(link)) mLinks.Add(link); }
         public void RemoveLink(IGoLink link) => mLinks.Remove(link);
 

@@ -161,6 +161,10 @@ namespace Northwoods.Go
     public class GoDocument : IGoCollection
     {
         private readonly List<GoObject> mObjects = new List<GoObject>();
+        private GoLayer mDefaultLayer;
+
+        /// <summary>The layer of the document's objects: its order is the order they are drawn in.</summary>
+        public GoLayer DefaultLayer => mDefaultLayer ?? (mDefaultLayer = new GoLayer(mObjects, RaiseChanged));
 
         public event EventHandler Changed;
 
@@ -345,10 +349,34 @@ namespace Northwoods.Go
         public GoToolStripMenuItem() { }
         public GoToolStripMenuItem(string text) : base(text) { }
         public GoToolStripMenuItem(string text, EventHandler onClick) : base(text, null, onClick) { }
+        public GoToolStripMenuItem(string text, EventHandler onClick, Keys shortcutKeys) : base(text, null, onClick, shortcutKeys) { }
     }
 
     public class GoToolStripSeparator : ToolStripSeparator
     {
+    }
+
+    /// <summary>The drawing order of a document's objects.</summary>
+    public class GoLayer
+    {
+        private readonly List<GoObject> mObjects;
+        private readonly Action mChanged;
+
+        internal GoLayer(List<GoObject> objects, Action changed)
+        {
+            mObjects = objects;
+            mChanged = changed;
+        }
+
+        /// <summary>Moves <paramref name="obj"/> to be drawn just after <paramref name="dest"/>; with no
+        /// <paramref name="dest"/>, after all others (in front).</summary>
+        public void MoveAfter(GoObject dest, GoObject obj)
+        {
+            if (obj == null || !mObjects.Remove(obj)) return;
+            int index = dest == null ? -1 : mObjects.IndexOf(dest);
+            if (index < 0) mObjects.Add(obj); else mObjects.Insert(index + 1, obj);
+            mChanged();
+        }
     }
 
     /// <summary>A context menu for a view.</summary>
@@ -429,6 +457,24 @@ namespace Northwoods.Go
         private void OnDocumentChanged(object sender, EventArgs e) => Invalidate();
 
         public GoSelection Selection { get; }
+
+        /// <summary>The tooltip the view shows for the object under the mouse.</summary>
+        public ToolTip ToolTip { get; set; }
+
+        public BorderStyle BorderStyle { get; set; }
+
+        private int mUpdateCount;
+
+        /// <summary>Stops painting until the matching <see cref="EndUpdate"/>.</summary>
+        public void BeginUpdate() => mUpdateCount++;
+
+        public void EndUpdate()
+        {
+            if (mUpdateCount > 0 && --mUpdateCount == 0) Invalidate();
+        }
+
+        /// <summary>Ends scrolling that follows the mouse at the view's edge (this view scrolls only while dragging).</summary>
+        public virtual void StopAutoScroll() { }
 
         /// <summary>The cursor the view shows when no tool sets another.</summary>
         public new Cursor DefaultCursor { get; set; } = Cursors.Default;
@@ -877,6 +923,7 @@ namespace Northwoods.Go
 
         protected override void OnPaint(PaintEventArgs e)
         {
+            if (mUpdateCount > 0) return;
             base.OnPaint(e);
             var g = e.Graphics;
             g.Clear(BackColor);
