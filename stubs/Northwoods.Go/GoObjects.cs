@@ -32,6 +32,7 @@ namespace Northwoods.Go
 
     public interface IGoNode : IGoGraphPart
     {
+        GoObject ParentNode { get; }
         bool Movable { get; set; }
         IEnumerable<IGoLink> SourceLinks { get; }
         IEnumerable<IGoLink> DestinationLinks { get; }
@@ -756,6 +757,8 @@ namespace Northwoods.Go
         public Color BackgroundColor { get; set; } = Color.White;
         public bool TransparentBackground { get; set; } = true;
         public bool AutoResizes { get; set; } = true;
+        /// <summary>True while the node is being set up (layout and change notices wait).</summary>
+        public bool Initializing { get; set; }
         public bool Multiline { get; set; }
         public bool Wrapping { get; set; }
         public float WrappingWidth { get; set; } = 150;
@@ -1014,6 +1017,9 @@ namespace Northwoods.Go
     /// <summary>A line from one port to another.</summary>
     public class GoLink : GoStroke, IGoLink, IGoIdentifiablePart
     {
+        /// <summary>The id of the link in its document (-1: none yet).</summary>
+        public int PartID { get; set; } = -1;
+
         private IGoPort mFromPort;
         private IGoPort mToPort;
 
@@ -1140,8 +1146,11 @@ namespace Northwoods.Go
     }
 
     /// <summary>A note with a background shape and a label.</summary>
-    public class GoComment : GoGroup
+    public class GoComment : GoGroup, IGoIdentifiablePart
     {
+        /// <summary>The id of the comment in its document (-1: none yet).</summary>
+        public int PartID { get; set; } = -1;
+
         private GoText mLabel;
         private GoObject mBackground;
 
