@@ -1024,7 +1024,6 @@ namespace Northwoods.Go
         private IGoPort mToPort;
 
         public GoObject GoObject => this;
-        public int PartID { get; set; } = -1;
 
         public virtual IGoPort FromPort
         {
