@@ -6,6 +6,7 @@ using System.Linq;
 using RaltaRix;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
+using Torrovio.Core.Extensions;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Shared.Extensions;
 using IServiceProvider = System.IServiceProvider;

@@ -226,7 +226,7 @@ namespace Torrovio.Automation.Design.Services
 
         private void PopulatePublicMethods(IDesignComponent designComp, List<PublicMethod> publicMethods)
         {
-            var scopedAutomationIds = mScopedAutomationHelper.GetScopedAutomationIds(designComp);
+            var scopedAutomationIds = mScopedAutomationHelper.GetScopedAutomationIds(designComp, false);
             foreach (var automationId in scopedAutomationIds)
             {
                 var fileInformation = mWorkspaceIndexService.GetFileById(automationId);
@@ -272,12 +272,12 @@ namespace Torrovio.Automation.Design.Services
 
         private string GetApplicationType(IDesignComponent designComp)
         {
-            if (mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Application, DesignComponentSubKind.WindowsApp))
+            if (mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Adapter, DesignComponentSubKind.WindowsAdapter))
                 return "WindowsApp";
-            if (mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Application, DesignComponentSubKind.WebApp)
-                || mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Application, DesignComponentSubKind.Browser5App))
+            if (mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Adapter, DesignComponentSubKind.WebAdapter)
+                || mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Adapter, DesignComponentSubKind.IEAdapter))
                 return "WebApp";
-            if (mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Application, DesignComponentSubKind.TextApp))
+            if (mComponentInfoService.IsDesignComponentKind(designComp, DesignComponentKind.Adapter, DesignComponentSubKind.TextAdapter))
                 return "TextApp";
             return "None";
         }

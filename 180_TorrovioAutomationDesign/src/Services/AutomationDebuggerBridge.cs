@@ -15,7 +15,7 @@ namespace Torrovio.Automation.Design.Services
             this.mDebuggerService = debuggerService;
         }
 
-        public bool IsDebugging => this.mDebuggerService.State != DebuggerState.None;
+        public bool IsDebugging => this.mDebuggerService.State != DebuggerState.Inactive;
 
         public void Stop()
         {

@@ -10,7 +10,7 @@ using RaltaRix.Automation.Design;
 namespace Torrovio.Automation.Design.Services
 {
     [Service(typeof(IAutomationSettingsProvider), ServiceType.Transient, SupportedContainers.Studio)]
-    public class AutomationSettingsProvider : IAutomationSettingsProvider
+    public class AutomationSettingsProvider : IAutomationSettingsProvider, IWorkspaceSettingsProvider
     {
         protected internal const string DOC_POSITION_X = "X";
         protected internal const string DOC_POSITION_Y = "Y";

@@ -39,7 +39,7 @@ namespace Torrovio.Automation.Design.Services
             }
 
             var componentKind = mComponentInfoService.GetDesignComponentKind(component);
-            if (!componentKind.In(DesignComponentKind.Automator, DesignComponentKind.EntryPoint))
+            if (!componentKind.In(DesignComponentKind.Automation, DesignComponentKind.AutomationSet))
             {
                 return false;
             }

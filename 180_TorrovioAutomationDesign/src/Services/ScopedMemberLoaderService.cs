@@ -8,6 +8,7 @@ using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using System;
 using System.Linq;
+using IResourceManager = Torrovio.Design.Services.IResourceManager;
 
 namespace Torrovio.Automation.Design.Services;
 

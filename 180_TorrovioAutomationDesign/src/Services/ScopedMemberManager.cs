@@ -154,7 +154,7 @@ public class ScopedMemberManager : IScopedMemberManager, IStartupInitialization
 
         PropertyInfo redirectPropInfo = mMemberResolver.ResolveRedirectedProperty(propertyModel, out _);
 
-        mMemberChangeService.OnMemberChanged(redirectPropInfo, ownerId);
+        mMemberChangeService.OnMemberChanged(redirectPropInfo, ownerId, null);
 
         return propertyModel;
     }
@@ -258,7 +258,7 @@ public class ScopedMemberManager : IScopedMemberManager, IStartupInitialization
         mMemberLoaderService.SaveMemberContainer(memberContainerModel);
 
         if (redirectPropInfo != null)
-            mMemberChangeService.OnMemberRemoved(redirectPropInfo, ownerId);
+            mMemberChangeService.OnMemberRemoved(redirectPropInfo, ownerId, null);
     }
 
     /// <summary>
@@ -299,7 +299,7 @@ public class ScopedMemberManager : IScopedMemberManager, IStartupInitialization
             mMemberLoaderService.SaveMemberContainer(memberContainerModel);
 
             if (eventInfo != null)
-                mMemberChangeService.OnMemberRemoved(eventInfo, ownerId);
+                mMemberChangeService.OnMemberRemoved(eventInfo, ownerId, null);
         }
         else
         {

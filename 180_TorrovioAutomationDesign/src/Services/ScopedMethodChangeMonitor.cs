@@ -81,7 +81,7 @@ namespace Torrovio.Automation.Design.Services
             }
             else if (e.Member.Name == "IsExternal" && !((bool)e.NewValue))
             {
-                mMemberChangeService.OnMemberRemoved(ownerEntryMethodInfo, new ComponentIdentity(containerId));
+                mMemberChangeService.OnMemberRemoved(ownerEntryMethodInfo, new ComponentIdentity(containerId), null);
             }
         }
 
@@ -105,7 +105,7 @@ namespace Torrovio.Automation.Design.Services
 
             var ownerName = mComponentInfoService.GetName(e.InstanceUniqueId);
             var ownerMemberInfo = new EntryPointMethodInfo(memberInfo, ownerName, e.InstanceUniqueId, mDiProvider);
-            mMemberChangeService.OnMemberRemoved(ownerMemberInfo, new ComponentIdentity(containerId));
+            mMemberChangeService.OnMemberRemoved(ownerMemberInfo, new ComponentIdentity(containerId), null);
         }
 
         private void MemberChangeService_MemberChanged(object sender, MemberChangedEventArgs e)

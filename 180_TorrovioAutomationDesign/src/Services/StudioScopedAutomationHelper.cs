@@ -123,7 +123,7 @@ namespace Torrovio.Automation.Design.Services
                 return name;
             }
 
-            return string.Join('.', parentTypes) + '.' + name;
+            return string.Join(".", parentTypes) + '.' + name;
         }
 
         public IEnumerable<string> GetScopedContainerNames(string componentId)
@@ -197,7 +197,7 @@ namespace Torrovio.Automation.Design.Services
                 return null;
             }
 
-            var assetRoot = mAssetManager.GetAllAssetFiles(assetInfo.Path, KnownFileType.Data).FirstOrDefault();
+            var assetRoot = mAssetManager.GetAllAssetFiles(assetInfo.Path, KnownFileType.AutomationSet).FirstOrDefault();
             if (string.IsNullOrEmpty(assetRoot))
             {
                 return null;

@@ -1,9 +1,7 @@
 using Torrovio.Automation.Design;
 using Torrovio.Automation.Design.Models;
 using Torrovio.Core;
-using Torrovio.Core.DesignComponentServices;
 using Torrovio.Core.Shared;
-using Torrovio.Core.Shared.DependencyManagement;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Design.Services;
@@ -66,7 +64,7 @@ namespace Torrovio.Automation.Design.ViewModels
       {
         new LegacyTestAutomationUpdateModel()
         {
-          FileInfo = new FileInformation("Path","id", DesignerType.ProcessDesigner)
+          FileInfo = new FileInformation("Path","id", DesignerType.Automation)
         }
       };
     }
@@ -194,7 +192,7 @@ namespace Torrovio.Automation.Design.ViewModels
       IsConfirmation = false;
       IsProcessing = true;
       mDesignerIndexService.GetOpenDesigners()
-        .Where(d => mFileSupportService.GetFileType(d.Path) == KnownFileType.Process)
+        .Where(d => mFileSupportService.GetFileType(d.Path) == KnownFileType.Automation)
         .ForEach(d => mDesignerIndexService.CloseDesigner(d.Id));
       mBackupService.Backup(mFileService.GetDirectoryName(mProjectInformationService.ProjectPath), BackupOption.Auto);
       mAutomationUIBridge.SuppressShowComponentErrors();
@@ -211,7 +209,7 @@ namespace Torrovio.Automation.Design.ViewModels
           this.Automation = automation;
           automation.Status = LegacyTestUpdateStatus.InProgress;
           automation.Status = mLegacyUnitTestsUpdateService.UpdateLegacyUnitTest(automation.FileInfo.Id)
-            ? LegacyTestUpdateStatus.Completed
+            ? LegacyTestUpdateStatus.Updated
             : LegacyTestUpdateStatus.Failed;
         }
       }

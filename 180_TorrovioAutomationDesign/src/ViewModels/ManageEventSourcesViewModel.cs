@@ -8,7 +8,6 @@ using RaltaRix.Automation;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
 using Torrovio.Studio.Shared.Collections;
-using Torrovio.Studio.Shared.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -192,8 +191,8 @@ namespace Torrovio.Automation.Design.ViewModels
       {
         ComponentIdentity dependencyId = new ComponentIdentity(dependency);
         IComponent dependencyComponent = mComponentDictionaryService.Get(dependencyId);
-        if (mComponentInfoService.IsDesignComponentKind(dependencyId, DesignComponentKind.RootComponent) ||
-          mComponentInfoService.IsDesignComponentKind(dependencyId, DesignComponentKind.Child))
+        if (mComponentInfoService.IsDesignComponentKind(dependencyId, DesignComponentKind.Adapter) ||
+          mComponentInfoService.IsDesignComponentKind(dependencyId, DesignComponentKind.Form))
         {
           var allChildren = mHierarchyHelperService.GetAllChildren(dependencyComponent)
             .Where(c => mComponentInfoService.GetUniqueId(c) != instanceId);
@@ -225,7 +224,7 @@ namespace Torrovio.Automation.Design.ViewModels
       {
         return false;
       }
-      return eventPrototype.Matches(eventPropInfo);
+      return eventPrototype.Matches(eventPropInfo, true);
     }
   }
 }

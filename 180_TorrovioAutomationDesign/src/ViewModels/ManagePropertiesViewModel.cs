@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
-using Torrovio.Core.Runtime.StateControl;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Torrovio.Automation.Design.ViewModels

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Torrovio.Automation.Design.Models;
+using Torrovio.Core.UI.Utils;
 using Torrovio.Studio.UI.Controls;
 
 namespace Torrovio.Automation.Design.UI.Behaviors;
@@ -84,7 +85,7 @@ public partial class ItemPrioritySeparatorBehavior
         }
         
         //If we got here, the next item is the first item with priority compare = false.
-        var separatorControl = FindVisualChild<TorrovioSeparator>(item, "PART_Separator");
+        var separatorControl = UIHelper.FindVisualChild<TorrovioSeparator>(item, "PART_Separator");
         if (separatorControl == null)
         {
             return;

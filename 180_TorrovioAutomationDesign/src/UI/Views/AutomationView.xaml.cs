@@ -8,7 +8,7 @@ namespace Torrovio.Automation.Design.UI.Views
     /// <summary>
     /// Interaction logic for AutomationView.xaml
     /// </summary>
-    [DesignerView(200, ".pAutomation", KnownFileType.pAutomation, SupportsImport = true, SupportsTesting = true)]
+    [DesignerView(200, ".pAutomation", KnownFileType.Automation, SupportsImport = true, SupportsTesting = true)]
     [Service(typeof(AutomationView), ServiceType.Design, SupportedContainers.Pag)]
     public partial class AutomationView : TorrovioUserControl
     {
