@@ -104,7 +104,7 @@ namespace RaltaRix.Automation.Design
                         if (sourceLink.ExecutionLink)
                         {
                             ArrayList tempBlockList = new ArrayList(blockList);
-                            if (IsCircularLink(sourceLink.FromNode, tempBlockList))
+                            if (IsCircularLink((GoObject)sourceLink.FromNode, tempBlockList))
                             {
                                 return true;
                             }

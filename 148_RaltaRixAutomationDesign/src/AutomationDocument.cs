@@ -134,11 +134,11 @@ namespace RaltaRix.Automation.Design
 		/// <summary>
 		/// Finds the object with the given part id, or null.
 		/// </summary>
-		public IGoIdentifiablePart FindPartID(int partId)
+		public GoObject FindPartID(int partId)
 		{
 			if (partId < 0)
 				return null;
-			return AllObjects().OfType<IGoIdentifiablePart>().FirstOrDefault(part => part.PartID == partId);
+			return AllObjects().FirstOrDefault(obj => obj is IGoIdentifiablePart part && part.PartID == partId);
 		}
 
 		/// <summary>
@@ -533,7 +533,7 @@ namespace RaltaRix.Automation.Design
 			string anchor = navigator.GetAttributeValue(ANCHOR_PART_ID, null);
 			if (anchor != null)
 			{
-				GoObject anchorObject = FindPartID(XmlConvert.ToInt32(anchor)) as GoObject;
+				GoObject anchorObject = FindPartID(XmlConvert.ToInt32(anchor));
 				if (anchorObject != null)
 					comment.Anchor = anchorObject;
 			}
@@ -640,7 +640,7 @@ namespace RaltaRix.Automation.Design
 				}
 				else if (child.LocalName == CHILD)
 				{
-					GoObject member = FindPartID(XmlConvert.ToInt32(child.GetAttributeValue(PART_ID, "-1"))) as GoObject;
+					GoObject member = FindPartID(XmlConvert.ToInt32(child.GetAttributeValue(PART_ID, "-1")));
 					if (member != null)
 						members.Add(member);
 				}
