@@ -471,12 +471,12 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 memberInfo = Reflector.GetEvent(prototype.MemberName, instance);
 
                 if (memberInfo != null)
-                    return prototype.Matches(memberInfo);
+                    return prototype.Matches(memberInfo, true);
             }
             else if (prototype.MemberType == MemberTypes.Property)
             {
                 memberInfo = Reflector.GetProperty(prototype.MemberName, instance);
-                return prototype.Matches(memberInfo);
+                return prototype.Matches(memberInfo, true);
             }
             else if (prototype.MemberType == MemberTypes.Method)
             {
@@ -490,7 +490,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 
                 if (memberService != null && !string.IsNullOrEmpty(prototype.MemberName))
                 {
-                    MethodInfo[] infos = memberService.GetMethod(prototype.MemberName, instance);
+                    MethodInfo[] infos = memberService.GetMethod(prototype.MemberName, instance).ToArray();
 
                     // If not found above, walk members looking for a more fuzzy signature match (i.e. return type, and potentially named formats)
                     foreach (MethodInfo info in infos)

@@ -154,7 +154,7 @@ public abstract class CustomConnectionBlock : BaseBlockComponent, IPostLinkDeser
                 this.BodyTextColor = mAutomationThemeService.PropertyBodyTextColor;
                 break;
             case ConnectionBlockColor.Method:
-            case ConnectionBlockColor.EntryPoint:
+            case ConnectionBlockColor.EntryExitPoint:
                 this.HeaderColor = mAutomationThemeService.MethodHeaderColor;
                 this.HeaderTitleTextColor = mAutomationThemeService.MethodHeaderTitleTextColor;
                 this.HeaderSubTextColor = mAutomationThemeService.MethodHeaderSubTextColor;

@@ -550,7 +550,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     else if( keyRecord.KeyAttribute is RaltaRix.Design.ProvidesTokenizedKeyAttribute )
                         cloneKeyType = CloneKeyType.Tokenized;
                     else
-                        cloneKeyType = CloneKeyType.None;
+                        cloneKeyType = CloneKeyType.Normal;
 
                     // find or create a KeyInfo for this instance
                     KeyInfo keyInfo = ConnectableHost.GetKeyInfo( mConnectableHost, keyRecord.CloneContextId );
@@ -1069,7 +1069,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 					else if( KeyAttribute is RaltaRix.Design.ProvidesSmartKeyAttribute )
 						return CloneKeyType.Smart;
 					else
-						return CloneKeyType.None;
+						return CloneKeyType.Normal;
 				}
 			}
 
