@@ -9,6 +9,10 @@ namespace RaltaRix.Automation
 		Object = 4,
 		EditableDropDown = 5,
 		Boolean = 6,
+		/// <summary>Edited in place in a text box (a tokenized key's text).</summary>
+		Contextual_TextBox = 7,
+		/// <summary>Edited without a prompt of its own (a to-do block's description).</summary>
+		Silent = 8,
 	}
 
 }

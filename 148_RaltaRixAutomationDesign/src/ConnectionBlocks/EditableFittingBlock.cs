@@ -319,7 +319,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         }
         protected void SetEditLabelColor(BaseFitting fitting, bool modified)
         {
-            if (fitting.FittingType == FittingType.Input)
+            if (fitting.FittingType == FittingType.Body)
             {
                 if (modified)
                 {
@@ -486,7 +486,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 }
             }
 
-            if (edFitting.EditStyle == FittingEditStyle.Link)
+            if (edFitting.EditStyle == FittingEditStyle.Always)
             {
                 mAllowEditIfLinked = true;
                 mAllowLinkIfEdited = true;
@@ -760,8 +760,8 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     if (propInfo != null)
                         propName = propInfo.Name;
                     ConnectableTypeDescriptorContext context = new ConnectableTypeDescriptorContext(connectableHost, propName, connectableHost.Site);
-                    if (converter is ConnectableHostTypeConverter)
-                        return ((ConnectableHostTypeConverter)converter).ConvertToDisplayString(context, value);
+                    if (converter is ExtendedTypeConverter)
+                        return ((ExtendedTypeConverter)converter).ConvertToDisplayString(value);
 
                     return converter.ConvertToString(context, value);
                 }

@@ -25,7 +25,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
     /// <summary>
     /// Define an automation context block.
     /// </summary>
-    public class EntryPointBlock : BaseEntryPointBlock, IQueryBlockRemove, IObjectPosition
+    public class EntryPointBlock : BaseEntryPointBlock, IQueryBlockRemove, IObjectPosition, IEntryPointBlock
     {
         /// <summary>
         /// Gets or sets the method name.

@@ -24,7 +24,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
   /// ExitPoint Connection Block
   /// </summary>
   public class ExitPointBlock : RaltaRix.Automation.Design.ConnectionBlocks.BaseEntryPointBlock,
-    RaltaRix.Automation.Design.IQueryBlockRemove, IObjectPosition
+    RaltaRix.Automation.Design.IQueryBlockRemove, IObjectPosition, IExitPointBlock
   {
     #region fields
 

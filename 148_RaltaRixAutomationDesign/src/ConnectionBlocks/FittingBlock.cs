@@ -1133,7 +1133,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             Color textColor;
             GetColors(out backColor, out textColor);
 
-            if (mFreezable && ThemeService.Mode == AutomationThemeMode.Light)
+            if (mFreezable && ThemeService.Mode == ThemeMode.Design)
             {
                 backColor = mDefaultBackColor;
             }
