@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Reflection;
+using System.Xml;
+using Northwoods.Go;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.Services;
@@ -70,6 +72,48 @@ namespace Torrovio.Tests
             Assert.Equal(ConnectionBlockColor.Green, service.GetConnectionBlockColor(new GreenMethod()));
             Assert.Equal(ConnectionBlockColor.Default, service.GetConnectionBlockColor(new ConnectableMethod()));
             Assert.Throws<ArgumentNullException>(() => service.GetConnectionBlockColor(null));
+        }
+    
+
+        [Fact]
+        public void DocumentNumbersPartsFindsThemInGroupsAndRebuildsGroups()
+        {
+            var doc = new AutomationDocument(new Automator(), new ServiceContainer());
+            var a = new GoNode();
+            var b = new GoNode { PartID = 7 };
+            doc.AddObject(b);
+            doc.AddObject(a);
+            Assert.Equal(8, a.PartID);
+
+            var group = new Group(doc) { PartID = doc.GetNextPartID(), Text = "Login" };
+            GoSubGraph parent = null;
+            Assert.True(doc.ObjectsAreValidForSubGraph(new GoObject[] { a, b }, ref parent, false));
+            Assert.Null(parent);
+            doc.AddObjectsToSubGraph(group, new GoObject[] { a, b });
+            doc.AddObject(group);
+            Assert.Same(a, doc.FindPartID(8));
+            // a grouped object and a top-level one make no group together
+            var c = new GoNode();
+            doc.AddObject(c);
+            Assert.False(doc.ObjectsAreValidForSubGraph(new GoObject[] { a, c }, ref parent, false));
+
+            var xml = new XmlDocument();
+            var subGraphs = xml.CreateElement("SubGraphs");
+            doc.SerializeSubGraph(group, null, subGraphs, xml, null, false);
+            Group.Ungroup(group, null);
+            doc.Remove(group);
+            Assert.Null(doc.FindPartID(9));
+
+            var loaded = doc.DeserializeSubGraph(subGraphs.FirstChild.CreateNavigator());
+            doc.Add(loaded);
+            Assert.Equal(9, loaded.PartID);
+            Assert.Equal("Login", loaded.Text);
+            Assert.Same(loaded, a.Parent);
+            Assert.Same(loaded, b.Parent);
+
+            doc.Remove(b, out bool removed);
+            Assert.True(removed);
+            Assert.Null(doc.FindPartID(7));
         }
     }
 }
