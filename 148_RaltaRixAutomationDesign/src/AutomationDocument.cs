@@ -457,14 +457,17 @@ namespace RaltaRix.Automation.Design
 		public AutomationLink DeserializeLink(XPathNavigator navigator)
 		{
 			AutomationLink link = new AutomationLink();
+			Add(link);
 			link.Deserialize(navigator, mServiceProvider);
 			if (link.FromPort == null || link.ToPort == null)
 			{
+				Remove(link);
 				Diagnostic.TraceWarning(TraceCategory.SERIALIZATION,
 					string.Format("AutomationDocument: link {0} is skipped: its ports were not found.", navigator.GetAttributeValue(PART_ID, null)));
 				return null;
 			}
-			AddObject(link);
+			if (link.PartID < 0)
+				link.PartID = GetNextPartID();
 			return link;
 		}
 

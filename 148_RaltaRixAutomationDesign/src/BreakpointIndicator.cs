@@ -12,7 +12,6 @@ using RaltaRix.Automation.Design.Services;
 using RaltaRix.Utils;
 
 using Northwoods.Go;
-using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Automation.Design
 {
@@ -47,7 +46,7 @@ namespace RaltaRix.Automation.Design
 		{
 			mLink = link ?? throw new ArgumentNullException("link");
             mBreakpointService = link.GetService(typeof(IBreakpointService)) as IBreakpointService;
-            mAutomator = ((IServiceProvider)link).GetService<IAutomationDesigner>()?.Automator;
+            mAutomator = link.GetService<IAutomationDesigner>()?.Automator;
 			
 			if (mAutomator == null)
 				throw new ApplicationException("Unable to resolve automation for link.");
