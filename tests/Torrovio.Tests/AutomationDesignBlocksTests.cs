@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Xml;
+using RaltaRix.Automation.Design;
+using RaltaRix.Automation.Design.ConnectionBlocks;
+using RaltaRix.Design;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class AutomationDesignBlocksTests
+    {
+        public class Sample
+        {
+            public string Text { get; set; }
+            public event EventHandler Done;
+            public void Run() => Done?.Invoke(this, EventArgs.Empty);
+        }
+
+        private static ConnectionPort Port(ConnectionBlock block, bool input, string member)
+        {
+            var port = new ConnectionPort(input, typeof(Sample).GetMember(member).Single(), ComponentIdentity.Empty, null);
+            block.Add(port);
+            return port;
+        }
+
+        [Fact]
+        public void LinkJoinsTwoBlocksAndIsSavedByTheirPartIds()
+        {
+            var first = new ConnectionBlock { PartID = 1 };
+            var second = new ConnectionBlock { PartID = 2 };
+            ConnectionPort done = Port(first, false, "Done");
+            ConnectionPort run = Port(second, true, "Run");
+
+            // drawn from the in port back to the out port: the link still runs from the event to the method
+            var link = new AutomationLink { PartID = 3 };
+            link.FromPort = run;
+            link.ToPort = done;
+
+            Assert.Same(done, link.SourcePort);
+            Assert.Same(run, link.TargetPort);
+            Assert.Same(first, link.FromBlock);
+            Assert.Same(second, link.ToBlock);
+            Assert.True(link.ExecutionLink);
+            Assert.False(link.IsDataLink);
+            Assert.True(done.Connected && run.Connected);
+            Assert.Same(link, done.OutgoingLinks.Single());
+            Assert.Same(link, run.IncomingLinks.Single());
+            Assert.Empty(run.OutgoingLinks);
+
+            XmlElement saved = link.Serialize(new XmlDocument(), "Link", null);
+            XmlElement from = (XmlElement)saved.SelectSingleNode("From");
+            XmlElement to = (XmlElement)saved.SelectSingleNode("To");
+            Assert.Equal("3", saved.GetAttribute("PartID"));
+            Assert.Equal(new[] { "1", "Done", "Event" }, new[] { from.GetAttribute("PartID"), from.GetAttribute("PortName"), from.GetAttribute("PortType") });
+            Assert.Equal(new[] { "2", "Run", "Method" }, new[] { to.GetAttribute("PartID"), to.GetAttribute("PortName"), to.GetAttribute("PortType") });
+        }
+
+        [Fact]
+        public void PropertyPortsMakeADataLinkAndAnInPortCannotStartOne()
+        {
+            var first = new ConnectionBlock { PartID = 1 };
+            var second = new ConnectionBlock { PartID = 2 };
+            ConnectionPort textOut = Port(first, false, "Text");
+            ConnectionPort textIn = Port(second, true, "Text");
+
+            var link = new AutomationLink { FromPort = textOut, ToPort = textIn };
+
+            Assert.True(link.IsDataLink);
+            Assert.False(link.ExecutionLink);
+            Assert.Equal(typeof(string), textIn.DataType);
+            Assert.True(textOut.IsValidFrom && !textOut.IsValidTo);
+            Assert.True(textIn.IsValidTo && !textIn.IsValidFrom);
+            textOut.IsConnectable = false;
+            Assert.False(textOut.IsValidFrom);
+        }
+
+        [Fact]
+        public void ASavedLinkWithoutItsToEndIsRejected()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<Link PartID=\"3\"><From PartID=\"1\" PortName=\"Done\" PortType=\"Event\" /></Link>");
+            var link = new AutomationLink();
+
+            var error = Assert.Throws<InvalidAutomationLinkException>(() => link.Deserialize(document.DocumentElement.CreateNavigator(), null));
+            Assert.Contains("To element", error.Message);
+            Assert.Null(link.FromPort);
+        }
+    }
+}
