@@ -11,6 +11,10 @@ namespace RaltaRix.Automation
 		Boolean = 6,
 		// The unit test results' message fitting: edited in a plain text box.
 		DefaultTextBox = 7,
+		/// <summary>Edited in place in a text box (a tokenized key's text).</summary>
+		Contextual_TextBox = 8,
+		/// <summary>Edited without a prompt of its own (a to-do block's description).</summary>
+		Silent = 9,
 	}
 
 }
