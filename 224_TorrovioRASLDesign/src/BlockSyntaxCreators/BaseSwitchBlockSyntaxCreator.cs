@@ -16,14 +16,14 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
             BaseSwitchSyntax switchSyntax = CreateSyntax();
             bodySyntax.Add(switchSyntax, startNewLine: true);
 
-            var inputFittings = from f in switchBlock.GetBodyFittings() where f.InPort != null && f.InPort.PortStyle == ConnectionPortStyle.Property select f;
+            var inputFittings = from f in switchBlock.GetBodyFittings() where f.InPort != null && f.InPort.PortStyle == ConnectionPortStyle.Data select f;
             foreach (IFittingBlock fittingBlock in inputFittings)
             {
                 Syntax inputSyntax = BlockSyntaxHelper.GetAssignmentSyntax(fittingBlock.InPort);
                 switchSyntax.ParameterList.AddParameter(inputSyntax);
             }
 
-            var eventFittings = from f in switchBlock.GetBodyFittings() where f.OutPort != null && f.OutPort.PortStyle == ConnectionPortStyle.Event && f.OutPort.OutgoingLinks.Any() select f;
+            var eventFittings = from f in switchBlock.GetBodyFittings() where f.OutPort != null && f.OutPort.PortStyle == ConnectionPortStyle.Execution && f.OutPort.OutgoingLinks.Any() select f;
             foreach (IFittingBlock eventFitting in eventFittings)
             {
                 SyntaxNode syntaxNode;

@@ -24,7 +24,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
             IEditableFittingBlock timeoutFitting = null;
 
             var inputNames = new Dictionary<IFittingBlock, string>();
-            var inputFittings = from f in allFittings where f.InPort != null && f.InPort.PortStyle == ConnectionPortStyle.Property select f;
+            var inputFittings = from f in allFittings where f.InPort != null && f.InPort.PortStyle == ConnectionPortStyle.Data select f;
             foreach (IFittingBlock fittingBlock in inputFittings)
             {
                 Syntax inputSyntax = BlockSyntaxHelper.GetAssignmentSyntax(fittingBlock.InPort);
@@ -41,7 +41,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                 }
             }
 
-            var eventFittings = from f in allFittings where f.OutPort != null && f.OutPort.PortStyle == ConnectionPortStyle.Event && f.OutPort.OutgoingLinks.Any() select f;
+            var eventFittings = from f in allFittings where f.OutPort != null && f.OutPort.PortStyle == ConnectionPortStyle.Execution && f.OutPort.OutgoingLinks.Any() select f;
             foreach (IFittingBlock fittingBlock in eventFittings)
             {
                 string eventName = inputNames[fittingBlock];

@@ -23,7 +23,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
 
             foreach (IFittingBlock fitting in eligibleFittings)
             {
-                if (fitting.InPort != null && fitting.InPort.PortStyle == ConnectionPortStyle.Property)
+                if (fitting.InPort != null && fitting.InPort.PortStyle == ConnectionPortStyle.Data)
                 {
                     Syntax inputSyntax = BlockSyntaxHelper.GetAssignmentSyntax(fitting.InPort);
                     inputs.AddParameter(inputSyntax);
@@ -32,7 +32,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
 
             foreach (IFittingBlock fitting in eligibleFittings)
             {
-                if (fitting.OutPort != null && fitting.OutPort.PortStyle == ConnectionPortStyle.Event && fitting.OutPort.OutgoingLinks.Any())
+                if (fitting.OutPort != null && fitting.OutPort.PortStyle == ConnectionPortStyle.Execution && fitting.OutPort.OutgoingLinks.Any())
                 {
                     EventHandlerSyntax eventHandlerSyntax = new EventHandlerSyntax(fitting.ActualText);
                     outputs.Add(eventHandlerSyntax, startNewLine: true);

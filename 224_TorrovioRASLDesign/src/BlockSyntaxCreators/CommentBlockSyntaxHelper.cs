@@ -2,7 +2,6 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.UI;
 using Torrovio.RASL.Syntax;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using RaltaRix.Controls.ComparisonOperators;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.UI;
 using Torrovio.RASL.Syntax;
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.UI;
 using Torrovio.RASL.Syntax;
 
 namespace Torrovio.RASL.Design.BlockSyntaxCreators
@@ -49,7 +48,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
 
             var ctorType = new IdentifierSyntax(((ConnectableConstructor)constructorBlock.Connectable).ConstructType.FullName);
             var ctorName = new IdentifierSyntax(constructorBlock.ConstructorName);
-            var newSyntax = new NewSyntax(ctorType, ctorName, arguments);
+            var newSyntax = new NewSyntax(ctorType, ctorName, arguments, new BodySyntax());
 
             newSyntax.AddEndOfStatement();
 

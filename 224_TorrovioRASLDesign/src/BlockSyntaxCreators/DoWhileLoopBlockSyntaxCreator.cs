@@ -2,7 +2,6 @@ using Torrovio.Controls;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using Torrovio.RASL.Syntax;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.UI;
 
 namespace Torrovio.RASL.Design.BlockSyntaxCreators
 {

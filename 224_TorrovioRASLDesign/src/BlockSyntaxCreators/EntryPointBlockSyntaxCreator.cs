@@ -5,7 +5,6 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.UI;
 using Torrovio.RASL.Syntax;
 
 namespace Torrovio.RASL.Design.BlockSyntaxCreators
@@ -33,7 +32,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
             IEntryPoint entryPoint = (IEntryPoint)block.Connectable;
 
             bool isOutParameter = false;
-            var parameterModifier = ParameterModifier.In;
+            var parameterModifier = ParameterModifier.None;
             var argumentList = new ParameterListDeclarationSyntax();
 
             foreach (var pi in entryPoint.GetParameters())
@@ -43,7 +42,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                     isOutParameter = true;
                 }
 
-                parameterModifier = pi.IsOut ? ParameterModifier.Out : ParameterModifier.In;
+                parameterModifier = pi.IsOut ? ParameterModifier.Out : ParameterModifier.None;
 
                 var param = new ParameterDeclarationSyntax(parameterModifier, pi.ParameterType.FullName, pi.AliasName);
 

@@ -4,7 +4,6 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.UI;
 using Torrovio.RASL.Design.Services;
 using Torrovio.RASL.Syntax;
 

@@ -3,8 +3,6 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.UI;
-using Torrovio.RASL.Design.BlockLinks;
 using Torrovio.RASL.Design.Services;
 using Torrovio.RASL.Syntax;
 

@@ -1,7 +1,6 @@
 using Torrovio.RaltaRix;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
-using Torrovio.RaltaRix.UI;
 using Torrovio.RASL.Syntax;
 using System;
 using System.Linq;

@@ -23,7 +23,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                 ParameterDeclarationSyntax parameterDeclarationSyntax = new ParameterDeclarationSyntax(ParameterModifier.None, parameter.ParamType.FullName, ParamInfo.AliasName);
                 labelSyntax.ParameterList.AddParameter(parameterDeclarationSyntax);
             }
-            bodySyntax.Add(labelSyntax, checkNewLine: true);
+            bodySyntax.Add(labelSyntax, startNewLine: true);
             BlockSyntaxHelper.CreateTypeProxySyntax(block, labelSyntax.Body);
             BlockSyntaxHelper.CreatePushedDataSyntax(block, labelSyntax.Body);
             BlockSyntaxHelper.CreateChildSyntax(block.DefaultExecutionOutPort, labelSyntax.Body);

@@ -29,7 +29,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                 if (eventHandlerSyntax == null)
                 {
                     eventHandlerSyntax = new EventHandlerSyntax("ItemYielded");
-                    branchingSyntax.Body.Add(eventHandlerSyntax, checkNewLine: true);
+                    branchingSyntax.Body.Add(eventHandlerSyntax, startNewLine: true);
                     branchingSyntax.Body.AddNewLine();
                 }
                 BlockSyntaxHelper.CreateTypeProxySyntax(block, eventHandlerSyntax.Body);

@@ -35,7 +35,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
         {
             var identifierName = GetMethodIdentifierName(block);
             var returnCastTypeName = GetReturnCastTypeName(block);
-            MethodInvokeSyntax syntax = new MethodInvokeSyntax(new IdentifierSyntax(identifierName, returnCastTypeName));
+            MethodInvokeSyntax syntax = new MethodInvokeSyntax(new IdentifierSyntax(identifierName, returnCastTypeName), null);
             if (block is IToDoMethodBlock toDoBlock)
             {
                 bool exists = Session.GetCreatedToDoDeclarations().Any(d => d.Identifier.Value == identifierName);
@@ -104,11 +104,11 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
             if (useKeySyntax == null)
             {
                 syntax.AddEndOfStatement();
-                bodySyntax.Add(syntax, checkNewLine: true);
+                bodySyntax.Add(syntax, startNewLine: true);
             }
             Session.AddSyntax(block, syntax);
             mUseKeyBlockSyntaxHelper.CreateKeyExceptionSyntax(block, bodySyntax);
-            return useKeySyntax ?? syntax;
+            return (Torrovio.RASL.Syntax.Syntax)useKeySyntax ?? syntax;
         }
 
         private IEnumerable<IConnectionPort> GetInputPorts(IConnectionBlock block)
@@ -199,7 +199,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                     }
                 }
 
-                parameters.Add(new ParameterDeclarationSyntax(ParameterModifier.None, queryParameter.TypeName, queryParameter.Name, assignment));
+                parameters.Add(new ParameterDeclarationSyntax(Torrovio.RASL.Syntax.ParameterModifier.None, queryParameter.TypeName, queryParameter.Name, assignment));
             }
 
             return (Syntax.Syntax)new LambdaExpressionSyntax((IReadOnlyList<ParameterDeclarationSyntax>)parameters, (Syntax.Syntax)queryStringSyntax);

@@ -22,10 +22,10 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                 if (!port.OutgoingLinks.Any()) continue;
                 BodySyntax groupBodySyntax = new BodySyntax();
                 BlockSyntaxHelper.CreateChildSyntax(port, groupBodySyntax);
-                parallelBodySyntax.Add(groupBodySyntax, checkNewLine: true);
+                parallelBodySyntax.Add(groupBodySyntax, startNewLine: true);
             }
             ParallelSyntax parallelSyntax = new ParallelSyntax(parallelBodySyntax, (block.Connectable as ParallelProcess).Timeout);
-            bodySyntax.Add(parallelSyntax, checkNewLine: true);
+            bodySyntax.Add(parallelSyntax, startNewLine: true);
             return parallelSyntax;
         }
     }

@@ -89,7 +89,7 @@ public class PropertyBlockSyntaxCreator : BaseBlockSyntaxCreator<ConnectableProp
 					? this.mBlockIdentifierResolutionService.GetIdentifierName( block.ConnectableHost, this.Session.AutomationId, lFittingBlock.ActualText )
 					: this.mBlockIdentifierResolutionService.GetIdentifierName( connectionPort, this.Session.AutomationId );
 				IdentifierSyntax lElementSyntax = this.GetIdentifierWithCast( block, lFittingBlock.DefaultMemberName, new IdentifierSyntax( lActualIdentifier ) );
-				bodySyntax.Add( lElementSyntax, MemberType.Other, true );
+				bodySyntax.Add( lElementSyntax, 1, true );
 				bodySyntax.SyntaxParts.InsertAfter( lElementSyntax, new SemiColonToken() );
 				this.Session.AddSyntax( lStandardConnectionBlock, lElementSyntax );
 
@@ -102,7 +102,7 @@ public class PropertyBlockSyntaxCreator : BaseBlockSyntaxCreator<ConnectableProp
 			this.Session.AddSyntax( lStandardConnectionBlock, lUseKeySyntax );
 
 		this.mUseKeyBlockSyntaxHelper.CreateKeyExceptionSyntax( block, bodySyntax );
-		return lReturnSyntax ?? lUseKeySyntax;
+		return (Syntax)lReturnSyntax ?? lUseKeySyntax;
 	}
 
 	private AssignmentSyntax AddAssignmentSyntax( IConnectionBlock block, IdentifierSyntax identifierSyntax, Syntax rightSyntax, BodySyntax bodySyntax )
@@ -111,7 +111,7 @@ public class PropertyBlockSyntaxCreator : BaseBlockSyntaxCreator<ConnectableProp
 		lAssignmentSyntax.AddEndOfStatement();
 		lAssignmentSyntax.AssignmentToken.ReplaceLeadingTrivia( TriviaFactory.Space );
 		lAssignmentSyntax.AssignmentToken.ReplaceTrailingTrivia( TriviaFactory.Space );
-		bodySyntax.Add( lAssignmentSyntax, MemberType.Other, true );
+		bodySyntax.Add( lAssignmentSyntax, 1, true );
 		this.Session.AddSyntax( block, rightSyntax );
 		return lAssignmentSyntax;
 	}

@@ -12,7 +12,7 @@ public class TryBlockSyntaxCreator : BaseBlockSyntaxCreator<TryHost>, ITryBlockS
 	protected internal override Syntax InternalCreateBlockSyntax( IConnectionBlock block, BodySyntax bodySyntax )
 	{
 		TryKeywordSyntax lTrySyntax = new TryKeywordSyntax();
-		bodySyntax.Add( lTrySyntax, MemberType.Other, true );
+		bodySyntax.Add( lTrySyntax, 1, true );
 		bodySyntax.AddAfter( lTrySyntax, new SemiColonToken() );
 		return lTrySyntax;
 	}

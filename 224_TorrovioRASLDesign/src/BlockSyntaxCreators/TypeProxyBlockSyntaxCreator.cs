@@ -37,7 +37,7 @@ public class TypeProxyBlockSyntaxCreator : BaseBlockSyntaxCreator<ConnectableTyp
 		IFittingBlock lFittingBlock = lStandardConnectionBlock.GetBodyFittings().First();
 		Syntax lSyntax = this.BlockSyntaxHelper.GetAssignmentSyntax( lFittingBlock.InPort );
 		lTypeProxySyntax.ParameterList.AddParameter( lSyntax );
-		bodySyntax.Add( lTypeProxySyntax, MemberType.Other, true );
+		bodySyntax.Add( lTypeProxySyntax, 1, true );
 		lTypeProxySyntax.AddEndOfStatement();
 		return lTypeProxySyntax;
 	}

@@ -52,14 +52,14 @@ public class WaitForDownloadsBlockSyntaxCreator : BaseBlockSyntaxCreator<Connect
 			lParameterListSyntax.AddParameter( lTimeoutSyntax );
 
 		WaitForDownloadsSyntax lWaitForDownloadsSyntax = new WaitForDownloadsSyntax( lParameterListSyntax, new BodySyntax() );
-		bodySyntax.Add( lWaitForDownloadsSyntax, MemberType.Other, true );
+		bodySyntax.Add( lWaitForDownloadsSyntax, 1, true );
 
 		IFittingBlock lSetupFittingBlock = this.BlockSyntaxHelper.GetFitting( lStandardConnectionBlock, "Setup" );
 
 		if ( lSetupFittingBlock?.OutPort != null && lSetupFittingBlock.OutPort.OutgoingLinks.Any() )
 		{
 			EventHandlerSyntax lSetupEventHandlerSyntax = new EventHandlerSyntax( "Setup" );
-			lWaitForDownloadsSyntax.Body.Add( lSetupEventHandlerSyntax, MemberType.Other, true );
+			lWaitForDownloadsSyntax.Body.Add( lSetupEventHandlerSyntax, 1, true );
 			this.BlockSyntaxHelper.CreateChildSyntax( lSetupFittingBlock.OutPort, lSetupEventHandlerSyntax.Body );
 			lSetupEventHandlerSyntax.Body.AddNewLine();
 		}
@@ -73,7 +73,7 @@ public class WaitForDownloadsBlockSyntaxCreator : BaseBlockSyntaxCreator<Connect
 				if ( decisionEventPort.OutgoingLinks.Any() )
 				{
 					EventHandlerSyntax lEventHandlerSyntax = new EventHandlerSyntax( decisionEventPort.DecisionValue );
-					lWaitForDownloadsSyntax.Body.Add( lEventHandlerSyntax, MemberType.Other, true );
+					lWaitForDownloadsSyntax.Body.Add( lEventHandlerSyntax, 1, true );
 					this.BlockSyntaxHelper.CreateChildSyntax( decisionEventPort, lEventHandlerSyntax.Body );
 					lEventHandlerSyntax.Body.AddNewLine();
 				}

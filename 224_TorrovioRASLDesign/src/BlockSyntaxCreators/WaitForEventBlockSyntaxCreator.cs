@@ -39,14 +39,14 @@ public class WaitForEventBlockSyntaxCreator : BaseBlockSyntaxCreator<WaitForEven
 			lParameterListSyntax.AddParameter( lTimeoutSyntax );
 
 		WaitOnSyntax lWaitOnSyntax = new WaitOnSyntax( lParameterListSyntax, new BodySyntax() );
-		bodySyntax.Add( lWaitOnSyntax, MemberType.Other, true );
+		bodySyntax.Add( lWaitOnSyntax, 1, true );
 
 		IFittingBlock lSetupFittingBlock = this.BlockSyntaxHelper.GetFitting( lStandardConnectionBlock, "Setup" );
 
 		if ( lSetupFittingBlock.OutPort.OutgoingLinks.Any() )
 		{
 			EventHandlerSyntax lSetupEventHandlerSyntax = new EventHandlerSyntax( "Setup" );
-			lWaitOnSyntax.Body.Add( lSetupEventHandlerSyntax, MemberType.Other, true );
+			lWaitOnSyntax.Body.Add( lSetupEventHandlerSyntax, 1, true );
 			this.BlockSyntaxHelper.CreateChildSyntax( lSetupFittingBlock.OutPort, lSetupEventHandlerSyntax.Body );
 			lSetupEventHandlerSyntax.Body.AddNewLine();
 		}
@@ -56,7 +56,7 @@ public class WaitForEventBlockSyntaxCreator : BaseBlockSyntaxCreator<WaitForEven
 		if ( lTimeoutFittingBlock.OutPort.OutgoingLinks.Any() )
 		{
 			EventHandlerSyntax lTimeoutEventHandlerSyntax = new EventHandlerSyntax( "Timeout" );
-			lWaitOnSyntax.Body.Add( lTimeoutEventHandlerSyntax, MemberType.Other, true );
+			lWaitOnSyntax.Body.Add( lTimeoutEventHandlerSyntax, 1, true );
 			this.BlockSyntaxHelper.CreateChildSyntax( lTimeoutFittingBlock.OutPort, lTimeoutEventHandlerSyntax.Body );
 			lTimeoutEventHandlerSyntax.Body.AddNewLine();
 		}

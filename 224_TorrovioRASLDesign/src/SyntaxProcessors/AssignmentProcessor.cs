@@ -1,4 +1,3 @@
-using Torrovio.Core.Runtime.Reflection;
 using Torrovio.RaltaRix;
 using Torrovio.RASL.Design.Services;
 using Torrovio.RASL.Syntax;
@@ -154,7 +153,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
                 return false;
             }
 
-            dataMemberName = string.Join('.', memberParts.Skip(1));
+            dataMemberName = string.Join(".", memberParts.Skip(1));
             return true;
         }
 

@@ -1,4 +1,3 @@
-using Torrovio.Core.Runtime.Reflection;
 using Torrovio.RaltaRix;
 using Torrovio.RASL.Design.Services;
 using Torrovio.RASL.Syntax;

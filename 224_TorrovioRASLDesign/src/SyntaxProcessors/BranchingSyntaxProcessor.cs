@@ -8,6 +8,8 @@ using RaltaRix.Reflection;
 
 namespace Torrovio.RASL.Design.SyntaxProcessors
 {
+    using Syntax = Torrovio.RASL.Syntax.Syntax;
+
     [Service(typeof(IBranchingSyntaxProcessor), ServiceType.Singleton, SupportedContainers.RaltaRixDesigner)]
     public class BranchingSyntaxProcessor : BaseSyntaxProcessor<BaseBranchingSyntax>, IBranchingSyntaxProcessor
     {

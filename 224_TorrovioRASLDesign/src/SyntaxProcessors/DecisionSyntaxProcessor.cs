@@ -11,6 +11,8 @@ using RaltaRix.Reflection;
 
 namespace Torrovio.RASL.Design.SyntaxProcessors
 {
+    using Syntax = Torrovio.RASL.Syntax.Syntax;
+
     [Service(typeof(IDecisionSyntaxProcessor), ServiceType.Singleton, SupportedContainers.RaltaRixDesigner)]
     public class DecisionSyntaxProcessor : BaseSyntaxProcessor<DecisionSyntax>, IDecisionSyntaxProcessor
     {

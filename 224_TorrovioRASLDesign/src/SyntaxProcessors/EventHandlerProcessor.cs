@@ -7,9 +7,7 @@ using RaltaRix.Automation.Design.ConnectionBlocks;
 using RaltaRix.Automation.Processes;
 using RaltaRix.Design;
 using RaltaRix.Reflection;
-using RaltaRix.ServicePatterns.Workflows;
 using Torrovio.RASL.Design.Services;
-using Torrovio.RASL.Design.TypeMembers;
 using Torrovio.RaltaRix;
 using Torrovio.RASL.Syntax;
 

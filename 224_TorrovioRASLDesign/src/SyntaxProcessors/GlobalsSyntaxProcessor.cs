@@ -5,6 +5,7 @@ using System.Windows.Threading;
 using RaltaRix.Automation.Caching;
 using RaltaRix.Automation.Design;
 using RaltaRix.Design;
+using RaltaRix.Reflection;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
@@ -24,6 +25,19 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
         private readonly ITypeResolutionService mTypeResolutionService;
         private readonly IComponentDictionaryService mComponentDictionaryService;
         private readonly IUIThreadInvoker mUIThreadInvoker;
+
+        public GlobalsSyntaxProcessor(IMemberService memberService, IComponentInfoService componentInfoService, IGlobalContainerHelper globalContainerHelper,
+            IDesignerIndexService designerIndexService, ITypeResolutionService typeResolutionService,
+            IComponentDictionaryService componentDictionaryService, IUIThreadInvoker uiThreadInvoker)
+            : base(memberService)
+        {
+            mComponentInfoService = componentInfoService;
+            mGlobalContainerHelper = globalContainerHelper;
+            mDesignerIndexService = designerIndexService;
+            mTypeResolutionService = typeResolutionService;
+            mComponentDictionaryService = componentDictionaryService;
+            mUIThreadInvoker = uiThreadInvoker;
+        }
 
         public bool ShouldSave { get; set; }
 

@@ -3,7 +3,6 @@ using RaltaRix.Automation.Design;
 using RaltaRix.Reflection;
 using Torrovio.RaltaRix;
 using Torrovio.RASL.Syntax;
-using Torrovio.RASL.Design.Exceptions;
 
 namespace Torrovio.RASL.Design.SyntaxProcessors
 {

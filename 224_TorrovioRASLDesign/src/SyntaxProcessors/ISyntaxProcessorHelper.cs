@@ -1,7 +1,6 @@
 namespace Torrovio.RASL.Design.SyntaxProcessors;
 using global::RaltaRix.Automation.Design;
 using global::RaltaRix.Automation.Design.ConnectionBlocks;
-using global::RaltaRix.Shared;
 
 using Torrovio.RASL.Design.Services;
 using Torrovio.RASL.Syntax;

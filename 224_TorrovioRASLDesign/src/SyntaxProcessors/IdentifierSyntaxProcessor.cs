@@ -178,7 +178,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
         if (paramType != null)
         {
           dataSource = paramType;
-          memberName = string.Join('.', segments.Skip(1));
+          memberName = string.Join(".", segments.Skip(1));
         }
       }
 
@@ -338,7 +338,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
           return propertyInfo;
         }
 
-        var mappedProperties = MemberService.GetProperties(component, MemberFlags.Dynamic, PropertyFlags.Write | PropertyFlags.Read).Where(p => p is DynamicPropertyInfo).Cast<DynamicPropertyInfo>();
+        var mappedProperties = MemberService.GetProperties(component, MemberFlags.Dynamic, PropertyFlags.None).Where(p => p is DynamicPropertyInfo).Cast<DynamicPropertyInfo>();
         propertyInfo = mappedProperties.FirstOrDefault(p => p.AliasName.Equals(memberName, StringComparison.OrdinalIgnoreCase));
         if (propertyInfo == null)
         {

@@ -10,6 +10,8 @@ using Torrovio.RASL.Syntax;
 
 namespace Torrovio.RASL.Design.SyntaxProcessors;
 
+using Syntax = Torrovio.RASL.Syntax.Syntax;
+
 [Service(typeof (IIfSyntaxProcessor), SupportedContainers = SupportedContainers.All)]
 public class IfSyntaxProcessor : BaseSyntaxProcessor<IfSyntax>, IIfSyntaxProcessor
 {

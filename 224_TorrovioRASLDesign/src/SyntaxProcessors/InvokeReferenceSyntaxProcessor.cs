@@ -14,6 +14,8 @@ using Torrovio.RASL.Syntax;
 
 namespace Torrovio.RASL.Design.SyntaxProcessors;
 
+using Syntax = Torrovio.RASL.Syntax.Syntax;
+
 /// <summary>
 /// Provides access to the <see cref="InvokeReferenceSyntaxProcessor"/> class
 /// </summary>
@@ -50,7 +52,7 @@ public class InvokeReferenceSyntaxProcessor : BaseSyntaxProcessor<InvokeReferenc
                                                   methodBlock.MethodName == memberName);
         }
 
-        MemberTypes requestedControlType = invokeReferenceSyntax.ParameterIdentifier.Value.EndsWith(')') ? MemberTypes.Method : MemberTypes.Property;
+        MemberTypes requestedControlType = invokeReferenceSyntax.ParameterIdentifier.Value.EndsWith(")") ? MemberTypes.Method : MemberTypes.Property;
 
         // Try resolve via BlueDot first
         if (foundBlock == null && BlueDotService.TryResolveBlueDotMember(invokeReferenceSyntax.ToString(),

@@ -28,7 +28,7 @@ public class LabelSyntaxProcessor : BaseSyntaxProcessor<LabelSyntax>, ILabelSynt
     protected internal override IConnectionBlock InternalProcessSyntax(LabelSyntax labelSyntax)
     {
         string           labelName  = labelSyntax.Identifier.Value;
-        ILabelBlock      labelBlock = Session.Designer.CreateLabelBlock(labelName);
+        ILabelBlock      labelBlock = (ILabelBlock)Session.Designer.CreateLabelBlock(labelName);
         IEnumerable<ParameterDeclarationSyntax> parameterDeclarationSyntaxes = labelSyntax.ParameterList.SyntaxParts
                                                                                           .Where(s => s is ParameterDeclarationSyntax)
                                                                                           .Cast<ParameterDeclarationSyntax>();

@@ -5,6 +5,8 @@ using Torrovio.RASL.Syntax;
 
 namespace Torrovio.RASL.Design.SyntaxProcessors;
 
+using Syntax = Torrovio.RASL.Syntax.Syntax;
+
 /// <summary>
 /// Provides access to the <see cref="LocalsSyntaxProcessor"/> class
 /// </summary>

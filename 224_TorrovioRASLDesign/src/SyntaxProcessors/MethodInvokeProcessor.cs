@@ -128,11 +128,11 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
                         PropertyInfo property;
                         if (SyntaxIdentifierResolutionService.IsSubProperty(component, memberName, out property, out className2, out subMemberName))
                         {
-                            methods = MemberService.GetMethods(property.PropertyType, MemberFlags.Public | MemberFlags.Instance | MemberFlags.Method);
+                            methods = MemberService.GetMethods(property.PropertyType, MemberFlags.None);
                         }
                         else
                         {
-                            methods = MemberService.GetMethods(component, MemberFlags.Public | MemberFlags.Instance | MemberFlags.Method);
+                            methods = MemberService.GetMethods(component, MemberFlags.None);
                         }
 
                         method = mMethodOverloadFinder.FindBestOverload(methods, methodInvokeSyntax.Parameters, component, subMemberName, Session, SyntaxProcessorHelper);
@@ -250,7 +250,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
             var parameters = new DynamicParameterInfo[parameterList.Parameters.Count()];
             for (int i = 0; i < parameterList.Parameters.Count(); i++)
             {
-                parameters[i] = new DynamicParameterInfo($"param{i + 1}", typeof(object), isOptional: true, hasDefaultValue: false, i);
+                parameters[i] = new DynamicParameterInfo($"param{i + 1}", typeof(object), isIn: true, isOut: false, i);
             }
 
             return new DynamicMethodInfo(methodName, parameters, typeof(void))

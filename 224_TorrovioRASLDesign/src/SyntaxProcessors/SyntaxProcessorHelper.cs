@@ -18,6 +18,8 @@ using RaltaRix.DynamicMembers;
 using RaltaRix.Reflection;
 
 namespace Torrovio.RASL.Design.SyntaxProcessors {
+    using Syntax = Torrovio.RASL.Syntax.Syntax;
+
     [ServiceAttribute(typeof(ISyntaxProcessorHelper), ServiceType.Singleton, SupportedContainers.Automation)]
     public class SyntaxProcessorHelper : ISyntaxProcessorHelper {
         private readonly ITypeConversionService mConversionService;
@@ -292,7 +294,10 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
                     if (!editType.IsEnum) {
                         return false;
                     }
-                    if (!Enum.TryParse(editType, fittingIdentifierSyntax.Value, out convertedValue)) {
+                    try {
+                        convertedValue = Enum.Parse(editType, fittingIdentifierSyntax.Value);
+                    }
+                    catch (Exception e) when (e is ArgumentException || e is OverflowException) {
                         return false;
                     }
                 }

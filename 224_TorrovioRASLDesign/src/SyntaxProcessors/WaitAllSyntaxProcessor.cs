@@ -13,7 +13,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
 
         public WaitAllSyntaxProcessor(IMemberService memberService) : base(memberService) { }
 
-        protected override Type ConnectableHostType => typeof(RaltaRix.Controls.Threading.WaitAll);
+        protected override Type ConnectableHostType => typeof(global::RaltaRix.Controls.Threading.WaitAll);
 
     }
 }

@@ -25,7 +25,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
 			string methodName;
 			System.ComponentModel.IComponent component;
 			global::RaltaRix.Design.ComponentIdentity componentId;
-			if ( false == Torrovio.RASL.Design.SyntaxIdentifierResolutionService.ParseIdentifier( syntax.MethodIdentifier, out componentId, out methodName, out component ) )
+			if ( false == this.SyntaxIdentifierResolutionService.ParseIdentifier( syntax.MethodIdentifier, out componentId, out methodName, out component ) )
 				throw new System.ApplicationException( "Could not parse identifier: " + syntax.MethodIdentifier.Value );
 
 			var mi = MemberService.GetMethod( methodName, component ).FirstOrDefault();

@@ -81,7 +81,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
 				return staticEventBlock.MakeWaitForEvent();
 			}
 
-			if ( false == Torrovio.RASL.Design.SyntaxIdentifierResolutionService.ParseIdentifier( syntax.EventIdentifier, out global::RaltaRix.Design.ComponentIdentity componentId, out string eventName ) )
+			if ( false == this.SyntaxIdentifierResolutionService.ParseIdentifier( syntax.EventIdentifier, out global::RaltaRix.Design.ComponentIdentity componentId, out string eventName ) )
 				throw new System.ApplicationException( "Could not parse identifier: " + syntax.EventIdentifier.Value );
 
 			var eventBlock = Session.Designer.CreateEventBlock( componentId, eventName );

@@ -1,0 +1,5 @@
+namespace Torrovio.RASL.Design.BlockSyntaxCreators;
+
+public interface IPropertyBlockSyntaxCreator : IBlockSyntaxCreator
+{
+}

@@ -1,0 +1,4 @@
+namespace Torrovio.RASL.Design.SyntaxProcessors;
+
+public interface IEntryPointSyntaxProcessor : ISyntaxProcessor {
+}
