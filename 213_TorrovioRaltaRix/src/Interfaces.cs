@@ -470,7 +470,8 @@ namespace Torrovio.RaltaRix
         Implementation,
         Infrastructure,
         Instance,
-        InstanceService,
+        // one instance: the manage toolbox window's view models share its service and the custom toolbox it edits
+        InstanceService = Singleton,
         IntellisenseStatistics,
         Internal,
         Isolated,
@@ -604,7 +605,7 @@ namespace Torrovio.RaltaRix
         BaseUnityContainer = RuntimeEngine,
         BizWorks = RuntimeEngine,
         Both = All,
-        Browser = RuntimeEngine,
+        Browser = Studio,
         Buddy = RuntimeEngine,
         COMMON = RuntimeEngine,
         Client = Studio,
