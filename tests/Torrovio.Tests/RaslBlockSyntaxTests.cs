@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using RaltaRix.Automation.Design.ConnectionBlocks;
+using Torrovio.RASL.Design.BlockSyntaxCreators;
+using Torrovio.RASL.Syntax;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class RaslBlockSyntaxTests
+    {
+        // a comment block of the designer as the syntax helper reads it: its text
+        private class Comment : ICommentBlock
+        {
+            public string Text { get; set; }
+            public int AnchoredPartId { get; set; }
+        }
+
+        [Fact]
+        public void AnAnchoredCommentBlockBecomesItsCommentSyntaxOnce()
+        {
+            var helper = new CommentBlockSyntaxHelper();
+            var block = new Comment { Text = "check the totals" };
+
+            CommentBlockSyntax syntax = helper.CreateAnchoredCommentBlockSyntax(block, new IdentifierSyntax("Calc"));
+
+            Assert.Equal("check the totals", syntax.Content);
+            Assert.False(syntax.IsFreeFloating);
+            Assert.Null(helper.CreateAnchoredCommentBlockSyntax(block, new IdentifierSyntax("Calc")));
+            Assert.Throws<ArgumentNullException>(() => helper.CreateAnchoredCommentBlockSyntax(null, null));
+        }
+
+        [Fact]
+        public void AFreeFloatingCommentStandsFirstInTheEntryPointsBodyOnce()
+        {
+            var helper = new CommentBlockSyntaxHelper();
+            var entryPoint = new EntryPointSyntax("Main");
+            var automation = new BodySyntax(false);
+            automation.Add(entryPoint);
+            var block = new Comment { Text = "note" };
+
+            helper.CreateFreeFloatingCommentBlockSyntax(block, automation);
+            helper.CreateFreeFloatingCommentBlockSyntax(block, automation);
+
+            var parts = entryPoint.Body.SyntaxParts;
+            CommentBlockSyntax comment = parts.OfType<CommentBlockSyntax>().Single();
+            Assert.True(comment.IsFreeFloating);
+            Assert.Equal("note", comment.Content);
+            Assert.Equal(parts.IndexOf(entryPoint.Body.OpenBrace) + 1, parts.IndexOf(comment));
+        }
+    }
+}
