@@ -32,7 +32,7 @@ namespace Torrovio.Design.Designers
 
         protected internal void EditNodes(object sender, EventArgs e)
         {
-            var result = mDialogService!.ShowDialog<Torrovio.Design.UI.Windows.TreeViewEditorWindow, Torrovio.Design.Models.TreeViewEditorResult>(mTreeView!);
+            var result = mDialogService!.ShowDialog<Torrovio.Design.UI.TreeViewEditorWindow, Torrovio.Design.Models.TreeViewEditorResult>(mTreeView!);
             if (result == null || result.Result != DialogResult.OK) return;
 
             RaiseComponentChanging(TypeDescriptor.GetProperties(Component!)[nameof(TreeView.Nodes)]);

@@ -8,7 +8,7 @@ using JetBrains.Annotations;
 
 namespace Torrovio.Design.DynamicItems
 {    [PublicAPI]
-    public class DynamicItemObject : Component, ICustomTypeDescriptor
+    public class DynamicItemObject : System.ComponentModel.Component, ICustomTypeDescriptor
     {
         private readonly IComponent mComponent;
 

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Linq;
 using RaltaRix;
-using RaltaRix.ApplicationFramework.Enums;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Core;

@@ -4,7 +4,6 @@ using RaltaRix.Automation.Design.Debugging;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using Torrovio.Core.ComponentServices;
-using Torrovio.Design.ComponentModel;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RaltaRix.Services;

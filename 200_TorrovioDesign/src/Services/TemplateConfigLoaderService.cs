@@ -26,8 +26,8 @@ public partial class TemplateConfigLoaderService : ITemplateConfigLoaderService
     /// Matches a placeholder such as "{Name}" inside a save location; group 1 holds the word
     /// between the braces.
     /// </summary>
-    [GeneratedRegex(@"\{(\w+)\}")]
-    private static partial Regex mConfigurationLocationRegex();
+    private static readonly Regex sConfigurationLocationRegex = new Regex(@"\{(\w+)\}");
+    private static Regex mConfigurationLocationRegex() => sConfigurationLocationRegex;
     
     public TemplateConfigLoaderService(IConfigurationService configService, ILogger logger, IConfigurationLocationService configurationLocationService)
     {

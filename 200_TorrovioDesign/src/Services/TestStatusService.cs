@@ -13,9 +13,9 @@ public class TestStatusService : ITestStatusService
     private TestMode mTestMode;
 
     /// <summary>
-    /// Calling without a mode resets the stored mode to AllModes.
+    /// Calling without a mode resets the stored mode to None.
     /// </summary>
-    public void SetStatus(TestStatus status, TestMode testMode = TestMode.AllModes)
+    public void SetStatus(TestStatus status, TestMode testMode = TestMode.None)
     {
         mCurrentStatus = status;
         mTestMode = testMode;

@@ -6,7 +6,7 @@ using Torrovio.Studio.Shared;
 namespace Torrovio.Design.Services;
 
 /// <inheritdoc/>
-[Service(typeof(global::RaltaRix.Design.IWorkspaceIndexBridge), containers: SupportedContainers.SupportedContainers_TorrovioStudio)]
+[Service(typeof(global::RaltaRix.Design.IWorkspaceIndexBridge), Containers = SupportedContainers.Studio)]
 public class WorkspaceIndexBridge: global::RaltaRix.Design.IWorkspaceIndexBridge
 {
 	private readonly IWorkspaceIndexService mWorkspaceIndexService;

@@ -10,7 +10,7 @@ namespace Torrovio.Design.Services;
 /// <summary>
 /// Service used to handle the move of files in the container.
 /// </summary>
-[Service(typeof(IWorkspaceItemMoveMonitor), containers: SupportedContainers.SupportedContainers_TorrovioStudio)]
+[Service(typeof(IWorkspaceItemMoveMonitor), Containers = SupportedContainers.Studio)]
 public class WorkspaceItemMoveMonitor: IWorkspaceItemMoveMonitor
 {
 	private readonly IWorkspaceContainerService mWorkspaceContainerService;

@@ -7,7 +7,7 @@ namespace Torrovio.Design.Services;
 /// <summary>
 /// Provides the workspace settings to the designer.
 /// </summary>
-[Service(typeof(global::RaltaRix.Design.IWorkspaceSettingsBridge), containers: SupportedContainers.SupportedContainers_TorrovioStudio)]
+[Service(typeof(global::RaltaRix.Design.IWorkspaceSettingsBridge), Containers = SupportedContainers.Studio)]
 public class WorkspaceSettingsBridge : global::RaltaRix.Design.IWorkspaceSettingsBridge
 {
 	private readonly IWorkspaceSettingsService mWorkspaceSettingsService;

@@ -6,7 +6,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Design.Services
 {
-	[Service(typeof(IXrayChecksumService), ServiceType.Singleton, containers: SupportedContainers.SupportedContainers_TorrovioStudio)]
+	[Service(typeof(IXrayChecksumService), ServiceType.Singleton, SupportedContainers.Studio)]
 	public class XrayChecksumService : IXrayChecksumService
 	{
 		private readonly IWorkspaceContainerService mWorkspaceContainerService;

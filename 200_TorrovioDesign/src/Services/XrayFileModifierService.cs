@@ -9,7 +9,7 @@ using Torrovio.Shared;
 namespace Torrovio.Design.Services
 {
 	/// <inheritdoc />
-	[Service(typeof(IXrayFileModifierService), ServiceType.Singleton, containers: SupportedContainers.SupportedContainers_TorrovioStudio)]
+	[Service(typeof(IXrayFileModifierService), ServiceType.Singleton, SupportedContainers.Studio)]
 	public class XrayFileModifierService: IXrayFileModifierService
 	{
 		private const string XRAY_DIRECTORY = "_xray_";

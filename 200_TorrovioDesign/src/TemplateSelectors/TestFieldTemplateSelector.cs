@@ -1,4 +1,3 @@
-using Torrovio.Studio.UI.Resources;
 using Torrovio.Studio.UI.TemplateSelector;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;

@@ -7,7 +7,6 @@ using Torrovio.Core.UI.Controls;
 using Torrovio.Studio.UI.Behaviors;
 using Torrovio.Studio.UI.Controls;
 using Torrovio.Studio.UI.Utils;
-using Torrovio.Studio.UI.Data;
 using Torrovio.RaltaRix;
 #endregion
 

@@ -1,6 +1,7 @@
 using Alternet.Editor;
 using Torrovio.Design.Services;
 using Torrovio.Design.UI.Behaviors;
+using Torrovio.Scripting.Design.UI.Controls;
 using System.Windows;
 
 namespace Torrovio.Design.UI.Controls

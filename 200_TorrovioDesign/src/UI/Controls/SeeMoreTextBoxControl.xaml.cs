@@ -1,5 +1,4 @@
 using Torrovio.Core.UI.Controls;
-using Torrovio.Studio.UI.Resources;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;

@@ -1,0 +1,10 @@
+namespace Torrovio.Design.Services
+{
+    /// <summary>
+    /// Reads the version of a file.
+    /// </summary>
+    public interface IFileVersionService
+    {
+        string GetVersion(string path);
+    }
+}
