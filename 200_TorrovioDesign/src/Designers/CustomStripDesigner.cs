@@ -26,7 +26,7 @@ namespace Torrovio.Design.Designers
             var itemsProperty = TypeDescriptor.GetProperties(Component!)[nameof(ToolStrip.Items)];
             if (itemsProperty == null) return;
 
-            var editor         = new CustomCollectionEditor(itemsProperty.PropertyType);
+            var editor         = new Torrovio.Design.UI.Editors.CustomCollectionEditor(itemsProperty.PropertyType);
             var context        = new BasicTypeDescriptorContext(Component!, itemsProperty.Name, Component!.Site!);
             var changedItems   = editor.EditValue(context, Component.Site!, itemsProperty.GetValue(Component));
             itemsProperty.SetValue(Component, changedItems);

@@ -23,7 +23,7 @@ namespace Torrovio.Design.DynamicItems
             foreach (var p in Parameters)
             {
                 var description = string.IsNullOrEmpty(p.Description) ? p.Name : p.Description;
-                PropertyDescriptors.Add(new DynamicItemObjectPropertyDescriptor(TypeDescriptor.CreateProperty(GetType(), description, p.Type), p));
+                PropertyDescriptors.Add(new DynamicItemObjectPropertyDescriptor(p, TypeDescriptor.CreateProperty(GetType(), description, p.Type)));
             }
         }
 

@@ -45,7 +45,7 @@ namespace Torrovio.Design.Models
 		/// <summary>
 		/// Gets or sets the confirmation verbosity.
 		/// </summary>
-		public ConfirmationVerbosity ConfirmationVerbosity { get; set; } = ConfirmationVerbosity.All;
+		public ConfirmationVerbosity ConfirmationVerbosity { get; set; } = ConfirmationVerbosity.High;
 
 		/// <summary>
 		/// Gets or sets the High Confidence threshold.

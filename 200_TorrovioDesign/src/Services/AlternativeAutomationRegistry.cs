@@ -71,7 +71,7 @@ namespace Torrovio.Design.Services
 
 			// Unregistered ids resolve to themselves, e.g. "A" gives "A". Resolution takes one
 			// step and does not follow chains.
-			return mAlternativeToRealId.GetValueOrDefault(id, id);
+			return mAlternativeToRealId.TryGetValue(id, out var realId) ? realId : id;
 		}
 	}
 }

@@ -216,6 +216,16 @@ namespace Torrovio.Design.Services
         }
 
         /// <summary>
+        /// Perform the Select All command: selects every component of the designer but its root
+        /// </summary>
+        private void InvokeSelectAll()
+        {
+            var components = mDesignerHost.Container.Components.Cast<IComponent>()
+                .Where(comp => comp != mDesignerHost.RootComponent).ToList();
+            mSelectionService.SetSelectedComponents(components, SelectionTypes.Replace);
+        }
+
+        /// <summary>
         /// Perform the Delete command
         /// </summary>
         private void InvokeDelete()

@@ -531,7 +531,7 @@ namespace Torrovio.Design.ViewModels
 
                 if (File.Exists(found))
                 {
-                    var version = System.Diagnostics.FileVersionInfo.GetVersionInfo(found).FileVersion?.Split(" ")[0].Replace(",", ".");
+                    var version = System.Diagnostics.FileVersionInfo.GetVersionInfo(found).FileVersion?.Split(' ')[0].Replace(",", ".");
 
                     if (!string.IsNullOrEmpty(version))
                     {

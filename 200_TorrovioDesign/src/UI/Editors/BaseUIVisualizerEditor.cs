@@ -20,7 +20,7 @@ namespace Torrovio.Design.UI.Editors
 				return value;
 			}
 
-			IUIVisualizerService uiVisualizerService = provider.GetService<IUIVisualizerService>(throwOnError: true);
+			IUIVisualizerService uiVisualizerService = provider.GetService<IUIVisualizerService>(throwOnNull: true);
 
 			IUIVisualizer uiVisualizer = uiVisualizerService.GetUIVisualizer(value);
 			if (uiVisualizer == null)
@@ -28,9 +28,9 @@ namespace Torrovio.Design.UI.Editors
 				throw new ApplicationException($"{value.GetType()} does not have a UI visualizer setup.");
 			}
 
-			IDialogService dialogService = provider.GetService<IDialogService>(throwOnError: true);
-			var diProvider = provider.GetService<Torrovio.Shared.IDIProvider>(throwOnError: true);
-			var windowManagementService = provider.GetService<IWindowManagementService>(throwOnError: true);
+			IDialogService dialogService = provider.GetService<IDialogService>(throwOnNull: true);
+			var diProvider = provider.GetService<Torrovio.Shared.IDIProvider>(throwOnNull: true);
+			var windowManagementService = provider.GetService<IWindowManagementService>(throwOnNull: true);
 			dialogService.ShowDialog<UIVisualizerWindow, object>(windowManagementService.GetTopMostWindow(), diProvider, new object[]
 			{
 				value,

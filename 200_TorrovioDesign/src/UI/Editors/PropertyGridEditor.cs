@@ -20,7 +20,7 @@ public class PropertyGridEditor : UITypeEditor
 			return value;
 		}
 
-		var dialogService = provider.GetService<IDialogService>(throwOnError: true);
+		var dialogService = provider.GetService<IDialogService>(throwOnNull: true);
 
 		var result = dialogService.ShowDialog<PropertyGridEditorWindow, object?>(value);
 
