@@ -14,7 +14,10 @@ namespace Torrovio.Core.Shared
         Rule,
         IDE,
         Application,
-        Component
+        Component,
+        // a C# code file (design components are), and the global container's file (the design services ask for them)
+        CSharpCode,
+        Global
     }
 
     /// <summary>

@@ -20,13 +20,13 @@ public class UIVisualizerService : IUIVisualizerService
     }
     
     /// <summary>
-    /// Fallback map from a data type to an assembly-qualified visualizer type name, resolved by
+    /// Fallback map from a data type to a visualizer type name (of this library), resolved by
     /// name only when a visualizer is requested.
     /// </summary>
     private static readonly Dictionary<Type, string> mVisualizerTypes =
      new()
      {
-         {typeof(DataTable), "Torrovio.Controls.Design.UI.Visualizers.TableVisualizer, Torrovio.Controls.Design"}
+         {typeof(DataTable), "Torrovio.Controls.Design.UI.Visualizers.TableVisualizer"}
      };
 
     /// <summary>
