@@ -14,7 +14,7 @@ namespace Torrovio.Scripting
     [Scope(ConnectableScope.Local, true)]
     [DynamicMembers]
     [ExcludeFromCodeCoverage]
-    public class Script : Component, IScriptComponent
+    public class Script : System.ComponentModel.Component, IScriptComponent
     {    
         private System.ComponentModel.Container components;
 

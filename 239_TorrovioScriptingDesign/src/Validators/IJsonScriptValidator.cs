@@ -1,5 +1,4 @@
 using Json.Schema;
-using Torrovio.RaltaRix.Types;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 

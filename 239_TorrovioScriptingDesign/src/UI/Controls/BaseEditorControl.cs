@@ -5,7 +5,8 @@ namespace Torrovio.Scripting.Design.UI.Controls
     using Alternet.Syntax.Lexer;
     using Alternet.Syntax.Parsers.Advanced;
     using Microsoft.Xaml.Behaviors.Core;
-    using RaltaRix.Utils.Extensions;
+    using global::RaltaRix.Utils.Extensions;
+    using Torrovio.Design.UI.Controls;
     using Torrovio.Core.Shared.Services;
     using Torrovio.Core.Shared.ViewModels;
     using Torrovio.Studio.Shared;

@@ -16,7 +16,7 @@ namespace Torrovio.Scripting.Design.UI.Controls
         /// <inheritdoc />
         public override SyntaxMode Syntax
         {
-            get { return SyntaxMode.JSON; }
+            get { return SyntaxMode.Json; }
         }
 
         #endregion

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Design.Services;
 using Torrovio.Scripting.Design.Services;
 using Torrovio.Shared;
 

@@ -4,6 +4,6 @@ namespace Torrovio.Scripting.Design.UI.Controls
 {
     public class ScriptTextEditorControl : BaseEditorControl
     {
-        public override SyntaxMode Syntax => SyntaxMode.TextSyntax;
+        public override SyntaxMode Syntax => SyntaxMode.Text;
     }
 }

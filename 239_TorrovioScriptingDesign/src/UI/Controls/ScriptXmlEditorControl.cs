@@ -4,6 +4,6 @@ namespace Torrovio.Scripting.Design.UI.Controls
 {
     public class ScriptXmlEditorControl : BaseEditorControl
     {
-        public override SyntaxMode Syntax => SyntaxMode.XmlSyntax;
+        public override SyntaxMode Syntax => SyntaxMode.Xml;
     }
 }

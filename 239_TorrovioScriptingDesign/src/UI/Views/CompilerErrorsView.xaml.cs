@@ -2,12 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using Torrovio.Core;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Core.UI.Web;
-using Torrovio.Core.UIDesign;
 using Torrovio.RaltaRix;
 using RaltaRix;
 
-using ViewOverrides = Torrovio.Scripting.UI.Windows.ViewOverrides;
 using Torrovio.Studio.UI.Controls;
 
 namespace Torrovio.Scripting.Design.UI.Views

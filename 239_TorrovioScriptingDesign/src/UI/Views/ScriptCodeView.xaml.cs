@@ -8,27 +8,14 @@ using Telerik.Windows.Documents.TextSearch;
 using Torrovio.Core;
 using Torrovio.Design;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Core.UI.Web;
-using Torrovio.Core.UIDesign;
-using Torrovio.Core.UI.WPF;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 
 using RaltaRix;
-using ViewOverrides = Torrovio.Scripting.UI.Windows.ViewOverrides;
-using JSONSchema = Torrovio.Scripting.Design.UI.Controls.JSONSchemaModelling;
 using Torrovio.Studio.UI.Controls;
-using Torrovio.Scripting.Diagnostics;
-using Torrovio.Scripting.Diagnostics.Contracts;
-using Torrovio.Scripting.Utility;
-using Torrovio.Scripting.Design.Diagnostics;
-using Torrovio.Scripting.Core.Decorator;
-using Torrovio.Scripting.Core.Diagnostics;
 using Torrovio.Scripting.Design.UI.Windows;
 
-using EditorContainer = Torrovio.RaltaRix.Design.EditorContainer;
 using Paragraph = Telerik.Windows.Documents.Model.Paragraph;
-using ManagerErrorProvider = Torrovio.Scripting.Design.Diagnostics.ErrorManager;
 
 namespace Torrovio.Scripting.Design.UI.Views
 {
@@ -36,7 +23,7 @@ namespace Torrovio.Scripting.Design.UI.Views
   /// Interaction logic for ScriptCodeView.xaml
   /// </summary>
   /// 
-  [DesignerView(900, ".cs", KnownFileType.CSharp, XmlDesignerFile = false, DragDropSupport = DragDropSupport.NoDragDrop)]
+  [DesignerView(900, ".cs", KnownFileType.Code, XmlDesignerFile = false, DragDropSupport = DragDropSupport.None)]
   [Service(typeof(Torrovio.Scripting.Design.UI.Views.ScriptCodeView), ServiceType.Foreground, SupportedContainers.TorrovioIDE)]
   public partial class ScriptCodeView : Torrovio.Core.UI.Controls.TorrovioUserControl
   {

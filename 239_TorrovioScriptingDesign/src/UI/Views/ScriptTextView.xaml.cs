@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Torrovio.Core;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Core.UI.Web;
-using Torrovio.Core.UIDesign;
 using Torrovio.RaltaRix;
 using RaltaRix;
 
@@ -12,7 +10,7 @@ namespace Torrovio.Scripting.Design.UI.Views
   /// <summary>
   /// Interaction logic for ScriptTextView.xaml
   /// </summary>
-  [DesignerView(910, ".txt", KnownFileType.Text, XmlDesignerFile = false, DragDropSupport = DragDropSupport.NoDragDrop, SupportsDeployment = true)]
+  [DesignerView(910, ".txt", KnownFileType.Text, XmlDesignerFile = false, DragDropSupport = DragDropSupport.None, SupportsDeployment = true)]
   [Service(typeof(Torrovio.Scripting.Design.UI.Views.ScriptTextView), ServiceType.Foreground, SupportedContainers.TorrovioIDE)]
   public partial class ScriptTextView : Torrovio.Core.UI.Controls.TorrovioUserControl
   {

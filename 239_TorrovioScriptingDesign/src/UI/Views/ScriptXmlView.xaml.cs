@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Torrovio.Core;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Core.UI.Web;
-using Torrovio.Core.UIDesign;
 using Torrovio.RaltaRix;
 using RaltaRix;
 
@@ -12,7 +10,7 @@ namespace Torrovio.Scripting.Design.UI.Views
   /// <summary>
   /// Interaction logic for ScriptXmlView.xaml
   /// </summary>
-  [DesignerView(920, ".xml", KnownFileType.Xml, XmlDesignerFile = false, DragDropSupport = DragDropSupport.NoDragDrop, SupportsDeployment = true)]
+  [DesignerView(920, ".xml", KnownFileType.Xml, XmlDesignerFile = false, DragDropSupport = DragDropSupport.None, SupportsDeployment = true)]
   [Service(typeof(ScriptXmlView), ServiceType.Foreground, SupportedContainers.TorrovioIDE)]
   public partial class ScriptXmlView : Torrovio.Core.UI.Controls.TorrovioUserControl
   {
