@@ -33,7 +33,10 @@ namespace Torrovio.RaltaRix.Services
         Tools,
 
         // The IE user desktop (UD) container the StartMyDay control service checks for; no container here reports it.
-        IEUserDesktop
+        IEUserDesktop,
+
+        // The workflow container, where a LINQ script method's compile errors throw instead of showing; no container here reports it.
+        Workflow
     }
 
     /// <summary>

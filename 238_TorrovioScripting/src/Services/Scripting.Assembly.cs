@@ -268,7 +268,7 @@ namespace Torrovio.Scripting.Services
 				if (mScriptDictionary.TryGetValue(scriptId, out script))
 					return script;
 
-				var scriptType = mScriptTypeLoader.GetScriptType(scriptId, loadFromWorkspace: true);
+				var scriptType = mScriptTypeLoader.GetScriptType(scriptId, true);
 				if (scriptType == null)
 					return null;
 
@@ -306,21 +306,21 @@ namespace Torrovio.Scripting.Services
 			if (!mLinqCompatibilityService.IsLinqCompatible(objectType, out fromType, out toType))
 				return result;
 
-			result.Add(new LinqQueryMethodInfo("Where", fromType, LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("Distinct", fromType, LinqMethodType.SingleSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("OrderBy", fromType, LinqMethodType.Keys, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("OrderByDescending", fromType, LinqMethodType.Keys, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("Where", fromType, LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("Distinct", fromType, LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("OrderBy", fromType, LinqMethodType.Ordering, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("OrderByDescending", fromType, LinqMethodType.Ordering, mDiProvider));
 			result.Add(new LinqSimpleMethodInfo("ToArray", fromType, toType.MakeArrayType(), mDiProvider));
 			result.Add(new LinqSimpleMethodInfo("ToList", fromType, typeof(List<>).MakeGenericType(toType), mDiProvider));
-			result.Add(new LinqQueryMethodInfo("Any", fromType, typeof(bool), LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("All", fromType, typeof(bool), LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("Count", fromType, typeof(int), LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("First", fromType, toType, LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("FirstOrDefault", fromType, toType, LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("Last", fromType, toType, LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("LastOrDefault", fromType, toType, LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("Single", fromType, toType, LinqMethodType.SeveralSource, mDiProvider));
-			result.Add(new LinqQueryMethodInfo("SingleOrDefault", fromType, toType, LinqMethodType.SeveralSource, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("Any", fromType, typeof(bool), LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("All", fromType, typeof(bool), LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("Count", fromType, typeof(int), LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("First", fromType, toType, LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("FirstOrDefault", fromType, toType, LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("Last", fromType, toType, LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("LastOrDefault", fromType, toType, LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("Single", fromType, toType, LinqMethodType.Querying, mDiProvider));
+			result.Add(new LinqQueryMethodInfo("SingleOrDefault", fromType, toType, LinqMethodType.Querying, mDiProvider));
 			result.Add(new LinqIndexMethodInfo("ElementAt", fromType, toType, mDiProvider));
 			result.Add(new LinqIndexMethodInfo("ElementAtOrDefault", fromType, toType, mDiProvider));
 			result.Add(new LinqSimpleMethodInfo("Reverse", fromType, fromType, mDiProvider));
