@@ -153,6 +153,37 @@ namespace Alternet.Editor.Wpf
         public bool AllowHorizontalEditorSplit { get; set; }
         public bool AllowVerticalEditorSplit { get; set; }
 
+        /// <summary>When false, the text box's own context menu stays shut (a menu the caller sets still opens).</summary>
+        public bool UseDefaultMenu { get; set; } = true;
+
+        /// <summary>The editor's read-only state (the text box's).</summary>
+        public bool ReadOnly
+        {
+            get => base.IsReadOnly;
+            set => base.IsReadOnly = value;
+        }
+
+        /// <summary>Moves the caret to the start of the given line (0-based) and brings it into view.</summary>
+        public void MoveToLine(int line)
+        {
+            if (line < 0 || line >= LineCount) return;
+            CaretIndex = GetCharacterIndexFromLineIndex(line);
+            ScrollToLine(line);
+        }
+
+        /// <summary>Scrolls the view one line down.</summary>
+        public void ScrollLineDown() => LineDown();
+
+        protected override void OnContextMenuOpening(ContextMenuEventArgs e)
+        {
+            if (!UseDefaultMenu && ContextMenu == null)
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnContextMenuOpening(e);
+        }
+
         public bool WordWrap
         {
             get => TextWrapping != TextWrapping.NoWrap;

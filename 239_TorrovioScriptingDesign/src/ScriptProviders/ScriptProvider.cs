@@ -149,7 +149,7 @@ namespace Torrovio.Scripting.Design.ScriptProviders
       private IEnumerable<FileInformation> GetGlobalContainers()
       {
          return mWorkspaceIndexService.GetAllFiles().Where(f =>
-                  mFileSupportService.GetFileType(f.Path).In(KnownFileType.CsharpFile, KnownFileType.VisualBasicFile))
+                  mFileSupportService.GetFileType(f.Path).In(KnownFileType.GlobalContainer, KnownFileType.AssetGlobalContainer))
                   .OrderByDescending(f => f.Path.Length);
       }
 

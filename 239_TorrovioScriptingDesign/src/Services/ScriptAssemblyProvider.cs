@@ -45,7 +45,7 @@ namespace Torrovio.Scripting.Design.Services {
         /// <returns>The string Unique identifiers of the assemblies that is provided.</returns>
         public List<string> GetAssemblyIds() {
             var assemblyIds = new List<string>();
-            var container = this.mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.CSPORTRAIT).Select(f => f.Id);
+            var container = this.mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.DesignComponent).Select(f => f.Id);
             assemblyIds.AddRange(container.Where(c => HasScripts(c)));
             // Check for global container scripts.
             if (HasScripts(null)) {

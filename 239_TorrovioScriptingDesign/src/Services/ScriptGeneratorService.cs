@@ -83,7 +83,7 @@ namespace Torrovio.Scripting.Design.Services {
 
             scriptFilePath = null;
             try {
-                mLogger.LogInformation<ScriptGeneratorService>(AI, "Script generator verifying code...");
+                mLogger.LogInformation<ScriptGeneratorService>(Torrovio.Design.StudioLoggerConsts.AI, "Script generator verifying code...");
                 if (!VerifyScript(code, out var newScriptUniqueNameBase, out var receivedCodeRoot, out var receivedMethod)) {
                     mLogger.LogError<ScriptGeneratorService>(SCRIPT, "Invalid code received.");
                     mLogger.LogDebug<ScriptGeneratorService>(SCRIPT, $"Code:\n{code}");
@@ -91,7 +91,7 @@ namespace Torrovio.Scripting.Design.Services {
                     return false;
                 }
 
-                mLogger.LogInformation<ScriptGeneratorService>(AI, "Script generator creating script component...");
+                mLogger.LogInformation<ScriptGeneratorService>(Torrovio.Design.StudioLoggerConsts.AI, "Script generator creating script component...");
                 IComponent newScriptComponent = null;
                 var scriptUniqueName = GetUniqueName(newScriptUniqueNameBase);
                 var globalContainerChangeService = mGlobalContainerChangeServiceFactory.CreateGlobalContainerChangeService(false);
@@ -100,7 +100,7 @@ namespace Torrovio.Scripting.Design.Services {
                     newScriptComponent = globalContainerChangeService.CreateComponent(typeof(Script), scriptUniqueName);
                 });
 
-                mLogger.LogInformation<ScriptGeneratorService>(AI, "Script generator creating script file...");
+                mLogger.LogInformation<ScriptGeneratorService>(Torrovio.Design.StudioLoggerConsts.AI, "Script generator creating script file...");
                 var newScriptComponentId = mComponentInfoService.GetUniqueId(newScriptComponent);
                 string scriptFile = null;
                 // Script file needs to be created on the UI thread, run this code on the UI thread.
@@ -110,10 +110,10 @@ namespace Torrovio.Scripting.Design.Services {
 
                 scriptFilePath = scriptFile;
 
-                mLogger.LogInformation<ScriptGeneratorService>(AI, "Script generator cleaning up script code...");
+                mLogger.LogInformation<ScriptGeneratorService>(Torrovio.Design.StudioLoggerConsts.AI, "Script generator cleaning up script code...");
                 string finalScriptCode = InsertCodeIntoScriptTemplate(scriptFilePath, receivedCodeRoot, receivedMethod);
 
-                mLogger.LogInformation<ScriptGeneratorService>(AI, $"Script code successfully finalized. File: '{scriptFilePath}'.");
+                mLogger.LogInformation<ScriptGeneratorService>(Torrovio.Design.StudioLoggerConsts.AI, $"Script code successfully finalized. File: '{scriptFilePath}'.");
                 mLogger.LogDebug<ScriptGeneratorService>(SCRIPT, $"Code:\n{code}");
                 OpenScript(newScriptComponentId.ToString(), scriptFilePath, finalScriptCode);
                 return true;
