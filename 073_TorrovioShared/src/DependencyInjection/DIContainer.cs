@@ -127,6 +127,7 @@ namespace Torrovio.Shared.DependencyInjection
                 yield return Core<Torrovio.Shared.FeatureSwitch.IFeatureSwitchConfigurationFactory, Torrovio.Shared.FeatureSwitch.FeatureSwitchConfigurationFactory>();
                 yield return Core<IFeatureSwitchService, Torrovio.Shared.FeatureSwitch.FeatureSwitchService>();
                 yield return Core<ICompressionService, CompressionService>();
+                yield return Core<IChecksumService, ChecksumService>();
                 yield return Core<Torrovio.Shared.Remoting.IRemotingRegistrationService, Torrovio.Shared.Remoting.Services.RemotingRegistrationService>();
             }
         }
