@@ -33,7 +33,7 @@ namespace RaltaRix.Script.Design.Expression
 
             using (StringWriter writer = new StringWriter(builder))
             {
-                using (CodeDomProvider generator = CodeDomHelper.GetCodeDomProvider(FrameworkVersion.CSharp_3, false))
+                using (CodeDomProvider generator = CodeDomHelper.GetCodeDomProvider(FrameworkVersion.v4, false))
                 {
                     ICodeGenerator codeGenerator = generator.CreateGenerator(writer);
                     CodeGeneratorOptions codeGeneratorOptions = new CodeGeneratorOptions();
