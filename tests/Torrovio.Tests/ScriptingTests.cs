@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Microsoft.CodeAnalysis;
+using RaltaRix.Script.Design.Expression;
+using RaltaRix.Script.Expression;
 using Torrovio.Core.AssemblyServices;
 using Torrovio.Scripting;
 using Torrovio.Scripting.Services;
@@ -13,7 +15,8 @@ namespace Torrovio.Tests
 {
     /// <summary>
     /// A script component's code compiled by the scripting's compilation service (Roslyn), its assembly loaded by
-    /// the assembly loader, its class found by its script id and run; and a script with a mistake reported.
+    /// the assembly loader, its class found by its script id and run; a script with a mistake reported; and an
+    /// expression made into a class by the expression code generator, compiled and evaluated.
     /// </summary>
     public class ScriptingTests
     {
@@ -76,6 +79,26 @@ public class Greeter
             var error = Assert.Single(result.DiagnosticInfos.Where(d => d.Severity == DiagnosticSeverity.Error));
             Assert.Equal("CS0029", error.Id);
             Assert.Equal("Code", error.CodeFile);
+        }
+
+        [Fact]
+        public void ExpressionGeneratedCompiledAndEvaluated()
+        {
+            var identifiers = new[] { new ExpressionIdentifier("Price", typeof(double)), new ExpressionIdentifier("Quantity", typeof(double)), new ExpressionIdentifier("Customer", typeof(string)) };
+            var source = new ExpressionCodeGenerator().GenerateExpressionSource("Price * Quantity > 100 && Customer != \"\"", identifiers, typeof(bool));
+
+            var result = NewCompilationService().Emit("Expression1", source, References, OptimizationLevel.Release, out _);
+
+            Assert.True(result.Success, string.Join(Environment.NewLine, result.DiagnosticInfos.Select(d => d.Message)));
+            var type = System.Reflection.Assembly.Load(result.AssemblyData).GetType(ExpressionCodeGenerator.DEFAULT_EXPRESSION_CLASS_NAME);
+            var expression = Activator.CreateInstance(type);
+            Assert.Equal(string.Empty, type.GetProperty("Customer").GetValue(expression));
+            type.GetProperty("Price").SetValue(expression, 12.5);
+            type.GetProperty("Quantity").SetValue(expression, 10.0);
+            type.GetProperty("Customer").SetValue(expression, "Ada");
+            type.GetMethod(ExpressionNameHelper.METHOD_NAME).Invoke(expression, null);
+            Assert.Equal(true, type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).GetValue(expression));
+            Assert.Null(type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).SetMethod);
         }
     }
 }
