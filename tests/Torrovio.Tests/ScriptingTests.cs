@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using RaltaRix.Script.Design.Expression;
+using RaltaRix.Script.Expression;
+using Torrovio.Core.AssemblyServices;
+using Torrovio.Scripting;
+using Torrovio.Scripting.Services;
+using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.System.Services;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// A script component's code compiled by the scripting's compilation service (Roslyn), its assembly loaded by
+    /// the assembly loader, its class found by its script id and run; a script with a mistake reported; and an
+    /// expression made into a class by the expression code generator, compiled and evaluated.
+    /// </summary>
+    public class ScriptingTests
+    {
+        private readonly DIContainer mContainer = new();
+
+        public ScriptingTests()
+        {
+            mContainer.RegisterCoreServices();
+        }
+
+        private CompilationService NewCompilationService()
+        {
+            var logger = mContainer.GetInstance<ILogger>();
+            return new CompilationService(logger, new FileService(logger), new InMemoryAssemblyRegistrationService(), null);
+        }
+
+        private static string[] References => new[] { typeof(object).Assembly.Location, typeof(ScriptIdAttribute).Assembly.Location };
+
+        [Fact]
+        public void ScriptCompiledLoadedFoundByIdAndRun()
+        {
+            const string code = @"
+using System;
+using Torrovio.Scripting;
+
+[ScriptId(""Globals\\Greeter"")]
+public class Greeter
+{
+    public string Greet(string name, int times)
+    {
+        var text = ""Hello "" + name;
+        for (var i = 1; i < times; i++) text += ""!"";
+        return text;
+    }
+}";
+            var checksum = new ChecksumService().GenerateChecksum(code);
+            var result = NewCompilationService().Emit(checksum, code, References, OptimizationLevel.Release, out _);
+
+            Assert.True(result.Success, string.Join(Environment.NewLine, result.DiagnosticInfos.Select(d => d.Message)));
+            var assembly = new AssemblyLoaderService(mContainer.GetInstance<ILogger>(), mContainer).LoadBytes(result.AssemblyData);
+            var helper = new ScriptAssemblyHelper();
+            var type = helper.GetScriptType("globals\\greeter", assembly);
+
+            Assert.NotNull(type);
+            Assert.True(helper.TryGetScriptIdForType(type, out var scriptId));
+            Assert.Equal("Globals\\Greeter", scriptId);
+            Assert.Equal("Hello Ada!!", type.GetMethod("Greet").Invoke(Activator.CreateInstance(type), new object[] { "Ada", 3 }));
+            Assert.Null(helper.GetScriptType("Globals\\Other", assembly));
+        }
+
+        [Fact]
+        public void ScriptWithMistakeFailsWithItsErrorAndNoAssembly()
+        {
+            const string code = "public class Broken { public int Count() { return \"three\"; } }";
+
+            var result = NewCompilationService().Emit("Broken", code, References, OptimizationLevel.Release, out _);
+
+            Assert.False(result.Success);
+            Assert.Null(result.AssemblyData);
+            var error = Assert.Single(result.DiagnosticInfos.Where(d => d.Severity == DiagnosticSeverity.Error));
+            Assert.Equal("CS0029", error.Id);
+            Assert.Equal("Code", error.CodeFile);
+        }
+
+        [Fact]
+        public void ExpressionGeneratedCompiledAndEvaluated()
+        {
+            var identifiers = new[] { new ExpressionIdentifier("Price", typeof(double)), new ExpressionIdentifier("Quantity", typeof(double)), new ExpressionIdentifier("Customer", typeof(string)) };
+            var source = new ExpressionCodeGenerator().GenerateExpressionSource("Price * Quantity > 100 && Customer != \"\"", identifiers, typeof(bool));
+
+            var result = NewCompilationService().Emit("Expression1", source, References, OptimizationLevel.Release, out _);
+
+            Assert.True(result.Success, string.Join(Environment.NewLine, result.DiagnosticInfos.Select(d => d.Message)));
+            var type = System.Reflection.Assembly.Load(result.AssemblyData).GetType(ExpressionCodeGenerator.DEFAULT_EXPRESSION_CLASS_NAME);
+            var expression = Activator.CreateInstance(type);
+            Assert.Equal(string.Empty, type.GetProperty("Customer").GetValue(expression));
+            type.GetProperty("Price").SetValue(expression, 12.5);
+            type.GetProperty("Quantity").SetValue(expression, 10.0);
+            type.GetProperty("Customer").SetValue(expression, "Ada");
+            type.GetMethod(ExpressionNameHelper.METHOD_NAME).Invoke(expression, null);
+            Assert.Equal(true, type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).GetValue(expression));
+            Assert.Null(type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).SetMethod);
+        }
+    }
+}
