@@ -15,7 +15,7 @@ namespace Torrovio.RASL.Design {
     /// Default placeholder for all raltarix controls
     /// </summary>
     [DesignerCategory("Code")]
-    public class PlaceholderComponent : Component, IPlaceholderComponent {
+    public class PlaceholderComponent : System.ComponentModel.Component, IPlaceholderComponent {
         #region IPlaceholder Members
 
         /// <summary>

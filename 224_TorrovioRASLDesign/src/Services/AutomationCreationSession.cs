@@ -9,6 +9,7 @@ using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Services;
 using Torrovio.Design;
 using Torrovio.Design.Services;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RASL.Design.SyntaxProcessors;
 using Torrovio.RASL.Parser;

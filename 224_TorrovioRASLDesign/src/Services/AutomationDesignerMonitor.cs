@@ -1,11 +1,9 @@
 using RaltaRix.Automation.Design.Services;
-using RaltaRix.Core;
 using RaltaRix.Design;
 using Torrovio.Core.Shared;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
-using Torrovio.Serialization;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Extensions;

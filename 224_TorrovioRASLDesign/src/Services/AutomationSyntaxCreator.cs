@@ -1,9 +1,7 @@
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
-using RaltaRix.Automation.Design.Extensions;
 using Torrovio.RaltaRix;
 using Torrovio.RASL.Syntax;
-using Torrovio.RASL.Tokens;
 using Torrovio.Shared;
 using System;
 

@@ -3,7 +3,6 @@ using Torrovio.RASL.Syntax;
 
 using global::RaltaRix.Automation.Design;
 using global::RaltaRix.Automation.Design.Services;
-using global::RaltaRix.Automation.Design.Events;
 
 using Torrovio.RASL.Design.BlockSyntaxCreators;
 using Torrovio.RASL.Design.SyntaxProcessors;

@@ -1,5 +1,4 @@
 namespace Torrovio.RASL.Design.Services;
-using global::RaltaRix.Shared;
 using Torrovio.RASL.Syntax;
 
 using System.ComponentModel;

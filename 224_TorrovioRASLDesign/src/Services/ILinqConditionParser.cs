@@ -2,7 +2,6 @@ namespace Torrovio.RASL.Design.Services;
 
 using Torrovio.RaltaRix.Query;
 
-using Torrovio.RASL.Syntax.Query;
 
 /// <summary>
 /// Parses LINQ-style query strings into RaltaRix <see cref="ConditionCollection"/> objects.

@@ -2,7 +2,6 @@ namespace Torrovio.RASL.Design.Services;
 
 using global::RaltaRix.Automation.Design;
 using global::RaltaRix.Design;
-using global::RaltaRix.Shared;
 
 /// <summary>
 /// Shared pre-check for old automations that do not support RASL generation.

@@ -2,7 +2,6 @@ namespace Torrovio.RASL.Design.Services;
 using global::RaltaRix.Design;
 using global::RaltaRix.Automation.Design;
 using global::RaltaRix.Automation.Design.ConnectionBlocks;
-using global::RaltaRix.Automation.Design.Events;
 
 using Torrovio.RASL.Syntax;
 using Torrovio.RASL.Design.BlockSyntaxCreators;

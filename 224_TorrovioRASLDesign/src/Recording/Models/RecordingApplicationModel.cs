@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Torrovio.RASL.Design.Library.Models;
 using RaltaRix.Design;
 
 namespace Torrovio.RASL.Design.Recording.Models;

@@ -7,6 +7,8 @@ using Torrovio.Shared;
 
 namespace Torrovio.RASL.Design.Recording.Services
 {
+    using Recording = Torrovio.RASL.Design.Recording.Models.Recording;
+
     [Service(typeof(IRecordingLoader), ServiceType.LOCAL)]
     public class RecordingLoader : IRecordingLoader
     {

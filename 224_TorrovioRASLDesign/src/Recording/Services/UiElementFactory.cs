@@ -11,6 +11,9 @@ using UIAutomationClient;
 
 namespace Torrovio.RASL.Design.Recording.Services
 {
+    using UIElement = Torrovio.RASL.Design.Recording.Models.UIElement;
+    using ControlType = System.Windows.Automation.ControlType;
+
    [ExcludeFromCodeCoverage]
     [Service(typeof(IUIElementFactory), ServiceType.LOCAL)]
     public class UIElementFactory : IUIElementFactory
