@@ -350,7 +350,7 @@ namespace Torrovio.RASL.Design.Services
                 var parameter = syntax.ParameterList.Parameters.ElementAt(index);
                 var type = this.mTypeResolutionService.GetType(parameter.ParameterTypeName.Value);
                 var nullable = parameter.ModifierKeyword == null; // '?' can only be applied to type names in the current ws
-                var ref_param = (parameter.ModifierKeyword?.Keyword) == Keyword.REF;
+                var ref_param = (parameter.ModifierKeyword?.Keyword) == Keyword.Out;
                 dynamicParameterInfos[index] = new DynamicParameterInfo(parameter.ParameterName.Value, type, nullable, ref_param, index);
             }
 

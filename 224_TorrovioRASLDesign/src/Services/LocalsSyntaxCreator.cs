@@ -39,13 +39,13 @@ public class LocalsSyntaxCreator : ILocalsSyntaxCreator
             var localVariableRaslName = RaslMemberNameEncoder.Encode(mComponentInfoService.GetRaslName(localVariable));
             var constructorType = mComponentInfoService.GetComponentType(localVariable);
             var localVariableDeclationSyntax = new NewSyntax(new IdentifierSyntax(constructorType.FullName), new IdentifierSyntax(localVariableRaslName));
-            localVariableSyntax.Body.Add(localVariableDeclationSyntax, autoNewLine: true);
+            localVariableSyntax.Body.Add(localVariableDeclationSyntax, startNewLine: true);
             localVariableSyntax.Body.AddNewLine();
                 
             var localVariableComponentId = mComponentInfoService.GetUniqueId(localVariable);
 
             var idAssignment = new AssignmentSyntax(new IdentifierSyntax("Id"), new StringLiteralSyntax(localVariableComponentId.ChildId.ToString()));
-            localVariableDeclationSyntax.Body.Add(idAssignment, autoNewLine: true);
+            localVariableDeclationSyntax.Body.Add(idAssignment, startNewLine: true);
             idAssignment.AddAfter(new SemiColonToken());
 
             // When we get here the local variable is not attached to the form so we must supply the property values
