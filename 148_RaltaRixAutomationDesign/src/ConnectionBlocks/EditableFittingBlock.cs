@@ -245,7 +245,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                         }
 
                         // send out events in case shared variables had links
-                        ConnectionBlock.SendLinkChangedEvents(this, mComponentChangeService);
+                        RaltaRix.Automation.Design.ConnectionBlocks.ConnectionBlock.SendLinkChangedEvents(this, mComponentChangeService);
 
                         // perform the actual work of resetting the value
                         InternalReset();
@@ -319,7 +319,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         }
         protected void SetEditLabelColor(BaseFitting fitting, bool modified)
         {
-            if (fitting.FittingType == FittingType.Input)
+            if (fitting.FittingType == FittingType.Body)
             {
                 if (modified)
                 {
@@ -486,7 +486,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 }
             }
 
-            if (edFitting.EditStyle == FittingEditStyle.Link)
+            if (edFitting.EditStyle == FittingEditStyle.Always)
             {
                 mAllowEditIfLinked = true;
                 mAllowLinkIfEdited = true;
@@ -695,6 +695,16 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 		    mEditLabel.OnValueChange(e.NewValue, ConvertHelper.GetConverterText(e.NewValue, context));
 	    }
 
+	    private void ResetMenuItem_Click(object sender, EventArgs e)
+	    {
+		    ResetChanges();
+	    }
+
+	    private void editableFitting_DisplayNameChanged(object sender, EventArgs e)
+	    {
+		    SetDisplayName(this.EditableFitting.DisplayName);
+	    }
+
 	    private void editableFitting_AllowEditChanged(object sender, AllowEditEventArgs e)
 	    {
 		    mEditLabel.AllowEdit = e.AllowEdit;
@@ -750,8 +760,8 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     if (propInfo != null)
                         propName = propInfo.Name;
                     ConnectableTypeDescriptorContext context = new ConnectableTypeDescriptorContext(connectableHost, propName, connectableHost.Site);
-                    if (converter is ConnectableHostTypeConverter)
-                        return ((ConnectableHostTypeConverter)converter).ConvertToDisplayString(context, value);
+                    if (converter is ExtendedTypeConverter)
+                        return ((ExtendedTypeConverter)converter).ConvertToDisplayString(value);
 
                     return converter.ConvertToString(context, value);
                 }

@@ -25,7 +25,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
     /// <summary>
     /// Define an automation context block.
     /// </summary>
-    public class EntryPointBlock : BaseEntryPointBlock, IQueryBlockRemove, IObjectPosition
+    public class EntryPointBlock : BaseEntryPointBlock, IQueryBlockRemove, IObjectPosition, IEntryPointBlock
     {
         /// <summary>
         /// Gets or sets the method name.
@@ -306,7 +306,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 foreach (ComponentIdentity usedId in usedControlIDs)
                 {
                     object usedObject = cis.GetInstance(usedId);
-                    IDesignComponent dc = usedObject.GetDesignComponentForInstance();
+                    IDesignComponent dc = (usedObject as IComponent).GetDesignComponentForInstance();
                     if (!entities.Contains(dc))
                         entities.Add(dc);
                 }

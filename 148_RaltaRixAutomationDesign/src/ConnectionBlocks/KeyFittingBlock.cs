@@ -528,7 +528,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 object instance = mComponentIndexService.GetInstance( keyRecord.CloneContextId );
 
                 // if this is a cloneable root
-                if( RaltaRix.Utils.HierarchyHelper.IsCloneableRoot( instance ) )
+                if( RaltaRix.Utils.HierarchyHelper.IsCloneableRoot( instance as IComponent ) )
                 {
                     // determine if this key was set upstream.  we'll display it in a different color.
                     bool setUpstream = mUpstreamKeys.Contains( keyRecord.CloneContextId );
@@ -550,7 +550,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     else if( keyRecord.KeyAttribute is RaltaRix.Design.ProvidesTokenizedKeyAttribute )
                         cloneKeyType = CloneKeyType.Tokenized;
                     else
-                        cloneKeyType = CloneKeyType.None;
+                        cloneKeyType = CloneKeyType.Normal;
 
                     // find or create a KeyInfo for this instance
                     KeyInfo keyInfo = ConnectableHost.GetKeyInfo( mConnectableHost, keyRecord.CloneContextId );
@@ -1069,7 +1069,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 					else if( KeyAttribute is RaltaRix.Design.ProvidesSmartKeyAttribute )
 						return CloneKeyType.Smart;
 					else
-						return CloneKeyType.None;
+						return CloneKeyType.Normal;
 				}
 			}
 
