@@ -188,11 +188,11 @@ namespace Torrovio.RASL.Design.Services
                 this.mCreatedBlocks.Add(block);
             }
 
-            this.mSyntaxFromBlock.TryAdd(block, syntax);
+            if (!this.mSyntaxFromBlock.ContainsKey(block)) this.mSyntaxFromBlock.Add(block, syntax);
 
             if (syntax != null)
             {
-                this.mBlockFromSyntax.TryAdd(syntax, block);
+                if (!this.mBlockFromSyntax.ContainsKey(syntax)) this.mBlockFromSyntax.Add(syntax, block);
             }
 
             if (this.mActiveGotoLabel != null)
@@ -397,7 +397,8 @@ namespace Torrovio.RASL.Design.Services
         {
             if (syntax == null) { throw new ArgumentNullException(nameof(syntax)); }
 
-            this.mCommentBlockFromSyntax.Remove(syntax, out var block);
+            this.mCommentBlockFromSyntax.TryGetValue(syntax, out var block);
+            this.mCommentBlockFromSyntax.Remove(syntax);
             return block;
         }
 
@@ -569,7 +570,7 @@ namespace Torrovio.RASL.Design.Services
             {
                 if (block is CustomConnectionBlock customBlock && customBlock.Collapsed)
                 {
-                    foreach (var fittingBlock in customBlock.BodyFittings)
+                    foreach (FittingBlock fittingBlock in customBlock.BodyFittings)
                     {
                         fittingBlock.HideLinks();
                     }

@@ -1,5 +1,6 @@
 using RaltaRix.Automation.Design.Services;
 using RaltaRix.Design;
+using RaltaRix.Utils.Extensions;
 using Torrovio.Core.Shared;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Design.Services;
@@ -119,7 +120,7 @@ public class AutomationDesignerMonitor : Torrovio.Design.Services.IAutomationDes
             return;
         }
 
-        mFileService.MoveFile(raslPath, newRaslPath, overWrite: true, out _);
+        mFileService.MoveFile(raslPath, newRaslPath, overwriteDestination: true, out _);
     }
 
     private void WorkspaceIndexService_FileRemoved(object sender, FileInformationEventArgs e)

@@ -90,7 +90,7 @@ public class AutomationLoader : IAutomationLoader
         }
 
         // some code relies on this flag to properly handle externalized automation and the fix is not yet known, so having this line is a workaround.
-        automator.IsExternal = true;
+        ((Automator)automator).IsExternal = true;
 
         // run OnDeserialization ONLY. The registration steps must NOT be executed for externals since they don't live inside a designer system
         // and can end up getting executed multiple times causing a potential name conflicts in the container.

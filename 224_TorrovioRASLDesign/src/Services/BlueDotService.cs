@@ -80,7 +80,7 @@ public class BlueDotService : IBlueDotService
             if (!string.IsNullOrWhiteSpace(componentName))
             {
                 var potentialComponentName =
-                    string.Join('.', memberStringParts.Take(i + 1));
+                    string.Join(".", memberStringParts.Take(i + 1));
                 blueDotComponent = this.mSyntaxIdentifierResolutionService.GetComponent(
                     this.mSession.Designer.Automator, potentialComponentName);
 
@@ -336,7 +336,7 @@ public class BlueDotService : IBlueDotService
             return false;
         }
 
-        var memberWithoutProperty = string.Join('.', memberStringParts.Take(memberStringParts.Length - 1));
+        var memberWithoutProperty = string.Join(".", memberStringParts.Take(memberStringParts.Length - 1));
         var resolved = this.mSyntaxIdentifierResolutionService.ParseIdentifier(
             new IdentifierSyntax(memberWithoutProperty), out ComponentIdentity componentId, out var _, out IComponent resolvedComponent);
 

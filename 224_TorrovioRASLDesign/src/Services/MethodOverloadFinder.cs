@@ -256,7 +256,7 @@ namespace Torrovio.RASL.Design.Services
         private MethodCandidate CreateMethodCandidate(MethodInfo methodInfo)
         {
             MethodCandidate candidate = new MethodCandidate { MethodInfo = methodInfo };
-            int offset = methodInfo.IsDefined(typeof(ExtensionAttribute), false) ? 1 : 0;
+            int offset = methodInfo.IsDefined(typeof(System.Runtime.CompilerServices.ExtensionAttribute), false) ? 1 : 0;
             var parameterInfos = methodInfo.GetParameters().Where(p => !p.IsOut).Skip(offset).ToArray();
             for (int i = 0; i < parameterInfos.Length; ++i)
             {

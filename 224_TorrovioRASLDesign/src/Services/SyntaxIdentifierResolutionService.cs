@@ -233,7 +233,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
       {
         // We try to find a component that has a name that matches the identifier unique id. We do so as of now by
         // looking for a component with an alias that has the same name as the identifier.
-        var compFound = this.GetComponent(dcomp, string.Join(separator: '.', values: parts.Take(i + 1)));
+        var compFound = this.GetComponent(dcomp, string.Join(separator: ".", values: parts.Take(i + 1)));
         if (compFound == null)
         {
           missingComponent = parts[i];
@@ -271,7 +271,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
               message: $"{nameof(this.ParseIdentifier)} Unable to find UI Element while creating placeholder:{placeholderId} for component:{missingComponent}");
 
             compId = this.mComponentInfoService.GetUniqueId(comp);
-            memberName = string.Join(separator: '.', values: parts.Skip(lastFoundComponent + 1));
+            memberName = string.Join(separator: ".", values: parts.Skip(lastFoundComponent + 1));
           }
           else
           {
@@ -282,7 +282,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
     }
 
     compId = this.mComponentInfoService.GetUniqueId(comp);
-    memberName = string.Join(separator: '.', values: parts.Skip(lastFoundComponent + 1));
+    memberName = string.Join(separator: ".", values: parts.Skip(lastFoundComponent + 1));
     return true;
   }
 
@@ -315,7 +315,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
     finalMemberName = propertyList.Last();
     var properties = propertyList.Take(propertyList.Length - 1).ToArray();
 
-    subPropertyText = string.Join(separator: '.', values: properties);
+    subPropertyText = string.Join(separator: ".", values: properties);
 
     deepestProperty = null;
 
@@ -506,7 +506,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
     var identifierParts = identifier.Split('.');
 
     // Everything but the last part names the static event; the last part is the event property.
-    var eventIdentifier = string.Join(separator: '.', values: identifierParts.Take(identifierParts.Length - 1));
+    var eventIdentifier = string.Join(separator: ".", values: identifierParts.Take(identifierParts.Length - 1));
 
     if (this.mStaticMemberResolutionService.TryGetStaticMembers(eventIdentifier, MemberTypes.Event, out Type resolvedType, out IEnumerable<MemberInfo> _, out string resolvedEventName))
     {
@@ -552,7 +552,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
 
     // It's an event registration - extract event name and property path
     eventName = eventMemberName;
-    eventPropertyName = string.Join(separator: '.', values: memParts.Skip(1));
+    eventPropertyName = string.Join(separator: ".", values: memParts.Skip(1));
     ownerName = comp.Site?.Name;
 
     return true;
