@@ -46,7 +46,7 @@ public class BlockSyntaxHelper : IBlockSyntaxHelper
 		foreach(var fitting in standardBlock.GetBodyFittings())
 		{
 			if (fitting.OutPort == null) continue;
-			if (fitting.OutPort.PortStyle != ConnectionPortStyle.Event ) continue;
+			if (fitting.OutPort.PortStyle != ConnectionPortStyle.Execution ) continue;
 			var portsWithOutgoingLinks = fitting.GetDecisionPorts().Where(p => p.OutgoingLinks.Any());
 			if (!portsWithOutgoingLinks.Any()) continue;
 
@@ -360,7 +360,7 @@ public class BlockSyntaxHelper : IBlockSyntaxHelper
 		foreach(var fitting in standardBlock.GetBodyFittings())
 		{
 			if (fitting.OutPort != null &&
-				fitting.OutPort.PortStyle == ConnectionPortStyle.Event &&
+				fitting.OutPort.PortStyle == ConnectionPortStyle.Execution &&
 				!fitting.OutPort.Connected )
 			{
 				var portSyntax = GetPortSyntax(fitting.OutPort);
