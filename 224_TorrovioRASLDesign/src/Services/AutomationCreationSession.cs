@@ -9,6 +9,7 @@ using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Services;
 using Torrovio.Design;
 using Torrovio.Design.Services;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RASL.Design.SyntaxProcessors;
 using Torrovio.RASL.Parser;
@@ -187,11 +188,11 @@ namespace Torrovio.RASL.Design.Services
                 this.mCreatedBlocks.Add(block);
             }
 
-            this.mSyntaxFromBlock.TryAdd(block, syntax);
+            if (!this.mSyntaxFromBlock.ContainsKey(block)) this.mSyntaxFromBlock.Add(block, syntax);
 
             if (syntax != null)
             {
-                this.mBlockFromSyntax.TryAdd(syntax, block);
+                if (!this.mBlockFromSyntax.ContainsKey(syntax)) this.mBlockFromSyntax.Add(syntax, block);
             }
 
             if (this.mActiveGotoLabel != null)
@@ -349,7 +350,7 @@ namespace Torrovio.RASL.Design.Services
                 var parameter = syntax.ParameterList.Parameters.ElementAt(index);
                 var type = this.mTypeResolutionService.GetType(parameter.ParameterTypeName.Value);
                 var nullable = parameter.ModifierKeyword == null; // '?' can only be applied to type names in the current ws
-                var ref_param = (parameter.ModifierKeyword?.Keyword) == Keyword.REF;
+                var ref_param = (parameter.ModifierKeyword?.Keyword) == Keyword.Out;
                 dynamicParameterInfos[index] = new DynamicParameterInfo(parameter.ParameterName.Value, type, nullable, ref_param, index);
             }
 
@@ -396,7 +397,8 @@ namespace Torrovio.RASL.Design.Services
         {
             if (syntax == null) { throw new ArgumentNullException(nameof(syntax)); }
 
-            this.mCommentBlockFromSyntax.Remove(syntax, out var block);
+            this.mCommentBlockFromSyntax.TryGetValue(syntax, out var block);
+            this.mCommentBlockFromSyntax.Remove(syntax);
             return block;
         }
 
@@ -568,7 +570,7 @@ namespace Torrovio.RASL.Design.Services
             {
                 if (block is CustomConnectionBlock customBlock && customBlock.Collapsed)
                 {
-                    foreach (var fittingBlock in customBlock.BodyFittings)
+                    foreach (FittingBlock fittingBlock in customBlock.BodyFittings)
                     {
                         fittingBlock.HideLinks();
                     }
