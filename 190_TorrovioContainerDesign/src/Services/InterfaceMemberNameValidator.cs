@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Torrovio.Container.Design.DesignTimeControls.TabItem.Services;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Reflection;
 using RaltaRix;
 using RaltaRix.Design;
-using Torrovio.Container.Design.Constants;
-using Torrovio.Container.Design.DesignTimeControls.TabItem.Services;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Design;
 using Torrovio.RaltaRix;

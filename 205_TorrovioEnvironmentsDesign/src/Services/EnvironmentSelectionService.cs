@@ -20,7 +20,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Environments.Design.Services
 {
-    [Service(typeof(IEnvironmentSelectionService), SupportedContainers.Studio)]
+    [Service(typeof(IEnvironmentSelectionService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class EnvironmentSelectionService: IEnvironmentSelectionService, IDisposable
     {
         #region Constants

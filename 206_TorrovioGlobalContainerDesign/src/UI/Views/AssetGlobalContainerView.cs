@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace Torrovio.GlobalContainer.Design.UI.Views
 {
-    [DesignerView(55, ".pAssetGlobals", KnownFileType.Connectors, SupportsImport = true, DragDropSupport = DragDropSupport.Disabled, SupportsFindUsages = false)]
+    [DesignerView(55, ".pAssetGlobals", KnownFileType.AssetGlobalContainer, SupportsImport = true, DragDropSupport = DragDropSupport.None, SupportsFindUsages = false)]
     [Service(typeof(AssetGlobalContainerView), ServiceType.ViewToolbox, SupportedContainers.Studio)]
     public partial class AssetGlobalContainerView : UserControl
     {

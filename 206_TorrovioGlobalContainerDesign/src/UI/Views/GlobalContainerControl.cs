@@ -1,4 +1,3 @@
-using Torrovio.Core.Interfaces;
 using Torrovio.Core.UI.Controls;
 using Torrovio.GlobalContainer.Design.Services;
 using Torrovio.RaltaRix;

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 namespace Torrovio.GlobalContainer.Design.UI.Views
 {
-    [DesignerView(50, ".pGlobals", KnownFileType.Connectors, DragDropSupport = DragDropSupport.Disabled, SupportsFindUsages = false)]
+    [DesignerView(50, ".pGlobals", KnownFileType.GlobalContainer, DragDropSupport = DragDropSupport.None, SupportsFindUsages = false)]
     [Service(typeof(GlobalContainerView), ServiceType.ViewToolbox, SupportedContainers.Studio)]
     public partial class GlobalContainerView : TorrovioUserControl
     {
