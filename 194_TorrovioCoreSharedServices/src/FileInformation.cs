@@ -14,7 +14,8 @@ namespace Torrovio.Core.Shared
         Rule,
         IDE,
         Application,
-        Component
+        Component,
+        Interaction
     }
 
     /// <summary>

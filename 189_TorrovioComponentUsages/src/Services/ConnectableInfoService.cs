@@ -36,7 +36,7 @@ namespace Torrovio.Component.Usages.Services
     /// <returns>Instance Name of the component</returns>
     public string GetInstanceName(IComponent connectableHostComp)
     {
-      return (string)GetInfo(connectableHostComp, InfoType.ComponentName);
+      return (string)GetInfo(connectableHostComp, InfoType.InstanceName);
     }
 
     /// <summary>
@@ -79,7 +79,7 @@ namespace Torrovio.Component.Usages.Services
         {
           case InfoType.MemberDetails:
             return compTypeInfo.GetExtendedMetaData("MemberDetails");
-          case InfoType.ComponentName:
+          case InfoType.InstanceName:
             return compTypeInfo.GetExtendedMetaData("ComponentName");
           case InfoType.InstanceUniqueId:
             return compTypeInfo.GetExtendedMetaData("InstanceUniqueId");
@@ -96,7 +96,7 @@ namespace Torrovio.Component.Usages.Services
         {
           case InfoType.MemberDetails:
             return connectable.MemberDetails;
-          case InfoType.ComponentName:
+          case InfoType.InstanceName:
             return connectable.InstanceName;
           case InfoType.InstanceUniqueId:
             return connectable.InstanceUniqueId;

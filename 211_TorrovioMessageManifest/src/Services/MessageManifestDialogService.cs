@@ -21,7 +21,7 @@ namespace Torrovio.MessageManifest.Services
 
         public bool ShowMessageManifestDialog(out object value)
         {
-            var m = mDialogService.ShowDialog<MessageManifestWindow, MessageManifestModel>();
+            var m = mDialogService.ShowDialog<MessageManifestWindow, MessageManifestModel>(null);
 
             if(m == null)
             {

@@ -72,7 +72,7 @@ namespace Torrovio.MessageManifest.Services
 
             var messageManifestFile = Path.Combine(containerDir, MessageManifestConsts.DEPLOYMENT_FILE_NAME);
             
-            if (!mProjectContentService.TryGetContent(messageManifestFile, out var messageManifestJson))
+            if (!mProjectContentService.TryGetContent(messageManifestFile, out string messageManifestJson))
             {
                 return null;
             }
@@ -205,7 +205,7 @@ namespace Torrovio.MessageManifest.Services
         private MessageManifestModel GetModelFromAsset(string assetFile)
         {
             var file = mAssetManager.GetAllAssetFiles(assetFile).FirstOrDefault(file => file.EndsWith(MessageManifestConsts.DEPLOYMENT_FILE_NAME));
-            if (!string.IsNullOrEmpty(file) && mProjectContentService.TryGetContent(file, out var content))
+            if (!string.IsNullOrEmpty(file) && mProjectContentService.TryGetContent(file, out string content))
             {
                 return mSerializerService.Deserialize<MessageManifestModel>(content);
             }

@@ -241,7 +241,7 @@ namespace Torrovio.MessageManifest.ViewModels
 
         protected internal void DownloadExecute(object parameter)
         {
-            mMessageManifestDataService.Export(MessageManifestModel, export: false);
+            mMessageManifestDataService.Export(MessageManifestModel, exportData: false);
         }
 
         protected internal bool TestDefinitionCanExecute(object parameter)
