@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using Moq;
+using RaltaRix.Automation;
+using RaltaRix.Design;
+using Torrovio.Core.ComponentServices;
+using Torrovio.Core.Models;
+using Torrovio.Core.Services;
+using Torrovio.Design.Models;
+using Torrovio.GlobalContainer.Design.Models;
+using Torrovio.GlobalContainer.Design.Services;
+using Torrovio.MessageManifest.Services;
+using Torrovio.RaltaRix.Design;
+using Torrovio.Shared;
+using Torrovio.Shared.Persistence;
+using Torrovio.Studio.Exports;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// The studio's container designers: the global container's tree and the message manifest of a container.
+    /// </summary>
+    public class ContainerDesignTests
+    {
+        // A global container with a folder (holding "zeta") and a component "alpha" loads as a tree.
+        [Fact]
+        public void GlobalContainerLoadsItsComponentsAsATree()
+        {
+            var folder = new GlobalContainerFolder();
+            var zeta = new System.ComponentModel.Component();
+            var alpha = new System.ComponentModel.Component();
+            var (loader, info) = Loader(new Dictionary<IComponent, IComponent[]> { { folder, new IComponent[] { zeta } } },
+                ((IComponent)folder, "Folder1", "Folder"), ((IComponent)zeta, "zeta", "Boolean"), ((IComponent)alpha, "alpha", "Component"));
+            var container = new Mock<IDesignComponent>().Object;
+            Children(container, folder, alpha);
+
+            GlobalContainerModel model = loader.GetModel(container);
+
+            Assert.Same(container, model.Component);
+            Assert.Equal(new[] { "Folder1", "alpha" }, model.Items.Select(i => i.Name));
+            Assert.Equal(ComponentType.Folder, model.Items[0].ComponentType);
+            GlobalContainerComponentModel found = model.FindItem(new ComponentIdentity("zeta-1"));
+            Assert.Same(zeta, found.Component);
+            Assert.Same(model.Items[0], found.Parent);
+
+            info.Setup(i => i.GetName(It.Is<ComponentIdentity>(id => id == new ComponentIdentity("zeta-1")))).Returns("renamed");
+            loader.UpdateComponentModelName(model, new ComponentIdentity("zeta-1"));
+            Assert.Equal("renamed", found.Name);
+        }
+
+        // A component whose type cannot be named stops the load.
+        [Fact]
+        public void GlobalContainerLoadFailsOnAComponentWithoutType()
+        {
+            var broken = new System.ComponentModel.Component();
+            var (loader, _) = Loader(new Dictionary<IComponent, IComponent[]>(), ((IComponent)broken, "broken", (string)null));
+            var container = new Mock<IDesignComponent>().Object;
+            Children(container, broken);
+
+            Assert.Throws<ApplicationException>(() => loader.GetModel(container));
+        }
+
+        // The manifest saved beside a container is read back; a container without one has none.
+        [Fact]
+        public void ScopedMessageManifestIsReadFromTheContainersFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "project", "Billing");
+            var saved = new MessageManifestModel();
+            saved.MessageDefinitions["E1"] = new MessageDefinition { Code = "E1", Caption = "Error", Message = "Account missing" };
+            saved.MessageDefinitions["W2"] = new MessageDefinition { Code = "W2", Caption = "Warning", Message = "Balance low" };
+            var serializer = new SerializerService();
+            string json = serializer.Serialize(saved);
+
+            var content = new Mock<IProjectContentService>();
+            string path = Path.Combine(folder, "Billing.pContainer");
+            content.Setup(c => c.TryGetPathById("billing", out path)).Returns(true);
+            content.Setup(c => c.TryGetContent(Path.Combine(folder, "MessageManifest.json"), out json)).Returns(true);
+            string otherPath = Path.Combine(Path.GetTempPath(), "project", "Other", "Other.pContainer");
+            content.Setup(c => c.TryGetPathById("other", out otherPath)).Returns(true);
+            var loader = new MessageManifestLoaderService(serializer, new Mock<IWorkspaceSettingsService>().Object, content.Object,
+                new Mock<IAssetManager>().Object, new Mock<IStudioScopedAutomationHelper>().Object);
+
+            MessageManifestModel read = loader.GetScopedModel("billing");
+
+            Assert.Equal(new[] { "E1", "W2" }, read.MessageDefinitions.Keys.OrderBy(k => k));
+            Assert.Equal("Balance low", read.MessageDefinitions["W2"].Message);
+            Assert.Null(loader.GetScopedModel("other"));
+            Assert.Throws<ArgumentNullException>(() => loader.GetScopedModel(""));
+        }
+
+        private static Dictionary<IComponent, IComponent[]> sChildren;
+
+        private static (GlobalContainerLoaderService, Mock<IComponentInfoService>) Loader(
+            Dictionary<IComponent, IComponent[]> children, params (IComponent Component, string Name, string Type)[] components)
+        {
+            sChildren = children;
+            var info = new Mock<IComponentInfoService>();
+            var hierarchy = new Mock<IHierarchyHelperService>();
+            foreach (var c in components)
+            {
+                string name = c.Name;
+                var id = new ComponentIdentity(c.Name + "-1");
+                info.Setup(i => i.TryGetName(c.Component, out name)).Returns(true);
+                info.Setup(i => i.TryGetUniqueId(c.Component, out id)).Returns(true);
+                info.Setup(i => i.GetComponentTypeName(c.Component)).Returns(c.Type);
+            }
+
+            hierarchy.Setup(h => h.GetChildren(It.IsAny<IComponent>()))
+                     .Returns((IComponent parent) => sChildren.TryGetValue(parent, out var list) ? list : new IComponent[0]);
+            return (new GlobalContainerLoaderService(info.Object, hierarchy.Object, new Mock<ILogger>().Object), info);
+        }
+
+        private static void Children(IComponent parent, params IComponent[] children) => sChildren[parent] = children;
+    }
+}
