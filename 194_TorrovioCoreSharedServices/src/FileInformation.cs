@@ -15,6 +15,10 @@ namespace Torrovio.Core.Shared
         IDE,
         Application,
         Component,
+        // a C# code file (design components are), and the global container's file (the design services ask for them)
+        CSharpCode,
+        Global,
+        // the interaction configuration file (the interaction manager monitor asks for it)
         Interaction
     }
 

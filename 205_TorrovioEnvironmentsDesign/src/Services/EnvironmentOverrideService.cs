@@ -380,7 +380,7 @@ namespace Torrovio.Environments.Design.Services
         /// <inheritdoc />
         public string GetEnvironmentsId()
         {
-            return mWorkspaceIndexService.GetAllFiles().FirstOrDefault(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.EnvironmentConfiguration)?.Id;
+            return mWorkspaceIndexService.GetAllFiles().FirstOrDefault(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.EnvironmentOverrides)?.Id;
         }
 
         /// <inheritdoc />
@@ -420,7 +420,7 @@ namespace Torrovio.Environments.Design.Services
         /// </summary>
         protected internal void WorkspaceIndexService_FileRemoved(object sender, FileInformationEventArgs e)
         {
-            if (e?.FileInfo?.Type != DesignerType.Designer)
+            if (e?.FileInfo?.Type != DesignerType.Design)
             {
                 return;
             }

@@ -81,7 +81,7 @@ namespace Torrovio.Environments.Design.Services
                 { "ShowInTaskbar", false }
             };
 
-            string result = mDialogService.ShowDialog<SelectEnvironmentWindow, string>(null, properties);
+            string result = mDialogService.ShowDialog<SelectEnvironmentWindow, string>((object)null, properties);
 
             if (!string.IsNullOrWhiteSpace(result))
             {
@@ -123,7 +123,7 @@ namespace Torrovio.Environments.Design.Services
 
         private void DesignerIndexService_DesignerSaved(object sender, DesignerSavedFileInformationEventArgs e)
         {
-            if (mFileSupportService.GetFileType(e.FileInfo.Path) != KnownFileType.EnvironmentConfiguration)
+            if (mFileSupportService.GetFileType(e.FileInfo.Path) != KnownFileType.EnvironmentOverrides)
             {
                 return;
             }

@@ -262,7 +262,7 @@ public class EditEnvironmentOverrideViewModel : ModelBindableBase, IDialogResult
     /// <param name="obj">Object from mvvm command.</param>
     protected internal void ManageEnvironmentsExecute(object obj)
     {
-        var result = mDialogService.ShowDialog<EditEnvironmentsWindow, bool>();
+        var result = mDialogService.ShowDialog<EditEnvironmentsWindow, bool>(null);
         if (!result)
         {
             return;
