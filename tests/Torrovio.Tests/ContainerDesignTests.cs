@@ -9,7 +9,10 @@ using RaltaRix.Design;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Models;
 using Torrovio.Core.Services;
+using Torrovio.Core.Environments;
 using Torrovio.Design.Models;
+using Torrovio.Design.Services;
+using Torrovio.Environments.Design.Services;
 using Torrovio.GlobalContainer.Design.Models;
 using Torrovio.GlobalContainer.Design.Services;
 using Torrovio.MessageManifest.Services;
@@ -17,12 +20,13 @@ using Torrovio.RaltaRix.Design;
 using Torrovio.Shared;
 using Torrovio.Shared.Persistence;
 using Torrovio.Studio.Exports;
+using Torrovio.Studio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The studio's container designers: the global container's tree and the message manifest of a container.
+    /// The studio's container designers: the global container's tree, environments and their overrides, a container's message manifest.
     /// </summary>
     public class ContainerDesignTests
     {
@@ -90,6 +94,31 @@ namespace Torrovio.Tests
             Assert.Equal("Balance low", read.MessageDefinitions["W2"].Message);
             Assert.Null(loader.GetScopedModel("other"));
             Assert.Throws<ArgumentNullException>(() => loader.GetScopedModel(""));
+        }
+
+        // Two environments are kept with their override values; a second environment of the same name is refused.
+        [Fact]
+        public void EnvironmentsKeepTheirOverrideValues()
+        {
+            var conversion = new Mock<ITypeConversionService>();
+            conversion.Setup(t => t.Convert<string>(It.IsAny<object>())).Returns((object value) => Convert.ToString(value));
+            var service = new EnvironmentOverrideService(new Mock<IComponentInfoService>().Object, new Mock<IEnvironmentOverrideLoader>().Object,
+                conversion.Object, new Mock<IWorkspaceIndexService>().Object, new Mock<IGlobalComponentChangeService>().Object,
+                new Mock<IFileSupportService>().Object, new Mock<IActiveEnvironmentService>().Object);
+            service.AddEnvironment("Test");
+            service.AddEnvironment("Production");
+            var test = service.GetEnvironments().Single(e => e.Name == "Test").Id;
+            var production = service.GetEnvironments().Single(e => e.Name == "Production").Id;
+            var url = new ComponentIdentity("connector-1");
+
+            service.AddOverride(test, url, "Url", "http://test");
+            service.AddOverride(production, url, "Url", "http://production");
+            service.SetOverrideValue(production, url, "Url", 8080);
+
+            Assert.Equal("http://test", service.GetOverrideValue(test, url, "Url"));
+            Assert.Equal("8080", service.GetOverrideValue(production, url, "Url"));
+            Assert.Throws<ArgumentException>(() => service.AddEnvironment("Test"));
+            Assert.Throws<ArgumentException>(() => service.GetOverrideValue(test, url, "Timeout"));
         }
 
         private static Dictionary<IComponent, IComponent[]> sChildren;
