@@ -17,7 +17,9 @@ namespace Torrovio.Core.Shared
         Component,
         // a C# code file (design components are), and the global container's file (the design services ask for them)
         CSharpCode,
-        Global
+        Global,
+        // the interaction configuration file (the interaction manager monitor asks for it)
+        Interaction
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Environments.Design.Services
 {
-    [Service(typeof(IEnvironmentOverrideService), SupportedContainers.Studio)]
+    [Service(typeof(IEnvironmentOverrideService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class EnvironmentOverrideService: IEnvironmentOverrideService, IStartupInitialization, IDisposable
     {
         #region Private members
@@ -380,7 +380,7 @@ namespace Torrovio.Environments.Design.Services
         /// <inheritdoc />
         public string GetEnvironmentsId()
         {
-            return mWorkspaceIndexService.GetAllFiles().FirstOrDefault(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.EnvironmentConfiguration)?.Id;
+            return mWorkspaceIndexService.GetAllFiles().FirstOrDefault(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.EnvironmentOverrides)?.Id;
         }
 
         /// <inheritdoc />
@@ -420,7 +420,7 @@ namespace Torrovio.Environments.Design.Services
         /// </summary>
         protected internal void WorkspaceIndexService_FileRemoved(object sender, FileInformationEventArgs e)
         {
-            if (e?.FileInfo?.Type != DesignerType.Designer)
+            if (e?.FileInfo?.Type != DesignerType.Design)
             {
                 return;
             }
