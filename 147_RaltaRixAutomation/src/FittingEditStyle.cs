@@ -9,12 +9,12 @@ namespace RaltaRix.Automation
 		Object = 4,
 		EditableDropDown = 5,
 		Boolean = 6,
-		/// <summary>Edited in place in a text box (a tokenized key's text).</summary>
-		Contextual_TextBox = 7,
-		/// <summary>Edited without a prompt of its own (a to-do block's description).</summary>
-		Silent = 8,
 		// The unit test results' message fitting: edited in a plain text box.
-		DefaultTextBox = 9,
+		DefaultTextBox = 7,
+		/// <summary>Edited in place in a text box (a tokenized key's text).</summary>
+		Contextual_TextBox = 8,
+		/// <summary>Edited without a prompt of its own (a to-do block's description).</summary>
+		Silent = 9,
 	}
 
 }

@@ -9,6 +9,7 @@ using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Services;
 using Torrovio.Design;
 using Torrovio.Design.Services;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RASL.Design.SyntaxProcessors;
 using Torrovio.RASL.Parser;
@@ -349,7 +350,7 @@ namespace Torrovio.RASL.Design.Services
                 var parameter = syntax.ParameterList.Parameters.ElementAt(index);
                 var type = this.mTypeResolutionService.GetType(parameter.ParameterTypeName.Value);
                 var nullable = parameter.ModifierKeyword == null; // '?' can only be applied to type names in the current ws
-                var ref_param = (parameter.ModifierKeyword?.Keyword) == Keyword.REF;
+                var ref_param = (parameter.ModifierKeyword?.Keyword) == Keyword.Out;
                 dynamicParameterInfos[index] = new DynamicParameterInfo(parameter.ParameterName.Value, type, nullable, ref_param, index);
             }
 
