@@ -3,12 +3,10 @@ using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
-using RaltaRix.Actions.Debugging;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Debugging;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.Services;
-using RaltaRix.Controls.Debugging;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
 

@@ -10,7 +10,6 @@ namespace Torrovio.Studio.Debugging.Services
     using Torrovio.Design.Services;
     using Torrovio.RaltaRix;
     using Torrovio.RaltaRix.Models;
-    using Torrovio.RaltaRix.ProjectSystem;
     using Torrovio.RaltaRix.Services;
     using Torrovio.Runtime.Core;
     using Torrovio.Shared;

@@ -11,7 +11,6 @@ namespace Torrovio.Studio.Debugging.Services.Playback
     using Torrovio.RaltaRix;
     using Torrovio.Runtime.Core.Playback;
     using Torrovio.Shared;
-    using Torrovio.Shared.Diagnostics;
     using Torrovio.Studio.Debugging.Models.Playback;
     using Torrovio.Studio.Shared.Extensions;
 

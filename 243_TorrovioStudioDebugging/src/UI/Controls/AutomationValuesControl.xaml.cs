@@ -1,8 +1,6 @@
 using Torrovio.Core.UI.Controls;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Debugging.Services;
-using Torrovio.Studio.Debugging.UI.Support;
-using Torrovio.Studio.Debugging.UI.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,5 @@
 using Torrovio.Core.UI.Controls;
 using Torrovio.RaltaRix;
-using Torrovio.Studio.Debugging.UI.Support;
-using Torrovio.Studio.Debugging.UI.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 

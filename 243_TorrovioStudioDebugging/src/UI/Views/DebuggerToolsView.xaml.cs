@@ -2,8 +2,6 @@ using Torrovio.Core.UI.Controls;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Debugging.Services;
-using Torrovio.Studio.Debugging.UI.Support;
-using Torrovio.Studio.Debugging.UI.ViewModels;
 using System.Windows;
 
 namespace Torrovio.Studio.Debugging.UI.Views

@@ -1,11 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Core.UI.Support;
-using Torrovio.Debugger;
 using Torrovio.RaltaRix;
-using Torrovio.Studio.Debugging.UI.Support;
-using Torrovio.Studio.Utilities;
 
 namespace Torrovio.Studio.Debugging.UI.Windows
 {
