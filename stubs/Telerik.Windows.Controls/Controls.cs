@@ -374,6 +374,16 @@ namespace Telerik.Windows.Controls
             return null;
         }
 
+        /// <summary>The nearest ancestor of type <typeparamref name="T"/> in the visual tree alone, or null.</summary>
+        public static T GetVisualParent<T>(this DependencyObject element) where T : DependencyObject
+        {
+            for (var parent = element == null ? null : VisualTreeHelper.GetParent(element); parent != null; parent = VisualTreeHelper.GetParent(parent))
+            {
+                if (parent is T found) return found;
+            }
+            return null;
+        }
+
         internal static DependencyObject GetParent(DependencyObject element)
         {
             if (element == null) return null;

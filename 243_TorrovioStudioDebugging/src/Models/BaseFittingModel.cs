@@ -33,7 +33,7 @@ namespace Torrovio.Studio.Debugging.Models
             {
                 switch (EvaluationState)
                 {
-                    case EvaluationState.Evaluating:
+                    case EvaluationState.None:
                         return "Evaluating...";
                     case EvaluationState.NotExecuted:
                         return "This connection block has not been executed. The system must execute the block to evaluate the values.";

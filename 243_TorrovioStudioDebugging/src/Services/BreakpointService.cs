@@ -5,6 +5,7 @@ using Torrovio.Studio.Shared;
 using RaltaRix;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Debugging;
+using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.Services;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;

@@ -189,7 +189,7 @@ namespace Torrovio.Studio.Debugging.Services
 
             return status switch
             {
-                RuntimeStatus.Initializing or RuntimeStatus.Initialized or RuntimeStatus.Running => DebuggerState.Attachable,
+                RuntimeStatus.Starting or RuntimeStatus.Started => DebuggerState.Attachable,
                 _ => DebuggerState.Inactive
             };
         }

@@ -52,7 +52,7 @@ namespace Torrovio.Studio.Debugging.Services
             }
 
             IAutomationLink? link = mAutomationDesigner.GetLink(e.Breakpoint.LinkPartId);
-            link?.SetBreakpointStyle(BreakpointStyle.Enabled);
+            link?.SetBreakpointStyle(BreakpointStyle.Active);
         }
 
         private void OnBreakpointRemoved(object? sender, BreakpointEventArgs e)
@@ -63,7 +63,7 @@ namespace Torrovio.Studio.Debugging.Services
             }
 
             IAutomationLink? link = mAutomationDesigner.GetLink(e.Breakpoint.LinkPartId);
-            link?.SetBreakpointStyle(BreakpointStyle.NotSet);
+            link?.SetBreakpointStyle(BreakpointStyle.None);
         }
 
         private void OnBreakpointEnabled(object? sender, BreakpointEventArgs e)
@@ -74,7 +74,7 @@ namespace Torrovio.Studio.Debugging.Services
             }
 
             IAutomationLink? link = mAutomationDesigner.GetLink(e.Breakpoint.LinkPartId);
-            link?.SetBreakpointStyle(BreakpointStyle.Enabled);
+            link?.SetBreakpointStyle(BreakpointStyle.Active);
         }
 
         private void OnBreakpointDisabled(object? sender, BreakpointEventArgs e)

@@ -722,7 +722,7 @@ namespace Torrovio.Studio.Debugging.Services
 
             try
             {
-                mRuntimeService.Start( startupIds, automationId, attach, loadBreakpoints: true, loadDesignTimeTransformers: false );
+                mRuntimeService.Start( startupIds, automationId, attach, runningTest: true, startExternalRuntime: false );
                 // The flag always has a value here, so this is true only for automations without
                 // an entry point, which are run as event tests.
                 if( hasEntryPoint == false )
@@ -793,7 +793,7 @@ namespace Torrovio.Studio.Debugging.Services
             RuntimeStatus status = mRuntimeStatusService.GetStatus();
             // Only the Completed status drops the results handler; every other status leaves it
             // registered.
-            if( status != RuntimeStatus.Completed )
+            if( status != RuntimeStatus.Stopped )
             {
                 return;
             }

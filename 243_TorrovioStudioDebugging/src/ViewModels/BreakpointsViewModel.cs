@@ -390,7 +390,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     protected internal void ScrollToVisible(Automator automator, Breakpoint breakpoint)
     {
-      ((Component) automator).Site.GetService<IAutomationDesigner>(true).ScrollToVisible(breakpoint.Info.LinkPartId, true);
+      ((System.ComponentModel.Component) automator).Site.GetService<IAutomationDesigner>(true).ScrollToVisible(breakpoint.Info.LinkPartId, true);
     }
 
     protected internal bool OnBreakpointsFilter(object argument)
@@ -499,7 +499,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     private void OnFileRenamed(object sender, FileRenamedEventArgs e)
     {
-      if (((FileInformationEventArgs) e).FileInfo == null || ((FileInformationEventArgs) e).FileInfo.Type != DesignerType.FlowEditor || string.IsNullOrWhiteSpace(((FileInformationEventArgs) e).FileInfo.Id) || Path.GetFileName(e.OldPath).Equals(Path.GetFileName(e.NewPath), StringComparison.OrdinalIgnoreCase))
+      if (((FileInformationEventArgs) e).FileInfo == null || ((FileInformationEventArgs) e).FileInfo.Type != DesignerType.Automation || string.IsNullOrWhiteSpace(((FileInformationEventArgs) e).FileInfo.Id) || Path.GetFileName(e.OldPath).Equals(Path.GetFileName(e.NewPath), StringComparison.OrdinalIgnoreCase))
         return;
       ComponentIdentity componentIdentity = new ComponentIdentity(((FileInformationEventArgs) e).FileInfo.Id);
       string name = mComponentInfoService.GetName(componentIdentity);
@@ -512,7 +512,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     private void OnFileRemoved(object sender, FileInformationEventArgs e)
     {
-      if (e.FileInfo == null || e.FileInfo.Type != DesignerType.FlowEditor || string.IsNullOrWhiteSpace(e.FileInfo.Id))
+      if (e.FileInfo == null || e.FileInfo.Type != DesignerType.Automation || string.IsNullOrWhiteSpace(e.FileInfo.Id))
         return;
       BreakpointService.RemoveBreakpoints(new ComponentIdentity(e.FileInfo.Id));
     }

@@ -252,7 +252,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
                 return false;
             }
 
-            return mRuntimeStatusService.GetStatus() == RuntimeStatus.ModellerActive;
+            return mRuntimeStatusService.GetStatus() is RuntimeStatus.Stopped or RuntimeStatus.Unknown;
         } 
 
         protected internal void DebugSessionExecute(object parameter)
@@ -388,7 +388,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
             var status = mRuntimeStatusService.GetStatus();
 
             // only run (debug) playback if the runtime status is: ModellerActive
-            OpenEnabled = status == RuntimeStatus.ModellerActive;
+            OpenEnabled = status is RuntimeStatus.Stopped or RuntimeStatus.Unknown;
         }
 
         private void PlaybackDebugger_Paused(object sender, EventArgs e)

@@ -112,7 +112,7 @@ namespace Torrovio.Studio.Debugging.Services.Evaluation
 
                 // Setup the expression info to be evaluated
                 if (connectableHost.Initialized && 
-                    connectableHost.FixupStatus == FixupStatus.Fixed &&
+                    connectableHost.FixupStatus == FixupStatus.Complete &&
                     connectableHost.RuntimeLinksConnected)
                 {
                     // Each fitting is evaluated in its own task.
