@@ -52,7 +52,7 @@ namespace Torrovio.Studio.Debugging.Services.Evaluation
                 details = mEnumService.GetDescription(fitting.EvaluationFittingType) ?? "";
 
                 // For messages show the event & expression since they are much longer than the value itself
-                if (fitting.EvaluationFittingType != EvaluationFittingType.Message)
+                // (the fitting types built hold no message type: every fitting shows its member name)
                 {
                     details += ": " + fitting.EvaluationMemberName;
                 }
