@@ -10,7 +10,6 @@ namespace Torrovio.Studio.Debugging.Services
     using Torrovio.Design.Services;
     using Torrovio.RaltaRix;
     using Torrovio.RaltaRix.Models;
-    using Torrovio.RaltaRix.ProjectSystem;
     using Torrovio.RaltaRix.Services;
     using Torrovio.Runtime.Core;
     using Torrovio.Shared;
@@ -723,7 +722,7 @@ namespace Torrovio.Studio.Debugging.Services
 
             try
             {
-                mRuntimeService.Start( startupIds, automationId, attach, loadBreakpoints: true, loadDesignTimeTransformers: false );
+                mRuntimeService.Start( startupIds, automationId, attach, runningTest: true, startExternalRuntime: false );
                 // The flag always has a value here, so this is true only for automations without
                 // an entry point, which are run as event tests.
                 if( hasEntryPoint == false )
@@ -794,7 +793,7 @@ namespace Torrovio.Studio.Debugging.Services
             RuntimeStatus status = mRuntimeStatusService.GetStatus();
             // Only the Completed status drops the results handler; every other status leaves it
             // registered.
-            if( status != RuntimeStatus.Completed )
+            if( status != RuntimeStatus.Stopped )
             {
                 return;
             }
