@@ -15,7 +15,7 @@ namespace Torrovio.Studio.Debugging.Services;
 [Service(typeof(IAutomationDebuggerService), ServiceType.Singleton, SupportedContainers.Design)]
 [Service(typeof(IAutomationDebuggerMux), ServiceType.Singleton, SupportedContainers.Design)]
 [Service(typeof(IAutomationDebuggerInfoService), ServiceType.Singleton, SupportedContainers.Design)]
-public class AutomationDebuggerMux : IAutomationDebuggerMux
+public class AutomationDebuggerMux : IAutomationDebuggerMux, IAutomationDebuggerInfoService
 {
     public AutomationDebuggerMux(IStandardAutomationDebugger debugger, ILogger logger, ISafeEventInvokerService safeEventInvokerService)
     {
