@@ -86,7 +86,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             set { mRect.Pen = BorderWidth > 0 ? new Pen(value, BorderWidth) : null; mBorderColor = value; }
         }
 
-        private Color mBorderColor;
+        protected Color mBorderColor;
         private float mBorderWidth;
 
         /// <summary>The width of the border (0: none).</summary>

@@ -5,7 +5,6 @@ using Northwoods.Go;
 using RaltaRix;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
-using RaltaRix.Instrumentation;
 using RaltaRix.Controls;
 using RaltaRix.Automation.Design.ConnectionBlocks;
 using RaltaRix.Controls.ComparisonOperators;

@@ -71,7 +71,7 @@ namespace RaltaRix.Controls.Design.ConnectionBlocks
 
 					//our work is done - on the new link
 					Automator automator = (Automator) HierarchyHelper.GetDesignComponentForInstance(ConnectableHost);
-					automator.AutomationDocument.Remove(link);
+					((AutomationDocument)automator.AutomationDocument).Remove(link);
 
 					IConnectionService connectionService = ServiceProvider.GetService(typeof(IConnectionService)) as IConnectionService;
 					if (connectionService == null)

@@ -16,8 +16,6 @@ using RaltaRix.Controls.Data;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using RaltaRix.Design;
-using RaltaRix.Controls.Reporting;
-using RaltaRix.Controls.BindingComponents;
 
 namespace RaltaRix.Controls.Design.Data
 {

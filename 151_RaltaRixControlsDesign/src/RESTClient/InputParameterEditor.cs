@@ -5,7 +5,6 @@ using RaltaRix.Design;
 using System.Windows.Forms;
 using RaltaRix.Controls;
 using System.Drawing.Design;
-using RaltaRix.Checkpoint;
 using RaltaRix.Diagnostics;
 
 namespace RaltaRix.Controls.Design.RESTClient
