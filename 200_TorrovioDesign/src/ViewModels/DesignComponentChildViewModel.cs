@@ -1,4 +1,5 @@
 using RaltaRix.Design;
+using Torrovio.Design.Messages;
 using Torrovio.Studio.Shared;
 
 namespace Torrovio.Design.ViewModels
@@ -14,7 +15,10 @@ namespace Torrovio.Design.ViewModels
 
         protected DesignComponentChildViewModel(IEventAggregator eventAggregator)
             : base(eventAggregator)
-        { }
+        {
+            // the quick add window hands its design component to its toolbox and object explorer this way
+            eventAggregator.RegisterHandler<DesignComponentViewModelInitializedMessage>(DesignComponentViewModelInitializedHandler);
+        }
 
         /// <summary>
         /// The design component of the designer.
@@ -23,6 +27,7 @@ namespace Torrovio.Design.ViewModels
 
         public override void Dispose()
         {
+            mEventAggregator?.UnregisterHandler<DesignComponentViewModelInitializedMessage>(DesignComponentViewModelInitializedHandler);
             DesignComponent = null;
             base.Dispose();
         }
@@ -32,6 +37,17 @@ namespace Torrovio.Design.ViewModels
             base.Initialize(data);
             DesignComponent = data as IDesignComponent;
             Initialize();
+        }
+
+        protected internal void DesignComponentViewModelInitializedHandler(DesignComponentViewModelInitializedMessage message)
+        {
+            if (DesignComponent == null)
+            {
+                // Unregister first to only do this once.
+                mEventAggregator.UnregisterHandler<DesignComponentViewModelInitializedMessage>(DesignComponentViewModelInitializedHandler);
+                Container = message.Container;
+                Initialize(message.DesignComponent);
+            }
         }
 
         /// <summary>

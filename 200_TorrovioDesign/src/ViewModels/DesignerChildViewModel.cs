@@ -32,7 +32,7 @@ namespace Torrovio.Design.ViewModels
 
         #region Public Properties
 
-        public IDIContainer Container { get; private set; }
+        public IDIContainer Container { get; protected set; }
 
         public string Id { get; private set; }
 
