@@ -164,8 +164,14 @@ namespace Torrovio.Tests
             Type[] types;
             try { types = typeof(ServiceLibraryCreator).Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             var wrong = types.SelectMany(t => CustomAttributeData.GetCustomAttributes(t).Where(a => a.AttributeType == typeof(ServiceAttribute))
-                .Select(a => (Type)a.ConstructorArguments[0].Value).Where(i => !i.IsAssignableFrom(t)).Select(i => t.FullName + " as " + i.FullName));
-            Assert.Empty(wrong);
+                .Select(a => (Type)a.ConstructorArguments[0].Value).Where(i => !Implements(t, i)).Select(i => t.FullName + " as " + i.FullName));
+            Assert.Equal("", string.Join("; ", wrong));
+        }
+
+        // a class whose base names WPF (which Mono lacks) cannot be checked here
+        private static bool Implements(Type type, Type service)
+        {
+            try { return service.IsAssignableFrom(type); } catch (TypeLoadException) { return true; }
         }
 
         [Fact]
