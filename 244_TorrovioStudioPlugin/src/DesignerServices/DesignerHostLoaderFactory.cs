@@ -2,7 +2,6 @@ using System;
 
 using Torrovio.RaltaRix;
 
-using Torrovio.Core.Shared.Constants;
 using Torrovio.Design.Services;
 using Torrovio.Studio.Shared.Extensions;
 

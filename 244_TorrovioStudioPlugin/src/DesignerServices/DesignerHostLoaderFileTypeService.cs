@@ -10,7 +10,6 @@ using RaltaRix.Serialization;
 using RaltaRix.Serialization.Wrappers;
 
 using Torrovio.Core;
-using Torrovio.Core.Shared.Constants;
 using Torrovio.Design;
 using Torrovio.RaltaRix.Extensions;
 using Torrovio.Shared;

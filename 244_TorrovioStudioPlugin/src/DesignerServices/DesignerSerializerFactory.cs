@@ -8,7 +8,6 @@ using RaltaRix.Design;
 using RaltaRix.Serialization;
 using RaltaRix.Serialization.Wrappers;
 
-using Torrovio.Core.Shared.Constants;
 using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix.Services;

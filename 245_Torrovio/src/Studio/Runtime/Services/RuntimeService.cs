@@ -10,7 +10,6 @@ using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.Core;
 using Torrovio.Core.ComponentServices;
-using Torrovio.Core.Drawing.StreamProviders;
 using Torrovio.Core.Services;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
@@ -20,8 +19,9 @@ using Torrovio.Studio.Shared.Extensions;
 using Torrovio.RaltaRix.Services;
 using Torrovio.RaltaRix.Settings;
 using Torrovio.RaltaRix.Design;
-using Torrovio.Runtime.Core.Messaging;
+using Torrovio.Runtime.Core;
 using Torrovio.Runtime.Core.Services;
+using Torrovio.RaltaRix.Models;
 using Torrovio.Studio.Exports;
 using Torrovio.Shared;
 
@@ -268,7 +268,7 @@ namespace Torrovio.Studio.Runtime.Services
             mRuntime = ((IDIProvider) RuntimeContainer).GetInstance<IRuntime>();
             if (runningTest)
             {
-                mTestStatusService.SetStatus(TestStatus.Running, TestMode.Default);
+                mTestStatusService.SetStatus(TestStatus.Testing, TestMode.None);
             }
 
             var optsSvc = ((IDIProvider) RuntimeContainer).GetInstance<IRuntimeOptionsService>();
@@ -310,11 +310,11 @@ namespace Torrovio.Studio.Runtime.Services
             {
                 mLogger.LogError<RuntimeService>(StudioLoggerConsts.RUNTIME, $"{nameof(RuntimeService)} - cannot execute automation (Id: {automationId}).  No Runtime exists.");
                 mMessageService.ShowError("Cannot run test.  Project is not running.");
-                mTestStatusService.SetStatus(TestStatus.Stopped, TestMode.Default);
+                mTestStatusService.SetStatus(TestStatus.NotTesting, TestMode.None);
                 return;
             }
 
-            mTestStatusService.SetStatus(TestStatus.Running, TestMode.Default);
+            mTestStatusService.SetStatus(TestStatus.Testing, TestMode.None);
 
             var testRunConfigService = mDIProvider.GetInstance<ITestRunConfigService>();
             ((ITestRunConfigInitialize) testRunConfigService).Initialize(testRunConfig);
@@ -381,7 +381,7 @@ namespace Torrovio.Studio.Runtime.Services
                     RuntimeContainer = null;
 
                     mRuntimeContainerDictionary.Clear();
-                    mTestStatusService.SetStatus(TestStatus.Stopped, TestMode.Default);
+                    mTestStatusService.SetStatus(TestStatus.NotTesting, TestMode.None);
 
                     mReplayManager.LoadReplay(mReplayOnStop);
                 }
@@ -421,7 +421,7 @@ namespace Torrovio.Studio.Runtime.Services
             object[] paramValues,
             bool showUI)
         {
-            mTestStatusService.SetStatus(TestStatus.Running, testRunConfig.IsEventTest ? TestMode.Event : TestMode.Automation);
+            mTestStatusService.SetStatus(TestStatus.Testing, testRunConfig.IsEventTest ? TestMode.WaitForEvents : TestMode.EntryPoint);
             var contextId = mContextHelperService.GetContextId(automationId.ToString());
             var container = mRuntimeContainerDictionary.Get(contextId);
             var containerRuntimeStatusService = container.GetInstance<IRuntimeStatusService>();
@@ -489,7 +489,7 @@ namespace Torrovio.Studio.Runtime.Services
                     {
                         StopRuntime();
                     }
-                    mTestStatusService.SetStatus(TestStatus.Stopped, TestMode.Default);
+                    mTestStatusService.SetStatus(TestStatus.NotTesting, TestMode.None);
                 }
             }
         }
