@@ -111,7 +111,7 @@ namespace Torrovio.Studio.Runtime.Services
                 comp2.Stopped += Adapter_Stopped;
             }
 
-            if (!info.Stopped && mInterrogationStarter.EnsureInterrogating(designCompId, false, out var dummyContext) == InterrogationStartType.NotStarted)
+            if (!info.Stopped && mInterrogationStarter.EnsureInterrogating(designCompId, false, out var dummyContext) == InterrogationStartType.StartedAndFailed)
             {
                 info.Stopped = true;
                 return false;

@@ -50,14 +50,14 @@ namespace Torrovio.Studio.Runtime.Services
      mInterrogationController.EnsureInterrogating(cid, false, out var dummyContext);
                     switch (result)
                     {
-                        case InterrogationStartType.Reopened:
+                        case InterrogationStartType.OpenedAndStarted:
                             openedIds.Add(cid);
                             break;
                         case InterrogationStartType.Started:
                             #pragma warning disable CS0612
                             startedIds.Add(cid);
                             break;
-                        case InterrogationStartType.NotStarted:
+                        case InterrogationStartType.StartedAndFailed:
                             break;
                     }
                 }

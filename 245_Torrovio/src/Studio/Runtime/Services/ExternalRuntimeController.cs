@@ -87,7 +87,7 @@ public class ExternalRuntimeController : IExternalRuntimeController
 
 		// Wait for the runtime process to terminate on a separate thread
 		mTaskRunner.Run(() => { WaitForProcessExit(mProcessInfo.Id); });
-		mRuntimeStatusService.SetStatus(RuntimeStatus.Running);
+		mRuntimeStatusService.SetStatus(RuntimeStatus.Started);
 
 		return true;
 	}
@@ -123,11 +123,11 @@ public class ExternalRuntimeController : IExternalRuntimeController
 
 	private int GetShutdownTimeout()
 	{
-		mConfigurationService.Load(RuntimeConfigSectionModel.RUNTIME, out RuntimeConfigSectionModel? runtimeConfig);
+		mConfigurationService.Load(RuntimeConfigSectionModel.RUNTIME_SECTION_NAME, out RuntimeConfigSectionModel? runtimeConfig);
 
 		if (runtimeConfig == null)
 		{
-			mLogger.LogWarning<ExternalRuntimeController>(StudioLoggerConsts.RUNTIME, $"Configuration section: '{RuntimeConfigSectionModel.RUNTIME}' not found.");
+			mLogger.LogWarning<ExternalRuntimeController>(StudioLoggerConsts.RUNTIME, $"Configuration section: '{RuntimeConfigSectionModel.RUNTIME_SECTION_NAME}' not found.");
 			return DEFAULT_SHUTDOWN_TIMEOUT; // Default timeout
 		}
 		return runtimeConfig.ShutdownTimeout;

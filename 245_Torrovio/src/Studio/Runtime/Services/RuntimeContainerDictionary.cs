@@ -110,7 +110,7 @@ public class RuntimeContainerDictionary : IRuntimeContainerDictionary
 	{
 		if (!mTimeoutLoaded)
 		{
-			if (mConfigurationService.Load(RuntimeConfigSectionModel.RUNTIME, out RuntimeConfigSectionModel? session))
+			if (mConfigurationService.Load(RuntimeConfigSectionModel.RUNTIME_SECTION_NAME, out RuntimeConfigSectionModel? session))
 			{
 				// Session wait timeout uses the start timeout value as a starting point.
 				mWaitTimeout = session!.StartTimeout;
@@ -118,7 +118,7 @@ public class RuntimeContainerDictionary : IRuntimeContainerDictionary
 			else
 			{
 				mWaitTimeout = DEFAULT_WAIT_TIMEOUT;
-				mLogger.LogWarning<RuntimeContainerDictionary>(StudioLoggerConsts.RUNTIME, $"Could not load {RuntimeConfigSectionModel.RUNTIME} configuration. Defaulting timeout to: {mWaitTimeout}");
+				mLogger.LogWarning<RuntimeContainerDictionary>(StudioLoggerConsts.RUNTIME, $"Could not load {RuntimeConfigSectionModel.RUNTIME_SECTION_NAME} configuration. Defaulting timeout to: {mWaitTimeout}");
 			}
 
 			mTimeoutLoaded = true;

@@ -16,6 +16,7 @@ using Torrovio.Core.Shared.Services;
 using Torrovio.Deployment.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Extensions;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 using Torrovio.RaltaRix.Settings;
 using Torrovio.RaltaRix.Design;
@@ -254,7 +255,7 @@ namespace Torrovio.Studio.Runtime.Services
                 startupIdResolver = mStartupIdResolver;
             }
 
-            RuntimeContainer = containerFactory.CreateContainer(null, startupIdResolver);
+            RuntimeContainer = containerFactory.CreateContainer(null, startupIdResolver, false);
 
             var runtimeLogger = ((IDIProvider) RuntimeContainer).GetInstance<ILogger>();
             mLegacyLogger = Diagnostic.Logger;
@@ -425,7 +426,7 @@ namespace Torrovio.Studio.Runtime.Services
             var contextId = mContextHelperService.GetContextId(automationId.ToString());
             var container = mRuntimeContainerDictionary.Get(contextId);
             var containerRuntimeStatusService = container.GetInstance<IRuntimeStatusService>();
-            containerRuntimeStatusService.WaitForStatus(RuntimeStatus.Running);
+            containerRuntimeStatusService.WaitForStatus(RuntimeStatus.Started);
 
             var containerComponentDictionaryService = container.GetInstance<IComponentDictionaryService>();
             var automation = containerComponentDictionaryService.GetDesignComponent(automationId, true);
