@@ -175,7 +175,7 @@ namespace Torrovio.Studio.Runtime.Services
 
             var instance = context.Instance;
 
-            if (instance is RaltaRix.Automation.IAutomator automator)
+            if (instance is global::RaltaRix.Automation.IAutomator automator)
             {
                 var componentIndexService = automator.Site.GetService<IComponentIndexService>(true);
                 var testDataService = automator.Site.GetService<ITestDataService>(true);
