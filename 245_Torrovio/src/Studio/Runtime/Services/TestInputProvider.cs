@@ -113,7 +113,7 @@ namespace Torrovio.Studio.Runtime.Services
 
             var automationComponent = mComponentDictionaryService.Get<global::RaltaRix.Automation.IAutomator>(automationId, true);
             var automationDependencies = mDesignComponentDependenciesService.GetDependencies(automationComponent)
-                .Where(d => mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(d), DesignComponentKind.Application));
+                .Where(d => mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(d), DesignComponentKind.Adapter));
 
             var methodInfo = automationComponent.GetEntryPointMethodInfo();
             return new object[]
