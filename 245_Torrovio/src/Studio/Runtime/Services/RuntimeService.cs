@@ -10,18 +10,19 @@ using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.Core;
 using Torrovio.Core.ComponentServices;
-using Torrovio.Core.Drawing.StreamProviders;
 using Torrovio.Core.Services;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Deployment.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Extensions;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 using Torrovio.RaltaRix.Settings;
 using Torrovio.RaltaRix.Design;
-using Torrovio.Runtime.Core.Messaging;
+using Torrovio.Runtime.Core;
 using Torrovio.Runtime.Core.Services;
+using Torrovio.RaltaRix.Models;
 using Torrovio.Studio.Exports;
 using Torrovio.Shared;
 
@@ -254,7 +255,7 @@ namespace Torrovio.Studio.Runtime.Services
                 startupIdResolver = mStartupIdResolver;
             }
 
-            RuntimeContainer = containerFactory.CreateContainer(null, startupIdResolver);
+            RuntimeContainer = containerFactory.CreateContainer(null, startupIdResolver, false);
 
             var runtimeLogger = ((IDIProvider) RuntimeContainer).GetInstance<ILogger>();
             mLegacyLogger = Diagnostic.Logger;
@@ -268,7 +269,7 @@ namespace Torrovio.Studio.Runtime.Services
             mRuntime = ((IDIProvider) RuntimeContainer).GetInstance<IRuntime>();
             if (runningTest)
             {
-                mTestStatusService.SetStatus(TestStatus.Running, TestMode.Default);
+                mTestStatusService.SetStatus(TestStatus.Testing, TestMode.None);
             }
 
             var optsSvc = ((IDIProvider) RuntimeContainer).GetInstance<IRuntimeOptionsService>();
@@ -310,11 +311,11 @@ namespace Torrovio.Studio.Runtime.Services
             {
                 mLogger.LogError<RuntimeService>(StudioLoggerConsts.RUNTIME, $"{nameof(RuntimeService)} - cannot execute automation (Id: {automationId}).  No Runtime exists.");
                 mMessageService.ShowError("Cannot run test.  Project is not running.");
-                mTestStatusService.SetStatus(TestStatus.Stopped, TestMode.Default);
+                mTestStatusService.SetStatus(TestStatus.NotTesting, TestMode.None);
                 return;
             }
 
-            mTestStatusService.SetStatus(TestStatus.Running, TestMode.Default);
+            mTestStatusService.SetStatus(TestStatus.Testing, TestMode.None);
 
             var testRunConfigService = mDIProvider.GetInstance<ITestRunConfigService>();
             ((ITestRunConfigInitialize) testRunConfigService).Initialize(testRunConfig);
@@ -381,7 +382,7 @@ namespace Torrovio.Studio.Runtime.Services
                     RuntimeContainer = null;
 
                     mRuntimeContainerDictionary.Clear();
-                    mTestStatusService.SetStatus(TestStatus.Stopped, TestMode.Default);
+                    mTestStatusService.SetStatus(TestStatus.NotTesting, TestMode.None);
 
                     mReplayManager.LoadReplay(mReplayOnStop);
                 }
@@ -421,11 +422,11 @@ namespace Torrovio.Studio.Runtime.Services
             object[] paramValues,
             bool showUI)
         {
-            mTestStatusService.SetStatus(TestStatus.Running, testRunConfig.IsEventTest ? TestMode.Event : TestMode.Automation);
+            mTestStatusService.SetStatus(TestStatus.Testing, testRunConfig.IsEventTest ? TestMode.WaitForEvents : TestMode.EntryPoint);
             var contextId = mContextHelperService.GetContextId(automationId.ToString());
             var container = mRuntimeContainerDictionary.Get(contextId);
             var containerRuntimeStatusService = container.GetInstance<IRuntimeStatusService>();
-            containerRuntimeStatusService.WaitForStatus(RuntimeStatus.Running);
+            containerRuntimeStatusService.WaitForStatus(RuntimeStatus.Started);
 
             var containerComponentDictionaryService = container.GetInstance<IComponentDictionaryService>();
             var automation = containerComponentDictionaryService.GetDesignComponent(automationId, true);
@@ -489,7 +490,7 @@ namespace Torrovio.Studio.Runtime.Services
                     {
                         StopRuntime();
                     }
-                    mTestStatusService.SetStatus(TestStatus.Stopped, TestMode.Default);
+                    mTestStatusService.SetStatus(TestStatus.NotTesting, TestMode.None);
                 }
             }
         }
