@@ -24,8 +24,18 @@ namespace Torrovio.Tests
             return port;
         }
 
+        // A block's text names the designer control, which holds a WPF scroll bar: once another test has asked Mono for that
+        // control (and Mono, without WPF, failed it), no block can be made in this domain; a fresh domain has no such memory.
+        private static void InFreshDomain(CrossAppDomainDelegate test)
+        {
+            AppDomain domain = AppDomain.CreateDomain("blocks", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(test); } finally { AppDomain.Unload(domain); }
+        }
+
         [Fact]
-        public void LinkJoinsTwoBlocksAndIsSavedByTheirPartIds()
+        public void LinkJoinsTwoBlocksAndIsSavedByTheirPartIds() => InFreshDomain(LinkJoinsTwoBlocks);
+
+        private static void LinkJoinsTwoBlocks()
         {
             var first = new ConnectionBlock { PartID = 1 };
             var second = new ConnectionBlock { PartID = 2 };
@@ -57,7 +67,9 @@ namespace Torrovio.Tests
         }
 
         [Fact]
-        public void PropertyPortsMakeADataLinkAndAnInPortCannotStartOne()
+        public void PropertyPortsMakeADataLinkAndAnInPortCannotStartOne() => InFreshDomain(PropertyPortsMakeADataLink);
+
+        private static void PropertyPortsMakeADataLink()
         {
             var first = new ConnectionBlock { PartID = 1 };
             var second = new ConnectionBlock { PartID = 2 };

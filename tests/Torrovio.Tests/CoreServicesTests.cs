@@ -161,14 +161,14 @@ namespace Torrovio.Tests
         public void EveryServiceClassImplementsWhatItIsRegisteredAs()
         {
             // the container refuses a class registered as an interface it does not implement, and with it the whole container
-            Type[] types;
-            try { types = typeof(ServiceLibraryCreator).Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            // only the types that load under Mono (a class whose base names WPF does not)
+            var types = new ProductAssemblyView(typeof(ServiceLibraryCreator).Assembly).GetTypes().Select(v => ((TypeView)v).Type);
             var wrong = types.SelectMany(t => CustomAttributeData.GetCustomAttributes(t).Where(a => a.AttributeType == typeof(ServiceAttribute))
                 .Select(a => (Type)a.ConstructorArguments[0].Value).Where(i => !Implements(t, i)).Select(i => t.FullName + " as " + i.FullName));
             Assert.Equal("", string.Join("; ", wrong));
         }
 
-        // a class whose base names WPF (which Mono lacks) cannot be checked here
+        // a service interface that names WPF types cannot be checked here
         private static bool Implements(Type type, Type service)
         {
             try { return service.IsAssignableFrom(type); } catch (TypeLoadException) { return true; }
