@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using Torrovio.RaltaRix;
 using Torrovio.Core;
 using Torrovio.Core.Services;
+using Torrovio.RobotManager.Services;
 using Torrovio.Shared;
 
 namespace Torrovio.AI.Services

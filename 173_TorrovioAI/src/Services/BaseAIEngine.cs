@@ -12,6 +12,7 @@ using Torrovio.AI.Models;
 using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
+using Torrovio.RobotManager.Services;
 using Torrovio.Shared;
 
 namespace Torrovio.AI.Services;
@@ -93,7 +94,7 @@ public abstract class BaseAIEngine : IBaseAIEngine
         return results;
     }
 
-    [ExcludeFromCodeCoverage(Justification = "Requires Robot to be connected to AI server.")]
+    [ExcludeFromCodeCoverage] // Requires Robot to be connected to AI server.
     protected internal virtual string RunEngine(string text, object requestJson, string endPoint, CancellationToken cancellationToken, out string error)
     {
         mLogger.LogDebug<BaseAIEngine>(RuntimeLoggerConsts.AI, "AI Request: Sending AI request with prompt: " + text);
@@ -114,7 +115,7 @@ public abstract class BaseAIEngine : IBaseAIEngine
     /// <param name="requestJson">JSON request.</param>
     /// <param name="error">Error details.</param>
     /// <returns>Formatted JSON result.</returns>
-    [ExcludeFromCodeCoverage(Justification = "Requires Robot to be connected to AI server.")]
+    [ExcludeFromCodeCoverage] // Requires Robot to be connected to AI server.
     protected internal string ProcessRequest(HttpClient client, object requestJson, string endPoint, CancellationToken cancellationToken, out string error)
     {
         error = null;

@@ -4,6 +4,7 @@ using System.Threading;
 using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
+using Torrovio.RobotManager.Services;
 using Torrovio.Shared;
 
 namespace Torrovio.AI.Services;
@@ -34,7 +35,7 @@ public class BuddyAIEngine : BaseAIEngine, IBuddyAIEngine
 
     #region protected methods
 
-    [ExcludeFromCodeCoverage(Justification = "Requires Robot to be connected to AI server.")]
+    [ExcludeFromCodeCoverage] // Requires Robot to be connected to AI server.
     protected internal override string RunEngine(string text, object requestJson, string endPoint, CancellationToken cancellationToken, out string error)
     {
         mLogger.LogDebug<BaseAIEngine>(RuntimeLoggerConsts.AI, "Sending AI request with prompt: " + text);

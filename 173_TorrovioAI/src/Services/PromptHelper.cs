@@ -368,7 +368,7 @@ public class PromptHelper : IPromptHelper
         string raslText = response.Substring(startPos, endPos - startPos);
 
         // Split on "\n" to locate each statement
-        string[] statements = raslText.Split("\\n");
+        string[] statements = raslText.Split(new[] { "\\n" }, StringSplitOptions.None);
 
         // Now remove "out" params from method parameters
         string raslRegex = @"(?<prefix>[,(])\s*out\s+(?<param>([a-zA-Z_][a-zA-Z0-9_.]*)(\s+[a-zA-Z_][a-zA-Z0-9_.]*)?)";

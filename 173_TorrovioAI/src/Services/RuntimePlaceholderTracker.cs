@@ -27,7 +27,7 @@ namespace Torrovio.AI.Services
             if (string.IsNullOrEmpty(placeholderId)) throw new ArgumentNullException(nameof(placeholderId));
             // The first replacement for an id is kept and later ones are ignored. Ids are
             // case-sensitive.
-            mReplacedPlaceholders.TryAdd(placeholderId, replacementId);
+            if (!mReplacedPlaceholders.ContainsKey(placeholderId)) mReplacedPlaceholders.Add(placeholderId, replacementId);
         }
     }
 }

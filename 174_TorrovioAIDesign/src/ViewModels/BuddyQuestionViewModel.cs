@@ -1,5 +1,6 @@
 using Torrovio.AI.Design.Models;
 using Torrovio.AI.Design.Services;
+using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
@@ -215,7 +216,7 @@ namespace Torrovio.AI.Design.ViewModels
 
         protected internal bool AskTorrovioGenAICanExecute(object arg)
         {
-            if (HasErrors || MessageCollection.Count != 0)
+            if (HasErrors)
             {
                 return false;
             }

@@ -2,7 +2,6 @@ using Torrovio.Core.UI.Controls;
 using Torrovio.RaltaRix;
 using System.Windows;
 using System.Windows.Controls;
-using Torrovio.Core.UI.Navigation;
 
 namespace Torrovio.AI.Design.UI.Views
 {

@@ -4,7 +4,6 @@ using Torrovio.Core.UI.Utils;
 using Torrovio.RaltaRix;
 using System.Windows;
 using System.Windows.Controls;
-using Torrovio.Core.UI.Navigation;
 
 
 namespace Torrovio.AI.Design.UI.Windows

@@ -1,0 +1,11 @@
+using Torrovio.RobotManager.Services;
+
+namespace Torrovio.AI.Services
+{
+    /// <summary>
+    /// The Robot Manager AI service of the Buddy container.
+    /// </summary>
+    public interface IBuddyRobotManagerAIService : IRobotManagerAIService
+    {
+    }
+}
