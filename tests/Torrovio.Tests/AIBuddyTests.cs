@@ -117,7 +117,7 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { "first" }, saved.Responses.Select(r => r.Question));
 
             saved = null;
-            connection.NotifyConnectionModeChanged(BuddyConnectionMode.RMDemo);
+            connection.NotifyConnectionModeChanged(BuddyConnectionMode.Demonstration);
             var demoManager = new BuddyHistoryManagerService(dates.Object, Loader(configuration), Mock.Of<IBuddyConfigService>(c => c.GetConfigModel() == Config(null, true)), connection);
             demoManager.SaveResponse(new BuddyResponseDataModel { Question = "demo" });
             Assert.Null(saved);

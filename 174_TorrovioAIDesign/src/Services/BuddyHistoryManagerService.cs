@@ -57,7 +57,7 @@ namespace Torrovio.AI.Design.Services
             this.mBuddyHistoryModel.Responses.Insert(0, responseData);
 
             //Dont save the response if it is coming from demo source file
-            if (this.mBuddyConnectionService.ConnectionMode == BuddyConnectionMode.RMDemo &&
+            if (this.mBuddyConnectionService.ConnectionMode == BuddyConnectionMode.Demonstration &&
                 this.mBuddyConfigService.GetConfigModel().DemoModeConfigModel.UseHistoryAsSource)
             {
                 return;

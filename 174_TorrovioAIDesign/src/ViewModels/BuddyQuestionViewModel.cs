@@ -209,7 +209,7 @@ namespace Torrovio.AI.Design.ViewModels
 
         protected internal void ConnectionModeChangedExecute(object parameter)
         {
-            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demo : BuddyConnectionMode.Live);
+            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demonstration : BuddyConnectionMode.RMServer);
 
             LoadQuestionsModel();
         }
@@ -302,7 +302,7 @@ namespace Torrovio.AI.Design.ViewModels
 
             IsDemoMode = mBuddyConfigModel.DemoModeConfigModel.Enabled;
 
-            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demo : BuddyConnectionMode.Live);
+            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demonstration : BuddyConnectionMode.RMServer);
 
             LoadQuestionsModel();
 
