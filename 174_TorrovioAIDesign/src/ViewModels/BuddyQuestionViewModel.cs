@@ -1,5 +1,6 @@
 using Torrovio.AI.Design.Models;
 using Torrovio.AI.Design.Services;
+using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
@@ -208,14 +209,14 @@ namespace Torrovio.AI.Design.ViewModels
 
         protected internal void ConnectionModeChangedExecute(object parameter)
         {
-            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demo : BuddyConnectionMode.Live);
+            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demonstration : BuddyConnectionMode.RMServer);
 
             LoadQuestionsModel();
         }
 
         protected internal bool AskTorrovioGenAICanExecute(object arg)
         {
-            if (HasErrors || MessageCollection.Count != 0)
+            if (HasErrors)
             {
                 return false;
             }
@@ -301,7 +302,7 @@ namespace Torrovio.AI.Design.ViewModels
 
             IsDemoMode = mBuddyConfigModel.DemoModeConfigModel.Enabled;
 
-            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demo : BuddyConnectionMode.Live);
+            mBuddyConnectionService.NotifyConnectionModeChanged(IsDemoMode ? BuddyConnectionMode.Demonstration : BuddyConnectionMode.RMServer);
 
             LoadQuestionsModel();
 
