@@ -8,6 +8,7 @@ using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Xray;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
+using Torrovio.Applications.Recording.Recorders;
 
 using Torrovio.RaltaRix;
 using Torrovio.Shared;

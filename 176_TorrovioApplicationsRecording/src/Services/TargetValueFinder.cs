@@ -10,7 +10,7 @@ namespace Torrovio.Applications.Recording.Services
 	/// <summary>
 	/// Locate a particular value from an <see cref="ITarget"/> instance.
 	/// </summary>
-	[Service(typeof(ITargetValueFinder), containers: SupportedContainers.Studio)]
+	[Service(typeof(ITargetValueFinder), Containers = SupportedContainers.Studio)]
 	public class TargetValueFinder : ITargetValueFinder
 	{
         #region Constructors

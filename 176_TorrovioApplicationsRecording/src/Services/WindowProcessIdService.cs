@@ -8,7 +8,7 @@ using Torrovio.RaltaRix;
 namespace Torrovio.Applications.Recording.Services;
 
 [ExcludeFromCodeCoverage]
-[Service(typeof(IWindowProcessIdService), containers: SupportedContainers.All)]
+[Service(typeof(IWindowProcessIdService), Containers = SupportedContainers.All)]
 public class WindowProcessIdService: IWindowProcessIdService
 {
    private readonly int mStudioPid;

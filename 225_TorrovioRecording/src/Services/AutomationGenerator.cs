@@ -15,7 +15,6 @@ namespace Torrovio.Recording.Services
 	using global::RaltaRix.DynamicMembers;
     using global::RaltaRix.Automation.Design.Services;
 	using global::RaltaRix.Automation.Design.ConnectionBlocks;
-	using global::RaltaRix.Automation.IntrinsicApplications.Services;
 	using Torrovio.Recording.Models;
     using Torrovio.Recording.Shared.Services;
 	using Torrovio.Core.ComponentServices;

@@ -7,7 +7,6 @@ using System.Reflection;
 
 using Torrovio.Controls.Variables;
 using Torrovio.Recording.Models;
-using Torrovio.Recording.Properties;
 using Torrovio.Recording.Shared.Models;
 using Torrovio.Container.Design.Services;
 

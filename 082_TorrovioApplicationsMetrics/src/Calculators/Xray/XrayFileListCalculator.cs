@@ -18,7 +18,7 @@ using RaltaRix.Utils.Extensions;
 
 namespace Torrovio.Applications.Metrics.Calculators.Xray
 {
-    [Service(typeof(IXrayFileListCalculator), supportedContainers: SupportedContainers.DesignTime)]
+    [Service(typeof(IXrayFileListCalculator), SupportedContainers = SupportedContainers.DesignTime)]
     public class XrayFileListCalculator : BaseXrayCalculator, IXrayFileListCalculator
     {
         private IComponentDictionaryService mComponentDictionaryService;

@@ -14,7 +14,7 @@ using Torrovio.Xray;
 
 namespace Torrovio.Applications.Metrics.Calculators.Xray
 {
-    [Service(typeof(IXrayTechniqueDetailsCalculator), supportedContainers: SupportedContainers.DesignTime)]
+    [Service(typeof(IXrayTechniqueDetailsCalculator), SupportedContainers = SupportedContainers.DesignTime)]
     public class XrayTechniqueDetailsCalculator : BaseXrayCalculator, IXrayTechniqueDetailsCalculator
     {
         /// <summary>

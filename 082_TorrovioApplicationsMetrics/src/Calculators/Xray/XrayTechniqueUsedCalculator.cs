@@ -11,7 +11,7 @@ using System;
 
 namespace Torrovio.Applications.Metrics.Calculators.Xray
 {
-    [Service(typeof(IXrayTechniqueUsedCalculator), supportedContainers: SupportedContainers.DesignTime)]
+    [Service(typeof(IXrayTechniqueUsedCalculator), SupportedContainers = SupportedContainers.DesignTime)]
     public class XrayTechniqueUsedCalculator : BaseXrayCalculator, IXrayTechniqueUsedCalculator
     {
         private const string CLASS_NAME = "XrayTechniqueUsedCalculator";

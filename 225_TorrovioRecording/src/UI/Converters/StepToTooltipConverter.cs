@@ -1,5 +1,4 @@
 using Torrovio.Recording.Models;
-using Torrovio.Recording.Shared.Extensions;
 using System;
 using System.Globalization;
 using System.Windows.Data;
