@@ -112,7 +112,7 @@ namespace Torrovio.Applications.Metrics.Services
             if (component is IAdapter adapter)
             {
                 var uniqueId = mComponentInfoService.GetUniqueId(adapter);
-                var xrayMasterFiles = mXrayFileResolverService.GetXrayFiles(uniqueId).Where(filename => filename.EndsWith(".xray"));
+                var xrayMasterFiles = mXrayFileResolverService.GetXrayFiles(uniqueId, false).Where(filename => filename.EndsWith(".xray"));
                 if (mXrayFileResolverService.HasNonWebXrayFiles(xrayMasterFiles))
                 {
                     techType |= TechType.DotNet;

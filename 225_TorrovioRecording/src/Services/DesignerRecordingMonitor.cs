@@ -73,7 +73,7 @@ namespace Torrovio.Recording.Services
         return;
       }
 
-      if (mRecordingController.CurrentState != RecordingState.Stopped && id == mRecordingController.AutomationId)
+      if (mRecordingController.CurrentState != RecordingState.NoActiveSession && id == mRecordingController.AutomationId)
       {
         mMessageService.ShowError("Error: Cannot close this automation while recording.");
         e.Cancel = true;

@@ -73,15 +73,15 @@ namespace Torrovio.Recording.Services
       
       wordDocService.GenerateFooterPart(DOC_TITLE + todayDate);
       wordDocService.AddWordDocBody(wordDocService.GenerateFooterSettings());
-      wordDocService.AddWordDocPadding(6.00, JustificationValues.Center, 10.0, "Arial");
+      wordDocService.AddWordDocPadding(6, JustificationValues.Center, 10, "Arial");
       wordDocService.AddWordDocImage(GetLogo(), JustificationValues.Center);
-      wordDocService.AddWordDocPadding(3.00, JustificationValues.Center, 10.0, "Arial");
-      wordDocService.AddWordDocText(DOC_TITLE, JustificationValues.Center, 18.0, "Arial", false);
-      wordDocService.AddWordDocText(DOC_AUTHOR, JustificationValues.Center, 14.0, "Arial", false);
-      wordDocService.AddWordDocText(DOC_SUBJECT, JustificationValues.Center, 14.0, "Arial", false);
-      wordDocService.AddWordDocText(EnvironmentProperties.ProductVersion.ToString(), JustificationValues.Center, 14.0, "Arial", false);
-      wordDocService.AddWordDocText(todayDate, JustificationValues.Center, 14.0, "Arial", false);
-      wordDocService.AddWordDocPadding(1.00, JustificationValues.Center, 10.0, "Arial");
+      wordDocService.AddWordDocPadding(3, JustificationValues.Center, 10, "Arial");
+      wordDocService.AddWordDocText(DOC_TITLE, JustificationValues.Center, 18, "Arial", false);
+      wordDocService.AddWordDocText(DOC_AUTHOR, JustificationValues.Center, 14, "Arial", false);
+      wordDocService.AddWordDocText(DOC_SUBJECT, JustificationValues.Center, 14, "Arial", false);
+      wordDocService.AddWordDocText(EnvironmentProperties.ProductVersion.ToString(), JustificationValues.Center, 14, "Arial", false);
+      wordDocService.AddWordDocText(todayDate, JustificationValues.Center, 14, "Arial", false);
+      wordDocService.AddWordDocPadding(1, JustificationValues.Center, 10, "Arial");
 
       foreach (Step step in steps)
       {
@@ -100,13 +100,13 @@ namespace Torrovio.Recording.Services
           stepHeader = $"{step.ActionDescription} of {step.ApplicationName}.{step.ControlName}";
         }
 
-        wordDocService.AddWordDocText(stepHeader, JustificationValues.Left, 10.0, "Arial", true);
+        wordDocService.AddWordDocText(stepHeader, JustificationValues.Left, 10, "Arial", true);
 
         string stepDesciption = step.ActionDescription;
 
         if (!string.IsNullOrWhiteSpace(stepDesciption))
         {
-          wordDocService.AddWordDocText(stepDesciption.Trim(), JustificationValues.Left, 8.0, "Arial", true);
+          wordDocService.AddWordDocText(stepDesciption.Trim(), JustificationValues.Left, 8, "Arial", true);
         }
 
         Image stepImage = mScreenshotService.GetScreenShotImage(step.ControlId);
@@ -120,7 +120,7 @@ namespace Torrovio.Recording.Services
           wordDocService.AddNoScreenshotPart();
         }
 
-        wordDocService.AddWordDocPadding(1.00, JustificationValues.Left, 10.0, "Arial");
+        wordDocService.AddWordDocPadding(1, JustificationValues.Left, 10, "Arial");
       }
 
 

@@ -2,6 +2,8 @@ namespace Torrovio.Recording.Services
 {
     public enum LoginDetectionState 
     {
+        None,
+
         Removed,
 
         Detected,

@@ -30,7 +30,7 @@ namespace Torrovio.Recording.Services
       StartIndex = startIndex;
       EndIndex = endIndex;
       Steps = steps;
-      State = steps.Any() ? LoginDetectionState.Detected : LoginDetectionState.NotDetected;
+      State = steps.Any() ? LoginDetectionState.Detected : LoginDetectionState.None;
     }
 
     /// <summary>

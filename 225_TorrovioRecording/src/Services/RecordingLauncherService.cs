@@ -61,7 +61,7 @@ public class RecordingLauncherService : Torrovio.Studio.Exports.IRecordingLaunch
         
         var oAllFiles = mWorkspaceIndexService.GetAllFiles();
         var oApplication = oAllFiles.Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Automation).FirstOrDefault();
-        var oAppsInProject = oAllFiles.Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Application);
+        var oAppsInProject = oAllFiles.Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Adapter);
 
         if (oApplication == null || oAppsInProject == null || oAppsInProject.Count() == 0)
         {

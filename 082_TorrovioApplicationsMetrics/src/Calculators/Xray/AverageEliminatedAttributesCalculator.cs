@@ -108,7 +108,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
             if (xrayMetricManager != null)
             {
                 ICollection<GhostListModel> ghostListModels = xrayMetricManager.GetGhostListModels(componentId, TechType.Web | TechType.DotNet);
-                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.ApplyActivity))
+                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter))
                 { 
                     return ComputeMetricInternal(componentId, ghostListModels);
                 }

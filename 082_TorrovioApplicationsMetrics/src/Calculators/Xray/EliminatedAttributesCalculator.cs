@@ -62,7 +62,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
             if (xrayMetricManager != null)
             {
                 ICollection<GhostListModel> ghostListModels = xrayMetricManager.GetGhostListModels(componentId, TechType.Web | TechType.DotNet);
-                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.ApplyActivity))
+                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter))
                 {
                     this.mLogger.LogWarning<EliminatedAttributesCalculator>(StudioLoggerConsts.XRAY, "Can only be calculated at the Control level, not on an Adapter");
                     return null;

@@ -93,7 +93,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
                     FinalizeMetric("<error>", "<error>");
                     return this.mReturnMetric;
                 }
-                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.ApplyActivity))
+                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter))
                 {
                     return ComputeMetricInternalAdapter(ghostListModels, componentId);
                 }

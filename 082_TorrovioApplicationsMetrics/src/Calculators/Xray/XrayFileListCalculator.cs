@@ -168,7 +168,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
                     string xrayMasterNameFile = Directory.GetFiles(Path.GetDirectoryName(ghostList.XrayDbFileName))
                         .FirstOrDefault(p => p.Contains(xrayMasterName));
 
-                    XrayMaster xm = mXrayMasterService.Open(bridgeService, xrayMasterNameFile);
+                    XrayMaster xm = mXrayMasterService.Open(bridgeService, xrayMasterNameFile, false);
 
                     if (xm == null)
                     {
@@ -185,7 +185,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
                     }
 
 
-                    var xmFileName = xm.XrayIdentifier;
+                    var xmFileName = xm.FileName;
                     documentNames.Add(Path.GetFileNameWithoutExtension(xmFileName) + " (" + guid + ")");
                 }
                 else

@@ -99,22 +99,22 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
             {
                 switch (ghost.XrayTechniqueUsed)
                 {
-                    case XrayTechniqueEnum.XrayTechniqueEnum_AttributePath:
+                    case XrayTechniqueEnum.AttributePath:
                         metric.InnerListTitle = "Attribute path technique";
                         metric.Value = ComputeAttributePath(ghost);
                         break;
 
-                    case XrayTechniqueEnum.XrayTechniqueEnum_ControlId:
+                    case XrayTechniqueEnum.ControlId:
                         metric.InnerListTitle = "Control ID technique";
                         metric.Value = ComputeControlId(ghost);
                         break;
 
-                    case XrayTechniqueEnum.XrayTechniqueEnum_RelativePosition:
+                    case XrayTechniqueEnum.RelativePosition:
                         metric.InnerListTitle = "Relative position technique";
                         metric.Value = ComputeRelativePosition(ghost);
                         break;
 
-                    case XrayTechniqueEnum.XrayTechniqueEnum_Neighbors:
+                    case XrayTechniqueEnum.Neighbors:
                         metric.InnerListTitle = "Neighbors technique";
                         metric.Value = ComputeNeighbors(ghost);
                         break;
