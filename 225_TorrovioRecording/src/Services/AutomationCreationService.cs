@@ -59,7 +59,7 @@ namespace Torrovio.Recording.Services
                 throw new ApplicationException($"Unable to open automation with Id: {automationId}");
 
             if (fileInformation.Path != null && 
-                mFileSupportService.GetFileType(fileInformation.Path) != KnownFileType.MDPAutomation)
+                mFileSupportService.GetFileType(fileInformation.Path) != KnownFileType.Automation)
             {
                 throw new ApplicationException($"{nameof(AutomationGenerator)}.{nameof(AutomationCreationService)} - " +
                    $"there is already an item with Id: {automationId}.  Cannot overwrite an item that is not an automation");
@@ -72,7 +72,7 @@ namespace Torrovio.Recording.Services
                 throw new ApplicationException($"Component with Id: '{automationId}' is not an Automation.");
 
             // Activate the automation
-            if (!mDesignerIndexService.OpenDesigner(automationId.ToString(), bringToFront:true))
+            if (!mDesignerIndexService.OpenDesigner(automationId.ToString(), activate: true))
                 throw new ApplicationException($"{nameof(AutomationGenerator)}.{nameof(AutomationCreationService)} - " +
                    $"did not find {nameof(FileInformation)} for Id: {automationId}");
         }
@@ -91,7 +91,7 @@ namespace Torrovio.Recording.Services
                 throw new ArgumentException($"{automationId} is not a valid component id");
 
             // Activate the automation
-            mDesignerIndexService.OpenDesigner(automationId.ToString(), bringToFront:true);
+            mDesignerIndexService.OpenDesigner(automationId.ToString(), activate: true);
         }
 
         public void SaveApplications(ComponentIdentity automationId)
@@ -107,7 +107,7 @@ namespace Torrovio.Recording.Services
                 
             var appIds = mDesignComponentDependenciesService.GetDependencies(automator)?
                                .Where( a => mDesignerIndexService.IsDesignerOpen(a) && 
-                               mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(a), DesignComponentKind.Application)) ;
+                               mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(a), DesignComponentKind.Adapter)) ;
             
             foreach(var appId in appIds)
             {
@@ -122,7 +122,7 @@ namespace Torrovio.Recording.Services
                 throw new ApplicationException($"Unable to open automation with Id: {parentAutomationId}");
 
             if(fileInformation.Path != null && 
-                mFileSupportService.GetFileType(fileInformation.Path ) != KnownFileType.MDPAutomation)
+                mFileSupportService.GetFileType(fileInformation.Path ) != KnownFileType.Automation)
             {
                 throw new ApplicationException($"{nameof(AutomationGenerator)}.{nameof(AutomationCreationService)} - " +
                    $"{parentAutomationId} is not an automation");

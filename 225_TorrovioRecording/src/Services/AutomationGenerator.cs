@@ -99,7 +99,7 @@ namespace Torrovio.Recording.Services
 			}
 
 			// add exit point for standalone generation or when an exit point block was automatically created by the AutomationDesigner
-			if (automationGeneration == AutomationGeneration.Standalone || (!hasExitPoint && genInfo.Automator.GetExitPoints().Any()))
+			if (automationGeneration == AutomationGeneration.Overwrite || (!hasExitPoint && genInfo.Automator.GetExitPoints().Any()))
 			{
 				var newInputBlocks = new List<IConnectionBlock>();
 				var newOutputBlocks = new List<IConnectionBlock>();
@@ -179,7 +179,7 @@ namespace Torrovio.Recording.Services
         {
             IConnectionBlock clearedEntryBlock;
 
-            if (automationGeneration == AutomationGeneration.Standalone)
+            if (automationGeneration == AutomationGeneration.Overwrite)
             {
                 generationInfo.AutomationDesigner.ClearAutomation(out clearedEntryBlock);
                 generationInfo.EntryPointBlock = clearedEntryBlock;
@@ -192,7 +192,7 @@ namespace Torrovio.Recording.Services
             var compIndexService = generationInfo.DesignerHost.GetService<IComponentIndexService>(true);
 
             //do this so that we can add input parameters in the entry point
-            if (generationInfo.EntryPointBlock != null && !StepsMatchEntryPoint(steps, generationInfo.EntryPointBlock) && automationGeneration == AutomationGeneration.Standalone)
+            if (generationInfo.EntryPointBlock != null && !StepsMatchEntryPoint(steps, generationInfo.EntryPointBlock) && automationGeneration == AutomationGeneration.Overwrite)
             {
                 generationInfo.AutomationDesigner.ClearAutomation();
                 generationInfo.EntryPointBlock = null;
@@ -206,7 +206,7 @@ namespace Torrovio.Recording.Services
                 previousBlock = generationInfo.EntryPointBlock ?? throw new ApplicationException("Unable to create EntryPointBlock");
                 generationInfo.TempExitPointBlock = generationInfo.AutomationDesigner.CreateExitPointBlock(10000, 10000, "TempExitPoint");
             }
-            else if (automationGeneration == AutomationGeneration.Standalone)
+            else if (automationGeneration == AutomationGeneration.Overwrite)
             {
                 generationInfo.EntryPointBlock.Left = 60f;
                 generationInfo.EntryPointBlock.Top = 40f;
@@ -417,15 +417,15 @@ namespace Torrovio.Recording.Services
 
 			switch (step.MemberData.MemberUsage)
 			{
-				case MemberUsage.Set:
+				case MemberUsage.PropertySet:
 					{
 						return(AddPropertySetBlock(step, generationInfo, ref inputBlocks));
 					}
-				case MemberUsage.Get:
+				case MemberUsage.PropertyGet:
 					{
 						return(AddPropertyGetBlock(step, generationInfo, ref outputBlocks));
 					}
-				case MemberUsage.Perform:
+				case MemberUsage.Method:
 					{
 						if (step is ManualStep && HasOutParam(step))
 						{

@@ -136,7 +136,8 @@ namespace Torrovio.Recording.Services
           var pis = mi.GetParameters();
 
           return pis.Length == 0 ? null : pis[0].ParameterType;
-        case MemberUsage.Property:
+        case MemberUsage.PropertySet:
+        case MemberUsage.PropertyGet:
           var prop = memberData.MemberInfo as PropertyInfo;
           return prop.PropertyType;
         default:

@@ -184,7 +184,7 @@ namespace Torrovio.Recording.Services
       bool match = false;
 
       // Check to see if this is a property or method
-      if (step.MemberData.MemberUsage != Shared.Models.MemberUsage.Property && step.MemberData.MemberUsage != Shared.Models.MemberUsage.Method)
+      if (step.MemberData.MemberUsage != Shared.Models.MemberUsage.PropertySet && step.MemberData.MemberUsage != Shared.Models.MemberUsage.PropertyGet && step.MemberData.MemberUsage != Shared.Models.MemberUsage.Method)
       {
         return false;
       }
@@ -244,7 +244,7 @@ namespace Torrovio.Recording.Services
       bool match = false;
 
       // Check to see if this is a property or method
-      if (step.MemberData.MemberUsage != Shared.Models.MemberUsage.Property && step.MemberData.MemberUsage != Shared.Models.MemberUsage.Method)
+      if (step.MemberData.MemberUsage != Shared.Models.MemberUsage.PropertySet && step.MemberData.MemberUsage != Shared.Models.MemberUsage.PropertyGet && step.MemberData.MemberUsage != Shared.Models.MemberUsage.Method)
       {
         return false;
       }

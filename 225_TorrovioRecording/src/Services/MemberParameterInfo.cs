@@ -19,7 +19,7 @@ namespace Torrovio.Recording.Services
         return mi.GetParameters().Any();
       }
 
-      return memberData.MemberUsage == MemberUsage.Property;
+      return memberData.MemberUsage.In(MemberUsage.PropertySet, MemberUsage.PropertyGet);
     }
 
     public List<ParameterInfo> GetParameters(MemberData memberData)
@@ -32,7 +32,7 @@ namespace Torrovio.Recording.Services
         var mi = memberData.MemberInfo as MethodInfo;
         return mi.GetParameters().ToList();
       }
-      else if (memberData.MemberUsage.In(MemberUsage.Property, MemberUsage.Event))
+      else if (memberData.MemberUsage.In(MemberUsage.PropertySet, MemberUsage.PropertyGet))
       {
         var mi = (memberData.MemberInfo as PropertyInfo)?.GetSetMethod();
         return mi?.GetParameters().ToList() ?? new List<ParameterInfo>();

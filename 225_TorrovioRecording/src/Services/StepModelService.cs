@@ -110,7 +110,7 @@ namespace Torrovio.Recording.Services
 
         public ICollection<OutputTypes> GetValidManualStepOutputTypes(MemberData action)
         {
-            if (action != null && action.MemberUsage == MemberUsage.MethodTarget)
+            if (action != null && action.MemberUsage == MemberUsage.Method)
             {
                 return new List<OutputTypes> { OutputTypes.Parameter, OutputTypes.Variable };
             }
