@@ -7,7 +7,6 @@ using System.Reflection;
 
 using Torrovio.Controls.Variables;
 using Torrovio.Recording.Models;
-using Torrovio.Recording.Properties;
 using Torrovio.Recording.Shared.Models;
 using Torrovio.Container.Design.Services;
 
@@ -111,7 +110,7 @@ namespace Torrovio.Recording.Services
 
         public ICollection<OutputTypes> GetValidManualStepOutputTypes(MemberData action)
         {
-            if (action != null && action.MemberUsage == MemberUsage.MethodTarget)
+            if (action != null && action.MemberUsage == MemberUsage.Method)
             {
                 return new List<OutputTypes> { OutputTypes.Parameter, OutputTypes.Variable };
             }
