@@ -248,7 +248,7 @@ namespace RaltaRix.Office.Excel
 			this.Formula = String.Empty;
 			this.FormulaChanged = true;
 
-			if (option == ExcelOption.Default)
+			if (option == ExcelOption.ValueAndStyle)
 			{
 				if (this.DefaultFormat != null)
 				{
@@ -293,7 +293,7 @@ namespace RaltaRix.Office.Excel
 			destinationCell.FormattedValue = this.FormattedValue;
 			destinationCell.Formula = null;
 
-			if (option == ExcelOption.Default)
+			if (option == ExcelOption.ValueAndStyle)
 			{
 				destinationCell.Formula = this.Formula;
 				destinationCell.Format = this.Format;

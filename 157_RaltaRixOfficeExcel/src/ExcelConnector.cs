@@ -13,7 +13,6 @@ using Torrovio.Exceptions;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Models;
 using Torrovio.RaltaRix.Services;
-using Torrovio.Shared.Diagnostics;
 
 using System;
 using System.Collections.Generic;
@@ -2389,7 +2388,7 @@ namespace RaltaRix.Office.Excel
                 mCsvOptions.ParseNumbers = parseNumbers.Value;
             if (allowNewLineInQuotes.HasValue)
                 mCsvOptions.AllowNewLineInQuotes = allowNewLineInQuotes.Value;
-            if (encoding != CsvEncoding.None)
+            if (encoding != CsvEncoding.Default)
                 mCsvOptions.Encoding = encoding;
             if (cultureInfo != null)
                 mCsvOptions.CultureInfo = cultureInfo;
@@ -2891,7 +2890,7 @@ namespace RaltaRix.Office.Excel
             {
                 invalidProperties.Add(new InvalidPropertyInfo(
                     FileName,
-                    RequiredPropertyInputType.File,
+                    RequiredPropertyInputType.FileBrowse,
                     attr.FileFilter,
                     attr.Prompt,
                     attr.ResponseMessage,

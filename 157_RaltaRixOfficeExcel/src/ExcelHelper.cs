@@ -74,7 +74,7 @@ namespace RaltaRix.Office.Excel
                         loadOptions = LoadOptions.CsvDefault;
                         break;
                     case ".tsv":
-                        loadOptions = new CsvLoadOptions(CsvType.TabDelimited);
+                        loadOptions = new CsvLoadOptions(GemBox.Spreadsheet.CsvType.TabDelimited);
                         break;
                     case ".ods":
                     case ".ots":

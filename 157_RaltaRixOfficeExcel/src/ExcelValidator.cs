@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using RaltaRix.Math;
 
 
 namespace RaltaRix.Office.Excel

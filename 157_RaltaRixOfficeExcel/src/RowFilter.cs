@@ -12,7 +12,7 @@ namespace RaltaRix.Office.Excel
 				throw new ArgumentException($"Invalid column {column}");
 
 			if(String.IsNullOrEmpty(filterText) &&
-				filterType >= FilterType.Equals && filterType<=FilterType.EndsWith)
+				filterType >= FilterType.Exact && filterType<=FilterType.EndsWith)
 				throw new ArgumentException($"The text for the filter {filterType} cannot be blank.");
 			
 			this.Column=column;

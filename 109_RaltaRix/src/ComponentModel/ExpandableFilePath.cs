@@ -158,7 +158,7 @@ namespace RaltaRix.ComponentModel
         }
 
         /// <summary>The full path.</summary>
-        public static explicit operator string(ExpandableFilePath path)
+        public static implicit operator string(ExpandableFilePath path)
         {
             return path?.FilePath;
         }

@@ -59,7 +59,7 @@ namespace RaltaRix.Office.Excel.Hierarchy
 			try
 			{
 				ExcelWorkbookHierarchy hierarchy = this.mHierarchyBuilder.BuildHierarchy(filePath, password);
-				string json = this.mSerializerService.Serialize(hierarchy, SerializationType.Json);
+				string json = this.mSerializerService.Serialize(hierarchy, SerializationType.None);
 
 				// Only successful builds reach the cache; a failure leaves any earlier entry for
 				// the path untouched.
