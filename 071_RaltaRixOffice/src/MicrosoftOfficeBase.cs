@@ -12,12 +12,9 @@ using Torrovio.Exceptions;
 
 using RaltaRix;
 using RaltaRix.Diagnostics;
-using RaltaRix.EventHandling;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Design;
-using RaltaRix.System;
 using RaltaRix.Serialization;
-using RaltaRix.UI.Design;
 using RaltaRix.Utils;
 
 using TypeMgmt = RaltaRix.TypeManagement;

@@ -1056,6 +1056,35 @@ namespace RaltaRix.Office
     }
 
     [MemberVisibility(MemberVisibilityLevel.Internal)]
+    public override void CreateOfficeInstance()
+    {
+      if (mMailItem == null)
+      {
+        this.EnsureOffice();
+
+        _Application outlook = new ApplicationClass();
+        mMailItem = outlook.CreateItem(OlItemType.olMailItem) as _MailItem;
+        if (mMailItem == null)
+          throw new OfficeException("Failed to create an Outlook mail item.");
+      }
+    }
+
+    [MemberVisibility(MemberVisibilityLevel.Internal)]
+    public override void ReleaseOfficeInstance()
+    {
+      if (mMailItem == null)
+        return;
+
+      mMailItem.Close(OlInspectorClose.olDiscard);
+      mMailItem = null;
+      if (mManuallyCreated)
+      {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+      }
+    }
+
+    [MemberVisibility(MemberVisibilityLevel.Internal)]
     public override void OnInitializationComplete(object sender)
     {
       mCheckOutlook = true;
