@@ -47,7 +47,7 @@ namespace RaltaRix.Connectors.Citrix.Http
 		{
 			Tcp.TcpOpClient socket = Tcp.TcpOpClient.Connect(mHost, mPort);
 			
-			if(command == HttpCommandCode.GET)
+			if(command == HttpCommandCode.Get)
 				SendGet(socket, url, mHost, message);
 			else
 				SendPost(socket, url, mHost, message);

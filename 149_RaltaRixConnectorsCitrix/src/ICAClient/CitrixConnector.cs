@@ -184,10 +184,10 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
             {
                 UseShellExecute = true
             };
-            psi.ArgumentList.Add(icaFile.IcaFileName);
+            psi.Arguments = "\"" + icaFile.IcaFileName + "\"";
             foreach (string arg in optionalArgs)
             {
-                psi.ArgumentList.Add(arg);
+                psi.Arguments += " \"" + arg + "\"";
             }
             mIcaProcess.StartInfo = psi;
 

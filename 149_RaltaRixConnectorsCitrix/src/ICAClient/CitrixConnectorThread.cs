@@ -12,7 +12,7 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
 		/// <summary>
 		/// The form associated with this thread
 		/// </summary>
-		private RaltaRix.Connectors.Citrix.ICAClient.ConnectorBase mCitrixForm;
+		private RaltaRix.Connectors.Citrix.ConnectorBase mCitrixForm;
 
 		/// <summary>
 		/// Object to know when connection is closed
@@ -105,7 +105,7 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
         /// <summary>
         /// Gets the citrix client, blocking until the form is ready
         /// </summary>
-        public RaltaRix.Connectors.Citrix.ICAClient.ConnectorBase WindowsMessageQueue
+        public RaltaRix.Connectors.Citrix.ConnectorBase WindowsMessageQueue
         {
             get 
             {

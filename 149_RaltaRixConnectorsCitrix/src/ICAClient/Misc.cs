@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using RaltaRix.Utils;
-using RaltaRix.Utils.Errors;
 
 
 namespace RaltaRix.Connectors.Citrix.ICAClient

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Reflection;
 
-using RaltaRix.Connector;
 using RaltaRix.Diagnostics;
 using RaltaRix.Reflection;
 using RaltaRix.Utils;

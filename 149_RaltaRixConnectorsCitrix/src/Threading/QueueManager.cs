@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Threading;
-using RaltaRix.Connectors.Citrix.Interface;
 using RaltaRix.Diagnostics;
 
 namespace RaltaRix.Connectors.Citrix.Threading

@@ -1,5 +1,4 @@
 using System.Threading;
-using RaltaRix.Connectors.Citrix.Interface;
 using RaltaRix.Diagnostics;
 
 namespace RaltaRix.Connectors.Citrix.Threading

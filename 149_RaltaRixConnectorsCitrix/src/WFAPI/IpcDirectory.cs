@@ -30,7 +30,7 @@ namespace RaltaRix.Connectors.Citrix.WFAPI
         public IpcDirectory(string identifier)
         {
             mIpcDirectoryCache = new Dictionary<string, IpcClient>();
-            mIpcServer = new IpcServer(string.Format(ENDPOINT_NAME, ProcLogger.GetCurrentProcess().Id), IpcTransport.LPC, string.Empty);
+            mIpcServer = new IpcServer(string.Format(ENDPOINT_NAME, ProcLogger.GetCurrentProcess().Id), IpcTransport.Lpc, string.Empty);
             mIpcServer.DataReceived += mIpcServer_DataReceived;
 
             IpcInformation information = new IpcInformation();
@@ -97,7 +97,7 @@ namespace RaltaRix.Connectors.Citrix.WFAPI
                                 if (String.Compare(identifier, info.Identifier, true) == 0)
                                 {
                                     //create an Ipc client and cache it
-                                    client = new IpcClient(info.IpcServerName, IpcTransport.LPC, string.Empty);
+                                    client = new IpcClient(info.IpcServerName, IpcTransport.Lpc, string.Empty);
                                     mIpcDirectoryCache[info.Identifier] = client;
                                 }
                             }

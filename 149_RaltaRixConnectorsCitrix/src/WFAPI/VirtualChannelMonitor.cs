@@ -2,15 +2,9 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using RaltaRix.Connectors.Citrix.Threading;
-using RaltaRix.Connectors.Citrix.Logging;
-using RaltaRix.Connectors.Citrix.Logging.Matching;
-using RaltaRix.Connectors.Citrix.Utility;
-using RaltaRix.Connectors.Citrix.Logging.Event;
 using Torrovio.RaltaRix.Citrix;
 using Torrovio.Shared;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.ContextManager;
-using Torrovio.RaltaRix.Citrix.MessageHandling;
 
 using RaltaRix.Diagnostics;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using RaltaRix.Connectors.Citrix.Logging;  
 
 namespace RaltaRix.Connectors.Citrix.WFAPI
 {

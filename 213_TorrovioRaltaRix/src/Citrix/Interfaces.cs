@@ -11,7 +11,13 @@ namespace Torrovio.RaltaRix.Citrix
     public enum CitrixConnectionType
     {
         StoreFront,
-        WebInterface
+        WebInterface,
+        Unknown,
+        MetaFrame,
+        ICA_File,
+        CitrixUpgrader,
+        StorefrontDirect,
+        StorefrontServerManaged
     }
 
     /// <summary>
