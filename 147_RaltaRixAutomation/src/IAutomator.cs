@@ -10,7 +10,7 @@ namespace RaltaRix.Automation
 	{
 		event System.EventHandler<LinkEventArgs> LinkAdded;
 		event System.EventHandler<LinkEventArgs> LinkRemoved;
-		object InvokeEntryPoint(object[] parameters);
+		object InvokeEntryPoint(params object[] parameters);
 		object InvokeEntryPoint(object[] parameters, out string exitPointExecuted);
 		object InvokeEntryPoint(object[] parameters, out string exitPointExecuted, out UnitTestResult unitTestResult, bool preferLinkExceptions);
 		EntryPoint GetEntryPoint();

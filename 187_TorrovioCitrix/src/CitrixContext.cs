@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using System.Globalization;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Citrix;
-using Torrovio.RaltaRix.Citrix.Services;
 using Torrovio.Citrix.Services;
 using Torrovio.Core.ComponentServices;
 using RaltaRix;
@@ -23,7 +22,7 @@ namespace Torrovio.Citrix
     [DesignTimeVisible(false)]
     [ToolboxItem(false)]
     [Importable(false)]
-    [DesignComponentInfo(DesignComponentKind.AdapterConfiguration)]
+    [DesignComponentInfo(DesignComponentKind.CitrixContext)]
     public class CitrixContext : DesignComponent, ICitrixContext, IExtenderProvider
     {
         public CitrixContext()

@@ -233,7 +233,7 @@ namespace Torrovio.Citrix.Channel
 
         private string CreateFailMessage(string errorMessage)
         {
-            var returnInfo = new ReturnInfo { Status = ResultStatus.Fail, ErrorMessage = errorMessage };
+            var returnInfo = new ReturnInfo { Status = ResultStatus.Error, ErrorMessage = errorMessage };
             return mSerializerService.Serialize(returnInfo);
         }
 

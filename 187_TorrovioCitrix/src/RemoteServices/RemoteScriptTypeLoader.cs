@@ -1,3 +1,4 @@
+using Torrovio.Core;
 using Torrovio.Core.AssemblyServices;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Scripting.Services;

@@ -75,7 +75,7 @@ public class ContextServerDictionary : IServerObjectDictionary
             }
         }
 
-        mRuntimeStatusService.WaitForStatus(RuntimeStatus.Initialized);
+        mRuntimeStatusService.WaitForStatus(RuntimeStatus.Started);
 
         var id = new ComponentIdentity(objectId);
 
@@ -169,7 +169,7 @@ public class ContextServerDictionary : IServerObjectDictionary
             }
         }
 
-        mRuntimeStatusService.WaitForStatus(RuntimeStatus.Initialized);
+        mRuntimeStatusService.WaitForStatus(RuntimeStatus.Started);
 
         var id = new ComponentIdentity(objectId);
 

@@ -1,3 +1,4 @@
+using System.IO;
 using RaltaRix.Automation;
 using RaltaRix.Design;
 using Torrovio.Core;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Environment;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Runtime.Core.Services;
 using Torrovio.Shared;

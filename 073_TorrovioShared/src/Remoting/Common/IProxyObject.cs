@@ -19,7 +19,7 @@ namespace Torrovio.Shared.Remoting.Common
 
         void SetProperty(string propertyName, object value);
 
-        object InvokeMethod(string methodName, object[] paramValues);
+        object InvokeMethod(string methodName, params object[] paramValues);
 
         object GetIndexValue(IEnumerable<object> indexValues);
 

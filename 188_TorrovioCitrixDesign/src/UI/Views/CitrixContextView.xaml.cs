@@ -8,7 +8,7 @@ namespace Torrovio.Citrix.Design.UI.Views
 	/// <summary>
 	/// Interaction logic for CitrixContextView.xaml
 	/// </summary>
-	[DesignerView(700u, ".pCitrix", KnownFileType.Citrix, IsContainer = true, ContainerBehavesAsFolder = true, SupportsUnitTests = false, DragDropSupport = DragDropSupport.Full)]
+	[DesignerView(700u, ".pCitrix", KnownFileType.CitrixContext, IsContainer = true, ContainerBehavesAsFolder = true, SupportsUnitTests = false, DragDropSupport = DragDropSupport.DragAndDrop)]
 	[Service(typeof(CitrixContextView), ServiceType.Transient, SupportedContainers.Studio)]
 	public partial class CitrixContextView
 	{
