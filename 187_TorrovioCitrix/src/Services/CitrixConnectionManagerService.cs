@@ -177,7 +177,7 @@ namespace Torrovio.Citrix.Services
         {
             foreach(var listener in mListeners.Values)
             {
-                listener.SendMessage(new CitrixMessageData(CitrixMessageIDs.PRIVATE_QUIT, null, null, "ContextQuit"));
+                listener.SendMessage(new CitrixMessageData(ContextProtocol.WM_OS_QUIT_NOTIFICATION, null, null, "ContextQuit"));
             }
         }
 
@@ -303,7 +303,7 @@ namespace Torrovio.Citrix.Services
                 foreach (var listener in this.mListeners.Values)
                 {
                     this.mLogger.LogInformation<CitrixConnectionManagerService>(RuntimeLoggerConsts.CITRIX, $"Sending quit notification to citrix listener {listener.ContextData.Name}.");
-                    listener.SendMessage(new CitrixMessageData(CitrixMessageIDs.PRIVATE_QUIT, null, null, "ContextQuit"));
+                    listener.SendMessage(new CitrixMessageData(ContextProtocol.WM_OS_QUIT_NOTIFICATION, null, null, "ContextQuit"));
                     mRuntimeStatus.StatusChanged -= OnRuntimeStatusChanged;
                 }
             }

@@ -73,6 +73,10 @@ namespace Torrovio.RaltaRix.Citrix
         bool SendPingRequest();
     }
 
+    public interface IServerListener : ICitrixListener
+    {
+    }
+
     public interface IClientListener :ICitrixListener
     {
         ISyncEvent CitrixRuntimeReady { get; set; }
