@@ -4,17 +4,11 @@ using System.Threading;
 using Microsoft.Win32;
 using RaltaRix;
 using RaltaRix.Connectors.Citrix.WFAPI;
-using RaltaRix.Connectors.Citrix.WFAPI.VdcAPI;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Citrix;
-using Torrovio.RaltaRix.Composite.Toolkit.Adapters;
-using Torrovio.RaltaRix.Interop.Adapters;
-using Torrovio.Scout.Communications;
-using Torrovio.Scout.Log;
 using Newtonsoft.Json;
-using Torrovio.RaltaRix.Interop.Multiplatform;
 using Torrovio.Shared;
 using Torrovio.Shared.Extensions;
 using Formatting = Newtonsoft.Json.Formatting;
@@ -127,7 +121,7 @@ public class ServerCitrixListener : IServerListener, ICitrixListener
 
         _syncEventFactory = mProvider.GetService<ISyncEventFactory>();
         mSerializerService = mProvider.GetService<ISerializerService>();
-        MessageChunkReceived = _syncEventFactory.CreateAutoResetEvent();
+        MessageChunkReceived = _syncEventFactory.CreateAutoResetEvent(false);
     }
 
     /// <summary>
