@@ -11,7 +11,13 @@ namespace Torrovio.RaltaRix.Citrix
     public enum CitrixConnectionType
     {
         StoreFront,
-        WebInterface
+        WebInterface,
+        Unknown,
+        MetaFrame,
+        ICA_File,
+        CitrixUpgrader,
+        StorefrontDirect,
+        StorefrontServerManaged
     }
 
     /// <summary>
@@ -65,6 +71,10 @@ namespace Torrovio.RaltaRix.Citrix
         /// </summary>
         /// <returns>True if the message could be sent; otherwise, false.</returns>
         bool SendPingRequest();
+    }
+
+    public interface IServerListener : ICitrixListener
+    {
     }
 
     public interface IClientListener :ICitrixListener
