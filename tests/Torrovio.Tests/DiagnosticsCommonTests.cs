@@ -132,6 +132,8 @@ namespace Plugin
         {
             var service = new ApplicationProcessService(new Mock<IFileLoggerService>().Object);
             Process child = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false });
+            // the child has its name once it has executed sleep, a moment after it starts
+            System.Threading.SpinWait.SpinUntil(() => Process.GetProcessById(child.Id).ProcessName == "sleep", 10000);
             try
             {
                 Assert.True(service.IsProcessRunning(child.Id, "sleep"));
