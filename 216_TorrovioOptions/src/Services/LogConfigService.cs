@@ -13,6 +13,13 @@ namespace Torrovio.Options.Services
     /// </summary>
     public abstract class LogConfigService : ILogConfigService
     {
+        protected const string LOGGING = "Logging";
+        protected const string ENABLED = "Enabled";
+        protected const string LOG_CATEGORIES = "LogCategories";
+        protected const string CATEGORY = "Category";
+        protected const string NAME = "name";
+        protected const string LOG_LEVEL = "logLevel";
+
         private readonly ILoggerLogLevelConverter mLogLevelConverter = new FileLoggerLogLevelConverter();
         private string mFilePath;
         private List<LogCategoryModel> mCategories = new List<LogCategoryModel>();

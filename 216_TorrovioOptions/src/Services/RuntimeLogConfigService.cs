@@ -12,13 +12,6 @@ namespace Torrovio.Options.Services
     [Service(typeof(IRuntimeLogConfigService), ServiceType.Transient, SupportedContainers.NoContainer)]
     public class RuntimeLogConfigService : LogConfigService, IRuntimeLogConfigService
     {
-        private const string LOGGING = "Logging";
-        private const string ENABLED = "Enabled";
-        private const string LOG_CATEGORIES = "LogCategories";
-        private const string CATEGORY = "Category";
-        private const string NAME = "name";
-        private const string LOG_LEVEL = "logLevel";
-
         protected override bool Read(string filePath, out IEnumerable<KeyValuePair<string, string>> categories)
         {
             XDocument document = XDocument.Load(filePath);

@@ -14,13 +14,6 @@ namespace Torrovio.Options.Services
     [Service(typeof(IStudioLogConfigService), ServiceType.Transient, SupportedContainers.Studio)]
     public class StudioLogConfigService : LogConfigService, IStudioLogConfigService
     {
-        private const string LOGGING = "Logging";
-        private const string ENABLED = "Enabled";
-        private const string LOG_CATEGORIES = "LogCategories";
-        private const string CATEGORY = "Category";
-        private const string NAME = "name";
-        private const string LOG_LEVEL = "logLevel";
-
         protected override bool Read(string filePath, out IEnumerable<KeyValuePair<string, string>> categories)
         {
             JObject document = JObject.Parse(File.ReadAllText(filePath));
