@@ -515,7 +515,7 @@ namespace Torrovio.RaltaRix
         ReusableWorkflow,
         Runtime,
         ScopeBound,
-        Scoped,
+        Scoped = Singleton, // one a container: the RASL syntax factory keeps its TODOs and counters across its creators
         Serial,
         Server,
         Service,

@@ -9,7 +9,7 @@ using Torrovio.Shared;
 /// <summary>
 /// This class provides the implementation of the ISyntaxFactory interface.
 /// </summary>
-[Service(typeof(ISyntaxFactory), ServiceType.Singleton)]
+[Service(typeof(ISyntaxFactory), ServiceType.Scoped)]
 public class SyntaxFactory(IDIProvider diProvider) : ISyntaxFactory
 {
     /// <summary>
