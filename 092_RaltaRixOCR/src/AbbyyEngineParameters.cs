@@ -1,7 +1,5 @@
 namespace RaltaRix.OCR
 {
-    using RaltaRix.Imaging;
-
     using FREngine;
 
     public class AbbyyEngineParameters
@@ -12,7 +10,10 @@ namespace RaltaRix.OCR
             AlphaOnly = 1,
             NumOnly = 2,
             AlphaAndSymbolsOnly = 3,
-            NumAndSymbolsOnly = 4
+            NumAndSymbolsOnly = 4,
+            // The names other callers give the unrestricted (system) dictionary.
+            Default = Normal,
+            System = Normal
         }
 
         #region Public Properties

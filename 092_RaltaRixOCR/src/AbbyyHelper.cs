@@ -1437,11 +1437,11 @@ namespace RaltaRix.OCR
 				procParams.PageProcessingParams.ObjectsExtractionParams.SourceContentReuseMode = SourceContentReuseModeEnum.CRM_Auto;
 			}
 
-			if (usePrimaryDictionary && engineParameters.PrimaryDictionaryType != AbbyyEngineParameters.DictionaryType.System)
+			if (usePrimaryDictionary && engineParameters.PrimaryDictionaryType != AbbyyEngineParameters.DictionaryTypes.System)
 			{
 				procParams.PageProcessingParams.RecognizerParams.TextLanguage = GetRestrictedLanguageDictionary(engineLoader, engineParameters.PrimaryDictionaryType);
 			}
-			else if (!usePrimaryDictionary && engineParameters.SecondaryDictionaryType != AbbyyEngineParameters.DictionaryType.System)
+			else if (!usePrimaryDictionary && engineParameters.SecondaryDictionaryType != AbbyyEngineParameters.DictionaryTypes.System)
 			{
 				procParams.PageProcessingParams.RecognizerParams.TextLanguage = GetRestrictedLanguageDictionary(engineLoader, engineParameters.SecondaryDictionaryType);
 			}

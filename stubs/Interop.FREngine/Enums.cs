@@ -10,4 +10,7 @@ namespace FREngine
     public enum CheckmarkStateEnum { CS_Empty, CS_Checked, CS_Corrected }
     public enum SystemFontNameTypes { SFN_Armenian = 1, SFN_Chinese = 2, SFN_Japanese = 4, SFN_Korean = 8 }
     public enum ThreeStatePropertyValueEnum { TSPV_Auto, TSPV_Yes, TSPV_No }
+    public enum CheckmarkTypeEnum { CMT_Square, CMT_Circle, CMT_Empty }
+    public enum BlockTypeEnum { BT_Text, BT_Checkmark }
+    public enum BaseLanguageLetterSetEnum { BLLS_Alphabet }
 }

@@ -16,6 +16,7 @@ namespace FREngine
         void AddImageFileFromStream(object p0, object p1, object p2, object p3, string p4);
         void AddImageFileFromStream(object p0, object p1, PrepareImageMode p2, object p3, string p4);
         void Close();
+        FRPages Pages { get; }
         void ExportToMemory(object p0, FileExportFormatEnum p1, PDFExportParams p2);
         void ExportToMemory(object p0, FileExportFormatEnum p1, XMLExportParams p2);
         PlainText PlainText { get; }
@@ -32,6 +33,7 @@ namespace FREngine
     public interface ICheckmarkBlock
     {
         CheckmarkStateEnum CheckmarkState { get; }
+        CheckmarkTypeEnum CheckmarkType { get; set; }
     }
 
     public interface IEngine
@@ -40,6 +42,8 @@ namespace FREngine
         FRDocument CreateFRDocument();
         PDFExportParams CreatePDFExportParams();
         PrepareImageMode CreatePrepareImageMode();
+        Region CreateRegion();
+        TextLanguage CreateTextLanguage();
         XMLExportParams CreateXMLExportParams();
         void LoadPredefinedProfile(string p0);
         PredefinedLanguages PredefinedLanguages { get; }
@@ -52,6 +56,8 @@ namespace FREngine
     public interface IParagraphLine
     {
         int Bottom { get; }
+        int CharCount { get; }
+        int FirstCharIndex { get; }
         int Left { get; }
         int Right { get; }
         int Top { get; }
@@ -147,6 +153,92 @@ namespace FREngine
 
     public interface TextLanguage : ITextLanguage
     {
+        BaseLanguages BaseLanguages { get; }
+    }
+
+    public interface BaseLanguages
+    {
+        BaseLanguage AddNew();
+    }
+
+    public interface BaseLanguage
+    {
+        void set_LetterSet(BaseLanguageLetterSetEnum p0, string p1);
+    }
+
+    public interface FRPages
+    {
+        int Count { get; }
+        FRPage this[int index] { get; }
+    }
+
+    public interface FRPage
+    {
+        ImageDocument ImageDocument { get; }
+        Layout Layout { get; }
+    }
+
+    public interface ImageDocument
+    {
+        IImage ColorImage { get; }
+    }
+
+    public interface IImage
+    {
+        int Height { get; }
+        int Width { get; }
+    }
+
+    public interface Layout
+    {
+        LayoutBlocks Blocks { get; }
+    }
+
+    public interface LayoutBlocks
+    {
+        IBlock AddNew(BlockTypeEnum p0, Region p1, int p2);
+        int Count { get; }
+        IBlock this[int index] { get; }
+    }
+
+    public interface IBlock
+    {
+        ICheckmarkBlock GetAsCheckmarkBlock();
+        ITextBlock GetAsTextBlock();
+        BlockTypeEnum Type { get; }
+    }
+
+    public interface ITextBlock
+    {
+        IText Text { get; }
+    }
+
+    public interface IText
+    {
+        IParagraphs Paragraphs { get; }
+    }
+
+    public interface IParagraphs
+    {
+        int Count { get; }
+        IParagraph this[int index] { get; }
+    }
+
+    public interface IParagraph
+    {
+        IParagraphLines Lines { get; }
+        string Text { get; }
+    }
+
+    public interface IParagraphLines
+    {
+        int Count { get; }
+        IParagraphLine this[int index] { get; }
+    }
+
+    public interface Region
+    {
+        void AddRect(int p0, int p1, int p2, int p3);
     }
 
     public interface XMLExportParams
