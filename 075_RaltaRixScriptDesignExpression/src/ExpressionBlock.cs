@@ -17,6 +17,7 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design.Services;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
+using RaltaRix.Utils.Extensions;
 using System.Reflection;
 using System.Windows.Forms;
 using System.ComponentModel.Design.Serialization;
@@ -108,12 +109,12 @@ namespace RaltaRix.Script.Design.Expression
        
         #region Override Properties
 
-        public override ConnectionPort DefaultExecutionOutPort
+        public override IConnectionPort DefaultExecutionOutPort
         {
             get { return mExecutionOutPort; }
         }
 
-        public override ConnectionPort DefaultExecutionInPort
+        public override IConnectionPort DefaultExecutionInPort
         {
             get { return mExecutionInPort; }
         }
@@ -529,7 +530,7 @@ namespace RaltaRix.Script.Design.Expression
 
         #region BlockBase overrides
 
-        public override ConnectionPort GetPort(string memberName, MemberTypes memberType, bool inPort, ComponentIdentity memberComponentId)
+        public override IConnectionPort GetPort(string memberName, MemberTypes memberType, bool inPort, ComponentIdentity memberComponentId)
         {
             ConnectionPort port = null;
 

@@ -25,6 +25,7 @@ using RaltaRix.DynamicMembers;
 using Torrovio.Core.ComponentServices;
 using RaltaRix.Automation;
 using Torrovio.Shared;
+using Torrovio.Core.Shared;
 
 namespace Torrovio.Automation.Design.Services
 {
@@ -638,7 +639,7 @@ namespace Torrovio.Automation.Design.Services
             
             // Step 4: Call Run on the sub-technique so users can just start clicking stuff in the UI.
             IDesignComponent newSubAutomation = mComponentDictionaryService.Get<IDesignComponent>(newSubAutomationId);
-            MemberFlags memberFlags = MemberFlags.Public | MemberFlags.Instance;
+            MemberFlags memberFlags = MemberFlags.Dynamic;
             var members = mMemberService.GetMethods(newSubAutomation, memberFlags);
             foreach(var member in members)
             {
@@ -652,7 +653,7 @@ namespace Torrovio.Automation.Design.Services
                 if(methodInfo.AliasName == ALIAS_NAME_RUN)
                 {
                     IAutomationDesigner designer = parent.Site?.GetService(typeof(IAutomationDesigner)) as IAutomationDesigner;
-                    return designer?.CreateComponentBlock((int)docPoint.X, (int)docPoint.Y, newSubAutomation, methodInfo).FirstOrDefault();
+                    return designer?.CreateComponentBlock((int)docPoint.X, (int)docPoint.Y, newSubAutomation, new MemberInfo[] { methodInfo }).FirstOrDefault();
                 }
             }
 

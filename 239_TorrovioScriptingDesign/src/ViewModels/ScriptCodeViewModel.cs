@@ -6,6 +6,7 @@ using Torrovio.Core.UI.Services;
 using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.Design.UI.Windows;
+using Torrovio.RobotManager.Services;
 using Torrovio.Scripting.Design.Services;
 using Torrovio.Scripting.Services;
 using Torrovio.Shared;
@@ -18,6 +19,7 @@ using Torrovio.RaltaRix.Design;
 using RaltaRix.Design;
 using Microsoft.CodeAnalysis;
 using System.ComponentModel;
+using System.IO;
 using System.ComponentModel.Design;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
@@ -215,7 +217,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal bool ValidateCommandCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Stopped;
+			return DebuggerService.State == DebuggerState.Inactive;
 		}
 
 		protected internal void ShowErrorsExecute(object parameter)
@@ -225,17 +227,17 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal bool ShowErrorsCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Stopped;
+			return DebuggerService.State == DebuggerState.Inactive;
 		}
 
 		protected internal void ManageReferencesExecute(object parameter)
 		{
-			mDialogService.ShowDialog<ManageReferencesWindow, bool>();
+			mDialogService.ShowDialog<ManageReferencesWindow, bool>(null);
 		}
 
 		protected internal bool ManageReferencesCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Stopped;
+			return DebuggerService.State == DebuggerState.Inactive;
 		}
 
 		protected internal void GenerateAIMethodExecute(object parameter)
@@ -279,7 +281,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal bool GenerateAIMethodCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Stopped;
+			return DebuggerService.State == DebuggerState.Inactive;
 
 		}
 
