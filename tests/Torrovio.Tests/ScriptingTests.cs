@@ -100,5 +100,32 @@ public class Greeter
             Assert.Equal(true, type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).GetValue(expression));
             Assert.Null(type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).SetMethod);
         }
+
+        [Fact]
+        public void BooleanExpressionFindsItsIdentifiersKeepsTheirTypesAndEvaluates()
+        {
+            var expression = new BooleanExpression { Expression = "Price * Quantity > Limit && Customer.Length > 0 && Price > 1" };
+
+            Assert.Equal(new[] { "Price", "Quantity", "Limit", "Customer" }, expression.Identifiers.Select(i => i.ID));
+            Assert.All(expression.Identifiers, i => Assert.Equal(typeof(bool), i.Type));
+            foreach (var identifier in expression.Identifiers)
+            {
+                identifier.DataType = identifier.ID == "Customer" ? ExpressionDataType.String : ExpressionDataType.Numeric;
+            }
+            expression.Expression = "Price * Quantity > 100 && Customer.Length > 0";
+            Assert.Equal(new[] { "Price", "Quantity", "Customer" }, expression.Identifiers.Select(i => i.ID));
+            Assert.Equal(ExpressionDataType.Numeric, expression.Identifiers[0].DataType);
+
+            var source = new ExpressionCodeGenerator().GenerateExpressionSource(expression.Expression, expression.GetIdentifiers(expression.Expression), expression.ResultType);
+            var result = NewCompilationService().Emit("Expression2", source, References, OptimizationLevel.Release, out _);
+            Assert.True(result.Success, string.Join(Environment.NewLine, result.DiagnosticInfos.Select(d => d.Message)));
+            var type = System.Reflection.Assembly.Load(result.AssemblyData).GetType(ExpressionCodeGenerator.DEFAULT_EXPRESSION_CLASS_NAME);
+            var instance = Activator.CreateInstance(type);
+            type.GetProperty("Price").SetValue(instance, 12.5);
+            type.GetProperty("Quantity").SetValue(instance, 4.0);
+            type.GetProperty("Customer").SetValue(instance, "Ada");
+            type.GetMethod(ExpressionNameHelper.METHOD_NAME).Invoke(instance, null);
+            Assert.Equal(false, type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).GetValue(instance));
+        }
     }
 }
