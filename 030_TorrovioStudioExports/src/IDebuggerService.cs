@@ -11,6 +11,7 @@ namespace Torrovio.Studio.Exports
     public enum DebuggerState
     {
         Inactive,
+        Stopped = Inactive,
         Attachable,
         Running,
         Paused

@@ -217,7 +217,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal bool ValidateCommandCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Inactive;
+			return DebuggerService.State == DebuggerState.Stopped;
 		}
 
 		protected internal void ShowErrorsExecute(object parameter)
@@ -227,7 +227,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal bool ShowErrorsCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Inactive;
+			return DebuggerService.State == DebuggerState.Stopped;
 		}
 
 		protected internal void ManageReferencesExecute(object parameter)
@@ -237,7 +237,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal bool ManageReferencesCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Inactive;
+			return DebuggerService.State == DebuggerState.Stopped;
 		}
 
 		protected internal void GenerateAIMethodExecute(object parameter)
@@ -281,7 +281,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal bool GenerateAIMethodCanExecute(object parameter)
 		{
-			return DebuggerService.State == DebuggerState.Inactive;
+			return DebuggerService.State == DebuggerState.Stopped;
 
 		}
 
