@@ -73,6 +73,11 @@ namespace Torrovio.RaltaRix
         Container = 11,
         // The section of a form the object explorer names; no design component of this version carries it.
         Section = 12,
+        // The kinds the RASL design services name (test adapter extensions, list and hash table data types);
+        // no design component of this version carries them.
+        RaltaRixTestAdapterExtension = 13,
+        ListDataType = 14,
+        HashTableDataType = 15,
     }
 
     /// <summary>
@@ -85,7 +90,12 @@ namespace Torrovio.RaltaRix
         WindowsAdapter = 1,
         TextAdapter = 2,
         IEAdapter = 3,
-        WebAdapter = 4
+        WebAdapter = 4,
+
+        // The name the RASL placeholder services give the web adapter.
+        Web = WebAdapter,
+        // The web-app sub-kind of a test adapter extension the RASL placeholder names; no design component of this version carries it.
+        WebApp = 5
     }
 
     /// <summary>

@@ -33,7 +33,15 @@ namespace RaltaRix.Reflection
         System = 2,
         Dynamic = 4,
         Extension = 8,
-        All = 15
+        All = 15,
+        // The member service lists public instance and static members either way.
+        Instance = 16,
+        Static = 32,
+        Public = 64,
+        // Names are matched without regard to case.
+        IgnoreCase = 128,
+        // Asked by the RASL property writer; the member service of this version reads nothing from it.
+        IDesignProperties = 256
     }
 
     [Flags]
@@ -42,6 +50,9 @@ namespace RaltaRix.Reflection
         None = 0,
         Index = 1,
         Lowest = 2,
-        All = 3
+        All = 3,
+        // Only properties that can be read / written.
+        Read = 4,
+        Write = 8
     }
 }

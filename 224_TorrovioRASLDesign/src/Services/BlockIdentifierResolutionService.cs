@@ -175,7 +175,7 @@ public class BlockIdentifierResolutionService : IBlockIdentifierResolutionServic
         // this shouldn't happen for an entrypoint, as we always want to use the name of the entry point, not its label
         if (host.InstanceUniqueId?.ParentId == automationId)
         {
-            IComponent component = mComponentDictionary.Get(host.InstanceUniqueId, throwIfNull: true);
+            IComponent component = mComponentDictionary.Get(host.InstanceUniqueId, throwIfNotFound: true);
             if (component is IComponentAlias componentWithAlias && (component is EntryPoint || component is LabelHost))
             {
                 string name = componentWithAlias.AliasName + subProperty + "." + memberName;
@@ -318,7 +318,7 @@ public class BlockIdentifierResolutionService : IBlockIdentifierResolutionServic
     {
         if (componentId?.ParentId == automationId)
         {
-            IComponent component = mComponentDictionary.Get(componentId, throwIfNull: true);
+            IComponent component = mComponentDictionary.Get(componentId, throwIfNotFound: true);
             if (component is IComponentAlias componentWithAlias && (component is EntryPoint || component is LabelHost))
             {
                 return componentWithAlias.AliasName;

@@ -366,8 +366,8 @@ public class BlockSyntaxHelper : IBlockSyntaxHelper
 				var portSyntax = GetPortSyntax(fitting.OutPort);
 				if (portSyntax is ICastTypeNameSyntax castTypeNameSyntax && castTypeNameSyntax.CastTypeName != null)
 				{
-					portSyntax.AddEndOfStatement();
 					bodySyntax.Add(portSyntax);
+					portSyntax.AddAfter(new SemiColonToken());
 				}
 			}
 		}

@@ -253,7 +253,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
         comp = placeholderComponent;
         dcomp.Site.Container.Add(comp, missingComponent);
         var placeholderId = ComponentIdentity.Generate(prefix: "PlaceHolder");
-        dcomp.ForceSetId(comp: comp, id: placeholderId);
+        dcomp.ForceSetId(c: comp, id: placeholderId);
 
         mComponentIndexService.Add(comp);
 
@@ -261,7 +261,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
 
         if (session != null)
         {
-          var element = session.GetElement(screenName: dcomp.Name, controlName: missingComponent, causesTransition: out bool causesTransition);
+          var element = session.GetElement(appName: dcomp.Name, elementName: missingComponent, causesTransition: out bool causesTransition);
           placeholderComponent.CausesTransition = causesTransition;
 
           if (element == null)
@@ -275,7 +275,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
           }
           else
           {
-            placeholderComponent.UIElementJson = this.mSerializerService.Serialize(obj: element);
+            placeholderComponent.UIElementJson = this.mSerializerService.Serialize(instance: element);
           }
         }
       }
@@ -315,7 +315,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
     finalMemberName = propertyList.Last();
     var properties = propertyList.Take(propertyList.Length - 1).ToArray();
 
-    subPropertyText = string.Join(separator: ".", values: properties);
+    subPropertyText = string.Join(separator: ".", value: properties);
 
     deepestProperty = null;
 
@@ -332,7 +332,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
       if (deepestProperty == null)
       {
         // We do not find static members in this method because this is only relevant for instances.
-        deepestProperty = this.mMemberService.GetProperty(name: property, comp: instance);
+        deepestProperty = this.mMemberService.GetProperty(propertyName: property, instance: instance);
       }
       else
       {
@@ -536,12 +536,12 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
 
     // Try to get event MemberInfo
     var eventMemberName = memParts[0];
-    var eventMemberInfo = this.mMemberService.GetMember(eventMemberName, MemberTypes.Event, comp, flags: MemberFlags.IgnoreCase | MemberFlags.Public).FirstOrDefault();
+    var eventMemberInfo = this.mMemberService.GetMember(eventMemberName, MemberTypes.Event, comp, memberFlags: MemberFlags.IgnoreCase | MemberFlags.Public).FirstOrDefault();
 
     if (eventMemberInfo == null)
     {
       var decodedEventMemberName = RaslMemberNameEncoder.Decode(eventMemberName);
-      eventMemberInfo = this.mMemberService.GetMember(decodedEventMemberName, MemberTypes.Event, comp, flags: MemberFlags.IgnoreCase | MemberFlags.Public).FirstOrDefault();
+      eventMemberInfo = this.mMemberService.GetMember(decodedEventMemberName, MemberTypes.Event, comp, memberFlags: MemberFlags.IgnoreCase | MemberFlags.Public).FirstOrDefault();
       if (eventMemberInfo == null)
       {
         return false;
@@ -578,17 +578,17 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
       ComponentIdentity glbContainerId;
       if (string.IsNullOrEmpty(scopedContainerId))
       {
-        glbContainerId = this.mGlobalContainerHelper.GetGlobalContainerId(throwIfNotFound: false);
+        glbContainerId = this.mGlobalContainerHelper.GetGlobalContainerId(throwOnError: false);
       }
       else
       {
         glbContainerId = this.mGlobalContainerHelper.GetGlobalContainerId(new ComponentIdentity(scopedContainerId));
       }
 
-      return this.mComponentDictionaryService.GetDesignComponent(compId: glbContainerId, throwOnNotFound: true);
+      return this.mComponentDictionaryService.GetDesignComponent(designCompId: glbContainerId, throwIfNotFound: true);
     }
 
-    return this.mComponentDictionaryService.GetDesignComponentByRaslName(rootComponentName: designCompName, throwOnNotFound: false);
+    return this.mComponentDictionaryService.GetDesignComponentByRaslName(raslName: designCompName, throwIfNotFound: false);
   }
 
   /// <summary>
@@ -760,7 +760,7 @@ public class SyntaxIdentifierResolutionService : ISyntaxIdentifierResolutionServ
     // (e.g. SYS_IF's false-expression) the hierarchy is encoded in InstanceUniqueId instead.
     if (!ComponentIdentity.IsNullOrEmpty(host.InstanceUniqueId))
     {
-      var parent = this.mComponentIndexService?.GetInstance(guid: host.InstanceUniqueId);
+      var parent = this.mComponentIndexService?.GetInstance(uniqueId: host.InstanceUniqueId);
       if (parent != null && !ReferenceEquals(parent, current))
       {
         return parent;

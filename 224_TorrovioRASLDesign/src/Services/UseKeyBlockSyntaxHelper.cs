@@ -83,7 +83,7 @@ namespace Torrovio.RASL.Design.Services
                 return;
             }
 
-            IConnectionPort exceptionThrowingPort = block.GetPort("ExceptionThrown", MemberTypes.Event);
+            IConnectionPort exceptionThrowingPort = block.GetPort("ExceptionThrown", MemberTypes.Event, false, null);
             if (exceptionThrowingPort == null)
             {
                 return;
@@ -101,7 +101,7 @@ namespace Torrovio.RASL.Design.Services
         private static void AddKeyPropertyAssignment(UseKeySyntax useKeySyntax, string propertyName, string value)
         {
             var left = new IdentifierSyntax(propertyName);
-            Syntax right = new IdentifierSyntax(value);
+            Syntax.Syntax right = new IdentifierSyntax(value);
             var assignment = new AssignmentSyntax(left, right);
             useKeySyntax.AddAssignment(assignment);
         }
@@ -114,7 +114,7 @@ namespace Torrovio.RASL.Design.Services
             }
 
             string portName = ConnectableHost.BuildSmartKeyPropName(keyInfo.CloneContextId, keyInfo.KeyName, "Value");
-            IConnectionPort connectionPort = block.GetPort(portName, MemberTypes.Property, true);
+            IConnectionPort connectionPort = block.GetPort(portName, MemberTypes.Property, true, null);
             if (connectionPort == null || !connectionPort.IncomingLinks.Any())
             {
                 return;
@@ -131,7 +131,7 @@ namespace Torrovio.RASL.Design.Services
             {
                 var left = new IdentifierSyntax("Value");
                 string value = incomingBlockIdentifier;
-                Syntax right = new IdentifierSyntax(value);
+                Syntax.Syntax right = new IdentifierSyntax(value);
                 var assignment2 = new AssignmentSyntax(left, right);
                 useKeySyntax.AddAssignment(assignment2);
             }

@@ -137,7 +137,7 @@ namespace Torrovio.RASL.Design.Services
         private static void ProcessSmartKeyValueConnection(IConnectionBlock block, KeyInfo keyInfo, AssignmentSyntax valueAssignment, ISyntaxProcessorHelper syntaxProcessorHelper)
         {
             string portName = ConnectableHost.BuildSmartKeyPropName(keyInfo.CloneContextId, keyInfo.KeyName, "Value");
-            IConnectionPort connectionPort = block.GetPort(portName, MemberTypes.Property, true);
+            IConnectionPort connectionPort = block.GetPort(portName, MemberTypes.Property, true, ComponentIdentity.Empty);
             if (connectionPort == null)
             {
                 return;

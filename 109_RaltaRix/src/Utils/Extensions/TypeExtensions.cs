@@ -90,6 +90,35 @@ namespace RaltaRix.Utils.Extensions
         }
 
         /// <summary>
+        /// The number types (integers, floating points and decimals) and nullables of these; enums are no numbers.
+        /// </summary>
+        public static bool IsNumber(this Type type)
+        {
+            if (type == null)
+                throw new ArgumentNullException(nameof(type));
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            if (type.IsEnum)
+                return false;
+            switch (Type.GetTypeCode(type))
+            {
+                case TypeCode.SByte:
+                case TypeCode.Byte:
+                case TypeCode.Int16:
+                case TypeCode.UInt16:
+                case TypeCode.Int32:
+                case TypeCode.UInt32:
+                case TypeCode.Int64:
+                case TypeCode.UInt64:
+                case TypeCode.Single:
+                case TypeCode.Double:
+                case TypeCode.Decimal:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
         /// A value type that is neither a primitive nor an enum.
         /// </summary>
         public static bool IsStruct(this Type type)

@@ -5,5 +5,9 @@ namespace Torrovio.Core.ComponentServices
     /// </summary>
     public interface IPlaceholder
     {
+        /// <summary>
+        /// Returns a JSON string representing the UI element's information for the placeholder.
+        /// </summary>
+        string GetUIElementJson();
     }
 }

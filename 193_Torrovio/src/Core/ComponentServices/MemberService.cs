@@ -150,6 +150,9 @@ namespace Torrovio.Core.ComponentServices
                 }
 
                 // Handle indexed properties             
+                if ((propertyFlags.HasFlag(PropertyFlags.Read) && !propInfo.CanRead) || (propertyFlags.HasFlag(PropertyFlags.Write) && !propInfo.CanWrite))
+                    continue;
+
                 if (propertyFlags.HasFlag(PropertyFlags.Index) || propInfo.GetIndexParameters().Length == 0)
                 {
                     //add inherited properties if not flagged
@@ -434,7 +437,7 @@ namespace Torrovio.Core.ComponentServices
                 return placeholder.GetProperty(propertyName, instance);
 
             PropertyInfo[] properties = GetProperties(instance, memberFlags, PropertyFlags.Index | PropertyFlags.Lowest)
-                    .Where(p => p.Name == propertyName).ToArray();
+                    .Where(p => string.Equals(p.Name, propertyName, GetNameComparison(memberFlags))).ToArray();
 
             //On a performance machine, this could return 2 properties, one from the base and one from the type.
             //If more then 1 is returned be sure to get the one from the instance's type.
@@ -462,7 +465,7 @@ namespace Torrovio.Core.ComponentServices
             if (placeholder != null && placeholder.IsPlaceholder(instance))
                 return new SingleItemEnumerable<MethodInfo>(placeholder.GetMethod(methodName, instance));
 
-            return GetMethods(instance, memberFlags).Where(m => m.Name.Equals(methodName));
+            return GetMethods(instance, memberFlags).Where(m => m.Name.Equals(methodName, GetNameComparison(memberFlags)));
         }
 
         private EventInfo GetEvent(string eventName, object instance, MemberFlags memberFlags)
@@ -476,7 +479,12 @@ namespace Torrovio.Core.ComponentServices
             if (placeholder != null && placeholder.IsPlaceholder(instance))
                 return placeholder.GetEvent(eventName, instance);
 
-            return GetEvents(instance, memberFlags).SingleOrDefault(e => e.Name == eventName);
+            return GetEvents(instance, memberFlags).SingleOrDefault(e => string.Equals(e.Name, eventName, GetNameComparison(memberFlags)));
+        }
+
+        private static StringComparison GetNameComparison(MemberFlags memberFlags)
+        {
+            return memberFlags.HasFlag(MemberFlags.IgnoreCase) ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
         }
         #endregion
     }
