@@ -92,10 +92,9 @@ namespace Torrovio.RaltaRix
         IEAdapter = 3,
         WebAdapter = 4,
 
-        // The name the RASL placeholder services give the web adapter.
-        Web = WebAdapter,
-        // The web-app sub-kind of a test adapter extension the RASL placeholder names; no design component of this version carries it.
-        WebApp = 5
+        // The sub-kinds the RASL placeholder services name (web, web app); no design component of this version carries them.
+        Web = 5,
+        WebApp = 6
     }
 
     /// <summary>

@@ -1,7 +1,11 @@
 using System;
 using System.Linq;
 using RaltaRix.Automation.Design.ConnectionBlocks;
+using Torrovio.Design.CompareOperators;
+using Torrovio.Design.Models;
+using Torrovio.RaltaRix.Query;
 using Torrovio.RASL.Design.BlockSyntaxCreators;
+using Torrovio.RASL.Design.Services;
 using Torrovio.RASL.Syntax;
 using Xunit;
 
@@ -47,6 +51,24 @@ namespace Torrovio.Tests
             Assert.True(comment.IsFreeFloating);
             Assert.Equal("note", comment.Content);
             Assert.Equal(parts.IndexOf(entryPoint.Body.OpenBrace) + 1, parts.IndexOf(comment));
+        }
+
+        [Fact]
+        public void AQueryTheCompareOperatorsWroteIsReadBackIntoItsConditionsOrIntoNoneAtAll()
+        {
+            var city = new CompareOperandParameter { Name = "Data.City", Type = typeof(string) };
+            string query = new NotStartsWithCompareOperator().GetCodeExpression(city, new CompareOperandLiteral("B\"er")) + " && "
+                + new IsEqualCompareOperator().GetCodeExpression(city, new CompareOperandParameter { Name = "home", Type = typeof(string) })
+                + " || Data.Zip == null";
+            var parameters = new ParameterCollection { new Parameter { Name = "home" } };
+            var parser = new LinqConditionParser();
+
+            var conditions = parser.Parse(query, parameters).Cast<Condition>()
+                .Select(c => $"{c.Id} {c.Field} {c.Relationship} {c.ExpectedValue} {c.IsParameter}").ToArray();
+
+            Assert.Equal(new[] { "1 Data.City DoesNotStartWith B\"er False", "2 Data.City IsEqualTo home True", "3 Data.Zip IsNull  False" }, conditions);
+            // a value that names no parameter leaves the whole query unread
+            Assert.Empty(parser.Parse(query.Replace("(home)", "(away)"), parameters));
         }
     }
 }

@@ -43,21 +43,6 @@ namespace Torrovio.RaltaRix.Query
         Throw = 0x13,
         [System.ComponentModel.Description("does not throw")]
         DoesNotThrow = 0x14,
-
-        // The names the RASL LINQ condition parser gives the string and numeric operators above
-        // (the operators whose code expressions it reads back).
-        EqualsString = IsEqualTo,
-        NotEqualsString = IsNotEqualTo,
-        BeginsWithString = StartsWith,
-        NotBeginsWithString = DoesNotStartWith,
-        EndsWithString = EndsWith,
-        NotEndsWithString = DoesNotEndWith,
-        ContainsString = Contains,
-        NotContainsString = DoesNotContain,
-        GreaterThanNumeric = GreaterThan,
-        GreaterThanOrEqualNumeric = GreaterThanOrEquals,
-        LessThanNumeric = LessThan,
-        LessThanOrEqualNumeric = LessThanOrEquals,
     }
 
     /// <summary>

@@ -28,23 +28,23 @@ namespace Torrovio.RASL.Design.Services
         private static readonly Dictionary<(string LinqMethod, string NegationState), CompareOperator> StringMethodOperatorMap =
             new Dictionary<(string, string), CompareOperator>
             {
-                { ("Equals", "true"), CompareOperator.EqualsString },
-                { ("Equals", "false"), CompareOperator.NotEqualsString },
-                { ("StartsWith", "true"), CompareOperator.BeginsWithString },
-                { ("StartsWith", "false"), CompareOperator.NotBeginsWithString },
-                { ("EndsWith", "true"), CompareOperator.EndsWithString },
-                { ("EndsWith", "false"), CompareOperator.NotEndsWithString },
-                { ("Contains", "true"), CompareOperator.ContainsString },
-                { ("Contains", "false"), CompareOperator.NotContainsString },
+                { ("Equals", "true"), CompareOperator.IsEqualTo },
+                { ("Equals", "false"), CompareOperator.IsNotEqualTo },
+                { ("StartsWith", "true"), CompareOperator.StartsWith },
+                { ("StartsWith", "false"), CompareOperator.DoesNotStartWith },
+                { ("EndsWith", "true"), CompareOperator.EndsWith },
+                { ("EndsWith", "false"), CompareOperator.DoesNotEndWith },
+                { ("Contains", "true"), CompareOperator.Contains },
+                { ("Contains", "false"), CompareOperator.DoesNotContain },
             };
 
         private static readonly Dictionary<string, CompareOperator> NumericOperatorMap =
             new Dictionary<string, CompareOperator>
             {
-                { ">", CompareOperator.GreaterThanNumeric },
-                { ">=", CompareOperator.GreaterThanOrEqualNumeric },
-                { "<", CompareOperator.LessThanNumeric },
-                { "<=", CompareOperator.LessThanOrEqualNumeric },
+                { ">", CompareOperator.GreaterThan },
+                { ">=", CompareOperator.GreaterThanOrEquals },
+                { "<", CompareOperator.LessThan },
+                { "<=", CompareOperator.LessThanOrEquals },
             };
 
         public ConditionCollection Parse(string queryString, ParameterCollection parameters)
