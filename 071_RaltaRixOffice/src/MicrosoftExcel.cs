@@ -17,10 +17,10 @@ using RaltaRix.ComponentModel;
 using RaltaRix.Diagnostics;
 using RaltaRix.Interop.External.Windows;
 using RaltaRix.TypeManagement;
+using XL = Microsoft.Office.Interop.Excel; // not "Excel": RaltaRix.Office.Excel is a namespace here
 
 namespace RaltaRix.Office
 {
-    using Excel = Microsoft.Office.Interop.Excel; // inside the namespace: RaltaRix.Office.Excel is a namespace too
     [ToolboxBitmap(typeof(MicrosoftExcel), "MicrosoftExcel.ico")]
     [Description("Provides access to Microsoft Excel via COM PIA.")]
     public partial class MicrosoftExcel : MicrosoftOfficeBase
@@ -51,7 +51,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Microsoft Excel COM instance.")]
         [MemberVisibility(MemberVisibilityLevel.Advanced)]
-        public Excel._Application ExcelApplication
+        public XL._Application ExcelApplication
         {
             get
             {
@@ -69,7 +69,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Microsoft Excel workbook COM instance.")]
         [MemberVisibility(MemberVisibilityLevel.Advanced)]
-        public Excel._Workbook ExcelWorkbook
+        public XL._Workbook ExcelWorkbook
         {
             get { return mExcelWorkbook; }
         }
@@ -80,7 +80,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Active cell in the Excel application.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public Excel.Range ExcelApplicationActiveCell
+        public XL.Range ExcelApplicationActiveCell
         {
             get
             {
@@ -99,7 +99,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Active sheet in the Excel application.")]
         [MemberVisibility(MemberVisibilityLevel.Advanced)]
-        public Excel._Worksheet ExcelApplicationActiveSheet
+        public XL._Worksheet ExcelApplicationActiveSheet
         {
             get
             {
@@ -107,7 +107,7 @@ namespace RaltaRix.Office
                 {
                     return null;
                 }
-                return ExcelApplication.ActiveSheet as Excel._Worksheet;
+                return ExcelApplication.ActiveSheet as XL._Worksheet;
             }
         }
 
@@ -117,7 +117,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Workbooks collection in the Excel application.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public Excel.Workbooks ExcelApplicationWorkbooks
+        public XL.Workbooks ExcelApplicationWorkbooks
         {
             get
             {
@@ -135,7 +135,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Worksheets collection in the Excel application.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public Excel.Sheets ExcelApplicationWorksheets
+        public XL.Sheets ExcelApplicationWorksheets
         {
             get
             {
@@ -319,7 +319,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Worksheets collection in the Excel workbook opened by the connector.")]
         [MemberVisibility(MemberVisibilityLevel.Advanced)]
-        public Excel.Sheets ExcelWorkbookWorksheets
+        public XL.Sheets ExcelWorkbookWorksheets
         {
             get
             {
@@ -337,7 +337,7 @@ namespace RaltaRix.Office
         [Browsable(false)]
         [Description("Active worksheet in the Excel workbook opened by the connector.")]
         [MemberVisibility(MemberVisibilityLevel.Advanced)]
-        public Excel._Worksheet ExcelWorkbookActiveSheet
+        public XL._Worksheet ExcelWorkbookActiveSheet
         {
             get
             {
@@ -345,7 +345,7 @@ namespace RaltaRix.Office
                 {
                     return null;
                 }
-                return ExcelWorkbook.ActiveSheet as Excel._Worksheet;
+                return ExcelWorkbook.ActiveSheet as XL._Worksheet;
             }
         }
 
@@ -355,7 +355,7 @@ namespace RaltaRix.Office
 
         #region Event Handlers
 
-        private void ExcelEvents_NewWorkbook(Excel.Workbook Wb)
+        private void ExcelEvents_NewWorkbook(XL.Workbook Wb)
         {
             if (NewWorkbook != null)
             {
@@ -363,7 +363,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_WorkbookNewSheet(Excel.Workbook Wb, object Sh)
+        private void ExcelEvents_WorkbookNewSheet(XL.Workbook Wb, object Sh)
         {
             if (RaiseEvent(Wb) && NewSheet != null)
             {
@@ -371,7 +371,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_WorkbookOpen(Excel.Workbook Wb)
+        private void ExcelEvents_WorkbookOpen(XL.Workbook Wb)
         {
             if (WorkbookOpened != null)
             {
@@ -379,7 +379,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_WorkbookBeforeClose(Excel.Workbook Wb, ref bool Cancel)
+        private void ExcelEvents_WorkbookBeforeClose(XL.Workbook Wb, ref bool Cancel)
         {
             Cancel = false;
             if (RaiseEvent(Wb))
@@ -401,7 +401,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_WorkbookBeforeSave(Excel.Workbook Wb, bool SaveAsUI, ref bool Cancel)
+        private void ExcelEvents_WorkbookBeforeSave(XL.Workbook Wb, bool SaveAsUI, ref bool Cancel)
         {
             Cancel = false;
             if (RaiseEvent(Wb) && WorkbookSaved != null)
@@ -410,7 +410,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_WorkbookBeforePrint(Excel.Workbook Wb, ref bool Cancel)
+        private void ExcelEvents_WorkbookBeforePrint(XL.Workbook Wb, ref bool Cancel)
         {
             Cancel = false;
             if (RaiseEvent(Wb) && WorkbookPrinted != null)
@@ -435,7 +435,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_SheetChange(object Sh, Excel.Range Target)
+        private void ExcelEvents_SheetChange(object Sh, XL.Range Target)
         {
             if (SheetChange != null)
             {
@@ -443,7 +443,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_WindowActivate(Excel.Workbook Wb, Excel.Window Wn)
+        private void ExcelEvents_WindowActivate(XL.Workbook Wb, XL.Window Wn)
         {
             if (RaiseEvent(Wb) && WindowActivate != null)
             {
@@ -451,7 +451,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void ExcelEvents_WindowDeactivate(Excel.Workbook Wb, Excel.Window Wn)
+        private void ExcelEvents_WindowDeactivate(XL.Workbook Wb, XL.Window Wn)
         {
             if (RaiseEvent(Wb) && WindowDeactivate != null)
             {
@@ -462,7 +462,7 @@ namespace RaltaRix.Office
         /// <summary>
         /// Determines whether an event of the given workbook concerns the workbook used by the connector.
         /// </summary>
-        private bool RaiseEvent(Excel.Workbook workbook)
+        private bool RaiseEvent(XL.Workbook workbook)
         {
             var cultureInfo = Thread.CurrentThread.CurrentCulture;
             if (mNoMUIPackMode)
@@ -489,7 +489,7 @@ namespace RaltaRix.Office
         }
 
         /// <summary>
-        /// Polls the Excel main window and disconnects when it no longer belongs to Excel.
+        /// Polls the Excel main window and disconnects when it no longer belongs to XL.
         /// </summary>
         private void ExcelQuitWatcher(CancellationToken cancellationToken)
         {
@@ -569,7 +569,7 @@ namespace RaltaRix.Office
 
             try
             {
-                var worksheet = mExcelWorkbook.ActiveSheet as Excel._Worksheet;
+                var worksheet = mExcelWorkbook.ActiveSheet as XL._Worksheet;
                 if (worksheet == null)
                 {
                     return string.Empty;
@@ -601,11 +601,11 @@ namespace RaltaRix.Office
 
                 try
                 {
-                    var worksheet = (Excel._Worksheet)
+                    var worksheet = (XL._Worksheet)
                         mExcelWorkbook.Worksheets[mWorksheet];
                     if (worksheet != null)
                     {
-                        worksheet.Visible = Excel.XlSheetVisibility.xlSheetVisible;
+                        worksheet.Visible = XL.XlSheetVisibility.xlSheetVisible;
                         worksheet.Activate();
                     }
                 }
@@ -681,11 +681,11 @@ namespace RaltaRix.Office
 
                 try
                 {
-                    var worksheet = (Excel._Worksheet)
+                    var worksheet = (XL._Worksheet)
                         mExcelWorkbook.Worksheets[mStartupWorksheet];
                     if (worksheet != null)
                     {
-                        worksheet.Visible = Excel.XlSheetVisibility.xlSheetVisible;
+                        worksheet.Visible = XL.XlSheetVisibility.xlSheetVisible;
                         worksheet.Activate();
                     }
                 }
@@ -716,7 +716,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void InternalImportData(Excel._Application excelApplication, Excel._Worksheet worksheet, DataTable dataTable, bool createHeader, int rowStart, int columnStart, bool uiUpdates)
+        private void InternalImportData(XL._Application excelApplication, XL._Worksheet worksheet, DataTable dataTable, bool createHeader, int rowStart, int columnStart, bool uiUpdates)
         {
             bool bOldEnableEvents = true;
             bool bOldScreenUpdating = true;
@@ -739,7 +739,7 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range range = (worksheet == null) ?
+                XL.Range range = (worksheet == null) ?
                     excelApplication.Cells :
                     worksheet.Cells;
 
@@ -770,7 +770,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private DataTable InternalExportData(Excel._Application excelApplication, bool ensureActive, string cellStart, string cellEnd, bool createHeader)
+        private DataTable InternalExportData(XL._Application excelApplication, bool ensureActive, string cellStart, string cellEnd, bool createHeader)
         {
             DataTable dt = new DataTable();
 
@@ -783,7 +783,7 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range range;
+                XL.Range range;
 
                 try
                 {
@@ -817,7 +817,7 @@ namespace RaltaRix.Office
             return dt;
         }
 
-        private void InternalTableToRange(Excel.Range range, DataTable dataTable, bool createHeader, int rowStart, int columnStart)
+        private void InternalTableToRange(XL.Range range, DataTable dataTable, bool createHeader, int rowStart, int columnStart)
         {
             int iCounter = columnStart;
 
@@ -847,7 +847,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private void InternalRangeToTable(Excel.Range range, DataTable dataTable, bool createHeader)
+        private void InternalRangeToTable(XL.Range range, DataTable dataTable, bool createHeader)
         {
             if (range == null)
             {
@@ -869,7 +869,7 @@ namespace RaltaRix.Office
                 DataColumn dc = new DataColumn();
                 if (createHeader)
                 {
-                    Excel.Range xlsRange = (Excel.Range)range[1, column];
+                    XL.Range xlsRange = (XL.Range)range[1, column];
                     dc.ColumnName = (bool)xlsRange.HasFormula ?
                         xlsRange.FormulaLocal.ToString() :
                         xlsRange.Text.ToString();
@@ -884,14 +884,14 @@ namespace RaltaRix.Office
                 // Add each cell to the data row.
                 for (int xlsColumn = 1; xlsColumn <= iXlsColumnCount; xlsColumn++)
                 {
-                    object objCellValue = ((Excel.Range)range[row, xlsColumn]).Value2;
+                    object objCellValue = ((XL.Range)range[row, xlsColumn]).Value2;
                     dr[xlsColumn - 1] = objCellValue;
                 }
                 dataTable.Rows.Add(dr);
             }
         }
 
-        private Process GetExcelProcess(Excel._Application excelApp)
+        private Process GetExcelProcess(XL._Application excelApp)
         {
             int id;
 
@@ -956,7 +956,7 @@ namespace RaltaRix.Office
                     // New Excel application instance.
                     //
                     mCloseExcel = true;
-                    mExcel = (Excel._Application)new Excel.ApplicationClass();
+                    mExcel = (XL._Application)new XL.ApplicationClass();
                     UpdateApplicationProperties();
                     mExcel.Visible = true;
 
@@ -1045,7 +1045,7 @@ namespace RaltaRix.Office
                         //
                         try
                         {
-                            mExcelWorkbook = mExcel.Workbooks.Add(Excel.XlSheetType.xlWorksheet);
+                            mExcelWorkbook = mExcel.Workbooks.Add(XL.XlSheetType.xlWorksheet);
                         }
                         catch (COMException ex)
                         {
@@ -1054,7 +1054,7 @@ namespace RaltaRix.Office
                                 mNoMUIPackMode = true;
                                 Thread.CurrentThread.CurrentCulture = mNoMUIPackCulture;
 
-                                mExcelWorkbook = mExcel.Workbooks.Add(Excel.XlSheetType.xlWorksheet);
+                                mExcelWorkbook = mExcel.Workbooks.Add(XL.XlSheetType.xlWorksheet);
                             }
                             else
                             {
@@ -1067,7 +1067,7 @@ namespace RaltaRix.Office
                                               password,
                                               oMissingArg,
                                               oMissingArg, oMissingArg,
-                                              Excel.XlSaveAsAccessMode.xlExclusive,
+                                              XL.XlSaveAsAccessMode.xlExclusive,
                                               oMissingArg,
                                               oMissingArg,
                                               oMissingArg,
@@ -1078,8 +1078,8 @@ namespace RaltaRix.Office
                 }
                 else
                 {
-                    //Bind to an already opened workbook without opening new instance of Excel.
-                    mExcelWorkbook = (Excel._Workbook)Marshal.BindToMoniker(mWorkbookFileName.FilePath);
+                    //Bind to an already opened workbook without opening new instance of XL.
+                    mExcelWorkbook = (XL._Workbook)Marshal.BindToMoniker(mWorkbookFileName.FilePath);
                     mExcel = mExcelWorkbook.Application;
                     UpdateApplicationProperties();
 
@@ -1101,11 +1101,11 @@ namespace RaltaRix.Office
                 strSaveFile = Path.GetFileName(mWorkbookFileName.FilePath);
                 if (!string.IsNullOrEmpty(strSaveFile))
                 {
-                    Excel.Windows excelWindows = mExcel.Windows;
+                    XL.Windows excelWindows = mExcel.Windows;
                     for (int i = 1; i <= excelWindows.Count; i++)
                     {
                         object oWindowIndex = i;
-                        Excel.Window window = excelWindows[oWindowIndex];
+                        XL.Window window = excelWindows[oWindowIndex];
                         if (window.Caption.ToString() == strSaveFile)
                         {
                             if (window.Visible)
@@ -1487,7 +1487,7 @@ namespace RaltaRix.Office
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
-                                      Excel.XlSaveAsAccessMode.xlNoChange,
+                                      XL.XlSaveAsAccessMode.xlNoChange,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
@@ -1544,7 +1544,7 @@ namespace RaltaRix.Office
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
-                                      Excel.XlSaveAsAccessMode.xlNoChange,
+                                      XL.XlSaveAsAccessMode.xlNoChange,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
@@ -1608,7 +1608,7 @@ namespace RaltaRix.Office
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
-                                      Excel.XlSaveAsAccessMode.xlNoChange,
+                                      XL.XlSaveAsAccessMode.xlNoChange,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
@@ -1662,12 +1662,12 @@ namespace RaltaRix.Office
             {
                 object oNoParam = Type.Missing;
                 mExcelWorkbook.SaveAs(fileName,
-                                      Excel.XlFileFormat.xlExcel12,
+                                      XL.XlFileFormat.xlExcel12,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
-                                      Excel.XlSaveAsAccessMode.xlNoChange,
+                                      XL.XlSaveAsAccessMode.xlNoChange,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
@@ -1720,12 +1720,12 @@ namespace RaltaRix.Office
             {
                 object oNoParam = Type.Missing;
                 mExcelWorkbook.SaveAs(fileName,
-                                      Excel.XlFileFormat.xlExcel12,
+                                      XL.XlFileFormat.xlExcel12,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
-                                      Excel.XlSaveAsAccessMode.xlNoChange,
+                                      XL.XlSaveAsAccessMode.xlNoChange,
                                       oNoParam,
                                       oNoParam,
                                       oNoParam,
@@ -1771,7 +1771,7 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range range;
+                XL.Range range;
 
                 try
                 {
@@ -1826,7 +1826,7 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range range;
+                XL.Range range;
 
                 try
                 {
@@ -1914,7 +1914,7 @@ namespace RaltaRix.Office
         /// <param name="columnStart">Column number from where importing the data. First column is "0".</param>
         [Description("Imports .NET data table into the specified worksheet (row and column are 0-based).")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void ImportData(Excel._Worksheet worksheet, DataTable dataTable, bool createHeader, int rowStart, int columnStart)
+        public void ImportData(XL._Worksheet worksheet, DataTable dataTable, bool createHeader, int rowStart, int columnStart)
         {
             if (worksheet == null)
             {
@@ -1939,7 +1939,7 @@ namespace RaltaRix.Office
         /// <param name="uiUpdates">Updates to the UI will be done if set to true.</param>        
         [Description("Imports .NET data table into the specified worksheet with or without updating the UI (row and column are 0-based).")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void ImportData(Excel._Worksheet worksheet, DataTable dataTable, bool createHeader, int rowStart, int columnStart, bool uiUpdates)
+        public void ImportData(XL._Worksheet worksheet, DataTable dataTable, bool createHeader, int rowStart, int columnStart, bool uiUpdates)
         {
             if (worksheet == null)
             {
@@ -1983,7 +1983,7 @@ namespace RaltaRix.Office
         /// <param name="createHeader">Header is crated if set to True.</param>
         [Description("Exports specified worksheet into .NET data table (row and column are 1-based).")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public DataTable ExportData(Excel._Worksheet worksheet, string cellStart, string cellEnd, bool createHeader)
+        public DataTable ExportData(XL._Worksheet worksheet, string cellStart, string cellEnd, bool createHeader)
         {
             if (worksheet == null)
             {
@@ -2013,7 +2013,7 @@ namespace RaltaRix.Office
         /// <param name="exportTable">The table to export the data into.</param>
         [Description("Exports a range between cell start and cell end from the specified worksheet into the provided .NET data table. This method only retains data for column names found in the provided data table. This method replaces DBNull.Values with String.Empty in the result table. If createHeader is set to True, the method names the columns in the table based on the first row in the range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void ExportData(Excel._Worksheet worksheet, string cellStart, string cellEnd, bool createHeader, ref DataTable exportTable)
+        public void ExportData(XL._Worksheet worksheet, string cellStart, string cellEnd, bool createHeader, ref DataTable exportTable)
         {
             if (exportTable == null)
             {
@@ -2142,7 +2142,7 @@ namespace RaltaRix.Office
 
         [Description("Returns a chart from a spreadsheet")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool CopyChart(Excel.Worksheet worksheet, string chartName, out string message)
+        public bool CopyChart(XL.Worksheet worksheet, string chartName, out string message)
         {
             if (chartName == null)
             {
@@ -2158,7 +2158,7 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.ChartObject chartObject = (worksheet.ChartObjects(Type.Missing) as Excel.ChartObjects)?.Item(chartName) as Excel.ChartObject;
+                XL.ChartObject chartObject = (worksheet.ChartObjects(Type.Missing) as XL.ChartObjects)?.Item(chartName) as XL.ChartObject;
 
                 if (chartObject == null)
                 {
@@ -2188,9 +2188,9 @@ namespace RaltaRix.Office
         /// <returns><b>True</b> if object is a Range, <b>False</b> otherwise.</returns>
         [Description("Casts an object to a Range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool TryCastToRange(object obj, out Excel.Range range)
+        public bool TryCastToRange(object obj, out XL.Range range)
         {
-            range = obj as Excel.Range;
+            range = obj as XL.Range;
             return range != null;
         }
 
@@ -2202,9 +2202,9 @@ namespace RaltaRix.Office
         /// <returns><b>True</b> if object is a _Worksheet, <b>False</b> otherwise.</returns>
         [Description("Casts an object to a _Worksheet.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool TryCastToWorksheet(object obj, out Excel._Worksheet worksheet)
+        public bool TryCastToWorksheet(object obj, out XL._Worksheet worksheet)
         {
-            worksheet = obj as Excel._Worksheet;
+            worksheet = obj as XL._Worksheet;
             return worksheet != null;
         }
 
@@ -2216,9 +2216,9 @@ namespace RaltaRix.Office
         /// <returns><b>True</b> if object is a _Workbook, <b>False</b> otherwise.</returns>
         [Description("Casts an object to a _Workbook.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool TryCastToWorkbook(object obj, out Excel._Workbook workbook)
+        public bool TryCastToWorkbook(object obj, out XL._Workbook workbook)
         {
-            workbook = obj as Excel._Workbook;
+            workbook = obj as XL._Workbook;
             return workbook != null;
         }
 
@@ -2231,7 +2231,7 @@ namespace RaltaRix.Office
         /// <returns>A string representing the cell address where cell column letter and Row</returns>
         [Description("Gets the active cell column and row from the specified worksheet.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public string CellGetActive(Excel._Worksheet worksheet, out string column, out int row)
+        public string CellGetActive(XL._Worksheet worksheet, out string column, out int row)
         {
             if (worksheet == null)
             {
@@ -2256,7 +2256,7 @@ namespace RaltaRix.Office
         /// <returns>Value of the cell specified.</returns>
         [Description("Gets the cell value from the specified worksheet.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public string CellGetValue(Excel._Worksheet worksheet, string column, int row)
+        public string CellGetValue(XL._Worksheet worksheet, string column, int row)
         {
             if (worksheet == null)
             {
@@ -2269,7 +2269,7 @@ namespace RaltaRix.Office
 
             string cell = string.Format("{0}{1}", column, row);
 
-            Excel.Range range;
+            XL.Range range;
 
             this.WorksheetGetRange(worksheet, cell, cell, out range);
 
@@ -2292,7 +2292,7 @@ namespace RaltaRix.Office
         /// <param name="value">The value to be set.</param>
         [Description("Sets the cell value for the specified worksheet.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void CellSetValue(Excel._Worksheet worksheet, string column, int row, string value)
+        public void CellSetValue(XL._Worksheet worksheet, string column, int row, string value)
         {
             if (worksheet == null)
             {
@@ -2305,7 +2305,7 @@ namespace RaltaRix.Office
 
             string cell = string.Format("{0}{1}", column, row);
 
-            Excel.Range range;
+            XL.Range range;
 
             try
             {
@@ -2389,7 +2389,7 @@ namespace RaltaRix.Office
         /// <param name="columnLetter">Column index to be show or hidden.</param>
         [Description("Shows/Hides a column in a worksheet.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void ColumnShowHide(Excel._Worksheet worksheet, string columnLetter, bool visible)
+        public void ColumnShowHide(XL._Worksheet worksheet, string columnLetter, bool visible)
         {
             if (worksheet == null)
             {
@@ -2400,7 +2400,7 @@ namespace RaltaRix.Office
                 throw new ArgumentNullException("columnLetter");
             }
 
-            Excel.Range columnHeaderRange;
+            XL.Range columnHeaderRange;
             if (this.WorksheetGetRange(worksheet, string.Format("{0}1", columnLetter), null, out columnHeaderRange))
             {
                 columnHeaderRange.EntireColumn.Hidden = !visible;
@@ -2416,7 +2416,7 @@ namespace RaltaRix.Office
         /// <returns>A bool indicating whether or not insertion was successful.</returns>
         [Description("Inserts a column into a worksheet, after the column specified.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool ColumnInsert(Excel._Worksheet worksheet, string columnLetter, Excel.XlInsertFormatOrigin insertFormatOrigin)
+        public bool ColumnInsert(XL._Worksheet worksheet, string columnLetter, XL.XlInsertFormatOrigin insertFormatOrigin)
         {
             if (worksheet == null)
             {
@@ -2429,10 +2429,10 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range columnHeader;
+                XL.Range columnHeader;
                 if (this.WorksheetGetRange(worksheet, string.Format("{0}1", columnLetter), null, out columnHeader))
                 {
-                    columnHeader.EntireColumn.Insert(Excel.XlInsertShiftDirection.xlShiftToRight, insertFormatOrigin);
+                    columnHeader.EntireColumn.Insert(XL.XlInsertShiftDirection.xlShiftToRight, insertFormatOrigin);
                 }
                 return true;
             }
@@ -2451,7 +2451,7 @@ namespace RaltaRix.Office
         /// <returns>A bool indicating whether or not deletion was successful.</returns>
         [Description("Deletes the specified column from a worksheet.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool ColumnDelete(Excel._Worksheet worksheet, string columnLetter)
+        public bool ColumnDelete(XL._Worksheet worksheet, string columnLetter)
         {
             if (worksheet == null)
             {
@@ -2464,10 +2464,10 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range columnHeader;
+                XL.Range columnHeader;
                 if (this.WorksheetGetRange(worksheet, string.Format("{0}1", columnLetter), null, out columnHeader))
                 {
-                    columnHeader.EntireColumn.Delete(Excel.XlDeleteShiftDirection.xlShiftToLeft);
+                    columnHeader.EntireColumn.Delete(XL.XlDeleteShiftDirection.xlShiftToLeft);
                 }
                 return true;
             }
@@ -2490,7 +2490,7 @@ namespace RaltaRix.Office
         /// <returns>The filtered range</returns>
         [Description("Sets the AutoFilter property for a single column and returns the filtered range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public Excel.Range RangeSetAutoFilter(Excel.Range range, int columnNumber, string filterText, Excel.XlAutoFilterOperator filterOperator, bool visibleDropdown)
+        public XL.Range RangeSetAutoFilter(XL.Range range, int columnNumber, string filterText, XL.XlAutoFilterOperator filterOperator, bool visibleDropdown)
         {
             if (range == null)
             {
@@ -2499,7 +2499,7 @@ namespace RaltaRix.Office
 
             range.AutoFilter(columnNumber, filterText, filterOperator, Missing, visibleDropdown);
 
-            return range.SpecialCells(Excel.XlCellType.xlCellTypeVisible, Excel.XlSpecialCellsValue.xlLogical);
+            return range.SpecialCells(XL.XlCellType.xlCellTypeVisible, XL.XlSpecialCellsValue.xlLogical);
         }
 
         /// <summary>
@@ -2508,7 +2508,7 @@ namespace RaltaRix.Office
         /// <param name="range">Range to clear AutoFilter</param>
         [Description("Clears the AutoFilter properties for the range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeClearAutoFilter(Excel.Range range)
+        public void RangeClearAutoFilter(XL.Range range)
         {
             if (range == null)
             {
@@ -2524,7 +2524,7 @@ namespace RaltaRix.Office
         /// <param name="range">The range to clear the formats of.</param>
         [Description("Clears format for the specified range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeClearFormats(Excel.Range range)
+        public void RangeClearFormats(XL.Range range)
         {
             if (range == null)
             {
@@ -2541,7 +2541,7 @@ namespace RaltaRix.Office
         /// <param name="backgroundColor">The color to set the background color of the range to.</param>
         [Description("Sets the Background Color for a range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeSetBackgroundColor(Excel.Range range, Color backgroundColor)
+        public void RangeSetBackgroundColor(XL.Range range, Color backgroundColor)
         {
             if (range == null)
             {
@@ -2559,7 +2559,7 @@ namespace RaltaRix.Office
         /// <param name="color">Color to be used for the cell's font color.</param>
         [Description("Sets the Font for a range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeSetFont(Excel.Range range, Font font, Color color)
+        public void RangeSetFont(XL.Range range, Font font, Color color)
         {
             if (range == null)
             {
@@ -2584,14 +2584,14 @@ namespace RaltaRix.Office
         /// <param name="cellEnd">The ending address of the range.</param>
         [Description("Gets the address bounds for a range - returns in A1 notation format.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeGetCoordinates(Excel.Range range, out string cellStart, out string cellEnd)
+        public void RangeGetCoordinates(XL.Range range, out string cellStart, out string cellEnd)
         {
             if (range == null)
             {
                 throw new ArgumentNullException("range");
             }
 
-            string[] coords = range.get_Address(false, false, Excel.XlReferenceStyle.xlA1, false, Missing).Split(':');
+            string[] coords = range.get_Address(false, false, XL.XlReferenceStyle.xlA1, false, Missing).Split(':');
             cellStart = coords[0];
             cellEnd = coords.Length > 1 ? coords[1] : coords[0];
         }
@@ -2603,7 +2603,7 @@ namespace RaltaRix.Office
         /// <param name="width">The width to set the column to.</param>
         [Description("Sets the column width for a range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeSetColumnWidth(Excel.Range range, double width)
+        public void RangeSetColumnWidth(XL.Range range, double width)
         {
             if (range == null)
             {
@@ -2620,7 +2620,7 @@ namespace RaltaRix.Office
         /// <param name="width">The width to deliver the column width to.</param>
         [Description("Gets the column width for a range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeGetColumnWidth(Excel.Range range, out double width)
+        public void RangeGetColumnWidth(XL.Range range, out double width)
         {
             if (range == null)
             {
@@ -2637,7 +2637,7 @@ namespace RaltaRix.Office
         /// <param name="height">The height to set the row to.</param>
         [Description("Sets the row height for a range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeSetRowHeight(Excel.Range range, double height)
+        public void RangeSetRowHeight(XL.Range range, double height)
         {
             if (range == null)
             {
@@ -2654,7 +2654,7 @@ namespace RaltaRix.Office
         /// <param name="height">The height to deliver the row height to.</param>
         [Description("Gets the row height for a range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeGetRowHeight(Excel.Range range, out double height)
+        public void RangeGetRowHeight(XL.Range range, out double height)
         {
             if (range == null)
             {
@@ -2683,7 +2683,7 @@ namespace RaltaRix.Office
         /// <param name="option3">The sort option to be used with key3:  xlSortNormal or xlSortTextAsNumbers</param>
         [Description("Sort a range.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeSort(Excel.Range range, Excel.Range key1, Excel.XlSortOrder order1, Excel.Range key2, Excel.XlSortOrder order2, Excel.Range key3, Excel.XlSortOrder order3, Excel.XlYesNoGuess header, bool caseSensitive, Excel.XlSortOrientation sortOrientation, Excel.XlSortMethod sortMethod, Excel.XlSortDataOption option1, Excel.XlSortDataOption option2, Excel.XlSortDataOption option3)
+        public void RangeSort(XL.Range range, XL.Range key1, XL.XlSortOrder order1, XL.Range key2, XL.XlSortOrder order2, XL.Range key3, XL.XlSortOrder order3, XL.XlYesNoGuess header, bool caseSensitive, XL.XlSortOrientation sortOrientation, XL.XlSortMethod sortMethod, XL.XlSortDataOption option1, XL.XlSortDataOption option2, XL.XlSortDataOption option3)
         {
             if (range == null)
             {
@@ -2712,7 +2712,7 @@ namespace RaltaRix.Office
         /// <param name="destinationRange">The range that will be able to have the values copied onto it</param>
         [Description("Copy range with formatting to clipboard.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void RangeCopy(Excel.Range originRange, Excel.Range destinationRange)
+        public void RangeCopy(XL.Range originRange, XL.Range destinationRange)
         {
             if (originRange == null)
             {
@@ -2732,7 +2732,7 @@ namespace RaltaRix.Office
             // Copy the range and paste it with formatting.
             originRange.Copy(Missing);
 
-            destinationRange.PasteSpecial(Excel.XlPasteType.xlPasteAll, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, Missing, Missing);
+            destinationRange.PasteSpecial(XL.XlPasteType.xlPasteAll, XL.XlPasteSpecialOperation.xlPasteSpecialOperationNone, Missing, Missing);
         }
 
         /// <summary>
@@ -2743,7 +2743,7 @@ namespace RaltaRix.Office
         /// <returns>True if deletion was successful, false otherwise.</returns>
         [Description("Deletes a row from the worksheet specified.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool RowDelete(Excel._Worksheet worksheet, int rowNumber)
+        public bool RowDelete(XL._Worksheet worksheet, int rowNumber)
         {
             if (worksheet == null)
             {
@@ -2752,8 +2752,8 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range delRange = (worksheet.Rows[rowNumber, Missing]) as Excel.Range;
-                delRange.Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
+                XL.Range delRange = (worksheet.Rows[rowNumber, Missing]) as XL.Range;
+                delRange.Delete(XL.XlDeleteShiftDirection.xlShiftUp);
                 return true;
             }
             catch (Exception ex)
@@ -2771,7 +2771,7 @@ namespace RaltaRix.Office
         /// <param name="insertFormatOrigin">The insert format of the row to be inserted.</param> 
         [Description("Inserts a row into the specified worksheet after the specified row number.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool RowInsert(Excel._Worksheet worksheet, int rowNumber, Excel.XlInsertFormatOrigin insertFormatOrigin)
+        public bool RowInsert(XL._Worksheet worksheet, int rowNumber, XL.XlInsertFormatOrigin insertFormatOrigin)
         {
             if (worksheet == null)
             {
@@ -2780,8 +2780,8 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel.Range rowRange = (worksheet.Rows[rowNumber, Missing]) as Excel.Range;
-                rowRange.Insert(Excel.XlInsertShiftDirection.xlShiftDown, insertFormatOrigin);
+                XL.Range rowRange = (worksheet.Rows[rowNumber, Missing]) as XL.Range;
+                rowRange.Insert(XL.XlInsertShiftDirection.xlShiftDown, insertFormatOrigin);
                 return true;
             }
             catch (Exception ex)
@@ -2797,7 +2797,7 @@ namespace RaltaRix.Office
         /// <param name="workbook">The workbook to be activated.</param>
         [Description("Activates the specified workbook.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public void WorkbookActivate(Excel._Workbook workbook)
+        public void WorkbookActivate(XL._Workbook workbook)
         {
             if (workbook == null)
             {
@@ -2814,24 +2814,24 @@ namespace RaltaRix.Office
         /// <returns>The _Worksheet representing the currently active Excel worksheet.</returns>
         [Description("Gets the Active Sheet from the specified workbook.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public Excel._Worksheet WorkbookGetActiveSheet(Excel._Workbook workbook)
+        public XL._Worksheet WorkbookGetActiveSheet(XL._Workbook workbook)
         {
             if (workbook == null)
             {
                 throw new ArgumentNullException("workbook");
             }
 
-            return workbook.ActiveSheet as Excel._Worksheet;
+            return workbook.ActiveSheet as XL._Worksheet;
         }
 
         /// <summary>
         /// Gets the Sheets from the specified workbook.
         /// </summary>
         /// <param name="workbook">The workbook on which the worksheets belong.</param>
-        /// <returns>An Excel.Sheets object representing all Excel worksheets in the workbook.</returns>
+        /// <returns>An XL.Sheets object representing all Excel worksheets in the workbook.</returns>
         [Description("Gets the Sheets collection from the specified workbook.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public Excel.Sheets WorkbookGetSheets(Excel._Workbook workbook)
+        public XL.Sheets WorkbookGetSheets(XL._Workbook workbook)
         {
             if (workbook == null)
             {
@@ -2852,7 +2852,7 @@ namespace RaltaRix.Office
         /// <returns>True if the sheets were inserted, false otherwise.</returns>
         [Description("Inserts one or more worksheets to the workbook specified. Specify the name of the worksheet that the new worksheets should go before or after and the number of worksheets to add.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetInsert(Excel._Workbook workbook, string sheetName, bool insertBefore, int count)
+        public bool WorksheetInsert(XL._Workbook workbook, string sheetName, bool insertBefore, int count)
         {
             if (workbook == null)
             {
@@ -2865,22 +2865,22 @@ namespace RaltaRix.Office
 
             try
             {
-                Excel._Worksheet worksheet;
+                XL._Worksheet worksheet;
 
                 if (!WorksheetGetByName(workbook, sheetName, out worksheet))
                 {
-                    worksheet = workbook.Worksheets[workbook.Worksheets.Count] as Excel._Worksheet;
+                    worksheet = workbook.Worksheets[workbook.Worksheets.Count] as XL._Worksheet;
                 }
 
-                Excel._Worksheet newWorksheet;
+                XL._Worksheet newWorksheet;
 
                 if (insertBefore)
                 {
-                    newWorksheet = workbook.Sheets.Add(worksheet, Missing, count, Missing) as Excel._Worksheet;
+                    newWorksheet = workbook.Sheets.Add(worksheet, Missing, count, Missing) as XL._Worksheet;
                 }
                 else
                 {
-                    newWorksheet = workbook.Sheets.Add(Missing, worksheet, count, Missing) as Excel._Worksheet;
+                    newWorksheet = workbook.Sheets.Add(Missing, worksheet, count, Missing) as XL._Worksheet;
                 }
 
                 return true;
@@ -2903,7 +2903,7 @@ namespace RaltaRix.Office
         /// <returns>True if the sheet was inerted, false otherwise.</returns>
         [Description("Inserts a new Worksheet into the Workbook specified either before or after the sheet with the specified name.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetInsert(Excel._Workbook workbook, string sheetName, bool insertBefore, string newSheetName, out Excel._Worksheet newSheet)
+        public bool WorksheetInsert(XL._Workbook workbook, string sheetName, bool insertBefore, string newSheetName, out XL._Worksheet newSheet)
         {
             if (workbook == null)
             {
@@ -2913,20 +2913,20 @@ namespace RaltaRix.Office
             newSheet = null;
             try
             {
-                Excel._Worksheet sheet;
+                XL._Worksheet sheet;
 
                 if (!WorksheetGetByName(workbook, sheetName, out sheet))
                 {
-                    sheet = (Excel._Worksheet)workbook.Worksheets[workbook.Worksheets.Count];
+                    sheet = (XL._Worksheet)workbook.Worksheets[workbook.Worksheets.Count];
                 }
 
                 if (insertBefore)
                 {
-                    newSheet = (Excel._Worksheet)workbook.Sheets.Add(sheet, Missing, Missing, Missing);
+                    newSheet = (XL._Worksheet)workbook.Sheets.Add(sheet, Missing, Missing, Missing);
                 }
                 else
                 {
-                    newSheet = (Excel._Worksheet)workbook.Sheets.Add(Missing, sheet, Missing, Missing);
+                    newSheet = (XL._Worksheet)workbook.Sheets.Add(Missing, sheet, Missing, Missing);
                 }
 
                 if (newSheet != null)
@@ -2951,7 +2951,7 @@ namespace RaltaRix.Office
         /// <returns>True if the sheet was removed, false otherwise.</returns>
         [Description("Deletes a worksheet by name from the specified workbook.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetDelete(Excel._Workbook workbook, string sheetName)
+        public bool WorksheetDelete(XL._Workbook workbook, string sheetName)
         {
             if (workbook == null)
             {
@@ -2962,7 +2962,7 @@ namespace RaltaRix.Office
                 throw new ArgumentNullException("sheetName");
             }
 
-            Excel._Worksheet deleteSheet;
+            XL._Worksheet deleteSheet;
 
             if (this.WorksheetGetByName(workbook, sheetName, out deleteSheet))
             {
@@ -2981,7 +2981,7 @@ namespace RaltaRix.Office
         /// <returns>True if the sheet was removed, false otherwise.</returns>
         [Description("Deletes a worksheet by index from the specified workbook.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetDelete(Excel._Workbook workbook, int index)
+        public bool WorksheetDelete(XL._Workbook workbook, int index)
         {
             if (workbook == null)
             {
@@ -2996,7 +2996,7 @@ namespace RaltaRix.Office
                 return true;
             }
 
-            Excel._Worksheet deleteSheet = workbook.Worksheets[index] as Excel._Worksheet;
+            XL._Worksheet deleteSheet = workbook.Worksheets[index] as XL._Worksheet;
             if (deleteSheet != null)
             {
                 deleteSheet.Application.DisplayAlerts = false;
@@ -3015,7 +3015,7 @@ namespace RaltaRix.Office
         /// <returns>True if the sheet was found, false otherwise.</returns>
         [Description("Gets a worksheet object from the specified workbook by name.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetGetByName(Excel._Workbook workbook, string sheetName, out Excel._Worksheet worksheet)
+        public bool WorksheetGetByName(XL._Workbook workbook, string sheetName, out XL._Worksheet worksheet)
         {
             if (workbook == null)
             {
@@ -3028,7 +3028,7 @@ namespace RaltaRix.Office
 
             worksheet = null;
 
-            foreach (Excel._Worksheet ws in workbook.Worksheets)
+            foreach (XL._Worksheet ws in workbook.Worksheets)
             {
                 if (string.Equals(sheetName, ws.Name, StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -3050,7 +3050,7 @@ namespace RaltaRix.Office
         /// <returns>True if the range was found, false otherwise.</returns>
         [Description("Gets a range object from the requested worksheet by specifying cell boundaries. Exception will be thrown if it occurs.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetGetRange(Excel._Worksheet worksheet, string cellStart, string cellEnd, out Excel.Range range)
+        public bool WorksheetGetRange(XL._Worksheet worksheet, string cellStart, string cellEnd, out XL.Range range)
         {
             if (worksheet == null)
             {
@@ -3093,7 +3093,7 @@ namespace RaltaRix.Office
         /// <returns>True if the range was found, false otherwise.</returns>
         [Description("Gets a range object from the requested worksheet by specifying cell boundaries. Returns error message if operation fails. No exception will be thrown.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetGetRange(Excel._Worksheet worksheet, string cellStart, string cellEnd, out Excel.Range range, out string message)
+        public bool WorksheetGetRange(XL._Worksheet worksheet, string cellStart, string cellEnd, out XL.Range range, out string message)
         {
             message = string.Empty;
             range = null;
@@ -3147,7 +3147,7 @@ namespace RaltaRix.Office
         /// <returns>True if the used range is found, false otherwise.</returns>
         [Description("Gets the used range object from the specified worksheet.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetGetUsedRange(Excel._Workbook workbook, string sheetName, out int rowCount, out int columnCount, out Excel.Range range)
+        public bool WorksheetGetUsedRange(XL._Workbook workbook, string sheetName, out int rowCount, out int columnCount, out XL.Range range)
         {
             if (workbook == null)
             {
@@ -3161,7 +3161,7 @@ namespace RaltaRix.Office
             rowCount = 0;
             columnCount = 0;
             range = null;
-            Excel._Worksheet worksheet;
+            XL._Worksheet worksheet;
 
             if (WorksheetGetByName(workbook, sheetName, out worksheet))
             {
@@ -3181,7 +3181,7 @@ namespace RaltaRix.Office
         /// <returns>True if the formats were cleared, false otherwise.</returns>
         [Description("Clears formats for the specified worksheet in the specified workbook.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetClearFormats(Excel._Workbook workbook, string sheetName)
+        public bool WorksheetClearFormats(XL._Workbook workbook, string sheetName)
         {
             if (workbook == null)
             {
@@ -3192,7 +3192,7 @@ namespace RaltaRix.Office
                 throw new ArgumentNullException("sheetName");
             }
 
-            Excel._Worksheet worksheet;
+            XL._Worksheet worksheet;
 
             if (WorksheetGetByName(workbook, sheetName, out worksheet))
             {
@@ -3209,7 +3209,7 @@ namespace RaltaRix.Office
         /// <returns>True if the workbook is in edit mode, false otherwise.</returns>
         [Description("Determines if the specified worksheet is in EditMode.")]
         [MemberVisibility(MemberVisibilityLevel.Developer)]
-        public bool WorksheetIsInEditMode(Excel._Worksheet worksheet)
+        public bool WorksheetIsInEditMode(XL._Worksheet worksheet)
         {
             if (worksheet == null)
             {
@@ -3217,7 +3217,7 @@ namespace RaltaRix.Office
             }
 
             // Check if the app is in interactive mode
-            Excel.Application parentApp = worksheet.Application;
+            XL.Application parentApp = worksheet.Application;
             if (parentApp.Interactive)
             {
                 try
@@ -3243,86 +3243,86 @@ namespace RaltaRix.Office
         /// </summary>
         /// <param name="saveAsType">The <see cref="SaveAsType"/> to convert.</param>
         /// <returns>The appropriate <see cref="Excel.XlFileFormat"/> value.</returns>
-        private Excel.XlFileFormat SaveAsTypeToFileFormat(SaveAsType saveAsType)
+        private XL.XlFileFormat SaveAsTypeToFileFormat(SaveAsType saveAsType)
         {
             switch (saveAsType)
             {
                 case SaveAsType.ExcelAddIn:
-                    return Excel.XlFileFormat.xlAddIn;
+                    return XL.XlFileFormat.xlAddIn;
                 case SaveAsType.Csv:
-                    return Excel.XlFileFormat.xlCSV;
+                    return XL.XlFileFormat.xlCSV;
                 case SaveAsType.CsvMac:
-                    return Excel.XlFileFormat.xlCSVMac;
+                    return XL.XlFileFormat.xlCSVMac;
                 case SaveAsType.CsvMsdos:
-                    return Excel.XlFileFormat.xlCSVMSDOS;
+                    return XL.XlFileFormat.xlCSVMSDOS;
                 case SaveAsType.CsvWindows:
-                    return Excel.XlFileFormat.xlCSVWindows;
+                    return XL.XlFileFormat.xlCSVWindows;
                 case SaveAsType.CurrentPlatformText:
-                    return Excel.XlFileFormat.xlCurrentPlatformText;
+                    return XL.XlFileFormat.xlCurrentPlatformText;
                 case SaveAsType.DataInterchangeFormat:
-                    return Excel.XlFileFormat.xlDIF;
+                    return XL.XlFileFormat.xlDIF;
                 case SaveAsType.ExcelBinary:
-                    return Excel.XlFileFormat.xlExcel12;
+                    return XL.XlFileFormat.xlExcel12;
                 case SaveAsType.Excel2:
-                    return Excel.XlFileFormat.xlExcel2;
+                    return XL.XlFileFormat.xlExcel2;
                 case SaveAsType.Excel2FarEast:
-                    return Excel.XlFileFormat.xlExcel2FarEast;
+                    return XL.XlFileFormat.xlExcel2FarEast;
                 case SaveAsType.Excel3:
-                    return Excel.XlFileFormat.xlExcel3;
+                    return XL.XlFileFormat.xlExcel3;
                 case SaveAsType.Excel4:
-                    return Excel.XlFileFormat.xlExcel4;
+                    return XL.XlFileFormat.xlExcel4;
                 case SaveAsType.Excel4Workbook:
-                    return Excel.XlFileFormat.xlExcel4Workbook;
+                    return XL.XlFileFormat.xlExcel4Workbook;
                 case SaveAsType.Excel5:
-                    return Excel.XlFileFormat.xlExcel5;
+                    return XL.XlFileFormat.xlExcel5;
                 case SaveAsType.Excel7:
-                    return Excel.XlFileFormat.xlExcel7;
+                    return XL.XlFileFormat.xlExcel7;
                 case SaveAsType.Excel8:
-                    return Excel.XlFileFormat.xlExcel8;
+                    return XL.XlFileFormat.xlExcel8;
                 case SaveAsType.Excel9795:
-                    return Excel.XlFileFormat.xlExcel9795;
+                    return XL.XlFileFormat.xlExcel9795;
                 case SaveAsType.Html:
-                    return Excel.XlFileFormat.xlHtml;
+                    return XL.XlFileFormat.xlHtml;
                 case SaveAsType.InternationalAddIn:
-                    return Excel.XlFileFormat.xlIntlAddIn;
+                    return XL.XlFileFormat.xlIntlAddIn;
                 case SaveAsType.InternationalMacro:
-                    return Excel.XlFileFormat.xlIntlMacro;
+                    return XL.XlFileFormat.xlIntlMacro;
                 case SaveAsType.OpenXmlAddIn:
-                    return Excel.XlFileFormat.xlOpenXMLAddIn;
+                    return XL.XlFileFormat.xlOpenXMLAddIn;
                 case SaveAsType.OpenXmlTemplate:
-                    return Excel.XlFileFormat.xlOpenXMLTemplate;
+                    return XL.XlFileFormat.xlOpenXMLTemplate;
                 case SaveAsType.OpenXmlTemplateMacroEnabled:
-                    return Excel.XlFileFormat.xlOpenXMLTemplateMacroEnabled;
+                    return XL.XlFileFormat.xlOpenXMLTemplateMacroEnabled;
                 case SaveAsType.OpenXmlWorkbook:
-                    return Excel.XlFileFormat.xlOpenXMLWorkbook;
+                    return XL.XlFileFormat.xlOpenXMLWorkbook;
                 case SaveAsType.OpenXmlWorkbookMacroEnabled:
-                    return Excel.XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
+                    return XL.XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
                 case SaveAsType.SymbolicLink:
-                    return Excel.XlFileFormat.xlSYLK;
+                    return XL.XlFileFormat.xlSYLK;
                 case SaveAsType.ExcelTemplate:
-                    return Excel.XlFileFormat.xlTemplate;
+                    return XL.XlFileFormat.xlTemplate;
                 case SaveAsType.TextMac:
-                    return Excel.XlFileFormat.xlTextMac;
+                    return XL.XlFileFormat.xlTextMac;
                 case SaveAsType.TextMsdos:
-                    return Excel.XlFileFormat.xlTextMSDOS;
+                    return XL.XlFileFormat.xlTextMSDOS;
                 case SaveAsType.TextPrinter:
-                    return Excel.XlFileFormat.xlTextPrinter;
+                    return XL.XlFileFormat.xlTextPrinter;
                 case SaveAsType.TextWindows:
-                    return Excel.XlFileFormat.xlTextWindows;
+                    return XL.XlFileFormat.xlTextWindows;
                 case SaveAsType.UnicodeText:
-                    return Excel.XlFileFormat.xlUnicodeText;
+                    return XL.XlFileFormat.xlUnicodeText;
                 case SaveAsType.WebArchive:
-                    return Excel.XlFileFormat.xlWebArchive;
+                    return XL.XlFileFormat.xlWebArchive;
                 case SaveAsType.WorkbookXlsx:
-                    return Excel.XlFileFormat.xlWorkbookDefault;
+                    return XL.XlFileFormat.xlWorkbookDefault;
                 case SaveAsType.WorkbookXls:
-                    return Excel.XlFileFormat.xlWorkbookNormal;
+                    return XL.XlFileFormat.xlWorkbookNormal;
                 case SaveAsType.Works2FarEast:
-                    return Excel.XlFileFormat.xlWQ1;
+                    return XL.XlFileFormat.xlWQ1;
                 case SaveAsType.XmlSpreadsheet:
-                    return Excel.XlFileFormat.xlXMLSpreadsheet;
+                    return XL.XlFileFormat.xlXMLSpreadsheet;
                 default:
-                    return Excel.XlFileFormat.xlWorkbookDefault;
+                    return XL.XlFileFormat.xlWorkbookDefault;
             }
         }
 
@@ -3440,9 +3440,9 @@ namespace RaltaRix.Office
 
         #region Member Variables
 
-        private Excel._Application mExcel;
-        private Excel._Workbook mExcelWorkbook;
-        private Excel.AppEvents_Event mExcelEvents;
+        private XL._Application mExcel;
+        private XL._Workbook mExcelWorkbook;
+        private XL.AppEvents_Event mExcelEvents;
         private Thread mExcelQuitThread;
         private bool mCloseExcel;
         private bool? mWorkbookReadOnly;
@@ -3464,7 +3464,7 @@ namespace RaltaRix.Office
         /// <summary>
         /// Gets or sets Excel workbook and where the connector will connect automatically.
         /// There must be a valid path and exsiting file provided. File name extension must
-        /// be supported by Excel.
+        /// be supported by XL.
         /// </summary>
         [Description("Workbook file name.")]
         [Category("Behavior")]

@@ -80,6 +80,12 @@ namespace GemBox.Spreadsheet
         public static SaveOptions XlsxDefault => new XlsxSaveOptions();
     }
 
+    public class PdfSaveOptions : SaveOptions
+    {
+        /// <summary>Whether every worksheet is written, or only the active one.</summary>
+        public bool SelectionType { get; set; }
+    }
+
     public class XlsxSaveOptions : SaveOptions
     {
         public string Password { get; set; }
@@ -107,6 +113,15 @@ namespace GemBox.Spreadsheet
         public ExcelWorksheet this[int index] => mSheets[index];
         public ExcelWorksheet this[string name] => mSheets.FirstOrDefault(s => s.Name == name);
         public ExcelWorksheet ActiveWorksheet { get; set; }
+
+        public ExcelWorksheet InsertEmpty(int index, string name)
+        {
+            var sheet = new ExcelWorksheet(name);
+            mSheets.Insert(index, sheet);
+            return sheet;
+        }
+
+        public void Remove(int index) => mSheets.RemoveAt(index);
 
         public ExcelWorksheet Add(string name)
         {
@@ -144,6 +159,27 @@ namespace GemBox.Spreadsheet
         public List<object> Charts { get; } = new List<object>();
         public List<object> PivotTables { get; } = new List<object>();
 
+        /// <summary>Recalculates the formulas of the sheet: the engine is part of the licensed component.</summary>
+        public void Calculate() => throw SpreadsheetInfo.NoLicence();
+
+        /// <summary>Inserts <paramref name="count"/> empty rows (or columns) at <paramref name="index"/>; a negative
+        /// count removes them, the cells after moving back.</summary>
+        public void Shift(bool rows, int index, int count)
+        {
+            int Of(ExcelCell c) => rows ? c.Row.Index : c.Column.Index;
+            foreach (var c in mCells.Values.Where(c => count < 0 && Of(c) >= index && Of(c) < index - count).ToList())
+                mCells.Remove((c.Row.Index, c.Column.Index));
+            var moved = mCells.Values.Where(c => Of(c) >= index).OrderBy(c => count > 0 ? -Of(c) : Of(c)).ToList();
+            foreach (var c in moved)
+            {
+                mCells.Remove((c.Row.Index, c.Column.Index));
+                var n = GetCell(c.Row.Index + (rows ? count : 0), c.Column.Index + (rows ? 0 : count));
+                n.Value = c.Value;
+                n.Formula = c.Formula;
+                n.Style.CopyFrom(c.Style);
+            }
+        }
+
         internal ExcelRow GetRow(int index) => mRows.TryGetValue(index, out var r) ? r : mRows[index] = new ExcelRow(index);
         internal ExcelColumn GetColumn(int index) => mColumns.TryGetValue(index, out var c) ? c : mColumns[index] = new ExcelColumn(index);
         internal ExcelCell GetCell(int row, int column) => mCells.TryGetValue((row, column), out var c) ? c : mCells[(row, column)] = new ExcelCell(this, row, column);
@@ -176,6 +212,7 @@ namespace GemBox.Spreadsheet
         internal ExcelRow(int index) { Index = index; }
         public int Index { get; }
         public bool Hidden { get; set; }
+        public double Height { get; set; } = 15;
     }
 
     public class ExcelColumn
@@ -183,12 +220,43 @@ namespace GemBox.Spreadsheet
         internal ExcelColumn(int index) { Index = index; }
         public int Index { get; }
         public bool Hidden { get; set; }
+        public double Width { get; set; } = 8.43;
+    }
+
+    public enum HorizontalAlignmentStyle { General, Left, Center, Right, Fill, Justify, CenterAcross, Distributed }
+    public enum VerticalAlignmentStyle { Top, Center, Bottom, Justify, Distributed }
+
+    public class ExcelFont
+    {
+        public string Name { get; set; } = "Calibri";
+        public double Size { get; set; } = 11;
+        public bool Bold { get; set; }
+        public bool Italic { get; set; }
+        public bool Strikeout { get; set; }
+        public bool Underline { get; set; }
+        public System.Drawing.Color Color { get; set; } = System.Drawing.Color.Black;
     }
 
     public class CellStyle
     {
         public bool Locked { get; set; } = true;
         public string NumberFormat { get; set; } = "General";
+        public ExcelFont Font { get; } = new ExcelFont();
+        /// <summary>The solid fill of the cell; Empty when it has none.</summary>
+        public System.Drawing.Color FillColor { get; set; } = System.Drawing.Color.Empty;
+        public HorizontalAlignmentStyle HorizontalAlignment { get; set; }
+        public VerticalAlignmentStyle VerticalAlignment { get; set; } = VerticalAlignmentStyle.Bottom;
+
+        public void CopyFrom(CellStyle other)
+        {
+            Locked = other.Locked;
+            NumberFormat = other.NumberFormat;
+            Font.Name = other.Font.Name; Font.Size = other.Font.Size; Font.Bold = other.Font.Bold; Font.Italic = other.Font.Italic;
+            Font.Strikeout = other.Font.Strikeout; Font.Underline = other.Font.Underline; Font.Color = other.Font.Color;
+            FillColor = other.FillColor;
+            HorizontalAlignment = other.HorizontalAlignment;
+            VerticalAlignment = other.VerticalAlignment;
+        }
     }
 
     public class ExcelCell
@@ -213,6 +281,14 @@ namespace GemBox.Spreadsheet
         {
             get => mValue;
             set => mValue = value;
+        }
+
+        /// <summary>The value as the cell's number format shows it.</summary>
+        public string GetFormattedValue()
+        {
+            if (mValue is IFormattable f && Style.NumberFormat != "General")
+                return f.ToString(Style.NumberFormat, System.Globalization.CultureInfo.CurrentCulture);
+            return mValue?.ToString() ?? string.Empty;
         }
 
         public CellValueType ValueType
@@ -300,6 +376,7 @@ namespace GemBox.Spreadsheet
         }
 
         public CellRangeEnumerator GetReadEnumerator() => new CellRangeEnumerator(this);
+        public CellRange GetSubrangeAbsolute(int firstRow, int firstColumn, int lastRow, int lastColumn) => new CellRange(mSheet, firstRow, firstColumn, lastRow, lastColumn);
 
         internal CellRange Inner(int top, int bottom) => new CellRange(mSheet, FirstRowIndex + top, FirstColumnIndex, LastRowIndex - bottom, LastColumnIndex);
 

@@ -60,14 +60,14 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
             // hang around until the message form terminate event is set, then set the thread's terminate event
             RaltaRix.Diagnostics.Diagnostic.TraceVerbose(RaltaRix.Diagnostics.TraceCategory.CITRIX_CONNECTOR, Name + ": Waiting on terminated event to be set...");
 
-            bool eventSet = TerminatedEvent.WaitOne(this.StopTimeout, true);
+            bool eventSet = TerminatedEvent.WaitOne(mStopTimeout, true);
             if (eventSet)
             {
                 RaltaRix.Diagnostics.Diagnostic.TraceVerbose(RaltaRix.Diagnostics.TraceCategory.CITRIX_CONNECTOR, Name + ": Event was set in time");
             }
             else
             {
-                RaltaRix.Diagnostics.Diagnostic.TraceWarning(RaltaRix.Diagnostics.TraceCategory.CITRIX_CONNECTOR, $"{Name}: Citrix form did not close within {this.StopTimeout} ms");
+                RaltaRix.Diagnostics.Diagnostic.TraceWarning(RaltaRix.Diagnostics.TraceCategory.CITRIX_CONNECTOR, $"{Name}: Citrix form did not close within {mStopTimeout} ms");
             }
 
             // just to make sure....
