@@ -943,7 +943,7 @@ namespace RaltaRix.Office
                 //
                 // A new Excel instance opens or creates the workbook; otherwise bind to an opened workbook.
                 //
-                if (InstanceBehavior == InstanceBehavior.NewInstance)
+                if (InstanceBehavior == OfficeInstanceBehavior.New)
                 {
                     bool fileExists = !(mWorkbookFileName.IsEmpty) && File.Exists(mWorkbookFileName.FilePath);
                     if (!fileExists &&

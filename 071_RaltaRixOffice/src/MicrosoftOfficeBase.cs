@@ -348,7 +348,7 @@ namespace RaltaRix.Office
 		{
             get 
             {
-				return string.Join(", ", this.mOfficeSupportedVersions);
+				return string.Join<Version>(", ", this.mOfficeSupportedVersions);
 			}
 		}
 

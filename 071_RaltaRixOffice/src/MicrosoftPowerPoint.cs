@@ -589,7 +589,7 @@ namespace RaltaRix.Office
 
             EnsureOffice();
 
-            if (this.InstanceBehavior == InstanceBehavior.CreateNew)
+            if (this.InstanceBehavior == OfficeInstanceBehavior.New)
             {
                 bool bFileExists = !mPresentationFileName.IsEmpty && File.Exists(mPresentationFileName.FilePath);
                 if (!bFileExists && Mode == OfficeFileMode.Open)

@@ -20,7 +20,7 @@ namespace Microsoft.Office.Interop.Excel
         int Hwnd { get; }
         double Left { get; set; }
         void Quit();
-        Range Range { get; }
+        RangeIndexer Range { get; }
         object Run(string p0, object p1, object p2, object p3, object p4, object p5, object p6, object p7, object p8, object p9, object p10, object p11, object p12, object p13, object p14, object p15, object p16, object p17, object p18, object p19, object p20, object p21, object p22, object p23, object p24, object p25, object p26, object p27, object p28, object p29, object p30);
         bool ScreenUpdating { get; set; }
         double Top { get; set; }
@@ -44,7 +44,7 @@ namespace Microsoft.Office.Interop.Excel
     public interface Workbooks : IEnumerable
     {
         _Workbook Add(XlSheetType p0);
-        object Count { get; }
+        int Count { get; }
         _Workbook Open(object p0, object p1, object p2, object p3, object p4, object p5, object p6, object p7, object p8, object p9, object p10, object p11, object p12, object p13, object p14);
     }
 
@@ -66,12 +66,12 @@ namespace Microsoft.Office.Interop.Excel
 
     public interface Workbook : _Workbook
     {
-        object FullName { get; }
     }
 
     public interface Sheets : IEnumerable
     {
-        object Count { get; }
+        int Count { get; }
+        object this[object Index] { get; }
         object Add(_Worksheet p0, object p1, int p2, object p3);
         object Add(_Worksheet p0, object p1, object p2, object p3);
         object Add(object p0, _Worksheet p1, int p2, object p3);
@@ -85,7 +85,7 @@ namespace Microsoft.Office.Interop.Excel
         Range Cells { get; }
         void Delete();
         string Name { get; set; }
-        Range Range { get; }
+        RangeIndexer Range { get; }
         Range Rows { get; }
         Range UsedRange { get; }
         XlSheetVisibility Visible { get; set; }
@@ -107,22 +107,22 @@ namespace Microsoft.Office.Interop.Excel
         void Copy(object p0);
         void Delete(XlDeleteShiftDirection p0);
         Range EntireColumn { get; }
-        object Font { get; }
+        Font Font { get; }
         object FormulaLocal { get; }
-        object get_Address(bool p0, bool p1, XlReferenceStyle p2, bool p3, object p4);
+        string get_Address(bool p0, bool p1, XlReferenceStyle p2, bool p3, object p4);
         object HasFormula { get; }
         void Insert(XlInsertShiftDirection p0, XlInsertFormatOrigin p1);
-        object Interior { get; }
+        Interior Interior { get; }
         void PasteSpecial(XlPasteType p0, XlPasteSpecialOperation p1, object p2, object p3);
         double RowHeight { get; set; }
         Range Rows { get; }
         void Sort(Range p0, XlSortOrder p1, Range p2, object p3, XlSortOrder p4, Range p5, XlSortOrder p6, XlYesNoGuess p7, object p8, bool p9, XlSortOrientation p10, XlSortMethod p11, XlSortDataOption p12, XlSortDataOption p13, XlSortDataOption p14);
         Range SpecialCells(XlCellType p0, XlSpecialCellsValue p1);
         object Text { get; }
-        object Value { get; }
+        RangeValue Value { get; }
         object Value2 { get; }
         Worksheet Worksheet { get; }
-        object Column { get; }
+        int Column { get; }
         int Row { get; }
         int Count { get; }
         bool Hidden { get; set; }
@@ -137,7 +137,33 @@ namespace Microsoft.Office.Interop.Excel
 
     public interface Windows : IEnumerable
     {
-        object Count { get; }
+        int Count { get; }
+        Window this[object Index] { get; }
+    }
+
+    /// <summary>The indexed property Range[Cell1, Cell2] (get_Range) of the application and of a worksheet.</summary>
+    public interface RangeIndexer
+    {
+        Range this[object Cell1, object Cell2] { get; }
+    }
+
+    /// <summary>The indexed property Value[RangeValueDataType] (get_Value/set_Value) of a range.</summary>
+    public interface RangeValue
+    {
+        object this[object RangeValueDataType] { get; set; }
+    }
+
+    public interface Font
+    {
+        object Name { get; set; }
+        object Size { get; set; }
+        object Bold { get; set; }
+        object Color { get; set; }
+    }
+
+    public interface Interior
+    {
+        object Color { get; set; }
     }
 
     public interface ChartObject
@@ -147,6 +173,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public interface ChartObjects
     {
+        object Item(object Index);
     }
 
 }

@@ -28,7 +28,7 @@ namespace Microsoft.Office.Interop.Excel
         public virtual int Hwnd { get => throw NoInstance(); }
         public virtual double Left { get => throw NoInstance(); set => throw NoInstance(); }
         public virtual void Quit() => throw NoInstance();
-        public virtual Range Range { get => throw NoInstance(); }
+        public virtual RangeIndexer Range { get => throw NoInstance(); }
         public virtual object Run(string p0, object p1, object p2, object p3, object p4, object p5, object p6, object p7, object p8, object p9, object p10, object p11, object p12, object p13, object p14, object p15, object p16, object p17, object p18, object p19, object p20, object p21, object p22, object p23, object p24, object p25, object p26, object p27, object p28, object p29, object p30) => throw NoInstance();
         public virtual bool ScreenUpdating { get => throw NoInstance(); set => throw NoInstance(); }
         public virtual double Top { get => throw NoInstance(); set => throw NoInstance(); }

@@ -29,12 +29,20 @@ namespace Microsoft.Office.Interop.Outlook
         object GetItemFromID(string p0, object p1);
         void Logon(object p0, string p1, object p2, object p3);
         MAPIFolder GetDefaultFolder(OlDefaultFolders p0);
+        Folders Folders { get; }
     }
 
     public interface MAPIFolder
     {
         void Display();
         Items Items { get; }
+        string Name { get; }
+        Folders Folders { get; }
+    }
+
+    public interface Folders : IEnumerable
+    {
+        int Count { get; }
     }
 
     public interface Items : IEnumerable
@@ -46,7 +54,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _MailItem
     {
         Application Application { get; }
-        object Attachments { get; }
+        Attachments Attachments { get; }
         string BCC { get; set; }
         string Body { get; set; }
         OlBodyFormat BodyFormat { get; set; }
@@ -89,7 +97,7 @@ namespace Microsoft.Office.Interop.Outlook
         bool Sent { get; }
         System.DateTime SentOn { get; }
         string SentOnBehalfOfName { get; set; }
-        object Session { get; }
+        NameSpace Session { get; }
         void ShowCategoriesDialog();
         string Subject { get; set; }
         string To { get; set; }
@@ -145,7 +153,7 @@ namespace Microsoft.Office.Interop.Outlook
         string SchedulePlusPriority { get; set; }
         void Send();
         OlSensitivity Sensitivity { get; set; }
-        object Session { get; }
+        NameSpace Session { get; }
         void ShowCategoriesDialog();
         bool SkipRecurrence();
         System.DateTime StartDate { get; set; }
@@ -161,7 +169,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface TaskItem : _TaskItem, ItemEvents_10_Event
     {
-        object StartDate { get; }
     }
 
     public interface _NoteItem
@@ -181,7 +188,7 @@ namespace Microsoft.Office.Interop.Outlook
         void PrintOut();
         void Save();
         bool Saved { get; }
-        object Session { get; }
+        NameSpace Session { get; }
         string Subject { get; }
         int Top { get; set; }
         int Width { get; set; }
@@ -240,7 +247,7 @@ namespace Microsoft.Office.Interop.Outlook
         string Email3DisplayName { get; set; }
         string FileAs { get; set; }
         string FirstName { get; set; }
-        object ForwardAsVcard();
+        MailItem ForwardAsVcard();
         string FullName { get; set; }
         string FullNameAndCompany { get; }
         OlGender Gender { get; set; }
@@ -305,7 +312,7 @@ namespace Microsoft.Office.Interop.Outlook
         bool Saved { get; }
         OlMailingAddress SelectedMailingAddress { get; set; }
         OlSensitivity Sensitivity { get; set; }
-        object Session { get; }
+        NameSpace Session { get; }
         void ShowCategoriesDialog();
         string Spouse { get; set; }
         string Subject { get; set; }
@@ -335,7 +342,7 @@ namespace Microsoft.Office.Interop.Outlook
         OlDownloadState DownloadState { get; }
         int Duration { get; set; }
         System.DateTime End { get; set; }
-        object ForwardAsVcal();
+        MailItem ForwardAsVcal();
         RecurrencePattern GetRecurrencePattern();
         OlImportance Importance { get; set; }
         bool IsConflict { get; }
@@ -362,7 +369,7 @@ namespace Microsoft.Office.Interop.Outlook
         bool Saved { get; }
         void Send();
         OlSensitivity Sensitivity { get; set; }
-        object Session { get; }
+        NameSpace Session { get; }
         void ShowCategoriesDialog();
         System.DateTime Start { get; set; }
         string Subject { get; set; }
@@ -388,6 +395,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Attachments : IEnumerable
     {
+        Attachment Add(object Source, object Type, object Position, object DisplayName);
     }
 
     public interface Recipients : IEnumerable

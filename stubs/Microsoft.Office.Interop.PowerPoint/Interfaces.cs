@@ -34,7 +34,7 @@ namespace Microsoft.Office.Interop.PowerPoint
     public interface Presentations : IEnumerable
     {
         _Presentation Add(object p0);
-        object Count { get; }
+        int Count { get; }
         _Presentation Open(object p0, object p1, object p2, object p3);
     }
 
@@ -43,7 +43,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         _Application Application { get; }
         void ApplyTheme(string p0);
         void Close();
-        object FullName { get; }
+        string FullName { get; }
+        Slides Slides { get; }
         void Save();
         void SaveAs(object p0, PpSaveAsFileType p1, object p2);
         void SaveAs(string p0, PpSaveAsFileType p1, object p2);
@@ -52,9 +53,8 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public interface Presentation : _Presentation
     {
-        object Slides { get; }
-        object SlideShowSettings { get; }
-        object SlideShowWindow { get; }
+        SlideShowSettings SlideShowSettings { get; }
+        SlideShowWindow SlideShowWindow { get; }
     }
 
     public interface Slides : IEnumerable
@@ -72,7 +72,7 @@ namespace Microsoft.Office.Interop.PowerPoint
     public interface Slide : _Slide
     {
         Shapes Shapes { get; }
-        object SlideShowTransition { get; }
+        SlideShowTransition SlideShowTransition { get; }
         void Copy();
         void Cut();
         void Delete();
@@ -88,6 +88,52 @@ namespace Microsoft.Office.Interop.PowerPoint
         void AddPicture(string p0, object p1, object p2, object p3, object p4, object p5, object p6);
         int Count { get; }
         ShapeRange Paste();
+        Shape this[object Index] { get; }
+    }
+
+    public interface Shape
+    {
+        Microsoft.Office.Core.MsoTriState HasTextFrame { get; }
+        TextFrame TextFrame { get; }
+        float Left { get; set; }
+        float Top { get; set; }
+        float Width { get; set; }
+        float Height { get; set; }
+    }
+
+    public interface TextFrame
+    {
+        TextRange TextRange { get; }
+    }
+
+    public interface TextRange
+    {
+        string Text { get; set; }
+        Font Font { get; }
+    }
+
+    public interface Font
+    {
+        string Name { get; set; }
+        float Size { get; set; }
+        ColorFormat Color { get; }
+        Microsoft.Office.Core.MsoTriState Bold { get; set; }
+        Microsoft.Office.Core.MsoTriState Italic { get; set; }
+        Microsoft.Office.Core.MsoTriState Underline { get; set; }
+    }
+
+    public interface ColorFormat
+    {
+        int RGB { get; set; }
+    }
+
+    public interface SlideShowTransition
+    {
+        PpEntryEffect EntryEffect { get; set; }
+        PpTransitionSpeed Speed { get; set; }
+        float AdvanceTime { get; set; }
+        Microsoft.Office.Core.MsoTriState AdvanceOnTime { get; set; }
+        Microsoft.Office.Core.MsoTriState AdvanceOnClick { get; set; }
     }
 
     public interface ShapeRange : IEnumerable
@@ -104,6 +150,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public interface SlideShowWindow
     {
+        SlideShowView View { get; }
     }
 
     public interface DocumentWindow
@@ -120,10 +167,15 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public interface SlideShowSettings
     {
+        PpSlideShowRangeType RangeType { get; set; }
+        int StartingSlide { get; set; }
+        int EndingSlide { get; set; }
+        SlideShowWindow Run();
     }
 
     public interface SlideShowView
     {
+        void Exit();
     }
 
 }
