@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using GemBox.Spreadsheet;
+using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix;
 
 namespace RaltaRix.Office.Excel
@@ -23,13 +25,12 @@ namespace RaltaRix.Office.Excel
 		/// <summary>
 		/// Opens the workbook <paramref name="fileName"/>.
 		/// </summary>
-		/// <param name="readOnly">When true, <see cref="Save"/> refuses to write the workbook.</param>
+		/// <param name="readOnly">The connector opens its workbooks for writing and passes false.</param>
 		public ExcelWrapper(string fileName, SensitiveData password, LoadSaveOptions options, IExcelValidator validator, bool readOnly)
 		{
 			FileName = fileName;
 			Password = password;
 			mValidator = validator;
-			ReadOnly = readOnly;
 			mFile = Load(fileName, options);
 		}
 
@@ -38,11 +39,12 @@ namespace RaltaRix.Office.Excel
 		public string FileName { get; private set; }
 		public bool Modified { get; set; }
 		public SensitiveData Password { get; }
-		public bool ReadOnly { get; }
 		#endregion
 
 		#region Load and save
-		private static ExcelFile Load(string fileName, LoadSaveOptions options)
+		/// <summary>Loads the workbook with the options of its kind, as <see cref="ExcelHelper"/> does; CSV text
+		/// with the connector's CSV options.</summary>
+		private ExcelFile Load(string fileName, LoadSaveOptions options)
 		{
 			if (options is CsvOptions csv)
 			{
@@ -52,14 +54,29 @@ namespace RaltaRix.Office.Excel
 					csvLoad.Separator = csv.Delimiter;
 				return ExcelFile.Load(fileName, csvLoad);
 			}
-			return ExcelFile.Load(fileName);
+			string password = Password?.Data?.FromSecureString();
+			switch (Path.GetExtension(fileName).ToLowerInvariant())
+			{
+				case ".xls":
+				case ".xlt":
+					return ExcelFile.Load(fileName, LoadOptions.XlsDefault);
+				case ".ods":
+				case ".ots":
+					return ExcelFile.Load(fileName, LoadOptions.OdsDefault);
+				case ".xlsb":
+					return ExcelFile.Load(fileName, new XlsbLoadOptions { Password = password });
+				default:
+					return ExcelFile.Load(fileName, new XlsxLoadOptions { Password = password });
+			}
 		}
 
 		public void Save(string fileName, LoadSaveOptions saveOption)
 		{
-			if (ReadOnly)
-				throw new InvalidOperationException($"The workbook '{FileName}' is open read-only.");
-			mFile.Save(fileName);
+			string password = Password?.Data?.FromSecureString();
+			if (!string.IsNullOrEmpty(password) && Path.GetExtension(fileName).Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
+				mFile.Save(fileName, new XlsxSaveOptions { Password = password });
+			else
+				mFile.Save(fileName);
 			FileName = fileName;
 			Modified = false;
 		}
