@@ -21,7 +21,7 @@ namespace Torrovio.Applications
             if (string.IsNullOrEmpty(text))
                 throw new ArgumentNullException(nameof(text));
 
-            TextMatchMode mode = style;
+            TextMatchMode mode = (TextMatchMode)style;
 
             if (!Enum.IsDefined(typeof(TextMatchMode), mode))
             {
@@ -37,7 +37,7 @@ namespace Torrovio.Applications
             if (string.IsNullOrEmpty(text))
                 throw new ArgumentNullException(nameof(text));
 
-            TextMatchMode mode = style;
+            TextMatchMode mode = (TextMatchMode)style;
 
             if (!Enum.IsDefined(typeof(TextMatchMode), mode))
             {

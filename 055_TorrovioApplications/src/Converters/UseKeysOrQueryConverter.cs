@@ -32,7 +32,7 @@ namespace Torrovio.Applications.Converters
 
                 // Filter the options
                 var enumValues = preValues.Cast<object>()
-                    .Where(enumObj => enumObj is UseKeysOrQuery useKeysOrQueryObj && useKeysOrQueryObj != UseKeysOrQuery.Query)
+                    .Where(enumObj => enumObj is UseKeysOrQuery useKeysOrQueryObj && useKeysOrQueryObj != UseKeysOrQuery.UseQuery)
                     .ToList();
 
                 mFilteredValues = new StandardValuesCollection(enumValues);

@@ -1,7 +1,6 @@
 using System;
 using RaltaRix.Adapters;
 using RaltaRix.Design;
-using RaltaRix.Policies;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;

@@ -77,7 +77,7 @@ namespace Torrovio.Applications.Design.Services
                 }
                 else
                 {
-                    this.mLogger.LogDebug<MatchRulesModelLoaderService>(StudioLoggerConsts.DESIGNER, ExceptionHelper.GetRealException(ex), "Error getting control IsMatch");
+                    this.mLogger.LogDebug<MatchRulesModelLoaderService>(StudioLoggerConsts.DESIGNER, global::RaltaRix.Utils.Extensions.ExceptionExtension.GetRealException(ex), "Error getting control IsMatch");
                 }
             }
 

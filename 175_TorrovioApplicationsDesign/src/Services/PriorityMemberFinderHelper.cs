@@ -9,5 +9,11 @@ namespace Torrovio.Applications.Design.Services
         public PriorityMemberFinderHelper()
         {
         }
+
+        // The conditions are read from the controls of an application.
+        public bool IsValidControl(System.ComponentModel.IComponent control)
+        {
+            return control is global::RaltaRix.Adapters.IMatchControl;
+        }
     }
 }

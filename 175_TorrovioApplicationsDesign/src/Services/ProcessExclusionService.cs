@@ -5,7 +5,6 @@ using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
 using Torrovio.Applications.Design.Models;
 using Torrovio.Applications.Design.Services;
-using Torrovio.Core.Logging;
 using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services
@@ -56,7 +55,7 @@ namespace Torrovio.Applications.Design.Services
             
             switch (request.Mode)
             {
-                case ProcessExclusionMode.ByName:
+                case ExcludeProcessMode.Name:
                     excluded.ExcludeProcessByName(request.Process);
                     break;
                 default:

@@ -88,7 +88,7 @@ namespace Torrovio.Applications.Design.Services
 
             if (!mWindowHelperService.GetExeAndCmdLine(hWnd, out exePath, out cmdLine, out processId))
             {
-                Diagnostic.TraceError($"{methodName}: Unable to retrieve exe and command line from window handle {hWnd.ToInt64():X8}");
+                Diagnostic.TraceError($"{methodName}: Unable to retrieve exe and command line from window handle {(long)hWnd:X8}");
             }
             else
             {

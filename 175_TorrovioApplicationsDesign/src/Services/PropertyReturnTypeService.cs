@@ -15,7 +15,7 @@ namespace Torrovio.Applications.Design.Services
         private readonly Dictionary<PropertyReturnType, Type> mReturnTypeDictionary = new Dictionary<PropertyReturnType, Type>()
         {
             { PropertyReturnType.String, typeof(string) },
-            { PropertyReturnType.Integer, typeof(int) }
+            { PropertyReturnType.Number, typeof(int) }
         };
 
         /// <inheritdoc/>

@@ -10,6 +10,7 @@ using Torrovio.Design;
 using Torrovio.Design.Models;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
+using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
@@ -38,7 +39,7 @@ public class QueryModelLoaderService : IQueryModelLoaderService, IRuntimeQueryMo
 
     public QueryModel GetModel(MatchControl control)
     {
-        ArgumentNullException.ThrowIfNull(control);
+        if (control == null) throw new ArgumentNullException(nameof(control));
         if (string.IsNullOrWhiteSpace(control.QuerySourceJson))
         {
             return new QueryModel();
@@ -57,8 +58,8 @@ public class QueryModelLoaderService : IQueryModelLoaderService, IRuntimeQueryMo
 
     public void SaveModel(MatchControl control, QueryModel model)
     {
-        ArgumentNullException.ThrowIfNull(control);
-        ArgumentNullException.ThrowIfNull(model);
+        if (control == null) throw new ArgumentNullException(nameof(control));
+        if (model == null) throw new ArgumentNullException(nameof(model));
        
         var json = mSerializerService.Serialize(model);
         if (json == control.QuerySourceJson)

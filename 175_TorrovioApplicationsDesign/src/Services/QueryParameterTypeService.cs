@@ -1,4 +1,5 @@
 using Torrovio.Design.Models;
+using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
@@ -7,8 +8,8 @@ public class QueryParameterTypeService : IQueryParameterTypeService
 {
     private readonly Dictionary<QueryParameterType, Type> mQueryParameterTypeDictionary = new()
     {
-        {QueryParameterType.Text, typeof(string)},
-        {QueryParameterType.Secured, typeof(SensitiveData)},
+        {QueryParameterType.String, typeof(string)},
+        {QueryParameterType.SensitiveData, typeof(SensitiveData)},
     };
 
     public Type? GetParameterType(QueryParameterType queryParameterType)

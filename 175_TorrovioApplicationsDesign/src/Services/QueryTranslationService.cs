@@ -2,6 +2,7 @@ using Torrovio.Applications.Design.Models;
 using Torrovio.Design.CompareOperators;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
+using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
@@ -24,7 +25,7 @@ public class QueryTranslationService : IQueryTranslationService
 
     public string? GetConvertedCode(QueryModel queryModel)
     {
-        ArgumentNullException.ThrowIfNull(queryModel);
+        if (queryModel == null) throw new ArgumentNullException(nameof(queryModel));
 
         if (!queryModel.Conditions.Any())
         {
@@ -42,7 +43,7 @@ public class QueryTranslationService : IQueryTranslationService
             var @operator = mCompareOperatorProvider.GetOperator(condition.Relationship);
             
             var operand1 = $"{controlModel.SimpleSubControlName}.{condition.PropertyType}";
-            var operand2 = condition.ValueSource == ValueSource.Property ?
+            var operand2 = condition.ValueSource == ValueSource.Parameter ?
                 $"@{condition.Value}" :
                 condition.Value;
 

@@ -2,6 +2,7 @@ using RaltaRix.Design;
 using Torrovio.Design.Services;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
+using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
@@ -31,7 +32,7 @@ public class ResourceFactoryBridgeService : IResourceFactoryBridgeService
         return designComponentResourcesBridge;
     }
 
-    private IResourceManager GetResourceManager(IDesignComponent designComponent, string name, bool createIfMissing)
+    private Torrovio.Design.Services.IResourceManager GetResourceManager(IDesignComponent designComponent, string name, bool createIfMissing)
     {
         var fileInformation = mWorkspaceIndexService.GetFileById(designComponent.Id.ToString());
         return mResourceFactory.CreateResources(fileInformation.Path, name, createIfMissing, false);

@@ -1,5 +1,6 @@
 using System.Reflection;
 using RaltaRix.Adapters;
+using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 

@@ -109,7 +109,7 @@ public class TargetModelLoaderService : ITargetModelLoaderService
                 var value = propertyDescriptorCollection[attr.PropertyName].GetValue(target) ?? string.Empty;
                 if (value is nint intPtr)
                 {
-                    value = intPtr.ToInt32();
+                    value = checked((int)intPtr);
                 }
 
                 if (attr.FormatSpecifier != null && attr.FormatSpecifier.Trim() != string.Empty)

@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using RaltaRix.Adapters.Windows;
+using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 

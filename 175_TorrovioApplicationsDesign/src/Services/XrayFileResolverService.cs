@@ -386,7 +386,7 @@ namespace Torrovio.Applications.Design.Services
 
                     bool isWebApp = false;
 
-                    if (owningComponent is DesignComponentTypeInfo && mComponentInfoService.IsDesignComponentKind(owningComponent, DesignComponentKind.Adapter, DesignComponentSubKind.Session)) // UWA
+                    if (owningComponent is DesignComponentTypeInfo && mComponentInfoService.IsDesignComponentKind(owningComponent, DesignComponentKind.Adapter, DesignComponentSubKind.WebAdapter)) // UWA
                     {
                         isWebApp = true;
                     }

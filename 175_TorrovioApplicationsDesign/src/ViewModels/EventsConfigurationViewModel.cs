@@ -146,7 +146,7 @@ namespace Torrovio.Applications.Design.ViewModels
 
         protected internal void CancelExecute(object obj)
         {
-            Result = new EventsConfigurationResult(System.Windows.Forms.DialogResult.Cancel);
+            Result = new EventsConfigurationResult(System.Windows.Forms.DialogResult.Cancel, null);
             CloseWindow = true;
         }
         protected internal void SubmitExecute(object obj)

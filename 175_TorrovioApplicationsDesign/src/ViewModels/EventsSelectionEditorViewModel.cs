@@ -240,7 +240,7 @@ namespace Torrovio.Applications.Design.ViewModels
         #region Methods
         protected internal void CancelExecute(object parameter)
         {
-            Result = new EventsSelectionResult(System.Windows.Forms.DialogResult.Cancel);
+            Result = new EventsSelectionResult(System.Windows.Forms.DialogResult.Cancel, null);
             CloseWindow = true;
         }
 
@@ -248,7 +248,7 @@ namespace Torrovio.Applications.Design.ViewModels
         {
             if (UseAdapterSettings)
             {
-                Result = new EventsSelectionResult(System.Windows.Forms.DialogResult.OK);
+                Result = new EventsSelectionResult(System.Windows.Forms.DialogResult.OK, null);
             }
             else
             {

@@ -19,7 +19,6 @@ using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.Design.ViewModels;
 using Torrovio.Shared;
-using Torrovio.Shared.Design;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Extensions;
 using RaltaRix;

@@ -22,7 +22,6 @@ using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Threading;
 using Torrovio.Design;
-using Torrovio.Design.Commands;
 using Torrovio.Design.Services;
 using Torrovio.Design.ViewModels;
 using Torrovio.RaltaRix;

@@ -58,5 +58,13 @@ namespace Torrovio.Core
         Listener,
         [Description("Page")]
         Page,
+        [Description("Functions")]
+        AdapterFunctions,
+        [Description("Scripts")]
+        AdapterScripts,
+        [Description("Flow action")]
+        FlowAction,
+        [Description("Branch")]
+        Branch,
     }
 }

@@ -4,7 +4,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.UI.Views
 {
-    [DesignerView(300, ".pApplication", KnownFileType.AdapterApplication, SupportsImport = true, IsContainer = true,
+    [DesignerView(300, ".pApplication", KnownFileType.Adapter, SupportsImport = true, IsContainer = true,
         ContainerSupportsAssets = true,
         ContainerSupportedFileTypes = new[] { KnownFileType.AdapterFunctions, KnownFileType.AdapterScripts })]
     [Service(typeof(AdapterDesignerView), ServiceType.View, SupportedContainers.Designer)]

@@ -1,4 +1,3 @@
-using Torrovio.Core.DesignerView;
 using Torrovio.Core.UI.Controls;
 using Torrovio.Core;
 using Torrovio.RaltaRix;
@@ -9,7 +8,7 @@ namespace Torrovio.Applications.Text.Design.UI.Views
     /// Interaction logic for TextAdapterDesignerView.xaml
     /// </summary>
     [Service(typeof(TextAdapterDesignerView), ServiceType.AssemblyService, SupportedContainers.TorrovioStudio)]
-    [DesignerView(350, ".pTextApplication", KnownFileType.TextApplication, SupportsImport = true, IsContainer = true, ContainerSupportsAssets = true, ContainerSupportedFileTypes = new[] { KnownFileType.FlowAction, KnownFileType.Branch })]
+    [DesignerView(350, ".pTextApplication", KnownFileType.TextAdapter, SupportsImport = true, IsContainer = true, ContainerSupportsAssets = true, ContainerSupportedFileTypes = new[] { KnownFileType.FlowAction, KnownFileType.Branch })]
     public partial class TextAdapterDesignerView : TorrovioUserControl
     {
         // Opened for .pTextApplication files as a container accepting assets, flow actions and
