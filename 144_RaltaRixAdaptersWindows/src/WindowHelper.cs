@@ -265,6 +265,58 @@ namespace RaltaRix.Adapters.Windows
             return !User.IsWindow(hwnd);
         }
 
+        /// <summary>
+        /// The window at the point (screen coordinates).
+        /// </summary>
+        public static IntPtr WindowFromPoint(Point point)
+        {
+            return RaltaRix.Utils.UserEx.WindowFromPoint(new POINT { x = point.X, y = point.Y });
+        }
+
+        /// <summary>
+        /// The root owner of the window: its top-level window, followed up the chain of owners.
+        /// </summary>
+        public static IntPtr GetOwningAncestor(IntPtr hwnd)
+        {
+            return GetAncestor(hwnd, GA_ROOTOWNER);
+        }
+
+        /// <summary>
+        /// The executable, command line and id of the process the window belongs to; false when the
+        /// window has no process or the process is not found.
+        /// </summary>
+        public static bool GetExeAndCmdLine(IntPtr hwnd, out string exePath, out string commandLine, out int processId)
+        {
+            exePath = null;
+            commandLine = null;
+            processId = GetProcessIdByHandle(hwnd);
+            if (processId == 0)
+                return false;
+
+            try
+            {
+                using (var searcher = new System.Management.ManagementObjectSearcher($"SELECT ExecutablePath, CommandLine FROM Win32_Process WHERE ProcessId = {processId}"))
+                using (System.Management.ManagementObjectCollection results = searcher.Get())
+                {
+                    foreach (System.Management.ManagementBaseObject process in results)
+                    {
+                        exePath = process["ExecutablePath"] as string;
+                        commandLine = process["CommandLine"] as string;
+                    }
+                }
+            }
+            catch (System.Management.ManagementException)
+            {
+                return false;
+            }
+            return exePath != null;
+        }
+
+        private const uint GA_ROOTOWNER = 3;
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetAncestor(IntPtr hWnd, uint gaFlags);
+
         [DllImport("user32.dll")]
         private static extern IntPtr GetWindow(IntPtr hWnd, int uCmd);
 

@@ -92,7 +92,7 @@ namespace Torrovio.Applications.Design.Editors
             IList<IComponent> components = new List<IComponent>();
             if (compInfoService.GetDesignComponentKind(designComponent.Id) == DesignComponentKind.Adapter)
             {
-                IEnumerable<MethodInfo> matchingMethods = memberService.GetMethods(designComponent, MemberFlags.Public | MemberFlags.Instance)
+                IEnumerable<MethodInfo> matchingMethods = memberService.GetMethods(designComponent, MemberFlags.None)
                                                         .Where(m => m.ReturnType == typeof(bool) && !m.GetParameters().Any(p => p.IsIn));
                 // Both sequences are deferred. The method filter is re-run for every scoped
                 // automation id that Contains checks.

@@ -223,7 +223,7 @@ namespace Torrovio.Applications.Design.ViewModels
                 dictionary.Add(item.Name, new List<Attribute> { displayAttribute });
             }
 
-            return mMethodDescriptorFactory.GetDescriptor(methodInfo, typeAttributes: dictionary);
+            return mMethodDescriptorFactory.GetDescriptor(methodInfo, false, false, dictionary);
 
         }
     }

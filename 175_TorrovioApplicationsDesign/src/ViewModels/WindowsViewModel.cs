@@ -206,7 +206,7 @@ namespace Torrovio.Applications.Design.ViewModels
             set
             {
                 mIsStandardView = value;
-                PropertyGridView = (IsStandardView) ? PropertyGridViewType.Standard : PropertyGridViewType.Virtual;
+                PropertyGridView = (IsStandardView) ? PropertyGridViewType.Standard : PropertyGridViewType.Advanced;
                 RaisePropertyChanged(nameof(IsStandardView));
             }
         }
