@@ -24,7 +24,6 @@ using Torrovio.Studio.Shared.Extensions;
 using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Design;
-using RaltaRix.Utils.Extensions;
 
 namespace Torrovio.Applications.Design.ViewModels
 {
@@ -238,7 +237,7 @@ namespace Torrovio.Applications.Design.ViewModels
 	        {
 		        switch (metric.DisplayType)
 		        {
-			        case MetricDisplayValueType.InMemory:
+			        case MetricDisplayValueType.ShortValue:
 				        var individualMetric = new MetricModel
 				        {
 					        Name = metric.DisplayName, Description = metric.DetailedDescription, Calculator = metric,
@@ -246,13 +245,13 @@ namespace Torrovio.Applications.Design.ViewModels
 				        };
 				        IndividualMetricModels.Add(individualMetric);
 				        break;
-			        case MetricDisplayValueType.XrayFile:
-			        case MetricDisplayValueType.XrayFileQuery:
+			        case MetricDisplayValueType.List:
+			        case MetricDisplayValueType.NumberedList:
 				        var listMetric = new ListMetricModel
 				        {
 					        Title = metric.DisplayName,
 					        Description = metric.DetailedDescription,
-					        IsNumberedList = metric.DisplayType == MetricDisplayValueType.XrayFileQuery,
+					        IsNumberedList = metric.DisplayType == MetricDisplayValueType.NumberedList,
 					        IsXrayVisionFiles = metric.DisplayName == "X-ray Vision files",
 					        Calculator = metric,
 					        IsVisible = true
@@ -346,7 +345,7 @@ namespace Torrovio.Applications.Design.ViewModels
                         listMetricModel.InnerListTitle = metricContainer.CurrentValue.InnerListTitle;
                     }
 
-                    listMetricModel.IsNumberedList = metricContainer.CurrentValue.DisplayType == MetricDisplayValueType.XrayFileQuery;
+                    listMetricModel.IsNumberedList = metricContainer.CurrentValue.DisplayType == MetricDisplayValueType.NumberedList;
 
                     IEnumerable<MetricModel> metrics = value is IEnumerable<string> strings
                         ? strings.Select(m => new MetricModel { Value = m })
@@ -426,7 +425,7 @@ namespace Torrovio.Applications.Design.ViewModels
             var componentId = mComponentInfoService.GetUniqueId(SelectedComponent);
             DateModified = "Data updated on: " + mXrayFileResolverService.GetXrayDbModifiedDate(componentId);
             RunId = ApplicationMetricManager.ComputeMetrics(componentId, componentType, techType);
-            if (techType == TechType.Unknown)
+            if (techType == TechType.None)
             {
                 HideAllMetrics();
             }

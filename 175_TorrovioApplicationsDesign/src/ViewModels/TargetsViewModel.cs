@@ -712,7 +712,7 @@ public class TargetsViewModel : DesignComponentChildViewModel
         PropertyDescriptor propertyDescriptor = TypeDescriptor.GetProperties(control)["MatchRules"];
         ComponentChangeService.OnComponentChanging(control, propertyDescriptor);
         control.MatchRules.Remove(matchRule);
-        if (matchRule is Virtual.VirtualMatchRules.TorrovioIdMatchRule)
+        if (matchRule is global::RaltaRix.Adapters.Virtual.VirtualMatchRules.TorrovioIdMatchRule)
         {
           control.IsMatchedWithTorrovioID = false;
         }
@@ -764,7 +764,7 @@ public class TargetsViewModel : DesignComponentChildViewModel
           (matchControl as ICloneableControl)?.DetachTargetsFromClones();
         }
 
-        if (matchControl.IsCreated && matchControl.UseKeysOrQuery != UseKeysOrQuery.UseBoth)
+        if (matchControl.IsCreated) // UseKeysOrQuery has no UseBoth here: a created control is always detached
         {
           matchControl.Detach();
         }
