@@ -155,7 +155,7 @@ public class TextMatchRuleEditorViewModel : ModelBindableBase, IDialogResultProv
     /// <summary>
     /// flag to handle escape button visible when mode is regex only
     /// </summary>
-    public bool IsRegexMode => mData?.Mode == TextMatchMode.IsRegularExpressionMatch;
+    public bool IsRegexMode => mData?.Mode == TextMatchMode.Regex;
 
     /// <summary>
     /// return required property
@@ -250,13 +250,13 @@ public class TextMatchRuleEditorViewModel : ModelBindableBase, IDialogResultProv
     {
         try
         {
-            if (mData.Mode is TextMatchMode.IsRegularExpressionMatch or TextMatchMode.ToBeRegularExpressionMatch)
+            if (mData.Mode is TextMatchMode.Regex or TextMatchMode.IsNotRegex)
             {
-                TextMatchHelper.CompileRegex(this.mData.Text,this.mData.IgnoreCase, validate: true);
+                TextMatchHelper.CompileRegex(this.mData.Text,this.mData.IgnoreCase, throwException: true);
             }
-            else if (mData.Mode is TextMatchMode.IsWildcardMatch or TextMatchMode.ToBeWildcardMatch)
+            else if (mData.Mode is TextMatchMode.Wildcard or TextMatchMode.IsNotWildcard)
             {
-                TextMatchHelper.CompileWildcard(this.mData.Text,this.mData.IgnoreCase, validate: true);
+                TextMatchHelper.CompileWildcard(this.mData.Text,this.mData.IgnoreCase, throwException: true);
             }
 
             return true;

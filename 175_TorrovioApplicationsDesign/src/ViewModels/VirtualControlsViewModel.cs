@@ -4,6 +4,7 @@ using Torrovio.RaltaRix;
 using Torrovio.Applications.Design.Models;
 using Torrovio.Applications.Design.Services;
 using Torrovio.Studio.Shared;
+using RaltaRix.Adapters.Virtual.Design.Tabs;
 
 namespace Torrovio.Applications.Design.ViewModels
 {
