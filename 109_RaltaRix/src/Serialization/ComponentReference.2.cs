@@ -15,7 +15,7 @@ namespace RaltaRix.Serialization
 
     #region EncryptionMethod
 
-    public enum EncryptionMethod : byte { None, Simple, Aes }
+    public enum EncryptionMethod : byte { None, Simple, Aes, DES }
 
     #endregion
 }

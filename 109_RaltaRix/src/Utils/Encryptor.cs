@@ -146,10 +146,10 @@ namespace RaltaRix.Utils
             return Encoding.Unicode.GetString(bdata);
         }
 
-        // AES with a key and IV drawn from the password and a random salt; the text is base64 of salt + cipher.
-        private static string AesEncrypt(string data, string password, bool encrypt)
+        // AES (or the given cipher) with a key and IV drawn from the password and a random salt; the text is base64 of salt + cipher.
+        private static string AesEncrypt(string data, string password, bool encrypt, SymmetricAlgorithm cipher = null)
         {
-            using (var aes = Aes.Create())
+            using (var aes = cipher ?? Aes.Create())
             {
                 byte[] bdata = encrypt ? Encoding.Unicode.GetBytes(data) : Convert.FromBase64String(data);
                 byte[] salt = new byte[16];
@@ -167,8 +167,8 @@ namespace RaltaRix.Utils
 
                 using (var key = new Rfc2898DeriveBytes(password ?? string.Empty, salt, 10000))
                 {
-                    aes.Key = key.GetBytes(32);
-                    aes.IV = key.GetBytes(16);
+                    aes.Key = key.GetBytes(aes.KeySize / 8);
+                    aes.IV = key.GetBytes(aes.BlockSize / 8);
                 }
 
                 if (encrypt)
@@ -215,6 +215,8 @@ namespace RaltaRix.Utils
                     return SimpleEncrypt(data, true);
                 case EncryptionMethod.Aes:
                     return AesEncrypt(data, password, true);
+                case EncryptionMethod.DES:
+                    return AesEncrypt(data, password, true, DES.Create());
                 default:
                     throw new ArgumentException(string.Format(INVALID_METHOD, method));
             }
@@ -267,6 +269,8 @@ namespace RaltaRix.Utils
                     return SimpleEncrypt(data, false);
                 case EncryptionMethod.Aes:
                     return AesEncrypt(data, password, false);
+                case EncryptionMethod.DES:
+                    return AesEncrypt(data, password, false, DES.Create());
                 default:
                     throw new ArgumentException(string.Format(INVALID_METHOD, method));
             }

@@ -58,5 +58,7 @@ namespace Torrovio.Core
         Listener,
         [Description("Page")]
         Page,
+        [Description("Asset")]
+        Asset,
     }
 }

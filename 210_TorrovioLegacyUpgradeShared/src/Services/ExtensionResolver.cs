@@ -1,4 +1,3 @@
-using Torrovio.LegacyUpgrade.Shared.Extensions;
 using Torrovio.RaltaRix;
 using System;
 

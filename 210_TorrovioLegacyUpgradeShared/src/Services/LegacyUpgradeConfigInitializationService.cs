@@ -37,7 +37,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Services
             }
 
             // No existing config file. Copy the default file to usable location.
-            bool copySucceeded = mFileService.CopyFile(fromPath: defaultUpgradeConfigPath, toPath: upgradeConfigPath);
+            bool copySucceeded = mFileService.CopyFile(sourcePath: defaultUpgradeConfigPath, destinationPath: upgradeConfigPath);
 
             if (!copySucceeded)
             {

@@ -26,7 +26,7 @@ public class LegacyUpgradeService : ILegacyUpgradeService
 
     public bool PerformUpgrade(out string upgradedProjectPath, out bool openProject)
     {
-        var solutionFile = mSelectionDialogService.GetFileName("Select 19.1 solution", filterExtensions: [".sln", ".ossln"]);
+        var solutionFile = mSelectionDialogService.GetFileName("Select 19.1 solution", null, extensions: [".sln", ".ossln"]);
 
         if (string.IsNullOrEmpty(solutionFile))
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Torrovio.LegacyUpgrade.Shared.Models;
+using Torrovio.LegacyUpgrade.Shared.Steps;
 using Torrovio.RaltaRix;
 using System.IO;
 using System.Windows;
@@ -82,7 +83,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Services
             projectFile = null;
 
             var initialLocation = Path.Combine(mConfigurationLocationService.GetApplicationLocation(), "TorrovioLegacyUpgradeConfig.json");
-            var finalLocation = Path.Combine(mConfigurationLocationService.GetUserLocation(), "TorrovioLegacyUpgradeConfig.json");
+            var finalLocation = Path.Combine(mConfigurationLocationService.GetUserLocation(ConfigurationLocation.Static), "TorrovioLegacyUpgradeConfig.json");
             if (!mFileService.FileExists(finalLocation))
             {
                 mFileService.CopyFile(initialLocation, finalLocation);

@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.IO;
 using System.Xml.Linq;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;

@@ -1,6 +1,7 @@
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using System.Reflection;
+using System.IO;
 using System.Text;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Design;

@@ -15,6 +15,7 @@ using Torrovio.LegacyUpgrade.Shared.Models;
 using Torrovio.LegacyUpgrade.Shared.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
+using IPersistenceService = Torrovio.Shared.IPersistenceService;
 using Torrovio.Tools.Services;
 
 namespace Torrovio.LegacyUpgrade.Shared.Steps;

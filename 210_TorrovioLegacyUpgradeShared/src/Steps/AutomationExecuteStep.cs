@@ -5,7 +5,6 @@ using Torrovio.LegacyUpgrade.Shared.Models;
 using Torrovio.LegacyUpgrade.Shared.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
-using Torrovio.Tools.Extensions;
 using Torrovio.Tools.Services;
 
 namespace Torrovio.LegacyUpgrade.Shared.Steps;

@@ -28,6 +28,14 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
 
 		protected void LogWarning<T>(string message) => Logger.LogWarning<T>("Upgrade", STEP_RUN_LOGGING_MARGIN + message);
 
+		protected void LogDebug(string message) => Logger.LogDebug("Upgrade", STEP_RUN_LOGGING_MARGIN + message);
+
+		protected void LogWarning(string message) => Logger.LogWarning("Upgrade", STEP_RUN_LOGGING_MARGIN + message);
+
+		protected void LogError(string message) => Logger.LogError("Upgrade", STEP_RUN_LOGGING_MARGIN + message);
+
+		protected void LogError(Exception exception, string message) => Logger.LogError("Upgrade", exception, STEP_RUN_LOGGING_MARGIN + message);
+
 		public abstract string Name { get; }
 
 		public abstract string RunDescription { get; }

@@ -23,6 +23,7 @@ using RaltaRix.Server;
 using RaltaRix.Services;
 using RaltaRix.Design;
 using Torrovio.Shared;
+using IPersistenceService = Torrovio.Shared.IPersistenceService;
 using Torrovio.Studio.Shared.Extensions;
 using Torrovio.Tools.Services;
 using System.Text.RegularExpressions;

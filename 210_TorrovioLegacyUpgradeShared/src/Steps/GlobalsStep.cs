@@ -14,6 +14,7 @@ using Torrovio.LegacyUpgrade.Shared.Services;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
+using IPersistenceService = Torrovio.Shared.IPersistenceService;
 using Torrovio.Tools.Services;
 using DesignCompXmlConsts = Torrovio.LegacyUpgrade.Shared.Services.DesignCompXmlConsts;
 
@@ -25,7 +26,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
     /// </summary>
     /// <seealso cref="Torrovio.LegacyUpgrade.Shared.Steps.BaseGlobalsStep" />
     [Service(typeof(IGlobalsStep))]
-    public class GlobalsStep : BaseGlobalsStep
+    public class GlobalsStep : BaseGlobalsStep, IGlobalsStep
     {
         private readonly IScriptFileInformationService mScriptFileInformationService;
 

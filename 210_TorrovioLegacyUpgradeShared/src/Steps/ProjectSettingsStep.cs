@@ -118,7 +118,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
             var success = true;
             if (!projectFiles.Any())
             {
-                string fileContent = mSerializerService.Serialize(Settings, SerializationType.Xml);
+                string fileContent = mSerializerService.Serialize(Settings, SerializationType.Formatted);
 
                 mPersistenceService.Save(projectFilePath, fileContent);
 
@@ -127,7 +127,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                 return StepResult.Success;
             }
 
-            var messageManifests = new MessageManifest();
+            var messageManifests = new Torrovio.Runtime.Core.MessageManifest.MessageManifest();
             var messages = new List<MessageDefinition>();
 
             foreach (var filepath in projectFiles)
@@ -193,9 +193,9 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                 }
             }
             
-            InitializeSetting<MessageManifest>("MessageManifest", messageManifests);
+            InitializeSetting<Torrovio.Runtime.Core.MessageManifest.MessageManifest>("MessageManifest", messageManifests);
             
-            string content = mSerializerService.Serialize(Settings, SerializationType.Xml);
+            string content = mSerializerService.Serialize(Settings, SerializationType.Formatted);
 
             mPersistenceService.Save(projectFilePath, content);
 

@@ -1,3 +1,4 @@
+using System.IO;
 using Torrovio.LegacyUpgrade.Shared.Models;
 using Torrovio.LegacyUpgrade.Shared.Services;
 using Torrovio.RaltaRix;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 
 using RaltaRix.Automation;
+using Torrovio.Controls.Variables;
 
 using Torrovio.Core.Extensions;
 using Torrovio.LegacyUpgrade.Shared.Models;

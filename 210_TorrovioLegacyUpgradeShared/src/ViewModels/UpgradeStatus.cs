@@ -7,6 +7,7 @@ namespace Torrovio.LegacyUpgrade.Shared.ViewModels
     {
         NotStarted,
         InProgress,
-        Complete
+        Complete,
+        Cancel
     }
 }
