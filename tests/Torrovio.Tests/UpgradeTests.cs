@@ -1,6 +1,19 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
+using System.Xml.Linq;
+using Moq;
 using Torrovio.Core.AssemblyServices;
+using Torrovio.Core.Shared.Services;
+using Torrovio.LegacyUpgrade.Shared;
+using Torrovio.LegacyUpgrade.Shared.Models;
+using Torrovio.LegacyUpgrade.Shared.Services;
+using Torrovio.LegacyUpgrade.Shared.Steps;
+using Torrovio.Shared;
+using Torrovio.Shared.Persistence;
+using Torrovio.Shared.System.Services;
+using Torrovio.Tools.Services;
 using Torrovio.Upgrade.Services;
 using Xunit;
 
@@ -28,6 +41,50 @@ namespace Torrovio.Tests
         public void LegacyBinder_RejectsMissingAssemblyName()
         {
             Assert.Throws<ArgumentNullException>(() => CreateBinder().BindToType(" ", "System.Version"));
+        }
+
+
+        [Fact]
+        public void StartAtRuntimeStep_FlagsTheDesignFilesOfTheProjectAndReportsAFileItCannotRead()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "UpgradeTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "Login.pWinForm"), "<Form><ComponentInfo /><ShowOnStartup Value=\"False\" /></Form>");
+                File.WriteAllText(Path.Combine(folder, "Main.pAutomation"), "<Automation><ComponentInfo /><RaltaRix.Automation.PublicAutomation.PublicAutomator /><RaltaRix.Automation.ConnectableEvent /></Automation>");
+                File.WriteAllText(Path.Combine(folder, "Broken.pGlobals"), "<Globals />");
+                var info = new UpgradeInfoService();
+                info.Initialize(folder);
+                var persistence = new PersistenceService(new PersistorFactory(new SerializerService(), new FileService(new Mock<ILogger>().Object), new DirectoryService(new Mock<ILogger>().Object)));
+                var step = new StartAtRuntimeStep(new ProjectHelper(info, new DirectoryService(new Mock<ILogger>().Object), new Mock<IApplicationInformation>().Object), persistence, new Mock<IConsoleLogger>().Object);
+                step.Initialize(new UpgradeOptions { SolutionFile = Path.Combine(folder, "Legacy.sln"), ProjectDirectory = folder, StartAtRuntime = true });
+
+                Assert.True(step.ShouldRun());
+                Assert.Equal(StepResult.Error, step.Run());
+
+                XElement form = XElement.Load(Path.Combine(folder, "Login.pWinForm"));
+                Assert.Equal("False", form.Element("ComponentInfo").Element("StartAtRuntime").Attribute("Value").Value);
+                XElement automation = XElement.Load(Path.Combine(folder, "Main.pAutomation"));
+                Assert.Equal("True", automation.Element("ComponentInfo").Element("StartAtRuntime").Attribute("Value").Value);
+                Assert.Equal("True", automation.Element("RaltaRix.Automation.Automator").Element("IsExternal").Attribute("Value").Value);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void Step_RunsOnlyWhenItsFlagOrRunAllIsSet()
+        {
+            var step = new StartAtRuntimeStep(null, null, null);
+
+            step.Initialize(new UpgradeOptions { UpdateScripts = true });
+            Assert.False(step.ShouldRun());
+            step.Initialize(new UpgradeOptions { RunAll = true });
+            Assert.True(step.ShouldRun());
+            Assert.Throws<ApplicationException>(() => new StartAtRuntimeStep(null, null, null).ShouldRun());
         }
     }
 }
