@@ -60,5 +60,9 @@ namespace Torrovio.Core
         Page,
         [Description("Asset")]
         Asset,
+        [Description("Data adapter")]
+        DataAdapter,
+        [Description("Span code")]
+        SpanCode,
     }
 }

@@ -109,7 +109,7 @@ namespace Torrovio.Upgrade.Services
 
             List<ProjectUpgradeError> errorList = new List<ProjectUpgradeError>();
             errors = errorList;
-            IEnumerable<string> files = mDirectoryFileCollector.GetFiles(Path.GetDirectoryName(path));
+            IEnumerable<string> files = mDirectoryFileCollector.GetFiles(Path.GetDirectoryName(path), null, null);
             System.Version appVersion = mApplicationInformation.ProductVersion;
 
             foreach (IProjectUpgrader projectUpgrader in mProjectUpgraderProvider.GetUpgraders().OfType<IProjectUpgrader>())

@@ -59,7 +59,7 @@ namespace Torrovio.Upgrade.Services
             if (mInitialized)
                 return;
 
-            IEnumerable services = mServiceDiscovery.GetServices(GetType().Assembly.GetName().Name, restrictPluginAssembliesQuery: true, new[] { typeof(IProjectFinalizerUpgrader), typeof(IProjectUpgrader), typeof(IFileUpgrader), typeof(IUpgradeVerifier), typeof(IUpgradeConfirmer) });
+            IEnumerable services = mServiceDiscovery.GetServices(GetType().Assembly.GetName().Name, descendants: true, new[] { typeof(IProjectFinalizerUpgrader), typeof(IProjectUpgrader), typeof(IFileUpgrader), typeof(IUpgradeVerifier), typeof(IUpgradeConfirmer) });
 
             mUpgraders = services.OfType<IUpgrader>().ToList();
             mUpgraders.Sort(new UpgraderComparer());

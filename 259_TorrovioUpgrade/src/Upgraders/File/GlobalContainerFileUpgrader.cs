@@ -10,6 +10,7 @@ using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
+using IPersistenceService = Torrovio.Shared.IPersistenceService;
 using Torrovio.Studio.Exports;
 
 namespace Torrovio.Upgrade.Upgraders.File

@@ -101,7 +101,7 @@ namespace Torrovio.Upgrade.Upgraders.Project
             // The count taken before cleanup shows whether a cleanup pattern was removed.
             int excludesCount = deploymentExcludes.Count;
             // List.Remove drops only the first matching entry of each cleanup pattern.
-            mDeploymentUpgradeExcludesCleanup.Where(e => deploymentExcludes.Contains(e)).ForEach(e => deploymentExcludes.Remove(e), removeFromSource: false);
+            mDeploymentUpgradeExcludesCleanup.Where(e => deploymentExcludes.Contains(e)).ForEach(e => deploymentExcludes.Remove(e), safe: false);
              
             if (excludesCount != deploymentExcludes.Count)
             {
