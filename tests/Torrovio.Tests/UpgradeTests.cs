@@ -13,8 +13,13 @@ using Torrovio.LegacyUpgrade.Shared.Steps;
 using Torrovio.Shared;
 using Torrovio.Shared.Persistence;
 using Torrovio.Shared.System.Services;
+using Torrovio.Studio.Shared;
+using Torrovio.Studio.Shared.Models;
 using Torrovio.Tools.Services;
 using Torrovio.Upgrade.Services;
+using Torrovio.Upgrade.Upgraders;
+using Torrovio.Upgrade.Upgraders.Confirmer;
+using Torrovio.Upgrade.Upgraders.Verifier;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -85,6 +90,32 @@ namespace Torrovio.Tests
             step.Initialize(new UpgradeOptions { RunAll = true });
             Assert.True(step.ShouldRun());
             Assert.Throws<ApplicationException>(() => new StartAtRuntimeStep(null, null, null).ShouldRun());
+        }
+
+        private static ProjectUpgradeService CreateUpgradeService(string projectFormat, bool userAccepts)
+        {
+            var workspace = new Mock<IWorkspaceFileInformationService>();
+            workspace.Setup(w => w.GetModel("Old.torrovioProject")).Returns(new WorkspaceFileInfo { Upgrade = { ["Project"] = projectFormat } });
+            var messages = new Mock<IMessageService>();
+            messages.Setup(m => m.ShowMessageConfirmation(It.IsAny<string>())).Returns(userAccepts);
+            var provider = new Mock<IProjectUpgraderProvider>();
+            provider.Setup(p => p.GetUpgradeVerifiers()).Returns(new IUpgradeVerifier[] { new ProjectFormatVerifier() });
+            provider.Setup(p => p.GetUpgradeConfirmers()).Returns(new IUpgradeConfirmer[] { new DefaultUpgradeConfirmer(messages.Object) });
+            var application = new Mock<IApplicationInformation>();
+            application.Setup(a => a.ProductVersion).Returns(new Version(25, 1));
+            return new ProjectUpgradeService(new Mock<ILogger>().Object, provider.Object, null, new ProjectPropertiesUpgradeService(workspace.Object), application.Object, null);
+        }
+
+        [Fact]
+        public void ProjectUpgrade_IsRequiredForAnOlderFormatAndRefusedWhenTheUserDeclines()
+        {
+            Assert.False(CreateUpgradeService("25.1.7", true).ProjectUpgradeRequired("Old.torrovioProject"));
+
+            ProjectUpgradeService service = CreateUpgradeService("24.2.0", false);
+            Assert.True(service.ProjectUpgradeRequired("Old.torrovioProject"));
+            Assert.False(service.ProjectUpgradeConfirmed("Old.torrovioProject", out string newPath));
+            Assert.Null(newPath);
+            Assert.True(CreateUpgradeService("24.2.0", true).ProjectUpgradeConfirmed("Old.torrovioProject", out _));
         }
     }
 }
