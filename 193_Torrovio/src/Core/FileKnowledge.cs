@@ -66,5 +66,11 @@ namespace Torrovio.Core
         FlowAction,
         [Description("Branch")]
         Branch,
+        [Description("Asset")]
+        Asset,
+        [Description("Data adapter")]
+        DataAdapter,
+        [Description("Span code")]
+        SpanCode,
     }
 }
