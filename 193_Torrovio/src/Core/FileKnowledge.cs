@@ -58,5 +58,11 @@ namespace Torrovio.Core
         Listener,
         [Description("Page")]
         Page,
+        [Description("Extended data")]
+        ExtendedData,
+        [Description("Add-in")]
+        AddIn,
+        [Description("UI asset")]
+        UiAsset,
     }
 }

@@ -115,7 +115,7 @@ public class XrayAssetFileInitializer : IXrayAssetFileInitializer
         absXrayDesignTimeFileonDisk = Path.GetFullPath(absXrayDesignTimeFileonDisk);
 
         var xrayFolderFullPath = Path.GetFullPath(xrayFolder);
-        if (!Path.EndsInDirectorySeparator(xrayFolderFullPath))
+        if (!xrayFolderFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
         {
             xrayFolderFullPath += Path.DirectorySeparatorChar;
         }

@@ -22,7 +22,7 @@ public class VersionAssetFinalizer : BasePrimaryAssetFinalizer, IVersionAssetFin
     {
         return packageType switch
         {
-            PackageType.Definition or PackageType.Runtime => true,
+            PackageType.Asset or PackageType.ProjectAsset => true,
             _ => false,
         };
     }

@@ -22,7 +22,7 @@ public class XrayAssetFinalizer : BaseSecondaryAssetFinalizer, IXrayAssetFinaliz
     {
         return packageType switch
         {
-            PackageType.Definition => true,
+            PackageType.Asset => true,
             _ => false,
         };
     }

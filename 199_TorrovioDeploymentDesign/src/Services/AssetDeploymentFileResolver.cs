@@ -83,14 +83,14 @@ namespace Torrovio.Deployment.Design.Services
 		/// </returns>
 		public IEnumerable<FileInformation> GetPotentialXrayFileOwners()
 		{
-			return GetDesignComponentFiles().Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Xaml);
+			return GetDesignComponentFiles().Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Adapter);
 		}
 
 		public IEnumerable<DeploymentFileInfo> GetNonDesignComponentFileInfos()
 		{
 			FileInformation fileInformation = mWorkspaceIndexService.GetFileById(mAssetId.ToString());
 			return mWorkspaceIndexService.GetContainerFiles(fileInformation.Path).
-				Where(file=>mFileSupportService.GetFileType(file.Path) == KnownFileType.Asset).
+				Where(file=>mFileSupportService.GetFileType(file.Path) == KnownFileType.ProjectAsset).
 				Select(file => new DeploymentFileInfo
 				{
 					PackageFileType = PackageFileType.SupportFile,
@@ -106,7 +106,7 @@ namespace Torrovio.Deployment.Design.Services
 				return new string[]{};
 			}
 			
-			return mWorkspaceIndexService.GetAllFiles(fileInformation.Path, true);
+			return mWorkspaceIndexService.GetAllFiles(fileInformation.Path).Select(f => f.Path);
 		}
 
 		private void VerifyInitialized()

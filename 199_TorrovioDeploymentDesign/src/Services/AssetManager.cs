@@ -924,7 +924,7 @@ namespace Torrovio.Deployment.Design.Services
                 }
         
                 // Check if the asset ID matches the part after the first hyphen
-                var split = info.Id.Split("-");
+                var split = info.Id.Split('-');
                 return split.Length == 2 && split[1] == id;
             });
             if (assetInfo != null)

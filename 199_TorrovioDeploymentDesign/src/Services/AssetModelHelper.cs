@@ -25,7 +25,7 @@ namespace Torrovio.Deployment.Design.Services
             string displayPackageType;
             if (index == 0)
             {
-                displayPackageType = KnownFileType.SmartUtil.GetEnumDescription();
+                displayPackageType = KnownFileType.AutomationSet.GetEnumDescription();
             }
             else
             {

@@ -16,7 +16,6 @@ using System.Linq;
 using System.IO;
 using System;
 using Torrovio.RaltaRix.Design;
-using Torrovio.Design.Util.ModelExtensions;
 
 namespace Torrovio.Deployment.Design.Services
 {
@@ -148,13 +147,13 @@ namespace Torrovio.Deployment.Design.Services
 
                 switch (mFileSupportService.GetFileType(fileFullPath))
                 {
-                    case KnownFileType.ProjectProperties:
-                    case KnownFileType.Script:
+                    case KnownFileType.Configuration:
+                    case KnownFileType.Code:
                         // if project properties or script found
                         duplicateFile = mWorkspaceIndexService.GetFilesById(file.Id).FirstOrDefault(
                         matchingFile => !IsFileFromSameAsset(matchingFile, manifest.Id));
                         break;
-                    case KnownFileType.SmartUtil:
+                    case KnownFileType.AutomationSet:
                         // if asset smart util found
                         duplicateFile = mWorkspaceIndexService.GetFilesById(file.Id).FirstOrDefault(
                             matchingFile => !mAssetManager.IsProjectAssetItem(matchingFile.Path) &&
@@ -234,7 +233,7 @@ namespace Torrovio.Deployment.Design.Services
                         var fileType = mFileSupportService.GetFileType(currentFileFullPath);
                         switch (fileType)
                         {
-                            case KnownFileType.Script://only scripts will generate conflicts
+                            case KnownFileType.Code://only scripts will generate conflicts
                                 if (!currentAssetPackage.TryGetTextContent(file, out var content))
                                 {
                                     mLogger.LogError<AssetValidationService>(StudioLoggerConsts.STUDIO, $"Failed to read '{currentFileFullPath}'.");

@@ -15,7 +15,6 @@ using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Deployment.Design.Models;
 using Torrovio.Deployment.Design.Services;
 using Torrovio.Design;
-using Torrovio.Design.Helpers;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
 using Torrovio.Design.Windows;
@@ -395,7 +394,7 @@ namespace Torrovio.Deployment.Design.ViewModels
 				if (!mServerConnectionService.IsConnected)
 				{
 					//If not registered in robot manager, they will need to re-register
-					var connected = mDialogService.ShowDialog<ChangeServerWindow, bool>();
+					var connected = mDialogService.ShowDialog<ChangeServerWindow, bool>(null);
 					if (!connected) return;
 
 					mPackageServerClient.RefreshServerUrl();
@@ -507,7 +506,7 @@ namespace Torrovio.Deployment.Design.ViewModels
 			var deployAsAsset = DeploymentType == DeploymentType.Project && DeployAsAsset;
 			if (deployAsAsset)
 			{
-				mPackageType = KnownFileType.Asset.GetEnumDescription();
+				mPackageType = KnownFileType.ProjectAsset.GetEnumDescription();
 				PackageExtension = DeploymentConsts.ASSET_EXTENSION;
 
 				var assetSettings = mAssetSettingsService.GetSettings(PackageId, true);
@@ -730,7 +729,7 @@ namespace Torrovio.Deployment.Design.ViewModels
 		/// <param name="parameter">The command parameter</param>
 		protected internal void ChangeServerExecute(object parameter)
 		{
-			var success = mDialogService.ShowDialog<ChangeServerWindow, bool>();
+			var success = mDialogService.ShowDialog<ChangeServerWindow, bool>(null);
 
 			if (!success)
 				return;

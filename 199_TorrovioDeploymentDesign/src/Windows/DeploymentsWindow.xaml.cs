@@ -15,7 +15,6 @@ using Torrovio.Testing.Design;
 using Torrovio.Design.Windows;
 using System.Windows.Controls.Primitives;
 using Torrovio.Scripting;
-using Torrovio.Design.Studio.Composition;
 
 namespace Torrovio.Deployment.Design.Windows
 {

@@ -1,8 +1,5 @@
 using Torrovio.Design;
-using Torrovio.Design.Helpers;
-using Torrovio.Design.Studio.Composition;
 using Torrovio.Deployment;
-using Torrovio.Design.Studio.Composition.Toolbars;
 using System.Windows.Controls;
 
 
