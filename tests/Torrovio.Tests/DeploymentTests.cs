@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using Moq;
 using RaltaRix.Design;
+using Torrovio.Core;
 using Torrovio.Core.AssemblyServices;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Environments;
@@ -328,6 +329,42 @@ namespace Torrovio.Tests
             var blocked = Path.Combine(WriteFile("blocked", "a file"), "bin");
             Assert.False(creator.Deploy(blocked, "Invoices.torrovio", out error));
             Assert.Equal($"Unable to create the output directory '{blocked}'.", error);
+        }
+
+        [Fact]
+        public void AssetThatIsTheProjectItselfOrHoldsAScriptOfTheProjectIsRefused()
+        {
+            // a project package holding one script, validated as an asset about to be added to the open project
+            var script = WriteFile("Scripts/Helpers.cs", "<RaltaRixDesignDocument><Component><Script Id=\"helpers\"/></Component></RaltaRixDesignDocument>");
+            var assetFile = Path.Combine(mFolder, "Helpers" + DeploymentConsts.ASSET_EXTENSION);
+            using (var creator = mContainer.GetInstance<IPackageCreatorFactory>().GetCreator(assetFile, Info(Path.Combine(mFolder, "Project"))))
+            {
+                creator.AddFile(script, "helpers", PackageFileType.DesignComponent);
+            }
+
+            var projectId = "project-1";
+            FileInformation projectScript = null;
+            var project = new Mock<IProjectInformationService>();
+            project.Setup(p => p.ProjectId).Returns(() => projectId);
+            var workspace = new Mock<IWorkspaceIndexService>();
+            workspace.Setup(w => w.GetFileById("helpers")).Returns(() => projectScript);
+            var validation = new AssetValidationService(new DesignComponentHelperService(null, null, null, null), Mock.Of<ILogger>(), mContainer.GetInstance<IPackageLoader>(),
+                project.Object, Mock.Of<IFileSupportService>(f => f.GetFileType(It.Is<string>(u => u.EndsWith(".cs"))) == KnownFileType.Code), new EnumService(),
+                workspace.Object, Mock.Of<IAssetManager>(a => a.GetAssetsFolder() == Path.Combine(mFolder, "Project", "Assets")), Mock.Of<IAssetSettingsService>());
+
+            // the open project is the one the asset was made from
+            Assert.False(validation.IsValidAsset(assetFile, out var error));
+            Assert.Equal("The asset 'Helpers' contains the local project. A project cannot use itself as an asset.", error);
+
+            // another project, which has a script of the same id
+            projectId = "project-2";
+            projectScript = new FileInformation(Path.Combine(mFolder, "Project", "Scripts", "Shared.cs"), "helpers", DesignerType.DesignComponent);
+            Assert.False(validation.IsValidAsset(assetFile, out error));
+            Assert.Equal("The asset 'Helpers' contains code 'Shared', which is already present in the current project. An code cannot be added to a project twice.", error);
+
+            projectScript = null;
+            Assert.True(validation.IsValidAsset(assetFile, out error));
+            Assert.Null(error);
         }
     }
 }
