@@ -13,7 +13,7 @@ namespace Torrovio.Design.Windows
     /// The dialog that points the studio at a Robot Manager server and connects to it with a user name and password.
     /// Shown by <see cref="IDialogService"/>; its result is true once the connection is made.
     /// </summary>
-    [Service(typeof(ChangeServerWindow), ServiceType.Transient, SupportedContainers.Studio)]
+    [Service(typeof(ChangeServerWindow), ServiceType.Transient, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class ChangeServerWindow : TorrovioWindow, IDialogResultProvider<bool>
     {
         private readonly IServerConnectionService mServerConnectionService;
