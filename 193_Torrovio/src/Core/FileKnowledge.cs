@@ -72,5 +72,11 @@ namespace Torrovio.Core
         DataAdapter,
         [Description("Span code")]
         SpanCode,
+        [Description("Extended data")]
+        ExtendedData,
+        [Description("Add-in")]
+        AddIn,
+        [Description("UI asset")]
+        UiAsset,
     }
 }
