@@ -6,7 +6,6 @@ using System.ComponentModel.Design;
 using System.Text;
 using RaltaRix.TypeManagement;
 using RaltaRix.Serialization;
-using RaltaRix.Pdf.PdfConnector.Properties;
 using System.Text.RegularExpressions;
 
 #endregion //--- Using directives ---

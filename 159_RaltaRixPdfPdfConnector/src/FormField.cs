@@ -30,9 +30,9 @@ namespace RaltaRix.Pdf.PdfConnector
 
                 foreach (PdfPage page in Connector.Pages)
                 {
-                    foreach (FormField field in page.PdfFormFields)
+                    foreach (FormField @field in page.PdfFormFields)
                     {
-                        if (IsSameAcroField(field))
+                        if (IsSameAcroField(@field))
                         {
                             return true;
                         }

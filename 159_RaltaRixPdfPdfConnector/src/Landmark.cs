@@ -5,7 +5,6 @@ using System.ComponentModel;
 using RaltaRix.Utils;
 using RaltaRix.TypeManagement;
 using RaltaRix.Serialization;
-using RaltaRix.Pdf.PdfConnector.Properties;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Annotations;
 using PdfSharp.Drawing;

@@ -7,7 +7,6 @@ using System.Drawing.Design;
 using RaltaRix.Messaging;
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
-using RaltaRix.Pdf.PdfConnector.Properties;
 using System.Windows.Forms;
 using RaltaRix.Utils;
 using PdfSharp.Pdf.Annotations;
@@ -74,7 +73,7 @@ namespace RaltaRix.Pdf.PdfConnector
 				PdfAnnotation annotation = Connector.GetLinkField(PageNumber, Index);
 				if (annotation == null)
 					throw new DocumentTypeValueNotCreatedException(this);
-				PdfDictionary pdfDictionary = annotation.Elements.GetDictionary("/A");
+				PdfDictionary pdfDictionary = annotation.BaseAnnotation.Elements.GetDictionary("/A");
 				if (pdfDictionary == null)
 					return string.Empty;
 				return pdfDictionary.Elements.GetString("/URI");

@@ -74,7 +74,7 @@ namespace RaltaRix.Pdf.PdfConnector
         void Initialize()
         {
             Elements.SetName(PdfSharp.Pdf.Annotations.PdfAnnotation.Keys.Subtype, "/Highlight");
-            Elements.SetInteger(PdfSharp.Pdf.Annotations.PdfAnnotation.Keys.F, (int)AnnotationFlags.Print);
+            Elements.SetInteger(PdfSharp.Pdf.Annotations.PdfAnnotation.Keys.F, (int)PdfAnnotationFlags.Print);
             Color = PdfSharp.Drawing.XColors.Yellow;
         }
 

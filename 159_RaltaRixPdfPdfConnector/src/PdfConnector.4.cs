@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.IO;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
 using PdfSharp.Drawing;
@@ -388,7 +389,7 @@ public partial class PdfConnector
                     continue;
                 }
 
-                var rect = landmark.GetValueRect();
+                var rect = landmark.GetValueRect(false);
                 RedactOne(landmark.PageNumber, (float)rect.Left, (float)rect.Top, (float)rect.Right, (float)rect.Bottom, color);
                 foundRects = true;
             }

@@ -48,13 +48,13 @@ namespace RaltaRix.Pdf.PdfConnector
                throw new DocumentTypeValueNotCreatedException( this );
             }
             this.Connector.SyncFusionStart();
-            PdfLoadedTextBoxField field = this.Connector.GetLoadedTextField( this, true );
-            if( field == null )
+            PdfLoadedTextBoxField @field = this.Connector.GetLoadedTextField( this, true );
+            if( @field == null )
             {
                this.Connector.SyncFusionReset();
                throw new System.ApplicationException( "Unable to find text field with name '" + FieldName + "' in PDF form" );
             }
-            string valueVal = field.Text;
+            string valueVal = @field.Text;
             this.Connector.SyncFusionReset();
             return( valueVal );
          }
@@ -66,13 +66,13 @@ namespace RaltaRix.Pdf.PdfConnector
             }
             Connector.ValidateCanModify( this );
             this.Connector.SyncFusionStart();
-            PdfLoadedTextBoxField field = this.Connector.GetLoadedTextField( this, true );
-            if( field == null )
+            PdfLoadedTextBoxField @field = this.Connector.GetLoadedTextField( this, true );
+            if( @field == null )
             {
                this.Connector.SyncFusionReset();
                throw new System.ApplicationException( "Unable to find text field with name '" + FieldName + "' in PDF form" );
             }
-            field.Text = value;
+            @field.Text = value;
             this.Connector.SyncFusionEnd();
             this.Connector.MarkDirty();
          }

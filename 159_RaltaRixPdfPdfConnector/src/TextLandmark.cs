@@ -56,7 +56,7 @@ namespace RaltaRix.Pdf.PdfConnector
         ///<summary>
         ///Gets text found in the value area.
         ///</summary>
-        [Description("Text found in the value area."), MemberVisibility]
+        [Description("Text found in the value area."), MemberVisibility(MemberVisibilityLevel.DefaultOn)]
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string Text
         {
@@ -86,7 +86,7 @@ namespace RaltaRix.Pdf.PdfConnector
         ///<summary>
         ///Gets unfiltered text found in the value area.
         ///</summary>
-        [Description("Unfiltered text found in the value area."), MemberVisibility]
+        [Description("Unfiltered text found in the value area."), MemberVisibility(MemberVisibilityLevel.DefaultOn)]
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string UnfilteredText
         {
@@ -101,7 +101,7 @@ namespace RaltaRix.Pdf.PdfConnector
         ///<summary>
         ///Perform redaction for landmark.
         ///</summary>
-        [Description("Perform redaction for landmark."), MemberVisibility]
+        [Description("Perform redaction for landmark."), MemberVisibility(MemberVisibilityLevel.DefaultOn)]
         public bool Redact()
         {
             if (this.Connector == null)
@@ -112,7 +112,7 @@ namespace RaltaRix.Pdf.PdfConnector
         ///<summary>
         ///Perform redaction for landmark.
         ///</summary>
-        [Description("Perform redaction for landmark."), MemberVisibility]
+        [Description("Perform redaction for landmark."), MemberVisibility(MemberVisibilityLevel.DefaultOn)]
         public bool Redact(Color color)
         {
             if (this.Connector == null)
@@ -209,11 +209,11 @@ namespace RaltaRix.Pdf.PdfConnector
                 case SearchPosition.Right:
                     // Horizontal values are read on one line, and any other orientation reads
                     // several lines.
-                    if (ValueOrientation == PositionOrientation.Horizontal)
+                    if (ValueOrientation == SearchOrientation.SingleLine)
                         return connector.CompileValueRight(promptItem, WhitespaceStart, WhitespaceEnd);
                     return connector.CompileMultiLineValueRight(promptItem, WhitespaceStart, WhitespaceEnd, WhitespaceBetweenLines);
                 case SearchPosition.Left:
-                    if (ValueOrientation == PositionOrientation.Horizontal)
+                    if (ValueOrientation == SearchOrientation.SingleLine)
                         return connector.CompileValueLeft(promptItem, WhitespaceStart, WhitespaceEnd);
                     return connector.CompileMultiLineValueLeft(promptItem, WhitespaceStart, WhitespaceEnd, WhitespaceBetweenLines);
             }

@@ -503,6 +503,15 @@ namespace PdfiumViewer
         public bool ShowBookmarks { get; set; }
         public bool ShowToolbar { get; set; } = true;
 
+        /// <summary>Whether the toolbar shows its extended buttons (zoom, rotate, print) besides the standard ones.</summary>
+        public bool ShowExtendedToolbar { get; private set; }
+
+        public void ToggleExtendedToolbar(bool show)
+        {
+            ShowExtendedToolbar = show;
+            if (show) ShowToolbar = true;
+        }
+
         private PdfViewerZoomMode mZoomMode = PdfViewerZoomMode.FitHeight;
 
         public PdfViewerZoomMode ZoomMode

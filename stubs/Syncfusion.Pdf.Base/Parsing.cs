@@ -33,6 +33,9 @@ namespace Syncfusion.Pdf.Parsing
 
         public int PageCount => Document.PageCount;
 
+        /// <summary>The pages, to draw on.</summary>
+        public PdfLoadedPageCollection Pages => new PdfLoadedPageCollection(Document);
+
         /// <summary>The interactive form, or null when the document has none.</summary>
         public PdfLoadedForm Form => mForm ?? (Document.AcroForm == null ? null : mForm = new PdfLoadedForm(Document));
 
@@ -52,6 +55,20 @@ namespace Syncfusion.Pdf.Parsing
         }
 
         public void Dispose() => Close(true);
+    }
+
+    public class PdfLoadedPageCollection
+    {
+        private readonly PdfSharp.Pdf.PdfDocument mDocument;
+
+        internal PdfLoadedPageCollection(PdfSharp.Pdf.PdfDocument document)
+        {
+            mDocument = document;
+        }
+
+        public int Count => mDocument.PageCount;
+
+        public PdfPageBase this[int index] => new PdfPageBase(mDocument.Pages[index]);
     }
 
     /// <summary>The fields of a loaded document's form.</summary>
@@ -267,6 +284,21 @@ namespace Syncfusion.Pdf.Parsing
 
 namespace Syncfusion.Pdf
 {
+    /// <summary>A page of a document: its size in points and the graphics that draw on it (origin at the top left).</summary>
+    public class PdfPageBase
+    {
+        internal PdfPageBase(PdfSharp.Pdf.PdfPage page)
+        {
+            Page = page;
+        }
+
+        internal PdfSharp.Pdf.PdfPage Page { get; }
+
+        public System.Drawing.SizeF Size => new System.Drawing.SizeF((float)Page.Width.Point, (float)Page.Height.Point);
+
+        public Graphics.PdfGraphics Graphics => new Graphics.PdfGraphics(this);
+    }
+
     /// <summary>The page sizes of the library, in points.</summary>
     public static class PdfPageSize
     {
@@ -277,6 +309,42 @@ namespace Syncfusion.Pdf
 
 namespace Syncfusion.Pdf.Graphics
 {
+    /// <summary>Draws on a page: each call appends to the page's content.</summary>
+    public class PdfGraphics
+    {
+        private readonly PdfPageBase mPage;
+
+        internal PdfGraphics(PdfPageBase page)
+        {
+            mPage = page;
+        }
+
+        public void DrawRectangle(PdfBrush brush, System.Drawing.RectangleF rectangle)
+        {
+            using (var gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(mPage.Page, PdfSharp.Drawing.XGraphicsPdfPageOptions.Append))
+            {
+                gfx.DrawRectangle(brush.ToXBrush(), rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+            }
+        }
+    }
+
+    public abstract class PdfBrush
+    {
+        internal abstract PdfSharp.Drawing.XBrush ToXBrush();
+    }
+
+    public class PdfSolidBrush : PdfBrush
+    {
+        public PdfSolidBrush(PdfColor color)
+        {
+            Color = color;
+        }
+
+        public PdfColor Color { get; }
+
+        internal override PdfSharp.Drawing.XBrush ToXBrush() => new PdfSharp.Drawing.XSolidBrush(PdfSharp.Drawing.XColor.FromArgb(Color.R, Color.G, Color.B));
+    }
+
     /// <summary>A colour of the PDF library.</summary>
     public struct PdfColor
     {
