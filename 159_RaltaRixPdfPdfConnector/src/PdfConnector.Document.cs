@@ -58,10 +58,16 @@ namespace RaltaRix.Pdf.PdfConnector
                 throw new InvalidOperationException("The PDF file '" + (string)mFileName + "' is not open: it is missing or could not be read.");
         }
 
-        /// <summary>The file to read: false when there is none or it does not exist (a stream given instead needs none).</summary>
+        /// <summary>
+        /// The file that holds the document: the input file, or, while it is open, the output it was saved to (so a
+        /// reload after saving reads what was saved). False when there is none or it does not exist (a stream given
+        /// instead needs none).
+        /// </summary>
         private bool GetValidFilename(out string fileName)
         {
             fileName = (string)FileName;
+            if (mIsOpen && !string.IsNullOrWhiteSpace((string)mOutputName) && File.Exists((string)mOutputName))
+                fileName = (string)mOutputName;
             if (mInputStream != null)
                 return true;
             if (string.IsNullOrWhiteSpace(fileName))
@@ -581,10 +587,7 @@ namespace RaltaRix.Pdf.PdfConnector
         {
             EnsureOpen();
             var acroField = GetAcroField(new FormField { FieldName = fieldName }, true);
-            if (acroField is PdfTextField textField)
-                textField.Text = value;
-            else
-                acroField.Value = new PdfString(value);
+            acroField.Value = new PdfString(value);
             AssureNeedAppearances();
             MarkDirty();
         }
