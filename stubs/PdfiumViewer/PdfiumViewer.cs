@@ -16,6 +16,21 @@ using PdfSharp.Pdf.IO;
 
 namespace PdfiumViewer
 {
+    /// <summary>
+    /// Loads the native PDFium engine from the application folder in the shipped variant. Here the document is read
+    /// by PDFsharp, a managed library, so there is no engine to load: the call only notes the folder, once.
+    /// </summary>
+    public static class NativeMethods
+    {
+        public static string InitializedPath { get; private set; }
+
+        public static void EnsureInitialized(string applicationPath)
+        {
+            if (InitializedPath == null)
+                InitializedPath = applicationPath ?? string.Empty;
+        }
+    }
+
     public enum PdfViewerZoomMode { FitHeight, FitWidth, FitBest }
 
     public enum PdfPrintMode { AdjustForMargin, CutMargin, ShrinkToMargin }
