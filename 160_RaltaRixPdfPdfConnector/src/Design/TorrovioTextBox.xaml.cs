@@ -64,7 +64,7 @@ namespace RaltaRix.Pdf.PdfConnector.Design
 
         private void Restricted_Pasting(object sender, DataObjectPastingEventArgs e)
         {
-            if (InputType == TextInputType.None)
+            if (InputType == TextInputType.Default)
                 return;
 
             if (e.DataObject.GetDataPresent(typeof(String)) == false)
@@ -95,7 +95,7 @@ namespace RaltaRix.Pdf.PdfConnector.Design
 
         private void Restricted_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (InputType == TextInputType.None)
+            if (InputType == TextInputType.Default)
                 return;
 
             if (e.Key == Key.Back
