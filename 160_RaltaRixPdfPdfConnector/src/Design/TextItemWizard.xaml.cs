@@ -1498,7 +1498,7 @@ namespace RaltaRix.Pdf.PdfConnector.Design
                 }
                 else
                 {
-                    args = new EditorCompleteArgs<TextIdentifier>(this.mSynchronizationTextIdentifier, keepOpen);
+                    args = new EditorCompleteArgs<TextIdentifier>(this.mSynchronizationTextIdentifier, keepOpen, null);
                 }
 
                 this.TextIdentifierEditCompleted?.Invoke(this, args);
@@ -1566,7 +1566,7 @@ namespace RaltaRix.Pdf.PdfConnector.Design
                 }
                 else
                 {
-                    args = new EditorCompleteArgs<Landmark>(this.mSynchronizationLandmark, keepOpen);
+                    args = new EditorCompleteArgs<Landmark>(this.mSynchronizationLandmark, keepOpen, null);
                 }
 
                 this.LandmarkEditCompleted?.Invoke(this, args);
