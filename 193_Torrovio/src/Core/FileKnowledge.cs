@@ -58,5 +58,25 @@ namespace Torrovio.Core
         Listener,
         [Description("Page")]
         Page,
+        [Description("Functions")]
+        AdapterFunctions,
+        [Description("Scripts")]
+        AdapterScripts,
+        [Description("Flow action")]
+        FlowAction,
+        [Description("Branch")]
+        Branch,
+        [Description("Asset")]
+        Asset,
+        [Description("Data adapter")]
+        DataAdapter,
+        [Description("Span code")]
+        SpanCode,
+        [Description("Extended data")]
+        ExtendedData,
+        [Description("Add-in")]
+        AddIn,
+        [Description("UI asset")]
+        UiAsset,
     }
 }
