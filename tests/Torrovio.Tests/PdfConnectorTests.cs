@@ -97,6 +97,10 @@ namespace Torrovio.Tests
                     Assert.True(connector.HasFormFields);
                     Assert.Equal("Ann", page.PdfSegments.Single(s => s.FieldName == "Name").Text);
 
+                    // Redaction goes through the Syncfusion copy and back; the document stays usable.
+                    Assert.True(connector.RedactRectangle(1, 70, 735, 150, 718));
+                    Assert.Equal(1, connector.PageCount);
+
                     // Plain text is read only; a field's segment fills the field.
                     var text = page.PdfSegments.Single(s => s.Text == "Invoice 42");
                     Assert.Throws<ReadOnlyException>(() => text.Text = "x");
