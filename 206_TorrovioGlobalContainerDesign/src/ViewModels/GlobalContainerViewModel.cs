@@ -268,7 +268,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
     /// Initialize the design component's view model
     /// </summary>
     /// <returns>The Global Container ContentControl in runtime directly, or the PageBase in design mode</returns>
-    protected internal override ContentControl InitializeDesignComponentView()
+    protected override ContentControl InitializeDesignComponentView()
     {
         // initialize/un-serialize the component's members
         mGlobalContainerService.Initialize(DesignComponent);
@@ -322,7 +322,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
     /// <summary>
     /// Initialize legacy design mode for GC control (no longer needed)
     /// </summary>
-    protected internal override IComponent InitializeLegacyDesignComponentView()
+    protected override IComponent InitializeLegacyDesignComponentView()
     {
         return null;
     }

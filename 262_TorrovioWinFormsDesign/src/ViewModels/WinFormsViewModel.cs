@@ -161,7 +161,7 @@ namespace Torrovio.WinForms.Design.ViewModels
 
         /// <summary>This method is called when the LegacyDesignComponentView is being initialized.</summary>
         /// <returns>The view.</returns>
-        protected internal override IComponent InitializeLegacyDesignComponentView()
+        protected override IComponent InitializeLegacyDesignComponentView()
         {
             if (DesignComponent is not Form)
             {
@@ -184,7 +184,7 @@ namespace Torrovio.WinForms.Design.ViewModels
 
         /// <summary>This method is called when the WinFormDesigner is being initialized.</summary>
         /// <returns>The design view.</returns>
-        protected internal override ContentControl? InitializeDesignComponentView()
+        protected override ContentControl? InitializeDesignComponentView()
         {
             return null;
         }
