@@ -3,7 +3,6 @@ using Torrovio.Container.Design.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.UI.Services;
 using Torrovio.Design;
-using Torrovio.Design.Helpers;
 using Torrovio.Design.Messages;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
@@ -19,7 +18,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Torrovio.RaltaRix.Core;
 using Torrovio.Studio.Exports;
 
 namespace Torrovio.Container.Design.ViewModels
