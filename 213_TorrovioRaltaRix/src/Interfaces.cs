@@ -73,6 +73,9 @@ namespace Torrovio.RaltaRix
         Container = 11,
         // The section of a form the object explorer names; no design component of this version carries it.
         Section = 12,
+        // The scriptlet and the server-side flow that holds it, which the design component dependencies service names; no design component of this version carries them.
+        Scriptlet = 13,
+        ServerSideFlow = 14,
     }
 
     /// <summary>

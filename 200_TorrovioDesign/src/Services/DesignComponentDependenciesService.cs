@@ -97,7 +97,7 @@ namespace Torrovio.Design.Services
                     var globalEmbeddedScriptletsContainer = mGlobalContainerHelper.GetGlobalContainerId(designComponent.Id);
                     if (ComponentIdentity.IsNullOrEmpty(globalEmbeddedScriptletsContainer))
                     {
-                        globalEmbeddedScriptletsContainer = mGlobalContainerHelper.GetGlobalContainerId(forceCreation: true);
+                        globalEmbeddedScriptletsContainer = mGlobalContainerHelper.GetGlobalContainerId(throwOnError: true);
                     }
 
                     depenedencies.Remove(globalEmbeddedScriptletsContainer.ToString());
@@ -132,7 +132,7 @@ namespace Torrovio.Design.Services
             List<DesignComponentDependency> addList = dependencies.Select(d =>
             {
                 var id = GetProjectId(d.Path);
-                return new DesignComponentDependency(new ComponentIdentity(id, d.Id), connected: false);
+                return new DesignComponentDependency(new ComponentIdentity(id, d.Id), isUsed: false);
             }).ToList();
 
             if (addList.Count == 0)
@@ -169,7 +169,7 @@ namespace Torrovio.Design.Services
             else
             {
                 var designFileInfo = mWorkspaceIndexService.GetFileById(designComponent.Id.ToString());
-                if (string.IsNullOrWhiteSpace(designFileInfo?.Path) || designFileInfo.Type != DesignerType.BindingDesigner)
+                if (string.IsNullOrWhiteSpace(designFileInfo?.Path) || designFileInfo.Type != DesignerType.DesignComponent)
                 {
                     return false;
                 }
@@ -224,7 +224,7 @@ namespace Torrovio.Design.Services
             else
             {
                 var designFileInfo = mWorkspaceIndexService.GetFileById(designComponent.Id.ToString());
-                if (string.IsNullOrWhiteSpace(designFileInfo?.Path) || designFileInfo.Type != DesignerType.BindingDesigner)
+                if (string.IsNullOrWhiteSpace(designFileInfo?.Path) || designFileInfo.Type != DesignerType.DesignComponent)
                 {
                     return false;
                 }

@@ -54,7 +54,7 @@ namespace Torrovio.Design.Services
 				throw new ArgumentNullException(nameof(designComponentId));
 
 			var extendedVerb = verb as ExtendedDesignerVerb;
-			var scope = extendedVerb?.Scope ?? DesignerVerbScope.Any;
+			var scope = extendedVerb?.Scope ?? DesignerVerbScope.Always;
 
 			switch (mDebuggerService.State)
 			{
@@ -62,12 +62,12 @@ namespace Torrovio.Design.Services
 					if (!scope.HasFlag(DesignerVerbScope.DesignTime))
 						return false;
 					break;
-				case DebuggerState.BreakMode:
-					if (!scope.HasFlag(DesignerVerbScope.RuntimeOnly))
+				case DebuggerState.Paused:
+					if (!scope.HasFlag(DesignerVerbScope.Debug))
 						return false;
 					break;
 				default:
-					if (!scope.HasFlag(DesignerVerbScope.Any))
+					if (!scope.HasFlag(DesignerVerbScope.Always))
 						return false;
 					break;
 			}

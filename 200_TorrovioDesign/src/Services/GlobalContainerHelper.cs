@@ -70,7 +70,7 @@ namespace Torrovio.Design.Services
             var dcId = this.mWorkspaceIndexService.GetAllFiles()
                 .Where(f => f.Type == DesignerType.Global && !string.IsNullOrEmpty(f.Id))
                 .Select(f => new ComponentIdentity(f.Id))
-                .FirstOrDefault(dcId => this.mComponentInfoService.IsDesignComponentKind(dcId, DesignComponentKind.Global));
+                .FirstOrDefault(dcId => this.mComponentInfoService.IsDesignComponentKind(dcId, DesignComponentKind.GlobalContainer));
             if (throwOnError && ComponentIdentity.IsNullOrEmpty(dcId))
             {
                 throw new ApplicationException("Global Container is not found.");
@@ -101,7 +101,7 @@ namespace Torrovio.Design.Services
             if (container != null && this.mCapabilitiesService.ContainerSupportsAssets(container.Path))
             {
                 var dcIdAsset = this.mWorkspaceIndexService.GetAllFiles(container.Path)
-                    .Select(f => new ComponentIdentity(f.Id)).FirstOrDefault(dcId => this.mComponentInfoService.IsDesignComponentKind(dcId, DesignComponentKind.AssetRoot));
+                    .Select(f => new ComponentIdentity(f.Id)).FirstOrDefault(dcId => this.mComponentInfoService.IsDesignComponentKind(dcId, DesignComponentKind.AssetGlobalContainer));
                 return dcIdAsset;
             }
 
@@ -128,7 +128,7 @@ namespace Torrovio.Design.Services
                 throw new ArgumentNullException(nameof(id));
             }
 
-            var dc = this.mComponentDictionaryService.GetDesignComponent(id, includeNonDictionary: true);
+            var dc = this.mComponentDictionaryService.GetDesignComponent(id);
             var globalsId = this.GetGlobalContainerId(id);
             if (ComponentIdentity.IsNullOrEmpty(globalsId))
             {

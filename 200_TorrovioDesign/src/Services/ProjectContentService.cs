@@ -271,7 +271,7 @@ namespace Torrovio.Design.Services
       Uri root = new Uri(projectDir);
 
       // Load project file paths
-      IEnumerable<String> paths = mWorkspaceIndexService.GetAllFiles(true);
+      IEnumerable<String> paths = mWorkspaceIndexService.GetAllFiles().Select(f => f.Path);
 
       foreach (String path in paths)
       {

@@ -87,7 +87,7 @@ public class RecentMemberService : IRecentMemberService
             for (int i = typeMembers.Members.Count - 1; i >= 0; i--)
             {
                 var member = typeMembers.Members[i];
-                bool isSameMember = memberPrototype.Matches(member.Member);
+                bool isSameMember = memberPrototype.Matches(member.Member, false);
 
                 if (member.IsLocked && isSameMember)
                 {
@@ -124,7 +124,7 @@ public class RecentMemberService : IRecentMemberService
 
             if (topMost)
             {
-                var existingMemberToTopIndex = typeMembers.Members.FindIndex(m => memberPrototype.Matches(m.Member));
+                var existingMemberToTopIndex = typeMembers.Members.FindIndex(m => memberPrototype.Matches(m.Member, false));
                 if (existingMemberToTopIndex > 0)
                 {
                     var member = typeMembers.Members.ElementAt(existingMemberToTopIndex);
@@ -167,15 +167,15 @@ public class RecentMemberService : IRecentMemberService
                 MemberInfo matchingMember = memberPrototype.MemberType switch
                 {
                     MemberTypes.Event => memberPrototype.GetMatchingMember(
-                            mMemberService.GetEvents(instanceOrType, MemberFlags.Instance | MemberFlags.Public)
+                            mMemberService.GetEvents(instanceOrType, MemberFlags.None)
                                 .Where(e => e.Name == memberPrototype.Name)),
 
                     MemberTypes.Method => memberPrototype.GetMatchingMember(
-                            mMemberService.GetMethods(instanceOrType, MemberFlags.Static | MemberFlags.Instance | MemberFlags.Public)
+                            mMemberService.GetMethods(instanceOrType, MemberFlags.None)
                                 .Where(m => m.Name == memberPrototype.Name)),
 
                     MemberTypes.Property => memberPrototype.GetMatchingMember(
-                            mMemberService.GetProperties(instanceOrType, MemberFlags.Static | MemberFlags.Instance | MemberFlags.Public, PropertyFlags.None)
+                            mMemberService.GetProperties(instanceOrType, MemberFlags.None, PropertyFlags.None)
                                 .Where(p => p.Name == memberPrototype.Name)),
 
                     _ => throw new ApplicationException($"{type.FullName} {memberPrototype.MemberType} {memberPrototype.Name} is not supported as Recent Member."),
@@ -262,7 +262,7 @@ public class RecentMemberService : IRecentMemberService
             memberPrototype = MemberPrototypeHelper.GetMemberPrototypeSlim(memberInfo, aliasName: null, useHalftone, useBaseMember);
         }
 
-        var member = typeMembers.Members.FirstOrDefault(m => memberPrototype.Matches(m.Member));
+        var member = typeMembers.Members.FirstOrDefault(m => memberPrototype.Matches(m.Member, false));
 
         if (member == null)
         {
@@ -308,7 +308,7 @@ public class RecentMemberService : IRecentMemberService
         }
 
         var memberPrototype = MemberPrototypeHelper.GetMemberPrototypeSlim(memberInfo, aliasName, useHalftone, useBaseMember);
-        var member = typeMembers.Members.FirstOrDefault(member => memberPrototype.Matches(member.Member));
+        var member = typeMembers.Members.FirstOrDefault(member => memberPrototype.Matches(member.Member, false));
 
         if (member == null)
         {

@@ -36,20 +36,20 @@ namespace Torrovio.Design.Services
             switch (e.CurrentState)
             {
                 case ShellState.Unknown:
-                case ShellState.Initialize:
+                case ShellState.Initialized:
                     {
                         StateChangeDefault?.Invoke(this, EventArgs.Empty);
                         break;
                     }
 
-                case ShellState.Design:
+                case ShellState.Idle:
                     {
                         StateChangeDesigning?.Invoke(this, EventArgs.Empty);
                         break;
                     }
 
-                case ShellState.Run:
-                case ShellState.Debug:
+                case ShellState.DebuggerLaunching:
+                case ShellState.DebuggerStarted:
                     {
                         StateChangeRunningDebugging?.Invoke(this, EventArgs.Empty);
                         break;
