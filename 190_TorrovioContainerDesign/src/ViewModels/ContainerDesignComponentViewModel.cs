@@ -270,7 +270,7 @@ namespace Torrovio.Container.Design.ViewModels
                 SelectedComponent = DesignComponent;
             }
         }
-        protected internal virtual void ComponentChanged(IComponent component, MemberDescriptor member)
+        protected virtual void ComponentChanged(IComponent component, MemberDescriptor member)
         {
         }
         #endregion
@@ -306,7 +306,7 @@ namespace Torrovio.Container.Design.ViewModels
             LoadVisibleTabs(SelectedTabIndex);
         }
 
-        protected internal virtual void InitializeTabs()
+        protected virtual void InitializeTabs()
         {
             Tabs.Add(new InterfaceDesignerTab());
         }
