@@ -290,8 +290,16 @@ namespace Torrovio.Design.ViewModels
                 return;
             }
 
+            if (Container == null)
+            {
+                return;
+            }
+
             mDesignerIndexService?.NotifyDesignerInitialized(Id, Container);
-            mEventAggregator?.SendMessage(new DesignerViewModelInitializedMessage(Container, Id, Data));
+            if (Data != null)
+            {
+                mEventAggregator?.SendMessage(new DesignerViewModelInitializedMessage(Container, Id, Data));
+            }
         }
 
         /// <summary>
