@@ -40,7 +40,7 @@ namespace Torrovio.Container.Design.Services
             }
             var component = mComponentInfoService.GetDesignComponent(new ComponentIdentity(containerId));
 
-            var containerProperties = mMemberService.GetProperties(component, MemberFlags.Public, PropertyFlags.Get | PropertyFlags.Set);
+            var containerProperties = mMemberService.GetProperties(component, MemberFlags.None, PropertyFlags.None);
 
             if (containerProperties.Any(p => p.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
@@ -48,7 +48,7 @@ namespace Torrovio.Container.Design.Services
                 return false;
             }
 
-            var containerMethods = mMemberService.GetMethods(component, MemberFlags.Public);
+            var containerMethods = mMemberService.GetMethods(component, MemberFlags.None);
             var automationIds = mScopedAutomationHelper.GetScopedAutomationIds(component, true);
             var scopedAutomationNames = automationIds.Select(s => mComponentInfoService.GetName(new ComponentIdentity(s)));
 
@@ -59,7 +59,7 @@ namespace Torrovio.Container.Design.Services
                 return false;
             }
 
-            var containerEvents = mMemberService.GetEvents(component, MemberFlags.Public);
+            var containerEvents = mMemberService.GetEvents(component, MemberFlags.None);
 
             if (containerEvents.Any(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
             {
