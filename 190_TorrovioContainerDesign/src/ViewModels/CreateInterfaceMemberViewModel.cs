@@ -6,7 +6,6 @@ using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Designer;
 
 namespace Torrovio.Container.Design.ViewModels
 {
@@ -55,7 +54,7 @@ namespace Torrovio.Container.Design.ViewModels
             var args = arguments as InterfaceMemberArgsModel;
             if (args == null)
                 throw new ArgumentException($"Argument of {typeof(InterfaceMemberArgsModel)} is expected.");
-            var ownerKind = args.OwnerKind == DesignComponentKind.Application ? "Application" : "Utility";
+            var ownerKind = args.OwnerKind == DesignComponentKind.Adapter ? "Application" : "Utility";
             switch (args.InterfaceMemberType)
             {
                 case InterfaceMemberType.Property:
