@@ -5,7 +5,6 @@ using RaltaRix.Services;
 using RaltaRix.Utils.Extensions;
 using Newtonsoft.Json;
 using Torrovio.Remoting;
-using Torrovio.Xray.Actions;
 using Torrovio.Xray.DataLoaders;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using static Torrovio.Xray.Actions.Actions;
 
 namespace Torrovio.Xray.Design.AdapterDesignerTab {
   /// <summary>
@@ -195,7 +193,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab {
     }
 
     private void SortRows(GridViewColumn source) {
-      var currentSortDescription = ((ListCollectionView)lvAttributes.Items).SortDescriptions.FirstOrDefault();
+      var currentSortDescription = lvAttributes.Items.SortDescriptions.FirstOrDefault();
 
       ListSortDirection direction;
       if (source != mLastSortedColumn || currentSortDescription.Direction == ListSortDirection.Descending) {
@@ -205,22 +203,22 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab {
         direction = ListSortDirection.Descending;
       }
 
-      ((ListCollectionView)lvAttributes.Items).SortDescriptions.Clear();
+      lvAttributes.Items.SortDescriptions.Clear();
       if (source == gvcMatching) {
-        ((ListCollectionView)lvAttributes.Items).SortDescriptions.Add(new SortDescription("IsAttributeEqual", direction));
-        ((ListCollectionView)lvAttributes.Items).SortDescriptions.Add(new SortDescription("TypeAttribute.AttributeName", ListSortDirection.Ascending));
+        lvAttributes.Items.SortDescriptions.Add(new SortDescription("IsAttributeEqual", direction));
+        lvAttributes.Items.SortDescriptions.Add(new SortDescription("TypeAttribute.AttributeName", ListSortDirection.Ascending));
       }
       else if (source == gvcAttribute) {
-        ((ListCollectionView)lvAttributes.Items).SortDescriptions.Add(new SortDescription("TypeAttribute.AttributeName", direction));
+        lvAttributes.Items.SortDescriptions.Add(new SortDescription("TypeAttribute.AttributeName", direction));
       }
       else if (source == gvcWeight) {
-        ((ListCollectionView)lvAttributes.Items).SortDescriptions.Add(new SortDescription("TypeAttribute.Weight", direction));
+        lvAttributes.Items.SortDescriptions.Add(new SortDescription("TypeAttribute.Weight", direction));
       }
       else if (source == gvcCompareName) {
-        ((ListCollectionView)lvAttributes.Items).SortDescriptions.Add(new SortDescription("CompareTypeAttribute.Value", direction));
+        lvAttributes.Items.SortDescriptions.Add(new SortDescription("CompareTypeAttribute.Value", direction));
       }
       else if (source == gvcSelectedName) {
-        ((ListCollectionView)lvAttributes.Items).SortDescriptions.Add(new SortDescription("TypeAttribute.Value", direction));
+        lvAttributes.Items.SortDescriptions.Add(new SortDescription("TypeAttribute.Value", direction));
       }
 
       mLastSortedColumn = source;

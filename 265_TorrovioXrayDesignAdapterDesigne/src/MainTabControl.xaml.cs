@@ -1248,7 +1248,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
             if (control == null)
                 return false;
             var rulesRemoved = DeleteXrayDependentMatchRules(control);
-            foreach (MatchControl child in control.GetAllChildren())
+            foreach (MatchControl child in HierarchyHelper.GetAllChildren(control))
             {
                 rulesRemoved = DeleteXrayDependentMatchRules(child) || rulesRemoved;
             }
@@ -1482,7 +1482,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
                         var designer = mTargetDesignerContainer.GetDesigner(target);
                         if (!target.IsAttached)
                             mRightClickDesigner = designer as IInterrogationTargetDesigner;
-                        foreach (var verb in designer.Verbs)
+                        foreach (DesignerVerb verb in designer.Verbs)
                         {
                             if (verb.Text.Contains(HIGHLIGHT_VERB))
                             {
@@ -1888,7 +1888,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
         {
             if (entry?.Ghost == null)
                 return null;
-            var matchControls = mAdapter.GetAllChildren().Where(c => c is MatchControl).ToArray();
+            var matchControls = HierarchyHelper.GetAllChildren(mAdapter).Where(c => c is MatchControl).ToArray();
             foreach (MatchControl matchControl in matchControls)
             {
                 if (IsMatchingControl(entry, matchControl, master.XrayGuid))
@@ -2014,7 +2014,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
 
         private void AddGhostChildren(Ghost ghost, ControlTreeEntry parentEntry, string appName, XrayMaster master)
         {
-            var children = this.GhostList.GetChildren(ghost);
+            var children = GhostList.GetChildren(ghost);
             foreach (Ghost child in children)
             {
                 var newEntry = AddTreeNode(child, parentEntry, appName);
@@ -2072,7 +2072,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
         {
             foreach (IControl app in mAdapter.Controls)
             {
-                List<IComponent> matchControls = app.GetAllChildren().ToList();
+                List<IComponent> matchControls = HierarchyHelper.GetAllChildren(app).ToList();
 
                 matchControls.Add(app);
 

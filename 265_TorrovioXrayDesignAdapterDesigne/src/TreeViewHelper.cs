@@ -1,5 +1,3 @@
-using Torrovio.Xray.Design.AdapterDesignerTab.TraceTab;
-using Torrovio.Xray.Design.AdapterDesignerTab.WindowTab;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;

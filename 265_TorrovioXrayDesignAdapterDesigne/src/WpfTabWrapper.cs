@@ -4,10 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using RaltaRix.Adapters.Design;
-using  Torrovio.Xray.Design.AdapterDesignerTab.WindowTab;
-using  Torrovio.Xray.Design.AdapterDesignerTab.BindingEntryTab;
 using RaltaRix.Adapters;
-using PatternFinder = Torrovio.Xray.Design.AdapterDesignerTab.BindingEntryTab.PatternFinder;
 
 namespace Torrovio.Xray.Design.AdapterDesignerTab
 {
@@ -27,7 +24,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
 
         public string GetTabText(IAdapter adapter)
         {
-            return RaltaRix.Adapters.Design.Tabs.TabConsts.XRAY_ADAPTER_DESIGNER_TAB;
+            return global::RaltaRix.Adapters.Design.Tabs.TabConsts.XRAY_ADAPTER_DESIGNER_TAB;
         }
 
         #endregion

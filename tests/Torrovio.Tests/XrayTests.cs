@@ -214,5 +214,27 @@ namespace Torrovio.Tests
             Assert.False(state.Enabled);
             Assert.Equal("1", state.AdapterChecksums["a"]);
         }
+
+        [Fact]
+        public void AMastersFilesTakeItsGuidAndItsStagedGhostDatabaseIsPromotedOverItsOwn()
+        {
+            var content = new MemoryContent();
+            content.SetContent(@"_xray_\3f2a.notepad.xray", "{}");
+            content.SetContent(@"_xray_\3f2a.xrayConfig", "{}");
+            XrayMaster master = XrayMaster.Open(content, @"_xray_\3f2a.notepad.xray", false);
+
+            Assert.Equal("3f2a", master.XrayGuid);
+            Assert.Equal("notepad", master.XrayShortIdentifier);
+            Assert.Equal(@"_xray_\3f2a.xrayTad", master.TypeAttributeDictionaryFile);
+            Assert.Equal(new[] { @"_xray_\3f2a.notepad.xray" }, XrayMaster.GetAllXrayMasterFiles(content));
+
+            master.PromoteStagingToMaster(); // nothing staged: no database appears
+            Assert.False(content.RelativeFileExists(master.ObjectIdentificationDatabaseFile));
+
+            content.SetContent(master.StagingObjectIdentificationDatabaseFile, "ghosts");
+            master.PromoteStagingToMaster();
+            Assert.Equal("ghosts", content.GetCompressedContent(@"_xray_\3f2a.xrayDb.gz"));
+            Assert.False(content.RelativeFileExists(@"_xray_\3f2a.xrayDb.staging"));
+        }
     }
 }

@@ -3,10 +3,10 @@ using System.Reflection;
 
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Services;
+using IPauseService = Torrovio.Core.Services.IPauseService;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Design;
 using Torrovio.Design.Models;
-using Torrovio.Design.Models.Controls.Adapters;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Models;
 using Torrovio.RaltaRix.Services;
@@ -118,15 +118,12 @@ namespace Torrovio.Recording.Services
 				case MemberUsage.Method:
 					PlayMethodStep(step, step.MemberData.MemberInfo as MethodInfo, targetControl);
 					break;
-				case MemberUsage.SetProperty:
+				case MemberUsage.PropertySet:
 					PlaySetValueStep(step, step.MemberData.MemberInfo as PropertyInfo, targetControl);
 					break;
-				case MemberUsage.GetProperty:
+				case MemberUsage.PropertyGet:
 					PlayGetValueStep(step, step.MemberData.MemberInfo as PropertyInfo, targetControl);
 					break;
-				case MemberUsage.Constructor:
-				case MemberUsage.Assert:
-				case MemberUsage.Refresh:
 				default:
 					break;
 			}
@@ -315,7 +312,7 @@ namespace Torrovio.Recording.Services
 					PropertyInfo member = step.MemberData.MemberInfo as PropertyInfo;
 					if (outputParamType != typeof(SensitiveData) && outputParamType != member.PropertyType)
 					{
-						step.TestStatus = TestStatus.Fail;
+						step.TestStatus = TestStatus.Failed;
 						testResult = ShowOutputTestResults(steps.Count(), automationId, recordingContainer, param,
 							paramValues, false);
 
@@ -367,11 +364,8 @@ namespace Torrovio.Recording.Services
 				case MemberUsage.Method:
 					PlayMethodForManualStep(manualStep, manualStep.MemberData.MemberInfo as MethodInfo, manualStep.MemberData.MemberInfo.DeclaringType);
 					break;
-				case MemberUsage.Constructor:
-				case MemberUsage.Assert:
-				case MemberUsage.Refresh:
-				case MemberUsage.SetProperty:
-				case MemberUsage.GetProperty:
+				case MemberUsage.PropertySet:
+				case MemberUsage.PropertyGet:
 				default:
 					break;
 			}
@@ -486,7 +480,7 @@ namespace Torrovio.Recording.Services
 			MethodInfo methodInfo = memberInfo as MethodInfo;
 			if (methodInfo != null)
 			{
-				value = mValueManager.InvokeMethod(methodInfo, inputControl);
+				value = mValueManager.InvokeMethod(methodInfo, inputControl, null);
 				return true;
 			}
 

@@ -23,8 +23,8 @@ namespace Torrovio.Recording.Services
 {
     [Service(typeof(IRecordingController), ServiceType.Service, SupportedContainers.Studio)]
     [Service(typeof(IRecordingControllerUIService), ServiceType.Service, SupportedContainers.Studio)]
-    [Service(typeof(RaltaRix.Automation.Design.IAutomationRecorderBridge), ServiceType.Service, SupportedContainers.Studio)]
-    public class RecordingController : IRecordingController, IRecordingControllerUIService, RaltaRix.Automation.Design.IAutomationRecorderBridge, IDisposable
+    [Service(typeof(global::RaltaRix.Automation.Design.IAutomationRecorderBridge), ServiceType.Service, SupportedContainers.Studio)]
+    public class RecordingController : IRecordingController, IRecordingControllerUIService, global::RaltaRix.Automation.Design.IAutomationRecorderBridge, IDisposable
     {
         private IRecordingSession mSession;
         private IDIContainer mRecordingContainer;
@@ -44,13 +44,13 @@ namespace Torrovio.Recording.Services
         }
 
         public event EventHandler StateChanged;
-        public RecordingState CurrentState => mSession?.CurrentState ?? RecordingState.Disabled;
-        public RecordingMode RecordingMode => mSession?.RecordingMode ?? RecordingMode.Disabled;
+        public RecordingState CurrentState => mSession?.CurrentState ?? RecordingState.NoActiveSession;
+        public RecordingMode RecordingMode => mSession?.RecordingMode ?? RecordingMode.Targeted;
         public int RecordingHoverDelay => mSession?.RecordingHoverDelay ?? 999000;
         public int RecordingActionHoverDelay => mSession?.RecordingActionHoverDelay ?? 1500;
         public bool StepInEditMode => mSession?.StepInEditMode != null;
         public ComponentIdentity AutomationId => mSession?.AutomationId;
-        public bool IsRecording => mSession != null && CurrentState != RecordingState.Disabled;
+        public bool IsRecording => mSession != null && CurrentState != RecordingState.NoActiveSession;
 
         public void StartRecording(ComponentIdentity automationId)
         {
@@ -67,7 +67,7 @@ namespace Torrovio.Recording.Services
 
             var dialogParams = new Dictionary<string, object>
             {
-                { nameof(MainView.Owner), null }
+                { nameof(Window.Owner), null }
             };
             IDialogService dialogService = mRecordingContainer.GetInstance<IDialogService>();
 
@@ -100,7 +100,7 @@ namespace Torrovio.Recording.Services
                 return;
             }
             
-            mSession.AddStep(controlId, targetId, memberData, inputValue, targetElementId: targetElementId);
+            mSession.AddStep(controlId, targetId, memberData, inputValue, null, targetElementId);
         }
 
         public void NotifyControlAccessed(TargetInfo targetInfo, object value)
@@ -124,7 +124,7 @@ namespace Torrovio.Recording.Services
             return mSession.TryGetData(targetId, out value);
         }
 
-        public IEnumerable<RaltaRix.Automation.Design.IConnectionBlock> MoveSelectedStepsToAutomation(ComponentIdentity automationId)
+        public IEnumerable<global::RaltaRix.Automation.Design.IConnectionBlock> MoveSelectedStepsToAutomation(ComponentIdentity automationId)
         {
             return mSession.MoveSelectedStepsToAutomation(automationId);
         }

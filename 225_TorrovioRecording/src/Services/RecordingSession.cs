@@ -3,7 +3,6 @@ using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
-using Torrovio.Controls.Behaviors;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
@@ -271,7 +270,7 @@ namespace Torrovio.Recording.Services
 
             if (ComponentIdentity.IsNullOrEmpty(automationId))
             {
-                ChangeState(RecordingState.Started);
+                ChangeState(RecordingState.Recording);
                 return;
             }
 
@@ -291,7 +290,7 @@ namespace Torrovio.Recording.Services
 
                 if (file?.Path != null)
                 {
-                    if (mFileSupportService.GetFileType(file.Path) == KnownFileType.InteractiveApplication)
+                    if (mFileSupportService.GetFileType(file.Path) == Torrovio.Core.KnownFileType.Adapter)
                         applications.Add(new ComponentIdentity(dependencyId));
                 }
                 else
@@ -300,7 +299,7 @@ namespace Torrovio.Recording.Services
 
             if (applications.Count <= 0)
             {
-                ChangeState(RecordingState.Started);
+                ChangeState(RecordingState.Recording);
                 mLogger.LogInformation(StudioLoggerConsts.RECORDING, $"RecordingSession.Start - found no applications to start");
                 return;
             }
@@ -325,9 +324,9 @@ namespace Torrovio.Recording.Services
         /// </summary>
         public void Pause()
         {
-            if (CurrentState != RecordingState.Started)
+            if (CurrentState != RecordingState.Recording)
             {
-                mLogger.LogWarning(StudioLoggerConsts.RECORDING, $"{nameof(RecordingSession)}.{nameof(Pause)} called but in {CurrentState} state.  Expected to be in {RecordingState.Started} state.");
+                mLogger.LogWarning(StudioLoggerConsts.RECORDING, $"{nameof(RecordingSession)}.{nameof(Pause)} called but in {CurrentState} state.  Expected to be in {RecordingState.Recording} state.");
                 return;
             }
 
@@ -346,7 +345,7 @@ namespace Torrovio.Recording.Services
                 return;
             }
 
-            ChangeState(RecordingState.Started);
+            ChangeState(RecordingState.Recording);
             mApplicationManager.ChangePauseState(false);
         }
 
@@ -355,7 +354,7 @@ namespace Torrovio.Recording.Services
         /// </summary>
         public void Finish()
         {
-            ChangeState(RecordingState.Ending);
+            ChangeState(RecordingState.Stopping);
 
             Generate(Steps, AutomationId, AutomationGeneration.AddToExisting);
 
@@ -369,7 +368,7 @@ namespace Torrovio.Recording.Services
         /// </summary>
         public void Abandon()
         {
-            ChangeState(RecordingState.Ending);
+            ChangeState(RecordingState.Stopping);
 
             mApplicationManager.StopApplications();
             Ended?.Invoke(this, EventArgs.Empty);
@@ -399,7 +398,7 @@ namespace Torrovio.Recording.Services
                 if (ComponentIdentity.IsNullOrEmpty(controlId)) throw new ArgumentNullException(nameof(controlId));
                 if (memberData == null) throw new ArgumentNullException(nameof(memberData));
 
-                if (CurrentState != RecordingState.Started)
+                if (CurrentState != RecordingState.Recording)
                     return;
 
                 // Build list of inputs
@@ -434,7 +433,7 @@ namespace Torrovio.Recording.Services
                     if (memberData.MemberInfo is MethodInfo mi)
                     {
                         var param = mi.GetParameters();
-                        var descriptor = mMethodDescriptorFactory.GetDescriptor(mi);
+                        var descriptor = mMethodDescriptorFactory.GetDescriptor(mi, false, false);
                         for (var i = 1; i < param.Length; i++)
                         {
                             if (descriptor.GetProperties().Count < param.Length)
@@ -686,7 +685,7 @@ namespace Torrovio.Recording.Services
                     // i.e. internal play method returns true
                     if (completed)
                     {
-                        var finalStatus = isOutputSuccess ? TestStatus.Passed : TestStatus.Failed;
+                        var finalStatus = isOutputSuccess ? TestStatus.Succeeded : TestStatus.Failed;
 
                         TestCompleted?.Invoke(this, new TestCompletedEventArgs(finalStatus, string.Empty));
                     }
@@ -703,10 +702,10 @@ namespace Torrovio.Recording.Services
             isOutputSuccess = false;
             testResult = null;
 
-            ChangeState(RecordingState.Playback);
+            ChangeState(RecordingState.Testing);
             BringAdapterToFront(steps.FindFirst());
 
-            steps.ForEach(s => s.TestStatus = TestStatus.Running);
+            steps.ForEach(s => s.TestStatus = TestStatus.Testing);
             foreach (var step in steps)
             {
                 try
@@ -720,7 +719,7 @@ namespace Torrovio.Recording.Services
                         mPlaybackService.PlayStep(step);
                     }
 
-                    step.TestStatus = TestStatus.Passed;
+                    step.TestStatus = TestStatus.Succeeded;
                 }
                 catch (Exception e)
                 {
@@ -932,7 +931,7 @@ namespace Torrovio.Recording.Services
         /// </summary>
         public void CloseTesting()
         {
-            mSteps.ForEach(s => s.TestStatus = TestStatus.Untested);
+            mSteps.ForEach(s => s.TestStatus = TestStatus.NotTesting);
             ChangeState(RecordingStateBeforeTestingStart);
         }
 
@@ -1021,7 +1020,7 @@ namespace Torrovio.Recording.Services
             switch (mApplicationManager.CurrentState)
             {
                 case ApplicationManagerState.Stopped:
-                    ChangeState(RecordingState.Stopped);
+                    ChangeState(RecordingState.NoActiveSession);
                     return;
 
                 case ApplicationManagerState.Starting:
@@ -1029,7 +1028,7 @@ namespace Torrovio.Recording.Services
                     return;
 
                 case ApplicationManagerState.Started:
-                    ChangeState(RecordingState.Started);
+                    ChangeState(RecordingState.Recording);
                     return;
             }
         }

@@ -103,7 +103,7 @@ namespace Torrovio.Recording.ViewModels
                 return;
             }
 
-            if (this.recordingSession.CurrentState == RecordingState.NotStarted)
+            if (this.recordingSession.CurrentState == RecordingState.NoActiveSession)
             {
                 this.RaiseError(nameof(this.TestCommand), "To test recorded steps, an application must be running. Use the Actions menu to Restart the application.");
                 return;

@@ -296,7 +296,7 @@ namespace Torrovio.Recording.ViewModels
 
                 switch (CurrentState)
                 {
-                    case RecordingState.Stopped:
+                    case RecordingState.NoActiveSession:
                         status = String.Empty;
                         break;
                     case RecordingState.Starting:
@@ -317,10 +317,10 @@ namespace Torrovio.Recording.ViewModels
                     case RecordingState.Testing:
                         switch (TestExecutionStatus)
                         {
-                            case TestStatus.InProgress:
+                            case TestStatus.Testing:
                                 status = "Testing 1, 2, 3...";
                                 break;
-                            case TestStatus.Completed:
+                            case TestStatus.Succeeded:
                                 status = "Testing completed.";
                                 break;
                             case TestStatus.Failed:
@@ -400,7 +400,7 @@ namespace Torrovio.Recording.ViewModels
             {
                 var hasExistingApplication = mWorkspaceIndexService.GetAllFiles().
                     Where(f => f.Type == DesignerType.Application).
-                    Select(f => new ComponentIdentity(f.Id)).Any(dcId => mComponentInfoService.IsDesignComponentKind(dcId, DesignComponentKind.Application));
+                    Select(f => new ComponentIdentity(f.Id)).Any(dcId => mComponentInfoService.IsDesignComponentKind(dcId, DesignComponentKind.Adapter));
 
                 return hasExistingApplication ? Visibility.Visible : Visibility.Collapsed;
             }
@@ -424,12 +424,12 @@ namespace Torrovio.Recording.ViewModels
 
         public bool TargetedRecordingModeOnly
         {
-            get => mRecordingSession.RecordingMode == RecordingMode.TargetedOnly;
+            get => mRecordingSession.RecordingMode == RecordingMode.Targeted;
             set
             {
                 mRecordingSession.RecordingMode = value
-                    ? RecordingMode.TargetedOnly
-                    : RecordingMode.AllowUntargeted;
+                    ? RecordingMode.Targeted
+                    : RecordingMode.Automatic;
             }
         }
 
@@ -946,7 +946,7 @@ namespace Torrovio.Recording.ViewModels
 
         protected internal bool StepTestCanExecute(object parameter)
         {
-            if (CurrentState == RecordingState.Stopped)
+            if (CurrentState == RecordingState.NoActiveSession)
             {
                 return false;
             }
@@ -1010,7 +1010,7 @@ namespace Torrovio.Recording.ViewModels
 
             switch (state)
             {
-                case RecordingState.Stopped:
+                case RecordingState.NoActiveSession:
                     StatusTextVisibility = Visibility.Collapsed;
                     RecordButtonVisibility = Visibility.Visible;
                     StopButtonVisibility = Visibility.Collapsed;
@@ -1076,7 +1076,7 @@ namespace Torrovio.Recording.ViewModels
                     FinishRecordingEnabled = false;
                     TestingModeVisibility = Visibility.Visible;
                     CloseTestingButtonEnabled = false;
-                    TestExecutionStatus = TestStatus.InProgress;
+                    TestExecutionStatus = TestStatus.Testing;
                     TestExecutionError = string.Empty;
                     break;
             }
@@ -1100,7 +1100,7 @@ namespace Torrovio.Recording.ViewModels
             }
 
             var fileType = mFileSupportService.GetFileType(e.FileInfo.Path);
-            if (fileType == KnownFileType.RaltaRixApplication)
+            if (fileType == KnownFileType.Adapter)
             {
                 RaisePropertyChanged(nameof(AddExistingApplicationVisibility));
             }
@@ -1236,7 +1236,7 @@ namespace Torrovio.Recording.ViewModels
         protected internal bool ShowSelectionApplicationWindow()
         {
             var applicationsList = mWorkspaceIndexService.GetAllFiles().
-            Where(f => f.Type == DesignerType.Application).Where(f => mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Application)).
+            Where(f => f.Type == DesignerType.Application).Where(f => mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Adapter)).
             Select(f => new ComponentIdentity(f.Id));
 
             if (!applicationsList.Any())
@@ -1330,7 +1330,7 @@ namespace Torrovio.Recording.ViewModels
             foreach (var dependency in dependencies)
             {
                 var componentId = new ComponentIdentity(dependency);
-                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Application))
+                if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter))
                 {
                     applications.Add(componentId);
                 }

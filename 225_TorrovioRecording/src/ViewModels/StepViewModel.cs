@@ -337,7 +337,7 @@ namespace Torrovio.Recording.ViewModels
 
                 if (mValueSource == InputTypes.Control)
                 {
-                    var targetStep = new Models.Step
+                    var targetStep = new Models.Step(0)
                     {
                         Application = Step.Application,
                         ControlId = Step.ControlId,
@@ -724,7 +724,7 @@ namespace Torrovio.Recording.ViewModels
 
         protected internal virtual Boolean HasOutput(MemberData memberData)
         {
-            return memberData != null && memberData.MemberUsage == MemberUsage.OutParam;
+            return memberData != null && memberData.MemberUsage == MemberUsage.PropertyGet;
         }
 
         protected internal void CancelExecute(Object parameter)
@@ -743,13 +743,13 @@ namespace Torrovio.Recording.ViewModels
             if (!Validate())
                 return;
 
-            if (mRecordingSession.CurrentState == RecordingState.Idle)
+            if (mRecordingSession.CurrentState == RecordingState.NoActiveSession)
             {
                 RaiseError("TestCommand", "To test recorded steps, an application must be running. Use the Actions menu to Restart the application.");
                 return;
             }
 
-            Models.Step targetStep = new Models.Step
+            Models.Step targetStep = new Models.Step(0)
             {
                 Application = Step.Application,
                 ControlId = Step.ControlId,
@@ -980,7 +980,7 @@ namespace Torrovio.Recording.ViewModels
             {
                 info = Action.MemberInfo as MethodInfo;
             }
-            else if (Action?.MemberUsage == MemberUsage.InParam)
+            else if (Action?.MemberUsage == MemberUsage.PropertySet)
             {
                 info = (Action.MemberInfo as PropertyInfo)?.SetMethod;
             }
@@ -1209,7 +1209,7 @@ namespace Torrovio.Recording.ViewModels
 
         private string GetVariableName()
         {
-            if (mAction?.MemberUsage == MemberUsage.InParam)
+            if (mAction?.MemberUsage == MemberUsage.PropertySet)
             {
                 if (Step.PrimaryInput.VariableInputInfo != null && !String.IsNullOrWhiteSpace(Step.PrimaryInput.VariableInputInfo.Name))
                     return Step.PrimaryInput.VariableInputInfo.Name;

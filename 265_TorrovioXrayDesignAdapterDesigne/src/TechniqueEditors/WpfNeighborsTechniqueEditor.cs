@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Input;
-using Torrovio.Xray.Design.AdapterDesignerTab.BindingEntryTab;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Windows;
 using RaltaRix;
-using Torrovio.RoboticFramework.CommunicationFormatter;
 using System.Windows.Interop;
 using Torrovio.Xray.Design.AdapterDesignerTab.TechniqueEditors;
 using RaltaRix.Virtual;

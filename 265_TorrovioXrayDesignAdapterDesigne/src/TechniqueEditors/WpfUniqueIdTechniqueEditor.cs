@@ -6,7 +6,6 @@ using RaltaRix.Virtual;
 using System.Windows;
 using System.Windows.Forms.Design;
 using System.Windows.Input;
-using Torrovio.Xray.Design.AdapterDesignerTab.BindingEntryTab;
 using System.ComponentModel.Design;
 using System.Drawing.Design;
 using System.ComponentModel;
