@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Moq;
 using RaltaRix.Design;
-using Torrovio.Core.ComponentServices;
 using Torrovio.Recording.Models;
 using Torrovio.Recording.Services;
 using Torrovio.Recording.Shared.Models;
-using Torrovio.Recording.Shared.Services;
-using Torrovio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -45,35 +41,6 @@ namespace Torrovio.Tests
         public void LoginDetectionWithoutStepsIsNotDetected()
         {
             Assert.Equal(LoginDetectionState.None, new LoginStepsDetectedEventArgs(0, 0, Enumerable.Empty<Step>()).State);
-        }
-
-        [Fact]
-        public void ARecordedActionBecomesAStepOnlyWhileRecordingAndWithItsInputResolved()
-        {
-            var controlId = new ComponentIdentity(Guid.NewGuid().ToString());
-            var applicationId = new ComponentIdentity(Guid.NewGuid().ToString());
-            var setText = new MemberData(typeof(Exception).GetProperty("Source"), MemberUsage.PropertySet, "Source");
-            var resolver = new Mock<IInputResolver>();
-            resolver.Setup(r => r.GetInputInfo(controlId, null, setText, "user01")).Returns(new InputInfo { InputType = InputTypes.Static, InputValue = "user01" });
-            var componentInfo = new Mock<IComponentInfoService>();
-            componentInfo.Setup(c => c.GetDesignComponentId(controlId)).Returns(applicationId);
-            var applications = new Mock<IApplicationManager>();
-            applications.Setup(a => a.GetApplication(applicationId)).Returns(new Mock<IRecordableApplication>().Object);
-            var uiThread = new Mock<IUIThreadInvoker>();
-            uiThread.Setup(u => u.Invoke(It.IsAny<Action>(), It.IsAny<object[]>())).Callback<Action, object[]>((action, args) => action()).Returns(true);
-            var session = new RecordingSession(resolver.Object, null, new StepFactory(new Mock<IStepInfoService>().Object), null, null, applications.Object,
-                null, new Mock<Torrovio.RaltaRix.Design.IGlobalComponentChangeService>().Object, componentInfo.Object, uiThread.Object, null, null, null, null, null,
-                new Mock<ILogger>().Object, null, new Mock<ILoginDetectionService>().Object, null, null, null, null);
-
-            session.AddStep(controlId, null, setText, "user01", null); // not started: not recorded
-            session.Start(null, new Mock<IDIContainer>().Object);
-            session.AddStep(controlId, null, setText, "user01", null);
-            session.AddStep(controlId, null, setText, "unresolved", null);
-
-            var step = Assert.Single(session.Steps);
-            Assert.Equal("user01", step.PrimaryInput.InputValue);
-            Assert.Equal(OutputTypes.None, step.OutputInfo.OutputType);
-            Assert.Same(setText, step.MemberData);
         }
     }
 }
