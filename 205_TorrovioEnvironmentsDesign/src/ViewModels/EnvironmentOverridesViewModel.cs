@@ -416,7 +416,7 @@ namespace Torrovio.Environments.Design.ViewModels
         protected internal void EditEnvironmentsExecute(object parameters)
         {
             // Nothing is reloaded or marked dirty unless the dialog returns true.
-            if (!mDialogService.ShowDialog<EditEnvironmentsWindow, bool>())
+            if (!mDialogService.ShowDialog<EditEnvironmentsWindow, bool>(null))
                 return;
 
             // The tab goes back to All Properties before the reload because environments may have
