@@ -9,7 +9,7 @@ namespace Torrovio.Studio.Workspace
     /// <summary>
     /// Responsible for adding folders and files to the Application Explorer.
     /// </summary>
-    [Registration(RegistrationType.Single)]
+    [Registration(RegistrationType.Singleton)]
     public class ProjectItemCreator : IProjectItemCreator
     {
         private readonly IWorkspaceFileCreator mWorkspaceFileCreator;

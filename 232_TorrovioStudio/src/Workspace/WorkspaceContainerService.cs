@@ -85,6 +85,19 @@ namespace Torrovio.Studio.Workspace
       return null;
     }
 
+    public string? GetParentContainerPath(string path)
+    {
+      // The nearest FileContainer above the item (never the item itself); null at the root.
+      IWorkspaceItem? item = mWorkspaceService.Model?.GetItem(path)?.Parent;
+
+      while (item is WorkspaceItemModel parent && parent.ItemType != ItemType.FileContainer)
+      {
+        item = parent.Parent;
+      }
+
+      return (item as WorkspaceItemModel)?.Path;
+    }
+
     public void NotifyContainerItemAdded(string parentPath, string path)
     {
       // Whitespace-only paths are refused as well, unlike the lookups.

@@ -15,7 +15,7 @@ namespace Torrovio.Studio.Workspace;
 /// Shows the new-project dialog, then creates and opens the project. Returns false when the user
 /// cancels or creation fails. A missing template throws instead.
 /// </summary>
-[Registration(RegistrationType.Service)]
+[Registration(RegistrationType.Singleton)]
 public class WorkspaceCreatorDialog : IWorkspaceCreatorDialog
 {
     private readonly IDialogService mDialogService;

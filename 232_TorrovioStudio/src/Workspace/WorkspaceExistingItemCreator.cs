@@ -252,7 +252,7 @@ namespace Torrovio.Studio.Workspace {
                             f.NewId = this.mUniqueIdGenerator.Generate(pair[0]);
                         }
                     }
-                }, parallel: false);
+                }, false);
 
             // Extra files map each source path (the key) to a folder relative to the project
             // directory (the value); the file keeps its own name.
@@ -262,7 +262,7 @@ namespace Torrovio.Studio.Workspace {
                 extraFiles.ForEach(f => {
                     var outputFolder = Path.Combine(projectDirectory, f.Value);
                     files.Add(new FileInfo(FileType.Extra, f.Key, Path.Combine(outputFolder, Path.GetFileName(f.Key))));
-                }, parallel: false);
+                }, false);
             }
 
             return files;

@@ -17,7 +17,7 @@ using Torrovio.Studio.Workspace.Templates;
 
 namespace Torrovio.Studio.Workspace
 {
-    [Registration(RegistrationType.Permanent)]
+    [Registration(RegistrationType.Singleton)]
     public class WorkspaceItemCreator : IWorkspaceItemCreator
     {
         private readonly IDIProvider mDIProvider;

@@ -6,7 +6,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Studio.Workspace
 {
-    [Core.Shared.Registration(Core.Shared.RegistrationType.Permanent)]
+    [Core.Shared.Registration(Core.Shared.RegistrationType.Singleton)]
     public class WorkspaceResourceFactory : IResourceFactory
     {
         #region Data Members
