@@ -3,7 +3,6 @@ using Torrovio.Container.Design.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.UI.Services;
 using Torrovio.Design;
-using Torrovio.Design.Helpers;
 using Torrovio.Design.Messages;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
@@ -19,7 +18,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Torrovio.RaltaRix.Core;
 using Torrovio.Studio.Exports;
 
 namespace Torrovio.Container.Design.ViewModels
@@ -272,7 +270,7 @@ namespace Torrovio.Container.Design.ViewModels
                 SelectedComponent = DesignComponent;
             }
         }
-        protected internal virtual void ComponentChanged(IComponent component, MemberDescriptor member)
+        protected virtual void ComponentChanged(IComponent component, MemberDescriptor member)
         {
         }
         #endregion
@@ -308,7 +306,7 @@ namespace Torrovio.Container.Design.ViewModels
             LoadVisibleTabs(SelectedTabIndex);
         }
 
-        protected internal virtual void InitializeTabs()
+        protected virtual void InitializeTabs()
         {
             Tabs.Add(new InterfaceDesignerTab());
         }
