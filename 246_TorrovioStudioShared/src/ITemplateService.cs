@@ -38,5 +38,10 @@ namespace Torrovio.Studio.Shared
         /// Gets the template of the given id, or null.
         /// </summary>
         TemplateModel GetTemplate(string id);
+
+        /// <summary>
+        /// Gets the workspace's wizard template (the one an application is added with), or null.
+        /// </summary>
+        TemplateModel GetWorkspaceWizardTemplate();
     }
 }

@@ -43,7 +43,7 @@ public class WorkspaceCreatorDialog : IWorkspaceCreatorDialog
             throw new ApplicationException("Failed to retrieve default project template.");
         }
 
-        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(templateModel, NewProjectType.NewProject);
+        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(new object[] { templateModel, NewProjectType.NewProject });
         // A null result or empty file name means the dialog was dismissed, so nothing is created
         // and no error is shown.
         if (projectWizardResult == null || string.IsNullOrEmpty(projectWizardResult.FileName))
@@ -74,7 +74,7 @@ public class WorkspaceCreatorDialog : IWorkspaceCreatorDialog
             throw new ApplicationException("Failed to retrieve wizard project template.");
         }
 
-        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(templateModel, NewProjectType.Wizard);
+        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(new object[] { templateModel, NewProjectType.Wizard });
         if (projectWizardResult == null || string.IsNullOrEmpty(projectWizardResult.FileName))
         {
             return false;

@@ -305,8 +305,8 @@ namespace Torrovio.Studio.Workspace
 
                         var result =
 
-                            mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(wizardTemplate,
-                                NewProjectType.Application, currentPath);
+                            mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(new object[] { wizardTemplate,
+                                NewProjectType.Application, currentPath });
                         // A closed wizard or a blank file name counts as a cancel, not an error.
                         if (result == null || string.IsNullOrWhiteSpace(result.FileName))
                         {
