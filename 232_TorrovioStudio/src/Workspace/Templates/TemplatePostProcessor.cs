@@ -3,6 +3,7 @@ using Torrovio.Core.Shared;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
+using Torrovio.Studio.Workspace.Root;
 using Torrovio.Studio.Workspace.Templates;
 
 namespace Torrovio.Studio.Workspace.Templates
