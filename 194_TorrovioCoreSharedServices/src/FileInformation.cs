@@ -19,7 +19,9 @@ namespace Torrovio.Core.Shared
         CSharpCode,
         Global,
         // the interaction configuration file (the interaction manager monitor asks for it)
-        Interaction
+        Interaction,
+        // an XML document the index holds as its text (the studio's content serializer saves that text)
+        Xml
     }
 
     /// <summary>
@@ -45,5 +47,10 @@ namespace Torrovio.Core.Shared
         /// The loaded content of the file (an automator, a design component ...), or null while it is not loaded.
         /// </summary>
         public object Data { get; set; }
+
+        /// <summary>
+        /// The container of the designer the file is open in (IWorkspaceIndexService.UpdateData hands it with the data), or null.
+        /// </summary>
+        public Torrovio.Shared.IDIContainer DesignerContainer { get; set; }
     }
 }

@@ -78,6 +78,8 @@ namespace Torrovio.RaltaRix
         RaltaRixTestAdapterExtension = 13,
         ListDataType = 14,
         HashTableDataType = 15,
+        // The kind the studio runtime leaves out of an automation's startup ids; no design component of this version carries it.
+        Object = 16,
     }
 
     /// <summary>

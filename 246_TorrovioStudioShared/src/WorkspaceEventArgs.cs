@@ -24,6 +24,8 @@ namespace Torrovio.Studio.Shared
         DesignerUnavailable,
         Debugging,
         Recovery,
+        // the user logged out of the studio (the designer shell reports it to RaltaRix designers)
+        LoggedOut,
     }
 
     public class StateChangeEventArgs : EventArgs

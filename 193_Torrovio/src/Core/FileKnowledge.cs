@@ -58,5 +58,8 @@ namespace Torrovio.Core
         Listener,
         [Description("Page")]
         Page,
+        // the file type the workspace monitor assigns no dependencies to; no designer of this version opens it
+        [Description("Icf")]
+        Icf,
     }
 }

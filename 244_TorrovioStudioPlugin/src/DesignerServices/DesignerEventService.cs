@@ -76,7 +76,7 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 
 		void DesignerIndexService_DesignerOpened(object sender, FileInformationEventArgs e)
 		{
-			if (e.FileInfo == null || e.FileInfo.Type != DesignerType.View)
+			if (e.FileInfo == null || e.FileInfo.Type != DesignerType.Design)
 			{
 				return;
 			}
@@ -93,7 +93,7 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 
 		void DesignerIndexService_DesignerClosing(object sender, FileInformationEventArgs e)
 		{
-			if (e.FileInfo == null || e.FileInfo.Type != DesignerType.View)
+			if (e.FileInfo == null || e.FileInfo.Type != DesignerType.Design)
 			{
 				return;
 			}

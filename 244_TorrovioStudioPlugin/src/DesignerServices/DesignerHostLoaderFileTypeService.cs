@@ -48,7 +48,7 @@ namespace Torrovio.Studio.Plugin.DesignerServices
                 throw new ArgumentNullException(nameof(serviceProvider));
             }
 
-            if (fileType != KnownFileType.RuleForm)
+            if (fileType != KnownFileType.Automation)
             {
                 // Currently, we only support RuleForms
                 throw new ApplicationException($"{typeof(IDesignerHostLoaderService)} is not supported for file type: {fileType}");

@@ -90,13 +90,13 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 			string idata;
 			if (d.GetDataPresent("TORROVIO_TB_ITEM"))
 			{
-				d.TryGetData("TORROVIO_TB_ITEM", out idata);
+				idata = d.GetData("TORROVIO_TB_ITEM") as string;
 			}
 			else
 			{
 				if (!d.GetDataPresent("CF_TOOLBOXITEMCONTAINER_CONTENTS"))
 					return null;
-				d.TryGetData("CF_TOOLBOXITEMCONTAINER_CONTENTS", out idata);
+				idata = d.GetData("CF_TOOLBOXITEMCONTAINER_CONTENTS") as string;
 			}
 			var simpleToolboxItem = mSerializerService.Deserialize<SerializableToolboxItem>(idata);
 			var toolboxItem = simpleToolboxItem.GetToolboxItem();

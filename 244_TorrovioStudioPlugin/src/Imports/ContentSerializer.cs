@@ -34,7 +34,7 @@ namespace Torrovio.Studio.Plugin.Imports
             string contentText;
             switch (fileInformation.Type)
             {
-                case DesignerType.WinFormsDesigner:
+                case DesignerType.Design:
                     var designComponent = fileInformation.Data as IDesignComponent;
                     if (designComponent == null)
                     {

@@ -194,11 +194,11 @@ namespace Torrovio.Studio.Plugin.RaltaRixServices
         {
             switch(shellState)
             {
-                case ShellState.Starting:
+                case ShellState.Initialized:
                     return DesignerShellState.Starting;
-                case ShellState.Ready:
+                case ShellState.Idle:
                     return DesignerShellState.Running;
-                case ShellState.ShutDown:
+                case ShellState.Closing:
                     return DesignerShellState.Exiting;
                 case ShellState.LoggedOut:
                     return DesignerShellState.LoggedOut;

@@ -127,7 +127,7 @@ namespace Torrovio.Studio.Plugin.Services
 							explorerContentViewModel.SelectionChanged += OnSelectionChanged;
 						}
 						break;
-					case ExplorerControlContentType.PropertyDescriptor:
+					case ExplorerControlContentType.Properties:
 						explorerInfo.PropertiesControl = contentControl;
 						break;
 				}

@@ -40,12 +40,12 @@ namespace Torrovio.Studio.Plugin.Services
 
     public IEnumerable<string> GetAllFiles(KnownFileType fileType)
     {
-      return mWorkspaceIndexService.GetAllFiles(true).Where(f => mFileSupportService.GetFileType(f) == fileType);
+      return mWorkspaceIndexService.GetAllFiles().Select(f => f.Path).Where(f => mFileSupportService.GetFileType(f) == fileType);
     }
 
     public IEnumerable<string> GetAllFiles(IEnumerable<KnownFileType> fileTypes)
     {
-      return mWorkspaceIndexService.GetAllFiles(true).Where(f => fileTypes.Contains(mFileSupportService.GetFileType(f)));
+      return mWorkspaceIndexService.GetAllFiles().Select(f => f.Path).Where(f => fileTypes.Contains(mFileSupportService.GetFileType(f)));
     }
   }
 }

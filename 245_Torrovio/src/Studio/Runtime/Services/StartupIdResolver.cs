@@ -29,7 +29,7 @@ namespace Torrovio.Studio.Runtime.Services
         public override IEnumerable<ComponentIdentity> GetStartupIds()
         {
             IEnumerable<FileInformation> allFiles = mWorkspaceIndexService.GetAllFiles()
-                .Where(f => f.Type == DesignerType.None); // Note: This approach only searches .ocf files for startup files.  Asset files don't exist in the index.
+                .Where(f => f.Type == DesignerType.DesignComponent); // Note: This approach only searches .ocf files for startup files.  Asset files don't exist in the index.
             allFiles = allFiles.Where(f => !mAssetManager.IsProjectAssetItem(f.Path));
 
             return allFiles

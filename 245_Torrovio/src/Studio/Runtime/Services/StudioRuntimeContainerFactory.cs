@@ -102,7 +102,7 @@ namespace Torrovio.Studio.Runtime.Services
             bool isContext, IRuntime parentRuntime = null, IRuntimePackage runtimePackage = null)
         {
             var groupLog = mStudioContainer.GetInstance<ILoggerFactory>();
-            var logger = groupLog.CreateLog("RuntimeLog", useLog4Net: true, log4NetFileName: "TorrovioRuntimeConfig.xml", moduleName: "TorrovioRobotRuntime", shouldInitialize:true, logType: "Runtime", autoFlush: true, out var loggerService);
+            var logger = groupLog.CreateLog("RuntimeLog", "TorrovioRuntimeConfig.xml", "Runtime", true, "TorrovioRobotRuntime", false, out var loggerService);
             var container = mContainerFactory.CreateContainer(new ServiceContainer());
             container.AddSingleton<IProductSearchPathService, ProductSearchPathService>();
             container.RegisterCoreServices();
@@ -154,7 +154,7 @@ namespace Torrovio.Studio.Runtime.Services
             container.AddSingleton(() => mTestStatusService);
             container.AddSingleton(() => mAsoDesignComponentResolver);
             container.AddSingleton(() => mScriptAssemblyProvider);
-            container.AddSingleton(() => (IAlternativeClonedInstanceBroker)mClonedInstanceBroker);
+            container.AddSingleton(() => (global::RaltaRix.Automation.Runtime.IAlternativeClonedInstanceBroker)mClonedInstanceBroker);
             container.AddSingleton(() => mInMemoryAssemblyRegistrationService);
             container.AddSingleton(() => mDisabledAssemblyService);
             container.AddSingleton(() => mReplayService);
@@ -195,7 +195,7 @@ namespace Torrovio.Studio.Runtime.Services
             container.AddSingleton(typeof(ILegacyMessageService), messageServiceType);
 
             container.AddTransient<IScreenHelperService, ScreenHelperService>();
-            container.AddTransient<IDialogService, DialogService>();
+            container.AddTransient<IDialogService, Torrovio.Core.UI.Services.DialogService>();
 
             var registerAiService = container.GetInstance<IAIRegistrationService>();
             registerAiService.RegisterServices(container);

@@ -233,7 +233,7 @@ namespace Torrovio.Studio.Runtime.ViewModels
             if(this.ResultHasError)
             {
                 this.mExceptionTimestamp = DateTime.Now;
-                var realException   = ExceptionHelper.GetRealException(AutomationResult.ExceptionThrown, AutomationResult.ExceptionThrown.GetType());
+                var realException   = AutomationResult.ExceptionThrown.GetRealException();
                 this.ErrorType      = $"{AutomationResult.ExceptionThrown.GetType().Name}" + " → " + realException.GetType().Name;
                 this.ErrorMessage   = AutomationResult.ExceptionThrown.Message;
             }
