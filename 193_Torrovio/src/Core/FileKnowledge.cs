@@ -54,12 +54,12 @@ namespace Torrovio.Core
         Skin,
         [Description("Connector")]
         Connector,
+        // the file type the workspace monitor assigns no dependencies to; no designer of this version opens it
+        [Description("Icf")]
+        Icf,
         [Description("Listener")]
         Listener,
         [Description("Page")]
         Page,
-        // the file type the workspace monitor assigns no dependencies to; no designer of this version opens it
-        [Description("Icf")]
-        Icf,
     }
 }

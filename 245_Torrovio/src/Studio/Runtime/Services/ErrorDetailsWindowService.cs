@@ -5,7 +5,6 @@ using Torrovio.Design.UI.Windows;
 using Torrovio.Studio.Runtime.Models;
 using Torrovio.Core.Shared.Services;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Design.ErrorHandling;
 using Torrovio.Shared;
 
 namespace Torrovio.Studio.Runtime.Services
