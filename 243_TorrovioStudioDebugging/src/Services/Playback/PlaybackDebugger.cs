@@ -32,7 +32,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 		private int mStepIndex = -1;
 		private ExecutionSessionModel mExecutionSession = null;
 		private readonly List<PlaybackStepModel> mCallStack = new List<PlaybackStepModel>();
-		private DebugStatus mCurrentDebugStatus = DebugStatus.None;
+		private DebugStatus mCurrentDebugStatus = DebugStatus.Stopped;
 
 		public PlaybackDebugger(
 			IAutomationDebuggerMux debuggerMux, 
@@ -79,12 +79,12 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 			{
 				// Detached maps to None, attached but not paused to Running, and paused to Break.
 				if (!IsAttached) {
-					return DebugStatus.None;
+					return DebugStatus.Stopped;
 				}
 				if (!IsPaused) {
 					return DebugStatus.Running;
 				}
-				return DebugStatus.Break;
+				return DebugStatus.Paused;
 			}
 		}
 
@@ -100,17 +100,17 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 
 		public void Step()
 		{
-			Run(StepMode.Over, false);
+			Run(StepMode.Step, false);
 		}
 
 		public void StepInto()
 		{
-			Run(StepMode.Into, false);
+			Run(StepMode.StepInto, false);
 		}
 
 		public void StepOut()
 		{
-			Run(StepMode.Out, false);
+			Run(StepMode.StepOut, false);
 		}
 
 		public void StepBack()
@@ -310,7 +310,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 				.GroupBy(s =>  $"{s.AutomationId}" + s.PartId).Select(g => g.First());
 			for(int i=0; i < unprocessedSteps.Count(); i++) {
 				PlaybackStepModel step = unprocessedSteps.ElementAt(i);
-				if(step.StepType == PlaybackStepType.DataLink) {
+				if(step.StepType == PlaybackStepType.Data) {
 					continue;
 				}
 				var evaluatedFittings = new List<IEvaluationFitting>(taskInfo.Fittings.Where(
@@ -334,7 +334,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
             DataType = fitting.EvaluationDataType,
 						Value = step.Data,
 						ValueDescription = step.Data,
-						State = EvaluationState.Success,
+						State = EvaluationState.Evaluated,
 						Fitting = fitting,
 						Details=step.Data
 					};
@@ -396,7 +396,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 		{
 			PausedStep = pausedStep;
 			LinkStopped?.Invoke(this,
-				new DebugLinkEventArgs(pausedStep.AutomationId, pausedStep.PartId, pausedStep.ThreadId, StepMode.Over));
+				new DebugLinkEventArgs(pausedStep.AutomationId, pausedStep.PartId, pausedStep.ThreadId, StepMode.Step, mBreakpointService.GetBreakpoint(pausedStep.AutomationId, pausedStep.PartId)));
 			Paused?.Invoke(this, EventArgs.Empty);
 			OnStatusChanged();
 			UpdateCurrentMatchStatus();
@@ -404,14 +404,14 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 
 		private LinkInfo CreateLinkInfo(PlaybackStep step)
 		{
-			return new LinkInfo(step.AutomationId, step.StepType == PlaybackStepType.DataLink, step.PartId, step.ExecutionArgsHashCode);
+			return new LinkInfo(step.AutomationId, step.StepType == PlaybackStepType.Data, step.PartId, step.ExecutionArgsHashCode);
 		}
 
 		private void Run(StepMode stepMode, bool skipBreakpoints, PlaybackStepModel runToStep = null, ComponentIdentity runToConnectableId = null)
 		{
 			ValidateSession();
 			PlaybackStepModel stepPaused = null;
-			if (stepMode == StepMode.Out) {
+			if (stepMode == StepMode.StepOut) {
 				stepPaused = PausedStep ??
 					throw new ApplicationException("Stepping out but no step was paused when Step Out executed.");
 			}
@@ -419,7 +419,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 			// Continue and resume events are raised only when the paused step is replayable.
 			if (PausedStep != null && PausedStep.IsReplayable) {
 				LinkContinued?.Invoke(this,
-					new DebugLinkEventArgs(PausedStep.AutomationId, PausedStep.PartId, PausedStep.ThreadId, stepMode));
+					new DebugLinkEventArgs(PausedStep.AutomationId, PausedStep.PartId, PausedStep.ThreadId, stepMode, mBreakpointService.GetBreakpoint(PausedStep.AutomationId, PausedStep.PartId)));
 				Resumed?.Invoke(this, EventArgs.Empty);
 			}
 
@@ -433,7 +433,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 
 				// Element found and not-found steps only update the on-screen match marks. They
 				// never pause, even when a breakpoint is set on their part.
-				if (nextStep.StepType == PlaybackStepType.FoundElement || nextStep.StepType == PlaybackStepType.NotFoundElement) {
+				if (nextStep.StepType == PlaybackStepType.Match || nextStep.StepType == PlaybackStepType.Unmatch) {
 					SetMatchStatus(nextStep);
 					continue;
 				}
@@ -466,20 +466,20 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 				}
 
 				switch (stepMode) {
-					case StepMode.Out:
+					case StepMode.StepOut:
 						// Step out pauses once execution leaves the paused step's automation, or
 						// on a data link that follows a paused data portal.
-						if ((stepPaused.StepType == PlaybackStepType.DataPortal && nextStep.StepType == PlaybackStepType.DataLink)
+						if ((stepPaused.StepType == PlaybackStepType.DataPortal && nextStep.StepType == PlaybackStepType.Data)
 							|| stepPaused.AutomationId != nextStep.AutomationId) {
 							OnPaused(nextStep);
 							return;
 						}
 						break;
-					case StepMode.Into:
+					case StepMode.StepInto:
 						OnPaused(nextStep);
 						return;
-					case StepMode.Over:
-						if (nextStep.StepType == PlaybackStepType.DataLink) {
+					case StepMode.Step:
+						if (nextStep.StepType == PlaybackStepType.Data) {
 							OnPaused(nextStep);
 							return;
 						}
@@ -508,7 +508,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 
 		private void ClearMatchStatus()
 		{
-			var foundStepModels = mExecutionSession.Steps.Where(x => x.StepType == PlaybackStepType.FoundElement);
+			var foundStepModels = mExecutionSession.Steps.Where(x => x.StepType == PlaybackStepType.Match);
 			foreach (var foundStepModel in foundStepModels) {
 				mPlaybackMatchingService.UnMatched(mComponentIndexService.GetInstance(foundStepModel.ComponentId));
 			}
@@ -544,10 +544,10 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 		private void SetMatchStatus(PlaybackStepModel step)
 		{
 			switch (step.StepType) {
-				case PlaybackStepType.FoundElement:
+				case PlaybackStepType.Match:
 					mPlaybackMatchingService.Matched(mComponentIndexService.GetInstance(step.ComponentId));
 					break;
-				case PlaybackStepType.NotFoundElement:
+				case PlaybackStepType.Unmatch:
 					mPlaybackMatchingService.UnMatched(mComponentIndexService.GetInstance(step.ComponentId));
 					break;
 			}

@@ -181,7 +181,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
                         
                         session.Steps.Add(stepModel);
 
-                        if (stepModel.StepType == PlaybackStepType.On || stepModel.StepType == PlaybackStepType.Link)
+                        if (stepModel.StepType == PlaybackStepType.Execution || stepModel.StepType == PlaybackStepType.Data)
                         {
                             previousStep = stepModel;
                         }
@@ -200,7 +200,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
                     }
                 }
 
-                var firstProcessingStep = session.Steps.FirstOrDefault(s => s.StepType.In(PlaybackStepType.Link, PlaybackStepType.On));
+                var firstProcessingStep = session.Steps.FirstOrDefault(s => s.StepType.In(PlaybackStepType.Data, PlaybackStepType.Execution));
                 if (firstProcessingStep != null)
                 {
                     var automation = mComponentInfoService.GetName(firstProcessingStep.AutomationId);
@@ -211,8 +211,8 @@ namespace Torrovio.Studio.Debugging.Services.Playback
                     session.Title = "No Steps";
                 }
 
-                session.DataLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.Link);
-                session.EventLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.On);
+                session.DataLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.Data);
+                session.EventLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.Execution);
                 session.AutomationCount = session.Steps.Select(s => s.AutomationId).Distinct().Count();
                 session.ThreadCount = session.Steps.Select(s => s.ThreadId).Distinct().Count();
 

@@ -103,8 +103,8 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 
                     session.Completed = true;
 
-                    session.DataLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.Link);
-                    session.EventLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.On);
+                    session.DataLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.Data);
+                    session.EventLinkCount = session.Steps.Count(s => s.StepType == PlaybackStepType.Execution);
                     session.AutomationCount = session.Steps.Select(s => s.AutomationId).Distinct().Count();
                     session.ThreadCount = session.Steps.Select(s => s.ThreadId).Distinct().Count();
 
