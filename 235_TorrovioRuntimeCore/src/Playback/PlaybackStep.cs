@@ -65,8 +65,6 @@ namespace Torrovio.Runtime.Core.Playback
         Data,
         Match,
         Unmatch,
-        Exception,
-        // a data portal's step, out of which the studio's playback debugger steps on the next data step; this version's logger writes none
-        DataPortal
+        Exception
     }
 }

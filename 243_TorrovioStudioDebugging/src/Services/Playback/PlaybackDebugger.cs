@@ -310,7 +310,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 				.GroupBy(s =>  $"{s.AutomationId}" + s.PartId).Select(g => g.First());
 			for(int i=0; i < unprocessedSteps.Count(); i++) {
 				PlaybackStepModel step = unprocessedSteps.ElementAt(i);
-				if(step.StepType == PlaybackStepType.Data) {
+				if(step.StepType == PlaybackStepType.Execution) {
 					continue;
 				}
 				var evaluatedFittings = new List<IEvaluationFitting>(taskInfo.Fittings.Where(
@@ -404,7 +404,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 
 		private LinkInfo CreateLinkInfo(PlaybackStep step)
 		{
-			return new LinkInfo(step.AutomationId, step.StepType == PlaybackStepType.Data, step.PartId, step.ExecutionArgsHashCode);
+			return new LinkInfo(step.AutomationId, step.StepType == PlaybackStepType.Execution, step.PartId, step.ExecutionArgsHashCode);
 		}
 
 		private void Run(StepMode stepMode, bool skipBreakpoints, PlaybackStepModel runToStep = null, ComponentIdentity runToConnectableId = null)
@@ -469,7 +469,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 					case StepMode.StepOut:
 						// Step out pauses once execution leaves the paused step's automation, or
 						// on a data link that follows a paused data portal.
-						if ((stepPaused.StepType == PlaybackStepType.DataPortal && nextStep.StepType == PlaybackStepType.Data)
+						if ((stepPaused.StepType == PlaybackStepType.Data && nextStep.StepType == PlaybackStepType.Execution)
 							|| stepPaused.AutomationId != nextStep.AutomationId) {
 							OnPaused(nextStep);
 							return;
@@ -479,7 +479,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 						OnPaused(nextStep);
 						return;
 					case StepMode.Step:
-						if (nextStep.StepType == PlaybackStepType.Data) {
+						if (nextStep.StepType == PlaybackStepType.Execution) {
 							OnPaused(nextStep);
 							return;
 						}
