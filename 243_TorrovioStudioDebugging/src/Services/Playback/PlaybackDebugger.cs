@@ -20,7 +20,7 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 {
 	[Service(typeof(IPlaybackDebugger), ServiceType.Singleton, SupportedContainers.Shell)]
 	[Service(typeof(IPlaybackStatusService), ServiceType.Singleton, SupportedContainers.Shell)]
-	public class PlaybackDebugger : IPlaybackDebugger, IAutomationDebuggerService, IFittingEvaluator
+	public class PlaybackDebugger : IPlaybackDebugger, IAutomationDebuggerService, IFittingEvaluator, IPlaybackStatusService
 	{
 		private readonly IAutomationDebuggerMux mDebuggerMux;
 		private readonly IBreakpointService mBreakpointService;
