@@ -81,6 +81,8 @@ namespace Torrovio.RaltaRix
         // The scriptlet and the server-side flow that holds it, which the design component dependencies service names; no design component of this version carries them.
         Scriptlet = 16,
         ServerSideFlow = 17,
+        // The kind the studio runtime leaves out of an automation's startup ids; no design component of this version carries it.
+        Object = 18,
     }
 
     /// <summary>

@@ -54,6 +54,9 @@ namespace Torrovio.Core
         Skin,
         [Description("Connector")]
         Connector,
+        // the file type the workspace monitor assigns no dependencies to; no designer of this version opens it
+        [Description("Icf")]
+        Icf,
         [Description("Listener")]
         Listener,
         [Description("Page")]
