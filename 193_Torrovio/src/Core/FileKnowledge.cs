@@ -54,9 +54,6 @@ namespace Torrovio.Core
         Skin,
         [Description("Connector")]
         Connector,
-        // the file type the workspace monitor assigns no dependencies to; no designer of this version opens it
-        [Description("Icf")]
-        Icf,
         [Description("Listener")]
         Listener,
         [Description("Page")]
@@ -81,5 +78,8 @@ namespace Torrovio.Core
         AddIn,
         [Description("UI asset")]
         UiAsset,
+        // the file type the workspace monitor assigns no dependencies to; no designer of this version opens it
+        [Description("Icf")]
+        Icf,
     }
 }
