@@ -1,5 +1,9 @@
+using Newtonsoft.Json;
+using Torrovio.Design.CompareOperators;
 using Torrovio.Design.Models;
 using Torrovio.RaltaRix.Query;
+using Torrovio.Studio.Shared;
+using Torrovio.Studio.Shared.Collections;
 
 namespace Torrovio.Testing.Models
 {
@@ -14,5 +18,32 @@ namespace Torrovio.Testing.Models
         public object ExpectedValue { get; set; }
         public bool CompareResult { get; set; }
         public string FailureMessage { get; set; }
+
+        /// <summary>The operators the field's type offers (the conditions editor fills them).</summary>
+        [JsonIgnore]
+        public RangeObservableCollection<ICompareOperator> Relationships { get; } = new RangeObservableCollection<ICompareOperator>();
+
+        /// <summary>The value editor of the expected value.</summary>
+        [JsonIgnore]
+        public IMethodDescriptor SelectedFieldDescriptor { get; set; }
+
+        /// <summary>True when the chosen operator takes an expected value.</summary>
+        [JsonIgnore]
+        public bool ContainsExpectedValue { get; set; }
+
+        /// <summary>The value the field had in the last run of the test case.</summary>
+        [JsonIgnore]
+        public object ActualValue { get; set; }
+
+        [JsonIgnore]
+        public bool HasActualValue { get; set; }
+
+        /// <summary>Clears the actual value and the compare result of the last run.</summary>
+        public void Clear()
+        {
+            ActualValue = null;
+            HasActualValue = false;
+            CompareResult = false;
+        }
     }
 }

@@ -19,6 +19,9 @@ namespace Torrovio.Testing.Models
         public bool AdvancedConditionEnabled { get; set; }
         public string AdvancedConditionalExpression { get; set; }
         public bool IsExpressionValid { get; set; }
+        public ComponentIdentity SetupAutomationId { get; set; }
+        public ComponentIdentity CleanupAutomationId { get; set; }
+        public ExecutionStatus ExecutionStatus { get; set; }
         public List<ComponentIdentity> SupportedEnvironments { get; } = new List<ComponentIdentity>();
         public List<OutcomeCondition> OutcomeConditions { get; } = new List<OutcomeCondition>();
         [JsonIgnore]

@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 using RaltaRix.Design;
 using Torrovio.RaltaRix.Models;
@@ -16,6 +17,8 @@ namespace Torrovio.Testing.Models
         public bool Executed { get; set; }
         public bool KnownIssue { get; set; }
         public bool DebuggerAttached { get; set; }
+        public DateTime TestCaseModifiedTime { get; set; }
+        public DateTime AutomationModifiedTime { get; set; }
         [JsonIgnore]
         public AutomationResult AutomationResult { get; set; }
     }

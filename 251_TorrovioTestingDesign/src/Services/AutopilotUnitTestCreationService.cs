@@ -183,7 +183,7 @@ namespace Torrovio.Testing.Design.Services
             testCase.TestCaseId = ComponentIdentity.Generate("TestCase");
             testCase.AutomationId = automationId;
             testCase.IncludeInBatchExecution = true;
-            testCase.AIGenerationStatus = AIGenerated.Yes;
+            testCase.AIGenerationStatus = AIGenerated.NewlyGenerated;
 
             mTestDataHelper.ResolveValues(testCase);
             mUiThreadInvoker.Invoke(() => mTestExplorerService.AddTestCaseItem(automationModel, testCase, true));

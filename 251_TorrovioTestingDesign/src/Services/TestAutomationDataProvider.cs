@@ -35,9 +35,9 @@ namespace Torrovio.Testing.Design.Services
 			if (!(entryPoint == null))
 			{
 				object[] array = new object[entryPoint.GetParameters().Length];
-				global::System.Collections.Generic.IEnumerable<ParamTestData> enumerable = mTestDataFactory.CreateTestData(automationId, array, null, out var _, entryPoint, externalCall: false);
-				((RangeObservableCollection<ParamTestData>)Model.InputParameters).AddRange(enumerable.Where((ParamTestData td) => td.IsIn), notifyAfter: false);
-				((RangeObservableCollection<ParamTestData>)Model.OutputParameters).AddRange(enumerable.Where((ParamTestData td) => !td.IsIn), notifyAfter: false);
+				global::System.Collections.Generic.IEnumerable<ParamTestData> enumerable = mTestDataFactory.CreateTestData(automationId, array, null, out var _, entryPoint);
+				((RangeObservableCollection<ParamTestData>)Model.InputParameters).AddRange(enumerable.Where((ParamTestData td) => td.IsIn));
+				((RangeObservableCollection<ParamTestData>)Model.OutputParameters).AddRange(enumerable.Where((ParamTestData td) => !td.IsIn));
 			}
 		}
 	}

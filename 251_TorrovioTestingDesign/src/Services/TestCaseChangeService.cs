@@ -5,7 +5,6 @@ using Torrovio.Design;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.CodeResolution;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Extensions;
@@ -100,7 +99,7 @@ namespace Torrovio.Testing.Design.Services
 
 		private void DesignerIndexService_DesignerSaved(object sender, FileInformationEventArgs e)
 		{
-			if (e.FileInfo.Type != DesignerType.Activity)
+			if (e.FileInfo.Type != DesignerType.Component)
 			{
 				return;
 			}
@@ -188,7 +187,7 @@ namespace Torrovio.Testing.Design.Services
 						}
 						catch
 						{
-							mLogger.LogWarning<TestDataRepairService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{paramTestData3.Type.FullName}' to '{condition.Field.Type.FullName}' for parameter: {condition.Field.Name}");
+							mLogger.LogWarning<TestCaseChangeService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{paramTestData3.Type.FullName}' to '{condition.Field.Type.FullName}' for parameter: {condition.Field.Name}");
 							condition.ExpectedValue = null;
 							continue;
 						}
@@ -229,7 +228,7 @@ namespace Torrovio.Testing.Design.Services
 			}
 			catch
 			{
-				mLogger.LogWarning<TestDataRepairService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{paramTestData.Type.FullName}' to '{parameterInfo.ParameterType.FullName}' for parameter: {parameterInfo.AliasName}");
+				mLogger.LogWarning<TestCaseChangeService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{paramTestData.Type.FullName}' to '{parameterInfo.ParameterType.FullName}' for parameter: {parameterInfo.AliasName}");
 				return mTestDataFactory.CreateParamTestData(parameterInfo);
 			}
 			paramTestData.AliasName = parameterInfo.AliasName;
@@ -254,7 +253,7 @@ namespace Torrovio.Testing.Design.Services
 			catch
 			{
 				paramTestData.Value = null;
-				mLogger.LogWarning<TestDataRepairService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{paramTestData.Type.FullName}' to '{methodInfo.ReturnType.FullName}' for entry point result.");
+				mLogger.LogWarning<TestCaseChangeService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{paramTestData.Type.FullName}' to '{methodInfo.ReturnType.FullName}' for entry point result.");
 			}
 			paramTestData.Type = methodInfo.ReturnType;
 			paramTestData.TypeName = methodInfo.ReturnType.FullName;

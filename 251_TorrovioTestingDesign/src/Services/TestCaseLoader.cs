@@ -37,7 +37,7 @@ namespace Torrovio.Testing.Design.Services
                 throw new ArgumentNullException(nameof(automationId));
             }
 
-            IResourceManager resourceManager = mTestDataResourceHelper.GetResourceManager(automationId, TestingConsts.TEST_CASE_RESOURCE_NAME);
+            IResourceManager resourceManager = mTestDataResourceHelper.GetResourceManager(automationId, TestingConsts.TEST_CASE_RESOURCE_NAME, false);
             AutomationTestCaseSet result = resourceManager?.Get<AutomationTestCaseSet>(TestingConsts.TEST_CASE_RESOURCE_NAME);
 
             if (result == null)

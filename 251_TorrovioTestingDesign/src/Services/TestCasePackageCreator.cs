@@ -58,7 +58,7 @@ namespace Torrovio.Testing.Design.Services
                 throw new ArgumentNullException(nameof(packageName));
             }
 
-            IEnumerable<ComponentIdentity> automationIds = mWorkspaceHelperService.GetDesignComponentFiles().Select(f => new ComponentIdentity(f.Id));
+            IEnumerable<ComponentIdentity> automationIds = mWorkspaceHelperService.GetDesignComponentFiles(DesignComponentKind.Automation).Select(f => new ComponentIdentity(f.Id));
 
             TestCasePackage testCasePackage = new TestCasePackage();
 

@@ -28,7 +28,7 @@ namespace Torrovio.Testing.Design.Services
                 throw new ArgumentNullException(nameof(automationId));
             }
 
-            IResourceManager resourceManager = mTestDataResourceHelper.GetResourceManager(automationId, TestingConsts.TEST_RESULT_RESOURCE_NAME);
+            IResourceManager resourceManager = mTestDataResourceHelper.GetResourceManager(automationId, TestingConsts.TEST_RESULT_RESOURCE_NAME, false);
             AutomationTestResultSet result = resourceManager?.Get<AutomationTestResultSet>(TestingConsts.TEST_RESULT_RESOURCE_NAME);
             return result;
         }

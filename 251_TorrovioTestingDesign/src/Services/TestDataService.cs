@@ -70,7 +70,7 @@ namespace Torrovio.Testing.Design.Services
             newTestData.ParamTestDataEntries.AddRange(paramTestData);
             newTestData.ReturnTestData = returnTestData;
 
-            var existingTestData = mTestDataHelper.GetMatchingEntry(testDataSet.TestDataEntries, newTestData);
+            var existingTestData = mTestDataHelper.GetMatchingEntry<TestData>(testDataSet.TestDataEntries, newTestData);
             if (existingTestData != null)
             {
                 newTestData.CreateTime = existingTestData.CreateTime;
@@ -108,7 +108,7 @@ namespace Torrovio.Testing.Design.Services
                 // no test data for automation, nothing to remove
                 return;
             }
-            var existingTestData = mTestDataHelper.GetMatchingEntry(testDataSet.TestDataEntries, entry);
+            var existingTestData = mTestDataHelper.GetMatchingEntry<TestData>(testDataSet.TestDataEntries, entry);
             if (existingTestData == null)
             {
                 // not matching entry found, nothing to remove
@@ -128,6 +128,17 @@ namespace Torrovio.Testing.Design.Services
             mTestDataLoader.DeleteTestDataSet(automationId);
         }
 
+        public IEnumerable<TestData> GetAllTestData(ComponentIdentity automationId)
+        {
+            if (ComponentIdentity.IsNullOrEmpty(automationId))
+            {
+                throw new ArgumentNullException(nameof(automationId));
+            }
+
+            var testDataSet = mTestDataLoader.GetTestDataSet(automationId);
+            return testDataSet?.TestDataEntries ?? Enumerable.Empty<TestData>();
+        }
+
         public IDictionary<ComponentIdentity, IEnumerable<TestData>> GetAllTestData()
         {
             var allTestData = mTestDataLoader.GetTestDataSets();
@@ -135,8 +146,6 @@ namespace Torrovio.Testing.Design.Services
             {
                 return new Dictionary<ComponentIdentity, IEnumerable<TestData>>();
             }
-
-            allTestData.ForEach(dd => dd.TestDataEntries.ForEach(dc => dc.Description.AsJsonElement()), false);
 
             return allTestData.ToDictionary(testDataSet => testDataSet.AutomationId, testDataSet => testDataSet.TestDataEntries.AsEnumerable());
         }

@@ -8,7 +8,6 @@ using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
 using Torrovio.RaltaRix.Settings;
 using Torrovio.Runtime.Core;
-using Torrovio.Runtime.Core.Exceptions;
 using Torrovio.Runtime.Core.Services;
 using Torrovio.Shared;
 using Torrovio.Studio.Exports;
@@ -17,6 +16,7 @@ using Torrovio.Testing.Models;
 using Torrovio.Testing.Services;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
+using TestRunConfig = Torrovio.Testing.Models.TestRunConfig;
 
 namespace Torrovio.Testing.Design.Services
 {
@@ -151,7 +151,7 @@ namespace Torrovio.Testing.Design.Services
             mRuntimeService.Start(attachDebugger, false, arguments);
             // Blocks until the runtime is Debuggable. Only then is RuntimeStarted raised and the
             // IRuntime service fetched.
-            mRuntimeStatusService.WaitForStatus(RuntimeStatus.Debuggable);
+            mRuntimeStatusService.WaitForStatus(RuntimeStatus.Started);
 
             // fire event
             RuntimeStarted?.Invoke(this, null);
@@ -295,7 +295,7 @@ namespace Torrovio.Testing.Design.Services
         ExecutionStatus GetExecutionStatus(TestResult testResult)
         {
             // Any result other than Passed maps to Failed.
-            return testResult == TestResult.Passed ? ExecutionStatus.Passed : ExecutionStatus.Failed;
+            return testResult == TestResult.Success ? ExecutionStatus.Pass : ExecutionStatus.Fail;
         }
 
         AutomationTestRun StartAutomationTestRun(ComponentIdentity automationId)

@@ -4,7 +4,6 @@ using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
-using Torrovio.Testing.Design.Workspace;
 using RaltaRix.Design;
 using Torrovio.Core;
 using Torrovio.Core.Shared;
@@ -104,7 +103,7 @@ namespace Torrovio.Testing.Design.Services
                 throw new ArgumentNullException(nameof(file));
             }
 
-            if ((file.Type != DesignerType.Design) || (mFileSupportService.GetFileType(file.Path) != KnownFileType.Project))
+            if ((file.Type != DesignerType.Design) || (mFileSupportService.GetFileType(file.Path) != KnownFileType.Automation))
             {
                 return false;
             }

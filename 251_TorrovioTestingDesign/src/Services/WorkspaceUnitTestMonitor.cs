@@ -78,7 +78,7 @@ namespace Torrovio.Testing.Design.Services
                 return;
             }
 
-            bool isUnitTestFolder = mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(fileInformation.Id), DesignComponentKind.TestingFolder);
+            bool isUnitTestFolder = mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(fileInformation.Id), DesignComponentKind.TestExplorer);
             if (isUnitTestFolder)
             {
                 mMessageService.ShowError("'Unit tests' folder cannot be moved.");
@@ -110,9 +110,9 @@ namespace Torrovio.Testing.Design.Services
                 return;
             }
 
-            bool isMovingToUnitTestFolder = mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(destinationFile.Id), DesignComponentKind.TestingFolder);
+            bool isMovingToUnitTestFolder = mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(destinationFile.Id), DesignComponentKind.TestExplorer);
             // move not supported while moving testable objects to unit test folder
-            if (isMovingToUnitTestFolder && mFileSupportService.GetFileType(fileInformation.Path) != KnownFileType.Project)
+            if (isMovingToUnitTestFolder && mFileSupportService.GetFileType(fileInformation.Path) != KnownFileType.Automation)
             {
                 e.Cancel = true;
                 return;

@@ -287,7 +287,7 @@ namespace Torrovio.Testing.Design.ViewModels
         private double? GetSuccessRate(ICollection<TestCaseItemModel> testCases, int? notIgnoredTestsCount)
         {
             // Ignored cases are excluded from the count so it matches the non-ignored denominator.
-            var passed = testCases.Count(t => t.ExecutionStatus == ExecutionStatus.Passed && !t.TestCase.IgnoreResults);
+            var passed = testCases.Count(t => t.ExecutionStatus == ExecutionStatus.Pass && !t.TestCase.IgnoreResults);
             // The double cast avoids integer division. The result is a percentage from 0 to 100.
             return ((double)passed / notIgnoredTestsCount) * 100;
         }
@@ -300,7 +300,7 @@ namespace Torrovio.Testing.Design.ViewModels
         /// <returns>The failure rate.</returns>
         private double? GetFailureRate(ICollection<TestCaseItemModel> testCases, int? notIgnoredTestsCount)
         {
-            var failed = testCases.Count(t => t.ExecutionStatus == ExecutionStatus.Failed && !t.TestCase.IgnoreResults);
+            var failed = testCases.Count(t => t.ExecutionStatus == ExecutionStatus.Fail && !t.TestCase.IgnoreResults);
             return ((double)failed / notIgnoredTestsCount) * 100;
         }
 
@@ -312,7 +312,7 @@ namespace Torrovio.Testing.Design.ViewModels
         /// <returns>The not run status rate.</returns>
         private double? GetNotRunRate(ICollection<TestCaseItemModel> testCases, int? notIgnoredTestsCount)
         {
-            var notRun = testCases.Count(t => t.ExecutionStatus == ExecutionStatus.None && !t.TestCase.IgnoreResults);
+            var notRun = testCases.Count(t => t.ExecutionStatus == ExecutionStatus.NotStarted && !t.TestCase.IgnoreResults);
             return ((double)notRun / notIgnoredTestsCount) * 100;
         }
     }

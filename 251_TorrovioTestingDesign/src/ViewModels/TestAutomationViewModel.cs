@@ -6,11 +6,9 @@ using Torrovio.Container.Design.Services;
 using RaltaRix.Design;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
-using Torrovio.Shared.Helpers;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Shared;
 using Torrovio.Testing.Design.Models;
-using Torrovio.Testing.Design.Properties;
 using Torrovio.Testing.Design.Services;
 using Torrovio.Testing.Services;
 

@@ -29,10 +29,10 @@ public class TestCaseActivitiesViewModel : BaseTestViewModel
   {
     #region Data
 
-    Results.Add(new TestCaseRun { TestResult = TestResult.Passed, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
-    Results.Add(new TestCaseRun { TestResult = TestResult.Failed, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
-    Results.Add(new TestCaseRun { TestResult = TestResult.Errors, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
-    Results.Add(new TestCaseRun { TestResult = TestResult.Passed, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
+    Results.Add(new TestCaseRun { TestResult = TestResult.Success, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
+    Results.Add(new TestCaseRun { TestResult = TestResult.Failure, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
+    Results.Add(new TestCaseRun { TestResult = TestResult.ExceptionThrown, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
+    Results.Add(new TestCaseRun { TestResult = TestResult.Success, StartTime = DateTime.Now, ExecutionTime = TimeSpan.MinValue});
 
     RaisePropertyChanged(nameof(Results));
     RaisePropertyChanged(nameof(HasResults));

@@ -1,16 +1,13 @@
 using Torrovio.Core.Shared.Services;
-using Torrovio.Design.Exceptions;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
 using Torrovio.Design.ViewModels;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
-using Torrovio.Shared.Constants;
 using Torrovio.Studio.Shared;
 using Torrovio.Testing.Design.Models;
 using Torrovio.Testing.Design.Services;
 using Torrovio.Testing.Models;
-using Torrovio.Testing.Models.Iterator;
 using Torrovio.Testing.Services;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using Torrovio.Studio.Shared.Extensions;
 using Torrovio.Studio.Shared.Collections;
 using Torrovio.Testing.Design.Models;
 using Torrovio.Testing.Design.Services;
-using Torrovio.Testing.Design.UI.CompareOperators;
 using Torrovio.Testing.Models;
 using Torrovio.Testing.Services;
 using Torrovio.Shared;
@@ -62,7 +61,7 @@ namespace Torrovio.Testing.Design.ViewModels
                         Field = new ParamTestData() {
                                 Name = "Field1"
                             },
-                        Relationship = CompareOperator.Equal,
+                        Relationship = CompareOperator.IsEqualTo,
                         },
                     new OutcomeCondition() {
                         Id = 1,

@@ -37,7 +37,6 @@ using Visibility = System.Windows.Visibility;
 using Torrovio.Testing.Services;
 using Torrovio.Testing.Design.Models;
 using Torrovio.Testing.Design.Services;
-using Torrovio.Shared.Infrastructure.Annotation;
 
 #endregion
 
@@ -58,7 +57,7 @@ namespace Torrovio.Testing.Design.ViewModels
             AutomationName = "Temp_Automation";
             TestCase = new TestCase { TestCaseName = "Add Customer_Platinum", Description = "Sample Description" };
             TestCaseResults = new ObservableCollection<TestCaseRun>();
-            TestCaseResults.Add(new TestCaseRun() { TestResult = TestResult.Passed, StartTime = DateTime.Now, ExecutionTime = new TimeSpan(0, 0, 13, 0) });
+            TestCaseResults.Add(new TestCaseRun() { TestResult = TestResult.Success, StartTime = DateTime.Now, ExecutionTime = new TimeSpan(0, 0, 13, 0) });
         }
 
         /// <summary>
@@ -574,7 +573,7 @@ namespace Torrovio.Testing.Design.ViewModels
         /// </summary>
         private void InitializeAIBanner()
         {
-            if (TestCase.AIGenerationStatus != AIGenerated.Included)
+            if (TestCase.AIGenerationStatus != AIGenerated.NewlyGenerated)
             {
                 AIBannerContent = null;
                 return;
@@ -599,7 +598,7 @@ namespace Torrovio.Testing.Design.ViewModels
                 return;
             }
 
-            TestCase.AIGenerationStatus = AIGenerated.Resolved;
+            TestCase.AIGenerationStatus = AIGenerated.Generated;
             mTestCaseManager.SaveTestCase(TestCase.AutomationId, TestCase);
         }
 

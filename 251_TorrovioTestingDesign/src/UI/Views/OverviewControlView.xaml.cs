@@ -1,6 +1,5 @@
 using System.Windows;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Studio.Shared.Logging;
 using Torrovio.Testing.Design.UI.Controls;
 
 

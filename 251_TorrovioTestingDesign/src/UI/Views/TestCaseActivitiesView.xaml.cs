@@ -1,8 +1,6 @@
 using System.Windows;
 using Torrovio.RaltaRix;
-using Torrovio.Testing.Design.UI.Commands.SLVModel;
 using Torrovio.Testing.Design.UI.Controls;
-using Torrovio.Testing.Design.UI.Models;
 
 namespace Torrovio.Testing.Design.UI.Views
 {

@@ -1,10 +1,7 @@
 using System.Windows;
 using Torrovio.RaltaRix;
 using Torrovio.Core.UI.Controls;
-using Torrovio.Testing.Design.UI.Commands;
-using Torrovio.Testing.Design.UI.Commands.SLVModel;
 using Torrovio.Testing.Design.UI.Controls;
-using Torrovio.Testing.Design.UI.Models;
 
 namespace Torrovio.Testing.Design.UI.Views
 {

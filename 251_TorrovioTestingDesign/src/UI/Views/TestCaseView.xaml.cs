@@ -1,9 +1,6 @@
 using Torrovio.RaltaRix;
 using System.Windows;
-using Torrovio.Testing.Design.UI.Commands;
-using Torrovio.Testing.Design.UI.Commands.SLVModel;
 using Torrovio.Testing.Design.UI.Controls;
-using Torrovio.Testing.Design.UI.Models;
 
 namespace Torrovio.Testing.Design.UI.Views
 {

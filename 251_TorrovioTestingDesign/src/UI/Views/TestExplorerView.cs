@@ -5,7 +5,7 @@ using Torrovio.Core.UI.Controls;
 using Torrovio.RaltaRix;
 
 [Service(typeof(TestExplorerView), ServiceType.Singleton, SupportedContainers.EnterpriseUtility)]
-[DesignerView(45u, ".pUnitTests", KnownFileType.EnterpriseUtility, IsContainer = true, ContainerSupportedFileTypes = [KnownFileType.Application], SupportsFindUsages = false, SupportsUnitTests = false, ContainerBehavesAsFolder = true)]
+[DesignerView(45u, ".pUnitTests", KnownFileType.TestExplorer, IsContainer = true, ContainerSupportedFileTypes = [KnownFileType.Adapter], SupportsFindUsages = false, SupportsUnitTests = false, ContainerBehavesAsFolder = true)]
 public partial class TestExplorerView : TorrovioUserControl
 {
     public TestExplorerView()
