@@ -9,6 +9,8 @@ namespace Torrovio.Testing.Models
         NotStarted,
         /// <summary>The item is not running.</summary>
         Undetermined,
+        /// <summary>The item waits in a batch run for its turn.</summary>
+        Queued,
         Running,
         /// <summary>A cancel was asked for and the run has not stopped yet.</summary>
         Canceling,

@@ -162,19 +162,19 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
   /// <summary>
   /// A null StateChangeService counts as not in design state, so design-only actions are collapsed.
   /// </summary>
-  public Visibility AddTestCaseVisibility => this.StateChangeService?.State != ShellState.Design || this.SelectedItem?.ItemType != TestExplorerItemType.Automation ? Visibility.Collapsed : Visibility.Visible;
+  public Visibility AddTestCaseVisibility => this.StateChangeService?.State != ShellState.Idle || this.SelectedItem?.ItemType != TestExplorerItemType.Automation ? Visibility.Collapsed : Visibility.Visible;
 
-  public Visibility DeleteTestCaseVisibility => this.StateChangeService?.State != ShellState.Design || this.SelectedItem?.ItemType != TestExplorerItemType.TestCase ? Visibility.Collapsed : Visibility.Visible;
+  public Visibility DeleteTestCaseVisibility => this.StateChangeService?.State != ShellState.Idle || this.SelectedItem?.ItemType != TestExplorerItemType.TestCase ? Visibility.Collapsed : Visibility.Visible;
 
   public Visibility TestCaseViewVisibility => this.SelectedItem?.ItemType != TestExplorerItemType.TestCase ? Visibility.Collapsed : Visibility.Visible;
 
-  public Visibility RunTestCaseVisibility => this.SelectedItem?.ItemType == TestExplorerItemType.TestCase && this.StateChangeService?.State == ShellState.Design
+  public Visibility RunTestCaseVisibility => this.SelectedItem?.ItemType == TestExplorerItemType.TestCase && this.StateChangeService?.State == ShellState.Idle
     ? Visibility.Visible : Visibility.Collapsed;
 
   /// <summary>
   /// Visible for any selection that is not a test case, including folders and automations.
   /// </summary>
-  public Visibility RunAllTestCasesVisibility => this.SelectedItem?.ItemType != TestExplorerItemType.TestCase && this.StateChangeService?.State == ShellState.Design
+  public Visibility RunAllTestCasesVisibility => this.SelectedItem?.ItemType != TestExplorerItemType.TestCase && this.StateChangeService?.State == ShellState.Idle
     ? Visibility.Visible : Visibility.Collapsed;
 
   /// <summary>
@@ -186,7 +186,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
   public Visibility OpenAutomationVisibility
     => this.SelectedItem?.ItemType == TestExplorerItemType.Automation ? Visibility.Visible : Visibility.Collapsed;
 
-  public Visibility StopVisibility => this.StateChangeService?.State == ShellState.Design ? Visibility.Collapsed : Visibility.Visible;
+  public Visibility StopVisibility => this.StateChangeService?.State == ShellState.Idle ? Visibility.Collapsed : Visibility.Visible;
 
   public Visibility TestCaseDetailsVisibility
   {
@@ -204,7 +204,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
   /// Save is offered for test cases and automations in design state. Folders use SaveModelExecute
   /// through the command alone.
   /// </summary>
-  public Visibility SaveVisibility => this.StateChangeService?.State != ShellState.Design ? Visibility.Collapsed
+  public Visibility SaveVisibility => this.StateChangeService?.State != ShellState.Idle ? Visibility.Collapsed
     : (this.SelectedItem is TestCaseItemModel || this.SelectedItem is AutomationItemModel) ? Visibility.Visible : Visibility.Collapsed;
 
   public bool IsRuntimeRunning
@@ -661,7 +661,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
 
   internal protected bool RunTestCaseCanExecute(object parameter)
   {
-    return this.StateChangeService?.State == ShellState.Design;
+    return this.StateChangeService?.State == ShellState.Idle;
   }
 
   internal protected bool DebugTestCaseCanExecute(object arg)
@@ -671,7 +671,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
 
   internal protected bool SaveAllTestsCanExecute(object args)
   {
-    return this.StateChangeService?.State == ShellState.Design;
+    return this.StateChangeService?.State == ShellState.Idle;
   }
 
   internal protected void ShowDetailsExecute(object parameter)
@@ -782,7 +782,6 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
     // The parent is assumed to be an automation. The cast throws InvalidCastException otherwise.
     var parentModel = (AutomationItemModel)testCaseModel.Parent;
     parentModel.Items.Update(testCaseModel);
-    parentModel.TestCaseSet.TestCases.Update(testCaseModel.TestCase);
   }
 
   protected override void UpdateVisibility()
@@ -818,7 +817,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
     var parentModel = (AutomationItemModel)testCaseModel.Parent;
     // The old result is cleared before the run. TestCaseRunStarted later copies this status onto
     // the TestCase.
-    testCaseModel.ExecutionStatus = ExecutionStatus.No_Run;
+    testCaseModel.ExecutionStatus = ExecutionStatus.NotStarted;
 
     this.mTestExplorerRuntimeService.RunTestCase(testCaseModel.TestCase, parentModel.TestCaseSet, attachDebugger);
   }
@@ -844,7 +843,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
         testCase =>
         {
           testCase.ExecutionState = ExecutionState.Queued;
-          testCase.ExecutionStatus = ExecutionStatus.No_Run;
+          testCase.ExecutionStatus = ExecutionStatus.NotStarted;
         });
 
     // After the states change, each automation's details are recomputed and pushed up to the root
@@ -961,7 +960,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
       // Run events for ids not in the tree are ignored.
       return;
     }
-    testCaseModel.ExecutionState = ExecutionState.In_Progress;
+    testCaseModel.ExecutionState = ExecutionState.Running;
     // The model's status, cleared when the run was requested, is pushed onto the TestCase.
     testCaseModel.TestCase.ExecutionStatus = testCaseModel.ExecutionStatus;
     this.UpdateVisibility();
@@ -985,7 +984,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
     {
       return;
     }
-    item.ExecutionState = ExecutionState.In_Progress;
+    item.ExecutionState = ExecutionState.Running;
     this.UpdateParentExecutionState(item);
   }
 
@@ -996,7 +995,7 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
     {
       return;
     }
-    item.ExecutionState = ExecutionState.Not_In_Progress;
+    item.ExecutionState = ExecutionState.Undetermined;
     this.UpdateParentExecutionState(item);
   }
 
@@ -1105,11 +1104,11 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
   {
     // Only saves from the code designer of an automation definition file trigger SaveAll, so test
     // cases are saved together with their automation.
-    if (e.FileInfo.Type != DesignerType.Code)
+    if (e.FileInfo.Type != DesignerType.CSharpCode)
     {
       return;
     }
-    if (this.mFileSupportService.GetFileType(e.FileInfo.Path) != Core.KnownFileType.AutomationDefinition)
+    if (this.mFileSupportService.GetFileType(e.FileInfo.Path) != Core.KnownFileType.Automation)
     {
       return;
     }
