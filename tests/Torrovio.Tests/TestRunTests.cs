@@ -23,6 +23,7 @@ using Torrovio.Shared;
 using Torrovio.Shared.Persistence;
 using Torrovio.Shared.System.Services;
 using Torrovio.Testing;
+using Torrovio.Testing.Design.Services;
 using Torrovio.Testing.Models;
 using Torrovio.Testing.Services;
 using Xunit;
@@ -310,6 +311,34 @@ namespace Torrovio.Tests
             Assert.DoesNotContain("s3cret", obfuscated);
             Assert.Equal("s3cret value", service.Unobfuscate(obfuscated, "password"));
             Assert.Throws<CryptographicException>(() => service.Unobfuscate(obfuscated, "other"));
+        }
+
+        [Fact]
+        public void ResultHistoryOfACaseKeepsItsTenNewestRunsNewestFirst()
+        {
+            var automationId = ComponentIdentity.Generate("Automation");
+            var testCaseId = ComponentIdentity.Generate("TestCase");
+            AutomationTestResultSet stored = null;
+            var loader = new Mock<ITestCaseResultLoader>();
+            loader.Setup(l => l.GetAutomationTestResultSet(automationId)).Returns(() => stored);
+            loader.Setup(l => l.UpdateAutomationTestResultSet(automationId, It.IsAny<AutomationTestResultSet>()))
+                .Callback<ComponentIdentity, AutomationTestResultSet>((_, set) => stored = set);
+            var manager = new TestCaseResultManager(loader.Object);
+            var announced = 0;
+            manager.TestCaseResultAdded += (sender, e) => announced++;
+
+            var runs = Enumerable.Range(0, 12).Select(i => new TestCaseRun { TestCaseId = testCaseId, TestResult = TestResult.Success }).ToList();
+            runs.ForEach(run => manager.AddTestCaseResult(automationId, testCaseId, run));
+
+            var kept = manager.GetTestCaseResultSet(automationId, testCaseId).TestCaseResults;
+            Assert.Equal(10, kept.Count);
+            Assert.Same(runs[11], kept[0]);
+            Assert.Same(runs[2], kept[9]);
+            Assert.Equal(12, announced);
+            Assert.Throws<ArgumentNullException>(() => manager.AddTestCaseResult(automationId, testCaseId, null));
+
+            manager.DeleteTestCaseResultSet(automationId, testCaseId);
+            Assert.Null(manager.GetTestCaseResultSet(automationId, testCaseId));
         }
     }
 }
