@@ -15,7 +15,7 @@ namespace Torrovio.Studio.Workspace;
 /// Shows the new-project dialog, then creates and opens the project. Returns false when the user
 /// cancels or creation fails. A missing template throws instead.
 /// </summary>
-[Registration(RegistrationType.Service)]
+[Registration(RegistrationType.Singleton)]
 public class WorkspaceCreatorDialog : IWorkspaceCreatorDialog
 {
     private readonly IDialogService mDialogService;
@@ -43,7 +43,7 @@ public class WorkspaceCreatorDialog : IWorkspaceCreatorDialog
             throw new ApplicationException("Failed to retrieve default project template.");
         }
 
-        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(templateModel, NewProjectType.NewProject);
+        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(new object[] { templateModel, NewProjectType.NewProject });
         // A null result or empty file name means the dialog was dismissed, so nothing is created
         // and no error is shown.
         if (projectWizardResult == null || string.IsNullOrEmpty(projectWizardResult.FileName))
@@ -74,7 +74,7 @@ public class WorkspaceCreatorDialog : IWorkspaceCreatorDialog
             throw new ApplicationException("Failed to retrieve wizard project template.");
         }
 
-        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(templateModel, NewProjectType.Wizard);
+        var projectWizardResult = mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(new object[] { templateModel, NewProjectType.Wizard });
         if (projectWizardResult == null || string.IsNullOrEmpty(projectWizardResult.FileName))
         {
             return false;

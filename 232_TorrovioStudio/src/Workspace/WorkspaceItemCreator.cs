@@ -17,7 +17,7 @@ using Torrovio.Studio.Workspace.Templates;
 
 namespace Torrovio.Studio.Workspace
 {
-    [Registration(RegistrationType.Permanent)]
+    [Registration(RegistrationType.Singleton)]
     public class WorkspaceItemCreator : IWorkspaceItemCreator
     {
         private readonly IDIProvider mDIProvider;
@@ -305,8 +305,8 @@ namespace Torrovio.Studio.Workspace
 
                         var result =
 
-                            mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(wizardTemplate,
-                                NewProjectType.Application, currentPath);
+                            mDialogService.ShowDialog<NewProjectWindow, ProjectWizardResult>(new object[] { wizardTemplate,
+                                NewProjectType.Application, currentPath });
                         // A closed wizard or a blank file name counts as a cancel, not an error.
                         if (result == null || string.IsNullOrWhiteSpace(result.FileName))
                         {
