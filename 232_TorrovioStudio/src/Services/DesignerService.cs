@@ -16,7 +16,7 @@ namespace Torrovio.Studio.Services
 	/// Tracks open designers by file path in tab order. Their content lives in the workspace index,
 	/// and subscribers plus the public events are told of each change.
 	/// </summary>
-	[Registration(RegistrationType.INSTANCE)]
+	[Registration(RegistrationType.Singleton)]
 	public class DesignerService : IDesignerService, IDesignerIndexService, IWorkspaceEvents
 	{
 		#region Fields

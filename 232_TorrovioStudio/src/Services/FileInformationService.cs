@@ -185,7 +185,7 @@ namespace Torrovio.Studio.Services
 
 		private bool ValidState()
 		{
-			return this.mStateChangeService.State != ShellState.None;
+			return this.mStateChangeService.State != ShellState.NoWorkspace;
 		}
 
 		private FileInfoModel GetModel(out string infoFileName)
@@ -208,7 +208,7 @@ namespace Torrovio.Studio.Services
 
 		private void StateChangeService_StateChanged(object sender, StateChangeEventArgs e)
 		{
-			if (e.CurrentState == ShellState.None)
+			if (e.CurrentState == ShellState.NoWorkspace)
 			{
 				this.mModel = null;
 				this.mModelFileName = null;

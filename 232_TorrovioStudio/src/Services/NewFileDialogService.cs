@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
-using Torrovio.Studio.Extensions;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Models;
 using Torrovio.Studio.Shared.Models;

@@ -1,7 +1,6 @@
 using System;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
-using Torrovio.Studio.Extensions;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Workspace;
 

@@ -1,11 +1,9 @@
 using System.Reflection;
 using Newtonsoft.Json;
 using Torrovio.Core.Shared;
-using Torrovio.Core.Shared.CRI;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
-using Torrovio.Studio.Tasks;
 using Torrovio.Studio.Workspace;
 using Torrovio.Studio.Exports;
 
