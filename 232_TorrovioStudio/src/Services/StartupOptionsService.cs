@@ -3,6 +3,7 @@ using Torrovio.Core.Shared.Services;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Workspace;
+using Torrovio.Studio.Workspace.Templates;
 using System;
 
 namespace Torrovio.Studio.Services

@@ -135,7 +135,7 @@ namespace Torrovio.Studio.Services
 			// Translates the right state-type from both debugger and studio to-and-from.
 			if(e.CurrentState == DebuggerState.Stopped)
 				ChangeState(ShellState.Idle);
-			else if(e.CurrentState == DebuggerState.Started)
+			else if(e.CurrentState == DebuggerState.Attachable)
 				ChangeState(ShellState.DebuggerLaunching);
 			else
 				ChangeState(ShellState.DebuggerStarted);

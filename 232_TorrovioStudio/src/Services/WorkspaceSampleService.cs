@@ -10,7 +10,7 @@ using System.Linq;
 namespace Torrovio.Studio.Services
 {
 	/// <inheritdoc />
-	[Registration(RegistrationType.Unique, typeof(IWorkspaceSampleService))]
+	[Registration(RegistrationType.Singleton, typeof(IWorkspaceSampleService))]
 	public class WorkspaceSampleService : IWorkspaceSampleService
 	{
 		private readonly IDirectoryService mDirectoryService;
