@@ -78,6 +78,9 @@ namespace Torrovio.RaltaRix
         RaltaRixTestAdapterExtension = 13,
         ListDataType = 14,
         HashTableDataType = 15,
+        // The scriptlet and the server-side flow that holds it, which the design component dependencies service names; no design component of this version carries them.
+        Scriptlet = 16,
+        ServerSideFlow = 17,
     }
 
     /// <summary>

@@ -16,6 +16,21 @@ using PdfSharp.Pdf.IO;
 
 namespace PdfiumViewer
 {
+    /// <summary>
+    /// Loads the native PDFium engine from the application folder in the shipped variant. Here the document is read
+    /// by PDFsharp, a managed library, so there is no engine to load: the call only notes the folder, once.
+    /// </summary>
+    public static class NativeMethods
+    {
+        public static string InitializedPath { get; private set; }
+
+        public static void EnsureInitialized(string applicationPath)
+        {
+            if (InitializedPath == null)
+                InitializedPath = applicationPath ?? string.Empty;
+        }
+    }
+
     public enum PdfViewerZoomMode { FitHeight, FitWidth, FitBest }
 
     public enum PdfPrintMode { AdjustForMargin, CutMargin, ShrinkToMargin }
@@ -502,6 +517,15 @@ namespace PdfiumViewer
 
         public bool ShowBookmarks { get; set; }
         public bool ShowToolbar { get; set; } = true;
+
+        /// <summary>Whether the toolbar shows its extended buttons (zoom, rotate, print) besides the standard ones.</summary>
+        public bool ShowExtendedToolbar { get; private set; }
+
+        public void ToggleExtendedToolbar(bool show)
+        {
+            ShowExtendedToolbar = show;
+            if (show) ShowToolbar = true;
+        }
 
         private PdfViewerZoomMode mZoomMode = PdfViewerZoomMode.FitHeight;
 
