@@ -211,7 +211,7 @@ namespace Torrovio.Studio.Services
                 case CommandType.SaveAll:
                     // Saving waits for the shell to return to the Normal state. Closing only needs
                     // an open designer.
-                    return mDesignerIndexService.AnyOpenDesigners() && mStateChangeService.State == ShellState.Normal;
+                    return mDesignerIndexService.AnyOpenDesigners() && mStateChangeService.State == ShellState.Idle;
                 case CommandType.CloseAll:
                     return mDesignerIndexService.AnyOpenDesigners();
                 case CommandType.OpenFolderInFileExplorer:
@@ -223,7 +223,7 @@ namespace Torrovio.Studio.Services
                     return !string.IsNullOrWhiteSpace(target) && mCapabilitiesService.SupportsModification(target);
                 }
                 case CommandType.AddAsset:
-                    return mStateChangeService.State == ShellState.Normal && mWorkspaceAssetCapabilitiesService.SupportsAssets();
+                    return mStateChangeService.State == ShellState.Idle && mWorkspaceAssetCapabilitiesService.SupportsAssets();
                 case CommandType.CloseWorkspace:
                     return mDebuggerService.State == DebuggerState.Stopped;
                 case CommandType.UpdateAsset:

@@ -63,10 +63,10 @@ namespace Torrovio.Studio.Services
 				// Owned by the topmost window. The model array passes performed actions first and
 				// required actions second. The bool result is discarded.
 				mDialogService.ShowDialog<ProjectUpgradeReviewWindow, bool>(
-					owner: mWindowManagementService.GetTopMostWindow(),
-					diProvider: mDiProvider,
-					model: new object[] { actionsPerformed, actionsRequired },
-					uiParameters: new Dictionary<string, object>());
+					ownerWindow: mWindowManagementService.GetTopMostWindow(),
+					provider: mDiProvider,
+					arguments: new object[] { actionsPerformed, actionsRequired },
+					properties: new Dictionary<string, object>());
 			});
 		}
 	}
