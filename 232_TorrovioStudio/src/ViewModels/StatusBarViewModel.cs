@@ -153,13 +153,13 @@ namespace Torrovio.Studio.ViewModels
             // messages without pushing one.
             switch (e.CurrentState)
             {
-                case ShellState.Debugger:
+                case ShellState.Debugging:
                     StatusMode = StatusMode.Debugging;
                     break;
-                case ShellState.Normal:
+                case ShellState.DebuggerStarted:
                     StatusMode = StatusMode.Running;
                     break;
-                case ShellState.Modal:
+                case ShellState.Locked:
                     StatusMode = StatusMode.Modal;
                     break;
                 default:

@@ -2,7 +2,6 @@ using System.IO;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.ViewModels;
-using Torrovio.Studio.ViewModels.TabItems;
 
 namespace Torrovio.Studio.ViewModels.Tabs;
 
