@@ -7,7 +7,6 @@ using System.Windows;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.Extensions;
-using Torrovio.Shared.Validations;
 using Torrovio.Studio.Exports;
 using Torrovio.Studio.Models;
 using Torrovio.Studio.Shared;

@@ -135,7 +135,7 @@ namespace Torrovio.Studio.ViewModels
 
             // Suffix match without case against every indexed path. "notes.txt" is blocked by
             // "C:\A\notes.txt" in any folder.
-            bool exists = mWorkspaceIndexService.GetAllFiles(true).Any(f => f.EndsWith(NewName, StringComparison.OrdinalIgnoreCase));
+            bool exists = mWorkspaceIndexService.GetAllFiles().Any(f => f.Path.EndsWith(NewName, StringComparison.OrdinalIgnoreCase));
             if (exists)
             {
                 RaiseError(nameof(NewName), $"File named '{NewName}' already exists.");

@@ -415,7 +415,7 @@ namespace Torrovio.Studio.ViewModels
             // settings are saved or the workspace is closed. The settings are saved before the
             // workspace close is tried, so they are written even if that close does not go
             // through. NotifyShuttingDown runs only when Close returns true.
-            if(mDebuggerService.State != Exports.DebuggerState.NotDebugging)
+            if(mDebuggerService.State != Exports.DebuggerState.Inactive)
             {
                 if(!mMessageService.ShowMessageConfirmation("Are you sure you want to stop debugging?", StudioViewModel.TORROVIO_TITLE))
                 {

@@ -455,6 +455,17 @@ namespace Torrovio.Studio.ViewModels
     }
 
     /// <inheritdoc/>
+    public void ClearDesignerDirty(string path)
+    {
+      if (string.IsNullOrEmpty(path))
+      {
+        throw new ArgumentNullException(nameof(path));
+      }
+
+      SetDesignerModified(path, false);
+    }
+
+    /// <inheritdoc/>
     public string GetDesignerCaption(string path)
     {
       if (string.IsNullOrEmpty(path))

@@ -469,6 +469,13 @@ namespace Torrovio.Studio.ViewModels
         }
 
         /// <summary>
+        /// Called when the selected explorer changes; these properties follow the item selection only.
+        /// </summary>
+        public void NotifyWorkspaceExplorerChanged(Torrovio.Studio.Shared.ExplorerInfo explorerInfo)
+        {
+        }
+
+        /// <summary>
         /// Called when a workspace item (file or directory) selection changed.
         /// </summary>
         /// <param name="item">the selected item.</param>

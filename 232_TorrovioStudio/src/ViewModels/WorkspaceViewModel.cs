@@ -15,7 +15,6 @@ using Torrovio.Studio.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Extensions;
 using Torrovio.Studio.Workspace;
-using Torrovio.Studio.Workspace.ViewModels;
 
 namespace Torrovio.Studio.ViewModels
 {
