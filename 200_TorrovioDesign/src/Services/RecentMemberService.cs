@@ -167,15 +167,15 @@ public class RecentMemberService : IRecentMemberService
                 MemberInfo matchingMember = memberPrototype.MemberType switch
                 {
                     MemberTypes.Event => memberPrototype.GetMatchingMember(
-                            mMemberService.GetEvents(instanceOrType, MemberFlags.Dynamic)
+                            mMemberService.GetEvents(instanceOrType, MemberFlags.Instance | MemberFlags.Public)
                                 .Where(e => e.Name == memberPrototype.Name)),
 
                     MemberTypes.Method => memberPrototype.GetMatchingMember(
-                            mMemberService.GetMethods(instanceOrType, MemberFlags.Dynamic)
+                            mMemberService.GetMethods(instanceOrType, MemberFlags.Static | MemberFlags.Instance | MemberFlags.Public)
                                 .Where(m => m.Name == memberPrototype.Name)),
 
                     MemberTypes.Property => memberPrototype.GetMatchingMember(
-                            mMemberService.GetProperties(instanceOrType, MemberFlags.Dynamic, PropertyFlags.None)
+                            mMemberService.GetProperties(instanceOrType, MemberFlags.Static | MemberFlags.Instance | MemberFlags.Public, PropertyFlags.None)
                                 .Where(p => p.Name == memberPrototype.Name)),
 
                     _ => throw new ApplicationException($"{type.FullName} {memberPrototype.MemberType} {memberPrototype.Name} is not supported as Recent Member."),
