@@ -276,7 +276,7 @@ namespace Torrovio.Studio.ViewModels
                     return Visibility.Collapsed;
                 }
 
-                if (mStateChangeService == null || mStateChangeService.State == ShellState.WorkspaceDocument)
+                if (mStateChangeService == null || mStateChangeService.State == ShellState.Idle)
                 {
                     // Show add command if not opening workspace
                     return Visibility.Visible;

@@ -377,7 +377,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                if (mStateChangeService != null && mStateChangeService.State == ShellState.Empty)
+                if (mStateChangeService != null && mStateChangeService.State == ShellState.NoWorkspace)
                 {
                     return Visibility.Collapsed;
                 }
@@ -394,7 +394,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Idle)
+                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Inactive)
                 {
                     return Visibility.Visible;
                 }
@@ -480,7 +480,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Idle)
+                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Inactive)
                 {
                     return "Run all";
                 }
@@ -495,7 +495,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Idle)
+                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Inactive)
                 {
                     return Visibility.Visible;
                 }
@@ -510,7 +510,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Idle)
+                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Inactive)
                 {
                     return Visibility.Visible;
                 }
@@ -529,7 +529,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                if (this.DebuggerService != null && this.DebuggerService.State != DebuggerState.Idle)
+                if (this.DebuggerService != null && this.DebuggerService.State != DebuggerState.Inactive)
                 {
                     return Visibility.Visible;
                 }
@@ -658,7 +658,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Idle)
+                if (this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Inactive)
                 {
                     return Visibility.Visible;
                 }
@@ -1025,7 +1025,7 @@ namespace Torrovio.Studio.ViewModels
         /// </summary>
         protected internal bool DeployProjectCanExecute(object parameter)
         {
-            return this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Idle || this.DebuggerService.State == DebuggerState.Running;
+            return this.DebuggerService == null || this.DebuggerService.State == DebuggerState.Inactive || this.DebuggerService.State == DebuggerState.Running;
         }
 
         protected internal void DebuggerViewExecute(object parameter)
@@ -1149,7 +1149,7 @@ namespace Torrovio.Studio.ViewModels
         /// </summary>
         protected internal bool RunContinueCanExecute(object parameter)
         {
-            return this.DebuggerService != null && (this.DebuggerService.State == DebuggerState.Idle || this.DebuggerService.State == DebuggerState.Paused);
+            return this.DebuggerService != null && (this.DebuggerService.State == DebuggerState.Inactive || this.DebuggerService.State == DebuggerState.Paused);
         }
 
         /// <summary>
@@ -1160,7 +1160,7 @@ namespace Torrovio.Studio.ViewModels
         {
             switch (this.DebuggerService.State)
             {
-                case DebuggerState.Idle:
+                case DebuggerState.Inactive:
                     // true starts under the debugger. RunWithoutDebuggerExecute passes false.
                     this.DebuggerService.Start(true);
                     break;
@@ -1179,7 +1179,7 @@ namespace Torrovio.Studio.ViewModels
 
         protected internal bool RunWithoutDebuggerCanExecute(object parameter)
         {
-            return this.DebuggerService != null && this.DebuggerService.State == DebuggerState.Idle;
+            return this.DebuggerService != null && this.DebuggerService.State == DebuggerState.Inactive;
         }
 
         /// <summary>
@@ -1189,7 +1189,7 @@ namespace Torrovio.Studio.ViewModels
         /// </summary>
         protected internal bool TestAutomationCanExecute(object parameter)
         {
-            if (this.DebuggerService == null || this.DebuggerService.State != DebuggerState.Idle)
+            if (this.DebuggerService == null || this.DebuggerService.State != DebuggerState.Inactive)
             {
                 return false;
             }
@@ -1274,7 +1274,7 @@ namespace Torrovio.Studio.ViewModels
 
         protected internal bool AnalyzeCanExecute(object parameter)
         {
-            return this.DebuggerService != null && this.DebuggerService.State == DebuggerState.Idle;
+            return this.DebuggerService != null && this.DebuggerService.State == DebuggerState.Inactive;
         }
 
         /// <summary>
@@ -1365,7 +1365,7 @@ namespace Torrovio.Studio.ViewModels
                 return false;
             }
 
-            if (this.DebuggerService.State != DebuggerState.Idle)
+            if (this.DebuggerService.State != DebuggerState.Inactive)
             {
                 return false;
             }
@@ -1435,7 +1435,7 @@ namespace Torrovio.Studio.ViewModels
         protected internal void LoadSampleProjectsExecute(object parameter)
         {
             IEnumerable<string> files = mWorkspaceSampleService.GetSampleProjects();
-            var subMenu = new ObservableCollection<MenuItemModel>() { new MenuItemModel(COPY_TO_PROJECT_FOLDER_HEADER, commandName: CopyToProjectFolderCommand) };
+            var subMenu = new ObservableCollection<MenuItemModel>() { new MenuItemModel(COPY_TO_PROJECT_FOLDER_HEADER, null, CopyToProjectFolderCommand) };
             this.SampleProjects = new SortedObservableCollection<MenuItemModel>(files.Select(file => new MenuItemModel(Path.GetFileNameWithoutExtension(file), file, null, subMenu)));
         }
 
@@ -1462,7 +1462,7 @@ namespace Torrovio.Studio.ViewModels
                 return;
             }
 
-            mWorkspaceService.Open(destinationFolder, openSolution: true);
+            mWorkspaceService.Open(destinationFolder);
         }
 
         protected internal void ImportTaskModelExecute(object parameter)

@@ -131,7 +131,7 @@ namespace Torrovio.Studio.ViewModels
         // folders that are project assets. A null item is hidden unless the command service is
         // null.
         if (!(mWorkspaceCommandService == null || mItem != null && (mItem.IsFile && mItem.FileType != 1000 ||
-            mItem.ItemType == ItemType.Folder && mWorkspaceAssetCapabilitiesService.IsProjectAsset(mItem.ImmutablePath))))
+            mItem.ItemType == ItemType.Directory && mWorkspaceAssetCapabilitiesService.IsProjectAsset(mItem.ImmutablePath))))
           return Visibility.Collapsed;
         return Visibility.Visible;
       }
@@ -170,7 +170,7 @@ namespace Torrovio.Studio.ViewModels
     {
       get
       {
-        return mCommandContextService.Context == null || !mCommandContextService.Context.IsCommandSupported(CommandType.AssetDeploy) ? Visibility.Collapsed : Visibility.Visible;
+        return mCommandContextService.Context == null || !mCommandContextService.Context.IsCommandSupported(CommandType.DeployAsset) ? Visibility.Collapsed : Visibility.Visible;
       }
     }
 
@@ -423,7 +423,7 @@ namespace Torrovio.Studio.ViewModels
       Name = name;
       // Folders fall back to "Folder" when the directory type is empty. Files use the file type
       // info as given.
-      Type = itemType == ItemType.Folder ? (string.IsNullOrEmpty(directoryTypeInfo) ? "Folder" : directoryTypeInfo) : fileTypeInfo;
+      Type = itemType == ItemType.Directory ? (string.IsNullOrEmpty(directoryTypeInfo) ? "Folder" : directoryTypeInfo) : fileTypeInfo;
       // Field written directly so loading doesn't save the description back. Description is raised
       // below.
       mDescription = DescriptionVisibility == Visibility.Visible ? mFileInformationService.GetFileDescription(path) : null;

@@ -50,7 +50,7 @@ namespace Torrovio.Studio.ViewModels
     public ProjectExplorerViewModel()
     {
       WorkspaceModel mw = new WorkspaceModel();
-      mw.WorkspaceFile = "test";
+      mw.Path = "test";
       mw.Items.Add(new WorkspaceItemModel { Name = "test", Path = "path", ItemType = ItemType.File, FileType = 1000 });
       mw.Items.Add(new WorkspaceItemModel { Name = "test2", Path = "path", ItemType = ItemType.File, FileType = 1000 });
       mw.Items.Add(new WorkspaceItemModel { Name = "test3", Path = "path", ItemType = ItemType.Directory,ItemTypeDisplayName = "Project asset", ItemTypeName = "Project_Asset" });

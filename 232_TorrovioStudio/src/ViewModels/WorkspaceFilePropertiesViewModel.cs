@@ -188,7 +188,7 @@ namespace Torrovio.Studio.ViewModels
             {
                 // Without a command service the description always shows. Otherwise it shows only
                 // for a selected file that is not the project descriptor.
-                if (this.mWorkspaceCommandService == null || (this.mItem != null && this.mItem.IsFile && this.mItem.FileType != ItemType.ProjectDescriptor))
+                if (this.mWorkspaceCommandService == null || (this.mItem != null && this.mItem.IsFile && this.mItem.FileType != WorkspaceConsts.WORKSPACE_FILE_TYPE))
                 {
                     return Visibility.Visible;
                 }
@@ -207,7 +207,7 @@ namespace Torrovio.Studio.ViewModels
                 // Recomputed on every read from the current command context. A null context hides
                 // the deploy fields.
                 return this.mCommandContextService.Context != null
-                       && this.mCommandContextService.Context.IsCommandSupported(CommandType.Deploy)
+                       && this.mCommandContextService.Context.IsCommandSupported(CommandType.DeployAsset)
                            ? Visibility.Visible
                            : Visibility.Collapsed;
             }

@@ -299,7 +299,7 @@ namespace Torrovio.Studio.ViewModels
             get
             {
                 // Run shows only in the Ready state, or when there is no state service.
-                return (mStateChangeService == null || mStateChangeService.State == ShellState.Ready) ? Visibility.Visible : Visibility.Collapsed;
+                return (mStateChangeService == null || mStateChangeService.State == ShellState.Idle) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -357,7 +357,7 @@ namespace Torrovio.Studio.ViewModels
             get
             {
                 // Shown when Ready, or while the debugger is paused so the same button resumes.
-                return (mStateChangeService == null || mStateChangeService.State == ShellState.Ready || mDebuggerService.State == DebuggerState.Paused) ? Visibility.Visible : Visibility.Collapsed;
+                return (mStateChangeService == null || mStateChangeService.State == ShellState.Idle || mDebuggerService.State == DebuggerState.Paused) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -368,7 +368,7 @@ namespace Torrovio.Studio.ViewModels
         {
             get
             {
-                return (mStateChangeService == null || mStateChangeService.State == ShellState.Ready) ? Visibility.Visible : Visibility.Collapsed;
+                return (mStateChangeService == null || mStateChangeService.State == ShellState.Idle) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -689,7 +689,7 @@ namespace Torrovio.Studio.ViewModels
         {
             switch (mDebuggerService.State)
             {
-                case DebuggerState.Disconnected:
+                case DebuggerState.Inactive:
                     // Only starts execution in debugging mode
                     mDebuggerService.Start(true);
                     break;
@@ -914,13 +914,13 @@ namespace Torrovio.Studio.ViewModels
         {
             // Leaving Disconnected saves the window layout and returning to it restores the
             // layout; moves between connected states, such as Running to Paused, do neither.
-            if (e.CurrentState != DebuggerState.Disconnected && e.OriginalState == DebuggerState.Disconnected)
+            if (e.CurrentState != DebuggerState.Inactive && e.OriginalState == DebuggerState.Inactive)
             {
                 mMainWindowService.SaveState();
                 return;
             }
 
-            if (e.CurrentState == DebuggerState.Disconnected && e.OriginalState != DebuggerState.Disconnected)
+            if (e.CurrentState == DebuggerState.Inactive && e.OriginalState != DebuggerState.Inactive)
             {
                 mMainWindowService.RestoreState();
             }
