@@ -22,7 +22,6 @@ using Torrovio.Studio.Shared.Models;
 using Torrovio.Studio.UI.Utils;
 using Torrovio.Studio.UI.ViewModels;
 using Torrovio.Studio.UI.Windows;
-using Torrovio.Studio.Views;
 using Torrovio.Studio.Workspace;
 using Torrovio.Studio.Workspace.Models;
 
