@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Services;
+using Torrovio.Core.Shared.Utils;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Core.UI.Windows;
 using Torrovio.Shared;
