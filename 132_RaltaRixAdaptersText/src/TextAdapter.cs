@@ -31,7 +31,7 @@ namespace RaltaRix.Adapters.Text;
 /// <seealso cref="ITextAdapter" />
 [ToolboxBitmap(typeof(TextAdapter), "TextAdapter.bmp")]
 [Designer("RaltaRix.Adapters.Text.Design.TextAdapterDesigner, RaltaRix.Adapters.Text.Design", typeof(IRootDesigner))]
-[DesignComponentInfo(DesignComponentKind.Adapter, DesignComponentSubKind.Invokable)]
+[DesignComponentInfo(DesignComponentKind.Adapter, DesignComponentSubKind.TextAdapter)]
 [Category("Start and stop;Terminal")]
 public abstract class TextAdapter : WindowsAdapterBase, ITextAdapter
 {
@@ -134,8 +134,8 @@ public abstract class TextAdapter : WindowsAdapterBase, ITextAdapter
     [MemberVisibility(MemberVisibilityLevel.Public)]
     public event EventHandler NewScreenShowing
     {
-        add => AddEventHandler(ScreenTextChangedEvent, value);
-        remove => RemoveEventHandler(ScreenTextChangedEvent, value);
+        add => Events.AddHandler(ScreenTextChangedEvent, value);
+        remove => Events.RemoveHandler(ScreenTextChangedEvent, value);
     }
 
     /// <summary>
@@ -146,8 +146,8 @@ public abstract class TextAdapter : WindowsAdapterBase, ITextAdapter
     [MemberAlias("Connected")]
     public event EventHandler ConnectionComplete
     {
-        add => AddEventHandler(ConnectedEvent, value);
-        remove => RemoveEventHandler(ConnectedEvent, value);
+        add => Events.AddHandler(ConnectedEvent, value);
+        remove => Events.RemoveHandler(ConnectedEvent, value);
     }
 
     /// <summary>
@@ -157,8 +157,8 @@ public abstract class TextAdapter : WindowsAdapterBase, ITextAdapter
     [MemberVisibility(MemberVisibilityLevel.Public)]
     public event EventHandler Disconnected
     {
-        add => AddEventHandler(DisconnectedEvent, value);
-        remove => RemoveEventHandler(DisconnectedEvent, value);
+        add => Events.AddHandler(DisconnectedEvent, value);
+        remove => Events.RemoveHandler(DisconnectedEvent, value);
     }
     #endregion
 
@@ -882,7 +882,7 @@ public abstract class TextAdapter : WindowsAdapterBase, ITextAdapter
     [EditorBrowsable(EditorBrowsableState.Never)]
     public TextTarget CreateTextTarget(NativeScreen nativeScreen, int offset, IControl attachedControl)
     {
-        var textTarget = TargetContainer.CreateTarget(typeof(TextTarget)) as TextTarget;
+        var textTarget = new TextTarget();
         if (textTarget != null)
         {
             textTarget.NativeScreen = nativeScreen;
@@ -905,7 +905,7 @@ public abstract class TextAdapter : WindowsAdapterBase, ITextAdapter
     [EditorBrowsable(EditorBrowsableState.Never)]
     public ITarget CreateTarget(Type targetClass)
     {
-        return TargetContainer.CreateTarget(targetClass);
+        return (ITarget)Activator.CreateInstance(targetClass);
     }
     #endregion
 
@@ -915,7 +915,12 @@ public abstract class TextAdapter : WindowsAdapterBase, ITextAdapter
     {
         Diagnostic.TraceInfo(TraceCategory.TEXT, this, null,
                                   $"StartWindowsProcess: StartMethod={startMethod}, Path={path}, Args=({args}), Dir={dir}, TargetPath={targetPath}, Timeout={timeout}");
-        return StartProcess(startMethod, path, args, dir, targetPath, timeout, out process);
+        var windowsProcess = new WindowsProcess(this);
+        process = windowsProcess;
+        if (!windowsProcess.Start(startMethod, path, args, dir, targetPath, timeout))
+            return false;
+        AddProcess(windowsProcess);
+        return true;
     }
 
     protected override IAutopilotInfoProvider CreateDefaultAutopilotInfoProvider() { return new TextAutopilotInfoProvider(this); }

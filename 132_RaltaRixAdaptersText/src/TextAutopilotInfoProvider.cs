@@ -18,7 +18,7 @@ public class TextAutopilotInfoProvider : ITextAutopilotInfoProvider
 
 	public TextAutopilotInfoProvider(TextAdapter textAdapter)
 	{
-		ArgumentNullException.ThrowIfNull(textAdapter, nameof(textAdapter));
+		if (textAdapter == null) throw new ArgumentNullException(nameof(textAdapter));
 
 		TextAdapter = textAdapter;
 	}
@@ -79,7 +79,7 @@ public class TextAutopilotInfoProvider : ITextAutopilotInfoProvider
 			Technology = "Text"
 		};
 
-		var windowHandle = TextAdapter.Session?.Hwnd ?? nint.Zero;
+		var windowHandle = TextAdapter.Session?.Hwnd ?? IntPtr.Zero;
 		var sessionRows = TextAdapter.Session?.Rows ?? 0;
 		var sessionColumns = TextAdapter.Session?.Columns ?? 0;
 
@@ -114,7 +114,7 @@ public class TextAutopilotInfoProvider : ITextAutopilotInfoProvider
 
 		var fieldIndex = 1;
 
-		foreach (var nativeField in TextAdapter.Fields)
+		foreach (RaltaRix.Adapters.Text.NativeClasses.NativeField nativeField in TextAdapter.Fields)
 		{
 			var fieldId = $"Field_{nativeField.Position}";
 
@@ -168,7 +168,7 @@ public class TextAutopilotInfoProvider : ITextAutopilotInfoProvider
 	{
 		if (TextAdapter == null) return false;
 
-		if (TextAdapter.MonitorEventsMode != MonitorEventsMode.Off)
+		if (TextAdapter.MonitorEventsMode != MonitorEventsMode.None)
 		{
 			return TextAdapter.IsRunning;
 		}
@@ -184,7 +184,7 @@ public class TextAutopilotInfoProvider : ITextAutopilotInfoProvider
 
 			if (session != null && session.Connected)
 			{
-				if (session.Screen?.Text != null && session.Hwnd != nint.Zero)
+				if (session.Screen?.Text != null && session.Hwnd != IntPtr.Zero)
 				{
 					return true;
 				}
@@ -219,6 +219,36 @@ public class TextAutopilotInfoProvider : ITextAutopilotInfoProvider
 		return false;
 	}
 
+	/// <summary>
+	/// The ids are those of the application model: "0" is the screen, n is the n-th field. The
+	/// target of a field starts at the field, so position 1 of a control on it is the field's first
+	/// character.
+	/// </summary>
+	public ITargetBase GetTargetById(string idString)
+	{
+		var nativeScreen = TextAdapter.Session?.Screen;
+		if (nativeScreen == null || !int.TryParse(idString, out var searchIndex) || searchIndex < 0)
+		{
+			return null;
+		}
+
+		if (searchIndex == 0)
+		{
+			return TextAdapter.CreateTextTarget(nativeScreen, 0, TextAdapter.CurrentScreen);
+		}
+
+		var fieldIndex = 1;
+		foreach (RaltaRix.Adapters.Text.NativeClasses.NativeField nativeField in TextAdapter.Fields)
+		{
+			if (fieldIndex++ == searchIndex)
+			{
+				return TextAdapter.CreateTextTarget(nativeScreen, nativeField.Position - 1, TextAdapter.CurrentScreen);
+			}
+		}
+
+		return null;
+	}
+
 	public bool GetControlBoundingRectangle(string idString, out System.Drawing.Rectangle boundingRectangle)
 	{
 		boundingRectangle = System.Drawing.Rectangle.Empty;
@@ -241,7 +271,7 @@ public class TextAutopilotInfoProvider : ITextAutopilotInfoProvider
 		var fieldIndex = 1;
 		RaltaRix.Adapters.Text.NativeClasses.NativeField targetField = null;
 
-		foreach (var nativeField in TextAdapter.Fields)
+		foreach (RaltaRix.Adapters.Text.NativeClasses.NativeField nativeField in TextAdapter.Fields)
 		{
 			if (fieldIndex == searchIndex)
 			{

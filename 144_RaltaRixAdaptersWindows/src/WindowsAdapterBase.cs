@@ -462,7 +462,7 @@ namespace RaltaRix.Adapters.Windows
 			remove { Events.RemoveHandler(WindowDestroyedEvent, value); }
 		}
 
-		private void FireEvent(object key, EventArgs args)
+		protected void FireEvent(object key, EventArgs args)
 		{
 			Delegate handler = Events[key];
 			if (handler != null)

@@ -586,7 +586,7 @@ namespace RaltaRix.Adapters.Text.Automation
         {
             get
             {
-                return UseKeysOrQuery.Keys;
+                return UseKeysOrQuery.UseKeys;
             }
             set
             {

@@ -78,7 +78,7 @@ namespace RaltaRix.Adapters.Text.MatchRules
         public bool IsRegexMode()
         {
             // True for every mode except Basic, so Contains and ContainsNot also count here.
-            return Mode != TextMatchMode.Basic;
+            return Mode != TextMatchMode.Simple;
         }
 
         public static RegionTextMatchMode TextToRegionMatchMode(TextMatchMode textMode)
@@ -91,7 +91,7 @@ namespace RaltaRix.Adapters.Text.MatchRules
                 case TextMatchMode.Regex:
                     mode = RegionTextMatchMode.Regex;
                     break;
-                case TextMatchMode.ContainsNot:
+                case TextMatchMode.DoesNotContain:
                     mode = RegionTextMatchMode.DoesNotContain;
                     break;
             }
@@ -102,7 +102,7 @@ namespace RaltaRix.Adapters.Text.MatchRules
         public static TextMatchMode RegionToTextMatchMode(RegionTextMatchMode textMode)
         {
             // Basic comes back only for a value that is not one of the three named members.
-            var mode = TextMatchMode.Basic;
+            var mode = TextMatchMode.Simple;
 
             switch (textMode)
             {
@@ -110,7 +110,7 @@ namespace RaltaRix.Adapters.Text.MatchRules
                     mode = TextMatchMode.Contains;
                     break;
                 case RegionTextMatchMode.DoesNotContain:
-                    mode = TextMatchMode.ContainsNot;
+                    mode = TextMatchMode.DoesNotContain;
                     break;
                 case RegionTextMatchMode.Regex:
                     mode = TextMatchMode.Regex;

@@ -292,7 +292,7 @@ namespace RaltaRix.Adapters.Text.Matching
             {
                 if (!item.DesignTimeOnly && item.IsBrowsable && item.Category != "Property Control")
                 {
-                    DynamicProperties.HelperClasses.CategoryCommand cc = new DynamicProperties.HelperClasses.CategoryCommand(item.Category, true);
+                    DynamicProperties.HelperClasses.CategoryCommand.CategoryCommand cc = new DynamicProperties.HelperClasses.CategoryCommand.CategoryCommand(item.Category, true);
 
                     if (CategoryCommands.BinarySearch(cc) < 0)
                     {

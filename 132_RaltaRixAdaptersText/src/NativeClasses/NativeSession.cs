@@ -563,7 +563,7 @@ namespace RaltaRix.Adapters.Text.NativeClasses
             }
 
             //Close monitor form
-            SafeInvokeHelper.Invoke(mMonitorForm, "Close");
+            SafeInvokeHelper.Invoke(mMonitorForm, "Close", new object[0]);
 
             mMonitorForm = null;
         }
