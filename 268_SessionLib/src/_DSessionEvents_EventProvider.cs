@@ -925,7 +925,7 @@ namespace SessionLib
 
         public void Dispose()
         {
-            Finalize();
+            Cleanup();
             System.GC.SuppressFinalize(this);
         }
     }

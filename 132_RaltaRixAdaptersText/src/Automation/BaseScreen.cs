@@ -166,6 +166,44 @@ namespace RaltaRix.Adapters.Text.Automation
 		}
 
 		/// <summary>
+		/// The screens standing on the current screen from this one down: this screen when it is
+		/// matched (a partial screen: each instance that is), then the matched partial screens under
+		/// it. With partialScreensOnly, whole screens are left out.
+		/// </summary>
+		public virtual List<BaseScreen> GetMatchedChildScreens(bool partialScreensOnly)
+		{
+			List<BaseScreen> screens = new List<BaseScreen>();
+			PartialScreen partialScreen = this as PartialScreen;
+			if (partialScreen != null)
+				screens.AddRange(partialScreen.MatchedScreens);
+			else if (IsCreated && !partialScreensOnly)
+				screens.Add(this);
+
+			foreach (BaseScreen screen in screens.ToArray())
+				foreach (IControl control in screen.Controls)
+				{
+					BaseScreen child = control as BaseScreen;
+					if (child != null)
+						screens.AddRange(child.GetMatchedChildScreens(partialScreensOnly));
+				}
+			return screens;
+		}
+
+		/// <summary>
+		/// The names from the outermost screen down to this one ("Orders.Item"); a partial screen adds
+		/// the offset it stands at.
+		/// </summary>
+		public virtual string GetFullDescription()
+		{
+			string description = Name;
+			for (IControl parent = Parent; parent is BaseScreen; parent = parent.Parent)
+				description = ((BaseScreen)parent).Name + "." + description;
+			if (this is PartialScreen)
+				description += string.Format(" (offset {0})", mCurrentOffset);
+			return description;
+		}
+
+		/// <summary>
 		/// Matches the partial screens of the container against the native screen of the target:
 		/// a partial screen with match rules is tried at the start of every row and stands (as the
 		/// prototype or a clone) at each row where its rules match; one without rules stands once,
