@@ -9,7 +9,7 @@ namespace SessionLib {
     ///                 used as an ActiveX custom control on web pages.
     /// </summary>
     [ComImport(), ComSourceInterfaces("SessionLib._DSessionEvents\0\0"), TypeLibType(((short)(38))), Guid("0446B53A-4C03-11D0-9178-02608C6A12EF"), ClassInterface(((short)(0)))]
-    public class SessionClass : _DSession, Session, _DSessionEvents_Event {
+    public partial class SessionClass : _DSession, Session, _DSessionEvents_Event {
         
         /// <summary>
         ///sends shutoff message to DRIFT and tells it to exit
@@ -104,7 +104,7 @@ namespace SessionLib {
     ///                 used as an ActiveX custom control on web pages.
     /// </summary>
     [Guid("0446B53B-4C03-11D0-9178-02608C6A12EF"), TypeLibType(((short)(4112))), InterfaceType(((short)(2))), ComImport()]
-    public interface _DSession {
+    public partial interface _DSession {
         
         /// <summary>
         ///sends shutoff message to DRIFT and tells it to exit
