@@ -23,17 +23,34 @@ namespace Torrovio.Tests
                 Shown = Shown.Remove(position - 1, text.Length).Insert(position - 1, text);
         }
 
+        // The host: typed text lands at the cursor; Enter shows the next screen of the made ones.
         private sealed class MadeSession : NativeSession
         {
+            public readonly System.Collections.Generic.Queue<string> Next = new System.Collections.Generic.Queue<string>();
+            public int Cursor = 1;
             public MadeSession(TextScreenDefinition definition) : base(definition, false) { }
             protected override NativeScreen CreateNativeScreen(NativeSession session) => new MadeScreen(session);
+            public override void InternalConnect() { }
+            public override void SendKeyString(string key)
+            {
+                Screen.CopyTextToScreen(Cursor, key);
+                Cursor += key.Length;
+            }
+            public override void SendKey(HostKeys key)
+            {
+                if (key == HostKeys.Enter && Next.Count > 0)
+                    ((MadeScreen)Screen).Shown = Next.Dequeue();
+            }
         }
 
         private sealed class MadeAdapter : TextAdapter
         {
             protected override void BuildScreenDefinitions() =>
                 ScreenDefinitions["Made"] = new TextScreenDefinition(3, 20, "Made", false, false, true);
-            protected override NativeSession CreateSession() => new MadeSession(ScreenDefinition);
+            public MadeSession Made;
+            // The adapter's own start (session, monitor thread, first screen match), without the design component's.
+            public bool StartSession() => StartAdapter();
+            protected override NativeSession CreateSession() => Made;
         }
 
         private static MadeAdapter Adapter;
@@ -88,6 +105,41 @@ namespace Torrovio.Tests
             native.Shown = Rows("MENU", "1. ORDERS", "2. EXIT");
             Assert.True(native.DidScreenTextChange());
             Assert.False(logon.IsMatch(Adapter.CreateTextTarget(native, 0, logon)));
+        }
+
+        [Fact]
+        public void StartedAdapterMatchesTheScreenTypesIntoItAndFollowsTheHostToTheNextScreen()
+        {
+            Show(Rows("LOGON", "USER:", "PASS:"));
+            Adapter.Made = new MadeSession(Adapter.ScreenDefinition);
+            ((MadeScreen)Adapter.Made.Screen).Shown = Rows("LOGON", "USER:", "PASS:");
+            Adapter.Made.Next.Enqueue(Rows("MENU", "1. ORDERS", "2. EXIT"));
+            var logon = Sited(new Screen());
+            logon.MatchRules.Add(Rule(1, 5, "LOGON"));
+            var menu = Sited(new Screen());
+            menu.MatchRules.Add(Rule(1, 4, "MENU"));
+            Adapter.Controls.Add(logon);
+            Adapter.Controls.Add(menu);
+
+            // The host initializes the extension helper at startup; the monitor form is closed through it.
+            global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            Assert.True(Adapter.StartSession());
+            try
+            {
+                Assert.True(Adapter.Connected);
+                Assert.Same(logon, Adapter.CurrentScreen);
+
+                Adapter.Made.Cursor = 27;
+                Adapter.Session.Screen.WaitForRefreshReset();
+                Adapter.SendKeyStringToHostPlusEnter("JOE");
+                Assert.True(Adapter.Session.Screen.WaitForRefresh(5000));
+                Assert.Same(menu, Adapter.CurrentScreen);
+                Assert.StartsWith("MENU", Adapter.Text);
+            }
+            finally
+            {
+                Adapter.Stop();
+            }
         }
 
         [Fact]

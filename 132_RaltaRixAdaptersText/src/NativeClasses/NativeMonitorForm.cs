@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace RaltaRix.Adapters.Text.NativeClasses
 {
     /// <summary>
-    /// The hidden form the session's monitor thread runs: once its window exists it tells the session
+    /// The form, minimized and transparent, the session's monitor thread runs: once its window exists it tells the session
     /// it has started, and its timer has the session look for screen changes at every tick. An error
     /// on a tick goes to the session's exception handling.
     /// </summary>
@@ -23,19 +23,12 @@ namespace RaltaRix.Adapters.Text.NativeClasses
             ShowInTaskbar = false;
             FormBorderStyle = FormBorderStyle.None;
             WindowState = FormWindowState.Minimized;
+            Opacity = 0;
             Text = "Text Adapter Monitor";
 
             mTimer = new System.Windows.Forms.Timer();
             mTimer.Interval = POLL_INTERVAL;
             mTimer.Tick += OnTimerTick;
-        }
-
-        /// <summary>The form is never shown.</summary>
-        protected override void SetVisibleCore(bool value)
-        {
-            if (!IsHandleCreated)
-                CreateHandle();
-            base.SetVisibleCore(false);
         }
 
         protected override void OnHandleCreated(EventArgs e)
