@@ -131,26 +131,12 @@ namespace RaltaRix.Adapters.Text.NativeClasses
         }
 
         /// <summary>
-        /// A 5250 field attribute as HLLAPI reports it: the same protected, numeric and modified bits
-        /// as 3270, and the display attribute in its low three bits (2 or 3 intensified, 7 not shown).
+        /// A 5250 field attribute as the HLLAPI field query gives it: in the layout of a 3270
+        /// attribute byte.
         /// </summary>
         protected virtual void Parse5250Attributes()
         {
-            int attribute = System.Convert.ToInt32(mRawAttributeData);
-
-            mProtected = (attribute & 0x20) != 0;
-            mModified = (attribute & 0x01) != 0;
-
-            int display = attribute & 0x07;
-            mHighIntensity = display == 2 || display == 3;
-            mVisible = display != 7;
-
-            if (mProtected)
-                mFieldType = TextFieldType.Protected;
-            else if ((attribute & 0x10) != 0)
-                mFieldType = TextFieldType.InputNumeric;
-            else
-                mFieldType = TextFieldType.InputCharacter;
+            Parse3270Attributes();
         }
     }
 }
