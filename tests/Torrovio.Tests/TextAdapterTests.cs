@@ -1,0 +1,179 @@
+using System.ComponentModel.Design;
+using Moq;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Text;
+using RaltaRix.Adapters.Text.Automation;
+using RaltaRix.Adapters.Text.Matching;
+using RaltaRix.Adapters.Text.NativeClasses;
+using RaltaRix.Adapters.Text.Utilities;
+using Torrovio.Exceptions;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class TextAdapterTests
+    {
+        // A terminal of 3 rows by 20 columns whose screen text the test sets; text written to it lands in it.
+        private sealed class MadeScreen : NativeScreen
+        {
+            public string Shown;
+            public MadeScreen(NativeSession session) : base(session) { }
+            public override string GetScreenText() => Shown;
+            public override void CopyTextToScreen(int position, string text) =>
+                Shown = Shown.Remove(position - 1, text.Length).Insert(position - 1, text);
+        }
+
+        // The host: typed text lands at the cursor; Enter shows the next screen of the made ones.
+        private sealed class MadeSession : NativeSession
+        {
+            public readonly System.Collections.Generic.Queue<string> Next = new System.Collections.Generic.Queue<string>();
+            public int Cursor = 1;
+            public MadeSession(TextScreenDefinition definition) : base(definition, false) { }
+            protected override NativeScreen CreateNativeScreen(NativeSession session) => new MadeScreen(session);
+            public override void InternalConnect() { }
+            public override void SendKeyString(string key)
+            {
+                Screen.CopyTextToScreen(Cursor, key);
+                Cursor += key.Length;
+            }
+            public override void SendKey(HostKeys key)
+            {
+                if (key == HostKeys.Enter && Next.Count > 0)
+                    ((MadeScreen)Screen).Shown = Next.Dequeue();
+            }
+        }
+
+        private sealed class MadeAdapter : TextAdapter
+        {
+            protected override void BuildScreenDefinitions() =>
+                ScreenDefinitions["Made"] = new TextScreenDefinition(3, 20, "Made", false, false, true);
+            public MadeSession Made;
+            // The adapter's own start (session, monitor thread, first screen match), without the design component's.
+            public bool StartSession() => StartAdapter();
+            protected override NativeSession CreateSession() => Made;
+        }
+
+        private static MadeAdapter Adapter;
+
+        private static string Rows(params string[] rows) => string.Concat(System.Array.ConvertAll(rows, row => row.PadRight(20)));
+
+        private static MadeScreen Show(string text)
+        {
+            Adapter = new MadeAdapter();
+            var services = new ServiceContainer();
+            services.AddService(typeof(IServiceContainer), services);
+            services.AddService(typeof(global::RaltaRix.Automation.IClonedInstanceBroker),
+                new global::RaltaRix.Automation.Runtime.ClonedInstanceBroker(services, null));
+            services.AddService(typeof(IControlKeyManager), new ControlKeyManager(Adapter));
+            Adapter.Site = new global::RaltaRix.Design.ComponentSite(Adapter, "Terminal", services, null);
+            var session = new MadeSession(Adapter.ScreenDefinition) { Adapter = Adapter };
+            var screen = (MadeScreen)session.Screen;
+            screen.Shown = text;
+            Assert.True(screen.DidScreenTextChange());
+            return screen;
+        }
+
+        // Controls find the services they ask for (clones of screens) through their adapter.
+        private static T Sited<T>(T control) where T : MatchControl
+        {
+            control.Adapter = Adapter;
+            return control;
+        }
+
+        private static RegionMatchRule Rule(int position, int length, string text)
+        {
+            var rule = new RegionMatchRule { Position = position, Length = length };
+            rule.Text.Text = text;
+            return rule;
+        }
+
+        [Fact]
+        public void ScreenMatchedByItsRegionRuleReadsAndWritesItsRegionAndStopsMatchingOnAnotherScreen()
+        {
+            var native = Show(Rows("LOGON", "USER: JOE", "PASS:"));
+            var logon = Sited(new Screen());
+            logon.MatchRules.Add(Rule(1, 5, "LOGON"));
+            var user = new Region { Position = 27, Length = 4 };
+            logon.Controls.Add(user);
+
+            Assert.True(logon.Attach(Adapter.CreateTextTarget(native, 0, logon)));
+            Assert.Equal("JOE", user.Text);
+
+            user.Text = "ANN";
+            Assert.Equal(Rows("LOGON", "USER: ANN", "PASS:"), native.Shown);
+
+            native.Shown = Rows("MENU", "1. ORDERS", "2. EXIT");
+            Assert.True(native.DidScreenTextChange());
+            Assert.False(logon.IsMatch(Adapter.CreateTextTarget(native, 0, logon)));
+        }
+
+        [Fact]
+        public void StartedAdapterMatchesTheScreenTypesIntoItAndFollowsTheHostToTheNextScreen()
+        {
+            Show(Rows("LOGON", "USER:", "PASS:"));
+            Adapter.Made = new MadeSession(Adapter.ScreenDefinition);
+            ((MadeScreen)Adapter.Made.Screen).Shown = Rows("LOGON", "USER:", "PASS:");
+            Adapter.Made.Next.Enqueue(Rows("MENU", "1. ORDERS", "2. EXIT"));
+            var logon = Sited(new Screen());
+            logon.MatchRules.Add(Rule(1, 5, "LOGON"));
+            var menu = Sited(new Screen());
+            menu.MatchRules.Add(Rule(1, 4, "MENU"));
+            Adapter.Controls.Add(logon);
+            Adapter.Controls.Add(menu);
+
+            // The host initializes the extension helper at startup; the monitor form is closed through it.
+            global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            Assert.True(Adapter.StartSession());
+            try
+            {
+                Assert.True(Adapter.Connected);
+                Assert.Same(logon, Adapter.CurrentScreen);
+
+                Adapter.Made.Cursor = 27;
+                Adapter.Session.Screen.WaitForRefreshReset();
+                Adapter.SendKeyStringToHostPlusEnter("JOE");
+                Assert.True(Adapter.Session.Screen.WaitForRefresh(5000));
+                Assert.Same(menu, Adapter.CurrentScreen);
+                Assert.StartsWith("MENU", Adapter.Text);
+            }
+            finally
+            {
+                Adapter.Stop();
+            }
+        }
+
+        [Fact]
+        public void PartialScreenStandsAtTheRowItsRuleMatchesAndLeavesWhenNoRowMatches()
+        {
+            var native = Show(Rows("ORDERS", "ITEM  42", "TOTAL  42"));
+            var item = Sited(new PartialScreen());
+            item.MatchRules.Add(Rule(1, 4, "ITEM"));
+            var quantity = new Region { Position = 7, Length = 3 };
+            item.Controls.Add(quantity);
+            var orders = Sited(new Screen());
+            orders.Controls.Add(item);
+
+            BaseScreen.MatchPartialScreens(orders, Adapter.CreateTextTarget(native, 0, orders));
+            Assert.Equal(1, item.MatchedScreenCount);
+            Assert.Equal(20, item.CurrentOffset);
+            Assert.Equal("42", quantity.Text);
+
+            native.Shown = Rows("ORDERS", "NO ITEMS", "TOTAL   0");
+            native.DidScreenTextChange();
+            BaseScreen.MatchPartialScreens(orders, Adapter.CreateTextTarget(native, 0, orders));
+            Assert.Equal(0, item.MatchedScreenCount);
+        }
+
+        [Fact]
+        public void RegionRuleRefusesTargetsOtherThanTextAndDoesNotMatchPastTheScreenEnd()
+        {
+            var native = Show(Rows("LOGON", "USER: JOE", "PASS:"));
+            var rule = Rule(45, 20, "PASS");
+            Sited(new Screen()).MatchRules.Add(rule);
+
+            Assert.Throws<BaseApplicationException>(() => rule.IsMatch(new Mock<ITarget>().Object));
+            Assert.False(rule.IsMatch(Adapter.CreateTextTarget(native, 0, null)));
+            Assert.True(Rule(41, 4, "PASS").IsMatch(Adapter.CreateTextTarget(native, 0, null)));
+        }
+    }
+}
