@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.Design;
 using Moq;
 using RaltaRix.Adapters;
@@ -87,8 +88,18 @@ namespace Torrovio.Tests
             return rule;
         }
 
+        // The adapter registers the code pages provider for the whole domain, whose default code page Mono cannot answer:
+        // each test runs in a domain of its own, so that the log files of other tests can still pick their encoding.
+        private static void InFreshDomain(CrossAppDomainDelegate test)
+        {
+            AppDomain domain = AppDomain.CreateDomain("terminal", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(test); } finally { AppDomain.Unload(domain); }
+        }
+
         [Fact]
-        public void ScreenMatchedByItsRegionRuleReadsAndWritesItsRegionAndStopsMatchingOnAnotherScreen()
+        public void ScreenMatchedByItsRegionRuleReadsAndWritesItsRegionAndStopsMatchingOnAnotherScreen() => InFreshDomain(ScreenMatchedByItsRegionRuleReadsAndWritesItsRegionAndStopsMatchingOnAnotherScreenHere);
+
+        private static void ScreenMatchedByItsRegionRuleReadsAndWritesItsRegionAndStopsMatchingOnAnotherScreenHere()
         {
             var native = Show(Rows("LOGON", "USER: JOE", "PASS:"));
             var logon = Sited(new Screen());
@@ -108,7 +119,9 @@ namespace Torrovio.Tests
         }
 
         [Fact]
-        public void StartedAdapterMatchesTheScreenTypesIntoItAndFollowsTheHostToTheNextScreen()
+        public void StartedAdapterMatchesTheScreenTypesIntoItAndFollowsTheHostToTheNextScreen() => InFreshDomain(StartedAdapterMatchesTheScreenTypesIntoItAndFollowsTheHostToTheNextScreenHere);
+
+        private static void StartedAdapterMatchesTheScreenTypesIntoItAndFollowsTheHostToTheNextScreenHere()
         {
             Show(Rows("LOGON", "USER:", "PASS:"));
             Adapter.Made = new MadeSession(Adapter.ScreenDefinition);
@@ -143,7 +156,9 @@ namespace Torrovio.Tests
         }
 
         [Fact]
-        public void PartialScreenStandsAtTheRowItsRuleMatchesAndLeavesWhenNoRowMatches()
+        public void PartialScreenStandsAtTheRowItsRuleMatchesAndLeavesWhenNoRowMatches() => InFreshDomain(PartialScreenStandsAtTheRowItsRuleMatchesAndLeavesWhenNoRowMatchesHere);
+
+        private static void PartialScreenStandsAtTheRowItsRuleMatchesAndLeavesWhenNoRowMatchesHere()
         {
             var native = Show(Rows("ORDERS", "ITEM  42", "TOTAL  42"));
             var item = Sited(new PartialScreen());
@@ -165,7 +180,9 @@ namespace Torrovio.Tests
         }
 
         [Fact]
-        public void RegionRuleRefusesTargetsOtherThanTextAndDoesNotMatchPastTheScreenEnd()
+        public void RegionRuleRefusesTargetsOtherThanTextAndDoesNotMatchPastTheScreenEnd() => InFreshDomain(RegionRuleRefusesTargetsOtherThanTextAndDoesNotMatchPastTheScreenEndHere);
+
+        private static void RegionRuleRefusesTargetsOtherThanTextAndDoesNotMatchPastTheScreenEndHere()
         {
             var native = Show(Rows("LOGON", "USER: JOE", "PASS:"));
             var rule = Rule(45, 20, "PASS");
