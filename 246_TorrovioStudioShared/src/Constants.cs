@@ -267,7 +267,10 @@ namespace Torrovio.Studio.Shared
     public enum ExplorerControlContentType
     {
         Content,
-        Properties
+        Properties,
+        // the names the studio's own explorer views give the same two kinds
+        ExplorerView = Content,
+        ExplorerPropertyView = Properties
     }
 
     public interface ICommandContextService

@@ -14,6 +14,8 @@ namespace Torrovio.Studio.Shared
     {
         NoWorkspace,
         Idle,
+        // the studio's older name of Idle: the shell is designing, no debugger runs
+        Design = Idle,
         Locked,
         DebuggerLaunching,
         DebuggerStarted,
@@ -26,6 +28,9 @@ namespace Torrovio.Studio.Shared
         Recovery,
         // the user logged out of the studio (the designer shell reports it to RaltaRix designers)
         LoggedOut,
+        // the workspace view's names: the project runs under the debugger / the debugger waits for the user's next item
+        Running = DebuggerStarted,
+        WaitingForUserItemExecution = Debugging,
     }
 
     public class StateChangeEventArgs : EventArgs

@@ -17,6 +17,8 @@ namespace Torrovio.Studio.Shared.Models
         public TemplateItemType Type { get; set; }
         public TemplateWizardType WizardType { get; set; }
         public bool Main { get; set; }
+        // the item is a folder the template creates, not a file
+        public bool CreateFolder { get; set; }
         public string Path { get; set; }
         public string TargetName { get; set; }
         public List<TemplateParameter> Parameters { get; private set; } = [];

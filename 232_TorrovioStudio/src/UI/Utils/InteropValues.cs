@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using RaltaRix.Interop.External.Windows;
 
 namespace Torrovio.Studio.UI.Utils
 {

@@ -21,6 +21,7 @@ namespace Torrovio.Studio.Workspace.Models
         private bool mIsExpanded;
         private bool mIsSelected;
         private bool mIsVisible = true;
+        private bool mUpdateAvailable;
         private WorkspaceItemModel mHostedItem;
 
         /// <summary>The parent item: another item or the workspace model.</summary>
@@ -70,6 +71,12 @@ namespace Torrovio.Studio.Workspace.Models
         public bool IsSelected { get => mIsSelected; set => SetProperty(ref mIsSelected, value); }
 
         public bool IsVisible { get => mIsVisible; set => SetProperty(ref mIsVisible, value); }
+
+        /// <summary>Whether a newer version of the item (an asset) is available on the server.</summary>
+        public bool UpdateAvailable { get => mUpdateAvailable; set => SetProperty(ref mUpdateAvailable, value); }
+
+        /// <summary>Whether the item lies in the workspace's miscellaneous files (it or a parent item is of that type).</summary>
+        public bool IsUnderMiscellaneous => FileType == WorkspaceConsts.MISCELLANEOUS_FILE_TYPE || (Parent as WorkspaceItemModel)?.IsUnderMiscellaneous == true;
 
         public SortedObservableCollection<WorkspaceItemModel> Items { get; } = new SortedObservableCollection<WorkspaceItemModel>();
 
