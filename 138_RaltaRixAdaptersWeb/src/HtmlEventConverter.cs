@@ -3,6 +3,7 @@ namespace RaltaRix.Adapters.Web
 	using System;
 	using System.ComponentModel;
 	using System.Reflection;
+	using RaltaRix.Adapters.Web.WebBase;
 
 	public class HtmlEventConverter : EnumConverter
 	{

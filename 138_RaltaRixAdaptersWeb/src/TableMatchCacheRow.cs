@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using mshtml;
 using SHDocVw;
-using RaltaRix.Adapters.Windows.Html;
+
 using RaltaRix.Adapters;
 
 namespace RaltaRix.Adapters.Web 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
-using RaltaRix.Adapters.Windows.Html;
+
 using RaltaRix.Adapters;
 using RaltaRix.TypeManagement;
 using RaltaRix.Adapters.Windows;
