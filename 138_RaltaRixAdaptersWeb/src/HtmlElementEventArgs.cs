@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Web.WebBase;
 using RaltaRix.Adapters.Windows;
 
 using mshtml;

@@ -1,9 +1,9 @@
 using System;
 using Microsoft.Win32;
 using mshtml;
-using RaltaRix.Adapters.Win32;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Web.WebBase;
 
 namespace RaltaRix.Adapters.Web
 {

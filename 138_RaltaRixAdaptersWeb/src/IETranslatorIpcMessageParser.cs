@@ -3,7 +3,6 @@ using RaltaRix.Adapters.Windows;
 using Torrovio.Memory;
 using RaltaRix.Diagnostics;
 using Torrovio.ScoutRemoting;
-using Torrovio.Base;
 using RaltaRix.Adapters.Web.NativeInterfaces;
 
 namespace RaltaRix.Adapters.Web

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using RaltaRix.Diagnostics;
-using RaltaRix.ObjectModel;
 using RaltaRix.TypeManagement;
 using Torrovio.Exceptions;
 

@@ -1,4 +1,5 @@
 using System;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web
 {

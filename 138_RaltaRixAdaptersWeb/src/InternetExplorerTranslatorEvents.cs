@@ -1,7 +1,6 @@
 using System;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
-using RaltaRix.Utilities;
 
 namespace RaltaRix.Adapters.Web
 {

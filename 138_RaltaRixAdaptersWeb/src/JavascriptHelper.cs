@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Text.RegularExpressions;
 using RaltaRix.Adapters.MatchRules;
-using RaltaRix.ObjectModel;
 
 namespace RaltaRix.Adapters.Web
 {
@@ -18,7 +17,7 @@ namespace RaltaRix.Adapters.Web
 		{
 			string template = "{{\"text\":\"{0}\",\"mode\":\"{1}\",\"ignoreCase\":{2},\"escape\":false,\"trim\":{3}}}";
 			return string.Format(template, new object[] {
-                                                       Escape(data.Text, data.Mode == TextMatchMode.RegularExpressions),
+                                                       Escape(data.Text, data.Mode == TextMatchMode.Regex),
                                                        data.Mode,
                                                        data.IgnoreCase.ToString().ToLower(),
                                                        data.TrimSpaces.ToString().ToLower() });

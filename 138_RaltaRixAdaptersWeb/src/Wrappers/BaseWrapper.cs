@@ -88,7 +88,7 @@ namespace RaltaRix.Adapters.Web.Wrappers
 			Diagnostic.TraceVerbose(RaltaRix.Diagnostics.TraceCategory.WEB, string.Format("BaseWrapper.SetProperty({0}) - Succeeded after retry loop.", propertyName));
 			return true;
 		}
-		protected static bool InvokeVoidMethod(object o, string methodName, object[] parameters = null)
+		protected static bool InvokeVoidMethod(object o, string methodName, params object[] parameters)
 		{
 			var type = o.GetType();
 			var method = type.GetMethod(methodName);
@@ -119,7 +119,7 @@ namespace RaltaRix.Adapters.Web.Wrappers
 			Diagnostic.TraceVerbose(RaltaRix.Diagnostics.TraceCategory.WEB, string.Format("BaseWrapper.InvokeVoidMethod({0}) - Succeeded after retry loop.", methodName));
 			return true;
 		}
-		protected static bool InvokeMethod<ReturnType>(object o, string methodName, out ReturnType result, object[] parameters = null)
+		protected static bool InvokeMethod<ReturnType>(object o, string methodName, out ReturnType result, params object[] parameters)
 		{
 			result = default(ReturnType);
 			var type = o.GetType();

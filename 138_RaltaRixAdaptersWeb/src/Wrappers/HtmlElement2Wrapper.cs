@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using mshtml;
-using RaltaRix.Adapters.Windows.SapiControlV7.Wrappers;
 namespace RaltaRix.Adapters.Web.Wrappers
 {
   public class HtmlElement2Wrapper : BaseWrapper, IHTMLElement2

@@ -1,4 +1,3 @@
-using Interop;
 using mshtml;
 
 namespace RaltaRix.Adapters.Web.Wrappers;

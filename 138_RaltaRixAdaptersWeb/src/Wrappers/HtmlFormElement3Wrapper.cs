@@ -2,9 +2,6 @@ namespace RaltaRix.Adapters.Web.Wrappers
 {
     using mshtml;
     using RaltaRix;
-    using RaltaRix.Utilities.Extensions;
-    using RaltaRix.Adapters.Win32.Wrappers;
-    using MSAA = Accessibility;
 
     /// <summary>
     /// Added to support the batch selector <see cref="RaltaRix.Adapters.Web.Mutators.RefreshWebControlSelector"/>

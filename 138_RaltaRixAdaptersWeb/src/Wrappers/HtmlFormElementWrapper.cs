@@ -4,7 +4,6 @@ namespace RaltaRix.Adapters.Web.Wrappers
 
     using mshtml;
     using RaltaRix;
-    using RaltaRix.Adapters.Win32.Wrappers;
 
     public class HtmlFormElementWrapper : BaseWrapper, mshtml.IHTMLFormElement
     {

@@ -2,7 +2,6 @@ namespace RaltaRix.Adapters.Web.Wrappers
 {
     using mshtml;
     using RaltaRix;
-    using RaltaRix.Adapters.Win32.Wrappers;
 
     public class HtmlInputElement2Wrapper : BaseWrapper, mshtml.IHTMLInputElement2
     {
