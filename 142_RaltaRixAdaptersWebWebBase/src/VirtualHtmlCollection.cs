@@ -16,7 +16,7 @@ using System.Threading;
 
 namespace RaltaRix.Adapters.Web.WebBase
 {
-  public class VirtualHtmlCollection : IEnumerable<VirtualObject>, IEnumerator<VirtualObject>, IIndexedCollection, ICollection
+  public class VirtualHtmlCollection : IHtmlCollection, IEnumerable<VirtualObject>, IEnumerator<VirtualObject>, IIndexedCollection, ICollection
   {
     private const string CLASS_NAME = "VirtualHtmlCollection";
     private const string PROPERTY_COLLECTION_JSON_PROPERTY_NAME = "propertyCollection";

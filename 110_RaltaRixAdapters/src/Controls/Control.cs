@@ -215,7 +215,7 @@ namespace RaltaRix.Adapters.Controls
 		}
 
 		[Description("Occurs when the text of the control changes.")]
-		public event EventHandler TextChanged
+		public virtual event EventHandler TextChanged
 		{
 			add { AddEventHandler(TextChangedEvent, value, () => ControlTarget.TextChanged += OnTextChanged); }
 			remove { RemoveEventHandler(TextChangedEvent, value, () => ControlTarget.TextChanged -= OnTextChanged); }

@@ -1,5 +1,4 @@
 using System;
-using RaltaRix.Xml;
 using System.ComponentModel.Design;
 using Torrovio.UIAutomation;
 using RaltaRix.Automation;

@@ -150,5 +150,12 @@ namespace RaltaRix.Adapters.Web.WebBase.Controls
             Diagnostic.TraceVerbose(TraceCategory.WEB, this, memberName + ": EventsBefore = " + eventsBefore + " ");
             Diagnostic.TraceVerbose(TraceCategory.WEB, this, memberName + ": EventsAfter = " + eventsAfter + " ");
         }
+
+        /// <summary>Throws when either list of events to fire before and after an interaction is missing.</summary>
+        protected static void NullCheckHtmlEventLists(HtmlEvent2List eventsBefore, HtmlEvent2List eventsAfter)
+        {
+            if (eventsBefore == null) throw new ArgumentNullException(nameof(eventsBefore));
+            if (eventsAfter == null) throw new ArgumentNullException(nameof(eventsAfter));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using RaltaRix.ComponentModel;
 using System.ComponentModel;
 using System.Drawing;
 using Torrovio.RaltaRix;
@@ -206,7 +207,7 @@ public class TextBox : HtmlEventInputControl, ICredentialTextBox
 
             var  eventList = new HtmlEvent2List { HtmlEvent2.focus, HtmlEvent2.focusin };     
             var event2List = new HtmlEvent2List { HtmlEvent2.input, HtmlEvent2.change, HtmlEvent2.keyup, HtmlEvent2.blur, HtmlEvent2.focusout };
-            ((VirtualHtmlElementTarget)(object)Element).SetStringPropertyWithEvents("value", value.SafeConvert<string>(), eventList.ToFormattedString(), event2List.ToFormattedString());
+            ((VirtualHtmlElementTarget)(object)Element).SetStringPropertyWithEvents("value", ConvertHelper.SafeConvert<string>(value), eventList.ToFormattedString(), event2List.ToFormattedString());
         }
 
         #endregion

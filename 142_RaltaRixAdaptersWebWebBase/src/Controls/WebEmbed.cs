@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using RaltaRix.TypeManagement;
-using RaltaRix.Adapters.Windows.WinBase.Targets;
 using RaltaRix.Adapters.Web.WebBase;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;

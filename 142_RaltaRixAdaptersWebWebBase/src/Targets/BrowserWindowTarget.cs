@@ -82,7 +82,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
           VirtualBrowserTarget newVirtualBrowser = TargetContainer.CreateTarget(typeof(VirtualBrowserTarget)) as VirtualBrowserTarget;
           if (newVirtualBrowser != null)
           {
-            ((VirtualControlContainer)newVirtualBrowser).Initialize(m.LParam, mVirtualBroker, mInvokeManagementService, GenericEventsSupport.GenericEvents); // set the flg to Generic Events
+            ((VirtualControlContainer)newVirtualBrowser).Initialize(m.LParam, mVirtualBroker, mInvokeManagementService, GenericEventsSupport.Native); // set the flg to Generic Events
             matchingService.VirtualBrowser = newVirtualBrowser;
             Diagnostic.TraceInfo(TraceCategory.WEB, Adapter, this,
               string.Format("{0}: Singleton VirtualBrowserTarget created and registered", methodName));

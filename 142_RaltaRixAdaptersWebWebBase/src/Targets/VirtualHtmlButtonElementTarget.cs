@@ -5,7 +5,6 @@ using Torrovio.Exceptions;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using Torrovio.Remoting;
-using RaltaRix.Adapters.Web.WebBase.IControls;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Virtual.Web.Interfaces;
 

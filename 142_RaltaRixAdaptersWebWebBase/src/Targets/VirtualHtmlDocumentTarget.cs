@@ -85,6 +85,34 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             }
         }
 
+        /// <summary>Gets how far the document has loaded, as the page tells it ("complete", "interactive", ...).</summary>
+        [Browsable(false)]
+        public ReadyState ReadyState
+        {
+            get
+            {
+                string state = mDocument.GetReadyState(ref mObjectId);
+                return Enum.TryParse(state, true, out ReadyState readyState) ? readyState : ReadyState.Uninitialized;
+            }
+        }
+
+        /// <summary>Gets or sets the frame element whose content this document is; null for a top-level document.</summary>
+        [Browsable(false)]
+        public VirtualHtmlFrameElementTarget FrameElementTarget { get; set; }
+
+        /// <summary>Gets the frame element whose content this document is; null for a top-level document.</summary>
+        [Browsable(false)]
+        public VirtualHtmlFrameElementTarget FrameElement
+        {
+            get { return FrameElementTarget; }
+        }
+
+        /// <summary>Gets the document's properties below the given property path (all when empty), one result each.</summary>
+        public System.Collections.Generic.IEnumerable<InspectionResult> InspectProperties(string property, bool includeBlankValues)
+        {
+            return mDocument.InspectProperties(ref mObjectId, property, includeBlankValues) ?? new InspectionResult[0];
+        }
+
         /// <summary>Gets the time this target was created.</summary>
         [Browsable(false)]
         public DateTime CreationDateTime

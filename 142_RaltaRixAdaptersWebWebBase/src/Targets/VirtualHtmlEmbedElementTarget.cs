@@ -8,7 +8,6 @@ using RaltaRix.Adapters.Virtual;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web.WebBase;
-using RaltaRix.Adapters.Documents;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Virtual.Web.Interfaces;

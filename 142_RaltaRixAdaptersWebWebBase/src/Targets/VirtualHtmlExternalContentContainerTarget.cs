@@ -5,6 +5,7 @@ using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Virtual;
+using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Design;
 using Torrovio.Remoting;
 using RaltaRix.Virtual.Web.Interfaces;

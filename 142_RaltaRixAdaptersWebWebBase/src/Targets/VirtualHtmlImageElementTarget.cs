@@ -4,7 +4,6 @@ using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Documents;
 using System.Drawing;
 using RaltaRix.Adapters.Windows;
 using System.ComponentModel.Design;

@@ -336,6 +336,56 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 			remove{this.RemoveEventHandler(ValueChangedEvent, value);}
 		}
 
+		/// <summary>
+		/// Occurs when the text of the input changes as it is typed.
+		/// </summary>
+		public virtual event EventHandler TextChanged2
+		{
+			add{this.AddEventHandler(TextChanged2Event, value);}
+			remove{this.RemoveEventHandler(TextChanged2Event, value);}
+		}
+
+		protected static readonly object TextChanged2Event = new object();
+
+		#endregion
+
+		#region Text members
+
+		/// <summary>Whether the input is a password field, as its type says.</summary>
+		[Browsable(false)]
+		public virtual bool IsPassword
+		{
+			get{return InputType == InputType.Password;}
+			set{throw new NotSupportedException("The type of an HTML input decides whether it is a password field.");}
+		}
+
+		/// <summary>The character a password field shows; an HTML input has no other to set.</summary>
+		[Browsable(false)]
+		public virtual char PasswordChar
+		{
+			get{return IsPassword ? '*' : ' ';}
+			set{throw new NotSupportedException("An HTML input's password character cannot be changed.");}
+		}
+
+		public int TextLength
+		{
+			get
+			{
+				string text = Value;
+				return text != null ? text.Length : 0;
+			}
+		}
+
+		public void AppendText(string text)
+		{
+			Value = Value + text;
+		}
+
+		public void Clear()
+		{
+			Value = "";
+		}
+
 		#endregion
 	}
 }

@@ -27,13 +27,13 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 		#region ITextBoxTarget Members
 
 		[Browsable(false)]
-		public bool IsPassword
+		public override bool IsPassword
 		{
 			get{return false;}
 		}
 
 		[Browsable(false)]
-		public char PasswordChar
+		public override char PasswordChar
 		{
 			get{return ' ';}
 		}

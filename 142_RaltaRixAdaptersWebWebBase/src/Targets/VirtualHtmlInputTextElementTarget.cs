@@ -31,13 +31,13 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 		/// value.
 		/// </summary>
 		[Browsable(false)]
-		public virtual bool IsPassword
+		public override bool IsPassword
 		{
 			get{return false;}
 		}
 
 		[Browsable(false)]
-		public virtual char PasswordChar
+		public override char PasswordChar
 		{
 			get{return ' ';}
 		}

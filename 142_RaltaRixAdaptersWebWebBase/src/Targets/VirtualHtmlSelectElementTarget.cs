@@ -6,11 +6,9 @@ using System.Drawing;
 
 using RaltaRix.Virtual.Web.Interfaces;
 using RaltaRix.Virtual.Interfaces;
-using RaltaRix.Storage;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
-using RaltaRix.Adapters.Targets.CommonTypeConverters;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using Torrovio.Remoting;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Targets;
 
-using RaltaRix.Adapters.Targets.CommonTypeConverters;
 
 
 namespace RaltaRix.Adapters.Web.WebBase.Targets

@@ -11,5 +11,7 @@ namespace RaltaRix.Virtual.Web.Interfaces
     public interface IVirtualHtmlDocument : IVirtualHtmlObject
     {
         string GetUrl(ref ObjectUri o);
+        string GetReadyState(ref ObjectUri o);
+        RaltaRix.Adapters.Web.WebBase.InspectionResult[] InspectProperties(ref ObjectUri o, string property, bool includeBlankValues);
     }
 }
