@@ -107,6 +107,20 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             get { return FrameElementTarget; }
         }
 
+        /// <summary>Gets the targets of the document's elements of the given tag name ("IMG", "INPUT", ...).</summary>
+        public VirtualHtmlElementTargetCollection GetElementsByTagName(string tagName)
+        {
+            VirtualHtmlElementTargetCollection elements = new VirtualHtmlElementTargetCollection();
+            foreach (IVirtualHtmlObject element in mDocument.GetElementsByTagName(ref mObjectId, tagName) ?? new IVirtualHtmlObject[0])
+            {
+                if (VirtualControlContainer.GetVirtualTargetForVirtualInterface(element, false) is VirtualHtmlElementTarget target)
+                {
+                    elements.Add(target);
+                }
+            }
+            return elements;
+        }
+
         /// <summary>Gets the document's properties below the given property path (all when empty), one result each.</summary>
         public System.Collections.Generic.IEnumerable<InspectionResult> InspectProperties(string property, bool includeBlankValues)
         {

@@ -12,6 +12,7 @@ namespace RaltaRix.Virtual.Web.Interfaces
     {
         string GetUrl(ref ObjectUri o);
         string GetReadyState(ref ObjectUri o);
+        IVirtualHtmlObject[] GetElementsByTagName(ref ObjectUri o, string tagName);
         RaltaRix.Adapters.Web.WebBase.InspectionResult[] InspectProperties(ref ObjectUri o, string property, bool includeBlankValues);
     }
 }
