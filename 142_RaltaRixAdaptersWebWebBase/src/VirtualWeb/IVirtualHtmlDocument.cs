@@ -11,5 +11,8 @@ namespace RaltaRix.Virtual.Web.Interfaces
     public interface IVirtualHtmlDocument : IVirtualHtmlObject
     {
         string GetUrl(ref ObjectUri o);
+        string GetReadyState(ref ObjectUri o);
+        IVirtualHtmlObject[] GetElementsByTagName(ref ObjectUri o, string tagName);
+        RaltaRix.Adapters.Web.WebBase.InspectionResult[] InspectProperties(ref ObjectUri o, string property, bool includeBlankValues);
     }
 }
