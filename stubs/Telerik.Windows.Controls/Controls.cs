@@ -245,48 +245,6 @@ namespace Telerik.Windows.Controls
         public bool ShouldUpdateContent { get; set; } = true;
     }
 
-    /// <summary>The members of <see cref="EnumType"/> as items to bind a selector to.</summary>
-    public class EnumDataSource : IEnumerable<EnumMemberViewModel>
-    {
-        public Type EnumType { get; set; }
-
-        public IEnumerator<EnumMemberViewModel> GetEnumerator()
-        {
-            if (EnumType == null || !EnumType.IsEnum)
-            {
-                yield break;
-            }
-            foreach (var field in EnumType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
-            {
-                var browsable = (BrowsableAttribute)Attribute.GetCustomAttribute(field, typeof(BrowsableAttribute));
-                if (browsable != null && !browsable.Browsable) continue;
-                var description = (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
-                var displayName = (DisplayNameAttribute)Attribute.GetCustomAttribute(field, typeof(DisplayNameAttribute));
-                yield return new EnumMemberViewModel(field.GetValue(null), displayName?.DisplayName ?? field.Name, description?.Description);
-            }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-    }
-
-    public class EnumMemberViewModel
-    {
-        public EnumMemberViewModel(object value, string displayName, string description)
-        {
-            Value = value;
-            DisplayName = displayName;
-            Description = description;
-            Name = value?.ToString();
-        }
-
-        public object Value { get; }
-        public string Name { get; }
-        public string DisplayName { get; }
-        public string Description { get; }
-        public override string ToString() => DisplayName;
-    }
-
     /// <summary>A shape of a diagram, with connectors where connections attach.</summary>
     public class RadDiagramShape : ContentControl, IShape
     {
@@ -675,6 +633,48 @@ namespace Telerik.Windows.Diagrams.Core
 
 namespace Telerik.Windows.Data
 {
+    /// <summary>The members of <see cref="EnumType"/> as items to bind a selector to.</summary>
+    public class EnumDataSource : IEnumerable<EnumMemberViewModel>
+    {
+        public Type EnumType { get; set; }
+
+        public IEnumerator<EnumMemberViewModel> GetEnumerator()
+        {
+            if (EnumType == null || !EnumType.IsEnum)
+            {
+                yield break;
+            }
+            foreach (var field in EnumType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            {
+                var browsable = (BrowsableAttribute)Attribute.GetCustomAttribute(field, typeof(BrowsableAttribute));
+                if (browsable != null && !browsable.Browsable) continue;
+                var description = (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
+                var displayName = (DisplayNameAttribute)Attribute.GetCustomAttribute(field, typeof(DisplayNameAttribute));
+                yield return new EnumMemberViewModel(field.GetValue(null), displayName?.DisplayName ?? field.Name, description?.Description);
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    }
+
+    public class EnumMemberViewModel
+    {
+        public EnumMemberViewModel(object value, string displayName, string description)
+        {
+            Value = value;
+            DisplayName = displayName;
+            Description = description;
+            Name = value?.ToString();
+        }
+
+        public object Value { get; }
+        public string Name { get; }
+        public string DisplayName { get; }
+        public string Description { get; }
+        public override string ToString() => DisplayName;
+    }
+
     /// <summary>A group of items of a grouped collection view.</summary>
     public class QueryableCollectionViewGroup
     {

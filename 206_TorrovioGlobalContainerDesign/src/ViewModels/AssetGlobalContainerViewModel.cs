@@ -16,6 +16,7 @@ using RaltaRix.Automation;
 using RaltaRix.Design;
 using Torrovio.GlobalContainer.Design.Models;
 using Torrovio.GlobalContainer.Design.Services;
+using Torrovio.RobotManager.Services;
 
 namespace Torrovio.GlobalContainer.Design.ViewModels
 {

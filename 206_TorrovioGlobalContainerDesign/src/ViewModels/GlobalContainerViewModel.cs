@@ -17,6 +17,7 @@ using Torrovio.GlobalContainer.Design.Services;
 using Torrovio.GlobalContainer.Design.UI.Windows;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
+using Torrovio.RobotManager.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.Extensions;
 using Torrovio.Studio.Exports;

@@ -453,7 +453,7 @@ namespace Torrovio.WinForms.Design.ViewModels
                     return CanInvokeStandardCommand(StandardCommands.Copy);
                 case CommandType.Paste:
                     return CanInvokeStandardCommand(StandardCommands.Paste);
-                case CommandType.DeleteField:
+                case CommandType.Delete:
                     return CanInvokeStandardCommand(StandardCommands.Delete);
                 default:
                     return base.IsCommandSupported(command);
@@ -476,7 +476,7 @@ namespace Torrovio.WinForms.Design.ViewModels
                 case CommandType.Paste:
                     InvokeStandardCommand(StandardCommands.Paste);
                     break;
-                case CommandType.DeleteField:
+                case CommandType.Delete:
                     InvokeStandardCommand(StandardCommands.Delete);
                     break;
                 case CommandType.Undo:
