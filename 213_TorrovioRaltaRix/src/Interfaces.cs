@@ -83,6 +83,9 @@ namespace Torrovio.RaltaRix
         ServerSideFlow = 17,
         // The kind the studio runtime leaves out of an automation's startup ids; no design component of this version carries it.
         Object = 18,
+        // The Citrix adapter and ICA adapter kinds the Citrix design services name; no design component of this version carries them.
+        CitrixAdapterDesignComponent = 19,
+        IcaAdapterDesignComponent = 20,
     }
 
     /// <summary>

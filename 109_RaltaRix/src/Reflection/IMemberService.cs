@@ -41,7 +41,9 @@ namespace RaltaRix.Reflection
         // Names are matched without regard to case.
         IgnoreCase = 128,
         // Asked by the RASL property writer; the member service of this version reads nothing from it.
-        IDesignProperties = 256
+        IDesignProperties = 256,
+        // Asked by the Citrix ICA adapter search for the user's own members; the member service of this version reads nothing from it.
+        IncludeUser = 512
     }
 
     [Flags]

@@ -39,7 +39,7 @@ namespace Torrovio.Citrix.Design.Services
 
         public IEnumerable<Torrovio.Core.Shared.FileInformation> GetContexts()
         {
-            return mWorkspaceIndexService.GetAllFiles().Where(f => mFileSupportService.GetFileType(f.Path) == CitrixConsts.CITRIX_CONTEXT_FILE_TYPE);
+            return mWorkspaceIndexService.GetAllFiles().Where(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.CitrixContext);
         }
 
         public IEnumerable<string> GetContextIds()

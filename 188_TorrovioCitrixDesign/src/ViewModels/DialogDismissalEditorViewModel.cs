@@ -88,7 +88,7 @@ namespace Torrovio.Citrix.Design.ViewModels
             {
                 IgnoreCase = true,
                 TitleCulture = CultureInfoData.InvariantCulture,
-                TitleMatchStyle = TextMatchStyle.None
+                TitleMatchStyle = TextMatchStyle.Simple
             };
 
             Specifications.Add(model);

@@ -81,6 +81,11 @@ namespace Torrovio.Design.ViewModels
         /// </summary>
         protected internal ISelectionService SelectionService { get; set; }
 
+        /// <summary>
+        /// The verb service of the design component's designer host (its default action runs on a double click).
+        /// </summary>
+        protected internal Torrovio.Design.Services.IDesignerVerbService DesignerVerbService => DesignComponent?.Site?.GetService<Torrovio.Design.Services.IDesignerVerbService>(false);
+
         #endregion
 
         #region Public Methods

@@ -59,6 +59,13 @@ namespace Torrovio.GlobalContainer.Design.Models
             set => SetProperty(ref mIsSelected, value);
         }
 
+        /// <summary>False while the tree's filter hides the item.</summary>
+        public bool IsVisible
+        {
+            get => mIsVisible;
+            set => SetProperty(ref mIsVisible, value);
+        }
+
         /// <summary>
         /// Shows the component's new name and moves the item to its sorted place.
         /// </summary>
@@ -88,5 +95,6 @@ namespace Torrovio.GlobalContainer.Design.Models
         private string mName;
         private bool mIsExpanded;
         private bool mIsSelected;
+        private bool mIsVisible = true;
     }
 }

@@ -377,7 +377,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
                     // check if the Global Container group is selected; if so, disallow deleting
                     if (SelectedComponent != null && SelectedComponent != this.DesignComponent)
                     {
-                        if (StateChangeService?.State == ShellState.Design)
+                        if (StateChangeService?.State == ShellState.Idle)
                         {
                             return base.IsCommandSupported(command);
                         }
@@ -395,7 +395,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
                         // base rules.
                         if (SelectedComponent != this.DesignComponent && IsReadOnly == false)
                         {
-                            return StateChangeService?.State == ShellState.Design;
+                            return StateChangeService?.State == ShellState.Idle;
                         }
                     }
 

@@ -562,7 +562,7 @@ namespace Torrovio.WinForms.Design.ViewModels
             }
 
             // The W3Form name may not equal the file name so get the file path. 
-            ComponentIdentity uid = ExtendedProperty.GetUniqueId(e.Component)!;
+            ComponentIdentity uid = ExtendedProperty.GetUniqueId((IComponent)e.Component)!;
             FileInformation file = mWorkspaceIndexService!.GetFileById(uid.ToString())!;
             string oldPath = file.Path;
 
