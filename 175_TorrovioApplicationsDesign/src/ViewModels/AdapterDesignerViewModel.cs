@@ -18,7 +18,6 @@ using RaltaRix.TypeManagement;
 using RaltaRix.Utils.Extensions;
 
 using Torrovio.Applications.Design.Models;
-using Torrovio.Applications.Design.Properties;
 using Torrovio.Applications.Design.Services;
 using Torrovio.Applications.Recording.Services;
 using Torrovio.Core.Shared.Services;

@@ -15,7 +15,6 @@ using Torrovio.Recording.Shared.Services;
 using Torrovio.Shared;
 using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
-using Torrovio.Studio.Shared.Spec;
 using Torrovio.Studio.UI.ViewModels;
 using System.Windows.Controls;
 

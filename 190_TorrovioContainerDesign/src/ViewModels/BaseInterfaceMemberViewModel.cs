@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using Torrovio.Container.Design.Services;
 using Torrovio.Design.ViewModels;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Designer;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 

@@ -42,7 +42,7 @@ public class TemplateEditorService : ITemplateEditorService
         // Only files whose component kind is RaltaRixComponent can be saved as a template.
         return fileInfo != null
                && mComponentInfoService.IsDesignComponentKind(new global::RaltaRix.Design.ComponentIdentity(fileInfo.Id),
-                   DesignComponentKind.RaltaRixComponent);
+                   DesignComponentKind.Automation);
     }
 
     /// <summary>

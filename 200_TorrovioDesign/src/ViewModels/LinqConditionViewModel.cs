@@ -123,7 +123,7 @@ namespace Torrovio.Design.ViewModels
                 this.Relationships = conditionModel.Relationships;
                 this.ValueSource = conditionModel.ValueSource;
 
-                if (this.ValueSource == ValueSource.Value)
+                if (this.ValueSource == ValueSource.Constant)
                 {
                     this.ExpectedValue = conditionModel.ExpectedValue;
                 }
@@ -176,7 +176,7 @@ namespace Torrovio.Design.ViewModels
         }
 
         /// <summary>Can enter value for selected Operator</summary>
-        public bool CanEnterValue => !this.Relationship.In(CompareOperator.HasValue, CompareOperator.HasNoValue);
+        public bool CanEnterValue => !this.Relationship.In(CompareOperator.IsNotNull, CompareOperator.IsNull);
 
         /// <summary>Expected value.</summary>
         public object ExpectedValue
@@ -365,15 +365,15 @@ namespace Torrovio.Design.ViewModels
         /// <summary>Create method descriptor for input SubPropertyItemModel</summary>
         protected internal IMethodDescriptor GetMethodDescriptor(SubPropertyItemModel param)
         {
-            var pmi = new DynamicMethodInfo(VALUE_FIELD_NAME, new[] { new DynamicParameterInfo(VALUE_FIELD_NAME, param.Property.PropertyType, false, false) }, typeof(string), MemberVisibilityLevel.Public);
-            var methodDescriptor = this.mMethodDescriptorFactory.GetDescriptor(pmi);
+            var pmi = new DynamicMethodInfo(VALUE_FIELD_NAME, new[] { new DynamicParameterInfo(VALUE_FIELD_NAME, param.Property.PropertyType, false, false, 0) }, typeof(string), MemberVisibilityLevel.Public);
+            var methodDescriptor = this.mMethodDescriptorFactory.GetDescriptor(pmi, false, false);
             return methodDescriptor;
         }
 
         /// <summary>Performs validation</summary>
         public override bool Validate()
         {
-            if (this.ValueSource == ValueSource.Value)
+            if (this.ValueSource == ValueSource.Constant)
             {
                 return !this.HasErrors;
             }
@@ -390,7 +390,7 @@ namespace Torrovio.Design.ViewModels
 
         private object? GetValue()
         {
-            var result = this.ValueSource == ValueSource.Value
+            var result = this.ValueSource == ValueSource.Constant
                 ? this.SelectedFieldDescriptor?.GetValue(0)
                 : this.ParameterName;
             return result;
