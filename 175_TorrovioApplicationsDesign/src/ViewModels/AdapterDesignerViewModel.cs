@@ -174,7 +174,7 @@ namespace Torrovio.Applications.Design.ViewModels
       // UI thread, so the tab appears after this method returns.
       switch (type)
       {
-        case DynamicDesignerTabType.PSource:
+        case DynamicDesignerTabType.VirtualControls:
           if (!IsReadOnly)
           {
             mUIThreadInvoker.ScheduleInvoke(() => AddTab(typeof(VirtualTab)));
@@ -182,7 +182,7 @@ namespace Torrovio.Applications.Design.ViewModels
           }
 
           break;
-        case DynamicDesignerTabType.Web:
+        case DynamicDesignerTabType.WebControls:
           if (!IsReadOnly)
           {
             mUIThreadInvoker.ScheduleInvoke(() => AddTab(typeof(WebTab)));
@@ -190,7 +190,7 @@ namespace Torrovio.Applications.Design.ViewModels
           }
 
           break;
-        case DynamicDesignerTabType.LegacyWeb:
+        case DynamicDesignerTabType.LegacyWebControls:
           if (!IsReadOnly)
           {
             mUIThreadInvoker.ScheduleInvoke(() => AddTab(typeof(LegacyWebTab)));
@@ -444,11 +444,11 @@ namespace Torrovio.Applications.Design.ViewModels
         {
           // Web and legacy web tabs are added only when the dynamic tab designer reports a tab
           // type for them.
-          var tabType = tabAdapterDesigner.GetTabType(DynamicDesignerTabType.Web);
+          var tabType = tabAdapterDesigner.GetTabType(DynamicDesignerTabType.WebControls);
           if(tabType != null)
             Tabs.Add(new WebTab());
           
-          tabType = tabAdapterDesigner.GetTabType(DynamicDesignerTabType.LegacyWeb);
+          tabType = tabAdapterDesigner.GetTabType(DynamicDesignerTabType.LegacyWebControls);
           if (tabType != null)
             Tabs.Add(new LegacyWebTab());
         }

@@ -231,8 +231,8 @@ public abstract class AdapterDesignerViewModelBase : ContainerDesignComponentVie
 
         return InterrogationService.Interrogating ||
                DebuggerService == null ||
-               DebuggerService.State == DebuggerState.Terminated ||
-               DebuggerService.State == DebuggerState.Unexecuted;
+               DebuggerService.State == DebuggerState.Stopped ||
+               DebuggerService.State == DebuggerState.Inactive;
     }
 
     protected override IComponent InitializeLegacyDesignComponentView()

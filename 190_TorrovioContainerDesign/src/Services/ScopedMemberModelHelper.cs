@@ -292,7 +292,7 @@ namespace Torrovio.Container.Design.Services
         {
             if (ComponentIdentity.IsNullOrEmpty(ownerId)) throw new ArgumentNullException(nameof(ownerId));
 
-            var scopedFiles = mStudioFileSupportService.GetAllFiles(new[] { KnownFileType.List, KnownFileType.Form });
+            var scopedFiles = mStudioFileSupportService.GetAllFiles(new[] { KnownFileType.List, KnownFileType.WinForm });
             var models = new List<InterfaceFormModel>();
             if (scopedFiles != null)
             {

@@ -81,5 +81,8 @@ namespace Torrovio.Core
         // the file type the workspace monitor assigns no dependencies to; no designer of this version opens it
         [Description("Icf")]
         Icf,
+        // the list and the SnA application the container designer names; no designer of this version opens them
+        List,
+        SnAApplication,
     }
 }
