@@ -5,7 +5,6 @@ using Torrovio.Applications.Design.Models;
 using Torrovio.Applications.Design.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Xray.Design.AdapterDesignerTab;
-using Torrovio.Xray.Design.Models.Designers;
 
 namespace Torrovio.Applications.Design.ViewModels
 {
