@@ -17,6 +17,7 @@ using Torrovio.GlobalContainer.Design.Services;
 using Torrovio.GlobalContainer.Design.UI.Windows;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
+using Torrovio.RobotManager.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.Extensions;
 using Torrovio.Studio.Exports;
@@ -376,7 +377,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
                     // check if the Global Container group is selected; if so, disallow deleting
                     if (SelectedComponent != null && SelectedComponent != this.DesignComponent)
                     {
-                        if (StateChangeService?.State == ShellState.Design)
+                        if (StateChangeService?.State == ShellState.Idle)
                         {
                             return base.IsCommandSupported(command);
                         }
@@ -394,7 +395,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
                         // base rules.
                         if (SelectedComponent != this.DesignComponent && IsReadOnly == false)
                         {
-                            return StateChangeService?.State == ShellState.Design;
+                            return StateChangeService?.State == ShellState.Idle;
                         }
                     }
 
