@@ -8,7 +8,6 @@ using Torrovio.AI.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
-using Torrovio.Studio.Shared.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Torrovio.Autopilot.Design.UI.Windows;
 using Torrovio.Core.Shared.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Exports;

@@ -1,4 +1,3 @@
-using Torrovio.Autopilot.Design.Messages;
 using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;

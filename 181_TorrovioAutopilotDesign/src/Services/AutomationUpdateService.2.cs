@@ -9,12 +9,9 @@ using RaltaRix.Design;
 using Torrovio.Autopilot.Design.Capabilities.Automate;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Autopilot.Design.ResponseModels;
-using Torrovio.Autopilot.Logging;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.Core.Shared;
 using Torrovio.Design.Models;
 using Torrovio.Studio.Exports;
-using Torrovio.Utilities;
 
 namespace Torrovio.Autopilot.Design.Services;
 

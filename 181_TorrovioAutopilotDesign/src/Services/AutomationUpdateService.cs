@@ -13,7 +13,6 @@ using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Shared;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
-using Torrovio.RaltaRix.Design.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.RASL.Design.Services;
 using Torrovio.RASL.Parser.Services;

@@ -5,7 +5,6 @@ using System.Linq;
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Capabilities.Models;
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Design.Windows;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;

@@ -2,7 +2,6 @@ using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.RASL.Design.Services;
-using Torrovio.Utilities.DesignState;
 
 namespace Torrovio.Autopilot.Design.Services;
 

@@ -11,6 +11,7 @@ using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using System;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 using DataModel = Torrovio.RaltaRix.Models.Application;
 
 namespace Torrovio.Autopilot.Design.Services;

@@ -8,7 +8,6 @@ using Torrovio.AI.Services;
 using Torrovio.RASL.Design.Recording.Models;
 using System;
 using System.Collections.Generic;
-using Torrovio.RaltaRix.Models.Steps;
 
 namespace Torrovio.Autopilot.Design.Services;
 

@@ -2,7 +2,6 @@
 
 using Torrovio.Autopilot.Design.ResponseModels.StepModels;
 using Torrovio.Core.ComponentServices;
-using Torrovio.Core.ComponentServices.ParamsTypes;
 using Torrovio.Design.Models;
 using Torrovio.RaltaRix;
 using Torrovio.RASL.Design.Recording.Models;

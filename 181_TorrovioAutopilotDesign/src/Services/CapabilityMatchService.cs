@@ -145,8 +145,8 @@ public partial class CapabilityMatchService : ICapabilityMatchService
         mRegexCache[example] = (promptPattern, examplePattern);
     }
 
-    [GeneratedRegex("<[^>]+>", RegexOptions.IgnoreCase)]
-    private static partial Regex ArgumentRegex();
+    private static readonly Regex sArgumentRegex = new("<[^>]+>", RegexOptions.IgnoreCase);
+    private static Regex ArgumentRegex() => sArgumentRegex;
 
     #region Private Members
 

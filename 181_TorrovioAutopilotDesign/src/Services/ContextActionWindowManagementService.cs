@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Design.UI.Windows;
 using Torrovio.Core.Shared.Services;
 using Torrovio.RaltaRix;
 

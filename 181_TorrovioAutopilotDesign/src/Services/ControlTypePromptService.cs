@@ -7,18 +7,15 @@ using RaltaRix.Design;
 using Torrovio.AI.Services;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Design;
-using Torrovio.Interop.WindowsAPI;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Models.ControlTypes;
 using Torrovio.Shared;
 using RaltaRix.Utils.Extensions;
 using System.Text;
-using Torrovio.Shared.MVVM.ViewModel;
 using IComponent = System.ComponentModel.IComponent;
 using Torrovio.Studio.Shared.Extensions;
 using System.Collections.Generic;
 using RaltaRix.Adapters;
-using Torrovio.Autopilot.Design.Constants;
 
 namespace Torrovio.Autopilot.Design.Services
 {

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using RaltaRix.Utils.Extensions;
 using Torrovio.RaltaRix;
-using Torrovio.Shared.WindowsAPI;
 
 namespace Torrovio.Autopilot.Design.Services
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.Core.Shared;
 using Torrovio.RaltaRix;
 

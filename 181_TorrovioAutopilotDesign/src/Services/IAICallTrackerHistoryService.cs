@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using Torrovio.AI.Design;
-using Torrovio.AI.Design.Infrastructure.AiClients;
 using Torrovio.AI.Design.Models;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.AI;
-using Torrovio.AI.Design.Infrastructure;
 
 namespace Torrovio.Autopilot.Design.Services;
 

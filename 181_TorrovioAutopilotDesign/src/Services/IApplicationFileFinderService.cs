@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Torrovio.Autopilot.Design.Services.Plugin;
 using Torrovio.Core.Shared;
 
 namespace Torrovio.Autopilot.Design.Services;

@@ -1,7 +1,6 @@
 using System.Windows;
 
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Design.Services.Plugin;
 
 namespace Torrovio.Autopilot.Design.Services;
 

@@ -3,7 +3,6 @@ using System.Threading;
 
 using Torrovio.Autopilot.Design.Capabilities.Automate;
 using Torrovio.Autopilot.Design.ResponseModels;
-using Torrovio.Autopilot.Design.Services.Plugin;
 using Torrovio.Core.Shared;
 
 namespace Torrovio.Autopilot.Design.Services;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RaltaRix.Design;
 
 using Torrovio.Autopilot.Design.ResponseModels;
-using Torrovio.Autopilot.Design.Services.Plugin;
 
 namespace Torrovio.Autopilot.Design.Services;
 

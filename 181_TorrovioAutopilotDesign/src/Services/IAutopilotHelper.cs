@@ -5,16 +5,11 @@ using RaltaRix.Design;
 
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Logging;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.Design;
 using Torrovio.Design.Models;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RaltaRix.Settings;
-using Torrovio.Utilities;
-using Torrovio.Utilities.Settings;
-using Torrovio.Windows.Life;
 
 namespace Torrovio.Autopilot.Design.Services;
 

@@ -8,6 +8,7 @@ using RaltaRix.Design;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.RaltaRix.Models.Application;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Services;
 

@@ -6,9 +6,7 @@ using RaltaRix.Automation;
 using RaltaRix.Design;
 
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Logging;
 using Torrovio.Design;
-using Torrovio.Design.Reference;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 using Torrovio.RaltaRix.Models.Application;

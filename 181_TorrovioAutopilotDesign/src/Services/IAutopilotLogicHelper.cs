@@ -7,12 +7,8 @@ using Newtonsoft.Json;
 using RaltaRix.Automation;
 using RaltaRix.Design;
 
-using Torrovio.AI.Interop.OpenAI.Prompting.Models;
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Logging;
-using Torrovio.Autopilot.Security;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.Core.Shared;
 using Torrovio.Design.Models;
 

@@ -1,10 +1,6 @@
 using System.Text.Json;
 using System.Threading;
 
-using Torrovio.Autopilot.Attributes;
-using Torrovio.Autopilot.Logging;
-using Torrovio.Autopilot.Security;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.AI.Design;
 using Torrovio.AI.Design.Models;
 using Torrovio.AI;

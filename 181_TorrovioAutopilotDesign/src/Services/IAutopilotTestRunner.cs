@@ -2,7 +2,6 @@ using RaltaRix.Design;
 
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Logging;
 
 namespace Torrovio.Autopilot.Design.Services;
 /// <summary>

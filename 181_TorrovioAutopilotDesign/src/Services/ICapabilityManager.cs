@@ -2,17 +2,10 @@ using System.Text.Json;
 using System.Threading;
 using System.Windows.Controls;
 
-using Torrovio.Auth;
-using Torrovio.Autopilot.Attributes;
-using Torrovio.Autopilot.Configuration;
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Capabilities.Models;
-using Torrovio.Autopilot.Design.Commands;
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Logging;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.Core.Shared;
-using Torrovio.Design.Studio;
 
 namespace Torrovio.Autopilot.Design.Services;
 

@@ -1,15 +1,9 @@
 using System.Collections.Generic;
 using System.Text.Json;
 
-using Torrovio.Auth;
-using Torrovio.Autopilot.Attributes;
-using Torrovio.Autopilot.Commands;
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Capabilities.Models;
-using Torrovio.Autopilot.Design.Commands;
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Logging;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.Core.Shared;
 
 namespace Torrovio.Autopilot.Design.Services;

@@ -4,13 +4,9 @@ using System.Windows.Controls;
 using Newtonsoft.Json;
 
 using Torrovio.Autopilot.Design.Capabilities.Models;
-using Torrovio.Autopilot.Design.Controls;
-using Torrovio.Autopilot.Design.ControlViewModel;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.RaltaRix.Design;
-using Torrovio.RaltaRix.Environment;
 using Torrovio.RaltaRix.Models.Application;
-using Torrovio.RaltaRix.Models.Application.Spy;
 
 namespace Torrovio.Autopilot.Design.Services;
 

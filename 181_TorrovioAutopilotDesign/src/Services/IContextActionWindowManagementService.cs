@@ -3,9 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Torrovio.Autopilot.Design.Models;
-using Torrovio.Autopilot.Design.Windows;
-using Torrovio.Core.Shared.Constants;
-using Torrovio.Windows.Life;
 
 namespace Torrovio.Autopilot.Design.Services;
 

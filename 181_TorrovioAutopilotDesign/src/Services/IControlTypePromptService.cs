@@ -6,7 +6,6 @@ using Torrovio.Autopilot.Design.Capabilities.Interrogate;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Design.Models;
 using Torrovio.RaltaRix.Models.Application;
-using Torrovio.RaltaRix.Models.Application.Text;
 
 namespace Torrovio.Autopilot.Design.Services;
 

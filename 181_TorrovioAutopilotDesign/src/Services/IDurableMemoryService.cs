@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-using Torrovio.Autopilot.Attributes;
 using Torrovio.Autopilot.Design.ResponseModels;
-using Torrovio.Autopilot.Logging;
-using Torrovio.Autopilot.Security;
-using Torrovio.Autopilot.Utilities;
 using Torrovio.Design.Models;
 using Torrovio.AI;
 

@@ -1,4 +1,3 @@
-using Torrovio.Autopilot.Logging;
 
 namespace Torrovio.Autopilot.Design.Services;
 

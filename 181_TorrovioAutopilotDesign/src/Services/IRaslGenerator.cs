@@ -3,6 +3,7 @@ using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.Autopilot.Design.ResponseModels.StepModels;
 using Torrovio.Design.Models;
 using Torrovio.RASL.Design.Recording.Models;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Services;
 
@@ -48,7 +49,7 @@ public interface IRaslGenerator
     /// </summary>
     /// <param name="recording">The recording, containing all orchestrated steps</param>
     /// <returns>Compute Use response with orchestration RASL and reasoning</returns>
-    ComputerUseResponse GenerateOrchestrationRasl(Recording recording);
+    ComputerUseResponse GenerateOrchestrationRasl(Torrovio.RASL.Design.Recording.Models.Recording recording);
 
     /// <summary>
     /// Updates existing RASL based on new description and details

@@ -4,7 +4,6 @@ namespace Torrovio.Autopilot.Design.Services
     using System.IO;
     using System.Linq;
 
-    using Torrovio.Autopilot.Design.Interfaces;
     using Torrovio.Core.Shared;
     using Torrovio.Design;
     using Torrovio.RaltaRix;

@@ -3,7 +3,6 @@ namespace Torrovio.Autopilot.Design.Services
     using System;
     using System.Linq;
 
-    using Torrovio.Autopilot.Design.Interfaces;
     using Torrovio.Core.ComponentServices;
     using Torrovio.Design;
     using Torrovio.RaltaRix;

@@ -17,6 +17,7 @@ using System.Text;
 using System.Threading;
 using Torrovio.Design;
 using Torrovio.Design.Models;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Services
 {
@@ -64,7 +65,7 @@ namespace Torrovio.Autopilot.Design.Services
             return InternalGenerateOrchestrationRasl(automationIds, cancellationToken, out containerId);
         }
 
-        public ComputerUseResponse GenerateOrchestrationRasl(Recording recording)
+        public ComputerUseResponse GenerateOrchestrationRasl(Torrovio.RASL.Design.Recording.Models.Recording recording)
         {
             if (recording == null) { throw new ArgumentNullException(nameof(recording)); }
 

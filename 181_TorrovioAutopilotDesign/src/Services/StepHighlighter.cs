@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using Torrovio.Autopilot.Design.ResponseModels.StepModels;
-using Torrovio.Autopilot.Design.UI.Windows;
 using Torrovio.Autopilot.Design.ViewModels;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Services;
@@ -20,6 +19,7 @@ using Torrovio.RASL.Design.Recording.Models;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Design;
+using IPauseService = Torrovio.Core.Services.IPauseService;
 
 namespace Torrovio.Autopilot.Design.Services
 {

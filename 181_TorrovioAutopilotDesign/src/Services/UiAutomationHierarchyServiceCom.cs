@@ -10,6 +10,7 @@ using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Models.Application;
 using Torrovio.Shared;
 using UIAutomationClient;
+using IPauseService = Torrovio.Core.Services.IPauseService;
 
 namespace Torrovio.Autopilot.Design.Services
 {
