@@ -188,7 +188,7 @@ public class AutopilotPromptEngine : IAutopilotPromptEngine
                 {
                     // If classifier files are available, get the corresponding system prompt ids
                     var systemPromptIds = mPromptMapService.GetClassifierFileIds(promptData.PromptKey, promptData.ClassifierFiles!);
-                    promptData.SystemPromptIdList = string.Join(',', systemPromptIds);
+                    promptData.SystemPromptIdList = string.Join(",", systemPromptIds);
                 }
 
                 promptData.RMPromptId = mPromptMapService.GetPromptId(promptData.Area, promptData.PromptKey);

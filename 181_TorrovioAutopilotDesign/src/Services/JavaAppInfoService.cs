@@ -93,7 +93,7 @@ namespace Torrovio.Autopilot.Design.Services
                 string pathEnvVariable = mEnvironment.GetEnvironmentVariable("PATH");
                 if (!string.IsNullOrWhiteSpace(pathEnvVariable))
                 {
-                    string[] paths = pathEnvVariable.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                    string[] paths = pathEnvVariable.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).Where(p => p.Length > 0).ToArray();
 
                     foreach (var path in paths)
                     {

@@ -118,7 +118,7 @@ namespace Torrovio.Autopilot.Design.Services
             }
 
             // Split by comma and trim whitespace
-            string[] components = response.Split(',', StringSplitOptions.None);
+            string[] components = response.Split(new[] { ',' }, StringSplitOptions.None);
             List<string> result = new List<string>();
 
             foreach (string component in components)

@@ -60,7 +60,7 @@ namespace Torrovio.Autopilot.Design.Services
             return false;
           }
 
-          var subdomain = string.Concat(match.Groups[2].Captures.Select(c => c.Value));
+          var subdomain = string.Concat(match.Groups[2].Captures.Cast<Capture>().Select(c => c.Value));
           var domain = match.Groups[3].Value;
           var tld = match.Groups[4].Value;
           var path = match.Groups[7].Success ? match.Groups[7].Value : string.Empty;
