@@ -1,11 +1,16 @@
 using System;
+using System.IO;
 using System.Linq;
 using Moq;
 using Torrovio.Core.Shared;
+using Torrovio.Core.Shared.Services;
 using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
 using Torrovio.Studio.Models;
 using Torrovio.Studio.Services;
+using Torrovio.Studio.Shared;
 using Torrovio.Studio.Workspace;
+using Torrovio.Studio.Workspace.Models;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -45,6 +50,70 @@ namespace Torrovio.Tests
             Assert.Single(recent.Model.Items, i => i.ProjectName.Equals("P3", StringComparison.OrdinalIgnoreCase));
             configuration.Verify(c => c.Save(recent.Model), Times.Exactly(11));
             Assert.Throws<ArgumentNullException>(() => recent.SetMostRecent(""));
+        }
+
+        // The workspace of the sample project: opened, its two automations are its items; a file made in a new
+        // folder is added with that folder; a rename onto a name the folder holds is refused with a message
+        // and changes nothing; a rename to a free name (the path service's) moves the file and its item.
+        // A subscriber that refuses keeps the workspace open.
+        [Fact]
+        public void Workspace_OpenAddRenameAndClose()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ws-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var projectFile = SampleProject.Create(folder);
+                var root = Path.GetDirectoryName(projectFile);
+                var container = new DIContainer();
+                container.RegisterCoreServices();
+                var files = container.GetInstance<IFileService>();
+                var directories = container.GetInstance<IDirectoryService>();
+                var messages = new Mock<IMessageService>();
+                var events = new Mock<IWorkspaceEvents>();
+                events.Setup(e => e.NotifyWorkspaceClosing(It.IsAny<string>())).Returns(true);
+                var subscription = new SubscriberService<IWorkspaceEvents>();
+                subscription.SubscribeEvents(events.Object);
+                var loader = new WorkspaceLoaderService(container.GetInstance<IPersistenceService>(), directories, new FileMatcher());
+                var workspace = new WorkspaceService(subscription, new SubscriberService<IWorkspaceSelectionEvents>(), loader, files, directories, messages.Object, Mock.Of<ILogger>(), container);
+
+                Assert.False(workspace.Open(Path.Combine(root, "Missing.torrovioProject")));
+                Assert.True(workspace.Open(projectFile));
+                Assert.Equal(WorkspaceState.Opened, workspace.State);
+                Assert.Equal(new[] { "Main.pAutomation", "MainTest.pAutomation" }, workspace.Model.Items.Select(i => i.Name));
+
+                var notes = Path.Combine(root, "Docs", "Notes.txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(notes));
+                File.WriteAllText(notes, "notes");
+                var added = workspace.AddItem(notes, ItemType.File);
+                Assert.Equal("Docs", ((WorkspaceItemModel)added.Parent).Name);
+                events.Verify(e => e.NotifyWorkspaceItemAdded(Path.Combine(root, "Docs"), ItemType.Directory));
+
+                var main = workspace.Model.GetItem(Path.Combine(root, "Main.pAutomation"));
+                workspace.RenameItem(main, Path.Combine(root, "MainTest.pAutomation"));
+                messages.Verify(m => m.ShowError("A file or folder named 'MainTest.pAutomation' already exists."));
+                Assert.True(File.Exists(main.Path));
+
+                var newPath = new WorkspacePathService(files, directories).GetNewFilePath(root, "MainTest.pAutomation");
+                Assert.Equal(Path.Combine(root, "MainTest1.pAutomation"), newPath);
+                workspace.RenameItem(main, newPath);
+                Assert.True(File.Exists(newPath));
+                Assert.Same(main, workspace.Model.GetItem(newPath));
+                events.Verify(e => e.NotifyWorkspaceItemRenamed(Path.Combine(root, "Main.pAutomation"), newPath, ItemType.File));
+
+                events.Setup(e => e.NotifyWorkspaceClosing(projectFile)).Returns(false);
+                Assert.False(workspace.Close());
+                events.Verify(e => e.NotifyWorkspaceClosingCancelled(projectFile));
+                events.Setup(e => e.NotifyWorkspaceClosing(projectFile)).Returns(true);
+                Assert.True(workspace.Close());
+                Assert.Null(workspace.Model);
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
         }
     }
 }

@@ -27,6 +27,9 @@ namespace Torrovio.Studio.Workspace
         private readonly IMessageService mMessageService;
         private readonly ILogger mLogger;
         private readonly IDIProvider mDIProvider;
+        // Held as object: ExplorerInfo's fields are WPF controls, a field of its type would keep the service
+        // from loading where WPF is missing (Mono).
+        private object mSelectedExplorer;
 
         public WorkspaceService(ISubscriberService<IWorkspaceEvents> subscription, ISubscriberService<IWorkspaceSelectionEvents> selectionSubscription,
             IWorkspaceLoaderService workspaceLoaderService, IFileService fileService, IDirectoryService directoryService,
@@ -55,7 +58,7 @@ namespace Torrovio.Studio.Workspace
 
         public IWorkspaceItem SelectedItem { get; private set; }
 
-        public ExplorerInfo SelectedExplorer { get; private set; }
+        public ExplorerInfo SelectedExplorer => (ExplorerInfo)mSelectedExplorer;
 
         public bool CanOpen()
         {
@@ -372,7 +375,7 @@ namespace Torrovio.Studio.Workspace
 
         public void NotifyWorkspaceExplorerChanged(ExplorerInfo explorerInfo)
         {
-            SelectedExplorer = explorerInfo;
+            mSelectedExplorer = explorerInfo;
         }
 
         /// <summary>Renames the workspace file to <paramref name="newName"/> in its folder.</summary>
