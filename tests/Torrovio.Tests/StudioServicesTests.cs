@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Moq;
@@ -9,6 +10,7 @@ using Torrovio.Shared.DependencyInjection;
 using Torrovio.Studio.Models;
 using Torrovio.Studio.Services;
 using Torrovio.Studio.Shared;
+using Torrovio.Studio.Shared.Models;
 using Torrovio.Studio.Workspace;
 using Torrovio.Studio.Workspace.Models;
 using Xunit;
@@ -64,17 +66,13 @@ namespace Torrovio.Tests
             {
                 var projectFile = SampleProject.Create(folder);
                 var root = Path.GetDirectoryName(projectFile);
-                var container = new DIContainer();
-                container.RegisterCoreServices();
+                var container = NewContainer();
                 var files = container.GetInstance<IFileService>();
                 var directories = container.GetInstance<IDirectoryService>();
                 var messages = new Mock<IMessageService>();
                 var events = new Mock<IWorkspaceEvents>();
                 events.Setup(e => e.NotifyWorkspaceClosing(It.IsAny<string>())).Returns(true);
-                var subscription = new SubscriberService<IWorkspaceEvents>();
-                subscription.SubscribeEvents(events.Object);
-                var loader = new WorkspaceLoaderService(container.GetInstance<IPersistenceService>(), directories, new FileMatcher());
-                var workspace = new WorkspaceService(subscription, new SubscriberService<IWorkspaceSelectionEvents>(), loader, files, directories, messages.Object, Mock.Of<ILogger>(), container);
+                var workspace = NewWorkspaceService(container, messages.Object, events.Object);
 
                 Assert.False(workspace.Open(Path.Combine(root, "Missing.torrovioProject")));
                 Assert.True(workspace.Open(projectFile));
@@ -114,6 +112,62 @@ namespace Torrovio.Tests
                     Directory.Delete(folder, true);
                 }
             }
+        }
+
+        // A project from a template: the folder, the workspace file and the template's file are made; a second
+        // project on the same file is refused. A file from the template in the open project takes the next free
+        // name, gets the replacements in its text and joins the project.
+        [Fact]
+        public void WorkspaceCreator_ProjectAndFileFromTemplate()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "wc-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "Template"));
+                File.WriteAllText(Path.Combine(folder, "Template", "Main.txt"), "Hello $name$");
+                var template = new TemplateModel { Name = "Default", Path = Path.Combine(folder, "Template") };
+                template.Items.Add(new TemplateItemModel { Name = "Main", Main = true, Path = "Main.txt", TargetName = "Main.txt" });
+                var container = NewContainer();
+                var files = container.GetInstance<IFileService>();
+                var directories = container.GetInstance<IDirectoryService>();
+                var workspace = NewWorkspaceService(container, Mock.Of<IMessageService>(), Mock.Of<IWorkspaceEvents>(e => e.NotifyWorkspaceClosing(It.IsAny<string>()) == true));
+                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>());
+                var projectFile = new WorkspacePathService(files, directories).GetNewWorkspacePath(folder, "Demo");
+
+                Assert.True(creator.CreateWorkspace(template, projectFile));
+                Assert.False(creator.CreateWorkspace(template, projectFile));
+                Assert.True(workspace.Open(projectFile));
+                Assert.Equal(new[] { "Main.txt" }, workspace.Model.Items.Select(i => i.Name));
+
+                var created = creator.CreateFile(template, Path.GetDirectoryName(projectFile), true, new Dictionary<string, string> { ["$name$"] = "Ada" });
+                Assert.Equal(Path.Combine(folder, "Demo", "Main1.txt"), created);
+                Assert.Equal("Hello Ada", File.ReadAllText(created));
+                Assert.NotNull(workspace.Model.GetItem(created));
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        private static DIContainer NewContainer()
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            return container;
+        }
+
+        private static WorkspaceService NewWorkspaceService(DIContainer container, IMessageService messages, IWorkspaceEvents events)
+        {
+            var subscription = new SubscriberService<IWorkspaceEvents>();
+            subscription.SubscribeEvents(events);
+            var directories = container.GetInstance<IDirectoryService>();
+            var loader = new WorkspaceLoaderService(container.GetInstance<IPersistenceService>(), directories, new FileMatcher());
+            return new WorkspaceService(subscription, new SubscriberService<IWorkspaceSelectionEvents>(), loader, container.GetInstance<IFileService>(),
+                directories, messages, Mock.Of<ILogger>(), container);
         }
     }
 }
