@@ -143,6 +143,7 @@ namespace Torrovio.Tests
                 Assert.Equal(Path.Combine(folder, "Demo", "Main1.txt"), created);
                 Assert.Equal("Hello Ada", File.ReadAllText(created));
                 Assert.NotNull(workspace.Model.GetItem(created));
+                Assert.True(workspace.Close());
             }
             finally
             {
@@ -166,7 +167,7 @@ namespace Torrovio.Tests
             subscription.SubscribeEvents(events);
             var directories = container.GetInstance<IDirectoryService>();
             var loader = new WorkspaceLoaderService(container.GetInstance<IPersistenceService>(), directories, new FileMatcher());
-            return new WorkspaceService(subscription, new SubscriberService<IWorkspaceSelectionEvents>(), loader, container.GetInstance<IFileService>(),
+            return new WorkspaceService(subscription, new SubscriberService<IWorkspaceSelectionEvents>(), loader, new WorkspaceMonitorService(), container.GetInstance<IFileService>(),
                 directories, messages, Mock.Of<ILogger>(), container);
         }
     }

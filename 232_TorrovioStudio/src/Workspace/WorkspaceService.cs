@@ -22,6 +22,7 @@ namespace Torrovio.Studio.Workspace
         private const string WORKSPACE_EXTENSION = ".torrovioProject";
 
         private readonly IWorkspaceLoaderService mWorkspaceLoaderService;
+        private readonly IWorkspaceMonitorService mWorkspaceMonitorService;
         private readonly IFileService mFileService;
         private readonly IDirectoryService mDirectoryService;
         private readonly IMessageService mMessageService;
@@ -32,11 +33,12 @@ namespace Torrovio.Studio.Workspace
         private object mSelectedExplorer;
 
         public WorkspaceService(ISubscriberService<IWorkspaceEvents> subscription, ISubscriberService<IWorkspaceSelectionEvents> selectionSubscription,
-            IWorkspaceLoaderService workspaceLoaderService, IFileService fileService, IDirectoryService directoryService,
+            IWorkspaceLoaderService workspaceLoaderService, IWorkspaceMonitorService workspaceMonitorService, IFileService fileService, IDirectoryService directoryService,
             IMessageService messageService, ILogger logger, IDIProvider diProvider)
         {
             Subscription = subscription;
             mWorkspaceLoaderService = workspaceLoaderService;
+            mWorkspaceMonitorService = workspaceMonitorService;
             mFileService = fileService;
             mDirectoryService = directoryService;
             mMessageService = messageService;
@@ -131,6 +133,7 @@ namespace Torrovio.Studio.Workspace
                 return false;
             }
 
+            mWorkspaceMonitorService.BeginMonitoring(Model.GetRootPath());
             State = WorkspaceState.Opened;
             Notify(s => s.NotifyWorkspaceOpened(workspaceFile));
             return true;
@@ -170,6 +173,7 @@ namespace Torrovio.Studio.Workspace
                 return false;
             }
 
+            mWorkspaceMonitorService.EndMonitoring();
             Model = null;
             WorkspaceFile = null;
             SelectedItem = null;
