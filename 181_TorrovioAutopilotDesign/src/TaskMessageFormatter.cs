@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.RaltaRix;
+using Torrovio.Autopilot.Design.Capabilities.Automate;
 
 namespace Torrovio.Autopilot.Design
 {

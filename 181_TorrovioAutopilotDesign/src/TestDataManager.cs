@@ -17,6 +17,7 @@ using Torrovio.RaltaRix;
 using Torrovio.RASL.Parser.Services;
 using Torrovio.RASL.Syntax;
 using Torrovio.Shared;
+using Torrovio.Autopilot.Design.Capabilities.Automate;
 
 namespace Torrovio.Autopilot.Design
 {

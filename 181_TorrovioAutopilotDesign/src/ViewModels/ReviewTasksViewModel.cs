@@ -26,6 +26,7 @@ using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.ViewModels
 {

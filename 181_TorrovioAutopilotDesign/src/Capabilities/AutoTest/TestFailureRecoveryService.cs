@@ -7,6 +7,7 @@ using Torrovio.Design.Models;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
+using Torrovio.Autopilot.Design.Capabilities.Automate;
 
 namespace Torrovio.Autopilot.Design.Capabilities.AutoTest
 {

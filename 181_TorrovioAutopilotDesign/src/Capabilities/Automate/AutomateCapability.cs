@@ -21,6 +21,10 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             mComponentInfoService = componentInfoService;
         }
 
+        public ComponentIdentity AdapterId { get; set; }
+
+        public bool UseOpenApplications { get; set; }
+
         const string WHAT_DO_YOU_WANT_THE_AUTOMATION_TO_DO_PROMPT = "What do you want the automation to do?";
 
         public override void Execute()

@@ -3,6 +3,7 @@ using RaltaRix.Design;
 using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.Autopilot.Design.Services;
 using Torrovio.Shared;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate;
 

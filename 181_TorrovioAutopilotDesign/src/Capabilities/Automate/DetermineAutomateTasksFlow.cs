@@ -4,6 +4,7 @@ using Torrovio.Design;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using RaltaRix.Design;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate;
 

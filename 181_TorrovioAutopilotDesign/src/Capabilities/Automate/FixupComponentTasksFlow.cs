@@ -12,6 +12,7 @@ using Torrovio.RaltaRix.Services;
 using RaltaRix.Design;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate;
 

@@ -9,6 +9,7 @@ using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.Design.Models;
 using Torrovio.Core.Shared;
 using Torrovio.Studio.Exports;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate;
 

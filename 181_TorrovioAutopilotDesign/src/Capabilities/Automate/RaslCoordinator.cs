@@ -9,6 +9,7 @@ using Torrovio.Design;
 using Torrovio.Design.Models;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate
 {

@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Input;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Torrovio.Design.Models;

@@ -1,3 +1,7 @@
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Controls.Primitives;
 
 namespace Torrovio.Autopilot.Design.UI.Behaviors;

@@ -1,3 +1,5 @@
+using System.Windows;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;

@@ -1,5 +1,5 @@
 using Torrovio.Autopilot.Design.ResponseModels;
-using Torrovio.Design.Common;
+using Torrovio.Autopilot.Design.Capabilities.Automate;
 using Torrovio.Shared;
 using System;
 using System.Collections.Generic;

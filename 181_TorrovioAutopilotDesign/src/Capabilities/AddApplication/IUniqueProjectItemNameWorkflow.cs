@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.AddApplication;
+
+public interface IUniqueProjectItemNameWorkflow : IBaseUniqueItemNameWorkflow
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Analyze;
+
+public interface IAnalyzeCapability : ICapability, ICancelableAction
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Analyze;
+
+public interface IAnalyzeProjectCapability : ICapability, ICancelableAction
+{
+}

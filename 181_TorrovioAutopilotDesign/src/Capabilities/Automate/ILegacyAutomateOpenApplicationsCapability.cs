@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Automate;
+
+public interface ILegacyAutomateOpenApplicationsCapability : ICapability, ICancelableAction
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Commands;
+
+public interface ICommandsCapability : ICapability, ICancelableAction
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Deploy;
+
+public interface IDeployCapability : ICapability, ICancelableAction
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.DocumentationHelp;
+
+public interface IDocumentationHelpHistoryCapability : ICapability, ICancelableAction
+{
+}

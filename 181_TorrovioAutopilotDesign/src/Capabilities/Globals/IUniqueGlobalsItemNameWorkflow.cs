@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Globals;
+
+public interface IUniqueGlobalsItemNameWorkflow : IBaseUniqueItemNameWorkflow
+{
+}

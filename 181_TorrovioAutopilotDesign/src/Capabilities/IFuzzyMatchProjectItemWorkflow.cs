@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities;
+
+public interface IFuzzyMatchProjectItemWorkflow : IWorkflow
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.CloseAll;
+
+public interface ICloseAllCapability : ICapability, ICancelableAction
+{
+}

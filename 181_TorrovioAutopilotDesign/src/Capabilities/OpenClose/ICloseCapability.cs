@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.OpenClose;
+
+public interface ICloseCapability : ICapability, ICancelableAction
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.OpenCloseProjectItem;
+
+public interface IOpenProjectItemCapability : ICapability, ICancelableAction
+{
+}

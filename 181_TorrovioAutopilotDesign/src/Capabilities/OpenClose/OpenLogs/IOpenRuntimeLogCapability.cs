@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.OpenLogs;
+
+public interface IOpenRuntimeLogCapability : ICapability, ICancelableAction
+{
+}

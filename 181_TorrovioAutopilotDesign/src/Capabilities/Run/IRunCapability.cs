@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Run;
+
+public interface IRunCapability : ICapability, ICancelableAction
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Run.RunAnalysis;
+
+public interface IRunAnalysisCapability : ICapability, ICancelableAction
+{
+}

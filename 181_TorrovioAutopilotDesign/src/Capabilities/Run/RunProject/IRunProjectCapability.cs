@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Run.RunProject;
+
+public interface IRunProjectCapability : ICapability, ICancelableAction
+{
+}

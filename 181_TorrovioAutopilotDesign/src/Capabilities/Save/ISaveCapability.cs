@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Save;
+
+public interface ISaveCapability : ICapability, ICancelableAction
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Capabilities.Save.SaveAll;
+
+public interface ISaveAllCapability : ICapability, ICancelableAction
+{
+}

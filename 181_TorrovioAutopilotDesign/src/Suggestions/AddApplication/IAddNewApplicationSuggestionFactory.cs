@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.AddApplication;
+
+public interface IAddNewApplicationSuggestionFactory : ISuggestionFactory
+{
+}

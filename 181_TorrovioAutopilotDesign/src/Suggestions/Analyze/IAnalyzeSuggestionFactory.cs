@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.Analyze;
+
+public interface IAnalyzeSuggestionFactory : ISuggestionFactory
+{
+}

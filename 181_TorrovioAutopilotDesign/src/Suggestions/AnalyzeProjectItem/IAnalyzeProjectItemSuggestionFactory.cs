@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.AnalyzeProjectItem;
+
+public interface IAnalyzeProjectItemSuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.Automate;
+
+public interface IAutomateSuggestionFactory : ISuggestionFactory
+{
+}

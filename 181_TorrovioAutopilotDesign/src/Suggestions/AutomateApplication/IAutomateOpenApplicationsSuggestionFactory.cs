@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.AutomateApplication;
+
+public interface IAutomateOpenApplicationsSuggestionFactory : ISuggestionFactory
+{
+}

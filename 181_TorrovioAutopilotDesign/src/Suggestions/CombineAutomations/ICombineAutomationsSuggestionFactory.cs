@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.CombineAutomations;
+
+public interface ICombineAutomationsSuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.Commands;
+
+public interface ICommandsFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.DocumentationHelp;
+
+public interface IDocumentationHelpFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.GenerateUnitTests;
+
+public interface IGenerateUnitTestsSuggestionFactory : ISuggestionFactory
+{
+}

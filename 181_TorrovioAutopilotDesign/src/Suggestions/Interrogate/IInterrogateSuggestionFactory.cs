@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.Interrogate;
+
+public interface IInterrogateSuggestionFactory : ISuggestionFactory
+{
+}

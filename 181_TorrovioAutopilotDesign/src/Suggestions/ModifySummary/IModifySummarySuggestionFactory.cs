@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.ModifySummary;
+
+public interface IModifySummarySuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.OpenLogs;
+
+public interface IOpenLogsSuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,7 @@
+using Torrovio.Design.Services;
+
+namespace Torrovio.Autopilot.Design.Suggestions.OpenProjectItem;
+
+public interface IOpenProjectItemSuggestion : IAutopilotSuggestion, IAutopilotRequirementProvider
+{
+}

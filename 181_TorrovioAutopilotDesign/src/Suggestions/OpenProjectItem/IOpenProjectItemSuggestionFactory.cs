@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.OpenProjectItem;
+
+public interface IOpenProjectItemSuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.Run;
+
+public interface IRunSuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.RunTest;
+
+public interface IRunTestSuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.SaveAll;
+
+public interface ISaveAllSuggestionFactory : ISuggestionFactory
+{
+}

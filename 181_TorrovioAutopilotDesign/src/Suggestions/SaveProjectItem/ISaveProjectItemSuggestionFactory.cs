@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.SaveProjectItem;
+
+public interface ISaveProjectItemSuggestionFactory : ISuggestionFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Torrovio.Autopilot.Design.Suggestions.Summarize;
+
+public interface ISummarizeSuggestionFactory : ISuggestionFactory
+{
+}
