@@ -92,7 +92,7 @@ namespace Torrovio.Autopilot.Design.Services
 
                 if(provider.Requires.HasFlag(AutopilotRequirement.DesignState))
                 {
-                    if(mDebuggerService.State != DebuggerState.Idle || mRuntimeService.IsRunning)
+                    if(mDebuggerService.State != DebuggerState.Stopped || mRuntimeService.IsRunning)
                     {
                         result = AutopilotContextResult.DesignStateRequired;
                         return false;

@@ -77,7 +77,7 @@ namespace Torrovio.Autopilot.Design.Suggestions
 
             ComponentIdentity activeDesignCompId = null;
             string activeDesignCompName = null;
-            if (activeFileInfo is { Type: DesignerType.ProjectComponent })
+            if (activeFileInfo is { Type: DesignerType.DesignComponent })
             {
                 activeDesignCompId = new ComponentIdentity(activeFileInfo.Id);
                 activeDesignCompName = ComponentInfoService.GetName(activeDesignCompId);
@@ -97,7 +97,7 @@ namespace Torrovio.Autopilot.Design.Suggestions
 
         private SuggestionDesignerType GetSuggestionDesignerType(FileInformation activeFileInfo)
         {
-            if (activeFileInfo is not { Type: DesignerType.ProjectComponent })
+            if (activeFileInfo is not { Type: DesignerType.DesignComponent })
             {
                 return SuggestionDesignerType.ProjectExplorer;
             }

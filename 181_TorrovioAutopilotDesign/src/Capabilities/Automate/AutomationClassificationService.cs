@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using BaseAutomationStep = Torrovio.Design.Models.BaseAutomationStep;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate
 {

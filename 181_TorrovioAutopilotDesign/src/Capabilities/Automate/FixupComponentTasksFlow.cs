@@ -170,7 +170,7 @@ public class FixupComponentTasksFlow : BaseWorkflow, IFixupComponentTasksFlow
         var prompt = string.Format(info.Prompt, task.ComponentName);
         string? value;
 
-        if (info.InputType == RequiredPropertyInputType.File)
+        if (info.InputType == RequiredPropertyInputType.FileBrowse)
         {
             var result = ExecuteWorkflow<IBrowseFileWorkflow>(prompt, info.FileFilter);
             value = result.SelectedFilePath;

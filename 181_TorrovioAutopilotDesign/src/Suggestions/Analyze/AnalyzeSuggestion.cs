@@ -35,9 +35,9 @@ namespace Torrovio.Autopilot.Design.Suggestions.Analyze
         protected override IEnumerable<IAutopilotSuggestion> GetSuggestions(SuggestionDesignerType suggestionDesignerType,
             global::RaltaRix.Design.ComponentIdentity activeDesignCompId, string activeDesignCompName)
         {
-            if (suggestionDesignerType != SuggestionDesignerType.ProjectOverview)
+            if (suggestionDesignerType != SuggestionDesignerType.ProjectExplorer)
                 return [];
-            if (mDebuggerService.State != DebuggerState.Idle)
+            if (mDebuggerService.State != DebuggerState.Stopped)
                 return [];
             if (!WorkspaceIndexService.IsOpen())
                 return [];

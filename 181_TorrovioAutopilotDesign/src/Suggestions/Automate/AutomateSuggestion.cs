@@ -38,7 +38,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.Automate
         protected override IEnumerable<IAutopilotSuggestion> GetSuggestions(SuggestionDesignerType suggestionDesignerType,
             ComponentIdentity activeDesignCompId, string activeDesignCompName)
         {
-            if (mDebuggerService.State != DebuggerState.Idle)
+            if (mDebuggerService.State != DebuggerState.Stopped)
                 return [];
             if (!WorkspaceIndexService.IsOpen())
                 return [];

@@ -44,7 +44,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.GenerateUnitTests
         {
             if (suggestionDesignerType != SuggestionDesignerType.Automation)
                 return [];
-            if (mDebuggerService.State != DebuggerState.Idle)
+            if (mDebuggerService.State != DebuggerState.Stopped)
                 return [];
             IGenerateUnitTestsSuggestion suggestion = DIProvider.GetInstance<IGenerateUnitTestsSuggestion>();
             suggestion.AutomationId = activeDesignCompId;

@@ -41,7 +41,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.Interrogate
         {
             if (suggestionDesignerType != SuggestionDesignerType.Adapter)
                 return [];
-            if (mDebuggerService.State != DebuggerState.Idle)
+            if (mDebuggerService.State != DebuggerState.Stopped)
                 return [];
             var suggestion = DIProvider.GetInstance<IInterrogateSuggestion>();
             suggestion.ProjectItemName = activeDesignCompName;

@@ -29,7 +29,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.OpenProjectItem
         public OpenProjectItemSuggestionFactory(IDIProvider diProvider) : base(diProvider) { }
         protected override IEnumerable<IAutopilotSuggestion> GetSuggestions(SuggestionDesignerType suggestionDesignerType, ComponentIdentity activeDesignCompId, string activeDesignCompName)
         {
-            if (suggestionDesignerType != SuggestionDesignerType.ProjectOverview)
+            if (suggestionDesignerType != SuggestionDesignerType.ProjectExplorer)
                 return [];
             if (!WorkspaceIndexService.IsOpen())
                 return [];

@@ -21,9 +21,9 @@ namespace Torrovio.Autopilot.Design.Suggestions.Run
         }
         protected override IEnumerable<IAutopilotSuggestion> GetSuggestions(SuggestionDesignerType suggestionDesignerType, ComponentIdentity activeDesignCompId, string activeDesignCompName)
         {
-            if (suggestionDesignerType != SuggestionDesignerType.ProjectOverview)
+            if (suggestionDesignerType != SuggestionDesignerType.ProjectExplorer)
                 return [];
-            if (mDebuggerService.State != DebuggerState.Idle)
+            if (mDebuggerService.State != DebuggerState.Stopped)
                 return [];
             if (!WorkspaceIndexService.IsOpen())
                 return [];

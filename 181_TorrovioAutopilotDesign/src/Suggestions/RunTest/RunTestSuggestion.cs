@@ -40,7 +40,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.RunTest
         {
             if (suggestionDesignerType != SuggestionDesignerType.Automation)
                 return [];
-            if (mDebuggerService.State != DebuggerState.Idle)
+            if (mDebuggerService.State != DebuggerState.Stopped)
                 return [];
             IRunTestSuggestion suggestion = DIProvider.GetInstance<IRunTestSuggestion>();
             suggestion.AutomationId = activeDesignCompId;

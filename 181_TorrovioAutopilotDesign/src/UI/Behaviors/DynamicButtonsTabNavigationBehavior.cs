@@ -1,3 +1,4 @@
+using System.Windows.Media;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;

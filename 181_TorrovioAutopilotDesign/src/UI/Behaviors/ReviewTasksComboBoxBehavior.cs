@@ -1,3 +1,4 @@
+using System.Windows.Media;
 using System.Windows;
 using Microsoft.Xaml.Behaviors;
 using System.Windows.Controls;
