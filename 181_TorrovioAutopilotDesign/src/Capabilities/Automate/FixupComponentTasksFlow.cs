@@ -12,6 +12,7 @@ using Torrovio.RaltaRix.Services;
 using RaltaRix.Design;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
+using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate;
 
@@ -169,7 +170,7 @@ public class FixupComponentTasksFlow : BaseWorkflow, IFixupComponentTasksFlow
         var prompt = string.Format(info.Prompt, task.ComponentName);
         string? value;
 
-        if (info.InputType == RequiredPropertyInputType.File)
+        if (info.InputType == RequiredPropertyInputType.FileBrowse)
         {
             var result = ExecuteWorkflow<IBrowseFileWorkflow>(prompt, info.FileFilter);
             value = result.SelectedFilePath;

@@ -1,3 +1,6 @@
+using System.Windows.Media;
+using System.Windows;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
