@@ -13,9 +13,7 @@ using Torrovio.RaltaRix.Services;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Design.Editors;
-using RaltaRix.Adapters.Serialization;
 using RaltaRix.Adapters.Text;
-using RaltaRix.Adapters.Text.Designers;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.Utilities;
 using RaltaRix.Adapters.Text.WinHllapi;
@@ -107,7 +105,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         [MemberVisibility(MemberVisibilityLevel.CLASS)]
         [Category("Terminal")]
         [Torrovio.RaltaRix.PropertyViewerFilter("Main", false)]
-        [RequiredProperty("I can't find a path for '{0}'. Will you find it for me?", ResponseMessage = "Added '{0}' application path.", InputType = RequiredPropertyInputType.FILE_NAME, FileFilter = FILE_FILTER)]
+        [RequiredProperty("I can't find a path for '{0}'. Will you find it for me?", ResponseMessage = "Added '{0}' application path.", InputType = RequiredPropertyInputType.FileBrowse, FileFilter = FILE_FILTER)]
         public string DllName
         {
             get { return mDllName; }
@@ -396,7 +394,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         /// <summary>
         /// Specifies the supported 'known' TextAdapter screen types.
         /// </summary>
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             ScreenDefinitions.Add(WinHllapiHostType.TN3270m2,
                                   new TextScreenDefinition(24, 80, WinHllapiHostType.TN3270m2, true, false, true));

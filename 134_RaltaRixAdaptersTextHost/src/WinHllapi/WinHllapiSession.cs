@@ -12,7 +12,6 @@ using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Adapters.Windows;
 using Torrovio.Shared;
-using Torrovio.Utilities.Interop;
 
 namespace RaltaRix.Adapters.Text.Host.WinHllapi
 {
@@ -476,7 +475,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         /// Keystrokes are gotten from the queue via GetKey until
         /// a null is returned from the queue.
         /// </summary>
-        protected override void OnKeystrokeIntercepted()
+        protected internal override void OnKeystrokeIntercepted()
         {
             string keyString = string.Empty;
             while (keyString != null)

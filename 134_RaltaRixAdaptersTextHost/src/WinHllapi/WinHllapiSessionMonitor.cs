@@ -18,7 +18,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         {
             const string METHOD_NAME = CLASS_NAME + "." + nameof(TryClaim);
 
-            ArgumentNullException.ThrowIfNull(session, nameof(session));
+            if (session == null) throw new ArgumentNullException(nameof(session));
 
             var resolvedSessionId = sessionId ?? session.SessionID;
             var sessionDescription = GetSessionDescription(resolvedSessionId, session.Dll);
@@ -58,7 +58,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         {
             const string METHOD_NAME = CLASS_NAME + "." + nameof(Release);
 
-            ArgumentNullException.ThrowIfNull(session, nameof(session));
+            if (session == null) throw new ArgumentNullException(nameof(session));
 
             var dllName = System.IO.Path.GetFileName(session.Dll);
             lock (mSessionClaimLock)

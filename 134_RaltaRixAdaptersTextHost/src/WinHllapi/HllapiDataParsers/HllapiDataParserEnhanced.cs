@@ -26,7 +26,7 @@ public class HllapiDataParserEnhanced : IHllapiDataParser
 
     public nint GetHwndFromData(byte[] data)
     {
-        return new nint(BitConverter.ToInt32(data, 20));
+        return new IntPtr(BitConverter.ToInt32(data, 20));
     }
 
     public bool ParseGetKeyString(string getKeyDataString, out char optionCode, out string keyString)

@@ -24,7 +24,7 @@ public class HllapiDataParserStandard : IHllapiDataParser
 
     public nint GetHwndFromData(byte[] data)
     {
-        return new nint(BitConverter.ToInt32(data, 16));
+        return new IntPtr(BitConverter.ToInt32(data, 16));
     }
 
     public bool ParseGetKeyString(string getKeyDataString, out char optionCode, out string keyString)

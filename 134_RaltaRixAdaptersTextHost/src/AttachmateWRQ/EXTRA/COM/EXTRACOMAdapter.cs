@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Diagnostic = RaltaRix.Diagnostics.Diagnostic;
 using RaltaRix.Adapters.Text.Host.WinHllapi;
-using RaltaRix.Adapters.Text.MethodsAndEvents;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.Utilities;
 using RaltaRix.Utils;
@@ -54,7 +53,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.COM
         /// <summary>
         /// Builds the collection of screen definitions supported by this adapter
         /// </summary>
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             // define the rows x cols per the EXTRA documentation
             ScreenDefinitions.Add(EXTRACOMHostType.TN3270m2, new TextScreenDefinition(24, 80, EXTRACOMHostType.TN3270m2, true, false, true));

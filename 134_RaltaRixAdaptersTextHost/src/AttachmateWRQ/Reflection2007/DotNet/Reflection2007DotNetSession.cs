@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Attachmate.Reflection.Emulation.IbmHosts;
 using Attachmate.Reflection.Framework;
-using RaltaRix.Adapters.Text.MethodsAndEvents;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.NativeInterfaces;
 using RaltaRix.Adapters.Text.Utilities;

@@ -51,7 +51,7 @@ namespace RaltaRix.Adapters.Text.Host.BOS.BOSaNova.EHllapi
 		/// <summary>
 		/// Builds supported screen definitions.
 		/// </summary> 
-		protected override void BuildScreenDefinitions()
+		protected internal override void BuildScreenDefinitions()
 		{
 			TextAdapter.ScreenDefinitions.Add(
 				BOSaNovaEHllapiHostType.TN5250m2, new RaltaRix.Adapters.Text.Utilities.TextScreenDefinition(

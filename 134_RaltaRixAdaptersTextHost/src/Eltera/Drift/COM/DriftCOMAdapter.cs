@@ -101,7 +101,7 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.COM
             return valid;
         }
 
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             TextAdapter.ScreenDefinitions.Add(DriftCOMHostType.TN3270m2,
                 new TextScreenDefinition(24, 80, DriftCOMHostType.TN3270m2,

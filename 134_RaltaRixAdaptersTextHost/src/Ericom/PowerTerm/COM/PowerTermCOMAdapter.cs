@@ -6,7 +6,6 @@ using RaltaRix.TypeManagement;
 using RaltaRix.Adapters.Text.NativeInterfaces;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.Utilities;
-using RaltaRix.Adapters.Text.Host.Common;
 using RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common;
 using RaltaRix.Diagnostics;
 
@@ -128,7 +127,7 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.COM
             }
         }
 
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             TextAdapter.ScreenDefinitions.Add(PowerTermCOMHostType.UNIX, new TextScreenDefinition(24, 80, PowerTermCOMHostType.UNIX, false, true, false));
         }

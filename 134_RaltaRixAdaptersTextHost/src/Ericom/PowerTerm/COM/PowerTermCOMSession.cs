@@ -6,7 +6,6 @@ using RaltaRix.Adapters.Text.NativeInterfaces;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.Utilities;
 using RaltaRix.Adapters.Text.Host;
-using RaltaRix.Adapters.Text.Host.Common;
 using RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common;
 using System.Windows.Forms;
 using RaltaRix.Diagnostics;

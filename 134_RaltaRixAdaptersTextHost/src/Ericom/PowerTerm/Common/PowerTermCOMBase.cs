@@ -7,7 +7,6 @@ using System.Runtime.InteropServices.ComTypes;
 using Torrovio.Interop;
 using RaltaRix.Design;
 using RaltaRix.Interop.External.Windows;
-using RaltaRix.Adapters.Text.Host.Common;
 using RaltaRix.Adapters.Text.NativeInterfaces;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.Utilities;

@@ -1,6 +1,5 @@
 using System;
 using RaltaRix.Adapters.Text.Host.WinHllapi;
-using RaltaRix.Adapters.Text.Host.Common;
 using RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common;
 using RaltaRix.Adapters.Text.NativeInterfaces;
 

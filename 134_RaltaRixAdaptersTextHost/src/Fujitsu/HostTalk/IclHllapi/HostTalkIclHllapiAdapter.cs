@@ -10,7 +10,6 @@ using RaltaRix.Adapters.Events;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
-using RaltaRix.Tools;
 
 namespace RaltaRix.Adapters.Text.Host.Fujitsu.HostTalk.IclHllapi
 {
@@ -220,7 +219,7 @@ namespace RaltaRix.Adapters.Text.Host.Fujitsu.HostTalk.IclHllapi
         /// <summary>
         /// Builds the screen definitions.
         /// </summary>
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             base.BuildScreenDefinitions();
             TextScreenDefinition customScreen = null;

@@ -8,7 +8,6 @@ using RaltaRix.Adapters.Text.Host.WinHllapi;
 using RaltaRix.Interop.External.Windows;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
-using RaltaRix.Tools;
 
 namespace RaltaRix.Adapters.Text.Host.Fujitsu.HostTalk.IclHllapi
 {

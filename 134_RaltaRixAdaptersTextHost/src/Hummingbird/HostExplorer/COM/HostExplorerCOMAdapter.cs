@@ -68,7 +68,7 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM
             return base.ValidateProperties(out errors);
         }
 
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             ScreenDefinitions.Add(HostExplorerCOMHostType.UNIX, new RaltaRix.Adapters.Text.Utilities.TextScreenDefinition(24, 80, HostExplorerCOMHostType.UNIX, false, true, false));
         }

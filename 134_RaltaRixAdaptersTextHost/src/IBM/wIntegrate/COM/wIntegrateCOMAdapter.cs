@@ -39,7 +39,7 @@ namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrate.COM {
       return base.ValidateProperties(out errors);
     }
 
-    protected override void BuildScreenDefinitions() {
+    protected internal override void BuildScreenDefinitions() {
       // Of course, these are hard coded for now
       ScreenDefinitions.Add(wIntegrateCOMHostType.UNIX,
                             new TextScreenDefinition(24, 80, wIntegrateCOMHostType.UNIX, false, true, true));

@@ -51,7 +51,7 @@ namespace RaltaRix.Adapters.Text.Host.Milavia.Ctt.THllapi
 		/// <summary>
 		/// Builds supported screen definitions.
 		/// </summary>
-		protected override void BuildScreenDefinitions()
+		protected internal override void BuildScreenDefinitions()
 		{
 			TextAdapter.ScreenDefinitions.Add(
 				CttTHllapiHostType.Tandem6530, new RaltaRix.Adapters.Text.Utilities.TextScreenDefinition(

@@ -97,12 +97,12 @@ namespace RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi {
     }
 
     protected nint GetSessionHwnd() {
-      var hwnd = nint.Zero;
+      var hwnd = IntPtr.Zero;
 
       try {
         // Check if we're connected.
         if (!Connected) {
-          return nint.Zero;
+          return IntPtr.Zero;
         }
 
         var operation = (short)WD_GET_SESSION_HWND;
@@ -124,7 +124,7 @@ namespace RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi {
             }
 
             if (num != 0) {
-              hwnd = new nint(num);
+              hwnd = new IntPtr(num);
             }
 
             break;
@@ -134,7 +134,7 @@ namespace RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi {
         }
       }
       catch {
-        return nint.Zero;
+        return IntPtr.Zero;
       }
 
       return hwnd;

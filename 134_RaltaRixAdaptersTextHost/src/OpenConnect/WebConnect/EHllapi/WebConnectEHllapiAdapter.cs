@@ -41,14 +41,14 @@ namespace RaltaRix.Adapters.Text.Host.OpenConnect.WebConnect.EHllapi
             return mSession;
         }
 
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN3270m2, new TextScreenDefinition(24, 80, WinHllapiHostType.TN3270m2, true, false, true));
-            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN3270m3, new TextScreenDefinition(32, 80, WinHllapiHostType.TN3270m3, true, false));
-            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN3270m4, new TextScreenDefinition(43, 80, WinHllapiHostType.TN3270m4, true, false));
-            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN3270m5, new TextScreenDefinition(27, 132, WinHllapiHostType.TN3270m5, true, false));
-            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN5250m2, new TextScreenDefinition(24, 80, WinHllapiHostType.TN5250m2, true, false));
-            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN5250m5, new TextScreenDefinition(27, 132, WinHllapiHostType.TN5250m5, true, false));
+            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN3270m3, new TextScreenDefinition(32, 80, WinHllapiHostType.TN3270m3, true, false, false));
+            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN3270m4, new TextScreenDefinition(43, 80, WinHllapiHostType.TN3270m4, true, false, false));
+            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN3270m5, new TextScreenDefinition(27, 132, WinHllapiHostType.TN3270m5, true, false, false));
+            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN5250m2, new TextScreenDefinition(24, 80, WinHllapiHostType.TN5250m2, true, false, false));
+            TextAdapter.ScreenDefinitions.Add(WinHllapiHostType.TN5250m5, new TextScreenDefinition(27, 132, WinHllapiHostType.TN5250m5, true, false, false));
         }
 
         protected override bool ValidateProperty(string propertyName, out string errors)
