@@ -1,0 +1,50 @@
+using RaltaRix.Adapters.Text.Host.WinHllapi;
+using RaltaRix.Adapters.Text.Host.WinHllapi.HllapiDataParsers;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class TextHostTests
+    {
+        // One QuerySessions block: short name, 8-char long name, connection type, PS size (little-endian, two chars).
+        private static string Block(char id, string longName, char type, int psSize, int idWidth)
+        {
+            return id + new string('\0', idWidth - 1) + longName.PadRight(8) + type + (idWidth == 4 ? "\0" : "")
+                + (char)(psSize & 0xFF) + (char)(psSize >> 8);
+        }
+
+        [Fact]
+        public void StandardParserReadsTheSessionsTheEmulatorListsAndSkipsBlankBlocks()
+        {
+            // model 3 (32x80) on A, a block without a session, model 4 (43x80) on B
+            string data = Block('A', "PAYROLL", 'H', 32 * 80, 1) + new string(' ', 12) + Block('B', "ORDERS", 'H', 43 * 80, 1);
+
+            new HllapiDataParserStandard('A').ParseQuerySessionInfo(data, 3, out QuerySessionInfo[] sessions);
+
+            Assert.Equal(2, sessions.Length);
+            Assert.Equal('A', sessions[0].SessionId);
+            Assert.Equal("PAYROLL ", sessions[0].LongName);
+            Assert.Equal("H", sessions[0].ConnectionType);
+            Assert.Equal(2560, sessions[0].PsSize);
+            Assert.Equal('B', sessions[1].SessionId);
+            Assert.Equal(3440, sessions[1].PsSize);
+        }
+
+        [Fact]
+        public void EnhancedParserReadsSixteenCharBlocksAndRejectsATruncatedBuffer()
+        {
+            var parser = new HllapiDataParserEnhanced('C');
+            string data = Block('C', "BILLING", 'H', 32 * 80, 4);
+
+            parser.ParseQuerySessionInfo(data, 1, out QuerySessionInfo[] sessions);
+            parser.ParseQuerySessionInfo(data.Substring(0, 15), 1, out QuerySessionInfo[] truncated);
+
+            Assert.Equal(4, parser.SessionIdLength);
+            Assert.Equal('C', parser.SessionIdData[0]);
+            Assert.Single(sessions);
+            Assert.Equal("BILLING ", sessions[0].LongName);
+            Assert.Equal(2560, sessions[0].PsSize);
+            Assert.Empty(truncated);
+        }
+    }
+}
