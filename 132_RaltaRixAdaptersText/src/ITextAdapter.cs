@@ -29,5 +29,11 @@ namespace RaltaRix.Adapters.Text
         void OnComponentChanged(object sender, ComponentChangedEventArgs e);
 
         TextTarget CreateTextTarget(NativeScreen nativeScreen, int offset, IControl attachedControl);
+
+        /// <summary>The rows, columns and host type of the adapter's screens.</summary>
+        Utilities.TextScreenDefinition ScreenDefinition { get; }
+
+        /// <summary>True when the adapter only follows the host's events (it does not automate).</summary>
+        bool IsMonitoringEvents { get; }
     }
 }

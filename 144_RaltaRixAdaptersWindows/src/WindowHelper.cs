@@ -274,6 +274,14 @@ namespace RaltaRix.Adapters.Windows
         }
 
         /// <summary>
+        /// The parent of the window (not its owner); IntPtr.Zero for a top-level window.
+        /// </summary>
+        public static IntPtr GetAncestorParent(IntPtr hwnd)
+        {
+            return GetAncestor(hwnd, GA_PARENT);
+        }
+
+        /// <summary>
         /// The root owner of the window: its top-level window, followed up the chain of owners.
         /// </summary>
         public static IntPtr GetOwningAncestor(IntPtr hwnd)
@@ -312,6 +320,7 @@ namespace RaltaRix.Adapters.Windows
             return exePath != null;
         }
 
+        private const uint GA_PARENT = 1;
         private const uint GA_ROOTOWNER = 3;
 
         [DllImport("user32.dll")]

@@ -88,6 +88,13 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         [Category("Terminal")]
         public virtual bool DoWinHllapiCleanupOnShutdown { get; set; }
 
+        /// <summary>
+        /// True when Autopilot made the adapter: its host window rules may then be filled in later.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public bool IsCreatedByAutopilot { get; set; }
+
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         [MemberVisibility(MemberVisibilityLevel.HIDDEN)]
         [Category("Terminal")]

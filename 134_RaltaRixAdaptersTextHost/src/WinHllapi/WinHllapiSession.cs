@@ -1144,7 +1144,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             if (error.Length>0)
             {
                 keyString = string.Empty;
-                HandleException(new NativeException(returnCode, error), throwException: false);
+                HandleException(new NativeException(returnCode, error), false);
             }
 
             return (keyString == "") ? null : keyString;
