@@ -168,6 +168,17 @@ namespace RaltaRix.Adapters
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public virtual bool RecordingEnabled { get; set; }
 
+		/// <summary>
+		/// The folder of the installed runtime: the product's helper programs (the WinHLLAPI host, the browser
+		/// helpers) stand beside the product's assemblies.
+		/// </summary>
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public string StudioRuntimeProductLocation
+		{
+			get { return System.IO.Path.GetDirectoryName(typeof(Adapter).Assembly.Location); }
+		}
+
 		[Browsable(false)]
 		public virtual bool IsUWA
 		{

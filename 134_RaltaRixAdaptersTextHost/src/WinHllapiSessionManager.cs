@@ -254,20 +254,20 @@ namespace RaltaRix.Adapters.Text.Host
 
             try
             {
-                EventDataArgs data = new EventDataArgs(eventName, EventSource.Pagent, TimeZoneInfo.Local);
+                EventDataArgs data = new EventDataArgs(eventName, EventSource.Adapter, TimeZoneInfo.Local);
 
-                data.AddData(EventMetadataInstance.Create("AdapterName", EventMetadataType.String, session.Adapter.Name));
-                data.AddData(EventMetadataInstance.Create("TargetType", EventMetadataType.Object, session.GetType().Name));
-                data.AddData(EventMetadataInstance.Create("NormalTargetType", EventMetadataType.String, "WINHLLAPI_SESSION"));
-                data.AddData(EventMetadataInstance.Create("ObjectId", EventMetadataType.Object, session.ObjectId));
-                data.AddData(EventMetadataInstance.Create("ParentObjectId", EventMetadataType.Object, session.ParentObjectId));
-                data.AddData(EventMetadataInstance.Create("ProcessObjectId", EventMetadataType.Object, session.ProcessObjectId));
-                data.AddData(EventMetadataInstance.Create("RootWindowObjectId", EventMetadataType.Object, session.RootWindowObjectId));
-                data.AddData(EventMetadataInstance.Create("RootProcessObjectId", EventMetadataType.Object, session.RootProcessObjectId));
+                data.AddData(EventMetadataInstance.Create("AdapterName", EventMetadataType.Attribute, session.Adapter.Name));
+                data.AddData(EventMetadataInstance.Create("TargetType", EventMetadataType.Dimension, session.GetType().Name));
+                data.AddData(EventMetadataInstance.Create("NormalTargetType", EventMetadataType.Attribute, "WINHLLAPI_SESSION"));
+                data.AddData(EventMetadataInstance.Create("ObjectId", EventMetadataType.Dimension, session.ObjectId));
+                data.AddData(EventMetadataInstance.Create("ParentObjectId", EventMetadataType.Dimension, session.ParentObjectId));
+                data.AddData(EventMetadataInstance.Create("ProcessObjectId", EventMetadataType.Dimension, session.ProcessObjectId));
+                data.AddData(EventMetadataInstance.Create("RootWindowObjectId", EventMetadataType.Dimension, session.RootWindowObjectId));
+                data.AddData(EventMetadataInstance.Create("RootProcessObjectId", EventMetadataType.Dimension, session.RootProcessObjectId));
 
-                data.AddData(EventMetadataInstance.Create("Id", EventMetadataType.String, session.SessionID.ToString(CultureInfo.InvariantCulture)));
-                data.AddData(EventMetadataInstance.Create("Text", EventMetadataType.String, text));
-                data.AddData(EventMetadataInstance.Create("Value", EventMetadataType.String, value));
+                data.AddData(EventMetadataInstance.Create("Id", EventMetadataType.Attribute, session.SessionID.ToString(CultureInfo.InvariantCulture)));
+                data.AddData(EventMetadataInstance.Create("Text", EventMetadataType.Attribute, text));
+                data.AddData(EventMetadataInstance.Create("Value", EventMetadataType.Attribute, value));
 
                 mEventDataService.OnEventDataOccurred(session, data);
             }

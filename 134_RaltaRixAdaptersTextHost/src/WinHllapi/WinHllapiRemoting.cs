@@ -470,7 +470,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
                 Diagnostic.TraceError(TraceCategory.TEXT, "WinHllapiRemoting : " + methodName + " failed to get configuration services through the adapter.");
                 return String.Empty;
             }
-            return mConfigurationService.GetUserPath() ?? mIConfigurationLocationService.GetUserLocation();
+            return mConfigurationService.GetUserPath() ?? mIConfigurationLocationService.GetUserLocation(ConfigurationLocation.ApplicationData);
         }
 
         private void CreateMutex(string mutexName)

@@ -13,6 +13,9 @@ namespace RaltaRix.Interop.External.Windows
         [DllImport(KERNEL32)]
         public static extern int GetCurrentProcessId();
 
+        [DllImport(KERNEL32, CharSet = CharSet.Auto, SetLastError = true)]
+        public static extern int GetShortPathName(string lpszLongPath, System.Text.StringBuilder lpszShortPath, int cchBuffer);
+
         [DllImport(KERNEL32)]
         public static extern int GetCurrentThreadId();
 

@@ -1,0 +1,35 @@
+using System;
+using System.Threading;
+
+namespace RaltaRix.Adapters.Text.Host.WinHllapi
+{
+    /// <summary>
+    /// A named Windows event this process creates and another process (the WinHLLAPI host) sets when it is ready.
+    /// </summary>
+    public class Win32Event : IDisposable
+    {
+        private EventWaitHandle mEvent;
+
+        /// <summary>Creates the named event, not set.</summary>
+        public void Create(string name, bool manualReset)
+        {
+            if (mEvent != null)
+                throw new InvalidOperationException("The event is already created.");
+            mEvent = new EventWaitHandle(false, manualReset ? EventResetMode.ManualReset : EventResetMode.AutoReset, name);
+        }
+
+        /// <summary>Waits up to the given milliseconds for the event to be set; true when it was.</summary>
+        public bool Wait(int milliseconds)
+        {
+            if (mEvent == null)
+                throw new InvalidOperationException("The event has not been created.");
+            return mEvent.WaitOne(milliseconds);
+        }
+
+        public void Dispose()
+        {
+            mEvent?.Dispose();
+            mEvent = null;
+        }
+    }
+}
