@@ -13,9 +13,7 @@ using Torrovio.RaltaRix.Services;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Design.Editors;
-using RaltaRix.Adapters.Serialization;
 using RaltaRix.Adapters.Text;
-using RaltaRix.Adapters.Text.Designers;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.Utilities;
 using RaltaRix.Adapters.Text.WinHllapi;
@@ -90,6 +88,13 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         [Category("Terminal")]
         public virtual bool DoWinHllapiCleanupOnShutdown { get; set; }
 
+        /// <summary>
+        /// True when Autopilot made the adapter: its host window rules may then be filled in later.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public bool IsCreatedByAutopilot { get; set; }
+
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         [MemberVisibility(MemberVisibilityLevel.HIDDEN)]
         [Category("Terminal")]
@@ -107,7 +112,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         [MemberVisibility(MemberVisibilityLevel.CLASS)]
         [Category("Terminal")]
         [Torrovio.RaltaRix.PropertyViewerFilter("Main", false)]
-        [RequiredProperty("I can't find a path for '{0}'. Will you find it for me?", ResponseMessage = "Added '{0}' application path.", InputType = RequiredPropertyInputType.FILE_NAME, FileFilter = FILE_FILTER)]
+        [RequiredProperty("I can't find a path for '{0}'. Will you find it for me?", ResponseMessage = "Added '{0}' application path.", InputType = RequiredPropertyInputType.FileBrowse, FileFilter = FILE_FILTER)]
         public string DllName
         {
             get { return mDllName; }
@@ -396,7 +401,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         /// <summary>
         /// Specifies the supported 'known' TextAdapter screen types.
         /// </summary>
-        protected override void BuildScreenDefinitions()
+        protected internal override void BuildScreenDefinitions()
         {
             ScreenDefinitions.Add(WinHllapiHostType.TN3270m2,
                                   new TextScreenDefinition(24, 80, WinHllapiHostType.TN3270m2, true, false, true));

@@ -12,7 +12,6 @@ using RaltaRix.Utils;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Adapters.Windows;
 using Torrovio.Shared;
-using Torrovio.Utilities.Interop;
 
 namespace RaltaRix.Adapters.Text.Host.WinHllapi
 {
@@ -476,7 +475,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         /// Keystrokes are gotten from the queue via GetKey until
         /// a null is returned from the queue.
         /// </summary>
-        protected override void OnKeystrokeIntercepted()
+        protected internal override void OnKeystrokeIntercepted()
         {
             string keyString = string.Empty;
             while (keyString != null)
@@ -1145,7 +1144,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             if (error.Length>0)
             {
                 keyString = string.Empty;
-                HandleException(new NativeException(returnCode, error), throwException: false);
+                HandleException(new NativeException(returnCode, error), false);
             }
 
             return (keyString == "") ? null : keyString;
