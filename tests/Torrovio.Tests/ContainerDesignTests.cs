@@ -121,6 +121,41 @@ namespace Torrovio.Tests
             Assert.Throws<ArgumentException>(() => service.GetOverrideValue(test, url, "Timeout"));
         }
 
+        // The overrides of two environments, saved as the environments file's text, are read back by a fresh service;
+        // an override for an environment that is not there is refused.
+        [Fact]
+        public void EnvironmentOverridesSavedAreReadBack()
+        {
+            var serializer = new SerializerService();
+            string saved = null;
+            var loader = new Mock<IEnvironmentOverrideLoader>();
+            loader.Setup(l => l.Save(It.IsAny<EnvironmentOverrideModel>())).Callback((EnvironmentOverrideModel m) => saved = serializer.Serialize(m));
+            loader.Setup(l => l.GetModel()).Returns(() => serializer.Deserialize<EnvironmentOverrideModel>(saved));
+            var conversion = new Mock<ITypeConversionService>();
+            conversion.Setup(t => t.Convert<string>(It.IsAny<object>())).Returns((object value) => Convert.ToString(value));
+            EnvironmentOverrideService Service() => new EnvironmentOverrideService(new Mock<IComponentInfoService>().Object, loader.Object,
+                conversion.Object, new Mock<IWorkspaceIndexService>().Object, new Mock<IGlobalComponentChangeService>().Object,
+                new Mock<IFileSupportService>().Object, new Mock<IActiveEnvironmentService>().Object);
+            var service = Service();
+            service.AddEnvironment("Test");
+            service.AddEnvironment("Production");
+            var url = new ComponentIdentity("connector-1");
+            foreach (var e in service.GetEnvironments().ToList())
+            {
+                service.AddOverride(e.Id, url, "Url", "http://" + e.Name.ToLowerInvariant());
+            }
+
+            service.NotifyEnvironmentsChanged();
+            service.SaveEnvironments();
+            Assert.False(service.HasUnsavedEnvironments);
+            var read = Service();
+            read.ReloadModel();
+
+            Assert.Equal(new[] { "Test http://test", "Production http://production" },
+                read.GetEnvironments().Select(e => e.Name + " " + read.GetOverrideValue(e.Id, url, "Url")));
+            Assert.Throws<ArgumentException>(() => read.AddOverride(new ComponentIdentity("EnvironmentInformation-9"), url, "Url", "x"));
+        }
+
         private static Dictionary<IComponent, IComponent[]> sChildren;
 
         private static (GlobalContainerLoaderService, Mock<IComponentInfoService>) Loader(
