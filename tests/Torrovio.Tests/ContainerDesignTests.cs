@@ -96,6 +96,36 @@ namespace Torrovio.Tests
             Assert.Throws<ArgumentNullException>(() => loader.GetScopedModel(""));
         }
 
+        // The project's manifest saved in the workspace settings is read back by the message service the automations call;
+        // a code the manifest does not hold is refused.
+        [Fact]
+        public void MessageManifestSavedIsReadBackByTheMessageService()
+        {
+            var serializer = new SerializerService();
+            string saved = null;
+            object setting = null;
+            var settings = new Mock<IWorkspaceSettingsService>();
+            settings.Setup(s => s.SetSettingValue("MessageManifest", It.IsAny<object>())).Callback((string n, object v) => setting = v);
+            settings.Setup(s => s.Save()).Callback(() => saved = serializer.Serialize(setting));
+            settings.Setup(s => s.GetSettingValue("MessageManifest", It.IsAny<MessageManifestModel>()))
+                    .Returns(() => serializer.Deserialize<MessageManifestModel>(saved));
+            MessageManifestLoaderService Loader() => new MessageManifestLoaderService(serializer, settings.Object, new Mock<IProjectContentService>().Object,
+                new Mock<IAssetManager>().Object, new Mock<IStudioScopedAutomationHelper>().Object);
+            var model = new MessageManifestModel();
+            model.MessageDefinitions["E1"] = new MessageDefinition { Code = "E1", IncludeCode = true, Caption = "Error", IconName = "error", Message = "Account {0} missing" };
+            model.MessageDefinitions["W2"] = new MessageDefinition { Code = "W2", Caption = "Warning", IconName = "Warning", Message = "Balance low" };
+            Loader().Save(model);
+
+            var messages = new Torrovio.Controls.Services.MessageManifestService(
+                new StudioMessageManifestProvider(Loader(), new Mock<IRuntimeService>().Object, new Mock<IAssetManager>().Object),
+                new Mock<Torrovio.Controls.Services.IMessageBoxService>().Object);
+
+            var e1 = messages.GetMessageDetails("E1", "42");
+            Assert.Equal(new object[] { "Code: E1\nAccount 42 missing", "Error", System.Windows.Forms.MessageBoxIcon.Error }, new object[] { e1.Message, e1.Caption, e1.Icon });
+            Assert.Equal("Balance low", messages.GetMessageDetails("W2").Message);
+            Assert.Throws<ApplicationException>(() => messages.GetMessageDetails("X9"));
+        }
+
         // Two environments are kept with their override values; a second environment of the same name is refused.
         [Fact]
         public void EnvironmentsKeepTheirOverrideValues()
