@@ -3,19 +3,28 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.ComponentModel;
 using System.Linq;
 using Moq;
 using RaltaRix.Automation;
+using RaltaRix.Automation.Debugging;
+using RaltaRix.Automation.Design;
+using RaltaRix.Automation.Design.Debugging;
+using RaltaRix.Automation.Design.Services;
 using RaltaRix.Controls;
 using RaltaRix.Design;
 using Torrovio.Core;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Models;
 using Torrovio.Core.Services;
+using Torrovio.RaltaRix;
 using Torrovio.Runtime.Core.Playback;
 using Torrovio.Shared;
 using Torrovio.Shared.Persistence;
 using Torrovio.Shared.System.Services;
+using Torrovio.Studio.Debugging.Models.Playback;
+using Torrovio.Studio.Debugging.Services.Evaluation;
+using Torrovio.Studio.Shared;
 using Torrovio.Studio.Debugging.Services;
 using Torrovio.Studio.Debugging.Services.Playback;
 using Xunit;
@@ -112,6 +121,45 @@ namespace Torrovio.Tests
             Assert.Single(log.Sessions[1].Steps);
             Assert.False(log.Sessions[1].Completed);
             Assert.Equal(new[] { 0, 1 }, new[] { log.Sessions[1].DataLinkCount, log.Sessions[1].EventLinkCount });
+        }
+
+        [Fact]
+        public void ABreakpointSetOnALinkOfAnOpenAutomationIsSavedAndPausesTheRunThereButNotOnAClosedOne()
+        {
+            var main = new ComponentIdentity("main");
+            var host = new Mock<ConnectableProperties> { CallBase = true };
+            host.Setup(h => h.InstanceType).Returns(typeof(object)); // the designer's type resolution is not here
+            var block = Mock.Of<IConnectionBlock>(b => b.ConnectableHost == host.Object && b.ConnectableUniqueId == new ComponentIdentity("block"));
+            var link = Mock.Of<IAutomationLink>(l => l.FromBlock == block && l.ToBlock == block && l.IsExecutionLink);
+            var designer = Mock.Of<IAutomationDesigner>(d => d.GetLink(3) == link);
+            IComponent automation = Mock.Of<IComponent>(c => c.Site == Mock.Of<ISite>(s => s.GetService(typeof(IAutomationDesigner)) == designer));
+            var components = new Mock<IComponentDictionaryService>();
+            components.Setup(c => c.TryGet(main, out automation)).Returns(true);
+            var persistence = new Mock<IPersistenceService>();
+            var project = Mock.Of<IProjectInformationService>(p => p.ProjectPath == Path.Combine(mFolder, "project.rpaproj"));
+            var loader = new BreakpointLoader(persistence.Object, new SerializerService(), project, new FileService(null), new Mock<ILogger>().Object);
+            var breakpoints = new BreakpointService(loader, components.Object, new Mock<IComponentInfoService>().Object, new Mock<IWorkspaceIndexService>().Object);
+
+            breakpoints.ToggleBreakpoint(main, 3);
+            persistence.Verify(p => p.Save(Path.Combine(mFolder, "project.pBreakpoints"), It.Is<object>(o => ((IEnumerable<BreakpointInfo>)o).Single().LinkPartId == 3)));
+            var closed = Assert.Throws<ApplicationException>(() => breakpoints.AddBreakpoint(new ComponentIdentity("closed"), 1, true));
+            Assert.Equal("Automation with id: closed does not exist", closed.Message);
+
+            var debugger = new PlaybackDebugger(new Mock<IAutomationDebuggerMux>().Object, breakpoints, new Mock<IEvaluationService>().Object,
+                new Mock<IAutomationDesignerResolver>().Object, new Mock<IComponentIndexService>().Object, new Mock<IPlaybackMatchingService>().Object, new Mock<ILogger>().Object);
+            var session = new ExecutionSessionModel { SessionId = "s1" };
+            session.Steps.AddRange(new[] { 1, 2, 3, 4 }.Select(part => new PlaybackStepModel { AutomationId = main, PartId = part }));
+            var stops = new List<DebugLinkEventArgs>();
+            debugger.LinkStopped += (sender, e) => stops.Add(e);
+            debugger.SetSession(session);
+
+            debugger.Start(true);
+            debugger.Resume();
+            Assert.Equal(new[] { 1, 3 }, stops.Select(e => e.LinkPartId));
+            Assert.Null(stops[0].Breakpoint);
+            Assert.Equal(3, stops[1].Breakpoint.LinkPartId);
+            debugger.Resume();
+            Assert.False(debugger.IsAttached);
         }
     }
 }

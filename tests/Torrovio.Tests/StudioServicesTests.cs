@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
 using Moq;
 using Torrovio.Core.Shared;
+using Torrovio.Core.Shared.Models;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
@@ -169,6 +172,42 @@ namespace Torrovio.Tests
             var loader = new WorkspaceLoaderService(container.GetInstance<IPersistenceService>(), directories, new FileMatcher());
             return new WorkspaceService(subscription, new SubscriberService<IWorkspaceSelectionEvents>(), loader, new WorkspaceMonitorService(), container.GetInstance<IFileService>(),
                 directories, messages, Mock.Of<ILogger>(), container);
+        }
+
+        // Plug-in discovery: the Shell setting names an assembly of the application folder, which is loaded and must hold a
+        // public IPluginService entry point; a plug-in that is not there is logged and not loaded, a setting with a folder refused.
+        [Fact]
+        public void PluginDiscovery_AnAssemblyInTheApplicationFolderIsLoadedButNeedsAnEntryPointAndAMissingOneIsNotLoaded()
+        {
+            const string source = "public class Helper { }";
+            string name = "NoPlugin" + Guid.NewGuid().ToString("N");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + ".dll");
+            var emitted = CSharpCompilation.Create(name, new[] { CSharpSyntaxTree.ParseText(source) }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary)).Emit(path);
+            Assert.True(emitted.Success, string.Join("\n", emitted.Diagnostics));
+            PluginDiscoveryService Discovery(string pluginAssembly, ILogger logger)
+            {
+                var shell = new ShellConfigModel { PluginAssembly = pluginAssembly };
+                var configuration = new Mock<IConfigurationService>();
+                configuration.Setup(c => c.Load("Shell", out shell)).Returns(true);
+                return new PluginDiscoveryService(logger, configuration.Object);
+            }
+            try
+            {
+                var noEntry = Assert.Throws<ApplicationException>(() => Discovery(name + ".DLL", Mock.Of<ILogger>()).LoadPlugin(new DIContainer()));
+                Assert.Equal("Plugin does not implement IPluginService entry point service.", noEntry.Message);
+                Assert.Contains(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == name);
+
+                var logger = new Mock<ILogger>();
+                Assert.False(Discovery("NoSuchPlugin.dll", logger.Object).LoadPlugin(new DIContainer()));
+                logger.Verify(l => l.LogError<PluginDiscoveryService>(ShellLoggerConsts.SHELL, It.IsAny<FileNotFoundException>(), "Plugin file is not found: NoSuchPlugin"));
+                var folder = Assert.Throws<ApplicationException>(() => Discovery("plugins/" + name + ".dll", Mock.Of<ILogger>()).LoadPlugin(new DIContainer()));
+                Assert.Equal("'pluginAssembly' setting cannot include file path.", folder.Message);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
