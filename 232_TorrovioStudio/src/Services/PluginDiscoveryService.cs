@@ -178,10 +178,11 @@ namespace Torrovio.Studio.Services
 
 		protected internal virtual IEnumerable<Type> GetExportedTypes()
 		{
-			Assembly torrovioExports = Assembly.Load(PluginDiscoveryService.TORROVIO_EXPORTS_ASSEMBLY);
+			// The exports stand in the one product library, under the exports assembly's name as their namespace.
+			Assembly torrovioExports = typeof(IPluginService).Assembly;
 			// Only public interfaces from the exports assembly are candidates, and non-exportable
 			// ones are filtered out.
-			var exportedInterfaces = torrovioExports.GetExportedTypes().Where(t => t.IsInterface && t.IsPublic);
+			var exportedInterfaces = torrovioExports.GetExportedTypes().Where(t => t.IsInterface && t.IsPublic && t.Namespace == PluginDiscoveryService.TORROVIO_EXPORTS_ASSEMBLY);
 			exportedInterfaces = exportedInterfaces.Where(t =>
 			{
 				ServiceExportAttribute exportedAttribute = t.GetCustomAttribute<ServiceExportAttribute>(false);
