@@ -96,25 +96,28 @@ namespace Torrovio.Tests
             Assert.Throws<ArgumentNullException>(() => loader.GetScopedModel(""));
         }
 
-        // The project's manifest saved in the workspace settings is read back by the message service the automations call;
+        // The project's manifest saved in the workspace settings file is read back by the message service the automations call;
         // a code the manifest does not hold is refused.
         [Fact]
         public void MessageManifestSavedIsReadBackByTheMessageService()
         {
             var serializer = new SerializerService();
-            string saved = null;
-            object setting = null;
-            var settings = new Mock<IWorkspaceSettingsService>();
-            settings.Setup(s => s.SetSettingValue("MessageManifest", It.IsAny<object>())).Callback((string n, object v) => setting = v);
-            settings.Setup(s => s.Save()).Callback(() => saved = serializer.Serialize(setting));
-            settings.Setup(s => s.GetSettingValue("MessageManifest", It.IsAny<MessageManifestModel>()))
-                    .Returns(() => serializer.Deserialize<MessageManifestModel>(saved));
-            MessageManifestLoaderService Loader() => new MessageManifestLoaderService(serializer, settings.Object, new Mock<IProjectContentService>().Object,
-                new Mock<IAssetManager>().Object, new Mock<IStudioScopedAutomationHelper>().Object);
+            var workspace = new Mock<Torrovio.Studio.Workspace.IWorkspaceService>();
+            workspace.Setup(w => w.WorkspaceFile).Returns(Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mm-" + Guid.NewGuid().ToString("N"))).FullName, "P.torrovioProject"));
+            var files = new Torrovio.Shared.System.Services.FileService(new Mock<ILogger>().Object);
+            var changed = new List<string>();
+            MessageManifestLoaderService Loader()
+            {
+                var settings = new Torrovio.Studio.Workspace.WorkspaceSettingsService(workspace.Object, files, serializer);
+                settings.SettingChanged += (s, e) => changed.Add(e.SettingName);
+                return new MessageManifestLoaderService(serializer, settings, new Mock<IProjectContentService>().Object,
+                    new Mock<IAssetManager>().Object, new Mock<IStudioScopedAutomationHelper>().Object);
+            }
             var model = new MessageManifestModel();
             model.MessageDefinitions["E1"] = new MessageDefinition { Code = "E1", IncludeCode = true, Caption = "Error", IconName = "error", Message = "Account {0} missing" };
             model.MessageDefinitions["W2"] = new MessageDefinition { Code = "W2", Caption = "Warning", IconName = "Warning", Message = "Balance low" };
             Loader().Save(model);
+            Assert.Equal(new[] { "MessageManifest" }, changed);
 
             var messages = new Torrovio.Controls.Services.MessageManifestService(
                 new StudioMessageManifestProvider(Loader(), new Mock<IRuntimeService>().Object, new Mock<IAssetManager>().Object),
@@ -151,21 +154,26 @@ namespace Torrovio.Tests
             Assert.Throws<ArgumentException>(() => service.GetOverrideValue(test, url, "Timeout"));
         }
 
-        // The overrides of two environments, saved as the environments file's text, are read back by a fresh service;
-        // an override for an environment that is not there is refused.
+        // The overrides of two environments, saved to the project's environments file, are read back by a fresh service
+        // and by the runtime's active environment service; an override for an environment that is not there is refused.
         [Fact]
         public void EnvironmentOverridesSavedAreReadBack()
         {
             var serializer = new SerializerService();
-            string saved = null;
-            var loader = new Mock<IEnvironmentOverrideLoader>();
-            loader.Setup(l => l.Save(It.IsAny<EnvironmentOverrideModel>())).Callback((EnvironmentOverrideModel m) => saved = serializer.Serialize(m));
-            loader.Setup(l => l.GetModel()).Returns(() => serializer.Deserialize<EnvironmentOverrideModel>(saved));
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "env-" + Guid.NewGuid().ToString("N"))).FullName;
+            var projectFile = Path.Combine(folder, "P.torrovioProject");
+            File.WriteAllText(projectFile, "{}");
+            var info = new Mock<IProjectInformationService>();
+            info.Setup(i => i.ProjectPath).Returns(projectFile);
+            var files = new Torrovio.Shared.System.Services.FileService(new Mock<ILogger>().Object);
+            var content = new ProjectContentService(null, null, info.Object, files, null, null, null);
+            var loader = new EnvironmentOverrideLoader(content, info.Object, serializer, files);
             var conversion = new Mock<ITypeConversionService>();
             conversion.Setup(t => t.Convert<string>(It.IsAny<object>())).Returns((object value) => Convert.ToString(value));
-            EnvironmentOverrideService Service() => new EnvironmentOverrideService(new Mock<IComponentInfoService>().Object, loader.Object,
+            EnvironmentOverrideService Service() => new EnvironmentOverrideService(new Mock<IComponentInfoService>().Object, loader,
                 conversion.Object, new Mock<IWorkspaceIndexService>().Object, new Mock<IGlobalComponentChangeService>().Object,
                 new Mock<IFileSupportService>().Object, new Mock<IActiveEnvironmentService>().Object);
+            Assert.Empty(loader.GetModel().Environments);
             var service = Service();
             service.AddEnvironment("Test");
             service.AddEnvironment("Production");
@@ -184,6 +192,9 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { "Test http://test", "Production http://production" },
                 read.GetEnvironments().Select(e => e.Name + " " + read.GetOverrideValue(e.Id, url, "Url")));
             Assert.Throws<ArgumentException>(() => read.AddOverride(new ComponentIdentity("EnvironmentInformation-9"), url, "Url", "x"));
+            var active = new ActiveEnvironmentService(new Mock<ILogger>().Object, content, serializer);
+            active.SetActiveEnvironment("Production");
+            Assert.Equal("Production", active.GetActiveEnvironmentName());
         }
 
         private static Dictionary<IComponent, IComponent[]> sChildren;
