@@ -10,6 +10,14 @@ namespace Torrovio.Design.Services
         OpenProject = 1,
         RobotManager = 2,
         Designing = 4,
-        All = OpenProject + RobotManager + Designing
+        All = OpenProject + RobotManager + Designing,
+        AnyCapability = 8,
+        Session = 16,
+        LLM = 32,
+        Syntellect = 64,
+        LogicResult = 128,
+        Normal = 256,
+        ProjectOpen = 512,
+        DesignState = 1024
     }
 }

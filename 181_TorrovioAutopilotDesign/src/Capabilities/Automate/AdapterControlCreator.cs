@@ -13,7 +13,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using BaseAutomationStep = Torrovio.Autopilot.Design.ResponseModels.StepModels.BaseAutomationStep;
+using BaseAutomationStep = Torrovio.Design.Models.BaseAutomationStep;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate
 {
