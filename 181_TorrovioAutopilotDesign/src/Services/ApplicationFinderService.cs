@@ -5,6 +5,7 @@ using Torrovio.Design;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using IFileService = Torrovio.Shared.IFileService;
@@ -316,7 +317,7 @@ public class ApplicationFinderService : IApplicationFinderService
             {
                 try
                 {
-                    var fileData = mShortcutService.GetInMemoryShortcut(additionalFile);
+                    var fileData = mShortcutService.GetInMemoryShortcut(additionalFile, Path.GetDirectoryName(additionalFile));
                     mShortcutCache[Path.GetFileName(additionalFile)] = fileData;
                 }
                 catch (Exception ex)
@@ -372,7 +373,7 @@ public class ApplicationFinderService : IApplicationFinderService
 
                 try
                 {
-                    var appPathData = mShortcutService.GetInMemoryShortcut(path);
+                    var appPathData = mShortcutService.GetInMemoryShortcut(path, Path.GetDirectoryName(path));
                     mShortcutCache[subKeyName] = appPathData;
                 }
                 catch (Exception ex)

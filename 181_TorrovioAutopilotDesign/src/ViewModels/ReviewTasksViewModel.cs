@@ -14,6 +14,7 @@ using Torrovio.Autopilot.Design.Capabilities.Automate;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.Autopilot.Design.Services;
+using Torrovio.Autopilot.Design.UI.TasksHubUI;
 using Torrovio.Core;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Shared;
