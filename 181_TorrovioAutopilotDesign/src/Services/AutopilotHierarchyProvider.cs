@@ -63,7 +63,7 @@ public class AutopilotHierarchyProvider(
             logger.LogDebug<AutopilotHierarchyProvider>(StudioLoggerConsts.AUTOPILOT, $"Hierarchy path: Connector for component '{componentName}' ({componentId}).");
             this.PopulateExcelHierarchy(result, componentId);
         }
-        else if (componentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.ADAPTER))
+        else if (componentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter))
         {
             logger.LogDebug<AutopilotHierarchyProvider>(StudioLoggerConsts.AUTOPILOT, $"Hierarchy path: Adapter for component '{componentName}' ({componentId}).");
             this.PopulateAdapterHierarchy(result, componentId, componentName, testExecutionStopTime);

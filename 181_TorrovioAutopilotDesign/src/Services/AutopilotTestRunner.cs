@@ -144,7 +144,7 @@ public class AutopilotTestRunner : IAutopilotTestRunner, IDisposable
 
         // Test immediately when no controls
         object[]? managedParamsValues = mUserInputs[0] as object[];
-        if (managedParamsValues is { Length: 0 } && mAutopilotConfigurationService.ConfirmationVerbosity < ConfirmationVerbosity.Level5)
+        if (managedParamsValues is { Length: 0 } && mAutopilotConfigurationService.ConfirmationVerbosity < ConfirmationVerbosity.Medium)
         {
             ExecuteTest(automationId.ToString(), mUserInputs[1] as object[], true);
             return;
@@ -188,7 +188,7 @@ public class AutopilotTestRunner : IAutopilotTestRunner, IDisposable
         // notifies. Accounting for Exam tests, message control shows (RDC-37621), automation completes (SE-22731), and the runtime service notifies. Ideally,
         // the runtime service would always notify after the automation completes and the message control is shown. So arbitrary checks like ThrewException are
         // removed to differentiate if a test completed or is cancelled (RDC-37618).
-        mTestStatus = e.AutomationResult.ThrewException ? TestDialogResultStatus.CompletedWithErrors : TestDialogResultStatus.Completed;
+        mTestStatus = e.AutomationResult.ThrewException ? TestDialogResultStatus.Failed : TestDialogResultStatus.Success;
         mTestCompletionEventArgs = e;
 
         // Don't show a control if the runtime service handles the UI (e.g. Message Control)
