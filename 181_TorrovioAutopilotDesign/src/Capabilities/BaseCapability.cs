@@ -85,7 +85,7 @@ namespace Torrovio.Autopilot.Design.Capabilities
             }
 
             // Confidence is at least medium
-            if (firstMatch.Confidence < ConfidenceLevel.Medium)
+            if (firstMatch.Confidence < FuzzyMatchConfidence.Medium)
             {
                 return fuzzyMatches;
             }
