@@ -2,8 +2,6 @@ using System;
 using RaltaRix.Adapters.AWD.Targets;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.RemoteAgent;
-using RaltaRix.RemoteAgent.API;
 using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Adapters.AWD
@@ -13,7 +11,7 @@ namespace RaltaRix.Adapters.AWD
     /// </summary>
     /// <DocLink file="Adapter_SDK.htm" path="TargetFactories/TargetFactory[@name='AWD Factory']/*" />
 
-    [TargetFactory("AWD Factory", "awdcont.dll", TextMatchMode.CaseSensitive, new string[] { AWD_TRANSLATOR_32 })]
+    [TargetFactory("AWD Factory", "awdcont.dll", TextMatchMode.Simple, new string[] { AWD_TRANSLATOR_32 })]
     public class AWDTargetFactory : BaseVirtualTargetFactory
     {
         protected const string AWD_TRANSLATOR = "RaltaRix.Translators.AWD.dll";

@@ -6,13 +6,9 @@ using System.Collections.Generic;
 
 using RaltaRix.Adapters;
 using RaltaRix.TypeManagement;
-using RaltaRix.Adapters.Logical;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Diagnostics;
-using RaltaRix.Configuration.Context;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Recognition;
-using RaltaRix.Adapters.Recognition;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;
@@ -30,7 +26,7 @@ namespace RaltaRix.Adapters.ActBar2
         #region - Class interface fields  -
 
 		protected ITarget mParent = null;
-		protected ObjectUri mObjectId = null; 
+		protected ObjectUri mObjectId = default(ObjectUri); 
 
 		#endregion - Class interface fields  -
 

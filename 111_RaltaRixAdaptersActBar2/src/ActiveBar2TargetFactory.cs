@@ -44,7 +44,7 @@ namespace RaltaRix.Adapters.ActBar2
 			ActBar2Target virtualTarget = (ActBar2Target) TargetContainer.CreateTarget(typeof(ActBar2Target));
 
 			// in virtual\VirtualControlContainer - Initializes the target with the virtual object container
-			virtualTarget.Initialize( objWindow.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.CaptureAll);
+			virtualTarget.Initialize( objWindow.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 
 			virtualTarget.InitializeVirtual();
 

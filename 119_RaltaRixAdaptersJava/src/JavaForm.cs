@@ -5,8 +5,6 @@ using System;
 using System.ComponentModel;
 using Torrovio.Remoting;
 using RaltaRix.Utils;
-using RaltaRix.Internal;
-using Torrovio.Security.Cryptography;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Targets;
 

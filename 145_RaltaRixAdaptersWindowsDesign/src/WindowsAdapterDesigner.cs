@@ -120,7 +120,7 @@ namespace RaltaRix.Adapters.Windows.Design
 				if (nBufferSize > 0)
 				{
 					targetPath = sb.ToString();
-					startMethod = WindowsProcessStartMethod.TargetPath;
+					startMethod = WindowsProcessStartMethod.Start; // this version starts the document and follows the program it launches, targetPath
 					arguments = null;
 					workingDir = null;
 				}

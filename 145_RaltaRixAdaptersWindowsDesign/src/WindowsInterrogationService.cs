@@ -28,7 +28,7 @@ namespace RaltaRix.Adapters.Windows.Design
 
 		public override bool StartInterrogation(bool showForm, bool showErrors)
 		{
-			if (this.mAdapter.Path.IsEmpty)
+			if (string.IsNullOrEmpty(this.mAdapter.Path))
 			{
 				if (showErrors)
 					((IUIService)this.UIService).ShowError("The path property must be set in order to start interrogation.");
@@ -39,7 +39,7 @@ namespace RaltaRix.Adapters.Windows.Design
 			/* Because the UseShellExecute property must be true in order to start processes without the .exe extension, we can't start a process in suspended mode .
 			 * If the application we are interrogating uses its own unconventional startup mode, the user will have to provide the executable name
 			 * in the Path property. */
-			if (this.mAdapter.StartMethod != WindowsProcessStartMethod.Desktop)
+			if (this.mAdapter.StartMethod != WindowsProcessStartMethod.MonitorAll) // this version's start method that starts no program
 			{
 				int nBufferSize = 1024;
 				StringBuilder sb = new StringBuilder((string)this.mAdapter.Path, nBufferSize);

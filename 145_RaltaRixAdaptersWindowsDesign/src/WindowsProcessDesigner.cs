@@ -16,6 +16,7 @@ using RaltaRix.Utils.Extensions;
 using System.Diagnostics;
 using System.IO;
 using System.Globalization;
+using Application = RaltaRix.Adapters.Windows.WindowsProcess; // the process target this designer serves
 
 namespace RaltaRix.Adapters.Windows.Design
 {
@@ -41,6 +42,14 @@ namespace RaltaRix.Adapters.Windows.Design
 		protected IWindowsProcess Process
 		{
 			get { return this.mProcess; }
+		}
+
+		/// <summary>
+		/// Gets the type resolution service of the designer host, which the target factory types are resolved by.
+		/// </summary>
+		protected RaltaRix.TypeManagement.IExtendedTypeResolutionService ExtendedTypeResolutionService
+		{
+			get { return (RaltaRix.TypeManagement.IExtendedTypeResolutionService)this.GetService(typeof(RaltaRix.TypeManagement.IExtendedTypeResolutionService)); }
 		}
 
 		/// <summary>

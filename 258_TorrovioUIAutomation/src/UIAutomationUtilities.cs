@@ -88,7 +88,7 @@ namespace Torrovio.UIAutomation
         /// Gets a string description of the specified element
         /// </summary>
         /// <param name="element">Element to get description of</param>
-        public static string GetElementDescription(IUIAutomationElement element)
+        public static string GetElementDescription(this IUIAutomationElement element)
         {
             string description = string.Empty;
 
@@ -123,7 +123,7 @@ namespace Torrovio.UIAutomation
             return description;
         }
 
-        public static string RuntimeIdToString(Array runtimeId)
+        public static string RuntimeIdToString(this Array runtimeId)
         {
             if (runtimeId == null)
             {
@@ -204,7 +204,7 @@ namespace Torrovio.UIAutomation
         /// </summary>
         /// <param name="childElement">Child control to get top level handle for</param>
         /// <returns></returns>
-        public static IntPtr GetToplevelWindowHwnd(IUIAutomationElement childElement)
+        public static IntPtr GetToplevelWindowHwnd(this IUIAutomationElement childElement)
         {
             IntPtr hwndTopLevelWindow = IntPtr.Zero;
             IntPtr hwndDesktop = User.GetDesktopWindow();
@@ -373,7 +373,7 @@ namespace Torrovio.UIAutomation
         /// element does not support the concept of toggle state.
         /// </summary>
         /// <param name="element">Element to retrieve toggle state for</param>
-        public static ToggleState GetToggleState(IUIAutomationElement element)
+        public static ToggleState GetToggleState(this IUIAutomationElement element)
         {
             if (element != null)
             {
@@ -425,7 +425,7 @@ namespace Torrovio.UIAutomation
         /// </summary>
         /// <param name="element">Element to check</param>
         /// <returns></returns>
-        public static bool ElementExists(IUIAutomationElement element)
+        public static bool ElementExists(this IUIAutomationElement element)
         {
             // Assume that element does exist
             bool elementExists = true;

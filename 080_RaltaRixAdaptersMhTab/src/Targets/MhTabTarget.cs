@@ -13,7 +13,6 @@ using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Messages;
 using Torrovio.Remoting;
 
 using MyTargetType = RaltaRix.Adapters.MhTab.Targets.MhTabTarget;
@@ -111,6 +110,24 @@ namespace RaltaRix.Adapters.MhTab.Targets
 			return false;
 		}
 		#endregion
+
+		// Selects the tab in the broker and waits, up to timeout milliseconds, for the broker to signal the change done.
+		public void SetSelectedIndex(int tabIndex, int timeout)
+		{
+			EventWaitHandle ewh;
+			string eventName = Guid.NewGuid().ToString();
+			if (!GetEventWaitHandle(eventName, out ewh))
+				throw new Torrovio.Exceptions.BaseApplicationException("Unable to create event for synchronous SetSelectedIndex.");
+			try
+			{
+				RaltaRixIPCProxy.CreateProxy<IVirtualSynchronousTabStrip>(mUri, mContainerHelper.InvokeManager, true, false).SetSelectedIndex(ref mObjectId, tabIndex, eventName);
+				ewh.WaitOne(timeout, false);
+			}
+			finally
+			{
+				ewh.Close();
+			}
+		}
 
 		#region IpcWaitHandle Acl Support
 

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using RaltaRix.Adapters.Virtual;
-using RaltaRix.RemoteAgent.API;
 
 namespace RaltaRix.Adapters.AWD.Targets
 {

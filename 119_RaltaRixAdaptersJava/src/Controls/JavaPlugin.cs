@@ -2,17 +2,13 @@ using System;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Adapters.Windows;
 using System.ComponentModel;
-using RaltaRix.Internal;
 using System.Drawing;
 using System.Drawing.Design;
-using RaltaRix.Adapters.Reference;
-using RaltaRix.Adapters.Targets.Interfaces;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Design.Editors;
 using Torrovio.Remoting;
 using Torrovio.Remoting.Interfaces;
 using Torrovio.Remoting.Client;
-using Torrovio.Security.Cryptography;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Diagnostics;
 

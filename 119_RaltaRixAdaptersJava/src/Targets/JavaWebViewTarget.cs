@@ -10,11 +10,8 @@ using RaltaRix.Adapters.Java.Interfaces;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
-using RaltaRix.Adapters.Targets.Interfaces;
 
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Internal.IWindows;
-using Torrovio.Security.Cryptography;
 
 namespace RaltaRix.Adapters.Java.Targets
 {

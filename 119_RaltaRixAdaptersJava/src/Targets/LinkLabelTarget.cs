@@ -6,27 +6,18 @@ using RaltaRix.Adapters.Virtual;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using RaltaRix.Internal;
-using RaltaRix.Internal.IWindows;
-using RaltaRix.Internal.TargetInterfaces;
 using System.Drawing.Design;
-using RaltaRix.Utils.Reflection;
-using RaltaRix.Internal.TransformInterfaces;
 using RaltaRix.Design;
 using RaltaRix.Interop;
 
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Interop.External;
 using RaltaRix.Interop.External.Windows;
-using RaltaRix.Adapters.Reference;
-using RaltaRix.Adapters.Transforms.Common;
 
 using Torrovio.Interop;
-using Torrovio.Windows.Forms;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 
 
-using Torrovio.Security.Cryptography;
 using System.Collections.Generic;
 using RaltaRix.Adapters.Java.Interfaces;
 using Label = System.Windows.Forms.Label;

@@ -5,15 +5,9 @@ using RaltaRix.Adapters.Windows.Targets;
 using System.ComponentModel;
 using Torrovio.Remoting;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Windows.TargetInterfaces;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Virtual.Interfaces;
-using RaltaRix.Internal;
 using System.Drawing.Design;
-using RaltaRix.Adapters.Targets.Interfaces.CoreTargets;
-using RaltaRix.Adapters.Reference;
-using RaltaRix.Adapters.Targets.Interfaces;
-using RaltaRix.Internal.IWindows;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 
 namespace RaltaRix.Adapters.Java.Targets

@@ -6,7 +6,6 @@ using RaltaRix.Diagnostics;
 using System.ComponentModel;
 using System.Linq;
 using Torrovio.UIAutomation.DialogMonitoring;
-using Torrovio.UIAutomation.MicrosoftAutomationClientNative;
 using Torrovio.Remoting;
 using System;
 using System.Collections.Generic;

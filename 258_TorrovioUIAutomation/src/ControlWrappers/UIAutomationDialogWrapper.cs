@@ -1,5 +1,4 @@
 using System;
-using Torrovio.UIAutomation.MicrosoftAutomationClientNative;
 using Torrovio.UIAutomation.DialogMonitoring;
 using Torrovio.Remoting;
 using RaltaRix.Adapters.Windows;
@@ -24,7 +23,7 @@ namespace Torrovio.UIAutomation.ControlWrappers
          var hwnd = UIAutomationUtilities.GetElementNativeHandle(NativeElement);
          if (hwnd != IntPtr.Zero)
          {
-            RaltaRix.Adapters.Windows.WindowHelper.SetForegroundWindow(hwnd);
+            global::RaltaRix.Adapters.Windows.WindowHelper.SetForegroundWindow(hwnd);
          }
       }
       public override string GetId(ref ObjectUri o)

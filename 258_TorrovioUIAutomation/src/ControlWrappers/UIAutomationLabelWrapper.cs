@@ -2,7 +2,6 @@ using UIAutomationClient;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;
 using Torrovio.UIAutomation.DialogMonitoring;
-using Torrovio.UIAutomation.MicrosoftAutomationClientNative;
 using RaltaRix.Adapters.Windows;
 
 namespace Torrovio.UIAutomation.ControlWrappers

@@ -4,7 +4,6 @@ using RaltaRix.Virtual.Interfaces;
 using Torrovio.Exceptions;
 using Torrovio.Remoting;
 using Torrovio.UIAutomation.DialogMonitoring;
-using Torrovio.UIAutomation.MicrosoftAutomationClientNative;
 using RaltaRix.Adapters.Windows;
 
 namespace Torrovio.UIAutomation.ControlWrappers

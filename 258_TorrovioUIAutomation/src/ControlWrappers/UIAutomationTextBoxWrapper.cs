@@ -1,6 +1,5 @@
 using System;
 using Torrovio.UIAutomation.DialogMonitoring;
-using Torrovio.UIAutomation.MicrosoftAutomationClientNative;
 using RaltaRix.Adapters.Windows;
 using Torrovio.Remoting;
 using RaltaRix.Virtual.Interfaces;

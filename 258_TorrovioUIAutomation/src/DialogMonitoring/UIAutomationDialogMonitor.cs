@@ -10,6 +10,7 @@ using RaltaRix.Adapters;
 using Torrovio.UIAutomation.EventHandlers;
 using RaltaRix.Adapters.Windows;
 using WindowEventHandler = Torrovio.UIAutomation.EventHandlers.WindowEventHandler;
+using WindowEventArgs = Torrovio.UIAutomation.EventHandlers.WindowEventArgs;
 
 namespace Torrovio.UIAutomation.DialogMonitoring
 {

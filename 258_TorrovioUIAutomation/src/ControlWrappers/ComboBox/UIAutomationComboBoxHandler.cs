@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters.Windows;
-using Common = Torrovio.UIAutomation;
 using UIA = UIAutomationClient;
-using Torrovio.UIAutomation.UIAControl;
 
 namespace Torrovio.UIAutomation.ControlWrappers.ComboBox
 {
+    using Common = Torrovio.UIAutomation; // inside the namespace, so that Common is not Torrovio.Common
     internal class UIAutomationComboBoxHandler
     {
         #region Nested Handler Classes

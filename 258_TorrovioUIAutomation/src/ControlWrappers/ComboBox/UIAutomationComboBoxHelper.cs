@@ -3,15 +3,14 @@ using System.Linq;
 using System.Threading;
 using RaltaRix.Adapters.Windows;
 using UIA = UIAutomationClient;
-using Common = Torrovio.UIAutomation;
 using Torrovio.UIAutomation.EventHandlers;
 using Torrovio.UIAutomation.DialogMonitoring;
-using Torrovio.UIAutomation.UIAControl;
 using RaltaRix.Diagnostics;
 using Torrovio.UIAutomation.ControlWrappers;
 
 namespace Torrovio.UIAutomation.ControlWrappers.ComboBox
 {
+    using Common = Torrovio.UIAutomation; // inside the namespace, so that Common is not Torrovio.Common
     internal static class UIAutomationComboBoxHelper
     {
         #region Constants

@@ -4,8 +4,6 @@ using RaltaRix.Adapters.Windows;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;
 using Torrovio.UIAutomation.DialogMonitoring;
-using Torrovio.UIAutomation.UIAControl;
-using Common = Torrovio.UIAutomation;
 using UIA = UIAutomationClient;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters;
@@ -13,6 +11,7 @@ using System.Threading;
 
 namespace Torrovio.UIAutomation.ControlWrappers.ComboBox
 {
+    using Common = Torrovio.UIAutomation; // inside the namespace, so that Common is not Torrovio.Common
     internal class UIAutomationComboBoxWrapper : UIAutomationControlWrapper, IVirtualComboBox, IComboBoxDynamicData
     {
         #region Constants
