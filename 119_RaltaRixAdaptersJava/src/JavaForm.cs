@@ -23,7 +23,7 @@ namespace RaltaRix.Adapters.Java
         {
             base.OnTargetCreated(target);
 
-            this.Process.ResetIdle(IdleChange.InputIdle);
+            this.Process.ResetIdle(IdleChange.HierarchyChanged); // a target was created in the form
         }
 
         protected override void OnGotFocus(System.EventArgs args)

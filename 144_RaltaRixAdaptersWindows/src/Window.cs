@@ -79,8 +79,8 @@ namespace RaltaRix.Adapters.Windows
 		private static readonly object RightClickEvent = new object();
 		private static readonly object RightClickingEvent = new object();
 		private static readonly object EnabledChangedEvent = new object();
-		private static readonly object GotFocusEvent = new object();
-		private static readonly object LostFocusEvent = new object();
+		protected static readonly object GotFocusEvent = new object();
+		protected static readonly object LostFocusEvent = new object();
 		private static readonly object KeyDownEvent = new object();
 		private static readonly object KeyUpEvent = new object();
 		private static readonly object KeyPressEvent = new object();

@@ -42,7 +42,7 @@ namespace RaltaRix.Adapters.Java.Targets
 		{
 			get
 			{
-				return mScrollableControl.GetScrollMaximum(ref mObjectId,ScrollOrientation.ScrollOrientationVertical);
+				return mScrollableControl.GetScrollMaximum(ref mObjectId,ScrollOrientation.Vertical);
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace RaltaRix.Adapters.Java.Targets
 		{
 			get
 			{
-				return mScrollableControl.GetScrollMinimum(ref mObjectId,ScrollOrientation.ScrollOrientationVertical);
+				return mScrollableControl.GetScrollMinimum(ref mObjectId,ScrollOrientation.Vertical);
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace RaltaRix.Adapters.Java.Targets
 		{
 			get
 			{
-				return mScrollableControl.GetScrollMaximum(ref mObjectId,ScrollOrientation.ScrollOrientationHorizontal);
+				return mScrollableControl.GetScrollMaximum(ref mObjectId,ScrollOrientation.Horizontal);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace RaltaRix.Adapters.Java.Targets
 		{
 			get
 			{
-				return mScrollableControl.GetScrollMinimum(ref mObjectId,ScrollOrientation.ScrollOrientationHorizontal);
+				return mScrollableControl.GetScrollMinimum(ref mObjectId,ScrollOrientation.Horizontal);
 			}
 		}
 
@@ -74,11 +74,11 @@ namespace RaltaRix.Adapters.Java.Targets
 		{
 			get
 			{
-				return mScrollableControl.GetScrollPosition(ref mObjectId,ScrollOrientation.ScrollOrientationVertical);
+				return mScrollableControl.GetScrollPosition(ref mObjectId,ScrollOrientation.Vertical);
 			}
 			set
 			{
-				mScrollableControl.SetScrollPosition(ref mObjectId,ScrollOrientation.ScrollOrientationVertical,value);
+				mScrollableControl.SetScrollPosition(ref mObjectId,ScrollOrientation.Vertical,value);
 			}
 		}
 
@@ -86,11 +86,11 @@ namespace RaltaRix.Adapters.Java.Targets
 		{
 			get
 			{
-				return mScrollableControl.GetScrollPosition(ref mObjectId,ScrollOrientation.ScrollOrientationHorizontal);
+				return mScrollableControl.GetScrollPosition(ref mObjectId,ScrollOrientation.Horizontal);
 			}
 			set
 			{
-				mScrollableControl.SetScrollPosition(ref mObjectId,ScrollOrientation.ScrollOrientationHorizontal,value);
+				mScrollableControl.SetScrollPosition(ref mObjectId,ScrollOrientation.Horizontal,value);
 			}
 		}
 

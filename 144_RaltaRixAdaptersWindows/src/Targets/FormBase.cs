@@ -21,10 +21,36 @@ namespace RaltaRix.Adapters.Windows.Targets
 		private static readonly object DeactivatedEvent = new object();
 		private static readonly object GotForegroundEvent = new object();
 		private static readonly object LostForegroundEvent = new object();
-		private static readonly object FormLostFocusEvent = new object();
+		protected static readonly object FormLostFocusEvent = new object();
 		private static readonly object MenuReloadedEvent = new object();
 
 		private Menu mMenu;
+
+		/// <summary>How long the form had the focus when it last lost it.</summary>
+		protected long mDuration;
+		/// <summary>Whether the loss of focus since the form last got it was already told (FireFormLostFocus).</summary>
+		protected bool mResetDuration;
+
+		/// <summary>
+		/// The tick count at which the form last got the focus.
+		/// </summary>
+		protected long GotFocusTime { get; set; }
+
+		protected override void OnGotFocus(EventArgs args)
+		{
+			GotFocusTime = Environment.TickCount;
+			mResetDuration = false;
+			base.OnGotFocus(args);
+		}
+
+		/// <summary>
+		/// Raises FormLostFocus with how long the form had the focus since it last got it.
+		/// </summary>
+		protected virtual void FireFormLostFocus()
+		{
+			mDuration = Environment.TickCount - GotFocusTime;
+			FireEvent(FormLostFocusEvent, new FormLostFocusEventArgs(mDuration, Text, Control != null ? Control.Name : null));
+		}
 
 		public bool IsMinimized
 		{
