@@ -14,8 +14,8 @@ namespace RaltaRix.Adapters.PowerBuilder
 	[
 		System.Drawing.ToolboxBitmap(typeof(System.Windows.Forms.Panel)),
 		Designer("RaltaRix.Adapters.PowerBuilder.Design.PowerBuilderDataGridChildDesigner, RaltaRix.Adapters.PowerBuilder.Design", "RaltaRix.Adapters.Design.ITargetDesigner, RaltaRix.Adapters.Design"),
-		TargetDescription(TargetDescriptionFormat.Key	, "Parent", "Parent"),
-		TargetDescription(TargetDescriptionFormat.Value	, "Name", "Name")
+		TargetDescription(0, "Parent", "Parent"),
+		TargetDescription(1, "Name", "Name")
 	]
 
 	public class DataGridChildTarget : RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl, IDataGridChildTarget

@@ -13,6 +13,7 @@ namespace RaltaRix.Adapters.PowerBuilder
     using RaltaRix.DotNetControls;
     using Diagnostics;
     using RaltaRix.Virtual.Interfaces;
+    using DataGridCell = RaltaRix.DotNetControls.DataGridCell;
     using Virtual;
     using Torrovio.Remoting;
     using PowerBuilder.Interfaces;
@@ -79,7 +80,7 @@ namespace RaltaRix.Adapters.PowerBuilder
             set { mTranslatorData = value; }
         }
       
-        public override string TypeString
+        public string TypeString
         {
             get
             {
@@ -112,7 +113,7 @@ namespace RaltaRix.Adapters.PowerBuilder
             return base.GetTargets(control);
         }
 
-        public override void Initialize(IntPtr hwnd, IVirtualBroker broker, WindowsMessageInvokeManagementService brokerInvokeManager, GenericEventsSupport childControlGenericEventsSupport = GenericEventsSupport.UseVirtualGenericEvents)
+        public override void Initialize(IntPtr hwnd, IVirtualBroker broker, WindowsMessageInvokeManagementService brokerInvokeManager, GenericEventsSupport childControlGenericEventsSupport = GenericEventsSupport.Virtual)
         {             
             base.Initialize(hwnd, broker, brokerInvokeManager, childControlGenericEventsSupport);
             mObjectId = new ObjectUri(mUri.ObjectId);

@@ -14,7 +14,7 @@ namespace RaltaRix.Adapters.PowerBuilder
 	/// <summary>
 	/// <see cref="RaltaRix.Adapters.Targets.ITargetFactory">ITargetFactory</see> that is implemented for Powerbuilder virtual controls
 	/// </summary>
-	[TargetFactoryAttribute("PowerBuilder Factory", "PBVM(|60|70|80|90|100|105|110|115|120|125|126|170|190)\\.dll", TextMatchMode.WildcardOrdinalIgnoreCase, new string[] {"RaltaRix.Translators.PowerBuilder.x32.dll", "RaltaRix.Translators.PowerBuilder.x64.dll"})]
+	[TargetFactoryAttribute("PowerBuilder Factory", "PBVM(|60|70|80|90|100|105|110|115|120|125|126|170|190)\\.dll", TextMatchMode.Regex, new string[] {"RaltaRix.Translators.PowerBuilder.x32.dll", "RaltaRix.Translators.PowerBuilder.x64.dll"})]
 	public class PowerBuilderFactory : BaseVirtualTargetFactory
 	{
 		private const string POWERBUILDER_TRANSLATOR = "RaltaRix.Translators.PowerBuilder.dll";
@@ -47,7 +47,7 @@ namespace RaltaRix.Adapters.PowerBuilder
 			{
 				IWindow window = (IWindow)defaultTarget;
 
-				if (window.WindowType != WindowType.Standard && window.WindowType != WindowType.MDIClient)
+				if (window.WindowType != WindowType.Child && window.WindowType != WindowType.MdiChild)
 					return null;
 
 				string virtualWindowType = GetVirtualWindowTypeName(defaultTarget as IWindow);
@@ -67,11 +67,11 @@ namespace RaltaRix.Adapters.PowerBuilder
 					if(target is IBrokerTarget) 
 					{ 
 						IBrokerTarget broker = (IBrokerTarget)target;
-						broker.Version = WindowsModule.FileVersion;
+						broker.Version = (Target as IWindowsModule)?.FileVersion;
 						broker.Factory = this;
 					}
 
-					(target as Adapters.Virtual.VirtualControlContainer).Initialize(window.Handle, VirtualBroker, InvokeManager, Targets.GenericEventsSupport.WindowMessage);
+					(target as Adapters.Virtual.VirtualControlContainer).Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Direct);
 				}
 			}
 

@@ -16,7 +16,7 @@ namespace RaltaRix.Adapters.PowerBuilder
 
         protected ObjectUri mObjectId;
 
-        public override void Initialize(IntPtr hwnd, IVirtualBroker broker, WindowsMessageInvokeManagementService brokerInvokeManager, GenericEventsSupport childControlGenericEventsSupport = GenericEventsSupport.OnDemand)
+        public override void Initialize(IntPtr hwnd, IVirtualBroker broker, WindowsMessageInvokeManagementService brokerInvokeManager, GenericEventsSupport childControlGenericEventsSupport = GenericEventsSupport.Standard)
         {
             base.Initialize(hwnd, broker, brokerInvokeManager, childControlGenericEventsSupport);
 
@@ -28,7 +28,7 @@ namespace RaltaRix.Adapters.PowerBuilder
                 throw new Exception("Virtual tab control interface not implemented by broker");
         }
 
-        public override string TypeString
+        public string TypeString
         {
             get
             {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
 
-using RaltaRix.Targets;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Controls;
 

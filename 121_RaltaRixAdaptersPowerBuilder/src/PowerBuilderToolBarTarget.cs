@@ -18,13 +18,13 @@ namespace RaltaRix.Adapters.PowerBuilder
 
         private IVirtualToolBar mVirtualToolBar;
 
-        public override void Initialize(IntPtr hwnd, IVirtualBroker broker, WindowsMessageInvokeManagementService brokerInvokeManager, GenericEventsSupport childControlGenericEventsSupport = GenericEventsSupport.OnDemand)
+        public override void Initialize(IntPtr hwnd, IVirtualBroker broker, WindowsMessageInvokeManagementService brokerInvokeManager, GenericEventsSupport childControlGenericEventsSupport = GenericEventsSupport.Standard)
         {
             base.Initialize(hwnd, broker, brokerInvokeManager, childControlGenericEventsSupport);
 
             mObjectId = new ObjectUri(mUri.ObjectId);
 
-            mVirtualToolBar = RaltaRixIPCProxy.CreateProxy<IVirtualToolBar>(mUri, mContainerHelper.InvokeManager, true, mChildControlGenericEventsSupport == GenericEventsSupport.OnCreation);
+            mVirtualToolBar = RaltaRixIPCProxy.CreateProxy<IVirtualToolBar>(mUri, mContainerHelper.InvokeManager, true, mChildControlGenericEventsSupport == GenericEventsSupport.None);
 
             if (mVirtualToolBar == null)
                 throw new Exception("IVirtualToolBar interface not implemented by broker");
@@ -60,7 +60,7 @@ namespace RaltaRix.Adapters.PowerBuilder
             mVirtualToolBar.ShowDropDownMenu(ref mObjectId, buttonText);
         }
 
-        public override string TypeString
+        public string TypeString
         {
             get
             {

@@ -127,7 +127,7 @@ namespace RaltaRix.Adapters.PowerBuilder
 		[MemberVisibility(MemberVisibilityLevel.Family)]
 		protected virtual ToolBarDropDownItemTarget VerifyDropDownItemTarget()
 		{
-			return (this as ControlBase).VerifyTarget() as ToolBarDropDownItemTarget;
+			return this.VerifyTarget() as ToolBarDropDownItemTarget;
 		}
 	}
 

@@ -6,7 +6,6 @@ using RaltaRix.Adapters.Design;
 using Torrovio.Exceptions;
 using System.ComponentModel.Design;
 using RaltaRix.Adapters.PowerBuilder.MatchRules;
-using RaltaRix.Adapters.PowerBuilder.VirtualMatchRules;
 using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Adapters.Virtual.VirtualMatchRules;
 using RaltaRix.Adapters.Virtual.VirtualTargets;

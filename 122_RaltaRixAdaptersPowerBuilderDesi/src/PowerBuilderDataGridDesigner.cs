@@ -5,12 +5,9 @@ using RaltaRix.Adapters.Windows.Design;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Windows;
-using Torrovio.Windows;
 using Torrovio.Exceptions;
 using RaltaRix.Adapters.PowerBuilder.Controls;
 using RaltaRix.Adapters.PowerBuilder.MatchRules;
-using Torrovio.RaltaRix.Objects;
-using Torrovio.RaltaRix.Interoperability;
 using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 

@@ -5,7 +5,6 @@ using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.PowerBuilder.MatchRules;
 using RaltaRix.Adapters.Windows.Design;
-using Torrovio.Drawing;
 
 namespace RaltaRix.Adapters.PowerBuilder.Design
 {

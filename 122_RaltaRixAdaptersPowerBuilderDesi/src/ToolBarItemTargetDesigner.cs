@@ -6,7 +6,6 @@ using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.PowerBuilder.MatchRules;
 using RaltaRix.Adapters.Windows.Design;
-using Torrovio.Drawing;
 using Torrovio.Exceptions;
 using RaltaRix.Adapters.Virtual.Design;
 

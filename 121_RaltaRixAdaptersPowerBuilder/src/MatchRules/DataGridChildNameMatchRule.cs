@@ -5,7 +5,7 @@ using RaltaRix.Diagnostics;
 namespace RaltaRix.Adapters.PowerBuilder.MatchRules
 {
 	[Description("DataGrid Child Name Match Rule")]
-	[MatchRule(typeof(DataGridChildTarget), categoryTypeAllow: MatchRuleAllow.SelfManaged)]
+	[MatchRule(typeof(DataGridChildTarget), otherMatchRuleAllow: MatchRuleAllow.SelfManaged)]
 	[DesignerCategory("Code"), ToolboxItem(false)]
 	public class DataGridChildNameMatchRule:MatchRule
 	{

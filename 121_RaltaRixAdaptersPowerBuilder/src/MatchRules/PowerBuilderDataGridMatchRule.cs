@@ -6,7 +6,7 @@ using System.ComponentModel;
 namespace RaltaRix.Adapters.PowerBuilder.MatchRules
 {
 	[Description("Visual Basic Control Name Match Rule")]
-	[MatchRule(typeof(IProvideVBControlName), categoryTypeAllow: MatchRuleAllow.SelfManaged)]
+	[MatchRule(typeof(IProvideVBControlName), otherMatchRuleAllow: MatchRuleAllow.SelfManaged)]
 	[DesignerCategory("Code"), ToolboxItem(false)]
 	public class PowerBuilderDataGridMatchRule : MatchRule
 	{

@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace RaltaRix.Adapters.PowerBuilder.MatchRules
 {
     [Description("PowerBuilder ToolBar Item Menu ID Match Rule")]
-    [MatchRule(typeof(ToolBarItemTarget), categoryTypeAllow: MatchRuleAllow.SelfManaged)]
+    [MatchRule(typeof(ToolBarItemTarget), otherMatchRuleAllow: MatchRuleAllow.SelfManaged)]
     [DesignerCategory("Code"), ToolboxItem(false)]
     public class PowerBuilderToolBarItemMenuIdMatchRule : MatchRule
     {
