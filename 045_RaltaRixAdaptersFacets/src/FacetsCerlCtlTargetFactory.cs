@@ -3,7 +3,6 @@ using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Targets.Collections;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Facets;
 using RaltaRix.Diagnostics;
@@ -11,7 +10,7 @@ using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Adapters.Facets
 {
-	[TargetFactory("Facets CerlCtl Factory", @"^cerlctl.*", TextMatchMode.RegularExpression, new string[] { "RaltaRix.Translators.Facets.CerlCtl.x32.dll" })]
+	[TargetFactory("Facets CerlCtl Factory", @"^cerlctl.*", TextMatchMode.Regex, new string[] { "RaltaRix.Translators.Facets.CerlCtl.x32.dll" })]
 	public class FacetsCerlCtlTargetFactory : RaltaRix.Adapters.Virtual.BaseVirtualTargetFactory
 	{
 		private const string FACETS_TRANSLATOR = "RaltaRix.Translators.Facets.CerlCtl.dll";
@@ -42,7 +41,7 @@ namespace RaltaRix.Adapters.Facets
 				return null;
 			}
 			
-			if (window.WindowType == WindowType.Window)
+			if (window.WindowType == WindowType.Child)
 			{
 				string className = window.RealWindowClassName.ToUpper();
 				string hwnd = window.Handle.ToInt32().ToString("X");
@@ -59,7 +58,7 @@ namespace RaltaRix.Adapters.Facets
                         if (CerlCtlTabularComboTarget != null)
                         {
                             CerlCtlTabularComboTarget.Initialize(
-                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Default);
+                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Standard);
 
                             CerlCtlTabularComboTarget.InitializeVirtual();
 						    Diagnostic.TraceInfo("TabularComboTarget created for Hwnd:" + hwnd);
@@ -72,7 +71,7 @@ namespace RaltaRix.Adapters.Facets
                         if (CerlCtlListTextTarget != null)
                         {
                             CerlCtlListTextTarget.Initialize(
-                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Default);
+                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Standard);
 
                             CerlCtlListTextTarget.InitializeVirtual();
 						    Diagnostic.TraceInfo("FmtListTextTarget created for Hwnd:" + hwnd);
@@ -85,7 +84,7 @@ namespace RaltaRix.Adapters.Facets
                         if (CerlCtlTextTarget != null)
                         {
                             CerlCtlTextTarget.Initialize(
-                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Default);
+                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Standard);
 
                             CerlCtlTextTarget.InitializeVirtual();
 						    Diagnostic.TraceInfo("FmtText created for Hwnd:" + hwnd);
@@ -105,7 +104,7 @@ namespace RaltaRix.Adapters.Facets
 						if (CerlCtlToolBarWfTarget != null)
 						{
                             CerlCtlToolBarWfTarget.Initialize(
-                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Default);
+                                window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Standard);
 
                             CerlCtlToolBarWfTarget.InitializeVirtual();
 						    Diagnostic.TraceInfo("ToolBarWf created for Hwnd:" + hwnd);

@@ -3,7 +3,6 @@ using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Targets.Collections;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Facets;
 using RaltaRix.Diagnostics;
@@ -32,7 +31,7 @@ namespace RaltaRix.Adapters.Facets
 			}
 			
 
-			if (window.WindowType == WindowType.Window)
+			if (window.WindowType == WindowType.Child)
 			{
 				string realClassName = window.RealWindowClassName;
 				string hwnd = window.Handle.ToInt32().ToString("X");
@@ -51,7 +50,7 @@ namespace RaltaRix.Adapters.Facets
                     RaltaRix.Adapters.Facets.Targets.UserdefListboxTarget CerlCtlListboxTarget = VirtualTarget as RaltaRix.Adapters.Facets.Targets.UserdefListboxTarget;
                     if (CerlCtlListboxTarget != null)
                     {
-                        CerlCtlListboxTarget.Initialize(window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Default);
+                        CerlCtlListboxTarget.Initialize(window.Handle, this.VirtualBroker, this.InvokeManager, GenericEventsSupport.Standard);
                         CerlCtlListboxTarget.InitializeVirtual();
                         Diagnostic.TraceInfo("UserdefListboxTarget created for Hwnd " + hwnd);
                     }

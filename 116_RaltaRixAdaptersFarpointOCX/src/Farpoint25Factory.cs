@@ -32,7 +32,7 @@ namespace RaltaRix.Adapters.FarpointOCX
 					FarpointSpread25Target target = (FarpointSpread25Target)base.TargetContainer.CreateTarget(typeof(FarpointSpread25Target));
 					if (target != null)
 					{
-						target.Initialize(win.Handle, base.VirtualBroker, InvokeManager, GenericEventsSupport.Visible);
+						target.Initialize(win.Handle, base.VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 						target.InitializeVirtual();
 					}
 					return target;

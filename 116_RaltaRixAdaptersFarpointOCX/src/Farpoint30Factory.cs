@@ -32,7 +32,7 @@ namespace RaltaRix.Adapters.FarpointOCX
 					FarpointSpread30Target target = (FarpointSpread30Target)base.TargetContainer.CreateTarget(typeof(FarpointSpread30Target));
 					if (target != null)
 					{
-						target.Initialize(win.Handle, base.VirtualBroker, InvokeManager, GenericEventsSupport.Visible);
+						target.Initialize(win.Handle, base.VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 						target.InitializeVirtual();
 					}
 					return target;

@@ -32,7 +32,7 @@ namespace RaltaRix.Adapters.FarpointOCX
 					FarpointSpread70Target target = (FarpointSpread70Target)base.TargetContainer.CreateTarget(typeof(FarpointSpread70Target));
 					if (target != null)
 					{
-						target.Initialize(win.Handle, base.VirtualBroker, InvokeManager, GenericEventsSupport.Visible);
+						target.Initialize(win.Handle, base.VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 						target.InitializeVirtual();
 					}
 					return target;

@@ -15,6 +15,7 @@ namespace RaltaRix.Adapters.FarpointOCX
 	using RaltaRix.Virtual.Interfaces;
 	using Torrovio.Remoting;
 	using RaltaRix.DotNetControls;
+	using DataGridCell = RaltaRix.DotNetControls.DataGridCell;
 
 	[System.Drawing.ToolboxBitmap(typeof(System.Windows.Forms.DataGridView))]
 	[System.ComponentModel.Designer("RaltaRix.Adapters.FarpointOCX.Design.FarpointSpread25Designer,RaltaRix.Adapters.FarpointOCX.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
@@ -25,13 +26,13 @@ namespace RaltaRix.Adapters.FarpointOCX
     public void InitializeVirtual()
 		{
 			this.mObjectId = new ObjectUri(mUri.ObjectId);
-      this.mVirtualGrid = RaltaRixIPCProxy.CreateProxy<IVirtualGrid>(this.mUri, mContainerHelper.InvokeManager, true, (mChildControlGenericEventsSupport == GenericEventsSupport.Hidden));
+      this.mVirtualGrid = RaltaRixIPCProxy.CreateProxy<IVirtualGrid>(this.mUri, mContainerHelper.InvokeManager, true, (mChildControlGenericEventsSupport == GenericEventsSupport.None));
 			if(this.mVirtualGrid == null) 
 			{
 				throw new Exception("IVirtualGrid interface not implemented by broker");
 			}
 
-      this.mVirtualGridCellComboBox = RaltaRixIPCProxy.CreateProxy<IVirtualGridCellComboBox>(this.mUri, mContainerHelper.InvokeManager, true, (mChildControlGenericEventsSupport == GenericEventsSupport.Hidden));
+      this.mVirtualGridCellComboBox = RaltaRixIPCProxy.CreateProxy<IVirtualGridCellComboBox>(this.mUri, mContainerHelper.InvokeManager, true, (mChildControlGenericEventsSupport == GenericEventsSupport.None));
       if(this.mVirtualGridCellComboBox == null) 
       {
         throw new Exception("IVirtualGridCellComboBox interface not implemented by broker");

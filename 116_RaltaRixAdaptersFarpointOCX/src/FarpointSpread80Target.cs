@@ -44,7 +44,7 @@ namespace RaltaRix.Adapters.FarpointOCX
             if (mVirtualGrid == null) throw new Exception("IVirtualGrid interface not implemented by broker");
 
             mVirtualGridCellComboBox = RaltaRixIPCProxy.CreateProxy<IVirtualGridCellComboBox>(mUri,
-                mContainerHelper.InvokeManager, true, mChildControlGenericEventsSupport == GenericEventsSupport.False);
+                mContainerHelper.InvokeManager, true, mChildControlGenericEventsSupport == GenericEventsSupport.None);
 
             // check if the interface is implemented
             if (mVirtualGridCellComboBox == null) throw new Exception("IVirtualGridCellComboBox interface not implemented by broker");

@@ -3,7 +3,6 @@ using System;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Design;
 using RaltaRix.Adapters.FarpointOCX.Controls;
-using RaltaRix.Adapters.FarpointOCX.Localization;
 
 namespace RaltaRix.Adapters.FarpointOCX.Design
 {

@@ -6,15 +6,13 @@ using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Targets.Collections;
 
 using RaltaRix.Virtual.Interfaces;
 using System.ComponentModel.Design;
 
-using RaltaRix.Adapters.Windows.Interop;
 
 using RaltaRix.TypeManagement;
-using Target = RaltaRix.Adapters.Targets.Target;
+using Target = RaltaRix.Adapters.Target;
 
 namespace RaltaRix.Adapters.Facets.Targets
 {

@@ -8,7 +8,6 @@ using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Targets.Collections;
 
 using RaltaRix.Adapters.Facets.Interfaces;
 using RaltaRix.TypeManagement;
@@ -30,12 +29,12 @@ namespace RaltaRix.Adapters.Facets.Targets
 		public void InitializeVirtual()
 		{
 			mObjectId = new ObjectUri(mUri.ObjectId);
-            mVirtualGrid = Torrovio.Remoting.RaltaRixIPCProxy.CreateProxy<IVirtualGrid>(mUri, mContainerHelper.InvokeManager, true, this.mChildControlGenericEventsSupport == GenericEventsSupport.GenericIPC);
+            mVirtualGrid = Torrovio.Remoting.RaltaRixIPCProxy.CreateProxy<IVirtualGrid>(mUri, mContainerHelper.InvokeManager, true, this.mChildControlGenericEventsSupport == GenericEventsSupport.None);
 			if (mVirtualGrid == null)
 			{
 				throw new Exception("IVirtualGrid interface not implemented by broker");
 			}
-			mVirtualFmtListText = Torrovio.Remoting.RaltaRixIPCProxy.CreateProxy<IVirtualFmtListText>(mUri, mContainerHelper.InvokeManager, true, this.mChildControlGenericEventsSupport == GenericEventsSupport.GenericIPC);
+			mVirtualFmtListText = Torrovio.Remoting.RaltaRixIPCProxy.CreateProxy<IVirtualFmtListText>(mUri, mContainerHelper.InvokeManager, true, this.mChildControlGenericEventsSupport == GenericEventsSupport.None);
 			if (mVirtualFmtListText == null)
 			{
 				throw new Exception("IVirtualFmtListText interface not implemented by broker");

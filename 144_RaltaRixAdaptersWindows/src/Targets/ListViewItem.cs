@@ -70,6 +70,12 @@ namespace RaltaRix.Adapters.Windows.Targets
 			get { return IsSelected; }
 		}
 
+		/// <summary>The item's state bits that <paramref name="mask"/> names (LVIS_* flags, state image index in bits 12-15).</summary>
+		public int GetState(int mask)
+		{
+			return mView.SendMessage(LVM_GETITEMSTATE, Index, mask) & mask;
+		}
+
 		public void Select()
 		{
 			SetSelected(true);
