@@ -35,6 +35,12 @@ namespace RaltaRix.Adapters
 		protected static readonly object InitializedEvent = new object();
 
 		private readonly object mSyncRoot = new object();
+
+		/// <summary>The lock held while the target is attached or detached; subclasses take it to change their target hooks.</summary>
+		protected object TargetSynchronizationObject
+		{
+			get { return mSyncRoot; }
+		}
 		private IControl mParent;
 		private ITarget mTarget;
 		private ControlList mControls;

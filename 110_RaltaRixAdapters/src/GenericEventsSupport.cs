@@ -28,6 +28,11 @@ namespace RaltaRix.Adapters
 		/// <summary>
 		/// No generic events: the child controls of a virtual control container raise none.
 		/// </summary>
-		None
+		None,
+		/// <summary>
+		/// The controls' generic events are raised out of process, in the application the container's broker
+		/// runs in (the SAP GUI), and reach the <see cref="Adapter.GenericHandler">GenericHandler</see> through the broker.
+		/// </summary>
+		OutOfProcess
 	}
 }

@@ -162,6 +162,8 @@ namespace RaltaRix.Adapters.Windows
         private const int WM_SYSCOMMAND = 0x0112;
         private const int SC_CLOSE = 0xF060;
         private const int SMTO_ABORTIFHUNG = 0x0002;
+        /// <summary>How long (ms) a forced close request may wait for the window to take WM_CLOSE.</summary>
+        private const int CLOSE_REQUEST_TIMEOUT = 5000;
         private const string MenuClassName = "#32768";
 
         /// <summary>The window styles (GWL_STYLE).</summary>
@@ -263,6 +265,25 @@ namespace RaltaRix.Adapters.Windows
                 Thread.Sleep(50);
 
             return !User.IsWindow(hwnd);
+        }
+
+        /// <summary>
+        /// Asks a top-level window of the adapter's application to close and does not wait for it: forced, WM_CLOSE
+        /// is sent (given up if the window hangs); otherwise the close of the system menu is posted, as the user would
+        /// choose it. Returns whether the request reached the window; the caller checks whether it went.
+        /// </summary>
+        public static bool AdvancedCloseWindow(IntPtr hwnd, bool forceClose, RaltaRix.Adapters.IAdapter adapter)
+        {
+            if (!User.IsWindow(hwnd))
+                return false;
+
+            bool sent = forceClose
+                ? SendMessageTimeout(hwnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero, SMTO_ABORTIFHUNG, CLOSE_REQUEST_TIMEOUT, out IntPtr result) != IntPtr.Zero
+                : User.PostMessage(hwnd, WM_SYSCOMMAND, new IntPtr(SC_CLOSE), IntPtr.Zero);
+            if (!sent)
+                RaltaRix.Diagnostics.Diagnostic.TraceWarning(RaltaRix.Diagnostics.TraceCategory.ADAPTERS, adapter,
+                    string.Format("WindowHelper.AdvancedCloseWindow - the close request did not reach window {0:X8}", hwnd.ToInt64()));
+            return sent;
         }
 
         /// <summary>

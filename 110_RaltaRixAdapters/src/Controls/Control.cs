@@ -41,6 +41,15 @@ namespace RaltaRix.Adapters.Controls
 		[EventName("VisibleChanged")]
 		public static readonly object VisibleChangedEvent = new object();
 
+		[EventName("Cut")]
+		public static readonly object CutEvent = new object();
+
+		[EventName("Copy")]
+		public static readonly object CopyEvent = new object();
+
+		[EventName("Paste")]
+		public static readonly object PasteEvent = new object();
+
 		#endregion
 
 		/// <summary>
@@ -123,6 +132,48 @@ namespace RaltaRix.Adapters.Controls
 			get { return VerifyControlTarget().ScreenRectangle; }
 		}
 
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public virtual int Top
+		{
+			get { return VerifyControlTarget().Top; }
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public virtual int Left
+		{
+			get { return VerifyControlTarget().Left; }
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public virtual int Width
+		{
+			get { return VerifyControlTarget().Width; }
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public virtual int Height
+		{
+			get { return VerifyControlTarget().Height; }
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public virtual Size Size
+		{
+			get { return VerifyControlTarget().Size; }
+		}
+
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public virtual Point Location
+		{
+			get { return VerifyControlTarget().Location; }
+		}
+
 		#endregion
 
 		#region Methods
@@ -151,6 +202,32 @@ namespace RaltaRix.Adapters.Controls
 		{
 			VerifyControlTarget().PerformRightClick();
 		}
+
+		public virtual void Show()
+		{
+			VerifyControlTarget().Show();
+		}
+
+		public virtual void Hide()
+		{
+			VerifyControlTarget().Hide();
+		}
+
+		/// <summary>Clicks the control and waits until the application has handled the click.</summary>
+		public virtual void PerformSynchronousClick() { VerifyControlTarget().PerformSynchronousClick(); }
+		public virtual void PerformSynchronousClick(int timeout) { VerifyControlTarget().PerformSynchronousClick(timeout); }
+		public virtual void PerformSynchronousClick(int x, int y) { VerifyControlTarget().PerformSynchronousClick(x, y); }
+		public virtual void PerformSynchronousClick(int x, int y, int timeout) { VerifyControlTarget().PerformSynchronousClick(x, y, timeout); }
+
+		public virtual void PerformSynchronousDoubleClick() { VerifyControlTarget().PerformSynchronousDoubleClick(); }
+		public virtual void PerformSynchronousDoubleClick(int timeout) { VerifyControlTarget().PerformSynchronousDoubleClick(timeout); }
+		public virtual void PerformSynchronousDoubleClick(int x, int y) { VerifyControlTarget().PerformSynchronousDoubleClick(x, y); }
+		public virtual void PerformSynchronousDoubleClick(int x, int y, int timeout) { VerifyControlTarget().PerformSynchronousDoubleClick(x, y, timeout); }
+
+		public virtual void PerformSynchronousRightClick() { VerifyControlTarget().PerformSynchronousRightClick(); }
+		public virtual void PerformSynchronousRightClick(int timeout) { VerifyControlTarget().PerformSynchronousRightClick(timeout); }
+		public virtual void PerformSynchronousRightClick(int x, int y) { VerifyControlTarget().PerformSynchronousRightClick(x, y); }
+		public virtual void PerformSynchronousRightClick(int x, int y, int timeout) { VerifyControlTarget().PerformSynchronousRightClick(x, y, timeout); }
 
 		public virtual void SendKeys(string keys)
 		{
@@ -249,6 +326,27 @@ namespace RaltaRix.Adapters.Controls
 			remove { RemoveEventHandler(VisibleChangedEvent, value, () => ControlTarget.VisibleChanged -= OnVisibleChanged); }
 		}
 
+		[Description("Occurs after cut has been performed on the control.")]
+		public event EventHandler<CutCopyPasteEventArgs> Cut
+		{
+			add { AddEventHandler(CutEvent, value, () => ControlTarget.Cut += OnCut); }
+			remove { RemoveEventHandler(CutEvent, value, () => ControlTarget.Cut -= OnCut); }
+		}
+
+		[Description("Occurs after copy has been performed on the control.")]
+		public event EventHandler<CutCopyPasteEventArgs> Copy
+		{
+			add { AddEventHandler(CopyEvent, value, () => ControlTarget.Copy += OnCopy); }
+			remove { RemoveEventHandler(CopyEvent, value, () => ControlTarget.Copy -= OnCopy); }
+		}
+
+		[Description("Occurs after paste has been performed on the control.")]
+		public event EventHandler<CutCopyPasteEventArgs> Paste
+		{
+			add { AddEventHandler(PasteEvent, value, () => ControlTarget.Paste += OnPaste); }
+			remove { RemoveEventHandler(PasteEvent, value, () => ControlTarget.Paste -= OnPaste); }
+		}
+
 		protected virtual void OnClick(object sender, EventArgs args) { FireEventAsynchronously(ClickEvent, args); }
 		protected virtual void OnDoubleClick(object sender, EventArgs args) { FireEventAsynchronously(DoubleClickEvent, args); }
 		protected virtual void OnRightClick(object sender, EventArgs args) { FireEventAsynchronously(RightClickEvent, args); }
@@ -257,6 +355,9 @@ namespace RaltaRix.Adapters.Controls
 		protected virtual void OnLostFocus(object sender, EventArgs args) { FireEventAsynchronously(LostFocusEvent, args); }
 		protected virtual void OnEnabledChanged(object sender, EventArgs args) { FireEventAsynchronously(EnabledChangedEvent, args); }
 		protected virtual void OnVisibleChanged(object sender, EventArgs args) { FireEventAsynchronously(VisibleChangedEvent, args); }
+		protected virtual void OnCut(object sender, CutCopyPasteEventArgs args) { FireEventAsynchronously(CutEvent, args); }
+		protected virtual void OnCopy(object sender, CutCopyPasteEventArgs args) { FireEventAsynchronously(CopyEvent, args); }
+		protected virtual void OnPaste(object sender, CutCopyPasteEventArgs args) { FireEventAsynchronously(PasteEvent, args); }
 
 		/// <summary>
 		/// Hooks the target events that have handlers; UnregisterEvents must mirror it.
@@ -276,6 +377,9 @@ namespace RaltaRix.Adapters.Controls
 			if (events[LostFocusEvent] != null) target.LostFocus += OnLostFocus;
 			if (events[EnabledChangedEvent] != null) target.EnabledChanged += OnEnabledChanged;
 			if (events[VisibleChangedEvent] != null) target.VisibleChanged += OnVisibleChanged;
+			if (events[CutEvent] != null) target.Cut += OnCut;
+			if (events[CopyEvent] != null) target.Copy += OnCopy;
+			if (events[PasteEvent] != null) target.Paste += OnPaste;
 		}
 
 		protected override void UnregisterEvents()
@@ -293,6 +397,9 @@ namespace RaltaRix.Adapters.Controls
 			if (events[LostFocusEvent] != null) target.LostFocus -= OnLostFocus;
 			if (events[EnabledChangedEvent] != null) target.EnabledChanged -= OnEnabledChanged;
 			if (events[VisibleChangedEvent] != null) target.VisibleChanged -= OnVisibleChanged;
+			if (events[CutEvent] != null) target.Cut -= OnCut;
+			if (events[CopyEvent] != null) target.Copy -= OnCopy;
+			if (events[PasteEvent] != null) target.Paste -= OnPaste;
 		}
 
 		#endregion

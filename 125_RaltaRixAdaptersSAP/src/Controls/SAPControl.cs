@@ -2,14 +2,9 @@ using RaltaRix.Adapters.SAP.Targets;
 using RaltaRix.ApplicationFramework;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
-using RaltaRix.Metadata;
-using RaltaRix.Metadata.Sources;
-using RaltaRix.Security.Policy;
 using RaltaRix.TypeManagement;
 using Torrovio;
 using Torrovio.Exceptions;
-using Torrovio.Interop.SAPGui;
-using Torrovio.Metadata.Commands;
 using Torrovio.RaltaRix;
 using System;
 using System.ComponentModel;
@@ -70,7 +65,7 @@ namespace RaltaRix.Adapters.SAP.Controls
 		[MemberVisibilityAttribute(MemberVisibilityLevel.Hidden)]
 		public override UseKeysOrQuery UseKeysOrQuery
 		{
-			get { return UseKeysOrQuery.Keys; }
+			get { return UseKeysOrQuery.UseKeys; }
 			set { }
 		}		
 

@@ -1,7 +1,5 @@
 using RaltaRix.Adapters.SAP.Targets;
 using RaltaRix.Diagnostics;
-using RaltaRix.Metadata;
-using RaltaRix.Metadata.Sources;
 using Torrovio.Exceptions;
 using System;
 using System.Threading;

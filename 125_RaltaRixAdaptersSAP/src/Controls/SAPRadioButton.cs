@@ -81,7 +81,7 @@ public class SapRadioButton : SapControl
     /// <summary>
     /// Occurs when the control Checked is changed.
     /// </summary>
-    [ExpeditorPropertyDefinition("Checked", ValueSource.Attribute, "Checked", ValueSetTechnique.Property, "Checked")]
+    [ExpeditorPropertyDefinition("Checked", ValueSource.Property, "Checked", ValueSetTechnique.Property, "Checked")]
     [MemberVisibility(MemberVisibilityLevel.PublicMethods)]
     [Synchronicity(Synchronicity.Asynchronous)]
     [Category("Action")]
@@ -105,7 +105,7 @@ public class SapRadioButton : SapControl
     /// <summary>
     /// Occurs when the control check status changes.
     /// </summary>
-    [ExpeditorPropertyDefinition("CheckedState", ValueSource.Attribute, "CheckState", ValueSetTechnique.Property,
+    [ExpeditorPropertyDefinition("CheckedState", ValueSource.Property, "CheckState", ValueSetTechnique.Property,
         "CheckState")]
     [MemberVisibility(MemberVisibilityLevel.PublicMethods)]
     [Synchronicity(Synchronicity.Asynchronous)]

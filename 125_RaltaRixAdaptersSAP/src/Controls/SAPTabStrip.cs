@@ -109,7 +109,7 @@ public class SapTabStrip : SapControl
 
     #region Events & Delegates
 
-    [ExpeditorPropertyDefinition("SelectedTab", ValueSource.Attribute, "SelectedIndex", ValueSetTechnique.Property,
+    [ExpeditorPropertyDefinition("SelectedTab", ValueSource.Property, "SelectedIndex", ValueSetTechnique.Property,
         "SelectedIndex")]
     public event EventHandler SelectedIndexChanged
     {

@@ -76,7 +76,7 @@ public class SapTextBox : SapControl, ICredentialTextBox
     /// when reached through a SapTextBox reference. A base reference reaches the inherited event
     /// instead.
     /// </summary>
-    [ExpeditorPropertyDefinition("Text", ValueSource.Attribute, "Text", ValueSetTechnique.Property, "Text")]
+    [ExpeditorPropertyDefinition("Text", ValueSource.Property, "Text", ValueSetTechnique.Property, "Text")]
     [MemberVisibility(MemberVisibilityLevel.PublicProperties)]
     [Synchronicity(Synchronicity.Asynchronous)]
     [Category("Property Changed")]

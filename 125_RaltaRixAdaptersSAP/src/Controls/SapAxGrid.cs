@@ -664,7 +664,7 @@ namespace RaltaRix.Adapters.SAP.Controls
 		//=================================================================================================================
 
 		/// <summary>Fires when a cell is clicked with the mouse.</summary>
-		[ExpeditorPropertyDefinition("GridCellClick", ValueSource.Event, "Row,Column")]
+		[ExpeditorPropertyDefinition("GridCellClick", ValueSource.EventArgs, "Row,Column", ValueSetTechnique.None, "")]
 		[Description("Fires when a cell is clicked with the mouse.")]
 		public event GridTargetEventHandler GridCellClicked
 		{
@@ -675,7 +675,7 @@ namespace RaltaRix.Adapters.SAP.Controls
 		}
 
 		/// <summary>Fires when a cell is double-clicked with the mouse.</summary>
-		[ExpeditorPropertyDefinition("GridCellDoubleClick", ValueSource.Event, "Row,Column")]
+		[ExpeditorPropertyDefinition("GridCellDoubleClick", ValueSource.EventArgs, "Row,Column", ValueSetTechnique.None, "")]
 		[Description("Fires when a cell is double-clicked with the mouse.")]
 		public event GridTargetEventHandler GridCellDoubleClicked
 		{
@@ -686,7 +686,7 @@ namespace RaltaRix.Adapters.SAP.Controls
 		}
 
 		/// <summary>Fires when a cell selected with the mouse or keyboard.</summary>
-		[ExpeditorPropertyDefinition("GridCellSelect", ValueSource.Event, "Row,Column")]
+		[ExpeditorPropertyDefinition("GridCellSelect", ValueSource.EventArgs, "Row,Column", ValueSetTechnique.None, "")]
 		[Description("Fires when a cell selected with the mouse or keyboard.")]
 		public event GridTargetEventHandler GridCellSelected
 		{

@@ -6,10 +6,7 @@ using System.Runtime.CompilerServices;
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.SAP.Interfaces;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Diagnostics.TraceSwitches;
-using RaltaRix.ExecutionFramework;
 using RaltaRix.Extensions;
-using RaltaRix.Modality;
 
 namespace RaltaRix.Adapters.SAP.Controls
 {

@@ -4,7 +4,6 @@ using System.Drawing;
 
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.ApplicationModel.Events;
 using RaltaRix.Extensions;
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
@@ -104,7 +103,7 @@ namespace RaltaRix.Adapters.SAP.Controls
 
         #region Public events
 
-        [ExpeditorPropertyDefinitionAttribute("Checked", ValueSource.Property, "Checked", ValueSetTechnique.UseValueCondition, "Checked")]
+        [ExpeditorPropertyDefinitionAttribute("Checked", ValueSource.Property, "Checked", ValueSetTechnique.Property, "Checked")]
         [MemberVisibility(MemberVisibilityLevel.BeyondSeam)]
         [Category("Action"), Description("Occurs when the control Checked is changed.")]
         [Synchronicity(Synchronicity.Automatic)]
@@ -125,7 +124,7 @@ namespace RaltaRix.Adapters.SAP.Controls
             }
         }
 
-        [ExpeditorPropertyDefinitionAttribute("CheckState", ValueSource.Property, "CheckState", ValueSetTechnique.UseValueCondition, "CheckState")]
+        [ExpeditorPropertyDefinitionAttribute("CheckState", ValueSource.Property, "CheckState", ValueSetTechnique.Property, "CheckState")]
         [MemberVisibility(MemberVisibilityLevel.BeyondSeam)]
         [Category("Action"), Description("Occurs when the control check status changes.")]
         [Synchronicity(Synchronicity.Automatic)]

@@ -4,8 +4,6 @@ using System.Drawing;
 
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.ApplicationModel.Events;
-using RaltaRix.ExecutionFramework;
 using RaltaRix.TypeManagement;
 using RaltaRix.Design;
 using RaltaRix.Extensions;
@@ -137,7 +135,7 @@ namespace RaltaRix.Adapters.SAP.Controls
         #endregion
         #region Public events
 
-        [ExpeditorPropertyDefinition("SelectedItem", ValueSource.Property, "SelectedItem", ValueSetTechnique.UseValueCondition, "SelectedItem"), 
+        [ExpeditorPropertyDefinition("SelectedItem", ValueSource.Property, "SelectedItem", ValueSetTechnique.Property, "SelectedItem"), 
             Category("Behavior"), MemberVisibility(MemberVisibilityLevel.BeyondSeam),
             Synchronicity(Synchronicity.Automatic)]
         public new event EventHandler SelectedIndexChanged
@@ -188,7 +186,7 @@ namespace RaltaRix.Adapters.SAP.Controls
         #endregion
         #region Methods
 
-        [MemberVisibility]
+        [MemberVisibility(MemberVisibilityLevel.DefaultOn)]
         public virtual int FindItem(string wildcard)
         {
             IListControlTarget target = VerifyListControlTarget();

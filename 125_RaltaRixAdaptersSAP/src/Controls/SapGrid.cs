@@ -720,8 +720,8 @@ namespace RaltaRix.Adapters.SAP.Controls
 		/// <include file="_docs.xml" path="docs/events/*[@name='GridCellClicked']/*"/>
 		[ExpeditorPropertyDefinition(
 	 "GridCellClick",
-	 RaltaRix.ValueSource.MethodArguments,
-	 "Row,Column"
+	 ValueSource.EventArgs,
+	 "Row,Column", ValueSetTechnique.None, ""
 	 )]
 		[Description("Fires when a cell is clicked with the mouse.")]
 		public event GridTargetEventHandler GridCellClicked
@@ -761,8 +761,8 @@ namespace RaltaRix.Adapters.SAP.Controls
 		/// <include file="_docs.xml" path="docs/events/*[@name='GridCellDoubleClicked']/*"/>
 		[ExpeditorPropertyDefinition(
 	 "GridCellDoubleClick",
-	 RaltaRix.ValueSource.MethodArguments,
-	 "Row,Column"
+	 ValueSource.EventArgs,
+	 "Row,Column", ValueSetTechnique.None, ""
 	 )]
 		[Description("Fires when a cell is double-clicked with the mouse.")]
 		public event GridTargetEventHandler GridCellDoubleClicked
@@ -800,8 +800,8 @@ namespace RaltaRix.Adapters.SAP.Controls
 		/// <include file="_docs.xml" path="docs/events/*[@name='GridCellSelected']/*"/>
 		[ExpeditorPropertyDefinition(
 	 "GridCellSelect",
-	 RaltaRix.ValueSource.MethodArguments,
-	 "Row,Column"
+	 ValueSource.EventArgs,
+	 "Row,Column", ValueSetTechnique.None, ""
 	 )]
 		[Description("Fires when a cell selected with the mouse or keyboard.")]
 		public event GridTargetEventHandler GridCellSelected

@@ -4,7 +4,6 @@ using System;
 using System.ComponentModel;
 using Interfaces;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
-using RaltaRix.Adapters.Virtual.VirtualTargets.Parsing;
 using RaltaRix.Adapters.Virtual;
 
 [Designer("RaltaRix.Adapters.SAP.Design.SapFormDesigner,RaltaRix.Adapters.SAP.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]

@@ -26,30 +26,30 @@ namespace RaltaRix.Adapters.SAP.Targets
         /// Returns Integer. If a scroll bar does not exist, an error is raised.
         /// On return, the scroll bar is at this item number.
         ///</summary>
-        public int HScrollPosition { get { return mVirtualScrollable.GetScrollPosition(ref mObjectId, ScrollOrientation.HorizontalScroll); } set { mVirtualScrollable.SetScrollPosition(ref mObjectId, ScrollOrientation.HorizontalScroll, value); } }
+        public int HScrollPosition { get { return mVirtualScrollable.GetScrollPosition(ref mObjectId, ScrollOrientation.Horizontal); } set { mVirtualScrollable.SetScrollPosition(ref mObjectId, ScrollOrientation.Horizontal, value); } }
 
         ///<summary>
         /// Vertical scroll position	Returns the current vertical scroll position.
         /// Returns Integer. If a scroll bar does not exist, an error is raised.
         /// On return, the scroll bar is at this item number.
         ///</summary>
-        public int VScrollPosition { get { return mVirtualScrollable.GetScrollPosition(ref mObjectId, ScrollOrientation.VerticalScroll); } set { mVirtualScrollable.SetScrollPosition(ref mObjectId, ScrollOrientation.VerticalScroll, value); } }
+        public int VScrollPosition { get { return mVirtualScrollable.GetScrollPosition(ref mObjectId, ScrollOrientation.Vertical); } set { mVirtualScrollable.SetScrollPosition(ref mObjectId, ScrollOrientation.Vertical, value); } }
 
         ///<summary>	Returns the highest item number for a horizontal scroll bar.
         ///</summary>
-        public int HScrollMaximum { get { return mVirtualScrollable.GetScrollMaximum(ref mObjectId, ScrollOrientation.HorizontalScroll); }}
+        public int HScrollMaximum { get { return mVirtualScrollable.GetScrollMaximum(ref mObjectId, ScrollOrientation.Horizontal); }}
 
         ///<summary>	Returns the highest item number for a vertical scroll bar.
         ///</summary>
-        public int VScrollMaximum { get { return mVirtualScrollable.GetScrollMaximum(ref mObjectId, ScrollOrientation.VerticalScroll); }}
+        public int VScrollMaximum { get { return mVirtualScrollable.GetScrollMaximum(ref mObjectId, ScrollOrientation.Vertical); }}
 
          ///<summary>	Returns the lowest item number for a horizontal scroll bar.
          ///</summary>
-        public int HScrollMinimum { get { return mVirtualScrollable.GetScrollMinimum(ref mObjectId, ScrollOrientation.HorizontalScroll); }}
+        public int HScrollMinimum { get { return mVirtualScrollable.GetScrollMinimum(ref mObjectId, ScrollOrientation.Horizontal); }}
 
         ///<summary>	Returns the lowest item number for a vertical scroll bar.
         ///</summary>
-        public int VScrollMinimum { get { return mVirtualScrollable.GetScrollMinimum(ref mObjectId, ScrollOrientation.VerticalScroll); }}
+        public int VScrollMinimum { get { return mVirtualScrollable.GetScrollMinimum(ref mObjectId, ScrollOrientation.Vertical); }}
         
         ///<summary>	Returns the rectangle that is currently visible in window
         ///</summary>
