@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
-using RaltaRix.Adapters.Projects;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.TypeManagement;
 using RaltaRix.Adapters.Controls;

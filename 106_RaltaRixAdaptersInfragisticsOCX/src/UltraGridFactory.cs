@@ -40,7 +40,7 @@ public class UltraGridFactory : BaseVirtualTargetFactory
             GetType().Name, (int)ctrolBase.Handle, windowtype));
         
 		UltraGridTarget target = (UltraGridTarget)TargetContainer.CreateTarget(typeof(UltraGridTarget));
-        target.Initialize(ctrolBase.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Auto);
+        target.Initialize(ctrolBase.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
         target.InitializeVirtual();
         return target;
 	}

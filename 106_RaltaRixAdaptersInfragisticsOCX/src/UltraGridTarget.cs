@@ -8,6 +8,7 @@ using RaltaRix.Adapters.Virtual;
 using RaltaRix.DotNetControls;
 using RaltaRix.TypeManagement;
 using RaltaRix.Virtual.Interfaces;
+using DataGridCell = RaltaRix.DotNetControls.DataGridCell;
 
 namespace RaltaRix.Adapters.InfragisticsOCX;
 [Designer("RaltaRix.Adapters.InfragisticsOCX.Design.UltraGridDesigner,RaltaRix.Adapters.InfragisticsOCX.Design", 
@@ -40,17 +41,17 @@ public class UltraGridTarget : VirtualControlContainer, IDataGridTarget, ITreeVi
 
         //request the broker to prepare the interface
         mVirtualGrid = Torrovio.Remoting.RaltaRixIPCProxy.CreateProxy<IVirtualGrid>(mUri, mContainerHelper.InvokeManager, true,
-                                                                                mChildControlGenericEventsSupport == GenericEventsSupport.Disabled);
+                                                                                mChildControlGenericEventsSupport == GenericEventsSupport.None);
         if (mVirtualGrid == null)
             throw new Exception("IVirtualGrid interface not implemented by broker");
 
         mVirtualTreeView = Torrovio.Remoting.RaltaRixIPCProxy.CreateProxy<IVirtualTreeView>(mUri, mContainerHelper.InvokeManager, true,
-                                                                                mChildControlGenericEventsSupport == GenericEventsSupport.Disabled);
+                                                                                mChildControlGenericEventsSupport == GenericEventsSupport.None);
         if (mVirtualTreeView == null)
             throw new Exception("IVirtualTreeView interface not implemented by broker");   
     }
 
-    public override string TypeString
+    public string TypeString
     {
         get
         {

@@ -45,7 +45,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup
                     HPTreeTarget target = retval as HPTreeTarget;
                     if (target != null)
                     {
-                        target.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Passive);
+                        target.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
                         target.InitializeVirtual();
                         Diagnostic.TraceVerbose("TeamCenterMockup.CreateTarget: HWND:" + window.Handle.ToString("X8"));
                     }

@@ -841,7 +841,7 @@ public class CnrControl : TreeView
 	/// <summary>
 	/// Fires when a cell is clicked with the mouse.  This event is fired asynchronously.
 	/// </summary>
-	[ExpeditorPropertyDefinition("GridCellClick", ValueSource.EVENT, "Row,Column", ValueSetTechnique.NONE, "")]
+	[ExpeditorPropertyDefinition("GridCellClick", ValueSource.EventArgs, "Row,Column", ValueSetTechnique.NONE, "")]
 	[Description("Fires when a cell is clicked with the mouse.")]
 	public event GridTargetEventHandler GridCellClicked
 	{
@@ -867,7 +867,7 @@ public class CnrControl : TreeView
 	/// <summary>
 	/// Fires when a cell is double-clicked with the mouse.  This event is fired asynchronously.
 	/// </summary>
-	[ExpeditorPropertyDefinition("GridCellDoubleClick", ValueSource.EVENT, "Row,Column", ValueSetTechnique.NONE, "")]
+	[ExpeditorPropertyDefinition("GridCellDoubleClick", ValueSource.EventArgs, "Row,Column", ValueSetTechnique.NONE, "")]
 	[Description("Fires when a cell is double-clicked with the mouse.")]
 	public event GridTargetEventHandler GridCellDoubleClicked
 	{
@@ -892,7 +892,7 @@ public class CnrControl : TreeView
 	/// <summary>
 	/// Fires when a cell selected with the mouse or keyboard.  This event is fired asynchronously.
 	/// </summary>
-	[ExpeditorPropertyDefinition("GridCellSelect", ValueSource.EVENT, "Row,Column", ValueSetTechnique.NONE, "")]
+	[ExpeditorPropertyDefinition("GridCellSelect", ValueSource.EventArgs, "Row,Column", ValueSetTechnique.NONE, "")]
 	[Description("Fires when a cell selected with the mouse or keyboard.")]
 	public event GridTargetEventHandler GridCellSelected
 	{

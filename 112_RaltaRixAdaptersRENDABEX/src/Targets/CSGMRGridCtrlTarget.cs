@@ -5,7 +5,6 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
-using RaltaRix.Crk.Adapters.Reflection;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
 using RaltaRix.Virtual.Interfaces;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Virtual;
-using RaltaRix.Crk.Adapters.Reflection;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
 using RaltaRix.Virtual.Interfaces;

@@ -152,7 +152,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets
 
         #region Members
 
-        protected ObjectUri mObjectId = null;
+        protected ObjectUri mObjectId;
         protected IVirtualTreeViewChecked mVirtualTreeView = null;
         protected Interfaces.IVirtualVPProcessTreeView mVirtualVPProcessTreeView = null;
         protected IList mNodes = null;
@@ -389,7 +389,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets
         {
             get
             {
-                Diagnostics.Diagnostic.TraceInfo(Diagnostics.TraceCategory.ADAPTERS, $"{nameof(VirtualTreeView)}.{nameof(Nodes)}: Root count refreshed to {mNodes.Count}");
+                Diagnostics.Diagnostic.TraceInfo(Diagnostics.TraceCategory.ADAPTERS, $"{nameof(Virtual.VirtualTargets.VirtualTreeView)}.{nameof(Nodes)}: Root count refreshed to {mNodes.Count}");
                 RefreshNodes();
                 return mNodes;
 
@@ -449,7 +449,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets
 
         protected IList mNodes = null;
         readonly VirtualTreeCheckedNode mParent = null;
-        protected ObjectUri mParentId = null;
+        protected ObjectUri mParentId;
         protected IVirtualTreeView mTreeView = null;
         public TreeNodeId mId;
 

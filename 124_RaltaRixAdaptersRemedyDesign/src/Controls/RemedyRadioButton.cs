@@ -1,0 +1,15 @@
+using System.ComponentModel;
+
+namespace RaltaRix.Adapters.Remedy.Controls
+{
+	/// <summary>
+	/// A radio button of a BMC Remedy form.
+	/// Written for RemedyRadioButtonDesigner, which names this type as the control it creates; the first commit has no class of this
+	/// name. It adds nothing to RaltaRix.Adapters.Controls.RadioButton.
+	/// </summary>
+	[DesignerCategory("Code")]
+	[ToolboxItem(false)]
+	public class RemedyRadioButton : RaltaRix.Adapters.Controls.RadioButton
+	{
+	}
+}

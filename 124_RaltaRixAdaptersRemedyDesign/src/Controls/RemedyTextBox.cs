@@ -1,0 +1,15 @@
+using System.ComponentModel;
+
+namespace RaltaRix.Adapters.Remedy.Controls
+{
+	/// <summary>
+	/// A text field of a BMC Remedy form.
+	/// Written for RemedyTextBoxDesigner, which names this type as the control it creates; the first commit has no class of this
+	/// name. It adds nothing to RaltaRix.Adapters.Controls.TextBox.
+	/// </summary>
+	[DesignerCategory("Code")]
+	[ToolboxItem(false)]
+	public class RemedyTextBox : RaltaRix.Adapters.Controls.TextBox
+	{
+	}
+}
