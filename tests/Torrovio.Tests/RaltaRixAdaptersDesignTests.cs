@@ -30,6 +30,7 @@ namespace Torrovio.Tests
                 "</Factories><Translators /></Cache>");
             try
             {
+                TargetFactoryConfigurationCache.Initialize(null, null);
                 Assert.Equal(new[] { "Note" }, TargetFactoryConfigurationCache.SearchFactories("NOTEPAD.EXE", null).Select(f => f.Description));
                 Assert.Equal(new[] { "Calc" }, TargetFactoryConfigurationCache.SearchFactories("calc.exe", new Version(2, 1)).Select(f => f.Description));
                 Assert.Empty(TargetFactoryConfigurationCache.SearchFactories("calc.exe", new Version(3, 0)));

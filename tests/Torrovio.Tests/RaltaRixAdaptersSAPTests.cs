@@ -28,6 +28,7 @@ namespace Torrovio.Tests
                 "</Factories><Translators /></Cache>");
             try
             {
+                Assert.True(TargetFactoryConfigurationCache.Initialize(null, null));
                 Assert.Empty(TargetFactoryConfigurationCache.SearchFactories("saplogon.exe", null));
                 var found = TargetFactoryConfigurationCache.SearchFactories("sapfront.dll", new Version(7, 70)).Single();
                 Assert.Equal("SAP Target Factory", found.Description);
