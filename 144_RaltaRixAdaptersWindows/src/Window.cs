@@ -72,28 +72,28 @@ namespace RaltaRix.Adapters.Windows
 		private static readonly object SizeChangedEvent = new object();
 		private static readonly object StyleChangedEvent = new object();
 		private static readonly object ActivatedEvent = new object();
-		private static readonly object ClickEvent = new object();
-		private static readonly object ClickingEvent = new object();
-		private static readonly object DoubleClickEvent = new object();
-		private static readonly object DoubleClickingEvent = new object();
-		private static readonly object RightClickEvent = new object();
-		private static readonly object RightClickingEvent = new object();
-		private static readonly object EnabledChangedEvent = new object();
-		private static readonly object GotFocusEvent = new object();
-		private static readonly object LostFocusEvent = new object();
+		protected static readonly object ClickEvent = new object();
+		protected static readonly object ClickingEvent = new object();
+		protected static readonly object DoubleClickEvent = new object();
+		protected static readonly object DoubleClickingEvent = new object();
+		protected static readonly object RightClickEvent = new object();
+		protected static readonly object RightClickingEvent = new object();
+		protected static readonly object EnabledChangedEvent = new object();
+		protected static readonly object GotFocusEvent = new object();
+		protected static readonly object LostFocusEvent = new object();
 		private static readonly object KeyDownEvent = new object();
 		private static readonly object KeyUpEvent = new object();
 		private static readonly object KeyPressEvent = new object();
-		private static readonly object TextChangedEvent = new object();
+		protected static readonly object TextChangedEvent = new object();
 		private static readonly object UserModifiedEvent = new object();
-		private static readonly object VisibleChangedEvent = new object();
-		private static readonly object HiddenEvent = new object();
-		private static readonly object ShownEvent = new object();
+		protected static readonly object VisibleChangedEvent = new object();
+		protected static readonly object HiddenEvent = new object();
+		protected static readonly object ShownEvent = new object();
 		private static readonly object MouseDownEvent = new object();
 		private static readonly object MouseUpEvent = new object();
-		private static readonly object CutEvent = new object();
-		private static readonly object CopyEvent = new object();
-		private static readonly object PasteEvent = new object();
+		protected static readonly object CutEvent = new object();
+		protected static readonly object CopyEvent = new object();
+		protected static readonly object PasteEvent = new object();
 		#endregion
 
 		#region Fields
@@ -339,6 +339,12 @@ namespace RaltaRix.Adapters.Windows
 		{
 			get { return User.IsWindowVisible(mHandle); }
 		}
+
+		/// <summary>
+		/// Whether the window is still to be matched when its process next goes idle: subclasses that match
+		/// themselves at idle time read it, and clear it once they are matched.
+		/// </summary>
+		protected bool MatchOnIdle { get; set; }
 		#endregion
 
 		#region IBasicControlTarget
