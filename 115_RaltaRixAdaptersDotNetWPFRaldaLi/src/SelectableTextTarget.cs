@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Torrovio.Remoting;
 using RaltaRix.Adapters.Virtual;
-using RaltaRix.Adapters.EventMessages;
 using RaltaRix.TypeManagement;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.DotNet.WPF.RaldaLin.Interfaces;

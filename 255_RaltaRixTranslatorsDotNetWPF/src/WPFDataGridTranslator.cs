@@ -11,6 +11,7 @@ using System.Reflection;
 
 using System.Windows;
 using System.Windows.Controls;
+using DataGridCell = System.Windows.Controls.DataGridCell;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;

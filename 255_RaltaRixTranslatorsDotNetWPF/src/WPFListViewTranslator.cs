@@ -9,7 +9,6 @@ using RaltaRix.Translators.DotNet.WPF.Utilities;
 using RaltaRix.Virtual.Interfaces;
 using IWPFListView=RaltaRix.Adapters.DotNet.Interfaces.IWPFListView;
 using Torrovio.Interop;
-using Translators.DotNet.Common.Utilities;
 using System.Windows.Input;
 using System.Windows;
 using TextHelper = RaltaRix.Translators.DotNet.WPF.Utilities.TextHelper;

@@ -1,11 +1,9 @@
 using System;
 using System.Windows;
 using Torrovio.Remoting;
-using Torrovio.Scout.Interop;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Translators.DotNet.WPF.Utilities;
-using ScoutConstants = Torrovio.Scout.Interop.Constants.Constants;
 using Button = System.Windows.Controls.Button;
 using System.Windows.Controls;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Windows;
 using Torrovio.Remoting;
-using Torrovio.Scout.Interop;
 using RaltaRix.Adapters.DotNet.Interfaces;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.Virtual;
-using ScoutConstants = Torrovio.Scout.Interop.Constants.Constants;
 using PasswordBox = System.Windows.Controls.PasswordBox;
 
 namespace RaltaRix.Translators.DotNet.WPF

@@ -1,12 +1,10 @@
 using System;
 using System.Windows;
 using Torrovio.Remoting;
-using Torrovio.Scout.Interop;
 using RaltaRix.Adapters.DotNet.Interfaces;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Translators.DotNet.WPF.Utilities;
-using ScoutConstants = Torrovio.Scout.Interop.Constants.Constants;
 using RadioButton = System.Windows.Controls.RadioButton;
 
 namespace RaltaRix.Translators.DotNet.WPF

@@ -1,12 +1,10 @@
 using System;
 using System.Windows.Controls;
-using Torrovio.Scout.Interop;
 using Torrovio.Remoting;
 using RaltaRix.Adapters.DotNet.Interfaces;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Translators.DotNet.WPF.Utilities;
-using ScoutConstants = Torrovio.Scout.Interop.Constants.Constants;
 using TabControl = System.Windows.Controls.TabControl;
 using TabItem = System.Windows.Controls.TabItem;
 

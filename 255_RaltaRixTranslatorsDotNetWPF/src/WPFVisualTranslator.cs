@@ -113,6 +113,26 @@ namespace RaltaRix.Translators.DotNet.WPF
         }
 
         /// <summary>
+        /// Sets the WPF units (96 DPI) bounds of an .Net object, relative to its supported parent.
+        /// </summary>
+        /// <param name="o">The .Net object.</param>
+        /// <param name="value">The bounds to set.</param>
+        public virtual void SetWPFUnitsBounds(ref ObjectUri o, ref System.Drawing.Rectangle value)
+        {
+            var target = Broker.GetObject(o) as FrameworkElement;
+            if (target == null)
+            {
+                return;
+            }
+
+            System.Drawing.Rectangle current = this.GetBoundsInternal(target);
+            Thickness margin = target.Margin;
+            target.Margin = new Thickness(margin.Left + value.X - current.X, margin.Top + value.Y - current.Y, margin.Right, margin.Bottom);
+            target.Width = value.Width;
+            target.Height = value.Height;
+        }
+
+        /// <summary>
         /// Activates the WPF object.
         /// </summary>
         /// <param name="o">The .Net object.</param>

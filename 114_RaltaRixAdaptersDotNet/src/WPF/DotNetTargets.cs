@@ -7,12 +7,10 @@ using RaltaRix.Design;
 using Microsoft.Win32;
 using Torrovio.Remoting;
 using RaltaRix.Reflection;
-using RaltaRix.Win32;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Adapters.Windows.Types;
 using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Adapters.DotNet;
 using RaltaRix.Adapters.DotNet.Interfaces;
@@ -143,13 +141,13 @@ namespace RaltaRix.Adapters.DotNet.WPF
         /// <summary>
         /// .NET <see cref="System.Windows.Controls.TextBlock"/> object.
         /// </summary>
-        protected IWPFTextBlock mWPFControl = null;
+        protected IWPFLabel mWPFControl = null;
 
         /// <see cref="Virtual.VirtualTargets.VirtualControl.Initialize(Torrovio.Remoting.IpcUri, object[], IVirtualControlContainer)"/>
         public override void Initialize( IpcUri uri, object[] virtualControls, IVirtualControlContainer container )
         {
             base.Initialize( uri, virtualControls, container );
-            mWPFControl = (IWPFTextBlock)VirtualControl.GetIVirtualControl( virtualControls );
+            mWPFControl = (IWPFLabel)VirtualControl.GetIVirtualControl( virtualControls );
             VirtualControlUserModifiedHelper.WatchForModification( this );
         }
 

@@ -11,7 +11,6 @@ namespace RaltaRix.Adapters.DotNet.WindowsForms
 	using RaltaRix.Design;
 	using RaltaRix.Diagnostics;
 	using RaltaRix.TypeManagement;
-	using RaltaRix.Types;
 
 	using Torrovio.Remoting;
 

@@ -6,7 +6,7 @@ using RaltaRix.Adapters.Design;
 
 namespace RaltaRix.Adapters.DotNet.WPF.RaldaLin.Controls
 {
-    public class SelectableText : TextBox
+    public class SelectableText : RaltaRix.Adapters.Controls.TextBox
     {
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Browsable(false)]

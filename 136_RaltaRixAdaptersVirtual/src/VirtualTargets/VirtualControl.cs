@@ -2899,6 +2899,11 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             FireEvent( UserModifiedEvent, args );
         }
 
+        internal void RaiseUserModified( EventArgs args )
+        {
+            OnUserModified( args );
+        }
+
         private IList<ITarget> GetVirtualContainerTargets( ITarget control )
         {
             IList<ITarget> targets = new List<ITarget>();

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows.Automation;
 using RaltaRix.TypeManagement;
 
-using UIPath = RaltaRix.Adapters.Virtual.UIPath;
 
 namespace RaltaRix.Adapters.DotNet.WPF.Controls
 {

@@ -6,7 +6,6 @@ using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.DotNet.WPF.Targets;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Security;
 using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Adapters.DotNet.WPF.Controls

@@ -9,17 +9,15 @@ using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.DotNet.WPF.Targets;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Security;
 using RaltaRix.TypeManagement;
 
-using UIPath = RaltaRix.Adapters.Virtual.UIPath;
 
 namespace RaltaRix.Adapters.DotNet.WPF.Controls
 {
     ///<summary>
     /// Represents a <see cref="System.Windows.Controls.ListBox"/>.
     ///</summary>
-    public class WPFListBox : ListBox
+    public class WPFListBox : RaltaRix.Adapters.Controls.ListBox
     {
         /// <summary> 
         /// Gets the <see cref="IItemsControlTarget"/> target.

@@ -3,7 +3,6 @@ using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.DotNet.WPF.Targets;
 using RaltaRix.Diagnostics;
 using System.ComponentModel;
-using RaltaRix.Validation;
 using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Adapters.DotNet.WPF.Controls

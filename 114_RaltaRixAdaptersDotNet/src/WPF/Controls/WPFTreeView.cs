@@ -10,10 +10,8 @@ using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.DotNet.WPF.Targets;
 using RaltaRix.Adapters.Windows.Targets;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Security;
 using RaltaRix.TypeManagement;
 
-using UIPath = RaltaRix.Adapters.Virtual.UIPath;
 
 namespace RaltaRix.Adapters.DotNet.WPF.Controls
 {

@@ -9,7 +9,6 @@ namespace RaltaRix.Adapters.DotNet.WindowsForms.Controls
 	using RaltaRix.Design;
 	using RaltaRix.Diagnostics;
 	using RaltaRix.TypeManagement;
-	using RaltaRix.Types;
 	using RaltaRix.Utils;
 
 	[ToolboxBitmapAttribute(typeof(System.Windows.Forms.LinkLabel))]
@@ -48,7 +47,7 @@ namespace RaltaRix.Adapters.DotNet.WindowsForms.Controls
 				return VerifyTarget() as ILinkLabelTarget;
 			}
 
-		[ExpeditorPropertyDefinition("LinkClick", ValueSource.Event, "Link", ValueSetTechnique.InvokeMethod, "PerformLinkClick")]
+		[ExpeditorPropertyDefinition("LinkClick", ValueSource.EventArgs, "Link", ValueSetTechnique.Method, "PerformLinkClick")]
 		[Synchronicity(Synchronicity.Synchronous)]
 		[MemberVisibility(MemberVisibilityLevel.NoInteractiveRuntime)]
 		public event LinkLabelTargetEventHandler LinkClick
