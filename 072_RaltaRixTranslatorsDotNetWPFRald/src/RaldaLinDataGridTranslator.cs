@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using DataGridCell = System.Windows.Controls.DataGridCell;
 using System.Windows.Threading;
 using Torrovio.Remoting;
 
@@ -63,7 +64,7 @@ namespace RaltaRix.Translators.DotNet.WPF.RaldaLin
             if (gridColumn is DataGridTemplateColumn)
             {
                 var cellContent = cell.Content as FrameworkElement;
-                var textBox = cellContent.GetVisualDescendants<TextBox>().LastOrDefault();
+                var textBox = TreeHelper.GetVisualDescendants<TextBox>(cellContent).LastOrDefault();
                 if (textBox != null)
                 {
                     return textBox.Text;
@@ -92,7 +93,7 @@ namespace RaltaRix.Translators.DotNet.WPF.RaldaLin
             if (gridColumn is DataGridTemplateColumn)
             {
                 var cellContent = cell.Content as FrameworkElement;
-                var textBox = cellContent.GetVisualDescendants<TextBox>().LastOrDefault();
+                var textBox = TreeHelper.GetVisualDescendants<TextBox>(cellContent).LastOrDefault();
                 if (textBox != null)
                 {
                     foreach (var behavior in Microsoft.Xaml.Behaviors.Interaction.GetBehaviors(textBox))

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using MouseButton = System.Windows.Input.MouseButton;
 using Torrovio.Remoting;
 using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Virtual.Interfaces;
@@ -60,7 +61,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             {
                 throw new ArgumentNullException(nameof(o));
             }
-            return button.GetContentControlText();
+            return TextHelper.GetContentControlText(button);
         }
 
         public override string GetTextBuffer(ref ObjectUri o, int bufferSize)
@@ -82,7 +83,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 throw new ArgumentNullException(nameof(o));
             }
 
-            button.ButtonOnClick();
+            ReflectionHelper.ButtonOnClick(button);
         }
 
         public override void PerformDoubleClick(ref ObjectUri o)

@@ -252,7 +252,7 @@ namespace RaltaRix.Translators.DotNet.WPF
 
 			// We should never get here because we should have found matching text within the items.
 			var exception = new ArgumentException(string.Format("DotNet.WPF.WPFComboBoxTranslator.SetSelectedItemEx: Could not find item with the text {0}.", value));
-			ScoutInterop.TraceException(TraceSource.Unexpected, exception);
+			ScoutInterop.TraceException(TraceSource.Exceptions, exception);
 			throw exception;
 		}
 

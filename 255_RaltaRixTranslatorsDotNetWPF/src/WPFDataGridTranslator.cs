@@ -14,6 +14,7 @@ using System.Windows.Controls;
 using DataGridCell = System.Windows.Controls.DataGridCell;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using MouseButton = System.Windows.Input.MouseButton;
 using System.Windows.Media;
 
 using Torrovio.Remoting;
@@ -57,7 +58,7 @@ namespace RaltaRix.Translators.DotNet.WPF
 				throw new ArgumentNullException("o");
 			DataGridCell dataGridCell = GetCell(dataGrid, row, column);
 			if (dataGridCell == null) return new String[0];
-			List<TextBlock> descendants = dataGridCell.GetVisualDescendants<TextBlock>().ToList();
+			List<TextBlock> descendants = TreeHelper.GetVisualDescendants<TextBlock>(dataGridCell).ToList();
 			String[] cellContent = new String[descendants.Count()];
 			for (Int32 index = 0; index < descendants.Count(); index++)
 			{
@@ -402,12 +403,12 @@ namespace RaltaRix.Translators.DotNet.WPF
             }
             if(dataGridRow != null)
             {
-                DataGridCellsPresenter visualChild = dataGridRow.GetVisualChild<DataGridCellsPresenter>();
+                DataGridCellsPresenter visualChild = TreeHelper.GetVisualChild<DataGridCellsPresenter>(dataGridRow);
                 DataGridColumn column2 = dataGrid.ColumnFromDisplayIndex(column);
                 if(visualChild == null)
                 {
                     dataGrid.ScrollIntoView(dataGrid.Items[row], column2);
-                    visualChild = dataGridRow.GetVisualChild<DataGridCellsPresenter>();
+                    visualChild = TreeHelper.GetVisualChild<DataGridCellsPresenter>(dataGridRow);
                 }
                 Int32 index = dataGrid.Columns.IndexOf(column2);
                 return visualChild.ItemContainerGenerator.ContainerFromIndex(index) as DataGridCell;

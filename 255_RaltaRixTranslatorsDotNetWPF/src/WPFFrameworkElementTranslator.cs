@@ -12,6 +12,7 @@ using RaltaRix.Translators.DotNet.Virtual;
 
 namespace RaltaRix.Translators.DotNet.WPF
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class WPFFrameworkElementTranslator : WPFUIElementTranslator, IWPFFrameworkElement
     {
         public WPFFrameworkElementTranslator(CVirtualBroker virtualBroker, IInvokeManagementService invokeManagementService)
@@ -61,28 +62,28 @@ namespace RaltaRix.Translators.DotNet.WPF
         {
             FrameworkElement fe = this.GetUIElement<FrameworkElement>(o);
             if (fe == null) throw (new ArgumentNullException("o"));
-            return (fe.GetActualWidthInPixels());
+            return (DpiHelper.GetActualWidthInPixels(fe));
         }
 
         public override Int32 GetHeight(ref ObjectUri o)
         {
             FrameworkElement fe = this.GetUIElement<FrameworkElement>(o);
             if (fe == null) throw (new ArgumentNullException("o"));
-            return (fe.GetActualHeightInPixels());
+            return (DpiHelper.GetActualHeightInPixels(fe));
         }
 
         public override void SetWidth(ref ObjectUri o, Int32 value)
         {
             FrameworkElement fe = this.GetUIElement<FrameworkElement>(o);
             if (fe == null) throw (new ArgumentNullException("o"));
-            fe.Width = fe.TransformPixelsToDpiX(value);
+            fe.Width = DpiHelper.TransformPixelsToDpiX(fe, value);
         }
 
         public override void SetHeight(ref ObjectUri o, Int32 value)
         {
             FrameworkElement fe = this.GetUIElement<FrameworkElement>(o);
             if (fe == null) throw (new ArgumentNullException("o"));
-            fe.Height = fe.TransformPixelsToDpiY(value);
+            fe.Height = DpiHelper.TransformPixelsToDpiY(fe, value);
         }
 
         public virtual Boolean ClickContextMenuByIndex(ref ObjectUri o, Int32 index)
@@ -94,13 +95,13 @@ namespace RaltaRix.Translators.DotNet.WPF
             ContextMenu contextMenu = uiElement.ContextMenu;
             if (contextMenu == null)
             {
-                ScoutInterop.Trace(TraceSource.DotNet, TraceLevel.Error, "WPFFrameworkElementTranslator.ClickContextMenuByIndex: Failed to get ContextMenu for FrameworkElement ID {0}", o.Id);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "WPFFrameworkElementTranslator.ClickContextMenuByIndex: Failed to get ContextMenu for FrameworkElement ID {0}", o.Id);
                 return false;
             }
 
             if (index >= contextMenu.Items.Count)
             {
-                ScoutInterop.Trace(TraceSource.DotNet, TraceLevel.Warning, "WPFFrameworkElementTranslator.ClickContextMenuByIndex: Specified Index: {0} is above the limit: {1}", index, contextMenu.Items.Count - 1);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFFrameworkElementTranslator.ClickContextMenuByIndex: Specified Index: {0} is above the limit: {1}", index, contextMenu.Items.Count - 1);
                 return false;
             }
 
@@ -109,7 +110,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             MenuItem firstMenuItem = firstItem as MenuItem;
             if (firstMenuItem == null) 
             {
-                ScoutInterop.Trace(TraceSource.DotNet, TraceLevel.Warning, "WPFFrameworkElementTranslator.ClickContextMenuByIndex: MenuItem # {0} is a {1}, so can't raise it's click event.", index, firstItem == null ? "<null>" : firstItem.GetType().ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFFrameworkElementTranslator.ClickContextMenuByIndex: MenuItem # {0} is a {1}, so can't raise it's click event.", index, firstItem == null ? "<null>" : firstItem.GetType().ToString());
                 return false;
             }
            
@@ -134,7 +135,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             ContextMenu contextMenu = uiElement.ContextMenu;
             if (contextMenu == null)
             {
-                ScoutInterop.Trace(TraceSource.DotNet, TraceLevel.Error, "WPFFrameworkElementTranslator.ClickContextMenuByText: Failed to get ContextMenu for FrameworkElement ID {0}", o.Id);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "WPFFrameworkElementTranslator.ClickContextMenuByText: Failed to get ContextMenu for FrameworkElement ID {0}", o.Id);
                 return false;
             }
 
@@ -163,7 +164,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (contextMenu.IsOpen)
                 contextMenu.IsOpen = false;
 
-            ScoutInterop.Trace(TraceSource.DotNet, TraceLevel.Warning, "WPFFrameworkElementTranslator.ClickContextMenuByText: Failed to get MenuItem with Text {0}. ContextMenu has {1} Items.", text, contextMenu.Items.Count);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFFrameworkElementTranslator.ClickContextMenuByText: Failed to get MenuItem with Text {0}. ContextMenu has {1} Items.", text, contextMenu.Items.Count);
             return false;
         }
 
@@ -198,12 +199,12 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (this.Broker.ContainsObject(sender))
             {
                 ulong objectId = this.Broker.GetObjectId(sender);
-                ScoutInterop.Trace(TraceSource.DotNet, TraceLevel.Verbose, "WPFFrameworkElementTranslator.OnUnloaded: ObjectId={0} Type={1}", objectId.ToString(), sender);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFFrameworkElementTranslator.OnUnloaded: ObjectId={0} Type={1}", objectId.ToString(), sender);
                 this.Broker.RemoveObject(sender);
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.DotNet, TraceLevel.Verbose, "WPFFrameworkElementTranslator.OnUnloaded: {0} has already been cleaned up", sender);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFFrameworkElementTranslator.OnUnloaded: {0} has already been cleaned up", sender);
             }
         }
     }

@@ -34,7 +34,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             System.Windows.Controls.ContentControl itemContainer = itemsControl.ItemContainerGenerator.ContainerFromIndex(itemIndex) as System.Windows.Controls.ContentControl;
             if (itemContainer == null) return new String[0];
 
-            var listContent = itemContainer.GetVisualDescendants<TextBlock>().ToList();
+            var listContent = TreeHelper.GetVisualDescendants<TextBlock>(itemContainer).ToList();
             Int32 sizeContent = listContent.Count();
             String[] content = new String[sizeContent];
             for (Int32 i = 0; i < sizeContent; i++)

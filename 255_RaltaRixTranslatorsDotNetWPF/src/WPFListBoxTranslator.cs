@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using MouseButton = System.Windows.Input.MouseButton;
 using RaltaRix.Adapters.DotNet.Interfaces;
 using RaltaRix.Translators.DotNet.WPF.Utilities;
 using RaltaRix.Virtual.Interfaces;
@@ -218,7 +219,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             }
 
             ArgumentException ex = new ArgumentException( String.Format("DotNet.WPF.WPFListBoxTranslator.SetSelectedItemEx: Could not find item with the text {0}.", value) );
-            ScoutInterop.TraceException(TraceSource.DotNet, ex);
+            ScoutInterop.TraceException(TraceSource.Framework, ex);
             throw (ex);
         }
 

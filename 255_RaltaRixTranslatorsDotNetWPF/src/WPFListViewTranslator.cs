@@ -10,11 +10,14 @@ using RaltaRix.Virtual.Interfaces;
 using IWPFListView=RaltaRix.Adapters.DotNet.Interfaces.IWPFListView;
 using Torrovio.Interop;
 using System.Windows.Input;
+using MouseButton = System.Windows.Input.MouseButton;
+using static Translators.DotNet.Common.Utilities;
 using System.Windows;
 using TextHelper = RaltaRix.Translators.DotNet.WPF.Utilities.TextHelper;
 
 namespace RaltaRix.Translators.DotNet.WPF
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     /// <summary>
     /// Translator for controlling WPF ListView objects.
     /// </summary>
@@ -349,7 +352,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 return ListViewView.Details;
             
             // Currenlty WPF only supports two different views (Details view || Not Detail Views)
-            return ListViewView.Unknown;
+            return ListViewView.List;
         }
 
         /// <summary>
@@ -460,7 +463,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             ListViewItem item = GetListViewItemForIndex(index, lstView);
             if (item == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ShowItemContextMenu: Failed to get ListViewItem");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ShowItemContextMenu: Failed to get ListViewItem");
                 return;
             }
 
@@ -470,13 +473,13 @@ namespace RaltaRix.Translators.DotNet.WPF
             Point pOffset = CalculateClickPoint(item);
             int xOffset = (int)pOffset.X;
             int yOffset = (int)pOffset.Y;
-            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, "WPFListViewTranslator.ShowItemContextMenu: xOffset={0}, yOffset={1}", xOffset, yOffset);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.ShowItemContextMenu: xOffset={0}, yOffset={1}", xOffset, yOffset);
 
             int clickX = (int)(p.X + xOffset);
             int clickY = (int)(p.Y + yOffset);
             System.Drawing.Point pMove = new System.Drawing.Point(clickX, clickY);
             System.Windows.Forms.Cursor.Position = pMove;
-            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Information, "WPFListViewTranslator.ShowItemContextMenu: Moved cursor to X={0}, Y={1}", clickX, clickY);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "WPFListViewTranslator.ShowItemContextMenu: Moved cursor to X={0}, Y={1}", clickX, clickY);
             MouseSimulator.ClickRightMouseButton(1);
         }
 
@@ -519,20 +522,20 @@ namespace RaltaRix.Translators.DotNet.WPF
             ListViewItem item = GetListViewItemForIndex(index, lstView);
             if (item == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Failed to get ListViewItem");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Failed to get ListViewItem");
                 return false;
             }
 
             ContextMenu cm = item.ContextMenu;
             if (cm == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Failed to get ContextMenu for ListViewItem {0}", item);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Failed to get ContextMenu for ListViewItem {0}", item);
                 return false;
             }
 
             if (index >= cm.Items.Count)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Item # {0} is greater than the max value of {1}", index, cm.Items.Count);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Item # {0} is greater than the max value of {1}", index, cm.Items.Count);
 
                 // Close the menu so something doesn't get clicked in a weird state
                 if (cm.IsOpen)
@@ -545,7 +548,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             FrameworkElement fxElement = o2 as FrameworkElement;
             if (fxElement == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Item # {0} is not a FrameworkElement and can't be clicked. It's a {1}", index, o2!=null?o2.GetType().FullName:"<null>");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Item # {0} is not a FrameworkElement and can't be clicked. It's a {1}", index, o2!=null?o2.GetType().FullName:"<null>");
 
                 // Close the menu so something doesn't get clicked in a weird state
                 if (cm.IsOpen)
@@ -566,13 +569,13 @@ namespace RaltaRix.Translators.DotNet.WPF
             Point pOffset = CalculateClickPoint(fxElement);
             int xOffset = (int)pOffset.X;
             int yOffset = (int)pOffset.Y;
-            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, "WPFListViewTranslator.ClickContextMenuByIndex: xOffset={0}, yOffset={1}", xOffset, yOffset);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.ClickContextMenuByIndex: xOffset={0}, yOffset={1}", xOffset, yOffset);
 
             int clickX = (int)(p.X + xOffset);
             int clickY = (int)(p.Y + yOffset);
             System.Drawing.Point pMove = new System.Drawing.Point(clickX, clickY);
             System.Windows.Forms.Cursor.Position = pMove;
-            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Information, "WPFListViewTranslator.ClickContextMenuByIndex: Moved cursor to X={0}, Y={1}", clickX, clickY);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "WPFListViewTranslator.ClickContextMenuByIndex: Moved cursor to X={0}, Y={1}", clickX, clickY);
             MouseSimulator.ClickLeftMouseButton(1);
             return true;
         }
@@ -600,14 +603,14 @@ namespace RaltaRix.Translators.DotNet.WPF
             ListViewItem item = GetListViewItemForIndex(lstView.SelectedIndex, lstView);
             if (item == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByText: Failed to get ListViewItem");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByText: Failed to get ListViewItem");
                 return false;
             }
 
             ContextMenu cm = item.ContextMenu;
             if (cm == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByText: Failed to get ContextMenu for ListViewItem {0}", item);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByText: Failed to get ContextMenu for ListViewItem {0}", item);
                 return false;
             }
 
@@ -616,7 +619,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 MenuItem mi = o2 as MenuItem;
                 if (mi == null)
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, "WPFListViewTranslator.ClickContextMenuByText: Skipping non-MenuItem type: {0}", o2!=null?o2.GetType().FullName:"<null>");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.ClickContextMenuByText: Skipping non-MenuItem type: {0}", o2!=null?o2.GetType().FullName:"<null>");
                     continue;
                 }
 
@@ -635,27 +638,27 @@ namespace RaltaRix.Translators.DotNet.WPF
                     Point pOffset = CalculateClickPoint(mi);
                     int xOffset = (int)pOffset.X;
                     int yOffset = (int)pOffset.Y;
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, "WPFListViewTranslator.ClickContextMenuByText: xOffset={0}, yOffset={1}", xOffset, yOffset);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.ClickContextMenuByText: xOffset={0}, yOffset={1}", xOffset, yOffset);
 
                     int clickX = (int)(p.X + xOffset);
                     int clickY = (int)(p.Y + yOffset);
                     System.Drawing.Point pMove = new System.Drawing.Point(clickX, clickY);
                     System.Windows.Forms.Cursor.Position = pMove;
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Information, "WPFListViewTranslator.ClickContextMenuByText: Moved cursor to X={0}, Y={1}", clickX, clickY);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "WPFListViewTranslator.ClickContextMenuByText: Moved cursor to X={0}, Y={1}", clickX, clickY);
                     MouseSimulator.ClickLeftMouseButton(1);
 
                     return true;
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, "WPFListViewTranslator.ClickContextMenuByText: Skipping MenuItem with text [{0}]", itemText ?? "<null>" );
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.ClickContextMenuByText: Skipping MenuItem with text [{0}]", itemText ?? "<null>" );
                 }
             }
 
             if (cm.IsOpen)
                 cm.IsOpen = false;
 
-            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByText: Failed to get MenuItem with Text [{0}]. ContextMenu has {1} Items.", text, cm.Items.Count);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByText: Failed to get MenuItem with Text [{0}]. ContextMenu has {1} Items.", text, cm.Items.Count);
             return false;
         }
         
@@ -730,7 +733,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             ListViewItem listViewItem = lstView.ItemContainerGenerator.ContainerFromIndex(row) as ListViewItem;
             if (listViewItem == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.GetCellText: Failed to get ListViewItem at row #{0} of {1}", row, lstView);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.GetCellText: Failed to get ListViewItem at row #{0} of {1}", row, lstView);
                 return string.Empty;
             }
 
@@ -817,28 +820,28 @@ namespace RaltaRix.Translators.DotNet.WPF
             ListViewItem listViewItem = lstView.ItemContainerGenerator.ContainerFromIndex(index) as ListViewItem;
             if (listViewItem == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get ListViewItem at index {0} in {1}", index, lstView);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get ListViewItem at index {0} in {1}", index, lstView);
                 return false;
             }
 
             GridViewRowPresenter gridViewRowPresenter = TreeHelper.GetVisualChild<GridViewRowPresenter>(listViewItem);
             if (gridViewRowPresenter == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get a row presenter from {0}", listViewItem);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get a row presenter from {0}", listViewItem);
                 return false;
             }
 
             ContentPresenter contentPresenter = VisualTreeHelper.GetChild(gridViewRowPresenter, columnIndex) as ContentPresenter;
             if (contentPresenter == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get a content presenter at index {0} of {1}", columnIndex, gridViewRowPresenter);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get a content presenter at index {0} of {1}", columnIndex, gridViewRowPresenter);
                 return false;
             }
 
             fxElement = TreeHelper.GetVisualChild<FrameworkElement>(contentPresenter);
             if (fxElement == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get a FrameworkElement from {0}", contentPresenter);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.GetSubItemElement: Failed to get a FrameworkElement from {0}", contentPresenter);
                 return false;
             }
 
@@ -855,14 +858,14 @@ namespace RaltaRix.Translators.DotNet.WPF
         {
             if (itemIndex == -1)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.GetListViewItemForIndex: No Item selected in ListView {0}", lstView);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.GetListViewItemForIndex: No Item selected in ListView {0}", lstView);
                 return null;
             }
 
             ListViewItem item = lstView.ItemContainerGenerator.ContainerFromIndex(itemIndex) as ListViewItem;
             if (item == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "WPFListViewTranslator.GetListViewItemForIndex: Failed to get ListViewItem for index {0} on ListView {1}", itemIndex, lstView);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.GetListViewItemForIndex: Failed to get ListViewItem for index {0} on ListView {1}", itemIndex, lstView);
                 return null;
             }
 
@@ -873,7 +876,7 @@ namespace RaltaRix.Translators.DotNet.WPF
         {
             Point p = new Point(0, 0);
 
-            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, "WPFListViewTranslator.CalculateClickPoint: FrameworkElement ActualWidth={0}, ActualHeight={1}", element.ActualWidth, element.ActualHeight);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.CalculateClickPoint: FrameworkElement ActualWidth={0}, ActualHeight={1}", element.ActualWidth, element.ActualHeight);
             
             #region X-Axis
 

@@ -11,6 +11,7 @@ using System.Windows.Controls;
 
 namespace RaltaRix.Translators.DotNet.WPF
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     /// <summary>
     /// Implements a translator for objects implementing IWPFMenu
     /// </summary>
@@ -122,7 +123,7 @@ namespace RaltaRix.Translators.DotNet.WPF
 						Broker.AssociateControlWithHwnd(svdiUri, hwnd);
 					}
 					else
-						ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error,
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error,
 							"WPFMenuTranslator.CreateChild(): [{0}] gets NULL translator", menuItem);
 				}
             }

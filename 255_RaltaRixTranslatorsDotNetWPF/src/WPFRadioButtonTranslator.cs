@@ -78,7 +78,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (radio.IsChecked == null)
                 return CheckState.Indeterminate;
             else if (radio.IsChecked == false)
-                return CheckState.UnChecked;
+                return CheckState.Unchecked;
             else
                 return CheckState.Checked;
         }
@@ -109,7 +109,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 if (value == CheckState.Checked)
                     radio.IsChecked = true;
                 else
-                    if (value == CheckState.UnChecked)
+                    if (value == CheckState.Unchecked)
                         radio.IsChecked = false;           
         }
         #endregion

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using MouseButton = System.Windows.Input.MouseButton;
 using System.Windows.Media.Animation;
 using System.Windows.Media.TextFormatting;
 using RaltaRix.Adapters.DotNet.Interfaces;
@@ -14,6 +15,7 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.WPF
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
 	/// <summary>
 	/// Summary description for WPFTreeViewTranslator.
 	/// </summary>
@@ -233,7 +235,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 for (int i = 0; i < items; i++)
                 {
                     ulong id = this.Broker.GetObjectId(tv.Items[i]);
-                    ScoutInterop.Trace(TraceSource.TRC_DOTNET, TraceLevel.TRACE_DEBUG, "WPFTreeViewTranslator.GetChildren: Save root {0} with id {1}", tv.Items[i], id);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFTreeViewTranslator.GetChildren: Save root {0} with id {1}", tv.Items[i], id);
                     TreeNodeId childId = new RaltaRix.Virtual.Interfaces.TreeNodeId(id);
                     ids[i] = childId;
                 }
@@ -248,7 +250,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                     for (int i = 0; i < items; i++)
                     {
                         ulong id = this.Broker.GetObjectId(item.Items[i]);
-                        ScoutInterop.Trace(TraceSource.TRC_DOTNET, TraceLevel.TRACE_DEBUG, "WPFTreeViewTranslator.GetChildren: Save item {0} with id {1}", item.Items[i], id);
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFTreeViewTranslator.GetChildren: Save item {0} with id {1}", item.Items[i], id);
                         TreeNodeId childId = new RaltaRix.Virtual.Interfaces.TreeNodeId(id);
                         ids[i] = childId;
                     }
@@ -501,7 +503,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             try
             {
                 int count = t.Items.Count;
-                ScoutInterop.Trace(TraceSource.TRC_DOTNET, TraceLevel.TRACE_DEBUG, "WPFTreeViewTranslator.UnSubscribeToEvents: {0} has {1} children to clean", t, count);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFTreeViewTranslator.UnSubscribeToEvents: {0} has {1} children to clean", t, count);
                 for (int i = 0; i < count; i++)
                 {
                     this.Broker.RemoveObject(t.Items[i], false);
@@ -515,16 +517,16 @@ namespace RaltaRix.Translators.DotNet.WPF
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.TRC_DOTNET, TraceLevel.TRACE_ERROR, 
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, 
                     "WPFTreeViewTranslator.UnSubscribeToEvents: Exception cleaning children of {0}", t);
-                ScoutInterop.TraceException(TraceSource.TRC_DOTNET, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }                                               
         }
 
         private void CleanTreeViewItemChildren(TreeViewItem item)
         {
             int count = item.Items.Count;
-            ScoutInterop.Trace(TraceSource.TRC_DOTNET, TraceLevel.TRACE_DEBUG, "WPFTreeViewTranslator.CleanTreeViewItemChildren: {0} has {1} children to clean", item, count);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFTreeViewTranslator.CleanTreeViewItemChildren: {0} has {1} children to clean", item, count);
             for (int i = 0; i < count; i++)
             {
                 this.Broker.RemoveObject(item.Items[i], false);

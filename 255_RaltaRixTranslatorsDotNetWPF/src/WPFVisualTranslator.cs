@@ -11,6 +11,7 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.WPF
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     /// <summary>
     /// Provides the translator for WPF visuals.
     /// </summary>
@@ -266,7 +267,7 @@ namespace RaltaRix.Translators.DotNet.WPF
         /// <returns>An array of label objects ordinally closest to the WPF object based on screen coordinates.</returns>
         public override ObjectUri[] GetLabels(ref ObjectUri o, ObjectUri[] peers, LocationMode mode, Int32 tolerance)
         {
-            ScoutInterop.Trace(TraceSource.Forge, TraceLevel.Information, "WPFVisualTranslator.GetLabels() Object to match: {0}, peers count {1}",o.Id,peers.Length);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "WPFVisualTranslator.GetLabels() Object to match: {0}, peers count {1}",o.Id,peers.Length);
 
             List<ObjectUri> fits = new List<ObjectUri>();
 
@@ -282,7 +283,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                             fits.Add(peers[i]);
                         }
                         break;
-                    case LocationMode.Top:
+                    case LocationMode.Above:
                         if ((Math.Abs(GetTop(ref o) - GetBottom(ref peers[i])) < tolerance) &&
                             (GetLeft(ref o) < GetRight(ref peers[i])) &&
                             (GetRight(ref o) > GetLeft(ref peers[i])))
@@ -290,7 +291,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                             fits.Add(peers[i]);
                         }
                         break;
-                    case LocationMode.Bottom:
+                    case LocationMode.Below:
                         if ((Math.Abs(GetTop(ref peers[i]) - GetBottom(ref o)) < tolerance) &&
                             (GetLeft(ref o) < GetRight(ref peers[i])) &&
                             (GetRight(ref o) > GetLeft(ref peers[i])))
@@ -310,7 +311,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                         throw new ArgumentException("WPFVisualTranslator.GetLabels() Unsupported LocationMode" + mode.ToString());
                 }
             }
-            ScoutInterop.Trace(TraceSource.Forge, TraceLevel.Debug, "WPFVisualTranslator.GetLabels() Found {0} matches", fits.Count);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFVisualTranslator.GetLabels() Found {0} matches", fits.Count);
             return fits.ToArray();
         }
 

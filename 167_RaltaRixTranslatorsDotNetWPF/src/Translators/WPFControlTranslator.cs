@@ -1,5 +1,6 @@
 namespace RaltaRix.Translators.DotNet.WPF.Translators
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     using System;
     using System.Collections.Generic;
     using System.Reflection;
@@ -114,11 +115,11 @@ namespace RaltaRix.Translators.DotNet.WPF.Translators
                 {
                     mWhitelistedTypes.Add(type);
 
-                    ScoutInterop.Trace(TraceSource.TS_TRANSLATOR, TraceLevel.TL_INFO, "WPFControlTranslator - Whitelisting Type: '" + expressNativeType + "'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "WPFControlTranslator - Whitelisting Type: '" + expressNativeType + "'");
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.TS_TRANSLATOR, TraceLevel.TL_ERROR, "WPFControlTranslator - Unable to resolve Express Native Type: '" + expressNativeType + "'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "WPFControlTranslator - Unable to resolve Express Native Type: '" + expressNativeType + "'");
                 }
             }
 
