@@ -5,7 +5,7 @@ namespace RaltaRix.Adapters.DotNet.Interfaces
     /// <summary>
     /// A WPF menu of the remote application.
     /// </summary>
-    public interface IWPFMenu : IWPFFrameworkElement
+    public interface IWPFMenu : IWPFFrameworkElement, IVirtualMenuBar
     {
     }
 }

@@ -5,7 +5,7 @@ namespace RaltaRix.Adapters.DotNet.Interfaces
     /// <summary>
     /// A WPF radio button of the remote application.
     /// </summary>
-    public interface IWPFRadioButton : IWPFFrameworkElement
+    public interface IWPFRadioButton : IWPFFrameworkElement, IVirtualRadioButton
     {
     }
 }

@@ -5,7 +5,7 @@ namespace RaltaRix.Adapters.DotNet.Interfaces
     /// <summary>
     /// A WPF tab control of the remote application.
     /// </summary>
-    public interface IWPFTabControl : IWPFFrameworkElement
+    public interface IWPFTabControl : IWPFFrameworkElement, IVirtualTabStrip
     {
     }
 }
