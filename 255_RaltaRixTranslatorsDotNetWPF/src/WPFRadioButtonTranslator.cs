@@ -1,12 +1,10 @@
 using System;
 using System.Windows;
 using Torrovio.Remoting;
-using Torrovio.Scout.Interop;
 using RaltaRix.Adapters.DotNet.Interfaces;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Translators.DotNet.WPF.Utilities;
-using ScoutConstants = Torrovio.Scout.Interop.Constants.Constants;
 using RadioButton = System.Windows.Controls.RadioButton;
 
 namespace RaltaRix.Translators.DotNet.WPF
@@ -80,7 +78,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (radio.IsChecked == null)
                 return CheckState.Indeterminate;
             else if (radio.IsChecked == false)
-                return CheckState.UnChecked;
+                return CheckState.Unchecked;
             else
                 return CheckState.Checked;
         }
@@ -111,7 +109,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 if (value == CheckState.Checked)
                     radio.IsChecked = true;
                 else
-                    if (value == CheckState.UnChecked)
+                    if (value == CheckState.Unchecked)
                         radio.IsChecked = false;           
         }
         #endregion
