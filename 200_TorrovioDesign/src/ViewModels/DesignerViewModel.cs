@@ -184,6 +184,12 @@ namespace Torrovio.Design.ViewModels
         /// </summary>
         public ICommand ObjectExplorerSearchCommand { get; }
 
+        /// <summary>
+        /// Gets or sets the width of this designer's explorer column (its grid splitter sets it after a drag and
+        /// puts it back when the designer loads again).
+        /// </summary>
+        public double ExplorerWidth { get; set; } = 300;
+
         protected internal IStateChangeService StateChangeService { get; set; }
 
         protected internal IDebuggerService DebuggerService { get; set; }

@@ -13,6 +13,8 @@ using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
 using Torrovio.Studio.Workspace;
 using Torrovio.Studio.Workspace.Templates;
+using TemplateType = Torrovio.Studio.Shared.Models.TemplateType;
+using TemplateItemType = Torrovio.Studio.Shared.Models.TemplateItemType;
 
 namespace Torrovio.Studio.ViewModels
 {

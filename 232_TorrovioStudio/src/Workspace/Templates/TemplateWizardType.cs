@@ -11,7 +11,10 @@ namespace Torrovio.Studio.Workspace.Templates
         None = 0,
         WindowsAdapter,
         WebAdapter,
-        TextAdapter
+        TextAdapter,
+
+        // the wizard of an application recorded from the browser (the new project wizard's name for it)
+        FromBrowser = WebAdapter
     }
 
 }
