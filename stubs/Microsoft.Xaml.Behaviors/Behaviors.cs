@@ -229,6 +229,7 @@ namespace Microsoft.Xaml.Behaviors
     }
 
     /// <summary>Runs its actions when something happens to the element it is attached to.</summary>
+    [System.Windows.Markup.ContentProperty("Actions")]
     public abstract class TriggerBase : Animatable, IAttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey =
@@ -426,6 +427,40 @@ namespace Microsoft.Xaml.Behaviors
         {
             (args.OldValue as IAttachedObject)?.Detach();
             (args.NewValue as IAttachedObject)?.Attach(obj);
+        }
+    }
+
+    /// <summary>Runs <see cref="Command"/> when invoked, with <see cref="CommandParameter"/>, or with the event's
+    /// arguments where <see cref="PassEventArgsToCommand"/> is set (the studio's window passes its Closing event's).</summary>
+    public sealed class InvokeCommandAction : TriggerAction<DependencyObject>
+    {
+        public static readonly DependencyProperty CommandProperty =
+            DependencyProperty.Register("Command", typeof(System.Windows.Input.ICommand), typeof(InvokeCommandAction), null);
+
+        public static readonly DependencyProperty CommandParameterProperty =
+            DependencyProperty.Register("CommandParameter", typeof(object), typeof(InvokeCommandAction), null);
+
+        public System.Windows.Input.ICommand Command
+        {
+            get => (System.Windows.Input.ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        public object CommandParameter
+        {
+            get => GetValue(CommandParameterProperty);
+            set => SetValue(CommandParameterProperty, value);
+        }
+
+        public bool PassEventArgsToCommand { get; set; }
+
+        protected override void Invoke(object parameter)
+        {
+            var argument = CommandParameter ?? (PassEventArgsToCommand ? parameter : null);
+            if (AssociatedObject != null && Command != null && Command.CanExecute(argument))
+            {
+                Command.Execute(argument);
+            }
         }
     }
 }

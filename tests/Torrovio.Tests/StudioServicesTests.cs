@@ -157,6 +157,88 @@ namespace Torrovio.Tests
             }
         }
 
+        // The studio's start: Initialize starts the startup options and the system events once; the window shown,
+        // NotifyStarted tells the startup subscribers (IApplicationStartupService.Initialized) once.
+        [Fact]
+        public void ApplicationInitialization_StartsTheStartupServicesOnceAndTellsTheStartOnce()
+        {
+            var container = new DIContainer();
+            var options = new Mock<IStartupOptionsService>();
+            var systemEvents = new Mock<ISystemEventsManager>();
+            container.AddSingleton(() => options.Object);
+            container.AddSingleton(() => systemEvents.Object);
+            var start = new ApplicationInitializationService(container);
+            int started = 0;
+            ((IApplicationStartupService)start).Initialized += (sender, e) => started++;
+
+            start.Initialize();
+            start.Initialize();
+            options.Verify(o => o.Initialize(), Times.Once);
+            systemEvents.Verify(s => s.Initialize(), Times.Once);
+
+            start.NotifyStarted();
+            start.NotifyStarted();
+            Assert.Equal(1, started);
+        }
+
+        // Templates: none ship, so a new project's default template (an empty project) is made by the service in the
+        // user's templates; a project is made from it and opens. A file template of the application's templates is
+        // found by its id and makes a file in the project; each template handed out is a copy; a broken template file
+        // is logged and left out, the others stay.
+        [Fact]
+        public void Templates_DefaultProjectMadeByTheServiceAndAFileFromTheApplicationsTemplate()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "tp-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var application = Path.Combine(folder, "app");
+                var note = Path.Combine(application, TemplateService.TEMPLATES_FOLDER, "Note");
+                Directory.CreateDirectory(note);
+                File.WriteAllText(Path.Combine(note, "Note.txt"), "Note of $name$");
+                File.WriteAllText(Path.Combine(note, TemplateService.TEMPLATE_FILE),
+                    "{ \"Id\": \"Note\", \"Type\": \"File\", \"Name\": \"Note\", \"Items\": [ { \"Name\": \"Note\", \"Main\": true, \"Path\": \"Note.txt\", \"TargetName\": \"Note.txt\" } ] }");
+                var broken = Path.Combine(application, TemplateService.TEMPLATES_FOLDER, "Broken");
+                Directory.CreateDirectory(broken);
+                File.WriteAllText(Path.Combine(broken, TemplateService.TEMPLATE_FILE), "{ \"Id\": ");
+                var locations = Mock.Of<IConfigurationLocationService>(l => l.GetApplicationLocation() == application
+                    && l.GetUserLocation(ConfigurationLocation.ApplicationData) == Path.Combine(folder, "user"));
+                var container = NewContainer();
+                var files = container.GetInstance<IFileService>();
+                var directories = container.GetInstance<IDirectoryService>();
+                var logger = new Mock<ILogger>();
+                using var templates = new TemplateService(locations, files, directories, container.GetInstance<IPersistenceService>(), container, logger.Object);
+                var workspace = NewWorkspaceService(container, Mock.Of<IMessageService>(), Mock.Of<IWorkspaceEvents>(e => e.NotifyWorkspaceClosing(It.IsAny<string>()) == true));
+                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>());
+
+                Assert.Equal(new[] { "Note" }, templates.GetWorkspaceTemplates(TemplateType.Any).Select(t => t.Id));
+                logger.Verify(l => l.LogError<TemplateService>(ShellLoggerConsts.SHELL, It.IsAny<Exception>(), It.Is<string>(m => m.Contains("Broken"))));
+                var project = templates.GetDefaultWorkspaceTemplate(TemplateType.Default);
+                Assert.True(File.Exists(Path.Combine(folder, "user", TemplateService.TEMPLATES_FOLDER, "Project", TemplateService.TEMPLATE_FILE)));
+                Assert.Equal(TemplateType.Project, project.Type);
+                Assert.Equal(new[] { "Project", "Note" }, templates.GetWorkspaceTemplates(TemplateType.Any).Select(t => t.Id).OrderByDescending(i => i));
+                Assert.Empty(templates.GetWorkspaceTemplates(TemplateType.CustomFile));
+
+                var projectFile = new WorkspacePathService(files, directories).GetNewWorkspacePath(Path.Combine(folder, "work"), project.TargetName);
+                Assert.True(creator.CreateWorkspace(project, projectFile));
+                Assert.True(workspace.Open(projectFile));
+                Assert.Empty(workspace.Model.Items);
+
+                templates.GetTemplate("Note").Items.Clear();
+                var created = creator.CreateFile(templates.GetTemplate("Note"), Path.GetDirectoryName(projectFile), true, new Dictionary<string, string> { ["$name$"] = "Ada" });
+                Assert.Equal("Note of Ada", File.ReadAllText(created));
+                Assert.Equal(new[] { "Note.txt" }, workspace.Model.Items.Select(i => i.Name));
+                Assert.Null(templates.GetTemplate("Missing"));
+                Assert.True(workspace.Close());
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
         private static DIContainer NewContainer()
         {
             var container = new DIContainer();
