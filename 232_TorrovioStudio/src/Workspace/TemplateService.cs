@@ -28,6 +28,8 @@ namespace Torrovio.Studio.Workspace
         /// <summary>The folder (under the user's templates) of the default project template the service makes.</summary>
         public const string DEFAULT_PROJECT_FOLDER = "Project";
 
+        private const string WORKSPACE_EXTENSION = ".torrovioProject";
+
         private readonly IConfigurationLocationService mConfigurationLocationService;
         private readonly IFileService mFileService;
         private readonly IDirectoryService mDirectoryService;
@@ -213,12 +215,14 @@ namespace Torrovio.Studio.Workspace
             return templates;
         }
 
-        // No template ships with the studio: the default project template (an empty project, the workspace file
-        // alone) is made in the user's templates folder the first time a new project asks for it.
+        // No template ships with the studio: the default project template (an empty project: its main item is the
+        // workspace file, which the workspace creator copies and gives an id of its own) is made in the user's
+        // templates folder the first time a new project asks for it.
         private bool CreateDefaultProjectTemplate()
         {
             var folder = Path.Combine(UserTemplateFolder, DEFAULT_PROJECT_FOLDER);
             var file = Path.Combine(folder, TEMPLATE_FILE);
+            var workspaceFile = DEFAULT_PROJECT_FOLDER + WORKSPACE_EXTENSION;
             var template = new TemplateModel
             {
                 Id = DEFAULT_PROJECT_FOLDER,
@@ -228,6 +232,7 @@ namespace Torrovio.Studio.Workspace
                 Description = "A project with no files.",
                 Default = true
             };
+            template.Items.Add(new TemplateItemModel { Name = DEFAULT_PROJECT_FOLDER, Main = true, Path = workspaceFile, TargetName = workspaceFile });
 
             try
             {
@@ -236,7 +241,7 @@ namespace Torrovio.Studio.Workspace
                     return false;
                 }
 
-                if (!mPersistenceService.Save(file, template))
+                if (!mPersistenceService.Save(Path.Combine(folder, workspaceFile), new WorkspaceFileInfo()) || !mPersistenceService.Save(file, template))
                 {
                     return false;
                 }
