@@ -14,7 +14,7 @@ namespace RaltaRix.Adapters.DotNet.WPF.Controls
     /// <summary>
     /// Represents a <see cref="System.Windows.Controls.Button"/>.
     /// </summary>
-    public class WPFButton : Button
+    public class WPFButton : RaltaRix.Adapters.Controls.Button
     {
         /// <summary>
         /// Gets the <see cref="IContentControlTarget"/> target.
