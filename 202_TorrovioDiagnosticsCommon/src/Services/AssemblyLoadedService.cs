@@ -35,6 +35,11 @@ namespace Torrovio.Diagnostics.Common.Services
             AppDomain.CurrentDomain.AssemblyLoad += OnAssemblyLoad;
         }
 
+        public void LoadServices(Assembly assembly, string namespaceName)
+        {
+            LoadServicesFromAssembly(assembly, namespaceName);
+        }
+
         private void OnAssemblyLoad(object sender, AssemblyLoadEventArgs e)
         {
             try
@@ -61,13 +66,13 @@ namespace Torrovio.Diagnostics.Common.Services
             MessageBox.Show($"{nameof(OnAssemblyLoad)}: Application will exit due to: {exc}", "Fatal Application Exception", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
         }
 
-        private void LoadServicesFromAssembly(Assembly assembly)
+        private void LoadServicesFromAssembly(Assembly assembly, string namespaceName = null)
         {
             IEnumerable<Type> assemblyTypes;
 
             try
             {
-                assemblyTypes = LoadableTypes.Get(assembly, true).Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttributes<ServiceAttribute>(false).Any());
+                assemblyTypes = LoadableTypes.Get(assembly, true).Where(t => t.IsClass && !t.IsAbstract && (namespaceName == null || (t.Namespace + ".").StartsWith(namespaceName + ".")) && t.GetCustomAttributes<ServiceAttribute>(false).Any());
             }
             catch (NotSupportedException exc)
             {

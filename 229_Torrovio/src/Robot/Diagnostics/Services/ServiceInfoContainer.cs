@@ -69,6 +69,12 @@ namespace Torrovio.Robot.Diagnostics.Services
                 {
                     assembly = Assembly.LoadFrom(assemblyLocation);
                 }
+                else
+                {
+                    // the service assembly's classes stand in the one library, loaded already: its services are set up as the load would
+                    assembly = typeof(ServiceInfoContainer).Assembly;
+                    mDiContainer.GetInstance<IAssemblyLoadedService>().LoadServices(assembly, Path.GetFileNameWithoutExtension(assemblyName));
+                }
             }
             catch (Exception ex)
             {
