@@ -5,6 +5,8 @@ using System.Linq;
 using CommandLine;
 using Moq;
 using Torrovio.Diagnostics.Common.Services;
+using Torrovio.Diagnostics.EnvironmentService.Services;
+using Torrovio.Diagnostics.ProcessService.Services;
 using Torrovio.Robot.Diagnostics;
 using Torrovio.Robot.Diagnostics.Services;
 using Torrovio.Robot.Diagnostics.Startup;
@@ -22,7 +24,7 @@ namespace Torrovio.Tests
     /// service; the home page lists and filters the services' utilities; the navigation bar follows the utilities opened.
     /// Under Mono WPF is missing: the tool and utility windows are not opened (the shim's window launches are replaced),
     /// the window service (it names WPF's Window) is left empty, and no diagnostics service loads (their base holds WPF's
-    /// UserControl), so a service is asked for and not found where the code looks for its assembly.
+    /// UserControl): a service asked for has the services of its namespace set up from the one library, and is not found.
     /// </summary>
     public class DiagnosticsAppTests : IDisposable
     {
@@ -65,9 +67,15 @@ namespace Torrovio.Tests
             shim.Launch(new[] { "utility", "integrationservice" });
             Assert.Equal(new[] { "Tool", "Tool", "Utility IProcessService --utilityName ReportProblem", "Utility IIntegrationService " }, shim.Launched);
 
-            // headless: the launcher asks the service container, which looks for the service's assembly in Runtime3
-            var missing = Assert.Throws<ApplicationException>(() => shim.Launch(new[] { "headless", "EnvironmentService", "--x" }));
-            Assert.Equal("Assembly failed to load while getting service.", missing.Message);
+            // headless: the launcher asks the service container; the service's assembly is not in Runtime3, so the services
+            // of its namespace are set up from the one library (those of the other services are not), all but the
+            // diagnostics service itself, which does not load under Mono
+            var unloaded = Assert.Throws<ApplicationException>(() => shim.Launch(new[] { "headless", "EnvironmentService", "--x" }));
+            Assert.Equal($"CommandExecutor: Failed to get IDiagnosticsService for type '{typeof(IEnvironmentService)}'", unloaded.Message);
+            Assert.IsType<EnvironmentValidationService>(mContainer.GetInstance<IEnvironmentValidationService>());
+            Assert.False(mContainer.IsAdded(typeof(IProcessValidationService)));
+            Assert.Throws<ApplicationException>(() => shim.Launch(new[] { "Headless", "ProcessService", "--PID", "42" }));
+            Assert.True(mContainer.IsAdded(typeof(IProcessValidationService)));
             File.WriteAllText(Path.Combine(mRuntime, "Torrovio.Diagnostics.ProcessService.dll"), "not an assembly");
             var broken = Assert.Throws<ApplicationException>(() => shim.Launch(new[] { "Headless", "ProcessService" }));
             Assert.StartsWith(typeof(IProcessService) + " failed to load assembly due to the following exception:", broken.Message);
@@ -100,7 +108,7 @@ namespace Torrovio.Tests
 
             Assert.Equal("Failed to find utility control", Assert.Throws<ArgumentException>(() => home.NavigateCommand.Execute("Dump Wizard")).Message);
             var dumpWizard = home.ExpanderControls[0].Utilities[0];
-            Assert.Equal("Assembly failed to load while getting service.", Assert.Throws<ApplicationException>(() => home.NavigateCommand.Execute(dumpWizard)).Message);
+            Assert.Equal("Failed to find diagnostics service matching Dump Wizard", Assert.Throws<ApplicationException>(() => home.NavigateCommand.Execute(dumpWizard)).Message);
         }
 
         [Fact]
