@@ -17,7 +17,9 @@ namespace RaltaRix.Adapters.Windows
         Child,
         Form,
         Dialog,
-        MdiChild
+        MdiChild,
+        Desktop,
+        Invisible
     }
     public delegate void WindowEventHandler(Object sender, WindowEventArgs args);
     public delegate void WindowsContextMenuEventHandler(Object sender, WindowsContextMenuEventArgs args);

@@ -270,7 +270,8 @@ namespace RaltaRix.Adapters.Windows
 		}
 
 		/// <summary>
-		/// Child, form, dialog or MDI child, from the window styles.
+		/// Child, form, dialog or MDI child, from the window styles; the desktop window (class #32769) and a
+		/// top-level window without WS_VISIBLE are Desktop and Invisible.
 		/// </summary>
 		public virtual WindowType WindowType
 		{
@@ -281,6 +282,10 @@ namespace RaltaRix.Adapters.Windows
 					return WindowType.MdiChild;
 				if ((Style & WS_CHILD) != 0)
 					return WindowType.Child;
+				if (WindowClassName == "#32769")
+					return WindowType.Desktop;
+				if ((Style & WS_VISIBLE) == 0)
+					return WindowType.Invisible;
 				if ((exStyle & WS_EX_DLGMODALFRAME) != 0 || WindowClassName == "#32770")
 					return WindowType.Dialog;
 				return WindowType.Form;

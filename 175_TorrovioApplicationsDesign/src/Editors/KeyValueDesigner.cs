@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Design;
+using System.Windows.Forms;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using Torrovio.Core.UI;

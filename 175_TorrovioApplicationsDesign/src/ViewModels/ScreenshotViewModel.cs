@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using RaltaRix.Adapters.Design.Tabs;
-using RaltaRix.AppFramework.Recording.Infrastructure.Types;
 using Torrovio.Applications.Design.Models;
 using Torrovio.Applications.Design.Services;
 using Torrovio.RaltaRix;
