@@ -418,7 +418,7 @@ namespace RaltaRix.Adapters.Text.Design
 
         private void mniSaveMatchFullComplex_Click(object sender, EventArgs e)
         {
-            this.textDesignerControl.OnSaveMatchFull(TextMatchMode.Linear);
+            this.textDesignerControl.OnSaveMatchFull(TextMatchMode.Regex);
             this.RebuildMatchRules();
         }
 
@@ -430,7 +430,7 @@ namespace RaltaRix.Adapters.Text.Design
 
         private void mniSaveMatchPartialComplex_Click(object sender, EventArgs e)
         {
-            this.textDesignerControl.OnSaveMatchPartial(TextMatchMode.LinearPartial);
+            this.textDesignerControl.OnSaveMatchPartial(TextMatchMode.Regex);
             this.RebuildMatchRules();
         }
         #endregion

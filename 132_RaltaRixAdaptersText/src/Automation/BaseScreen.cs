@@ -26,6 +26,9 @@ namespace RaltaRix.Adapters.Text.Automation
 		/// <summary>Raised before the screen is detached from the native screen.</summary>
 		public event EventHandler Destroying;
 
+		/// <summary>Raised when a text target is offered to the screen, before it is matched.</summary>
+		public event EventHandler Attaching;
+
 		[MemberVisibility(MemberVisibilityLevel.Public)]
 		public event EventHandler TextChanged
 		{
@@ -93,6 +96,7 @@ namespace RaltaRix.Adapters.Text.Automation
 			if (textTarget == null)
 				return false;
 
+			Attaching?.Invoke(this, EventArgs.Empty);
 			if (!CanMatch || !IsMatch(target))
 				return false;
 
@@ -201,6 +205,12 @@ namespace RaltaRix.Adapters.Text.Automation
 			if (this is PartialScreen)
 				description += string.Format(" (offset {0})", mCurrentOffset);
 			return description;
+		}
+
+		/// <summary>What kind of screen it is, as the designer names it: "Partial Screen" or "Screen".</summary>
+		public static string GetTypeDescription(BaseScreen screen)
+		{
+			return screen is PartialScreen ? "Partial Screen" : "Screen";
 		}
 
 		/// <summary>
