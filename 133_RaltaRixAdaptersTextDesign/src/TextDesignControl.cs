@@ -26,6 +26,7 @@ namespace RaltaRix.Adapters.Text.Design
         private ISelectionService mSelectionService;
         private IServiceContainer mServiceContainer;
         private NativeSession mSession;
+        private Automation.Screen mUnmatchedScreen;
 
         public TextDesignControl()
         {
@@ -136,7 +137,10 @@ namespace RaltaRix.Adapters.Text.Design
 
         #region screens
 
-        /// <summary>The full screen the session shows: the matched one, else a new one under the adapter.</summary>
+        /// <summary>
+        /// The full screen the session shows: the matched one, else the one made for it under the adapter (made once,
+        /// while it stands under the adapter).
+        /// </summary>
         private BaseScreen GetFullScreen()
         {
             foreach (IControl control in mAdapter.Controls)
@@ -147,9 +151,13 @@ namespace RaltaRix.Adapters.Text.Design
                 }
             }
 
-            var newScreen = (Automation.Screen)mDesignerHost.CreateComponent(typeof(Automation.Screen));
-            mAdapter.Controls.Add(newScreen);
-            return newScreen;
+            if (mUnmatchedScreen == null || !mAdapter.Controls.Contains(mUnmatchedScreen))
+            {
+                mUnmatchedScreen = (Automation.Screen)mDesignerHost.CreateComponent(typeof(Automation.Screen));
+                mAdapter.Controls.Add(mUnmatchedScreen);
+            }
+
+            return mUnmatchedScreen;
         }
 
         private BaseScreen GetPartialScreen(int position, int length)
