@@ -21,7 +21,7 @@ namespace RaltaRix.Adapters.Design.Tabs
             mPicture.Dock = DockStyle.Fill;
             mPicture.SizeMode = PictureBoxSizeMode.Zoom;
             mToolStrip.Renderer = new ScreenshotToolStripSystemRenderer();
-            mToolStrip.Items.Add(new ToolStripButton("Capture", null, (s, e) => Capture()));
+            mToolStrip.Items.Add(new ToolStripButton("Capture", null, (s, e) => CaptureScreen()));
             Controls.Add(mPicture);
             Controls.Add(mToolStrip);
         }
@@ -33,7 +33,7 @@ namespace RaltaRix.Adapters.Design.Tabs
             mAdapter = adapter ?? throw new ArgumentNullException(nameof(adapter));
         }
 
-        private void Capture()
+        private void CaptureScreen()
         {
             var bounds = Screen.PrimaryScreen.Bounds;
             var bitmap = new Bitmap(bounds.Width, bounds.Height);
