@@ -10,7 +10,7 @@ using Torrovio.RaltaRix.Query;
 namespace Torrovio.Design.CompareOperators
 {
     /// <summary>The default provider for ICompareOperator</summary>
-    [Service(typeof(ICompareOperatorProvider), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Service(typeof(ICompareOperatorProvider), ServiceType.Singleton, SupportedContainers.Desktop | SupportedContainers.Network)] // the containers of its user, TestCaseResultValidator
     public class CompareOperatorProvider : ICompareOperatorProvider, IStartupInitialization
     {
         private readonly IServiceDiscovery mServiceDiscovery;
