@@ -675,7 +675,7 @@ namespace Torrovio.RaltaRix
         ManageDotNetContainer = RuntimeEngine,
         Manager = RuntimeEngine,
         Master = RuntimeEngine,
-        MdiClient = Studio,
+        MdiClient = All, // only the asset services (199) name it: the asset manager, in every container, takes them
         Native = RuntimeEngine,
         Network = RuntimeEngine,
         New = RuntimeEngine,
