@@ -768,7 +768,7 @@ namespace Torrovio.RaltaRix
         WinForm = Studio,
         WinForms = Studio,
         Window = Studio,
-        Windows = Studio,
+        Windows = Designer, // only Deploy loads it: its deployment creator is a Design service, and its startup needs the connection manager (Runtime and Designer)
         Winforms = Studio,
         Workbench = Studio,
         Workspace = Studio,
