@@ -40,11 +40,11 @@ namespace Torrovio.Tests
 
         public void Dispose() => Directory.Delete(mTemp, true);
 
-        [Fact(Skip = "The run stops with exit code -1 in its container load, before the project opens: the container it loads "
-            + "(SupportedContainers.RaltaRix, read as the runtime engine) starts runtime services whose host services nothing registers "
-            + "(RuntimeContainerFactory) and 219's analyzers, whose IViolationTypeLoaderService is a Development (designer) service; "
-            + "and there is no project service (IProjectService needs the studio's IWorkspaceService and IWorkspaceIndexService, "
-            + "which nothing implements), no IProjectInformationService and no IAssetManager (199's AssetManager is not built)")]
+        [Fact(Skip = "The run stops with exit code -1 in its container load, before the project opens: startup services of the "
+            + "design side that every container loads (ScriptProvider, WorkspaceUnitTestMonitor, the RASL automation monitors, 219's "
+            + "analyzers) need studio services that nothing implements yet (ITemplateService, left to the studio's helper; ITestExplorerService; "
+            + "IWorkspaceAssetIndexService) or that only the studio or designer container registers (ICapabilitiesService, "
+            + "IViolationTypeLoaderService, IAutomationCapabilitiesService, IAutomationCodeSerializer, DesignerService's own services)")]
         public void AnalyzerRunOnTheSampleProjectSavesItsReportToTheFile()
         {
             string project = SampleProject.Create(mTemp);

@@ -62,11 +62,12 @@ namespace Torrovio.Tests
             }
         }
 
-        [Fact(Skip = "Under Mono the tester stops while its container loads (exit code -1, the error traced): the console test runner, "
-            + "built at startup, needs the runtime container factory, which needs IMessageService and IRoboticComponentService "
-            + "(nothing implements them), IRemoteServiceLoader (187's RemoteServiceLoader waits on its six remote services) and "
-            + "IWindowManagementService (WPF windows; the studio's RuntimeService, 245, not built); past them the runtime itself "
-            + "implements IRuntimeWindowService, which names WPF's Window, which Mono lacks")]
+        [Fact(Skip = "The tester (and the Deploy run that makes its package) stops with exit code -1 while its container loads: "
+            + "the runtime container factory now builds, but startup services of the design side that every container loads "
+            + "(ScriptProvider, WorkspaceUnitTestMonitor, TestArtifactsProviderService) need studio services that nothing implements yet "
+            + "(ITemplateService, left to the studio's helper; ITestExplorerService; IWorkspaceAssetIndexService; IWorkspaceSpecialPathService) "
+            + "or that only the studio or designer container registers (ICapabilitiesService, IEnvironmentOverrideService, DesignerService's "
+            + "services); the tester registers no IOriginalServiceProvider")]
         public void TesterRunsTheTestAutomationsOfADeployedPackageAndReportsTheRun()
         {
             var folder = Path.Combine(Path.GetTempPath(), "TesterTests-" + Guid.NewGuid().ToString("N"));
