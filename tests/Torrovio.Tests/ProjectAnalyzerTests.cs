@@ -44,7 +44,7 @@ namespace Torrovio.Tests
             + "design side that every container loads (ScriptProvider, WorkspaceUnitTestMonitor, the RASL automation monitors, 219's "
             + "analyzers) need studio services that nothing implements yet (ITemplateService, left to the studio's helper; ITestExplorerService; "
             + "IWorkspaceAssetIndexService) or that only the studio or designer container registers (ICapabilitiesService, "
-            + "IViolationTypeLoaderService, IAutomationCapabilitiesService, IAutomationCodeSerializer, DesignerService's own services)")]
+            + "IAutomationCapabilitiesService, IAutomationCodeSerializer, DesignerService's own services)")]
         public void AnalyzerRunOnTheSampleProjectSavesItsReportToTheFile()
         {
             string project = SampleProject.Create(mTemp);
