@@ -9,6 +9,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class BarButtonItemTranslator : BarItemTranslator, IVirtualButton
 	{
 		#region Consts
@@ -32,7 +33,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 		{
 			if (o.GetType().FullName.Equals(BAR_BUTTON_ITEM_CLASS))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info, $"{TRANSLATOR}.Supports: {o.GetType()} in {o.GetType().Module.Name}");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, $"{TRANSLATOR}.Supports: {o.GetType()} in {o.GetType().Module.Name}");
 				return true;
 			}
 			return false;
@@ -71,7 +72,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			object button = VerifyButtonItem(o, "PerformClick");
 			if (!button.InvokeOverloadedMethod(null, "PerformClick", new Type[0], out _))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, "BarButtonItemTranslator.PerformClick: no item found to click");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "BarButtonItemTranslator.PerformClick: no item found to click");
 			}
 		}
 
@@ -86,7 +87,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			object button = Broker.GetObjectFromId(o.Id);
 			if (button == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_BUTTON_ITEM_CLASS);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_BUTTON_ITEM_CLASS);
 				throw new ArgumentNullException(nameof(o));
 			}
 

@@ -9,6 +9,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class BarEditItemTranslator : BarItemTranslator, IVirtualTextBox
 	{
 		#region Consts
@@ -34,7 +35,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 		{
 			if (o.GetType().FullName.Equals(BAR_EDIT_ITEM_CLASS))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info, $"{TRANSLATOR}.Supports: {o.GetType()} in {o.GetType().Module.Name}");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, $"{TRANSLATOR}.Supports: {o.GetType()} in {o.GetType().Module.Name}");
 				return true;
 			}
 			return false;
@@ -81,7 +82,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			object editItem = VerifyEditItem(o, "SetText");
 			if (!editItem.SetProperty(value, null, "EditValue"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_SET, "SetText", "EditValue");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_SET, "SetText", "EditValue");
 			}
 		}
 
@@ -98,7 +99,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.GetProperty(null, "MaxLength", out object value) || value == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_GET, "GetMaxLength", "MaxLength");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetMaxLength", "MaxLength");
 				return -1;
 			}
 
@@ -118,7 +119,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.SetProperty(value, null, "MaxLength"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_SET, "SetMaxLength", "MaxLength");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_SET, "SetMaxLength", "MaxLength");
 			}
 		}
 
@@ -135,7 +136,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.GetProperty(null, "ReadOnly", out object value) || value == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_GET, "GetReadOnly", "ReadOnly");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetReadOnly", "ReadOnly");
 				return false;
 			}
 
@@ -155,7 +156,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.SetProperty(value, null, "ReadOnly"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_SET, "SetReadOnly", "ReadOnly");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_SET, "SetReadOnly", "ReadOnly");
 			}
 		}
 
@@ -189,7 +190,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!editItem.SetProperty(newVal, null, "EditValue"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_SET, "AppendText", "EditValue");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_SET, "AppendText", "EditValue");
 			}
 		}
 
@@ -203,7 +204,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!editItem.SetProperty(string.Empty, null, "EditValue"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_SET, "Clear", "EditValue");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_SET, "Clear", "EditValue");
 			}
 		}
 
@@ -220,7 +221,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.GetProperty(null, "UseSystemPasswordChar", out object value) || value == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_GET, "GetIsPassword", "UseSystemPasswordChar");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetIsPassword", "UseSystemPasswordChar");
 				return false;
 			}
 
@@ -240,7 +241,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.SetProperty(value, null, "UseSystemPasswordChar"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_SET, "SetIsPassword", "UseSystemPasswordChar");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_SET, "SetIsPassword", "UseSystemPasswordChar");
 			}
 		}
 
@@ -257,7 +258,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.GetProperty(null, "PasswordChar", out object value) || value == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_GET, "GetPasswordChar", "PasswordChar");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetPasswordChar", "PasswordChar");
 				return '\0';
 			}
 
@@ -277,7 +278,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!item.SetProperty(value, null, "PasswordChar"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_SET, "SetPasswordChar", "PasswordChar");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_SET, "SetPasswordChar", "PasswordChar");
 			}
 		}
 
@@ -296,7 +297,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 					EventInfo ei = o.GetType().GetEvent("EditValueChanged");
 					if (ei == null)
 					{
-						ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, "BarEditItemTranslator.SubscribeToEvents: failed to get EditValueChanged event");
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "BarEditItemTranslator.SubscribeToEvents: failed to get EditValueChanged event");
 						return;
 					}
 
@@ -304,7 +305,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 					Delegate handler = Delegate.CreateDelegate(ei.EventHandlerType, del.Target, del.Method);
 					if (handler == null)
 					{
-						ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, "BarEditItemTranslator.SubscribeToEvents: failed to create EditValueChanged delegate");
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "BarEditItemTranslator.SubscribeToEvents: failed to create EditValueChanged delegate");
 						return;
 					}
 
@@ -357,7 +358,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			}
 			catch (Exception ex)
 			{
-				ScoutInterop.TraceException(TraceSource.Translator, ex);
+				ScoutInterop.TraceException(TraceSource.Framework, ex);
 			}
 		}
 
@@ -373,11 +374,11 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if (!editItem.GetProperty(null, "Edit", out object item) || item == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_GET, "GetRepositoryItem", "Edit");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetRepositoryItem", "Edit");
 				return null;
 			}
 
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose, $"BarEditItemTranslator.GetRepositoryItem: RepositoryItem type: {item.GetType().FullName}");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, $"BarEditItemTranslator.GetRepositoryItem: RepositoryItem type: {item.GetType().FullName}");
 
 			return item;
 		}
@@ -389,7 +390,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 		{
 			if (!editItemObj.GetProperty(null, "EditValue", out object value) || value == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warn, LOG_MESSAGE_FAILED_TO_GET, "GetEditValue", "EditValue");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetEditValue", "EditValue");
 			}
 
 			return Convert.ToString(value);
@@ -406,7 +407,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			object editItem = Broker.GetObjectFromId(o.Id);
 			if (editItem == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_EDIT_ITEM_CLASS);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_EDIT_ITEM_CLASS);
 				throw new ArgumentNullException(nameof(o));
 			}
 

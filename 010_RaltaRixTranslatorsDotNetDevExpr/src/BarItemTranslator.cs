@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using Newtonsoft.Json;
 using RaltaRix.CrossPlatform.Prototypes;
-using RaltaRix.Translators.DotNet.Common;
 using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Translators.DotNet.WindowsForms;
 using RaltaRix.Virtual.Interfaces;
@@ -13,6 +12,7 @@ using Torrovio.Remoting;
 using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevExpress {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class BarItemTranslator : BaseControlTranslator {
         private const string TRANSLATOR = "BarItemTranslator";
 
@@ -29,7 +29,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
 
         public override string GetMembersJson(ref ObjectUri o, bool properties, bool methods, bool events) {
             ScoutInterop.Trace(TraceSource.User3,
-                                        TraceLevel.Information,
+                                        TraceLevel.Info,
                                         $"{nameof(BaseDotNetTranslator)}.{nameof(GetMembersJson)}() ENTER - ObjectUri: {o}");
             object barItemObj = VerifyBarItem(o, nameof(GetMembersJson));
             if (barItemObj == null) {

@@ -5,6 +5,7 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     /// <summary>
     /// Provides convenience utility methods for manipulating DevExpress versions.
     /// </summary>

@@ -13,6 +13,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
 
     /// <summary>
     /// Provides an implementation of a DevExpress-specific translator.

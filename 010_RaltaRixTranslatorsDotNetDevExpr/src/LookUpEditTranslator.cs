@@ -1,5 +1,6 @@
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     using System;
     using System.CodeDom;
     using System.Collections;
@@ -40,7 +41,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         {
             bool retVal = ( o.GetType().FullName == LOOK_UP_EDIT );
             if ( retVal )
-                ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Info, "DevExpress.LookUpEditTranslator.Supports '{0}'", LOOK_UP_EDIT );
+                ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Info, "DevExpress.LookUpEditTranslator.Supports '{0}'", LOOK_UP_EDIT );
 
             return retVal;
         }
@@ -81,7 +82,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             int count = GetRowCount( control );
             if ( count >= 0 ) return count;
 
-            ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Error, "DevExpress.LookUpEditTranslator:DataSource is null or does not implement IList or IListSource - Count cannot be determined" );
+            ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Error, "DevExpress.LookUpEditTranslator:DataSource is null or does not implement IList or IListSource - Count cannot be determined" );
             return -1;
         }
 
@@ -106,7 +107,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 foreach ( object controlItem in controls )
                 {
                     if ( Utilities.GetProperty( controlItem, null, "VisibleText", out visibleText, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null ) == false )
-                        ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "'VisibleText'" );
+                        ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "'VisibleText'" );
                     else if ( visibleText == null )
                         arrayList.Add( string.Empty ); //handle null case
                     else
@@ -117,7 +118,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 return retVal;
             }
 
-            ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "'Controls'" );
+            ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "'Controls'" );
             return new string[] { }; ;
         }
 
@@ -133,7 +134,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object itemIndex;
             if ( Utilities.GetProperty( control, null, "ItemIndex", out itemIndex, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null ) )
                 return Convert.ToInt32( itemIndex );
-            ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "itemIndex" );
+            ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "itemIndex" );
             return -1;
         }
 
@@ -150,7 +151,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             //attempt to modify it
             if ( Utilities.SetProperty( control, index, null, "ItemIndex" ) ) return;
 
-            ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, LOG_MESSAGE, "SetSelectedIndex", "ItemIndex" );
+            ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetSelectedIndex", "ItemIndex" );
         }
 
         /// <summary>
@@ -190,18 +191,18 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 if ( Utilities.InvokeMethod( properties, new object[] { value }, "GetKeyValueByDisplayText", out editValue, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic ) == false ||
                      editValue == null || editValue == DBNull.Value )
                 {
-                    ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Error, "LookUpEditTranslator.SetText: Cannot find text '{0}' in the LookUpEdit's Display Values", value );
+                    ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Error, "LookUpEditTranslator.SetText: Cannot find text '{0}' in the LookUpEdit's Display Values", value );
                     return;
                 }
 
                 if ( Utilities.SetProperty( control, editValue, null, "EditValue" ) == false )
                 {
-                    ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Error, "LookUpEditTranslator.SetText: Cannot set text '{0}' in the LookUpEdit's EditValue", editValue );
+                    ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Error, "LookUpEditTranslator.SetText: Cannot set text '{0}' in the LookUpEdit's EditValue", editValue );
                     return;
                 }
             }
             else
-                ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, "LookUpEditTranslator.SetText: Failed to get 'Properties' or 'Properties' was null" );
+                ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, "LookUpEditTranslator.SetText: Failed to get 'Properties' or 'Properties' was null" );
         }
 
         /// <summary>
@@ -217,13 +218,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 EventInfo eventInfo = o.GetType().GetEvent( "EditValueChanged" );
                 if ( eventInfo == null )
                 {
-                    ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'EditValueChanged', event will not fire" );
+                    ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'EditValueChanged', event will not fire" );
                     return;
                 }
                 var callback = new Action<object, EventArgs>( OnSelectionChanged );
                 Delegate handler = System.Delegate.CreateDelegate( eventInfo.EventHandlerType, callback.Target, callback.Method );
                 if ( handler == null )
-                    ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire" );
+                    ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire" );
                 else eventInfo.AddEventHandler( o, handler );
             }
         }
@@ -265,7 +266,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             catch ( Exception exc )
             {
-                ScoutInterop.TraceException( TraceSource.RaltarixClient, exc );
+                ScoutInterop.TraceException( TraceSource.Framework, exc );
             }
         }
 
@@ -292,10 +293,10 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                         return ( ( IListSource ) dataSource ).GetList().Count;
                 }
                 else
-                    ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, "LookUpEditTranslator.GetRowCount: Failed to get 'DataSource' or 'DataSource' was null" );
+                    ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, "LookUpEditTranslator.GetRowCount: Failed to get 'DataSource' or 'DataSource' was null" );
             }
             else
-                ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Warning, "LookUpEditTranslator.GetRowCount: Failed to get 'Properties' or 'Properties' was null" );
+                ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Warning, "LookUpEditTranslator.GetRowCount: Failed to get 'Properties' or 'Properties' was null" );
 
             return -1;
         }
@@ -311,7 +312,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object control = Broker.GetObjectFromId( o.Id );
             if ( control == null )
             {
-                ScoutInterop.Trace( TraceSource.RaltarixClient, TraceLevel.Error, LOG_MESSAGE, methodName, "LookUpEdit" );
+                ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, "LookUpEdit" );
                 throw new ArgumentNullException( "o" );
             }
             return control;

@@ -11,6 +11,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class NavBarControlTranslator : BaseControlTranslator, IVirtualTreeView, IVirtualControl
     {
         private const string NAV_BAR_CONTROL = "DevExpress.XtraNavBar.NavBarControl";
@@ -36,7 +37,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             bool flag;
             if (o.GetType().FullName == NAV_BAR_CONTROL)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Verbose, "DevExpress.NavBarControlTranslator.Supports '{0}'", NAV_BAR_CONTROL);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "DevExpress.NavBarControlTranslator.Supports '{0}'", NAV_BAR_CONTROL);
                 flag = true;
             }
             else
@@ -75,7 +76,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
             if (!(Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "IsNodeExpanded", "'Group'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "IsNodeExpanded", "'Group'");
                 result = false;
             }
             else
@@ -84,7 +85,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     result = (bool)flag;
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "IsNodeExpanded", "'Expanded'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "IsNodeExpanded", "'Expanded'");
                     result = false;
                 }
             }
@@ -98,7 +99,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
             if (!(Utilities.GetProperty(obj, null, "SelectedLink", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "IsNodeSelected", "'SelectedLink'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "IsNodeSelected", "'SelectedLink'");
                 result = false;
             }
             else
@@ -116,7 +117,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
             if (!(Utilities.GetProperty(obj, null, "SelectedLink", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedNode", "'SelectedLink'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedNode", "'SelectedLink'");
                 result = default(TreeNodeId);
             }
             else
@@ -134,7 +135,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
             if (!(Utilities.GetProperty(obj, null, "ItemName", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "GetNodeText", "'ItemName'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetNodeText", "'ItemName'");
                 result = string.Empty;
             }
             else
@@ -148,10 +149,10 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             if (Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null)
             {
                 if (!Utilities.SetProperty(instance, false, null, "Expanded"))
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "Collapse", "'Expanded'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Collapse", "'Expanded'");
             }
             else
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "Collapse", "'Group'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Collapse", "'Group'");
         }
 
         public void EnsureVisible(ref ObjectUri o, ref TreeNodeId nodeId)
@@ -159,14 +160,14 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object obj = VerifyNavBarItemLink(nodeId, "EnsureVisible");
 
             if (!(Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Group'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Group'");
             else
             {
                 if (!Utilities.SetProperty(instance, true, null, "Expanded"))
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Expanded'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Expanded'");
 
                 if (!Utilities.SetProperty(obj, true, null, "Visible"))
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Visible'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Visible'");
             }
         }
 
@@ -175,16 +176,16 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object obj = VerifyNavBarItemLink(nodeId, "Expand");
 
             if (!(Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "Expand", "'Group'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Expand", "'Group'");
             else if (!Utilities.SetProperty(instance, true, null, "Expanded"))
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "Expand", "'Expanded'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Expand", "'Expanded'");
         }
 
         public void PerformClick(ref ObjectUri o, ref TreeNodeId nodeId)
         {
             object obj = VerifyNavBarItemLink(nodeId, "PerformClick");
             if (!Utilities.InvokeMethod(obj, null, "PerformClick", out object uri, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public))
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "PerformClick", "'PerformClick'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "PerformClick", "'PerformClick'");
         }
 
         public void Select(ref ObjectUri o, ref TreeNodeId nodeId)
@@ -192,13 +193,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object obj = VerifyNavBarControl(o, "Select");
             object obj2 = VerifyNavBarItemLink(nodeId, "Select");
             if (!(Utilities.GetProperty(obj2, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "Select", "'Group'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Select", "'Group'");
 
             if (!Utilities.SetProperty(obj, instance, null, "ActiveGroup"))
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "Select", "'ActiveGroup'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Select", "'ActiveGroup'");
 
             if (!Utilities.SetProperty(obj, obj2, null, "SelectedLink"))
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "Select", "'SelectedLink'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Select", "'SelectedLink'");
         }
 
         public TreeNodeId[] GetChildren(ref ObjectUri o, ref TreeNodeId nodeId)
@@ -211,14 +212,14 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
                 if (!(property && instance != null))
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "GetChildren", "'Groups'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetChildren", "'Groups'");
                     List<TreeNodeId> result = list;
                     return result.ToArray();
                 }
 
                 if (!(instance is ICollection collection))
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, LOG_MESSAGE, "GetChildren", "Conversion as ICollection failed");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetChildren", "Conversion as ICollection failed");
                     List<TreeNodeId> result = list;
                     return result.ToArray();
                 }
@@ -227,14 +228,14 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 {
                     if (!(Utilities.GetProperty(obj2, null, "ItemLinks", out object instance2, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance2 != null))
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "GetChildren", "'ItemLinks'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetChildren", "'ItemLinks'");
                         List<TreeNodeId> result = list;
                         return result.ToArray();
                     }
 
                     if (!(instance2 is ICollection collection2))
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, LOG_MESSAGE, "GetChildren", "Conversion as ICollection failed");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetChildren", "Conversion as ICollection failed");
                         List<TreeNodeId> result = list;
                         return result.ToArray();
                     }
@@ -251,6 +252,38 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             return result2.ToArray();
         }
 
+        // A nav bar item link is clicked as a whole: where on the link does not matter.
+        public void PerformClickXY(ref ObjectUri o, ref TreeNodeId nodeId, int x, int y)
+        {
+            PerformClick(ref o, ref nodeId);
+        }
+
+        // A nav bar item link only answers a click (NavBarItemLink.PerformClick).
+        public void PerformDoubleClick(ref ObjectUri o, ref TreeNodeId nodeId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void PerformDoubleClickXY(ref ObjectUri o, ref TreeNodeId nodeId, int x, int y)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void PerformRightClick(ref ObjectUri o, ref TreeNodeId nodeId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void PerformRightClickXY(ref ObjectUri o, ref TreeNodeId nodeId, int x, int y)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowContextMenu(ref ObjectUri o, ref TreeNodeId nodeId)
+        {
+            throw new NotSupportedException();
+        }
+
         #endregion
 
         #region Event Handling
@@ -263,13 +296,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 bool property = Utilities.GetProperty(obj, null, "Groups", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
                 if (!(property && instance != null))
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "OnHandleDestroyed", "'Groups'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnHandleDestroyed", "'Groups'");
                 }
                 else
                 {
                     if (!(instance is ICollection collection))
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, LOG_MESSAGE, "OnHandleDestroyed", "Conversion of Groups as ICollection failed");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnHandleDestroyed", "Conversion of Groups as ICollection failed");
                     }
                     else
                     {
@@ -278,12 +311,12 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                             bool property2 = Utilities.GetProperty(obj2, null, "ItemLinks", out object instance2, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
                             if (!(property2 && instance2 != null))
                             {
-                                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "OnHandleDestroyed", "'ItemLinks'");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnHandleDestroyed", "'ItemLinks'");
                                 return;
                             }
                             if (!(instance2 is ICollection collection2))
                             {
-                                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, LOG_MESSAGE, "OnHandleDestroyed", "Conversion of ItemLinks as ICollection failed");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnHandleDestroyed", "Conversion of ItemLinks as ICollection failed");
                                 return;
                             }
                             foreach (object obj3 in collection2)
@@ -298,7 +331,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             catch (Exception e2)
             {
-                ScoutInterop.TraceException(TraceSource.RaltaRix, e2);
+                ScoutInterop.TraceException(TraceSource.Framework, e2);
             }
         }
 
@@ -309,13 +342,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             {
                 EventInfo @event = o.GetType().GetEvent("LinkClicked");
                 if (@event == null)
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'LinkClicked', event will not fire");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'LinkClicked', event will not fire");
                 else
                 {
                     var @delegate = (Action<object, EventArgs>)OnLinkClicked;
                     Delegate @delegate2 = Delegate.CreateDelegate(@event.EventHandlerType, @delegate.Target, @delegate.Method);
                     if (@delegate2 == null)
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                     else
                         @event.AddEventHandler(o, @delegate2);
                 }
@@ -350,7 +383,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 {
                     bool property = Utilities.GetProperty(e, null, "Link", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
                     if (!property)
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, "OnLinkClicked", "'Link'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnLinkClicked", "'Link'");
                     else
                     {
                         if (instance != null)
@@ -365,7 +398,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             catch (Exception e2)
             {
-                ScoutInterop.TraceException(TraceSource.RaltaRix, e2);
+                ScoutInterop.TraceException(TraceSource.Framework, e2);
             }
         }
 
@@ -378,7 +411,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object objectFromId = Broker.GetObjectFromId(o.Id);
             if (objectFromId == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, LOG_MESSAGE, methodName, NAV_BAR_CONTROL);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, NAV_BAR_CONTROL);
                 throw new ArgumentNullException("o");
             }
             return objectFromId;
@@ -389,7 +422,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object objectFromId = Broker.GetObjectFromId(nodeId.Id);
             if (objectFromId == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, LOG_MESSAGE, methodName, NAV_BAR_ITEM_LINK);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, NAV_BAR_ITEM_LINK);
                 throw new ArgumentNullException("nodeId");
             }
             return objectFromId;

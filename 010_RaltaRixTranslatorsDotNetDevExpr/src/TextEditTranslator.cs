@@ -1,5 +1,6 @@
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class TextEditTranslator : RaltaRix.Translators.DotNet.WindowsForms.BaseControlTranslator, RaltaRix.Virtual.Interfaces.IVirtualTextBox
 	{
 		private const string TEXT_EDIT = "DevExpress.XtraEditors.TextEdit";
@@ -13,7 +14,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 		{
 			if ( o.GetType().FullName == TEXT_EDIT )
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Debug, "DevExpress.TextEditTranslator.Supports '{0}'", TEXT_EDIT );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Verbose, "DevExpress.TextEditTranslator.Supports '{0}'", TEXT_EDIT );
 				return true;
 			}
 			
@@ -93,7 +94,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if(!global::Translators.DotNet.Common.Utilities.GetProperty(textEdit, null, "MaxLength", out object value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public, null, null) || value == null)
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "GetMaxLength", "'MaxLength'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "GetMaxLength", "'MaxLength'" );
 				return -1;
 			}
 
@@ -111,7 +112,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if(!global::Translators.DotNet.Common.Utilities.SetProperty(textEdit, value, null, "MaxLength"))
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Error, "TextEditTranslator.SetMaxLength: Failed to set 'MaxLength'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, "TextEditTranslator.SetMaxLength: Failed to set 'MaxLength'" );
 			}
 		}
 
@@ -126,7 +127,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			
 			if(!global::Translators.DotNet.Common.Utilities.GetProperty(textEdit, null, "IsReadOnly", out object value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public, null, null) || value == null)
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "GetReadOnly", "'IsReadOnly'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "GetReadOnly", "'IsReadOnly'" );
 				return false;
 			}
 
@@ -144,7 +145,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if(!global::Translators.DotNet.Common.Utilities.SetProperty(textEdit, value, null, "IsReadOnly"))
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Error, "TextEditTranslator.SetReadOnly: Failed to set 'IsReadOnly'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, "TextEditTranslator.SetReadOnly: Failed to set 'IsReadOnly'" );
 			}
 		}
 
@@ -159,7 +160,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			
 			if(!global::Translators.DotNet.Common.Utilities.GetProperty(textEdit, null, "Text", out object text, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public, null, null) || text == null)
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "GetTextLength", "'Text'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "GetTextLength", "'Text'" );
 				return -1;
 			}
 
@@ -177,13 +178,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			
 			if(!global::Translators.DotNet.Common.Utilities.GetProperty(textEdit, null, "Text", out object existingText, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public, null, null))
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "AppendText", "'existingText'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "AppendText", "'existingText'" );
 				return;
 			}
 
 			if(!global::Translators.DotNet.Common.Utilities.SetProperty(textEdit, existingText + text, null, "Text"))
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, "TextEditTranslator.AppendText: Failed to set 'Text'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, "TextEditTranslator.AppendText: Failed to set 'Text'" );
 			}
 		}
 
@@ -197,7 +198,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if(!global::Translators.DotNet.Common.Utilities.SetProperty(textEdit, string.Empty, null, "Text"))
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, "TextEditTranslator.Clear: Failed to set 'Text'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, "TextEditTranslator.Clear: Failed to set 'Text'" );
 			}
 		}
 
@@ -212,7 +213,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			if(!global::Translators.DotNet.Common.Utilities.SetProperty(textEdit, value, null, "Text"))
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, "TextEditTranslator.SetText: Failed to set 'Text'" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, "TextEditTranslator.SetText: Failed to set 'Text'" );
 			}
 		}
 
@@ -233,7 +234,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 				var evt = o.GetType().GetEvent("TextChanged");
 				if(evt == null)
 				{
-					Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'TextChanged', event will not fire" );
+					Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'TextChanged', event will not fire" );
 					return;
 				}
 
@@ -242,7 +243,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 				if(convertedEvent == null)
 				{
-					Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire" );
+					Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire" );
 					return;
 				}
 
@@ -296,7 +297,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			}
 			catch(System.Exception ex)
 			{
-				Torrovio.Interop.ScoutInterop.TraceException( Torrovio.Interop.TraceSource.Translator, ex);
+				Torrovio.Interop.ScoutInterop.TraceException( Torrovio.Interop.TraceSource.Framework, ex);
 			}
 		}
 
@@ -307,7 +308,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 			object textEdit = Broker.GetObjectFromId(o.Id);
 			if (textEdit == null)
 			{
-				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Translator, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, methodName, "TextEdit" );
+				Torrovio.Interop.ScoutInterop.Trace( Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, methodName, "TextEdit" );
 				throw new System.ArgumentNullException("o");
 			}
 

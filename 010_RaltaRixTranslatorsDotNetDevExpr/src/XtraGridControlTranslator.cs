@@ -16,6 +16,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class XtraGridControlTranslator : BaseControlTranslator, IVirtualGrid
     {
         #region Constructors
@@ -38,7 +39,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         {
             if (o.GetType().FullName == GRID_CONTROL)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Info, "DevExpress.XtraGridControlTranslator.Supports '{0}'", GRID_CONTROL);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "DevExpress.XtraGridControlTranslator.Supports '{0}'", GRID_CONTROL);
                 return true;
             }
             return false;
@@ -84,7 +85,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetRowCount", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetRowCount", "GridView");
             }
             return -1;
         }
@@ -103,7 +104,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetColumnCount", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetColumnCount", "GridView");
             }
             return -1;
         }
@@ -122,7 +123,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetSelectedRow", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetSelectedRow", "GridView");
             }
             return -1;
         }
@@ -141,7 +142,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetSelectedColumn", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetSelectedColumn", "GridView");
             }
             return -1;
         }
@@ -168,7 +169,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                         if (!Utilities.InvokeOverloadedMethod(gridView, new object[] { row, gridColumn }, "GetRowCellValue", parameters, out value) || value == null)
                         {
                             string message = string.Format("XtraGridControlTranslator.GetCellValue: Could not get value for cell ({0}, {1})", row, column);
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message);
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message);
 
                             return string.Empty;
                         }
@@ -178,7 +179,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetCellValue", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetCellValue", "GridView");
             }
             return string.Empty;
         }
@@ -208,14 +209,14 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                         else
                         {
                             string message2 = string.Format("XtraGridControlTranslator.GetColumnHeader: Could not find column with colum index {0}", column);
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message2);
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message2);
                         }
                     }
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetColumnHeader", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetColumnHeader", "GridView");
             }
             return string.Empty;
         }
@@ -251,11 +252,11 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 }
                 //If we reach here we could not find the column that was required
                 string message = string.Format("DevExpress.XtraGridControlTranslator.GetColumnIndexByHeader Could not find column with colum name {0}", header);
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message);
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetColumnIndexByHeader", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetColumnIndexByHeader", "GridView");
             }
             return -1;
         }
@@ -282,14 +283,14 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                         if (!Utilities.InvokeOverloadedMethod(gridView, new object[] { row, gridColumn, value }, "SetRowCellValue", parameters, out result))
                         {
                             string message = string.Format("DevExpress.XtraGridControlTranslator.SetCellValue Could not set the value({0}) for cell({1}, {2})", value, row, column);
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message);
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message);
                         }
                     }
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SetCellValue", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SetCellValue", "GridView");
             }
         }
 
@@ -326,7 +327,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
                         if (!Utilities.InvokeOverloadedMethod(gridView, new object[] { row }, "SelectCell", parameters, out result) || result == null)
                         {
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.SelectCell unable to select cell");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.SelectCell unable to select cell");
                         }
                     }
                     else
@@ -337,7 +338,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                             || isMultiSelect == null 
                             || isCellSelect == null)
                         {
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SelectCell", "IsMultiSelect/IsCellSelect or it is null");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SelectCell", "IsMultiSelect/IsCellSelect or it is null");
                             return;
                         }
 
@@ -351,7 +352,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
                                 if (!Utilities.InvokeOverloadedMethod(gridView, new object[] { row, gridColumn }, "SelectCell", parameters, out result) || result == null)
                                 {
-                                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.SelectCell unable to select cell");
+                                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.SelectCell unable to select cell");
                                 }
                             }
                         }
@@ -362,7 +363,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
                             if (!Utilities.InvokeOverloadedMethod(gridView, new object[] { row }, "SelectCell", parameters, out result) || result == null)
                             {
-                                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.SelectCell unable to select cell");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.SelectCell unable to select cell");
                             }
                         }
                     }
@@ -370,7 +371,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SelectCell", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SelectCell", "GridView");
             }
         }
 
@@ -386,7 +387,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             //The only way to select row is to use "SelectRow", there is no "SetProperty" equivalent.  Currently the 'value' parameter is ignored
             if (!Utilities.InvokeMethod(gridView, new object[] { row }, "SelectRow", out result))
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SelectRow", "SelectRow");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SelectRow", "SelectRow");
             }
         }
 
@@ -412,7 +413,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     {
                         if (!Utilities.SetProperty(gridView, gridColumn, null, "FocusedColumn"))
                         {
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.EnsureVisible: Failed to set 'FocusedColumn' property");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.EnsureVisible: Failed to set 'FocusedColumn' property");
                         }
 
                         //Get the visible row handle
@@ -421,19 +422,19 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                         {
                             if (!Utilities.SetProperty(gridView, rowHandle, null, "FocusedRowHandle"))
                             {
-                                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.EnsureVisible: Failed to set 'FocusedRowHandle' property");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.EnsureVisible: Failed to set 'FocusedRowHandle' property");
                             }
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "EnsureVisible", "rowHandle");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "EnsureVisible", "rowHandle");
                         }
                     }
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "EnsureVisible", "GridView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "EnsureVisible", "GridView");
             }
         }
 
@@ -456,7 +457,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 object gridView = this.ValidateGridView(o);
                 if (gridView == null)
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
                     return;
                 }
 
@@ -471,18 +472,18 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                         var convertedDelegate = Delegate.CreateDelegate(mouseDownEvent.EventHandlerType, action.Target, action.Method);
                         if (convertedDelegate == null)
                         {
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                         }
                         mouseDownEvent.AddEventHandler(gridControl, convertedDelegate);
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "'MouseDown'" + ", event will not fire");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "'MouseDown'" + ", event will not fire");
                     }
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
                 }
 
                 //Now the grid view
@@ -493,13 +494,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     var convertedDelegate = Delegate.CreateDelegate(selectionChanged.EventHandlerType, action.Target, action.Method);
                     if (convertedDelegate == null)
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                     }
                     selectionChanged.AddEventHandler(gridView, convertedDelegate);
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "'SelectionChanged'" + ", event will not fire");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", "'SelectionChanged'" + ", event will not fire");
                 }
             }
         }
@@ -515,7 +516,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 object gridView = this.ValidateGridView(o);
                 if (gridView == null)
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "SubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
                     return;
                 }
 
@@ -536,7 +537,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "UnSubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "UnSubscribeToEvents", XtraGridControlTranslator.GRID_VIEW);
                 }
 
                 // Un-subscribing SelectionChanged
@@ -573,13 +574,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnSelectionChanged", "'GridControl'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnSelectionChanged", "'GridControl'");
                     }
                 }
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.RaltaRix, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -617,7 +618,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     object rowHandle;
                     if (!Utilities.GetProperty(gridCellInfo, null, "RowHandle", out rowHandle) || rowHandle == null)
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnMouseDown", "RowHandle");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnMouseDown", "RowHandle");
                         return;
                     }
 
@@ -625,7 +626,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     object gridColumn;
                     if (!Utilities.GetProperty(gridCellInfo, null, "Column", out gridColumn) || gridColumn == null)
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnMouseDown", "Column");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnMouseDown", "Column");
                         return;
                     }
 
@@ -633,7 +634,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     object gridControl;
                     if (!Utilities.GetProperty(gridViewInfo, null, "GridControl", out gridControl) || gridControl == null)
                     {
-                        ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnMouseDown", "GridControl");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "OnMouseDown", "GridControl");
                         return;
                     }
 
@@ -654,7 +655,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.RaltaRix, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
         #endregion
@@ -669,7 +670,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             if (control.GetType() != controlType)
             {
                 string message = string.Format("DevExpress.XtraGridControlTranslator.ValidateControl Control {0} is not a grid control", control);
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message);
             }
             return control;
         }
@@ -692,7 +693,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 if ((!Utilities.GetProperty(gridControl, null, "MainView", out gridView)) || (gridView == null))
                 {
                     string errorMessage = string.Format("DevExpress.XtraGridControlTranslator.ValidateGridView View {0} is not a grid GridView or gridView may be null", (gridView != null) ? gridView.GetType().FullName : string.Empty);
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, errorMessage);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, errorMessage);
                 }
             }
             return gridView;
@@ -721,7 +722,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 if ((!Utilities.InvokeMethod(gridView, new object[] { }, "GetViewInfo", out viewInfo) || viewInfo == null))
                 {
                     string errorMessage = string.Format("DevExpress.XtraGridControlTranslator.ValidateGridViewInfo ViewInfo {0} is not a Grid ViewInfo or GridViewInfo may be null", viewInfo);
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, errorMessage);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, errorMessage);
                 }
             }
             return viewInfo;
@@ -748,7 +749,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 if (row < 0)
                 {
                     string message = string.Format("DevExpress.XtraGridControlTranslator.ValidateCellExists Row {0} must be greater that or equal to zero", row);
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message);
                 }
                 else
                 {
@@ -785,7 +786,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             if (result == null)
             {
                 string message = string.Format("DevExpress.XtraGridControlTranslator.FindGridColumn Could not find column index {0} [Number of columns = {1}]", index, this.GetVisibleColumnCount(gridView));
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message);
             }
 
             return result;
@@ -825,7 +826,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
             if (!Utilities.InvokeMethod(gridView, new object[] { }, "GetSelectedRows", out selectedRows) || selectedRows == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.GetFirstSelectedRow Cannot find First Selected Row in GridControl");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "DevExpress.XtraGridControlTranslator.GetFirstSelectedRow Cannot find First Selected Row in GridControl");
 
                 return rowHandle;
             }
@@ -849,7 +850,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 // This should return an 'Array'
                 if (!Utilities.InvokeOverloadedMethod(gridView, null, "GetSelectedCells", new Type[] { }, out selectedCells))
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, "DevExpress.XtraGridControlTranslator.GetFirstSelectedColumn Cannot find First Selected Column in GridControl");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "DevExpress.XtraGridControlTranslator.GetFirstSelectedColumn Cannot find First Selected Column in GridControl");
 
                     return columnIndex;
                 }
@@ -861,7 +862,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     {
                         return this.GetAbsoluteVisibleIndex(column);
                     }
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetFirstSelectedColumn", "'Column'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "GetFirstSelectedColumn", "'Column'");
                 }
             }
             return columnIndex;
@@ -880,7 +881,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object view;
             if (!Utilities.GetProperty(gridViewInfo, null, "View", out view, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, viewType) || view == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "ClickCell", "View");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "ClickCell", "View");
                 return;
             }
 
@@ -908,11 +909,11 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                                 onMouseDownHandler.Invoke(control, new object[] { args });
                                 return;
                             }
-                            ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "ClickCell", "Bounds");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, XtraGridControlTranslator.LOG_MESSAGE, "ClickCell", "Bounds");
                         }
                     }
                     string message = string.Format("DevExpress.XtraGridControlTranslator.ClickCell Could not click on cell ({0}, {1})", row, column);
-                    ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, message);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, message);
                 }
             }
         }
@@ -942,7 +943,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object control = base.Broker.GetObjectFromId(o.Id);
             if (control == null)
             {
-                ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Error, XtraGridControlTranslator.LOG_MESSAGE, methodName, "GridControl");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, XtraGridControlTranslator.LOG_MESSAGE, methodName, "GridControl");
                 throw new ArgumentNullException("o");
             }
             return control;

@@ -9,6 +9,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevExpress
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     using RaltaRix.Virtual.Interfaces;
     using Torrovio.Remoting;
 
@@ -52,7 +53,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             // base types are not checked.
             if (o.GetType().FullName == XTRA_TAB_CONTROL)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Info,"DevExpress.XtraTabControlTranslator.Supports '{0}'", XTRA_TAB_CONTROL);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,"DevExpress.XtraTabControlTranslator.Supports '{0}'", XTRA_TAB_CONTROL);
                 return true;
             }
             return false;
@@ -122,7 +123,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     null) || // paramTypes
                     o2 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, LOG_MESSAGE, "GetTabs", "'Text'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetTabs", "'Text'");
                     // The placeholder keeps that alignment. A page whose caption can't be read
                     // still takes its slot, e.g. three pages with the middle caption unreadable
                     // give {"A", "", "C"}.
@@ -155,7 +156,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 null) || // paramTypes
                 selectedTabIndex == null)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "'SelectedTabPageIndex'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "'SelectedTabPageIndex'");
                 // Any read failure returns -1 instead of throwing.
                 return -1;
             }
@@ -178,7 +179,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 value,
                 null, // indexObject
                 "SelectedTabPageIndex"))
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, LOG_MESSAGE, "SetSelectedIndex", "'SelectedTabPageIndex'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "SetSelectedIndex", "'SelectedTabPageIndex'");
 
         }
 
@@ -213,7 +214,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 EventInfo evInfo = objType.GetEvent("SelectedPageChanged");
                 if (evInfo == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,
                         LOG_MESSAGE,
                         "SubscribeToEvents",
                         "'SelectedPageChanged', event will not fire");
@@ -230,7 +231,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     eventHandler.Method);
                 if (d == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,
                         LOG_MESSAGE,
                         "SubscribeToEvents",
                         "converted event handler, event will not fire");
@@ -296,7 +297,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Translators, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
         #endregion
@@ -316,7 +317,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object theTabCtrl = Broker.GetObjectFromId(o.Id);
             if (theTabCtrl == null)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, LOG_MESSAGE, methodName, "TabControl");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, "TabControl");
                 throw new ArgumentNullException("o");
             }
             return theTabCtrl;
@@ -344,7 +345,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 null) || // paramTypes
                 o == null)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, LOG_MESSAGE, "GetTabs", "'TabPages'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetTabs", "'TabPages'");
                 tabs = null;
                 return false;
             }
@@ -354,7 +355,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             tabs = o as IList;
             if (tabs == null)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, LOG_MESSAGE, "GetTabs", "Tabs as IList");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetTabs", "Tabs as IList");
                 return false;
             }
             return true;

@@ -5,6 +5,7 @@ using RaltaRix.Virtual.Interfaces;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class InfragisticsTranslatorBase : BaseControlTranslator
 	{
 		private static UltraPopupTranslator _popupTranslator;
@@ -24,10 +25,10 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 		{
 			if (_popupTranslator == null)
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, "InfragisticsTranslatorBase.ClickContextMenu: PopupTranslator null");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "InfragisticsTranslatorBase.ClickContextMenu: PopupTranslator null");
 				return;
 			}
-			ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Verbose, "InfragisticsTranslatorBase.ClickContextMenu: Found PopupTranslator");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "InfragisticsTranslatorBase.ClickContextMenu: Found PopupTranslator");
 			_popupTranslator.PerformClick(ref _popupUri, menuItem);
 
 		}

@@ -7,6 +7,7 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	/// <summary>
 	/// UltraButton translator
 	/// </summary>
@@ -29,7 +30,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 		{
 			if (Utilities.IsSubclassOf(o.GetType(), ULTRA_BUTTON))
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Info, "UltraButtonTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraButtonTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
 				return true;
 			}
 

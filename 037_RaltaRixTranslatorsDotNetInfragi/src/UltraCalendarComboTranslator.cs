@@ -8,6 +8,7 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	/// <summary>
 	/// UltraCalendarCombo translator
 	/// </summary>
@@ -40,20 +41,20 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 		{
 			if (o == null)
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Info, "UltraCalendarComboTranslator.Supports: o is null");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraCalendarComboTranslator.Supports: o is null");
 				return false;
 			}
 
 			Type type = o.GetType();
 			if (Utilities.IsSubclassOf(type, ULTRA_CALENDARCOMBO_TYPE))
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Info, "UltraCalendarComboTranslator.Supports: {0} in {1}", type, type.Module.Name);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraCalendarComboTranslator.Supports: {0} in {1}", type, type.Module.Name);
 				return true;
 			}
 
 			if (Utilities.IsSubclassOf(type, ULTRA_DATETIMEEDITOR_TYPE))
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Info, "UltraCalendarComboTranslator.Supports: {0} in {1}", type, type.Module.Name);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraCalendarComboTranslator.Supports: {0} in {1}", type, type.Module.Name);
 				return true;
 			}
 
@@ -90,7 +91,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 			var control = VerifyInfragisticsUltraCalendarCombo(o, "GetValue");
 			if (!Utilities.GetProperty(control, null, "Value", out object value, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || value == null || value is DBNull)
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, LOG_MESSAGE, "GetValue", "'Value'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetValue", "'Value'");
 				return new DateTime();
 			}
 
@@ -102,7 +103,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 			var control = VerifyInfragisticsUltraCalendarCombo(o, "SetValue");
 			if (!Utilities.SetProperty(control, value, null, "Value"))
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, LOG_MESSAGE, "SetValue", "'Value'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SetValue", "'Value'");
 			}
 		}
 
@@ -123,7 +124,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 			var eventHandler = type.GetEvent("ValueChanged");
 			if (eventHandler == null)
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, LOG_MESSAGE, "SubscribeToEvents", "'ValueChanged', event will not fire");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SubscribeToEvents", "'ValueChanged', event will not fire");
 				return;
 			}
 
@@ -131,7 +132,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 			var delegateHandler = Delegate.CreateDelegate(eventHandler.EventHandlerType, del.Target, del.Method);
 			if (delegateHandler == null)
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Debug, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
 				return;
 			}
 
@@ -179,7 +180,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 			}
 			catch (Exception ex)
 			{
-				ScoutInterop.TraceException(TraceSource.RaltaRix, ex);
+				ScoutInterop.TraceException(TraceSource.Framework, ex);
 			}
 		}
 
@@ -194,7 +195,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 			var control = Broker.GetObjectFromId(o.Id);
 			if (control == null)
 			{
-				ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, methodName, "UltraCalendarCombo");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, methodName, "UltraCalendarCombo");
 				throw new ArgumentNullException(nameof(o));
 			}
 

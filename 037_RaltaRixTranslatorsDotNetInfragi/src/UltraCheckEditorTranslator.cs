@@ -11,6 +11,7 @@ using RaltaRix.Translators.DotNet.WindowsForms;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class UltraCheckEditorTranslator : BaseControlTranslator, IVirtualCheckBox, IVirtualCheckControl, IVirtualControl
 	{
 		const string LOG_MESSAGE = "UltraCheckEditorTranslator.{0}: Failed to get {1}";
@@ -54,6 +55,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 				return "RaltaRix.Adapters.Virtual.VirtualTargets.VirtualCheckBox, RaltaRix.Adapters.Virtual";
 
 			return string.Empty;
+		}
+
+		public bool GetAutoCheck(ref ObjectUri o)
+		{
+			throw new NotSupportedException();
 		}
 
 		public bool GetChecked(ref ObjectUri o)

@@ -13,6 +13,7 @@ using RaltaRix.Translators.DotNet.WindowsForms;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class UltraColorPaletteTranslator : BaseControlTranslator, IVirtualTextBox, IVirtualTextBoxBase, IVirtualControl
 	{
 		const string LOG_MESSAGE = "UltraColorPaletteTranslator.{0}: Failed to {1} {2}";
@@ -54,6 +55,65 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
 			return string.Empty;
 		}
+
+        #region IVirtualTextBox Implementation
+
+        public virtual bool GetIsPassword(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetIsPassword(ref ObjectUri o, bool value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual char GetPasswordChar(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetPasswordChar(ref ObjectUri o, char value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual int GetMaxLength(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetMaxLength(ref ObjectUri o, int value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual bool GetReadOnly(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetReadOnly(ref ObjectUri o, bool value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual int GetTextLength(ref ObjectUri o)
+        {
+            return GetText(ref o).Length;
+        }
+
+        public virtual void AppendText(ref ObjectUri o, string text)
+        {
+            SetText(ref o, GetText(ref o) + text);
+        }
+
+        public virtual void Clear(ref ObjectUri o)
+        {
+            SetText(ref o, string.Empty);
+        }
+
+        #endregion
 
 		public override string GetText(ref ObjectUri o)
 		{

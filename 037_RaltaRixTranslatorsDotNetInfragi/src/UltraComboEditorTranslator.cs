@@ -14,6 +14,7 @@ using RaltaRix.Translators.DotNet.WindowsForms;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class UltraComboEditorTranslator : BaseControlTranslator, IVirtualComboBox, IVirtualListControl, IVirtualControl, IVirtualListControlEx
 	{
 		const string LOG_MESSAGE = "UltraComboEditorTranslator.{0}: Failed to get {1}";

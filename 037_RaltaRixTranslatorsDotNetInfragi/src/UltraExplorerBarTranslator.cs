@@ -1,4 +1,5 @@
 namespace RaltaRix.Translators.DotNet.Infragistics {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     using RaltaRix.Translators.DotNet.WindowsForms;
     using RaltaRix.Virtual.Interfaces;
     using RaltaRix.Translators.DotNet.Virtual;
@@ -27,16 +28,16 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
         public override bool Supports(object o) {
             if (o == null) {
                 ScoutInterop.Trace(
-                    TraceSource.Unknown,
-                    TraceLevel.Debug,
+                    TraceSource.Framework,
+                    TraceLevel.Verbose,
                     "UltraExplorerBarTranslator.Supports: o is null");
 
                 return false;
             }
 
             if (Utilities.IsSubclassOf(o.GetType(), ULTRA_EXPLORER_BAR)) {
-                ScoutInterop.Trace(TraceSource.Unknown,
-                        TraceLevel.Debug,
+                ScoutInterop.Trace(TraceSource.Framework,
+                        TraceLevel.Verbose,
                         "UltraExplorerBarTranslator.Supports: {0} in {1}",
                         o.GetType(), o.GetType().Module.Name);
                 return true;
@@ -67,7 +68,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             if (!Utilities.GetProperty(control, null, "Groups", out groupsObj)
                 || groupsObj == null) {
                 ScoutInterop.Trace(
-                    TraceSource.Unknown,
+                    TraceSource.Framework,
                     TraceLevel.Warning,
                     LOG_MESSAGE,
                     "GetGroupCount", "'Groups'");
@@ -77,7 +78,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             if (groupsCollection != null)
                 return groupsCollection.Count;
             ScoutInterop.Trace(
-                    TraceSource.Unknown,
+                    TraceSource.Framework,
                     TraceLevel.Warning,
                     LOG_MESSAGE,
                     "GetGroupCount", "'Groups Collection'");
@@ -95,6 +96,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             SelectItem(control, buttonText);
         }
 
+        // The explorer bar's groups and items have no drop-down menus.
+        public virtual void ShowDropDownMenu(ref RaltaRix.Virtual.Interfaces.ObjectUri o, string buttonText) {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Selects the item.
         /// </summary>
@@ -106,7 +112,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             if (!Utilities.GetProperty(control, null, "Groups", out groupsObj)
                 || groupsObj == null) {
                 ScoutInterop.Trace(
-                    TraceSource.Unknown,
+                    TraceSource.Framework,
                     TraceLevel.Warning,
                     LOG_MESSAGE,
                     "SelectItem", "'Groups'");
@@ -118,7 +124,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             if (!Utilities.InvokeMethod(groupsObj, new object[0], "GetEnumerator", out groupsEnumeratorObj)
                 || groupsEnumeratorObj == null) {
                 ScoutInterop.Trace(
-                    TraceSource.Unknown,
+                    TraceSource.Framework,
                     TraceLevel.Warning,
                     LOG_MESSAGE,
                     "SelectItem", "'GetEnumerator'");
@@ -135,10 +141,10 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                         && Utilities.GetProperty(groupObj, null, "Text", out groupTextOject)
                         && groupTextOject != null) {
                         string itemText = groupTextOject as string;
-                        ScoutInterop.Trace(TraceSource.Unknown, TraceLevel.Verbose, "UltraExplorerBarTranslator: " + itemText);
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraExplorerBarTranslator: " + itemText);
                         if (itemText.Equals(itemName)) {
                             if (!Utilities.SetProperty(groupObj, true, null, "Selected")) {
-                                ScoutInterop.Trace(TraceSource.Unknown
+                                ScoutInterop.Trace(TraceSource.Framework
                                         , TraceLevel.Warning
                                         , "UltraExplorerBarTranslator.Selected, failed to select item");
                             }
@@ -154,7 +160,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             object control = base.Broker.GetObjectFromId(o.Id);
             if (control == null) {
                 ScoutInterop.Trace(
-                    TraceSource.Unknown,
+                    TraceSource.Framework,
                     TraceLevel.Error,
                     LOG_MESSAGE,
                     methodName,

@@ -1,4 +1,5 @@
 namespace RaltaRix.Translators.DotNet.Infragistics {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     using RaltaRix.Translators.DotNet.WindowsForms;
     using RaltaRix.Translators.DotNet.Virtual;
     using RaltaRix.Virtual.Interfaces;
@@ -24,8 +25,8 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
         public override bool Supports(object o) {
             if (o == null) {
                 ScoutInterop.Trace(
-                   TraceSource.Unknown,
-                   TraceLevel.Debug,
+                   TraceSource.Framework,
+                   TraceLevel.Verbose,
                    "UltraGaugeTranslator.Supports: object o is null");
 
                 return false;
@@ -33,8 +34,8 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
 
             Type type = o.GetType();
             if (Utilities.IsSubclassOf(type, ULTRA_GAUGE_TYPE)) {
-                ScoutInterop.Trace(TraceSource.Unknown,
-                        TraceLevel.Debug,
+                ScoutInterop.Trace(TraceSource.Framework,
+                        TraceLevel.Verbose,
                         "UltraGaugeTranslator.Supports: {0} in {1}",
                         type, type.Module.Name);
                 return true;
@@ -52,6 +53,65 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             return (Supports(o) ? "RaltaRix.Adapters.Virtual.VirtualTargets.VirtualTextBox, RaltaRix.Adapters.Virtual" : string.Empty);
         }
 
+        #region IVirtualTextBox Implementation
+
+        public virtual bool GetIsPassword(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetIsPassword(ref ObjectUri o, bool value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual char GetPasswordChar(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetPasswordChar(ref ObjectUri o, char value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual int GetMaxLength(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetMaxLength(ref ObjectUri o, int value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual bool GetReadOnly(ref ObjectUri o)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual void SetReadOnly(ref ObjectUri o, bool value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public virtual int GetTextLength(ref ObjectUri o)
+        {
+            return GetText(ref o).Length;
+        }
+
+        public virtual void AppendText(ref ObjectUri o, string text)
+        {
+            SetText(ref o, GetText(ref o) + text);
+        }
+
+        public virtual void Clear(ref ObjectUri o)
+        {
+            SetText(ref o, string.Empty);
+        }
+
+        #endregion
+
         /// <summary>
         /// Gets the text.
         /// </summary>
@@ -65,7 +125,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object gaugesCollectionObj;
                 if (!Utilities.GetProperty(control, null, "Gauges", out gaugesCollectionObj)) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "GetText", "get", "'Gauges'");
@@ -77,7 +137,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object scalesCollectionObj;
                 if (!Utilities.GetProperty(gaugeObj, null, "Scales", out scalesCollectionObj)) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "GetText", "get", "'Scales'");
@@ -89,7 +149,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object markersCollectionObj;
                 if (!Utilities.GetProperty(scaleObj, null, "Markers", out markersCollectionObj)) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "GetText", "get", "'Markers'");
@@ -101,7 +161,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object valueObj;
                 if (!Utilities.GetProperty(markerObj, null, "Value", out valueObj)) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "GetText", "get", "'Value'");
@@ -111,9 +171,9 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 return Convert.ToString(valueObj);
             }
             catch (Exception ex) {
-                ScoutInterop.TraceException(TraceSource.Unknown, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
                 ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "GetText", "get", "'Value'");
@@ -134,7 +194,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object gaugesCollectionObj;
                 if (!Utilities.GetProperty(control, null, "Gauges", out gaugesCollectionObj)) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "SetText", "get", "'Gauges'");
@@ -146,7 +206,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object scalesCollectionObj;
                 if (!Utilities.GetProperty(gaugeObj, null, "Scales", out scalesCollectionObj)) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "SetText", "get", "'Scales'");
@@ -158,7 +218,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object markersCollectionObj;
                 if (!Utilities.GetProperty(scaleObj, null, "Markers", out markersCollectionObj)) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "SetText", "get", "'Markers'");
@@ -169,16 +229,16 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
                 object valueObj = value;
                 if (!Utilities.SetProperty(markerObj, valueObj, null, "Value")) {
                     ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "SetText", "set", "'Value'");
                 }
             }
             catch (Exception ex) {
-                ScoutInterop.TraceException(TraceSource.Unknown, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
                 ScoutInterop.Trace(
-                        TraceSource.Unknown,
+                        TraceSource.Framework,
                         TraceLevel.Warning,
                         LOG_MESSAGE,
                         "SetText", "set", "'Value'");
@@ -191,7 +251,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             object control = base.Broker.GetObjectFromId(o.Id);
             if (control == null) {
                 ScoutInterop.Trace(
-                    TraceSource.Unknown,
+                    TraceSource.Framework,
                     TraceLevel.Error,
                     LOG_MESSAGE,
                     methodName, "get", "UltraGauge");
@@ -208,7 +268,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics {
             if (!Utilities.InvokeMethod(gaugesCollection, parameters, "GetItem", out gaugeObj, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
                 || gaugeObj == null) {
                 ScoutInterop.Trace(
-                    TraceSource.Unknown,
+                    TraceSource.Framework,
                     TraceLevel.Warning,
                     LOG_MESSAGE,
                     "GetItem", "invoke", "'GetItem'");

@@ -10,6 +10,7 @@ using Torrovio.Remoting;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+  using TraceLevel = Torrovio.Interop.TraceLevel;
   /// <summary>
   /// Handles <see cref="Infragistics.Win.UltraWinListView.UltraListView"/> controls.
   /// </summary>
@@ -58,13 +59,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
     {
       if (o == null)
       {
-        ScoutInterop.Trace(TraceSource.AxSupport, TraceLevel.Verbose, $"{nameof(UltraListViewTranslator)}.Supports: o is null");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, $"{nameof(UltraListViewTranslator)}.Supports: o is null");
         return false;
       }
 			Type objType = o.GetType();
       if (global::Translators.DotNet.Common.Utilities.IsSubclassOf(objType, ULTRA_LISTVIEW_TYPE))
       {
-        ScoutInterop.Trace(TraceSource.AxSupport, TraceLevel.Verbose, $"{nameof(UltraListViewTranslator)}.Supports: {objType} in {objType.Module.Name}");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, $"{nameof(UltraListViewTranslator)}.Supports: {objType} in {objType.Module.Name}");
         return true;
       }
       return false;
@@ -124,7 +125,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object[] eventArgs = { EventArgs.Empty };
       if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(ultraListView, eventArgs, "OnItemActivated", out _, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(ActivateSelectedItems), "'OnItemActivated'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(ActivateSelectedItems), "'OnItemActivated'");
         return false;
       }
       return true;
@@ -146,9 +147,24 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object[] actions = { args };
       if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(ultraListView, actions, "OnClick", out _, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(ClickItem), "'OnClick'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(ClickItem), "'OnClick'");
         return;
       }
+    }
+
+    /// <summary>
+    /// Clicks a sub item (column 0 is the item itself): the UltraListView raises its click for the item the sub item belongs to.
+    /// </summary>
+    /// <param name="o">The object.</param>
+    /// <param name="index">The index.</param>
+    /// <param name="columnIndex">The column of the sub item.</param>
+    public void ClickSubItem(ref ObjectUri o, int index, int columnIndex)
+    {
+      if (columnIndex < 0 || columnIndex > GetSubItemText(ref o, index).Length)
+      {
+        throw new ArgumentOutOfRangeException(nameof(columnIndex));
+      }
+      ClickItem(ref o, index);
     }
 
     /// <summary>
@@ -167,7 +183,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object[] actions = { args };
       if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(ultraListView, actions, "OnItemDoubleClick", out _, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(DoubleClickItem), "'OnItemDoubleClick'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(DoubleClickItem), "'OnItemDoubleClick'");
       }
     }
 
@@ -184,7 +200,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
       if (!global::Translators.DotNet.Common.Utilities.SetProperty(item, true, null, "Visible"))
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(EnsureVisible), "'Visible'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(EnsureVisible), "'Visible'");
       }
     }
 
@@ -211,7 +227,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         }
         return columns.ToArray();
       }
-      ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(GetColumns), "'Text'");
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(GetColumns), "'Text'");
       return Array.Empty<string>();
     }
 
@@ -226,7 +242,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object items = GetItems(ultraListView);
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(items, null, "Count", out var countObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || countObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "GetItemsCount", "'Count'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetItemsCount", "'Count'");
         return 0;
       }
       return (int)countObject;
@@ -246,7 +262,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "Text", out var textObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || textObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "GetItemText", "'Text'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetItemText", "'Text'");
         return string.Empty;
       }
       return (string)textObject;
@@ -275,7 +291,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         }
         return subItemsText.ToArray();
       }
-      ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(GetSubItemText), "'Text'");
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(GetSubItemText), "'Text'");
       return Array.Empty<string>();
     }
 
@@ -289,7 +305,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object ultraListView = VerifyInfragisticsUltraListView(o, nameof(GetSubItemText));
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(ultraListView, null, "View", out var viewObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || viewObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(GetView), "'View'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(GetView), "'View'");
         return default(ListViewView);
       }
       return (ListViewView)Enum.Parse(typeof(ListViewView), ((Enum)viewObject).ToString());
@@ -311,7 +327,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "IsSelected", out var selectedObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || selectedObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "IsItemSelected", "'Text'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "IsItemSelected", "'Text'");
         return false;
       }
       return (bool)selectedObject;
@@ -329,13 +345,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object ultraListView = VerifyInfragisticsUltraListView(o, nameof(IsMultiSelect));
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(ultraListView, null, "ItemSettings", out var itemSettingsProperty, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || itemSettingsProperty == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(IsMultiSelect), "'ItemSettings'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(IsMultiSelect), "'ItemSettings'");
         return false;
       }
 
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(itemSettingsProperty, null, "SelectionType", out var selectTypeObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || selectTypeObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(IsMultiSelect), "'SelectionType'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(IsMultiSelect), "'SelectionType'");
         return false;
       }
 
@@ -355,7 +371,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "AccessibilityObject", out var accessibleObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || accessibleObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(RightClickItem), "'AccessibilityObject'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(RightClickItem), "'AccessibilityObject'");
         return;
       }
 
@@ -376,13 +392,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object item = GetItem(items, index);
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(ultraListView, null, "SelectionManager", out var selectionManagerObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) || selectionManagerObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(SetSelected), "'SelectionManager'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(SetSelected), "'SelectionManager'");
         return;
       }
       object[] actionParams = { item, value, false };
       if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(selectionManagerObject, actionParams, "SelectItem", out var selectItemObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || selectItemObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(SetSelected), "'SelectItem'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(SetSelected), "'SelectItem'");
         return;
       }
     }
@@ -397,7 +413,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object ultraListView = VerifyInfragisticsUltraListView(o, nameof(GetSubItemText));
       if (!global::Translators.DotNet.Common.Utilities.SetProperty(ultraListView, view, null, "View"))
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(GetView), "'View'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(GetView), "'View'");
       }
     }
 
@@ -413,7 +429,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object item = GetItem(items, index);
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "AccessibilityObject", out var accessibleObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || accessibleObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(ShowItemContextMenu), "'AccessibilityObject'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(ShowItemContextMenu), "'AccessibilityObject'");
         return;
       }
 
@@ -431,7 +447,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       base.SubscribeToEvents(o);
       if (o == null || !global::Translators.DotNet.Common.Utilities.IsSubclassOf(o.GetType(), ULTRA_LISTVIEW_TYPE))
       {
-        ScoutInterop.Trace(TraceSource.AxSupport, TraceLevel.Warning, $"{nameof(UltraListViewTranslator)}.{nameof(SubscribeToEvents)}: Cannot add events for {(o == null ? "<null>" : o.ToString())}");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, $"{nameof(UltraListViewTranslator)}.{nameof(SubscribeToEvents)}: Cannot add events for {(o == null ? "<null>" : o.ToString())}");
         return;
       }
       AddItemClickedEvent(o);
@@ -449,7 +465,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       base.UnSubscribeToEvents(o);
       if (o == null || !global::Translators.DotNet.Common.Utilities.IsSubclassOf(o.GetType(), ULTRA_LISTVIEW_TYPE))
       {
-        ScoutInterop.Trace(TraceSource.AxSupport, TraceLevel.Warning, $"{nameof(UltraListViewTranslator)}.{nameof(UnSubscribeToEvents)}: Cannot remove events for {(o == null ? "<null>" : o.ToString())}");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, $"{nameof(UltraListViewTranslator)}.{nameof(UnSubscribeToEvents)}: Cannot remove events for {(o == null ? "<null>" : o.ToString())}");
         return;
       }
       RemoveItemClickedEvent(o);
@@ -473,7 +489,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object obj = Broker.GetObjectFromId(o.Id);
       if (obj == null)
       {
-        ScoutInterop.Trace(TraceSource.AxSupport, TraceLevel.Warning, LOG_MESSAGE, methodName, "UltraListView");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, methodName, "UltraListView");
         throw new ArgumentNullException(nameof(o));
       }
       return obj;
@@ -486,7 +502,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
     {
       if (!global::Translators.DotNet.Common.Utilities.GetProperty(ultraListView, null, "Items", out var itemsProperty, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || itemsProperty == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "GetItems", "'Items'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetItems", "'Items'");
         return null;
       }
       return itemsProperty;
@@ -501,7 +517,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object[] actionParams = { index };
       if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(ultraListViewItemsCollection, actionParams, "GetItem", out var itemObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || itemObject == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "GetItem", "'GetItem'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetItem", "'GetItem'");
         return null;
       }
       return itemObject;
@@ -517,7 +533,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       Delegate evDelegate = Delegate.CreateDelegate(ev.EventHandlerType, handler.Target, handler.Method);
       if (evDelegate == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
         return;
       }
       ev.AddEventHandler(obj, evDelegate);
@@ -534,13 +550,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
           if (!global::Translators.DotNet.Common.Utilities.GetProperty(sender, null, "ActiveItem", out object itemProperty, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || itemProperty == null)
           {
-            ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemClicked), "'ActiveItem'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemClicked), "'ActiveItem'");
             return;
           }
 
           if (!global::Translators.DotNet.Common.Utilities.GetProperty(itemProperty, null, "Index", out object indexObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || indexObject == null)
           {
-            ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemClicked), "'Index'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemClicked), "'Index'");
             return;
           }
           ThrowEvent(Broker.GetObjectId(sender), "ItemClicked", (int)indexObject);
@@ -548,7 +564,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       }
       catch (Exception ex)
       {
-        ScoutInterop.TraceException(TraceSource.AxError, ex);
+        ScoutInterop.TraceException(TraceSource.Framework, ex);
       }
     }
 
@@ -561,7 +577,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       Delegate evDelegate = Delegate.CreateDelegate(ev.EventHandlerType, handler.Target, handler.Method);
       if (evDelegate == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
         return;
       }
       ev.AddEventHandler(obj, evDelegate);
@@ -578,13 +594,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
           if (!global::Translators.DotNet.Common.Utilities.GetProperty(sender, null, "ActiveItem", out object itemProperty, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || itemProperty == null)
           {
-            ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemDoubleClicked), "'ActiveItem'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemDoubleClicked), "'ActiveItem'");
             return;
           }
 
           if (!global::Translators.DotNet.Common.Utilities.GetProperty(itemProperty, null, "Index", out object indexObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || indexObject == null)
           {
-            ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemDoubleClicked), "'Index'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemDoubleClicked), "'Index'");
             return;
           }
           ThrowEvent(Broker.GetObjectId(sender), "ItemDoubleClicked", (int)indexObject);
@@ -592,7 +608,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       }
       catch (Exception ex)
       {
-        ScoutInterop.TraceException(TraceSource.AxError, ex);
+        ScoutInterop.TraceException(TraceSource.Framework, ex);
       }
     }
 
@@ -605,7 +621,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       Delegate evDelegate = Delegate.CreateDelegate(ev.EventHandlerType, handler.Target, handler.Method);
       if (evDelegate == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
         return;
       }
       ev.AddEventHandler(obj, evDelegate);
@@ -625,7 +641,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       }
       catch (Exception ex)
       {
-        ScoutInterop.TraceException(TraceSource.AxError, ex);
+        ScoutInterop.TraceException(TraceSource.Framework, ex);
       }
     }
 
@@ -638,7 +654,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       Delegate evDelegate = Delegate.CreateDelegate(ev.EventHandlerType, handler.Target, handler.Method);
       if (evDelegate == null)
       {
-        ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
         return;
       }
 
@@ -656,19 +672,19 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
           if (!global::Translators.DotNet.Common.Utilities.GetProperty(sender, null, "SelectedItems", out object selectedItemsProperty, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || selectedItemsProperty == null)
           {
-            ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemSelected), "'SelectedItems'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemSelected), "'SelectedItems'");
             return;
           }
 
           if (!global::Translators.DotNet.Common.Utilities.GetProperty(selectedItemsProperty, null, "Last", out object lastItemProperty, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || lastItemProperty == null)
           {
-            ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemSelected), "'Last'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemSelected), "'Last'");
             return;
           }
 
           if (!global::Translators.DotNet.Common.Utilities.GetProperty(lastItemProperty, null, "Index", out object indexObject, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) || indexObject == null)
           {
-            ScoutInterop.Trace(TraceSource.AxError, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemSelected), "'Index'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(OnItemSelected), "'Index'");
             return;
           }
           ThrowEvent(Broker.GetObjectId(sender), "ItemSelected", (int)indexObject);
@@ -676,7 +692,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       }
       catch (Exception ex)
       {
-        ScoutInterop.TraceException(TraceSource.AxError, ex);
+        ScoutInterop.TraceException(TraceSource.Framework, ex);
       }
     }
 

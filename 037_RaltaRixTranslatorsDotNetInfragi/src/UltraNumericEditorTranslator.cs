@@ -9,6 +9,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class UltraNumericEditorTranslator : BaseControlTranslator, IVirtualTextBox
     {
         #region Constructors
@@ -34,7 +35,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 return false;
             }
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Very, "UltraNumericEditorTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraNumericEditorTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
 
             return true;
         }
@@ -89,7 +90,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object readOnlyAsObject;
             if (!Utilities.GetProperty(ultraNumeric, null, "ReadOnly", out readOnlyAsObject) || readOnlyAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "GetReadOnly", "'ReadOnly'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetReadOnly", "'ReadOnly'");
                 return true;
             }
             return (bool)readOnlyAsObject;
@@ -100,7 +101,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var ultraNumeric = VerifyUltraNumeric(o, "SetReadOnly");
             if (!Utilities.SetProperty(ultraNumeric, value, null, "ReadOnly"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, "UltraNumericEditorTranslator.SetReadOnly: Failed to set 'ReadOnly'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraNumericEditorTranslator.SetReadOnly: Failed to set 'ReadOnly'");
             }
         }
 
@@ -124,7 +125,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!Utilities.SetProperty(ultraNumeric, currentText + text, null, "Value"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, "UltraNumericEditorTranslator.AppendText: Failed to set 'Value'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraNumericEditorTranslator.AppendText: Failed to set 'Value'");
             }
         }
 
@@ -133,7 +134,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var ultraNumeric = VerifyUltraNumeric(o, "Clear");
             if (!Utilities.SetProperty(ultraNumeric, string.Empty, null, "Value"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, "UltraNumericEditorTranslator.Clear: Failed to set 'Value'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraNumericEditorTranslator.Clear: Failed to set 'Value'");
             }
         }
 
@@ -156,7 +157,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!Utilities.SetProperty(ultraNumeric, value, null, "Value"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, "UltraNumericEditorTranslator.SetText: Failed to set 'Value' to {0}. Please confirm this is a valid value", value);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraNumericEditorTranslator.SetText: Failed to set 'Value' to {0}. Please confirm this is a valid value", value);
             }
         }
 
@@ -172,7 +173,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var eventInfo = o.GetType().GetEvent("ValueChanged");
             if (eventInfo == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "SubscribeToEvents", "'ValueChanged', event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "'ValueChanged', event will not fire");
                 return;
             }
 
@@ -180,7 +181,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var eventDelegate = Delegate.CreateDelegate(eventInfo.EventHandlerType, hook.Target, hook.Method);
             if (eventDelegate == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             eventInfo.AddEventHandler(o, eventDelegate);
@@ -226,7 +227,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Translator, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -239,7 +240,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var resolvedObject = Broker.GetObjectFromId(o.Id);
             if (resolvedObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Low, LOG_MESSAGE, methodName, "UltraNumericEditor");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, "UltraNumericEditor");
                 throw new ArgumentNullException("o");
             }
 
@@ -251,7 +252,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object valueAsObject;
             if (!Utilities.GetProperty(ultraNumeric, null, "Value", out valueAsObject) || valueAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "GetUltraNumericText", "'Value'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetUltraNumericText", "'Value'");
 
                 text = null;
                 return false;

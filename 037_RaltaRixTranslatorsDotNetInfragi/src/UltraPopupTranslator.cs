@@ -10,6 +10,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     // we are not really translating a UltraPopup but an UltraPopupToolButton
     // so we can pretend it is a toolbar button :-)
     public class UltraPopupTranslator : BaseControlTranslator, IVirtualToolBar
@@ -33,7 +34,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Very, "UltraPopupTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraPopupTranslator.Supports: o is null");
                 return false;
             }
 
@@ -43,7 +44,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 return false;
             }
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Very, "UltraPopupTranslator.Supports: {0} in {1}", type, type.Module.Name);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraPopupTranslator.Supports: {0} in {1}", type, type.Module.Name);
             return true;
         }
 
@@ -74,7 +75,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraPopup, null, "MenuAgent", out menuAgentAsObject, BindingFlags.Instance | BindingFlags.NonPublic) ||
                 menuAgentAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'MenuAgent'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'MenuAgent'");
                 return;
             }
 
@@ -82,7 +83,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(menuAgentAsObject, null, "PopupTool", out popupToolAsObject, BindingFlags.Instance | BindingFlags.NonPublic) ||
                 popupToolAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'PopupTool'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'PopupTool'");
                 return;
             }
 
@@ -90,7 +91,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(popupToolAsObject, null, "PrimaryCollection", out primaryCollectionAsObject, BindingFlags.Instance | BindingFlags.NonPublic) ||
                 primaryCollectionAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'PrimaryCollection'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'PrimaryCollection'");
                 return;
             }
 
@@ -98,14 +99,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.InvokeMethod(primaryCollectionAsObject, null, "GetEnumerator", out menuItemsEnumeratorAsObject) ||
                 menuItemsEnumeratorAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'MenuItems GetEnumerator'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'MenuItems GetEnumerator'");
                 return;
             }
 
             var menuIntemsEnumerator = menuItemsEnumeratorAsObject as IEnumerator;
             if (menuIntemsEnumerator == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'first menuItemsEnumerator'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'first menuItemsEnumerator'");
                 return;
             }
 
@@ -115,7 +116,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (!Utilities.GetProperty(menuIntemsEnumerator.Current, null, "Tools", out toolsAsObject) ||
                     toolsAsObject == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'Tools'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'Tools'");
                     continue;
                 }
 
@@ -123,14 +124,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (!Utilities.InvokeMethod(toolsAsObject, null, "GetEnumerator", out toolsEnumeratorAsObject) ||
                     toolsEnumeratorAsObject == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'Tools GetEnumerator'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'Tools GetEnumerator'");
                     continue;
                 }
 
                 var toolsEnumerator = toolsEnumeratorAsObject as IEnumerator;
                 if (toolsEnumerator == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'second toolsEnumerator'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'second toolsEnumerator'");
                     continue;
                 }
 
@@ -140,7 +141,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     if (!Utilities.GetProperty(toolsEnumerator.Current, null, "SharedProps", out commonPropsAsObject) ||
                         commonPropsAsObject == null)
                     {
-                        ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'SharedProps'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'SharedProps'");
                         continue;
                     }
 
@@ -148,24 +149,24 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     if (!Utilities.GetProperty(commonPropsAsObject, null, "Caption", out captionAsObject) ||
                         captionAsObject == null)
                     {
-                        ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'Caption'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'Caption'");
                         continue;
                     }
 
                     var caption = (string)captionAsObject;
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Collections, "{0}.PerformClick: Found {1}", ULTRA_POPUP, caption);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.PerformClick: Found {1}", ULTRA_POPUP, caption);
                     if (caption.Equals(buttonText, StringComparison.InvariantCultureIgnoreCase))
                     {
                         object resultAsObject;
                         if (Utilities.InvokeMethod(toolsEnumerator.Current, null, "BringIntoView", out resultAsObject) == false)
                         {
-                            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'BringIntoView'");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'BringIntoView'");
                         }
 
                         var bindingFlags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
                         if (Utilities.InvokeMethod(toolsEnumerator.Current, null, "DoDefaultAction", out resultAsObject, bindingFlags) == false)
                         {
-                            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "PerformClick", "'DoDefaultAction'");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "PerformClick", "'DoDefaultAction'");
                         }
                         return;
                     }
@@ -188,7 +189,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var toolbar = Broker.GetObjectFromId(o.Id);
             if (toolbar == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Low, LOG_MESSAGE, methodName, ULTRA_POPUP);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, ULTRA_POPUP);
                 throw new ArgumentNullException("o");
             }
 

@@ -9,6 +9,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class UltraRadioButtonTranslator : BaseControlTranslator, IVirtualRadioButton
     {
 
@@ -35,7 +36,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if(o == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Very, "UltraRadioButtonTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraRadioButtonTranslator.Supports: o is null");
                 return false;
             }
 
@@ -44,7 +45,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 return false;
             }
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Very, "UltraRadioButtonTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraRadioButtonTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
             return true;
         }
 
@@ -73,7 +74,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object checkedAsObject;
             if (!Utilities.GetProperty(ultraradioButton, null, "Checked", out checkedAsObject) || checkedAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "GetChecked", "'Checked'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetChecked", "'Checked'");
                 return false;
             }
             return (bool)checkedAsObject;
@@ -84,7 +85,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var ultraradioButton = VerifyInfragisticsUltraRadioButton(o, "SetChecked");
             if (!Utilities.SetProperty(ultraradioButton, value, null, "Checked"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "SetChecked", "'Checked'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SetChecked", "'Checked'");
             }
         }
 
@@ -94,7 +95,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object valueAsObject;
             if (!Utilities.GetProperty(ultraradioButton, null, "CheckState", out valueAsObject) || valueAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "GetCheckState", "'CheckState'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetCheckState", "'CheckState'");
                 return CheckState.Indeterminate;
             }
             return (CheckState)valueAsObject;
@@ -105,7 +106,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var ultraradioButton = VerifyInfragisticsUltraRadioButton(o, "SetCheckState");
             if (!Utilities.SetProperty(ultraradioButton, value, null, "CheckState"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "SetCheckState", "'CheckState'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SetCheckState", "'CheckState'");
             }
         }
 
@@ -115,7 +116,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object valueAsObject;
             if (!Utilities.GetProperty(ultradRadioButton, null, "ThreeState", out valueAsObject) || valueAsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "GetThreeState", "'ThreeState'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetThreeState", "'ThreeState'");
                 return false;
             }
             return (bool)valueAsObject;
@@ -130,7 +131,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (o == null || !Utilities.IsSubclassOf(o.GetType(), ULTRA_RADIOBUTTON_TYPE))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Low, "UltraRadioButtonTranslator.SubscribeToEvents: Cannot add events for {0}", o == null ? "<null>" : o.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraRadioButtonTranslator.SubscribeToEvents: Cannot add events for {0}", o == null ? "<null>" : o.ToString());
                 return;
             }
 
@@ -145,7 +146,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (o == null || !Utilities.IsSubclassOf(o.GetType(), ULTRA_RADIOBUTTON_TYPE))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Low, "UltraRadioButtonTranslator.UnSubscribeToEvents: Cannot remove events for {0}", o == null ? "<null>" : o.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraRadioButtonTranslator.UnSubscribeToEvents: Cannot remove events for {0}", o == null ? "<null>" : o.ToString());
                 return;
             }
 
@@ -162,7 +163,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var eventDelegate = Delegate.CreateDelegate(eventInfo.EventHandlerType, hook.Target, hook.Method);
             if (eventDelegate == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             eventInfo.AddEventHandler(obj, eventDelegate);
@@ -188,7 +189,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Translator, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -200,7 +201,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var eventDelegate = Delegate.CreateDelegate(eventInfo.EventHandlerType, hook.Target, hook.Method);
             if (eventDelegate == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Normal, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             eventInfo.AddEventHandler(obj, eventDelegate);
@@ -226,7 +227,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Translator, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -239,7 +240,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var ultradRadioButton = Broker.GetObjectFromId(o.Id);
             if (ultradRadioButton == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Low, LOG_MESSAGE, methodName, "UltraRadioButton");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, "UltraRadioButton");
                 throw new ArgumentNullException("o");
             }
             return ultradRadioButton;

@@ -2,13 +2,13 @@ using System;
 using System.Reflection;
 
 using Torrovio.Interop;
-using Torrovio.Scout.Interop;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.WindowsForms;
 using RaltaRix.Translators.DotNet.Virtual;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class UltraWinDockTranslator : BaseControlTranslator, IVirtualPanel
     {
         #region Fields
@@ -33,7 +33,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Entry, "UltraWinDockTranslator.Supports: o is null", Array.Empty<object>());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinDockTranslator.Supports: o is null", Array.Empty<object>());
 
                 return false;
             }
@@ -42,7 +42,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (global::Translators.DotNet.Common.Utilities.IsSubclassOf(o.GetType(), ULTRA_WINDOCK))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Entry, "UltraWinDockTranslator.Supports: {0} in {1}",
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinDockTranslator.Supports: {0} in {1}",
                         new Object[]
                         {
                             type,

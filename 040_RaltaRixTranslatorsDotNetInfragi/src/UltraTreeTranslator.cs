@@ -7,6 +7,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class UltraTreeTranslator : InfragisticsTranslatorBase, IVirtualTreeView, IVirtualControl
     {
         #region Constructor
@@ -35,13 +36,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Notice, "UltraTreeTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraTreeTranslator.Supports: o is null");
                 return false;
             }
 
             if (Utilities.IsSubclassOf(o.GetType(), ULTRA_TREE_TYPE))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
                 return true;
             }
 
@@ -69,7 +70,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                return Convert.ToBoolean(expandedObj);
             }
 
-            ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.IsNodeExpanded: Failed to read 'Expanded'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.IsNodeExpanded: Failed to read 'Expanded'");
             return false;
 
 		}
@@ -85,7 +86,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 return Convert.ToBoolean(selectedObj);
             }
 
-            ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.IsNodeSelected: Failed to read 'Selected'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.IsNodeSelected: Failed to read 'Selected'");
             return false;
         }
 
@@ -102,11 +103,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     return new TreeNodeId(id);
                 }
 
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Notice, "UltraTreeTranslator.GetSelectedNode: 'ActiveNode' is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraTreeTranslator.GetSelectedNode: 'ActiveNode' is null");
                 return new TreeNodeId(0x0);
             }
 
-            ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.GetSelectedNode: Failed to read 'ActiveNode'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.GetSelectedNode: Failed to read 'ActiveNode'");
             return new TreeNodeId(0x0);
         }
 
@@ -123,11 +124,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     return Convert.ToString(nodeTextObj);
                 }
 
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Notice, "UltraTreeTranslator.GetNodeText: 'Text' is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraTreeTranslator.GetNodeText: 'Text' is null");
                 return string.Empty;
             }
 
-            ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.GetNodeText: Failed to read 'Text'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.GetNodeText: Failed to read 'Text'");
             return string.Empty;
         }
 
@@ -138,7 +139,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!Utilities.SetProperty(ultraTreeNode, false, null, "Expanded"))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.Collapse: Failed to set 'Expanded'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.Collapse: Failed to set 'Expanded'");
             }
         }
 
@@ -149,13 +150,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!Utilities.SetProperty(ultraTreeNode, true, null, "Visible"))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.EnsureVisible: Failed to set 'Visible'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.EnsureVisible: Failed to set 'Visible'");
             }
 
             object returnObj;
             if (!Utilities.InvokeOverloadedMethod(ultraTreeNode, null, "BringIntoView", new Type[0],out returnObj))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.EnsureVisible: Failed to call 'BringIntoView'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.EnsureVisible: Failed to call 'BringIntoView'");
             }
         }
 
@@ -166,7 +167,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!Utilities.SetProperty(ultraTreeNode, true, null, "Expanded"))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.Expand: Failed to set 'Expanded'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.Expand: Failed to set 'Expanded'");
             }
         }
 
@@ -183,7 +184,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             {
                 if (numberSelected == 1 && activeNodeObj == ultraTreeNode)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Notice, "UltraTreeTranslator.PerformClick: Node is already selected");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraTreeTranslator.PerformClick: Node is already selected");
                     this.ActivateUltraTree(ultraTree);
                     this.RaiseUltraTreeClickEvent(ultraTree, ultraTreeNode, MouseButtons.Left, 1);
                     return;
@@ -191,7 +192,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to read 'ActiveNode'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to read 'ActiveNode'");
             }
 
             if (numberSelected > 0)
@@ -217,18 +218,18 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
                 if (!Utilities.InvokeOverloadedMethod(selectedNodesObj, args, "AddRange", types, out succeeded))
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to call 'AddRange'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to call 'AddRange'");
                 }
             }            
 
             if (!Utilities.SetProperty(ultraTree, ultraTreeNode, null, "ActiveNode"))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to set 'ActiveNode'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to set 'ActiveNode'");
             }
 
             if (!Utilities.SetProperty(ultraTreeNode, true, null, "Selected"))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to set 'Selected'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.PerformClick: Failed to set 'Selected'");
             }
 
             // activate the UltraTree
@@ -312,7 +313,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!Utilities.SetProperty(ultraTreeNode, true, null, "Selected"))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.Select: Failed to set 'Selected'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.Select: Failed to set 'Selected'");
             }
 
             this.ActivateUltraTree(ultraTree);
@@ -333,7 +334,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
                 childrenIds = new TreeNodeId[numberOfRootNodes];
 
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.GetChildren: There are {0} root nodes on {1}", numberOfRootNodes, ultraTree.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.GetChildren: There are {0} root nodes on {1}", numberOfRootNodes, ultraTree.ToString());
 
                 // Infragistics doesn't have access to rootNodes at this point, we must get each root node individually via its index in the root Nodes collection.
                 for (int index = 0; index < numberOfRootNodes; index++)
@@ -349,11 +350,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                         TreeNodeId childId = new TreeNodeId(id);
                         childrenIds[index] = childId;
 
-                        ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.GetChildren: Found id={0}, for root node={1}", childId.Id, rootNodeObj.ToString());
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.GetChildren: Found id={0}, for root node={1}", childId.Id, rootNodeObj.ToString());
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.GetChildren: Failed to call 'GetItem' on root Nodes={0}, for index={1}", rootNodesObj.ToString(), index);
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.GetChildren: Failed to call 'GetItem' on root Nodes={0}, for index={1}", rootNodesObj.ToString(), index);
                     }
 
                 }
@@ -368,7 +369,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             childrenIds = new TreeNodeId[numberOfChildNodes];
 
-            ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.GetChildren: There are {0} child nodes on {1}", numberOfChildNodes, ultraTreeNode.ToString());
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.GetChildren: There are {0} child nodes on {1}", numberOfChildNodes, ultraTreeNode.ToString());
 
             // Infragistics doesn't have access to childNodes at this point, we must get each child node individually via its index in the child Nodes collection.
             for (int index = 0; index < numberOfChildNodes; index++)
@@ -384,11 +385,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     TreeNodeId childId = new TreeNodeId(id);
                     childrenIds[index] = childId;
 
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.GetChildren: Found id={0}, for child node={1}", childId.Id, childNodeObj.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.GetChildren: Found id={0}, for child node={1}", childId.Id, childNodeObj.ToString());
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.GetChildren: Failed to call 'GetItem' on child Nodes={0}, for index={1}", childNodesObj.ToString(), index);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.GetChildren: Failed to call 'GetItem' on child Nodes={0}, for index={1}", childNodesObj.ToString(), index);
                 }
             }
             return childrenIds;
@@ -460,7 +461,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.BTLSpy, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -495,7 +496,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (o == null || !Utilities.IsSubclassOf(o.GetType(), ULTRA_TREE_TYPE))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.SubscribeToEvents: Cannot add events for {0}", o == null ? "<null>" : o.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.SubscribeToEvents: Cannot add events for {0}", o == null ? "<null>" : o.ToString());
                 return;
             }
 
@@ -511,7 +512,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (o == null || !Utilities.IsSubclassOf(o.GetType(), ULTRA_TREE_TYPE))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.UnSubscribeToEvents: Cannot remove events for {0}", o == null ? "<null>" : o.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.UnSubscribeToEvents: Cannot remove events for {0}", o == null ? "<null>" : o.ToString());
                 return;
             }
 
@@ -603,7 +604,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             {
                 if (sender == null || !Utilities.IsSubclassOf(sender.GetType(), ULTRA_TREE_TYPE))
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnAfterSelect: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnAfterSelect: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
                     return;
                 }
 
@@ -613,14 +614,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 System.Reflection.PropertyInfo prop = argsType.GetProperty("NewSelections");
                 if (prop == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: 'NewSelections' property was not found");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: 'NewSelections' property was not found");
                     return;
                 }
 
                 object newSelections = prop.GetValue(args, null);
                 if (newSelections == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: 'NewSelections' value was null");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: 'NewSelections' value was null");
                     return;
                 }
 
@@ -636,7 +637,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: Failed to get 'Count' of 'SelectedNodes' {0}", newSelections.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: Failed to get 'Count' of 'SelectedNodes' {0}", newSelections.ToString());
                 }
 
                 if (newSelectionsCount < 1)
@@ -658,13 +659,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: Failed to call 'GetItem' on 'NodesCollection' {0} at index {1}", newSelections.ToString(), newSelectionsCount - 1);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterSelect: Failed to call 'GetItem' on 'NodesCollection' {0} at index {1}", newSelections.ToString(), newSelectionsCount - 1);
                 }
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnAfterSelect: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
-                ScoutInterop.TraceException(TraceSource.BTLSpy, ex);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnAfterSelect: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
 
         }
@@ -675,7 +676,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             {
                 if (sender == null || !Utilities.IsSubclassOf(sender.GetType(), ULTRA_TREE_TYPE))
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnAfterActivate: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnAfterActivate: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
                     return;
                 }
 
@@ -684,14 +685,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 System.Reflection.PropertyInfo prop = argsType.GetProperty("TreeNode");
                 if (prop == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterActivate: 'TreeNode' property was not found");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterActivate: 'TreeNode' property was not found");
                     return;
                 }
 
                 object treeNode = prop.GetValue(args, null);
                 if (treeNode == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterActivate: 'TreeNode' value was null");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterActivate: 'TreeNode' value was null");
                     return;
                 }
 
@@ -701,8 +702,8 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnAfterActivate: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
-                ScoutInterop.TraceException(TraceSource.BTLSpy, ex);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnAfterActivate: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -712,7 +713,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             {
                 if (sender == null || !Utilities.IsSubclassOf(sender.GetType(), ULTRA_TREE_TYPE))
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
                     return;
                 }
 
@@ -721,14 +722,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 System.Reflection.PropertyInfo prop = argsType.GetProperty("Nodes");
                 if (prop == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: 'Nodes' property was not found");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: 'Nodes' property was not found");
                     return;
                 }
 
                 object nodes = prop.GetValue(sender, null);
                 if (nodes == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: 'Nodes' value was null");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: 'Nodes' value was null");
                     return;
                 }
 
@@ -737,17 +738,17 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (Utilities.GetProperty(nodes, null, "Count", out count))
                 {
                     int numberOfNodes = Convert.ToInt32(count);
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: Tree was populated with a collection {0} of {1} Nodes", nodes.ToString(), numberOfNodes);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: Tree was populated with a collection {0} of {1} Nodes", nodes.ToString(), numberOfNodes);
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: Failed to get 'Count' of Nodes {0}", nodes.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: Failed to get 'Count' of Nodes {0}", nodes.ToString());
                 }
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
-                ScoutInterop.TraceException(TraceSource.BTLSpy, ex);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnAfterDataNodesCollectionPopulated: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -757,7 +758,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             {
                 if (sender == null || !Utilities.IsSubclassOf(sender.GetType(), ULTRA_TREE_TYPE))
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnInitializeDataNode: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnInitializeDataNode: {0} is not an UltraTree", sender == null ? "<null>" : sender.ToString());
                     return;
                 }
 
@@ -767,18 +768,18 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 System.Reflection.PropertyInfo prop = argsType.GetProperty("Node");
                 if (prop == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Node' property was not found");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Node' property was not found");
                 }
                 else
                 {
                     object currentNode = prop.GetValue(args, null);
                     if (currentNode == null)
                     {
-                        ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Node' value was null");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Node' value was null");
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.OnInitializeDataNode: A Node with Id {0} was added or refreshed", this.Broker.GetIdFromObject(currentNode));
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.OnInitializeDataNode: A Node with Id {0} was added or refreshed", this.Broker.GetIdFromObject(currentNode));
                     }
                 }
 
@@ -786,25 +787,25 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 System.Reflection.PropertyInfo prop2 = argsType.GetProperty("Reinitialize");
                 if (prop2 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Reinitialize' property was not found");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Reinitialize' property was not found");
                 }
                 else
                 {
                     object reinitialize = prop2.GetValue(args, null);
                     if (reinitialize == null)
                     {
-                        ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Reinitialize' value was null");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.OnInitializeDataNode: 'Reinitialize' value was null");
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.OnInitializeDataNode: The Reinitialize value was {0}", Convert.ToBoolean(reinitialize));
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.OnInitializeDataNode: The Reinitialize value was {0}", Convert.ToBoolean(reinitialize));
                     }
                 }
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, "UltraTreeTranslator.OnInitializeDataNode: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
-                ScoutInterop.TraceException(TraceSource.BTLSpy, ex);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "UltraTreeTranslator.OnInitializeDataNode: sender={0}, args={1}", sender != null ? sender.ToString() : "<null>", args != null ? args.ToString() : "<null>");
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -817,7 +818,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object ultraTree = this.Broker.GetObjectFromId(o.Id);
             if (ultraTree == null)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, LOG_MESSAGE, methodName, ULTRA_TREE);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, ULTRA_TREE);
                 throw new ArgumentNullException("o");
             }
             return ultraTree;
@@ -828,7 +829,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object ultraTreeNode = this.Broker.GetObjectFromId(nodeId.Id);
             if (ultraTreeNode == null)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Error, LOG_MESSAGE, methodName, ULTRA_TREE_NODE);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, ULTRA_TREE_NODE);
                 throw new ArgumentNullException("nodeId");
             }
             return ultraTreeNode;
@@ -846,11 +847,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     return Convert.ToInt32(countObj);
                 }
 
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.CountNodes: Failed to get 'Count' for 'Nodes' {0}, on owner {1}", nodesObj.ToString(), nodesOwner.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.CountNodes: Failed to get 'Count' for 'Nodes' {0}, on owner {1}", nodesObj.ToString(), nodesOwner.ToString());
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.CountNodes: Failed to get 'Nodes' for owner {0}", nodesOwner.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.CountNodes: Failed to get 'Nodes' for owner {0}", nodesOwner.ToString());
             }
             
             return 0;
@@ -868,11 +869,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     return Convert.ToInt32(countObj);
                 }
 
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.CountSelectedNodes: Failed to get 'Count' for 'Nodes' {0}, on owner {1}", nodesObj.ToString(), nodesOwner.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.CountSelectedNodes: Failed to get 'Count' for 'Nodes' {0}, on owner {1}", nodesObj.ToString(), nodesOwner.ToString());
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.CountSelectedNodes: Failed to get 'Nodes' for owner {0}", nodesOwner.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.CountSelectedNodes: Failed to get 'Nodes' for owner {0}", nodesOwner.ToString());
             }
 
             return 0;
@@ -888,19 +889,19 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 object returnObj = 0;
                 if (!Utilities.InvokeMethod(topLevelControl, null, "Focus", out returnObj))
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.ActivateUltraTree: Failed to call 'Focus' on topLevelControl {0} for ultraTree {1}", topLevelControl.ToString(), ultraTree.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.ActivateUltraTree: Failed to call 'Focus' on topLevelControl {0} for ultraTree {1}", topLevelControl.ToString(), ultraTree.ToString());
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.ActivateUltraTree: Failed to get 'TopLevelControl' for ultraTree {0}", ultraTree.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.ActivateUltraTree: Failed to get 'TopLevelControl' for ultraTree {0}", ultraTree.ToString());
             }
 
             // activate the UltraTree
             object returnObj1;
             if (!Utilities.InvokeMethod(ultraTree, null, "Select", out returnObj1))
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.ActivateUltraTree: Failed to call 'Select' on ultraTree {0}", ultraTree.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.ActivateUltraTree: Failed to call 'Select' on ultraTree {0}", ultraTree.ToString());
             }
         }
 
@@ -916,14 +917,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             Control ultraTreeControl = ultraTree as Control;
             if (ultraTreeControl == null)
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.RaiseUltraTreeClickEvent: Failed to cast ultraTree as Control {0}", ultraTree.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.RaiseUltraTreeClickEvent: Failed to cast ultraTree as Control {0}", ultraTree.ToString());
                 return;
             }
 
             System.Drawing.Point nodeCenterPoint = GetUltraTreeNodeCenterPoint(ultraTreeNode);
 
             MouseEventArgs mouseEventArgs = new MouseEventArgs(mouseButtons, clickCount, nodeCenterPoint.X, nodeCenterPoint.Y, 0);
-            ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Debug, "UltraTreeTranslator.RaiseUltraTreeClickEvent: Invoking OnClick for ultraTree {0} with mouseEventArgs {1}", ultraTree.ToString(), LogMouseArgs(mouseEventArgs));
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraTreeTranslator.RaiseUltraTreeClickEvent: Invoking OnClick for ultraTree {0} with mouseEventArgs {1}", ultraTree.ToString(), LogMouseArgs(mouseEventArgs));
 
             object returnObj;
             Utilities.InvokeMethod(ultraTree, new object[1] { mouseEventArgs }, "OnClick", out returnObj, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
@@ -962,20 +963,20 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                         return new System.Drawing.Point(rectangle.Location.X + (rectangle.Size.Width / 2), rectangle.Location.Y + (rectangle.Size.Height / 2));
                     }
 
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: 'Rect' object is null for UIElement {0}", uiElement.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: 'Rect' object is null for UIElement {0}", uiElement.ToString());
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: Failed to get 'Rect' for UIElement {0}", uiElement != null ? uiElement.ToString() : "null");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: Failed to get 'Rect' for UIElement {0}", uiElement != null ? uiElement.ToString() : "null");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Warning, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: Failed to get 'UIElement' for ultraTreeNode {0}", ultraTreeNode.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: Failed to get 'UIElement' for ultraTreeNode {0}", ultraTreeNode.ToString());
             }
 
             // if we don't know what the node coordinates are, just use 0,0
-            ScoutInterop.Trace(TraceSource.BTLSpy, TraceLevel.Notice, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: Unable to get node center point, using x=0,y=0");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraTreeTranslator.GetUltraTreeNodeCenterPoint: Unable to get node center point, using x=0,y=0");
             return new System.Drawing.Point(0, 0);
         }
 

@@ -15,6 +15,7 @@ using Torrovio.Remoting;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     /// <summary>
     ///  Infragistics UltraWinGrid Translator
     /// </summary>
@@ -71,14 +72,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.Supports: o is null");
                 return false;
             }
 
             var type = o.GetType();
             if (type.IsSubclassOf(ULTRA_WINGRID))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.Supports.IsGridControl: {0} in {1}", type, type.Module.Name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.Supports.IsGridControl: {0} in {1}", type, type.Module.Name);
                 return true;
             }
 
@@ -94,7 +95,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if (Supports(o))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.VirtualInterfaceTypeName: RaltaRix.Virtual.Interfaces.IVirtualTreeGrid,RaltaRix.Virtual.Interfaces");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.VirtualInterfaceTypeName: RaltaRix.Virtual.Interfaces.IVirtualTreeGrid,RaltaRix.Virtual.Interfaces");
                 return "RaltaRix.Virtual.Interfaces.IVirtualTreeGrid,RaltaRix.Virtual.Interfaces";
             }
             return string.Empty;
@@ -110,7 +111,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if (Supports(o))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.TargetTypeName: RaltaRix.Adapters.Virtual.VirtualTargets.VirtualTreeGrid,RaltaRix.Adapters.Virtual");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.TargetTypeName: RaltaRix.Adapters.Virtual.VirtualTargets.VirtualTreeGrid,RaltaRix.Adapters.Virtual");
                 return "RaltaRix.Adapters.Virtual.VirtualTargets.VirtualTreeGrid,RaltaRix.Adapters.Virtual";
             }
             return string.Empty;
@@ -149,7 +150,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (selectedRowObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRow", "'selectedRowObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRow", "'selectedRowObj'");
                 return -1;
             }
 
@@ -157,7 +158,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(selectedRowObj, null, "Index", out indexObj)
                 || indexObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRow", "Index");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRow", "Index");
                 return -1;
             }
 
@@ -171,26 +172,26 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (selectedRowObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRowPath", "'selectedRowObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRowPath", "'selectedRowObj'");
                 return DEFAULT_RETURN;
             }
 
             string path = BuildReversePath(selectedRowObj);
 
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.GetSelectedRowPath: <{0}>", path);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.GetSelectedRowPath: <{0}>", path);
             return path;
         }
 
         public virtual int GetSelectedColumn(ref ObjectUri o)
         {
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.GetSelectedColumn is not implmented");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetSelectedColumn is not implmented");
 
             return -1;
         }
 
         public virtual string GetSelectedColumnPath(ref ObjectUri o)
         {
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.GetSelectedColumnPath is not implmented");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetSelectedColumnPath is not implmented");
 
             return DEFAULT_RETURN;
         }
@@ -208,7 +209,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object cellObj = GetUltraGridCell(objOut, path, row, column, out rowObj);
             if (cellObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetCellValue", "Cell");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetCellValue", "Cell");
                 return DEFAULT_RETURN;
             }
 
@@ -216,12 +217,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(cellObj, null, "Value", out valueObj)
                 || valueObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetCellValue", "'Value'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetCellValue", "'Value'");
                 return DEFAULT_RETURN;
             }
 
             string value = valueObj.ToString();
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.GetCellValue: {0}", value);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.GetCellValue: {0}", value);
             return value;
         }
 
@@ -262,13 +263,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object cellObj = GetUltraGridCell(objOut, path, row, column, out rowObj);
             if (cellObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "SetCellValue", "Cell");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SetCellValue", "Cell");
                 return;
             }
 
             if (!Utilities.SetProperty(cellObj, value, null, "Value"))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.SetCellValue: Failed to set 'Value'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.SetCellValue: Failed to set 'Value'");
             }
         }
 
@@ -328,7 +329,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object cellObj = GetUltraGridCell(objOut, path, row, column, out rowObj);
             if (cellObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "SelectCell", "Cell");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SelectCell", "Cell");
                 return;
             }
 
@@ -336,7 +337,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!Utilities.SetProperty(cellObj, true, null, "Selected"))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.SelectCell: Failed to set 'Selected'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.SelectCell: Failed to set 'Selected'");
             }
         }
 
@@ -352,7 +353,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object bandObj = GetBand(ultraGridObj, path);
             if (bandObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.SelectRow: failed to get 'Band' for Path <{0}>", path);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.SelectRow: failed to get 'Band' for Path <{0}>", path);
                 return;
             }
 
@@ -360,7 +361,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(bandObj, null, "Rows", out rowsObj)
                 || rowsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "SelectRow", "'Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SelectRow", "'Rows'");
                 return;
             }
 
@@ -369,13 +370,53 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.InvokeMethod(rowsObj, indexArgs, "GetItem", out rowToSelect)
                 || rowToSelect == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "SelectRow", "'GetItem' value for 'Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SelectRow", "'GetItem' value for 'Rows'");
                 return;
             }
 
             if (!Utilities.SetProperty(rowToSelect, value, null, "Selected"))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.SelectRow: Failed to set 'Selected'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.SelectRow: Failed to set 'Selected'");
+            }
+        }
+
+        public virtual void SelectColumn(ref ObjectUri o, int column, bool value)
+        {
+            SelectColumn(ref o, column, value, string.Empty);
+        }
+
+        // A column of an UltraGrid is selected through its header (UltraGridColumn.Header.Selected).
+        public virtual void SelectColumn(ref ObjectUri o, int column, bool value, string path)
+        {
+            object ultraGridObj = VerifyUltraGrid(o, "SelectColumn");
+
+            object columnsObj = GetColumnsInternal(ultraGridObj, path);
+            if (columnsObj == null)
+            {
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SelectColumn", "'Columns'");
+                return;
+            }
+
+            object columnObj;
+            object[] indexArgs = { Convert.ToInt32(column) };
+            if (!Utilities.InvokeMethod(columnsObj, indexArgs, "GetItem", out columnObj)
+                || columnObj == null)
+            {
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SelectColumn", "'GetItem' value for 'Columns'");
+                return;
+            }
+
+            object headerObj;
+            if (!Utilities.GetProperty(columnObj, null, "Header", out headerObj)
+                || headerObj == null)
+            {
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "SelectColumn", "'Header'");
+                return;
+            }
+
+            if (!Utilities.SetProperty(headerObj, value, null, "Selected"))
+            {
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.SelectColumn: Failed to set 'Selected'");
             }
         }
 
@@ -394,7 +435,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object cellObj = GetUltraGridCell(objOut, path, row, column, out rowObj);
             if (cellObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "EnsureVisible", "Cell");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "EnsureVisible", "Cell");
                 return;
             }
 
@@ -511,7 +552,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var evtInfo = ultraGrid.GetType().GetEvent("DoubleClickCell");
             if (evtInfo == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "AddDoubleClickCellHandler", "'DoubleClickCell', event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "AddDoubleClickCellHandler", "'DoubleClickCell', event will not fire");
                 return;
             }
 
@@ -519,7 +560,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var dlg = Delegate.CreateDelegate(evtInfo.EventHandlerType, evtHandler.Target, evtHandler.Method);
             if (dlg == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "AddDoubleClickCellHandler", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "AddDoubleClickCellHandler", "converted event handler, event will not fire");
                 return;
             }
             evtInfo.AddEventHandler(ultraGrid, dlg);
@@ -556,7 +597,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var evtInfo = ultraGrid.GetType().GetEvent("AfterSelectChange");
             if (evtInfo == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "AddAfterSelectChangeHandler", "'AfterSelectChange', event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "AddAfterSelectChangeHandler", "'AfterSelectChange', event will not fire");
                 return;
             }
 
@@ -564,7 +605,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var dlg = Delegate.CreateDelegate(evtInfo.EventHandlerType, evtHandler.Target, evtHandler.Method);
             if (dlg == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "AddAfterSelectChangeHandler", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "AddAfterSelectChangeHandler", "converted event handler, event will not fire");
                 return;
             }
             evtInfo.AddEventHandler(ultraGrid, dlg);
@@ -613,7 +654,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     object overrideObj;
                     if (!GetUltraGridLayoutOverride(sender, out overrideObj))
                     {
-                        ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "'DisplayLayoutOverride'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "'DisplayLayoutOverride'");
                         return;
                     }
 
@@ -621,7 +662,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     if (!Utilities.GetProperty(overrideObj, null, "SelectTypeCell", out selectTypeCellObj)
                         || selectTypeCellObj == null)
                     {
-                        ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "'SelectTypeCell'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "'SelectTypeCell'");
                         return;
                     }
 
@@ -629,7 +670,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     if (!Utilities.GetProperty(overrideObj, null, "SelectTypeRow", out selectTypeRowObj)
                         || selectTypeRowObj == null)
                     {
-                        ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "'SelectTypeRow'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "'SelectTypeRow'");
                         return;
                     }
 
@@ -659,7 +700,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                             }
                             else
                             {
-                                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, LOG_MESSAGE, "OnUltraGridSelectionChanged", "a selected cell to provide row and column numbers");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "OnUltraGridSelectionChanged", "a selected cell to provide row and column numbers");
                             }
                         }
                     }
@@ -682,7 +723,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                             }
                             else
                             {
-                                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "index of selected row # 0");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "index of selected row # 0");
                             }
                         }
                         else if (mMostRecentlySelectedRow != null)
@@ -697,7 +738,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                             }
                             else
                             {
-                                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "index of most recently selected row");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridSelectionChanged", "index of most recently selected row");
                             }
                         }
                     }
@@ -712,7 +753,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             catch (Exception exc)
             {
-                ScoutInterop.TraceException(TraceSource.SPECIAL, exc);
+                ScoutInterop.TraceException(TraceSource.Framework, exc);
             }
         }
 
@@ -776,7 +817,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridClick", "cell from point");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridClick", "cell from point");
                         }
 
                         UInt64 id = Broker.GetObjectId(sender);
@@ -788,12 +829,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridClick: event={0}", e != null ? e.ToString() : "<null>");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridClick: event={0}", e != null ? e.ToString() : "<null>");
                 }
             }
             catch (Exception exc)
             {
-                ScoutInterop.TraceException(TraceSource.SPECIAL, exc);
+                ScoutInterop.TraceException(TraceSource.Framework, exc);
             }
         }
 
@@ -826,12 +867,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
                         if (sender != null && sender.GetType().IsSubclassOf(ULTRA_GRID))
                         {
-                            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.OnUltraGridEditorClick: Event source is an UltraGrid");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.OnUltraGridEditorClick: Event source is an UltraGrid");
                             ugridObj = sender;
                         }
                         else if (sender is Control)
                         {
-                            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.OnUltraGridEditorClick: Event source is an {0}", sender);
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.OnUltraGridEditorClick: Event source is an {0}", sender);
                             do
                             {
                                 xShift += ((Control)sender).Left;
@@ -839,7 +880,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
                                 sender = ((Control)sender).Parent;
 
-                                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.OnUltraGridEditorClick: Event source parent is an {0}", sender);
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.OnUltraGridEditorClick: Event source parent is an {0}", sender);
                             }
                             while (sender != null && !sender.GetType().IsSubclassOf(ULTRA_GRID));
 
@@ -865,7 +906,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                             }
                             else
                             {
-                                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridEditorClick", "cell from point");
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridEditorClick", "cell from point");
                             }
 
                             UInt64 id = Broker.GetObjectId(sender);
@@ -876,18 +917,18 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.OnUltraGridEditorClick: Failed to get the UltraGrid from the event source");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.OnUltraGridEditorClick: Failed to get the UltraGrid from the event source");
                         }
                     }
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridEditorClick: event={0}", e != null ? e.ToString() : "<null>");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridEditorClick: event={0}", e != null ? e.ToString() : "<null>");
                 }
             }
             catch (Exception exc)
             {
-                ScoutInterop.TraceException(TraceSource.SPECIAL, exc);
+                ScoutInterop.TraceException(TraceSource.Framework, exc);
             }
         }
 
@@ -925,7 +966,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridDoubleClick", "ActiveCell");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridDoubleClick", "ActiveCell");
                         }
 
                         UInt64 id = Broker.GetObjectId(sender);
@@ -937,12 +978,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridDoubleClick: event={0}", e != null ? e.ToString() : "<null>");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridDoubleClick: event={0}", e != null ? e.ToString() : "<null>");
                 }
             }
             catch (Exception exc)
             {
-                ScoutInterop.TraceException(TraceSource.SPECIAL, exc);
+                ScoutInterop.TraceException(TraceSource.Framework, exc);
             }
         }
 
@@ -965,7 +1006,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     object cellObj;
                     if (!GetUltraGridEventCell(e, out cellObj))
                     {
-                        ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridDoubleClickCell", "cell from UltraGrid event");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridDoubleClickCell", "cell from UltraGrid event");
                         return;
                     }
 
@@ -985,7 +1026,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             catch (Exception exc)
             {
-                ScoutInterop.TraceException(TraceSource.SPECIAL, exc);
+                ScoutInterop.TraceException(TraceSource.Framework, exc);
             }
         }
 
@@ -1021,7 +1062,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridEditorDoubleClick", "ActiveCell");
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnUltraGridEditorDoubleClick", "ActiveCell");
                         }
 
                         UInt64 id = Broker.GetObjectId(sender);
@@ -1032,14 +1073,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridEditorDoubleClick: event source={0} but parent={1}",
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.OnUltraGridEditorDoubleClick: event source={0} but parent={1}",
                             ctrl, ctrl.Parent != null ? ctrl.Parent.ToString() : "<null>");
                     }
                 }
             }
             catch (Exception exc)
             {
-                ScoutInterop.TraceException(TraceSource.SPECIAL, exc);
+                ScoutInterop.TraceException(TraceSource.Framework, exc);
             }
         }
 
@@ -1050,7 +1091,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object objOut = Broker.GetObjectFromId(o.Id);
             if (objOut == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, methodName, ULTRA_GRID);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, methodName, ULTRA_GRID);
                 throw new ArgumentNullException("o");
             }
             return objOut;
@@ -1062,7 +1103,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object bandObj = GetBand(ultraGrid, path);
             if (bandObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCell: failed to get 'Band' for Path <{0}>", path);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCell: failed to get 'Band' for Path <{0}>", path);
                 return null;
             }
 
@@ -1070,14 +1111,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(bandObj, null, "Rows", out rowsObj)
                 || rowsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetUltraGridCell", "'Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetUltraGridCell", "'Rows'");
                 return null;
             }
 
             var rowsColl = rowsObj as ICollection;
             if (rowsColl == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetUltraGridCell: Rows Collection is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetUltraGridCell: Rows Collection is null");
                 return null;
             }
 
@@ -1087,7 +1128,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (rowObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetUltraGridCell: Row is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetUltraGridCell: Row is null");
                 return null;
             }
 
@@ -1095,7 +1136,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowObj, null, "Cells", out cellObj)
                 || cellObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetUltraGridCell", "'Cells'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetUltraGridCell", "'Cells'");
                 return null;
             }
 
@@ -1103,14 +1144,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(cellObj, null, "All", out allObj)
                 || allObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetUltraGridCell", "'All'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetUltraGridCell", "'All'");
                 return null;
             }
 
             var cells = allObj as object[];
             if (cells == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetUltraGridCell: Cells array is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetUltraGridCell: Cells array is null");
                 return null;
             }
 
@@ -1124,14 +1165,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             Assembly ultraGridModule = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(i => i.GetName().FullName.Equals(moduleName));
             if (ultraGridModule == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "InfragisticsHelper.GetUltraGridCellType: Failed to get Module " + moduleName + " from the current domain.");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "InfragisticsHelper.GetUltraGridCellType: Failed to get Module " + moduleName + " from the current domain.");
                 return null;
             }
 
             var cellType = ultraGridModule.GetType(GRID_CELL);
             if (cellType == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "InfragisticsHelper.GetUltraGridCellType: Failed to find Type Infragistics.Win.UltraWinGrid.UltraGridCell in Module "
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "InfragisticsHelper.GetUltraGridCellType: Failed to find Type Infragistics.Win.UltraWinGrid.UltraGridCell in Module "
                     + moduleName + ".");
             }
             return cellType;
@@ -1143,7 +1184,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGrid, null, "DisplayLayout", out layoutObj)
                 || layoutObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridLayoutOverride", "'DisplayLayout'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridLayoutOverride", "'DisplayLayout'");
                 overrideObj = null;
                 return false;
             }
@@ -1151,7 +1192,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(layoutObj, null, "Override", out overrideObj)
                 || overrideObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridLayoutOverride", "'Override'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridLayoutOverride", "'Override'");
                 return false;
             }
 
@@ -1164,7 +1205,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGrid, null, "Selected", out selectedObj)
                 || selectedObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedCells", "'Selected'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedCells", "'Selected'");
                 selectedCells = null;
                 return false;
             }
@@ -1173,7 +1214,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(selectedObj, null, "Cells", out cellsObj)
                 || cellsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedCells", "'Cells'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedCells", "'Cells'");
                 selectedCells = null;
                 return false;
             }
@@ -1182,7 +1223,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(cellsObj, null, "All", out allObj)
                 || allObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedCells", "'All'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedCells", "'All'");
                 selectedCells = null;
                 return false;
             }
@@ -1197,7 +1238,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGridCell, null, "Column", out columnObj)
                 || columnObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellColumnIndex", "'Column'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellColumnIndex", "'Column'");
                 return false;
             }
 
@@ -1205,7 +1246,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(columnObj, null, "Index", out indexObj)
                 || indexObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellColumnIndex", "'Index'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellColumnIndex", "'Index'");
                 return false;
             }
 
@@ -1219,7 +1260,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGridCell, null, "Row", out rowObj)
                 || rowObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellRowIndex", "'Row'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellRowIndex", "'Row'");
                 return false;
             }
 
@@ -1227,7 +1268,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowObj, null, "Index", out indexObj)
                 || indexObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellRowIndex", "'Index'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellRowIndex", "'Index'");
                 return false;
             }
 
@@ -1239,12 +1280,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
         {
             if (!GetUltraGridCellRowIndex(ultraGridCell, ref row))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellIndices", "row index for cell");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellIndices", "row index for cell");
             }
 
             if (!GetUltraGridCellColumnIndex(ultraGridCell, ref col))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellIndices", "column index for cell");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellIndices", "column index for cell");
             }
         }
 
@@ -1254,7 +1295,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGrid, null, "Selected", out selectedObj)
                 || selectedObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedRows", "'Selected'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedRows", "'Selected'");
                 selectedRows = null;
                 return false;
             }
@@ -1263,7 +1304,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(selectedObj, null, "Rows", out rowsObj)
                 || rowsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedRows", "'Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedRows", "'Rows'");
                 selectedRows = null;
                 return false;
             }
@@ -1272,7 +1313,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowsObj, null, "All", out allObj)
                 || allObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedRows", "'All'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridSelectedRows", "'All'");
                 selectedRows = null;
                 return false;
             }
@@ -1286,7 +1327,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGridEvent, null, "Cell", out eventCell)
                 || eventCell == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridEventCell", "'Cell'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridEventCell", "'Cell'");
                 return false;
             }
 
@@ -1299,7 +1340,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGrid, null, "DisplayLayout", out layoutObj)
                 || layoutObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridUiElement", "'DisplayLayout'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridUiElement", "'DisplayLayout'");
                 gridUiElementObj = null;
                 return false;
             }
@@ -1307,7 +1348,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(layoutObj, null, "UIElement", out gridUiElementObj)
                 || gridUiElementObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridUiElement", "'UIElement'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridUiElement", "'UIElement'");
                 return false;
             }
 
@@ -1320,7 +1361,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!GetUltraGridUiElement(ultraGrid, out gridElementObj)
                 || gridElementObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellFromPoint", "DisplayLayout.UIElement");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellFromPoint", "DisplayLayout.UIElement");
                 ultraGridCell = null;
                 return false;
             }
@@ -1329,7 +1370,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.InvokeOverloadedMethod(gridElementObj, new object[] { pt }, "ElementFromPoint", new Type[] { typeof(Point) }, out targetElementObj)
                 || targetElementObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCellFromPoint: 'ElementFromPoint' failed");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCellFromPoint: 'ElementFromPoint' failed");
                 ultraGridCell = null;
                 return false;
             }
@@ -1337,7 +1378,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             Type cellType = GetUltraGridCellType(ultraGrid.GetType());
             if (cellType == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCellFromPoint: 'GetUltraGridCellType' failed");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCellFromPoint: 'GetUltraGridCellType' failed");
                 ultraGridCell = null;
                 return false;
             }
@@ -1345,7 +1386,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.InvokeOverloadedMethod(targetElementObj, new object[] { cellType }, "GetContext", new Type[] { typeof(Type) }, out ultraGridCell)
                 || ultraGridCell == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCellFromPoint: 'GetContext' failed");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetUltraGridCellFromPoint: 'GetContext' failed");
                 return false;
             }
 
@@ -1362,7 +1403,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellPath", "'Row'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetUltraGridCellPath", "'Row'");
             }
         }
 
@@ -1372,19 +1413,19 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!GetUltraGridSelectedRows(ultraGrid, out selectedRows)
                 || selectedRows == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRowInternal", "'GetUltraGridSelectedRows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedRowInternal", "'GetUltraGridSelectedRows'");
                 return null;
             }
 
             if (selectedRows.Length == 0)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.GetSelectedRowInternal: There is no selected row");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetSelectedRowInternal: There is no selected row");
                 return null;
             }
 
             if (selectedRows.Length != 1)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetSelectedRowInternal: Multiple selected rows are not supported");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetSelectedRowInternal: Multiple selected rows are not supported");
                 return null;
             }
 
@@ -1402,7 +1443,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object bandObj = GetBand(ultraGrid, path);
             if (bandObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetColumnsInternal: failed to get 'Band' for Path <{0}>", path);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetColumnsInternal: failed to get 'Band' for Path <{0}>", path);
                 return null;
             }
 
@@ -1411,7 +1452,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (!Utilities.GetProperty(bandObj, null, "Rows", out bandObj)
                     || bandObj == null)
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnsInternal", "'Rows'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnsInternal", "'Rows'");
                     return null;
                 }
             }
@@ -1420,7 +1461,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(bandObj, null, "Band", out columnInfo)
                 || columnInfo == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnsInternal", "Band for Columns");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnsInternal", "Band for Columns");
                 return null;
             }
 
@@ -1428,7 +1469,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(columnInfo, null, "Columns", out columnObj)
                 || columnObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnsInternal", "'Columns'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnsInternal", "'Columns'");
             }
 
             return columnObj;
@@ -1439,7 +1480,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object columnsObj = GetColumnsInternal(ultraGrid, path);
             if (columnsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnCountInternal", "'columnsObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnCountInternal", "'columnsObj'");
                 return -1;
             }
 
@@ -1447,12 +1488,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(columnsObj, null, "Count", out countObj)
                 || countObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnCountInternal", "'Count'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnCountInternal", "'Count'");
                 return -1;
             }
 
             int columnCount = (int)countObj;
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.GetColumnCountInternal: {0}", columnCount);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.GetColumnCountInternal: {0}", columnCount);
 
             return columnCount;
         }
@@ -1462,7 +1503,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object bandObj = GetBand(ultraGrid, path);
             if (bandObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetRowCountInternal: failed to get 'Band' for Path <{0}>", path);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetRowCountInternal: failed to get 'Band' for Path <{0}>", path);
                 return -1;
             }
 
@@ -1470,7 +1511,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(bandObj, null, "Rows", out rowsObj)
                 || rowsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetRowCountInternal", "'Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetRowCountInternal", "'Rows'");
                 return -1;
             }
 
@@ -1478,12 +1519,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowsObj, null, "Count", out countObj)
                 || countObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetRowCountInternal", "'Count'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetRowCountInternal", "'Count'");
                 return -1;
             }
 
             int rowCount = (int)countObj;
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.GetRowCountInternal: {0}", rowCount);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.GetRowCountInternal: {0}", rowCount);
 
             return rowCount;
         }
@@ -1493,7 +1534,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object columnsObj = GetColumnsInternal(ultraGrid, path);
             if (columnsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "'columnsObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "'columnsObj'");
                 return DEFAULT_RETURN;
             }
 
@@ -1502,7 +1543,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.InvokeMethod(columnsObj, getItemArgs, "GetItem", out columnObj)
                 || columnObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "GetItem");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "GetItem");
                 return DEFAULT_RETURN;
             }
 
@@ -1510,7 +1551,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(columnObj, null, "Header", out headerObj)
                 || headerObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "Header");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "Header");
                 return DEFAULT_RETURN;
             }
 
@@ -1518,7 +1559,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(headerObj, null, "Caption", out captionObj)
                 || captionObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "Header.Caption");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnHeaderInternal", "Header.Caption");
                 return DEFAULT_RETURN;
             }
 
@@ -1530,7 +1571,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             int columnCount = GetColumnCountInternal(ultraGrid, path);
             if (columnCount == -1)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetColumnCountInternal", "column count");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetColumnCountInternal", "column count");
                 return -1;
             }
 
@@ -1543,7 +1584,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 }
             }
 
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetColumnByColumnNameInternal: did not find <{0}> at path: <{1}>", columnName, path);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetColumnByColumnNameInternal: did not find <{0}> at path: <{1}>", columnName, path);
             return -1;
         }
 
@@ -1553,7 +1594,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object cellObj = GetUltraGridCell(ultraGrid, path, row, column, out rowObj);
             if (cellObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "ClickCellInternal", "Cell");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "ClickCellInternal", "Cell");
                 return;
             }
 
@@ -1565,7 +1606,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.InvokeOverloadedMethod(cellObj, null, "GetUIElement", typeArgs, out cellUiObj)
                 || cellUiObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 1");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 1");
             }
 
             if (cellUiObj == null)
@@ -1575,7 +1616,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (!Utilities.InvokeOverloadedMethod(cellObj, null, "GetUIElement", typeArgs, out cellUiObj)
                     || cellUiObj == null)
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 2");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 2");
                     return;
                 }
             }
@@ -1584,7 +1625,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(cellUiObj, null, "Rect", out rectObj)
                 || rectObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement.Rect");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement.Rect");
                 return;
             }
 
@@ -1633,7 +1674,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGrid, null, "ActiveRowScrollRegion", out scrollRegion)
                 || scrollRegion == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "ScrollCellToVisibleRegion", "ActiveRowScrollRegion");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ScrollCellToVisibleRegion", "ActiveRowScrollRegion");
                 return;
             }
 
@@ -1641,14 +1682,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(ultraGrid, null, "ActiveColScrollRegion", out scrollColumnRegion)
                 || scrollColumnRegion == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "ScrollCellToVisibleRegion", "ActiveColScrollRegion");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ScrollCellToVisibleRegion", "ActiveColScrollRegion");
                 return;
             }
 
             // Scroll the row to display the cell
             if (!Utilities.SetProperty(scrollRegion, rowObj, null, "FirstRow"))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.ScrollCellToVisibleRegion: Failed to set 'FirstRow'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.ScrollCellToVisibleRegion: Failed to set 'FirstRow'");
             }
 
             // Scroll the cell to display the cell
@@ -1657,7 +1698,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object result;
             if (!Utilities.InvokeOverloadedMethod(scrollRegion, paramArgs, "ScrollCellIntoView", typeArgs, out result))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, LOG_MESSAGE, "ScrollCellToVisibleRegion", "ScrollCellIntoView");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "ScrollCellToVisibleRegion", "ScrollCellIntoView");
             }
         }
 
@@ -1671,7 +1712,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object[] rows = GetBandRows(ultraGrid);
             if (rows == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetBand", "'Grid.Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetBand", "'Grid.Rows'");
                 return null;
             }
 
@@ -1680,13 +1721,13 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var pathSegments = path.Split(new string[] { PATH_SEPARATOR }, StringSplitOptions.None);
             if (!GetParsedBandRow(pathSegments[0], out band, out row))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetBand: Failed to parse pathSegments[0], Path: <{0}>", path);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetBand: Failed to parse pathSegments[0], Path: <{0}>", path);
                 return null;
             }
 
             if (row < 0 || row >= rows.Length)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetBand: Row out of range");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetBand: Row out of range");
                 return null;
             }
 
@@ -1698,7 +1739,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             var bandObj = GetRowBand(rows[row], band);
             if (bandObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetBand: Failed to find target ChildBand: {0}", band);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetBand: Failed to find target ChildBand: {0}", band);
                 return null;
             }
 
@@ -1716,14 +1757,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             string band;
             if (!GetParsedBandRow(pathSegments[0], out band, out row))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetChildBand: Failed to parse Path Segment");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetChildBand: Failed to parse Path Segment");
                 return null;
             }
 
             var bandObj = GetRowBand(rowObj, band);
             if (bandObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetChildBand: Failed to find target ChildBand: {0}", band);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetChildBand: Failed to find target ChildBand: {0}", band);
                 return null;
             }
 
@@ -1735,17 +1776,17 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             object[] rows = GetBandRows(bandObj);
             if (rows == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetChildBand", "'Grid.Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetChildBand", "'Grid.Rows'");
                 return null;
             }
 
             if (row < 0 || row >= rows.Length)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetChildBand: Row out of range");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetChildBand: Row out of range");
                 return null;
             }
 
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.GetChildBand: Recursing");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.GetChildBand: Recursing");
             return GetChildBand(rows[row], pathSegments.Skip(1).ToArray());
         }
 
@@ -1755,14 +1796,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(bandObj, null, "Rows", out rowsObj)
                 || rowsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, LOG_MESSAGE, "GetBandRows", "'Rows'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE, "GetBandRows", "'Rows'");
                 return null;
             }
 
             var rowsColl = rowsObj as ICollection;
             if (rowsColl == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetBandRows: Rows Collection is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetBandRows: Rows Collection is null");
                 return null;
             }
 
@@ -1777,14 +1818,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowObj, null, "ChildBands", out bandsObj)
                 || bandsObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "GetRowBand", "'ChildBands'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetRowBand", "'ChildBands'");
                 return null;
             }
 
             var bandsColl = bandsObj as ICollection;
             if (bandsColl == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetRowBand: ChildBands Collection is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetRowBand: ChildBands Collection is null");
                 return null;
             }
 
@@ -1800,12 +1841,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (!Utilities.GetProperty(bandObj, null, "Key", out keyObj)
                     || keyObj == null)
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Debug, "UltraWinGridTranslator.GetRowBand: Failed to get 'ChildBand[{0}].Key'", i);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetRowBand: Failed to get 'ChildBand[{0}].Key'", i);
                     continue;
                 }
 
                 string keyStr = (string)keyObj;
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.GetRowBand: 'ChildBand[{0}].Key': {1}, Target Key: {2}", i, keyStr, bandKey);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.GetRowBand: 'ChildBand[{0}].Key': {1}, Target Key: {2}", i, keyStr, bandKey);
 
                 if (keyStr.CompareTo(bandKey) == 0)
                 {
@@ -1816,7 +1857,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (!foundIt)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.GetRowBand: Failed to find target ChildBand");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.GetRowBand: Failed to find target ChildBand");
                 return null;
             }
 
@@ -1831,14 +1872,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 
             if (parsedPath.Length != 2)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "GetParsedBandRow: parsedPath.Length != 2");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "GetParsedBandRow: parsedPath.Length != 2");
                 return false;
             }
 
             band = parsedPath[0];
             if (!int.TryParse(parsedPath[1], out row))
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Verbose, "UltraWinGridTranslator.GetParsedBandRow: Failed to parse 'Row'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraWinGridTranslator.GetParsedBandRow: Failed to parse 'Row'");
                 return false;
             }
 
@@ -1853,7 +1894,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowObj, null, "Index", out indexObj)
                 || indexObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "'Row.Index'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "'Row.Index'");
                 return path;
             }
 
@@ -1861,7 +1902,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowObj, null, "Band", out rowBandObj)
                 || rowBandObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band");
                 return path;
             }
 
@@ -1869,7 +1910,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             if (!Utilities.GetProperty(rowBandObj, null, "Key", out bandKeyObj)
                 || bandKeyObj == null)
             {
-                ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band.Key");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band.Key");
                 return path;
             }
 
@@ -1890,14 +1931,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (!Utilities.GetProperty(parentRowObj, null, "Band", out rowBandObj)
                     || rowBandObj == null)
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band");
                     return DEFAULT_RETURN;
                 }
 
                 if (!Utilities.GetProperty(rowBandObj, null, "Key", out bandKeyObj)
                     || bandKeyObj == null)
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band.Key");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "BuildReversePath", "Band.Key");
                     return DEFAULT_RETURN;
                 }
 
@@ -1906,7 +1947,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 if (!Utilities.GetProperty(parentRowObj, null, "Index", out indexObj)
                     || indexObj == null)
                 {
-                    ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Warning, "UltraWinGridTranslator.BuildReversePath: Failed to get 'Index' for ParentRow, Path: <{0}>", path);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "UltraWinGridTranslator.BuildReversePath: Failed to get 'Index' for ParentRow, Path: <{0}>", path);
                     return DEFAULT_RETURN;
                 }
 
@@ -1920,7 +1961,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 path = string.Format("{0}{1}{2}{3}", PATH_SEPARATOR, bandAbbr, BAND_ROW_SEPARATOR, (int)indexObj) + path;
             }
 
-            ScoutInterop.Trace(TraceSource.SPECIAL, TraceLevel.Info, "UltraWinGridTranslator.BuildReversePath: <{0}>", path);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "UltraWinGridTranslator.BuildReversePath: <{0}>", path);
             return path;
         }
 

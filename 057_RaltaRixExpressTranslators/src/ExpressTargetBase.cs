@@ -1,8 +1,6 @@
 using RaltaRix.Adapters.Virtual.VirtualTargets;
-using RaltaRix.Adapters.Watchers;
 using System;
 using RaltaRix.Diagnostics;
-using RaltaRix.Utilities;
 using Torrovio;
 using Torrovio.RaltaRix;
 using RaltaRix.Adapters.ExpressTranslators;

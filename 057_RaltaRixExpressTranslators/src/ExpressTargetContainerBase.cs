@@ -19,7 +19,7 @@ namespace RaltaRix.ExpressTranslators
 	/// </summary>
 	/// <seealso cref="RaltaRix.Adapters.Virtual.VirtualControlContainerTarget" />
 	/// <seealso cref="RaltaRix.Adapters.ExpressTranslators.IExpressTranslatorBase" />
-	public class ExpressTargetContainerBase : VirtualControlContainerTarget, IExpressTranslatorBase
+	public class ExpressTargetContainerBase : VirtualControlContainer, IExpressTranslatorBase
 	{
 		public ExpressTargetContainerBase()
 		{

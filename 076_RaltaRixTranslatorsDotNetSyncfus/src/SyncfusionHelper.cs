@@ -6,6 +6,7 @@ using System.Reflection;
 
 namespace RaltaRix.Translators.DotNet.Syncfusion
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class SyncfusionHelper
 	{
 		private const string GRID_DLL = "Syncfusion.Grid.Windows";
@@ -22,13 +23,13 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				Assembly asm = FindSyncfusionDll(GRID_DLL);
 
 				if (asm == null) {
-					ScoutInterop.Trace((TraceSource)int.MinValue, TraceLevel.Info, "SyncfusionHelper.IsGridControlBase: Assembly: {0} is not loaded. Not checking it for Object: {1}", GRID_DLL, o.GetType().ToString());
+					ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "SyncfusionHelper.IsGridControlBase: Assembly: {0} is not loaded. Not checking it for Object: {1}", GRID_DLL, o.GetType().ToString());
 					return false;
 				} else {
 					tGridControlBase = asm.GetType(GRID_CONTROL_BASE);
 
 					if (tGridControlBase == null) {
-						ScoutInterop.Trace((TraceSource)int.MinValue, TraceLevel.Warning, "SyncfusionHelper.IsGridControlBase: Failed to find Type: {0} in Assembly: {1}, for Object: {2}", GRID_CONTROL_BASE, asm.ToString(), o.GetType().ToString());
+						ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Warning, "SyncfusionHelper.IsGridControlBase: Failed to find Type: {0} in Assembly: {1}, for Object: {2}", GRID_CONTROL_BASE, asm.ToString(), o.GetType().ToString());
 						return false;
 					}
 				}

@@ -9,6 +9,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class UltraGridBagLayoutPanelTranslator : BaseControlTranslator, IVirtualPanel
 	{
 		public UltraGridBagLayoutPanelTranslator(CVirtualBroker virtualBroker, IInvokeManagementService invokeManagementService)
@@ -20,14 +21,14 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 		{
 			if (o == null)
 			{
-				ScoutInterop.Trace(TraceSource.Remote, TraceLevel.Debug, "UltraGridBagLayoutPanelTranslator.Supports: o is null");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraGridBagLayoutPanelTranslator.Supports: o is null");
 				return false;
 			}
 
 			Type oType = o.GetType();
 			if (Utilities.IsSubclassOf(o.GetType(), "Infragistics.Win.Misc.UltraGridBagLayoutPanel"))
 			{
-				ScoutInterop.Trace(TraceSource.Remote, TraceLevel.Debug, "UltraGridBagLayoutPanelTranslator.Supports: {0} in {1}",
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "UltraGridBagLayoutPanelTranslator.Supports: {0} in {1}",
 				new object[] { oType, oType.Module.Name });
 				return true;
 			}

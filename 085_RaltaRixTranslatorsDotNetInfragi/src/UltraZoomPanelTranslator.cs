@@ -8,6 +8,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.Infragistics
 {
+  using TraceLevel = Torrovio.Interop.TraceLevel;
   /// <summary>
   /// Basic UltraZoomPanelTranslator class.
   /// </summary>  

@@ -9,6 +9,7 @@ using Torrovio.Remoting;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class BarTranslator : BaseControlTranslator, IVirtualToolBar
     {
         private const string TRANSLATOR = "BarTranslator";
@@ -29,13 +30,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Warning, "BarTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "BarTranslator.Supports: o is null");
                 return false;
             }
 
             if (o.GetType().ToString().Equals(BAR_CLASS))
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Warning, "BarTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "BarTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
                 return true;
             }
 
@@ -74,7 +75,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             var bar = VerifyBar(o, "PerformClick");
             if (bar == null)
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "PerformClick", "'Bar'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "PerformClick", "'Bar'");
                 return;
             }
 
@@ -87,7 +88,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                     // OK, see if this button has the same text that we're looking for
                     object objText;
                     if (!global::Translators.DotNet.Common.Utilities.GetProperty(items[i], null, "Text", out objText, BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static, null, null) || objText == null)
-                        ScoutInterop.Trace(TraceSource.Project, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "PerformClick", "'Text'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "PerformClick", "'Text'");
                     else
                     {
                         // Is this the button?
@@ -104,7 +105,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             // If we didn't click, log a message about it
             if (!fClicked)
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Info, "BarTranslator.PerformClick: no item found to click");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "BarTranslator.PerformClick: no item found to click");
         }
 
         public void ShowDropDownMenu(ref ObjectUri o, string buttonText)
@@ -135,7 +136,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Project, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -146,7 +147,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (o == null || !o.GetType().ToString().Equals(BAR_CLASS))
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Verbose, LOG_MESSAGE_FAILED_TO_GET, "SubscribeToEvents", o);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE_FAILED_TO_GET, "SubscribeToEvents", o);
                 throw new ArgumentNullException("o");
             }
 
@@ -166,7 +167,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (o == null || !o.GetType().ToString().Equals(BAR_CLASS))
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Verbose, LOG_MESSAGE_FAILED_TO_GET, "UnSubscribeToEvents", o);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE_FAILED_TO_GET, "UnSubscribeToEvents", o);
                 throw new ArgumentNullException("o");
             }
 
@@ -219,7 +220,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object objItems;
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(bar, null, "Items", out objItems, BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static, null, null) || objItems == null)
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'Items'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'Items'");
                 items = null;
                 return false;
             }
@@ -227,7 +228,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             items = objItems as IList;
             if (items == null)
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "Items as IList");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "Items as IList");
                 return false;
             }
             
@@ -239,7 +240,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             var obj = Broker.GetObjectFromId(o.Id);
             if (obj == null)
             {
-                ScoutInterop.Trace(TraceSource.Project, TraceLevel.Verbose, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_CLASS);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_CLASS);
                 throw new ArgumentNullException("o");
             }
             return obj;

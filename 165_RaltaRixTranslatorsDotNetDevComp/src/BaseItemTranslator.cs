@@ -19,6 +19,7 @@ using RaltaRix.Translators.DotNet.Virtual;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     #region BaseItemTranslator
 
     /// <summary>
@@ -73,7 +74,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             // metadata) - w/p to determine if this is a DevComponnts item
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.All,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                    TRANSLATOR + ".Supports: o is null");
 
                 return false;
@@ -82,7 +83,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             // dynamic cast - and tell caller yes we support only if not null and class name for RaltaRix target matches our name
             if (o.GetType().ToString().Equals(BASE_ITEM_CLASS))
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.All,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     string.Format("{0}.Supports: {1} in {2}", BaseItemTranslator.TRANSLATOR, o.GetType(), o.GetType().Module.Name));
 
                 return true;
@@ -136,13 +137,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bounds'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bounds'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bounds'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bounds'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -152,13 +153,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result1 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bottom'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bottom'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bottom'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bottom'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -183,13 +184,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBounds", "'Bounds'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBounds", "'Bounds'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBounds", "'Bounds'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBounds", "'Bounds'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -217,13 +218,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetClientRectangle", "'Bounds'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetClientRectangle", "'Bounds'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetClientRectangle", "'Bounds'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetClientRectangle", "'Bounds'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -249,13 +250,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetEnabled", "'Enabled'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetEnabled", "'Enabled'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetEnabled", "'Enabled'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetEnabled", "'Enabled'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -297,13 +298,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetFocused", "'Focused'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetFocused", "'Focused'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetFocused", "'Focused'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetFocused", "'Focused'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -331,13 +332,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Size'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Size'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Size'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Size'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -347,13 +348,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result1 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Height'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Height'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Height'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Height'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -393,13 +394,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Bounds'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Bounds'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Bounds'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Bounds'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -409,13 +410,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result1 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Left'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Left'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Left'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Left'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -441,13 +442,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetName", "'Name'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetName", "'Name'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetName", "'Name'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetName", "'Name'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -475,13 +476,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Bounds'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Bounds'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Bounds'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Bounds'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -491,13 +492,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result1 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Right'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Right'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Right'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Right'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -521,7 +522,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object result;
             if (!Utilities.GetProperty(o1, null, "Parent", out result) || result == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetScreenRectangle", "'Parent'" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetScreenRectangle", "'Parent'" });
                 return Rectangle.Empty;
             }
 
@@ -529,7 +530,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object parent;
             if (!Utilities.GetProperty(o1, null, "ContainerControl", out parent) || parent == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetScreenRectangle", "'ContainerControl'" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetScreenRectangle", "'ContainerControl'" });
                 return Rectangle.Empty;
             }
 
@@ -539,7 +540,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object result1;
             if (!Utilities.GetProperty(o1, null, "Bounds", out result1) || result1 == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetScreenRectangle", "'Bounds'" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetScreenRectangle", "'Bounds'" });
                 return Rectangle.Empty;
             }
 
@@ -571,13 +572,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetText", "'Text'" });
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetText", "'Text'" });
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetText", "'Text'" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetText", "'Text'" });
                 throw new ArgumentNullException("o");
             }
             // return the text
@@ -603,13 +604,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Bounds'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Bounds'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Bounds'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Bounds'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -619,13 +620,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result1 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Top'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Top'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Top'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Top'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -651,13 +652,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetVisible", "'Visible'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetVisible", "'Visible'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning,  LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetVisible", "'Visible'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,  LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetVisible", "'Visible'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -684,13 +685,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Size'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Size'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Size'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Size'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -700,13 +701,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             {
                 if (result1 == null)
                 {
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning,  LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Width'"});
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,  LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Width'"});
                     throw new ArgumentNullException("o");
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning,LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Width'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Width'"});
                 throw new ArgumentNullException("o");
             }
 
@@ -728,7 +729,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!Utilities.SetProperty(o1, value, null, "Enabled"))
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "SetEnabled", "'Enabled'" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "SetEnabled", "'Enabled'" });
                 throw new ArgumentNullException("o");
             }
 
@@ -757,7 +758,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!bSuccess)
             {// nothing clicked - tell caller
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "BaseItemTranslator.PerformClick: no item found to click" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "BaseItemTranslator.PerformClick: no item found to click" });
                 throw new ArgumentNullException("o");
             }
         }
@@ -781,7 +782,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object o1 = Broker.GetObjectFromId(o.Id);
             if (o1 == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,new object[]{methodName, BASE_ITEM_CLASS});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,new object[]{methodName, BASE_ITEM_CLASS});
                 throw new ArgumentNullException("o");
             }
 

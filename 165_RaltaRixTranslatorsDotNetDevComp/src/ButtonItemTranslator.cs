@@ -17,6 +17,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     #region ButtonItemTranslator
 
     /// <summary>
@@ -71,7 +72,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             // metadata) - w/p to determine if this is a DevComponnts item
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.All,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                    TRANSLATOR + ".Supports: o is null");
 
                 return false;
@@ -80,7 +81,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             // dynamic cast - and tell caller yes we support only if not null and class name for RaltaRix target matches our name
             if (o.GetType().ToString().Equals(BUTTON_ITEM_CLASS))
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.All,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     string.Format("{0}.Supports: {1} in {2}", ButtonItemTranslator.TRANSLATOR, o.GetType(), o.GetType().Module.Name));
 
                 return true;
@@ -121,7 +122,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                     object text;
                     if (!Utilities.GetProperty(list[i], null, "Text", out text) || text == null)
                     {
-                        ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET,  new object[] {"PerformClick", "'Text'"});
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET,  new object[] {"PerformClick", "'Text'"});
                         continue;
                     }
 
@@ -136,7 +137,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!bSuccess)
             {// nothing clicked - tell caller
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "DevComponents ButtonItemTranslator.PerformClick: no item found to click" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "DevComponents ButtonItemTranslator.PerformClick: no item found to click" });
             }
         }
 
@@ -161,7 +162,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object o1 = Broker.GetObjectFromId(o.Id);
             if (o1 == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,new object[]{methodName, BUTTON_ITEM_CLASS});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,new object[]{methodName, BUTTON_ITEM_CLASS});
                 throw new ArgumentNullException("o");
             }
 
@@ -214,7 +215,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             if (!Utilities.GetProperty(item, null, "SubItems", out result) || (result == null))
             {
                 // failed to retrieve SubItems property - no-op
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,  new object[]{"GetItemsOnTheButton", "'SubItems'"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,  new object[]{"GetItemsOnTheButton", "'SubItems'"});
                 items = null;
                 return false;
             }
@@ -223,7 +224,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             items = result as System.Collections.IList;
             if (items == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,  new object[] {"GetItemsOnTheButton", "SubItems as IList"});
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET,  new object[] {"GetItemsOnTheButton", "SubItems as IList"});
                 return false;
             }
 

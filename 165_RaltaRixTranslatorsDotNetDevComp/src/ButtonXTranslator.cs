@@ -6,6 +6,7 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class ButtonXTranslator : RaltaRix.Translators.DotNet.WindowsForms.BaseControlTranslator, RaltaRix.Virtual.Interfaces.IVirtualButton
     {
         private const string TRANSLATOR = "ButtonXTranslator";
@@ -21,13 +22,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
         {
             if (o == null) 
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Error, "ButtonXTranslator.Supports: o is null"); 
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "ButtonXTranslator.Supports: o is null"); 
                 return false; 
             }
 
             if (o.GetType().ToString().Equals(BUTTONX_CLASS))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Error, string.Format ("{0}.Supports: {1} in {2}", TRANSLATOR, o.GetType(), o.GetType().Module.Name));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, string.Format ("{0}.Supports: {1} in {2}", TRANSLATOR, o.GetType(), o.GetType().Module.Name));
 
                 return true;
             }

@@ -8,6 +8,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class CheckboxXTranslator : RaltaRix.Translators.DotNet.WindowsForms.BaseControlTranslator, RaltaRix.Virtual.Interfaces.IVirtualCheckBox
     {
         private const string LOG_MESSAGE = "CheckboxXTranslator.{0}: Failed to get {1}";
@@ -23,13 +24,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Error, "CheckBoxXTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "CheckBoxXTranslator.Supports: o is null");
                 return false;
             }
 
             if (o.GetType().ToString().Equals(CHECKBOXX_TYPE))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Error, "CheckBoxXTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "CheckBoxXTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
                 return true;
             }
             else
@@ -76,7 +77,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object autoCheck;
             if (!Utilities.GetProperty(obj, null, "AutoCheck", out autoCheck, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || autoCheck == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetAutoCheck", "AutoCheck");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetAutoCheck", "AutoCheck");
                 return default(bool);
             }
 
@@ -90,7 +91,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object chkValue;
             if (!Utilities.GetProperty(obj, null, "Checked", out chkValue, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || chkValue == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetChecked", "Checked");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetChecked", "Checked");
                 return default(bool);
             }
 
@@ -104,7 +105,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object chkState;
             if (!Utilities.GetProperty(obj, null, "CheckState", out chkState, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || chkState == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetCheckState", "CheckState");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetCheckState", "CheckState");
                 return default(CheckState);
             }
 
@@ -118,7 +119,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object threeState;
             if (!Utilities.GetProperty(obj, null, "ThreeState", out threeState, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || threeState == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetThreeState", "ThreeState");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetThreeState", "ThreeState");
                 return default(bool);
             }
 
@@ -131,7 +132,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!Utilities.SetProperty(obj, value, null, "Checked"))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "SetChecked", "Checked");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetChecked", "Checked");
             }
         }
 
@@ -141,7 +142,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!Utilities.SetProperty(obj, value, null, "CheckState"))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "SetCheckState", "CheckState");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetCheckState", "CheckState");
             }
         }
 
@@ -158,7 +159,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (o == null || !(o.GetType().ToString().Equals(CHECKBOXX_TYPE)))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Info, "CheckboxXTranslator.SubscribeToEvents: Cannot add events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "CheckboxXTranslator.SubscribeToEvents: Cannot add events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -172,7 +173,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (o == null || !(o.GetType().ToString().Equals(CHECKBOXX_TYPE)))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Info, "CheckboxXTranslator.UnSubscribeToEvents: Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "CheckboxXTranslator.UnSubscribeToEvents: Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -188,7 +189,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (obj == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Info, LOG_MESSAGE, methodName, CHECKBOXX_TYPE);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, methodName, CHECKBOXX_TYPE);
 
                 throw new ArgumentNullException("o");
             }
@@ -205,7 +206,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             Delegate d = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
             if (d == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE , "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE , "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             eventInfo.AddEventHandler(o, d);
@@ -230,7 +231,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Scout, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -241,7 +242,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             Delegate d = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
             if (d == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             eventInfo.AddEventHandler(o, d);
@@ -266,7 +267,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Scout, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 

@@ -9,6 +9,7 @@ using RaltaRix.Virtual.Interfaces;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class ComboBoxExTranslator : RaltaRix.Translators.DotNet.WindowsForms.BaseControlTranslator, RaltaRix.Virtual.Interfaces.IVirtualComboBox
     {
         private const string TRANSLATOR = "DevComponents ComboBoxExTranslator";
@@ -24,13 +25,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Error, "DevComponents ComboBoxExTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "DevComponents ComboBoxExTranslator.Supports: o is null");
                 return false;
             }
 
             if (o.GetType().ToString().Equals(COMBOBOXEX_TYPE))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Error, string.Format ("{0}.Supports: {1} in {2}", TRANSLATOR, o.GetType(), o.GetType().Module.Name));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, string.Format ("{0}.Supports: {1} in {2}", TRANSLATOR, o.GetType(), o.GetType().Module.Name));
                 return true;
             }
             else
@@ -77,14 +78,14 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object coll;
             if (!Utilities.GetProperty(obj, null, "Items", out coll, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || coll == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "Items");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "Items");
                 return default(int);
             }
 
             object cnt;
             if (!Utilities.GetProperty(coll, null, "Count", out cnt, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || cnt == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetCount", "Count");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetCount", "Count");
                 return default(int);
             }
 
@@ -98,7 +99,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object coll;
             if (!Utilities.GetProperty(obj, null, "Items", out coll, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || coll == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "Items");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "Items");
             }
 
             ComboBox.ObjectCollection objectCollection = (ComboBox.ObjectCollection)coll;
@@ -120,7 +121,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object selIndex;
             if (!Utilities.GetProperty(obj, null, "SelectedIndex", out selIndex, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || selIndex == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "SelectedIndex");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "SelectedIndex");
                 return default(int);
             }
 
@@ -133,7 +134,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!Utilities.SetProperty(obj, index, null, "SelectedIndex"))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "SetSelectedIndex", "SelectedIndex");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetSelectedIndex", "SelectedIndex");
             }
         }
 
@@ -149,7 +150,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (o == null || !(o.GetType().ToString().Equals(COMBOBOXEX_TYPE)))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Info, "DevComponents ComboBoxExTranslator.SubscribeToEvents: Cannot add events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "DevComponents ComboBoxExTranslator.SubscribeToEvents: Cannot add events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -162,7 +163,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (o == null || !(o.GetType().ToString().Equals(COMBOBOXEX_TYPE)))
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Info, "DevComponents ComboBoxExTranslator.UnSubscribeToEvents: Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "DevComponents ComboBoxExTranslator.UnSubscribeToEvents: Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -176,7 +177,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             Delegate d = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
             if (d == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             eventInfo.AddEventHandler(o, d);
@@ -201,7 +202,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Scout, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
         #endregion
@@ -212,7 +213,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (obj == null)
             {
-                ScoutInterop.Trace(TraceSource.Scout, TraceLevel.Info, LOG_MESSAGE, methodName, COMBOBOXEX_TYPE);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, methodName, COMBOBOXEX_TYPE);
 
                 throw new ArgumentNullException("o");
             }

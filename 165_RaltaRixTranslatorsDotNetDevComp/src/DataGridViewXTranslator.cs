@@ -12,6 +12,7 @@ using RaltaRix.Translators.DotNet.WindowsForms;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class DataGridViewXTranslator : BaseControlTranslator,  IVirtualGrid
 	{
 		#region Constructor
@@ -32,12 +33,12 @@ namespace RaltaRix.Translators.DotNet.DevComponents
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(30), "DataGridViewXTranslator.Supports: o is null");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(30), "DataGridViewXTranslator.Supports: o is null");
                 return false;
             }
             if (o.GetType().ToString().Equals(DATAGRIDVIEWX))
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(30), String.Format("{0}.Supports: {1} in {2}", TRANSLATOR, o.GetType(), o.GetType().Module.Name));
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(30), String.Format("{0}.Supports: {1} in {2}", TRANSLATOR, o.GetType(), o.GetType().Module.Name));
                 return true;
             }
             // Not a supported class
@@ -87,7 +88,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object SelectionModeObject;
             if (!Utilities.GetProperty(DataGridViewX, null, "SelectionMode", out SelectionModeObject) || SelectionModeObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectionMode", "'SelectionMode'");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectionMode", "'SelectionMode'");
                 return -1;
             }
             DataGridViewSelectionMode SelectionMode = (DataGridViewSelectionMode)SelectionModeObject;
@@ -97,7 +98,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 object SelectedRowsObject;
                 if (!Utilities.GetProperty(DataGridViewX, null, "SelectedRows", out SelectedRowsObject) || SelectedRowsObject == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectedRows", "'SelectedRows'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectedRows", "'SelectedRows'");
                     return -1;
                 }
                 DataGridViewSelectedRowCollection SelectedRows = (DataGridViewSelectedRowCollection)SelectedRowsObject;
@@ -107,13 +108,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 else
                 {
                     string message = "Unexpected result: SelectedRows.Count != 1";
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
                 }
             }
             else
             {
                 string message = "DataGridViewX not in row select mode: " + SelectionMode.ToString();
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
             return -1;
         }
@@ -125,7 +126,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object SelectionModeObject;
             if (!Utilities.GetProperty(DataGridViewX, null, "SelectionMode", out SelectionModeObject) || SelectionModeObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectionMode", "'SelectionMode'");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectionMode", "'SelectionMode'");
                 return -1;
             }
             DataGridViewSelectionMode SelectionMode = (DataGridViewSelectionMode)SelectionModeObject;
@@ -135,7 +136,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 object SelectedColumnsObject;
                 if (!Utilities.GetProperty(DataGridViewX, null, "SelectedColumns", out SelectedColumnsObject) || SelectedColumnsObject == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectedColumns", "'SelectedColumns'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetSelectedColumns", "'SelectedColumns'");
                     return -1;
                 }
                 DataGridViewSelectedColumnCollection SelectedColumns = (DataGridViewSelectedColumnCollection)SelectedColumnsObject;
@@ -145,13 +146,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 else
                 {
                     string message = "Unexpected result: SelectedColumns.Count != 1";
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
                 }
             }
             else
             {
                 string message = "DataGridViewX not in column select mode: " + SelectionMode.ToString();
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
             return -1;
         }
@@ -168,7 +169,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 object value;
                 if (!Utilities.GetProperty(DataGridView[column, row], null, "Value", out value) || value == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetValue", "'Value'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetValue", "'Value'");
                     return string.Empty;
                 }
 				return value.ToString();
@@ -176,7 +177,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             else
             {
                 string message = String.Format("Row or Column is out of bounds. Row: {0}, Column: {1}", row, column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
             return string.Empty;
 		}
@@ -188,7 +189,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object ColumnsObject;
             if (!Utilities.GetProperty(DataGridViewX, null, "Columns", out ColumnsObject) || ColumnsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumns", "'Columns'");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumns", "'Columns'");
                 return string.Empty;
             }
             DataGridViewColumnCollection Columns = (DataGridViewColumnCollection)ColumnsObject;
@@ -200,7 +201,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             else
             {
                 string message = String.Format("Column is out of bounds. Column: {0}", column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
 
             return string.Empty;
@@ -212,7 +213,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object ColumnsObject;
             if (!Utilities.GetProperty(DataGridViewX, null, "Columns", out ColumnsObject) || ColumnsObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumns", "'Columns'");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumns", "'Columns'");
                 return -1;
             }
             DataGridViewColumnCollection Columns = (DataGridViewColumnCollection)ColumnsObject;
@@ -241,14 +242,14 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 				object Cell = DataGridView[column, row];
                 if (!Utilities.SetProperty(Cell, value, null, "Value"))
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetValue", "'Value'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetValue", "'Value'");
                     return;
                 }
             }
             else
             {
                 string message = String.Format("Row or Column is out of bounds. Row: {0}, Column: {1}", row, column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
 		}
 
@@ -264,13 +265,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 string reason;
                 if (!doClickCell(DataGridView, TranslatorClick.Left, row, column, out reason))
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), reason);
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), reason);
                 }
             }
             else
             {
                 string message = String.Format("Row or Column is out of bounds. Row: {0}, Column: {1}", row, column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
         }
 
@@ -286,13 +287,13 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 string reason;
                 if (!doClickCell(DataGridView, TranslatorClick.LeftDouble, row, column, out reason))
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), reason);
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), reason);
                 }
             }
             else
             {
                 string message = String.Format("Row or Column is out of bounds. Row: {0}, Column: {1}", row, column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
         }
 
@@ -309,14 +310,14 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 object Cell = DataGridView[column, row];
                 if (!Utilities.SetProperty(Cell, true, null, "Selected"))
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetSelected", "'Selected'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetSelected", "'Selected'");
                     return;
                 }
             }
             else
             {
                 string message = String.Format("Row or Column is out of bounds. Row: {0}, Column: {1}", row, column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
         }
 
@@ -330,20 +331,20 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 object RowsObject;
                 if (!Utilities.GetProperty(DataGridViewX, null, "Rows", out RowsObject) || RowsObject == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetRows", "'Rows'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetRows", "'Rows'");
                     return;
                 }
                 DataGridViewRowCollection rows = (DataGridViewRowCollection)RowsObject;
                 if (!Utilities.SetProperty(rows[row], value, null, "Selected"))
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetSelected", "'Selected'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetSelected", "'Selected'");
                     return;
                 }
             }
             else
             {
                 string message = String.Format("Row is out of bounds. Row: {0}", row);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
         }
 
@@ -358,20 +359,20 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 object ColumnObject;
                 if (!Utilities.GetProperty(DataGridViewX, null, "Columns", out ColumnObject) || ColumnObject == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumns", "'Columns'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumns", "'Columns'");
                     return;
                 }
                 DataGridViewColumnCollection columns = (DataGridViewColumnCollection)ColumnObject;
                 if (!Utilities.SetProperty(columns[column], value, null, "Selected"))
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetSelected", "'Selected'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetSelected", "'Selected'");
                     return;
                 }
             }
             else
             {
                 string message = String.Format("Column is out of bounds. Column: {0}", column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
         }
 
@@ -387,14 +388,14 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 object Cell = DataGridView[column, row];
                 if (!Utilities.SetProperty(DataGridView, Cell, null, "FirstDisplayedCell"))
                 {
-                    ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetFirstDisplayedCell", "'FirstDisplayedCell'");
+                    ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SetFirstDisplayedCell", "'FirstDisplayedCell'");
                     return;
                 }
             }
             else
             {
                 string message = String.Format("Row or Column is out of bounds. Row: {0}, Column: {1}", row, column);
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), message);
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), message);
             }
         }
         #endregion
@@ -413,7 +414,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             // No reason to subscribe if we don't support the object in the first place
             if (o == null || !o.GetType().ToString().Equals(DATAGRIDVIEWX))
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), "DataGridViewXTranslator.SubscribeToEvents: Cannot add events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), "DataGridViewXTranslator.SubscribeToEvents: Cannot add events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -431,7 +432,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             // Wasn't supported in the first place, don't worry about unsubscribing
             if (o == null || !o.GetType().ToString().Equals(DATAGRIDVIEWX))
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), "DataGridViewXTranslator.UnSubscribeToEvents: Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), "DataGridViewXTranslator.UnSubscribeToEvents: Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -449,7 +450,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             Delegate DotNetDelegate = Delegate.CreateDelegate(TheEvent.EventHandlerType, d.Target, d.Method);
             if (DotNetDelegate == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             TheEvent.AddEventHandler(obj, DotNetDelegate);
@@ -478,7 +479,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
             catch (Exception exception)
             {
-                ScoutInterop.TraceException(TraceSource.Torrovio, exception);
+                ScoutInterop.TraceException(TraceSource.Framework, exception);
             }
         }
         #endregion
@@ -491,7 +492,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             Delegate DotNetDelegate = Delegate.CreateDelegate(TheEvent.EventHandlerType, d.Target, d.Method);
             if (DotNetDelegate == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             TheEvent.AddEventHandler(obj, DotNetDelegate);
@@ -520,7 +521,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
             catch (Exception exception)
             {
-                ScoutInterop.TraceException(TraceSource.Torrovio, exception);
+                ScoutInterop.TraceException(TraceSource.Framework, exception);
             }
         }
         #endregion
@@ -533,7 +534,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             Delegate DotNetDelegate = Delegate.CreateDelegate(TheEvent.EventHandlerType, d.Target, d.Method);
             if (DotNetDelegate == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
             TheEvent.AddEventHandler(obj, DotNetDelegate);
@@ -562,7 +563,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
             catch (Exception exception)
             {
-                ScoutInterop.TraceException(TraceSource.Torrovio, exception);
+                ScoutInterop.TraceException(TraceSource.Framework, exception);
             }
         }
         #endregion
@@ -573,7 +574,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 			object obj = Broker.GetObjectFromId(o.Id);
             if (obj == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(10), FAILED_TO_GET_LOG_MESSAGE, methodName, "DataGridViewX");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(10), FAILED_TO_GET_LOG_MESSAGE, methodName, "DataGridViewX");
                 throw new ArgumentNullException("o");
             }
 			return obj;
@@ -584,7 +585,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object RowCountObject;
             if (!Utilities.GetProperty(dataGridViewX, null, "RowCount", out RowCountObject) || RowCountObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetRowCount", "'RowCount'");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetRowCount", "'RowCount'");
                 return -1;
             }
             return (int)RowCountObject;
@@ -595,7 +596,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             object ColumnCountObject;
             if (!Utilities.GetProperty(dataGridViewX, null, "ColumnCount", out ColumnCountObject) || ColumnCountObject == null)
             {
-                ScoutInterop.Trace(TraceSource.Torrovio, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumnCount", "'ColumnCount'");
+                ScoutInterop.Trace(TraceSource.Framework, (TraceLevel)(20), FAILED_TO_GET_LOG_MESSAGE, "GetColumnCount", "'ColumnCount'");
                 return -1;
             }
             return (int)ColumnCountObject;

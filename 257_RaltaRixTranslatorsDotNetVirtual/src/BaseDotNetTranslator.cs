@@ -9,14 +9,15 @@ using RaltaRix.Utils.Extensions;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.TypeManagement;
 using Torrovio.Interop;
-using EventPrototype = RaltaRix.CrossPlatform.Prototypes.EventPrototype;
-using MethodPrototype = RaltaRix.CrossPlatform.Prototypes.MethodPrototype;
-using PropertyPrototype = RaltaRix.CrossPlatform.Prototypes.PropertyPrototype;
+using EventPrototype = RaltaRix.CrossPlatform.Prototypes.EventPrototypeSlim;
+using MethodPrototype = RaltaRix.CrossPlatform.Prototypes.MethodPrototypeSlim;
+using PropertyPrototype = RaltaRix.CrossPlatform.Prototypes.PropertyPrototypeSlim;
 using Torrovio.Remoting;
 using Torrovio.Remoting.ExpressTranslators;  
 
 namespace RaltaRix.Translators.DotNet.Virtual
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public abstract class BaseDotNetTranslator : CVirtualControlTranslator, ISpecialMethods
     {
         #region Consts...
@@ -144,7 +145,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         /// <returns>JSON serialized MemberPrototypes.</returns>
         public override string GetMembersJson(ref ObjectUri o, bool properties, bool methods, bool events)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(GetMembersJson)}() ENTER - ObjectUri: {o}");
             
             object instance = Broker.GetObjectFromId(o.Id);
@@ -170,7 +171,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (string.IsNullOrEmpty(typeName))
                 throw new ArgumentNullException("typeName");
             
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(GetMembersJsonByType)}() ENTER - ObjectUri: {o} typeName: {typeName}");
 
             Type type = ResolveType(typeName, true);
@@ -208,7 +209,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (obj == null)
                 throw new ApplicationException("Could not get reference to complex Object");
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(SubscribeToEvent)}() Event: {eventName} ObjectUri: {o} Handle: {handle}");
 
             AddEventSink(o, eventName, obj, handle);
@@ -220,7 +221,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (obj == null)
                 throw new ApplicationException("Could not get reference to complex Object");
             
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(UnsubscribeFromEvent)}() Event: {eventName} ObjectUri: {o} Handle: {handle}");
             
             RemoveEventSink(o, eventName, handle);
@@ -245,7 +246,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         /// <returns>ReturnInfo containing serialized Object of the value.</returns>
         public override string GetProperty(ref ObjectUri uri, ulong handle, string propertyName)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(GetProperty)}() ENTER - Property: {propertyName} ObjectUri: {uri} Handle: {handle}");
             
             object obj = Broker.GetObjectFromId(Convert.ToUInt64(handle));
@@ -267,7 +268,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (string.IsNullOrEmpty(typeName))
                 throw new ArgumentNullException("typeName");
             
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(GetStaticProperty)}() ENTER - Property: {propertyName} TypeName: {typeName} ObjectUri: {uri}");
             
             Type type = ResolveType(typeName, true);
@@ -284,7 +285,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         /// <returns>ReturnInfo containing serialized Object of the result</returns>
         public override string SetProperty(ref ObjectUri uri, ulong handle, string propertyName, string valueJson)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(SetProperty)}() ENTER - Property: {propertyName} ObjectUri: {uri} Handle: {handle}");
             
             object obj = Broker.GetObjectFromId(handle);
@@ -307,7 +308,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (string.IsNullOrEmpty(typeName))
                 throw new ArgumentNullException("typeName");
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(SetProperty)}() ENTER - Property: {propertyName} Type: {typeName} ObjectUri: {uri}");
 
             Type type = ResolveType(typeName, true);
@@ -324,7 +325,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         /// <returns>ReturnInfo containing serialized Object of the method's return value.</returns>
         public override string InvokeMethod(ref ObjectUri uri, ulong handle, string methodName, string paramsJson)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(InvokeMethod)}() ENTER - Method: {methodName} ObjectUri: {uri} Handle: {handle}");
             
             object obj = Broker.GetObjectFromId(handle);
@@ -347,7 +348,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (string.IsNullOrEmpty(typeName))
                 throw new ArgumentNullException("typeName");
             
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(InvokeStaticMethod)}() ENTER - Method: {methodName} TypeName: {typeName} ObjectUri: {uri}");
             
             Type type = ResolveType(typeName, true);
@@ -367,7 +368,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (string.IsNullOrEmpty(typeName))
                 throw new ArgumentNullException("typeName");
             
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(CreateRemoteInstance)}() ENTER - Method: {typeName} ObjectUri: {o}");
             
             Type type = ResolveType(typeName, true);
@@ -382,12 +383,12 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (!ConvertParamObjectInfos(paramObjectInfos, constructorInfo.GetParameters(), out paramValues, out errorJson))
                 return errorJson;
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(CreateRemoteInstance)}() Creating Instance - ObjectUri: {o}");
             
             var obj = constructorInfo.Invoke(paramValues);
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(CreateRemoteInstance)}() Created Instance - ObjectUri: {o}");
 
             ReturnInfo returnInfo = GetReturnInfo(obj, o.Id, type, true);
@@ -407,7 +408,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (obj == null)
                 throw new ApplicationException("Could not get reference to complex Object");
 
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(GetIndexValue)}() ENTER - ObjectUri: {o} Handle: {handle}");
             
             IList<ObjectInfo> paramObjectInfos = DeserializeParams(paramsJson);
@@ -425,11 +426,11 @@ namespace RaltaRix.Translators.DotNet.Virtual
             try
             {
 
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{nameof(BaseDotNetTranslator)}.{nameof(GetIndexValue)}() ENTER - Getting Indexer Value - ObjectUri: {o} Handle: {handle}");
                 indexValue = indexerPropInfo.GetValue(obj, paramValues);
                 
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{nameof(BaseDotNetTranslator)}.{nameof(GetIndexValue)}() EXIT - Got Indexer Value - ObjectUri: {o} Handle: {handle}");
             }
             catch (TargetInvocationException tie)
@@ -647,7 +648,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 DynamicEventSink sink;
                 if (!mEventSinkFromKey.TryGetValue(sinkKey, out sink))
                 {
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(AddEventSink)}: Create new sink for key:{sinkKey} and control ID:{virtualControlUri.Id}");
                     sink = new DynamicEventSink(this, virtualControlUri, objectHandle, eventName, instance);
                     mEventSinkFromKey.Add(sinkKey, sink);
@@ -668,7 +669,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
 
                     if (sink.RefCount == 0)
                     {
-                        ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info,
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                             $"{nameof(BaseDotNetTranslator)}.{nameof(RemoveEventSink)}: Stop listening for event:{eventName}");
                         sink.StopListening();
                     }
@@ -676,7 +677,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
 
                 // Clean out the reference count whether we were
                 // greater than 0 or not.
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                     $"{nameof(BaseDotNetTranslator)}.{nameof(RemoveEventSink)}: Remove sink with key:{sinkKey} and control ID:{virtualControlUri.Id}");
                 mEventSinkFromKey.Remove(sinkKey);
             }
@@ -691,7 +692,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         {
             ulong id = Broker.GetIdFromObject(o);
             
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                 $"{nameof(BaseDotNetTranslator)}.{nameof(RemoveAllSinks)}: Clean up object ID {id}");
             string lookFor = $"|{id}|";
             lock (mEventSinkFromKey)
@@ -712,7 +713,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 // Stop each of these sinks so we don't hold in to references
                 foreach (string sinkKey in sinksToRemove)
                 {
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(RemoveAllSinks)}: Clean up sink for {sinkKey}");
                     mEventSinkFromKey[sinkKey].StopListening();
                     mEventSinkFromKey.Remove(sinkKey);
@@ -972,13 +973,13 @@ namespace RaltaRix.Translators.DotNet.Virtual
             PropertyInfo pi = GetDeepestProperty(type, propertyName, isStatic);
             if (pi != null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{nameof(BaseDotNetTranslator)}.{nameof(GetProperty)}() ENTER -  Getting Property: {propertyName} Type: {type.FullName}");
                 
                 propVal = pi.GetValue(obj, null);                
                 propType = pi.PropertyType;
                 
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{nameof(BaseDotNetTranslator)}.{nameof(GetProperty)}() EXIT - Got Property: {propertyName} ObjectUri: Type: {type.FullName}");
             }
             else
@@ -986,11 +987,11 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 FieldInfo fi = type.GetField(propertyName, GetBindingFlags(isStatic));
                 if (fi != null)
                 {
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(GetProperty)}() Getting Field: {propertyName} Type: {type.FullName}");
                     propVal = fi.GetValue(obj);
                     propType = fi.FieldType;
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(GetProperty)}() Got Field: {propertyName} Type: {type.FullName}");
                 }
                 else
@@ -1041,14 +1042,14 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 {
                     ObjectInfoHelper.ApplyStructChanges(objectInfo, currentVal);
                     
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(SetProperty)}() ENTER - Setting Property: {propertyName} Type: {type.FullName}");
                     if (pi != null)
                         pi.SetValue(obj, currentVal, null);
                     else
                         fi.SetValue(obj, currentVal);
                     
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(SetProperty)}() EXIT - Set Property: {propertyName} Type: {type.FullName}");
                     
                     return CreateSuccessReturnValue();
@@ -1091,11 +1092,11 @@ namespace RaltaRix.Translators.DotNet.Virtual
                                    out errorInfo))
                     return errorInfo;
                 
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{nameof(BaseDotNetTranslator)}.{nameof(InvokeMethod)}() ENTER - Invoking Method: {methodName} TypeName: {type.FullName}");
                 retObj = bestMethodInfo.Invoke(obj, paramValues);
                 retType = bestMethodInfo.ReturnType;
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{nameof(BaseDotNetTranslator)}.{nameof(InvokeMethod)}() EXIT - Invoked Method: {methodName} TypeName: {type.FullName}");
             }
             else
@@ -1103,14 +1104,14 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 // Let's check our list of special methods
                 if (IsSpecialMethod(methodName))
                 {
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(InvokeMethod)}() ENTER - Invoking Special Method: {methodName}");
                     
                     string errorInfo;
                     if (!TryInvokeSpecialMethod(obj, methodName, paramObjectInfos, out retObj, out retType, out errorInfo))
                         return errorInfo;
                     
-                    ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         $"{nameof(BaseDotNetTranslator)}.{nameof(InvokeMethod)}() EXIT - Invoked Special Method: {methodName}");
                 }
                 else

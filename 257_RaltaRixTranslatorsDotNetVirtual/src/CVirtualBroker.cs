@@ -17,7 +17,8 @@ using TraceSource = Torrovio.Interop.TraceSource;
 
 namespace RaltaRix.Translators.DotNet.Virtual
 {
-    public abstract class CVirtualBroker : IVirtualBroker, IInvokeNotification, IInvokeSupport, ITranslatorTypes, IDotNetBroker
+    using TraceLevel = Torrovio.Interop.TraceLevel;
+    public abstract partial class CVirtualBroker : IVirtualBroker, IInvokeNotification, IInvokeSupport, ITranslatorTypes, IDotNetBroker
     {
         #region Private static fields
         private const string ClassName = "CVirtualBroker"; // Name of class cVirtualBroker
@@ -200,13 +201,13 @@ namespace RaltaRix.Translators.DotNet.Virtual
             UInt64 translatorKey;
             if (TranslatorExists(translator, out translatorKey))
             {
-                ScoutInterop.Trace(TraceSource.Any, TraceLevel.Info, methodName + " (B=" + BrokerId + "): Translator " + translator.GetType().ToString() + " already exists, ID=0x" + translatorKey.ToString("X"));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, methodName + " (B=" + BrokerId + "): Translator " + translator.GetType().ToString() + " already exists, ID=0x" + translatorKey.ToString("X"));
                 return; // Translator already in the collection
             }
 
             // Assign a translator ID
             UInt64 id = NextTranslatorId;
-            ScoutInterop.Trace(TraceSource.Any, TraceLevel.Debug, methodName + " (B=" + BrokerId + "): Adding translator " + translator.GetType().ToString() + " with ID=0x" + id.ToString("X"));
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, methodName + " (B=" + BrokerId + "): Adding translator " + translator.GetType().ToString() + " with ID=0x" + id.ToString("X"));
             mTranslators.Add(id, translator);
         }
 
@@ -494,7 +495,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         {
             if (containerWindow == IntPtr.Zero)
             {
-                ScoutInterop.Trace(TraceSource.Any, TraceLevel.Info, "CVirtualBroker.SendControlCreatedNotification(B=" + this.BrokerId + "): Unable to send ControlCreated message for control uri=" + uri + " - container window is NULL");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "CVirtualBroker.SendControlCreatedNotification(B=" + this.BrokerId + "): Unable to send ControlCreated message for control uri=" + uri + " - container window is NULL");
                 return;
             }
 
@@ -506,12 +507,12 @@ namespace RaltaRix.Translators.DotNet.Virtual
                     if (mTranslatorMap.ContainsKey(uri.ObjectId) == false)
                     {
                         mTranslatorMap.Add(uri.ObjectId, uri.TranslatorId);
-                        ScoutInterop.Trace(TraceSource.Any, TraceLevel.Debug, "CVirtualBroker.SendControlCreatedNotification(B=" + this.BrokerId + "): Added control uri=" + uri + " to translator map");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "CVirtualBroker.SendControlCreatedNotification(B=" + this.BrokerId + "): Added control uri=" + uri + " to translator map");
                     }
                 }
                 catch (Exception ex)
                 {
-                    ScoutInterop.TraceException(TraceSource.Any, ex);
+                    ScoutInterop.TraceException(TraceSource.Framework, ex);
                 }
             }
 
@@ -533,7 +534,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             SharedMemory invokeMem = new SharedMemory(invokeMessage);
 
             IntPtr retval = User.SendMessage(mResponseWindow, InvokeMessageId, containerWindow, invokeMem.Handle);
-            ScoutInterop.Trace(TraceSource.Any, TraceLevel.Debug, "CVirtualBroker.SendControlCreatedNotification(B=" + this.BrokerId + "): Sent ControlCreated message for control uri=" + uri + ","
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "CVirtualBroker.SendControlCreatedNotification(B=" + this.BrokerId + "): Sent ControlCreated message for control uri=" + uri + ","
                              + " parent uri=" + parentUri
                              + " to virtual control container " + this.HwndToString(containerWindow));
 
@@ -551,7 +552,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         {
             if (containerWindow == IntPtr.Zero)
             {
-                ScoutInterop.Trace(TraceSource.Any, TraceLevel.Info, "CVirtualBroker.SendControlReparentedNotification(B=" + this.BrokerId + "): Unable to send ControlReparented message for control uri=" + controlUri + " - container window is NULL");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "CVirtualBroker.SendControlReparentedNotification(B=" + this.BrokerId + "): Unable to send ControlReparented message for control uri=" + controlUri + " - container window is NULL");
                 return;
             }
 
@@ -564,7 +565,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             SharedMemory invokeMem = new SharedMemory(invokeMessage);
 
             IntPtr retval = User.SendMessage(mResponseWindow, InvokeMessageId, containerWindow, invokeMem.Handle);
-            ScoutInterop.Trace(TraceSource.Any, TraceLevel.Verbose, "CVirtualBroker.SendControlReparentedNotification(B=" + this.BrokerId + "): Send ControlReparented message for control uri=" + controlUri + ", "
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "CVirtualBroker.SendControlReparentedNotification(B=" + this.BrokerId + "): Send ControlReparented message for control uri=" + controlUri + ", "
                 + "parent uri=" + parentUri + " to virtual control container " + this.HwndToString(containerWindow));
 
             invokeMem.DeallocateAll();
@@ -580,7 +581,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         {
             if (containerWindow == IntPtr.Zero)
             {
-                ScoutInterop.Trace(TraceSource.Any, TraceLevel.Info, "CVirtualBroker.SendControlDestroyedNotification(B=" + this.BrokerId + "): Unable to send ControlDestroyed message for control uri=" + uri + " - container window is NULL");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "CVirtualBroker.SendControlDestroyedNotification(B=" + this.BrokerId + "): Unable to send ControlDestroyed message for control uri=" + uri + " - container window is NULL");
                 return;
             }
 
@@ -605,7 +606,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             SharedMemory invokeMem = new SharedMemory(invokeMessage);
 
             IntPtr retval = User.SendMessage(mResponseWindow, InvokeMessageId, containerWindow, invokeMem.Handle);
-            ScoutInterop.Trace(TraceSource.Any, TraceLevel.Debug, "CVirtualBroker.SendControlDestroyedNotification(B=" + this.BrokerId + "): Sent ControlDestroyed message for control uri=" + uri + " to virtual control container " + this.HwndToString(containerWindow));
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "CVirtualBroker.SendControlDestroyedNotification(B=" + this.BrokerId + "): Sent ControlDestroyed message for control uri=" + uri + " to virtual control container " + this.HwndToString(containerWindow));
 
             invokeMem.DeallocateAll();
             msgMem.DeallocateAll();
@@ -626,12 +627,12 @@ namespace RaltaRix.Translators.DotNet.Virtual
                     if (mTranslatorMap.ContainsKey(objectId))
                     {
                         mTranslatorMap.Remove(objectId);
-                        ScoutInterop.Trace(TraceSource.Any, TraceLevel.Debug, "CVirtualBroker.RemoveControlFromTranslatorMap(B=" + this.BrokerId + "): Removed control objectId=" + objectId + " from translator map");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "CVirtualBroker.RemoveControlFromTranslatorMap(B=" + this.BrokerId + "): Removed control objectId=" + objectId + " from translator map");
                     }
                 }
                 catch (Exception ex)
                 {
-                    ScoutInterop.TraceException(TraceSource.Any, ex);
+                    ScoutInterop.TraceException(TraceSource.Framework, ex);
                 }
             }
         }
@@ -654,7 +655,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.Any, TraceLevel.Info, string.Format("ThrowEvent - Exception {0} for event {1}", ex.Message, eventName));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, string.Format("ThrowEvent - Exception {0} for event {1}", ex.Message, eventName));
             }
         }
 
@@ -695,10 +696,10 @@ namespace RaltaRix.Translators.DotNet.Virtual
             StringBuilder result = new StringBuilder(256);
             if (User.GetClassName(hwnd, result, 255) == 0)
             {
-                ScoutInterop.Trace(TraceSource.Any, TraceLevel.Info, "CVirtualBroker.GetTypeString: GetClassName failed for " + this.HwndToString(hwnd));
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "CVirtualBroker.GetTypeString: GetClassName failed for " + this.HwndToString(hwnd));
                 return String.Empty;
             }
-            ScoutInterop.Trace(TraceSource.Any, TraceLevel.Debug, "CVirtualBroker.GetTypeString: GetClassName returned '" + result + "' for " + this.HwndToString(hwnd));            
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "CVirtualBroker.GetTypeString: GetClassName returned '" + result + "' for " + this.HwndToString(hwnd));            
             return result.ToString();
         }
 
@@ -802,7 +803,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             catch (Exception e)
             {
                 e = ExceptionHelper.GetRealException(e);
-                ScoutInterop.TraceException(TraceSource.Any, e);
+                ScoutInterop.TraceException(TraceSource.Framework, e);
                 fastInvokeMethod.mFastInvokeMessage.SetReturnMessage(e);
             }
         }

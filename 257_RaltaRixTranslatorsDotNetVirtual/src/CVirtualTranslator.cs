@@ -1,6 +1,6 @@
 using System;
 using Torrovio.Remoting;
-using Torrovio.Scout.Interop;
+using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.Virtual
 {

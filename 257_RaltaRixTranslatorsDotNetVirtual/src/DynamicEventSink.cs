@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 
 namespace RaltaRix.Translators.DotNet.Virtual
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class DynamicEventSink
     {
         #region Fields
@@ -65,7 +66,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
         {
             if (mInstance.IsAlive)
             {
-                ScoutInterop.Trace(TraceSource.None, TraceLevel.Information,
+                ScoutInterop.Trace(TraceSource.None, TraceLevel.Info,
                     $"{nameof(DynamicEventSink)}.{nameof(StopListening)}: Removing handler for {EventName} event");
                 mEventInfo.RemoveEventHandler(mInstance.Target, mHandler);
             }

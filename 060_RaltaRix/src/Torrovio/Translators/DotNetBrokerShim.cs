@@ -8,9 +8,9 @@ namespace Torrovio.Translators
     using System.Security;
     using System.Security.Permissions;
 
-    using RaltaRix.Translators;
+    using global::RaltaRix.Translators;
 
-    using TraceLevel = RaltaRix.Translators.TraceLevel;
+    using TraceLevel = global::RaltaRix.Translators.TraceLevel;
 
     /// <summary>
     /// .NET shim that is called by the adapter for Scout.

@@ -35,25 +35,25 @@ namespace Translators.DotNet.Common
             /// </summary>
             public static void ClickLeftMouseButton(HandleRef hRef, int x, int y)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, $"MouseSimulator.ClickLeftMouseButton: ({x},{y})");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, $"MouseSimulator.ClickLeftMouseButton: ({x},{y})");
                 SendMouseMessage(hRef, x, y, 1, 1);
             }
 
             public static void DoubleClickLeftMouseButton(HandleRef hRef, int x, int y)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, $"MouseSimulator.DoubleClickLeftMouseButton: ({x},{y})");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, $"MouseSimulator.DoubleClickLeftMouseButton: ({x},{y})");
                 SendMouseMessage(hRef, x, y, 1, 2);
             }
 
             public static void ClickRightMouseButton(HandleRef hRef, int x, int y)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, $"MouseSimulator.ClickRightMouseButton: ({x},{y})");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, $"MouseSimulator.ClickRightMouseButton: ({x},{y})");
                 SendMouseMessage(hRef, x, y, 2, 1);
             }
 
             public static void DoubleClickRightMouseButton(HandleRef hRef, int x, int y)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, $"MouseSimulator.DoubleClickRightMouseButton: ({x},{y})");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, $"MouseSimulator.DoubleClickRightMouseButton: ({x},{y})");
                 SendMouseMessage(hRef, x, y, 2, 2);
             }
 
@@ -262,7 +262,7 @@ namespace Translators.DotNet.Common
             // AmbiguousMatchException outside the try.
             if (propInfo == null)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "Utilities.GetProperty: 'propInfo' is null for object={0}, and property={1}", obj.ToString(), name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Utilities.GetProperty: 'propInfo' is null for object={0}, and property={1}", obj.ToString(), name);
                 return bRet;
             }
 
@@ -273,12 +273,12 @@ namespace Translators.DotNet.Common
                 // value must also test for null.
                 bRet = true;
                 if (propValue == null)
-                    ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Info, "Utilities.GetProperty: Property {0} is NULL for object {1}", name, obj.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "Utilities.GetProperty: Property {0} is NULL for object {1}", name, obj.ToString());
             }
             catch (Exception ex)
             {
                 propValue = null;
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "Utilities.GetProperty: Exception getting '{0}' - {1}", name, ex.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "Utilities.GetProperty: Exception getting '{0}' - {1}", name, ex.ToString());
             }
 
             return bRet;
@@ -301,7 +301,7 @@ namespace Translators.DotNet.Common
             PropertyInfo propInfo = obj.GetType().GetProperty(name);
             if (propInfo == null)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "Utilities.SetProperty: propInfo is null for object={0}, and property={1}", obj.ToString(), name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Utilities.SetProperty: propInfo is null for object={0}, and property={1}", obj.ToString(), name);
                 return bRet;
             }
 
@@ -314,7 +314,7 @@ namespace Translators.DotNet.Common
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "Utilities.SetProperty: Exception setting '{0}' - {1}", name, ex.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "Utilities.SetProperty: Exception setting '{0}' - {1}", name, ex.ToString());
                 bRet = false;
             }
             return bRet;
@@ -344,7 +344,7 @@ namespace Translators.DotNet.Common
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "Utilities.InvokeMethod: methodInfo is null for object={0}, and method={1}", obj.ToString(), name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "Utilities.InvokeMethod: methodInfo is null for object={0}, and method={1}", obj.ToString(), name);
 
                 result = null;
                 return false;
@@ -373,7 +373,7 @@ namespace Translators.DotNet.Common
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "Utilities.InvokeOverloadedMethod: methodInfo is null for object={0}, and method={1}", obj.ToString(), name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "Utilities.InvokeOverloadedMethod: methodInfo is null for object={0}, and method={1}", obj.ToString(), name);
                 LogMethods(obj);
 
                 result = null;
@@ -394,7 +394,7 @@ namespace Translators.DotNet.Common
             catch (Exception ex)
             {
                 result = null;
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "Utilities.InvokeMethodInternal: Exception calling '{0}' - {1}", methodInfo.Name, ex.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "Utilities.InvokeMethodInternal: Exception calling '{0}' - {1}", methodInfo.Name, ex.ToString());
                 return false;
             }
         }
@@ -429,7 +429,7 @@ namespace Translators.DotNet.Common
             // Only public methods are listed, including inherited ones and property accessors.
             MethodInfo[] mMethods = obj.GetType().GetMethods();
 
-            ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, "*****Utilities.LogMethods - Begin*****");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "*****Utilities.LogMethods - Begin*****");
             foreach (var info in mMethods)
             {
                 string attribs = info.Attributes.ToString();
@@ -448,9 +448,9 @@ namespace Translators.DotNet.Common
                 if (sb.Length > 2)
                     sb.Remove((sb.Length - 2), 2);
 
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, "[{0}] {1} {2} ({3})", attribs, returnType, info.Name, sb.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "[{0}] {1} {2} ({3})", attribs, returnType, info.Name, sb.ToString());
             }
-            ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, "*****Utilities.LogMethods - End*******");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "*****Utilities.LogMethods - End*******");
         }
     }
 }

@@ -10,6 +10,7 @@ using System.Reflection;
 
 namespace RaltaRix.Translators.DotNet.Syncfusion
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class GridControlBaseTranslator: BaseControlTranslator, IVirtualGrid
 	{
 		private SyncfusionHelper	syncfusionHelper = null;
@@ -22,11 +23,11 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 		public override bool Supports(object o)
 		{
 			if (o == null) {
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.Supports: Object is NULL");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.Supports: Object is NULL");
 				return false;
 			}
 			if (syncfusionHelper.IsGridControlBase(o)) {
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose, "GridControlBaseTranslator.Supports: {0} is a 'GridControlBase'", o.GetType().ToString());
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "GridControlBaseTranslator.Supports: {0} is a 'GridControlBase'", o.GetType().ToString());
 				return true;
 			}
 			return false;
@@ -62,7 +63,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.GetRowCount: Failed to get row count");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.GetRowCount: Failed to get row count");
 			return -1;
 		}
 
@@ -80,7 +81,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.GetColumnCount: Failed to get column count");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.GetColumnCount: Failed to get column count");
 			return -1;
 		}
 		
@@ -99,7 +100,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.GetSelectedRow: Failed to get row index");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.GetSelectedRow: Failed to get row index");
 			return -1;
 		}
 
@@ -118,7 +119,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.GetSelectedColumn: Failed to get column index");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.GetSelectedColumn: Failed to get column index");
 			return -1;
 		}
 		
@@ -144,7 +145,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.GetCellValue: Failed to get cell value for row: {0}, col: {1}", row, column);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.GetCellValue: Failed to get cell value for row: {0}, col: {1}", row, column);
 			return String.Empty;
 		}
 
@@ -173,7 +174,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.GetColumnHeader: Failed to get column header for index: {0}", column);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.GetColumnHeader: Failed to get column header for index: {0}", column);
 			return String.Empty;
 		}
 		
@@ -183,7 +184,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 			header = (header != null)? header.Trim() : null;
 			if (header == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.GetColumnIndexByHeader: Cannot get index when header is NULL");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.GetColumnIndexByHeader: Cannot get index when header is NULL");
 				return -1;
 			}
 				
@@ -220,7 +221,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.GetColumnIndexByHeader: Failed to get column index for header: {0}", header);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.GetColumnIndexByHeader: Failed to get column index for header: {0}", header);
 			return -1;
 		}
 		
@@ -241,7 +242,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 						if (cell != null)
 						{
 							if (!Utilities.SetProperty(cell, value, null, "FormattedText"))
-								ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.SetCellValue: Unable to set value: {0}, at row: {1}, col: {2}", value, row, column);
+								ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.SetCellValue: Unable to set value: {0}, at row: {1}, col: {2}", value, row, column);
 
 							return;
 						}
@@ -249,18 +250,18 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				}
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.SetCellValue: Failed to set value: {0}, at row: {1}, col: {2}", value, row, column);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.SetCellValue: Failed to set value: {0}, at row: {1}, col: {2}", value, row, column);
 		}
 		
 		public virtual void ClickCell(ref ObjectUri o, int row, int column) 
 		{
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.ClickCell: Method is not supported");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.ClickCell: Method is not supported");
 			throw new NotImplementedException();
 		}
 
 		public virtual void DoubleClickCell(ref ObjectUri o, int row, int column) 
 		{
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.DoubleClickCell: Method is not supported");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.DoubleClickCell: Method is not supported");
 			throw new NotImplementedException();
 		}
 		
@@ -279,24 +280,24 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 					bool ret = Convert.ToBoolean(result);
 					if (!ret)
 					{
-						ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.SelectCell: Unable to select cell at row: {0}, col: {1}", row, column);
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.SelectCell: Unable to select cell at row: {0}, col: {1}", row, column);
 					}
 					return;
 				}
 			}				
 
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.SelectCell: Failed to select cell at row: {0}, col: {1}", row, column);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.SelectCell: Failed to select cell at row: {0}, col: {1}", row, column);
 		}
 		
 		public virtual void SelectRow(ref ObjectUri o, int row, bool value) 
 		{
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.SelectRow: Method is not supported");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.SelectRow: Method is not supported");
 			throw new NotImplementedException();
 		}
 		
 		public virtual void SelectColumn(ref ObjectUri o, int column, bool value) 
 		{
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.SelectColumn: Method is not supported");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.SelectColumn: Method is not supported");
 			throw new NotImplementedException();
 		}
 		
@@ -312,12 +313,12 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				bool ret = Convert.ToBoolean(result);
 				if (!ret)
 				{
-					ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "GridControlBaseTranslator.EnsureVisible: Unable to scroll to cell at row: {0}, col: {1}", row, column);
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "GridControlBaseTranslator.EnsureVisible: Unable to scroll to cell at row: {0}, col: {1}", row, column);
 				}
 				return;
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.EnsureVisible: Failed to scroll to cell at row: {0}, col: {1}", row, column);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.EnsureVisible: Failed to scroll to cell at row: {0}, col: {1}", row, column);
 		}
 
 		public virtual event VirtualGridCellEventDelegate GridCellClicked 
@@ -344,7 +345,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 			object gridControlBase = Broker.GetObjectFromId(o.Id);
 			if(gridControlBase == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "GridControlBaseTranslator.{0}: Failed to get 'GridControlBase' for Object ID: {1}", methodName, o.Id);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "GridControlBaseTranslator.{0}: Failed to get 'GridControlBase' for Object ID: {1}", methodName, o.Id);
 				if (throwException)
 					throw new ArgumentNullException("o");
 			}

@@ -11,6 +11,7 @@ using System.Collections;
 
 namespace RaltaRix.Translators.DotNet.Syncfusion
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	//MDITabPanel Translator inherits from TabControlTranslator.
 	public class MDITabPanelTranslator : TabControlTranslator
   {
@@ -22,12 +23,12 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 		{
 			if (o == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "MDITabPanelTranslator.Supports: Object is NULL");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "MDITabPanelTranslator.Supports: Object is NULL");
 				return false;
 			}
 			else if (o.GetType().ToString().Equals("Syncfusion.Windows.Forms.Tools.MDITabPanel", StringComparison.OrdinalIgnoreCase))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose, "MDITabPanelTranslator.Supports: {0} is a 'MDITabPanel'", o.GetType().ToString());
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "MDITabPanelTranslator.Supports: {0} is a 'MDITabPanel'", o.GetType().ToString());
 				return true;
 			}
 			return false;
@@ -64,12 +65,12 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				{
 				   Panel TabPage = ChildForms[i] as Panel;
 						pTabs[i] = (String.IsNullOrEmpty(TabPage.Text))? String.Empty : TabPage.Text;
-				   ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose, "MDITabPanelTranslator.TabPages: Tab[{0}].Text = {1}", i, TabPage.Text);
+				   ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "MDITabPanelTranslator.TabPages: Tab[{0}].Text = {1}", i, TabPage.Text);
 				}
 			}
 			else
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "MDITabPanelTranslator.GetTabs: Failed to get tab pages");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "MDITabPanelTranslator.GetTabs: Failed to get tab pages");
 			}
 			
 			return pTabs;
@@ -83,11 +84,11 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 			object selectedIndex;
 			if (Utilities.GetProperty(mdiTabCtrl, null, "SelectedIndex", out selectedIndex, BindingFlags.Public| BindingFlags.Static | BindingFlags.Instance, null))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose, "MDITabPanelTranslator.GetSelectedIndex: {0}", selectedIndex);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "MDITabPanelTranslator.GetSelectedIndex: {0}", selectedIndex);
 				return (int)selectedIndex;
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "MDITabPanelTranslator.GetSelectedIndex: Failed to get selected index");
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "MDITabPanelTranslator.GetSelectedIndex: Failed to get selected index");
 			return -1;
 		}
 			
@@ -98,11 +99,11 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 			object mdiTabCtrl = VerifyMDITabPanel(o, "SetSelectedIndex");
 			if (!Utilities.SetProperty(mdiTabCtrl, value, null, "SelectedIndex"))
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "MDITabPanelTranslator.SetSelectedIndex: Failed to set selected index");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "MDITabPanelTranslator.SetSelectedIndex: Failed to set selected index");
 				return;
 			}
 			
-			ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose, "MDITabPanelTranslator.SetSelectedIndex: {0}", value);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "MDITabPanelTranslator.SetSelectedIndex: {0}", value);
 		}
 		
 		private object VerifyMDITabPanel(ObjectUri o, string methodName)
@@ -110,7 +111,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 			object mdiTab = Broker.GetObjectFromId(o.Id);
 			if(mdiTab == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "MDITabPanelTranslator.{0}: Failed to get 'MDITabPanel' for Object ID: {1}", methodName, o.Id);
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "MDITabPanelTranslator.{0}: Failed to get 'MDITabPanel' for Object ID: {1}", methodName, o.Id);
 				throw new ArgumentNullException("o");
 			}
 			

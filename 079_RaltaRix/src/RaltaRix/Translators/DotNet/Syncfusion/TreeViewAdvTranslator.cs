@@ -11,6 +11,7 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.Syncfusion
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class TreeViewAdvTranslator : TreeViewTranslator
     {
         public TreeViewAdvTranslator(CVirtualBroker virtualBroker, IInvokeManagementService invokeManagementService) : base(virtualBroker, invokeManagementService)
@@ -23,7 +24,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Verbose, "TreeViewAdvTranslator.Supports: Object is NULL");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.Supports: Object is NULL");
                 return false;
             }
 
@@ -32,7 +33,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             // not supported.
             if (o.GetType().ToString().Equals("Syncfusion.Windows.Forms.Tools.TreeViewAdv", StringComparison.OrdinalIgnoreCase))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.Supports: {0} is a 'TreeViewAdv'", o.GetType().ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.Supports: {0} is a 'TreeViewAdv'", o.GetType().ToString());
                 return true;
             }
 
@@ -66,17 +67,17 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 
         public override void EnsureVisible(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.EnsureVisible: TreeNodeId {0}", nodeId.Id);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.EnsureVisible: TreeNodeId {0}", nodeId.Id);
             object treeViewAdv = VerifyTreeViewAdv(o, "EnsureVisible");
 
             // nodeId is read here only for the trace; nothing in this method passes it to the
             // control.
             if (!Utilities.SetProperty(treeViewAdv, true, null, "EnsureVisibleSelectedNode"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.EnsureVisible: Failed to set EnsureVisibleSelectedNode");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.EnsureVisible: Failed to set EnsureVisibleSelectedNode");
                 return;
             }
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.EnsureVisible: EnsureVisibleSelectedNode set");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.EnsureVisible: EnsureVisibleSelectedNode set");
         }
 
         public override void Focus(ref ObjectUri o)
@@ -93,7 +94,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 
         public override string GetNodeText(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.GetNodeText: TreeNodeId {0}", nodeId.Id);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.GetNodeText: TreeNodeId {0}", nodeId.Id);
             object treeViewAdv = VerifyTreeViewAdv(o, "GetNodeText");
 
             // Empty text is returned when the node id no longer resolves or Text cannot be read.
@@ -101,7 +102,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             object node = Broker.GetObjectFromId(nodeId.Id);
             if (node == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.GetNodeText: node null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.GetNodeText: node null");
                 return text;
             }
 
@@ -110,19 +111,19 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             if (Utilities.GetProperty(node, null, "Text", out object objText))
             {
                 text = (string)objText;
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.GetNodeText: {0}", text);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.GetNodeText: {0}", text);
                 return text;
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.GetNodeText: Failed to get node text");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.GetNodeText: Failed to get node text");
                 return text;
             }
         }
 
         public override void PerformDoubleClick(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.PerformDoubleClick: TreeNodeId {0}", nodeId.Id);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.PerformDoubleClick: TreeNodeId {0}", nodeId.Id);
             Control treeViewAdvControl = VerifyTreeViewAdv(o, "Expand") as Control;
             // The control is focused and the node selected before the clicks. The mouse input then
             // reaches a control whose selection already matches nodeId.
@@ -131,14 +132,14 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             object node = Broker.GetObjectFromId(nodeId.Id);
             if (node == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.PerformDoubleClick: Node null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.PerformDoubleClick: Node null");
                 throw new ArgumentNullException("nodeId");
             }
             // If Bounds cannot be read, the method returns without clicking and reports nothing to
             // the caller.
             if (!Utilities.GetProperty(node, null, "Bounds", out object bounds))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.PerformDoubleClick: Node Bounds null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.PerformDoubleClick: Node Bounds null");
                 return;
             }
 
@@ -159,21 +160,21 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 
         public override void Select(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.Select: TreeNodeId {0}", nodeId.Id);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.Select: TreeNodeId {0}", nodeId.Id);
             object treeViewAdv = VerifyTreeViewAdv(o, "Select");
             object node = Broker.GetObjectFromId(nodeId.Id);
             if (node == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.Select: node null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.Select: node null");
                 throw new ArgumentNullException("nodeId");
             }
 
             if (!Utilities.SetProperty(treeViewAdv, node, null, "SelectedNode"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.Select: Failed to set selected item");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.Select: Failed to set selected item");
                 return;
             }
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.Select: Node selected");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.Select: Node selected");
         }
 
         #region TreeView Object methods
@@ -199,7 +200,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             // yields an empty array.
             if (!Utilities.GetProperty(treeViewAdv, null, "Nodes", out object objTreeNodeCollection))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.GetRootNodes: Failed to get property Nodes");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.GetRootNodes: Failed to get property Nodes");
                 return null;
             }
 
@@ -210,7 +211,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             for (int i = 0; i < lstTreeNodeCollection.Count; i++)
             {
                 ulong nodeId = Broker.GetObjectId(lstTreeNodeCollection[i]);
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.GetRootNodes: TreeNodeId {0}", nodeId);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.GetRootNodes: TreeNodeId {0}", nodeId);
 
                 TreeNodeId newNodeId = new TreeNodeId(nodeId);
                 rootNodeIds[i] = newNodeId;
@@ -226,7 +227,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             object node = Broker.GetObjectFromId(nodeId.Id);
             if (node == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.GetChildNodes: node null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.GetChildNodes: node null");
                 throw new ArgumentNullException("nodeId");
             }
 
@@ -234,7 +235,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 
             if (!Utilities.GetProperty(node, null, "Nodes", out object objTreeNodeCollection))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdvTranslator.GetChildNodes: Failed to get property Nodes");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.GetChildNodes: Failed to get property Nodes");
                 return null;
             }
             IList lstTreeNodeCollection = objTreeNodeCollection as IList;
@@ -244,7 +245,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             for (int i = 0; i < lstTreeNodeCollection.Count; i++)
             {
                 ulong objectId = Broker.GetObjectId(lstTreeNodeCollection[i]);
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Debug, "TreeViewAdvTranslator.GetChildNodes: TreeNodeId {0}", objectId);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.GetChildNodes: TreeNodeId {0}", objectId);
 
                 TreeNodeId newNodeId = new TreeNodeId(objectId);
                 childNodeIds[i] = newNodeId;
@@ -260,7 +261,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             object treeViewAdv = Broker.GetObjectFromId(o.Id);
             if (treeViewAdv == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Message, "TreeViewAdv.{0}: Failed to get 'TreeViewAdv' for Object ID: {1}", methodName, o.Id);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdv.{0}: Failed to get 'TreeViewAdv' for Object ID: {1}", methodName, o.Id);
                 throw new ArgumentNullException("o");
             }
 
