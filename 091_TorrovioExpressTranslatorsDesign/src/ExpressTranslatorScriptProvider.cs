@@ -127,13 +127,13 @@ namespace Torrovio.ExpressTranslators.Design
                 var scriptInfos = new List<ScriptInfo>();
                 foreach (var fileInfo in desiredFileInfos)
                 {
-                    if (this.mFileSupportService.GetFileType(fileInfo.Path) != KnownFileType.CSharp)
+                    if (this.mFileSupportService.GetFileType(fileInfo.Path) != KnownFileType.Code)
                     {
                         continue;
                     }
 
                     var source = this.mPersistenceService.Load(fileInfo.Path);
-                    var scriptInfo = new ScriptInfo(GetScriptId(fileInfo.Path), fileInfo.Path, source, null, this.IsAssociatedWithComponent);
+                    var scriptInfo = new ScriptInfo(GetScriptId(fileInfo.Path), fileInfo.Path, source, null, this.IsAssociatedWithComponent, false);
                     scriptInfos.Add(scriptInfo);
                 }
 

@@ -91,7 +91,7 @@ namespace Torrovio.ExpressTranslators.Design
         {
             lock (this.mDesignerServices)
             {
-                if (e.FileInfo?.Type != Torrovio.Core.Shared.DesignerType.RaltaRix)
+                if (e.FileInfo?.Type != Torrovio.Core.Shared.DesignerType.Design)
                 {
                     return;
                 }

@@ -40,7 +40,7 @@ public class ExtensionController
             return false;
         }
 
-        if (this.mStudioFileSupportService.GetFileType(designComponent) == Torrovio.Core.KnownFileType.Test)
+        if (this.mStudioFileSupportService.GetFileType(designComponent) == Torrovio.Core.KnownFileType.TestExplorer)
         {
             // don't allow for tests
             return false;
@@ -63,7 +63,7 @@ public class ExtensionController
             return false;
         }
 
-        if (this.mStudioFileSupportService.GetFileType(designComponent) == Torrovio.Core.KnownFileType.Test)
+        if (this.mStudioFileSupportService.GetFileType(designComponent) == Torrovio.Core.KnownFileType.TestExplorer)
         {
             // don't allow for tests
             return false;

@@ -67,7 +67,7 @@ namespace Torrovio.ExpressTranslators
         }
         private void RuntimeStatusService_RuntimeStatusChanged(object sender, EventArgs e)
         {
-            if (mRuntimeStatusService.GetStatus() == RuntimeStatus.AutomationEnd)
+            if (mRuntimeStatusService.GetStatus() == RuntimeStatus.Stopped)
             {
                 mExtensionsList.Clear();
             }

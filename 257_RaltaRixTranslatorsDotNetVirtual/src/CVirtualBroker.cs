@@ -12,6 +12,7 @@ using Torrovio.Remoting;
 using Torrovio.Remoting.InvokeStructs;
 using Torrovio.Xray;
 using RaltaRix.Interop.External.Windows;
+using RaltaRix.Adapters.Virtual.VirtualInterop;
 using TraceLevel = Torrovio.Interop.TraceLevel;
 using TraceSource = Torrovio.Interop.TraceSource;
 
@@ -530,7 +531,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             createControlMessage.NativeVersion = nativeVersion;
 
             SharedMemory msgMem = new SharedMemory(createControlMessage);
-            InvokeTransportContainer invokeMessage = new InvokeTransportContainer(msgMem.Handle, IPCTranslatorMessageId.IPC_OBJECT_CREATED);
+            InvokeTransportContainer invokeMessage = new InvokeTransportContainer(msgMem.Handle, IPCTranslatorMessageId.ControlCreated);
             SharedMemory invokeMem = new SharedMemory(invokeMessage);
 
             IntPtr retval = User.SendMessage(mResponseWindow, InvokeMessageId, containerWindow, invokeMem.Handle);
@@ -561,7 +562,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             reparentControlMessage.NewParentUri = parentUri;
 
             SharedMemory msgMem = new SharedMemory(reparentControlMessage);
-            InvokeTransportContainer invokeMessage = new InvokeTransportContainer(msgMem.Handle, IPCTranslatorMessageId.IPC_OBJECT_REPARENTED);
+            InvokeTransportContainer invokeMessage = new InvokeTransportContainer(msgMem.Handle, IPCTranslatorMessageId.ControlReparented);
             SharedMemory invokeMem = new SharedMemory(invokeMessage);
 
             IntPtr retval = User.SendMessage(mResponseWindow, InvokeMessageId, containerWindow, invokeMem.Handle);
@@ -602,7 +603,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             destroyControlMessage.Uri = uri;
 
             SharedMemory msgMem = new SharedMemory(destroyControlMessage);
-            InvokeTransportContainer invokeMessage = new InvokeTransportContainer(msgMem.Handle, IPCTranslatorMessageId.IPC_OBJECT_DESTROYED);
+            InvokeTransportContainer invokeMessage = new InvokeTransportContainer(msgMem.Handle, IPCTranslatorMessageId.ControlDeleted);
             SharedMemory invokeMem = new SharedMemory(invokeMessage);
 
             IntPtr retval = User.SendMessage(mResponseWindow, InvokeMessageId, containerWindow, invokeMem.Handle);
@@ -802,7 +803,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             }
             catch (Exception e)
             {
-                e = ExceptionHelper.GetRealException(e);
+                e = RaltaRix.Utils.Extensions.ExceptionExtension.GetRealException(e);
                 ScoutInterop.TraceException(TraceSource.Framework, e);
                 fastInvokeMethod.mFastInvokeMessage.SetReturnMessage(e);
             }

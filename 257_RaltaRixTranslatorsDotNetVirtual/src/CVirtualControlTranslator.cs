@@ -157,7 +157,7 @@ namespace RaltaRix.Translators.DotNet.Virtual
             object obj = Broker.GetObjectFromId(o.Id);
             if (obj != null)
             {
-                return XrayMain.GetGhost(obj);
+                return GhostList.GetGhost(obj);
             }
             return null;
         }

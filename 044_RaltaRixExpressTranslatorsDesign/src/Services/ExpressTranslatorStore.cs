@@ -177,7 +177,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
             Diagnostic.TraceVerbose(TraceCategory.EXPRESS_TRANSLATORS,
                                             "ExpressTranslatorStore.LoadTranslators() - ENTER");
 
-            List<string> allDirectories = mDirectoryProvider.GetExpressTranslatorDirectories();
+            List<string> allDirectories = mDirectoryProvider.GetExpressTranslatorDirectories().ToList();
             foreach (string directory in allDirectories)
             {
                 try

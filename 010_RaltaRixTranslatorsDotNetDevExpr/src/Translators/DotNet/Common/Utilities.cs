@@ -71,7 +71,7 @@ namespace Translators.DotNet.Common
                 // here.
                 SharedMemory sm = new SharedMemory(pcd, Process.GetCurrentProcess().Id) { FreeAllOnDispose = false };
                 // The shared block's handle is passed in wParam; lParam is unused.
-                Windows.User.PostMessage(hRef.Handle, BrokersInterop.WM_OS_PERFORMCLICK, sm.Handle, IntPtr.Zero);
+                RaltaRix.Interop.External.Windows.User.PostMessage(hRef.Handle, BrokersInterop.WM_OS_PERFORMCLICK, sm.Handle, IntPtr.Zero);
             }
 
             /// <summary>
