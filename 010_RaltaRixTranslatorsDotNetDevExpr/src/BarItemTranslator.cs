@@ -28,24 +28,24 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override void Detach(ref ObjectUri o) {}
 
         public override string GetMembersJson(ref ObjectUri o, bool properties, bool methods, bool events) {
-            ScoutInterop.Trace(TraceSource.User3,
+            ScoutInterop.Trace(TraceSource.Framework,
                                         TraceLevel.Info,
                                         $"{nameof(BaseDotNetTranslator)}.{nameof(GetMembersJson)}() ENTER - ObjectUri: {o}");
             object barItemObj = VerifyBarItem(o, nameof(GetMembersJson));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetMembersJson), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetMembersJson), "'BarItemObj'");
                 return string.Empty;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetMembersJson), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetMembersJson), "'BarItem'");
                 return string.Empty;
             }
 
             object barObj = null;
             if (!GetBarObject(itemLinkObj, out barObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'Bar'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'Bar'");
                 return string.Empty;
             }
 
@@ -61,13 +61,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override bool GetVisible(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetVisible));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetVisible), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetVisible), "'BarItemObj'");
                 return false;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetVisible), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetVisible), "'BarItem'");
                 return false;
             }
 
@@ -78,7 +78,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out visible,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 visible == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetVisible), "'Visible'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetVisible), "'Visible'");
                 return false;
             }
 
@@ -88,13 +88,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override int GetBottom(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetBottom));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'BarItemObj'");
                 return -1;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'BarItem'");
                 return -1;
             }
 
@@ -105,7 +105,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bounds,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bounds == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'Bounds'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'Bounds'");
                 return -1;
             }
 
@@ -116,7 +116,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bottom,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bottom == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'Bottom'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBottom), "'Bottom'");
                 return -1;
             }
 
@@ -126,13 +126,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override Rectangle GetBounds(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetBounds));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBounds), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBounds), "'BarItemObj'");
                 return Rectangle.Empty;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBounds), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBounds), "'BarItem'");
                 return Rectangle.Empty;
             }
 
@@ -143,7 +143,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bounds,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bounds == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBounds), "'Bounds'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBounds), "'Bounds'");
                 return Rectangle.Empty;
             }
 
@@ -153,13 +153,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override Rectangle GetClientRectangle(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetClientRectangle));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetClientRectangle), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetClientRectangle), "'BarItemObj'");
                 return Rectangle.Empty;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetClientRectangle), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetClientRectangle), "'BarItem'");
                 return Rectangle.Empty;
             }
 
@@ -170,7 +170,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bounds,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bounds == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetClientRectangle), "'Bounds'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetClientRectangle), "'Bounds'");
                 return Rectangle.Empty;
             }
 
@@ -180,13 +180,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override bool GetEnabled(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetEnabled));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetEnabled), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetEnabled), "'BarItemObj'");
                 return false;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetEnabled), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetEnabled), "'BarItem'");
                 return false;
             }
 
@@ -197,7 +197,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out enabled,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 enabled == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetEnabled), "'Enabled'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetEnabled), "'Enabled'");
                 return false;
             }
 
@@ -211,7 +211,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override int GetHeight(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetHeight));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetHeight), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetHeight), "'BarItem'");
                 return -1;
             }
 
@@ -222,7 +222,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out size,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 size == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetHeight), "'Size'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetHeight), "'Size'");
                 return -1;
             }
 
@@ -233,7 +233,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out height,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 height == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetHeight), "'Height'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetHeight), "'Height'");
                 return -1;
             }
 
@@ -247,13 +247,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override int GetLeft(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetLeft));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'BarItemObj'");
                 return -1;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'BarItem'");
                 return -1;
             }
 
@@ -264,7 +264,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bounds,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bounds == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'Bounds'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'Bounds'");
                 return -1;
             }
 
@@ -275,7 +275,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out left,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 left == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'Left'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetLeft), "'Left'");
                 return -1;
             }
 
@@ -285,7 +285,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override string GetName(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetName));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetName), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetName), "'BarItem'");
                 return string.Empty;
             }
 
@@ -296,7 +296,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out name,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 name == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetName), "'Name'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetName), "'Name'");
                 return string.Empty;
             }
 
@@ -306,13 +306,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override int GetRight(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetRight));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'BarItemObj'");
                 return -1;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'BarItem'");
                 return -1;
             }
 
@@ -323,7 +323,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bounds,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bounds == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'Bounds'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'Bounds'");
                 return -1;
             }
 
@@ -334,7 +334,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out right,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 right == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'Right'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetRight), "'Right'");
                 return -1;
             }
 
@@ -344,19 +344,19 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override Rectangle GetScreenRectangle(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetScreenRectangle));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'BarItemObj'");
                 return Rectangle.Empty;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'BarItem'");
                 return Rectangle.Empty;
             }
 
             object barObj = null;
             if (!GetBarObject(itemLinkObj, out barObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'Bar'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'Bar'");
                 return Rectangle.Empty;
             }
 
@@ -369,7 +369,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bounds,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bounds == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'Bounds'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetScreenRectangle), "'Bounds'");
                 return Rectangle.Empty;
             }
 
@@ -382,7 +382,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override string GetText(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetText));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetText), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetText), "'BarItem'");
                 return string.Empty;
             }
 
@@ -393,7 +393,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out text,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 text == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetText), "'Text'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetText), "'Text'");
                 return string.Empty;
             }
 
@@ -403,13 +403,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override int GetTop(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetTop));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'BarItemObj'");
                 return -1;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'BarItem'");
                 return -1;
             }
 
@@ -420,7 +420,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bounds,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 bounds == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'Bounds'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'Bounds'");
                 return -1;
             }
 
@@ -431,7 +431,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out top,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 top == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'Top'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetTop), "'Top'");
                 return -1;
             }
 
@@ -441,7 +441,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override int GetWidth(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(GetWidth));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetWidth), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetWidth), "'BarItemObj'");
                 return -1;
             }
 
@@ -452,7 +452,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out size,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 size == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetWidth), "'Size'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetWidth), "'Size'");
                 return -1;
             }
 
@@ -463,7 +463,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out width,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 width == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetWidth), "'Width'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetWidth), "'Width'");
                 return -1;
             }
 
@@ -473,13 +473,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override void SetEnabled(ref ObjectUri o, Boolean value) {
             object barItemObj = VerifyBarItem(o, nameof(SetEnabled));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(SetEnabled), "'BarItemObj'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(SetEnabled), "'BarItemObj'");
                 return;
             }
 
             object itemLinkObj = null;
             if (!GetItemLinkObject(barItemObj, out itemLinkObj)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(SetEnabled), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(SetEnabled), "'BarItem'");
                 return;
             }
 
@@ -487,7 +487,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                 value,
                 null,
                 "Enabled")) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(SetEnabled), "'Enabled'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(SetEnabled), "'Enabled'");
                 return;
             }
         }
@@ -499,7 +499,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         public override void PerformClick(ref ObjectUri o) {
             object barItemObj = VerifyBarItem(o, nameof(PerformClick));
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(PerformClick), "'BarItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(PerformClick), "'BarItem'");
                 return;
             }
 
@@ -508,7 +508,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
             if (barItemObj.GetType().FullName.Equals("DevExpress.XtraBars.BarSubItem")) {
                 object itemLink = null;
                 if (!GetItemLinkObject(barItemObj, out itemLink) || itemLink == null) {
-                    ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(PerformClick), "'BarSubItemLink'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(PerformClick), "'BarSubItemLink'");
                     return;
                 }
 
@@ -532,7 +532,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
             }
 
             if (!result) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "BarItemTranslator.PerformClick: no item found to click");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "BarItemTranslator.PerformClick: no item found to click");
                 return;
             }
         }
@@ -540,7 +540,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
         private object VerifyBarItem(ObjectUri o, string methodName) {
             object barItemObj = Broker.GetObjectFromId(o.Id);
             if (barItemObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_ITEM_CLASS);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, methodName, BAR_ITEM_CLASS);
                 throw new ArgumentNullException("o");
             }
 
@@ -557,17 +557,17 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out links,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 links == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetItemLinkObject), "'Links'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetItemLinkObject), "'Links'");
                 return false;
             }
 
             if (!(links is IList list)) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetItemLinkObject), "Links as IList");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetItemLinkObject), "Links as IList");
                 return false;
             }
 
             if (list.Count == 0) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetItemLinkObject), "'Links[0]'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetItemLinkObject), "'Links[0]'");
                 return false;
             }
 
@@ -585,7 +585,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out barObj,
                                                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) ||
                 barObj == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBarObject), "'Bar'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBarObject), "'Bar'");
                 return false;
             }
 
@@ -595,7 +595,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
                                                    out bar,
                                                    BindingFlags.NonPublic | BindingFlags.Instance) ||
                 bar == null) {
-                ScoutInterop.Trace(TraceSource.User3, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBarObject), "'BarControl'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, nameof(GetBarObject), "'BarControl'");
                 return false;
             }
 

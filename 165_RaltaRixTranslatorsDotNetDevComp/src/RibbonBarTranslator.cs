@@ -11,6 +11,7 @@ using Common = Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using Common = global::Translators.DotNet.Common;
     using TraceLevel = Torrovio.Interop.TraceLevel;
     public class RibbonBarTranslator :
         BaseControlTranslator, IVirtualToolBar

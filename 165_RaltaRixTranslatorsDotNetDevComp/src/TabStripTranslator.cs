@@ -12,6 +12,7 @@ using Common = Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.DevComponents
 {
+    using Common = global::Translators.DotNet.Common;
     using TraceLevel = Torrovio.Interop.TraceLevel;
     public class TabStripTranslator : BaseControlTranslator, IVirtualTabStrip
     {

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using RaltaRix.CrossPlatform.Prototypes;
 using RaltaRix.Utils.Extensions;
-using RaltaRix.Utils;
 using RaltaRix.ComponentModel;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.TypeManagement;

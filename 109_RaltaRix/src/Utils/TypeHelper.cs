@@ -31,21 +31,6 @@ namespace RaltaRix.Utils
         }
 
         /// <summary>
-        /// Gets the version of the object's type: that of the assembly defining it.
-        /// </summary>
-        /// <param name="o">The object.</param>
-        /// <returns>The assembly version, as "major.minor.build.revision".</returns>
-        public static string GetVersion(object o)
-        {
-            if (o == null)
-            {
-                throw new ArgumentNullException(nameof(o));
-            }
-
-            return o.GetType().Assembly.GetName().Version.ToString();
-        }
-
-        /// <summary>
         /// Gets the version free AssemblyQualifiedName for the specified typeName.
         /// </summary>
         /// <param name="typeName">The typeName to get the AssemblyQualifiedName from.</param>

@@ -17,7 +17,7 @@ namespace Translators.DotNet.Common
     /// <summary>
     /// Miscellaneous utility functions available to Translators and Advisors.
     /// </summary>
-    internal class Utilities
+    internal static class Utilities
     {
         /// <summary>
         /// There are two ways to click. The overloads taking a HandleRef post a click request to
@@ -234,7 +234,7 @@ namespace Translators.DotNet.Common
         /// <param name="name">GetValue the name of the property</param>
         /// <param name="propValue">The value of the property</param>
         /// <returns>True if the property's value is obtained, false if not</returns>
-        public static bool GetProperty(object obj, object[] index, string name, out object propValue
+        public static bool GetProperty(this object obj, object[] index, string name, out object propValue
             , BindingFlags bindingFlags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public
             , Type returnType = null
             , Type[] paramTypes = null)
@@ -293,7 +293,7 @@ namespace Translators.DotNet.Common
         /// <param name="index">An index for use by indexed properties</param>
         /// <param name="name">GetValue the name of the property</param>
         /// <returns>True if the property's value is set, false otherwise</returns>
-        public static bool SetProperty(object obj, object value, object[] index, string name)
+        public static bool SetProperty(this object obj, object value, object[] index, string name)
         {
             bool bRet = false;
             // The lookup covers public instance and static properties only. An ambiguous name
@@ -362,7 +362,7 @@ namespace Translators.DotNet.Common
         /// <returns>True if the method was invoked, false if not</returns>
         /// <remarks>No validation. Make sure the method exists and can be accessed before calling this method
         /// No checking on the parameters to make sure the types/order/length match up with the method signature!</remarks>
-        public static bool InvokeOverloadedMethod(object obj, object[] parameters, string name, Type[] types, out object result)
+        public static bool InvokeOverloadedMethod(this object obj, object[] parameters, string name, Type[] types, out object result)
         {
             // This GetMethod overload searches public methods only.
             MethodInfo mInfo = obj.GetType().GetMethod(name, types);
@@ -405,7 +405,7 @@ namespace Translators.DotNet.Common
         /// <param name="rootType">the root type to compare against</param>
         /// <param name="className">the name of the class</param>
         /// <returns>true or false</returns>
-        public static bool IsSubclassOf(Type rootType, string className)
+        public static bool IsSubclassOf(this Type rootType, string className)
         {
             // The walk starts at rootType itself, so a type also matches its own name, and it ends
             // after System.Object.
