@@ -4,6 +4,7 @@ using System.Linq;
 using Moq;
 using RaltaRix.ExpressTranslators;
 using RaltaRix.ExpressTranslators.Design.Services;
+using RaltaRix.Translators.DotNet.Virtual;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -68,6 +69,26 @@ namespace Torrovio.Tests
             {
                 Directory.Delete(directory, true);
             }
+        }
+
+        [Fact]
+        public void BrokerObjectIdsFollowTheObjectNotItsEquality()
+        {
+            var objects = new ObjectCollectionManager(7);
+            var first = new Version(1, 0);
+            var equalButOther = new Version(1, 0);
+
+            ulong id = objects.GetObjectId(first);
+            Assert.NotEqual(0UL, id);
+            Assert.Equal(id, objects.GetObjectId(first));
+            Assert.NotEqual(id, objects.GetObjectId(equalButOther));
+            Assert.Same(first, objects.GetObject(id));
+            Assert.Equal(0UL, objects.GetIdFromExistingObject(new Version(2, 0)));
+
+            objects.RemoveObject(first);
+            Assert.False(objects.ContainsObject(first));
+            Assert.Null(objects.GetObject(id));
+            Assert.Equal(1, objects.Count);
         }
     }
 }
