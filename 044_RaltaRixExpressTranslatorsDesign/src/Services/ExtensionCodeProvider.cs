@@ -4,7 +4,6 @@ using RaltaRix.Adapters;
 using Torrovio.RaltaRix;
 using RaltaRix.ComponentModel;
 using RaltaRix.DynamicMembers.Extensions;
-using RaltaRix.MasterModel;
 using RaltaRix.Reflection;
 using RaltaRix.Runtime;
 using RaltaRix.Utils;
