@@ -11,10 +11,10 @@ using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Interop;
 using Torrovio.Remoting;
-using Torrovio.Windows.Broker.Interop;
 using Timer = System.Windows.Forms.Timer;
 
 namespace RaltaRix.Translators.DotNet.WindowsForms {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class BaseControlTranslator : BaseDotNetTranslator {
         delegate void ShowContextMenuDelg(System.Windows.Forms.Control control, int x, int y);
         private static readonly IntPtr DPI_AWARENESS_CONTEXT_SYSTEM_AWARE = new IntPtr(-2);
@@ -28,15 +28,15 @@ namespace RaltaRix.Translators.DotNet.WindowsForms {
 
         protected Dictionary<uint,string> mMessageEvents = new Dictionary<uint, string>
         {
-            { WindowMessages.WM_COPY, "Copy" },
-            { WindowMessages.WM_CUT, "Cut" },
-            { WindowMessages.WM_PASTE, "Paste" },
-            { WindowMessages.WM_LBUTTONUP, "Clicking" },
-            { WindowMessages.WM_LBUTTONDBLCLK, "DoubleClicking" },
-            { WindowMessages.WM_RBUTTONUP, "RightClicking" },
-            { WindowMessages.WM_RBUTTONDBLCLK, "RightDoubleClicking" },
-            { WindowMessages.WM_MBUTTONUP, "MiddleClicking" },
-            { WindowMessages.WM_MBUTTONDBLCLK, "MiddleDoubleClicking" },
+            { (uint)WindowMessages.WM_COPY, "Copy" },
+            { (uint)WindowMessages.WM_CUT, "Cut" },
+            { (uint)WindowMessages.WM_PASTE, "Paste" },
+            { (uint)WindowMessages.WM_LBUTTONUP, "Clicking" },
+            { (uint)WindowMessages.WM_LBUTTONDBLCLK, "DoubleClicking" },
+            { (uint)WindowMessages.WM_RBUTTONUP, "RightClicking" },
+            { (uint)WindowMessages.WM_RBUTTONDBLCLK, "RightDoubleClicking" },
+            { (uint)WindowMessages.WM_MBUTTONUP, "MiddleClicking" },
+            { (uint)WindowMessages.WM_MBUTTONDBLCLK, "MiddleDoubleClicking" },
         };
         private int MK_LBUTTON = 0x0001;
         private int MK_RBUTTON = 0x0002;
@@ -149,7 +149,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms {
             {
                 switch (mode)
                 {
-                    case LocationMode.LeftOf:
+                    case LocationMode.Left:
                         if (Math.Abs(GetLeft(ref o) - GetRight(ref peers[i])) < tolerance 
                             && GetTop(ref o) < GetBottom(ref peers[i]) 
                             && GetBottom(ref o) > GetTop(ref peers[i]))
@@ -173,7 +173,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms {
                             matches.Add(peers[i]);
                         }
                         break;
-                    case LocationMode.RightOf:
+                    case LocationMode.Right:
                         if (Math.Abs(GetLeft(ref peers[i]) - GetRight(ref o)) < tolerance 
                             && GetTop(ref o) < GetBottom(ref peers[i]) 
                             && GetBottom(ref o) > GetTop(ref peers[i]))
@@ -625,7 +625,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms {
         private void WindowEventMessageProcEx( ref MessageNotification notification, ref bool cancel, ref IntPtr result ) {
             // default action returns zero
             System.Windows.Forms.Control control = Control.FromHandle( notification.WindowHandle );
-            switch ( notification.Message ) {
+            switch ( (WindowMessages)notification.Message ) {
                 case WindowMessages.WM_COPY:
                 case WindowMessages.WM_CUT:
                 case WindowMessages.WM_PASTE:

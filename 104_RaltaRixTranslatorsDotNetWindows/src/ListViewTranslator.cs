@@ -163,6 +163,22 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             InvokeOnClick(target);
         }
 
+        public virtual void ClickSubItem(ref ObjectUri o, int index, int columnIndex)
+        {
+            ListView target = Broker.GetObjectFromId(o.Id) as ListView;
+            if (target == null)
+                throw new ArgumentNullException("o");
+
+            ListViewItem listViewItem = GetListViewItem(target, index);
+            if (columnIndex < 0 || columnIndex >= listViewItem.SubItems.Count)
+                throw new ArgumentOutOfRangeException("columnIndex");
+
+			listViewItem.EnsureVisible();
+			listViewItem.Selected = true;
+            System.Drawing.Rectangle bounds = listViewItem.SubItems[columnIndex].Bounds;
+            OnPerformMouseClick(target, MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
+        }
+
         public virtual void DoubleClickItem(ref ObjectUri o, int index)
         {
 			ListView target = Broker.GetObjectFromId(o.Id) as ListView;

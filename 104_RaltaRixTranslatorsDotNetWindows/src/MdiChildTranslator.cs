@@ -134,6 +134,46 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 target.Size = new Size(width, height);
         }
 
+        public void MoveAndResize(ref ObjectUri o, Int32 x, Int32 y, Int32 width, Int32 height)
+        {
+            Form target = Broker.GetObjectFromId(o.Id) as Form;
+            if (target == null)
+                throw new ArgumentNullException("o");
+
+            target.SetDesktopBounds(x, y, width, height);
+        }
+
+        // the MdiClient holds the children in z-order, the topmost first
+        public ObjectUri GetFormAbove(ref ObjectUri o)
+        {
+            return GetMdiSibling(ref o, -1);
+        }
+
+        public ObjectUri GetFormBelow(ref ObjectUri o)
+        {
+            return GetMdiSibling(ref o, 1);
+        }
+
+        private ObjectUri GetMdiSibling(ref ObjectUri o, int step)
+        {
+            ObjectUri result = default(ObjectUri);
+            Form target = Broker.GetObjectFromId(o.Id) as Form;
+            if (target == null)
+                throw new ArgumentNullException("o");
+
+            if (target.MdiParent == null || target.Parent == null)
+                throw new ApplicationException("not an MdiChild window");
+
+            Control.ControlCollection children = target.Parent.Controls;
+            for (int i = children.GetChildIndex(target) + step; i >= 0 && i < children.Count; i += step)
+            {
+                Form sibling = children[i] as Form;
+                if (sibling != null && sibling.Visible)
+                    return new ObjectUri(Broker.GetObjectId(sibling));
+            }
+            return result;
+        }
+
         public ObjectUri GetActiveForm(ref ObjectUri o)
         {
             ObjectUri result = default(ObjectUri);

@@ -1,6 +1,5 @@
 using System;
 using RaltaRix.Translators.DotNet.Virtual;
-using Torrovio.Command.Common;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;
 

@@ -1,5 +1,4 @@
 using RaltaRix.Translators.DotNet.Virtual;
-using Torrovio.Command.Common;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;
 
@@ -63,7 +62,7 @@ public class PanelTranslator:
     {
 	    var veraPanel = (Broker.GetObjectFromId(o.Id) as System.Windows.Forms.Panel);
 	
-	    if (nOrientation == ScrollOrientation.VerticalScrollBar)
+	    if (nOrientation == ScrollOrientation.Vertical)
 	    {
             // set the position of the vertical scroll
             veraPanel.VerticalScroll.Value = nPostion;
@@ -77,7 +76,7 @@ public class PanelTranslator:
     {
 	    var veraPanel = (Broker.GetObjectFromId(o.Id) as System.Windows.Forms.Panel);
 
-	    if (nOrientation == ScrollOrientation.VerticalScrollBar)
+	    if (nOrientation == ScrollOrientation.Vertical)
 	    {
             return veraPanel.VerticalScroll.Value;
 	    }
@@ -156,7 +155,7 @@ public class PanelTranslator:
     {
 	    var veraPanel = (Broker.GetObjectFromId(o.Id) as System.Windows.Forms.Panel);
 
-	    if (nOrientation == ScrollOrientation.VerticalScrollBar)
+	    if (nOrientation == ScrollOrientation.Vertical)
 	    {
             return veraPanel.VerticalScroll.Maximum;
 	    }
@@ -171,7 +170,7 @@ public class PanelTranslator:
     {
 	    var veraPanel = (Broker.GetObjectFromId(o.Id) as System.Windows.Forms.Panel);
 
-	    if (nOrientation == ScrollOrientation.VerticalScrollBar)
+	    if (nOrientation == ScrollOrientation.Vertical)
 	    {
             return veraPanel.VerticalScroll.Minimum;
 	    }

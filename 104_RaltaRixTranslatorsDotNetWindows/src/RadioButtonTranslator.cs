@@ -1,6 +1,5 @@
 using System;
 using RaltaRix.Translators.DotNet.Virtual;
-using Torrovio.Command.Common;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;
 
@@ -86,8 +85,8 @@ public class RadioButtonTranslator:
   	if (radioButton == null)
 		throw new ArgumentNullException("o");
       if (radioButton.Checked)
-          return CheckState.CHECKED;
-      return CheckState.UNCHECKED;
+          return CheckState.Checked;
+      return CheckState.Unchecked;
   }
 
   public virtual void SetCheckState(ref ObjectUri o, CheckState value)
@@ -95,9 +94,9 @@ public class RadioButtonTranslator:
   	System.Windows.Forms.RadioButton radioButton = (Broker.GetObjectFromId(o.Id) as System.Windows.Forms.RadioButton);
   	if (radioButton == null)
 		throw new ArgumentNullException("o");
-      if (value == CheckState.CHECKED)
+      if (value == CheckState.Checked)
           radioButton.Checked = true;
-      if (value == CheckState.UNCHECKED)
+      if (value == CheckState.Unchecked)
           radioButton.Checked = false;
   }
 

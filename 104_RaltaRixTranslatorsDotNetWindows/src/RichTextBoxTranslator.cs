@@ -1,7 +1,6 @@
 using RaltaRix.Interop.External.Windows;
 using System;
 using RaltaRix.Translators.DotNet.Virtual;
-using Torrovio.Command.Common;
 using RaltaRix.Virtual.Interfaces;
 using Torrovio.Remoting;
 

@@ -66,5 +66,13 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
         #endregion
 
+        #region Class [Public] -- Implementation of IVirtualMenuBar
+        public virtual void PerformClick(ref ObjectUri o, string path)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        #endregion
+
     }
 }

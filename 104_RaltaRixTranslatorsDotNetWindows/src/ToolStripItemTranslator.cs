@@ -9,6 +9,7 @@ using System.Windows.Forms;
 
 namespace RaltaRix.Translators.DotNet.WindowsForms
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     /// <summary>
     /// Base wrapper for System.Windows.Forms.ToolStripItem.
     /// </summary>
@@ -91,7 +92,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             // Check for special handling
             if (Broker.GetDotNetAsyncMethod("ToolStripItemTranslator") == "SetText")
             {
-                ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"ToolStripItem.SetText: Running async, ID={o.Id}");
                 SetTextAsync(item, value);
                 return;
@@ -353,7 +354,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
             if (Broker.GetDotNetAsyncMethod("ToolStripItemTranslator") == "PerformClick")
             {
-                ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"ToolStripItem.PerformClick: Running async, ID={o.Id}");
                 PerformClickAsync(item);
                 return;
@@ -380,7 +381,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Information, "OnDoubleClick method not found");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "OnDoubleClick method not found");
             }
         }
 
@@ -597,7 +598,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             var ownerStrip = control.Owner ?? control.GetCurrentParent();
             if (ownerStrip == null)
             {
-                ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Warning,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,
                     $"ToolStripItem.SetTextAsync: {control} has no Owner or CurrentParent. Cannot SetText async");
                 return;
             }
@@ -618,7 +619,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
         /// </summary>
         private void SetTextAsyncImpl(ToolStripItem control, string value)
         {
-            ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Debug, 
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, 
                     "ToolStripItem.SetTextAsyncImpl: Setting text");
             control.Text = value;
         }
@@ -630,7 +631,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             var toolStrip = GetToolStripControl(control);
             if (toolStrip == null)
             {
-                ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Information, 
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, 
                     $"ToolStripItem.PerformClickAsync: PerformClick cannot continue. Failed to find a usable owner control for {control}");
                 return;
             }
@@ -651,14 +652,14 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             var owner = control.Owner;
             while (owner is not null && !owner.IsHandleCreated)
             {
-                ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Verbose, 
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, 
                     $"ToolStripItem.PerformClickAsync: Handle is not created for ToolStripItem owner: {owner}");
                 if (owner is ToolStripDropDown dropDown)
                 {
                     owner = dropDown.OwnerItem?.Owner;
                     if (owner is not null)
                     {
-                        ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Verbose, 
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, 
                             $"ToolStripItem.PerformClickAsync: Moving up a level to the next owner control: {owner}");
                     }
 
@@ -679,13 +680,13 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
         {
             try
             {
-                ScoutInterop.Trace(TraceSource.Warnings, TraceLevel.Debug, 
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, 
                     $"ToolStripItem.PerformClickAsyncImpl: Performing the click");
                 control.PerformClick();
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Warnings, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
     }

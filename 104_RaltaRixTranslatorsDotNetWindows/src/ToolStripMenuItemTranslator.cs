@@ -95,7 +95,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
                 if (!isVisible)
                 {
-                    ScoutInterop.Trace(Torrovio.Interop.TraceSource.Warnings, Torrovio.Interop.TraceLevel.Warning,
+                    ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Warning,
                         "ToolStripMenuItemTranslator.PerformClick: Failed to find the MenuItem to be clicked. {0}",
                         mi);
                     return;
@@ -106,7 +106,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                     ownerStrip.Bounds.X + boundsRect.Width / 2,
                     ownerStrip.Bounds.Y + MenuY + boundsRect.Height / 2);
 
-                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Warnings, Torrovio.Interop.TraceLevel.Verbose,
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Verbose,
                     "ToolStripMenuItemTranslator.PerformClick: Move cursor to {0}", p);
 
                 // Click:

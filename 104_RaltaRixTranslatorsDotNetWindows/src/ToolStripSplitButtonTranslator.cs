@@ -55,5 +55,10 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
             return string.Empty;
         }
+
+        public virtual void PerformClick(ref ObjectUri o, string path)
+        {
+            throw new System.NotImplementedException();
+        }
     }
 }

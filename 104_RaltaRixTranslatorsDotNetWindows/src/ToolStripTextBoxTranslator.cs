@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.Virtual;
-using WinFormsTranslator;
+using static RaltaRix.Translators.DotNet.WindowsForms.WinFormsTranslator;
 using Torrovio.Interop;
 using Torrovio.Remoting;
 

@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Translators.DotNet.Virtual;
-using WinFormsTranslator;
+using static RaltaRix.Translators.DotNet.WindowsForms.WinFormsTranslator;
 using Torrovio.Interop;
 using Torrovio.Remoting;
 
 namespace RaltaRix.Translators.DotNet.WindowsForms
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class ToolStripTranslator : BaseControlTranslator, IVirtualToolBar
     {
         protected Dictionary<StripItemTranslator, CVirtualControlTranslator> mItemTranslators;
@@ -55,7 +56,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 {
                     if (o is ToolStripProgressBar || o is ToolStripSeparator)
                     {
-                        ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1} Item is not supported: {2}", "ToolStripTranslator", "Supports", o);
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1} Item is not supported: {2}", "ToolStripTranslator", "Supports", o);
                     }
                     else
                     {
@@ -150,7 +151,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                     return;
                 }
             }
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.INFO, "{0}.{1}: Failed to find a ToolStripItem with text {2}", "ToolStripTranslator", "PerformClick", buttonText);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "{0}.{1}: Failed to find a ToolStripItem with text {2}", "ToolStripTranslator", "PerformClick", buttonText);
         }
 
         /// <summary>
@@ -214,7 +215,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
         {
             ToolStrip toolStrip = (ToolStrip)sender;
 
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}: DockChanged. UpdateItems for {1}", "ToolStripTranslator", toolStrip.GetType() );
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}: DockChanged. UpdateItems for {1}", "ToolStripTranslator", toolStrip.GetType() );
 
             UpdateItems( toolStrip );
         }
@@ -223,7 +224,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
         {
             ToolStrip toolStrip = (ToolStrip)sender;
 
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}: ItemAdded to {1}, CreateChild [{2}]", "ToolStripTranslator", toolStrip.GetType(), e.Item);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}: ItemAdded to {1}, CreateChild [{2}]", "ToolStripTranslator", toolStrip.GetType(), e.Item);
 
             CreateChild( toolStrip, e.Item );
         }
@@ -232,7 +233,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
         {
             ToolStrip toolStrip = (ToolStrip)sender;
 
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}: ItemRemoved from {1}, RemoveChild [{2}]", "ToolStripTranslator", toolStrip.GetType(), e.Item);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}: ItemRemoved from {1}, RemoveChild [{2}]", "ToolStripTranslator", toolStrip.GetType(), e.Item);
 
             RemoveChild( toolStrip, e.Item );
         }
@@ -241,7 +242,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
         {
             lock( createChildLock ) 
             {
-                ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: {2} [{3}] on {4} [{5}]", "ToolStripTranslator", "CreateChild", item.GetType(), item, strip.GetType(), strip);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: {2} [{3}] on {4} [{5}]", "ToolStripTranslator", "CreateChild", item.GetType(), item, strip.GetType(), strip);
 
                 ulong parentId, parentTransId;
                 GetParentMenuItemIds(strip, out parentId, out parentTransId );
@@ -249,7 +250,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 IntPtr hwnd = Broker.GetTopLevelHwndForObject(parentId);
                 if( hwnd == IntPtr.Zero )
                 {
-                    ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.WARN, "{0}.{1}: Unable to create [{2}] parentHwnd is 0", "ToolStripTranslator", "CreateChild", item);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "{0}.{1}: Unable to create [{2}] parentHwnd is 0", "ToolStripTranslator", "CreateChild", item);
                     return;
                 }
 
@@ -257,7 +258,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 
                 if( !Broker.ContainsObject(item) )
                 {
-                    ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: [{2}] has not been seen before, create it now", "ToolStripTranslator", "CreateChild", item);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: [{2}] has not been seen before, create it now", "ToolStripTranslator", "CreateChild", item);
 
                     if (item is ToolStripDropDownItem)
                     {
@@ -279,13 +280,13 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.WARN, "{0}.{1}: [{2}] gets NULL translator", "ToolStripTranslator", "CreateChild", item);
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "{0}.{1}: [{2}] gets NULL translator", "ToolStripTranslator", "CreateChild", item);
                         }
                     }
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: [{2}] has been seen before but maybe it has children", "ToolStripTranslator", "CreateChild", item);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: [{2}] has been seen before but maybe it has children", "ToolStripTranslator", "CreateChild", item);
 
                     if (item is ToolStripDropDownItem)
                     {
@@ -308,7 +309,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 {
                     parentId = Broker.GetObjectId( item );
                     parent = item;
-                    ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.INFO, "{0}.{1}: Using ToolStripDropDown OwnerItem {2} [{3}] to get parent ID", "ToolStripTranslator", "GetParentMenuItemIds", item.GetType(), item );
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "{0}.{1}: Using ToolStripDropDown OwnerItem {2} [{3}] to get parent ID", "ToolStripTranslator", "GetParentMenuItemIds", item.GetType(), item );
                 }
             }
 
@@ -337,7 +338,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
         private void RemoveChild( ToolStrip strip, ToolStripItem item )
         {
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: {2} [{3}] on {4} [{5}]", "ToolStripTranslator", "RemoveChild", item.GetType(), item, strip.GetType(), strip);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: {2} [{3}] on {4} [{5}]", "ToolStripTranslator", "RemoveChild", item.GetType(), item, strip.GetType(), strip);
 
             if (Broker.ContainsObject(item))
             {
@@ -353,13 +354,13 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
         private void CreateMenu( ToolStripDropDownItem item, IpcUri parentUri, IntPtr parentHwnd )
         {
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: {2} [{3}] with parent uri={4} HWND:{5:X8}", "ToolStripTranslator", "CreateMenu", item.GetType(), item, parentUri, parentHwnd.ToInt32());
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: {2} [{3}] with parent uri={4} HWND:{5:X8}", "ToolStripTranslator", "CreateMenu", item.GetType(), item, parentUri, parentHwnd.ToInt32());
 
             IpcUri uri;
 
             if (!Broker.ContainsObject(item))
             {
-                ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: [{2}] has not been seen before, create it now", "ToolStripTranslator", "CreateMenu", item);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: [{2}] has not been seen before, create it now", "ToolStripTranslator", "CreateMenu", item);
 
                 CVirtualControlTranslator trans = GetItemTranslator(item);
                 if (trans != null)
@@ -375,13 +376,13 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.WARN, "{0}.{1}: {2} gets NULL translator", "ToolStripTranslator", "CreateMenu", item);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "{0}.{1}: {2} gets NULL translator", "ToolStripTranslator", "CreateMenu", item);
                     return;
                 }
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: [{2}] has been seen before but maybe it has children", "ToolStripTranslator", "CreateMenu", item);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: [{2}] has been seen before but maybe it has children", "ToolStripTranslator", "CreateMenu", item);
 
                 CVirtualControlTranslator trans = GetItemTranslator(item);
                 if (trans != null)
@@ -392,12 +393,12 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.WARN, "{0}.{1}: {2} gets NULL translator", "ToolStripTranslator", "CreateMenu", item);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "{0}.{1}: {2} gets NULL translator", "ToolStripTranslator", "CreateMenu", item);
                     return;
                 }
             }
 
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: {2} has {3} DropDownItems to be created", "ToolStripTranslator", "CreateMenu", item, item.DropDownItems.Count);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: {2} has {3} DropDownItems to be created", "ToolStripTranslator", "CreateMenu", item, item.DropDownItems.Count);
             foreach (ToolStripItem subItem in item.DropDownItems )
             {
                 if (subItem is ToolStripMenuItem)
@@ -405,7 +406,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                     CreateMenu((ToolStripMenuItem)subItem, uri, parentHwnd);
                 }
             }
-            ScoutInterop.Trace(TraceSource.RALTARIX, TraceLevel.VERBOSE, "{0}.{1}: Finished creating DropDownItems for {2}", "ToolStripTranslator", "CreateMenu", item);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "{0}.{1}: Finished creating DropDownItems for {2}", "ToolStripTranslator", "CreateMenu", item);
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.WindowsForms
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class TreeViewTranslator : BaseControlTranslator,IVirtualTreeView
     {
         public TreeViewTranslator(CVirtualBroker virtualBroker, IInvokeManagementService invokeManagementService) : base(virtualBroker, invokeManagementService) { }
@@ -236,7 +237,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 for (int i = 0; i < tree.Nodes.Count; ++i)
                 {
                     ulong id = Broker.GetObjectId(tree.Nodes[i]);
-                    ScoutInterop.Trace(TraceSource.RaltaRixTranslator, TraceLevel.Info, "TreeViewTranslator.GetChildren: Save root {0} with id {1}", tree.Nodes[i], id);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewTranslator.GetChildren: Save root {0} with id {1}", tree.Nodes[i], id);
                     TreeNodeId curNodeId = new TreeNodeId(id);
                     nodeIds[i] = curNodeId;
                 }
@@ -251,7 +252,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 for (int i = 0; i < node.Nodes.Count; ++i)
                 {
                     ulong id = Broker.GetObjectId(node.Nodes[i]);
-                    ScoutInterop.Trace(TraceSource.RaltaRixTranslator, TraceLevel.Info, "TreeViewTranslator.GetChildren: Save item {0} with id {1}", node.Nodes[i], id);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewTranslator.GetChildren: Save item {0} with id {1}", node.Nodes[i], id);
                     TreeNodeId curNodeId = new TreeNodeId(id);
                     nodeIds[i] = curNodeId;
                 }
@@ -309,7 +310,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.RaltaRixTranslator, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -364,8 +365,8 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 }
                 catch (Exception ex)
                 {
-                    ScoutInterop.Trace(TraceSource.RaltaRixTranslator, TraceLevel.Error, "TreeViewTranslator.UnSubscribeToEvents: Exception cleaning children of {0}", tree);
-                    ScoutInterop.TraceException(TraceSource.RaltaRixTranslator, ex);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "TreeViewTranslator.UnSubscribeToEvents: Exception cleaning children of {0}", tree);
+                    ScoutInterop.TraceException(TraceSource.Framework, ex);
                 }
             }
         }

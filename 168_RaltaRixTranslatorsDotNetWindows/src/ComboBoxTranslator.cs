@@ -183,7 +183,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
       if( index == -1 ) {
         ArgumentException ex = new ArgumentException(string.Format("DotNet.WindowsForms.ComboBoxTranslator.SetSelectedItemEx: Could not find item with the text {0}.", value));
-        ScoutInterop.TraceException(TraceSource.scoutsvr, ex);
+        ScoutInterop.TraceException(TraceSource.Framework, ex);
         throw ex;
       }
       control.SelectedIndex = index;

@@ -13,6 +13,7 @@ using RaltaRix.Adapters.DotNet.Interfaces;
 
 namespace RaltaRix.Translators.DotNet.WindowsForms
 {
+	using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class DataGridTranslator : BaseControlTranslator, IVirtualGrid
 	{
 		#region Constructors
@@ -362,7 +363,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 				DataTable table = GetTable(c as DataGrid);
 				if (row >= 0 && row < table.Rows.Count && column >= 0 && column < table.Columns.Count)
 				{
-					grid.CurrentCell = new DataGridCell(row, column);
+					grid.CurrentCell = new System.Windows.Forms.DataGridCell(row, column);
 				}
 			}
 			else
@@ -405,7 +406,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 				DataTable table = GetTable(c as DataGrid);
 				if (row >= 0 && row < table.Rows.Count && column >= 0 && column < table.Columns.Count)
 				{
-					grid.CurrentCell = new DataGridCell(row, column);
+					grid.CurrentCell = new System.Windows.Forms.DataGridCell(row, column);
 					OnPerformDoubleClick(c);
 				}
 			}
@@ -437,7 +438,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
 				DataTable table = GetTable(c as DataGrid);
 				if (row >= 0 && row < table.Rows.Count && column >= 0 && column < table.Columns.Count)
-					grid.CurrentCell = new DataGridCell(row, column);
+					grid.CurrentCell = new System.Windows.Forms.DataGridCell(row, column);
 			}
 			else
 			{

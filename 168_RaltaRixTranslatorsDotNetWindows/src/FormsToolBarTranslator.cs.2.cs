@@ -10,6 +10,7 @@ using Torrovio.Remoting;
 
 namespace RaltaRix.Translators.DotNet.WindowsForms
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     public class ToolBarTranslator : BaseControlTranslator, IVirtualToolBar
 
     {
@@ -79,7 +80,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 }
             }
 
-            ScoutInterop.Trace(TraceSource.ScoutSource, TraceLevel.Warning, "ToolBarTranslator.PerformClick: Failed to find a ToolBarButton with text " + buttonText);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "ToolBarTranslator.PerformClick: Failed to find a ToolBarButton with text " + buttonText);
         }
 
         public virtual void ShowDropDownMenu(ref ObjectUri o, string buttonText)
@@ -154,7 +155,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.ScoutSource, TraceLevel.Info, string.Format("{0}.{1}: [{2}] gets NULL translator", (object)"ToolBarTranslator", "CreateChild", toolBarButton));
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, string.Format("{0}.{1}: [{2}] gets NULL translator", (object)"ToolBarTranslator", "CreateChild", toolBarButton));
                 }
             }
         }
@@ -211,7 +212,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.ScoutSource, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
 
         }
