@@ -63,7 +63,8 @@ namespace RaltaRix.Translators.DotNet.Virtual
             if (registerHandler == IntPtr.Zero || hwnd == IntPtr.Zero || handler == null)
                 return false;
 
-            var register = (RegisterHandlerMethod)Marshal.GetDelegateForFunctionPointer(registerHandler, typeof(RegisterHandlerMethod));
+            // a pointer to a managed method comes back as that method's own delegate, hence the late-bound call
+            Delegate register = Marshal.GetDelegateForFunctionPointer(registerHandler, typeof(RegisterHandlerMethod));
             bool ok = Register(register, hwnd, message, handler, timing);
             if (handler2 != null)
                 ok &= Register(register, hwnd, message, handler2, timing2);
@@ -72,14 +73,14 @@ namespace RaltaRix.Translators.DotNet.Virtual
             return ok;
         }
 
-        private static bool Register(RegisterHandlerMethod register, IntPtr hwnd, uint message, OSWindowProcEx handler, NotifyTimingFlags timing)
+        private static bool Register(Delegate register, IntPtr hwnd, uint message, OSWindowProcEx handler, NotifyTimingFlags timing)
         {
             lock (sHandlers)
             {
                 if (!sHandlers.Contains(handler))
                     sHandlers.Add(handler);
             }
-            return register(hwnd, message, Marshal.GetFunctionPointerForDelegate(handler), (uint)timing);
+            return (bool)register.DynamicInvoke(hwnd, message, Marshal.GetFunctionPointerForDelegate(handler), (uint)timing);
         }
     }
 }
