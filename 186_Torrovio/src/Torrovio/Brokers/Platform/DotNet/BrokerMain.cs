@@ -7,11 +7,8 @@ using System.Runtime.InteropServices;
 
 using Newtonsoft.Json;
 
-using RaltaRix.CommonConstants;
-using RaltaRix.DotNet;
 using RaltaRix.Translators;
 using RaltaRix.Translators.DotNet.Virtual;
-using RaltaRix.Translators.DotNet.Windows;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Virtual.Interfaces;
 
@@ -23,6 +20,7 @@ using Torrovio.Xray.DataLoaders;
 using Torrovio.Xray.DotNet;
 
 using TraceSource = Torrovio.Interop.TraceSource;
+using TraceLevel = Torrovio.Interop.TraceLevel;
 
 namespace Torrovio.Brokers.Platform.DotNet
 {
@@ -164,12 +162,12 @@ namespace Torrovio.Brokers.Platform.DotNet
             string controlClassName = Utilities.GetClassName(hwnd);
             if (string.IsNullOrEmpty(controlClassName))
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning, methodId + " Unable to get class name for " + Utilities.HwndToString(hwnd));
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning, methodId + " Unable to get class name for " + Utilities.HwndToString(hwnd));
                 return false;
             }
 
             string controlDescription = Utilities.HwndToString(hwnd) + " [" + controlClassName + "]";
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, methodId + " " + controlDescription);
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, methodId + " " + controlDescription);
 
             var frameworkBroker = mFrameworkBrokers.GetFrameworkBrokerForWindow(hwnd, controlClassName);
 
@@ -178,7 +176,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 return frameworkBroker.WindowCreatedNotification(hwnd, beforeAdapter);
             }
 
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Error, methodId + ": Unable to find framework broker for " + controlDescription);
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Error, methodId + ": Unable to find framework broker for " + controlDescription);
 
             return false;
         }
@@ -187,7 +185,7 @@ namespace Torrovio.Brokers.Platform.DotNet
         public bool WindowDestroyedNotification(IntPtr hwnd)
         {
             string eventId = $"{ClassName}.{nameof(WindowDestroyedNotification)}";
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Info, $"{eventId}: hwnd={hwnd:X}");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Info, $"{eventId}: hwnd={hwnd:X}");
 
             // There is only one framework broker (dynamic), so just get that one.
             DotNetUiFramework uiFramework = DotNetUiFramework.DynamicLinkLibrary;
@@ -198,7 +196,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 return frameworkBroker.WindowDestroyedNotification(hwnd);
             }
 
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Error, $"Unable to find {nameof(IFrameworkBroker)} for {uiFramework}");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Error, $"Unable to find {nameof(IFrameworkBroker)} for {uiFramework}");
 
             return false;
         }
@@ -216,7 +214,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 return;
             }
 
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Error, $"Unable to find {nameof(IFrameworkBroker)} for {uiFramework}");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Error, $"Unable to find {nameof(IFrameworkBroker)} for {uiFramework}");
         }
 
         #region IBroker<CVirtualBroker>
@@ -307,8 +305,8 @@ namespace Torrovio.Brokers.Platform.DotNet
             }
             catch (Exception e)
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Error, callingMethod + ": Exception while attempting to raise " + eventName);
-                ScoutInterop.TraceException(TraceSource.TSNone, e);
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Error, callingMethod + ": Exception while attempting to raise " + eventName);
+                ScoutInterop.TraceException(TraceSource.Broker, e);
             }
         }
 
@@ -343,8 +341,8 @@ namespace Torrovio.Brokers.Platform.DotNet
             }
             catch (Exception e)
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning, $"{callingMethod}: Exception while getting property value for {o.GetType()}.{propertyName}");
-                ScoutInterop.TraceException(TraceSource.TSNone, e);
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning, $"{callingMethod}: Exception while getting property value for {o.GetType()}.{propertyName}");
+                ScoutInterop.TraceException(TraceSource.Broker, e);
                 return false;
             }
 
@@ -429,7 +427,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                 if (!untracked)
                 {
-                    ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning, $"{callingMethod}: Object with id 0x{objectId} was not untracked by any framework brokers");
+                    ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning, $"{callingMethod}: Object with id 0x{objectId} was not untracked by any framework brokers");
                 }
 
                 CVirtualControlTranslator translator = GetTranslator(o);
@@ -461,7 +459,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning, $"{callingMethod}: Control with type {o.GetType()} and uri={uri} did not report a top level window.  Cannot send ControlDestroyed message");
+                            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning, $"{callingMethod}: Control with type {o.GetType()} and uri={uri} did not report a top level window.  Cannot send ControlDestroyed message");
                             RemoveControlFromTranslatorMap(uri);
                         }
                     }
@@ -474,11 +472,11 @@ namespace Torrovio.Brokers.Platform.DotNet
                     if (mControlHwndMap.Contains(objectId))
                     {
                         mControlHwndMap.Remove(objectId);
-                        ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: Removed Form mapping for Control with type {o.GetType()} and uri={uri}.");
+                        ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: Removed Form mapping for Control with type {o.GetType()} and uri={uri}.");
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning, $"{callingMethod}: Control with type {o.GetType()} and uri={uri} did not have a Form mapping.");
+                        ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning, $"{callingMethod}: Control with type {o.GetType()} and uri={uri} did not have a Form mapping.");
                     }
                 }
 
@@ -490,7 +488,7 @@ namespace Torrovio.Brokers.Platform.DotNet
         public override void ReferenceObject(ulong controlId, ulong handle)
         {
             string callingMethod = $"{ClassName}.{nameof(ReferenceObject)} {BrokerDescription}";
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
 
             lock (mControlToObjectRefMap)
             {
@@ -502,7 +500,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                 controlObjectIds.Add(handle);
 
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: Add ObjectRef for ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))} {nameof(controlObjectIds)}.Count={controlObjectIds.Count}");
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: Add ObjectRef for ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))} {nameof(controlObjectIds)}.Count={controlObjectIds.Count}");
 
                 // If you need to modify both dictionaries, lock that dictionary as well.
                 lock (mObjectRefMap)
@@ -515,7 +513,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                     // Keeping track of control id helps when we have multiple controls using the same object
                     ulong referenceCount = objectRef.AddReference(controlId);
-                    ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: ReferenceCount incremented.  refCount={referenceCount} ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
+                    ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: ReferenceCount incremented.  refCount={referenceCount} ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
                 }
             }
         }
@@ -524,7 +522,7 @@ namespace Torrovio.Brokers.Platform.DotNet
         public override void DereferenceObject(ulong controlId, ulong handle)
         {
             string callingMethod = $"{ClassName}.{nameof(DereferenceObject)} {BrokerDescription}";
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
 
             lock (mControlToObjectRefMap)
             {
@@ -543,7 +541,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                         noLongerReferenced = !objectRef.IsReferenced;
 
-                        ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: ReferenceCount decremented refCount={referenceCount} ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
+                        ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: ReferenceCount decremented refCount={referenceCount} ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
                     }
                 }
 
@@ -552,7 +550,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 {
                     controlObjectIds.Remove(handle);
 
-                    ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: Object no longer referenced by control.  "
+                    ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: Object no longer referenced by control.  "
                                                                             + $"ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))} {nameof(controlObjectIds)}.Count={controlObjectIds.Count}");
                 }
 
@@ -567,20 +565,20 @@ namespace Torrovio.Brokers.Platform.DotNet
                         // Do not allow brokers to destroy UI controls; they are owned by the application.
                         if (IsUiControl(obj))
                         {
-                            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Info, $"{callingMethod}: Not destroying UI control: {obj}");
+                            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Info, $"{callingMethod}: Not destroying UI control: {obj}");
                         }
                         else
                         {
                             RemoveObject(obj);
                         }
 
-                        ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: Object no longer referenced by any control. "
+                        ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: Object no longer referenced by any control. "
                                                                                 + $"Removed from {nameof(mObjectRefMap)}. {nameof(mObjectRefMap)}.Count={mObjectRefMap.Count} "
                                                                                 + $"ControlId=0x{controlId:X} Handle={Utilities.HwndToString(new IntPtr((int)handle))}");
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning, $"{callingMethod}: Object already cleaned up. Handle=" + Utilities.HwndToString(new IntPtr((int)handle)));
+                        ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning, $"{callingMethod}: Object already cleaned up. Handle=" + Utilities.HwndToString(new IntPtr((int)handle)));
                     }
                 }
             }
@@ -593,7 +591,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
             ulong controlId = GetIdFromObject(control);
 
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: ControlId=0x{controlId:X}");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: ControlId=0x{controlId:X}");
 
             if (controlId <= 0)
             {
@@ -612,7 +610,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                     mControlToObjectRefMap.Remove(controlId);
 
-                    ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: Removed from {nameof(mControlToObjectRefMap)}. {nameof(mControlToObjectRefMap)}.Count={mControlToObjectRefMap.Count} ControlId=0x{controlId:X}");
+                    ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: Removed from {nameof(mControlToObjectRefMap)}. {nameof(mControlToObjectRefMap)}.Count={mControlToObjectRefMap.Count} ControlId=0x{controlId:X}");
                 }
             }
         }
@@ -620,7 +618,7 @@ namespace Torrovio.Brokers.Platform.DotNet
         /// <inheritdoc />
         public override string GetDotNetAsyncMethod(string translatorName)
         {
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning, "GetDotNetAsyncMethod: AdvancedConfig not supported with Xray");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning, "GetDotNetAsyncMethod: AdvancedConfig not supported with Xray");
 
             return string.Empty;
         }
@@ -646,7 +644,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 return ExpressContainerConsts.REFLECTION_SUPPORTED;
             }
 
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: ObjectUri={uri} typeName={typeName}");
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: ObjectUri={uri} typeName={typeName}");
 
             List<string> ancestorTypeNames = new List<string>();
 
@@ -819,11 +817,11 @@ namespace Torrovio.Brokers.Platform.DotNet
 
             if (!mControlHwndMap.Contains(uri.ObjectId))
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Verbose, $"{callingMethod}: Mapping control uri={uri} to parent {Utilities.HwndToString(parentHwnd)}");
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Verbose, $"{callingMethod}: Mapping control uri={uri} to parent {Utilities.HwndToString(parentHwnd)}");
             }
             else
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Info, $"{callingMethod}: Control uri={uri} already mapped to parent {Utilities.HwndToString(parentHwnd)}. Updating the mapping");
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Info, $"{callingMethod}: Control uri={uri} already mapped to parent {Utilities.HwndToString(parentHwnd)}. Updating the mapping");
             }
 
             mControlHwndMap.AddOrUpdate(uri.ObjectId, parentHwnd);
@@ -930,12 +928,12 @@ namespace Torrovio.Brokers.Platform.DotNet
             base.Initialize(hResponseWindow, pfnRegisterHandler, iniPath, mObjectCollectionManager);
 
             // Try setting Dpi Awareness if AdvanceConfiguration is available
-            if (Translators.DotNet.Common.AdvancedConfigurationHelper.GetAdvancedConfigJson(mResponseWindow, out string json))
+            if (global::Translators.DotNet.Common.AdvancedConfigurationHelper.GetAdvancedConfigJson(mResponseWindow, out string json))
             {
                 SetupDpiAwareness(json);
             }
 
-            ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Info, $"{callingMethod}: AppDomain: FriendlyName: {AppDomain.CurrentDomain.FriendlyName}, "
+            ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Info, $"{callingMethod}: AppDomain: FriendlyName: {AppDomain.CurrentDomain.FriendlyName}, "
                                                                        + $"Id: {AppDomain.CurrentDomain.Id}, IsDefault: {AppDomain.CurrentDomain.IsDefaultAppDomain()}, "
                                                                        + $"Response Window: {base.HwndToString(new IntPtr(hResponseWindow))}");
         }
@@ -951,10 +949,10 @@ namespace Torrovio.Brokers.Platform.DotNet
         /// <param name="json">The AdvancedConfiguration json.</param>
         private void SetupDpiAwareness(string json)
         {
-            if (!Translators.DotNet.Common.AdvancedConfigurationHelper.ParseIntConfiguration(
+            if (!global::Translators.DotNet.Common.AdvancedConfigurationHelper.ParseIntConfiguration(
                     json, DPI_AWARENESS_KEY, out int dpiAwareness))
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Info,
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Info,
                 $"{nameof(BrokerMain)}.{nameof(SetupDpiAwareness)}: AdvancedConfiguration did not have a value for DpiAwareness, skipping call to set dpi awareness.");
                 return;
             }
@@ -965,15 +963,15 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                 if (result != 0)
                 {
-                    ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Warning,
+                    ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Warning,
                         $"{ClassName}.{nameof(SetupDpiAwareness)}: Setting the DpiAwareness may have failed; see result for more info, HRESULT={result}");
                 }
             }
             catch (Exception e)
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Error,
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Error,
                     $"{nameof(BrokerMain)}.{nameof(SetupDpiAwareness)}: Exception while trying to set the DpiAwareness for the process.");
-                ScoutInterop.TraceException(TraceSource.TSNone, e);
+                ScoutInterop.TraceException(TraceSource.Broker, e);
             }
         }
 
@@ -1023,7 +1021,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
             if (hSharedMemory == IntPtr.Zero)
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Error, $"{callingMethod}: AdapterRequestMessage did not return a SharedMemory handle for Adapter Property: {itemName}");
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Error, $"{callingMethod}: AdapterRequestMessage did not return a SharedMemory handle for Adapter Property: {itemName}");
                 return default;
             }
 
@@ -1046,7 +1044,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 
             if (error)
             {
-                ScoutInterop.Trace(TraceSource.TSNone, TraceLevel.Error, $"{callingMethod}: Error reading ExpressNativeTypes");
+                ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Error, $"{callingMethod}: Error reading ExpressNativeTypes");
                 return;
             }
 

@@ -44,7 +44,7 @@ namespace Torrovio.Brokers.Platform.DotNet
         {
             if (translatorNode == null)
             {
-                ScoutInterop.Trace(Torrovio.Interop.TraceSource.AllWindows, Torrovio.Interop.TraceLevel.Error,
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Windows, Torrovio.Interop.TraceLevel.Error,
                                    string.Format("DotNetTranslator.Initialize: Null translator XML node argument provided"));
                 return false;
             }
@@ -180,7 +180,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                     return true;
                 }
             }
-            ScoutInterop.Trace(Torrovio.Interop.TraceSource.AllWindows, Torrovio.Interop.TraceLevel.Error,
+            ScoutInterop.Trace(Torrovio.Interop.TraceSource.Windows, Torrovio.Interop.TraceLevel.Error,
                    string.Format("DotNetTranslator.GetRequiredAttribute: Required DotNetTranslator attribute {0} does not contain a value", name));
 
             return false;
@@ -198,7 +198,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 }
             }
 
-            ScoutInterop.Trace(Torrovio.Interop.TraceSource.AllWindows, Torrovio.Interop.TraceLevel.Debug,
+            ScoutInterop.Trace(Torrovio.Interop.TraceSource.Windows, Torrovio.Interop.TraceLevel.Verbose,
            string.Format("DotNetTranslator.GetOptionalAttribute: Optional DotNetTranslator attribute {0} does not contain a value", name));
 
             return string.Empty;
@@ -225,18 +225,18 @@ namespace Torrovio.Brokers.Platform.DotNet
             {
                 cfgFileNameLocation = Path.Combine(path, config);
 
-                ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Warning,
+                ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Warning,
                                    $"{MethodName}: File resolution did not find {config}.  Trying {cfgFileNameLocation}");
 
                 if (!File.Exists(cfgFileNameLocation))
                 {
-                    ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                    ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                                        $"{MethodName}: Config file not found");
                     return dotNetTranslators;
                 }
             }
 
-            ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Warning,
+            ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Warning,
                                $"{MethodName}: Found config file at " + cfgFileNameLocation);
             try
             {
@@ -262,10 +262,10 @@ namespace Torrovio.Brokers.Platform.DotNet
             }
             catch (Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                    $"{MethodName}: Unable to load or parse config file " + cfgFileNameLocation);
 
-                ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error, ex.ToString());
+                ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error, ex.ToString());
             }
             return dotNetTranslators;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 
 using Torrovio.Interop;
+using TraceLevel = Torrovio.Interop.TraceLevel;
 
 using RaltaRix.Translators;
 
@@ -82,7 +83,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 }
             }
 
-            ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Debug,
+            ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Verbose,
                    $"{MethodName}: Initialized");
 
         }
@@ -95,7 +96,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 return mFrameworkBrokers[uiFramework];
             }
 
-            ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+            ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                     $"{MethodName}: No {nameof(IFrameworkBroker)} loaded for {uiFramework}");
 
             return null;
@@ -155,7 +156,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (Assembly a in assemblies)
             {
-                ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Debug,
+                ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Verbose,
                    $"{MethodName}: Examining already-loaded {a}");
                 CheckAssembly(a);
             }
@@ -164,7 +165,7 @@ namespace Torrovio.Brokers.Platform.DotNet
         private void CurrentDomain_AssemblyLoad(object sender, AssemblyLoadEventArgs args)
         {
             string methodName = "FrameworkBrokers.CurrentDomain_AssemblyLoad";
-            ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Debug,
+            ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Verbose,
                                $"{methodName}: Assembly {args.LoadedAssembly} loaded");
             CheckAssembly(args.LoadedAssembly);
         }
@@ -186,7 +187,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             // names map to one framework.
             if (mFrameworkBrokers.ContainsKey(framework))
             {
-                ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Info,
+                ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Info,
                        $"{methodName}: Framework {framework} is already loaded.  Skipping load");
                 return;
             }
@@ -201,7 +202,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                     assemblyNameOnly = WPF_BROKER_NAME;
                     break;
                 default:
-                    ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                    ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                        $"{methodName}: Unknown DotNetUiFramework {framework}");
                     break;
             }
@@ -216,7 +217,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 foreach (string path in split)
                 {
                     assembly = Assembly.LoadFrom(path);
-                    ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Warning,
+                    ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Warning,
                             methodName + ": Loading " + path);
                 }
                 if (assembly != null)
@@ -237,7 +238,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                                 var frameworkBroker = getFrameworkBrokerMethodInfo.Invoke(null, new Type[] { }) as IFrameworkBroker;
                                 if (frameworkBroker != null)
                                 {
-                                    ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Warning,
+                                    ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Warning,
                                            $"{methodName}: Obtained {nameof(IFrameworkBroker)} for {frameworkBroker.Name}");
 
                                     // The broker is registered before its translators are added
@@ -250,31 +251,31 @@ namespace Torrovio.Brokers.Platform.DotNet
                                 }
                                 else
                                 {
-                                    ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                                    ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                                            $"{methodName}: Method {dotNetFrameworkBrokerAttribute.TypeName}.{dotNetFrameworkBrokerAttribute.MethodName} returned null");
                                 }
                             }
                             else
                             {
-                                ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                                ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                                        $"{methodName}: Method {dotNetFrameworkBrokerAttribute.TypeName}.{dotNetFrameworkBrokerAttribute.MethodName} not found in assembly {fullAssemblyPathName}");
                             }
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                            ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                                    $"{methodName}: Type {dotNetFrameworkBrokerAttribute.TypeName} not found in assembly {fullAssemblyPathName}");
                         }
                     }
                     else
                     {
-                        ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                        ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                                $"{methodName}: {nameof(DotNetFrameworkBrokerAttribute)} not found in assembly {fullAssemblyPathName}");
                     }
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.AllWindows, TraceLevel.Error,
+                    ScoutInterop.Trace(TraceSource.Windows, TraceLevel.Error,
                            methodName + ": Assembly " + fullAssemblyPathName + " not found");
                 }
             }
@@ -292,9 +293,9 @@ namespace Torrovio.Brokers.Platform.DotNet
             // Reads the comma-separated XrayDotNetFrameworks setting. Entries match
             // case-sensitively and without trimming, so " WinForms" is ignored. Duplicates are
             // harmless because LoadFramework skips repeats.
-            if (Translators.DotNet.Common.AdvancedConfigurationHelper.GetAdvancedConfigJson(mPlatformBroker.VirtualBroker.ReponseWindowHandle, out var advConfig))
+            if (global::Translators.DotNet.Common.AdvancedConfigurationHelper.GetAdvancedConfigJson(mPlatformBroker.VirtualBroker.ReponseWindowHandle, out var advConfig))
             {
-                if (Translators.DotNet.Common.AdvancedConfigurationHelper.ParseStringConfiguration(advConfig, "XrayDotNetFrameworks", out var frameworkListString))
+                if (global::Translators.DotNet.Common.AdvancedConfigurationHelper.ParseStringConfiguration(advConfig, "XrayDotNetFrameworks", out var frameworkListString))
                 {
                     var frameworkList = frameworkListString.Split(',');
                     foreach( var fw in  frameworkList)

@@ -63,12 +63,12 @@ namespace Torrovio.Brokers.Platform.DotNet
                 if (supportedTranslators != null)
                 {
                     mSupportedTranslators.AddRange(supportedTranslators);
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         $"{MethodName}: Added {supportedTranslators.Length} translators");
                 }
                 else
                 {
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                         MethodName + ": null supportedTranslators provided");
                 }
             }
@@ -140,12 +140,12 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                     if (mDotNetTranslators == null)
                     {
-                        ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info,
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                             MethodName + ": No translators found to load");
                         return;
                     }
 
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                         MethodName + ": Looking for translators to load");
 
                     var assemblies = AppDomain.CurrentDomain.GetAssemblies();
@@ -169,7 +169,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                                 continue;
                             }
 
-                        ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                             $"{MethodName}: Examining assembly {assembly.FullName}");
 
                         //loop through the list of translators and check if this
@@ -181,7 +181,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                             if (TranslatorExists(newTranslator.TranslatorClassName))
                             {
                                 ScoutInterop.Trace(
-                                    TraceSource.BrokerFramework,
+                                    TraceSource.Framework,
                                     TraceLevel.Info,
                                     MethodName + ": Translator for " + newTranslator.TranslatorClassName + " already exists!");
                                 break;
@@ -205,14 +205,14 @@ namespace Torrovio.Brokers.Platform.DotNet
                                    ".The 'File IO - Read, Path Disc.' permissions " +
                                    $"must be given to the Internet Zone that the hosted .NET control is run in.{Environment.NewLine}{se}";
 
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info, error);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, error);
                 }
                 catch (Exception exception)
                 {
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Critical,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Critical,
                                        $"Exception loading .Net Broker");
 
-                    ScoutInterop.TraceException(TraceSource.BrokerFramework, exception);
+                    ScoutInterop.TraceException(TraceSource.Framework, exception);
                 }
             }
         }
@@ -229,7 +229,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             {
                 if (mDotNetTranslators == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                         MethodName + ": No translators found to load");
                     return;
                 }
@@ -249,7 +249,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                             if (TranslatorExists(newTranslator.TranslatorClassName))
                             {
                                 ScoutInterop.Trace(
-                                    TraceSource.BrokerFramework,
+                                    TraceSource.Framework,
                                     TraceLevel.Info,
                                     MethodName + ": Translator for " + newTranslator.TranslatorClassName + " already exists");
                                 break;
@@ -268,13 +268,13 @@ namespace Torrovio.Brokers.Platform.DotNet
                 }
                 catch (SecurityException se)
                 {
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info, MethodName + ": SecurityException");
-                    ScoutInterop.TraceException(TraceSource.BrokerFramework, se);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, MethodName + ": SecurityException");
+                    ScoutInterop.TraceException(TraceSource.Framework, se);
                 }
                 catch (Exception exception)
                 {
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info, MethodName + ": Exception");
-                    ScoutInterop.TraceException(TraceSource.BrokerFramework, exception);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, MethodName + ": Exception");
+                    ScoutInterop.TraceException(TraceSource.Framework, exception);
                 }
             }
         }
@@ -302,7 +302,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                     mVirtualTranslators.Add(virtualTranslator);
                 }
 
-                ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{MethodName}: Loading translator {virtualTranslator}");
             }
         }
@@ -331,7 +331,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             // if the full path was not found, use the path specified in the INI file
             if (string.IsNullOrEmpty(assemblyDllPath))
             {
-                ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     MethodName + ": File resolution did not find translator assembly " + translatorAssemblyDll + ".  Using INI path instead");
                 assemblyDllPath = System.IO.Path.Combine(mVirtualBroker.IniPath, translatorAssemblyDll);
             }
@@ -349,12 +349,12 @@ namespace Torrovio.Brokers.Platform.DotNet
                         currentAssemblyDllPath = dllPaths[index];
                         if (index + 1 == dllPaths.Length)
                         {
-                            ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                                     MethodName + ": Loading translator assembly " + currentAssemblyDllPath);
                         }
                         else
                         {
-                            ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                                     MethodName + ": Loading referenced assembly " + currentAssemblyDllPath);
                         }
                         translatorAssembly = System.Reflection.Assembly.LoadFrom(currentAssemblyDllPath);
@@ -366,7 +366,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                                    $"The 'File IO - Read, Path Disc.' permissions for {currentAssemblyDllPath} " +
                                    $"must be given to the Internet Zone that the hosted .NET control is run in.{Environment.NewLine} {se}";
 
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info, error);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, error);
                     return null;
                 }
                 catch (BadImageFormatException bie)
@@ -375,20 +375,20 @@ namespace Torrovio.Brokers.Platform.DotNet
                         $", resulting in this exception. This can most likely be ignored but here's the " +
                         $"full exception: {bie}";
 
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Critical, error);
-                    ScoutInterop.TraceException(TraceSource.BrokerFramework, bie);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Critical, error);
+                    ScoutInterop.TraceException(TraceSource.Framework, bie);
                     return null;
                 }
                 catch (System.IO.FileNotFoundException fnfe)
                 {
                     string error = $"Assembly not found:{currentAssemblyDllPath},exception: {fnfe}";
 
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Critical, error);
-                    ScoutInterop.TraceException(TraceSource.BrokerFramework, fnfe);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Critical, error);
+                    ScoutInterop.TraceException(TraceSource.Framework, fnfe);
                     return null;
                 }
 
-                ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     $"{MethodName}: Loading translator for {translatorClassName} into domain {AppDomain.CurrentDomain.FriendlyName}");
 
                 var translator = (CVirtualTranslator)translatorAssembly.CreateInstance(
@@ -402,13 +402,13 @@ namespace Torrovio.Brokers.Platform.DotNet
 
                 if (translator == null)
                 {
-                    ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info,
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                         MethodName + ": Translator " + translatorClassName + " was not created");
                     
                     return null;
                 }
 
-                ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Verbose,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose,
                     MethodName + ": Created translator " + translatorClassName);
 
                 translator.ClassName = translatorClassName;
@@ -466,7 +466,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                     }
                     catch (Exception ex)
                     {
-                        ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info, ex.ToString());
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, ex.ToString());
                     }
                 }
 

@@ -76,7 +76,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             }
             catch(Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                     $"{MethodName}: {ex.GetType().Name} - {ex.Message}");
             }
 
@@ -110,7 +110,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             }
             catch(Exception ex)
             {
-                ScoutInterop.Trace(TraceSource.BrokerFramework, TraceLevel.Info,
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                     $"{MethodName}: {ex.GetType().Name} - {ex.Message}");
             }
 
