@@ -21,7 +21,7 @@ namespace Torrovio.Brokers.Framework.DotNetWpf {
         /// Entry point for the generation of a TAD that includes all known properties and events
         /// for all known .NET Wpf controls.
         /// </summary>
-        public static bool GenerateMasterTAD(RaltaRix.Services.IProjectXrayContentBridgeService service) {
+        public static bool GenerateMasterTAD(global::RaltaRix.Services.IProjectXrayContentBridgeService service) {
             string method = ClassName + ".GenerateMasterTAD";
             string summaryText;
 
@@ -148,7 +148,7 @@ namespace Torrovio.MethodDataEnums {
     }
 }
 namespace Torrovio.Xray {
-    using RaltaRix.Diagnostics;
+    using global::RaltaRix.Diagnostics;
     internal static class Log {
         //
         // LOG MACROS
