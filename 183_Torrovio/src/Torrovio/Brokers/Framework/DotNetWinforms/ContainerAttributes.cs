@@ -261,7 +261,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
                 return false;
             }
 
-            UnifiedTypeAttributeDictionary manager = UnifiedTypeAttributeDictionary.GetTypeAttributeDictionary(frameworkServices);
+            TypeAttributeDictionary manager = UnifiedTypeAttributeDictionary.GetTypeAttributeDictionary(frameworkServices);
 
             Control thisControl = o as Control;
 
