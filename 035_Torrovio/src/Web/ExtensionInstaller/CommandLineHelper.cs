@@ -29,7 +29,7 @@ namespace Torrovio.Web.ExtensionInstaller
         {
             get
             {
-                return Path.GetFileName(Assembly.GetExecutingAssembly().Location);
+                return Path.GetFileName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
             }
         }
 
