@@ -29,7 +29,7 @@ namespace Torrovio.Adapters.Web.Cef
         // through the services methods, we communicate with the corresponding cef(NativeBrowser) instance and deal with all the HW interaction in the browser.
         private ISynchronizeInvoke mSynchronizeInvoke;
         private IUniversalWebSharingService mUniversalWebSharingService;
-        private RaltaRix.Adapters.ITarget mParentReplacement;
+        private global::RaltaRix.Adapters.ITarget mParentReplacement;
         #endregion
         public override IList<ITarget> VirtualTargets
         {
@@ -135,8 +135,8 @@ namespace Torrovio.Adapters.Web.Cef
         }
         private List<ITarget> FilterTargetsByWindow(IEnumerable allTargets)
         {
-            List<RaltaRix.Adapters.ITarget> list = new List<RaltaRix.Adapters.ITarget>();
-            foreach (RaltaRix.Adapters.ITarget current in allTargets)
+            List<global::RaltaRix.Adapters.ITarget> list = new List<global::RaltaRix.Adapters.ITarget>();
+            foreach (global::RaltaRix.Adapters.ITarget current in allTargets)
             {
                 VirtualHtmlDocumentTarget virtualHtmlDocumentTarget = current as VirtualHtmlDocumentTarget;
                 if (virtualHtmlDocumentTarget != null)
@@ -155,7 +155,7 @@ namespace Torrovio.Adapters.Web.Cef
         }
 
 
-        private void ReplaceParentTarget(RaltaRix.Adapters.ITarget replacementTarget, string callingMethodName)
+        private void ReplaceParentTarget(global::RaltaRix.Adapters.ITarget replacementTarget, string callingMethodName)
         {
             String METHOD_NAME = CLASS_NAME + ".ReplaceParentTarget";
             if (replacementTarget == null)
@@ -259,7 +259,7 @@ namespace Torrovio.Adapters.Web.Cef
             List<ITarget> list = FilterTargetsByWindow(base.GetTargets(control));
             return list;
         }
-        public override RaltaRix.Adapters.ITarget ParentTarget
+        public override global::RaltaRix.Adapters.ITarget ParentTarget
         {
             get
             {

@@ -49,7 +49,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 
         /// <summary>Gets the position of the element among the elements of its document.</summary>
         [Browsable(false)]
-        public int Index
+        public virtual int Index
         {
             get { return NativeElement.GetIndex(ref mObjectId); }
         }

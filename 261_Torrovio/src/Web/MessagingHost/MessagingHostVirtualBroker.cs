@@ -36,7 +36,7 @@ namespace Torrovio.Web.MessagingHost
         {
             if (mInvokeMessageId == 0)
             {
-                mInvokeMessageId = RaltaRix.Interop.External.Windows.User.RegisterWindowMessage("WM_OS_IPC_INVOKE");
+                mInvokeMessageId = global::RaltaRix.Interop.External.Windows.User.RegisterWindowMessage("WM_OS_IPC_INVOKE");
             }
             if (m.Msg != mInvokeMessageId)
             {
@@ -81,7 +81,7 @@ namespace Torrovio.Web.MessagingHost
 
             var invokeMessage = new InvokeMethodMessage
             {
-                MessageType = MessageType.InvokeMethod,
+                MessageType = Messaging.MessageType.InvokeMethod,
                 TransactionId = mMessageHandler.NextTransactionId,
                 Uri = fastInvokeMethod.Uri,
                 Method = fastInvokeMethod.Name,
