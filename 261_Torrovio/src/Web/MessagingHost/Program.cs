@@ -3,7 +3,6 @@ using System.ComponentModel.Design;
 using System.Linq;
 using System.Management;
 using System.Runtime.CompilerServices;
-using RaltaRix.Shared.DotNetFramework;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -11,14 +10,10 @@ using Newtonsoft.Json.Serialization;
 using RaltaRix.Adapters.Web.Universal.Service;
 using RaltaRix.Diagnostics;
 using RaltaRix.Updater;
-using RaltaRix.Virtual.Extensible.Extensions.IPC;
 using Torrovio.Bootstrap;
-using Torrovio.BrowserExtension.Web.Common;
 using Torrovio.Interop;
 using Torrovio.Core.Shared.Services;
-using Torrovio.Installer;
 using Torrovio.Web.MessagingHost.Messaging;
-using Torrovio.Windows.Services.Setup;
 using Torrovio.Xray;
 
 namespace Torrovio.Web.MessagingHost
