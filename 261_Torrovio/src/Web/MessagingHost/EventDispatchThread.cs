@@ -221,7 +221,7 @@ namespace Torrovio.Web.MessagingHost
             // This is 7.4.4 and higher and will be null on an older 7.4.x installation
             fe.AdapterFeatureVersion = mMessageHandler.AdapterFeatureVersion;
             fe.AdapterFeatureFlagsJson = mMessageHandler.AdapterFeatureFlagsJson;
-            fe.FlashAllowedDomains = RaltaRix.Configuration.ConfigurationFileSettings.FlashAllowedDomains?.Replace(" ", "") ?? string.Empty;
+            fe.FlashAllowedDomains = global::RaltaRix.Configuration.ConfigurationFileSettings.FlashAllowedDomains?.Replace(" ", "") ?? string.Empty;
 
             mMessageHandler.SendFeatureFlagsMessage(new FeatureFlagsMessage(fe));
         }

@@ -12,7 +12,7 @@ namespace Torrovio.Web.MessagingHost
     /// <summary>
     /// The messaging host's side of the IPC with the web adapter (written from VirtualControlMessageHandler's use):
     /// a call the adapter sends as WM_OS_IPC_INVOKE to the synchronization window goes to the virtual control in the
-    /// page as an InvokeMethodMessage, and its reply goes back as the call's return; the adapter's event
+    /// page as an InvokeMethodMessage, and its reply goes back as the call's return (JSONHelper.ProcessInvokeResult); the adapter's event
     /// subscriptions are kept, so that only subscribed events are sent on.
     /// </summary>
     public class MessagingHostVirtualBroker : IInvokeNotification
@@ -92,7 +92,7 @@ namespace Torrovio.Web.MessagingHost
 
             if (mMessageHandler.SendInvokeMessage(invokeMessage, out string invokeResultJson, out string error))
             {
-                fastInvokeMethod.mFastInvokeMessage.SetReturnMessage(invokeResultJson, typeof(string));
+                JSONHelper.ProcessInvokeResult(invokeResultJson, ref fastInvokeMethod.mFastInvokeMessage);
             }
             else
             {

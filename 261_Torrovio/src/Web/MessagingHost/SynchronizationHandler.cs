@@ -242,7 +242,7 @@ namespace Torrovio.Web.MessagingHost
 
             var jsonSerializerSettings = new JsonSerializerSettings { ContractResolver = new DefaultContractResolver() };
             var rawJson = JsonConvert.SerializeObject(mProfileConnectionData, jsonSerializerSettings);
-            var profileConnectionData = new UnicodeEncoding().GetBytes(rawJson);
+            var profileConnectionData = new System.Text.UnicodeEncoding().GetBytes(rawJson);
             var serverName = MultiProfileHelper.GetProfileRPCServerName(MessagingHost.Instance.BrowserType);
 
             Tracing.TraceInfo(methodName, $"Sending: {mProfileConnectionData}");
