@@ -118,7 +118,7 @@ namespace Torrovio.Autopilot.Design
 
             try
             {
-                mTestDataService.AddTestData(automationId, dynamicParams.ToArray());
+                mTestDataService.AddTestData(automationId, dynamicParams.ToArray(), null);
             }
             catch (Exception ex)
             {

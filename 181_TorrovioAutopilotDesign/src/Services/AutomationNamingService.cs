@@ -11,6 +11,7 @@ using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
 using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
+using System.IO;
 
 namespace Torrovio.Autopilot.Design.Services;
 
@@ -53,7 +54,7 @@ public class AutomationNamingService : IAutomationNamingService
         var initialName = session.LastRaslResponse.AutomationName;
         initialName = GetInitialUniqueName(initialName, creationDirectory);
 
-        if (mAutopilotConfigurationService.ConfirmationVerbosity < ConfirmationVerbosity.Verbose)
+        if (mAutopilotConfigurationService.ConfirmationVerbosity < ConfirmationVerbosity.High)
             return initialName;
 
         var innerMessage = $"Creating automation named '{initialName}'.";
@@ -81,7 +82,7 @@ public class AutomationNamingService : IAutomationNamingService
 
         initialName = GetInitialUniqueName(initialName, creationDirectory);
 
-        if (mAutopilotConfigurationService.ConfirmationVerbosity <= ConfirmationVerbosity.Minimal)
+        if (mAutopilotConfigurationService.ConfirmationVerbosity <= ConfirmationVerbosity.Low)
         {
             if (cancellationToken.IsCancellationRequested) return null;
 
@@ -107,7 +108,7 @@ public class AutomationNamingService : IAutomationNamingService
         var noSpecialChars = mNamingService.StripInvalidChars(goalSummary);
 
         var result = "";
-        var words = noSpecialChars.Split(" ", StringSplitOptions.RemoveEmptyEntries);
+        var words = noSpecialChars.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
         foreach (var word in words)
         {
             if (word.Length > 0)

@@ -94,7 +94,7 @@ public class AutopilotBridge : IAutopilotBridge
         var contextActionCapabilities = this.mCapabilityProfileService.GetCapabilityProfiles()
             .Where(c => c.IsContextAction)
             .OrderBy(c => (c.DisplayName ?? this.mCapabilityProfileService.GetCapabilityProfileName(c)))
-            .DistinctBy(c => c.DisplayName ?? this.mCapabilityProfileService.GetCapabilityProfileName(c))
+            .GroupBy(c => c.DisplayName ?? this.mCapabilityProfileService.GetCapabilityProfileName(c)).Select(g => g.First())
             .Select(c => new ContextActionCapabilityModel
             {
                 CapabilityName = this.mCapabilityProfileService.GetCapabilityProfileName(c),
@@ -112,7 +112,7 @@ public class AutopilotBridge : IAutopilotBridge
             Capabilities = contextActionCapabilities
         };
 
-        _ = this.mContextActionWindowManagementService.ShowWindow(
+        this.mContextActionWindowManagementService.ShowWindow(
             contextActionModel, () =>
             {
                 designer.SetAutopilotSelectionBounds(RectangleF.Empty);

@@ -215,9 +215,9 @@ namespace Torrovio.Autopilot.Design.Services
             }
 
             // Clamp all threshold values to valid ranges
-            mModel.HighConfidenceThreshold = Math.Clamp(mModel.HighConfidenceThreshold, 3, 100);
-            mModel.MediumConfidenceThreshold = Math.Clamp(mModel.MediumConfidenceThreshold, 2, 99);
-            mModel.LowConfidenceThreshold = Math.Clamp(mModel.LowConfidenceThreshold, 1, 98);
+            mModel.HighConfidenceThreshold = Math.Max(3, Math.Min(mModel.HighConfidenceThreshold, 100));
+            mModel.MediumConfidenceThreshold = Math.Max(2, Math.Min(mModel.MediumConfidenceThreshold, 99));
+            mModel.LowConfidenceThreshold = Math.Max(1, Math.Min(mModel.LowConfidenceThreshold, 98));
 
             // Ensure thresholds are in proper order: Low < Medium < High
             if (mModel.MediumConfidenceThreshold <= mModel.LowConfidenceThreshold)
@@ -246,8 +246,8 @@ namespace Torrovio.Autopilot.Design.Services
             string autopilotSection = mSerializerService.DeserializeContent(rawContent, "Autopilot");
 
             // Determine if we are dealing with json or xml
-            SerializationType sType = String.IsNullOrWhiteSpace(autopilotSection) ? SerializationType.Json : SerializationType.Xml;
-            sType |= SerializationType.Save;
+            SerializationType sType = SerializationType.Instance;
+            sType |= SerializationType.Formatted;
 
             string configContent = mSerializerService.Serialize(GetModel(), rawContent, "Autopilot", sType);
 

@@ -9,6 +9,7 @@ using Torrovio.Design.Services;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Core.ComponentServices;
 using RaltaRix.Design;
+using RaltaRix.Utils.Extensions;
 
 namespace Torrovio.Autopilot.Design.Services;
 

@@ -294,7 +294,7 @@ namespace Torrovio.Autopilot.Design.Services
 
         private UIElement? GetParentOfType(UIElement element, string controlTypeName)
         {
-            foreach (UIElement item in element.Hierarchy.ToArray().Reverse())
+            foreach (UIElement item in Enumerable.Reverse(element.Hierarchy.ToArray()))
             {
                 if (controlTypeName.Equals(item.ControlTypeName, StringComparison.OrdinalIgnoreCase))
                 {

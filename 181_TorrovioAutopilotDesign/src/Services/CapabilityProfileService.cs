@@ -4,6 +4,7 @@ using System.Linq;
 using Torrovio.Autopilot.Design.Capabilities;
 using Torrovio.Autopilot.Design.Capabilities.Models;
 using Torrovio.RaltaRix;
+using RaltaRix.Utils.Extensions;
 
 namespace Torrovio.Autopilot.Design.Services;
 

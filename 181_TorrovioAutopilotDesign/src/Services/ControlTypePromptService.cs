@@ -215,7 +215,7 @@ namespace Torrovio.Autopilot.Design.Services
         private void GetUniqueControlTypesFromDesignComp(IComponent designComp, ISet<(string, ITechnologyControlTypeConfig)> uniqueTechnologyControlTypes, ITechnologyControlTypeConfig technologyControlTypeConfig)
         {
             var childComps = mHierarchyHelperService.GetChildren(designComp);
-            childComps.ForEach(childComp => 
+            childComps.ToList().ForEach(childComp => 
             {
                 var componentType = mComponentInfoService.GetComponentType(childComp);
                 var controlType = componentType.FullName;

@@ -19,8 +19,8 @@ namespace Torrovio.Autopilot.Design.Services
       var sb = new StringBuilder(pcchOut);
 
       SHLWAPI.AssocQueryString(
-        ASSOCF.ASSOCF_NONE,
-        ASSOCSTR.ASSOCSTR_EXECUTABLE,
+        ASSOCF.NONE,
+        ASSOCSTR.EXECUTABLE,
         extension,
         "open",
         sb,

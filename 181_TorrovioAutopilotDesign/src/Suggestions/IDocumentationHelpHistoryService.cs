@@ -1,7 +1,4 @@
 using Torrovio.Autopilot.Design.ResponseModels;
-using Torrovio.Autopilot.Design.TelemetryModels;
-using Torrovio.Autopilot.Design.Views;
-using Torrovio.Autopilot.Design.Views.ViewModels;
 using Torrovio.Design.Services;
 using System.Windows;
 

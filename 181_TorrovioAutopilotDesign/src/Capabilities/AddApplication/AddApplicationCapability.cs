@@ -17,6 +17,7 @@ using Torrovio.Core.ComponentServices;
 using Torrovio.Design.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Design;
+using RaltaRix.Utils.Extensions;
 
 namespace Torrovio.Autopilot.Design.Capabilities.AddApplication
 {
@@ -529,9 +530,9 @@ namespace Torrovio.Autopilot.Design.Capabilities.AddApplication
             switch (confidence)
             {
                 case FuzzyMatchConfidence.Medium:
-                    return this.VerbosityAtLeast(ConfirmationVerbosity.HIGH);
+                    return this.VerbosityAtLeast(ConfirmationVerbosity.Medium);
                 case FuzzyMatchConfidence.High:
-                    return this.VerbosityAtLeast(ConfirmationVerbosity.VERY_HIGH);
+                    return this.VerbosityAtLeast(ConfirmationVerbosity.High);
                 default:
                     return true;
             }

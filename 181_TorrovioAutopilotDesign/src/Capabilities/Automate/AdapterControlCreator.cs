@@ -69,7 +69,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             if (createdControls != null)
             {
                 mLogger.LogInformation<AdapterControlCreator>(StudioLoggerConsts.AUTOPILOT, $"Created the following controls: {createdControls}.");
-                if (mAutopilotConfigurationService.ConfirmationVerbosity > ConfirmationVerbosity.LowVerbose)
+                if (mAutopilotConfigurationService.ConfirmationVerbosity > ConfirmationVerbosity.Low)
                 {
                     mAutopilotController.AddResponse($"Created the following controls: {createdControls}.");
                 }
@@ -169,7 +169,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
                 }
                 else if (applicationStep.ControlName != componentName)
                 {
-                    createStepsResponse.ControlsCreatedWithDifferentName.TryAdd(applicationStep.ControlName, componentName);
+                    createStepsResponse.ControlsCreatedWithDifferentName[applicationStep.ControlName] = componentName;
                     applicationStep.ControlName = componentName;
                 }
                 if (controlNewlyCreated)

@@ -1,7 +1,7 @@
 using RaltaRix.Automation.Constants;
 using RaltaRix.Design;
 using Torrovio.AI.Models;
-using Torrovio.Autopilot.Design.Model;
+using Torrovio.Autopilot.Design.Models;
 using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.Autopilot.Design.Services;
 using Torrovio.Core.ComponentServices;

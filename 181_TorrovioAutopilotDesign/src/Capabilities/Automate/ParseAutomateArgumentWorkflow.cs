@@ -1,6 +1,5 @@
 using RaltaRix.Design;
 using Torrovio.Autopilot.Design.Capabilities.AddApplication;
-using Torrovio.Autopilot.Design.Expressions.CustomFunctions;
 using Torrovio.Core.Shared;
 using Torrovio.RaltaRix;
 using Torrovio.Autopilot.Design.Models;

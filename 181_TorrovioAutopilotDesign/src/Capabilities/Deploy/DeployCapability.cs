@@ -8,7 +8,6 @@ using Torrovio.Studio.Shared.Models;
 namespace Torrovio.Autopilot.Design.Capabilities.Deploy;
 
 #pragma warning disable IDE0005 // Using directive is unnecessary.
-using Torrovio.Interop.Assets;
 using Torrovio.Core.Shared;
 #pragma warning restore IDE0005 // Using directive is unnecessary.
 

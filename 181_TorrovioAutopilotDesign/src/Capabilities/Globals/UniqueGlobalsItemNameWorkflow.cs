@@ -13,7 +13,6 @@ using RaltaRix.Design;
 namespace Torrovio.Autopilot.Design.Capabilities.Globals;
 
 #pragma warning disable IDE0005 // Using directive is unnecessary.
-using Torrovio.Interop.Assets;
 #pragma warning restore IDE0005 // Using directive is unnecessary.
 
 /// <inheritdoc />

@@ -25,7 +25,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.OpenClose
 		public override void Execute()
 		{
 			// At Normal verbosity or above show all choices, otherwise only Project Item
-			if (VerbosityAtLeast(ConfirmationVerbosity.Normal))
+			if (VerbosityAtLeast(ConfirmationVerbosity.Medium))
 			{
 				if (!mWorkspaceIndexService.IsOpen())
 				{

@@ -78,7 +78,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Save
 
         private bool ConfirmSingleResult(string componentName)
         {
-            if (!VerbosityAtLeast(ConfirmationVerbosity.Minimum)) return true;
+            if (!VerbosityAtLeast(ConfirmationVerbosity.Low)) return true;
 
             int response = AutopilotController.GetUserChoice(
                 $"Do you want to save {componentName}?",

@@ -45,7 +45,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Save
 
                 mAutopilotDesignerHelper.SaveDesigner(DirtyDesigners[saveResponse].Id, saveNames[saveResponse]);
             }
-            else if (VerbosityAtLeast(ConfirmationVerbosity.Updates))
+            else if (VerbosityAtLeast(ConfirmationVerbosity.Medium))
             {
                 int saveResponse = AutopilotController.GetUserChoice(
                     $"Would you like to save the project item '{saveNames[0]}'?",

@@ -1,4 +1,3 @@
-using Torrovio.Autopilot.Design.Capabilities.AnalyzeProject;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;

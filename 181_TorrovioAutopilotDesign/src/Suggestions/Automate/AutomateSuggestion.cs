@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using RaltaRix;
 using RaltaRix.Design;
 using Torrovio.Autopilot.Design.Capabilities.Automate;
-using Torrovio.Autopilot.Design.Capabilities.Review;
-using Torrovio.Autopilot.Design.Capabilities.Target;
 using Torrovio.Autopilot.Design.Services;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;

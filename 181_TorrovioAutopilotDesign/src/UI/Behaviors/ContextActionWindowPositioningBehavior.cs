@@ -47,7 +47,7 @@ public class ContextActionWindowPositioningBehavior : Behavior<TorrovioWindow>
 
         // Closing is queued on the dispatcher instead of running inside the Deactivated handler.
         AssociatedObject.Dispatcher.BeginInvoke(
-            new Action(() => AssociatedObject.CloseWindow()));
+            new Action(() => AssociatedObject.Close()));
     }
 
     private void ApplyManualPosition()

@@ -81,7 +81,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.CloseAll
 
         private bool StopAdapter(IDesignComponent adapter, string compName, string id)
         {
-            if (adapter.IsRunning && VerbosityAtLeast(ConfirmationVerbosity.Verbose))
+            if (adapter.IsRunning && VerbosityAtLeast(ConfirmationVerbosity.High))
             {
                 int choice = AutopilotController.GetUserChoice("Interrogation session of '" + compName + "' will be stopped before closing. Do you want to continue?", new[] { "Yes", "Cancel" });
 
@@ -111,7 +111,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.CloseAll
         {
             if (DesignerIndexService.IsDesignerDirty(id))
             {
-                if (VerbosityAtLeast(ConfirmationVerbosity.Normal))
+                if (VerbosityAtLeast(ConfirmationVerbosity.Medium))
                 {
                     int choice = AutopilotController.GetUserChoice("Do you want to save '" + compName + "' before closing?", new[] { "Yes", "No" });
 

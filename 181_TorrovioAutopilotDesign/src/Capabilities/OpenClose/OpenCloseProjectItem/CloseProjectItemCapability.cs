@@ -100,7 +100,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.OpenCloseProjectItem
 				return true;
 			}
 
-			if (!VerbosityAtLeast(ConfirmationVerbosity.Verbose))
+			if (!VerbosityAtLeast(ConfirmationVerbosity.High))
 			{
 				return true;
 			}
@@ -130,7 +130,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.OpenCloseProjectItem
 				return true;
 			}
 
-			if (VerbosityAtLeast(ConfirmationVerbosity.Normal))
+			if (VerbosityAtLeast(ConfirmationVerbosity.Medium))
 			{
 				int choice = AutopilotController.GetUserChoice($"Do you want to save '{compName}' before {PresentProgressiveVerb}?", new[] { "Yes", "No" });
 				if (IsCanceled || choice < 0)

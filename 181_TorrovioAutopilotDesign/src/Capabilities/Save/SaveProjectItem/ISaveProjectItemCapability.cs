@@ -1,4 +1,3 @@
-using Torrovio.Autopilot.Design.Services.Plugin;
 using Torrovio.Core.Shared;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Save.SaveProjectItem;

@@ -44,7 +44,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Save.SaveProjectItem
                     mAutopilotDesignerHelper.SaveDesigner(DesignCompFileInformation.Id, DesignCompName);
                 }
             }
-            else if (VerbosityAtLeast(ConfirmationVerbosity.Updates))
+            else if (VerbosityAtLeast(ConfirmationVerbosity.Medium))
             {
                 ExecuteWorkflow<ISaveDirtyDesignerWorkflow>();
             }
