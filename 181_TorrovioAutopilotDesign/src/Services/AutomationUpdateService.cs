@@ -344,7 +344,7 @@ public class AutomationUpdateService : IAutomationUpdateService
             var session = this.mCreationSessionFactory.Create(syntax, designer);
             session.Create();
 
-            automator.AIGenerationStatus = AIGenerated.AutomationAssistant;
+            automator.AIGenerationStatus = AIGenerated.NewlyGenerated;
 
             if (automationUpdate.SaveAutomation)
             {

@@ -88,7 +88,7 @@ public class AutopilotHelper : IAutopilotHelper
         this.mUIThreadInvoker.Invoke(() =>
         {
             adapterPath = this.mWorkspaceFileCreator.CreateFile("3000"/*Windows template id*/,
-                                            createName + this.mFileSupportService.GetFileTypeExtension(Torrovio.Core.KnownFileType.PAL),
+                                            createName + this.mFileSupportService.GetFileTypeExtension(Torrovio.Core.KnownFileType.Adapter),
                                             projectDir,
                                             true, true, new Dictionary<string, string>(),
                                             parameters: new Dictionary<string, string>()
@@ -107,13 +107,13 @@ public class AutopilotHelper : IAutopilotHelper
         var createdAdapterId = new ComponentIdentity(createdFile.Id);
 
         createdAdapterName = Path.GetFileNameWithoutExtension(adapterPath!);
-        if (createAdapterModel.InitMode == AdapterInitMode.Created)
+        if (createAdapterModel.InitMode == AdapterInitMode.DoNotOpen)
         {
             return createdAdapterId;
         }
         
         // Open the adapter designer using the UI-thread helper
-        this.mUIThreadInvoker.Invoke(() => this.mDesignerIndexService.OpenDesignerByFilePath(adapterPath!, waitForIdle: true));
+        this.mUIThreadInvoker.Invoke(() => this.mDesignerIndexService.OpenDesignerByFilePath(adapterPath!, activate: true));
         if (createAdapterModel.InitMode != AdapterInitMode.OpenAndInterrogate)
         {
             createdAdapterName = this.mCompInfoService.GetName(createdAdapterId);
@@ -150,7 +150,7 @@ public class AutopilotHelper : IAutopilotHelper
         this.mUIThreadInvoker.Invoke(() =>
         {
             adapterPath = this.mWorkspaceFileCreator.CreateFile(createAdapterModel.TemplateItemId,
-                                            createName + this.mFileSupportService.GetFileTypeExtension(Torrovio.Core.KnownFileType.PAL),
+                                            createName + this.mFileSupportService.GetFileTypeExtension(Torrovio.Core.KnownFileType.Adapter),
                                             projectDir,
                                             true, true, new Dictionary<string, string>(), new Dictionary<string, string>()
                                                                                            {
@@ -164,13 +164,13 @@ public class AutopilotHelper : IAutopilotHelper
         // Create the component identity for the new adapter using the file id
         var createdAdapterId = new ComponentIdentity(createdFile.Id);
 
-        if (createAdapterModel.InitMode == AdapterInitMode.Created)
+        if (createAdapterModel.InitMode == AdapterInitMode.DoNotOpen)
         {
             return createdAdapterId;
         }
         
         // Open the adapter designer using the UI-thread helper
-        this.mUIThreadInvoker.Invoke(() => this.mDesignerIndexService.OpenDesignerByFilePath(adapterPath!, waitForIdle: true));
+        this.mUIThreadInvoker.Invoke(() => this.mDesignerIndexService.OpenDesignerByFilePath(adapterPath!, activate: true));
         createdAdapterName = this.mCompInfoService.GetName(createdAdapterId);
         if (createAdapterModel.InitMode != AdapterInitMode.OpenAndInterrogate)
         {
@@ -221,7 +221,7 @@ public class AutopilotHelper : IAutopilotHelper
         {
             adapterPath = this.mWorkspaceFileCreator.CreateFile(
                 templateId,
-                $"{createName}{this.mFileSupportService.GetFileTypeExtension(Torrovio.Core.KnownFileType.Hllapi)}",
+                $"{createName}{this.mFileSupportService.GetFileTypeExtension(Torrovio.Core.KnownFileType.TextAdapter)}",
                 Path.GetDirectoryName(this.mProjectInfoService.ProjectPath)!,
                 true,
                 true,
@@ -238,12 +238,12 @@ public class AutopilotHelper : IAutopilotHelper
         var createdAdapterId = new ComponentIdentity(createdFile.Id);
         createdAdapterName = Path.GetFileNameWithoutExtension(adapterPath);
 
-        if (createAdapterModel.InitMode == AdapterInitMode.Created)
+        if (createAdapterModel.InitMode == AdapterInitMode.DoNotOpen)
         {
             return createdAdapterId;
         }
 
-        this.mUIThreadInvoker.Invoke(() => this.mDesignerIndexService.OpenDesignerByFilePath(adapterPath, waitForIdle: true));
+        this.mUIThreadInvoker.Invoke(() => this.mDesignerIndexService.OpenDesignerByFilePath(adapterPath, activate: true));
         createdAdapterName = this.mCompInfoService.GetName(createdAdapterId);
 
         if (createAdapterModel.InitMode != AdapterInitMode.OpenAndInterrogate)

@@ -162,7 +162,7 @@ namespace Torrovio.Autopilot.Design.Services
 
 		public bool IsFirstWordFuzzyMatch(string source, string target)
 		{
-			var firstWord = source.Split(" ", StringSplitOptions.None).ElementAtOrDefault(0);
+			var firstWord = source.Split(new[] { " " }, StringSplitOptions.None).ElementAtOrDefault(0);
 			return IsFuzzyMatch(firstWord, target);
 		}
 
@@ -180,7 +180,7 @@ namespace Torrovio.Autopilot.Design.Services
 
 			var filesByName = new Dictionary<string, List<FileInformation>>();
 
-			foreach (var file in mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.Ruleform))
+			foreach (var file in mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.DesignComponent))
 			{
 				var identity = new ComponentIdentity(file.Id);
 				if (mComponentInfoService.IsDesignComponentKind(identity, designComponentKind))

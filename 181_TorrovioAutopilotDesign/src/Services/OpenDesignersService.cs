@@ -217,7 +217,7 @@ namespace Torrovio.Autopilot.Design.Services
 
         private OpenDesignerModel CreateDesignerItemModel(FileInformation item)
         {
-            bool isFunction = mFileSupportService.GetFileType(item.Path) == KnownFileType.DotNetScript;
+            bool isFunction = mFileSupportService.GetFileType(item.Path) == KnownFileType.AdapterFunctions;
 
             if (isFunction)
             {

@@ -103,7 +103,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Analyze
             ComponentName = compName;
 
             ComponentIdentity componentId = new ComponentIdentity(id);
-            if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Authored))
+            if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Automation))
             {
                 mProjectAnalysisManager.AnalyzeAutomation(componentId);
             }

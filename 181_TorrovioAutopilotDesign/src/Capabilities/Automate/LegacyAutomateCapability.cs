@@ -41,7 +41,7 @@ public class LegacyAutomateCapability : BaseCapability, ILegacyAutomateCapabilit
         var startAdapters = true;
         var allAdapters = mWorkspaceIndexService.GetAllFiles()
             .Where(f =>
-                f.Type == DesignerType.AdapterResource &&
+                f.Type == DesignerType.Application &&
                 mComponentInfoService.IsDesignComponent(new ComponentIdentity(f.Id)) &&
                 mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Adapter)).ToArray();
 

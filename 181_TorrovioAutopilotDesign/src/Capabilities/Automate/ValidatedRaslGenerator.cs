@@ -206,7 +206,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
 
         private RaslRegenerationDecision GetRaslRegenerationDecision(ICancelableAction hostAction)
         {
-            if (mAutopilotConfigurationService.ConfirmationVerbosity <= ConfirmationState.Verbose)
+            if (mAutopilotConfigurationService.ConfirmationVerbosity <= ConfirmationVerbosity.Medium)
             {
                 mAutopilotController.ShowResponse("Error generating automation, trying again...");
                 return RaslRegenerationDecision.Regenerate;

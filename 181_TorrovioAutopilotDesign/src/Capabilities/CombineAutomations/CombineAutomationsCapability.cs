@@ -67,7 +67,7 @@ public class CombineAutomationsCapability : BaseProjectItemCapability, ICombineA
 
         if (string.IsNullOrWhiteSpace(AutomationName1))
         {
-            AutomationId1 = GetActiveDesignComponentId(DesignComponentKind.AutomationDesigner);
+            AutomationId1 = GetActiveDesignComponentId(DesignComponentKind.Automation);
 
             if (ComponentIdentity.IsNullOrEmpty(AutomationId1))
             {
@@ -103,12 +103,12 @@ public class CombineAutomationsCapability : BaseProjectItemCapability, ICombineA
             {
                 // Show automations in the same scope as the container.
                 automations = StudioScopedAutomationHelper.GetScopedAutomationIds(scopedContainerId1, false)
-                 .Where(scopedAutomation => mDesignerIndexService.IsDesignerOpen(scopedAutomation) && !string.Equals(ComponentInfoService.GetName(new(scopedAutomation)), AutomationName1))
+                 .Where(scopedAutomation => mDesignerIndexService.IsDesignerOpen(scopedAutomation) && !string.Equals(ComponentInfoService.GetName(new ComponentIdentity(scopedAutomation)), AutomationName1))
                  .Select(scopedAutomation => new ComponentIdentity(scopedAutomation))
                  .ToList();
 
                 automationNames = automations
-                    .Select(scopedAutomation => ComponentInfoService.GetName(new(scopedAutomation)))
+                    .Select(scopedAutomation => ComponentInfoService.GetName(new ComponentIdentity(scopedAutomation)))
                     .Where(scopedAutomation => !string.Equals(scopedAutomation, AutomationName1, System.StringComparison.InvariantCultureIgnoreCase))
                     .ToArray();
             }
@@ -117,7 +117,7 @@ public class CombineAutomationsCapability : BaseProjectItemCapability, ICombineA
                 // Only show non-scoped automations.
                 automations = mDesignerIndexService.GetOpenDesigners()
                     .Select(f => new ComponentIdentity(f.Id))
-                    .Where(id => ComponentInfoService.IsDesignComponentKind(id, DesignComponentKind.AutomationDesigner) 
+                    .Where(id => ComponentInfoService.IsDesignComponentKind(id, DesignComponentKind.Automation) 
                         && !StudioScopedAutomationHelper.IsScoped(id.ToString()) 
                         && !string.Equals(ComponentInfoService.GetName(id), AutomationName1))
                     .ToList();
@@ -170,7 +170,7 @@ public class CombineAutomationsCapability : BaseProjectItemCapability, ICombineA
         }
 
         // 3. Combine the automations and put Automation 1 first, Automation 2 following.
-        if (VerbosityAtLeast(ConfirmationVerbosity.Max))
+        if (VerbosityAtLeast(ConfirmationVerbosity.High))
         {
             int userChoice = AutopilotController.GetUserChoice($"We will combine the automations and put '{AutomationName1}' first, with '{AutomationName2}' to follow.", ["Sounds good", "Reverse the order"]);
 
@@ -291,8 +291,8 @@ public class CombineAutomationsCapability : BaseProjectItemCapability, ICombineA
             return null;
         }
 
-        IList<FileInformation> allDesigners = mDesignerIndexService.GetOpenDesigners().Where(f => ComponentInfoService.IsDesignComponentKind(new(f.Id), DesignComponentKind.AutomationDesigner)).ToList();
-        IList<string> allAutomationNames = allDesigners.Select(f => ComponentInfoService.GetName(new(f.Id))).ToList();
+        IList<FileInformation> allDesigners = mDesignerIndexService.GetOpenDesigners().Where(f => ComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Automation)).ToList();
+        IList<string> allAutomationNames = allDesigners.Select(f => ComponentInfoService.GetName(new ComponentIdentity(f.Id))).ToList();
         
         IList<string> bestMatches = FuzzyMatchService.GetBestFuzzyMatches(automationName, allAutomationNames, out var confidence,
             out int[] bestMatchIndexes).ToList();
@@ -309,7 +309,7 @@ public class CombineAutomationsCapability : BaseProjectItemCapability, ICombineA
             var container = StudioScopedAutomationHelper.GetScopedContainerId(bestMatchFile.Id);
             if (!string.IsNullOrWhiteSpace(container))
             {
-                matchedAutomationName = ComponentInfoService.GetName(new(container)) + "." +  bestMatches[0];
+                matchedAutomationName = ComponentInfoService.GetName(new ComponentIdentity(container)) + "." +  bestMatches[0];
             }
             else
             {

@@ -153,13 +153,13 @@ public class GenerateUnitTestsCapability : BaseCapability, IGenerateUnitTestsCap
 
          // Let the user pick which tests to generate when verbosity is Verbose or higher
          List<string> selectedTestCaseNames = response.TestCaseNames.ToList();
-         if (AutopilotConfigurationService.ConfirmationVerbosity.In(ConfirmationVerbosity.Verbose, ConfirmationVerbosity.Exhaustive))
+         if (AutopilotConfigurationService.ConfirmationVerbosity.In(ConfirmationVerbosity.High))
          {
             var choices = new SelectionChoices
             {
                Question = NEW_UNIT_TESTS_IDENTIFIED_FORMAT,
                HeaderText = "Select the tests you want to add",
-               Operation = MultiSelectOperation.Checkbox,
+               Operation = MultiSelectOperation.GenerateUnitTests,
                Choices = response.TestCaseNames
                .Select(name => new SelectionChoice
                {
@@ -226,9 +226,9 @@ public class GenerateUnitTestsCapability : BaseCapability, IGenerateUnitTestsCap
          if (activeDesigner is { Type: DesignerType.Automation })
          {
             var activeId = new ComponentIdentity(activeDesigner.Id);
-            if (mComponentInfoService.IsDesignComponentKind(activeId, DesignComponentKind.Action))
+            if (mComponentInfoService.IsDesignComponentKind(activeId, DesignComponentKind.Automation))
             {
-               if (AutopilotConfigurationService.ConfirmationVerbosity == ConfirmationVerbosity.Exhaustive)
+               if (AutopilotConfigurationService.ConfirmationVerbosity == ConfirmationVerbosity.High)
                {
                   string displayName = mScopedAutomationHelper.GetScopeQualifiedName(activeId.ToString()) ?? activeId.ChildId.ToString();
                   bool confirmed = AutopilotController.GetConfirmation(string.Format(CONFIRM_GENERATE_UNIT_TESTS_FORMAT, displayName));
@@ -250,7 +250,7 @@ public class GenerateUnitTestsCapability : BaseCapability, IGenerateUnitTestsCap
       }
 
       IEnumerable<FileInformation> files = mWorkspaceIndexService.GetAllFiles()
-         .Where(f => f.Type == DesignerType.Automation && mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Action));
+         .Where(f => f.Type == DesignerType.Automation && mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Automation));
 
       List<FuzzyMatchInfo> fuzzyMatches = FilterFuzzyMatches(FuzzyMatchService.FuzzyMatchScopeQualifiedComponents(AutomationName, files))
          .ToList();
@@ -262,7 +262,7 @@ public class GenerateUnitTestsCapability : BaseCapability, IGenerateUnitTestsCap
 
       if (fuzzyMatches.Count == 1)
       {
-         if (fuzzyMatches[0].Confidence < FuzzyMatchConfidence.Certain || AutopilotConfigurationService.ConfirmationVerbosity == ConfirmationVerbosity.Exhaustive)
+         if (fuzzyMatches[0].Confidence < FuzzyMatchConfidence.Exact || AutopilotConfigurationService.ConfirmationVerbosity == ConfirmationVerbosity.High)
          {
             bool confirmed = AutopilotController.GetConfirmation(string.Format(CONFIRM_GENERATE_UNIT_TESTS_FORMAT, fuzzyMatches[0].DesignComponentName));
             if (IsCanceled || !confirmed)
@@ -277,7 +277,7 @@ public class GenerateUnitTestsCapability : BaseCapability, IGenerateUnitTestsCap
       int selectedIndex = AutopilotController.GetUserChoice(
          string.Format(MULTIPLE_AUTOMATIONS_FOUND_FORMAT, AutomationName),
          fuzzyMatches.Select(match => match.DesignComponentName).ToArray());
-      if (selectedIndex == CANCELED)
+      if (selectedIndex == -1)
       {
          return null;
       }

@@ -107,7 +107,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
             }
 
             // Do a lookup of all the adapters available in the application
-            var automations = mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.ComponentRules && 
+            var automations = mWorkspaceIndexService.GetAllFiles().Where(f => f.Type == DesignerType.Application && 
                     mCompInfoService.IsDesignComponentKind(new ComponentIdentity(f.Id), DesignComponentKind.Adapter))
                 .ToArray();
             

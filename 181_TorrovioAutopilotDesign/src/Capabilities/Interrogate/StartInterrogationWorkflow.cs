@@ -145,7 +145,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
 
                 var result = mInterrogationController.EnsureInterrogating(adapterId, false, out var _);
 
-                interrogationStarted = result != InterrogationStartType.Aborted;
+                interrogationStarted = result != InterrogationStartType.StartedAndFailed;
             }
             finally
             {

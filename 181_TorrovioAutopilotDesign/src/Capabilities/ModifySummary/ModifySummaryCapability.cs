@@ -96,7 +96,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.ModifySummary
                 this.AutopilotController.ClearIndicator();
             }
             
-            if (VerbosityAtLeast(ConfirmationVerbosity.Info))
+            if (VerbosityAtLeast(ConfirmationVerbosity.Medium))
             {
                 bool userConfirmation = AutopilotController.GetConfirmation("Update automation to match summary?");
                 if (!userConfirmation)
@@ -133,10 +133,10 @@ namespace Torrovio.Autopilot.Design.Capabilities.ModifySummary
             {
                 // Use the active designer if it is an automation
                 var activeDesigner = mDesignerIndexService.GetActiveDesigner();
-                if (activeDesigner is { Type: DesignerType.ComponentRules })
+                if (activeDesigner is { Type: DesignerType.Automation })
                 {
                     var componentId = new ComponentIdentity(activeDesigner.Id);
-                    if (mCompInfoService.IsDesignComponentKind(componentId, DesignComponentKind.StudioAutomation))
+                    if (mCompInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Automation))
                     {
                         return componentId;
                     }
@@ -150,7 +150,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.ModifySummary
                 }
             }
 
-            FuzzyMatchInfo match = FuzzyMatchService.FuzzyMatchDesignComponent(this.AutomationName, DesignComponentKind.StudioAutomation);
+            FuzzyMatchInfo match = FuzzyMatchService.FuzzyMatchDesignComponent(this.AutomationName, DesignComponentKind.Automation);
             return match?.DesignComponentId;
         }
     }

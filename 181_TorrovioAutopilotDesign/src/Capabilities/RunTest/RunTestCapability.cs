@@ -125,7 +125,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.RunTest
             }
             else if (matches.Count == 1)
             {
-                if (matches[0].Confidence < MatchConfidence.Create || AutopilotConfigurationService.ConfirmationVerbosity == ConfirmationVerbosity.Verbose)
+                if (matches[0].Confidence < FuzzyMatchConfidence.High || AutopilotConfigurationService.ConfirmationVerbosity == ConfirmationVerbosity.High)
                 {
                     bool shouldTest = AutopilotController.GetConfirmation($"Do you want to test '{matches[0].DesignComponentName}'?");
 

@@ -22,7 +22,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.AnalyzeProjectItem
                 return [];
             }
 
-            if (mDebuggerService.State != DebuggerState.Detached)
+            if (mDebuggerService.State != DebuggerState.Inactive)
             {
                 return [];
             }

@@ -60,7 +60,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Run.RunProject
 
         private void DebuggerService_StateChanged(object sender, DebuggerStateChangeEventArgs e)
         {
-            if (mIsWaiting && e.CurrentState == DebuggerState.AttemptingSafeStop)
+            if (mIsWaiting && e.CurrentState == DebuggerState.Stopped)
             {
                 mShouldStop = false;
                 AutopilotController.CancelUserInput();
