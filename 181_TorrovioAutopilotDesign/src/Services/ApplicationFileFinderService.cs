@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using RaltaRix.Utils.Extensions;
 
 namespace Torrovio.Autopilot.Design.Services;
 

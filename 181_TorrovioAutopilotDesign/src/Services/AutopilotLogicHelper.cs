@@ -30,7 +30,7 @@ public class AutopilotLogicHelper : IAutopilotLogicHelper
             _ = Enum.TryParse(appModel.Technology, out TechnologyType technology);
             candidateElement.Technology = technology;
 
-            if (candidateElement.Technology == TechnologyType.UWA && candidateElementMetadata is not null)
+            if (candidateElement.Technology == TechnologyType.Web && candidateElementMetadata is not null)
             {
                 if (candidateElementMetadata.TryGetValue("WindowHandle", out var windowHandle))
                 {
@@ -51,7 +51,7 @@ public class AutopilotLogicHelper : IAutopilotLogicHelper
     {
         _ = Enum.TryParse(applicationModel.Technology, out TechnologyType technology);
 
-        if (technology == TechnologyType.UWA)
+        if (technology == TechnologyType.Web)
         {
             mStepHelper.FixupUwaApplicationSteps(steps, applicationModel);
         }

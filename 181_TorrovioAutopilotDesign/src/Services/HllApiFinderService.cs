@@ -8,6 +8,7 @@ using Torrovio.Design;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using Torrovio.Interop;
+using RaltaRix.Utils.Extensions;
 
 #nullable enable
 namespace Torrovio.Autopilot.Design.Services

@@ -507,15 +507,15 @@ namespace Torrovio.Autopilot.Design.Services
 
             foreach (var applicationId in applicationIds)
             {
-                if (mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Automation, DesignComponentSubKind.DotNetApplication))
+                if (mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Adapter, DesignComponentSubKind.WindowsAdapter))
                 {
                     applicationTechnologyList.Add("Windows"); //$NON-NLS-1$
                 }
-                else if (mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Automation, DesignComponentSubKind.IE) || mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Automation, DesignComponentSubKind.ChromiumApplication))
+                else if (mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Adapter, DesignComponentSubKind.IEAdapter) || mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Adapter, DesignComponentSubKind.WebAdapter))
                 {
                     applicationTechnologyList.Add("Web"); //$NON-NLS-1$
                 }
-                else if (mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Automation, DesignComponentSubKind.Emulator))
+                else if (mCompInfoService.IsDesignComponentKind(applicationId, DesignComponentKind.Adapter, DesignComponentSubKind.TextAdapter))
                 {
                     applicationTechnologyList.Add("Text"); //$NON-NLS-1$
                 }

@@ -104,7 +104,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.AddExcelConnector
 
         private void CreateConnector(string name, string filePath)
         {
-            ComponentIdentity globalContainerComponentId = mGlobalContainerHelper.GetGlobalContainerId(createIfNotExist: true);
+            ComponentIdentity globalContainerComponentId = mGlobalContainerHelper.GetGlobalContainerId(throwOnError: true);
             mDesignerIndexService.OpenDesigner(globalContainerComponentId.ToString(), false);
             IDesignComponent rootComponent = mComponentDictionary.Get<IDesignComponent>(globalContainerComponentId, true);
 

@@ -5,6 +5,7 @@ using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using RaltaRix.Design;
 using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
+using Torrovio.Autopilot.Design.UI.TasksHubUI;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate;
 
@@ -124,7 +125,7 @@ public class DetermineAutomateTasksFlow : BaseWorkflow, IDetermineAutomateTasksF
     {
         while (true)
         {
-            var reviewTasksEvent = mSyncEventFactory.CreateManualResetEvent(signalled: false);
+            var reviewTasksEvent = mSyncEventFactory.CreateManualResetEvent(initialState: false);
             var reviewData = new ReviewTasksData(result, projectComponents, reviewTasksEvent);
 
             AutopilotController.AddControl<IReviewTasksControl>(reviewData);
@@ -135,7 +136,7 @@ public class DetermineAutomateTasksFlow : BaseWorkflow, IDetermineAutomateTasksF
             if (reviewData.IsCanceled || IsCanceled)
             {
                 if (reviewData.IsCanceled)
-                    AutopilotController.NotifyCancellationCompleted(isUpdateChatResponseNeeded: false);
+                    AutopilotController.NotifyCancellationCompleted(false);
                 return null;
             }
 

@@ -91,7 +91,7 @@ public class FixupComponentTasksFlow : BaseWorkflow, IFixupComponentTasksFlow
 
                     t.DesignerId = task.ComponentType == ComponentTaskType.ExcelConnector ||
                                    task.ComponentType == ComponentTaskType.Automation
-                        ? mGlobalContainerHelper.GetGlobalContainerId(createIfMissing: true)
+                        ? mGlobalContainerHelper.GetGlobalContainerId(throwOnError: true)
                         : createdId;
                 }
             }
@@ -115,7 +115,7 @@ public class FixupComponentTasksFlow : BaseWorkflow, IFixupComponentTasksFlow
             mLogger.LogDebug<FixupComponentTasksFlow>(
                 StudioLoggerConsts.AUTOPILOT,
                 $"Automation task '{task.ComponentName}' requires no project item; using global container.");
-            return mGlobalContainerHelper.GetGlobalContainerId(createIfMissing: true);
+            return mGlobalContainerHelper.GetGlobalContainerId(throwOnError: true);
         }
 
         if (task.ComponentType == ComponentTaskType.ExcelConnector)

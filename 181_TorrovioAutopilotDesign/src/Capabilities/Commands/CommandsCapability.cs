@@ -34,7 +34,7 @@ public class CommandsCapability : BaseCapability, ICommandsCapability
         var capabilityProfiles = mCapabilityProfileService.GetCapabilityProfiles()
             .Where(c => c.IsDiscoverable && mAutopilotContextService.CanExecute(c))
             .OrderBy(c => c.DisplayName ?? mCapabilityProfileService.GetCapabilityProfileName(c))
-            .DistinctBy(c => c.DisplayName ?? mCapabilityProfileService.GetCapabilityProfileName(c))
+            .GroupBy(c => c.DisplayName ?? mCapabilityProfileService.GetCapabilityProfileName(c)).Select(g => g.First())
             .ToList();
 
         var capabilityDisplayNameToDescriptionMap = capabilityProfiles
@@ -47,7 +47,7 @@ public class CommandsCapability : BaseCapability, ICommandsCapability
             COMMANDS_PROMPT,
             null,
             capabilityDisplayNameToDescriptionMap.Keys,
-            UserChoiceType.Tile,
+            UserChoiceType.List,
             capabilityDisplayNameToDescriptionMap.Values.ToArray());
 
         if (IsCanceled)

@@ -18,7 +18,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.AddApplication
 
         protected override IEnumerable<IAutopilotSuggestion> GetSuggestions(SuggestionDesignerType suggestionDesignerType, global::RaltaRix.Design.ComponentIdentity activeDesignCompId, string? activeDesignCompName)
         {
-            if (suggestionDesignerType != SuggestionDesignerType.GlobalDesigner)
+            if (suggestionDesignerType != SuggestionDesignerType.ProjectExplorer)
             {
                 return [];
             }
@@ -29,7 +29,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.AddApplication
             }
 
             int numberOfApplications = WorkspaceIndexService.GetAllFiles()
-                .Count(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.TopLevelPyAppPkgXml);
+                .Count(f => mFileSupportService.GetFileType(f.Path) == KnownFileType.Adapter);
             if (numberOfApplications >= 2)
             {
                 return [];
