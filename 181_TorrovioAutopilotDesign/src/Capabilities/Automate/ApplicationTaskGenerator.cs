@@ -59,11 +59,11 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             // adapter.
             if (ComponentIdentity.IsNullOrEmpty(applicationId))
             {
-                var ids = mDesignerIndexService.GetOpenDesigners().Where(f => f.Type == DesignerType.AppPackage).Select(f => f.Id);
+                var ids = mDesignerIndexService.GetOpenDesigners().Where(f => f.Type == DesignerType.Application).Select(f => f.Id);
                 var dcs = ids.Select(id => mComponentDictionary.GetDesignComponent(new ComponentIdentity(id), true));
-                session.InvolvedApplications = dcs.Where(dc => mComponentInfoService.IsDesignComponentKind(dc, DesignComponentKind.Adapter)).ToArray();
+                session.InvolvedComponents = dcs.Where(dc => mComponentInfoService.IsDesignComponentKind(dc, DesignComponentKind.Adapter)).ToArray();
                 // ToDictionary throws if two adapters have the same scope-qualified name.
-                involvedApps = session.InvolvedApplications.ToDictionary(dc => mStudioScopedAutomationHelper.GetScopeQualifiedName(dc.Id.ToString()), dc => dc);
+                involvedApps = session.InvolvedComponents.Cast<IDesignComponent>().ToDictionary(dc => mStudioScopedAutomationHelper.GetScopeQualifiedName(dc.Id.ToString()), dc => dc);
                 // Comma-separated qualified names fill the "apps" placeholder of the TaskBreakdown
                 // prompt.
                 apps = string.Join(", ", involvedApps.Keys);
@@ -71,7 +71,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             else
             {
                 specificApp = mComponentDictionary.GetDesignComponent(applicationId, true);
-                session.InvolvedApplications = new[] { specificApp };
+                session.InvolvedComponents = new[] { specificApp };
                 var scopedName = mStudioScopedAutomationHelper.GetScopeQualifiedName(applicationId.ToString());
                 involvedApps = new Dictionary<string, IDesignComponent> { { scopedName, specificApp } };
                 apps = scopedName;
@@ -125,7 +125,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             }
 
             // Applications that received no task are dropped from the session.
-            session.InvolvedApplications = session.InvolvedApplications.Where(a => response.ApplicationTasks.Any(t => t.ApplicationId == a.Id)).ToArray();
+            session.InvolvedComponents = session.InvolvedComponents.Cast<IDesignComponent>().Where(a => response.ApplicationTasks.Any(t => t.ApplicationId == a.Id)).ToArray();
             return response;
         }
     }

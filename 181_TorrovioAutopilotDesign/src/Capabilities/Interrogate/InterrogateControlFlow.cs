@@ -181,7 +181,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
                 {
                     Question = "Which controls do you want to interrogate?",
                     HeaderText = "Select the controls you want to interrogate",
-                    Operation = MultiSelectOperation.Allow,
+                    Operation = MultiSelectOperation.Interrogate,
                     ColumnHeaderText = "Control Name",
                     Choices = candidateList.Select((candidate, index) =>
                     {
@@ -251,7 +251,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
                         $"Interrogating {i + 1} of {candidatesToCreate.Count} controls");
 
                     // Update UI to show progress
-                    mApplicationUIService.UpdateUI(true, UIPriority.Immediate);
+                    mApplicationUIService.UpdateUI(true, UIPriority.Highest);
 
                     var currentCandidate = candidatesToCreate[i];
                     var result = InterrogateCandidateControl(currentCandidate, out var createResult, out var controlMessage);
@@ -274,7 +274,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
                     }
 
                     // Update UI with output
-                    mApplicationUIService.UpdateUI(true, UIPriority.Emergent);
+                    mApplicationUIService.UpdateUI(true, UIPriority.Render);
                 }
 
                 // Clear progress indicator
@@ -343,7 +343,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
             {
                 TechnologyType.Web => PrepareCandidateHighlightWeb(stepNumber, candidate),
                 TechnologyType.Windows => PrepareCandidateHighlightWindows(stepNumber, candidate),
-                TechnologyType.InMemory => PrepareCandidateHighlightText(stepNumber, candidate),
+                TechnologyType.Text => PrepareCandidateHighlightText(stepNumber, candidate),
                 _ => null
             };
 
@@ -352,7 +352,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
 
         private Autopilot.Design.ResponseModels.StepModels.BaseApplicationStep PrepareCandidateHighlightText(string candidateNumber, CandidateElementModel candidate)
         {
-            var windowHandle = candidate.TopLevelContainer.GetMetadataValue<nint>(MetadataKeys.WindowHandle);
+            var windowHandle = candidate.TopLevelContainer.GetMetadataValue<nint>(global::Torrovio.RaltaRix.Models.Application.MetadataConsts.WINDOW_HANDLE);
             return new Autopilot.Design.ResponseModels.StepModels.BaseApplicationStep
             {
                 TopLevelContainerWindowHandle = windowHandle,
@@ -365,9 +365,9 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
 
         private Autopilot.Design.ResponseModels.StepModels.BaseApplicationStep PrepareCandidateHighlightWindows(string candidateNumber, CandidateElementModel candidate)
         {
-            var globalBoundingRectangle = candidate.ControlModel.GetMetadataValue<global::System.Drawing.Rectangle>(MetadataKeys.BoundingRectangle);
-            var windowHandle = candidate.TopLevelContainer.GetMetadataValue<nint>(MetadataKeys.WindowHandle);
-            var topLevelHandle = candidate.ControlModel.GetMetadataValue<nint>(MetadataKeys.WindowHandle);
+            var globalBoundingRectangle = candidate.ControlModel.GetMetadataValue<global::System.Drawing.Rectangle>(global::Torrovio.RaltaRix.Models.Application.MetadataConsts.BOUNDING_RECTANGLE);
+            var windowHandle = candidate.TopLevelContainer.GetMetadataValue<nint>(global::Torrovio.RaltaRix.Models.Application.MetadataConsts.WINDOW_HANDLE);
+            var topLevelHandle = candidate.ControlModel.GetMetadataValue<nint>(global::Torrovio.RaltaRix.Models.Application.MetadataConsts.WINDOW_HANDLE);
             return new Autopilot.Design.ResponseModels.StepModels.BaseApplicationStep
             {
                 GlobalBoundingRectangle = globalBoundingRectangle,
@@ -382,7 +382,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
 
         private Autopilot.Design.ResponseModels.StepModels.BaseApplicationStep PrepareCandidateHighlightWeb(string candidateNumber, CandidateElementModel candidate)
         {
-            var windowHandle = candidate.TopLevelContainer.GetMetadataValue<nint>(MetadataKeys.WindowHandle);
+            var windowHandle = candidate.TopLevelContainer.GetMetadataValue<nint>(global::Torrovio.RaltaRix.Models.Application.MetadataConsts.WINDOW_HANDLE);
             return new Autopilot.Design.ResponseModels.StepModels.BaseApplicationStep
             {
                 TopLevelContainerWindowHandle = windowHandle,
