@@ -8,6 +8,7 @@ using Torrovio.Autopilot.Design.ResponseModels;
 using Torrovio.Core;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Shared;
+using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
@@ -50,7 +51,7 @@ namespace Torrovio.Autopilot.Design.Services
             foreach (var projectFile in mWorkspaceIndexService.GetAllFiles())
             {
                 KnownFileType type = mFileSupportService.GetFileType(projectFile.Path);
-                if(type != KnownFileType.ApplicationArchive && type != KnownFileType.Library)
+                if(type != KnownFileType.Adapter && type != KnownFileType.TextAdapter)
                     continue;
 
                 ComponentIdentity torrovioId = new ComponentIdentity(projectFile.Id);
@@ -76,7 +77,7 @@ namespace Torrovio.Autopilot.Design.Services
                     if (type != null)
                     {
                         // Store the type with its task type for quick lookups
-                        enabledTypeMap[type] = item.ComponentTaskType;
+                        enabledTypeMap[type] = item.TaskType;
                     }
                     else
                     {

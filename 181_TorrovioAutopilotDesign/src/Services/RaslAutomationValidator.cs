@@ -97,7 +97,7 @@ namespace Torrovio.Autopilot.Design.Services
             {
                 var scopedNames = mComponentDictionary.GetDesignComponentByRaslName(include.IncludeIdentifier.Value, true);
                 ComponentIdentity id;
-                if (mComponentInfoService.IsDesignComponentKind(scopedNames, DesignComponentKind.Element))
+                if (mComponentInfoService.IsDesignComponentKind(scopedNames, DesignComponentKind.Automation))
                 {
                     // This is a scoped automation and we cannot add scoped automations directly
                     // it must be done in Studio and then accessing the workspace from there.
