@@ -638,13 +638,13 @@ namespace Torrovio.Autopilot.Design.ViewModels
                 return "Adapter";
             }
 
-            if (mComponentInfoService.IsDesignComponentKind(component.ComponentId, DesignComponentKind.Component, DesignComponentSubKind.HTMLDocument)
-                || mComponentInfoService.IsDesignComponentKind(component.ComponentId, DesignComponentKind.Component, DesignComponentSubKind.HTMLFrag))
+            if (mComponentInfoService.IsDesignComponentKind(component.ComponentId, DesignComponentKind.Adapter, DesignComponentSubKind.IEAdapter)
+                || mComponentInfoService.IsDesignComponentKind(component.ComponentId, DesignComponentKind.Adapter, DesignComponentSubKind.WebAdapter))
             {
                 return "WebAdapter";
             }
 
-            if (mComponentInfoService.IsDesignComponentKind(component.ComponentId, DesignComponentKind.Component, DesignComponentSubKind.Text))
+            if (mComponentInfoService.IsDesignComponentKind(component.ComponentId, DesignComponentKind.Adapter, DesignComponentSubKind.TextAdapter))
             {
                 return "TextAdapter";
             }
@@ -717,8 +717,8 @@ namespace Torrovio.Autopilot.Design.ViewModels
             }
 
             var fileType = mFileSupportService != null ? mFileSupportService.GetFileType(fileInfo!.Path) : KnownFileType.Unknown;
-            if (fileType != KnownFileType.UIRulePath
-                && fileType != KnownFileType.WebResourcePath)
+            if (fileType != KnownFileType.Adapter
+                && fileType != KnownFileType.TextAdapter)
             {
                 return;
             }
@@ -939,7 +939,7 @@ namespace Torrovio.Autopilot.Design.ViewModels
 
         private string ResolveItemTypeFromFileInfo(FileInformation fileInfo, KnownFileType fileType)
         {
-            if (fileType == KnownFileType.WebResourcePath)
+            if (fileType == KnownFileType.TextAdapter)
             {
                 return "TextAdapter";
             }
@@ -950,13 +950,13 @@ namespace Torrovio.Autopilot.Design.ViewModels
             }
 
             var componentId = new ComponentIdentity(fileInfo.Id);
-            if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Component, DesignComponentSubKind.HTMLDocument)
-                || mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Component, DesignComponentSubKind.HTMLFrag))
+            if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter, DesignComponentSubKind.IEAdapter)
+                || mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter, DesignComponentSubKind.WebAdapter))
             {
                 return "WebAdapter";
             }
 
-            if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Component, DesignComponentSubKind.Text))
+            if (mComponentInfoService.IsDesignComponentKind(componentId, DesignComponentKind.Adapter, DesignComponentSubKind.TextAdapter))
             {
                 return "TextAdapter";
             }
@@ -988,7 +988,7 @@ namespace Torrovio.Autopilot.Design.ViewModels
 
         private ReviewProjectItemModel? GetEditingPlaceholder(ReviewTaskItemModel row)
         {
-            return mRowEditingPlaceholders.GetValueOrDefault(row);
+            return mRowEditingPlaceholders.TryGetValue(row, out var placeholder) ? placeholder : null;
         }
 
         private void DetachRowFromSharedItems(ReviewTaskItemModel row)
