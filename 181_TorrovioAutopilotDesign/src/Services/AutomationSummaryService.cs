@@ -1,4 +1,10 @@
+using System;
+using System.Collections.Generic;
+using RaltaRix.Automation;
+using RaltaRix.Automation.Design;
 using RaltaRix.Design;
+using Torrovio.AI.Models;
+using Torrovio.Design;
 using Torrovio.Core.Shared;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
@@ -37,6 +43,28 @@ public class AutomationSummaryService : IAutomationSummaryService
         var file = mWorkspaceIndexService.GetFileById(automationId.ToString());
 
         return mFileInformationService.GetFileDescription(file.Path);
+    }
+
+    /// <inheritdoc cref="IAutomationSummaryService.GenerateSummary"/>
+    public string? GenerateSummary(IAutomator automator)
+    {
+        if (automator == null) throw new ArgumentNullException(nameof(automator));
+        var syntax = mAutomationSyntaxCreator.CreateSyntax((IDesignAutomationDocument)automator.AutomationDocument);
+        var prompt = new PromptData
+        {
+            Area = PromptMapConsts.AUTOPILOT,
+            PromptKey = PromptMapConsts.GENERATE_AUTOMATION_SUMMARY,
+            Placeholders = new Dictionary<string, string> { { "rasl", syntax.ToString() } }
+        };
+        try
+        {
+            return mAutopilotPromptEngine.ExecutePrompt(prompt);
+        }
+        catch (Exception e)
+        {
+            mLogger.LogError(StudioLoggerConsts.AUTOPILOT, e, $"Generating the automation summary failed: {e.Message}");
+            return null;
+        }
     }
 
     private readonly IAutopilotPromptEngine mAutopilotPromptEngine;
