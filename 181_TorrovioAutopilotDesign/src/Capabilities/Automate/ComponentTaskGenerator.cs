@@ -85,15 +85,15 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             {
                 // Get portals from designer index service (open portal designers)
                 var portalIds = mDesignerIndexService.GetOpenDesigners()
-                    .Where(f => f.Type == DesignerType.Portal)
+                    .Where(f => f.Type == DesignerType.Application)
                     .Select(f => f.Id);
 
                 var components = portalIds.Select(id =>
-                    mComponentDictionary.GetDesignComponent(new ComponentIdentity(id), throwIfNotAvailable: true));
+                    mComponentDictionary.GetDesignComponent(new ComponentIdentity(id), throwIfNotFound: true));
 
                 // Filter to only portal components
                 var availableApplications = components.Where(dc =>
-                    mComponentInfoService.IsDesignComponentKind(dc, DesignComponentKind.Portal)
+                    mComponentInfoService.IsDesignComponentKind(dc, DesignComponentKind.Adapter)
                 );
 
                 // Set component availability
@@ -106,7 +106,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             }
             else
             {
-                singleComponent = mComponentDictionary.GetDesignComponent(componentId, throwIfNotAvailable: true);
+                singleComponent = mComponentDictionary.GetDesignComponent(componentId, throwIfNotFound: true);
 
                 // Set component availability
                 session.InvolvedComponents = new IDesignComponent[] { singleComponent };
