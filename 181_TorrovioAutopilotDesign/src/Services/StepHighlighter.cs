@@ -173,7 +173,7 @@ namespace Torrovio.Autopilot.Design.Services
                 Rectangle appBoundRect = default;
 
                 // Case1: Try to get bounding rectangle from autopilot info provider if available
-                if (mCurrentAutopilotInfoProvider != null && mCurrentAutopilotInfoProvider.GetControlBoundingRectangle(applicationStep.Id, ref appBoundRect))
+                if (mCurrentAutopilotInfoProvider != null && mCurrentAutopilotInfoProvider.GetControlBoundingRectangle(applicationStep.Id, out appBoundRect))
                 {
                     rectangleToDraw = appBoundRect;
                     mLogger.LogDebug<StepHighlighter>(StudioLoggerConsts.AUTOPILOT, $"{methodName}: Rectangle from AutopilotInfoProvider: {rectangleToDraw}. ID: '{applicationStep.Id}'.");
@@ -357,7 +357,7 @@ namespace Torrovio.Autopilot.Design.Services
                 if (mCurrentAutopilotInfoProvider != null &&
                     mControlToIdString.TryGetValue(highlightBox, out string controlRaltarixId) &&
                     !string.IsNullOrEmpty(controlRaltarixId) &&
-                    mCurrentAutopilotInfoProvider.GetControlBoundingRectangle(controlRaltarixId, ref updatedBounds))
+                    mCurrentAutopilotInfoProvider.GetControlBoundingRectangle(controlRaltarixId, out updatedBounds))
                 {
                     highlightBox.Left = updatedBounds.Left - inflationAmount;
                     highlightBox.Top = updatedBounds.Top - inflationAmount;
