@@ -1,4 +1,3 @@
-using Torrovio.Autopilot.Design.Capabilities.AnalyzeProject;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
@@ -23,7 +22,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.AnalyzeProjectItem
                 return [];
             }
 
-            if (mDebuggerService.State != DebuggerState.Detached)
+            if (mDebuggerService.State != DebuggerState.Inactive)
             {
                 return [];
             }
