@@ -1,8 +1,6 @@
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Design.ExpressTranslators;
 using RaltaRix.CrossPlatform.Prototypes;
 using RaltaRix.Design;
-using RaltaRix.Logging;
 
 using RaltaRix.Solution;
 using RaltaRix.Utils;

@@ -14,6 +14,7 @@ using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.TypeManagement;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Utils;
+using RaltaRix.Utils.Extensions;
 
 
 namespace RaltaRix.ExpressTranslators.Design
@@ -387,7 +388,7 @@ namespace RaltaRix.ExpressTranslators.Design
             {
                 // Unwraps to the underlying exception before tracing, then publishes it. Failures
                 // are reported through the false return value instead of being thrown.
-                ex = ExceptionHelper.GetRealException(ex);
+                ex = ex.GetRealException();
 
                 string message = nameof(NativeControlExplorer) + "." + nameof(SubscribeToEvent)
                     + String.Format("() - Error subscribing to event.  RemoteHandle: {0}, EventName: {1}", remoteHandle, eventName);
@@ -422,7 +423,7 @@ namespace RaltaRix.ExpressTranslators.Design
             }
             catch (Exception ex)
             {
-                ex = ExceptionHelper.GetRealException(ex);
+                ex = ex.GetRealException();
 
                 string message = nameof(NativeControlExplorer) + "." + nameof(UnsubscribeFromEvent)
                     + String.Format("() - Error unsubscribing from event.  RemoteHandle: {0}, EventName: {1}",

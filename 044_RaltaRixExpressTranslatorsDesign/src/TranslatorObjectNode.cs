@@ -4,6 +4,7 @@ using Torrovio.Remoting.ExpressTranslators;
 using RaltaRix.Utils.Extensions;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils;
+using RaltaRix.ComponentModel;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.ExpressTranslators;
 using RaltaRix;
@@ -210,7 +211,7 @@ namespace RaltaRix.ExpressTranslators.Design
 				}
 				catch (Exception ex)
 				{
-					ex = ExceptionHelper.GetRealException(ex);
+					ex = ex.GetRealException();
 
 					Diagnostic.TraceError(TraceCategory.EXPRESS_TRANSLATORS, $"{nameof(TranslatorObjectNode)}.{nameof(Value)} - Error getting property value. Property: '{Name}'");
 
@@ -259,7 +260,7 @@ namespace RaltaRix.ExpressTranslators.Design
 				}
 				catch (Exception ex)
 				{
-					ex = ExceptionHelper.GetRealException(ex);
+					ex = ex.GetRealException();
 
 					Diagnostic.TraceError(TraceCategory.EXPRESS_TRANSLATORS, $"{nameof(TranslatorObjectNode)}.{nameof(Value)} - Error setting property value. Property Name: '{Name}'");
 

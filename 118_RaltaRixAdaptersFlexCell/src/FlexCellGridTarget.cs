@@ -144,13 +144,13 @@ public class FlexCellGridTarget : VirtualControlContainer,
   {
     mObjectId = new ObjectUri (mUri.ObjectId);
     mVirtualGrid = Torrovio.Remoting.RaltaRixIPCProxy.CreateProxy<IVirtualGrid> (mUri, mContainerHelper.InvokeManager, true,
-                    mChildControlGenericEventsSupport == RaltaRix.Adapters.Virtual.GenericEventsSupport.None);
+                    mChildControlGenericEventsSupport == RaltaRix.Adapters.GenericEventsSupport.None);
 
     if ( mVirtualGrid == null  )
       throw ( new Exception ("IVirtualGrid interface not implemented by broker") );
   }
 
-  public override string TypeString
+  public string TypeString
   {
     get
     {

@@ -32,7 +32,7 @@ namespace RaltaRix.Adapters.Virtual
     /// <summary>
     /// Virtual control container target type
     /// </summary>
-    public abstract class VirtualControlContainer : RaltaRix.Adapters.Windows.Targets.Form, IVirtualControlContainer, IWindow, IExpressTarget, IExpressContainer, IExpressVirtualControl
+    public abstract class VirtualControlContainer : RaltaRix.Adapters.Windows.Targets.Form, IVirtualControlContainer, IWindow, IExpressTarget, IExpressContainer, IExpressVirtualControlTarget
     {
         private const string ClassName = nameof(VirtualControlContainer);
 

@@ -54,6 +54,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
     public class VirtualControl : VirtualObject,
                 IControlTarget,
                 IExpressVirtualControlTarget,
+                IExpressTarget,
                 IControlHighlightingTopLevel,
                 IRecordableTarget
     {
