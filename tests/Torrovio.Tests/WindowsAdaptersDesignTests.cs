@@ -18,8 +18,18 @@ namespace Torrovio.Tests
             return WindowsAdapterDesigner.ResolveWindowsPathProperties(ref path, ref workingDir, ref startMethod, ref targetPath, ref arguments, ref error, checkFileExists);
         }
 
+        // The designer holds a field of a type that names WPF: once another test has had Mono fail that type, the designer
+        // cannot load in this domain; a fresh domain has no such memory.
+        private static void InFreshDomain(System.CrossAppDomainDelegate test)
+        {
+            System.AppDomain domain = System.AppDomain.CreateDomain("windowsdesign", null, System.AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(test); } finally { System.AppDomain.Unload(domain); }
+        }
+
         [Fact]
-        public void AProgramsPathGivesItsFolderAsWorkingDirectory()
+        public void AProgramsPathGivesItsFolderAsWorkingDirectory() => InFreshDomain(AProgramsPathGivesItsFolder);
+
+        private static void AProgramsPathGivesItsFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "wad" + System.Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -37,7 +47,9 @@ namespace Torrovio.Tests
         }
 
         [Fact]
-        public void AProgramNotThereIsTakenAsWrittenWhenItsExistenceIsNotChecked()
+        public void AProgramNotThereIsTakenAsWrittenWhenItsExistenceIsNotChecked() => InFreshDomain(AProgramNotThereIsTakenAsWritten);
+
+        private static void AProgramNotThereIsTakenAsWritten()
         {
             Assert.True(Resolve("/nowhere/tool.cmd", false, out string workingDir, out string error));
             Assert.Equal("/nowhere", workingDir);
