@@ -1,5 +1,4 @@
 using System;
-using RaltaRix.Adapters.ComponentModel;
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Virtual.Design;
 

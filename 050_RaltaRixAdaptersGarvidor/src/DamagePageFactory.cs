@@ -16,7 +16,7 @@ public class DamagePageFactory : WindowsTargetFactory
     [MemberVisibility(MemberVisibilityLevel.Internal)]
     public override ITarget? CreateTarget(Type targetType, ITarget defaultTarget)
     {
-        if (targetType == typeof(IWindow) && defaultTarget is IWindow window && window.WindowType == WindowType.Window)
+        if (targetType == typeof(IWindow) && defaultTarget is IWindow window && window.WindowType == WindowType.Child)
         {
             string windowClassName = window.WindowClassName;
             if (windowClassName != null && windowClassName != string.Empty && windowClassName.Equals(GRIDLIST_CLASS, StringComparison.InvariantCultureIgnoreCase))

@@ -33,6 +33,11 @@ namespace RaltaRix.Adapters
 		/// The controls' generic events are raised out of process, in the application the container's broker
 		/// runs in (the SAP GUI), and reach the <see cref="Adapter.GenericHandler">GenericHandler</see> through the broker.
 		/// </summary>
-		OutOfProcess
+		OutOfProcess,
+		/// <summary>
+		/// The child controls' generic events come both from the virtual control through its container and from
+		/// Microsoft Active Accessibility (MSAA).
+		/// </summary>
+		VirtualAndMsaa
 	}
 }

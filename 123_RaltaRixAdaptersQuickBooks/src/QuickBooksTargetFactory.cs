@@ -7,9 +7,9 @@ using RaltaRix.TypeManagement;
 namespace RaltaRix.Adapters.QuickBooks;
 
 [TargetFactory(
-    name: "QuickBooks client factory",
-    proformaFile: "qbform32.dll",
-    translatorFiles: new[] { TRANSLATOR_FILENAME_32 })]
+    description: "QuickBooks client factory",
+    module: "qbform32.dll",
+    deployedFiles: new[] { TRANSLATOR_FILENAME_32 })]
 public class QuickBooksTargetFactory : BaseVirtualTargetFactory
 {
     const string TRANSLATOR_FILENAME = "RaltaRix.Translators.QuickBooks.dll";

@@ -6,13 +6,8 @@ using System.Threading;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using RaltaRix;
-using RaltaRix.Interfaces;
 using RaltaRix.TypeManagement;
 using RaltaRix.Diagnostics;
-using RaltaRix.XPath;
-using RaltaRix.XPath.Extended;
-using RaltaRix.IO;
-using RaltaRix.Authorization;
 using RaltaRix.Reflection;
 
 
@@ -23,11 +18,8 @@ using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.Targets;
 using Window = RaltaRix.Adapters.Windows.Window;
 
-using RaltaRix.Data;
 using System.Diagnostics.CodeAnalysis;
 using Torrovio.Exceptions;
-using RaltaRix.Cryptography.CryptoMap;
-using IParameter = RaltaRix.Parameter;
 
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters.Virtual;
