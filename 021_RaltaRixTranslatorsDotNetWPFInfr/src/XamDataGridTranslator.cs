@@ -17,6 +17,8 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
+    using Utilities = global::Translators.DotNet.Common.Utilities;
   public class XamDataGridTranslator : WPFItemsControlTranslator, IWPFDataGrid
   {
     #region Constants
@@ -43,7 +45,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       // verify context class meets criteria
       if( o.GetType().ToString( ) == XAMDATAGRID_CLASS)
       {
-        ScoutInterop.Trace( TraceSource.TranslatorShared, TraceLevel.Info, string.Format("XamDataGridTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name));
+        ScoutInterop.Trace( TraceSource.Framework, TraceLevel.Info, string.Format("XamDataGridTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name));
         return true;
       }
 
@@ -92,7 +94,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         }
       }
 
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.GetColumnCount: Failed to get 'ColumnCount' for 'XamDataGrid' {0}", gridObj.ToString());
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.GetColumnCount: Failed to get 'ColumnCount' for 'XamDataGrid' {0}", gridObj.ToString());
       return -1;
     }
 
@@ -113,7 +115,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         }
       }
 
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.GetRowCount: Failed to get 'RowCount' for 'XamDataGrid' {0}", gridObj.ToString());
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.GetRowCount: Failed to get 'RowCount' for 'XamDataGrid' {0}", gridObj.ToString());
       return -1;
     }
 
@@ -141,7 +143,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         }
       }
 
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.GetColumnHeader: Failed to get 'ColumnHeader' for 'XamDataGrid' {0}", gridObj.ToString());
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.GetColumnHeader: Failed to get 'ColumnHeader' for 'XamDataGrid' {0}", gridObj.ToString());
       return string.Empty;
     }
 
@@ -161,7 +163,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         }
       }
 
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.GetSelectedRow: Failed to get 'SelectedRow' for 'XamDataGrid' {0}", gridObj.ToString());
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.GetSelectedRow: Failed to get 'SelectedRow' for 'XamDataGrid' {0}", gridObj.ToString());
       return -1;
     }
 
@@ -173,14 +175,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var cellObj = GetGridCell(gridObj, row, column, out rowObj);
       if (cellObj == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.SelectCell: Failed to get 'SelectCell' for 'XamDataGrid' {0}", gridObj.ToString());
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.SelectCell: Failed to get 'SelectCell' for 'XamDataGrid' {0}", gridObj.ToString());
         return;
       }
 
       object visible;
       if (!Utilities.InvokeMethod(gridObj, new object[] { cellObj }, "BringCellIntoView", out visible) || visible != null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "EnsureVisible", "'BringCellIntoView'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "EnsureVisible", "'BringCellIntoView'");
         return;
       }
 
@@ -191,7 +193,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
           return;
       }
 
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.SelectCell: Failed to set 'Selected' for 'XamDataGrid' {0}", gridObj.ToString());
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.SelectCell: Failed to set 'Selected' for 'XamDataGrid' {0}", gridObj.ToString());
     }
 
     public string GetCellValue(ref ObjectUri o, int row, int column)
@@ -202,19 +204,19 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var cellObj = GetGridCell(gridObj, row, column, out rowObj);
       if (cellObj == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "GetCellValue", "cell");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "GetCellValue", "cell");
         return string.Empty;
       }
 
       object cellValue;
       if (!Utilities.GetProperty(cellObj, null, "Value", out cellValue) || cellValue == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "GetCellValue", "Value");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "GetCellValue", "Value");
         return string.Empty;
       }
 
       var value = cellValue.ToString();
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Verbose, "XamDataGridTranslator.GetCellValue: {0}", value);
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "XamDataGridTranslator.GetCellValue: {0}", value);
       return value;
     }
 
@@ -226,12 +228,12 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var cellObj = GetGridCell(gridObj, row, column, out rowObj);
       if (cellObj == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, LOG_MESSAGE, "SetCellValue", "Cell");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetCellValue", "Cell");
         return;
       }
 
       if (!Utilities.SetProperty(cellObj, value, null, "Value"))
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.SetCellValue: Failed to set Value");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.SetCellValue: Failed to set Value");
     }
 
     public void SelectRow(ref ObjectUri o, int row, bool value)
@@ -242,14 +244,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       object records;
       if (!Utilities.GetProperty(gridObj, null, "Records", out records) || records == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "SelectRow", "'Rows'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "SelectRow", "'Rows'");
         return;
       }
 
       var recCol = records as ICollection;
       if (recCol == null || recCol.Count == 0)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Rows Collection is null");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Rows Collection is null");
         return;
       }
 
@@ -260,12 +262,12 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       
       if (recObj == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Row is null");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Row is null");
         return;
       }
 
       if (!Utilities.SetProperty(recObj, value, null, "IsSelected"))
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.{0}: Failed to set {1}", "SelectRow", "'Selected'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.{0}: Failed to set {1}", "SelectRow", "'Selected'");
     }
 
     public void EnsureVisible(ref ObjectUri o, int row, int column)
@@ -276,7 +278,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var cellObj = GetGridCell(gridObj, row, column, out rowObj);
       if (cellObj == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "Cell");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "Cell");
         return;
       }
 
@@ -290,7 +292,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var dataColCount = GetColumnCount(ref o);
       if (dataColCount == -1)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamDataGrid' {0}", gridObj.ToString());
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamDataGrid' {0}", gridObj.ToString());
         return dataColCount;
       }
 
@@ -301,7 +303,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
           return i;
       }
 
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, "XamDataGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamDataGrid' {0}", gridObj.ToString());
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamDataGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamDataGrid' {0}", gridObj.ToString());
       return -1;
     }
 
@@ -319,7 +321,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
       // activate the cell
       if (!Utilities.SetProperty(gridObj, cellObj, null, "ActiveCell"))
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "ClickCell", "'Row IsActive'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "ClickCell", "'Row IsActive'");
 
       // convert click point to screen coordinates
       System.Drawing.Point screenPnt;
@@ -351,7 +353,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
       // activate the cell
       if (!Utilities.SetProperty(gridObj, cellObj, null, "ActiveCell"))
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "DoubleClickCell", "'Row IsActive'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "DoubleClickCell", "'Row IsActive'");
 
       // convert click point to screen coordinates
       System.Drawing.Point screenPnt;
@@ -377,7 +379,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var obj = Broker.GetObjectFromId(o.Id);
       if (obj == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", methodName, "XamDataGrid");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", methodName, "XamDataGrid");
         throw new ArgumentNullException("o");
       }
 
@@ -395,7 +397,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       object records;
       if (!Utilities.GetProperty(gridObj, null, "Records", out records) || records == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Failed to get 'GridCell' for 'XamDataGrid' {0}", gridObj.ToString());
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Failed to get 'GridCell' for 'XamDataGrid' {0}", gridObj.ToString());
         return null;
       }
 
@@ -403,7 +405,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var recCol = records as ICollection;
       if (recCol == null || recCol.Count == 0)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Rows Collection is null");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Rows Collection is null");
         return null;
       }
 
@@ -413,7 +415,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       rowObj = recArray[row];
       if (rowObj == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Row is null");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.GetGridCell: Row is null");
         return null;
       }
 
@@ -421,7 +423,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       object cells;
       if (!Utilities.GetProperty(rowObj, null, "Cells", out cells) || cells == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "GetGridCell", "Cells");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.{0}: Failed to get {1}", "GetGridCell", "Cells");
         return null;
       }
 
@@ -437,7 +439,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
     {
       object visible;
       if (!Utilities.InvokeMethod(dataGrid, new object[] { cellObj }, "BringCellIntoView", out visible) || visible != null)
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "EnsureVisible", "'BringCellIntoView'");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "EnsureVisible", "'BringCellIntoView'");
     }
 
     /// <summary>
@@ -452,7 +454,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       object valuePresenter;
       if (!Utilities.GetProperty(cellObj, null, "AssociatedCellValuePresenter", out valuePresenter, flag, null, null) || valuePresenter == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "GetCellClickPoint", "AssociatedCellValuePresenter");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetCellClickPoint", "AssociatedCellValuePresenter");
         return System.Drawing.Point.Empty;
       }
 
@@ -465,12 +467,12 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       // calculate the screen-aboslute point (always inaccurate)
       if (!Utilities.InvokeMethod(valuePresenter, parameters, "PointToScreen", out objPoint) || objPoint == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "GetCellClickPoint", "PointToScreen");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetCellClickPoint", "PointToScreen");
         return System.Drawing.Point.Empty;
       }
 
       var cellScreenAbsOrigin = (System.Windows.Point) objPoint;
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Cell Origin: ({0},{1})", cellScreenAbsOrigin.X, cellScreenAbsOrigin.Y));
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Cell Origin: ({0},{1})", cellScreenAbsOrigin.X, cellScreenAbsOrigin.Y));
       screenPnt = new System.Drawing.Point(
         (int)Math.Round(cellScreenAbsOrigin.X + CLICK_POINT_OFFSET),
         (int)Math.Round(cellScreenAbsOrigin.Y + CLICK_POINT_OFFSET));
@@ -479,7 +481,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       parameters = new object[] { new System.Windows.Point(), gridObj };
       if (!Utilities.InvokeMethod(valuePresenter, parameters, "TranslatePoint", out objPoint) || objPoint == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "GetCellClickPoint", "TranslatePoint");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetCellClickPoint", "TranslatePoint");
         return System.Drawing.Point.Empty;
       }
 
@@ -487,18 +489,18 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var point = new System.Drawing.Point(
         (int)Math.Round(cellGridAbsOrigin.X),
         (int)Math.Round(cellGridAbsOrigin.Y));
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Cell Grid-Relative Origin: ({0},{1})", cellGridAbsOrigin.X, cellGridAbsOrigin.Y));
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Cell Grid-Relative Origin: ({0},{1})", cellGridAbsOrigin.X, cellGridAbsOrigin.Y));
 
       // calculate the grid absolute coordinates
       var bounds = GetBounds(ref o);
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Grid Origin: ({0},{1})", bounds.X, bounds.Y));
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Grid Origin: ({0},{1})", bounds.X, bounds.Y));
 
 
       // click on the accurately-calculated relative point for grid-relative calls, and the inaccurate-calculated screen point for screen-relative calls
       point.X = point.X + bounds.X + CLICK_POINT_OFFSET;
       point.Y = point.Y + bounds.Y + CLICK_POINT_OFFSET;
 
-      ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Click Point: ({0},{1})", point.X, point.Y));
+      ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, string.Format("XamDataGridTranslator.GetCellClickPoint: Click Point: ({0},{1})", point.X, point.Y));
       return point;
     }
     #endregion
@@ -511,7 +513,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       var newDel = Delegate.CreateDelegate(eventInfo.EventHandlerType, eventHandler.Target, eventHandler.Method);
       if (newDel == null)
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
         return;
       }
 
@@ -535,7 +537,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
           object cellObj;
           if (!Utilities.GetProperty(args, null, "Cell", out cellObj) || cellObj == null)
           {
-            ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'Cell'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'Cell'");
             return;
           }
 
@@ -543,7 +545,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
           object recordObj;
           if (!Utilities.GetProperty(cellObj, null, "Record", out recordObj) || recordObj == null)
           {
-            ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'Record'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'Record'");
             return;
           }
 
@@ -551,7 +553,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
           object fieldObj;
           if (!Utilities.GetProperty(cellObj, null, "Field", out fieldObj) || fieldObj == null)
           {
-            ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'Field'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'Field'");
             return;
           }
 
@@ -559,7 +561,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
           object recordIndex;
           if (!Utilities.GetProperty(recordObj, null, "Index", out recordIndex) || recordIndex == null)
           {
-            ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'recordIndex'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'recordIndex'");
             return;
           }
 
@@ -567,7 +569,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
           object fieldIndex;
           if (!Utilities.GetProperty(fieldObj, null, "Index", out fieldIndex) || fieldIndex == null)
           {
-            ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'fieldIndex'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnCellActivated", "'fieldIndex'");
             return;
           }
 
@@ -576,7 +578,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
       }
       catch (Exception ex)
       {
-        ScoutInterop.TraceException(TraceSource.TranslatorShared, ex);
+        ScoutInterop.TraceException(TraceSource.Framework, ex);
       }
     }
 
@@ -601,7 +603,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
       if (o == null || !o.GetType().ToString().Equals(XAMDATAGRID_CLASS))
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.SubscribeToEvents: Cannot add events for {0}", o == null ? "<null>" : o.ToString());
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.SubscribeToEvents: Cannot add events for {0}", o == null ? "<null>" : o.ToString());
         return;
       }
 
@@ -616,7 +618,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
       if (o == null || !o.GetType().ToString().Equals(XAMDATAGRID_CLASS))
       {
-        ScoutInterop.Trace(TraceSource.TranslatorShared, TraceLevel.Warning, "XamDataGridTranslator.UnSubscribeToEvents: Cannot remove events for {0}", o == null ? "<null>" : o.ToString());
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataGridTranslator.UnSubscribeToEvents: Cannot remove events for {0}", o == null ? "<null>" : o.ToString());
         return;
       }
 

@@ -10,6 +10,8 @@ using Translators.DotNet.Common;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
+    using Utilities = global::Translators.DotNet.Common.Utilities;
 	/// <summary>
 	/// Implements an Infragistics XamDataPresenter Virtual Grid.
 	/// </summary>
@@ -113,13 +115,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object xamDataPresenter = VerifyInfragisticsXamDataPresenter(o, "GetRowCount");
 			if (!Utilities.GetProperty(xamDataPresenter, null, "Records", out object records) || records == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetRowCount", "'Records'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetRowCount", "'Records'");
 				return -1;
 			}
 
 			if (!Utilities.GetProperty(records, null, "Count", out object count) || count == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetRowCount", "'Count'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetRowCount", "'Count'");
 				return -1;
 			}
 			return (int)count;
@@ -135,19 +137,19 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object xamDataPresenter = VerifyInfragisticsXamDataPresenter(o, "GetColumnCount");
 			if (!Utilities.GetProperty(xamDataPresenter, null, "DefaultFieldLayout", out object fieldLayout) || fieldLayout == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetColumnCount", "'DefaultFieldLayout'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnCount", "'DefaultFieldLayout'");
 				return -1;
 			}
 
 			if (!Utilities.GetProperty(fieldLayout, null, "Fields", out object fields) || fields == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetColumnCount", "'Fields'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnCount", "'Fields'");
 				return -1;
 			}
 
 			if (!Utilities.GetProperty(fields, null, "Count", out object count) || count == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetColumnCount", "'Count'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnCount", "'Count'");
 				return -1;
 			}
 			return (int)count;
@@ -163,13 +165,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object xamDataPresenter = VerifyInfragisticsXamDataPresenter(o, "GetSelectedRow");
 			if (!Utilities.GetProperty(xamDataPresenter, null, "ActiveRecord", out object activeRecord) || activeRecord == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetSelectedRow", "'ActiveRecord'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetSelectedRow", "'ActiveRecord'");
 				return -1;
 			}
 
 			if (!Utilities.GetProperty(activeRecord, null, "Index", out object index) || index == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetSelectedRow", "'Index'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetSelectedRow", "'Index'");
 				return -1;
 			}
 			return (int)index;
@@ -185,13 +187,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object xamDataPresenter = VerifyInfragisticsXamDataPresenter(o, "GetSelectedColumn");
 			if (!Utilities.GetProperty(xamDataPresenter, null, "SelectedItems", out object selectedItems) || selectedItems == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetSelectedColumn", "'SelectedItems'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetSelectedColumn", "'SelectedItems'");
 				return -1;
 			}
 
 			if (!Utilities.GetProperty(selectedItems, null, "Fields", out object fields) || fields == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetSelectedColumn", "'Fields'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetSelectedColumn", "'Fields'");
 				return -1;
 			}
 
@@ -199,13 +201,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object[] idx = { 0 };
 			if (!Utilities.GetProperty(fields, idx, "Item", out object item) || item == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetSelectedColumn", "'Item'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetSelectedColumn", "'Item'");
 				return -1;
 			}
 
 			if (!Utilities.GetProperty(item, null, "Index", out object index) || index == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetSelectedColumn", "'Index'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetSelectedColumn", "'Index'");
 				return -1;
 			}
 			return (int)index;
@@ -228,7 +230,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			}
 			if (!Utilities.GetProperty(cell, null, "Value", out object value) || value == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetCellValue", "'Value'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetCellValue", "'Value'");
 				return null;
 			}
 			return (string)value;
@@ -250,7 +252,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			}
 			if (!Utilities.GetProperty(field, null, "Label", out object columnLabel) || columnLabel == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetColumnHeader", "'Label'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnHeader", "'Label'");
 				return null;
 			}
 			return (string)columnLabel;
@@ -267,13 +269,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object xamDataPresenter = VerifyInfragisticsXamDataPresenter(o, "GetColumnIndexByHeader");
 			if (!Utilities.GetProperty(xamDataPresenter, null, "DefaultFieldLayout", out object fieldLayout) || fieldLayout == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetColumnIndexByHeader", "'DefaultFieldLayout'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnIndexByHeader", "'DefaultFieldLayout'");
 				return -1;
 			}
 
 			if (!Utilities.GetProperty(fieldLayout, null, "Fields", out object fields) || fields == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetColumnIndexByHeader", "'Fields'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnIndexByHeader", "'Fields'");
 				return -1;
 			}
 
@@ -281,7 +283,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			Type[] arguments = { Type.GetType("System.String") };
 			if (!Utilities.GetProperty(fields, val, "IndexOf", out object index, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, arguments) || index == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetColumnIndexByHeader", "'IndexOf'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnIndexByHeader", "'IndexOf'");
 				return -1;
 			}
 			return (int)index;
@@ -302,7 +304,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			{
 				if (!Utilities.SetProperty(cell, value, null, "Value"))
 				{
-					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "SetCellValue", "'Value'");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SetCellValue", "'Value'");
 				}
 			}
 		}
@@ -321,7 +323,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			{
 				if (!Utilities.SetProperty(cell, true, null, "IsActive"))
 				{
-					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "ClickCell", "'IsActive'");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "ClickCell", "'IsActive'");
 				}
 			}
 		}
@@ -340,7 +342,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			{
 				if (!Utilities.SetProperty(cell, true, null, "IsActive"))
 				{
-					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "DoubleClickCell", "'IsActive'");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "DoubleClickCell", "'IsActive'");
 				}
 			}
 		}
@@ -359,7 +361,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			{
 				if (!Utilities.SetProperty(cell, true, null, "IsSelected"))
 				{
-					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "SelectCell", "'IsSelected'");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SelectCell", "'IsSelected'");
 				}
 			}
 		}
@@ -378,7 +380,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			{
 				if (!Utilities.SetProperty(record, value, null, "IsSelected"))
 				{
-					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "SelectRow", "'IsSelected'");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SelectRow", "'IsSelected'");
 				}
 			}
 		}
@@ -397,7 +399,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			{
 				if (!Utilities.SetProperty(field, value, null, "IsSelected"))
 				{
-					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "SelectColumn", "'IsSelected'");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SelectColumn", "'IsSelected'");
 				}
 			}
 		}
@@ -417,7 +419,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 				object[] param = { cell };
 				if (!Utilities.InvokeMethod(xamDataPresenter, param, "BringCellIntoView", out object result) || result != null)
 				{
-					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "EnsureVisible", "'BringCellIntoView'");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "EnsureVisible", "'BringCellIntoView'");
 				}
 			}
 		}
@@ -480,7 +482,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object records;
 			if (!Utilities.GetProperty(xamDataPresenter, null, "Records", out records) || records == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetRecordByIndex", "'Records'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetRecordByIndex", "'Records'");
 				return null;
 			}
 
@@ -510,14 +512,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object fieldLayout;
 			if (!Utilities.GetProperty(xamDataPresenter, null, "DefaultFieldLayout", out fieldLayout) || fieldLayout == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetFieldByIndex", "'DefaultFieldLayout'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetFieldByIndex", "'DefaultFieldLayout'");
 				return null;
 			}
 
 			object fields;
 			if (!Utilities.GetProperty(fieldLayout, null, "Fields", out fields) || fields == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetFieldByIndex", "'Fields'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetFieldByIndex", "'Fields'");
 				return null;
 			}
 
@@ -551,14 +553,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			}
 			if (!Utilities.GetProperty(record, null, "Cells", out object cells) || cells == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetCellByRowAndColumn", "'Cells'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetCellByRowAndColumn", "'Cells'");
 				return null;
 			}
 
 			Type[] arguments = { Type.GetType("System.Int32") };
 			if (!Utilities.GetProperty(cells, idx, "Item", out object cell, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, arguments) || cell == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "GetCellByRowAndColumn", "'Item'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetCellByRowAndColumn", "'Item'");
 				return null;
 			}
 			return cell;
@@ -576,7 +578,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			Delegate evtHandler = Delegate.CreateDelegate(eventInfo.EventHandlerType, eventHandler.Target, eventHandler.Method);
 			if(evtHandler == null)
 			{
-				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
 				return;
 			}
 			eventInfo.AddEventHandler(obj,evtHandler);
@@ -603,27 +605,27 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 				{
 					if (!Utilities.GetProperty(args, null, "Cell", out object cell) || cell == null)
 					{
-						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "OnCellActivated", "'Cell'");
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "OnCellActivated", "'Cell'");
 						return;
 					}
 					if (!Utilities.GetProperty(cell, null, "Record", out object record) || record == null)
 					{
-						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "OnCellActivated", "'Record'");
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "OnCellActivated", "'Record'");
 						return;
 					}
 					if (!Utilities.GetProperty(cell, null, "Field", out object field) || field == null)
 					{
-						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "OnCellActivated", "'Field'");
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "OnCellActivated", "'Field'");
 						return;
 					}
 					if (!Utilities.GetProperty(record, null, "Index", out object rowProperty) || rowProperty == null)
 					{
-						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "OnCellActivated", "'Index'");
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "OnCellActivated", "'Index'");
 						return;
 					}
 					if (!Utilities.GetProperty(field, null, "Index", out object columnProperty) || columnProperty == null)
 					{
-						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Log, LOG_MESSAGE, "OnCellActivated", "'Index'");
+						ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "OnCellActivated", "'Index'");
 						return;
 					}
 

@@ -11,10 +11,11 @@ using RaltaRix.Translators.DotNet.Virtual;
 
 using Torrovio.Remoting;
 using Torrovio.Interop;
-using Torrovio.Scout.Interop;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
+    using Utilities = global::Translators.DotNet.Common.Utilities;
     public class XamDataTreeTranslator : WPFTreeViewTranslator, IWPFTreeView
     {
         readonly string mXamDataTreeTypeName = "Infragistics.Controls.Menus.XamDataTree";
@@ -56,7 +57,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             {
                 EnsureVisible(ref o, ref nodeId);
                 if (Utilities.SetProperty(node, false, null, "IsExpanded")) return;
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "XamDataTreeTranslator.Collapse: Failed to set 'IsExpanded' for 'XamDataTree' node {0}", node.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataTreeTranslator.Collapse: Failed to set 'IsExpanded' for 'XamDataTree' node {0}", node.ToString());
             }
         }
 
@@ -66,7 +67,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             if (Utilities.GetProperty(node, null, "NodeLayout", out object nl))
             {
                 if (Utilities.SetProperty(nl, System.Windows.Visibility.Visible, null, "Visibility")) return;
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "XamDataTreeTranslator.EnsureVisible: Failed to set 'Visibility' for 'XamDataTree' node {0}", nl.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataTreeTranslator.EnsureVisible: Failed to set 'Visibility' for 'XamDataTree' node {0}", nl.ToString());
             }
         }
 
@@ -77,7 +78,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             {
                 EnsureVisible(ref o, ref nodeId);
                 if (Utilities.SetProperty(node, true, null, "IsExpanded")) return;
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "XamDataTreeTranslator.Expand: Failed to set 'IsExpanded' for 'XamDataTree' node {0}", node.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataTreeTranslator.Expand: Failed to set 'IsExpanded' for 'XamDataTree' node {0}", node.ToString());
             }
         }
 
@@ -92,7 +93,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                 obj = VerifyXamDataTree(o, "GetChildren");
                 howmany = CountNodes(obj, out object nodes);
                 tnidArray = new TreeNodeId[howmany];
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Verbose, "Infragistics.XamDataTreeTranslator.GetChildren: There are {0} root nodes on {1}", howmany, obj.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "Infragistics.XamDataTreeTranslator.GetChildren: There are {0} root nodes on {1}", howmany, obj.ToString());
                 for (int ix = 0; ix < howmany; ix++)
                 {
                     if (Utilities.GetProperty(nodes, new object[] { ix }, "Item", out object node))
@@ -101,9 +102,9 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                         ulong tmpid = this.Broker.GetObjectId(node);
                         TreeNodeId tmpnode = new TreeNodeId(tmpid);
                         tnidArray[ix] = tmpnode;
-                        ScoutInterop.Trace(TraceSource.User, TraceLevel.Verbose, "XamDataTreeTranslator.GetChildren: Found id={0}, for root node={1}", tmpnode.Id, node.ToString());
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "XamDataTreeTranslator.GetChildren: Found id={0}, for root node={1}", tmpnode.Id, node.ToString());
                     }
-                    else ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetChildren: Failed to call 'Node' on root Nodes={0}, for index={1}", nodes.ToString(),ix);
+                    else ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetChildren: Failed to call 'Node' on root Nodes={0}, for index={1}", nodes.ToString(),ix);
                 }
                 return tnidArray;
             }
@@ -112,7 +113,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             obj = VerifyXamDataTree(nodeId, "GetChildren");
             int count = CountNodes(obj, out object cnodes);
             tnidArray = new TreeNodeId[count];
-            ScoutInterop.Trace(TraceSource.User, TraceLevel.Verbose, "Infragistics.XamDataTreeTranslator.GetChildren: There are {0} child nodes on {1}", count, obj.ToString());
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "Infragistics.XamDataTreeTranslator.GetChildren: There are {0} child nodes on {1}", count, obj.ToString());
             for (int ix = 0; ix < count; ix++)
             {
                 if (Utilities.GetProperty(cnodes, new object[] { ix }, "Item", out object node))
@@ -121,9 +122,9 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                     ulong tmpid = this.Broker.GetObjectId(node);
                     TreeNodeId tmpnode = new TreeNodeId(tmpid);
                     tnidArray[ix] = tmpnode;
-                    ScoutInterop.Trace(TraceSource.User, TraceLevel.Verbose, "Infragistics.XamDataTreeTranslator.GetChildren: Found id={0}, for child node={1}", tmpnode.Id, node.ToString());
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "Infragistics.XamDataTreeTranslator.GetChildren: Found id={0}, for child node={1}", tmpnode.Id, node.ToString());
                 }
-                else ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetChildren: Failed to call 'Node' on child Nodes={0}, for index={1}", cnodes.ToString(), ix);
+                else ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetChildren: Failed to call 'Node' on child Nodes={0}, for index={1}", cnodes.ToString(), ix);
             }
             return tnidArray;
         }
@@ -136,10 +137,10 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             if (Utilities.GetProperty(node, null, "Control", out object ncontrol))
             {
                 if (ncontrol != null && Utilities.GetProperty(ncontrol, null, "Content", out object text) && text != null) return Convert.ToString(text);
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Info, "Infragistics.XamDataTreeTranslator.GetNodeText: 'Text' is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "Infragistics.XamDataTreeTranslator.GetNodeText: 'Text' is null");
                 return String.Empty;
             }
-            ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetNodeText: Failed to read 'Text'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetNodeText: Failed to read 'Text'");
             return  string.Empty;
         }
 
@@ -154,11 +155,11 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                     ulong tmpid = this.Broker.GetObjectId(snode);
                     return new TreeNodeId(tmpid);
                 }
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Info, "Infragistics.XamDataTreeTranslator.GetSelectedNode: 'SelectedNode' is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "Infragistics.XamDataTreeTranslator.GetSelectedNode: 'SelectedNode' is null");
                 return new TreeNodeId(0);
             }
 
-            ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetSelectedNode: Failed to read 'SelectedNode'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.GetSelectedNode: Failed to read 'SelectedNode'");
             return new TreeNodeId(0);
         }
 
@@ -169,7 +170,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             if ((node != null) && (Utilities.GetProperty(node, null, "IsExpanded", out object isexpanded)))
                 return (bool)isexpanded;
 
-            ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.IsNodeExpanded: Failed to read 'IsExpanded'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.IsNodeExpanded: Failed to read 'IsExpanded'");
             return false;
         }
 
@@ -180,7 +181,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             if ((node != null) && (Utilities.GetProperty(node, null, "IsSelected", out object isselected)))
                 return (bool)isselected;
 
-            ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.IsNodeSelected: Failed to read 'IsSelected'");
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.IsNodeSelected: Failed to read 'IsSelected'");
             return false;
         }
 
@@ -191,7 +192,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             {
                 EnsureVisible(ref o, ref nodeId);
                 if (Utilities.SetProperty(node, true, null, "IsSelected")) return;
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "XamDataTreeTranslator.Select: Failed to set 'IsSelected' for 'XamDataTree' node {0}", node.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamDataTreeTranslator.Select: Failed to set 'IsSelected' for 'XamDataTree' node {0}", node.ToString());
             }
         }
         #endregion
@@ -207,7 +208,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object objWC = this.Broker.GetObjectFromId(o.Id);
             if (objWC == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, "Infragistics.XamDataTreeTranslator.{0}: Failed to get {1}", methodName, "AdvTree");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "Infragistics.XamDataTreeTranslator.{0}: Failed to get {1}", methodName, "AdvTree");
                 throw new ArgumentNullException("o");
             }
             return objWC;
@@ -218,7 +219,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object objWC = this.Broker.GetObjectFromId(nodeId.Id);
             if (objWC == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, "Infragistics.XamDataTreeTranslator.{0}: Failed to get {1}", methodName, "AdvTree");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "Infragistics.XamDataTreeTranslator.{0}: Failed to get {1}", methodName, "AdvTree");
                 throw new ArgumentNullException("nodeId");
             }
             return objWC;
@@ -234,9 +235,9 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             if (Utilities.GetProperty(nodesOwner, null, "Nodes", out nodesObj))
             {
                 if (Utilities.GetProperty(nodesObj, null, "Count", out object count)) return Convert.ToInt32(count);
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.CountNodes: Failed to get 'Count' for 'Nodes' {0}, on owner {1}", nodesObj.ToString(), nodesOwner.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.CountNodes: Failed to get 'Count' for 'Nodes' {0}, on owner {1}", nodesObj.ToString(), nodesOwner.ToString());
             }
-            else ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.CountNodes: Failed to get 'Nodes' for owner {0}", nodesOwner.ToString());
+            else ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "Infragistics.XamDataTreeTranslator.CountNodes: Failed to get 'Nodes' for owner {0}", nodesOwner.ToString());
             return 0;
         }
         public void PerformClick(ref ObjectUri o, ref TreeNodeId nodeId)
@@ -246,20 +247,20 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (obj == null || node == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "xamDataTreeTranslator.PerformClick: Failed to get DataTree or its child node");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "xamDataTreeTranslator.PerformClick: Failed to get DataTree or its child node");
                 return;
             }
 
             if (!(obj is Control objAsControl))
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "xamDataTreeTranslator.PerformClick: Failed to cast xamDataTree as Control {0}", obj.ToString());
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "xamDataTreeTranslator.PerformClick: Failed to cast xamDataTree as Control {0}", obj.ToString());
                 return;
             }
 
             // Prepare event argument
             var args = new System.Windows.Input.MouseEventArgs(System.Windows.Input.Mouse.PrimaryDevice, (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
 
-            ScoutInterop.Trace(TraceSource.User, TraceLevel.Verbose, "xamDataTree: Invoking OnNodeMouseDown for xamDataTree {0}", obj.ToString());
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "xamDataTree: Invoking OnNodeMouseDown for xamDataTree {0}", obj.ToString());
 
             // Invoke OnNodeMouseDown method directly with args
             Utilities.InvokeMethod(node, new object[] { args }, "OnNodeMouseDown", out _, BindingFlags.Instance | BindingFlags.NonPublic);
@@ -270,7 +271,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object node = VerifyXamDataTree(nodeId, "PerformDoubleClick");
             if (obj == null || node == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, "xamDataTreeTranslator.PerformDoubleClick: Failed to get DataTree or its child node");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "xamDataTreeTranslator.PerformDoubleClick: Failed to get DataTree or its child node");
                 return;
             }
 

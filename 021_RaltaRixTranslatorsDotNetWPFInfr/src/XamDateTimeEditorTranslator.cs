@@ -7,12 +7,13 @@ using RaltaRix.Adapters.DotNet.Interfaces;
 
 using Torrovio.Interop;
 using Torrovio.Remoting;
-using Torrovio.Scout.Interop;
 using RaltaRix.Translators.DotNet.Virtual;
 using System.Reflection;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
+    using Utilities = global::Translators.DotNet.Common.Utilities;
     public class XamDateTimeEditorTranslator : WPFFrameworkElementTranslator, IWPFDatePicker
     {
         private static readonly string TRANSLATOR_NAME = "XamDateTimeEditorTranslator";
@@ -30,7 +31,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             if (o == null) return false;
             if (o.GetType().ToString() == TYPE_NAME)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Info, TRANSLATOR_NAME + " supports " + TYPE_NAME);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, TRANSLATOR_NAME + " supports " + TYPE_NAME);
                 return true;
             }
             return false;
@@ -66,7 +67,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object obj = VerifyXamDateTimeEditor(o, "GetValue");
             if (!Utilities.GetProperty(obj, null, "Value", out object result) || result == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, LOG_MESSAGE, "GetValue", "'Value'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetValue", "'Value'");
                 return DateTime.MinValue;
             }
             return (DateTime)result;
@@ -77,7 +78,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object obj = VerifyXamDateTimeEditor(o, "SetValue");
             if (!Utilities.SetProperty(obj, value, null, "Value"))
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, LOG_MESSAGE, "SetValue", "'Value'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "SetValue", "'Value'");
             }
         }
 
@@ -93,7 +94,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (o == null || !o.GetType().ToString().Equals(TYPE_NAME))
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, ERROR_LOG_MESSAGE, "SubscribeToEvents", $"Cannot add events for {o?.ToString() ?? "<null>"}");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, ERROR_LOG_MESSAGE, "SubscribeToEvents", $"Cannot add events for {o?.ToString() ?? "<null>"}");
                 return;
             }
 
@@ -103,7 +104,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (converted == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                 return;
             }
 
@@ -137,7 +138,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.User, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -146,7 +147,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object objWC = Broker.GetObjectFromId(o.Id);
             if (objWC == null)
             {
-                ScoutInterop.Trace(TraceSource.User, TraceLevel.Error, LOG_MESSAGE, methodName, TYPE_NAME);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, TYPE_NAME);
                 throw new ArgumentNullException("o");
             }
             return objWC;

@@ -51,7 +51,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (o.GetType().ToString() == this.mXamRichTextEditorTypeName)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Debug, "InfragisticsXamRichTextEditorTranslator Supports Type: {0}", mXamRichTextEditorTypeName);
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Verbose, "InfragisticsXamRichTextEditorTranslator Supports Type: {0}", mXamRichTextEditorTypeName);
                 return true;
             }
 
@@ -109,7 +109,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                     object result;
                     if (!Utilities.InvokeOverloadedMethod(richTextDocument, parameters, "GetTextInSpan", types, out result) || result == null)
                     {
-                        ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "GetRtf", "'GetTextInSpan'");
+                        ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "GetRtf", "'GetTextInSpan'");
                         return string.Empty;
                     }
 
@@ -117,13 +117,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                 }
                 else
                 {
-                    ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, ERROR_LOG_MESSAGE, "GetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.PlainTextFormatOptions'");
+                    ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, ERROR_LOG_MESSAGE, "GetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.PlainTextFormatOptions'");
                     return string.Empty;
                 }
             }
             else
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, ERROR_LOG_MESSAGE, "GetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.DocumentSpan'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, ERROR_LOG_MESSAGE, "GetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.DocumentSpan'");
                 return string.Empty;
             }
         }
@@ -159,18 +159,18 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                     object result;
                     if (!Utilities.InvokeOverloadedMethod(richTextDocument, parameters, "SetTextInSpan", types, out result))
                     {
-                        ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "SetRtf", "'SetTextInSpan'");
+                        ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "SetRtf", "'SetTextInSpan'");
                         return;
                     }
                 }
                 else
                 {
-                    ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, this.ERROR_LOG_MESSAGE, "SetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.PlainTextFormatOptions'");
+                    ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, this.ERROR_LOG_MESSAGE, "SetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.PlainTextFormatOptions'");
                 }
             }
             else
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, this.ERROR_LOG_MESSAGE, "SetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.DocumentSpan'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, this.ERROR_LOG_MESSAGE, "SetRtf", "'Unable to get the class type of Infragistics.Documents.RichText.DocumentSpan'");
             }
         }
         #endregion
@@ -221,7 +221,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object[] parameters = new object[] { text, displayText, false, Type.Missing, Type.Missing, true };
             if (!Utilities.InvokeMethod(richTextDocument, parameters, "AppendText", out result, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public))
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "AppendText", "'AppendText'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "AppendText", "'AppendText'");
                 return;
             }
         }
@@ -253,13 +253,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                 object result;
                 if (!Utilities.InvokeOverloadedMethod(richTextDocument, parameters, "Delete", types, out result))
                 {
-                    ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "Clear", "'Delete'");
+                    ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "Clear", "'Delete'");
                     return;
                 }
             }
             else
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, ERROR_LOG_MESSAGE, "Clear", "'Unable to get the class type of Infragistics.Documents.RichText.DocumentSpan'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, ERROR_LOG_MESSAGE, "Clear", "'Unable to get the class type of Infragistics.Documents.RichText.DocumentSpan'");
             }
         }
 
@@ -276,7 +276,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object isReadOnlyObj;
             if (!Utilities.GetProperty(richTextDocument, null, "IsReadOnly", out isReadOnlyObj, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || isReadOnlyObj == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "GetReadOnly", "'IsReadOnly'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "GetReadOnly", "'IsReadOnly'");
                 return false;
             }
 
@@ -305,7 +305,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (!Utilities.SetProperty(richTextDocument, isReadOnly, null, "IsReadOnly")) 
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "SetReadOnly", "'IsReadOnly'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "SetReadOnly", "'IsReadOnly'");
                 return;
             }
         }
@@ -330,7 +330,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (o == null || !o.GetType().ToString().Equals(this.mXamRichTextEditorTypeName))
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, ERROR_LOG_MESSAGE, "SubscribeToEvents", "Cannot add events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, ERROR_LOG_MESSAGE, "SubscribeToEvents", "Cannot add events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -347,7 +347,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (o == null || !o.GetType().ToString().Equals(this.mXamRichTextEditorTypeName))
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, this.ERROR_LOG_MESSAGE, "UnSubscribeToEvents", "Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, this.ERROR_LOG_MESSAGE, "UnSubscribeToEvents", "Cannot remove events for " + (o == null ? "<null>" : o.ToString()));
                 return;
             }
 
@@ -366,7 +366,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object obj = this.Broker.GetObjectFromId(o.Id);
             if (obj == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, methodName, "XamRichTextEditor");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, methodName, "XamRichTextEditor");
                 throw new ArgumentNullException("o");
             }
             return obj;
@@ -406,7 +406,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             Action<object, EventArgs> handler = eventHandler;
             Delegate del = Delegate.CreateDelegate(myEvent.EventHandlerType, handler.Target, handler.Method);
             if (del == null)
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
             else
                 myEvent.AddEventHandler(obj, del);
         }
@@ -441,7 +441,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(Torrovio.SharedMemory.GlobalScout.SendType, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -459,7 +459,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object docSpanObj;
             if (!Utilities.GetProperty(rtfControl, null, "Document", out docSpanObj, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || docSpanObj == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "GetRichTextDocument", "'Document'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "GetRichTextDocument", "'Document'");
                 throw new ArgumentNullException("Document");
             }
             return docSpanObj;
@@ -471,7 +471,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object aggregateOffsetCountObj;
             if (!Utilities.GetProperty(richTextDocument, null, "AggregateOffsetCount", out aggregateOffsetCountObj, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || aggregateOffsetCountObj == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "GetRichTextDocumentLength", "'AggregateOffsetCount'");
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Info, LOG_MESSAGE, "GetRichTextDocumentLength", "'AggregateOffsetCount'");
                 return 0;
             }
             return aggregateOffsetCountObj;

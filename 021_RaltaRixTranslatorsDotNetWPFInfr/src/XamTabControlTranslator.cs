@@ -69,7 +69,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             TabControl tabsControl = base.GetUIElement<TabControl>(o);
             if (tabsControl == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "GetTabs", "TabControl");
+                ScoutInterop.Trace(TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "GetTabs", "TabControl");
                 throw new ArgumentNullException("o");
             }
 
@@ -95,7 +95,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             TabControl tabControl = base.GetUIElement<TabControl>(o);
             if (tabControl == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "GetSelectedIndex", "TabControl");
+                ScoutInterop.Trace(TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "GetSelectedIndex", "TabControl");
                 throw new ArgumentNullException("o");
             }
 
@@ -113,7 +113,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             TabControl tabControl = base.GetUIElement<TabControl>(o);
             if (tabControl == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "SetSelectedIndex", "TabControl");
+                ScoutInterop.Trace(TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "SetSelectedIndex", "TabControl");
                 throw new ArgumentNullException("o");
             }
             
@@ -132,7 +132,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             TabControl tabControl = (o as TabControl);
             if (tabControl == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "SubscribeToEvents", "TabControl");
+                ScoutInterop.Trace(TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "SubscribeToEvents", "TabControl");
                 throw new ArgumentNullException("o");
             }
 
@@ -151,7 +151,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             TabControl tabControl = (o as TabControl);
             if (tabControl == null)
             {
-                ScoutInterop.Trace(Torrovio.SharedMemory.GlobalScout.SendType, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "UnSubscribeToEvents", "TabControl");
+                ScoutInterop.Trace(TraceSource.Framework, Torrovio.Interop.TraceLevel.Error, LOG_MESSAGE, "UnSubscribeToEvents", "TabControl");
                 throw new ArgumentNullException("o");
             }
 

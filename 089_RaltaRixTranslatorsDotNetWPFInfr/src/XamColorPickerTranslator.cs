@@ -10,6 +10,8 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
+    using Utilities = global::Translators.DotNet.Common.Utilities;
     public class XamColorPickerTranslator : WPFFrameworkElementTranslator, IWPFTextBox
     {
         #region Members
@@ -35,14 +37,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         {
             if (o == null)
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Info, "XamColorPickerTranslator.Supports: object is null");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "XamColorPickerTranslator.Supports: object is null");
                 return false;
             }
 
             Type type = o.GetType();
             if (type.ToString().Equals(XAM_COLOR_PICKER_TYPE_NAME))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Debug, "XamColorPickerTranslator.Supports: {0} in {1}", type, type.Module.Name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "XamColorPickerTranslator.Supports: {0} in {1}", type, type.Module.Name);
                 return true;
             }
             return false;
@@ -77,7 +79,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object retVal;
             if (!Utilities.GetProperty(xamColorPicker, null, "SelectedColor", out retVal))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetText", "get", "'Color'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetText", "get", "'Color'");
                 return string.Empty;
             }
             return Convert.ToString(retVal); 
@@ -98,13 +100,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                 Color color = (Color)System.Windows.Media.ColorConverter.ConvertFromString(value);
                 if (!Utilities.SetProperty(xamColorPicker, color, null, "SelectedColor"))
                 {
-                    ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning,LOG_MESSAGE, "SetText", "set", "'Color'to {0}. Please confirm this is a valid value: A Known Color Name or #hhhhhhhh (ARGB) format.", value);
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,LOG_MESSAGE, "SetText", "set", "'Color'to {0}. Please confirm this is a valid value: A Known Color Name or #hhhhhhhh (ARGB) format.", value);
                 }
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Startup, ex);
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "SetText", "set", "'Color'to {0}. Please confirm this is a valid value: A Known Color Name or #hhhhhhhh (ARGB) format.", value);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetText", "set", "'Color'to {0}. Please confirm this is a valid value: A Known Color Name or #hhhhhhhh (ARGB) format.", value);
             }
         }
 
@@ -131,14 +133,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
                     if (del == null)
                     {
-                        ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                         return;
                     }
 
                     pi.AddEventHandler(o, del);
                     return;
                 }
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'SelectedColorChanged', event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'SelectedColorChanged', event will not fire");
             }
         }
 
@@ -182,7 +184,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Startup, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -191,7 +193,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object xamColorPicker = Broker.GetObjectFromId(o.Id);
             if (xamColorPicker == null)
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Error, LOG_MESSAGE, methodName, "XamColorPicker", string.Empty);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, "XamColorPicker", string.Empty);
                 throw new ArgumentNullException("o");
             }
             return xamColorPicker;

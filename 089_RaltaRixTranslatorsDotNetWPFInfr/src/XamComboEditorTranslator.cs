@@ -10,6 +10,8 @@ using Torrovio.Interop;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
+    using Utilities = global::Translators.DotNet.Common.Utilities;
     public class XamComboEditorTranslator : WPFItemsControlTranslator, IWPFComboBox
     {
         #region Member
@@ -36,7 +38,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             if (o.GetType().ToString() == XAM_COMBO_EDITOR_TYPE_NAME)
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Info, "XamComboEditorTranslator.Supports {0}", XAM_COMBO_EDITOR_TYPE_NAME);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "XamComboEditorTranslator.Supports {0}", XAM_COMBO_EDITOR_TYPE_NAME);
                 return true;
             }
             return false;
@@ -74,14 +76,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object retVal;
             if (!Utilities.GetProperty(comboEditor, null, "SelectedItem", out retVal) || (retVal == null))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetText", "'SelectedItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetText", "'SelectedItem'");
                 return string.Empty;
             }
 
             object val;
             if (!Utilities.GetProperty(retVal, null, "DisplayText", out val))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetText", "'DisplayText'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetText", "'DisplayText'");
                 return string.Empty;
             }
             if (val == null)
@@ -110,19 +112,19 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                 object val;
                 if (!Utilities.GetProperty(o1, null, "DisplayText", out val) || (val == null))
                 {
-                    ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "SetText", "'DisplayText'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetText", "'DisplayText'");
                     continue;
                 }
                 if (String.Compare((string)val, value) == 0)
                 {
                     if (!Utilities.SetProperty(comboEditor, o1, null, "SelectedItem")) 
                     {
-                        ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, "XamComboEditorTranslator.SetText: Failed to set 'SelectedItem'");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamComboEditorTranslator.SetText: Failed to set 'SelectedItem'");
                     }
                     return;
                 }
             }
-            ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "SetText", "'DisplayText' property with value " + value);
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SetText", "'DisplayText' property with value " + value);
         }
 
         /// <summary>
@@ -169,7 +171,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                 object val;
                 if (!Utilities.GetProperty(li1, null, "DisplayText", out val))
                 {
-                    ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "'DisplayText'");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetItems", "'DisplayText'");
                     continue;
                 }
                 if (val == null) 
@@ -201,7 +203,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Startup, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
             return items;
         }
@@ -217,7 +219,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object retVal;
             if (!Utilities.GetProperty(comboEditor, null, "SelectedIndex", out retVal) || (retVal == null))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "'SelectedIndex'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedIndex", "'SelectedIndex'");
                 return -1;
             }
             return (int)retVal;
@@ -233,7 +235,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object comboEditor = VerifyXamComboEditor(o, "SetSelectedIndex");
             if (!Utilities.SetProperty(comboEditor, index, null, "SelectedIndex"))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, "XamComboEditorTranslator.SetSelectedIndex: Failed to set 'SelectedIndex'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamComboEditorTranslator.SetSelectedIndex: Failed to set 'SelectedIndex'");
             }
         }
 
@@ -266,7 +268,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object retVal;
             if (!Utilities.GetProperty(comboEditor, null, "SelectedItem", out retVal) || (retVal == null))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedItemsEx", "'SelectedItem'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedItemsEx", "'SelectedItem'");
                 return string.Empty;
             }
             return retVal.ToString();
@@ -321,13 +323,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
                     if (del == null)
                     {
-                        ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                         return;
                     }
                     pi.AddEventHandler(o, del);
                     return;
                 }
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'SelectionChanged', event will not fire");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'SelectionChanged', event will not fire");
             }
         }
 
@@ -371,7 +373,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Startup, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
 
@@ -382,7 +384,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object comboEditor = Broker.GetObjectFromId(o.Id);
             if (comboEditor == null)
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Error, LOG_MESSAGE, methodName, "XamComboEditor");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, methodName, "XamComboEditor");
                 throw new ArgumentNullException("o");
             }
             return comboEditor;
@@ -393,7 +395,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object retVal;
             if (!Utilities.GetProperty(comboEditor, null, "ItemsProvider", out retVal) || (retVal == null))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetXamComboItems", "'ItemsProvider'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetXamComboItems", "'ItemsProvider'");
                 items = null;
                 return false;
             }
@@ -401,7 +403,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object obj;
             if (!Utilities.GetProperty(retVal, null, "Items", out obj) || (obj == null))
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetXamComboItems", "'Items'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetXamComboItems", "'Items'");
                 items = null;
                 return false;
             }
@@ -409,7 +411,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             items = obj as IList;
             if (items == null)
             {
-                ScoutInterop.Trace(TraceSource.Startup, TraceLevel.Warning, LOG_MESSAGE, "GetXamComboItems", "Items as IList");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetXamComboItems", "Items as IList");
                 return false;
             }
 

@@ -16,6 +16,7 @@ using System.Windows.Threading;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
 	public class XamGridTranslator
 				: WPFDataGridTranslator, IWPFDataGrid
 	{
@@ -87,7 +88,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
 			if (Translator.GetProperty(xamGrid, null, "Columns", out columnObj) && Translator.GetProperty(columnObj, null, "Count", out columnCount))
 				return Convert.ToInt32(columnCount);
-			ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.GetColumnCount: Failed to get 'ColumnCount' for 'XamGrid' {0}", xamGrid.ToString());
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.GetColumnCount: Failed to get 'ColumnCount' for 'XamGrid' {0}", xamGrid.ToString());
 			return -1;
 		}
 
@@ -100,7 +101,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
 			if (Translator.GetProperty(xamGrid, null, "Rows", out rowObj) && Translator.GetProperty(rowObj, null, "Count", out rowCount))
 				return Convert.ToInt32(rowCount);
-			ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.GetRowCount: Failed to get 'RowCount' for 'XamGrid' {0}", xamGrid.ToString());
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.GetRowCount: Failed to get 'RowCount' for 'XamGrid' {0}", xamGrid.ToString());
 			return -1;
 		}
 
@@ -124,7 +125,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 				}
 			}
 
-			ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.GetColumnHeader: Failed to get 'ColumnHeader' for 'XamGrid' {0}", xamGrid.ToString());
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.GetColumnHeader: Failed to get 'ColumnHeader' for 'XamGrid' {0}", xamGrid.ToString());
 			return string.Empty;
 		}
 
@@ -139,7 +140,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			if (Translator.GetProperty(xamGrid, null, "ActiveCell", out activeCell) && null != activeCell
 				&& Translator.GetProperty(activeCell, null, "Row", out row) && Translator.GetProperty(row, null, "Index", out index))
 				return Convert.ToInt32(index);
-			ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.GetSelectedRow: Failed to get 'SelectedRow' for 'XamGrid' {0}", xamGrid.ToString());
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.GetSelectedRow: Failed to get 'SelectedRow' for 'XamGrid' {0}", xamGrid.ToString());
 			return -1;
 		}
 
@@ -151,14 +152,14 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object cellObj = GetGridCell(xamGrid, row, column, out rowObj);
 			if (cellObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.SelectCell: Failed to get 'SelectCell' for 'XamGrid' {0}", xamGrid.ToString());
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.SelectCell: Failed to get 'SelectCell' for 'XamGrid' {0}", xamGrid.ToString());
 				return;
 			}
 
 			ScrollCellToVisibleRegion(xamGrid, rowObj, cellObj);
 			if (!Translator.SetProperty(cellObj, true, null, "Selected"))
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.SelectCell: Failed to set 'Selected' for 'XamGrid' {0}", xamGrid.ToString());
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.SelectCell: Failed to set 'Selected' for 'XamGrid' {0}", xamGrid.ToString());
 			}
 		}
 
@@ -170,7 +171,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object[] args;
 			if (!Translator.GetProperty(xamGrid, null, "Rows", out rowObj) || rowObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "SelectRow", "'Rows'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "SelectRow", "'Rows'");
 				return;
 			}
 
@@ -180,7 +181,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object rowObjItem = null;
 			if (!Translator.InvokeMethod(rowObj, args, "GetItem", out rowObjItem) || rowObjItem == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "SelectRow", "'Item'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "SelectRow", "'Item'");
 				return;
 			}
 
@@ -188,7 +189,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			// set the row data
 			if (!Translator.SetProperty(rowObjItem, value, null, "Selected"))
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.{0}: Failed to set {1}", "SelectRow", "'Selected'");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.{0}: Failed to set {1}", "SelectRow", "'Selected'");
 			}
 		}
 
@@ -201,19 +202,19 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object cellObj = GetGridCell(xamGrid, row, column, out rowObj);
 			if (cellObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetCellValue", "cell");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetCellValue", "cell");
 				return "-1";
 			}
 
 			object value = null;
 			if (!Translator.GetProperty(cellObj, null, "Value", out value) || null == value)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetCellValue", "Value");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetCellValue", "Value");
 				return "-1";
 			}
 
 			string returnValue = value.ToString();
-			ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Verbose, "XamGridTranslator.GetCellValue: {0}", returnValue);
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "XamGridTranslator.GetCellValue: {0}", returnValue);
 			return returnValue;
 		}
 
@@ -225,7 +226,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object cellObj = GetGridCell(xamGrid, row, column, out rowObj);
 			if (cellObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, LOG_MESSAGE, "ClickCell", "Cell");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "ClickCell", "Cell");
 				return;
 			}
 
@@ -236,7 +237,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			Type[] argTypes = new Type[0];
 			if (!Translator.InvokeOverloadedMethod(cellObj, null, "GetUIElement", argTypes, out cellElementObj) || cellElementObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 1");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 1");
 			}
 
 			if (null == cellElementObj)
@@ -244,7 +245,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 				ScrollCellToVisibleRegion(xamGrid, rowObj, cellObj);
 				if (!Translator.InvokeOverloadedMethod(cellObj, null, "GetUIElement", argTypes, out cellElementObj) || cellElementObj == null)
 				{
-					ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 2");
+					ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement pass 2");
 					return;
 				}
 			}
@@ -254,7 +255,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object elementRect = null;
 			if (!Translator.GetProperty(cellElementObj, null, "Rect", out elementRect) || elementRect == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement.Rect");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement.Rect");
 				return;
 			}
 			Translator.MouseSimulator.ClickLeftMouseButton(1);
@@ -268,7 +269,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object cellObj = GetGridCell(xamGrid, row, column, out rowObj);
 			if (cellObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, LOG_MESSAGE, "EnsureVisible", "Cell");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "EnsureVisible", "Cell");
 				return;
 			}
 
@@ -283,13 +284,13 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object cellObj = GetGridCell(xamGrid, row, column, out rowObj);
 			if (cellObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, LOG_MESSAGE, "SetCellValue", "Cell");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "SetCellValue", "Cell");
 				return;
 			}
 
 			if (!Translator.SetProperty(cellObj, value, null, "Value"))
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.SetCellValue: Failed to set Value");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.SetCellValue: Failed to set Value");
 			}
 		}
 
@@ -301,7 +302,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			int columnCount = GetColumnCount(ref o);
 			if (columnCount == -1)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamGrid' {0}", xamGrid.ToString());
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamGrid' {0}", xamGrid.ToString());
 				return columnCount;
 			}
 
@@ -313,7 +314,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 					return (i);
 				}
 			}
-			ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Warning, "XamGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamGrid' {0}", xamGrid.ToString());
+			ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamGridTranslator.GetColumnIndexByHeader: Failed to get 'ColumnIndexByHeader' for 'XamGrid' {0}", xamGrid.ToString());
 			return -1;
 		}
 
@@ -345,7 +346,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object xamGrid = base.Broker.GetObjectFromId(o.Id);
 			if (xamGrid == null)
 			{
-                ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", methodName, "XamGrid");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", methodName, "XamGrid");
                 throw new ArgumentNullException("o");
 			}
 
@@ -370,7 +371,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			// get the Rows collection
 			if (!Translator.GetProperty(gridObj, null, "Rows", out rowsObj) || rowsObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.GetGridCell: Failed to get 'GridCell' for 'XamGrid' {0}", gridObj.ToString());
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.GetGridCell: Failed to get 'GridCell' for 'XamGrid' {0}", gridObj.ToString());
 				return null;
 			}
 
@@ -378,7 +379,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			System.Collections.ICollection rowsCollection = rowsObj as System.Collections.ICollection;
 			if (rowsCollection == null || rowsCollection.Count == 0)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.GetGridCell: Rows Collection is null");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.GetGridCell: Rows Collection is null");
 				return null;
 			}
 
@@ -390,7 +391,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			rowObj = rowsArray[row];
 			if (rowObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.GetGridCell: Row is null");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.GetGridCell: Row is null");
 				return null;
 			}
 
@@ -398,7 +399,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object cellsObj = null;
 			if (!Translator.GetProperty(rowObj, null, "Cells", out cellsObj) || cellsObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetGridCell", "Cells");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetGridCell", "Cells");
 				return null;
 			}
 
@@ -406,7 +407,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object allCellsObj = null;
 			if (!Translator.GetProperty(cellsObj, null, "All", out allCellsObj) || allCellsObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetGridCell", "All");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetGridCell", "All");
 				return null;
 			}
 
@@ -414,7 +415,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object[] cellsArray = allCellsObj as object[];
 			if (cellsArray == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetGridCell", "Cells array is null");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "GetGridCell", "Cells array is null");
 				return null;
 			}
 
@@ -429,19 +430,19 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
 			if (!Translator.GetProperty(grid, null, "ActiveRowScrollRegion", out activeRowRegionObj) || activeRowRegionObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "ScrollCellToVisibleRegion", "XamGrid");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "ScrollCellToVisibleRegion", "XamGrid");
 				return;
 			}
 
 			if (!Translator.GetProperty(grid, null, "ActiveColScrollRegion", out activeColRegionObj) || activeColRegionObj == null)
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "ScrollCellToVisibleRegion", "XamGrid");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamGridTranslator.{0}: Failed to get {1}", "ScrollCellToVisibleRegion", "XamGrid");
 				return;
 			}
 
 			if (!Translator.SetProperty(activeRowRegionObj, rowObj, null, "FirstRow"))
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Info, "XamGridTranslator.{0}: Failed to set", "ScrollCellToVisibleRegion");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "XamGridTranslator.{0}: Failed to set", "ScrollCellToVisibleRegion");
 			}
 
 			Type[] typeArgs = new Type[] { cellObj.GetType(), activeColRegionObj.GetType() };
@@ -449,7 +450,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 			object invokeObj = null;
 			if (!Translator.InvokeOverloadedMethod(activeRowRegionObj, objArray, "ScrollCellIntoView", typeArgs, out invokeObj))
 			{
-				ScoutInterop.Trace(TraceSource.Translators, TraceLevel.Info, "XamGridTranslator.{0}: Failed to set", "ScrollCellToVisibleRegion");
+				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "XamGridTranslator.{0}: Failed to set", "ScrollCellToVisibleRegion");
 			}
 		}
 		#endregion

@@ -12,6 +12,7 @@ using RaltaRix.Virtual.Interfaces;
 
 namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 {
+    using TraceLevel = Torrovio.Interop.TraceLevel;
     /// <summary>
     /// The translator for the Infragistics XamMultiColumnComboEditor Control.
     /// </summary>
@@ -54,7 +55,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             if (o.GetType().ToString() == XAMMULTICOLUMNCOMBOEDITOR_TYPENAME)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Info, "XamMultiColumnComboEditorTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "XamMultiColumnComboEditorTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
                 return true;
             }
             return false;
@@ -87,7 +88,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         /// <seealso cref="IVirtualComboBox.GetText"/>
         public override string GetText(ref ObjectUri o)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE,
                             "GetText", "This method is implemented to return an empty string as the control takes a list of custom objects and reflects over it to decide what to populate for the list. " 
                                         + "When the combo box is closed it's a TextBox so GetText can be worked around.");
             
@@ -97,7 +98,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         /// <seealso cref="IVirtualComboBox.SetText"/>
         public override void SetText(ref ObjectUri o, string value)
         {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE,
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE,
                             "SetText", "This method is implemented to return an empty string as the control takes a list of custom objects and reflects over it to decide what to populate for the list. "
                                         + "When the combo box is closed it's a TextBox so GetText can be worked around.");
             throw new System.NotImplementedException();
@@ -118,7 +119,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         /// <seealso cref="IVirtualComboBox.GetItems" />
 	    public System.String[] GetItems(ref ObjectUri o)
 	    {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
 						, "GetItems", "This method is implemented to return a list of empty string as the control takes a list of custom objects and reflects over it to decide what to populate for the list.");
             
             return new System.String[0];
@@ -133,7 +134,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 	        if (!global::Translators.DotNet.Common.Utilities.GetProperty(comboEditor, null, "SelectedIndex", out result,
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, null, null) || result == null)
 	        {
-	            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+	            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
 						, "GetSelectedIndex", "'SelectedIndex'");
 	            return -1;
 	        }
@@ -147,20 +148,20 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object comboEditor = this.VerifyXamMultiColumnComboEditor(o, "SetSelectedIndex");
 	        if (index < 0 || index >= this.GetCount(ref o))
 	        {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "XamComboEditorTranslator.SetSelectedIndex: Failed to set 'SelectedIndex' Index not in range");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamComboEditorTranslator.SetSelectedIndex: Failed to set 'SelectedIndex' Index not in range");
                 return;
 	        }
 
             if (!global::Translators.DotNet.Common.Utilities.SetProperty(comboEditor, index, null, "SelectedIndex"))
 	        {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "XamComboEditorTranslator.SetSelectedIndex: Failed to set 'SelectedIndex'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamComboEditorTranslator.SetSelectedIndex: Failed to set 'SelectedIndex'");
 	        }
 	    }
 
         /// <seealso cref="IVirtualComboBox.GetItemContent" />
 	    public System.String[] GetItemContent(ref ObjectUri o, int index)
 	    {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
 						, "GetItemContent", "This method is implemented to return a list of empty string as the control takes a list of custom objects and reflects over it to decide what to populate for the list.");
             
             return new System.String[0];
@@ -172,7 +173,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object comboEditor = this.VerifyXamMultiColumnComboEditor(o, "Open");
             if (!global::Translators.DotNet.Common.Utilities.SetProperty(comboEditor, true, null, "IsDropDownOpen"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "XamComboEditorTranslator.Open: Failed to set 'IsDropDownOpen'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamComboEditorTranslator.Open: Failed to set 'IsDropDownOpen'");
             }            
         }
 
@@ -182,7 +183,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object comboEditor = this.VerifyXamMultiColumnComboEditor(o, "Close");
             if (!global::Translators.DotNet.Common.Utilities.SetProperty(comboEditor, false, null, "IsDropDownOpen"))
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "XamComboEditorTranslator.Close: Failed to set 'IsDropDownOpen'");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "XamComboEditorTranslator.Close: Failed to set 'IsDropDownOpen'");
             }
         }
 
@@ -205,7 +206,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         /// <seealso cref="IVirtualListControlEx.GetItemsEx" />	    
 	    public System.String[] GetItemsEx(ref ObjectUri o, int startIndex, int count)
 	    {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
 						, "GetItemsEx", "This method is implemented to return a list of empty string as the control takes a list of custom objects and reflects over it to decide what to populate for the list.");
             
             return new System.String[0];            
@@ -214,7 +215,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         /// <seealso cref="IVirtualListControlEx.GetSelectedItemEx" />
 	    public System.String GetSelectedItemEx(ref ObjectUri o)
 	    {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
 						, "GetSelectedItemEx", "This method is implemented to return an empty string as the control takes a list of custom objects and reflects over it to decide what to populate for the list.");
             
             return "";            
@@ -223,7 +224,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         /// <seealso cref="IVirtualListControlEx.SetSelectedItemEx" />
         public void SetSelectedItemEx(ref ObjectUri o, String value)
 	    {
-            ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+            ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
 						, "SetSelectedItemEx", "This method is implemented to throw not implemented exception as the control takes a list of custom objects and reflects over it to decide what to populate for the list.");
             throw new System.NotImplementedException();                
 	    }
@@ -238,7 +239,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             EventInfo eventInfo = o.GetType().GetEvent("SelectionChanged");
             if (eventInfo == null)
             {
-              ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+              ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
                             , "SubscribeToEvents", "'SelectionChanged', event will not fire");
               return;
             }
@@ -247,7 +248,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             Delegate target = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
             if (target == null)
             {
-              ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+              ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
                         , "SubscribeToEvents", "converted event handler, event will not fire");
               return;
             }
@@ -282,7 +283,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(comboEditor, null, "Items", out result,
                                      BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, null, null) || result == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
                             , "GetXamMultiColumnComboItems", "'Items'");
                 items = null;
                 return false;
@@ -291,7 +292,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             items = result as IList;
             if (items == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
                             , "GetXamMultiColumnComboItems", "Items as IList");
                 return false;
             }
@@ -303,7 +304,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             object comboEditor = this.Broker.GetObjectFromId(o.Id);
             if (comboEditor == null)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Error, "XamMultiColumnComboEditorTranslator.{0}: Failed to get {1}"
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, "XamMultiColumnComboEditorTranslator.{0}: Failed to get {1}"
                             , methodName, "XamMultiColumnComboEditor");
                 throw new ArgumentNullException("o");
             }
@@ -320,7 +321,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
                     if (!global::Translators.DotNet.Common.Utilities.GetProperty(sender, null, "SelectedItem", out selectedItem,
                                      BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, null, null))
                     {
-                        ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE
                             , "OnSelectionChanged", "'SelectedItem'");
                         return;
                     }
@@ -333,7 +334,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             catch(Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Translator, ex);
+                ScoutInterop.TraceException(TraceSource.Framework, ex);
             }
         }
         #endregion
