@@ -441,7 +441,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(TraceSource.Framework, ex);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Framework, ex);
             }
         }
 
