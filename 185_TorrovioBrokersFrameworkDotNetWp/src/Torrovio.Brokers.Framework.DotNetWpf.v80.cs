@@ -305,7 +305,7 @@ namespace Translators.DotNet.Common
             bool autoHealingNativeAttributesFlag = false;
 
             string readXrayConfigProperty = ReadAdapterProperty<string>(
-                AdapterRequestMessage.ItemName.XrayConfiguration,
+                AdapterRequestMessage.ItemName.XRayConfiguration,
                 out readPropertyError);
             
             if (readPropertyError) {
@@ -606,7 +606,7 @@ namespace Translators.DotNet.Common
             error = true;
 
             IntPtr handle = AdapterMessageHelper.SendAdapterRequest(
-                    AdapterRequestMessage.RequestType.Property,
+                    AdapterRequestMessage.RequestType.AdapterProperty,
                     itemName,
                     mPlatformBroker.VirtualBroker.ReponseWindowHandle);
 
@@ -706,7 +706,7 @@ namespace Translators.DotNet.Common
 
             bool error;
             string strNativeTypes = ReadAdapterProperty<string>(
-               AdapterRequestMessage.ItemName.NativeTypes,
+               AdapterRequestMessage.ItemName.ExpressNativeTypes,
                out error);
             if (error) {
                 ScoutInterop.Trace(Torrovio.Interop.TraceSource.AppAndBroker,

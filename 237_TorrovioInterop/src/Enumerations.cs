@@ -69,6 +69,10 @@ namespace Torrovio.Interop
       /// Represents all error checks (verbose).
       /// </summary>
       Verbose = 40,
+      /// <summary>
+      /// Represents the finest messages, below verbose (the brokers' and translators' step traces).
+      /// </summary>
+      Trace = 50,
    }
 
    /// <summary>
@@ -88,6 +92,7 @@ namespace Torrovio.Interop
       Heaps         = 0x00000010,
 
       Process       = 0x00000020,
+      Environment   = 0x00000080,
 
       Instruction   = 0x00000030,
       Function      = 0x00000040,
@@ -111,6 +116,8 @@ namespace Torrovio.Interop
       Framework     = 0x01000000,
       CitrixDriver  = 0x02000000,
       Robot         = 0x04000000,
+      AppAndBroker  = 0x08000000,
+      BrokerFramework = 0x10000000,
       Initialization= 0x20000000,
       // And for script usage
       Debug         = 0x40000000,

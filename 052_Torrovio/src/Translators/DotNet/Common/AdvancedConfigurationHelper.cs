@@ -17,8 +17,8 @@ namespace Translators.DotNet.Common
     {
       //  Get sharedmemory which holds the output data from the UA
       IntPtr handle = AdapterMessageHelper.SendAdapterRequest(
-        AdapterRequestMessage.RequestType.ReceiveInternalSetting,
-        AdapterRequestMessage.ItemName.ADVANCE_CONFIG_JSON,
+        AdapterRequestMessage.RequestType.AdapterProperty,
+        AdapterRequestMessage.ItemName.AdvancedConfiguration,
         responseWindow);
 
       if (handle == IntPtr.Zero)

@@ -1017,7 +1017,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             const string callingMethod = ClassName + ".ReadAdapterProperty";
             error = true;
 
-            IntPtr hSharedMemory = AdapterMessageHelper.SendAdapterRequest(AdapterRequestMessage.RequestType.Property, itemName, mResponseWindow);
+            IntPtr hSharedMemory = AdapterMessageHelper.SendAdapterRequest(AdapterRequestMessage.RequestType.AdapterProperty, itemName, mResponseWindow);
 
             if (hSharedMemory == IntPtr.Zero)
             {
