@@ -1,0 +1,24 @@
+using System;
+using Torrovio.Brokers.Platform.DotNet;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// 186's broker utilities: an object's id stays the same and resolves back to the object.
+    /// </summary>
+    public class BrokerPlatformTests
+    {
+        [Fact]
+        public void ObjectIdResolvesBackToItsObject()
+        {
+            var control = new object();
+            IntPtr id = Utilities.GetObjectIdForObject(control);
+
+            Assert.NotEqual(IntPtr.Zero, id);
+            Assert.Equal(id, Utilities.GetObjectIdForObject(control));
+            Assert.Same(control, Utilities.GetObjectForObjectId((ulong)id.ToInt64()));
+            Assert.Null(Utilities.GetObjectForObjectId(0));
+        }
+    }
+}
