@@ -2,6 +2,7 @@ using Torrovio.Core.Shared.Services;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.Exports;
 using System.Windows;
+using Torrovio.Autopilot.Design.Views;
 
 namespace Torrovio.Autopilot.Design.Services
 {

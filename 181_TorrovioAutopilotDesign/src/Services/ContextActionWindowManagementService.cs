@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using Torrovio.Autopilot.Design.Views;
 using Torrovio.Autopilot.Design.Models;
 using Torrovio.Core.Shared.Services;
 using Torrovio.RaltaRix;
