@@ -27,7 +27,7 @@ namespace Torrovio.Autopilot.Design.Views
             var selected = new Style(typeof(ComboBoxItem));
             selected.Setters.Add(new Setter(ComboBoxItem.IsSelectedProperty, new Binding(nameof(AIModel.IsSelected)) { Mode = BindingMode.OneWay }));
             models.ItemContainerStyle = selected;
-            models.SelectionChanged += (sender, e) => viewModel.AIModelSelectionChangedCommand.Execute(models.SelectedItem);
+            models.SelectionChanged += (s, e) => viewModel.AIModelSelectionChangedCommand.Execute(models.SelectedItem);
 
             var sender = new FrameworkElementFactory(typeof(TextBlock));
             sender.SetValue(TextBlock.FontWeightProperty, FontWeights.Bold);
