@@ -7,6 +7,7 @@ using RaltaRix.Adapters.Web.Wrappers;
 using RaltaRix.Adapters.Targets;
 
 using System.ComponentModel;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 
 namespace RaltaRix.Adapters.Web

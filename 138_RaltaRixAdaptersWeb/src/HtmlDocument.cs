@@ -23,6 +23,7 @@ using RaltaRix.Common.Utils;
 using RaltaRix.Diagnostics;
 using RaltaRix.Server.Events;
 using Torrovio.Exceptions;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 using WindowsTimer = RaltaRix.Common.Utils.IdleTimer;
 

@@ -13,6 +13,7 @@ using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Web.Wrappers;
 using Torrovio.Exceptions;
 using RaltaRix.Adapters.Windows;
+using RaltaRix.Adapters.Web.WebBase;
 using Point=System.Drawing.Point;
 
 #endregion

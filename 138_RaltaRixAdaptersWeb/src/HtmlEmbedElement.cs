@@ -4,6 +4,7 @@ namespace RaltaRix.Adapters.Web
 	using System.ComponentModel;
 	using System.Drawing;
 	using RaltaRix.Adapters.Windows;
+using RaltaRix.Adapters.Web.WebBase;
 	using Diag = RaltaRix.Diagnostics;
 	using Design = RaltaRix.Adapters.Design;
 

@@ -6,13 +6,13 @@ using System.Diagnostics;
 using System.Windows.Forms;
 
 using RaltaRix.Diagnostics;
-using RaltaRix.Syndication;
 
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Web.Controls;
 
 using mshtml;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web
 {

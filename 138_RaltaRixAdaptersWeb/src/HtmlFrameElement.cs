@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using RaltaRix.Diagnostics;
-using RaltaRix.Syndication;
 
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Web;
@@ -13,6 +12,7 @@ using RaltaRix.Adapters.Web.Controls;
 
 using SHDocVw;
 using mshtml;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web
 {
@@ -417,9 +417,9 @@ namespace RaltaRix.Adapters.Web
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
-		public override System.Collections.ICollection GetTargets(RaltaRix.Adapters.Targets.IControl control)
+		public override System.Collections.ICollection GetTargets(IControl control)
 		{
-			if (this.FrameBrowser != null && this.FrameBrowser.Document != null && (int)this.FrameBrowser.Document.ReadyState >= (int)READYSTATE.READYSTATE_INTERACTIVE)
+			if (this.FrameBrowser != null && this.FrameBrowser.Document != null && (int)this.FrameBrowser.Document.ReadyState >= (int)ReadyState.Interactive)
 			{
 				return new HtmlDocument[] { this.FrameBrowser.Document };
 			}

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 
 using RaltaRix.Diagnostics;
-using RaltaRix.Syndication;
 
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Web;

@@ -5,13 +5,13 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using RaltaRix.Diagnostics;
-using RaltaRix.Syndication;
 
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Web.Controls;
 
 using mshtml;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web
 {
@@ -19,7 +19,7 @@ namespace RaltaRix.Adapters.Web
 	/// Represents an Image element in an HTML document.
 	/// </summary>
 	[Designer("RaltaRix.Adapters.Web.Design.HtmlImageElementDesigner,RaltaRix.Adapters.Web.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
-	[TargetDescription(TargetValueOption.CustomProperty, "Source", "Source")]
+	[TargetDescription(2, "Source", "Source")]
     [ToolboxBitmap(typeof(HtmlImageElement), "Image.bmp")]
 	[ToolboxItem(false)]
 	public class HtmlImageElement : HtmlElement, RaltaRix.Adapters.Targets.IImageTarget

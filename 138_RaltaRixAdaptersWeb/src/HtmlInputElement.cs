@@ -2,12 +2,13 @@ using System;
 using System.ComponentModel;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web
 {
     [Designer("RaltaRix.Adapters.Web.Design.HtmlInputElementDesigner,RaltaRix.Adapters.Web.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
-    [TargetDescription(TargetMetadataType.ATTRIBUTE_FILTER, "Name", "Name")]
-    [TargetDescription(TargetMetadataType.DEFAULT_ATTRIBUTE_FILTER, "Value", "Value")] 
+    [TargetDescription(2, "Name", "Name")]
+    [TargetDescription(3, "Value", "Value")] 
     [ToolboxItem(false)]
     public class HtmlInputElement : HtmlElement, IHtmlFormItem
     {

@@ -8,11 +8,11 @@ using RaltaRix.Virtual;
 using RaltaRix.Adapters.Web.Controls;
 using System.ComponentModel;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Windows.api;
 using System.Text.RegularExpressions;
 using SHDocVw;
 using mshtml;
 using RaltaRix.Design;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web
 {
@@ -199,7 +199,7 @@ namespace RaltaRix.Adapters.Web
         Diagnostic.TraceVerbose(TraceCategory.WEB, this.WebAdapter, null, string.Format("HtmlMatchingService.MatchBrowser - ReadyState={0}", readyState));
 
         // Make sure we have been initialized before doing anything
-        if (readyState == ReadyState.READYSTATE_UNINITIALIZED)
+        if (readyState == ReadyState.Uninitialized)
         {
           Diagnostic.TraceVerbose(TraceCategory.WEB, this.WebAdapter, null,
             "HtmlMatchingService.MatchBrowser - Aborting: browser is uninitialized");
@@ -217,7 +217,7 @@ namespace RaltaRix.Adapters.Web
         // and otherwise this will mean a matching can be delayed.
         ReadyState docReadyState = browser.Document.ReadyState;
 
-        if (docReadyState < ReadyState.READYSTATE_INTERACTIVE)
+        if (docReadyState < ReadyState.Interactive)
         {
           Diagnostic.TraceVerbose(TraceCategory.WEB, this.WebAdapter, null,
               string.Format("HtmlMatchingService.MatchBrowser - Aborting matching of Document ID: {0}, " +
@@ -332,7 +332,7 @@ namespace RaltaRix.Adapters.Web
         Diagnostic.TraceVerbose(TraceCategory.WEB, this.WebAdapter, null, $"HtmlMatchingService.MatchDocument - ReadyState={docReadyState}");
 
         // Make sure we have been initialized before doing anything
-        if (docReadyState < ReadyState.READYSTATE_INTERACTIVE)
+        if (docReadyState < ReadyState.Interactive)
         {
           Diagnostic.TraceVerbose(TraceCategory.WEB, this.WebAdapter, null, $"HtmlMatchingService.MatchDocument - ReadyState={docReadyState}: Aborting matching!");
           return;
@@ -590,7 +590,7 @@ namespace RaltaRix.Adapters.Web
 				{
 					if (browser.Visible == true
 						&& browser.Document != null &&
-						browser.Document.ReadyState >= ReadyState.READYSTATE_INTERACTIVE)
+						browser.Document.ReadyState >= ReadyState.Interactive)
 					{
             if (!topLevelOnly || !browser.IsFrame)
             {
@@ -622,7 +622,7 @@ namespace RaltaRix.Adapters.Web
 			{
 				try
 				{
-					if (document.ReadyState >= ReadyState.READYSTATE_INTERACTIVE)
+					if (document.ReadyState >= ReadyState.Interactive)
 						list.Add(document);
 				}
 				catch (Exception e)

@@ -6,14 +6,12 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 
 using RaltaRix;
-using RaltaRix.APIHelp;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.ApplicationFramework;
-using RaltaRix.VirtualInterface;
 
 namespace RaltaRix.Adapters.Web
 {

@@ -16,6 +16,8 @@ using RaltaRix.Adapters.Interop;
 using RaltaRix.Adapters;
 using Torrovio.Exceptions;
 using mshtml;
+using RaltaRix.Adapters.Web.WebBase.Targets;
+using RaltaRix.Adapters.Web.WebBase;
 
 
 namespace RaltaRix.Adapters.Web

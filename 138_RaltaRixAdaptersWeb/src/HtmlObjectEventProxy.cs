@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Diagnostics;
 using RaltaRix;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Web.WebBase;
 
 
 namespace RaltaRix.Adapters.Web

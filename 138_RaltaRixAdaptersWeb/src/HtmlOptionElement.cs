@@ -9,7 +9,6 @@ using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web.Design;
 using Design = RaltaRix.Adapters.Web.Design;
-using Drawing = RaltaRix.Adapters.Web.Design.Drawing;
 using System.Drawing;
 using mshtml;
 

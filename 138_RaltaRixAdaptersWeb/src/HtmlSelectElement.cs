@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Web.Design;
 using Design=RaltaRix.Adapters.Web.Design;
-using Drawing=RaltaRix.Adapters.Web.Design.Drawing;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Diagnostics;

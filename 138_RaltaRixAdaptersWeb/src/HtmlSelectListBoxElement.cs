@@ -8,7 +8,6 @@ using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix;
 using RaltaRix.Utility;
-using RaltaRix.Implementation;
 
 namespace RaltaRix.Adapters.Web
 {

@@ -13,8 +13,9 @@ using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web.Design;
 using Design=RaltaRix.Adapters.Web.Design;
-using Drawing=RaltaRix.Adapters.Web.Design.Drawing;
 using mshtml;
+using RaltaRix.Adapters.Web.WebBase;
+using HorizontalAlignment = RaltaRix.Adapters.Web.WebBase.HorizontalAlignment;
 
 namespace RaltaRix.Adapters.Web
 {

@@ -7,6 +7,7 @@ using System.Drawing;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Web.Controls;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Web.WebBase;
 
 namespace RaltaRix.Adapters.Web
 {

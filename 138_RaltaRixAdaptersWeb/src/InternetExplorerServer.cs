@@ -9,8 +9,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using Torrovio.Windows.CommonInterfaces;
-using RaltaRix.Adapters.FrameworkIntegration;
 using RaltaRix.Adapters.Controls;
 using RaltaRix.Adapters.Web.Controls;
 using RaltaRix.Adapters.Web.NativeInterfaces;
@@ -19,9 +17,9 @@ using IServiceProvider = RaltaRix.Adapters.Web.NativeInterfaces.IServiceProvider
 using RaltaRix.Interop.External.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Design;
-using Torrovio.InProcIPC;
 using Torrovio.Interop;
 using Torrovio.Interop.Services;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web
 {
@@ -408,7 +406,8 @@ namespace RaltaRix.Adapters.Web
             }
         }
 
-        protected override bool InternalCustomIpcMessageReceived(uint applicationId, uint messageId, object messageData, bool messageUnmarshalled)
+        public override void OnCustomIpcMessageReceived(uint applicationId, uint messageId, object messageData, bool messageUnmarshalled) { InternalCustomIpcMessageReceived(applicationId, messageId, messageData, messageUnmarshalled); }
+        protected virtual bool InternalCustomIpcMessageReceived(uint applicationId, uint messageId, object messageData, bool messageUnmarshalled)
         {
             bool result = false;
 
@@ -445,14 +444,14 @@ namespace RaltaRix.Adapters.Web
             if (!result)
             {
                 Diagnostic.TraceWarning(TraceCategory.WEB, Adapter, null, String.Format("InternetExplorerServer.InternalCustomIpcMessageReceived  {0}: Not handling IPC message for application {1:X8}", this, applicationId));
-                result = base.InternalCustomIpcMessageReceived(applicationId, messageId, messageData, messageUnmarshalled);
+                base.OnCustomIpcMessageReceived(applicationId, messageId, messageData, messageUnmarshalled);
             }
 
             return result;
         }
 
         // Helper function to get our top level form for IE server.
-        protected override IntPtr GetTopLevelWindow()
+        protected virtual IntPtr GetTopLevelWindow()
         {
             return WindowHelper.GetTopParentForm(Handle);
         }

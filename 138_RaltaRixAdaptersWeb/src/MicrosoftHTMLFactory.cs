@@ -4,7 +4,6 @@ using System.ComponentModel.Design;
 using System.Diagnostics;
 using RaltaRix;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Adapters.Web.Plumbing;
 using RaltaRix.Design;
 using RaltaRix.Common.Utils;
 using RaltaRix.Diagnostics;

@@ -35,7 +35,7 @@ namespace RaltaRix.Adapters.Web
 	[ToolboxBitmap(typeof(WebAdapter), "WebAdapter.ico")]
 	[ToolboxItem(false)]
 	[ApplicationName("Internet Explorer")]
-	[DesignComponentInfo(DesignComponentKind.Adapter, DesignComponentSubKind.WindowsApplication)]
+	[DesignComponentInfo(DesignComponentKind.Adapter, DesignComponentSubKind.IEAdapter)]
 	[Designer("RaltaRix.Adapters.Web.Design.WebAdapterDesigner, RaltaRix.Adapters.Web.Design", typeof(IRootDesigner))]
     public partial class WebAdapter : WindowsAdapterBase
     {

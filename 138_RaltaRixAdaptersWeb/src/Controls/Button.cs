@@ -4,6 +4,7 @@ using RaltaRix.TypeManagement;
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 
 namespace RaltaRix.Adapters.Web.Controls

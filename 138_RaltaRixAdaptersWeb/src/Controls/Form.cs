@@ -4,12 +4,12 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Diagnostics.CodeAnalysis;
 
-using RaltaRix.Assertions;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using Torrovio.Exceptions;
 using RaltaRix.TypeManagement;
 using Torrovio.RaltaRix;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web.Controls
 {
@@ -30,8 +30,8 @@ namespace RaltaRix.Adapters.Web.Controls
 
         #region Events
 
-        [RaltaRix.ExpeditorPropertyDefinition("Submit")]
-        [Synchronicity(Design.Synchronicity.Asynchronous)]
+        [RaltaRix.Adapters.ExpeditorPropertyDefinition("Submit")]
+        [Synchronicity(RaltaRix.Design.Synchronicity.Asynchronous)]
         [MemberVisibility(MemberVisibilityLevel.Public)]
         public event CancelEventHandler Submitting
         {
@@ -51,8 +51,8 @@ namespace RaltaRix.Adapters.Web.Controls
             }
         }
 
-        [RaltaRix.ExpeditorPropertyDefinition("Reset")]
-        [Synchronicity(Design.Synchronicity.Asynchronous)]
+        [RaltaRix.Adapters.ExpeditorPropertyDefinition("Reset")]
+        [Synchronicity(RaltaRix.Design.Synchronicity.Asynchronous)]
         [MemberVisibility(MemberVisibilityLevel.Public)]
         public event CancelEventHandler Resetting
         {

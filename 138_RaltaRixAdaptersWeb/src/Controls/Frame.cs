@@ -8,9 +8,9 @@ using Torrovio.Exceptions;
 using Torrovio.RaltaRix;
 using SHDocVw;
 
-using RaltaRix.Assertions;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web.Controls
 {
@@ -43,21 +43,21 @@ namespace RaltaRix.Adapters.Web.Controls
         /// Unlike Form, these accessors only store handlers. The frame's events stay hooked from
         /// AttachTarget to DetachTarget whether or not anyone listens.
         /// </summary>
-        [RaltaRix.ExpeditorPropertyDefinition("DocumentComplete")]
+        [RaltaRix.Adapters.ExpeditorPropertyDefinition("DocumentComplete")]
         public event DocumentCompletedEventHandler DocumentCompleted
         {
             add { AddEventHandler(DocumentCompletedEvent, value); }
             remove { RemoveEventHandler(DocumentCompletedEvent, value); }
         }
 
-        [RaltaRix.ExpeditorPropertyDefinition("FileDownload")]
+        [RaltaRix.Adapters.ExpeditorPropertyDefinition("FileDownload")]
         public event CancelEventHandler FileDownload
         {
             add { AddEventHandler(FileDownloadEvent, value); }
             remove { RemoveEventHandler(FileDownloadEvent, value); }
         }
 
-        [RaltaRix.ExpeditorPropertyDefinition("Navigate", Design.ValueSource.Browsed, "Url.AbsoluteUri", RaltaRix.Design.ValueSetTechnique.Invoked, "Navigate")]
+        [RaltaRix.Adapters.ExpeditorPropertyDefinition("Navigate", RaltaRix.Adapters.ValueSource.Property, "Url.AbsoluteUri", RaltaRix.Adapters.ValueSetTechnique.Method, "Navigate")]
         public event NavigatedEventHandler Navigated
         {
             add { AddEventHandler(NavigatedEvent, value); }
@@ -70,14 +70,14 @@ namespace RaltaRix.Adapters.Web.Controls
             remove { RemoveEventHandler(NavigatingEvent, value); }
         }
 
-        [RaltaRix.ExpeditorPropertyDefinition("NavigateError", Design.ValueSource.Browsed, "CurrentProgress", RaltaRix.Design.ValueSetTechnique.PropertyValueReturned, "")]
+        [RaltaRix.Adapters.ExpeditorPropertyDefinition("NavigateError", RaltaRix.Adapters.ValueSource.Property, "CurrentProgress", RaltaRix.Adapters.ValueSetTechnique.Property, "")]
         public event NavigationErrorEventHandler NavigationError
         {
             add { AddEventHandler(NavigationErrorEvent, value); }
             remove { RemoveEventHandler(NavigationErrorEvent, value); }
         }
 
-        [RaltaRix.ExpeditorPropertyDefinition("NewWindow")]
+        [RaltaRix.Adapters.ExpeditorPropertyDefinition("NewWindow")]
         public event CancelEventHandler NewWindow
         {
             add { AddEventHandler(NewWindowEvent, value); }
@@ -238,9 +238,9 @@ namespace RaltaRix.Adapters.Web.Controls
         /// when no frame element is attached or it has no FrameBrowser. Every member that calls
         /// this can then dereference HtmlBrowser.
         /// </summary>
-        protected override HtmlElement VerifyElement()
+        protected override IHtmlElementTarget VerifyElement()
         {
-            HtmlElement element = base.VerifyElement();
+            IHtmlElementTarget element = base.VerifyElement();
 
             if (HtmlBrowser == null)
             {

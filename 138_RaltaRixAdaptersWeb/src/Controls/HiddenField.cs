@@ -3,9 +3,7 @@ using Torrovio.Exceptions;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using RaltaRix.Reflection;
-using RaltaRix.Reflection.Emit;
 using RaltaRix.Collections;
-using RaltaRix.Reflection.ContextDependency;
 using System.ComponentModel;
 
 namespace RaltaRix.Adapters.Web.Controls

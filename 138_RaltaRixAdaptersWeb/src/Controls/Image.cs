@@ -4,10 +4,9 @@ using Torrovio.Exceptions;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using RaltaRix.Reflection;
-using RaltaRix.Reflection.Emit;
 using RaltaRix.Collections;
-using RaltaRix.Reflection.ContextDependency;
 using System.ComponentModel;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web.Controls
 {

@@ -6,9 +6,8 @@ using Torrovio.Exceptions;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using RaltaRix.Reflection;
-using RaltaRix.Reflection.Emit;
 using RaltaRix.Collections;
-using RaltaRix.Reflection.ContextDependency;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 #endregion
 

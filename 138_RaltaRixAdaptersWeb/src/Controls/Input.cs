@@ -5,7 +5,6 @@ using RaltaRix;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using RaltaRix.Reflection;
-using RaltaRix.Reflection.Emit;
 using RaltaRix.Collections;
 using System.Windows.Forms;
 

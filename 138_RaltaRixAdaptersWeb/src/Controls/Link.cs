@@ -4,11 +4,8 @@ using System.ComponentModel;
 using Torrovio.Exceptions;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
-using RaltaRix.Text;
 using RaltaRix.Reflection;
-using RaltaRix.Reflection.Emit;
 using RaltaRix.Collections;
-using RaltaRix.Reflection.ContextDependency;
 
 namespace RaltaRix.Adapters.Web.Controls
 {

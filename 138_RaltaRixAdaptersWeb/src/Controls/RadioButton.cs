@@ -2,11 +2,8 @@ using System.Drawing;
 using Torrovio.Exceptions;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
-using RaltaRix.Text;
 using RaltaRix.Reflection;
-using RaltaRix.Reflection.Emit;
 using RaltaRix.Collections;
-using RaltaRix.Reflection.ContextDependency;
 using System.ComponentModel;
 
 namespace RaltaRix.Adapters.Web.Controls

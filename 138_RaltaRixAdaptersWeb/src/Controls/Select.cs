@@ -34,7 +34,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// This event is thrown after a new option is selected in the 
 		/// combobox.
 		/// </summary>
-		[ExpeditorPropertyDefinition("SelectedIndex", ValueSource.Static, "SelectedText", ValueSetTechnique.SelectItemByText, "SelectItemByText")]
+		[ExpeditorPropertyDefinition("SelectedIndex", ValueSource.Property, "SelectedText", ValueSetTechnique.Method, "SelectItemByText")]
 		[Synchronicity(Synchronicity.Synchronous),
 		MemberVisibility(MemberVisibilityLevel.StableForDevelopers)]
 		public event CancelEventHandler SelectedIndexChanged

@@ -13,6 +13,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Diagnostics;
 using System.Drawing;
+using RaltaRix.Adapters.Web.WebBase;
 
 namespace RaltaRix.Adapters.Web.Controls
 {

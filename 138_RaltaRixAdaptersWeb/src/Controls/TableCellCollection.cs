@@ -1,11 +1,6 @@
 using System;
 using Torrovio.Exceptions;
-using RaltaRix.Adapters.Web.Exceptions;
-using RaltaRix.Adapters.Web.Utilities;
-using RaltaRix.Adapters.Web.Collections;
-using RaltaRix.Adapters.Web.Automation;
 using RaltaRix;
-using RaltaRix.Logs;
 using RaltaRix.Design;
 
 namespace RaltaRix.Adapters.Web.Controls

@@ -4,12 +4,12 @@ using System.ComponentModel;
 
 using System.Drawing;
 using RaltaRix;
-using RaltaRix.Drawing;
 using RaltaRix.TypeManagement;
 
 using DisplayNameAttribute = System.ComponentModel.DisplayNameAttribute;
 using System.Drawing.Design;
 using System.ComponentModel.Design.Serialization;
+using RaltaRix.Adapters.Web.WebBase;
 
 namespace RaltaRix.Adapters.Web.Controls {
 	/// <summary>

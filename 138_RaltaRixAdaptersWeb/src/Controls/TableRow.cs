@@ -6,8 +6,8 @@ using System.Drawing.Design;
 using System.ComponentModel.Design;
 using System.ComponentModel;
 
-using RaltaRix.Drawing.Design;
 using RaltaRix.TypeManagement;
+using RaltaRix.Adapters.Web.WebBase;
 
 using DisplayNameAttribute = System.ComponentModel.DisplayNameAttribute;
 

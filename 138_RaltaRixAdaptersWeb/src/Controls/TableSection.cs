@@ -16,10 +16,9 @@ namespace RaltaRix.Adapters.Web.Controls
     using RaltaRix.Design;
     using RaltaRix.Diagnostics;
     using RaltaRix.TypeManagement;
-    using Torrovio.Collections;
     using Torrovio.Exceptions;
     using Torrovio.RaltaRix;
-    using ControlBase = RaltaRix.Adapters.Web.Controls.ControlBase;
+    using ControlBase = RaltaRix.Adapters.ControlBase;
 
     [ProvidesTokenizedKey(QUERY_KEY, typeof(DataTableQueryKeyTokenizer), @"Type query here...", true)]
     [ProvidesSmartKey("Key", typeof(SimpleKey), true)]

@@ -4,10 +4,10 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using RaltaRix;
-using RaltaRix.UIAutomation;
 using RaltaRix.Diagnostics;
 using RaltaRix.TypeManagement;
 using RaltaRix.Adapters.Web.Design;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web.Controls
 {
@@ -17,7 +17,7 @@ namespace RaltaRix.Adapters.Web.Controls
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]
 	[ToolboxBitmap(typeof(WebBrowser),"WebBrowser.bmp")]
-	public class WebBrowser : Windows.Forms.MatchControl
+	public class WebBrowser : MatchControl
 	{
 		//events:
 		[EventName("CanGoBackChanged")]
@@ -59,7 +59,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when the value of the <see cref="CanGoBack"/> property changes.
 		/// </summary>
-		[ExpeditorPropertyDefinition("CanGoBack", ValueSource.Native, "CanGoBack", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("CanGoBack", ValueSource.Property, "CanGoBack", ValueSetTechnique.None, "")]
 		public event EventHandler CanGoBackChanged
 		{
 			add
@@ -77,7 +77,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when the value of the <see cref="CanGoForward"/> property changes.
 		/// </summary>
-		[ExpeditorPropertyDefinition("CanGoForward", ValueSource.Native, "CanGoForward", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("CanGoForward", ValueSource.Property, "CanGoForward", ValueSetTechnique.None, "")]
 		public event EventHandler CanGoForwardChanged
 		{
 			add
@@ -93,7 +93,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when a document being navigated to in a <see cref="WebBrowser"/> reaches its readystate of "Completed".
 		/// </summary>
-		[ExpeditorPropertyDefinition("DocumentComplete", ValueSource.Queried, "Url.AbsoluteUri", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("DocumentComplete", ValueSource.Property, "Url.AbsoluteUri", ValueSetTechnique.None, "")]
 		public event DocumentCompletedEventHandler DocumentCompleted
 		{
 			add
@@ -109,7 +109,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Raised when the title of the document changes. 
 		/// </summary>
-		[ExpeditorPropertyDefinition("DocumentTitleChange", ValueSource.Native, "DocumentTitle", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("DocumentTitleChange", ValueSource.Property, "DocumentTitle", ValueSetTechnique.None, "")]
 		public event EventHandler DocumentTitleChanged
 		{
 			add
@@ -125,7 +125,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when the value of the <see cref="EncryptionLevel"/> property changes.
 		/// </summary>
-		[ExpeditorPropertyDefinition("EncryptionLevelChange", ValueSource.Native, "EncryptionLevel", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("EncryptionLevelChange", ValueSource.Property, "EncryptionLevel", ValueSetTechnique.None, "")]
 		public event EventHandler EncryptionLevelChanged
 		{
 			add
@@ -158,7 +158,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when the web browser navigates to a new web page.
 		/// </summary>
-		[ExpeditorPropertyDefinition("Navigate", ValueSource.Queried, "Url.AbsoluteUri", ValueSetTechnique.Navigate, "Navigate")]
+		[ExpeditorPropertyDefinition("Navigate", ValueSource.Property, "Url.AbsoluteUri", ValueSetTechnique.Method, "Navigate")]
 		public event NavigatedEventHandler Navigated
 		{
 			add
@@ -189,7 +189,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when an asynchronous navigation is stopped because some error occurs.
 		/// </summary>
-		[ExpeditorPropertyDefinition("NavigateError", ValueSource.Queried, "CurrentProgress", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("NavigateError", ValueSource.Property, "CurrentProgress", ValueSetTechnique.None, "")]
 		public event NavigationErrorEventHandler NavigationError
 		{
 			add
@@ -221,7 +221,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when a  URL is downloaded to a <see cref="WebBrowser"/>.
 		/// </summary>
-		[ExpeditorPropertyDefinition("ProgressChange", ValueSource.Queried, "CurrentProgress", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("ProgressChange", ValueSource.Property, "CurrentProgress", ValueSetTechnique.None, "")]
 		public event ProgressChangedEventHandler ProgressChanged
 		{
 			add
@@ -237,7 +237,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <summary>
 		/// Occurs when a document property changes.
 		/// </summary>
-		[ExpeditorPropertyDefinition("StatusTextChange", ValueSource.Native, "StatusText", ValueSetTechnique.None, "")]
+		[ExpeditorPropertyDefinition("StatusTextChange", ValueSource.Property, "StatusText", ValueSetTechnique.None, "")]
 		public event EventHandler StatusTextChanged
 		{
 			add

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using RaltaRix.Adapters.MatchRules;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web.MatchRules
 {

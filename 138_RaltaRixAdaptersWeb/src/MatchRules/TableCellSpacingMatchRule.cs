@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using RaltaRix.Diagnostics;
+using RaltaRix.Adapters.Web.WebBase;
 
 namespace RaltaRix.Adapters.Web.MatchRules
 {

@@ -1,5 +1,6 @@
 using RaltaRix.Diagnostics;
 using System.ComponentModel;
+using RaltaRix.Adapters.Web.WebBase;
 using static RaltaRix.Diagnostics.Diagnostic;
 
 namespace RaltaRix.Adapters.Web.MatchRules
