@@ -249,7 +249,7 @@ namespace RaltaRix.Adapters.Web
         {
 			get
 			{
-				Scrolling scrollVal = RaltaRix.Adapters.Web.Scrolling.Auto;
+				Scrolling scrollVal = Scrolling.Auto;
 				
 				try
 				{

@@ -1505,7 +1505,7 @@ namespace RaltaRix.Adapters.Web
             {
                 success = true;
                 documentId = (uint)ieEventData.DocumentId;
-                timeStamp = new DateTime(DateTime.UnixEpoch.Ticks + (long)ieEventData.TimeStamp);
+                timeStamp = new DateTime(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks + (long)ieEventData.TimeStamp);
                 document = (IntPtr)ieEventData.Document;
             }
 

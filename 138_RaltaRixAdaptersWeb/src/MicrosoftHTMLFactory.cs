@@ -126,7 +126,7 @@ namespace RaltaRix.Adapters.Web
 			if (control is Controls.WebPage)
 			{
 				if (mHtmlMatchingService != null)
-					return mHtmlMatchingService.AllDocuments;
+					return (ICollection)mHtmlMatchingService.AllDocuments;
 				else
 					Diagnostic.TraceWarning(TraceCategory.WEB, (IDesignComponent)Adapter, this, "MicrosoftHTMLFactory.GetTargets: mHtmlMatchingService is null");
 			}

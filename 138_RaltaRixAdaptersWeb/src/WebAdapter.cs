@@ -607,6 +607,15 @@ namespace RaltaRix.Adapters.Web
 			}
 		}
 
+		// The main browser is gone: the adapter stops, as StopWhenMainWindowCloses asks.
+		private void OnMainWindowDisposed( object sender, EventArgs e )
+		{
+			((HtmlBrowser)sender).Disposed -= new EventHandler( OnMainWindowDisposed );
+			MainWindow = null;
+			if ( StopWhenMainWindowCloses && !IsStopping )
+				Stop();
+		}
+
 		private void SetupBrowserToolbars( HtmlBrowser browser )
 		{
 			if ( mAddressbarVisible != WebBrowserShowToolbar.Default )

@@ -55,7 +55,7 @@ namespace mshtml
 
     public interface IHTMLCurrentStyle
     {
-        object visibility { get; }
+        string visibility { get; }
     }
 
     public interface IHTMLDOMNode
@@ -318,7 +318,7 @@ namespace mshtml
         bool shiftKey { get; }
         IHTMLElement srcElement { get; }
         IHTMLElement toElement { get; }
-        object type { get; }
+        string type { get; }
         int x { get; }
         int y { get; }
     }
@@ -377,7 +377,7 @@ namespace mshtml
         object marginWidth { get; }
         string name { get; set; }
         bool noResize { get; set; }
-        object scrolling { get; set; }
+        string scrolling { get; set; }
         string src { get; set; }
     }
 
@@ -511,7 +511,7 @@ namespace mshtml
 
     public interface IHTMLObjectElement3
     {
-        object useMap { get; }
+        string useMap { get; }
     }
 
     public interface IHTMLOptionElement
@@ -664,6 +664,7 @@ namespace mshtml
         void resizeTo(int p0, int p1);
         void scrollTo(int p0, int p1);
         string status { get; set; }
+        IHTMLEventObj @event { get; }
     }
 
     public interface IHTMLWindow3

@@ -21,4 +21,12 @@ namespace RaltaRix.Adapters.Web.NativeInterfaces
 		void Save(IStream pStm, [MarshalAs(UnmanagedType.Bool)] bool fClearDirty);
 		void GetSizeMax(out long pcbSize);
 	}
+
+	/// <summary>COM's IOleWindow: the window handle of an in-place object (an embedded control of a page).</summary>
+	[ComImport, Guid("00000114-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	public interface IOleWindow
+	{
+		void GetWindow(out IntPtr phwnd);
+		void ContextSensitiveHelp([MarshalAs(UnmanagedType.Bool)] bool fEnterMode);
+	}
 }
