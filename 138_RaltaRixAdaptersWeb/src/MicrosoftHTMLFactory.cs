@@ -4,7 +4,6 @@ using System.ComponentModel.Design;
 using System.Diagnostics;
 using RaltaRix;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Adapters.Web.Plumbing;
 using RaltaRix.Design;
 using RaltaRix.Common.Utils;
 using RaltaRix.Diagnostics;
@@ -127,7 +126,7 @@ namespace RaltaRix.Adapters.Web
 			if (control is Controls.WebPage)
 			{
 				if (mHtmlMatchingService != null)
-					return mHtmlMatchingService.AllDocuments;
+					return (ICollection)mHtmlMatchingService.AllDocuments;
 				else
 					Diagnostic.TraceWarning(TraceCategory.WEB, (IDesignComponent)Adapter, this, "MicrosoftHTMLFactory.GetTargets: mHtmlMatchingService is null");
 			}

@@ -35,7 +35,7 @@ namespace RaltaRix.Adapters.Web
 	[ToolboxBitmap(typeof(WebAdapter), "WebAdapter.ico")]
 	[ToolboxItem(false)]
 	[ApplicationName("Internet Explorer")]
-	[DesignComponentInfo(DesignComponentKind.Adapter, DesignComponentSubKind.WindowsApplication)]
+	[DesignComponentInfo(DesignComponentKind.Adapter, DesignComponentSubKind.IEAdapter)]
 	[Designer("RaltaRix.Adapters.Web.Design.WebAdapterDesigner, RaltaRix.Adapters.Web.Design", typeof(IRootDesigner))]
     public partial class WebAdapter : WindowsAdapterBase
     {
@@ -605,6 +605,15 @@ namespace RaltaRix.Adapters.Web
 				MainWindow = browser;
 				browser.Disposed +=new EventHandler( OnMainWindowDisposed );
 			}
+		}
+
+		// The main browser is gone: the adapter stops, as StopWhenMainWindowCloses asks.
+		private void OnMainWindowDisposed( object sender, EventArgs e )
+		{
+			((HtmlBrowser)sender).Disposed -= new EventHandler( OnMainWindowDisposed );
+			MainWindow = null;
+			if ( StopWhenMainWindowCloses && !IsStopping )
+				Stop();
 		}
 
 		private void SetupBrowserToolbars( HtmlBrowser browser )
