@@ -14,7 +14,7 @@ using RaltaRix.Adapters.Text.Host.WinHllapi.HllapiDataParsers;
 using RaltaRix.Interop.External.Windows;
 using Torrovio.Interop;
 using Torrovio.Shared.Remoting;
-using Torrovio.Shared.Remoting.Channels.DomainSockets;
+using Torrovio.Shared.Remoting.Channels.CrossProcess;
 using Torrovio.Shared.Remoting.Client;
 using Torrovio.Shared.Remoting.Common;
 using Torrovio.Shared.Remoting.Services;
@@ -106,7 +106,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             var regService = diContainer.GetInstance<IRemotingRegistrationService>();
             regService.RegisterServices(diContainer);
             var remotingFactory = diContainer.GetInstance<IRemotingClientFactory>();
-            var remotingClient = remotingFactory.CreateClient<DomainSocketClientChannel>(diContainer);
+            var remotingClient = remotingFactory.CreateClient<CrossProcessClientChannel>(diContainer);
             var configurationService = diContainer.GetInstance<IRemotingConfigurationService>();
             configurationService.ClientDisconnectTimeout = 10;
             configurationService.CompressionEnabled = true;

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using RaltaRix.Interop.External.Windows;
 using Torrovio.Shared.DependencyInjection;
 using Torrovio.Shared.Remoting;
-using Torrovio.Shared.Remoting.Channels.DomainSockets;
+using Torrovio.Shared.Remoting.Channels.CrossProcess;
 using Torrovio.Shared.Remoting.Server;
 using Torrovio.Shared.Remoting.Services;
 using Torrovio.Updater.TypeManagement;
@@ -176,7 +176,7 @@ public class MonitorForm : Form
       // The process ID keeps the channel names of several hosts running at once distinct.
       string serverPortName = $"WinHllapiRemotingObject_{Process.GetCurrentProcess().Id}";
 
-      mRemotingServer = serverFactory.CreateServer<DomainSocketServerChannel>(serverPortName, mDIContainer);
+      mRemotingServer = serverFactory.CreateServer<CrossProcessServerChannel>(serverPortName, mDIContainer);
 
       IRemotingConfigurationService config = mDIContainer.GetInstance<IRemotingConfigurationService>();
 
