@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using RaltaRix.Interop.External.Windows;
+using RaltaRix.Adapters.Text.Host.WinHllapi;
 using Torrovio.Shared.DependencyInjection;
 using Torrovio.Shared.Remoting;
 using Torrovio.Shared.Remoting.Channels.CrossProcess;

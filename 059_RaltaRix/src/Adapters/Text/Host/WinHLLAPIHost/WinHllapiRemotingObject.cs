@@ -11,6 +11,7 @@ using RaltaRix.Adapters.Text.Host.WinHllapi;
 using RaltaRix.Interop.External.Windows;
 
 using Torrovio.WinHllapi.Interop;
+using Constants = Torrovio.WinHllapi.Interop.Constants;
 using RaltaRix.Diagnostics;
 
 namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
