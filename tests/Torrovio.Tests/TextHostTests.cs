@@ -1,3 +1,6 @@
+using System;
+using RaltaRix.Adapters.Text.Host;
+using RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi;
 using RaltaRix.Adapters.Text.Host.WinHllapi;
 using RaltaRix.Adapters.Text.Host.WinHllapi.HllapiDataParsers;
 using Xunit;
@@ -45,6 +48,32 @@ namespace Torrovio.Tests
             Assert.Equal("BILLING ", sessions[0].LongName);
             Assert.Equal(2560, sessions[0].PsSize);
             Assert.Empty(truncated);
+        }
+
+        // A text adapter registers the code pages provider for its whole domain (see TextAdapterTests): a domain of its own.
+        [Fact]
+        public void VendorAdapterStartsOnlyWithASessionNameThenItsSessionAndDll()
+        {
+            AppDomain domain = AppDomain.CreateDomain("vendor", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(VendorAdapterValidation); } finally { AppDomain.Unload(domain); }
+        }
+
+        private static void VendorAdapterValidation()
+        {
+            var adapter = new RUMBAWinHllapiAdapter { DllName = "ehlapi32.dll", SessionID = HostSessionId.A };
+
+            Assert.False(adapter.ValidateProperties(out string errors));
+            Assert.Equal("SessionName cannot be blank", errors);
+            Assert.True(adapter.ValidateProperties(false, out errors));   // the session file is not checked here
+
+            adapter.SessionName = "payroll.wdu";
+            adapter.DllName = " ";
+            Assert.False(adapter.ValidateProperties(out errors));
+            Assert.Equal("DllName cannot be blank", errors);
+            adapter.DllName = "ehlapi32.dll";
+            adapter.SessionID = HostSessionId.None;
+            Assert.False(adapter.ValidateProperties(out errors));
+            Assert.Equal("SessionID cannot be 'None'", errors);
         }
     }
 }
