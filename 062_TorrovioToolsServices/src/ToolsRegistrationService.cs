@@ -27,6 +27,7 @@ namespace Torrovio.Tools.Services
             Container.AddSingleton<Torrovio.Core.Shared.Services.IDialogService>(() => null, false);
             Container.AddSingleton<Torrovio.Core.Shared.Services.IMainWindowService>(() => null, false);
             Container.StubSingleton<Torrovio.Shared.IUIThreadInvoker>();
+            Container.StubSingleton<Torrovio.Shared.IApplicationUIService>();
             // The runtime container factory takes these host services: messages go to the console; a tool has
             // no windows to manage and runs no robot (the runtime works without robotic components).
             Container.AddSingleton<Torrovio.Shared.IMessageService, ConsoleMessageService>();

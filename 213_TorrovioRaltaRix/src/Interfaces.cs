@@ -629,7 +629,7 @@ namespace Torrovio.RaltaRix
         Clients = Studio,
         Collection = RuntimeEngine,
         Component = RuntimeEngine,
-        ComponentContainer = RuntimeEngine,
+        ComponentContainer = Designer, // only the design component services (193) name it, with ServiceContainer: the runtime and the designer take them
         Console = RuntimeEngine,
         ConsolidatedSectionDesigner = Designer,
         Contained = RuntimeEngine,

@@ -24,7 +24,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Environments.Design.Services
 {
-    [Service(typeof(IEnvironmentOverrideService), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Service(typeof(IEnvironmentOverrideService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class EnvironmentOverrideService: IEnvironmentOverrideService, IStartupInitialization, IDisposable
     {
         #region Private members

@@ -9,7 +9,7 @@ namespace Torrovio.Studio.Plugin.Imports
     using Torrovio.Studio.Shared;
     using System;
 
-    [Service(typeof(IContentSerializer), ServiceType.Composite, SupportedContainers.WinForms | SupportedContainers.Web)]
+    [Service(typeof(IContentSerializer), ServiceType.Composite, SupportedContainers.WinForms | SupportedContainers.Web | SupportedContainers.Designer)]
     public class ContentSerializer : IContentSerializer
     {
         private readonly IWorkspaceIndexService mWorkspaceIndexService;
