@@ -1,21 +1,26 @@
 using RaltaRix.Design;
 using Torrovio.Core.Shared;
 using Torrovio.RaltaRix.Design;
+using Torrovio.Shared;
 
 namespace Torrovio.Studio.Shared
 {
     /// <summary>
     /// Answers what the workspace's assets allow from the asset manager, which knows the assets of the open project.
+    /// The asset manager is taken on first use: through the workspace's services it depends on the designer
+    /// service, which depends on this one.
     /// </summary>
     [Registration(RegistrationType.Singleton, typeof(IWorkspaceAssetCapabilitiesService))]
     public class WorkspaceAssetCapabilitiesService : IWorkspaceAssetCapabilitiesService
     {
-        private readonly IAssetManager mAssetManager;
+        private readonly IDIProvider mDIProvider;
 
-        public WorkspaceAssetCapabilitiesService(IAssetManager assetManager)
+        public WorkspaceAssetCapabilitiesService(IDIProvider diProvider)
         {
-            mAssetManager = assetManager;
+            mDIProvider = diProvider;
         }
+
+        private IAssetManager mAssetManager => mDIProvider.GetInstance<IAssetManager>();
 
         /// <summary>
         /// A project holds assets in its assets folder, which it has while it is open.

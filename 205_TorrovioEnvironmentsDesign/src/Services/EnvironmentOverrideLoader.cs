@@ -17,7 +17,7 @@ namespace Torrovio.Environments.Design.Services
     /// Reads and writes the project's environments file (<see cref="EnvironmentConsts.ENVIRONMENTS_FILE"/>), the file the
     /// runtime reads the overrides from. With no such file the model is empty.
     /// </summary>
-    [Service(typeof(IEnvironmentOverrideLoader), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Service(typeof(IEnvironmentOverrideLoader), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class EnvironmentOverrideLoader : IEnvironmentOverrideLoader
     {
         #region Private members

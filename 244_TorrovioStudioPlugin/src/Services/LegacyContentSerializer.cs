@@ -11,7 +11,7 @@ using Serializer = RaltaRix.Serialization.Serializer;
 
 namespace Torrovio.Studio.Plugin.Services
 {
-  [Service(typeof(ILegacyContentSerializer), ServiceType.Transient, SupportedContainers.Studio)]
+  [Service(typeof(ILegacyContentSerializer), ServiceType.Transient, SupportedContainers.Studio | SupportedContainers.Designer)]
   [ExcludeFromCodeCoverage]
   public class LegacyContentSerializer : ILegacyContentSerializer
   {
