@@ -667,7 +667,7 @@ namespace Torrovio.RaltaRix
         Global = All,
         HubDotNetContainer = RuntimeEngine,
         Instance = RuntimeEngine,
-        Interface = RuntimeEngine,
+        Interface = All, // only the remote service loader (187) names it: the runtime container factory (RunnerHost) takes it in every container
         Internal = RuntimeEngine,
         Json = RuntimeEngine,
         Layout = Studio,
@@ -677,7 +677,7 @@ namespace Torrovio.RaltaRix
         Master = RuntimeEngine,
         MdiClient = All, // only the asset services (199) name it: the asset manager, in every container, takes them
         Native = RuntimeEngine,
-        Network = RuntimeEngine,
+        Network = All, // only named with Desktop, by the test-running services (250) and the compare operators, which the console test runner (All) takes in every container
         New = RuntimeEngine,
         NoContainer = None,
         OptimizedApplication = RuntimeApplication,
@@ -710,7 +710,7 @@ namespace Torrovio.RaltaRix
         RoboticsAll = All,
         RunTime = RuntimeEngine,
         Runner = RuntimeEngine,
-        RunnerHost = RuntimeEngine,
+        RunnerHost = All, // only the runtime container factory and its context id resolver name it; the console test runner (All) takes the factory in every container
         Runtime = RuntimeEngine,
         RuntimeBuilderContainer = RuntimeEngine,
         RuntimeContainer = RuntimeEngine,

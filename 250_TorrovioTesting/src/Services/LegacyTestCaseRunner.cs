@@ -9,7 +9,7 @@ namespace Torrovio.Testing.Services
     /// <summary>
     /// The class that is being used for legacy test case run.
     /// </summary>
-    [Service(typeof(ILegacyTestCaseRunner), ServiceType.Transient, SupportedContainers.Runtime)]
+    [Service(typeof(ILegacyTestCaseRunner), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Designer)]
     public class LegacyTestCaseRunner : ILegacyTestCaseRunner
     {
         /// <inheritdoc/>

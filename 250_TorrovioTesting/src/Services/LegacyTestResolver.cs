@@ -17,7 +17,7 @@ namespace Torrovio.Testing.Services
     /// <summary>
     /// Determines the legacy tests from a package.
     /// </summary>
-    [Service(typeof(ILegacyTestResolver), ServiceType.Transient, SupportedContainers.Runtime)]
+    [Service(typeof(ILegacyTestResolver), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Designer)]
     public class LegacyTestResolver : ILegacyTestResolver
     {
         /// <inheritdoc/>
