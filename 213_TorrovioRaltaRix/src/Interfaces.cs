@@ -688,7 +688,7 @@ namespace Torrovio.RaltaRix
         Panel = Studio,
         Plugin = RuntimeEngine,
         Popup = Studio,
-        Process = RuntimeEngine,
+        Process = All, // only the design script services (239) and the property value decryptor name it: the script provider (All) takes the script provider manager in every container
         ProcessOnly = RuntimeEngine,
         Production = RuntimeEngine,
         Project = RuntimeEngine,

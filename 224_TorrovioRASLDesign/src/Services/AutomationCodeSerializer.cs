@@ -4,7 +4,7 @@ using System.ComponentModel.Design;
 
 namespace Torrovio.RASL.Design.Services
 {
-	[Torrovio.RaltaRix.Service(typeof(IAutomationCodeSerializer), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Studio)]
+	[Torrovio.RaltaRix.Service(typeof(IAutomationCodeSerializer), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Studio | Torrovio.RaltaRix.SupportedContainers.Designer)]
 	public class AutomationCodeSerializer : IAutomationCodeSerializer
 	{
 		private readonly Torrovio.Shared.IDIProvider mDIProvider;

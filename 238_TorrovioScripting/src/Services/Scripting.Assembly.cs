@@ -208,7 +208,7 @@ namespace Torrovio.Scripting.Services
 
 namespace Torrovio.Scripting.Services
 {
-	[Service(typeof(IScriptAssemblyHelper), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Studio)]
+	[Service(typeof(IScriptAssemblyHelper), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Designer)]
 	public class ScriptAssemblyHelper : IScriptAssemblyHelper
 	{
 		public Type GetScriptType(string scriptId, IAssembly assembly)
@@ -335,7 +335,7 @@ namespace Torrovio.Scripting.Services
 
 namespace Torrovio.Scripting.Services
 {
-	[Service(typeof(IScriptProjectReferencesService), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Studio)]
+	[Service(typeof(IScriptProjectReferencesService), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Designer)]
 	public class ScriptProjectReferencesService : IScriptProjectReferencesService
 	{
 		public ScriptProjectReferencesService(IProjectReferencesService projectReferencesService, ITypeResolutionService typeResolutionService, IAssemblyHelperService assemblyHelperService)

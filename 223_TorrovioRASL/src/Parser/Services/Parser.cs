@@ -7,7 +7,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.RASL.Parser.Services
 {
-    [Service(typeof(IParser), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Server)]
+    [Service(typeof(IParser), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Server | SupportedContainers.Designer)]
     public class Parser : IParser
     {
         private readonly ITokenizer mTokenizer;
