@@ -15,7 +15,7 @@ using Torrovio.Shared;
 namespace Torrovio.Automation.Design.Services
 {
     [Service(typeof(IScopedAutomationHelper), ServiceType.Transient, SupportedContainers.StudioRunTime)]
-    [Service(typeof(IStudioScopedAutomationHelper), ServiceType.Transient, SupportedContainers.StudioRunTime)]
+    [Service(typeof(IStudioScopedAutomationHelper), ServiceType.Transient, SupportedContainers.StudioRunTime | SupportedContainers.Designer)]
     public class StudioScopedAutomationHelper : IStudioScopedAutomationHelper, IScopedAutomationHelper
     {
         #region Fields

@@ -10,7 +10,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Design.Services
 {
-    [Service(typeof(IStartupFileAnalyzer), ServiceType.Global, SupportedContainers.Studio)]
+    [Service(typeof(IStartupFileAnalyzer), ServiceType.Global, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class StartupFileAnalyzer : IStartupFileAnalyzer
     {
         #region Fields

@@ -6,7 +6,7 @@ namespace Torrovio.RaltaRix.Design;
 /// <summary>
 /// Reads and writes the automation designer options in the studio configuration.
 /// </summary>
-[Service(typeof(IAutomationDesignerOptionsService), ServiceType.Singleton, SupportedContainers.Studio)]
+[Service(typeof(IAutomationDesignerOptionsService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class AutomationDesignerOptionsService : IAutomationDesignerOptionsService
 {
     private readonly IConfigurationService mConfigurationService;

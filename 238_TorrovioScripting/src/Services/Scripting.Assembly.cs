@@ -285,7 +285,7 @@ namespace Torrovio.Scripting.Services
 
 namespace Torrovio.Scripting.Services
 {
-	[Service(typeof(IScriptMethodService), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Studio)]
+	[Service(typeof(IScriptMethodService), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Designer)]
 	public class ScriptMethodService : IScriptMethodService
 	{
 		public ScriptMethodService(IDIProvider diProvider, ILinqCompatibilityService linqCompatibilityService)

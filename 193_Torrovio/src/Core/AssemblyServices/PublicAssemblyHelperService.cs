@@ -11,7 +11,7 @@ using Torrovio.Shared;
 
 namespace Torrovio.Core.AssemblyServices
 {
-    [Service(typeof(IPublicAssemblyHelperService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Studio)]
+    [Service(typeof(IPublicAssemblyHelperService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Designer)]
     public class PublicAssemblyHelperService : IPublicAssemblyHelperService
     {
         private readonly IComponentInfoReader mComponentInfoReader;

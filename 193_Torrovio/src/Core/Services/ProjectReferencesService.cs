@@ -13,7 +13,7 @@ namespace Torrovio.Core.Services
     /// <summary>
     /// Implementation of <see cref="IProjectReferencesService"/>.
     /// </summary>
-    [Service(typeof(IProjectReferencesService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Runtime)]
+    [Service(typeof(IProjectReferencesService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Runtime | SupportedContainers.Designer)]
     public class ProjectReferencesService : IProjectReferencesService
     {
         #region Fields

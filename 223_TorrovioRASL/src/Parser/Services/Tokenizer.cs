@@ -3,7 +3,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.RASL.Parser.Services
 {
-    [Service(typeof(ITokenizer), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Server)]
+    [Service(typeof(ITokenizer), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Studio | SupportedContainers.Server | SupportedContainers.Designer)]
     public class Tokenizer : ITokenizer
     {
         private const bool CASE_INSENSITIVE = true;
