@@ -6,6 +6,7 @@ using Torrovio.Shared;
 namespace Torrovio.Core.ComponentServices
 {
   [ExcludeFromCodeCoverage]
+  [Service(typeof(IExtensionHelperService))]
   public class ExtensionHelperService : IExtensionHelperService, IStartupInitialization
   {
     private readonly IDIContainer mDiContainer;
