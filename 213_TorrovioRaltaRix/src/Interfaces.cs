@@ -745,7 +745,7 @@ namespace Torrovio.RaltaRix
         Test = RuntimeEngine,
         TestDesign = Designer,
         Testing = RuntimeEngine,
-        ToolWindow = Designer,
+        ToolWindow = Studio, // only the option page view models (216) name it: pages of the studio's Options window
         Toolbox = Designer,
         TorrovioControl = RuntimeEngine,
         TorrovioIDE = Designer,
