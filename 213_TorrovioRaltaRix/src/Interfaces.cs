@@ -629,7 +629,7 @@ namespace Torrovio.RaltaRix
         Clients = Studio,
         Collection = RuntimeEngine,
         Component = RuntimeEngine,
-        ComponentContainer = RuntimeEngine,
+        ComponentContainer = Designer, // only the design component services (193) name it, with ServiceContainer: the runtime and the designer take them
         Console = RuntimeEngine,
         ConsolidatedSectionDesigner = Designer,
         Contained = RuntimeEngine,
@@ -667,7 +667,7 @@ namespace Torrovio.RaltaRix
         Global = All,
         HubDotNetContainer = RuntimeEngine,
         Instance = RuntimeEngine,
-        Interface = RuntimeEngine,
+        Interface = All, // only the remote service loader (187) names it: the runtime container factory (RunnerHost) takes it in every container
         Internal = RuntimeEngine,
         Json = RuntimeEngine,
         Layout = Studio,
@@ -677,7 +677,7 @@ namespace Torrovio.RaltaRix
         Master = RuntimeEngine,
         MdiClient = All, // only the asset services (199) name it: the asset manager, in every container, takes them
         Native = RuntimeEngine,
-        Network = RuntimeEngine,
+        Network = All, // only named with Desktop, by the test-running services (250) and the compare operators, which the console test runner (All) takes in every container
         New = RuntimeEngine,
         NoContainer = None,
         OptimizedApplication = RuntimeApplication,
@@ -688,7 +688,7 @@ namespace Torrovio.RaltaRix
         Panel = Studio,
         Plugin = RuntimeEngine,
         Popup = Studio,
-        Process = RuntimeEngine,
+        Process = All, // only the design script services (239) and the property value decryptor name it: the script provider (All) takes the script provider manager in every container
         ProcessOnly = RuntimeEngine,
         Production = RuntimeEngine,
         Project = RuntimeEngine,
@@ -710,7 +710,7 @@ namespace Torrovio.RaltaRix
         RoboticsAll = All,
         RunTime = RuntimeEngine,
         Runner = RuntimeEngine,
-        RunnerHost = RuntimeEngine,
+        RunnerHost = All, // only the runtime container factory and its context id resolver name it; the console test runner (All) takes the factory in every container
         Runtime = RuntimeEngine,
         RuntimeBuilderContainer = RuntimeEngine,
         RuntimeContainer = RuntimeEngine,
@@ -745,7 +745,7 @@ namespace Torrovio.RaltaRix
         Test = RuntimeEngine,
         TestDesign = Designer,
         Testing = RuntimeEngine,
-        ToolWindow = Designer,
+        ToolWindow = Studio, // only the option page view models (216) name it: pages of the studio's Options window
         Toolbox = Designer,
         TorrovioControl = RuntimeEngine,
         TorrovioIDE = Designer,
