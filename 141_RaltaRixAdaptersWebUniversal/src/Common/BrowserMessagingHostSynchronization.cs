@@ -128,7 +128,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         /// <param name="wParam">Param 1</param>
         /// <param name="lParam">Param 2</param>
         /// <returns>Return value</returns>
-        public override nint SendMessageToRemote(int messageId, nint wParam, nint lParam)
+        public override IntPtr SendMessageToRemote(int messageId, IntPtr wParam, IntPtr lParam)
         {
             IEnumerable<IntPtr> currentRegisteredServices;
             lock (mRegisteredServices)
@@ -180,8 +180,8 @@ namespace RaltaRix.Adapters.Web.Universal.Common
 
             message.ContainerHwnd = new IpcHandle(Handle);
 
-            Trace(TraceLevel.Verbose, $"{methodName}: Sending ControlCreated message for control {uri}, parent {message.ParentUri} to virtual control container {WindowHelper.HwndToString(Handle.ToInt32())}");
-            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.CONTROL_CREATED);
+            Trace(TraceLevel.Verbose, $"{methodName}: Sending ControlCreated message for control {uri}, parent {message.ParentUri} to virtual control container {WindowHelper.HwndToString(Handle)}");
+            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.ControlCreated);
         }
 
         /// <summary>
@@ -218,8 +218,8 @@ namespace RaltaRix.Adapters.Web.Universal.Common
 
             message.ContainerHwnd = new IpcHandle(Handle);
 
-            Trace(TraceLevel.Verbose, $"{methodName}: Sending ControlDestroyed message for control {message.Uri} to virtual control container {WindowHelper.HwndToString(Handle.ToInt32())}");
-            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.CONTROL_DESTROYED);
+            Trace(TraceLevel.Verbose, $"{methodName}: Sending ControlDestroyed message for control {message.Uri} to virtual control container {WindowHelper.HwndToString(Handle)}");
+            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.ControlDeleted);
         }
 
         /// <summary>
@@ -231,8 +231,8 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         {
             var methodName = ClassName + ".SendVirtualControlRaiseEventMessage";
 
-            Trace(TraceLevel.Verbose, $"{methodName}: Sending RaiseEvent {message.EventName} for control {message.Uri} to virtual control container {WindowHelper.HwndToString(Handle.ToInt32())}");
-            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.CONTROL_RAISE_EVENT);
+            Trace(TraceLevel.Verbose, $"{methodName}: Sending RaiseEvent {message.EventName} for control {message.Uri} to virtual control container {WindowHelper.HwndToString(Handle)}");
+            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.RaiseEvent);
         }
 
         /// <summary>
@@ -244,8 +244,8 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         {
             var methodName = ClassName + ".SendVirtualControlRaiseEventDynamicMessage";
 
-            Trace(TraceLevel.Verbose, $"{methodName}: Sending RaiseEventDynamic {message.EventName} for control {message.Uri} to virtual control container {WindowHelper.HwndToString(Handle.ToInt32())}");
-            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.CONTROL_RAISE_EVENT_DYNAMIC);
+            Trace(TraceLevel.Verbose, $"{methodName}: Sending RaiseEventDynamic {message.EventName} for control {message.Uri} to virtual control container {WindowHelper.HwndToString(Handle)}");
+            return SendVirtualControlMessageToRemotes(message, IPCTranslatorMessageId.RaiseEventDynamic);
         }
 
         #endregion
@@ -435,7 +435,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
             {
                 foreach (var message in messageView.Values)
                 {
-                    SendVirtualControlMessage(sharingServiceHwnd, message, IPCTranslatorMessageId.CONTROL_CREATED);
+                    SendVirtualControlMessage(sharingServiceHwnd, message, IPCTranslatorMessageId.ControlCreated);
                     ++numberOfMessages;
                 }
             }
@@ -488,7 +488,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         {
             base.Trace(traceLevel, message);
 
-            var torrovioTraceLevel = Torrovio.Interop.TraceLevel.Trace;
+            var torrovioTraceLevel = Torrovio.Interop.TraceLevel.Verbose;
             switch (traceLevel)
             {
                 case TraceLevel.Error:
@@ -508,7 +508,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
                     }
             }
 
-            ScoutInterop.Trace((Torrovio.Interop.TraceSource)CSPTraceCategory.SEED_WEB, torrovioTraceLevel, message);
+            ScoutInterop.Trace(Torrovio.Interop.TraceSource.Web, torrovioTraceLevel, message);
         }
 
         /// <summary>
@@ -517,7 +517,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         /// <param name="ex">Exception to trace</param>
         protected override void TraceException(Exception ex)
         {
-            ScoutInterop.TraceException((Torrovio.Interop.TraceSource)CSPTraceCategory.SEED_WEB, ex);
+            ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Web, ex);
         }
 
         #endregion

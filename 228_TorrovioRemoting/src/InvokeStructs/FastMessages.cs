@@ -42,6 +42,12 @@ public struct FastInvokeMessage
     public string StackTrace;
     [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
     public string ExceptionClassName;
+    /// <summary>The object the call is made on (for the answers' error texts and object references).</summary>
+    public IpcUri Uri;
+
+    public uint Id => Message.Id;
+
+    public IPC_VARIANT Result => ReturnValue;
 
     public FastInvokeMessage(uint id, MessageType type)
     {
@@ -54,12 +60,27 @@ public struct FastInvokeMessage
         ErrorMessage = null;
         StackTrace = null;
         ExceptionClassName = null;
+        Uri = default;
     }
 
     public void SetReturnMessage()
     {
         OperationResult = OperationResult.Success;
         ReturnValue.SetVoid();
+        OutArgsLength = 0;
+    }
+
+    public void SetReturnMessage(IPC_VARIANT returnValue)
+    {
+        OperationResult = OperationResult.Success;
+        ReturnValue = returnValue;
+        OutArgsLength = 0;
+    }
+
+    public void SetNullReturnMessage()
+    {
+        OperationResult = OperationResult.Success;
+        ReturnValue.SetNull();
         OutArgsLength = 0;
     }
 

@@ -83,7 +83,7 @@ namespace Torrovio.Web.MessagingHost
                         }
                         break;
                     }
-                    case OperationResult.Error:
+                    case OperationResult.NonExceptionError:
                     case OperationResult.Exception:
                     {
                         JToken exceptionMessage;
@@ -288,7 +288,7 @@ namespace Torrovio.Web.MessagingHost
 
             IPC_VARIANT ipcPath = new IPC_VARIANT();
             ipcPath.SetValue(path, path.GetType());
-            ipcPath.vt = RaltaRix.Interop.External.COM.VARENUM.VT_BSTR;
+            ipcPath.vt = global::RaltaRix.Interop.External.COM.VARENUM.VT_BSTR;
             fastInvokeMessage.SetReturnMessage(ipcPath);
         }
 

@@ -92,6 +92,7 @@ namespace Torrovio.Web.MessagingHost
 
             if (mMessageHandler.SendInvokeMessage(invokeMessage, out string invokeResultJson, out string error))
             {
+                fastInvokeMethod.mFastInvokeMessage.Uri = fastInvokeMethod.Uri;
                 JSONHelper.ProcessInvokeResult(invokeResultJson, ref fastInvokeMethod.mFastInvokeMessage);
             }
             else
