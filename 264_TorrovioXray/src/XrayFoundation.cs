@@ -21,7 +21,9 @@ namespace Torrovio.Xray
         TAD = 2,
         Db = 4,
         Master = 8,
-        Placeholder = 16
+        Placeholder = 16,
+        /// <summary>No file: the extension is told that there is no default value.</summary>
+        DefaultValue = 32
     }
 
     public enum XrayFileSearchResult { FilesNotFoundOrCreated, FilesCreated, FilesFound, FileCreationDelayed }

@@ -150,6 +150,43 @@ namespace Torrovio.Xray
         }
 
         /// <summary>
+        /// Opens the Xray master of a component (the process name after the Xray guid in the master's file name), or
+        /// creates it when there is none and create is true: in design its file is written now, at runtime its
+        /// creation is delayed (the master is returned, nothing is written).
+        /// </summary>
+        public static XrayMaster OpenOrCreateByComponentId(string componentId, IProjectXrayContentBridgeService xrayContentService, bool inDesign, bool create, out XrayFileSearchResult fileSearchResult)
+        {
+            fileSearchResult = XrayFileSearchResult.FilesNotFoundOrCreated;
+            if (xrayContentService == null || string.IsNullOrEmpty(componentId))
+                return null;
+
+            foreach (string file in GetAllXrayMasterFiles(xrayContentService))
+            {
+                var master = new XrayMaster(xrayContentService, file);
+                if (string.Equals(master.XrayShortIdentifier, componentId, System.StringComparison.OrdinalIgnoreCase))
+                {
+                    fileSearchResult = XrayFileSearchResult.FilesFound;
+                    return master;
+                }
+            }
+
+            if (!create)
+                return null;
+
+            var created = new XrayMaster(xrayContentService, XrayFileHelper.XRAY_FOLDER_NAME + "\\" + System.Guid.NewGuid().ToString("N") + "." + componentId + "." + XrayFileHelper.XRAY_MASTER_FILE_EXTENSION);
+            if (!inDesign)
+            {
+                fileSearchResult = XrayFileSearchResult.FileCreationDelayed;
+                return created;
+            }
+
+            CreateXrayPath(xrayContentService, true);
+            xrayContentService.SetContent(created.FileName, string.Empty);
+            fileSearchResult = XrayFileSearchResult.FilesCreated;
+            return created;
+        }
+
+        /// <summary>
         /// Opens an Xray master file.
         /// </summary>
         /// <param name="xrayContentService">The project Xray content bridge service.</param>

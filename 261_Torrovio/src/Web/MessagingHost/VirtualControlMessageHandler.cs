@@ -161,7 +161,7 @@ namespace Torrovio.Web.MessagingHost
 
             var xrayMaster = ValidateXray(xrayGhostListMessage.Id, true, out XrayFileSearchResult searchResult);
             var uri = xrayGhostListMessage.Uri;
-            if (searchResult == XrayFileSearchResult.MasterCreated)
+            if (searchResult == XrayFileSearchResult.FilesCreated)
             {
                 ulong currProcess = (ulong)Process.GetCurrentProcess().Id;
                 IpcUri fromDesk = new IpcUri(currProcess, xrayGhostListMessage.Uri.BrokerId, xrayGhostListMessage.Uri.TranslatorId, xrayGhostListMessage.Uri.ObjectId);
@@ -169,13 +169,13 @@ namespace Torrovio.Web.MessagingHost
             }
             if (mAdapterInfoProps.InDesignMode)
             {
-                SendXrayDataToDocument(uri, xrayMaster.FileName, XrayDataType.Filename);
+                SendXrayDataToDocument(uri, xrayMaster.FileName, XrayDataType.Master);
             }
 
-            SendXrayDataToDocument(uri, xrayMaster.ConfigurationFile, XrayDataType.Configuration);
-            SendXrayDataToDocument(uri, xrayMaster.TypeAttributeDictionaryFile, XrayDataType.TypeAttributeDictionary);
+            SendXrayDataToDocument(uri, xrayMaster.ConfigurationFile, XrayDataType.Config);
+            SendXrayDataToDocument(uri, xrayMaster.TypeAttributeDictionaryFile, XrayDataType.TAD);
 
-            if (searchResult == XrayFileSearchResult.MasterCreated)
+            if (searchResult == XrayFileSearchResult.FilesCreated)
             {
                 ulong currProcess = (ulong)Process.GetCurrentProcess().Id;
                 IpcUri fromDesk = new IpcUri(currProcess, xrayGhostListMessage.Uri.BrokerId, xrayGhostListMessage.Uri.TranslatorId, xrayGhostListMessage.Uri.ObjectId);
@@ -314,7 +314,7 @@ namespace Torrovio.Web.MessagingHost
 
                     switch (xrayFileContents.XrayDataType)
                     {
-                        case XrayDataType.Database:
+                        case XrayDataType.Db:
                             maxPayloadSize = MAX_XRAY_DB_PAYLOAD_SIZE;
                             break;
                         default:
@@ -331,7 +331,7 @@ namespace Torrovio.Web.MessagingHost
                         return;
                     }
 
-                    if (xrayFileContents.XrayDataType == XrayDataType.Database)
+                    if (xrayFileContents.XrayDataType == XrayDataType.Db)
                     {
                         mProjectXrayContentBridgeService.SetCompressedContent(xrayFilePath, xrayFileContents.Payload);
                     }
@@ -354,7 +354,7 @@ namespace Torrovio.Web.MessagingHost
             {
                 // Do a ghostlist refresh for all ghostlist payloads, even if we failed serialization above, so that
                 // we are not ending up with stale ghostlists in the optimization window.
-                if (xrayFileContents != null && xrayFileContents.XrayDataType == XrayDataType.Database)
+                if (xrayFileContents != null && xrayFileContents.XrayDataType == XrayDataType.Db)
                 {
                     Tracing.TraceInfo(CLASS_NAME, "Sending XraySerializationMessage for brokerId: {0}.", brokerId);
                     StdOutWriter.Instance.WriteObject(new XraySerializationMessage(brokerId));
@@ -377,7 +377,7 @@ namespace Torrovio.Web.MessagingHost
                 string allData = string.Empty;
                 if (!string.IsNullOrEmpty(contents.FilePath))
                 {
-                    if (contents.XrayDataType == XrayDataType.Database)
+                    if (contents.XrayDataType == XrayDataType.Db)
                     {
                         allData = mProjectXrayContentBridgeService.GetCompressedContent(contents.FilePath);
                     }
@@ -595,7 +595,7 @@ namespace Torrovio.Web.MessagingHost
                 }
                 else if (Directory.Exists(mAdapterInfoProps.ProjectPath))
                 {
-                    mProjectXrayContentBridgeService = new DesignFileContentBridgeService(mAdapterInfoProps.ProjectPath, RaltaRix.EnvironmentProperties.ApplicationPath);
+                    mProjectXrayContentBridgeService = new DesignFileContentBridgeService(mAdapterInfoProps.ProjectPath, global::RaltaRix.EnvironmentProperties.ApplicationPath);
                 }
                 else
                 {
@@ -927,7 +927,7 @@ namespace Torrovio.Web.MessagingHost
             var CLASS_NAME = "VirtualControlMessageHandler.ValidateXray";
 
             XrayMaster xrayMasterFile = null;
-            fileSearchResult = XrayFileSearchResult.NotFound;
+            fileSearchResult = XrayFileSearchResult.FilesNotFoundOrCreated;
 
             if (mAdapterInfoProps == null)
             {
@@ -950,19 +950,19 @@ namespace Torrovio.Web.MessagingHost
                 }
                 else
                 {
-                    fileSearchResult = XrayFileSearchResult.NotFound;
+                    fileSearchResult = XrayFileSearchResult.FilesNotFoundOrCreated;
                     Tracing.TraceError($"{CLASS_NAME}: Failed to open master file.  Bridge Service is null for project path: {mAdapterInfoProps.ProjectPath}");
                 }
             }
 
-            if (fileSearchResult == XrayFileSearchResult.NotFound || master == null)
+            if (fileSearchResult == XrayFileSearchResult.FilesNotFoundOrCreated || master == null)
             {
                 Tracing.TraceError(CLASS_NAME + ": Could not find or create master file at \"" + mAdapterInfoProps.ProjectPath + "\" with Component Id " + componentId);
                 return xrayMasterFile;
             }
 
             // Re-load the config file if necessary
-            if (fileSearchResult == XrayFileSearchResult.Found || fileSearchResult == XrayFileSearchResult.MasterCreated)
+            if (fileSearchResult == XrayFileSearchResult.FilesFound || fileSearchResult == XrayFileSearchResult.FilesCreated)
             {
                 if (!XrayConfig.Load(master))
                 {
@@ -1009,7 +1009,7 @@ namespace Torrovio.Web.MessagingHost
                 }
 
                 string jsonData;
-                if (dataType == XrayDataType.TypeAttributeDictionary)
+                if (dataType == XrayDataType.TAD)
                 {
                     var loader = new LayeredFileDataLoader<Torrovio.Xray.TypeAttributeDictionary>(mProjectXrayContentBridgeService);
                     TypeAttributeDictionary data = loader.LoadData(filePath);
@@ -1032,8 +1032,8 @@ namespace Torrovio.Web.MessagingHost
 
         private void SendGhostArrayChunkCount(IpcUri docUri, string filePath, int count, string adapterChecksums = "{}")
         {
-            UpdateXrayFilePathForBrokerId(docUri.BrokerId, XrayDataType.Database, filePath);
-            var contents = new XrayFileContents(XrayDataType.Database, filePath, adapterChecksums, string.Format("{0}", count), true);
+            UpdateXrayFilePathForBrokerId(docUri.BrokerId, XrayDataType.Db, filePath);
+            var contents = new XrayFileContents(XrayDataType.Db, filePath, adapterChecksums, string.Format("{0}", count), true);
             SendInvokeMethod(docUri, XRAY_DATA_HANDLER, JsonConvert.SerializeObject(contents));
         }
         private void UpdateXrayFilePathForBrokerId(ulong brokerId, XrayDataType dataType, string filePath)
