@@ -97,7 +97,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         /// Send a message to the MessagingHost.
         /// </summary>
         /// <returns></returns>
-        public override nint SendMessageToRemote(int messageId, nint wParam, nint lParam)
+        public override IntPtr SendMessageToRemote(int messageId, IntPtr wParam, IntPtr lParam)
         {
             return User.SendMessage(mMessagingHostHwnd, messageId, wParam, lParam);
         }

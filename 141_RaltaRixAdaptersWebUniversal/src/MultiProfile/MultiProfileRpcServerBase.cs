@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using RaltaRix.Adapters.Web.Universal.Common;
 using RaltaRix.Diagnostics;
 using Torrovio.Interop;
+using TraceLevel = System.Diagnostics.TraceLevel;
 
 using Newtonsoft.Json.Linq;
 

@@ -94,9 +94,9 @@ namespace RaltaRix.Adapters.Web.Universal.MultiProfile
             get { return this.UwaSharingService?.Connected ?? false; }
         }
 
-        public List<VirtualInterop.VirtualControlCreatedMessage> GetCurrentRunningDocuments()
+        public List<Virtual.VirtualInterop.VirtualControlCreatedMessage> GetCurrentRunningDocuments()
         {
-            var toReturn = new List<VirtualInterop.VirtualControlCreatedMessage>();
+            var toReturn = new List<Virtual.VirtualInterop.VirtualControlCreatedMessage>();
             if (this.UwaSharingService != null)
             {
                 toReturn.AddRange(this.UwaSharingService.GetCurrentRunningDocuments());
