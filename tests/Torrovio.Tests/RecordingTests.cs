@@ -9,7 +9,6 @@ using Moq;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Recording.Shared.Services;
 using Torrovio.Shared;
-using Torrovio.Shared.DependencyInjection;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -72,7 +71,10 @@ namespace Torrovio.Tests
             var text = new MemberData(typeof(System.Text.StringBuilder).GetProperty("Capacity"), MemberUsage.PropertySet, "Text");
             var click = new MemberData(typeof(System.Text.StringBuilder).GetProperty("Length"), MemberUsage.PropertySet, "Click");
 
-            session.Start(ComponentIdentity.Empty, new DIContainer());
+            // Start names the WPF window that picks an application, so Mono cannot compile it: the session is put into
+            // Recording the way Start does without an automation.
+            typeof(RecordingSession).GetMethod("ChangeState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(session, new object[] { RecordingState.Recording });
             session.AddStep(user, null, text, "ada", null);
             session.AddStep(new ComponentIdentity(Guid.NewGuid().ToString()), null, click, null, null);
             session.AddStep(login, null, click, null, null);
