@@ -26,8 +26,16 @@ namespace Torrovio.Tests
     {
         // The new application wizard: each kind's template extension fills the template's properties from the path
         // given, the application file made from the template joins the open project and is saved with them.
+        // The Windows designer holds a field of a type that names WPF: once another test has had Mono fail that type, it
+        // cannot load in this domain; a fresh domain has no such memory.
         [Fact]
         public void WindowsAndTextApplicationsAddedToAProjectAndSaved()
+        {
+            AppDomain domain = AppDomain.CreateDomain("wizard", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(AddWindowsAndTextApplications); } finally { AppDomain.Unload(domain); }
+        }
+
+        private static void AddWindowsAndTextApplications()
         {
             var folder = Path.Combine(Path.GetTempPath(), "aw-" + Guid.NewGuid().ToString("N"));
             try

@@ -32,10 +32,16 @@ namespace Torrovio.Tests
         private readonly string mSavedRuntime = Environment.GetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3");
         private readonly DIContainer mContainer = new DIContainer();
         private readonly Mock<ICommandLineService> mCommandLine = new Mock<ICommandLineService>();
+        private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
+        private readonly string mSavedCommonConfig;
 
         public DiagnosticsAppTests()
         {
             Directory.CreateDirectory(mRuntime);
+            // the services' configuration names its folder in CommonConfig.xml: the test's own, the one found put back
+            mSavedCommonConfig = File.Exists(mCommonConfig) ? File.ReadAllText(mCommonConfig) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
+            new System.Xml.Linq.XElement("manifest", new System.Xml.Linq.XElement("ConfigurationLocation", mRuntime)).Save(mCommonConfig);
             Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", mRuntime);
 
             // as the tool's start does, less the watch on assemblies loaded later (it would outlive the test)
@@ -51,6 +57,10 @@ namespace Torrovio.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", mSavedRuntime);
+            if (mSavedCommonConfig != null)
+                File.WriteAllText(mCommonConfig, mSavedCommonConfig);
+            else
+                File.Delete(mCommonConfig);
             mContainer.Dispose();
             Directory.Delete(mRuntime, true);
         }
