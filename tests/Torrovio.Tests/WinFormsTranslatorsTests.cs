@@ -1,14 +1,128 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Moq;
 using RaltaRix.Translators.DotNet.Virtual;
+using RaltaRix.Translators.DotNet.WindowsForms;
+using RaltaRix.Virtual.Interfaces;
+using Torrovio.Brokers.Platform.DotNet;
 using Xunit;
 
 namespace Torrovio.Tests
 {
-    // The window-message hooks the WinForms translators register through the native broker's registration method.
+    // The window-message hooks the WinForms translators register through the native broker's registration method;
+    // a Form's controls found, read and driven through the translators the .NET broker's translator manager loads.
     public class WinFormsTranslatorsTests
     {
+        // The broker side in the target process: the product's broker (BrokerMain) cannot be made under Mono, its
+        // CVirtualBroker.Initialize calls user32's RegisterWindowMessage; the broker's object ids stand in a real
+        // ObjectCollectionManager, the rest of the broker is CVirtualBroker's own code.
+        private static TranslatorManager LoadTranslators(out ObjectCollectionManager objects)
+        {
+            var collection = objects = new ObjectCollectionManager(1);
+            var broker = new Mock<CVirtualBroker> { CallBase = true };
+            broker.Setup(b => b.GetObjectId(It.IsAny<object>())).Returns<object>(collection.GetObjectId);
+            broker.Setup(b => b.GetObjectFromId(It.IsAny<ulong>())).Returns<ulong>(collection.GetObject);
+
+            var manager = new TranslatorManager(broker.Object);
+            // the WinForms framework broker's default names a translator assembly of its own installation; the
+            // DotNetBroker.config beside the program points it at the one library
+            manager.AddConfiguredTranslators(new[] { new DotNetTranslator { TargetAssembly = "System.Windows.Forms",
+                TranslatorClassName = "RaltaRix.Translators.DotNet.WindowsForms.WinFormsTranslator",
+                TranslatorDll = "Torrovio.Translators.DotNet.v40.WindowsForms.dll", Version = "4.0.0.0" } });
+            manager.LoadTranslators();
+            return manager;
+        }
+
+        [Fact]
+        public void AFormsControlsAreFoundReadAndDrivenThroughTheStandardTranslators()
+        {
+            using (var form = new Form { Text = "Orders" })
+            {
+                var name = new TextBox { Text = "Smith" };
+                var save = new Button { Text = "Save" };
+                var colours = new ListBox();
+                colours.Items.AddRange(new object[] { "Red", "Green", "Blue" });
+                var grid = new DataGridView { AllowUserToAddRows = false };
+                grid.Columns.Add("Item", "Item");
+                grid.Columns.Add(new DataGridViewCheckBoxColumn { Name = "Paid" });
+                grid.Rows.Add("Pens", true);
+                grid.Rows.Add("Ink", false);
+                var tree = new TreeView();
+                tree.Nodes.Add("Orders").Nodes.AddRange(new[] { new TreeNode("2026"), new TreeNode("2025") });
+                form.Controls.AddRange(new Control[] { name, save, colours, grid, tree });
+                int listClicks = 0;
+                colours.Click += (s, e) => listClicks++;
+                form.Show();
+
+                TranslatorManager manager = LoadTranslators(out ObjectCollectionManager objects);
+                Assert.True(manager.Supports(form));
+
+                CVirtualControlTranslator text = manager.GetTranslator(name);
+                Assert.IsType<TextBoxTranslator>(text);
+                var uri = new ObjectUri(objects.GetObjectId(name));
+                Assert.Equal("Smith", text.GetText(ref uri));
+                text.SetText(ref uri, "Smythe");
+                Assert.Equal("Smythe", name.Text);
+
+                CVirtualControlTranslator button = manager.GetTranslator(save);
+                Assert.IsType<ButtonTranslator>(button);
+                var buttonUri = new ObjectUri(objects.GetObjectId(save));
+                Assert.Equal("Save", button.GetText(ref buttonUri));
+
+                var list = Assert.IsType<ListBoxTranslator>(manager.GetTranslator(colours));
+                var listUri = new ObjectUri(objects.GetObjectId(colours));
+                Assert.Equal(new[] { "Red", "Green", "Blue" }, list.GetItems(ref listUri));
+                list.PerformClick(ref listUri, 2);
+                Assert.Equal("Blue", list.GetSelectedItemEx(ref listUri));
+                Assert.Equal(1, listClicks);
+                // a harmless mistake: an item the list does not hold leaves the selection as it was
+                Assert.Throws<ArgumentException>(() => list.SetSelectedItemEx(ref listUri, "Purple"));
+                Assert.Equal(2, list.GetSelectedIndex(ref listUri));
+
+                var cells = Assert.IsType<DataGridTranslator>(manager.GetTranslator(grid));
+                var gridUri = new ObjectUri(objects.GetObjectId(grid));
+                Assert.Equal(2, cells.GetRowCount(ref gridUri));
+                Assert.Equal("Ink", cells.GetCellValue(ref gridUri, 1, 0));
+                Assert.Equal(1, cells.GetColumnIndexByHeader(ref gridUri, "Paid"));
+                cells.SetCellValue(ref gridUri, 1, 1, "True");
+                cells.SetCellValue(ref gridUri, 0, 1, "maybe"); // no yes/no: the cell keeps its value
+                Assert.Equal(new object[] { true, true }, new[] { grid.Rows[0].Cells[1].Value, grid.Rows[1].Cells[1].Value });
+
+                var nodes = Assert.IsType<TreeViewTranslator>(manager.GetTranslator(tree));
+                var treeUri = new ObjectUri(objects.GetObjectId(tree));
+                var top = new TreeNodeId(0);
+                TreeNodeId root = nodes.GetChildren(ref treeUri, ref top)[0];
+                Assert.Equal("Orders", nodes.GetNodeText(ref treeUri, ref root));
+                nodes.Expand(ref treeUri, ref root);
+                Assert.True(nodes.IsNodeExpanded(ref treeUri, ref root));
+                TreeNodeId[] years = nodes.GetChildren(ref treeUri, ref root);
+                nodes.Select(ref treeUri, ref years[1]);
+                Assert.Equal("2025", tree.SelectedNode.Text);
+                TreeNodeId selected = nodes.GetSelectedNode(ref treeUri);
+                Assert.Equal("2025", nodes.GetNodeText(ref treeUri, ref selected));
+            }
+        }
+
+        [Fact]
+        public void TheLookupPicksTheMostDerivedControlsTranslatorAndNoneForWhatIsNoControl()
+        {
+            TranslatorManager manager = LoadTranslators(out _);
+
+            // a LinkLabel is a Label, a RichTextBox a TextBoxBase: each gets its own translator
+            Assert.IsType<LinkLabelTranslator>(manager.GetTranslator(new LinkLabel()));
+            Assert.IsType<LabelTranslator>(manager.GetTranslator(new Label()));
+            Assert.IsType<RichTextBoxTranslator>(manager.GetTranslator(new RichTextBox()));
+            Assert.IsType<CheckBoxTranslator>(manager.GetTranslator(new CheckBox()));
+            // a control of no translator of its own is read as a plain control
+            Assert.IsType<BaseControlTranslator>(manager.GetTranslator(new PictureBox()));
+
+            // a component that is no control, and any other object, has none
+            Assert.False(manager.Supports(new System.Windows.Forms.Timer()));
+            Assert.Null(manager.GetTranslator(new System.Windows.Forms.Timer()));
+            Assert.Null(manager.GetTranslator("Smith"));
+        }
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.Bool)]
         private delegate bool RegisterHandlerMethod(IntPtr hwnd, uint message, IntPtr handler, uint timing);
