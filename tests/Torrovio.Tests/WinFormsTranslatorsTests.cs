@@ -15,7 +15,7 @@ namespace Torrovio.Tests
     // a Form's controls found, read and driven through the translators the .NET broker's translator manager loads.
     public class WinFormsTranslatorsTests
     {
-        // The broker side in the target process: the product's broker (BrokerMain) cannot be made under Mono, its
+        // The broker side in the target process: the product's broker (BrokerMain, not built yet) cannot be made under Mono, its
         // CVirtualBroker.Initialize calls user32's RegisterWindowMessage; the broker's object ids stand in a real
         // ObjectCollectionManager, the rest of the broker is CVirtualBroker's own code.
         private static TranslatorManager LoadTranslators(out ObjectCollectionManager objects)
