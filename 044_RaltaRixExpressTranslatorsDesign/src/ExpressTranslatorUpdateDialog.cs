@@ -103,7 +103,7 @@ namespace RaltaRix.ExpressTranslators.Design
                 foreach (ListViewItem lvItem in lvTranslators.CheckedItems)
                 {
                     ExpressTranslatorUpdateEntry entry = (ExpressTranslatorUpdateEntry)lvItem.Tag;
-                    if (entry.Entry.SignatureStatus == SignatureStatus.Unsigned ||
+                    if (entry.Entry.SignatureStatus == SignatureStatus.NotSigned ||
                         entry.Entry.SignatureStatus == SignatureStatus.Invalid)
                     {
                         promptForUnsignedOrInvalid = true;

@@ -20,7 +20,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
         private readonly IExpressTranslatorUpdateStatusService mUpdateStatusService;
         
         /// @@IPersistenceService@@ instance
-        private readonly IPersistenceService mPersistenceService;
+        private readonly Torrovio.Shared.IPersistenceService mPersistenceService;
 
         /// @@IExpressTranslatorStore@@ instance
         private readonly IExpressTranslatorStore mExpressTranslatorStore;
@@ -38,7 +38,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
         /// <param name="diProvider"></param>
         public ExpressTranslatorUpdateStatusService(IExpressTranslatorProjectHelper projectHelper,
                                                     IExpressTranslatorUpdateStatusService updateStatusService,
-                                                    IPersistenceService persistenceService,
+                                                    Torrovio.Shared.IPersistenceService persistenceService,
                                                     IExpressTranslatorStore expressTranslatorStore,
                                                     IDIProvider diProvider)
         {
