@@ -39,7 +39,9 @@ namespace RaltaRix.Adapters.Windows
                 {
                     CreateParams cp = base.CreateParams;
                     cp.ClassName = "Message";
-                    cp.Parent = User.HWND_MESSAGE;
+                    // message-only windows are Windows' own: elsewhere (Mono on X11) the hidden window serves
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                        cp.Parent = User.HWND_MESSAGE;
                     return cp;
                 }
             }
@@ -150,7 +152,7 @@ namespace RaltaRix.Adapters.Windows
                 mThread.SetApartmentState(ApartmentState.STA);
                 mThread.IsBackground = true;
                 mThread.Start();
-                if (!mEvent.WaitOne(Timeout.Infinite, false))
+                if (!mEvent.WaitOne(Timeout.Infinite, false) || mContext == null)
                 {
                     throw new BaseApplicationException("Unable to start message form.");
                 }
@@ -178,8 +180,14 @@ namespace RaltaRix.Adapters.Windows
         {
             try
             {
-                mContext = new InvocationContext(this, mEvent);
-                mEvent.Set();
+                try
+                {
+                    mContext = new InvocationContext(this, mEvent);
+                }
+                finally
+                {
+                    mEvent.Set();   // also when the message form fails: Start then throws instead of waiting forever
+                }
                 Application.Run(mContext);
                 if (mRegisteredForOleMessages)
                 {

@@ -12,7 +12,7 @@ namespace Torrovio.Tests
     // The terminal jobs through the emulator families of 134 that reach their emulator through a .NET/COM assembly
     // whose stub holds a screen made here. A text adapter registers the code pages provider for its whole domain
     // (see TextAdapterTests): each test runs in a domain of its own.
-    public class TextFamiliesTests
+    public class TerminalFamilyTests
     {
         private static void InFreshDomain(CrossAppDomainDelegate test)
         {
@@ -46,7 +46,9 @@ namespace Torrovio.Tests
             var adapter = new Reflection2007DotNetAdapter { SessionName = @"C:\hosts\payroll.rd3x", PortNumber = 5101 };
             Assert.True(adapter.ValidateProperties(out string errors), errors);
             var session = new Reflection2007DotNetSession(adapter) { Adapter = adapter, Designing = true };
-            session.InternalConnect();
+            // The host initializes the extension helper at startup; the screen's events reach the session through it.
+            global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new Moq.Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            session.Start();
             try
             {
                 Assert.True(session.Connected);
@@ -69,8 +71,7 @@ namespace Torrovio.Tests
             }
             finally
             {
-                session.Disconnect();
-                session.StopInvocationThread();
+                session.Stop();
             }
         }
 
