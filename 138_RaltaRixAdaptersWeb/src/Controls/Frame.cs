@@ -238,9 +238,9 @@ namespace RaltaRix.Adapters.Web.Controls
         /// when no frame element is attached or it has no FrameBrowser. Every member that calls
         /// this can then dereference HtmlBrowser.
         /// </summary>
-        protected override IHtmlElementTarget VerifyElement()
+        protected override HtmlElement VerifyElement()
         {
-            IHtmlElementTarget element = base.VerifyElement();
+            HtmlElement element = base.VerifyElement();
 
             if (HtmlBrowser == null)
             {
