@@ -95,7 +95,7 @@ namespace RaltaRix.Adapters.Web.Controls
         [MemberVisibility(MemberVisibilityLevel.Internal)]
         public override void SetValue(object value)
         {
-            Checked = ConvertHelper.SafeConvert<bool>(value);
+            Checked = RaltaRix.ComponentModel.ConvertHelper.SafeConvert<bool>(value);
         }
 
         [Obsolete("This method is intended to be used by the recorder and not for automation development in later versions of 19.1 and 22.1")]

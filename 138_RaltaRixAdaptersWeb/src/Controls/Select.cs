@@ -283,7 +283,7 @@ namespace RaltaRix.Adapters.Web.Controls
         [Obsolete("This method is intended to be used by the recorder and not for automation development in later versions of 19.1 and 22.1"), MemberVisibility(MemberVisibilityLevel.Internal)]
         public override void SetValue(object value)
         {
-            string text = ConvertHelper.SafeConvert<string>(value);
+            string text = RaltaRix.ComponentModel.ConvertHelper.SafeConvert<string>(value);
             foreach (Option option in Options)
             {
                 if (text == option.Text)

@@ -283,7 +283,7 @@ namespace RaltaRix.Adapters.Web.Controls {
     [Obsolete("This method is intended to be used by the recorder and not for automation development in later versions of 19.1 and 22.1")]
     [MemberVisibility(MemberVisibilityLevel.Advanced)]
     public virtual void SetValue(object value) {
-      this.Text = RaltaRix.ConvertHelper.SafeConvert<string>(value);
+      this.Text = RaltaRix.ComponentModel.ConvertHelper.SafeConvert<string>(value);
     }
 
     /// <summary>

@@ -129,7 +129,7 @@ public class WebDocument : MatchControl
    /// <param name="keys">The keys to be sent.</param>
    /// <param name="focus">A boolean value indicating whether to focus on the control before sending the keys.</param>
    [MemberVisibility(MemberVisibilityLevel.Automation)]
-   public override void SendKeys([Sensitive] string keys, bool focus)
+   public virtual void SendKeys([Sensitive] string keys, bool focus)
    {
       IControlTarget control = this.VerifyTarget() as IControlTarget;
       control.SendKeys(keys, focus);
