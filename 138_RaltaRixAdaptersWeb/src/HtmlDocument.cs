@@ -1788,21 +1788,21 @@ namespace RaltaRix.Adapters.Web
 
 		try
 		{
-			var eventData = new EventDataArgs(data[0] as string, Torrovio.RaltaRix.EventSource.Web, DateTime.Now, TimeZoneInfo.Local);
-			eventData.AddData(EventMetadataInstance.Create("AdapterName", EventMetadataType.Visible, mAdapterName));
-			eventData.AddData(EventMetadataInstance.Create("ProcessObjectId", EventMetadataType.Hidden, ProcessObjectId));
-			eventData.AddData(EventMetadataInstance.Create("RootProcessObjectId", EventMetadataType.Hidden, RootProcessObjectId));
-			eventData.AddData(EventMetadataInstance.Create("RootWindowObjectId", EventMetadataType.Hidden, RootWindowObjectId));
-			eventData.AddData(EventMetadataInstance.Create("ParentObjectId", EventMetadataType.Hidden, mObjectId));
-			eventData.AddData(EventMetadataInstance.Create("ObjectId", EventMetadataType.Hidden, data[1] as string));
-			eventData.AddData(EventMetadataInstance.Create("NativeType", EventMetadataType.Visible, data[2] as string));
-			eventData.AddData(EventMetadataInstance.Create("Id", EventMetadataType.Visible, data[3] as string));
-			eventData.AddData(EventMetadataInstance.Create("Name", EventMetadataType.Visible, data[4] as string));
-			eventData.AddData(EventMetadataInstance.Create("Text", EventMetadataType.Visible, data[5] as string));
-			eventData.AddData(EventMetadataInstance.Create("Value", EventMetadataType.Visible, data[6] as string));
-			eventData.AddData(EventMetadataInstance.Create("DocumentHtml", EventMetadataType.Hidden, data[7] as string));
-			eventData.AddData(EventMetadataInstance.Create("url", EventMetadataType.Visible, mCachedUrl.ToString()));
-			eventData.AddData(EventMetadataInstance.Create("url_title", EventMetadataType.Visible, mCachedTitle));
+			var eventData = new EventDataArgs(data[0] as string, Torrovio.RaltaRix.EventSource.Adapter, DateTime.Now, TimeZoneInfo.Local);
+			eventData.AddData(EventMetadataInstance.Create("AdapterName", EventMetadataType.Attribute, mAdapterName));
+			eventData.AddData(EventMetadataInstance.Create("ProcessObjectId", EventMetadataType.Metadata, ProcessObjectId));
+			eventData.AddData(EventMetadataInstance.Create("RootProcessObjectId", EventMetadataType.Metadata, RootProcessObjectId));
+			eventData.AddData(EventMetadataInstance.Create("RootWindowObjectId", EventMetadataType.Metadata, RootWindowObjectId));
+			eventData.AddData(EventMetadataInstance.Create("ParentObjectId", EventMetadataType.Metadata, mObjectId));
+			eventData.AddData(EventMetadataInstance.Create("ObjectId", EventMetadataType.Metadata, data[1] as string));
+			eventData.AddData(EventMetadataInstance.Create("NativeType", EventMetadataType.Attribute, data[2] as string));
+			eventData.AddData(EventMetadataInstance.Create("Id", EventMetadataType.Attribute, data[3] as string));
+			eventData.AddData(EventMetadataInstance.Create("Name", EventMetadataType.Attribute, data[4] as string));
+			eventData.AddData(EventMetadataInstance.Create("Text", EventMetadataType.Attribute, data[5] as string));
+			eventData.AddData(EventMetadataInstance.Create("Value", EventMetadataType.Attribute, data[6] as string));
+			eventData.AddData(EventMetadataInstance.Create("DocumentHtml", EventMetadataType.Metadata, data[7] as string));
+			eventData.AddData(EventMetadataInstance.Create("url", EventMetadataType.Attribute, mCachedUrl.ToString()));
+			eventData.AddData(EventMetadataInstance.Create("url_title", EventMetadataType.Attribute, mCachedTitle));
 			mEventDataService.OnEventDataOccurred(this, eventData);
 		}
 		catch (Exception ex)

@@ -28,7 +28,7 @@ namespace RaltaRix.Adapters.Web
   [TargetDescription(1, "Text", "InnerText")]
   [ToolboxBitmap(typeof(HtmlElement), "Panel.bmp")]
   [ToolboxItem(false)]
-  public class HtmlElement : HtmlObject, ITargetProvider, IControlTarget
+  public class HtmlElement : HtmlObject, ITargetProvider, IControlTarget, ICommonWebTarget
   {
     //---------------------------------------------------------------------------
     #region Member Vars, Constants, and Type Definitions

@@ -195,13 +195,13 @@ namespace RaltaRix.Adapters.Web
                             type = InputType.Color;
                             break;
                         case "DATE":
-                            type = InputType.Date;
+                            type = InputType.Datetime;
                             break;
                         case "DATETIME":
                             type = InputType.Datetime;
                             break;
                         case "DATETIME-LOCAL":
-                            type = InputType.Datetimelocal;
+                            type = InputType.Datetime;
                             break;
                         case "EMAIL":
                             type = InputType.Email;

@@ -26,7 +26,7 @@ namespace RaltaRix.Adapters.Web
 	/// Wraps an HTML object element and locates the native window that hosts its embedded object.
 	/// </summary>
 	[Designer("RaltaRix.Adapters.Web.Design.HtmlObjectElementDesigner,RaltaRix.Adapters.Web.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
-	public class HtmlObjectElement : HtmlElement, IDynamicTarget
+	public class HtmlObjectElement : HtmlElement, IDynamicTarget, ILogicalContainer
 	{
 		private const string IE_OVERLAY = "Internet Explorer_ObjectOverlay";
 		private const string WEB_BROWSER_CLASS_ID = "8856F961-340A-11D0-A96B-00C04FD705A2";

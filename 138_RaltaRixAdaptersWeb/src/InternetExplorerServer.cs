@@ -45,6 +45,40 @@ namespace RaltaRix.Adapters.Web
             }
         }
 
+        private WindowEventHandler mWindowAdded;
+
+        /// <summary>
+        /// Event raised when a window is created under this window (the window of a control an object or embed
+        /// element hosts).
+        /// </summary>
+        public event WindowEventHandler WindowAdded
+        {
+            add
+            {
+                if (mWindowAdded == null && Process != null)
+                    Process.WindowCreated += OnProcessWindowCreated;
+                mWindowAdded += value;
+            }
+            remove
+            {
+                mWindowAdded -= value;
+                if (mWindowAdded == null && Process != null)
+                    Process.WindowCreated -= OnProcessWindowCreated;
+            }
+        }
+
+        private void OnProcessWindowCreated(object sender, WindowEventArgs args)
+        {
+            for (IWindow parent = args.Window.Parent; parent != null; parent = parent.Parent)
+            {
+                if (parent.Handle == Handle)
+                {
+                    mWindowAdded?.Invoke(this, args);
+                    return;
+                }
+            }
+        }
+
         [Browsable(false)]
         public HtmlBrowser Browser
         {

@@ -28,7 +28,7 @@ namespace RaltaRix.Adapters.Web
 		protected IVirtualBroker mBroker;
 
 		protected bool mIsDisposing = false;
-		protected IpcUri mUri = null;
+		protected IpcUri mUri;
 
 		/// <summary>
 		/// The helper exists only after Initialize, so members that use mContainerHelper need
@@ -90,7 +90,7 @@ namespace RaltaRix.Adapters.Web
 		{
 			get
 			{
-				return GenericEventsSupport.Explicit;
+				return GenericEventsSupport.Native;
 			}
 		}
 

@@ -480,7 +480,7 @@ namespace RaltaRix.Adapters.Web
                     Torrovio.Interop.BrokersInterop.Initialize(nativePath);
 
 					string ieExe = InternetExplorerPath;
-					didStart = StartProcess( mStartMethod, ieExe, string.Format( ieArgs, StartPage ), Path.GetDirectoryName( ieExe ), null, StartTimeout, guiThread, out _); //XRAY-10055: Part of the SCOUT UpStart design in IE 8 is that the siteinstance must run on the GUI Thread
+					didStart = StartProcess( (WindowsProcessStartMethod)mStartMethod, ieExe, string.Format( ieArgs, StartPage ), Path.GetDirectoryName( ieExe ), null, StartTimeout, guiThread, out _); //XRAY-10055: Part of the SCOUT UpStart design in IE 8 is that the siteinstance must run on the GUI Thread
 					if (didStart)
 					{
 						mIsFirstRun = false;
@@ -498,7 +498,7 @@ namespace RaltaRix.Adapters.Web
         private string GetAdvConfigIeArgs()
         {
             string result = null;
-            if (ParseStringAdvancedConfiguration(IE_OVERRIDE_ARGS_KEY, ref result))
+            if ((result = GetAdvancedConfigOption(IE_OVERRIDE_ARGS_KEY)) != null)
             {
                 Diagnostic.TraceInfo(TraceCategory.WEB, this, null, string.Format("IE Args overridden using AdvancedConfig: {0}", result));
             }
@@ -539,7 +539,7 @@ namespace RaltaRix.Adapters.Web
                 bool stopAfterMatching = false;
 
                 //Fetch the IE_STOP_AFTER_MATCHING advanced configuration value from the SiteDataStore
-                if (ParseBoolAdvancedConfiguration(IE_STOP_AFTER_MATCHING_KEY, ref stopAfterMatching))
+                if (bool.TryParse(GetAdvancedConfigOption(IE_STOP_AFTER_MATCHING_KEY), out stopAfterMatching))
                 {
                     mWaitForMatchingToEnd = new bool?(stopAfterMatching);
                     Diagnostic.TraceInfo(TraceCategory.WEB, this, null, $"WebAdapter Stop method will use AdvancedConfig setting {IE_STOP_AFTER_MATCHING_KEY} = {mWaitForMatchingToEnd}");
@@ -552,7 +552,7 @@ namespace RaltaRix.Adapters.Web
                 // If flag is set, also look for a pause & loop values
                 if (mWaitForMatchingToEnd.GetValueOrDefault())
                 {
-                    if (ParseIntAdvancedConfiguration(IE_STOP_AFTER_MATCHING_PAUSE, ref mStopLoopPause))
+                    if (int.TryParse(GetAdvancedConfigOption(IE_STOP_AFTER_MATCHING_PAUSE), out mStopLoopPause))
                     {
                         if (mStopLoopPause < IE_STOP_AFTER_MATCHING_PAUSE_MIN)
                         {
@@ -570,7 +570,7 @@ namespace RaltaRix.Adapters.Web
                         Diagnostic.TraceVerbose(TraceCategory.WEB, this, null, $"WebAdapter Stop method setting {IE_STOP_AFTER_MATCHING_PAUSE} will use a default of {mStopLoopPause} milliseconds");
                     }
 
-                    if (ParseIntAdvancedConfiguration(IE_STOP_AFTER_MATCHING_LIMIT, ref mStopLoopLimit))
+                    if (int.TryParse(GetAdvancedConfigOption(IE_STOP_AFTER_MATCHING_LIMIT), out mStopLoopLimit))
                     {
                         Diagnostic.TraceVerbose(TraceCategory.WEB, this, null, $"WebAdapter Stop method setting {IE_STOP_AFTER_MATCHING_LIMIT} = {mStopLoopLimit} loops");
                     }

@@ -64,6 +64,12 @@ namespace RaltaRix.Adapters.Windows
 		[DefaultValue("")]
 		public virtual string IeRematchEvents { get; set; } = string.Empty;
 
+		/// <summary>
+		/// Whether the browser opens links to other sites in a new process instead of the adapter's.
+		/// </summary>
+		[DefaultValue(false)]
+		public virtual bool OpenExternalLinksInNewProcess { get; set; }
+
 		[Browsable(false)]
 		public bool HTMLEventsEnabled { get; set; }
 
@@ -120,6 +126,26 @@ namespace RaltaRix.Adapters.Windows
 		{
 			return int.TryParse(GetAdvancedConfigOption(key), out int value) ? value : defaultValue;
 		}
+
+		/// <summary>
+		/// The adapter that serves the processes this adapter drives: this adapter, unless another adapter is
+		/// injected into them and overrides this.
+		/// </summary>
+		public virtual IAdapter GetInjectedAdapter()
+		{
+			return this;
+		}
+
+		/// <summary>
+		/// Activates the browser tab that shows the document, when the adapter's legacy pages are shown in tabs of
+		/// another browser. This adapter shows its documents in its own windows: there is no tab to activate, which
+		/// is traced when the caller activates it on an error.
+		/// </summary>
+		public virtual void ActivateLegacyBrowserTab(IHtmlDocumentTarget document, bool error)
+		{
+			if (error)
+				Diagnostic.TraceVerbose(TraceCategory.ADAPTERS, this, document, $"{GetType().Name}.ActivateLegacyBrowserTab: {document.UrlString} is shown in no legacy browser tab.");
+		}
 		#endregion
 
 		#region Start, show and hide
@@ -137,6 +163,26 @@ namespace RaltaRix.Adapters.Windows
 		protected virtual bool StartAdapter()
 		{
 			return true;
+		}
+
+		/// <summary>
+		/// Starts a process of the adapter (on the adapter's invoke thread when guiThread) and takes it in; false if
+		/// it did not start.
+		/// </summary>
+		protected bool StartProcess(WindowsProcessStartMethod method, string path, string args, string dir, string targetPath, int timeout, bool guiThread, out IWindowsProcess process)
+		{
+			WindowsProcess started = new WindowsProcess(this);
+			bool didStart = false;
+			Action start = () => didStart = started.Start(method, path, args, dir, targetPath, timeout);
+			if (guiThread && InvokeRequired)
+				Invoke(start, null);
+			else
+				start();
+
+			process = didStart ? started : null;
+			if (didStart)
+				AddProcess(started);
+			return didStart;
 		}
 
 		/// <summary>

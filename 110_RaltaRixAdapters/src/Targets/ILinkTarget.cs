@@ -1,0 +1,10 @@
+namespace RaltaRix.Adapters.Targets
+{
+    /// <summary>
+    /// A link (hyperlink) element.
+    /// </summary>
+    [NormalizedEventsName("Link")]
+    public interface ILinkTarget : IControlTarget
+    {
+    }
+}
