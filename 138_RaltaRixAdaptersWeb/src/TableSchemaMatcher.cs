@@ -463,7 +463,7 @@ namespace RaltaRix.Adapters.Web
 			if(!isMatch)
 			{
 				// test for invalid special character
-				if(cellSchema.TextMatchSettings.Mode == TextMatchMode.Wildcards)
+				if(cellSchema.TextMatchSettings.Mode == TextMatchMode.Wildcard)
 				{
 					try
 					{

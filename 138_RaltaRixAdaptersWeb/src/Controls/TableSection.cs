@@ -308,7 +308,7 @@ namespace RaltaRix.Adapters.Web.Controls
             }
 
             // Attach all other matching controls.
-            foreach (var control in parent.Controls)
+            foreach (IControl control in parent.Controls)
             {
                 if (control.CanMatch && !(control is TableCell) && !(control is TableSection))
                     foreach (var t in target.Targets)
@@ -749,7 +749,7 @@ namespace RaltaRix.Adapters.Web.Controls
         {
             var controls = new List<IControl>();
 
-            foreach (var control in Controls)
+            foreach (IControl control in Controls)
             {
                 var tableCell = control as TableCell;
                 if (tableCell == null || tableCell.CellSchemaId == Guid.Empty)
@@ -989,7 +989,7 @@ namespace RaltaRix.Adapters.Web.Controls
         [ExtendedMetadata(true)]
         public UseKeysOrQuery UseKeysOrQuery
         {
-            get { return UseKeysOrQuery.Keys; }
+            get { return UseKeysOrQuery.UseKeys; }
             set { }
         }
 

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using RaltaRix.TypeManagement;
 using Torrovio.RaltaRix;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 
 namespace RaltaRix.Adapters.Web.Controls {
   /// <summary>

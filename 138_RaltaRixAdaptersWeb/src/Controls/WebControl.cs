@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using RaltaRix.TypeManagement;
@@ -274,6 +276,39 @@ namespace RaltaRix.Adapters.Web.Controls {
     /// <param name="provider">The provider of the targets.</param>
     /// <returns>Whether the control is still to be matched out of process.</returns>
     public virtual bool MatchInProcess(ITargetProvider provider) {
+      return true;
+    }
+
+    /// <summary>
+    /// Matches the control's rules against the elements the provider gives for it and collects a
+    /// result for each element matched (an element already attached to a control only when
+    /// includeAttachedResults is set); without keys, only the match at <see cref="MatchControl.MatchingIndex"/>.
+    /// </summary>
+    /// <param name="provider">The provider of the targets.</param>
+    /// <param name="results">Receives the results.</param>
+    /// <param name="useKeys">Whether every match is taken (each one a clone of the control).</param>
+    /// <param name="includeAttachedResults">Whether elements already attached to a control are taken.</param>
+    /// <returns>Whether the matching could be done; false when the provider has no targets for the control.</returns>
+    protected virtual bool MatchInProcess(ITargetProvider provider, List<MatchElementResult> results, bool useKeys, bool includeAttachedResults) {
+      ICollection targets = provider.GetTargets(this);
+      if (targets == null) {
+        return false;
+      }
+
+      List<MatchElementResult> matches = new List<MatchElementResult>();
+      foreach (object candidate in targets) {
+        HtmlElement element = candidate as HtmlElement;
+        if (element != null && (includeAttachedResults || !element.IsAttached) && IsMatch(element)) {
+          matches.Add(new MatchElementResult(element));
+        }
+      }
+
+      if (useKeys) {
+        results.AddRange(matches);
+      }
+      else if (this.MatchingIndex >= 0 && this.MatchingIndex < matches.Count) {
+        results.Add(matches[this.MatchingIndex]);
+      }
       return true;
     }
 

@@ -17,7 +17,7 @@ namespace RaltaRix.Adapters.Web.MatchRules
             HtmlSelectElement selectElement = target as HtmlSelectElement;
             if (selectElement != null)
             {
-                FormElement form = selectElement.FormElement;
+                HtmlFormElement form = selectElement.FormElement;
                 if (form != null)
                 {
                     collection = form.Elements;

@@ -181,14 +181,14 @@ namespace RaltaRix.Adapters.Web.MatchRules
                     string useKeys = ctrl.UseKeys.ToString().ToLower();
                     string useElementId = ctrl.UseElementId ? string.Format("\"elementId\":{0},", ctrl.ElementId) : "";
                     string matchRuleFormatString = "{{\"tagName\":\"{0}\",\"matchingIndex\":{1},\"useKeys\":{2},{3}\"matchRules\":{4}}}";
-                    string matchRule = string.Format(matchRuleFormatString, ctrlTagName, matchingIndex, useKeys, useElementId, jsMatchRules.ToString());
+                    string childMatchRule = string.Format(matchRuleFormatString, ctrlTagName, matchingIndex, useKeys, useElementId, jsMatchRules.ToString());
 
                     if (!_firstChildMatchRule)
                     {
                         childControlMatchRules.Append(",");
                     }
 
-                    childControlMatchRules.Append(matchRule);
+                    childControlMatchRules.Append(childMatchRule);
                     _firstChildMatchRule = false;
                 }
                 else
