@@ -15,6 +15,10 @@ namespace RaltaRix.Automation
 		Contextual_TextBox = 8,
 		/// <summary>Edited without a prompt of its own (a to-do block's description).</summary>
 		Silent = 9,
+		/// <summary>Edited with no initial value written for it (a host's optional settings and results).</summary>
+		NoInitialization = 10,
+		/// <summary>Must be given a value or link (a host's required input or output).</summary>
+		Required = 11,
 	}
 
 }

@@ -37,11 +37,11 @@ public class WaitForDownloadsHostBase<T> : ConnectableWorker where T: notnull
 		EventInfo eventInfo = GetType().GetEvent("SetupStarted", BindingFlags.Instance | BindingFlags.Public);
 
 		ExecutionFitting setupFitting = new ExecutionFitting(
-			name: "Setup",
-			componentIdentity: ComponentIdentity.Empty,
-			method: null,
-			uniqueHostID: UniqueId,
-			eventInfo: eventInfo,
+			displayName: "Setup",
+			inComponentIdentity: ComponentIdentity.Empty,
+			inMember: null,
+			outComponentIdentity: UniqueId,
+			outMember: eventInfo,
 			serviceProvider: Site) { HideInPort = true };
 
 		HeaderFittings.Add(setupFitting);

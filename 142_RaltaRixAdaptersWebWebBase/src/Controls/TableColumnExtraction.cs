@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using Torrovio.RaltaRix;
 
 using RaltaRix.Adapters;
-using RaltaRix.Adapters.Internals.Controls;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Diagnostics;
 

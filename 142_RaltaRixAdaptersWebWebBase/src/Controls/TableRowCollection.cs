@@ -2,7 +2,6 @@ using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Design;
 using RaltaRix.Adapters.Targets;
-using RaltaRix.Adapters.Web.WebBase.Utils;
 using Torrovio.Exceptions;
 
 namespace RaltaRix.Adapters.Web.WebBase.Controls

@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
+using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 
@@ -11,7 +14,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Controls;
 /// </summary>
 [DesignerCategory("Code")]
 [ToolboxItem(false)]
-public class WebControl : RaltaRix.Adapters.Controls.Control
+public class WebControl : RaltaRix.Adapters.Controls.Control, IMatchInProcess
 {
     /// <summary>
     /// Web controls attach to element targets.
@@ -59,6 +62,88 @@ public class WebControl : RaltaRix.Adapters.Controls.Control
     {
         get { return VerifyElement().InnerText; }
         set { VerifyElement().InnerText = value; }
+    }
+
+    /// <summary>
+    /// Makes the control of an element's kind (table, row, head cell, cell, or a plain web control) and
+    /// attaches it to the element as it is, without matching.
+    /// </summary>
+    public static WebControl CreateControl(VirtualHtmlElementTarget target)
+    {
+        if (target == null)
+            throw new ArgumentNullException(nameof(target));
+
+        WebControl control;
+        if (target is VirtualHtmlTableHeadCellElementTarget)
+            control = new TableHeadCell();
+        else if (target is IHtmlTableCellElementTarget)
+            control = new TableCell();
+        else if (target is IHtmlTableRowElementTarget)
+            control = new TableRow();
+        else if (target is IHtmlTableElementTarget)
+            control = new Table();
+        else
+            control = new WebControl();
+
+        control.Initialize(target);
+        return control;
+    }
+
+    /// <summary>
+    /// Gets the query the control's match rules add to the initial XPath selector of its element; a plain web
+    /// control adds nothing to it, the cells, columns and extractions derived from it add their own parts.
+    /// </summary>
+    protected virtual string GetAuxiliaryQueryInfoFromMatchRules(string initialSelector)
+    {
+        return initialSelector ?? string.Empty;
+    }
+
+    /// <summary>
+    /// Matches the control among the page's elements the provider gives and attaches it to each one found.
+    /// Returns whether matching must go on out of process (nothing could be matched in process).
+    /// </summary>
+    public virtual bool MatchInProcess(ITargetProvider provider)
+    {
+        if (!CanMatch)
+            return false;
+
+        List<MatchElementResult> results = new List<MatchElementResult>();
+        if (!MatchInProcess(provider, results, UseKeys, false))
+            return true;
+
+        foreach (MatchElementResult result in results)
+            AttachInternal(result.HtmlElement);
+        return false;
+    }
+
+    /// <summary>Gets the first element of the page the control matches, attached or not.</summary>
+    public virtual ITarget FindMatchingTargetInProcess(ITargetProvider provider)
+    {
+        List<MatchElementResult> results = new List<MatchElementResult>();
+        if (!MatchInProcess(provider, results, UseKeys, true) || results.Count == 0)
+            return null;
+        return results[0].HtmlElement;
+    }
+
+    /// <summary>
+    /// Adds to the results the element targets of the provider that this control's match rules match; those
+    /// already attached only when includeAttachedResults. Returns false when the provider has no elements to give.
+    /// </summary>
+    protected virtual bool MatchInProcess(ITargetProvider provider, List<MatchElementResult> results, bool useKeys, bool includeAttachedResults)
+    {
+        ICollection targets = provider.GetTargets(this);
+        if (targets == null)
+            return false;
+
+        foreach (object item in targets)
+        {
+            VirtualHtmlElementTarget element = item as VirtualHtmlElementTarget;
+            if (element == null || element.IsDisposed || (element.IsAttached && !includeAttachedResults))
+                continue;
+            if (IsMatch(element))
+                results.Add(new MatchElementResult(element.Document, element));
+        }
+        return true;
     }
 
     /// <summary>Gets whether the designer may change whether the control acts as a container.</summary>

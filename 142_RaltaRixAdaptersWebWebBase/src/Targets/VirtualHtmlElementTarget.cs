@@ -153,6 +153,12 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             return name.ToString();
         }
 
+        /// <summary>Makes a DOM event of the class and type in the element's page; returns the event object's info as JSON.</summary>
+        protected string CreateEvent(string eventClass, string eventType, string eventInit)
+        {
+            return NativeElement.CreateEvent(ref mObjectId, eventClass, eventType, eventInit);
+        }
+
         public string GetXpathSelector(IVirtualHtmlElement relativeParent)
         {
             return NativeElement.GetXpathSelector(ref mObjectId, relativeParent);

@@ -31,6 +31,8 @@ namespace RaltaRix.Virtual.Web.Interfaces
         void ActivateTab(ref ObjectUri o);
         void Blur(ref ObjectUri o);
         void FireEvent(ref ObjectUri o, string eventName);
+        /// <summary>Makes a DOM event of the class ("Mouse", "KeyBoard" ...) and type from its JSON init, and returns the event object's info as JSON.</summary>
+        string CreateEvent(ref ObjectUri o, string eventClass, string eventType, string eventInit);
         void ScrollIntoView(ref ObjectUri o, bool alignWithTop);
         /// <summary>Clicks the element as a user does: button is "left", "double" or "right"; x and y are used when atPoint is set; keys are held down meanwhile.</summary>
         IVirtualHtmlElement GetForm(ref ObjectUri o);

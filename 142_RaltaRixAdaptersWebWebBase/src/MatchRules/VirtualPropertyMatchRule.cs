@@ -1,0 +1,55 @@
+using System.ComponentModel;
+using System.Linq;
+using RaltaRix.Adapters.MatchRules;
+using RaltaRix.Adapters.Targets;
+using RaltaRix.Adapters.Virtual.VirtualTargets;
+using RaltaRix.Adapters.Web.WebBase.Targets;
+
+namespace RaltaRix.Adapters.Web.WebBase.MatchRules
+{
+    /// <summary>
+    /// Matches a web element (or document) by the text of one of its properties, named by PropertyName.
+    /// </summary>
+    [Description("Property Rule")]
+    public class VirtualPropertyMatchRule : TextMatchRule
+    {
+        public VirtualPropertyMatchRule()
+        {
+        }
+
+        public VirtualPropertyMatchRule(string propertyName)
+        {
+            PropertyName = propertyName;
+        }
+
+        /// <summary>
+        /// Gets or sets the name of the property whose text is matched.
+        /// </summary>
+        public string PropertyName { get; set; }
+
+        public override bool IsMatch(ITarget target)
+        {
+            return IsMatch(target, GetPropertyText(target));
+        }
+
+        /// <summary>
+        /// Reads the property's text from the page: an element's inspected property, else the object's own value.
+        /// </summary>
+        private string GetPropertyText(ITarget target)
+        {
+            if (target is VirtualHtmlElementTarget element)
+            {
+                InspectionResult result = element.InspectProperties(PropertyName, true)
+                    .FirstOrDefault(r => r.Name == PropertyName);
+                return result?.Value ?? string.Empty;
+            }
+
+            return (target as VirtualObject)?.GetPropertyValue(PropertyName)?.ToString() ?? string.Empty;
+        }
+
+        public override string ToString()
+        {
+            return string.Format("{0} = {1}", PropertyName, Text);
+        }
+    }
+}
