@@ -9,17 +9,9 @@ using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Virtual.Repositories;
 using RaltaRix.Automation.Processes;
 using RaltaRix.Automation.Attributes;
-using RepositoryBuilder = RaltaRix.Adapters.Design.Repositories.RepositoryBuilder;
-using RaltaRix.Adapters.Web.WebBase.Design.Tabs;
-using RaltaRix.Common.Repositories;
 using System.ComponentModel.Design.Serialization;
-using RaltaRix.Plugins.Instrumentation.Components;
-using RaltaRix.Adapters.Design.Repositories;
-using RaltaRix.Adapters.Design.Attributes;
-using RaltaRix.Adapters.Web.Universal.Repositories.Nodes.WizardResults;
 using RaltaRix.Utils.Extensions;
 using System.Linq;
 

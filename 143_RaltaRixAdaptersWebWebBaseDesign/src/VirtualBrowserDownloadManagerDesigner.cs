@@ -3,12 +3,8 @@ using System.Drawing;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Automation.Actions;
-using RaltaRix.Adapters.Design.Behaviors;
-using RaltaRix.Adapters.Design.Attributes;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Web.WebBase.Targets;
-using RepositoryBuilder = RaltaRix.Adapters.Design.Repositories.RepositoryBuilder;
-using RaltaRix.Adapters.Design.Repositories;
 
 namespace RaltaRix.Adapters.Web.WebBase.Design
 {

@@ -2,13 +2,9 @@ using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Drawing;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Web.Universal.Design;
 using RaltaRix.Adapters.Web.WebBase.Controls;
-using RaltaRix.Adapters.Web.WebBase.Design.Tabs;
-using RaltaRix.Adapters.Web.WebBase.Services;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Automation.Actions;
-using RaltaRix.Common.Repositories;
 using RaltaRix.Utils.Extensions;
 
 namespace RaltaRix.Adapters.Web.WebBase.Design {

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Web.Universal.Design;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets;

@@ -1,12 +1,9 @@
 using System;
 using Torrovio.Exceptions;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Design.Repositories;
-using RaltaRix.Adapters.Design.Usability;
 using System.ComponentModel.Design;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
-using RaltaRix.Adapters.Web.Universal.Repositories.Nodes.Controls;
 
 namespace RaltaRix.Adapters.Web.WebBase.Design {
   public class VirtualHtmlAnchorElementDesigner : VirtualHtmlElementDesigner {

@@ -1,14 +1,11 @@
 using System;
 using Torrovio.Exceptions;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Design.Repositories;
-using RaltaRix.Adapters.Design.Usability;
 using System.ComponentModel.Design;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Automation.Actions;
-using RaltaRix.Adapters.Web.Universal.Repositories.Nodes.Controls;
 
 namespace RaltaRix.Adapters.Web.WebBase.Design {
   public class VirtualHtmlButtonElementDesigner : VirtualHtmlElementDesigner {

@@ -16,7 +16,6 @@ using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Web.WebBase;
 using RaltaRix.Adapters.Web.WebBase.Controls;
-using RaltaRix.Adapters.Web.WebBase.Design.Forms;
 using RaltaRix.Adapters.Web.WebBase.MatchRules;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Adapters.Windows;

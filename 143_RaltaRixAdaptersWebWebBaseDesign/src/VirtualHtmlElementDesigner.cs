@@ -15,38 +15,20 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
     using Torrovio.RaltaRix.Design;
     using Torrovio.Remoting;
     using RaltaRix.Adapters.Design;
-    using RaltaRix.Adapters.Design.Controls;
     using RaltaRix.Adapters.Design.Properties;
-    using RaltaRix.Adapters.HostedDesign;
-    using RaltaRix.Adapters.HostedDesign.Interrogation;
     using RaltaRix.Adapters.Virtual;
     using RaltaRix.Adapters.Virtual.Design;
-    using RaltaRix.Adapters.Virtual.DesignTimeContract;
     using RaltaRix.Adapters.Web.Universal;
-    using RaltaRix.Adapters.Web.WebBase.ControlBuilding;
     using RaltaRix.Adapters.Web.WebBase.Controls;
-    using RaltaRix.Adapters.Web.WebBase.Design.Controls;
-    using RaltaRix.Adapters.Web.WebBase.Report;
     using RaltaRix.Adapters.Web.WebBase.Targets;
     using RaltaRix.Design;
     using RaltaRix.Diagnostics;
     using RaltaRix.Utils.Extensions;
-    using RaltaRix.Adapters.Windows.Types;
     using Torrovio.Interop;
-    using RaltaRix.Adapters.Design.UI.Enterprise;
-    using RaltaRix.Adapters.Design.CodeGeneration;
-    using RaltaRix.Adapters.Web.WebBase.Design.ObjectBuilding.StrategyParameters;
-    using RaltaRix.Utils.IO;
-    using RaltaRix.Adapters.Web.WebBase.Design.ControlAdapters.Enterprise;
     using RaltaRix.Adapters.Virtual.VirtualMatchRules;
-    using RaltaRix.Adapters.Virtual.VirtualMatchRules.InProcess;
     using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
     using RaltaRix.Adapters.Web.WebBase.MatchRules;
-    using RaltaRix.Adapters.Virtual.Types;
-    using RaltaRix.Adapters.Virtual.Properties;
     using RaltaRix.Adapters.Windows;
-    using RaltaRix.Adapters.Virtual.EndpointDesignTimeContracts;
-    using RaltaRix.Adapters.Web.WebBase.Targets.Collections;
     using IObjectExplorerService = Torrovio.Design.Services.IObjectExplorerUIService;
 
     #endregion

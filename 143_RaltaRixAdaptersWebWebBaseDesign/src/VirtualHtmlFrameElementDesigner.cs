@@ -4,13 +4,11 @@ using System.Windows.Forms;
 
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Web.WebBase.Design.Forms;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Virtual.Elements;
 using RaltaRix.Utils;
 
 namespace RaltaRix.Adapters.Web.WebBase.Design

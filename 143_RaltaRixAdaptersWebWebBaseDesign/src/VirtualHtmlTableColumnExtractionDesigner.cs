@@ -4,7 +4,6 @@ using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets;
-using RaltaRix.Debugging;
 using RaltaRix.Diagnostics;
 using Torrovio.Exceptions;
 

@@ -2,7 +2,6 @@ using System;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
-using RaltaRix.Debugging;
 using RaltaRix.Utils;
 
 namespace RaltaRix.Adapters.Web.WebBase.Design

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
-using RaltaRix.Debugging;
 using RaltaRix.Utils;
 using Torrovio.Exceptions;
 

@@ -5,7 +5,6 @@ using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Adapters.Web.WebBase.Controls;
-using RaltaRix.Adapters.Web.WebBase.Controls.Collections;
 using RaltaRix.Adapters.Web.WebBase.Controls.Dialogs;
 using RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation.Dialogs;
 using RaltaRix.Adapters.Web.Universal;
