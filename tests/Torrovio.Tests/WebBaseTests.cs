@@ -1,5 +1,16 @@
+using System;
+using System.Collections;
+using System.Threading;
+using Moq;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Web.WebBase;
+using RaltaRix.Adapters.Web.WebBase.ConnectableHosts;
+using RaltaRix.Adapters.Web.WebBase.Controls;
+using RaltaRix.Adapters.Web.WebBase.Targets;
+using RaltaRix.Adapters.Windows;
+using RaltaRix.Automation;
+using RaltaRix.Virtual.Web.Interfaces;
+using Torrovio.Remoting;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -21,6 +32,59 @@ namespace Torrovio.Tests
             Assert.True(accepted.IsObjectAccepted("http://hr.intranet.local/people"));
             Assert.False(accepted.IsObjectAccepted("https://example.org/cart"));
             Assert.False(accepted.IsObjectAccepted("not a url"));
+        }
+
+        private class Host : WaitForDownloadsHost
+        {
+            public Host() { mExecutionTracker = new Mock<IExecutionTracker>().Object; }
+
+            public void Run(object instance, Hashtable inputs, Hashtable outputs)
+            {
+                DoCustomWork(instance, inputs, outputs, new ExecutionEventArgs(null, null, null));
+            }
+        }
+
+        // The host runs its setup steps, gathers the downloads the browser starts meanwhile and waits until they are done.
+        [Fact]
+        public void WaitForDownloadsHostWaitsForTheDownloadsItsSetupStarts()
+        {
+            var native = new Mock<IVirtualBrowserDownloadManager>();
+            var site = new Mock<System.ComponentModel.ISite>();
+            site.Setup(x => x.GetService(typeof(IWindowsAdapter))).Returns(new Mock<IWindowsAdapter>().Object);
+            var target = new VirtualBrowserDownloadManagerTarget { Site = site.Object };
+            target.Initialize(new IpcUri(1, 2, 3), new object[] { native.Object }, null);
+            var manager = new DownloadManager();
+            manager.Initialize(target);
+            Action<int, DownloadStatus> fire = (id, status) =>
+            {
+                native.Raise(n => n.DownloadStatusChanged += null, id, "report" + id + ".csv", status, false, "{}");
+                Thread.Sleep(100);
+            };
+
+            var host = new Host();
+            host.SetupStarted += (sender, e) =>
+            {
+                fire(1, DownloadStatus.Started); fire(2, DownloadStatus.Started);
+                fire(1, DownloadStatus.InProgress); fire(2, DownloadStatus.InProgress);
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(1000); fire(1, DownloadStatus.Done); fire(2, DownloadStatus.Done); });
+            };
+            var outputs = new Hashtable();
+            host.Run(manager, new Hashtable { ["downloadStartTime"] = 1000, ["timeout"] = 10000 }, outputs);
+
+            Assert.Equal(2, ((ArrayList)outputs["fileList"]).Count);
+            Assert.Equal(WaitForDownloadsResult.Completed, outputs["Result"]);
+        }
+
+        // Without setup steps nothing is waited for; an instance that is no download manager is refused.
+        [Fact]
+        public void WaitForDownloadsHostWithoutSetupOrManager()
+        {
+            var outputs = new Hashtable();
+            new Host().Run(new DownloadManager(), new Hashtable(), outputs);
+            Assert.Empty((ArrayList)outputs["fileList"]);
+            Assert.Equal(WaitForDownloadsResult.NoDownloadStarted, outputs["Result"]);
+
+            Assert.Throws<ArgumentException>(() => new Host().Run(new object(), new Hashtable(), new Hashtable()));
         }
     }
 }
