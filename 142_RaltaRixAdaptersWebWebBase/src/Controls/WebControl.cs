@@ -90,8 +90,8 @@ public class WebControl : RaltaRix.Adapters.Controls.Control, IMatchInProcess
     }
 
     /// <summary>
-    /// Gets the query the control's match rules add to the initial XPath selector of its element; a plain web
-    /// control adds nothing to it, the cells, columns and extractions derived from it add their own parts.
+    /// Gets the query of the control's element: its initial XPath selector with what the control's match rules add
+    /// to it. A plain web control adds nothing; the cells, columns and extractions derived from it add their parts.
     /// </summary>
     protected virtual string GetAuxiliaryQueryInfoFromMatchRules(string initialSelector)
     {
@@ -99,7 +99,7 @@ public class WebControl : RaltaRix.Adapters.Controls.Control, IMatchInProcess
     }
 
     /// <summary>
-    /// Matches the control among the page's elements the provider gives and attaches it to each one found.
+    /// Matches the control among the page's elements the provider gives and attaches it to what it finds.
     /// Returns whether matching must go on out of process (nothing could be matched in process).
     /// </summary>
     public virtual bool MatchInProcess(ITargetProvider provider)
@@ -111,8 +111,13 @@ public class WebControl : RaltaRix.Adapters.Controls.Control, IMatchInProcess
         if (!MatchInProcess(provider, results, UseKeys, false))
             return true;
 
+        // as the matching service does: one target, unless the control takes more (clones, queries)
         foreach (MatchElementResult result in results)
+        {
+            if (!CanMatch)
+                break;
             AttachInternal(result.HtmlElement);
+        }
         return false;
     }
 

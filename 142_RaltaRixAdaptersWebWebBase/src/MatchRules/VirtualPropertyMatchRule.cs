@@ -33,16 +33,14 @@ namespace RaltaRix.Adapters.Web.WebBase.MatchRules
         }
 
         /// <summary>
-        /// Reads the property's text from the page: an element's inspected property, else the object's own value.
+        /// Reads the property's text from the page: the inspected property of an element or document, else the object's own value.
         /// </summary>
         private string GetPropertyText(ITarget target)
         {
-            if (target is VirtualHtmlElementTarget element)
-            {
-                InspectionResult result = element.InspectProperties(PropertyName, true)
-                    .FirstOrDefault(r => r.Name == PropertyName);
-                return result?.Value ?? string.Empty;
-            }
+            var inspected = (target as VirtualHtmlElementTarget)?.InspectProperties(PropertyName, true)
+                            ?? (target as VirtualHtmlDocumentTarget)?.InspectProperties(PropertyName, true);
+            if (inspected != null)
+                return inspected.FirstOrDefault(r => r.Name == PropertyName)?.Value ?? string.Empty;
 
             return (target as VirtualObject)?.GetPropertyValue(PropertyName)?.ToString() ?? string.Empty;
         }
