@@ -8,7 +8,7 @@ namespace RaltaRix.Adapters.Web.Design
 
     using RaltaRix.Adapters;
     using RaltaRix.Adapters.Design;
-    using RaltaRix.Adapters.Design.Forms;
+    using RaltaRix.Adapters.Web.Design.Forms;
     using RaltaRix.Adapters.Web;
     using RaltaRix.Adapters.Web.Design.Forms;
     using RaltaRix.Diagnostics;

@@ -6,7 +6,7 @@ using Torrovio.Exceptions;
 
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Design.Forms;
+using RaltaRix.Adapters.Web.Design.Forms;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Web.Design.Forms;
 using RaltaRix.Adapters.Windows;

@@ -8,7 +8,7 @@ using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Web.Controls;
 using RaltaRix.Adapters.Web.MatchRules;
-using RaltaRix.Adapters.Design.Forms;
+using RaltaRix.Adapters.Web.Design.Forms;
 using RaltaRix.Adapters.Web.Design.TableDesign;
 
 namespace RaltaRix.Adapters.Web.Design

@@ -3,7 +3,7 @@ using System.ComponentModel.Design;
 using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Design.Forms;
+using RaltaRix.Adapters.Web.Design.Forms;
 using RaltaRix.Adapters.Web.Controls;
 
 namespace RaltaRix.Adapters.Web.Design

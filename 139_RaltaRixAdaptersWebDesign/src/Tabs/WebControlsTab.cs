@@ -8,6 +8,7 @@ using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Design.Tabs;
 using RaltaRix.Adapters.Design.UserControls;
 using RaltaRix.Adapters.Windows;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Design;
 using RaltaRix.Diagnostics;
 using BaseApplicationException=Torrovio.Exceptions.BaseApplicationException;
@@ -64,7 +65,7 @@ namespace RaltaRix.Adapters.Web.Design.Tabs
 				"IMAGE",
 				"INPUT",
 				@"INPUT type='" + InputType.Button + @"'",
-				@"INPUT type='" + InputType.Checkbox + @"'",
+				@"INPUT type='" + InputType.CheckBox + @"'",
 				@"INPUT type='" + InputType.File + @"'",
 				@"INPUT type='" + InputType.Hidden + @"'",
 				@"INPUT type='" + InputType.Password + @"'",
@@ -643,7 +644,7 @@ namespace RaltaRix.Adapters.Web.Design.Tabs
 					break;
 
 				case HtmlElementFilterType.InputCheckbox:
-					inputTypeFilter = InputType.Checkbox;
+					inputTypeFilter = InputType.CheckBox;
 					break;
 
 				case HtmlElementFilterType.InputFile:
@@ -830,7 +831,7 @@ namespace RaltaRix.Adapters.Web.Design.Tabs
 				case InputType.Submit:
 					return typeof(Button);
 
-				case InputType.Checkbox:
+				case InputType.CheckBox:
 					return typeof(CheckBox);
 
 				case InputType.Hidden:
