@@ -20,6 +20,14 @@ namespace RaltaRix.Adapters.Design
 		public abstract void FlashHighlight();
 		protected abstract bool AllowSelection(string mode);
 
+		/// <summary>
+		/// The adapter designer's interrogation service (its modes and web page options), from the site.
+		/// </summary>
+		protected InterrogationService InterrogationService
+		{
+			get { return GetService(typeof(RaltaRix.Design.IInterrogationService)) as InterrogationService; }
+		}
+
 		public virtual void OnMouseUp(string mode)
 		{
 			switch (mode)

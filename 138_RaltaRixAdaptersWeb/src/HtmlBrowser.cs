@@ -268,6 +268,11 @@ namespace RaltaRix.Adapters.Web
 			get { return mWebBrowser.Busy; }
 		}
 
+		/// <summary>
+		/// False while a designer works on the page (highlighting, clicking): navigations are then cancelled.
+		/// </summary>
+		public bool AllowNavigation { get; set; } = true;
+
 		public bool IsOffline
 		{
 			get { return mWebBrowser.Offline; }
@@ -583,7 +588,7 @@ namespace RaltaRix.Adapters.Web
 		{
 			var args = new NavigatingEventArgs(ToUri(url), targetFrameName as string);
 			Raise(NavigatingEvent, args);
-			cancel = args.Cancel;
+			cancel = args.Cancel || !AllowNavigation;
 		}
 
 		private void OnNavigateComplete2(object pDisp, ref object url)

@@ -36,6 +36,8 @@ namespace RaltaRix.Adapters.Web
 	/// </summary>
 	public interface ITableSchemaContainer
 	{
+		Guid Id { get; }
+
 		List<ITableSchemaPart> Layout { get; }
 	}
 

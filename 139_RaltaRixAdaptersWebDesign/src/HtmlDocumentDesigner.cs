@@ -482,7 +482,7 @@ namespace RaltaRix.Adapters.Web.Design
 			//
 			// This will prevent us from trying to do anything with any initializing docs.
 			//
-			if (this.Document.ReadyState >= 3)
+			if ((int)this.Document.ReadyState >= 3)
 			{
 				if (this.Document.Browser != null)
 					this.Document.Browser.AllowNavigation = false;
@@ -515,7 +515,7 @@ namespace RaltaRix.Adapters.Web.Design
 			//
 			// This will prevent us from trying to do anything with any initializing docs.
 			//
-			if (this.Document.ReadyState >= 3)
+			if ((int)this.Document.ReadyState >= 3)
 			{
 				//
 				// This will get the interrogation designer from the container.
@@ -532,7 +532,7 @@ namespace RaltaRix.Adapters.Web.Design
 			//
 			// This will prevent us from trying to do anything with any initializing docs.
 			//
-			if (this.Document.ReadyState >= 3)
+			if ((int)this.Document.ReadyState >= 3)
 			{
 				//
 				// This will get the interrogation designer from the desktop.

@@ -9,6 +9,7 @@ namespace RaltaRix.Adapters.Web.Design
     using RaltaRix.Adapters.Design;
     using RaltaRix.Adapters.Web.Design.Forms;
     using RaltaRix.Adapters.Web;
+    using RaltaRix.Adapters.Web.WebBase.Targets;
     using RaltaRix.Adapters.Web.Design.Forms;
     using RaltaRix.Diagnostics;
     /// <summary>
@@ -51,7 +52,7 @@ namespace RaltaRix.Adapters.Web.Design
             switch (this.HtmlInputElement.Type)
             {
                 case InputType.Button:
-                case InputType.Checkbox:
+                case InputType.CheckBox:
                 case InputType.Radio:
                 case InputType.Reset:
                 case InputType.Submit:
@@ -108,7 +109,7 @@ namespace RaltaRix.Adapters.Web.Design
                     controlType = typeof(RaltaRix.Adapters.Web.Controls.Button);
                     break;
                 }
-            case InputType.Checkbox:
+            case InputType.CheckBox:
                 {
                     controlType = typeof(RaltaRix.Adapters.Web.Controls.CheckBox);
                     break;

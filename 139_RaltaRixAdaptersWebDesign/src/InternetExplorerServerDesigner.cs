@@ -40,7 +40,7 @@ namespace RaltaRix.Adapters.Web.Design
 
 		public Type GetTabType(DynamicDesignerTabType tabType)
 		{
-			if (tabType == DynamicDesignerTabType.WindowsControlsTab)
+			if (tabType == DynamicDesignerTabType.WebControls)
 				return typeof(WebControlsTab);
 
 			return null;
@@ -48,7 +48,7 @@ namespace RaltaRix.Adapters.Web.Design
 
 		public void SetTabType(DynamicDesignerTabType tabType, Type type)
 		{
-			if (tabType == DynamicDesignerTabType.WindowsControlsTab)
+			if (tabType == DynamicDesignerTabType.WebControls)
 				return;
 			throw new NotSupportedException();
 		}
@@ -112,12 +112,12 @@ namespace RaltaRix.Adapters.Web.Design
 			if (adapterWebControlsTab == null)
                 serviceContainer.AddService<IDynamicTabAdapterDesigner>(this, false);
 			else
-				adapterWebControlsTab.SetTabType(DynamicDesignerTabType.WindowsControlsTab, typeof(WebControlsTab));
+				adapterWebControlsTab.SetTabType(DynamicDesignerTabType.WebControls, typeof(WebControlsTab));
 
 			IDynamicTabController dynamicTabController =
 				this.Adapter.Site.GetService<IDynamicTabController>(true);
 
-			dynamicTabController.AddDesignerTab(DynamicDesignerTabType.WindowsControlsTab);
+			dynamicTabController.AddDesignerTab(DynamicDesignerTabType.WebControls);
 		}
 
 		private IRunningTargetListService<InternetExplorerServer> RunningInternetExplorerListService
@@ -131,7 +131,7 @@ namespace RaltaRix.Adapters.Web.Design
 		public override Type GetControlType()
 		{
 			return (this.InternetExplorerServer.Browser != null) ?
-				typeof(WebBrowser) : typeof(WebDocument);
+				typeof(RaltaRix.Adapters.Web.Controls.WebBrowser) : typeof(WebDocument);
 		}
 
 		public override IInterrogationTargetDesigner GetDesignerAtPoint(Point point, String mode)
@@ -182,7 +182,7 @@ namespace RaltaRix.Adapters.Web.Design
 			IInterrogationTargetDesigner designer = null;
 
 				if (this.InternetExplorerServer.Document != null
-					&& this.InternetExplorerServer.Document.ReadyState >= ReadyState.Interactive)
+					&& this.InternetExplorerServer.Document.ReadyState >= RaltaRix.Adapters.Web.WebBase.Targets.ReadyState.Interactive)
 				{
 					designer = TargetDesignerContainer.GetDesigner(this.InternetExplorerServer.Document) as IInterrogationTargetDesigner;
 				}

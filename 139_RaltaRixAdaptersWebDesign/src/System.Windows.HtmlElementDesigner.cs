@@ -100,7 +100,7 @@ namespace RaltaRix.Adapters.Web.Design
                     return;
                 }
                 ITargetDesigner designer = mDesigner.TargetDesignerContainer.GetDesigner(item.Element);
-                IControl control = designer.CreateControl();
+                IControl control = designer.InvokeCreateControl();
 
                 ((TargetDesigner)mDesigner).CaptureScreenShot(control);
             }
@@ -457,7 +457,7 @@ namespace RaltaRix.Adapters.Web.Design
 
             ITargetDesigner designer = TargetDesignerContainer.GetDesigner(element);
 
-            IControl control = designer.CreateControl();
+            IControl control = designer.InvokeCreateControl();
             IHierarchyControl container = control as IHierarchyControl;
             if( container != null)
             {
@@ -528,7 +528,7 @@ namespace RaltaRix.Adapters.Web.Design
         {
             // If the element is still loading, the document could be 
             // blowing up all over the place.
-            if (Element.Document.ReadyState >= READYSTATE_INTERACTIVE)
+            if (Element.Document.ReadyState >= RaltaRix.Adapters.Web.WebBase.Targets.ReadyState.Interactive)
             {
                 if( Element.Browser != null)
                     Element.Browser.AllowNavigation=false;
@@ -629,7 +629,7 @@ namespace RaltaRix.Adapters.Web.Design
         {
             // If the element is still loading, the document could be 
             // blowing up all over the place.
-            if (Element.Document.ReadyState >= READYSTATE_INTERACTIVE)
+            if (Element.Document.ReadyState >= RaltaRix.Adapters.Web.WebBase.Targets.ReadyState.Interactive)
             {
                 base.OnMouseEnter (mode);
             }
@@ -639,7 +639,7 @@ namespace RaltaRix.Adapters.Web.Design
         {
             // If the element is still loading, the document could be 
             // blowing up all over the place.
-            if (Element.Document.ReadyState >= READYSTATE_INTERACTIVE)
+            if (Element.Document.ReadyState >= RaltaRix.Adapters.Web.WebBase.Targets.ReadyState.Interactive)
             {
                 base.OnMouseLeave(mode);
             }

@@ -8,6 +8,7 @@ namespace RaltaRix.Adapters.Web.Design
 	using System.ComponentModel;
 	using System.ComponentModel.Design;
 	using RaltaRix.Adapters.Web.MatchRules;
+	using RaltaRix.Adapters.Web.WebBase.Targets;
 
 	/// <summary>
 	///Provides design-time support for HtmlFormElement.

@@ -8,6 +8,7 @@ using System.Drawing;
 using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Windows;
+using RaltaRix.Adapters.Web.Controls;
 using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Web.Design;

@@ -51,6 +51,20 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
             get { return RowMatchingCache.GetCell(mColumnIndex); }
         }
 
+        /// <summary>
+        /// The layout element (the table or a section) whose panel holds this cell's row.
+        /// </summary>
+        public ITableElementContainer TableElementContainer
+        {
+            get
+            {
+                Control parent = Parent;
+                while (parent != null && !(parent is ITableElementContainer))
+                    parent = parent.Parent;
+                return parent as ITableElementContainer;
+            }
+        }
+
         public TableSchemaCell Schema
         {
             get { return CellMatchingCache.Schema; }

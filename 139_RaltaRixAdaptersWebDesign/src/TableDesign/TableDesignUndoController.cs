@@ -143,6 +143,7 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
 			savePointDetails.MatchCache = matchingCache;
 			savePointDetails.Schema = schema;
 			savePointDetails.RollBackPoint = rollBackPoint;
+			mUndoCache.Push(CreateSavePoint(savePointDetails));
 			ClearCache(mRedoCache);
 		}
 

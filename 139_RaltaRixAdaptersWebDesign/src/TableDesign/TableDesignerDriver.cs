@@ -356,7 +356,7 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
 				TableSchemaMatchCell matchSchema = (TableSchemaMatchCell)matchCell.Schema;
 				CopyCellSchemaProperties(matchSchema, dataCell);
 
-				if(dataCell.TextMatchSettings.Mode == TextMatchMode.ExactMatch)
+				if(dataCell.TextMatchSettings.Mode == TextMatchMode.Simple)
 				{
 					// lets clear this out since it's more likely to cause a problem if it isn't used.
 					dataCell.ExpectedText = "";

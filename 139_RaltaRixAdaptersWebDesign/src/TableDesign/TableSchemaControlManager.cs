@@ -7,6 +7,7 @@ using Torrovio.RaltaRix.Services;
 using Torrovio.Exceptions;
 using Torrovio.RaltaRix;
 using RaltaRix.Design;
+using RaltaRix.Adapters.Web.Controls;
 
 namespace RaltaRix.Adapters.Web.Design.TableDesign
 {

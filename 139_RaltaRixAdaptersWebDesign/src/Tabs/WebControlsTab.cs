@@ -759,7 +759,7 @@ namespace RaltaRix.Adapters.Web.Design.Tabs
 
 					foreach (DesignerVerb verb in verbs)
 					{
-						mnuWebControls.Items.Add(new DesignerVerbMenuItem(verb));
+						mnuWebControls.Items.Add(new RaltaRix.Adapters.Design.UserControls.DesignerVerbMenuItem(verb));
 					}
 				}
 			}
