@@ -100,7 +100,7 @@ namespace RaltaRix.Adapters.Web.Design
 		protected virtual bool CreateFormMethodMatchRule( IMatchControl control, ITargetProvider provider)
 		{
 			bool createdRule=false;
-			if( HtmlFormElement.Method != FormMethod.Unspecified)
+			if( HtmlFormElement.Method != FormMethod.Undefined)
 			{
 				createdRule = CreateAndValidateMatchRule(typeof(FormMethodMatchRule), control, provider);
 			}
