@@ -7,9 +7,8 @@ namespace RaltaRix.Adapters.Web.Design
 
     using RaltaRix.Adapters;
     using RaltaRix.Adapters.Design;
-    using RaltaRix.Adapters.Web.Design.Forms;
-    using RaltaRix.Adapters.Web;
     using RaltaRix.Adapters.Web.WebBase.Targets;
+    using RaltaRix.Adapters.Web;
     using RaltaRix.Adapters.Web.Design.Forms;
     using RaltaRix.Diagnostics;
     /// <summary>
