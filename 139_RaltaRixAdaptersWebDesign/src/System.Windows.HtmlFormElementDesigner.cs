@@ -8,6 +8,7 @@ namespace RaltaRix.Adapters.Web.Design
 	using System.ComponentModel;
 	using System.ComponentModel.Design;
 	using RaltaRix.Adapters.Web.MatchRules;
+	using RaltaRix.Adapters.Web.WebBase.Targets;
 
 	/// <summary>
 	///Provides design-time support for HtmlFormElement.
@@ -99,7 +100,7 @@ namespace RaltaRix.Adapters.Web.Design
 		protected virtual bool CreateFormMethodMatchRule( IMatchControl control, ITargetProvider provider)
 		{
 			bool createdRule=false;
-			if( HtmlFormElement.Method != FormMethod.Unspecified)
+			if( HtmlFormElement.Method != FormMethod.Undefined)
 			{
 				createdRule = CreateAndValidateMatchRule(typeof(FormMethodMatchRule), control, provider);
 			}
