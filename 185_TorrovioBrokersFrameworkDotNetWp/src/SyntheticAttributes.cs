@@ -145,7 +145,7 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
                     }
                 }
 
-                Image image = GetVisualDescendant<Image>(control);
+                Image image = System.Linq.Enumerable.FirstOrDefault(GetVisualDescendants<Image>(control));
                 if(image != null)
                 {
                     if(image.Source != null)

@@ -363,11 +363,11 @@ namespace Translators.DotNet.Common
 
                 string exeName = Process.GetCurrentProcess().MainModule.FileName;
                 XrayFileSearchResult status;
-                XrayMaster masterXray = XrayMaster.OpenOrCreateByExePath(
-                    exeName,
-                    String.Empty,
+                XrayMaster masterXray = XrayMaster.OpenOrCreateByComponentId(
+                    System.IO.Path.GetFileNameWithoutExtension(exeName),
                     mProjectXrayContentBridgeService,
                     mInDesign,
+                    true,
                     out status);
 
                 Trace.WriteLine("**F");
@@ -439,7 +439,7 @@ namespace Translators.DotNet.Common
                     else {
                         ScoutInterop.Trace(Torrovio.Interop.TraceSource.AppAndBroker,
                           Torrovio.Interop.TraceLevel.Warning,
-                          $"{method}: Unable to find {nameof(IWindowsMessageInvoke)} for {Utilities.HwndToString(e.WindowHandle)}",
+                          $"{method}: Unable to find {nameof(IWindowsMessageInvoke)} for {Torrovio.Brokers.Platform.DotNet.Utilities.HwndToString(e.WindowHandle)}",
                           null);
                     }
                 }
@@ -660,7 +660,7 @@ namespace Translators.DotNet.Common
             ScoutInterop.Trace(
                 Torrovio.Interop.TraceSource.AppAndBroker,
                 Torrovio.Interop.TraceLevel.Info,
-                $"{ClassName}.{nameof(AddTopLevelHwnd)}: Added mapping from id {automationId} to {Utilities.HwndToString(hwnd)}");
+                $"{ClassName}.{nameof(AddTopLevelHwnd)}: Added mapping from id {automationId} to {Torrovio.Brokers.Platform.DotNet.Utilities.HwndToString(hwnd)}");
 
             mPlatformBroker.VirtualBroker.AddTopLevelWindow(automationId, hwnd);
         }

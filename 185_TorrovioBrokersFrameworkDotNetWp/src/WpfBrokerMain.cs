@@ -19,7 +19,7 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
   /// <summary>
   /// The WpfBrokerMain class supports the loading and tracking of WPF windows and controls.
   /// </summary>
-  public class WpfBrokerMain : Translators.DotNet.Common.FrameworkBrokerBase
+  public class WpfBrokerMain : global::Translators.DotNet.Common.FrameworkBrokerBase
   {
     /// <summary>
     /// The class name used for logging.

@@ -17,12 +17,26 @@ namespace Torrovio.Remoting
 
         public static IntPtr SendAdapterRequest(AdapterRequestMessage.RequestType request, AdapterRequestMessage.ItemName item, IntPtr responseWindow)
         {
+            return SendAdapterRequest(request, item, string.Empty, responseWindow);
+        }
+
+        /// <summary>
+        /// Asks the adapter for a file of the running package (its text, its bytes, or the package manifest): the
+        /// path goes in the message's FilePath (written for 264's RemoteRuntimeFileContentBridgeService).
+        /// </summary>
+        public static IntPtr SendAdapterRequest(AdapterRequestMessage.RequestType request, string filePath, IntPtr responseWindow)
+        {
+            return SendAdapterRequest(request, AdapterRequestMessage.ItemName.XRayPackgeInformation, filePath, responseWindow);
+        }
+
+        private static IntPtr SendAdapterRequest(AdapterRequestMessage.RequestType request, AdapterRequestMessage.ItemName item, string filePath, IntPtr responseWindow)
+        {
             if (responseWindow == IntPtr.Zero || !User.IsWindow(responseWindow))
             {
                 return IntPtr.Zero;
             }
 
-            var message = new AdapterRequestMessage { Request = request, Item = item, FilePath = string.Empty };
+            var message = new AdapterRequestMessage { Request = request, Item = item, FilePath = filePath ?? string.Empty };
             using (SharedMemory requestMemory = new SharedMemory(message))
             {
                 return User.SendMessage(responseWindow, WM_OS_ADAPTER_REQUEST, requestMemory.Handle, IntPtr.Zero);

@@ -17,7 +17,15 @@ namespace Torrovio.Xray
         DatabaseUpdate   = 4,    // save changes to db
         Verification     = 8,    // app could be crawled for verification
         SelfHealing      = 3,    // should always be discovery and monitoring
-        Design           = 7
+        Design           = 7,
+
+        // The names the brokers of other versions give the same modes (182, 185).
+        Designer           = Design,
+        IsDesign           = Design,
+        SelfHealPerSession = SelfHealing,                     // heal while the application runs, not saved
+        SelfHealPerApp     = SelfHealing | DatabaseUpdate,    // heal and save the changes for the application
+        Attribute          = Monitoring,                      // attribute changes are tracked
+        Ghost              = Discovery                        // controls get ghosts as they are found
     }
 
     public interface IXrayApplication

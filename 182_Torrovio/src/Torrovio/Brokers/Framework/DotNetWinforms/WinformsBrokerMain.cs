@@ -23,7 +23,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
     /// <summary>
     /// Provides control methods for communicating with a DATable framework.
     /// </summary>
-    public class WinformsBrokerMain : FrameworkBrokerBase
+    public class WinformsBrokerMain : global::Translators.DotNet.Common.FrameworkBrokerBase
     {
         // -- Enums
         private enum WinFormCreate
@@ -328,8 +328,8 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             return false;
         }//WindowDestroyedNotification
 
-        public override void MethodCalledNotification(RaltaRix.Translators.DotNetUiFramework uiFramework,
-                                                      RaltaRix.Translators.DotNetMethod method)
+        public override void MethodCalledNotification(global::RaltaRix.Translators.DotNetUiFramework uiFramework,
+                                                      global::RaltaRix.Translators.DotNetMethod method)
         {
             string name = ClassName + ".MethodCalledNotification";
         }

@@ -188,7 +188,7 @@ namespace Torrovio.Brokers.Platform.DotNet
             ScoutInterop.Trace(TraceSource.Broker, TraceLevel.Info, $"{eventId}: hwnd={hwnd:X}");
 
             // There is only one framework broker (dynamic), so just get that one.
-            DotNetUiFramework uiFramework = DotNetUiFramework.DynamicLinkLibrary;
+            DotNetUiFramework uiFramework = DotNetUiFramework.WinForms;
             IFrameworkBroker frameworkBroker = mFrameworkBrokers.GetFrameworkBroker(uiFramework);
 
             if (frameworkBroker != null)
