@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Text;
@@ -30,6 +31,34 @@ namespace Torrovio.Tests
                 Assert.NotEqual(0, n);
             }
             return buffer;
+        }
+
+        [Fact]
+        public void HostAnswersTheExtensionsFramedMessagesOnStandardOutputAndSkipsOnesThatAreNoJson()
+        {
+            // the browser starts the host and writes its messages, length-prefixed, on the host's standard input
+            string testDir = AppDomain.CurrentDomain.BaseDirectory;
+            string exeDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "..", "programs", "MessagingHost", "bin",
+                Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/'))), "net48"));
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(exeDir, "Torrovio.Web.MessagingHost.exe")}\" chrome-extension://test/")
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables["TORROVIO_PRODUCT_BrowserExtension"] = exeDir;
+            start.EnvironmentVariables["TORROVIO_PRODUCT_NativeFoundation"] = exeDir;
+            using (var host = Process.Start(start))
+            {
+                Stream stdin = host.StandardInput.BaseStream;
+                WriteFrame(stdin, "no json");
+                WriteFrame(stdin, "{\"messageType\":5,\"traceLevel\":3,\"message\":\"hello\"}");
+                stdin.Close();
+
+                Stream stdout = host.StandardOutput.BaseStream;
+                int length = BitConverter.ToInt32(ReadExactly(stdout, 4), 0);
+                string reply = Encoding.UTF8.GetString(ReadExactly(stdout, length));
+                Assert.StartsWith("{\"featureFlags\":{", reply);
+                Assert.EndsWith("\"messageType\":13}", reply);
+                Assert.True(host.WaitForExit(30000));
+                Assert.Equal(0, host.ExitCode);
+            }
         }
 
         [Fact]

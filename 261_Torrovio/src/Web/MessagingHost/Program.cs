@@ -10,7 +10,6 @@ using Newtonsoft.Json.Serialization;
 using RaltaRix.Adapters.Web.Universal.Service;
 using RaltaRix.Diagnostics;
 using RaltaRix.Updater;
-using Torrovio.Bootstrap;
 using Torrovio.Interop;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Web.MessagingHost.Messaging;
@@ -80,7 +79,7 @@ namespace Torrovio.Web.MessagingHost
                 Diagnostic.Initialize();
 
                 IServiceContainer container = new ServiceContainer();
-                container.AddService(typeof(RaltaRix.TypeManagement.IExtendedTypeResolutionService), new RaltaRix.TypeManagement.TypeResolutionService(container));
+                container.AddService(typeof(global::RaltaRix.TypeManagement.IExtendedTypeResolutionService), new global::RaltaRix.TypeManagement.TypeResolutionService(container));
                 container.AddService(typeof(IProductSearchPathService),
                     new ProductSearchPathService());
 
