@@ -20,14 +20,19 @@ namespace Torrovio.Xray
         NestedType          = 128,
         Container           = 256,
         ContainerChild      = 512,
-        Intrinsic           = 1024
+        Intrinsic           = 1024,
+
+        // The sets 267's identification engine updates.
+        NotIntrinsics             = ControlTypeName | Event | Field | Synthetic | Property | TypeInfo | Custom | NestedType | Container | ContainerChild,
+        NotInRuntimeCacheExtended = Field | Synthetic | Property | Custom | Intrinsic   // read again from the instance, not the cached type data
     };
 
     public enum ContainerChildBehavior
     {
         Static              = 0,
         Relative            = 1,
-        Dynamic             = 2
+        Dynamic             = 2,
+        Extra_Children      = 3     // 267's engine: the container has more children than ghosts
     }
 
     public delegate bool GetAttributeValueDelegate(IFrameworkServices frameworkServices, object o, out object attributeValue);

@@ -25,7 +25,12 @@ namespace Torrovio.Xray
         SelfHealPerSession = SelfHealing,                     // heal while the application runs, not saved
         SelfHealPerApp     = SelfHealing | DatabaseUpdate,    // heal and save the changes for the application
         Attribute          = Monitoring,                      // attribute changes are tracked
-        Ghost              = Discovery                        // controls get ghosts as they are found
+        Ghost              = Discovery,                       // controls get ghosts as they are found
+        // ... and the names 267's identification engine gives them.
+        ControlIdentification   = Discovery,                  // controls are identified to their ghosts
+        AttributeIdentification = Monitoring,                 // their attributes are learnt as they change
+        Graph                   = Discovery,                  // new ghosts are made at the leaves of the attribute graph
+        VerifyNeighbors         = Verification                // the neighbors of the controls found are verified
     }
 
     public interface IXrayApplication

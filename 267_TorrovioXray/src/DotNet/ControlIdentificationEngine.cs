@@ -283,7 +283,7 @@ namespace Torrovio.Xray.DotNet
                 return;
             }
 
-            if (attributesToUpdate != AttributeTypesEnum.UnknownAttributeType)
+            if (attributesToUpdate != AttributeTypesEnum.None)
             {
                 for (int i = 0; i < container.Children.Count; i++)
                 {
@@ -343,7 +343,7 @@ namespace Torrovio.Xray.DotNet
                 Ghost neighborGhost = GhostList.GetGhost(neighbor);
                 if (null != neighborGhost)
                 {
-                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.NONE)
+                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.None)
                     {
                         direction = 0;
                         Ghost neighborToFind = Ghost.FindGhostWithNeighbor(parent, neighborGhost.TorrovioId, direction);
@@ -361,7 +361,7 @@ namespace Torrovio.Xray.DotNet
                 Ghost neighborGhost = GhostList.GetGhost(neighbor);
                 if (null != neighborGhost)
                 {
-                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.NONE)
+                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.None)
                     {
                         direction = 2;
                         Ghost neighborToFind = Ghost.FindGhostWithNeighbor(parent, neighborGhost.TorrovioId, direction);
@@ -379,7 +379,7 @@ namespace Torrovio.Xray.DotNet
                 Ghost neighborGhost = GhostList.GetGhost(neighbor);
                 if (null != neighborGhost)
                 {
-                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.NONE)
+                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.None)
                     {
                         direction = 1;
                         Ghost neighborToFind = Ghost.FindGhostWithNeighbor(parent, neighborGhost.TorrovioId, direction);
@@ -397,7 +397,7 @@ namespace Torrovio.Xray.DotNet
                 Ghost neighborGhost = GhostList.GetGhost(neighbor);
                 if (null != neighborGhost)
                 {
-                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.NONE)
+                    if (neighborGhost.XrayTechniqueUsed != XrayTechniqueEnum.None)
                     {
                         direction = 3;
                         Ghost neighborToFind = Ghost.FindGhostWithNeighbor(parent, neighborGhost.TorrovioId, direction);
@@ -456,7 +456,7 @@ namespace Torrovio.Xray.DotNet
                             ghost.ContainerControlIdentifier.Changed = false;
                         }
 
-                        UpdateAttributes(ghost, instance, AttributeTypesEnum.Intrinsics, true);
+                        UpdateAttributes(ghost, instance, AttributeTypesEnum.Intrinsic, true);
                     }
                 }
 
@@ -465,7 +465,7 @@ namespace Torrovio.Xray.DotNet
                     ghost = CreateGhostToAdd(parentGhost, instance, insertMode, frameworkServices);
                 }
 
-                if (ghost.XrayTechniqueUsed == XrayTechniqueEnum.CREATE)
+                if (ghost.XrayTechniqueUsed == XrayTechniqueEnum.Created)
                 {
                     Ghost foundGhost = controlIdentifier.IdentifyInstance(parentGhost, instance, frameworkServices,
                         methodName);
@@ -481,7 +481,7 @@ namespace Torrovio.Xray.DotNet
                 }
             }
 
-            if (ghost.XrayTechniqueUsed != XrayTechniqueEnum.UNIDENTIFIED_CREATE)
+            if (ghost.XrayTechniqueUsed != XrayTechniqueEnum.Unidentified)
             {
                 AddDirtyType(ghost.Parent, ghost.SupportedTypeName);
 
@@ -528,7 +528,7 @@ namespace Torrovio.Xray.DotNet
                 object[] childControls = frameworkServices.GetChildControls(instance);
 
                 if (childControls.Length != ghost.Children.Count
-                    && ghost.ContainerChildBehavior == ContainerChildBehavior.NotSet)
+                    && ghost.ContainerChildBehavior == ContainerChildBehavior.Static)
                 {
                     ghost.ContainerChildBehavior = ContainerChildBehavior.Extra_Children;
                 }
@@ -590,8 +590,8 @@ namespace Torrovio.Xray.DotNet
         {
             ghost.IsInserted = true;
             ghost.TorrovioIdAssignment = "Unidentified Create";
-            ghost.XrayTechniqueUsed = XrayTechniqueEnum.UNIDENTIFIED_CREATE;
-            UpdateAttributes(ghost, instance, AttributeTypesEnum.Intrinsics, false);
+            ghost.XrayTechniqueUsed = XrayTechniqueEnum.Unidentified;
+            UpdateAttributes(ghost, instance, AttributeTypesEnum.Intrinsic, false);
             AddDirtyType(ghost.Parent, ghost.SupportedTypeName);
         }
 
@@ -683,7 +683,7 @@ namespace Torrovio.Xray.DotNet
 
             Log.Verbose($"{methodName} - Control=" + ghost.ToString());
 
-            if ((attributeTypesToUpdate & AttributeTypesEnum.Intrinsics) == AttributeTypesEnum.Intrinsics)
+            if ((attributeTypesToUpdate & AttributeTypesEnum.Intrinsic) == AttributeTypesEnum.Intrinsic)
             {
                 ghost.UpdateIntrinsics(prune);
             }
@@ -757,8 +757,8 @@ namespace Torrovio.Xray.DotNet
             ghost.AssignedByCreate++;
             ghost.TorrovioIdAssignment = "Create";
 
-            ghost.XrayTechniqueUsed = XrayTechniqueEnum.CREATE;
-            UpdateAttributes(ghost, instance, AttributeTypesEnum.Intrinsics, false);
+            ghost.XrayTechniqueUsed = XrayTechniqueEnum.Created;
+            UpdateAttributes(ghost, instance, AttributeTypesEnum.Intrinsic, false);
             return ghost;
         }
 

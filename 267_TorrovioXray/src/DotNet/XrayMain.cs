@@ -96,6 +96,32 @@ namespace Torrovio.Xray.DotNet
             return GetGhost(control)?.TorrovioId ?? TorrovioIdGenerator.InvalidId;
         }
 
+        /// <summary>
+        /// True if an attribute value is a control: the text of a control that has a ghost (the attribute graph then
+        /// puts the control's reference in its path instead of that text).
+        /// </summary>
+        public static bool IsUIControl(string attributeValue)
+        {
+            return FindGhostOfControlText(attributeValue) != null;
+        }
+
+        /// <summary>The reference of the control an attribute value names: its ghost's TorrovioId, kept across runs.</summary>
+        public static string GetControlReference(string attributeValue)
+        {
+            Ghost ghost = FindGhostOfControlText(attributeValue);
+            return ghost == null ? attributeValue : "TorrovioId:" + ghost.TorrovioId;
+        }
+
+        private static Ghost FindGhostOfControlText(string attributeValue)
+        {
+            if (string.IsNullOrEmpty(attributeValue))
+            {
+                return null;
+            }
+
+            return GhostList.GetAllGhosts().Find(g => g.Instance != null && attributeValue.Equals(g.Instance.ToString()));
+        }
+
         /// <summary>The value cached for the attribute in the control's ghost.</summary>
         public static bool TryGetCachedAttributeValue(object control, string attributeName, out string value)
         {
