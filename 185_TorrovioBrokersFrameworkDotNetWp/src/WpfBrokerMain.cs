@@ -11,6 +11,7 @@ using Torrovio.Remoting;
 using Torrovio.Xray;
 using Torrovio.Xray.DotNet;
 using WFHost = System.Windows.Forms.Integration.WindowsFormsHost;
+using Utilities = Torrovio.Brokers.Platform.DotNet.Utilities;
 
 [assembly: System.CLSCompliant(true)]
 
@@ -113,7 +114,7 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
       }
 
       Log.Info(methodName + ": WPF window created " + Utilities.HwndToString(hwnd));
-      if (!HandlerRegistration.RegisterHandlers(mPlatformBroker.VirtualBroker.RegisterHandler, hwnd, mPlatformBroker.VirtualBroker.WM_OS_IPC_INVOKE, TranslatorMessageProcExDelegate))
+      if (!HandlerRegistration.RegisterHandlers(mPlatformBroker.VirtualBroker.RegisterHandler, hwnd, mPlatformBroker.VirtualBroker.WM_OS_IPC_INVOKE, TranslatorMessageProcExDelegate, NotifyTimingFlags.Before))
       {
         Log.Error(methodName + ": RegisterHandlers failed for WPF window " + Utilities.HwndToString(hwnd));
         return false;
@@ -659,7 +660,7 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
       // Container Types will use Child Behavior to evaluate.
       // Only evaluate the geometry if the child behavior is by position so the instance is not tracked.
       // Evaluating the geometry when the instance is tracked will prevent the use from being able to move or resize controls (especially in WFA)
-      if (ghost.Parent.ContainerChildBehavior == ContainerChildBehavior.ByPosition)
+      if (ghost.Parent.ContainerChildBehavior == ContainerChildBehavior.Relative)
       {
         if (!GetRect(instance, out ControlRect controlRect))
         {
