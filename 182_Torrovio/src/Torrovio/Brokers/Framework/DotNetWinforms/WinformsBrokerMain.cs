@@ -13,7 +13,8 @@ using Torrovio.Brokers.Platform.DotNet;
 using Torrovio.Interop;
 using Torrovio.Xray;
 using Torrovio.Xray.DotNet;
-using Torrovio.Translators.DotNet.Common;
+using Translators.DotNet.Common;
+using Utilities = Torrovio.Brokers.Platform.DotNet.Utilities;
 using Torrovio.Remoting;
 using System.Collections;
 using TraceLevel = System.Diagnostics.TraceLevel;
@@ -224,9 +225,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
                             name, f.GetType(), Utilities.HwndToString(hwnd)));
 
                         if (HandlerRegistration.RegisterHandlers(mPlatformBroker.VirtualBroker.RegisterHandler, hwnd, mPlatformBroker.VirtualBroker.WM_OS_IPC_INVOKE, TranslatorMessageProcExDelegate,
-                               NotifyTimingFlags.WM_OS_CREATE_CONTROL, null,
-                               NotifyTimingFlags.WM_OS_TOPLEVEL_WINDOW_CREATED, null,
-                               NotifyTimingFlags.WM_OS_TOPLEVEL_WINDOW_CREATED) == false)
+                               NotifyTimingFlags.Before) == false)
                         {
                             Log.Error(string.Format("{0}: RegisterHandlers failed for form {1}, {2}",
                                 name, f.GetType(), Utilities.HwndToString(hwnd)));
@@ -1262,7 +1261,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             //in differing instances but same location/dimensions. so we treat this as a compatible
             //instance to minimize tree flipping
 
-            if (ghost.Parent.ContainerChildBehavior == ContainerChildBehavior.Kinvey)
+            if (ghost.Parent.ContainerChildBehavior == ContainerChildBehavior.Relative)
             {
                 ControlRect rc;
 
@@ -1453,7 +1452,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
                 catch (Exception ex)
                 {
                     Log.Error(n + ": Exception processing queued controls");
-                    ScoutInterop.TraceException(Configuration.PlatformLog, ex);
+                    ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, ex);
                 }
                 finally
                 {
@@ -1508,7 +1507,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
                     }
                     catch (Exception e)
                     {
-                        ScoutInterop.TraceException(Configuration.PlatformLog, e);
+                        ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, e);
                     }
                 }
             }
@@ -1745,7 +1744,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(Configuration.PlatformLog, ex);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, ex);
             }
         }
 
@@ -1812,7 +1811,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             catch (Exception e)
             {
                 Log.Error(name + ": Exception creating WinForms virtual controls");
-                ScoutInterop.TraceException(Configuration.PlatformLog, e);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, e);
                 result = WinFormCreate.EXCEPTION;
             }
 
@@ -1910,8 +1909,8 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
                 mPlatformBroker.VirtualBroker.SendControlCreatedNotification(parentHwnd, uri, parentUri,
                                                 translator.VirtualInterfaceTypeName(control),
                                                 translator.TargetTypeName(control),
-                                                RaltaRix.Translators.DotNet.Virtual.TypeHelper.GetTypeName(control),
-                                                RaltaRix.Translators.DotNet.Virtual.TypeHelper.GetVersion(control));
+                                                global::RaltaRix.Translators.DotNet.Virtual.TypeHelper.GetTypeName(control),
+                                                global::RaltaRix.Translators.DotNet.Virtual.TypeHelper.GetVersion(control));
 
                 translator.SubscribeToEvents(control);
                 if (XrayVisionEnabled)
@@ -1937,7 +1936,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
 
         private bool CreateElementHostControls(ElementHost host)
         {
-            IFrameworkBroker wpfFrameworkBroker = mPlatformBroker.GetFrameworkBroker(DotNetUiFramework.WPF);
+            IFrameworkBroker wpfFrameworkBroker = mPlatformBroker.GetFrameworkBroker(DotNetUiFramework.Wpf);
             if (wpfFrameworkBroker != null)
             {
                 IpcUri parentUri = GetParentUri(host);
@@ -1956,7 +1955,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
 
         private void RemoveElementHostControls(ElementHost host)
         {
-            IFrameworkBroker wpfFrameworkBroker = mPlatformBroker.GetFrameworkBroker(DotNetUiFramework.WPF);
+            IFrameworkBroker wpfFrameworkBroker = mPlatformBroker.GetFrameworkBroker(DotNetUiFramework.Wpf);
             if (wpfFrameworkBroker != null)
             {
                 wpfFrameworkBroker.RemoveHostedControls(host);
@@ -2127,7 +2126,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(Configuration.PlatformLog, ex);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, ex);
             }
         }
 
@@ -2162,7 +2161,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(Configuration.PlatformLog, ex);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, ex);
             }
         }
 
@@ -2215,14 +2214,14 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             catch (ObjectDisposedException od)
             {
-                ScoutInterop.Trace(Configuration.PlatformLog, Torrovio.Interop.TraceLevel.Verbose, n + ": Event Sender: {0}. Exception: {1}",
+                ScoutInterop.Trace(Torrovio.Interop.TraceSource.Broker, Torrovio.Interop.TraceLevel.Verbose, n + ": Event Sender: {0}. Exception: {1}",
                     new object[] { sender != null ? sender.ToString() : "null", od.ToString() });
                 //[DAT-29270] if the form is disposed will throw this exception. Just ignore and continue. 
                 //[DAT-26724] If a form is closed then shown very quickly the Disposed exception can occur.
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(Configuration.PlatformLog, ex);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, ex);
             }
         }
 
@@ -2261,7 +2260,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(Configuration.PlatformLog, ex);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, ex);
             }
         }
 
@@ -2340,7 +2339,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             catch (Exception ex)
             {
-                ScoutInterop.TraceException(Configuration.PlatformLog, ex);
+                ScoutInterop.TraceException(Torrovio.Interop.TraceSource.Broker, ex);
             }
         }
 
