@@ -12,6 +12,7 @@ using RaltaRix.Services;
 using Torrovio.Remoting;
 using Torrovio.Xray;
 using Torrovio.Xray.DataLoaders;
+using Torrovio.Xray.DotNet;
 using Torrovio.Xray.Service;
 using Xunit;
 
@@ -235,6 +236,47 @@ namespace Torrovio.Tests
             master.PromoteStagingToMaster();
             Assert.Equal("ghosts", content.GetCompressedContent(@"_xray_\3f2a.xrayDb.gz"));
             Assert.False(content.RelativeFileExists(@"_xray_\3f2a.xrayDb.staging"));
+        }
+
+        public class XrayControl { }
+        public class XrayForm : XrayControl { }
+        public class XrayButton : XrayControl { public string Text { get; set; } }
+
+        [Fact]
+        public void TheBrokersXraySideKeepsAGhostAControlOfALoadedFormAndSavesThemWhenTheLastFormCloses()
+        {
+            GhostList.Clear();
+            var content = new MemoryContent();
+            XrayMaster master = XrayMaster.Open(content, @"_xray_\7c1d.app.xray", true);
+            var tad = new TypeAttributeDictionary();
+            tad.AddType(typeof(XrayForm).FullName, string.Empty);
+            tad.AddType(typeof(XrayButton).FullName, string.Empty).AttributeCollectionDictionary["Text"] = new PropertyTypeAttribute("Text") { Weight = 1 };
+            new FileDataLoader<TypeAttributeDictionary>(content).SaveData(tad, master.TypeAttributeDictionaryFile);
+
+            var form = new XrayForm();
+            var button = new XrayButton { Text = "OK" };
+            var broker = new Mock<IFrameworkServices> { DefaultValue = DefaultValue.Mock };
+            broker.Setup(b => b.FrameworkName).Returns("XrayMainTest");
+            broker.Setup(b => b.XrayOperationModes).Returns(XrayOperationModes.SelfHealPerApp);
+            broker.Setup(b => b.GetAutomationObjectId(It.IsAny<object>())).Returns((object o) => o == form ? 1ul : 2ul);
+            broker.Setup(b => b.GetUri(It.IsAny<object>())).Returns(new IpcUri(1, 1, 1));
+            broker.Setup(b => b.HasChildControls(form)).Returns(true);
+            broker.Setup(b => b.GetChildControls(form)).Returns(new object[] { button, "not a control of the base type" });
+
+            XrayMain.InitializeControlIdentification(broker.Object, master);
+            XrayMain.FormLoaded(form, typeof(XrayControl), broker.Object);
+
+            Assert.True(XrayMain.GhostExists(form) && XrayMain.GhostExists(button));
+            Assert.Same(XrayMain.GetGhost(form), XrayMain.GetGhost(button).Parent);
+            Assert.True(XrayMain.TryGetCachedAttributeValue(button, "Text", out _));
+            Assert.False(XrayMain.TryGetCachedAttributeValue(button, "Width", out _));
+
+            XrayMain.FormClosed(form, true, broker.Object);
+
+            Assert.False(XrayMain.GhostExists(form)); // the instance left its ghost, the ghost stays to identify it again
+            Assert.Equal(3, GhostList.GetAllGhosts().Count); // the root, the form and the button
+            Assert.True(content.RelativeFileExists(master.StagingObjectIdentificationDatabaseFile));
+            GhostList.Clear();
         }
     }
 }
