@@ -275,7 +275,9 @@ namespace Torrovio.Tests
 
             Assert.False(XrayMain.GhostExists(form)); // the instance left its ghost, the ghost stays to identify it again
             Assert.Equal(3, GhostList.GetAllGhosts().Count); // the root, the form and the button
-            Assert.True(content.RelativeFileExists(master.StagingObjectIdentificationDatabaseFile));
+            var saved = new FileDataLoader<GhostListWithChecksum>(content);
+            List<Ghost> reloaded = GhostListJsonUtility.InitializeGhostList(saved, master.StagingObjectIdentificationDatabaseFile);
+            Assert.Equal(new[] { typeof(XrayForm).FullName, typeof(XrayButton).FullName }, reloaded.Select(g => g.RealTypeName).OrderBy(n => n.Length));
             GhostList.Clear();
         }
     }

@@ -251,7 +251,7 @@ namespace Torrovio.Xray.DotNet
 
                 var data = new GhostListWithChecksum
                 {
-                    Database = GhostList.GetAllGhosts(),
+                    Database = GhostList.GetAllGhosts().FindAll(g => !GhostList.IsRoot(g)),
                     AdapterChecksums = GhostList.AdapterChecksums,
                     Version = GhostList.CURRENT_VERSION,
                     HashingAlgorithm = XrayHash.HashingAlgorithm
