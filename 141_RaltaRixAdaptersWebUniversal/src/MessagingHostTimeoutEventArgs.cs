@@ -3,9 +3,6 @@ using System.Collections.Concurrent;
 using System.Net.Mail;
 using System.Threading;
 using System.Windows.Forms;
-using RaltaRix.Adapters.Web.Universal.Common.MessagingTypes;
-using RaltaRix.Adapters.Web.Universal.Protocols;
-using Torrovio.Windows.Broker.Interop;
 
 namespace RaltaRix.Adapters.Web.Universal
 {

@@ -17,6 +17,8 @@ using RaltaRix.Diagnostics;
 
 namespace RaltaRix.Adapters.Web.Universal
 {
+    using HtmlUtilities = RaltaRix.Adapters.Web.WebBase.HtmlUtilities;
+
 	public class UniversalWebAutopilotInfoProvider : WindowsAutopilotInfoProvider
 	{
 		private UniversalWebAdapter mUniversalWebAdapter;

@@ -311,6 +311,20 @@ namespace RaltaRix.Adapters.Windows
         }
 
         /// <summary>
+        /// Whether the window belongs to one of the processes the adapter hooks; with useOwningAncestor, the
+        /// window's root owner is looked at instead (a dialog owned by a window of the adapter's process).
+        /// </summary>
+        public static bool WindowIsInAdapterProcess(IntPtr hwnd, IWindowsAdapter adapter, bool useOwningAncestor)
+        {
+            if (hwnd == IntPtr.Zero || adapter == null)
+                return false;
+
+            IntPtr window = useOwningAncestor ? GetOwningAncestor(hwnd) : hwnd;
+            int processId = GetProcessIdByHandle(window);
+            return processId != 0 && adapter.ContainsProcess(processId);
+        }
+
+        /// <summary>
         /// The executable, command line and id of the process the window belongs to; false when the
         /// window has no process or the process is not found.
         /// </summary>

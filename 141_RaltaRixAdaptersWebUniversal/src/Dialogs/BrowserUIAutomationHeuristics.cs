@@ -1,7 +1,6 @@
 using RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation.Dialogs;
 using RaltaRix.Diagnostics;
 using Torrovio.UIAutomation;
-using Torrovio.UIAutomation.Common;
 using Torrovio.UIAutomation.DialogMonitoring;
 using Torrovio.UIAutomation.EventHandlers;
 using UIAutomationClient;

@@ -1,6 +1,5 @@
 using Diagnostic = RaltaRix.Diagnostics.Diagnostic;
 using Torrovio.UIAutomation;
-using Torrovio.UIAutomation.Common;
 using UIAutomationClient;
 
 namespace RaltaRix.Adapters.Web.Universal.Dialogs

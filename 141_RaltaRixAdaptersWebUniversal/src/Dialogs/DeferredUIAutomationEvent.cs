@@ -5,11 +5,11 @@ using Torrovio.UIAutomation.DialogMonitoring;
 using Torrovio.UIAutomation.EventHandlers;
 using UIAutomationClient;
 using RaltaRix.Adapters.Web.Universal.Service;
-using Diagnostics = RaltaRix.Diagnostics.Diagnostic;
 using System.Threading;
 
 namespace RaltaRix.Adapters.Web.Universal.Dialogs
 {
+    using Diagnostics = RaltaRix.Diagnostics.Diagnostic;
     internal class DeferredUIAutomationEvent : IDisposable
     {
         private struct EventInfo

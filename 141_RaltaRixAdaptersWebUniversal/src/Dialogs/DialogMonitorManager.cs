@@ -16,6 +16,8 @@ using UIAutomationClient;
 
 namespace RaltaRix.Adapters.Web.Universal.Dialogs
 {
+    using HtmlUtilities = RaltaRix.Adapters.Web.WebBase.HtmlUtilities;
+
     public class DialogMonitorManager
     {
         private readonly string ClassName = nameof(DialogMonitorManager);

@@ -4,28 +4,23 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using RaltaRix.Adapters.Web.WebBase;
-using RaltaRix.Adapters.Web.WebBase.Exceptions;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation;
 using RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation.Dialogs;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
-using RaltaRix.Virtual.Utilities;
 using RaltaRix.Virtual.Web.Interfaces;
 using Torrovio.UIAutomation;
 using Torrovio.UIAutomation.DialogMonitoring;
 using Torrovio.UIAutomation.EventHandlers;
 using Torrovio.Xray;
 using UIAutomationClient;
-using Torrovio.Xray.AutomationHandlers;
-using Torrovio.Xray.Exceptions;
-using Torrovio.Xray.Interfaces;
-using Torrovio.Xray.IO;
-using Torrovio.Xray.UIAutomation.Mapping;
 using RaltaRix.Adapters.Web.Universal.Service;
 
 namespace RaltaRix.Adapters.Web.Universal.Dialogs
 {
+    using HtmlUtilities = RaltaRix.Adapters.Web.WebBase.HtmlUtilities;
+
     /// <summary>
     /// Monitors dialog events for supported browsers
     /// </summary>
@@ -311,7 +306,7 @@ namespace RaltaRix.Adapters.Web.Universal.Dialogs
                     return false;
                 }
                 bool isWindowOpensEvent = false;
-                if (eventArgs is WindowEventArgs windowEventArgs && windowEventArgs.EventId == 20016)
+                if (eventArgs is Torrovio.UIAutomation.EventHandlers.WindowEventArgs windowEventArgs && windowEventArgs.EventId == 20016)
                 {
                     isWindowOpensEvent = true;
                 }
@@ -327,7 +322,7 @@ namespace RaltaRix.Adapters.Web.Universal.Dialogs
             try
             {
                 // Identify the top-level ancestor of the dialog element
-                nint parentWindowHandle = UIAutomationUtilities.GetToplevelWindowHwnd(dialogElement);
+                IntPtr parentWindowHandle = UIAutomationUtilities.GetToplevelWindowHwnd(dialogElement);
                 if (parentWindowHandle == IntPtr.Zero)
                 {
                     throw new ApplicationException($"Failed getting the top-level hwnd for dialog type {dialogType}");
@@ -361,7 +356,7 @@ namespace RaltaRix.Adapters.Web.Universal.Dialogs
                     }
                     catch (Exception ex)
                     {
-                        if (HtmlUtilities.ContainsInnerWebException(ex, HtmlUtilities.DOCUMENT_STILL_LOADING_EXCEPTION))
+                        if (HtmlUtilities.ContainsInnerWebException(ex, new[] { HtmlUtilities.DOCUMENT_STILL_LOADING_EXCEPTION }))
                         {
                             // If we think we've found a dialog, but the document is still loading, we need to make sure
                             // Any outstanding document load monitors know that the document finished loading.

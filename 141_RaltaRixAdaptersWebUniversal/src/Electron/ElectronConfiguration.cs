@@ -56,7 +56,7 @@ namespace RaltaRix.Adapters.Web.Universal.Electron
         [Description("Full path to Electron application executable or process/script that " +
                      "launches the Electron application executable.")]
         [RequiredProperty("I can't find a path for '{0}'. Will you find it for me?",
-            ResponseMessage = "Added '{0}' application path.", InputType = RequiredPropertyInputType.File, FileFilter = FILE_FILTER)]
+            ResponseMessage = "Added '{0}' application path.", InputType = RequiredPropertyInputType.FileBrowse, FileFilter = FILE_FILTER)]
         public ExpandableFilePath Path
         {
             get => mPath;

@@ -334,7 +334,7 @@ namespace RaltaRix.Adapters.Web.Universal.MultiProfile
 
             var exceptionValidationMessage = new System.Text.StringBuilder();
 
-            if (connectionData.Hwnd == IntPtr.Zero || !Interop.External.Windows.User.IsWindow(connectionData.Hwnd))
+            if (connectionData.Hwnd == IntPtr.Zero || !global::RaltaRix.Interop.External.Windows.User.IsWindow(connectionData.Hwnd))
             {
                 exceptionValidationMessage.AppendLine(FormatExceptionMessage(
                     "ProfileConnectionData's HWND is not a valid window handle"));

@@ -3,6 +3,7 @@ using RaltaRix.Adapters.Virtual.VirtualInterop;
 using RaltaRix.Adapters.Web.Universal.Common;
 using RaltaRix.Adapters.Web.Universal.MultiProfile;
 using RaltaRix.Adapters.Web.WebBase;
+using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Adapters.Windows.Remoting;
 using RaltaRix.Diagnostics;
 using System;

@@ -162,6 +162,24 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
         {
             get { return VirtualControlContainer as VirtualBrowserTarget; }
         }
+
+        /// <summary>
+        /// Gets the handle of the browser window showing this document (the browser form target above it),
+        /// IntPtr.Zero when the document stands under none.
+        /// </summary>
+        [Browsable(false)]
+        public IntPtr WindowHandle
+        {
+            get
+            {
+                for (ITarget parent = Parent; parent != null; parent = (parent as VirtualObject)?.Parent)
+                {
+                    if (parent is VirtualBrowserFormTarget form)
+                        return form.GetHandle();
+                }
+                return IntPtr.Zero;
+            }
+        }
         #endregion
 
         #region Public Methods
