@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using RaltaRix.Adapters.Design;
-using RaltaRix.Adapters.Design.Behaviors;
 using RaltaRix.Adapters.Design.Xray;
 using RaltaRix.Adapters.Web.Universal;
 using RaltaRix.Adapters.Web.Universal.Service;
@@ -24,11 +23,8 @@ using RaltaRix.Adapters.Web.Universal.Electron;
 using System.Text;
 using System.IO;
 using RaltaRix.Adapters.Web.Universal.Edge;
-using RepositoryBuilder = RaltaRix.Adapters.Design.Repositories.RepositoryBuilder;
-using IElementTarget = RaltaRix.Adapters.Web.WebBase.IHtmlTargets.IElementTarget;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation.Dialogs;
-using RaltaRix.Adapters.Web.WebBase.Design.Tabs;
 
 namespace RaltaRix.Adapters.Web.WebBase.Design
 {
@@ -53,7 +49,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
           }
 
         // download manager only supported for Edge Browser and Non Chromium Browser
-        if (mUniversalWebAdapter.BrowserType == BrowserType.Edge || mUniversalWebAdapter.BrowserType == BrowserType.NONE_CHROMIUM_BROWSER) {
+        if (mUniversalWebAdapter.BrowserType == BrowserType.Edge) {
           if (verb != null) {
             if (mUniversalWebAdapter.DownloadManagerControl != null)
               // remove if control is already created, cannot have more than one

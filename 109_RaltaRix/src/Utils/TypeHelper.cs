@@ -270,6 +270,9 @@ namespace RaltaRix.Utils
 
         public static extern IntPtr ChildWindowFromPointEx(IntPtr hwnd, RaltaRix.Interop.External.Windows.POINT pt, int flags);
 
+        [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "ChildWindowFromPointEx")]
+        public static extern IntPtr ChildWindowFromPointEx(IntPtr hwnd, RaltaRix.Interop.External.Windows.POINT pt, RaltaRix.Interop.External.Windows.CWP flags);
+
         [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "WindowFromPoint")]
 
         public static extern IntPtr WindowFromPoint(RaltaRix.Interop.External.Windows.POINT Point);

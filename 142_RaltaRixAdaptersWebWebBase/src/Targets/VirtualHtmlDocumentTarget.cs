@@ -121,6 +121,61 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             return elements;
         }
 
+        /// <summary>
+        /// Gets the element a recorded Playwright descriptor names: an element of the last tag of the tag hierarchy
+        /// ("HTML>BODY>FORM>BUTTON") whose accessible name (aria-label, text, name, id, title, value or placeholder)
+        /// is the element name; among several, the one whose ancestors' tags are those of the hierarchy. Null if none.
+        /// </summary>
+        public VirtualHtmlElementTarget GetElementFromPlaywrightDescriptor(string elementName, string elementTagHierarchy)
+        {
+            string[] tags = (elementTagHierarchy ?? string.Empty).Split(new[] { '>', '/', ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (tags.Length == 0)
+                return null;
+
+            VirtualHtmlElementTarget nameMatch = null;
+            foreach (VirtualHtmlElementTarget element in GetElementsByTagName(tags[tags.Length - 1]))
+            {
+                if (!HasAccessibleName(element, elementName))
+                    continue;
+
+                if (HasAncestorTags(element, tags))
+                    return element;
+
+                nameMatch = nameMatch ?? element;
+            }
+            return nameMatch;
+        }
+
+        private static bool HasAccessibleName(VirtualHtmlElementTarget element, string elementName)
+        {
+            string[] names =
+            {
+                element.GetAttribute("aria-label"), element.InnerText?.Trim(), element.GetAttribute("name"), element.GetAttribute("id"),
+                element.GetAttribute("title"), element.GetAttribute("value"), element.GetAttribute("placeholder")
+            };
+            foreach (string name in names)
+            {
+                if (!string.IsNullOrEmpty(name) && string.Equals(name, elementName, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
+        }
+
+        // The tags above the element in the hierarchy (nearest last) are the tags of its ancestors, nearest first.
+        private static bool HasAncestorTags(VirtualHtmlElementTarget element, string[] tags)
+        {
+            int index = tags.Length - 2;
+            foreach (object ancestor in element.GetAncestry())
+            {
+                if (index < 0)
+                    break;
+                if (!(ancestor is VirtualHtmlElementTarget ancestorElement) || !string.Equals(ancestorElement.TagName, tags[index], StringComparison.OrdinalIgnoreCase))
+                    return false;
+                index--;
+            }
+            return index < 0;
+        }
+
         /// <summary>Gets the document's properties below the given property path (all when empty), one result each.</summary>
         public System.Collections.Generic.IEnumerable<InspectionResult> InspectProperties(string property, bool includeBlankValues)
         {

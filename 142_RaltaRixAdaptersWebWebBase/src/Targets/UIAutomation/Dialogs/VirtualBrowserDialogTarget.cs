@@ -21,5 +21,22 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets.UIAutomation.Dialogs
         /// </summary>
         [Browsable(false)]
         public bool IsBlocking { get; set; }
+
+        /// <summary>
+        /// Gets the browser window the dialog shows over (the window of the dialog's top-level window), null when
+        /// the adapter knows no such browser window.
+        /// </summary>
+        [Browsable(false)]
+        public VirtualBrowserFormTarget FormTarget
+        {
+            get
+            {
+                if (NativeElement == null || Adapter == null)
+                    return null;
+
+                System.IntPtr topLevelWindow = UIAutomationUtilities.GetToplevelWindowHwnd(NativeElement);
+                return HtmlUtilities.GetBrowserRegistry(Adapter).GetBrowserWindow(topLevelWindow) as VirtualBrowserFormTarget;
+            }
+        }
     }
 }
