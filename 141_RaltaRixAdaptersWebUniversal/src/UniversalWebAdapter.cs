@@ -359,6 +359,11 @@ namespace RaltaRix.Adapters.Web.Universal
             return uiService.ShowMessage(message, caption, buttons);
         }
 
+        protected override IAutopilotInfoProvider CreateDefaultAutopilotInfoProvider()
+        {
+            return new UniversalWebAutopilotInfoProvider(this);
+        }
+
         private void OnMessagingHostConnected(object sender, EventArgs e)
         {
             mMessagingHostConnectedTime = DateTime.Now;

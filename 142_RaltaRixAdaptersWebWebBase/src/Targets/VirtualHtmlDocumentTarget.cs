@@ -122,6 +122,68 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
         }
 
         /// <summary>
+        /// Gets the JSON list of the control models of the document's elements (the broker builds it); with
+        /// unmatchOnZeroLocationAndSize, the elements at location zero with size zero are left out.
+        /// </summary>
+        public string GetControlModel(bool unmatchOnZeroLocationAndSize)
+        {
+            VirtualBrowserTarget browser = Browser;
+            if (browser?.VirtualBroker == null)
+                throw new InvalidOperationException($"{CLASS_NAME}.GetControlModel: {Uri} is in no browser.");
+
+            string json = browser.VirtualBroker.GetControlModel(ref mObjectId, (ulong)browser.Handle, Url);
+            if (!unmatchOnZeroLocationAndSize || string.IsNullOrEmpty(json))
+                return json;
+
+            var controls = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Torrovio.RaltaRix.Models.Application.ControlModel>>(json);
+            RemoveZeroLocationAndSize(controls);
+            return Newtonsoft.Json.JsonConvert.SerializeObject(controls);
+        }
+
+        private static void RemoveZeroLocationAndSize(List<Torrovio.RaltaRix.Models.Application.ControlModel> controls)
+        {
+            controls?.RemoveAll(control => control.Metadata.ContainsKey("BoundingRectangle") &&
+                control.GetMetadataValue<System.Drawing.Rectangle>("BoundingRectangle") == System.Drawing.Rectangle.Empty);
+            controls?.ForEach(control => RemoveZeroLocationAndSize(control.ChildControls));
+        }
+
+        /// <summary>
+        /// Gets the target of the document's element of the given uri: the one already made, or one made for it now.
+        /// </summary>
+        public VirtualHtmlElementTarget GetOrCreateVirtualHtmlElementTarget(IpcUri uri)
+        {
+            VirtualControlContainerHelper helper = VirtualControlContainer.ContainerHelper;
+            if (helper.GetVirtualObject(uri) is VirtualHtmlElementTarget existing)
+                return existing;
+
+            object element = RaltaRixIPCProxy.CreateProxyByType(typeof(IVirtualHtmlElement), uri, helper.InvokeManager, true);
+            RaltaRix.Virtual.Interfaces.ObjectUri elementUri = new RaltaRix.Virtual.Interfaces.ObjectUri(uri.ObjectId);
+            RaltaRix.Virtual.Interfaces.IVirtualBroker broker = Browser?.VirtualBroker;
+            string nativeType = broker?.GetNativeType(ref elementUri);
+            string nativeVersion = broker?.GetNativeVersion(ref elementUri);
+            return helper.CreateTargetFromVirtualInterface(uri, Uri, typeof(VirtualHtmlElementTarget), element, nativeType, nativeVersion) as VirtualHtmlElementTarget;
+        }
+
+        /// <summary>
+        /// Waits until the document has completely loaded, at most timeout milliseconds (-1: no limit); false if it
+        /// did not in time.
+        /// </summary>
+        public bool AttemptWaitForIdle(int timeout)
+        {
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            while (ReadyState != ReadyState.Complete)
+            {
+                if (timeout >= 0 && watch.ElapsedMilliseconds >= timeout)
+                {
+                    Diagnostic.TraceVerbose(TraceCategory.WEB, Adapter, this, $"{CLASS_NAME}.AttemptWaitForIdle: {Url} still {ReadyState} after {timeout} ms");
+                    return false;
+                }
+                System.Threading.Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        /// <summary>
         /// Gets the element a recorded Playwright descriptor names: an element of the last tag of the tag hierarchy
         /// ("HTML>BODY>FORM>BUTTON") whose accessible name (aria-label, text, name, id, title, value or placeholder)
         /// is the element name; among several, the one whose ancestors' tags are those of the hierarchy. Null if none.
