@@ -338,11 +338,23 @@ namespace RaltaRix.Adapters.Web.Universal
             }
         }
 
-        /// <summary>Tells the designer's listeners that the properties shown depend on the new browser type.</summary>
+        /// <summary>
+        /// The browser type changed in the designer: the sharing service of the former browser type is let go (the
+        /// next one is that of the new type) and the properties shown are refreshed.
+        /// </summary>
         public void OnBrowserTypeChanged()
         {
-            if (BrowserType != BrowserType.Electron)
-                mElectronConfiguration.Path = null;
+            lock (mSharingServiceLock)
+            {
+                if (mSharingHandlerRegistered)
+                {
+                    mUniversalWebSharingService.UnregisterHandler(this);
+                    mUniversalWebSharingService.MessagingHostConnected -= OnMessagingHostConnected;
+                    mUniversalWebSharingService.MessagingHostDisconnected -= OnMessagingHostDisconnected;
+                    mSharingHandlerRegistered = false;
+                }
+                mUniversalWebSharingService = null;
+            }
 
             TypeDescriptor.Refresh(this);
         }
