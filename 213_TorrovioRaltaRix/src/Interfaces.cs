@@ -645,7 +645,7 @@ namespace Torrovio.RaltaRix
         DesignConsole = Designer,
         DesignEditor = Designer,
         DesignEnvironment = Designer,
-        DesignRunActiveLink = Designer,
+        DesignRunActiveLink = Studio, // only 245's studio-run services name it (two of them windows): the studio's debugger and runtime service (Studio) take them
         DesignSurface = Designer,
         DesignTime = Designer,
         DesignTimeApplication = Designer | RuntimeEngine,
