@@ -1,7 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
+using Moq;
 using Newtonsoft.Json;
+using RaltaRix;
+using RaltaRix.Automation;
+using RaltaRix.Design;
+using RaltaRix.Serialization;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix.Query;
@@ -52,6 +59,40 @@ namespace Torrovio.Tests
             Assert.Equal("AltA", registry.ResolveRealId("AltA"));
             Assert.Throws<ArgumentNullException>(() => registry.Register(" ", "A"));
             Assert.Throws<ArgumentNullException>(() => registry.ResolveRealId(""));
+        }
+
+        [Fact]
+        public void DependencyIsUsedWhileAHostOfTheAutomationStandsForOneOfItsMembers()
+        {
+            var dependencies = new List<DesignComponentDependency> { new DesignComponentDependency("App1", false), new DesignComponentDependency("App2", true) };
+            var info = new Mock<IComponentInfo>();
+            info.Setup(i => i.Dependencies).Returns(dependencies);
+            var host = new Mock<IConnectableHost>();
+            host.Setup(h => h.InstanceUniqueId).Returns(new ComponentIdentity("App1\\button1"));
+            var container = new Mock<IContainer>();
+            container.Setup(c => c.Components).Returns(new ComponentCollection(new IComponent[] { host.Object }));
+            var automator = new Mock<IAutomator>();
+            automator.Setup(a => a.ComponentInfo).Returns(info.Object);
+            automator.Setup(a => a.Container).Returns(container.Object);
+            automator.Setup(a => a.UniqueId).Returns(new ComponentIdentity("Main"));
+            var service = new DependencyMaintenanceService(null, null);
+            var removed = new List<ComponentIdentity>();
+            service.DependencyRemoved += (s, e) => removed.Add(e.DesignComponentId);
+
+            service.UpdateAllDependencyUsages(automator.Object);
+            Assert.Equal(new[] { true, false }, dependencies.Select(d => d.IsUsed));
+            Assert.False(service.UpdateDependencyUsage(new ComponentIdentity("App1"), automator.Object));
+
+            // a new host of another component adds it as a used dependency; one of the automation itself does not
+            service.UpdateNewComponentDependencyUsage(new ComponentIdentity("Rules\\rule1"), automator.Object);
+            service.UpdateNewComponentDependencyUsage(new ComponentIdentity("Main\\label1"), automator.Object);
+            Assert.Equal(new[] { "App1", "App2", "Rules" }, dependencies.Select(d => d.Id.ToString()));
+            Assert.True(dependencies[2].IsUsed);
+
+            service.RemoveDependency(new ComponentIdentity("App2"), automator.Object);
+            service.RemoveDependency(new ComponentIdentity("Other"), automator.Object);
+            Assert.Equal(new[] { "App1", "Rules" }, dependencies.Select(d => d.Id.ToString()));
+            Assert.Equal(new[] { new ComponentIdentity("App2") }, removed);
         }
     }
 }
