@@ -693,7 +693,7 @@ namespace Torrovio.RaltaRix
         Production = RuntimeEngine,
         Project = RuntimeEngine,
         RALTARIXDESIGN = Designer,
-        RaltaRix = RuntimeEngine,
+        RaltaRix = Designer, // the design side's services name it (RASL design, application metrics, Citrix and environment design, test views) and the tools' console services; ProjectAnalyzer loads it and opens its project through the design side's project services, as Deploy (Windows) does
         RaltaRixDesigner = Designer,
         RaltaRixDesignhost = Designer,
         RaltaRixStudio = Studio,
@@ -773,7 +773,7 @@ namespace Torrovio.RaltaRix
         Workbench = Studio,
         Workspace = Studio,
         WorkstationProduction = RuntimeEngine,
-        WorkstationTest = RuntimeEngine,
+        WorkstationTest = Designer, // only the runtime product name service names it: its only callers, the deployment and asset creators, are the designer's
         World = All,
         Wpf = Studio
     }
