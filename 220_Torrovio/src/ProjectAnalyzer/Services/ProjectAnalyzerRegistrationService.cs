@@ -47,6 +47,8 @@ namespace Torrovio.ProjectAnalyzer.Services
 			IRemotingRegistrationService remotingRegistrationService = Container.GetInstance<IRemotingRegistrationService>();
 			remotingRegistrationService.RegisterServices(Container);
 			Container.AddSingleton<IProductSearchPathService, ProductSearchPathService>();
+			// the analyzers' scoped automation helper asks for the capabilities; nothing but a registration adds them (as Deploy's does)
+			Container.AddSingleton<ICapabilitiesService, Torrovio.Studio.Plugin.Imports.CapabilitiesService>();
 			Container.AddSingleton<IProjectAnalyzerService, ProjectAnalyzerService>();
 			Container.AddSingleton<IProjectAnalyzerReporter, ProjectAnalyzerReporter>();
 			Container.AddSingleton<IProjectAnalyzerLogger, ProjectAnalyzerLogger>();
