@@ -40,11 +40,10 @@ namespace Torrovio.Tests
 
         public void Dispose() => Directory.Delete(mTemp, true);
 
-        [Fact(Skip = "The run stops with exit code -1 in its container load, before the project opens: startup services of the "
-            + "design side that every container loads (ScriptProvider, WorkspaceUnitTestMonitor, the RASL automation monitors, 219's "
-            + "analyzers) need studio services that nothing implements yet (ITemplateService, left to the studio's helper; ITestExplorerService; "
-            + "IWorkspaceAssetIndexService) or that only the studio or designer container registers (ICapabilitiesService, "
-            + "IAutomationCapabilitiesService, IAutomationCodeSerializer, DesignerService's own services)")]
+        [Fact(Skip = "The run stops with exit code -1 in its container load (the designer's, RaltaRix), before the project opens: "
+            + "its analyzers now start, but Autopilot's CapabilityExecutor, a startup singleton whose [Service] names no container, needs "
+            + "services no tool's container has (IRuntimeService, which names WPF's Window; ICapabilityProfileService; the studio's debugger), "
+            + "and so do the express translator, asset, assisted sign-on and match state monitors and the evaluation controller after it")]
         public void AnalyzerRunOnTheSampleProjectSavesItsReportToTheFile()
         {
             string project = SampleProject.Create(mTemp);

@@ -62,12 +62,10 @@ namespace Torrovio.Tests
             }
         }
 
-        [Fact(Skip = "The tester (and the Deploy run that makes its package) stops with exit code -1 while its container loads: "
-            + "the runtime container factory now builds, but startup services of the design side that every container loads "
-            + "(ScriptProvider, WorkspaceUnitTestMonitor, TestArtifactsProviderService) need studio services that nothing implements yet "
-            + "(ITemplateService, left to the studio's helper; ITestExplorerService; IWorkspaceAssetIndexService; IWorkspaceSpecialPathService) "
-            + "or that only the studio or designer container registers (ICapabilitiesService, IEnvironmentOverrideService, DesignerService's "
-            + "services); the tester registers no IOriginalServiceProvider")]
+        [Fact(Skip = "The tester stops with exit code -1 while its runtime container (COMMON) loads: a startup service reaches "
+            + "the content serializer, whose legacy serializer is the studio's and the designer's; the Deploy run that makes its package "
+            + "stops in the designer's container at Autopilot's CapabilityExecutor, a startup singleton whose [Service] names no container "
+            + "and whose dependencies no tool's container has (IRuntimeService, which names WPF's Window; the studio's debugger)")]
         public void TesterRunsTheTestAutomationsOfADeployedPackageAndReportsTheRun()
         {
             var folder = Path.Combine(Path.GetTempPath(), "TesterTests-" + Guid.NewGuid().ToString("N"));

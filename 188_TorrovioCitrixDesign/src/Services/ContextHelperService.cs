@@ -15,6 +15,7 @@ using System.Linq;
 namespace Torrovio.Citrix.Design.Services
 {
     [Service(typeof(IStudioContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix)]
+    [Service(typeof(IContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix)]
     public class ContextHelperService : IStudioContextHelperService, IContextHelperService
     {
         private readonly IWorkspaceIndexService mWorkspaceIndexService;
