@@ -10,10 +10,12 @@ using Torrovio.Core.Shared.Models;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.System.Services;
 using Torrovio.Studio.Models;
 using Torrovio.Studio.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
+using Torrovio.Studio.ViewModels;
 using Torrovio.Studio.Workspace;
 using Torrovio.Studio.Workspace.Models;
 using Xunit;
@@ -229,6 +231,124 @@ namespace Torrovio.Tests
                 Assert.Equal(new[] { "Note.txt" }, workspace.Model.Items.Select(i => i.Name));
                 Assert.Null(templates.GetTemplate("Missing"));
                 Assert.True(workspace.Close());
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        // Add folder: the folder takes the next free name in its directory and joins the open workspace; the new
+        // automation dialog proposes the template's file name, none for a template that is not there.
+        [Fact]
+        public void WorkspaceFolderAndTemplateName_FolderTakesAFreeNameAndJoinsTheWorkspace()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "wf-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var projectFile = SampleProject.Create(folder);
+                var root = Path.GetDirectoryName(projectFile);
+                var container = NewContainer();
+                var directories = container.GetInstance<IDirectoryService>();
+                var workspace = NewWorkspaceService(container, Mock.Of<IMessageService>(), Mock.Of<IWorkspaceEvents>(e => e.NotifyWorkspaceClosing(It.IsAny<string>()) == true));
+                var creator = new WorkspaceFolderCreator(new WorkspacePathService(container.GetInstance<IFileService>(), directories), directories, workspace);
+                Assert.True(workspace.Open(projectFile));
+
+                Assert.Equal(Path.Combine(root, "Docs"), creator.CreateFolder("Docs", root));
+                Assert.Equal(Path.Combine(root, "Docs1"), creator.CreateFolder("Docs", root));
+                Assert.True(Directory.Exists(Path.Combine(root, "Docs1")));
+                Assert.Equal(ItemType.Directory, workspace.Model.GetItem(Path.Combine(root, "Docs1")).ItemType);
+                Assert.True(workspace.Close());
+
+                var template = new TemplateModel { Id = "1000" };
+                template.Items.Add(new TemplateItemModel { Main = true, TargetName = "Automation.pAutomation" });
+                var names = new TemplateNameService(Mock.Of<ITemplateService>(t => t.GetTemplate("1000") == template));
+                Assert.Equal("Automation.pAutomation", names.GetTemplateTargetName("1000"));
+                Assert.Null(names.GetTemplateTargetName("42"));
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        // The Add commands: an item is made only where the creator allows it; adding needs an open workspace.
+        [Fact]
+        public void WorkspaceItemService_AddsOnlyWhereTheCreatorAllows()
+        {
+            var creator = new Mock<IWorkspaceItemCreator>();
+            string path = @"C:\w\Main.pAutomation";
+            creator.Setup(c => c.CanAddWorkspaceItem(AddType.Automation, AddToContainerType.Add, AddToSystemFolderType.DoNotAdd)).Returns(true);
+            creator.Setup(c => c.AddWorkspaceItem(AddType.Automation, AddToContainerType.Add, out path)).Returns(true);
+            var workspace = new Mock<IWorkspaceService>();
+            var items = new WorkspaceItemService(creator.Object, workspace.Object);
+
+            Assert.True(items.AddWorkspaceItem(AddType.Automation, AddToContainerType.Add, AddToSystemFolderType.DoNotAdd));
+            Assert.False(items.AddWorkspaceItem(AddType.Folder, AddToContainerType.Add, AddToSystemFolderType.DoNotAdd));
+            creator.Verify(c => c.AddWorkspaceItem(AddType.Folder, It.IsAny<AddToContainerType>(), out path), Times.Never);
+            Assert.False(items.CanAddWorkspaceItem());
+            workspace.Setup(w => w.State).Returns(WorkspaceState.Opened);
+            Assert.True(items.CanAddWorkspaceItem());
+        }
+
+        // The status bar's processing messages: shown ones carry the open group; a clear takes the newest, ending a
+        // group clears its messages, a forced clear all; ShowAndClear clears even when its action fails.
+        [Fact]
+        public void ProcessingIndicator_GroupsAndClears()
+        {
+            var indicator = new ProcessingIndicator();
+            var shown = new List<IndicatorEventArgs>();
+            var cleared = new List<ClearIndicatorEventArgs>();
+            indicator.ShowIndicator += (s, e) => shown.Add(e);
+            indicator.ClearIndicator += (s, e) => cleared.Add(e);
+
+            indicator.Show("Loading");
+            var group = indicator.BeginGroup();
+            indicator.Show("Running tests", true);
+            indicator.EndGroup(group);
+            indicator.Show("Saving");
+            Assert.Throws<InvalidOperationException>(() => indicator.ShowAndClear("Building", () => throw new InvalidOperationException()));
+            indicator.Clear(true);
+
+            Assert.Equal(new string[] { null, group, null, null }, shown.Select(e => e.SessionId));
+            Assert.True(shown[1].Blocking);
+            Assert.Equal(new[] { group, null, null }, cleared.Select(e => e.GroupId));
+            Assert.Equal(new[] { false, false, true }, cleared.Select(e => e.ClearAll));
+            Assert.Throws<ArgumentNullException>(() => indicator.EndGroup(null));
+        }
+
+        // The system services the studio's menu and templates use: a folder archived and unpacked again; an
+        // environment variable set and expanded; a process started, found by id, stopped and then gone.
+        [Fact]
+        public void SystemServices_ArchiveEnvironmentAndProcess()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "fc-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "in", "Sub"));
+                File.WriteAllText(Path.Combine(folder, "in", "Sub", "a.txt"), "A");
+                var compression = new FileCompressionService();
+                compression.CreateArchive(Path.Combine(folder, "in"), Path.Combine(folder, "in.zip"));
+                compression.ExtractArchive(Path.Combine(folder, "in.zip"), Path.Combine(folder, "out"));
+                Assert.Equal("A", File.ReadAllText(Path.Combine(folder, "out", "Sub", "a.txt")));
+
+                var environment = new EnvironmentVariableService();
+                environment.SetEnvironmentVariable("STUDIO_TEST_DIR", folder, VariableTarget.Process);
+                Assert.Equal(Path.Combine(folder, "x"), environment.ExpandEnvironmentVariables(Path.Combine("%STUDIO_TEST_DIR%", "x")));
+                Assert.Null(environment.GetEnvironmentVariable("STUDIO_TEST_MISSING"));
+
+                var processes = new ProcessService();
+                using var process = processes.StartProcess("sleep", "30", new ProcessStartInformation { ShowWindow = false });
+                Assert.Equal(process.Id, processes.GetProcessById(process.Id).Id);
+                processes.KillProcess(process.Id);
+                Assert.True(processes.WaitForExit(process.Id, 5000));
+                Assert.True(process.HasExited);
             }
             finally
             {
