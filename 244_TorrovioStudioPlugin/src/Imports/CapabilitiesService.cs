@@ -10,6 +10,7 @@ namespace Torrovio.Studio.Plugin.Imports
     using Torrovio.Core;
     using Torrovio.Core.Shared;
     using Torrovio.Design.Services;
+    using Torrovio.RaltaRix;
     using Torrovio.Shared;
     using Torrovio.Studio.Exports;
     using Torrovio.Studio.Shared;
@@ -19,6 +20,7 @@ namespace Torrovio.Studio.Plugin.Imports
     /// (<see cref="DesignerViewAttribute"/>, through the file support service); a file the workspace index holds as
     /// read-only (inside an asset) cannot be modified, renamed or deleted.
     /// </summary>
+    [Service(typeof(ICapabilitiesService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class CapabilitiesService : ICapabilitiesService
     {
         private const string FOLDER_ITEM_NAME = "Folder";

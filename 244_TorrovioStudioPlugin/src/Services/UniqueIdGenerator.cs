@@ -1,5 +1,6 @@
 using RaltaRix.Design;
 using Torrovio.Core.Shared;
+using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 
@@ -8,6 +9,7 @@ namespace Torrovio.Studio.Plugin.Services
     /// <summary>
     /// Gives a component id made with the prefix ("prefix-XXXXXXXXXXXXXXX") that no file of the open workspace holds.
     /// </summary>
+    [Service(typeof(IUniqueIdGenerator), ServiceType.Singleton, SupportedContainers.Studio)]
     public class UniqueIdGenerator : IUniqueIdGenerator
     {
         private readonly IDIProvider mDIProvider;
