@@ -359,6 +359,19 @@ namespace Torrovio.Tests
             }
         }
 
+        // Names of new projects, files and renames: letters, digits, spaces, '_' and '-'; a dot only where the caller
+        // allows it; blank names never.
+        [Fact]
+        public void FileNamingRules_LettersDigitsSpacesUnderscoreAndHyphen()
+        {
+            var rules = new FileNamingRulesService();
+            Assert.True(rules.IsValidName("Order entry_2-b"));
+            Assert.False(rules.IsValidName("Main.pAutomation"));
+            Assert.True(rules.IsValidName("Main.pAutomation", '.'));
+            Assert.False(rules.IsValidName(@"Docs\Main"));
+            Assert.False(rules.IsValidName("  ", ' '));
+        }
+
         private static DIContainer NewContainer()
         {
             var container = new DIContainer();
