@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using Torrovio.Applications.Design.Wizard;
 using Torrovio.Applications.Shared.Design.Services;
 using Torrovio.Applications.Text.Design.Wizard;
+using Torrovio.Applications.Web.Design.Wizard;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Models;
 using Torrovio.Core.Shared.Services;
@@ -29,7 +30,7 @@ namespace Torrovio.Tests
         // The Windows designer holds a field of a type that names WPF: once another test has had Mono fail that type, it
         // cannot load in this domain; a fresh domain has no such memory.
         [Fact]
-        public void WindowsAndTextApplicationsAddedToAProjectAndSaved()
+        public void WindowsTextAndWebApplicationsAddedToAProjectAndSaved()
         {
             AppDomain domain = AppDomain.CreateDomain("wizard", null, AppDomain.CurrentDomain.SetupInformation);
             try { domain.DoCallBack(AddWindowsAndTextApplications); } finally { AppDomain.Unload(domain); }
@@ -88,7 +89,17 @@ namespace Torrovio.Tests
                 var text = Add(new TextTemplateExtension(container), "TextAdapter", "Host.pTextApplication",
                     "{ \"dll_path\": \"$dll_path$\" }", new Dictionary<string, string> { ["dll_path"] = @"C:\/Hosts\/ehllapi.dll" });
                 Assert.Equal("C:/Hosts/ehllapi.dll", (string)text["dll_path"]);
-                Assert.Equal(new[] { "Host.pTextApplication", "Orders.pApplication" }, workspace.Model.Items.Select(i => i.Name).OrderBy(n => n));
+                // a web application (an Electron program the universal web adapter starts) works in its program's folder
+                var portal = Path.Combine(folder, "portal", "Portal.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(portal));
+                File.WriteAllText(portal, "");
+                var web = Add(new UWATemplateExtension(container), "UniversalWebAdapter", "Portal.pApplication",
+                    "{ \"path\": \"$path$\", \"working_directory\": \"$working_directory$\" }",
+                    new Dictionary<string, string> { ["path"] = escaping.Escape(portal) });
+                Assert.Equal(Path.GetDirectoryName(portal), (string)web["working_directory"]);
+                Assert.StartsWith("%Temporary%", (string)web["path"]);
+
+                Assert.Equal(new[] { "Host.pTextApplication", "Orders.pApplication", "Portal.pApplication" }, workspace.Model.Items.Select(i => i.Name).OrderBy(n => n));
 
                 Assert.True(workspace.Close());
             }
