@@ -45,7 +45,7 @@ namespace RaltaRix.Adapters.Java.Design
                 return;
             }
 
-            RaltaRix.Adapters.Design.IInterrogationTargetDesigner d = ((RaltaRix.Adapters.Design.TargetDesigner)this).TargetDesignerContainer.GetDesigner(ie) as RaltaRix.Adapters.Design.IInterrogationTargetDesigner;
+            RaltaRix.Adapters.Design.IInterrogationTargetDesigner d = this.TargetDesignerContainer.GetDesigner(ie) as RaltaRix.Adapters.Design.IInterrogationTargetDesigner;
             if (d == null)
             {
                 return;

@@ -33,7 +33,7 @@ namespace RaltaRix.Adapters.Siebel
             }
         }
 
-        protected override void AttachControls(Torrovio.ApplicationFramework.Core.ITarget target)
+        protected override void AttachControls(ITarget target)
         {
             // We should not do a regular match on our children until after we have discovered that they are NOT SiebelNavItem or similar.
             foreach (IControl c in Controls)

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using RaltaRix.Adapters.Design.Editors;
 using RaltaRix.Adapters.Web.Controls;
-using Torrovio.ApplicationFramework.Core;
-using Torrovio.ApplicationFramework.Core.Services.Logging;
 using Torrovio.Exceptions;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;

@@ -27,7 +27,7 @@ namespace RaltaRix.Adapters.Siebel
 			remove { Events.RemoveHandler(SelectedIndexChangedEvent, value); }
 		}
 
-		protected override void AttachTarget(Torrovio.ApplicationFramework.Core.ITarget target)
+		protected override void AttachTarget(ITarget target)
 		{
 			base.AttachTarget(target);
 			SiebelControlElement.ControlListBoxSelect += new CancelEventHandler(OnSelectedIndexChanged);

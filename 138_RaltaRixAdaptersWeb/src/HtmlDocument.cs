@@ -2624,7 +2624,7 @@ namespace RaltaRix.Adapters.Web
 
 	private delegate object InvokeScriptInternalDelegate(string scriptName, object[] arguments, bool fallback);
 
-	public object InvokeScript(string function, object[] arguments)
+	public object InvokeScript(string function, params object[] arguments)
 	{
 		return InvokeScriptInternal(function, arguments, false);
 	}

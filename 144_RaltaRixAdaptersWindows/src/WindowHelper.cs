@@ -154,6 +154,7 @@ namespace RaltaRix.Adapters.Windows
         private const int GWL_STYLE = -16;
         private const int GWL_EXSTYLE = -20;
         private const int WS_POPUP = unchecked((int)0x80000000);
+        private const int WS_VISIBLE = 0x10000000;
         private const int WS_EX_TOPMOST = 0x00000008;
         private const int WS_EX_TOOLWINDOW = 0x00000080;
         private const int GW_HWNDPREV = 3;
@@ -198,6 +199,12 @@ namespace RaltaRix.Adapters.Windows
         public static bool IsPopUp(IntPtr hwnd)
         {
             return (GetStyle(hwnd) & WS_POPUP) != 0;
+        }
+
+        /// <summary>True when the window's own style carries WS_VISIBLE (whatever its parents' visibility).</summary>
+        public static bool VisibleStyle(IntPtr hwnd)
+        {
+            return (GetStyle(hwnd) & WS_VISIBLE) != 0;
         }
 
         /// <summary>True for the window of a popup menu (class #32768).</summary>

@@ -1,5 +1,4 @@
 using System;
-using RaltaRix.Adapters.Runtime;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web;
@@ -11,7 +10,7 @@ using RaltaRix.Adapters;
 
 namespace RaltaRix.Adapters.Siebel.SiebelCommon
 {
-    [TargetFactory("Siebel 7.7, 7.8, 8.0 Factory", @"siebelax_hi_client_.*\.dll", TextMatchMode.RegularExpression,"RaltaRix.Translators.Siebel.SiebelCommon.x32.dll","RaltaRix.Translators.Siebel.SiebelCommon.x64.dll")]
+    [TargetFactory("Siebel 7.7, 7.8, 8.0 Factory", @"siebelax_hi_client_.*\.dll", TextMatchMode.Regex,"RaltaRix.Translators.Siebel.SiebelCommon.x32.dll","RaltaRix.Translators.Siebel.SiebelCommon.x64.dll")]
     public class SiebelCommonFactory : BaseVirtualTargetFactory
     {
         #region Constants

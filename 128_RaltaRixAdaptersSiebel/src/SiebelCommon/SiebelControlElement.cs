@@ -5,11 +5,10 @@ using System.Collections.Generic;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Virtual.IpcCommunication.VirtualIpcCallBacks;
+using RaltaRix.Adapters.SiebelOpenUI.Interfaces;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Interop.External.Windows;
 using RaltaRix.Diagnostics;
-using RaltaRix.Adapters.Runtime;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Adapters;
 
@@ -420,7 +419,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
 
             if (!this.IsAttached && IsReadyToInteract)
             {
-                Document.HandleDocumentChange(HtmlDocumentPendingChangeType.Bind, start);
+                Document.HandleDocumentChange(Web.WebBase.Targets.HtmlDocumentPendingChangeType.ElementAdded, start);
             }
         }
 		#endregion

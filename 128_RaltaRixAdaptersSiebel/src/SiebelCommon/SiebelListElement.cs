@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Torrovio.Collections;
 
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Siebel;
 using RaltaRix.Adapters.Siebel.SiebelOpenUI;
-using RaltaRix.Adapters.Siebel.SiebelOpenUI.Interfaces;
+using RaltaRix.Adapters.SiebelOpenUI.Interfaces;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Invoke;
 using RaltaRix.Adapters.Targets;
 
 namespace RaltaRix.Adapters.Siebel.SiebelCommon

@@ -194,10 +194,10 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
                 {
                     case SiebelOpenUIType.View:
                         Diagnostic.TraceVerbose(TraceCategory.WEB, this.Adapter, this, "SiebelOpenUIFactory.CreateSiebelTarget: Creating SiebelOpenUIView target");
-                        SiebelOpenUIViewTarget viewTarget = (SiebelOpenUIViewTarget)TargetContainer.CreateTarget(typeof(SiebelOpenUIViewTarget));
-                        viewTarget.Initialize(htmlElement.Adapter, htmlElement.Process, htmlElement.InternetExplorerServer as InternetExplorerServerVirtualContainer, htmlElement.Browser, htmlElement.Document, htmlElement.NativeObject, ipcUri);
+                        SiebelOpenUIViewTarget siebelViewTarget = (SiebelOpenUIViewTarget)TargetContainer.CreateTarget(typeof(SiebelOpenUIViewTarget));
+                        siebelViewTarget.Initialize(htmlElement.Adapter, htmlElement.Process, htmlElement.InternetExplorerServer as InternetExplorerServerVirtualContainer, htmlElement.Browser, htmlElement.Document, htmlElement.NativeObject, ipcUri);
                         
-                        return viewTarget;
+                        return siebelViewTarget;
                     case SiebelOpenUIType.Control:
 
                         int controlTypeInt = -1;

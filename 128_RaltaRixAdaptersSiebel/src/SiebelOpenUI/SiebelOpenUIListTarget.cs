@@ -10,7 +10,6 @@ using RaltaRix.Adapters.Siebel.SiebelOpenUI;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Adapters.Siebel.SiebelWinImpl;
 
 namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 {
@@ -222,7 +221,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 
 		private bool SortingColumnEventHandler(int col, bool ascending)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListColumnSortCancelEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListColumnSortCancelEventArgs(col, ascending);
+			global::RaltaRix.Adapters.Siebel.SiebelListColumnSortCancelEventArgs e = new RaltaRix.Adapters.Siebel.SiebelListColumnSortCancelEventArgs(col, ascending);
 			FireEvent(SortingColumnEvent, e);
 			return e.Cancel;
 		}
@@ -255,7 +254,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 		}
 		private bool ActiveRowChangingEventHandler(int row)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListRowCancelEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListRowCancelEventArgs(row);
+			global::RaltaRix.Adapters.Siebel.SiebelListRowCancelEventArgs e = new RaltaRix.Adapters.Siebel.SiebelListRowCancelEventArgs(row);
 			FireEvent(ActiveRowChangingEvent, e);
 			return e.Cancel;
 		}
@@ -289,7 +288,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 		}
 		private bool ClickingCellEventHandler(int row, int col)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs(row, col);
+			global::RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs(row, col);
 			FireEvent(ClickingCellEvent, e);
 			return e.Cancel;
 		}
@@ -323,7 +322,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 		}
 		private bool ClickingCellLinkEventHandler(int row, int col)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs(row, col);
+			global::RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs(row, col);
 			FireEvent(ClickingCellLinkEvent, e);
 			return e.Cancel;
 		}
@@ -357,7 +356,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 		}
 		private bool CellControlFocusingEventHandler(int row, int col)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs(row, col);
+			global::RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs(row, col);
 			FireEvent(CellControlFocusingEvent, e);
 			return e.Cancel;
 		}
@@ -391,7 +390,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 		}
 		private bool CellControlLosingFocusEventHandler(int row, int col)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs(row, col);
+			global::RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs(row, col);
 			FireEvent(CellControlLosingFocusEvent, e);
 			return e.Cancel;
 		}
@@ -425,7 +424,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 		}
 		private bool CellControlDisplayingPopupEventHandler(int row, int col)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelListCellCancelEventArgs(row, col);
+			global::RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs e = new RaltaRix.Adapters.Siebel.SiebelListCellCancelEventArgs(row, col);
 			FireEvent(CellControlDisplayingPopupEvent, e);
 			return e.Cancel;
 		}

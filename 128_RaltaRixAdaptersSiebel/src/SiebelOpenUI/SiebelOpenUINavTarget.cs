@@ -8,7 +8,6 @@ using RaltaRix.Adapters.Siebel.SiebelOpenUI;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Web;
 using RaltaRix.Adapters.Windows;
-using RaltaRix.Adapters.Siebel.SiebelWinImpl;
 
 namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 {
@@ -101,7 +100,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 		}
 		private bool NavigatingEventHandler(string data, string caption)
 		{
-			global::RaltaRix.Adapters.SiebelOpenUI.Web.SiebelNavEventArgs e = new RaltaRix.Adapters.SiebelOpenUI.Web.SiebelNavEventArgs(data, caption);
+			global::RaltaRix.Adapters.Siebel.SiebelNavEventArgs e = new RaltaRix.Adapters.Siebel.SiebelNavEventArgs(data, caption);
 			FireEvent(NavigatingEvent, e);
 			return e.Cancel;
 		}

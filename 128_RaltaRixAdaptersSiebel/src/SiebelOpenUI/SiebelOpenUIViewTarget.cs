@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 
-using RaltaRix.Adapters.Runtime;
 using RaltaRix.Adapters.SiebelOpenUI.Interfaces;
 using RaltaRix.Diagnostics;
 using RaltaRix.Adapters.Web;
@@ -102,7 +101,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
             }
 
             //Notify that the document should reattach its whole tree
-            Document.HandleDocumentChange(HtmlDocumentPendingChangeType.Rebind, DateTime.Now);
+            Document.HandleDocumentChange(Web.WebBase.Targets.HtmlDocumentPendingChangeType.ElementRemoved | Web.WebBase.Targets.HtmlDocumentPendingChangeType.ElementAdded, DateTime.Now);
 
             return true;
         }

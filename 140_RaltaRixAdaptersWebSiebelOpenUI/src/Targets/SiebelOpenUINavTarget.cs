@@ -4,7 +4,7 @@ using System.Linq;
 using RaltaRix;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Web.SiebelOpenUI.Controls;
-using RaltaRix.Adapters.Web.SiebelOpenUI.Controls.SiebelNavControl;
+using static RaltaRix.Adapters.Web.SiebelOpenUI.Controls.SiebelNavControl;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Virtual.Interfaces;
 using RaltaRix.Virtual.Web.SiebelOpenUI.Interfaces;

@@ -163,7 +163,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             return NativeElement.ExtractTabularData(ref mObjectId, rowQuery, columns, selectors, queries);
         }
 
-        public void RemoveFocus()
+        public virtual void RemoveFocus()
         {
             NativeElement.Blur(ref mObjectId);
         }
