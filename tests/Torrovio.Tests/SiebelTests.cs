@@ -1,0 +1,81 @@
+using System;
+using Moq;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Design;
+using RaltaRix.Adapters.Siebel;
+using RaltaRix.Adapters.Siebel.MatchRules;
+using RaltaRix.Adapters.Siebel.SiebelCommon;
+using RaltaRix.Adapters.Siebel.SiebelOpenUI;
+using RaltaRix.Adapters.SiebelOpenUI.Interfaces;
+using RaltaRix.Adapters.Windows;
+using RaltaRix.Adapters.Windows.MatchRules;
+using RaltaRix.Virtual.Interfaces;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class SiebelTests
+    {
+        private static IWindowsModule Module(string name)
+        {
+            var module = new Mock<IWindowsModule>();
+            module.Setup(m => m.Name).Returns(name);
+            return module.Object;
+        }
+
+        [Fact]
+        public void SiebelFactoryIsCreatedFromItsRegistrationAndTakesTheHighInteractivityClientsOnly()
+        {
+            var data = new TargetFactoryConfigurationData(typeof(SiebelCommonFactory));
+            Assert.Equal("Siebel 7.7, 7.8, 8.0 Factory", data.Description);
+            Assert.IsType<SiebelCommonFactory>(Activator.CreateInstance(Type.GetType(data.Type, true)));
+
+            var rule = new ModuleNameMatchRule { Control = new Mock<IMatchControl>().Object };
+            rule.Initialize(null, Module("siebelax_hi_client_enu.dll"), data);
+            Assert.True(rule.IsMatch(Module("siebelax_hi_client_enu.dll")));
+            Assert.True(rule.IsMatch(Module("SIEBELAX_HI_CLIENT_DEU.DLL")));
+            Assert.False(rule.IsMatch(Module("siebelax_lo_client.dll")));
+            Assert.False(rule.IsMatch(Module("iexplore.exe")));
+        }
+
+        // An Open UI field whose translator (in the Siebel client, absent here) is played by the test.
+        private class Field : SiebelOpenUIControlTarget
+        {
+            public Field(string applet, string name)
+            {
+                var translator = new Mock<IVirtualSiebelControl>();
+                translator.Setup(t => t.GetAppletName(ref It.Ref<ObjectUri>.IsAny)).Returns(applet);
+                translator.Setup(t => t.GetControlName(ref It.Ref<ObjectUri>.IsAny)).Returns(name);
+                mVirtualInterface = translator.Object;
+            }
+        }
+
+        [Fact]
+        public void ControlRulesTakeTheFieldTheyWereMadeForAndItsTwinsOnly()
+        {
+            var control = new Mock<IMatchControl>().Object;
+            var name = new SiebelControlNameMatchRule { Control = control };
+            var applet = new SiebelOpenUIControlAppletMatchRule { Control = control };
+            var accountName = new Field("Account Form Applet", "Name");
+            name.Initialize(null, accountName);
+            applet.Initialize(null, accountName);
+
+            var sameInList = new Field("ACCOUNT FORM APPLET", "NAME");
+            var site = new Field("Account Form Applet", "Site");
+            var contactName = new Field("Contact Form Applet", "Name");
+            Assert.True(name.IsMatch(sameInList) && applet.IsMatch(sameInList));
+            Assert.True(applet.IsMatch(site));
+            Assert.False(name.IsMatch(site));
+            Assert.True(name.IsMatch(contactName));
+            Assert.False(applet.IsMatch(contactName));
+            Assert.False(name.IsMatch(new Mock<ITarget>().Object));
+        }
+
+        [Fact]
+        public void DateFormatsConvertBetweenSiebelAndDotNetBothWays()
+        {
+            Assert.Equal("MM/DD/YYYY hh:mm:ss p", SiebelDateHandler.GetSiebelFormat("MM/dd/yyyy hh:mm:ss tt"));
+            Assert.Equal("dd.MM.yyyy HH:mm", SiebelDateHandler.GetDateTimeFormat(SiebelDateHandler.GetSiebelFormat("dd.MM.yyyy HH:mm")));
+        }
+    }
+}
