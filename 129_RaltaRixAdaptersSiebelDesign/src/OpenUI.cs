@@ -46,23 +46,23 @@ namespace RaltaRix.Adapters.Siebel.Design
             {
                 case SiebelControlType.Checkbox:
                     return typeof(SiebelCheckBox);
-                case SiebelControlType.ComboBox:
-                case SiebelControlType.List:
+                case SiebelControlType.Combo:
+                case SiebelControlType.Select:
                     return typeof(SiebelComboBox);
                 case SiebelControlType.Currency:
                     return typeof(SiebelCurrencyControl);
-                case SiebelControlType.DateTimePicker:
+                case SiebelControlType.datetime:
                 case SiebelControlType.Date:
-                case SiebelControlType.DateTimeRange:
+                case SiebelControlType.Utcdatetime:
                     return typeof(SiebelDateTimePicker);
-                case SiebelControlType.MultiValue:
+                case SiebelControlType.Mvg:
                     return typeof(SiebelMultiValueControl);
-                case SiebelControlType.Numeric:
+                case SiebelControlType.Number:
                     return typeof(SiebelNumericControl);
-                case SiebelControlType.PickList:
+                case SiebelControlType.Picklist:
                     return typeof(SiebelPickList);
                 case SiebelControlType.Text:
-                case SiebelControlType.MultiText:
+                case SiebelControlType.Textarea:
                     return typeof(SiebelTextBox);
                 default:
                     throw new ApplicationException("Siebel control type is not recognized.");
@@ -324,7 +324,7 @@ namespace RaltaRix.Adapters.Siebel.Design
             string uniqueName = null;
 
             SiebelOpenUINavTarget element = SiebelNavElement as SiebelOpenUINavTarget;
-            if (element.NavStyle == SiebelNavStyle.ViewTab)
+            if (element.NavStyle == SiebelNavStyle.Tab)
             {
                 uniqueName = "navSelect";
             }

@@ -43,25 +43,25 @@ namespace RaltaRix.Adapters.Siebel.Design
             {
                 case SiebelControlType.Checkbox:
                     return typeof(SiebelCheckBox);
-                case SiebelControlType.ComboBox:
-                case SiebelControlType.List:
+                case SiebelControlType.Combo:
+                case SiebelControlType.Select:
                     return typeof(SiebelComboBox);
                 case SiebelControlType.Currency:
                     return typeof(SiebelCurrencyControl);
-                case SiebelControlType.DateTimePicker:
+                case SiebelControlType.datetime:
                 case SiebelControlType.Date:
-                case SiebelControlType.DateTimeRange:
+                case SiebelControlType.Utcdatetime:
                     return typeof(SiebelDateTimePicker);
-                case SiebelControlType.MultiValue:
+                case SiebelControlType.Mvg:
                     return typeof(SiebelMultiValueControl);
-                case SiebelControlType.Numeric:
+                case SiebelControlType.Number:
                     return typeof(SiebelNumericControl);
-                case SiebelControlType.PickList:
+                case SiebelControlType.Picklist:
                     return typeof(SiebelPickList);
-                case SiebelControlType.RadioButton:
+                case SiebelControlType.Radio:
                     return typeof(SiebelRadioButton);
                 case SiebelControlType.Text:
-                case SiebelControlType.MultiText:
+                case SiebelControlType.Textarea:
                     return typeof(SiebelTextBox);
                 default:
                     throw new ApplicationException("Siebel control type is not recognized.");
