@@ -111,7 +111,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
 			else if(control is WebControl)
 			{
 				//changed from Document/this to allow filtering for xray (XrayEnabled)
-				return ((IParent)this.Document).GetTargets(control);
+				return ((ITargetProvider)this.Document).GetTargets(control);
 			}
 
 			return null;
@@ -178,7 +178,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
 		#endregion Public Members 
 		
 		#region Non-Public Members (2) 
-		private void ResolveParentHandler(Object sender, ResolveParentEventArgs args)
+		private void ResolveParentHandler(Object sender, WebBase.Targets.ResolveParentEventArgs args)
 		{
 			//if we are in Xray mode then we don't want to alter the normal parent <--> child relationship
 			if(!Adapter.EnableXrayVision)
