@@ -24,6 +24,7 @@ namespace RaltaRix.Adapters
 		private IComponentChangeService mComponentChangeService;
 		private ITargetDesignerContainer mTargetDesignerContainer;
 		private IInterrogationUIService mInterrogationUIService;
+		private RaltaRix.Design.IInterrogationService mInterrogationService;
 		private IMatchRuleDebuggerService mMatchRuleDebuggerService;
 		private IControlCreationErrorService mControlCreationErrorService;
 		private IAdapterSceenshotService mAdapterScreenshotService;
@@ -110,6 +111,20 @@ namespace RaltaRix.Adapters
 						throw new ServiceNotAvailableException(typeof(IInterrogationUIService));
 				}
 				return mInterrogationUIService;
+			}
+		}
+
+		protected virtual RaltaRix.Design.IInterrogationService InterrogationService
+		{
+			get
+			{
+				if (mInterrogationService == null)
+				{
+					mInterrogationService = GetService(typeof(RaltaRix.Design.IInterrogationService)) as RaltaRix.Design.IInterrogationService;
+					if (mInterrogationService == null)
+						throw new ServiceNotAvailableException(typeof(RaltaRix.Design.IInterrogationService));
+				}
+				return mInterrogationService;
 			}
 		}
 

@@ -96,6 +96,14 @@ namespace RaltaRix.Adapters.Virtual.Design
 		/// </summary>
 		public override IInterrogationTargetDesigner GetDesignerAtPoint(Point pt, string mode)
 		{
+			return GetDesignerAtPointInternal(pt, mode);
+		}
+
+		/// <summary>
+		/// The child-first lookup of <see cref="GetDesignerAtPoint"/>, kept for designers that override it.
+		/// </summary>
+		protected IInterrogationTargetDesigner GetDesignerAtPointInternal(Point pt, string mode)
+		{
 			IInterrogationTargetDesigner child = GetChildDesignerAtPoint(pt);
 			if (child != null && child != this)
 			{

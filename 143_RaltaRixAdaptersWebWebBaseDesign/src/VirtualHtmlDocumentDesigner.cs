@@ -15,6 +15,7 @@ using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Virtual.Design;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Web.WebBase;
+using RaltaRix.Adapters.Web.Design.Forms;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using RaltaRix.Adapters.Web.WebBase.MatchRules;
 using RaltaRix.Adapters.Web.WebBase.Targets;

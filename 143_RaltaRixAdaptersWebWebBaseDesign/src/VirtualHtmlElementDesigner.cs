@@ -304,7 +304,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
                 verbs.Remove(verb);
                 break;
             }
-            verbs.Add(new ExtendedDesignerVerb(HIGHLIGHT_VERB, FlashHighlight) { ShouldBeGrouped = false });
+            verbs.Add(new ExtendedDesignerVerb(HIGHLIGHT_VERB, (sender, args) => FlashHighlight()) { ShouldBeGrouped = false });
             foreach (DesignerVerb verb in verbs.Where(verb => verb.Text == "Add Context Menu Items"))
             {
                 verb.Enabled = false;
@@ -411,7 +411,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
             if (control.Parent != null)
             {
                 MatchControl mc = control.Parent as MatchControl;
-                if (mc.UseKeysOrQuery == UseKeysOrQuery.QueryOnly && typeof(VirtualHtmlDocumentTarget) != mc.TargetType)
+                if (mc.UseKeysOrQuery == UseKeysOrQuery.UseQuery && typeof(VirtualHtmlDocumentTarget) != mc.TargetType)
                 {
                     return true;
                 }
@@ -562,7 +562,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
 
         protected virtual bool CreateIndexedElementPathMatchRule(IMatchControl control, ITargetProvider provider)
         {
-            IMatchRule indexedPathMatchRule = CreateMatchRule(typeof(IndexedPathMatchRule), control);
+            MatchRule indexedPathMatchRule = CreateMatchRule(typeof(IndexedPathMatchRule), control);
             return InitializeAndValidateMatchRule(indexedPathMatchRule, control, provider);
         }
 
@@ -648,7 +648,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
         /// </summary>
         public override void OnMouseUp(string mode)
         {
-            if (ElementTarget.Document.ReadyState >= DocumentReadyState.READY_STATE_INTERACTIVE)
+            if (ElementTarget.Document.ReadyState >= ReadyState.Interactive)
             {
                 // The ancestry caches interrogation properties so that looking at multiple elements on the same page stays fast.
                 VirtualHtmlCollection ancestry = null;

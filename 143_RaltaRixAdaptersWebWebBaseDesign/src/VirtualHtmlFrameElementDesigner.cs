@@ -7,6 +7,7 @@ using RaltaRix.Adapters.Design;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets;
 using RaltaRix.Adapters.Web.WebBase.Controls;
+using RaltaRix.Adapters.Web.Design.Forms;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Diagnostics;
 using RaltaRix.Utils;

@@ -40,13 +40,13 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
 				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.CheckBox:
 					type = typeof(RaltaRix.Adapters.Web.WebBase.Controls.CheckBox);
 					break;
-				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.FileUpload:
+				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.File:
                     type = typeof(RaltaRix.Adapters.Web.WebBase.Controls.FileUploadField);
 					break;
 				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.Hidden:
 					type = typeof(RaltaRix.Adapters.Web.WebBase.Controls.HiddenField);
 					break;
-				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.ImageButton:
+				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.Image:
 					type = typeof(RaltaRix.Adapters.Web.WebBase.Controls.ImageButton);
 					break;
 				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.Radio:

@@ -124,6 +124,17 @@ namespace RaltaRix.Adapters.Windows
         }
 
         /// <summary>
+        /// Divides the point by the screen's scale factor, as the rectangle overload does.
+        /// </summary>
+        public static void ReduceByScalingFactor(ref Point point, bool useCombinedScaleFactor)
+        {
+            if (!useCombinedScaleFactor)
+                return;
+            Point factor = CombinedScaleFactor;
+            point = new Point(point.X * SCALE_UNIT / factor.X, point.Y * SCALE_UNIT / factor.Y);
+        }
+
+        /// <summary>
         /// Waits until the process shows a visible top-level window and gives its title and class.
         /// </summary>
         /// <exception cref="InvalidOperationException">The process exited first.</exception>

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using RaltaRix.Adapters.Targets;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Web.WebBase.Targets;
+using RaltaRix.TypeManagement;
 
 namespace RaltaRix.Adapters.Web.WebBase.Controls;
 
@@ -38,6 +39,51 @@ public class WebControl : RaltaRix.Adapters.Controls.Control, IMatchInProcess
     protected virtual IHtmlElementTarget VerifyElement()
     {
         return (IHtmlElementTarget)VerifyTarget();
+    }
+
+    private string mTagName;
+
+    /// <summary>
+    /// Gets or sets the tag name of the elements this control matches. Taken from the first element
+    /// the control attaches to when not set.
+    /// </summary>
+    [DefaultValue(null)]
+    [MemberVisibility(MemberVisibilityLevel.Advanced)]
+    public string TagName
+    {
+        get { return mTagName; }
+        set { mTagName = value; }
+    }
+
+    /// <summary>
+    /// Gets or sets the ID of the element this control matches when <see cref="UseElementId"/> is set.
+    /// </summary>
+    [DefaultValue(null)]
+    [MemberVisibility(MemberVisibilityLevel.Advanced)]
+    public string ElementId { get; set; }
+
+    /// <summary>
+    /// Gets or sets whether the control looks its element up by <see cref="ElementId"/> instead of
+    /// going through all the elements of its <see cref="TagName"/>.
+    /// </summary>
+    [DefaultValue(false)]
+    [MemberVisibility(MemberVisibilityLevel.Advanced)]
+    public bool UseElementId { get; set; }
+
+    /// <summary>
+    /// Attaches to the element; a control without a tag name takes the element's.
+    /// </summary>
+    protected override void AttachTarget(ITarget target)
+    {
+        lock (this.TargetSynchronizationObject)
+        {
+            base.AttachTarget(target);
+            VirtualHtmlElementTarget element = Target as VirtualHtmlElementTarget;
+            if (mTagName == null && element != null)
+            {
+                mTagName = element.TagName;
+            }
+        }
     }
 
     /// <summary>Gets or sets the width of the element.</summary>

@@ -11,7 +11,7 @@ namespace RaltaRix.Adapters.Web.WebBase.MatchRules
     /// Matches a web element (or document) by the text of one of its properties, named by PropertyName.
     /// </summary>
     [Description("Property Rule")]
-    public class VirtualPropertyMatchRule : TextMatchRule
+    public class VirtualPropertyMatchRule : KeyValueMatchRule
     {
         public VirtualPropertyMatchRule()
         {
@@ -27,15 +27,10 @@ namespace RaltaRix.Adapters.Web.WebBase.MatchRules
         /// </summary>
         public string PropertyName { get; set; }
 
-        public override bool IsMatch(ITarget target)
-        {
-            return IsMatch(target, GetPropertyText(target));
-        }
-
         /// <summary>
         /// Reads the property's text from the page: the inspected property of an element or document, else the object's own value.
         /// </summary>
-        private string GetPropertyText(ITarget target)
+        protected override string GetValue(ITarget target)
         {
             var inspected = (target as VirtualHtmlElementTarget)?.InspectProperties(PropertyName, true)
                             ?? (target as VirtualHtmlDocumentTarget)?.InspectProperties(PropertyName, true);

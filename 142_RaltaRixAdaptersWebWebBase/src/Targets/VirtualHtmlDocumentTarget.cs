@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
+using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Diagnostics;
 using RaltaRix.Virtual.Web.Interfaces;
@@ -23,6 +24,9 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 
         private IVirtualHtmlDocument mDocument;
         private DateTime mCreationDateTime;
+
+        /// <summary>Resolves the parent of an element by application specific logic; one subscriber at most.</summary>
+        private event ResolveParentDelegate ResolveParentEvent;
 
         #region Virtual Properties
         /// <summary>Virtual object class name defined in Virtual.Web.Interfaces.dll</summary>
@@ -85,6 +89,28 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             }
         }
 
+        /// <summary>Gets the title of the document, from the interrogation cache when it holds it.</summary>
+        [Description("Gets the title of the document.")]
+        public string Title
+        {
+            get
+            {
+                if (DocumentInterrogationProperties != null &&
+                    DocumentInterrogationProperties.GetValueForKey(DocumentInterrogationProperties.KEY_TITLE, out string title, true))
+                {
+                    return title;
+                }
+                return mDocument.GetTitle(ref mObjectId);
+            }
+        }
+
+        /// <summary>Gets the HTML source of the document.</summary>
+        [Browsable(false)]
+        public string Source
+        {
+            get { return mDocument.GetSource(ref mObjectId); }
+        }
+
         /// <summary>Gets how far the document has loaded, as the page tells it ("complete", "interactive", ...).</summary>
         [Browsable(false)]
         public ReadyState ReadyState
@@ -119,6 +145,56 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
                 }
             }
             return elements;
+        }
+
+        /// <summary>Gets the target of the document's element of the given id; null when there is none.</summary>
+        public VirtualHtmlElementTarget GetElementById(string id)
+        {
+            IVirtualHtmlObject element = mDocument.GetElementById(ref mObjectId, id);
+            return element == null ? null : VirtualControlContainer.GetVirtualTargetForVirtualInterface(element, false) as VirtualHtmlElementTarget;
+        }
+
+        /// <summary>Gets the target of the element at the point, the point relative to this document; null when there is none.</summary>
+        public VirtualHtmlElementTarget GetElementFromPointParentRelative(System.Drawing.Point point)
+        {
+            IVirtualHtmlObject element = mDocument.GetElementFromPoint(ref mObjectId, point.X, point.Y);
+            return element == null ? null : VirtualControlContainer.GetVirtualTargetForVirtualInterface(element, false) as VirtualHtmlElementTarget;
+        }
+
+        /// <summary>Marks the document for X-ray deserialization: the page starts tracking its elements for X-ray.</summary>
+        public void StartXrayDeserialization()
+        {
+            mDocument.StartXrayDeserialization(ref mObjectId);
+        }
+
+        /// <summary>
+        /// Raises the ResolveParent event so its subscriber can resolve the parent of the given element.
+        /// Returns null when there is no subscriber.
+        /// </summary>
+        public ITarget ResolveParent(IHtmlElementTarget target)
+        {
+            if (target == null)
+                throw new ArgumentNullException("target");
+
+            if (this.ResolveParentEvent != null)
+            {
+                var resolveParentEventArgs = new ResolveParentEventArgs(target);
+                ResolveParentEvent(this, resolveParentEventArgs);
+                return resolveParentEventArgs.ParentTarget;
+            }
+
+            return null;
+        }
+
+        public void SubscribeResolveParent(ResolveParentDelegate resolveParentMethod)
+        {
+            if (resolveParentMethod == null)
+                throw new ArgumentNullException("resolveParentMethod");
+
+            if (this.ResolveParentEvent != null)
+                throw new Torrovio.Exceptions.BaseApplicationException("Only one subscriber is permitted for the ResolveParent event");
+
+            ResolveParentEvent += resolveParentMethod;
         }
 
         /// <summary>Gets the document's properties below the given property path (all when empty), one result each.</summary>
