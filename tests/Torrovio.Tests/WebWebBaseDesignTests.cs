@@ -1,0 +1,58 @@
+using Moq;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Web.WebBase;
+using RaltaRix.Adapters.Web.WebBase.Design;
+using RaltaRix.Adapters.Web.WebBase.MatchRules;
+using RaltaRix.Adapters.Web.WebBase.Targets;
+using RaltaRix.Virtual.Interfaces;
+using RaltaRix.Virtual.Web.Interfaces;
+using Torrovio.Remoting;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    public class WebWebBaseDesignTests
+    {
+        // A page as the browser reports it: its properties (all of them, and one by name).
+        private static VirtualHtmlDocumentTarget Page(string title, params InspectionResult[] properties)
+        {
+            var native = new Mock<IVirtualHtmlDocument>();
+            native.Setup(d => d.InspectProperties(ref It.Ref<ObjectUri>.IsAny, string.Empty, false)).Returns(properties);
+            native.Setup(d => d.InspectProperties(ref It.Ref<ObjectUri>.IsAny, "title", true))
+                  .Returns(new[] { new InspectionResult("string", "title", title, false) });
+            var page = new VirtualHtmlDocumentTarget();
+            page.Initialize(new IpcUri(1, 2, 3), new object[] { native.Object }, new Mock<global::RaltaRix.Adapters.Virtual.IVirtualControlContainer>().Object);
+            return page;
+        }
+
+        // The match rule designer offers a page's property names (each once, blank ones left out); the property rule
+        // picked reads its text from the page and then tells that page from another.
+        [Fact]
+        public void PropertyRuleIsPickedFromAPageAndCheckedAgainstPages()
+        {
+            VirtualHtmlDocumentTarget orders = Page("Orders",
+                new InspectionResult("string", "title", "Orders", false),
+                new InspectionResult("string", "url", "http://shop/orders", false),
+                new InspectionResult("string", "title", "Orders", false),
+                new InspectionResult("string", "", "x", false),
+                new InspectionResult("string", "host", "shop", false));
+            VirtualHtmlDocumentTarget invoices = Page("Invoices");
+
+            Assert.Equal(new[] { "title", "url", "host" }, MatchRuleDesigner.GetKeys(orders, typeof(VirtualPropertyMatchRule)));
+
+            var rule = new VirtualPropertyMatchRule("title") { Control = new Mock<IMatchControl>().Object };
+            rule.Initialize(null, orders);
+            Assert.Equal("Orders", rule.Text.Text);
+            Assert.True(rule.IsMatch(orders));
+            Assert.False(rule.IsMatch(invoices));
+        }
+
+        // Attribute rules need an element: a page offers no attribute to pick.
+        [Fact]
+        public void AttributeRuleOffersNoKeysOfAPage()
+        {
+            VirtualHtmlDocumentTarget orders = Page("Orders", new InspectionResult("string", "title", "Orders", false));
+            Assert.Empty(MatchRuleDesigner.GetKeys(orders, typeof(VirtualAttributeMatchRule)));
+        }
+    }
+}
