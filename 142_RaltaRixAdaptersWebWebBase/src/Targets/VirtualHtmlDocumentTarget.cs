@@ -147,56 +147,6 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             return elements;
         }
 
-        /// <summary>Gets the target of the document's element of the given id; null when there is none.</summary>
-        public VirtualHtmlElementTarget GetElementById(string id)
-        {
-            IVirtualHtmlObject element = mDocument.GetElementById(ref mObjectId, id);
-            return element == null ? null : VirtualControlContainer.GetVirtualTargetForVirtualInterface(element, false) as VirtualHtmlElementTarget;
-        }
-
-        /// <summary>Gets the target of the element at the point, the point relative to this document; null when there is none.</summary>
-        public VirtualHtmlElementTarget GetElementFromPointParentRelative(System.Drawing.Point point)
-        {
-            IVirtualHtmlObject element = mDocument.GetElementFromPoint(ref mObjectId, point.X, point.Y);
-            return element == null ? null : VirtualControlContainer.GetVirtualTargetForVirtualInterface(element, false) as VirtualHtmlElementTarget;
-        }
-
-        /// <summary>Marks the document for X-ray deserialization: the page starts tracking its elements for X-ray.</summary>
-        public void StartXrayDeserialization()
-        {
-            mDocument.StartXrayDeserialization(ref mObjectId);
-        }
-
-        /// <summary>
-        /// Raises the ResolveParent event so its subscriber can resolve the parent of the given element.
-        /// Returns null when there is no subscriber.
-        /// </summary>
-        public ITarget ResolveParent(IHtmlElementTarget target)
-        {
-            if (target == null)
-                throw new ArgumentNullException("target");
-
-            if (this.ResolveParentEvent != null)
-            {
-                var resolveParentEventArgs = new ResolveParentEventArgs(target);
-                ResolveParentEvent(this, resolveParentEventArgs);
-                return resolveParentEventArgs.ParentTarget;
-            }
-
-            return null;
-        }
-
-        public void SubscribeResolveParent(ResolveParentDelegate resolveParentMethod)
-        {
-            if (resolveParentMethod == null)
-                throw new ArgumentNullException("resolveParentMethod");
-
-            if (this.ResolveParentEvent != null)
-                throw new Torrovio.Exceptions.BaseApplicationException("Only one subscriber is permitted for the ResolveParent event");
-
-            ResolveParentEvent += resolveParentMethod;
-        }
-
         /// <summary>Gets the document's properties below the given property path (all when empty), one result each.</summary>
         public System.Collections.Generic.IEnumerable<InspectionResult> InspectProperties(string property, bool includeBlankValues)
         {
@@ -279,6 +229,56 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
         {
             DocumentInterrogationProperties?.Clear();
             DocumentInterrogationProperties = null;
+        }
+
+        /// <summary>Gets the target of the document's element of the given id; null when there is none.</summary>
+        public VirtualHtmlElementTarget GetElementById(string id)
+        {
+            IVirtualHtmlObject element = mDocument.GetElementById(ref mObjectId, id);
+            return element == null ? null : VirtualControlContainer.GetVirtualTargetForVirtualInterface(element, false) as VirtualHtmlElementTarget;
+        }
+
+        /// <summary>Gets the target of the element at the point, the point relative to this document; null when there is none.</summary>
+        public VirtualHtmlElementTarget GetElementFromPointParentRelative(System.Drawing.Point point)
+        {
+            IVirtualHtmlObject element = mDocument.GetElementFromPoint(ref mObjectId, point.X, point.Y);
+            return element == null ? null : VirtualControlContainer.GetVirtualTargetForVirtualInterface(element, false) as VirtualHtmlElementTarget;
+        }
+
+        /// <summary>Marks the document for X-ray deserialization: the page starts tracking its elements for X-ray.</summary>
+        public void StartXrayDeserialization()
+        {
+            mDocument.StartXrayDeserialization(ref mObjectId);
+        }
+
+        /// <summary>
+        /// Raises the ResolveParent event so its subscriber can resolve the parent of the given element.
+        /// Returns null when there is no subscriber.
+        /// </summary>
+        public ITarget ResolveParent(IHtmlElementTarget target)
+        {
+            if (target == null)
+                throw new ArgumentNullException("target");
+
+            if (this.ResolveParentEvent != null)
+            {
+                var resolveParentEventArgs = new ResolveParentEventArgs(target);
+                ResolveParentEvent(this, resolveParentEventArgs);
+                return resolveParentEventArgs.ParentTarget;
+            }
+
+            return null;
+        }
+
+        public void SubscribeResolveParent(ResolveParentDelegate resolveParentMethod)
+        {
+            if (resolveParentMethod == null)
+                throw new ArgumentNullException("resolveParentMethod");
+
+            if (this.ResolveParentEvent != null)
+                throw new Torrovio.Exceptions.BaseApplicationException("Only one subscriber is permitted for the ResolveParent event");
+
+            ResolveParentEvent += resolveParentMethod;
         }
         #endregion
 
