@@ -11,6 +11,8 @@ using Torrovio.Core.Shared.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
 using Torrovio.Shared.System.Services;
+using Torrovio.Studio.Plugin.Imports;
+using Torrovio.Studio.Plugin.Imports.Data;
 using Torrovio.Studio.Models;
 using Torrovio.Studio.Services;
 using Torrovio.Studio.Shared;
@@ -370,6 +372,41 @@ namespace Torrovio.Tests
             Assert.True(rules.IsValidName("Main.pAutomation", '.'));
             Assert.False(rules.IsValidName(@"Docs\Main"));
             Assert.False(rules.IsValidName("  ", ' '));
+        }
+
+        // Project properties: the grid's object takes the workspace's settings of its properties' names (a setting not set
+        // keeps the default); an edited property is written back and saved beside the workspace; a read-only one is refused.
+        [Fact]
+        public void ProjectProperties_ShowTheWorkspaceSettingsAndSaveAnEditedOne()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ProjectProperties-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var container = NewContainer();
+                var workspace = Mock.Of<IWorkspaceService>(w => w.WorkspaceFile == Path.Combine(folder, "Invoices.torrovioProject"));
+                WorkspaceSettingsService Settings() => new WorkspaceSettingsService(workspace, container.GetInstance<IFileService>(), container.GetInstance<ISerializerService>());
+                var stored = Settings();
+                stored.SetSettingValue("SuppressProjectStarted", true);
+                stored.SetSettingValue("DeploymentVersion", new Version(2, 3));
+                stored.Save();
+
+                var service = new ProjectPropertiesService(Settings());
+                var properties = (ProjectPropertiesObject)service.GetPropertiesObject();
+                Assert.True(properties.SuppressProjectStarted);
+                Assert.Equal(new Version(2, 3), properties.DeploymentVersion);
+                Assert.True(properties.IncrementVersion);
+                Assert.False(properties.MultiProfileEnabled);
+
+                properties.MultiProfileEnabled = true;
+                service.OnPropertyChange(properties, nameof(ProjectPropertiesObject.MultiProfileEnabled));
+                Assert.True(Settings().GetSettingValue<bool>("MultiProfileEnabled"));
+                Assert.Throws<ArgumentException>(() => service.OnPropertyChange(properties, nameof(ProjectPropertiesObject.References)));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         private static DIContainer NewContainer()
