@@ -32,7 +32,6 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
 			switch (mInputElementTarget.InputType)
 			{
                 //Routes unknown input types to Button
-				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.Unknown:
 				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.Button:
 				case RaltaRix.Adapters.Web.WebBase.Targets.InputType.Submit:
 					type = typeof(RaltaRix.Adapters.Web.WebBase.Controls.Button);

@@ -80,7 +80,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
 	    {
 	        IList<Controls.TableColumnExtraction> tableColumnExtractions = new List<Controls.TableColumnExtraction>();
 
-	        foreach (var topLevelControl in Adapter.Controls)
+	        foreach (IControl topLevelControl in Adapter.Controls)
 	        {
 	            FetchChildTableExtractions(topLevelControl, tableColumnExtractions);
 	        }
@@ -94,7 +94,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
 	        {
 	            tableColumnExtractions.Add(testControl);   
 	        }
-	        foreach (var subControl in control.Controls)
+	        foreach (IControl subControl in control.Controls)
 	        {
 	            FetchChildTableExtractions(subControl, tableColumnExtractions);
 	        }

@@ -378,7 +378,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Controls
                                 returnValue.Add(row);
                             }
 
-                            invokeNext = automatorPaginationControl.InvokeEntryPoint() as bool? == true;
+                            invokeNext = automatorPaginationControl.InvokeEntryPoint(new object[0]) as bool? == true;
                         }
 
                         var rowsArrayFinal = ExtractTabularData(rowQuery, columns, selectors, queries);

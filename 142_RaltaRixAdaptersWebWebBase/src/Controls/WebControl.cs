@@ -197,6 +197,263 @@ public class WebControl : RaltaRix.Adapters.Controls.Control, IMatchInProcess
         return true;
     }
 
+    /// <summary>
+    /// Gets or sets the XPath selector of the element the control was made for, as the designer took it from
+    /// the element (<see cref="VirtualHtmlElementTarget.XpathSelector"/>); queries of the control start from it.
+    /// </summary>
+    [Browsable(false)]
+    [MemberVisibility(MemberVisibilityLevel.Internal)]
+    public string InitialXpathSelector { get; set; }
+
+    /// <summary>Clicks the element by input simulation (left button, at its middle).</summary>
+    [MemberVisibility(MemberVisibilityLevel.Public)]
+    public void PerformClick2()
+    {
+        VerifyElement().PerformClick2();
+    }
+
+    /// <summary>
+    /// Gets the document the provider belongs to, and the element below which the control's elements are
+    /// looked for: the provider itself when it is an element, else null (the whole document).
+    /// </summary>
+    protected VirtualHtmlDocumentTarget GetDocumentAndParentElementFromTarget(ITargetProvider provider, out object parentElement)
+    {
+        parentElement = null;
+        if (provider is VirtualHtmlElementTarget element)
+        {
+            parentElement = element;
+            return element.Document;
+        }
+        if (provider is VirtualHtmlDocumentTarget document)
+            return document;
+        throw new ArgumentException($"{GetType().Name}.GetDocumentAndParentElementFromTarget: {provider?.GetType().Name ?? "null"} is neither a document nor an element.", nameof(provider));
+    }
+
+    /// <summary>
+    /// Turns a query of the studio (the intermediate code the query editor writes: conditions such as
+    /// <c>Name.InnerText.StartsWithIgnoreCase("a")</c> or <c>Price.Value &gt; 5</c> joined by &amp;&amp;, || and !)
+    /// into an XPath condition. A condition's control is this control, or one of its child controls by name; the
+    /// control whose selector is initialSelector, and this control, stand for the element the condition is
+    /// evaluated on ("."), any other child for its path from there. Empty when the query is empty.
+    /// </summary>
+    protected string CompileQuery(string query, string initialSelector = null)
+    {
+        if (string.IsNullOrWhiteSpace(query))
+            return string.Empty;
+        return new XPathQueryCompiler(this, initialSelector, query).Compile();
+    }
+
+    // Gets the XPath of the element a query names by the name of its control, relative to the evaluated element.
+    private string GetQueryOperandPath(string controlName, string initialSelector)
+    {
+        if (controlName == Name)
+            return ".";
+        foreach (object child in Controls)
+        {
+            if (child is WebControl control && control.Name == controlName)
+            {
+                if (initialSelector != null && control.InitialXpathSelector == initialSelector)
+                    return ".";
+                string path = control.GetAuxiliaryQueryInfoFromMatchRules(control.InitialXpathSelector);
+                return string.IsNullOrEmpty(path) ? "." : path;
+            }
+        }
+        throw new ArgumentException($"The query names {controlName}, which is neither {Name} nor one of its controls.");
+    }
+
+    /// <summary>Parses the query editor's intermediate code and writes it as XPath 1.0.</summary>
+    private sealed class XPathQueryCompiler
+    {
+        private static readonly string[] TextProperties = { "Text", "InnerText", "TextContent" };
+        private const string UPPER = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+        private const string LOWER = "abcdefghijklmnopqrstuvwxyz";
+
+        private readonly WebControl mControl;
+        private readonly string mInitialSelector;
+        private readonly List<string> mTokens = new List<string>();
+        private int mPosition;
+
+        public XPathQueryCompiler(WebControl control, string initialSelector, string query)
+        {
+            mControl = control;
+            mInitialSelector = initialSelector;
+            Tokenize(query);
+        }
+
+        public string Compile()
+        {
+            string xpath = ParseOr();
+            if (mPosition < mTokens.Count)
+                throw new FormatException($"The query has \"{mTokens[mPosition]}\" where it should end.");
+            return xpath;
+        }
+
+        private void Tokenize(string query)
+        {
+            int i = 0;
+            while (i < query.Length)
+            {
+                char c = query[i];
+                if (char.IsWhiteSpace(c) || c == '?') { i++; continue; }
+                if (c == '"')
+                {
+                    // a literal: \x stands for x
+                    var literal = new System.Text.StringBuilder("\"");
+                    i++;
+                    while (i < query.Length && query[i] != '"')
+                    {
+                        if (query[i] == '\\' && i + 1 < query.Length) i++;
+                        literal.Append(query[i++]);
+                    }
+                    if (i >= query.Length)
+                        throw new FormatException("The query has a literal without its closing quote.");
+                    i++;
+                    mTokens.Add(literal.ToString());
+                    continue;
+                }
+                if (char.IsLetterOrDigit(c) || c == '_' || c == '@' || c == '-' && i + 1 < query.Length && char.IsDigit(query[i + 1]))
+                {
+                    int start = i++;
+                    while (i < query.Length && (char.IsLetterOrDigit(query[i]) || query[i] == '_' || query[i] == '.' || query[i] == '@'))
+                        i++;
+                    mTokens.Add(query.Substring(start, i - start));
+                    continue;
+                }
+                string two = i + 1 < query.Length ? query.Substring(i, 2) : null;
+                if (two == "&&" || two == "||" || two == "==" || two == "!=" || two == ">=" || two == "<=")
+                {
+                    mTokens.Add(two);
+                    i += 2;
+                    continue;
+                }
+                if ("()!<>,".IndexOf(c) < 0)
+                    throw new FormatException($"The query has '{c}' where no part of a condition can stand.");
+                mTokens.Add(c.ToString());
+                i++;
+            }
+        }
+
+        private string Peek() => mPosition < mTokens.Count ? mTokens[mPosition] : null;
+
+        private string Next()
+        {
+            if (mPosition >= mTokens.Count)
+                throw new FormatException("The query ends in the middle of a condition.");
+            return mTokens[mPosition++];
+        }
+
+        private void Expect(string token)
+        {
+            string next = Next();
+            if (next != token)
+                throw new FormatException($"The query has \"{next}\" where \"{token}\" should stand.");
+        }
+
+        private string ParseOr()
+        {
+            string left = ParseAnd();
+            while (Peek() == "||") { Next(); left = left + " or " + ParseAnd(); }
+            return left;
+        }
+
+        private string ParseAnd()
+        {
+            string left = ParseUnary();
+            while (Peek() == "&&") { Next(); left = left + " and " + ParseUnary(); }
+            return left;
+        }
+
+        private string ParseUnary()
+        {
+            if (Peek() == "!") { Next(); return "not(" + ParseUnary() + ")"; }
+            if (Peek() == "(") { Next(); string inner = ParseOr(); Expect(")"); return "(" + inner + ")"; }
+            return ParseCondition();
+        }
+
+        // Control.Property.Method("value") or Control.Property op value
+        private string ParseCondition()
+        {
+            string operand = Next();
+            string[] parts = operand.Split('.');
+            if (Peek() == "(")
+            {
+                if (parts.Length < 3)
+                    throw new FormatException($"\"{operand}\" names no control, property and comparison.");
+                string method = parts[parts.Length - 1];
+                string value = GetValue(string.Join(".", parts, 0, parts.Length - 1));
+                Next();
+                string literal = ")" == Peek() ? string.Empty : ReadLiteral(Next());
+                Expect(")");
+                bool ignoreCase = method.EndsWith("IgnoreCase", StringComparison.Ordinal);
+                if (ignoreCase)
+                {
+                    method = method.Substring(0, method.Length - "IgnoreCase".Length);
+                    value = $"translate({value}, '{UPPER}', '{LOWER}')";
+                    literal = literal.ToLowerInvariant();
+                }
+                string quoted = Quote(literal);
+                switch (method)
+                {
+                    case "Equals": return $"{value} = {quoted}";
+                    case "Contains": return $"contains({value}, {quoted})";
+                    case "StartsWith": return $"starts-with({value}, {quoted})";
+                    case "EndsWith": return $"substring({value}, string-length({value}) - string-length({quoted}) + 1) = {quoted}";
+                    default: throw new FormatException($"The query compares by {method}, which has no XPath form.");
+                }
+            }
+
+            string op = Next();
+            string right = Next();
+            if (right == "null")
+            {
+                string path = GetPath(parts);
+                if (op == "==") return $"not({path})";
+                if (op == "!=") return path;
+                throw new FormatException($"The query compares null by {op}.");
+            }
+            string xpathOp = op == "==" ? "=" : op;
+            if (xpathOp != "=" && xpathOp != "!=" && xpathOp != ">" && xpathOp != ">=" && xpathOp != "<" && xpathOp != "<=")
+                throw new FormatException($"The query has \"{op}\" where a comparison should stand.");
+            if (right.StartsWith("\"", StringComparison.Ordinal))
+                return $"{GetValue(operand)} {xpathOp} {Quote(ReadLiteral(right))}";
+            if (!decimal.TryParse(right, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out _))
+                throw new FormatException($"The query compares with \"{right}\", which is no number.");
+            return $"number({GetValue(operand)}) {xpathOp} {right}";
+        }
+
+        private static string ReadLiteral(string token)
+        {
+            if (!token.StartsWith("\"", StringComparison.Ordinal))
+                throw new FormatException($"The query has \"{token}\" where a quoted value should stand.");
+            return token.Substring(1);
+        }
+
+        // Control.Property: the element's text, or the attribute of the property's name
+        private string GetValue(string operand)
+        {
+            string[] parts = operand.Split('.');
+            if (parts.Length < 2)
+                throw new FormatException($"\"{operand}\" names no control and property.");
+            string path = GetPath(parts);
+            string property = parts[parts.Length - 1];
+            if (Array.IndexOf(TextProperties, property) >= 0)
+                return $"normalize-space({path})";
+            return (path == "." ? "" : path + "/") + "@" + property.ToLowerInvariant();
+        }
+
+        private string GetPath(string[] parts)
+        {
+            return mControl.GetQueryOperandPath(string.Join(".", parts, 0, Math.Max(1, parts.Length - 1)), mInitialSelector);
+        }
+
+        private static string Quote(string value)
+        {
+            if (value.IndexOf('"') < 0) return "\"" + value + "\"";
+            if (value.IndexOf('\'') < 0) return "'" + value + "'";
+            return "concat(\"" + value.Replace("\"", "\", '\"', \"") + "\")";
+        }
+    }
+
     /// <summary>Gets whether the designer may change whether the control acts as a container.</summary>
     [Browsable(false)]
     public virtual bool CanModifyIsContainer

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
@@ -188,6 +189,59 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             string nativeType = broker?.GetNativeType(ref elementUri);
             string nativeVersion = broker?.GetNativeVersion(ref elementUri);
             return helper.CreateTargetFromVirtualInterface(uri, Uri, typeof(VirtualHtmlElementTarget), element, nativeType, nativeVersion) as VirtualHtmlElementTarget;
+        }
+
+        /// <summary>
+        /// Gets the elements below parentElement (the document's root element when null) that the XPath selector,
+        /// relative to it, reaches and for which the XPath condition spliced into the selector holds. The selector
+        /// is evaluated on the parent's markup and each element found is then taken from the page by its place.
+        /// </summary>
+        public VirtualHtmlCollection StructuredDataMatchElement(object parentElement, string selector, string spliceCondition)
+        {
+            VirtualHtmlElementTarget parent = parentElement as VirtualHtmlElementTarget;
+            if (parent == null)
+            {
+                VirtualHtmlElementTargetCollection roots = GetElementsByTagName("HTML");
+                parent = roots.Count > 0 ? roots[0] as VirtualHtmlElementTarget : null;
+            }
+            if (parent == null || string.IsNullOrWhiteSpace(selector))
+                return VirtualHtmlCollection.Empty;
+
+            string xpath = string.IsNullOrWhiteSpace(spliceCondition) ? selector : selector + "[" + spliceCondition + "]";
+            HtmlAgilityPack.HtmlDocument markup = new HtmlAgilityPack.HtmlDocument();
+            markup.LoadHtml(parent.OuterHtml ?? string.Empty);
+            HtmlAgilityPack.HtmlNode root = markup.DocumentNode.Element(parent.TagName?.ToLowerInvariant() ?? string.Empty);
+            if (root == null)
+                return VirtualHtmlCollection.Empty;
+
+            List<VirtualObject> found = new List<VirtualObject>();
+            foreach (HtmlAgilityPack.HtmlNode node in root.SelectNodes(xpath) ?? Enumerable.Empty<HtmlAgilityPack.HtmlNode>())
+            {
+                // the place of the node below the root: the index among its parent's elements, at each level
+                Stack<int> place = new Stack<int>();
+                for (HtmlAgilityPack.HtmlNode current = node; current != root && current.ParentNode != null; current = current.ParentNode)
+                {
+                    place.Push(current.ParentNode.ChildNodes.Where(child => child.NodeType == HtmlAgilityPack.HtmlNodeType.Element).ToList().IndexOf(current));
+                }
+
+                VirtualHtmlElementTarget element = parent;
+                while (element != null && place.Count > 0)
+                {
+                    int index = place.Pop();
+                    VirtualObject[] children = element.Children.AllItems;
+                    element = index >= 0 && index < children.Length ? children[index] as VirtualHtmlElementTarget : null;
+                }
+                if (element != null && !found.Contains(element))
+                    found.Add(element);
+            }
+            return new VirtualHtmlCollection(found.ToArray());
+        }
+
+        /// <summary>Makes the document the document of an element found in it.</summary>
+        public void AddElement(VirtualHtmlElementTarget element)
+        {
+            if (element != null)
+                element.Document = this;
         }
 
         /// <summary>

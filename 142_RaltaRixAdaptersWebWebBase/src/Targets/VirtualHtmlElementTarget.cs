@@ -159,6 +159,20 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
             return NativeElement.CreateEvent(ref mObjectId, eventClass, eventType, eventInit);
         }
 
+        /// <summary>
+        /// Gets the XPath selector of the element: relative to the table its structured data belongs to
+        /// (<see cref="StructuredDataParent"/>) when it is in one, else from the document.
+        /// </summary>
+        [Browsable(false)]
+        public string XpathSelector
+        {
+            get
+            {
+                VirtualHtmlElementTarget table = StructuredDataParent;
+                return GetXpathSelector(table == null || table == this ? null : table.NativeElement);
+            }
+        }
+
         public string GetXpathSelector(IVirtualHtmlElement relativeParent)
         {
             return NativeElement.GetXpathSelector(ref mObjectId, relativeParent);
