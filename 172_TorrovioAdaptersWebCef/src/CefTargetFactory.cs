@@ -235,7 +235,7 @@ namespace Torrovio.Adapters.Web.Cef
                         cefBrowserTarget.AllowMatchOnIdle();
                     }
                 }
-                window.Process.ResetIdle(IdleChange.UWPAutomationElements);
+                window.Process.ResetIdle(IdleChange.HierarchyChanged);
             }
         }
         #endregion Private Methods

@@ -234,7 +234,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
 			mLastLoadedViewName = viewName;
 
 			//fire subclassed event
-			Document.HandleDocumentChange(HtmlDocumentPendingChangeType.ViewChanged, DateTime.Now);
+			Document.HandleDocumentChange(HtmlDocumentPendingChangeType.ElementRemoved | HtmlDocumentPendingChangeType.ElementAdded, DateTime.Now);
 
 			return true;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using RaltaRix.Adapters.Virtual;
 using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Web.WebBase.IHtmlTargets;
@@ -414,6 +415,57 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
                 throw new Torrovio.Exceptions.BaseApplicationException("Only one subscriber is permitted for the ResolveParent event");
 
             ResolveParentEvent += resolveParentMethod;
+        }
+
+        /// <summary>
+        /// Calls the function of the page's script (the product's script the page holds, "raltarix_..." functions)
+        /// with the arguments and returns what it returns: values, or the page's objects as virtual interfaces.
+        /// </summary>
+        public object InvokeScript(string function, params object[] arguments)
+        {
+            if (string.IsNullOrEmpty(function))
+                throw new ArgumentNullException("function");
+
+            return mDocument.InvokeScript(ref mObjectId, function, arguments ?? new object[0]);
+        }
+
+        /// <summary>
+        /// Handles a change of the document's elements (elements added or removed, a view of the page loaded again):
+        /// the controls below the document's page whose elements were removed are detached, and with elements added the
+        /// controls not matched now are matched again against the document's targets. The broker itself destroys the
+        /// targets of the removed elements.
+        /// </summary>
+        public void HandleDocumentChange(HtmlDocumentPendingChangeType changeType, DateTime loadTime)
+        {
+            Diagnostic.TraceVerbose(TraceCategory.WEB, Adapter, this, $"{CLASS_NAME}.{nameof(HandleDocumentChange)}({changeType}), loadTime={loadTime:hh:mm:ss.fff}");
+            IControl control = Control;
+            if (IsDisposed || control == null || !control.IsCreated)
+                return;
+
+            RematchChildren(control, (changeType & HtmlDocumentPendingChangeType.ElementRemoved) != 0, (changeType & HtmlDocumentPendingChangeType.ElementAdded) != 0);
+        }
+
+        private void RematchChildren(IControl control, bool detachRemoved, bool matchUnmatched)
+        {
+            foreach (IControl child in control.Controls.Cast<IControl>().ToArray())
+            {
+                // a page of a frame handles the changes of its own document
+                if (child is RaltaRix.Adapters.Web.WebBase.Controls.WebPage)
+                    continue;
+
+                if (detachRemoved && child.IsCreated && child.Target.IsDisposed)
+                    child.Detach();
+
+                if (!child.IsCreated)
+                {
+                    if (matchUnmatched && control.Target is ITargetProvider provider)
+                        MatchingService.MatchControls(new[] { child }, provider);
+                }
+                else if (child.Controls.Count > 0)
+                {
+                    RematchChildren(child, detachRemoved, matchUnmatched);
+                }
+            }
         }
         #endregion
 

@@ -19,5 +19,6 @@ namespace RaltaRix.Virtual.Web.Interfaces
         IVirtualHtmlObject GetElementFromPoint(ref ObjectUri o, int x, int y);
         void StartXrayDeserialization(ref ObjectUri o);
         RaltaRix.Adapters.Web.WebBase.InspectionResult[] InspectProperties(ref ObjectUri o, string property, bool includeBlankValues);
+        object InvokeScript(ref ObjectUri o, string function, object[] arguments);
     }
 }
