@@ -71,6 +71,30 @@ namespace Torrovio.Tests
             Assert.False(name.IsMatch(new Mock<ITarget>().Object));
         }
 
+        // The Open UI helper asks the page's script for the current view and takes the browser's target of the view
+        // object the page reports; a page without Open UI (its script throws) gives no view.
+        [Fact]
+        public void CurrentViewIsTheBrowsersTargetOfTheViewThePageReports()
+        {
+            var view = new object();
+            var viewTarget = new global::RaltaRix.Adapters.Web.SiebelOpenUI.Targets.SiebelOpenUIViewTarget();
+            var browser = new Mock<global::RaltaRix.Adapters.Web.WebBase.Targets.VirtualBrowserTarget>();
+            browser.Setup(b => b.GetVirtualTargetForVirtualInterface(view, false)).Returns(viewTarget);
+            var native = new Mock<global::RaltaRix.Virtual.Web.Interfaces.IVirtualHtmlDocument>();
+            native.Setup(d => d.InvokeScript(ref It.Ref<ObjectUri>.IsAny, "raltarix_getOpenUIView", It.IsAny<object[]>())).Returns(view);
+            var page = new global::RaltaRix.Adapters.Web.WebBase.Targets.VirtualHtmlDocumentTarget();
+            page.Initialize(new global::Torrovio.Remoting.IpcUri(1, 2, 3), new object[] { native.Object }, browser.Object);
+            var site = new Mock<System.ComponentModel.ISite>();
+            site.Setup(x => x.GetService(typeof(IWindowsAdapter))).Returns(new Mock<IWindowsAdapter>().Object);
+            page.Site = site.Object;
+
+            Assert.Same(viewTarget, global::RaltaRix.Adapters.Web.SiebelOpenUI.SiebelOpenUIHelper.GetTargetForCurrentView(page));
+
+            native.Setup(d => d.InvokeScript(ref It.Ref<ObjectUri>.IsAny, "raltarix_getOpenUIView", It.IsAny<object[]>()))
+                  .Throws(new InvalidOperationException("raltarix_getOpenUIView is not defined"));
+            Assert.Null(global::RaltaRix.Adapters.Web.SiebelOpenUI.SiebelOpenUIHelper.GetTargetForCurrentView(page));
+        }
+
         [Fact]
         public void DateFormatsConvertBetweenSiebelAndDotNetBothWays()
         {
