@@ -58,6 +58,16 @@ namespace RaltaRix.Adapters.Virtual.Design
 			return true;
 		}
 
+		/// <summary>
+		/// Matches the virtual control by its virtual class name, kept only if that alone finds the target.
+		/// </summary>
+		protected bool CreateVirtualClassNameMatchRule(IMatchControl control, ITargetProvider provider)
+		{
+			if (string.IsNullOrEmpty(VirtualControl.VirtualClassName))
+				return false;
+			return CreateAndValidateMatchRule(typeof(VirtualClassNameMatchRule), control, provider);
+		}
+
 		protected override ITarget GetParentTarget(IControl control)
 		{
 			return VirtualControl.ParentTarget;

@@ -40,7 +40,7 @@ namespace RaltaRix.Adapters.Web.Design
 
 		public Type GetTabType(DynamicDesignerTabType tabType)
 		{
-			if (tabType == DynamicDesignerTabType.WebControls)
+			if (tabType == DynamicDesignerTabType.LegacyWebControls)
 				return typeof(WebControlsTab);
 
 			return null;
@@ -48,7 +48,7 @@ namespace RaltaRix.Adapters.Web.Design
 
 		public void SetTabType(DynamicDesignerTabType tabType, Type type)
 		{
-			if (tabType == DynamicDesignerTabType.WebControls)
+			if (tabType == DynamicDesignerTabType.LegacyWebControls)
 				return;
 			throw new NotSupportedException();
 		}
@@ -112,12 +112,12 @@ namespace RaltaRix.Adapters.Web.Design
 			if (adapterWebControlsTab == null)
                 serviceContainer.AddService<IDynamicTabAdapterDesigner>(this, false);
 			else
-				adapterWebControlsTab.SetTabType(DynamicDesignerTabType.WebControls, typeof(WebControlsTab));
+				adapterWebControlsTab.SetTabType(DynamicDesignerTabType.LegacyWebControls, typeof(WebControlsTab));
 
 			IDynamicTabController dynamicTabController =
 				this.Adapter.Site.GetService<IDynamicTabController>(true);
 
-			dynamicTabController.AddDesignerTab(DynamicDesignerTabType.WebControls);
+			dynamicTabController.AddDesignerTab(DynamicDesignerTabType.LegacyWebControls);
 		}
 
 		private IRunningTargetListService<InternetExplorerServer> RunningInternetExplorerListService

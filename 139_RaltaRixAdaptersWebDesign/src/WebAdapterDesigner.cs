@@ -24,7 +24,7 @@ namespace RaltaRix.Adapters.Web.Design
 
 		public Type GetTabType(DynamicDesignerTabType tabType)
 		{
-			if (tabType == DynamicDesignerTabType.WebControls)
+			if (tabType == DynamicDesignerTabType.LegacyWebControls)
 				return typeof(Adapters.Web.Design.Tabs.WebControlsTab);
 
 			return null;
@@ -32,7 +32,7 @@ namespace RaltaRix.Adapters.Web.Design
 
 		public void SetTabType(DynamicDesignerTabType tabType, Type type)
 		{
-			if (tabType == DynamicDesignerTabType.WebControls)
+			if (tabType == DynamicDesignerTabType.LegacyWebControls)
 				return;
             throw new NotSupportedException();
 		}

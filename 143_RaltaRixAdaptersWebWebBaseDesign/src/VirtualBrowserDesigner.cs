@@ -20,7 +20,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design {
 
 
     private readonly Dictionary<DynamicDesignerTabType, Type> mTabTypes = new Dictionary<DynamicDesignerTabType, Type>() {
-          {DynamicDesignerTabType.WebControlsTab, typeof(WebControlsTab)}
+          {DynamicDesignerTabType.WebControls, typeof(WebControlsTab)}
         };
 
     public Type GetTabType(DynamicDesignerTabType tabType) {
@@ -65,7 +65,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Design {
 
 
       IDynamicTabController dynamicTabController = Adapter.Site.GetService<IDynamicTabController>(throwOnError: true);
-      dynamicTabController.AddDesignerTab(DynamicDesignerTabType.WebControlsTab);
+      dynamicTabController.AddDesignerTab(DynamicDesignerTabType.WebControls);
     }
   }
 }
