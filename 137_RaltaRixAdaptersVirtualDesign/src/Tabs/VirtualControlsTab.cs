@@ -22,7 +22,10 @@ namespace RaltaRix.Adapters.Virtual.Design.Tabs
             Controls.Add(mList);
         }
 
-        public string GetTabText(IAdapter adapter) => TabConsts.VIRTUAL_CONTROLS_TAB;
+        public virtual string GetTabText(IAdapter adapter) => TabConsts.VIRTUAL_CONTROLS_TAB;
+
+        /// <summary>Whether the tab lists a component of the container.</summary>
+        protected virtual bool Lists(IComponent component) => component is VirtualControl;
 
         public void Initialize(IAdapter adapter)
         {
@@ -40,7 +43,7 @@ namespace RaltaRix.Adapters.Virtual.Design.Tabs
 
             foreach (IComponent component in container.Components)
             {
-                if (component is VirtualControl)
+                if (Lists(component))
                 {
                     mList.Items.Add(new ListViewItem(new[] { component.Site?.Name, component.GetType().Name }));
                 }
