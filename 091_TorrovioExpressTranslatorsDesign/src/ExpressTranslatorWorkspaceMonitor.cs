@@ -4,7 +4,7 @@ using System;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Settings;
 
-[Service(typeof(IExpressTranslatorWorkspaceMonitor))]
+[Service(typeof(IExpressTranslatorWorkspaceMonitor), ServiceType.Singleton, SupportedContainers.Studio)]
 public class ExpressTranslatorWorkspaceMonitor : IExpressTranslatorWorkspaceMonitor, IStartupInitialization
 {
     private readonly global::RaltaRix.ExpressTranslators.Design.Services.IExpressTranslatorUpdateService mExpressTranslatorUpdateService;

@@ -7,11 +7,13 @@ using System.Linq;
 using global::RaltaRix.DynamicMembers.Extensions;
 using Torrovio.Core.ComponentServices;
 using Torrovio.RaltaRix.Services;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Design;
 
 /// <summary>
 /// The Studio specific implementation of <see cref="IExtensionTypeService"/>.
 /// </summary>
+[Service(typeof(IExtensionTypeService), ServiceType.Transient, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class StudioExtensionTypeService : IExtensionTypeService
 {
     private readonly IScriptTypeLoader mScriptTypeLoader;

@@ -14,7 +14,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
     /// <summary>
     /// This service is used to manage an in-memory Express Translator store.
     /// </summary>
-    [Service(typeof(IExpressTranslatorStore))]
+    [Service(typeof(IExpressTranslatorStore), ServiceType.Singleton, SupportedContainers.Studio)]
     public class ExpressTranslatorStore : 
         IExpressTranslatorStore,
         IStartupInitialization,

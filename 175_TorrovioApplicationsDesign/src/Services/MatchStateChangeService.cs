@@ -17,7 +17,7 @@ using Torrovio.Studio.Shared;
 namespace Torrovio.Applications.Design.Services
 {
     /// <inheritdoc cref="IMatchStateChangeService"/>
-    [Service(typeof(IMatchStateChangeService), ServiceType.Singleton)]
+    [Service(typeof(IMatchStateChangeService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class MatchStateChangeService : IMatchStateChangeService
     {
         private readonly IComponentInfoService mComponentInfoService;

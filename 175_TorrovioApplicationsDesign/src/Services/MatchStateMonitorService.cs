@@ -10,7 +10,7 @@ using Torrovio.Shared;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IMatchStateMonitorService), ServiceType.Singleton)]
+    [Service(typeof(IMatchStateMonitorService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class MatchStateMonitorService : IMatchStateMonitorService, IStartupInitialization
     {
         private readonly IHierarchyHelperService mHierarchyHelperService;

@@ -12,7 +12,7 @@ namespace Torrovio.Autopilot.Design.Capabilities
     /// <summary>
     /// Provides the ability to execute and track the current capability.
     /// </summary>
-    [Service(typeof(ICapabilityExecutor), ServiceType.Singleton)]
+    [Service(typeof(ICapabilityExecutor), ServiceType.Singleton, SupportedContainers.Studio)]
     public class CapabilityExecutor : ICapabilityExecutor, IStartupInitialization, IDisposable
     {
         #region Fields

@@ -12,7 +12,7 @@ namespace Torrovio.Deployment.Design.Services;
 /// The directory file collector of the project's directories: the files on disk (asset packages
 /// left out) and the files of the assets under the path, both filtered by the patterns.
 /// </summary>
-[Service(typeof(IProjectDirectoryFileCollector), ServiceType.Singleton, SupportedContainers.Studio)]
+[Service(typeof(IProjectDirectoryFileCollector), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class ProjectDirectoryFileCollector : IProjectDirectoryFileCollector, IDirectoryFileCollector
 {
 	private readonly IAssetManager mAssetManager;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Torrovio.Runtime.Core.Services
 {
-    [RaltaRix.Service(typeof(IRuntimeStatusService), ServiceType.Single, SupportedContainers.SdkRuntime | SupportedContainers.FullFramework)]
+    [RaltaRix.Service(typeof(IRuntimeStatusService), ServiceType.Single, SupportedContainers.SdkRuntime | SupportedContainers.FullFramework | SupportedContainers.Designer)]
     public class RuntimeStatusService : IRuntimeStatusService, IDisposable
     {
         private readonly ISyncEventFactory mSyncEventFactory;

@@ -18,8 +18,8 @@ namespace Torrovio.Studio.Plugin.Services
 	/// <summary>
 	/// Monitors asset workspace events, and reports on missing assets.
 	/// </summary>
-	[Service(typeof(IAssetWorkspaceMonitor))]
-	[Service(typeof(IAssetReplacementStatusService))]
+	[Service(typeof(IAssetWorkspaceMonitor), ServiceType.Singleton, SupportedContainers.Studio)]
+	[Service(typeof(IAssetReplacementStatusService), ServiceType.Singleton, SupportedContainers.Studio)]
 	public class AssetWorkspaceMonitor : IAssetWorkspaceMonitor, IAssetReplacementStatusService, IStartupInitialization, IDisposable
 	{
 		#region Constants

@@ -5,7 +5,7 @@ using System;
 
 namespace Torrovio.Studio.Plugin.Services
 {
-	[Service(typeof(IAssistedSignOnMonitor))]	
+	[Service(typeof(IAssistedSignOnMonitor), ServiceType.Singleton, SupportedContainers.Studio)]	
 	public class AssistedSignOnMonitor: IAssistedSignOnMonitor, IStartupInitialization
 	{
 		#region member variables

@@ -13,7 +13,7 @@ namespace Torrovio.Studio.Debugging.Services.Evaluation
     /// <summary>
     /// Controls the flow of evaluating automations
     /// </summary>
-    [Service(typeof(IEvaluationController))]
+    [Service(typeof(IEvaluationController), ServiceType.Singleton, SupportedContainers.Studio)]
     public class EvaluationController : IEvaluationController, IStartupInitialization, IDisposable
     {
         #region Member Variables
