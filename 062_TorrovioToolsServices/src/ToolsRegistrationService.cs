@@ -33,6 +33,8 @@ namespace Torrovio.Tools.Services
             Container.AddSingleton<Torrovio.Shared.IMessageService, ConsoleMessageService>();
             Container.AddSingleton<Torrovio.Core.Shared.Services.IWindowManagementService>(() => null, false);
             Container.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
+            // Nor does it debug automations: the studio's debugger, the default of the design side's debugger mux, does nothing.
+            Container.StubSingleton<Torrovio.Studio.Debugging.Services.IStandardAutomationDebugger>();
 
             Container.ResolveDependencies();
 
