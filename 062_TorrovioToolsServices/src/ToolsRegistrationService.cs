@@ -28,6 +28,8 @@ namespace Torrovio.Tools.Services
             Container.AddSingleton<Torrovio.Core.Shared.Services.IMainWindowService>(() => null, false);
             Container.StubSingleton<Torrovio.Shared.IUIThreadInvoker>();
             Container.StubSingleton<Torrovio.Shared.IApplicationUIService>();
+            // Nor notifications: the notification windows (WPF) are not shown.
+            Container.StubSingleton<Torrovio.Core.UI.Services.INotificationMessageService>();
             // The runtime container factory takes these host services: messages go to the console; a tool has
             // no windows to manage and runs no robot (the runtime works without robotic components).
             Container.AddSingleton<Torrovio.Shared.IMessageService, ConsoleMessageService>();

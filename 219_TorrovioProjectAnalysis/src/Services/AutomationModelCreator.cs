@@ -29,7 +29,7 @@ namespace Torrovio.ProjectAnalysis.Services
     /// Implementation of AutomationModelCreator. Constructs AutomationModels
     /// from Robot designComponent and config XML files.
     /// </summary>
-    [Service(typeof(IAutomationModelCreator), ServiceType.Singleton, SupportedContainers.WPF)]
+    [Service(typeof(IAutomationModelCreator), ServiceType.Singleton, SupportedContainers.WPF | SupportedContainers.Designer)]
     public class AutomationModelCreator : IAutomationModelCreator
     {
         #region Fields

@@ -9,7 +9,7 @@ namespace Torrovio.Core.Services
     /// <summary>
     /// Defines the legacy serializer service.
     /// </summary>
-    [Service(typeof(ILegacySerializer), ServiceType.Local, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer)]
+    [Service(typeof(ILegacySerializer), ServiceType.Local, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer | SupportedContainers.Designer)]
     public class LegacySerializer : ILegacySerializer
     {
         private readonly IDIContainer mDIContainer;
