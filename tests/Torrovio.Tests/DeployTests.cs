@@ -49,6 +49,23 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void DeployBuildsThePackageOfTheSampleProject()
+        {
+            var project = SampleProject.Create(mTemp);
+            var output = Path.Combine(mTemp, "out");
+
+            var console = RunDeploy($"-p \"{project}\" -o \"{output}\"", out int exitCode);
+
+            Assert.True(exitCode == 0, console);
+            var package = Path.Combine(output, SampleProject.Name + ".torrovio");
+            Assert.Contains($"Deployment package created - '{package}'", console);
+            using (var zip = new System.IO.Compression.ZipArchive(File.OpenRead(package)))
+            {
+                Assert.Contains(zip.Entries, e => e.FullName == "_package_.manifest");
+            }
+        }
+
+        [Fact]
         public void MissingProjectFileFailsBeforeTheProjectIsOpened()
         {
             var missing = Path.Combine(mTemp, "Missing.torrovioProject");

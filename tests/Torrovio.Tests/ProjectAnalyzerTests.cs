@@ -40,10 +40,7 @@ namespace Torrovio.Tests
 
         public void Dispose() => Directory.Delete(mTemp, true);
 
-        [Fact(Skip = "The run stops with exit code -1 in its container load (the designer's, RaltaRix), before the project opens: "
-            + "its analyzers now start, but Autopilot's CapabilityExecutor, a startup singleton whose [Service] names no container, needs "
-            + "services no tool's container has (IRuntimeService, which names WPF's Window; ICapabilityProfileService; the studio's debugger), "
-            + "and so do the express translator, asset, assisted sign-on and match state monitors and the evaluation controller after it")]
+        [Fact]
         public void AnalyzerRunOnTheSampleProjectSavesItsReportToTheFile()
         {
             string project = SampleProject.Create(mTemp);

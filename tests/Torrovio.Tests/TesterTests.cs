@@ -62,10 +62,10 @@ namespace Torrovio.Tests
             }
         }
 
-        [Fact(Skip = "The tester stops with exit code -1 while its runtime container (COMMON) loads: a startup service reaches "
-            + "the content serializer, whose legacy serializer is the studio's and the designer's; the Deploy run that makes its package "
-            + "stops in the designer's container at Autopilot's CapabilityExecutor, a startup singleton whose [Service] names no container "
-            + "and whose dependencies no tool's container has (IRuntimeService, which names WPF's Window; the studio's debugger)")]
+        [Fact(Skip = "The tester stops with exit code -1 while its runtime container (COMMON) loads: a startup service (the script "
+            + "provider) reaches the content serializer, whose legacy serializer is the studio's and the designer's, and the design side's "
+            + "startup services that name no container stand in it too; and the package Deploy makes here holds no automation: the "
+            + "designer views that declare the file types (.pAutomation) are WPF classes, which Mono does not load, so the project's index is empty")]
         public void TesterRunsTheTestAutomationsOfADeployedPackageAndReportsTheRun()
         {
             var folder = Path.Combine(Path.GetTempPath(), "TesterTests-" + Guid.NewGuid().ToString("N"));
