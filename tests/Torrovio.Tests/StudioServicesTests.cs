@@ -32,6 +32,26 @@ namespace Torrovio.Tests
         // Recent workspaces: on start, entries whose file is gone are dropped; each workspace opened goes first,
         // once whatever the case of its path, the list keeps ten and is saved each time.
         [Fact]
+        public void ProjectSettings_ReadAsTheirTypeFromTheOpenProjectWithDefaultsAndFollowTheProject()
+        {
+            var information = new Mock<IProjectInformationService>();
+            var files = new Mock<IWorkspaceFileInformationService>();
+            files.Setup(f => f.GetSettingsContent("A.torrovioProject")).Returns("[[\"DeploymentVersion\",\"\\\"1.2\\\"\"],[\"AgileDesktop\",true]]");
+            files.Setup(f => f.GetSettingsContent("B.torrovioProject")).Returns("[]");
+            var settings = new ProjectSettingsService(information.Object, files.Object);
+
+            information.Setup(i => i.ProjectPath).Returns("A.torrovioProject");
+            Assert.Equal(new Version(1, 2), settings.GetSettingValue<Version>("DeploymentVersion"));
+            Assert.True(settings.GetSettingValue<bool>("AgileDesktop"));
+            Assert.Equal(7, settings.GetSettingValue("Missing", 7));
+
+            // another project open: its own settings
+            information.Setup(i => i.ProjectPath).Returns("B.torrovioProject");
+            Assert.False(settings.HasSetting("DeploymentVersion"));
+            Assert.Null(settings.GetSettingValue<Version>("DeploymentVersion"));
+        }
+
+        [Fact]
         public void RecentWorkspaces_OpenedWorkspaceGoesFirstAndTheListKeepsTen()
         {
             var stored = new RecentWorkspaceModel();
