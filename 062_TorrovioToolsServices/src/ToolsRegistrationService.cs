@@ -28,11 +28,15 @@ namespace Torrovio.Tools.Services
             Container.AddSingleton<Torrovio.Core.Shared.Services.IMainWindowService>(() => null, false);
             Container.StubSingleton<Torrovio.Shared.IUIThreadInvoker>();
             Container.StubSingleton<Torrovio.Shared.IApplicationUIService>();
+            // Nor notifications: the notification windows (WPF) are not shown.
+            Container.StubSingleton<Torrovio.Core.UI.Services.INotificationMessageService>();
             // The runtime container factory takes these host services: messages go to the console; a tool has
             // no windows to manage and runs no robot (the runtime works without robotic components).
             Container.AddSingleton<Torrovio.Shared.IMessageService, ConsoleMessageService>();
             Container.AddSingleton<Torrovio.Core.Shared.Services.IWindowManagementService>(() => null, false);
             Container.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
+            // Nor does it debug automations: the studio's debugger, the default of the design side's debugger mux, does nothing.
+            Container.StubSingleton<Torrovio.Studio.Debugging.Services.IStandardAutomationDebugger>();
 
             Container.ResolveDependencies();
 
