@@ -12,33 +12,7 @@ namespace Torrovio.Tests
     public class WebDesignTests
     {
         // The page's table as the designer reads it (rows of cells), parsed from HTML made for the test.
-        // Save points copy the match cache, so these, like the designer's own DOM wrappers, serialize.
-        [Serializable] private sealed class Items : List<object>, IIndexedCollection { }
-        [Serializable] private sealed class Table : IHtmlTable { public IIndexedCollection Rows { get; } = new Items(); }
-        [Serializable] private sealed class Row : IHtmlTableRow { public IIndexedCollection Cells { get; } = new Items(); }
-        [Serializable] private sealed class Cell : IHtmlTableCell
-        {
-            public int Index { get; set; }
-            public int ColumnSpan { get; set; }
-            public int RowSpan { get; set; }
-            public string TagName { get; set; }
-            public string InnerText { get; set; }
-        }
-
-        private static IHtmlTable Parse(string html)
-        {
-            var doc = new HtmlAgilityPack.HtmlDocument();
-            doc.LoadHtml(html);
-            var table = new Table();
-            foreach (var tr in doc.DocumentNode.SelectNodes("//tr"))
-            {
-                var row = new Row();
-                foreach (var td in tr.ChildNodes.Where(e => e.Name == "td" || e.Name == "th"))
-                    ((Items)row.Cells).Add(new Cell { Index = row.Cells.Count, TagName = td.Name.ToUpper(), InnerText = td.InnerText, ColumnSpan = 1, RowSpan = 1 });
-                ((Items)table.Rows).Add(row);
-            }
-            return table;
-        }
+        private static IHtmlTable Parse(string html) => WebTablesTests.Parse(html);
 
         // The table designer's undo controller is internal to the library: driven here through reflection.
         private sealed class Undo

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using RaltaRix.Adapters;
@@ -9,10 +10,11 @@ namespace Torrovio.Tests
     public class WebTablesTests
     {
         // The page's table as the schema matcher reads it (rows of cells), parsed from HTML made for the test.
-        private sealed class Items : List<object>, IIndexedCollection { }
-        private sealed class Table : IHtmlTable { public IIndexedCollection Rows { get; } = new Items(); }
-        private sealed class Row : IHtmlTableRow { public IIndexedCollection Cells { get; } = new Items(); }
-        private sealed class Cell : IHtmlTableCell
+        // the table designer's save points copy the match cache: these serialize, like the designer's own DOM wrappers
+        [Serializable] private sealed class Items : List<object>, IIndexedCollection { }
+        [Serializable] private sealed class Table : IHtmlTable { public IIndexedCollection Rows { get; } = new Items(); }
+        [Serializable] private sealed class Row : IHtmlTableRow { public IIndexedCollection Cells { get; } = new Items(); }
+        [Serializable] private sealed class Cell : IHtmlTableCell
         {
             public int Index { get; set; }
             public int ColumnSpan { get; set; }
@@ -21,7 +23,7 @@ namespace Torrovio.Tests
             public string InnerText { get; set; }
         }
 
-        private static IHtmlTable Parse(string html)
+        internal static IHtmlTable Parse(string html)
         {
             var doc = new HtmlAgilityPack.HtmlDocument();
             doc.LoadHtml(html);
