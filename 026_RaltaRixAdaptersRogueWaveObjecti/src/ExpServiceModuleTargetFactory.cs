@@ -33,7 +33,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid
 			if (window == null) 
 				return null;
 
-			if (window.WindowType != RaltaRix.Adapters.Windows.WindowType.Win32)
+			if (window.WindowType != RaltaRix.Adapters.Windows.WindowType.Child)
 				return null;
 
 
@@ -46,7 +46,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid
 				ObjectiveGridTarget vv = ret as ObjectiveGridTarget;
 				if (vv != null) 
 				{
-					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Enabled);
+					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 					vv.InitializeVirtual();
 				}
 			} 
@@ -56,7 +56,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid
 				CGXTabBeamTarget vv = ret as CGXTabBeamTarget;
 				if (vv != null) 
 				{
-					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Enabled);
+					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 					vv.InitializeVirtual();
 				}
 			} 
@@ -66,7 +66,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid
 				SECCustomToolBarTarget vv = ret as SECCustomToolBarTarget;
 				if (vv != null) 
 				{
-					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Enabled);
+					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 					vv.InitializeVirtual();
 				}
 			}

@@ -29,7 +29,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid
 			if (window == null) 
 				return null;
 
-			if (window.WindowType != RaltaRix.Adapters.Windows.WindowType.Win32)
+			if (window.WindowType != RaltaRix.Adapters.Windows.WindowType.Child)
 				return null;
 
 
@@ -42,7 +42,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid
 				ObjectiveGridTarget vv = ret as ObjectiveGridTarget;
 				if (vv != null) 
 				{
-					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Enabled);
+					vv.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 					vv.InitializeVirtual();
 				}
 			}

@@ -21,7 +21,7 @@ namespace RaltaRix.Adapters.MhTab
 				return null;
 			}
 
-			if (window.WindowType != Windows.WindowType.StandardWindow)
+			if (window.WindowType != Windows.WindowType.Child)
 			{
 				return null;
 			}
@@ -36,7 +36,7 @@ namespace RaltaRix.Adapters.MhTab
 
 				if (mhTabTarget != null)
 				{
-					mhTabTarget.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Supported);
+					mhTabTarget.Initialize(window.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
 					mhTabTarget.InitializeVirtual();
 				}
 			}

@@ -27,7 +27,7 @@ public class FlexCellFactory : BaseVirtualTargetFactory
     Diagnostic.TraceInfo (TraceCategory.ADAPTERS, $"{GetType().Name}.CreateTarget(), Creating FlexCellTarget for {win.Handle:X8}, [{win.RealWindowClassName}]");
 
     FlexCellGridTarget fcGrid = (FlexCellGridTarget) TargetContainer.CreateTarget (typeof (FlexCellGridTarget));
-    fcGrid.Initialize (win.Handle, VirtualBroker, InvokeManager, RaltaRix.Adapters.Virtual.GenericEventsSupport.Passive);
+    fcGrid.Initialize (win.Handle, VirtualBroker, InvokeManager, GenericEventsSupport.Standard);
     fcGrid.InitializeVirtual();
 
     return fcGrid;
