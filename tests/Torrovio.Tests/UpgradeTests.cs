@@ -15,10 +15,12 @@ using Torrovio.Shared.Persistence;
 using Torrovio.Shared.System.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
+using Torrovio.Studio.Workspace;
 using Torrovio.Tools.Services;
 using Torrovio.Upgrade.Services;
 using Torrovio.Upgrade.Upgraders;
 using Torrovio.Upgrade.Upgraders.Confirmer;
+using Torrovio.Upgrade.Upgraders.Finalizer;
 using Torrovio.Upgrade.Upgraders.Verifier;
 using Xunit;
 
@@ -49,8 +51,10 @@ namespace Torrovio.Tests
         }
 
 
+        // The legacy upgrade: the controller runs each step on the project in the folder and logs its result; the
+        // Start at Runtime step flags the design files and reports the one file it cannot read.
         [Fact]
-        public void StartAtRuntimeStep_FlagsTheDesignFilesOfTheProjectAndReportsAFileItCannotRead()
+        public void UpgradeController_RunsTheStepsOnTheProjectAndLogsTheStepThatFails()
         {
             var folder = Path.Combine(Path.GetTempPath(), "UpgradeTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -60,13 +64,16 @@ namespace Torrovio.Tests
                 File.WriteAllText(Path.Combine(folder, "Main.pAutomation"), "<Automation><ComponentInfo /><RaltaRix.Automation.PublicAutomation.PublicAutomator /><RaltaRix.Automation.ConnectableEvent /></Automation>");
                 File.WriteAllText(Path.Combine(folder, "Broken.pGlobals"), "<Globals />");
                 var info = new UpgradeInfoService();
-                info.Initialize(folder);
-                var persistence = new PersistenceService(new PersistorFactory(new SerializerService(), new FileService(new Mock<ILogger>().Object), new DirectoryService(new Mock<ILogger>().Object)));
-                var step = new StartAtRuntimeStep(new ProjectHelper(info, new DirectoryService(new Mock<ILogger>().Object), new Mock<IApplicationInformation>().Object), persistence, new Mock<IConsoleLogger>().Object);
-                step.Initialize(new UpgradeOptions { SolutionFile = Path.Combine(folder, "Legacy.sln"), ProjectDirectory = folder, StartAtRuntime = true });
+                var step = new StartAtRuntimeStep(new ProjectHelper(info, new DirectoryService(new Mock<ILogger>().Object), new Mock<IApplicationInformation>().Object), Persistence, new Mock<IConsoleLogger>().Object);
+                var view = new Mock<IUpgradeViewLoggerService>();
+                var logged = new System.Collections.Generic.List<string>();
+                view.Setup(v => v.LogToUpgradeView(It.IsAny<string>())).Callback<string>(logged.Add);
+                var controller = new UpgradeController(Mock.Of<IStepProvider>(p => p.GetSteps() == new ILegacyUpgradeStep[] { step }), info, Mock.Of<IConsoleLogger>(),
+                    Mock.Of<IConfigurationLocationService>(l => l.GetApplicationLocation() == folder && l.GetUserLocation(ConfigurationLocation.Static) == folder),
+                    Mock.Of<IFileService>(), Mock.Of<ILogFileLauncher>(), Mock.Of<IProcessingIndicator>(), view.Object, Mock.Of<IUpgradeCancellationService>());
 
-                Assert.True(step.ShouldRun());
-                Assert.Equal(StepResult.Error, step.Run());
+                Assert.False(controller.Upgrade(new UpgradeOptions { SolutionFile = Path.Combine(folder, "Legacy.sln"), ProjectDirectory = folder, StartAtRuntime = true, NoUpgrade = true }, out _));
+                Assert.Equal(new[] { "STEP 1: 'Start at Runtime' step failed", "UPGRADE COMPLETED WITH ERRORS" }, logged);
 
                 XElement form = XElement.Load(Path.Combine(folder, "Login.pWinForm"));
                 Assert.Equal("False", form.Element("ComponentInfo").Element("StartAtRuntime").Attribute("Value").Value);
@@ -92,30 +99,47 @@ namespace Torrovio.Tests
             Assert.Throws<ApplicationException>(() => new StartAtRuntimeStep(null, null, null).ShouldRun());
         }
 
-        private static ProjectUpgradeService CreateUpgradeService(string projectFormat, bool userAccepts)
+        private static readonly PersistenceService Persistence = new PersistenceService(new PersistorFactory(new SerializerService(),
+            new FileService(new Mock<ILogger>().Object), new DirectoryService(new Mock<ILogger>().Object)));
+
+        private static ProjectUpgradeService CreateUpgradeService(bool userAccepts)
         {
-            var workspace = new Mock<IWorkspaceFileInformationService>();
-            workspace.Setup(w => w.GetModel("Old.torrovioProject")).Returns(new WorkspaceFileInfo { Upgrade = { ["Project"] = projectFormat } });
+            var properties = new ProjectPropertiesUpgradeService(new WorkspaceFileInformationService(Persistence, new WorkspaceMonitorService(), null));
             var messages = new Mock<IMessageService>();
             messages.Setup(m => m.ShowMessageConfirmation(It.IsAny<string>())).Returns(userAccepts);
             var provider = new Mock<IProjectUpgraderProvider>();
             provider.Setup(p => p.GetUpgradeVerifiers()).Returns(new IUpgradeVerifier[] { new ProjectFormatVerifier() });
             provider.Setup(p => p.GetUpgradeConfirmers()).Returns(new IUpgradeConfirmer[] { new DefaultUpgradeConfirmer(messages.Object) });
+            provider.Setup(p => p.GetUpgraders()).Returns(new IUpgrader[] { new ProjectPropertiesFinalizer(properties, provider.Object) });
             var application = new Mock<IApplicationInformation>();
             application.Setup(a => a.ProductVersion).Returns(new Version(25, 1));
-            return new ProjectUpgradeService(new Mock<ILogger>().Object, provider.Object, null, new ProjectPropertiesUpgradeService(workspace.Object), application.Object, null);
+            return new ProjectUpgradeService(new Mock<ILogger>().Object, provider.Object, Mock.Of<IDirectoryFileCollector>(), properties, application.Object, null);
         }
 
+        // A project of an older format: refused while the user declines, upgraded (its format now the current one) once
+        // the user accepts, and then no longer asked for.
         [Fact]
-        public void ProjectUpgrade_IsRequiredForAnOlderFormatAndRefusedWhenTheUserDeclines()
+        public void ProjectUpgrade_AnOlderFormatIsRefusedWhenTheUserDeclinesAndUpgradedWhenTheUserAccepts()
         {
-            Assert.False(CreateUpgradeService("25.1.7", true).ProjectUpgradeRequired("Old.torrovioProject"));
+            var project = Path.Combine(Path.GetTempPath(), "Old-" + Guid.NewGuid().ToString("N") + ".torrovioProject");
+            Assert.True(Persistence.Save(project, new WorkspaceFileInfo { Upgrade = { ["Project"] = "24.2.0" } }));
+            try
+            {
+                ProjectUpgradeService declined = CreateUpgradeService(false);
+                Assert.True(declined.ProjectUpgradeRequired(project));
+                Assert.False(declined.ProjectUpgradeConfirmed(project, out string newPath));
+                Assert.Null(newPath);
 
-            ProjectUpgradeService service = CreateUpgradeService("24.2.0", false);
-            Assert.True(service.ProjectUpgradeRequired("Old.torrovioProject"));
-            Assert.False(service.ProjectUpgradeConfirmed("Old.torrovioProject", out string newPath));
-            Assert.Null(newPath);
-            Assert.True(CreateUpgradeService("24.2.0", true).ProjectUpgradeConfirmed("Old.torrovioProject", out _));
+                ProjectUpgradeService service = CreateUpgradeService(true);
+                Assert.True(service.ProjectUpgradeRequired(project) && service.ProjectUpgradeConfirmed(project, out _));
+                Assert.True(service.UpgradeProject(project));
+                Assert.Equal("25.1.7", Persistence.Load<WorkspaceFileInfo>(project).Upgrade["Project"]);
+                Assert.False(CreateUpgradeService(true).ProjectUpgradeRequired(project));
+            }
+            finally
+            {
+                File.Delete(project);
+            }
         }
     }
 }
