@@ -65,13 +65,35 @@ namespace RaltaRix.Adapters.Design {
                 return null;
             }
 
-            designer = TypeDescriptor.CreateDesigner(target, typeof(IDesigner)) as ITargetDesigner;
+            designer = CreateTargetDesigner(target);
             if (designer == null) return null;
             designer.Initialize(target);
             lock (SyncRoot) {
                 mDesigners[target] = designer;
             }
             return designer;
+        }
+
+        // The target's Designer attribute for ITargetDesigner names both types by assemblies now merged into
+        // this one: a type its assembly-qualified name does not find is looked up by its full name.
+        private static ITargetDesigner CreateTargetDesigner(ITarget target) {
+            foreach (Attribute attribute in TypeDescriptor.GetAttributes(target)) {
+                DesignerAttribute designerAttribute = attribute as DesignerAttribute;
+                if (designerAttribute == null || FindType(designerAttribute.DesignerBaseTypeName) != typeof(ITargetDesigner)) continue;
+                Type designerType = FindType(designerAttribute.DesignerTypeName);
+                if (designerType != null) return Activator.CreateInstance(designerType) as ITargetDesigner;
+            }
+            return null;
+        }
+
+        private static Type FindType(string name) {
+            Type type = Type.GetType(name, false);
+            string fullName = name.Split(',')[0].Trim();
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
+                if (type != null) break;
+                type = assembly.GetType(fullName, false);
+            }
+            return type;
         }
 
         /// <summary>

@@ -2,9 +2,16 @@ using System;
 using Moq;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
+using RaltaRix.Adapters.ActBar2;
 using RaltaRix.Adapters.Facets;
 using RaltaRix.Adapters.FarpointOCX;
+using RaltaRix.Adapters.FlexCell;
+using RaltaRix.Adapters.InfragisticsOCX;
+using RaltaRix.Adapters.MhTab;
+using RaltaRix.Adapters.SELDENOR;
 using RaltaRix.Adapters.TclTk;
+using RaltaRix.Adapters.TeamCenterMockup;
+using RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets;
 using RaltaRix.Adapters.Windows;
 using RaltaRix.Adapters.Windows.MatchRules;
 using Xunit;
@@ -36,6 +43,39 @@ namespace Torrovio.Tests
             Assert.True(Takes(typeof(Farpoint70Factory), "FPSPR70.OCX"));
             Assert.True(Takes(typeof(TclTkTargetFactory), "tk86t.dll"));
             Assert.False(Takes(typeof(TclTkTargetFactory), "tcl86t.dll"));
+            Assert.True(Takes(typeof(UltraGridFactory), "IGUltraGrid20.ocx"));
+            Assert.True(Takes(typeof(HPTreeTargetFactory), "HPTree.dll"));
+            Assert.True(Takes(typeof(VPProcessTreeCtrlTargetFactory), "VPProcessDef.dll") && Takes(typeof(VPProcessTreeCtrlTargetFactory), "vpproc2.dll"));
+            Assert.False(Takes(typeof(VPProcessTreeCtrlTargetFactory), "HPTree.dll"));
+            Assert.True(Takes(typeof(MhTabTargetFactory), "mhtab.ocx"));
+            Assert.True(Takes(typeof(SELDENORAppManTargetFactory), "AppMan.exe") && Takes(typeof(SELDENOROpsManClientTargetFactory), "OpsMan.exe"));
+            Assert.True(Takes(typeof(CRIFDFileManClientTargetFactory), "DFileMan.exe"));
+            Assert.False(Takes(typeof(CRIFDFileManClientTargetFactory), "AppMan.exe"));
+            Assert.True(Takes(typeof(ActiveBar2TargetFactory), "ActBar2.ocx"));
+            Assert.True(Takes(typeof(FlexCellFactory), "uocx.dll"));
+        }
+
+        private static IWindow Window(string className, WindowType type = WindowType.Child)
+        {
+            var window = new Mock<IWindow>();
+            window.Setup(w => w.WindowClassName).Returns(className);
+            window.Setup(w => w.RealWindowClassName).Returns(className);
+            window.Setup(w => w.WindowType).Returns(type);
+            return window.Object;
+        }
+
+        // Each factory leaves to others, before asking the control's translator anything, the windows that are not its control's.
+        [Fact]
+        public void VendorFactoriesLeaveWindowsThatAreNotTheirControlsToOthers()
+        {
+            Assert.Null(new HPTreeTargetFactory().CreateTarget(typeof(IWindow), Window("SysTreeView32")));
+            Assert.Null(new VPProcessTreeCtrlTargetFactory().CreateTarget(typeof(IWindow), Window("HPTreeView")));
+            Assert.Null(new MhTabTargetFactory().CreateTarget(typeof(IWindow), Window("MhTab", WindowType.Form)));
+            Assert.Null(new SELDENORAppManTargetFactory().CreateTarget(typeof(IWindow), Window("AfxWnd140")));
+            Assert.Null(new CRIFDFileManClientTargetFactory().CreateTarget(typeof(ITarget), Window("AfxWnd120")));
+            Assert.Null(new FlexCellFactory().CreateTarget(typeof(IWindow), Window("UOcxWidget2")));
+            Assert.Null(new UltraGridFactory().CreateTarget(typeof(ITarget), Window("UltraGrid")));
+            Assert.Null(new ActiveBar2TargetFactory().CreateTarget(typeof(ITarget), Window("ABSDynaBarCls")));
         }
     }
 }
