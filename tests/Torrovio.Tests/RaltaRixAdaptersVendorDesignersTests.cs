@@ -5,6 +5,7 @@ using Moq;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Design;
 using Xunit;
+using PB = RaltaRix.Adapters.PowerBuilder;
 
 namespace Torrovio.Tests
 {
@@ -30,8 +31,8 @@ namespace Torrovio.Tests
                 Assert.Equal(control, found.GetControlType());
             }
 
-            Check(typeof(global::RaltaRix.Adapters.PowerBuilder.ButtonTarget), typeof(global::RaltaRix.Adapters.PowerBuilder.Design.PowerBuilderButtonDesigner), typeof(global::RaltaRix.Adapters.DataGrid.Button));
-            Check(typeof(global::RaltaRix.Adapters.PowerBuilder.ToolBarItemTarget), typeof(global::RaltaRix.Adapters.PowerBuilder.Design.ToolBarItemTargetDesigner), typeof(global::RaltaRix.Adapters.PowerBuilder.ToolBarItemControl));
+            Check(typeof(PB.ButtonTarget), typeof(PB.Design.PowerBuilderButtonDesigner), typeof(global::RaltaRix.Adapters.DataGrid.Button));
+            Check(typeof(PB.ToolBarItemTarget), typeof(PB.Design.ToolBarItemTargetDesigner), typeof(PB.ToolBarItemControl));
             Check(typeof(global::RaltaRix.Adapters.SAP.Targets.SapButtonTarget), typeof(global::RaltaRix.Adapters.SAP.Design.SapButtonDesigner), typeof(global::RaltaRix.Adapters.SAP.Controls.SapButton));
             Check(typeof(global::RaltaRix.Adapters.Siebel.SiebelCommon.SiebelNavElement), typeof(global::RaltaRix.Adapters.Siebel.Design.SiebelNavElementDesigner), typeof(global::RaltaRix.Adapters.Siebel.SiebelNavControl));
             Check(typeof(global::RaltaRix.Adapters.Facets.Targets.FmtTextTarget), typeof(global::RaltaRix.Adapters.Facets.Design.FmtTextDesigner), typeof(global::RaltaRix.Adapters.Controls.Grid));
@@ -41,6 +42,29 @@ namespace Torrovio.Tests
             Check(typeof(global::RaltaRix.Adapters.Crescent.Targets.SitxEditTarget), typeof(global::RaltaRix.Adapters.Crescent.Design.SitxEditDesigner), typeof(global::RaltaRix.Adapters.Controls.TextBox));
             Check(typeof(global::RaltaRix.Adapters.Java.Targets.LinkLabelTarget), typeof(global::RaltaRix.Adapters.Java.Design.LinkLabelDesigner), typeof(global::RaltaRix.Adapters.Java.Controls.LinkLabel));
             Check(typeof(global::RaltaRix.Adapters.InfragisticsOCX.UltraGridTarget), typeof(global::RaltaRix.Adapters.InfragisticsOCX.Design.UltraGridDesigner), typeof(global::RaltaRix.Adapters.InfragisticsOCX.UltraGridControl));
+
+            // A PowerBuilder data window child is matched by its name; one without a name gets no rule.
+            var host = new Mock<IDesignerHost>();
+            host.Setup(h => h.CreateComponent(It.IsAny<Type>())).Returns((Type type) => (IComponent)Activator.CreateInstance(type));
+            services.AddService(typeof(IDesignerHost), host.Object);
+            var control = new Mock<IMatchControl>();
+            var rules = new MatchRuleList(control.Object);
+            control.Setup(c => c.MatchRules).Returns(rules);
+            control.Setup(c => c.IsMatch(It.IsAny<ITarget>())).Returns(true);
+            ITarget Child(string name)
+            {
+                // a data window child as its data window's translator (in the PowerBuilder program, absent here) reports it
+                var translator = new Mock<global::RaltaRix.Virtual.Interfaces.IVirtualControl>();
+                translator.Setup(t => t.GetName(ref It.Ref<global::RaltaRix.Virtual.Interfaces.ObjectUri>.IsAny)).Returns(name);
+                var child = (PB.ButtonTarget)container.CreateTarget(typeof(PB.ButtonTarget));
+                child.Initialize(new global::Torrovio.Remoting.IpcUri(1, 2, 3), new object[] { translator.Object }, new Mock<global::RaltaRix.Adapters.Virtual.IVirtualControlContainer>().Object);
+                return child;
+            }
+            ITarget named = Child("cb_ok"), unnamed = Child(" ");
+
+            Assert.False(container.GetDesigner(unnamed).CreateControlMatchRules(control.Object, null, MatchRuleOption.CreateTorrovioId));
+            Assert.True(container.GetDesigner(named).CreateControlMatchRules(control.Object, null, MatchRuleOption.CreateTorrovioId));
+            Assert.Equal("cb_ok", Assert.IsType<PB.MatchRules.DataGridChildNameMatchRule>(Assert.Single(rules)).ControlName);
         }
     }
 }

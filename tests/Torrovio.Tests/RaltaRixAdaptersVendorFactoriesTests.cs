@@ -33,7 +33,7 @@ namespace Torrovio.Tests
         }
 
         [Fact]
-        public void FacetsFarpointAndTclTkFactoriesAreCreatedFromTheirRegistrationAndTakeTheirModulesOnly()
+        public void VendorFactoriesAreCreatedFromTheirRegistrationAndTakeTheirModulesOnly()
         {
             Assert.True(Takes(typeof(FacetsCerlCtlTargetFactory), "CerlCtl32.dll"));
             Assert.False(Takes(typeof(FacetsCerlCtlTargetFactory), "mycerlctl.dll"));
