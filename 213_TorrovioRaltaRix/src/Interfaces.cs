@@ -678,7 +678,7 @@ namespace Torrovio.RaltaRix
         MdiClient = All, // only the asset services (199) name it: the asset manager, in every container, takes them
         Native = RuntimeEngine,
         Network = All, // only named with Desktop, by the test-running services (250) and the compare operators, which the console test runner (All) takes in every container
-        New = RuntimeEngine,
+        New = Studio, // only the server connectivity options page (216) names it: a page of the studio's Options window, as the other option pages (Studio, ToolWindow)
         NoContainer = None,
         OptimizedApplication = RuntimeApplication,
         Other = RuntimeEngine,

@@ -11,7 +11,7 @@ using RaltaRix.DynamicMembers;
 
 namespace Torrovio.Automation.Design.Services
 {
-    [Service(typeof(IScopedMethodChangeMonitor), ServiceType.Singleton, SupportedContainers.StudioRunTime)]
+    [Service(typeof(IScopedMethodChangeMonitor), ServiceType.Singleton, SupportedContainers.Studio)]
     public class ScopedMethodChangeMonitor : IScopedMethodChangeMonitor, IStartupInitialization
     {
         private readonly IMemberChangeService mMemberChangeService;

@@ -14,8 +14,8 @@ using Torrovio.Shared;
 
 namespace Torrovio.Automation.Design.Services
 {
-    [Service(typeof(IScopedAutomationHelper), ServiceType.Transient, SupportedContainers.StudioRunTime)]
-    [Service(typeof(IStudioScopedAutomationHelper), ServiceType.Transient, SupportedContainers.StudioRunTime | SupportedContainers.Designer)]
+    [Service(typeof(IScopedAutomationHelper), ServiceType.Transient, SupportedContainers.Studio)]
+    [Service(typeof(IStudioScopedAutomationHelper), ServiceType.Transient, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class StudioScopedAutomationHelper : IStudioScopedAutomationHelper, IScopedAutomationHelper
     {
         #region Fields

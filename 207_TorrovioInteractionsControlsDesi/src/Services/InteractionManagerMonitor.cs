@@ -17,7 +17,7 @@ using Torrovio.Studio.Shared.Extensions;
 
 namespace Torrovio.Interactions.Controls.Design.Services
 {
-    [Service(typeof(IInteractionManagerMonitor))]
+    [Service(typeof(IInteractionManagerMonitor), ServiceType.Singleton, SupportedContainers.Studio)]
     public class InteractionManagerMonitor : IInteractionManagerMonitor, IStartupInitialization
     {
         #region Constructors

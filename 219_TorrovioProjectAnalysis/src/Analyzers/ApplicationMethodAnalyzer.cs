@@ -13,7 +13,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using Torrovio.ProjectAnalysis.Services;
 	using global::RaltaRix.Design;
 
-	[Service(typeof(IApplicationMethodAnalyzer))]
+	[Service(typeof(IApplicationMethodAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 	[Violation("001", ViolationSeverity.Error, "Invalid member", "Invalid use of property or method in an application method.", "Assets")]
 	[Violation("161", ViolationSeverity.Error, "Invalid ASO method", "ASO methods or properties invalid for use in an application method.", "Automation content")]
 	public class ApplicationMethodAnalyzer : BaseAutomationAnalyzer, IApplicationMethodAnalyzer

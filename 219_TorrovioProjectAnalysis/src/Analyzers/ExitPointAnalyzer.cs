@@ -14,7 +14,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
-    [Service(typeof(IExitPointAnalyzer))]
+    [Service(typeof(IExitPointAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     [Violation("011", ViolationSeverity.Error, "Invalid exit points",
         "Application methods can not have multiple exit points.",
         "Assets", false)]

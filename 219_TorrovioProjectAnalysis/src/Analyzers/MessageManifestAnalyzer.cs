@@ -18,7 +18,7 @@ using Torrovio.Core.Services;
 
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
-    [Service(typeof(IMessageManifestAnalyzer))]
+    [Service(typeof(IMessageManifestAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     [Violation("122", ViolationSeverity.Information, "Missing MessageManifest code",
         "A MessageManifest method is missing a message code.",
         "Automation content", false)]

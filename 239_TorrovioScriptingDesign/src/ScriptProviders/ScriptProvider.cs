@@ -24,7 +24,7 @@ namespace Torrovio.Scripting.Design.ScriptProviders
    /// <summary>
    /// This class provides scripts by searching a container's physical file system for dependent scripts.
    /// </summary>
-   [Service(typeof(IScriptProvider))]
+   [Service(typeof(IScriptProvider), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
    public class ScriptProvider : BaseScriptProvider
    {
       private readonly IWorkspaceFileDependencyService mWorkspaceFileDependencyService;

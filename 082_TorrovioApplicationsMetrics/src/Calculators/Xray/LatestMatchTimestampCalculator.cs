@@ -18,7 +18,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
     /// <summary>
     /// This metric identifies the latest timestamp of when matches were found for a particular UIObject.
     /// </summary>
-    [Service(typeof(ILatestMatchTimestampCalculator))]
+    [Service(typeof(ILatestMatchTimestampCalculator), ServiceType.Singleton, SupportedContainers.RaltaRix)]
     public class LatestMatchTimestampCalculator : BaseXrayCalculator, ILatestMatchTimestampCalculator
     {
         private Metric mReturnMetric;

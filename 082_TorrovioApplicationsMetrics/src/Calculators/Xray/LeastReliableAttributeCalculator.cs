@@ -17,7 +17,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
     /// <summary>
     /// This metric identifies 5 attributes which are very rarely used to identify a control
     /// </summary>
-    [Service(typeof(ILeastReliableAttributeCalculator))]
+    [Service(typeof(ILeastReliableAttributeCalculator), ServiceType.Singleton, SupportedContainers.RaltaRix)]
     public class LeastReliableAttributeCalculator : BaseXrayCalculator, ILeastReliableAttributeCalculator
     {
         private readonly Moment mComponentDictionaryService;

@@ -16,7 +16,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
     /// <summary>
     /// This metric identifies the most recently eliminated attribute for a particular UIObject.
     /// </summary>
-    [Service(typeof(IMostRecentEliminationCalculator))]
+    [Service(typeof(IMostRecentEliminationCalculator), ServiceType.Singleton, SupportedContainers.RaltaRix)]
     public class MostRecentEliminationCalculator : BaseXrayCalculator, IMostRecentEliminationCalculator
     {
         private readonly Moment mComponentDictionaryService;

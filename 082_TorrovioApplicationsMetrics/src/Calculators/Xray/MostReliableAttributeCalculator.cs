@@ -17,7 +17,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
     /// <summary>
     /// This metric identifies the top attributes that are commonly used in this domain to identify a control
     /// </summary>
-    [Service(typeof(IMostReliableAttributeCalculator))]
+    [Service(typeof(IMostReliableAttributeCalculator), ServiceType.Singleton, SupportedContainers.RaltaRix)]
     public class MostReliableAttributeCalculator : BaseXrayCalculator, IMostReliableAttributeCalculator
     {
         private readonly Moment mComponentDictionaryService;

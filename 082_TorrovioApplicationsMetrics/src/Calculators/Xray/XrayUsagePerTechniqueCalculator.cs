@@ -13,7 +13,7 @@ using RaltaRixDesignComponentIdentity = global::RaltaRix.Design.ComponentIdentit
 
 namespace Torrovio.Applications.Metrics.Calculators.Xray
 {
-    [Service(typeof(IXrayUsagePerTechniqueCalculator))]
+    [Service(typeof(IXrayUsagePerTechniqueCalculator), ServiceType.Singleton, SupportedContainers.RaltaRix)]
     public class XrayUsagePerTechniqueCalculator : BaseXrayCalculator, IXrayUsagePerTechniqueCalculator
     {
         private readonly XrayTechniqueEnum mTechniquesToIgnore;

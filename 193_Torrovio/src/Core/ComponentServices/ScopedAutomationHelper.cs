@@ -11,7 +11,7 @@ using Torrovio.RaltaRix.Services;
 namespace Torrovio.Core.ComponentServices
 {
     [Service(typeof(IScopedAutomationHelper), ServiceType.Transient,
-        SupportedContainers.Designer)]
+        SupportedContainers.Designer | SupportedContainers.Runtime)]
     public class ScopedAutomationHelper : IScopedAutomationHelper
     {
         private bool mContainersProcessed;
