@@ -9,6 +9,7 @@ namespace Torrovio.Core.Shared.Services
     /// where no program is known (a host that loads it).
     /// </summary>
     [Registration(RegistrationType.Singleton)]
+    [Torrovio.RaltaRix.Service(typeof(IApplicationInformation), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Runtime)] // the runtime's container (the Qpdf loader) takes it too
     public class ApplicationInformation : IApplicationInformation
     {
         public ApplicationInformation()

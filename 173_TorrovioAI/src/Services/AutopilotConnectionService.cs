@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Torrovio.AI.Services
 {
-	[RaltaRix.Service(typeof(IAutopilotConnectionService), RaltaRix.ServiceType.Singleton, RaltaRix.SupportedContainers.All)]
+	[RaltaRix.Service(typeof(IAutopilotConnectionService), RaltaRix.ServiceType.Singleton, RaltaRix.SupportedContainers.Studio | RaltaRix.SupportedContainers.Designer)]
 	public class AutopilotConnectionService : IAutopilotConnectionService, RaltaRix.IStartupInitialization, IDisposable
 	{
 		private IServerConnectionService mServerConnectionService;

@@ -7,7 +7,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Design.Services;
 
-[Service(typeof(IWhatsNewSettingsService))]
+[Service(typeof(IWhatsNewSettingsService), ServiceType.Singleton, SupportedContainers.Studio)]
 public class WhatsNewSettingsService : IWhatsNewSettingsService, ISettingsProvider, IStartupInitialization, IDisposable
 {
     // service instances

@@ -11,7 +11,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using Torrovio.ProjectAnalysis.Services;
 	using global::RaltaRix.Design;
 
-	[Service(typeof(IBlockLimitAnalyzer))]
+	[Service(typeof(IBlockLimitAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 	[Violation("101", ViolationSeverity.Ignore, "Exceeds block limit", "Automation exceeds user configured maximum number of blocks.", "Best practices")]
 	public class BlockLimitAnalyzer : BaseAutomationAnalyzer, IBlockLimitAnalyzer
 	{

@@ -12,7 +12,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	using Torrovio.ProjectAnalysis.Services;
 	using global::RaltaRix.Design;
 
-	[Service(typeof(ICommentAnalyzer))]
+	[Service(typeof(ICommentAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 	[Violation("081", ViolationSeverity.Ignore, "Comments added", "Automation has comments defined.", "Automation content")]
 	[Violation("082", ViolationSeverity.Ignore, "Comments not added", "Automation has no comments defined.","Automation content")]
 	public class CommentAnalyzer : BaseAutomationAnalyzer, ICommentAnalyzer

@@ -11,7 +11,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
-    [Service(typeof(IGenericDialogAnalyzer))]
+    [Service(typeof(IGenericDialogAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     [Violation("151", ViolationSeverity.Warning, "Deprecated Control",
         "Application has deprecated control(s). Control needs to be re-interrogated if it is an Alert, Confirm, or Prompt dialog. Otherwise, this item can be ignored.",
         "Automation content", false)]

@@ -17,7 +17,7 @@ using Torrovio.Controls;
 
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
-    [Service(typeof(ILoopAnalyzer))]
+    [Service(typeof(ILoopAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     [Violation("021", ViolationSeverity.Warning, "Yielded",
         "No link connected to Yielded port.",
         "Connections", false)]

@@ -16,7 +16,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
     [Violation("111", ViolationSeverity.Warning, "Invalid break",
         "Break method has downstream execution blocks.",
         "Best practices", false)]
-    [Service(typeof(ILoopBreakAnalyzer))]
+    [Service(typeof(ILoopBreakAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class LoopBreakAnalyzer : BaseAutomationAnalyzer, ILoopBreakAnalyzer
     {
         #region Fields and Properties

@@ -12,7 +12,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
-    [Service(typeof(INoInstanceForBlockAnalyzer))]
+    [Service(typeof(INoInstanceForBlockAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     [Violation("031", ViolationSeverity.Error, "Invalid block",
         "No component is associated with the connection block.",
         "Automation content", false)]

@@ -12,7 +12,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.ProjectAnalysis.Analyzers
 {
-    [Service(typeof(INoMatchingMemberForBlockAnalyzer))]
+    [Service(typeof(INoMatchingMemberForBlockAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     [Violation("032", ViolationSeverity.Error, "No matching member",
         "Invalid member from connection block.",
         "Automation content", false)]

@@ -15,7 +15,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	/// <summary>
 	/// Reports every placeholder block within an <see cref="AutomationModel"/>.
 	/// </summary>
-	[Service(typeof(IPlaceholderBlockAnalyzer))]
+	[Service(typeof(IPlaceholderBlockAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 	[Violation("142", ViolationSeverity.Error, "Contains Placeholder Block", "Automation contains a placeholder block and is not executable.", "Automation content", true)]
 	public class PlaceholderBlockAnalyzer : BaseAutomationAnalyzer, IPlaceholderBlockAnalyzer
 	{

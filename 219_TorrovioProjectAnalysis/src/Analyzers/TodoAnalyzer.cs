@@ -15,7 +15,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
 	/// <summary>
 	/// Reports every To Do block within an <see cref="AutomationModel"/>.
 	/// </summary>
-	[Service(typeof(ITodoAnalyzer))]
+	[Service(typeof(ITodoAnalyzer), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 	[Violation("191", ViolationSeverity.Error, "Contains To Do block", "Automation contains a To Do block and is not executable.", "Automation content", true)]
 	public class TodoAnalyzer : BaseAutomationAnalyzer, ITodoAnalyzer
 	{

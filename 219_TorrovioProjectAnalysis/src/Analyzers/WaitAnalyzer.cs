@@ -17,7 +17,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
     [Service(
         typeof(IWaitAnalyzer),
         serviceType: ServiceType.Shared,
-        supportedContainers: SupportedContainers.Project)]
+        supportedContainers: SupportedContainers.Studio | SupportedContainers.Designer)]
     [Violation(
         ViolationCodes.NO_WAIT_FOR_EVENT_SETUP,
         ViolationSeverity.Warning,

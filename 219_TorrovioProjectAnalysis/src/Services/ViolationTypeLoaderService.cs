@@ -20,7 +20,7 @@ namespace Torrovio.ProjectAnalysis.Services
 	/// <summary>
 	/// Load violation types from cache into a collection and get exposes helpful functionality to interact with the collection
 	/// </summary>
-	[Service(typeof(IViolationTypeLoaderService), Torrovio.RaltaRix.ServiceType.Singleton, SupportedContainers.All)] // the analyzers that take it stand in every container, and the ProjectAnalyzer tool loads the runtime engine's
+	[Service(typeof(IViolationTypeLoaderService), Torrovio.RaltaRix.ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)] // the analyzers that take it stand in the studio and the designer, which the ProjectAnalyzer tool loads
 	public class ViolationTypeLoaderService : IViolationTypeLoaderService, IStartupInitialization, IDisposable
 	{
 		private const string CUSTOM_ANALYZER_FOLDER = "Analyzers";
