@@ -3,16 +3,36 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Moq;
 using Newtonsoft.Json.Linq;
 using RaltaRix.Design;
+using Torrovio.Core;
 using Torrovio.Core.AssemblyServices;
+using Torrovio.Core.ComponentServices;
+using Torrovio.Core.Shared;
+using Torrovio.Core.Shared.Services;
+using Torrovio.Deployment;
+using Torrovio.Deployment.Design.AssetFinalizers;
+using Torrovio.Deployment.Design.Contributors;
+using Torrovio.Deployment.Design.Services;
+using Torrovio.Deployment.Services;
+using Torrovio.Design.Services;
 using Torrovio.Core.Services;
 using Torrovio.Design.CompareOperators;
+using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Configuration;
+using Torrovio.RaltaRix.Design;
 using Torrovio.RaltaRix.Query;
+using Torrovio.RaltaRix.Settings;
+using Torrovio.Runtime.Core;
+using Torrovio.Runtime.Core.Services;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.Persistence;
+using Torrovio.Shared.System.Services;
+using Torrovio.Studio.Shared;
 using Torrovio.Testing;
 using Torrovio.Testing.Models;
 using Torrovio.Testing.Services;
@@ -62,20 +82,68 @@ namespace Torrovio.Tests
             }
         }
 
-        [Fact(Skip = "The tester stops with exit code -1 while its runtime container (COMMON) loads: a startup service (the script "
-            + "provider) reaches the content serializer, whose legacy serializer is the studio's and the designer's, and the design side's "
-            + "startup services that name no container stand in it too; and the package Deploy makes here holds no automation: the "
-            + "designer views that declare the file types (.pAutomation) are WPF classes, which Mono does not load, so the project's index is empty")]
+        /// <summary>
+        /// The sample project's package as 199's deployment creator makes it from the open project, given its automation files
+        /// as the Windows run's workspace index collects them (design components by the id their file holds): here the index is
+        /// empty, its file types being declared by WPF designer views, which Mono does not load.
+        /// </summary>
+        private static string DeployPackage(string projectFile, string output)
+        {
+            var directory = Path.GetDirectoryName(projectFile);
+            var files = new[] { SampleProject.MainAutomation, SampleProject.TestAutomation }
+                .Select(name => Path.Combine(directory, name + SampleProject.AutomationExtension))
+                .Select(path => new FileInformation(path, (string)XDocument.Load(path).Root.Element("Component").Elements().First().Attribute("Id"), DesignerType.DesignComponent))
+                .ToArray();
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            container.AddSingleton(() => Mock.Of<IWorkspaceIndexService>(w => w.GetAllFiles() == files));
+            container.AddSingleton(() => Mock.Of<IProjectInformationService>(p => p.ProjectPath == projectFile && p.ProjectId == (string)JObject.Parse(File.ReadAllText(projectFile))["Id"]));
+            container.AddSingleton(() => Mock.Of<IProjectSettingsService>(p => p.GetSettingValue<Version>(ProjectSettingsConsts.DEPLOYMENT_VERSION) == new Version(1, 0)));
+            container.AddSingleton(() => Mock.Of<IApplicationInformation>(a => a.ProductVersion == new Version(25, 1, 0, 0)));
+            container.AddSingleton(() => Mock.Of<IRuntimeProductNameService>(r => r.RuntimeProductName == "Runtime"));
+            container.AddSingleton(() => Mock.Of<IWorkspaceFileInformationService>(w => w.GetSettingsContent() == File.ReadAllText(projectFile)));
+            foreach (var type in new[] { typeof(IContextHelperService), typeof(IStartupFileAnalyzer), typeof(IPublicAssemblyHelperService), typeof(IAssetManager), typeof(IAssistedSignOnAnalyzer),
+                typeof(IFileInformationService), typeof(IComponentInfoService), typeof(IDirectoryFileCollector), typeof(IAssetSettingsService) })
+            {
+                var mock = (Mock)Activator.CreateInstance(typeof(Mock<>).MakeGenericType(type));
+                container.AddSingleton(type, () => mock.Object);
+            }
+            container.AddSingleton<IAssetFinalizerManager>(() => new AssetFinalizerManager());
+            container.AddSingleton<ISerializerService, SerializerService>();
+            container.AddSingleton<IStreamProviderFactory, StreamProviderFactory>();
+            container.AddTransient<IFileStreamProvider, FileStreamProvider>();
+            container.AddSingleton<IFileService, FileService>();
+            container.AddSingleton<IDirectoryService, DirectoryService>();
+            container.AddTransient<IRuntimePackage, RuntimePackage>();
+            container.AddTransient<IRuntimePackageFactory, RuntimePackageFactory>();
+            container.AddTransient<IPackageCreator, PackageCreator>();
+            container.AddSingleton<IPackageCreatorFactory, PackageCreatorFactory>();
+            container.AddSingleton<IDeploymentContributorManager, DeploymentContributorManager>();
+            container.AddSingleton<IPackageBuilder, PackageBuilder>();
+            container.AddTransient<IDeploymentFileResolver, DeploymentFileResolver>();
+            container.AddTransient<IDesignComponentContributor, DesignComponentContributor>();
+            container.AddTransient<INonDesignComponentContributor, NonDesignComponentContributor>();
+            container.AddTransient<IProjectSettingsContributor, ProjectSettingsContributor>();
+            container.AddTransient<IMiscellaneousContributor, MiscellaneousContributor>();
+            container.AddTransient<IDeploymentCreator, DeploymentCreator>();
+            Assert.True(container.GetInstance<IDeploymentCreator>().Deploy(output, SampleProject.Name + DeploymentConsts.PACKAGE_EXTENSION, out string package, out string error), error);
+            return package;
+        }
+
+        [Fact(Skip = "The tester's runtime container (COMMON) loads (given the common configuration, /usr/share/Dalrera/CommonConfig.xml, "
+            + "which its security initializer reads), but the package's runtime container has no IRuntime: 235's Runtime "
+            + "(235_TorrovioRuntimeCore/src/Services/Runtime.cs:34, [Service(typeof(IRuntime))]) implements IRuntimeWindowService, whose "
+            + "GetMainWindow (Runtime.cs:1202) returns WPF's Window; Mono cannot load the class (TypeLoadException 'Could not resolve the "
+            + "signature of a virtual method'), the container loader leaves it out ('Error loading service class type: "
+            + "Torrovio.Runtime.Core.Services.Runtime'), and ConsoleTestRunner.RunTests (ConsoleTestRunner.cs:116) stops with "
+            + "'Error running tests. Message: 'No service is registered for 'Torrovio.Runtime.Core.Services.IRuntime'.'' (exit -1)")]
         public void TesterRunsTheTestAutomationsOfADeployedPackageAndReportsTheRun()
         {
             var folder = Path.Combine(Path.GetTempPath(), "TesterTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try
             {
-                string project = SampleProject.Create(folder);
-                string output = Path.Combine(folder, "out");
-                Assert.Equal(0, Run("Deploy", $"-p \"{project}\" -o \"{output}\" -d SampleProject.torrovio", folder).ExitCode);
-                string package = Path.Combine(output, "SampleProject.torrovio");
+                string package = DeployPackage(SampleProject.Create(folder), Path.Combine(folder, "out"));
 
                 // MainTest, a unit test, runs; Main, no test, does not
                 var (exitCode, console) = RunTester($"-p \"{package}\" -o results.json", folder);
@@ -96,6 +164,31 @@ namespace Torrovio.Tests
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void RunnerFindsNoTestsInAPackageWithoutTestCasesOrUnitTestAutomationsAndStopsItsRuntime()
+        {
+            // no test run: the tester prints 'No tests found.' and exits 2
+            var packageFile = Path.Combine(Path.GetTempPath(), "TesterTests-" + Guid.NewGuid().ToString("N") + DeploymentConsts.PACKAGE_EXTENSION);
+            var runtimePackage = Mock.Of<IRuntimePackage>(p => p.Uri == packageFile);
+            var packageLoader = new Mock<IPackageLoader>();
+            packageLoader.Setup(l => l.TryLoadPackage(packageFile, out runtimePackage)).Returns(true);
+            var runtime = new Mock<IRuntime> { DefaultValue = DefaultValue.Mock };
+            var container = new Mock<IDIContainer> { DefaultValue = DefaultValue.Mock };
+            container.Setup(c => c.GetInstance<IRuntime>()).Returns(runtime.Object);
+            var containerFactory = Mock.Of<IRuntimeContainerFactory>(f => f.CreateContainer(runtimePackage, It.IsAny<IServiceProvider>(), null) == container.Object);
+            // the package's automations, none of them a unit test (the resolver reads them through the runtime's WPF message loop)
+            var resolver = Mock.Of<ILegacyTestResolver>(r => r.GetTestIds(runtime.Object, runtimePackage) == new ComponentIdentity[0]);
+            var files = new DIContainer();
+            files.RegisterCoreServices();
+            var testCaseLoader = new PackageTestCaseLoader(files.GetInstance<IPersistenceService>(), new FileService(Mock.Of<ILogger>()), null);
+            var runner = new ConsoleTestRunner(new Mock<IDIProvider> { DefaultValue = DefaultValue.Mock }.Object, packageLoader.Object, containerFactory,
+                new PackageTestInformationService(testCaseLoader, resolver), Mock.Of<IConsoleTesterMessageService>(), Mock.Of<ITestRunner>(), resolver, testCaseLoader);
+
+            Assert.Null(runner.RunTests(packageFile, null, null, null));
+            runtime.Verify(r => r.Start(It.Is<RuntimeStartArguments>(a => a.RuntimeInfo.ProjectPath == packageFile)), Times.Once);
+            runtime.Verify(r => r.Stop(true), Times.Once);
         }
 
         [Fact]
