@@ -17,7 +17,7 @@ namespace RaltaRix.Automation
 	/// <summary>
 	/// A scoped container component for a set of automators.
 	/// </summary>
-    [Designer("RaltaRix.Automation.Design.AutomationSetRootDesigner, RaltaRix.Automation.Design", typeof(System.ComponentModel.Design.IRootDesigner))]
+    [Designer("RaltaRix.Automation.Design.AutomationSetRootDesigner, Torrovio.Product", typeof(System.ComponentModel.Design.IRootDesigner))]
 	
     [DesignTimeVisible(false)]
 	[ToolboxItem(false)]
