@@ -42,6 +42,25 @@ namespace Torrovio.Tests
             Check(typeof(global::RaltaRix.Adapters.Crescent.Targets.SitxEditTarget), typeof(global::RaltaRix.Adapters.Crescent.Design.SitxEditDesigner), typeof(global::RaltaRix.Adapters.Controls.TextBox));
             Check(typeof(global::RaltaRix.Adapters.Java.Targets.LinkLabelTarget), typeof(global::RaltaRix.Adapters.Java.Design.LinkLabelDesigner), typeof(global::RaltaRix.Adapters.Java.Controls.LinkLabel));
             Check(typeof(global::RaltaRix.Adapters.InfragisticsOCX.UltraGridTarget), typeof(global::RaltaRix.Adapters.InfragisticsOCX.Design.UltraGridDesigner), typeof(global::RaltaRix.Adapters.InfragisticsOCX.UltraGridControl));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.CheckBox), typeof(global::RaltaRix.Adapters.Windows.Design.CheckBoxDesigner), typeof(global::RaltaRix.Adapters.Controls.CheckBox));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ComboBox), typeof(global::RaltaRix.Adapters.Windows.Design.ComboBoxDesigner), typeof(global::RaltaRix.Adapters.Controls.ComboBox));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ContextMenuItem), typeof(global::RaltaRix.Adapters.Windows.Design.ContextMenuItemDesigner), typeof(global::RaltaRix.Adapters.Controls.ContextMenuItem));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ControlRegion), typeof(global::RaltaRix.Adapters.Windows.Design.ControlRegionDesigner), typeof(global::RaltaRix.Adapters.Windows.Controls.ControlRegion));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.DateTimePicker), typeof(global::RaltaRix.Adapters.Windows.Design.DateTimePickerDesigner), typeof(global::RaltaRix.Adapters.Controls.DateTimePicker));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.TabStrip), typeof(global::RaltaRix.Adapters.Windows.Design.TabStripDesigner), typeof(global::RaltaRix.Adapters.Controls.TabStrip));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.TextBox), typeof(global::RaltaRix.Adapters.Windows.Design.TextBoxDesigner), typeof(global::RaltaRix.Adapters.Controls.TextBox));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ToolBar), typeof(global::RaltaRix.Adapters.Windows.Design.ToolBarDesigner), typeof(global::RaltaRix.Adapters.Controls.ToolBar));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WindowsForms.MenuStrip), typeof(global::RaltaRix.Adapters.DotNet.WindowsForms.Design.MenuStripDesigner), typeof(global::RaltaRix.Adapters.Virtual.VirtualControls.VirtualMenuBar));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.DataGrid), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.DataGridDesigner), typeof(global::RaltaRix.Adapters.DotNet.WPF.Controls.WPFGrid));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.TextBlock), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.LabelDesigner), typeof(global::RaltaRix.Adapters.Controls.Label));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.Menu), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.MenuDesigner), typeof(global::RaltaRix.Adapters.Virtual.VirtualControls.VirtualMenuBar));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.RadioButton), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.RadioButtonDesigner), typeof(global::RaltaRix.Adapters.Controls.RadioButton));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.RichTextBox), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.RichTextBoxDesigner), typeof(global::RaltaRix.Adapters.Controls.RichTextBox));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.TabControl), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.TabControlDesigner), typeof(global::RaltaRix.Adapters.Controls.TabStrip));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.TextBox), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.TextBoxDesigner), typeof(global::RaltaRix.Adapters.Controls.TextBox));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.ToolBar), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.ToolBarDesigner), typeof(global::RaltaRix.Adapters.Controls.ToolBar));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.TreeView), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.TreeViewDesigner), typeof(global::RaltaRix.Adapters.DotNet.WPF.Controls.WPFTreeView));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.Visual), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.VisualDesigner), typeof(global::RaltaRix.Adapters.Controls.Panel));
 
             // A PowerBuilder data window child is matched by its name; one without a name gets no rule.
             var host = new Mock<IDesignerHost>();
