@@ -54,5 +54,40 @@ namespace Torrovio.Tests
             VirtualHtmlDocumentTarget orders = Page("Orders", new InspectionResult("string", "title", "Orders", false));
             Assert.Empty(MatchRuleDesigner.GetKeys(orders, typeof(VirtualAttributeMatchRule)));
         }
+
+        // The events before of a control type: a null list opens on the adapter's events and stays null when the
+        // adapter settings are kept; the events picked come back as a list.
+        [Fact]
+        public void EventListEditorOffersTheAdapterEventsAndReturnsThePick()
+        {
+            var model = new global::RaltaRix.Adapters.Design.Models.EventsConfigurationModel
+            {
+                ControlType = typeof(string),
+                ControlTypeToEvents = new System.Collections.Generic.Dictionary<System.Type, string[]> { { typeof(string), new[] { "onfocus,onfocusin", "onblur" } } }
+            };
+            var context = new Mock<System.ComponentModel.ITypeDescriptorContext>();
+            context.Setup(c => c.Instance).Returns(model);
+            context.Setup(c => c.PropertyDescriptor).Returns(System.ComponentModel.TypeDescriptor.GetProperties(model)["EventsBefore"]);
+            global::RaltaRix.Adapters.Design.Models.EventsSelectionConfigModel shown = null;
+            string[] picked = null;
+            var window = new Mock<global::RaltaRix.Adapters.Design.Service.IEventsSelectionWindowService>();
+            window.Setup(w => w.ShowWindow(It.IsAny<global::RaltaRix.Adapters.Design.Models.EventsSelectionConfigModel>()))
+                  .Returns((global::RaltaRix.Adapters.Design.Models.EventsSelectionConfigModel m) => { shown = m; return picked; });
+            var provider = new Mock<System.IServiceProvider>();
+            provider.Setup(p => p.GetService(typeof(global::RaltaRix.Adapters.Design.Service.IEventsSelectionWindowService))).Returns(window.Object);
+            var editor = new HtmlEvent2ListEditor();
+
+            Assert.Null(editor.EditValue(context.Object, provider.Object, null));
+            Assert.True(shown.UseAdapterSettings);
+            Assert.Null(shown.SelectedEvents);
+            Assert.Equal(new[] { "onfocus", "onfocusin" }, shown.AdapterEvents);
+            Assert.Contains("onclick", shown.AvailableEvents);
+
+            picked = new[] { "onclick", "onchange" };
+            var list = Assert.IsType<HtmlEvent2List>(editor.EditValue(context.Object, provider.Object, "onfocus"));
+            Assert.False(shown.UseAdapterSettings);
+            Assert.Equal(new[] { "onfocus" }, shown.SelectedEvents);
+            Assert.Equal(new[] { HtmlEvent2.click, HtmlEvent2.change }, list.ToArray());
+        }
     }
 }
