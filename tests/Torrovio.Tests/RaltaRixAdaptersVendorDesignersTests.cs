@@ -50,6 +50,9 @@ namespace Torrovio.Tests
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.TabStrip), typeof(global::RaltaRix.Adapters.Windows.Design.TabStripDesigner), typeof(global::RaltaRix.Adapters.Controls.TabStrip));
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.TextBox), typeof(global::RaltaRix.Adapters.Windows.Design.TextBoxDesigner), typeof(global::RaltaRix.Adapters.Controls.TextBox));
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ToolBar), typeof(global::RaltaRix.Adapters.Windows.Design.ToolBarDesigner), typeof(global::RaltaRix.Adapters.Controls.ToolBar));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.Dialog), typeof(global::RaltaRix.Adapters.Windows.Design.DialogDesigner), typeof(global::RaltaRix.Adapters.Controls.Form));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ToolBarButton), typeof(global::RaltaRix.Adapters.Windows.Design.ToolBarButtonDesigner), typeof(global::RaltaRix.Adapters.Controls.ToolBarButton));
+            Check(typeof(global::RaltaRix.Adapters.DotNet.WindowsForms.LinkLabel), typeof(global::RaltaRix.Adapters.DotNet.WindowsForms.Design.LinkLabelDesigner), typeof(global::RaltaRix.Adapters.DotNet.WindowsForms.Controls.LinkLabel));
             Check(typeof(global::RaltaRix.Adapters.DotNet.WindowsForms.MenuStrip), typeof(global::RaltaRix.Adapters.DotNet.WindowsForms.Design.MenuStripDesigner), typeof(global::RaltaRix.Adapters.Virtual.VirtualControls.VirtualMenuBar));
             Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.DataGrid), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.DataGridDesigner), typeof(global::RaltaRix.Adapters.DotNet.WPF.Controls.WPFGrid));
             Check(typeof(global::RaltaRix.Adapters.DotNet.WPF.TextBlock), typeof(global::RaltaRix.Adapters.DotNet.WPF.Design.LabelDesigner), typeof(global::RaltaRix.Adapters.Controls.Label));

@@ -1,0 +1,9 @@
+namespace RaltaRix.Adapters.Windows.Design
+{
+	/// <summary>
+	/// Designer for dialogs: a dialog is a form, designed as one.
+	/// </summary>
+	public class DialogDesigner : FormDesigner
+	{
+	}
+}
