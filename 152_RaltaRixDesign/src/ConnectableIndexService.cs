@@ -9,7 +9,7 @@ using Torrovio.RaltaRix;
 
 namespace RaltaRix.Design
 {
-    [Service(typeof(RaltaRix.Automation.IConnectableIndexService), ServiceType.Short, SupportedContainers.VisualStudio)]
+    [Service(typeof(RaltaRix.Automation.IConnectableIndexService), ServiceType.Short, SupportedContainers.VisualStudio | SupportedContainers.Studio)]
     public class ConnectableIndexService:RaltaRix.Automation.IConnectableIndexService,IConnectableChangeService
     {
         private IComponentIndexService mComponentIndexService = null;

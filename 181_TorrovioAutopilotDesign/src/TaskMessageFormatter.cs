@@ -7,7 +7,7 @@ using Torrovio.Autopilot.Design.Capabilities.Automate;
 
 namespace Torrovio.Autopilot.Design
 {
-    [Service(typeof(ITaskMessageFormatter), ServiceType.Instance, SupportedContainers.VisualStudio | SupportedContainers.RaltaRixDesigner)]
+    [Service(typeof(ITaskMessageFormatter), ServiceType.Instance, SupportedContainers.VisualStudio | SupportedContainers.RaltaRixDesigner | SupportedContainers.Studio)]
     public class TaskMessageFormatter : ITaskMessageFormatter
     {
         public string FormatTasksMessage(System.Collections.Generic.IEnumerable<ComponentTask> tasks, string goalSummary)

@@ -21,7 +21,7 @@ using Torrovio.Autopilot.Design.Capabilities.Automate;
 
 namespace Torrovio.Autopilot.Design
 {
-    [Service(typeof(ITestDataManager), ServiceType.Instance, SupportedContainers.VisualStudio | SupportedContainers.RaltaRixDesigner)]
+    [Service(typeof(ITestDataManager), ServiceType.Instance, SupportedContainers.VisualStudio | SupportedContainers.RaltaRixDesigner | SupportedContainers.Studio)]
     public class TestDataManager : ITestDataManager
     {
         private readonly ITestDataService mTestDataService;

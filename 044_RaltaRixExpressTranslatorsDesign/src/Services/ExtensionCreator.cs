@@ -11,7 +11,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
     /// <summary>
     /// Manages extensions.
     /// </summary>
-    [Service(typeof(IExtensionCreator), ServiceType.Singleton, SupportedContainers.VisualStudio)]
+    [Service(typeof(IExtensionCreator), ServiceType.Singleton, SupportedContainers.VisualStudio | SupportedContainers.Studio)]
     public class ExtensionCreator : IExtensionCreator
     {
         private readonly IExpressProjectItemCreator mProjectItemCreator;

@@ -8,7 +8,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
     /// <summary>
     /// Manages the native control explorer designer.
     /// </summary>
-    [Service(typeof(INativeControlExplorerService), ServiceType.Singleton, SupportedContainers.VisualStudio)]
+    [Service(typeof(INativeControlExplorerService), ServiceType.Singleton, SupportedContainers.VisualStudio | SupportedContainers.Studio)]
     public class NativeControlExplorerService : INativeControlExplorerService
     {
         NativeControlExplorerWindow mWindow;

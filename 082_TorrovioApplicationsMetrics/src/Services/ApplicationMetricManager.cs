@@ -13,7 +13,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.Applications.Metrics.Services
 {
-    [Service(typeof(IApplicationMetricManager), Type = ServiceType.Service, Containers = SupportedContainers.RaltaRix)]
+    [Service(typeof(IApplicationMetricManager), Type = ServiceType.Service, Containers = SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class ApplicationMetricManager : IApplicationMetricManager
     {
         public event EventHandler MetricComputationStarted;

@@ -7,7 +7,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Metrics.Services
 {
-    [Service(typeof(ICalculatorManager), Type = ServiceType.Service, Containers = SupportedContainers.RaltaRix)]
+    [Service(typeof(ICalculatorManager), Type = ServiceType.Service, Containers = SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     internal class CalculatorManager : ICalculatorManager
     {
         private List<IMetricCalculator> mCalculators = new List<IMetricCalculator>();

@@ -15,7 +15,7 @@ using Torrovio.Xray;
 
 namespace Torrovio.Applications.Metrics.Services
 {
-    [Service(typeof(IGhostHelperService), Type = ServiceType.OnDemand, Containers = SupportedContainers.RaltaRix)]
+    [Service(typeof(IGhostHelperService), Type = ServiceType.OnDemand, Containers = SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class GhostHelperService : IGhostHelperService
     {
         private IComponentDictionaryService mComponentDictionaryService;

@@ -21,7 +21,7 @@ namespace RaltaRix.Automation.Design.Debugging
     /// Marks breakpoints, the paused call path and the current/next blocks on diagram links.
     /// Debugger events can arrive off the UI thread, so view work is marshalled with Invoke.
     /// </summary>
-    [Service(typeof(IDebugUIController), ServiceType.Global, SupportedContainers.Design)]
+    [Service(typeof(IDebugUIController), ServiceType.Global, SupportedContainers.Design | SupportedContainers.Studio)]
     public class DebugUIController : IDebugUIController, IDisposable
     {
         private delegate void AutomationViewDelegate(AutomationDesignerControl view);

@@ -13,7 +13,7 @@ using System.Windows.Forms;
 
 namespace RaltaRix.Automation.Design.Services
 {
-    [Service(typeof(IAutomationThemeService), ServiceType.OS, SupportedContainers.AutomationDesigner)]
+    [Service(typeof(IAutomationThemeService), ServiceType.OS, SupportedContainers.AutomationDesigner | SupportedContainers.Studio)]
     public class AutomationThemeService : IAutomationThemeService, IDisposable
     {
         public Color AutomationSelectionOutlineColor { get; private set; }

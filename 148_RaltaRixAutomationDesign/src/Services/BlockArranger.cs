@@ -6,7 +6,7 @@ namespace RaltaRix.Automation.Design.Services
     using System.Diagnostics.CodeAnalysis;
 
     [ ExcludeFromCodeCoverage() ]
-    [ Service(typeof(IBlockArranger), ServiceType.Shared, SupportedContainers.Design) ]
+    [ Service(typeof(IBlockArranger), ServiceType.Shared, SupportedContainers.Design | SupportedContainers.Studio) ]
 	public class BlockArranger : IBlockArranger
 	{
         public void ArrangeBlocks(IAutomationDesigner designer)

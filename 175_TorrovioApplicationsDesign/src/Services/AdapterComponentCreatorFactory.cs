@@ -10,7 +10,7 @@ using Torrovio.Shared;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IAdapterComponentCreatorFactory), ServiceType.Singleton, SupportedContainers.Design)]
+    [Service(typeof(IAdapterComponentCreatorFactory), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
     public class AdapterComponentCreatorFactory : IAdapterComponentCreatorFactory
     {
         private readonly IDIProvider mDIProvider;

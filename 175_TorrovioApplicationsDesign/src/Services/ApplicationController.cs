@@ -7,7 +7,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IApplicationController), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IApplicationController), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     public class ApplicationController : IApplicationController, IInterrogationController
     {
         #region Private Members ..........................

@@ -9,7 +9,7 @@ using Torrovio.RaltaRix;
 namespace Torrovio.Applications.Design.Services
 {
 #pragma warning disable SA1206 // Declaration keywords should follow order
-    [Service(typeof(IApplicationImageConverter), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IApplicationImageConverter), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     #pragma warning restore SA1206 // Declaration keywords should follow order
     public class ApplicationImageConverter : IApplicationImageConverter
     {

@@ -6,7 +6,7 @@ using Torrovio.RaltaRix;
 namespace Torrovio.Applications.Design.Services
 {
 #pragma warning disable SA1206 // Declaration keywords should follow order
-    [Service(typeof(IHighlighterService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IHighlighterService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     #pragma warning restore SA1206 // Declaration keywords should follow order
     [ExcludeFromCodeCoverage]
     public class HighlighterService : IHighlighterService

@@ -9,7 +9,7 @@ using System.Windows;
 namespace Torrovio.Applications.Design.Services
 {
 #pragma warning disable SA1206 // Declaration keywords should follow order
-    [Service(typeof(ILegacyAdapterDesignerLoaderService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(ILegacyAdapterDesignerLoaderService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     #pragma warning restore SA1206 // Declaration keywords should follow order
     [ExcludeFromCodeCoverage]
     public class LegacyAdapterDesignerLoaderService : ILegacyAdapterDesignerLoaderService

@@ -5,7 +5,7 @@ using Torrovio.RaltaRix;
 namespace Torrovio.Applications.Design.Services
 {
 #pragma warning disable SA1206 // Declaration keywords should follow order
-    [Service(typeof(ILegacyTabFactory), ServiceType = ServiceType.DesignComponent, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(ILegacyTabFactory), ServiceType = ServiceType.DesignComponent, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     #pragma warning restore SA1206 // Declaration keywords should follow order
     public class LegacyTabFactory : ILegacyTabFactory
     {

@@ -14,7 +14,7 @@ using Torrovio.Shared;
 namespace Torrovio.Applications.Design.Services
 {
 #pragma warning disable SA1206 // Declaration keywords should follow order
-    [Service(typeof(IMatchRulesModelLoaderService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IMatchRulesModelLoaderService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     #pragma warning restore SA1206 // Declaration keywords should follow order
     public class MatchRulesModelLoaderService : IMatchRulesModelLoaderService
     {

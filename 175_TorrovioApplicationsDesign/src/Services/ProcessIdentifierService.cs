@@ -15,7 +15,7 @@ namespace Torrovio.Applications.Design.Services
     /// <summary>
     /// Service for identifying process information from UI elements.
     /// </summary>
-    [Service(typeof(IProcessIdentifierService), ServiceType.UI, SupportedContainers.WPFDesigner)]
+    [Service(typeof(IProcessIdentifierService), ServiceType.UI, SupportedContainers.WPFDesigner | SupportedContainers.Studio)]
     public class ProcessIdentifierService : IProcessIdentifierService
     {
         private nint mCurrentWindowHandle = IntPtr.Zero;

@@ -14,7 +14,7 @@ namespace Torrovio.Applications.Design.Services
     /// <summary>
     /// Service for managing runtime processes and windows within the designer.
     /// </summary>
-    [Service(typeof(IProcessManagementService), ServiceType.Data, SupportedContainers.WPFDesigner)]
+    [Service(typeof(IProcessManagementService), ServiceType.Data, SupportedContainers.WPFDesigner | SupportedContainers.Studio)]
     public class ProcessManagementService : IProcessManagementService, IDisposable
     {
         private readonly IImageService mImageService;

@@ -3,7 +3,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
-[Service(typeof(IQueryParameterTypeService), ServiceType.Design, SupportedContainers.Designer)]
+[Service(typeof(IQueryParameterTypeService), ServiceType.Design, SupportedContainers.Designer | SupportedContainers.Studio)]
 public class QueryParameterTypeService : IQueryParameterTypeService
 {
     private readonly Dictionary<QueryParameterType, Type> mQueryParameterTypeDictionary = new()

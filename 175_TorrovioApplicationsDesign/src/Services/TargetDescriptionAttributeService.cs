@@ -4,7 +4,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
-[Service(typeof(ITargetDescriptionAttributeService), ServiceType.Design, SupportedContainers.Designer)]
+[Service(typeof(ITargetDescriptionAttributeService), ServiceType.Design, SupportedContainers.Designer | SupportedContainers.Studio)]
 public class TargetDescriptionAttributeService : ITargetDescriptionAttributeService
 {
     public IEnumerable<TargetDescriptionAttribute>? GetTargetDescriptionAttributes(MemberInfo element)

@@ -8,7 +8,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
-[Service(typeof(ITargetModelLoaderService), ServiceType.Design, SupportedContainers.Designer)]
+[Service(typeof(ITargetModelLoaderService), ServiceType.Design, SupportedContainers.Designer | SupportedContainers.Studio)]
 public class TargetModelLoaderService : ITargetModelLoaderService
 {
     private const string SENSITIVE_TEXT = "<Sensitive>";

@@ -5,7 +5,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services;
 
-[Service(typeof(IWindowHelperService), ServiceType.Design, SupportedContainers.Designer)]
+[Service(typeof(IWindowHelperService), ServiceType.Design, SupportedContainers.Designer | SupportedContainers.Studio)]
 [ExcludeFromCodeCoverage]
 public class WindowHelperService : IWindowHelperService
 {

@@ -25,7 +25,7 @@ using Path = System.IO.Path;
 using ParameterInfo = global::RaltaRix.DynamicMembers.DynamicParameterInfo;
 using RASL.Syntax;
 
-[Service(typeof(IAutomationUpdateService), ServiceType.Singleton, SupportedContainers.Design)]
+[Service(typeof(IAutomationUpdateService), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
 public class AutomationUpdateService : IAutomationUpdateService
 {
     public event AutomationUpdateFileInformationEventHandler Updated;

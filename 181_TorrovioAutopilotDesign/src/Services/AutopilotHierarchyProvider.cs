@@ -21,7 +21,7 @@ namespace Torrovio.Autopilot.Design.Services;
 /// This is a per-task concept: automation components typically have no hierarchy (durable memory is
 /// used instead), while adapters and connectors expose a hierarchy for element selection.
 /// </summary>
-[Service(typeof(IAutopilotHierarchyProvider), ServiceType.ScopeBound, SupportedContainers.RaltaRixDesigner)]
+[Service(typeof(IAutopilotHierarchyProvider), ServiceType.ScopeBound, SupportedContainers.RaltaRixDesigner | SupportedContainers.Studio)]
 public class AutopilotHierarchyProvider(
     IComponentInfoService componentInfoService,
     IComponentDictionaryService componentDictionary,

@@ -20,7 +20,7 @@ namespace Torrovio.Autopilot.Design.Services;
 /// <summary>
 /// Provides interrogation helper methods for Autopilot adapters.
 /// </summary>
-[Service(typeof(IAutopilotInterrogationHelper), ServiceType.ScopeBound, SupportedContainers.RaltaRixDesigner)]
+[Service(typeof(IAutopilotInterrogationHelper), ServiceType.ScopeBound, SupportedContainers.RaltaRixDesigner | SupportedContainers.Studio)]
 public class AutopilotInterrogationHelper : IAutopilotInterrogationHelper
 {
     private readonly IGlobalInterrogationController interrogationController;

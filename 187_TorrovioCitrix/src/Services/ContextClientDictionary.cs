@@ -12,7 +12,7 @@ using Torrovio.Shared.Remoting.Services;
 
 namespace Torrovio.Citrix.Services
 {
-    [Service(typeof(IContextClientDictionary), ServiceType.Singleton, SupportedContainers.Application)]
+    [Service(typeof(IContextClientDictionary), ServiceType.Singleton, SupportedContainers.Application | SupportedContainers.Studio)]
     public class ContextClientDictionary : IContextClientDictionary
     {
         private readonly IRemotingClientFactory mRemotingClientFactory;

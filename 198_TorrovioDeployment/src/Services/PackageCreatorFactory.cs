@@ -4,7 +4,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Deployment.Services;
 
-[Service(typeof(IPackageCreatorFactory), ServiceType.Singleton, SupportedContainers.Design)]
+[Service(typeof(IPackageCreatorFactory), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
 public class PackageCreatorFactory : IPackageCreatorFactory {
     private readonly IDIContainer mDIContainer;
 

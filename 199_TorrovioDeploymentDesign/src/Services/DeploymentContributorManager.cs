@@ -12,7 +12,7 @@ namespace Torrovio.Deployment.Design.Services
 	/// initialized; the contributors are transient services, so those the container holds are made and initialized here
 	/// when they are first asked for, in the order their files go into the package.
 	/// </summary>
-	[Service(typeof(IDeploymentContributorManager), ServiceType.Singleton, SupportedContainers.Design)]
+	[Service(typeof(IDeploymentContributorManager), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
 	public class DeploymentContributorManager : IDeploymentContributorManager
 	{
 		private static readonly Type[] ContributorTypes =

@@ -16,7 +16,7 @@ namespace Torrovio.Deployment.Design.Services
 	/// as an asset. The package is written to the output directory (the project's bin folder when none is given) under
 	/// the given file name (the project's name and the package or asset extension when none is given).
 	/// </summary>
-	[Service(typeof(IDeploymentCreator), ServiceType.Factory, SupportedContainers.Design)]
+	[Service(typeof(IDeploymentCreator), ServiceType.Factory, SupportedContainers.Design | SupportedContainers.Studio)]
 	public class DeploymentCreator : IDeploymentCreator
 	{
 		readonly IPackageBuilder mPackageBuilder;

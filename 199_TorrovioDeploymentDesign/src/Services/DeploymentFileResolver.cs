@@ -16,7 +16,7 @@ namespace Torrovio.Deployment.Design.Services
 	/// workspace, its other files (the environment overrides as overrides) and the files under the project folder
 	/// less those the project's deployment exclude patterns name.
 	/// </summary>
-	[Service(typeof(IDeploymentFileResolver), ServiceType.Factory, SupportedContainers.Design)]
+	[Service(typeof(IDeploymentFileResolver), ServiceType.Factory, SupportedContainers.Design | SupportedContainers.Studio)]
 	public class DeploymentFileResolver : IDeploymentFileResolver
 	{
 		readonly IWorkspaceIndexService mWorkspaceIndexService;

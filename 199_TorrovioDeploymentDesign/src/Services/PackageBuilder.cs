@@ -10,7 +10,7 @@ namespace Torrovio.Deployment.Design.Services
 	/// Builds a deployment package: opens a package creator for the output file and lets every contributor add its
 	/// files, as the file resolver finds them; the package is written when the creator is closed.
 	/// </summary>
-	[Service(typeof(IPackageBuilder), ServiceType.Singleton, SupportedContainers.Design)]
+	[Service(typeof(IPackageBuilder), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
 	public class PackageBuilder : IPackageBuilder
 	{
 		readonly IPackageCreatorFactory mPackageCreatorFactory;

@@ -12,7 +12,7 @@ namespace Torrovio.Design.Services
 	/// <summary>
 	/// Service that provides helper functionality for connectable dependencies.
 	/// </summary>
-	[Service(typeof(IConnectableDependenciesService), ServiceType.Transient, SupportedContainers.Designer)]
+	[Service(typeof(IConnectableDependenciesService), ServiceType.Transient, SupportedContainers.Designer | SupportedContainers.Studio)]
 	public class ConnectableDependenciesService : IConnectableDependenciesService
 	{
 		private readonly IHierarchyHelperService mHierarchyHelperService;

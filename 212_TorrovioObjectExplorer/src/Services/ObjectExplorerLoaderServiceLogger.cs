@@ -11,7 +11,7 @@ namespace Torrovio.ObjectExplorer.Services
     /// <summary>
     /// Logger service for the Object Explorer Loader Service.
     /// </summary>
-    [Service(typeof(IObjectExplorerLoaderServiceLogger), ServiceType = ServiceType.Substitutable, SupportedContainers = SupportedContainers.DesignSurface)]
+    [Service(typeof(IObjectExplorerLoaderServiceLogger), ServiceType = ServiceType.Substitutable, SupportedContainers = SupportedContainers.DesignSurface | SupportedContainers.Studio)]
     public class ObjectExplorerLoaderServiceLogger : IObjectExplorerLoaderServiceLogger
     {
         /// <summary>

@@ -22,7 +22,7 @@ namespace Torrovio.ObjectExplorer.Services
 	/// <summary>
 	/// This service is responsible for creating ObjectExplorerModels.
 	/// </summary>
-	[Service(typeof(IObjectExplorerModelHelper), ServiceType = ServiceType.Substitutable, SupportedContainers = SupportedContainers.DesignSurface)]
+	[Service(typeof(IObjectExplorerModelHelper), ServiceType = ServiceType.Substitutable, SupportedContainers = SupportedContainers.DesignSurface | SupportedContainers.Studio)]
 	public class ObjectExplorerModelHelper : IObjectExplorerModelHelper
 	{
 		private readonly IComponentInfoService mComponentInfoService;

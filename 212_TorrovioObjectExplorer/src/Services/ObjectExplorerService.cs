@@ -22,7 +22,7 @@ using RaltaRixComponentDictionaryEventArgs = RaltaRix.Design.ComponentDictionary
 
 namespace Torrovio.ObjectExplorer.Services
 {
-   [Service(typeof(IObjectExplorer), ServiceType.DoNotUseInRule, SupportedContainers.DesignerOnly)]
+   [Service(typeof(IObjectExplorer), ServiceType.DoNotUseInRule, SupportedContainers.DesignerOnly | SupportedContainers.Studio)]
    public class ObjectExplorerService : IObjectExplorer, IObjectExplorerUIService
    {
       private readonly ILogger mLogger;

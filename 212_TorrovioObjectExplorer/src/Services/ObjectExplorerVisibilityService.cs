@@ -11,7 +11,7 @@ using Torrovio.RaltaRix.Design;
 
 namespace Torrovio.ObjectExplorer.Services
 {
-   [Service(typeof(IObjectExplorerVisibilityService), ServiceType.DoNotUseInRule, SupportedContainers.DesignerOnly)]
+   [Service(typeof(IObjectExplorerVisibilityService), ServiceType.DoNotUseInRule, SupportedContainers.DesignerOnly | SupportedContainers.Studio)]
    public class ObjectExplorerVisibilityService : IObjectExplorerVisibilityService
    {
       private readonly IComponentInfoService mComponentInfoService;

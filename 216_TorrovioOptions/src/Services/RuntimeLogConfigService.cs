@@ -9,7 +9,7 @@ namespace Torrovio.Options.Services
     /// The runtime's logging settings, in its XML configuration:
     /// <c>&lt;configuration&gt;&lt;Logging Enabled="true"/&gt;&lt;LogCategories&gt;&lt;Category name=".." logLevel="3"/&gt;...</c>
     /// </summary>
-    [Service(typeof(IRuntimeLogConfigService), ServiceType.Transient, SupportedContainers.NoContainer)]
+    [Service(typeof(IRuntimeLogConfigService), ServiceType.Transient, SupportedContainers.NoContainer | SupportedContainers.Studio)]
     public class RuntimeLogConfigService : LogConfigService, IRuntimeLogConfigService
     {
         protected override bool Read(string filePath, out IEnumerable<KeyValuePair<string, string>> categories)

@@ -14,7 +14,7 @@ using IEditableFittingBlock = RaltaRix.Automation.Design.IEditableFittingBlock;
 
 namespace Torrovio.RASL.Design.Services
 {
-    [Torrovio.RaltaRix.Service(typeof(IBlockLinkHelperService), Torrovio.RaltaRix.ServiceType.Runtime, Torrovio.RaltaRix.SupportedContainers.RaltaRix)]
+    [Torrovio.RaltaRix.Service(typeof(IBlockLinkHelperService), Torrovio.RaltaRix.ServiceType.Runtime, Torrovio.RaltaRix.SupportedContainers.RaltaRix | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class BlockLinkHelperService : IBlockLinkHelperService
     {
         #region Members

@@ -17,7 +17,7 @@ using RaltaRix.Reflection;
 
 namespace Torrovio.RASL.Design.Services
 {
-    [Service(typeof(IMethodOverloadFinder), ServiceType.Design, SupportedContainers.RaltaRix)]
+    [Service(typeof(IMethodOverloadFinder), ServiceType.Design, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class MethodOverloadFinder : IMethodOverloadFinder
     {
         #region Fields

@@ -9,7 +9,7 @@ using Torrovio.RASL.Syntax;
 
 namespace Torrovio.RASL.Design.Services
 {
-    [Service(typeof(IMethodReferenceResolutionService), ServiceType.Design, SupportedContainers.RaltaRix)]
+    [Service(typeof(IMethodReferenceResolutionService), ServiceType.Design, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class MethodReferenceResolutionService : IMethodReferenceResolutionService
     {
         public bool ShouldDirectlyReference(IConnectionPort fromPort)

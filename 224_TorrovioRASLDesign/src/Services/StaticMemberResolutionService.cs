@@ -9,7 +9,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.RASL.Design.Services
 {
-    [Service(typeof(IStaticMemberResolutionService), ServiceType.Design, SupportedContainers.RaltaRix)]
+    [Service(typeof(IStaticMemberResolutionService), ServiceType.Design, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class StaticMemberResolutionService : IStaticMemberResolutionService
     {
         private readonly ITypeResolutionService mTypeResolutionService;

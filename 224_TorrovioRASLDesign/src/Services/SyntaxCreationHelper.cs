@@ -9,7 +9,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.RASL.Design.Services
 {
-    [Service(typeof(ISyntaxCreationHelper), ServiceType.Design, SupportedContainers.RaltaRix)]
+    [Service(typeof(ISyntaxCreationHelper), ServiceType.Design, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class SyntaxCreationHelper : ISyntaxCreationHelper
     {
         public IEnumerable<IComponent> GetLocals(IAutomator automator)

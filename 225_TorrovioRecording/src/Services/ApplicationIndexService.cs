@@ -10,7 +10,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.Recording.Services
 {
-    [Service(typeof(IApplicationIndexService), ServiceType.Available, SupportedContainers.Recorder)]
+    [Service(typeof(IApplicationIndexService), ServiceType.Available, SupportedContainers.Recorder | SupportedContainers.Studio)]
     public class ApplicationIndexService : IApplicationIndexService, IDisposable
     {
         #region Private Members

@@ -21,7 +21,7 @@ namespace Torrovio.Recording.Services
 	using Torrovio.Design.Services;
     using Torrovio.Recording.Shared.Models;
 
-	[global::Torrovio.RaltaRix.Service(typeof(IAutomationGenerator), global::Torrovio.RaltaRix.ServiceType.Singleton, global::Torrovio.RaltaRix.SupportedContainers.RaltaRixDesignhost)]
+	[global::Torrovio.RaltaRix.Service(typeof(IAutomationGenerator), global::Torrovio.RaltaRix.ServiceType.Singleton, global::Torrovio.RaltaRix.SupportedContainers.RaltaRixDesignhost | global::Torrovio.RaltaRix.SupportedContainers.Studio)]
 	public class AutomationGenerator : IAutomationGenerator
 	{
         public const string VALUE_PROPERTY = "Value";

@@ -13,7 +13,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.Recording.Services
 {
-    [Service(typeof(IParameterInfoService), ServiceType.Stateless, SupportedContainers.RecordingManager)]
+    [Service(typeof(IParameterInfoService), ServiceType.Stateless, SupportedContainers.RecordingManager | SupportedContainers.Studio)]
     public class ParameterInfoService : IParameterInfoService
     {
         private readonly IComponentDictionaryService mComponentDictionaryService;

@@ -26,7 +26,7 @@ using RaltaRix.TypeManagement;
 
 namespace Torrovio.Recording.Services
 {
-	[Service(typeof(IPlaybackService), ServiceType.Internal, SupportedContainers.Recording)]
+	[Service(typeof(IPlaybackService), ServiceType.Internal, SupportedContainers.Recording | SupportedContainers.Studio)]
 	public class PlaybackService : IPlaybackService
 	{
 		#region Private Fields

@@ -18,7 +18,7 @@ namespace Torrovio.RobotManager.Services
     /// <summary>
     /// Service class responsible for workflow/process recording task model operations
     /// </summary>
-    [Service(typeof(IRecordingTaskModelService), ServiceType.Exclusive, SupportedContainers = Constants.DEV)]
+    [Service(typeof(IRecordingTaskModelService), ServiceType.Exclusive, SupportedContainers = Constants.DEV | SupportedContainers.Studio)]
     public class RecordingTaskModelService : IRecordingTaskModelService
     {
         private readonly ILogger mLogger;

@@ -17,7 +17,7 @@ using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 
 namespace Torrovio.Scripting.Design.Services {
-    [Service(typeof(IExSvc.IScriptGeneratorService), ServiceType.Singleton, SupportedContainers.Designer)]
+    [Service(typeof(IExSvc.IScriptGeneratorService), ServiceType.Singleton, SupportedContainers.Designer | SupportedContainers.Studio)]
     public class ScriptGeneratorService : IExSvc.IScriptGeneratorService {
         #region Fields
 

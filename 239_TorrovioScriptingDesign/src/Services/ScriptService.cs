@@ -17,7 +17,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Scripting.Design.Services
 {
-    [Service(typeof(IScriptService), ServiceType.Studio, SupportedContainers.Design)]
+    [Service(typeof(IScriptService), ServiceType.Studio, SupportedContainers.Design | SupportedContainers.Studio)]
     [Service(typeof(IScriptValidatorService), ServiceType.Studio, SupportedContainers.Design)]
     public class ScriptService : IScriptService, IScriptTypeLoader, IStartupInitialization, IScriptValidatorService
     {

@@ -6,7 +6,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Scripting.Design.Services
 {
-    [Service(typeof(IScriptSettingsProvider), ServiceType.Studio, SupportedContainers.Design)]
+    [Service(typeof(IScriptSettingsProvider), ServiceType.Studio, SupportedContainers.Design | SupportedContainers.Studio)]
     public class ScriptSettingsProvider : IScriptSettingsProvider, ISettingsProvider
     {
         #region Members

@@ -12,9 +12,9 @@ namespace Torrovio.Studio.Debugging.Services;
 /// <summary>
 /// Multiplexes IAutomationDebugger and IAutomationDebuggerInfoService implementations to maintain a single point of truth for automation debugging information. 
 /// </summary>
-[Service(typeof(IAutomationDebuggerService), ServiceType.Singleton, SupportedContainers.Design)]
-[Service(typeof(IAutomationDebuggerMux), ServiceType.Singleton, SupportedContainers.Design)]
-[Service(typeof(IAutomationDebuggerInfoService), ServiceType.Singleton, SupportedContainers.Design)]
+[Service(typeof(IAutomationDebuggerService), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
+[Service(typeof(IAutomationDebuggerMux), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
+[Service(typeof(IAutomationDebuggerInfoService), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
 public class AutomationDebuggerMux : IAutomationDebuggerMux, IAutomationDebuggerInfoService
 {
     public AutomationDebuggerMux(IStandardAutomationDebugger debugger, ILogger logger, ISafeEventInvokerService safeEventInvokerService)

@@ -15,7 +15,7 @@ using Torrovio.Testing.Services;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Service(typeof(IAutopilotUnitTestCreationService), ServiceType.Transient, SupportedContainers.Designer)]
+    [Service(typeof(IAutopilotUnitTestCreationService), ServiceType.Transient, SupportedContainers.Designer | SupportedContainers.Studio)]
     public class AutopilotUnitTestCreationService : IAutopilotUnitTestCreationService
     {
         private readonly ITestExplorerService mTestExplorerService;

@@ -16,7 +16,7 @@ using Torrovio.Core.Environments;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Service(typeof(ITestArtifactsProviderService), ServiceType.Singleton, SupportedContainers.Designer)]
+    [Service(typeof(ITestArtifactsProviderService), ServiceType.Singleton, SupportedContainers.Designer | SupportedContainers.Studio)]
     public class TestArtifactsProviderService : ITestArtifactsProviderService, IStartupInitialization, IDisposable
     {
         private IWorkspaceIndexService mWorkspaceIndexService;

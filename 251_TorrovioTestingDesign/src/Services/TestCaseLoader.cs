@@ -11,7 +11,7 @@ using Torrovio.Testing.Services;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Service(typeof(ITestCaseLoader), ServiceType.Singleton, SupportedContainers.Design)]
+    [Service(typeof(ITestCaseLoader), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
     public class TestCaseLoader : ITestCaseLoader
     {
         private readonly ITestDataHelper mTestDataHelper;

@@ -10,7 +10,7 @@ using Torrovio.Runtime.Core;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Torrovio.RaltaRix.Service(typeof(ITestCaseManager), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Design)]
+    [Torrovio.RaltaRix.Service(typeof(ITestCaseManager), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class TestCaseManager : ITestCaseManager
     {
         private readonly ITestCaseLoader mTestCaseLoader;

@@ -6,7 +6,7 @@ using System;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Service(typeof(ITestCaseResultLoader), ServiceType.Singleton, SupportedContainers.Design)]
+    [Service(typeof(ITestCaseResultLoader), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Studio)]
     public class TestCaseResultLoader : ITestCaseResultLoader
     {
         private readonly ITestDataResourceHelper mTestDataResourceHelper;

@@ -15,7 +15,7 @@ using System.Text.Json;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Service(typeof(ITestDataService), ServiceType.Internal, SupportedContainers.VSCode)]
+    [Service(typeof(ITestDataService), ServiceType.Internal, SupportedContainers.VSCode | SupportedContainers.Studio)]
     public class TestDataService : ITestDataService
     {
         private const int ENTRIES_TO_KEEP = 1;

@@ -15,7 +15,7 @@ using Torrovio.Toolbox.Models;
 
 namespace Torrovio.Toolbox.Services;
 
-[Torrovio.RaltaRix.Service(typeof(IToolboxService), ServiceType.Singleton, SupportedContainers.VisualStudioDesigner)]
+[Torrovio.RaltaRix.Service(typeof(IToolboxService), ServiceType.Singleton, SupportedContainers.VisualStudioDesigner | SupportedContainers.Studio)]
 public class ToolboxService : IToolboxService, IDisposable
 {
   private readonly ILogger mLogger;

@@ -13,7 +13,7 @@ using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate
 {
-    [Service(typeof(IRaslCoordinator), ServiceType.Instance, SupportedContainers.VisualStudio | SupportedContainers.RaltaRixDesigner)]
+    [Service(typeof(IRaslCoordinator), ServiceType.Instance, SupportedContainers.VisualStudio | SupportedContainers.RaltaRixDesigner | SupportedContainers.Studio)]
     public class RaslCoordinator : IRaslCoordinator
     {
         private readonly IRaslGenerator mRaslGenerator;

@@ -17,7 +17,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.Studio.Runtime.Services
 {
-    [Torrovio.RaltaRix.Service(typeof(ITestAutomationDialogService), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Design)]
+    [Torrovio.RaltaRix.Service(typeof(ITestAutomationDialogService), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class TestAutomationDialogService : ITestAutomationDialogService
     {
         private readonly IDialogService mDialogService;
