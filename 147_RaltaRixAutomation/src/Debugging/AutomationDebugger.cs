@@ -15,6 +15,7 @@ using Torrovio.RaltaRix.Services;
 
 namespace RaltaRix.Automation.Debugging
 {
+	[global::Torrovio.RaltaRix.Service(typeof(IAutomationDebugger), global::Torrovio.RaltaRix.ServiceType.Singleton, global::Torrovio.RaltaRix.SupportedContainers.Studio)]
 	public class AutomationDebugger : IAutomationDebugger, IDebuggerCore, IInterruptService, IDisposable
 	{
 

@@ -10,7 +10,7 @@ using Torrovio.RaltaRix.Design;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IAdapterComponentCreator), ServiceType.NonSingleton, SupportedContainers.Design)]
+    [Service(typeof(IAdapterComponentCreator), ServiceType.NonSingleton, SupportedContainers.Design | SupportedContainers.Studio)]
     public class AdapterComponentCreator : IAdapterComponentCreator
     {
         private IAssemblyReferenceManager mAssemblyReferenceManager;

@@ -4,6 +4,7 @@ using System;
 
 namespace Torrovio.Autopilot.Design.Services;
 
+[Torrovio.RaltaRix.Service(typeof(IAutopilotMonitor), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Studio)]
 public class AutopilotMonitor : IAutopilotMonitor
 {
     public event EventHandler<AutopilotPromptEventArgs>? Prompted;

@@ -13,7 +13,7 @@ using System.Text;
 
 namespace Torrovio.Deployment.Services;
 
-[Service(typeof(IPackageCreator), ServiceType.Factory, SupportedContainers.Design)]
+[Service(typeof(IPackageCreator), ServiceType.Factory, SupportedContainers.Design | SupportedContainers.Studio)]
 public class PackageCreator : IPackageCreator, IPackageCreatorInitialize {
     private const CompressionOption COMPRESS_OPTION = CompressionOption.Fast;
     private readonly ISerializerService mSerializerService;

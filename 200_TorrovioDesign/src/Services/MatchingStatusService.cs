@@ -14,6 +14,7 @@ using System.ComponentModel.Design;
 
 namespace Torrovio.Design.Services
 {
+    [Service(typeof(IMatchingStatusService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class MatchingStatusService: IMatchingStatusService
     {
         private readonly ILogger mLogger;

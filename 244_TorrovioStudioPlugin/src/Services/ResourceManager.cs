@@ -8,7 +8,7 @@ using Torrovio.Studio.Shared;
 namespace Torrovio.Studio.Plugin.Services
 {
     // @f Service that assists with managed resource commands
-    [Service(typeof(IWorkspaceResourceManager), ServiceType.Transient, SupportedContainers.Designer)]
+    [Service(typeof(IWorkspaceResourceManager), ServiceType.Transient, SupportedContainers.Designer | SupportedContainers.Studio)]
     public class ResourceManager : IResourceManager, IWorkspaceResourceManager, IDisposable
     {
         private IWorkspaceIndexService mWorkspaceIndexService;

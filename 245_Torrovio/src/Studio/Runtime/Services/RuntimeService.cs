@@ -28,6 +28,7 @@ using Torrovio.Shared;
 
 namespace Torrovio.Studio.Runtime.Services
 {
+    [Service(typeof(IRuntimeService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class RuntimeService : IRuntimeService, IWindowManagementService, IUIThreadInvoker, IRuntimeTerminationService
     {
         protected internal const string AGILE_DESKTOP = "AgileDesktop";

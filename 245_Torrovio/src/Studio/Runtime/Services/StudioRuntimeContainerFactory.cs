@@ -24,7 +24,7 @@ using RaltaRix.Updater;
 
 namespace Torrovio.Studio.Runtime.Services
 {
-    [Torrovio.RaltaRix.Service(typeof(IStudioRuntimeContainerFactory), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Design)]
+    [Torrovio.RaltaRix.Service(typeof(IStudioRuntimeContainerFactory), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class StudioRuntimeContainerFactory : IStudioRuntimeContainerFactory
     {
         private readonly IDIContainer mStudioContainer;
