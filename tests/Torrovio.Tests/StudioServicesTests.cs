@@ -5,6 +5,8 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Moq;
+using RaltaRix.ApplicationFramework.AssistedSignOn;
+using RaltaRix.Security;
 using Torrovio.Core.Shared;
 using Torrovio.Core.Shared.Models;
 using Torrovio.Core.Shared.Services;
@@ -18,9 +20,12 @@ using Torrovio.Studio.Services;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
 using Torrovio.Studio.ViewModels;
+using Torrovio.Studio.Exports;
 using Torrovio.Studio.Workspace;
 using Torrovio.Studio.Workspace.Models;
 using Xunit;
+using ICredentialDialogService = Torrovio.RaltaRix.Services.ICredentialDialogService;
+using SecureString = System.Security.SecureString;
 
 namespace Torrovio.Tests
 {
@@ -427,6 +432,123 @@ namespace Torrovio.Tests
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        private delegate bool StoredCredentials(string application, out SecureDataEntry entry, CredentialParameter parameter);
+
+        private delegate bool EnteredCredentials(string userName, SecureString password, out string enteredUserName, out SecureString enteredPassword);
+
+        // Assisted sign-on over the ASO manager's store: a temporary application stays out of the saved file (and its
+        // changes save nothing); an unknown application has no credentials; a registered one whose credentials are not
+        // set is asked for, a cancelled dialog gives none; entering the stored credentials again keeps the defaults.
+        [Fact]
+        public void AssistedSignOn_TemporaryApplicationsAreNotSavedAndUnsetCredentialsAreAskedFor()
+        {
+            var entries = new Dictionary<string, SecureDataEntry>(StringComparer.OrdinalIgnoreCase);
+            var saved = new List<string>();
+            var store = new Mock<ISecureDataStore>();
+            store.Setup(s => s.CredentialCollection).Returns(entries);
+            store.Setup(s => s.SetCredentials(It.IsAny<string>(), It.IsAny<SecureDataEntry>())).Callback<string, SecureDataEntry>((k, e) => entries[k] = e);
+            store.Setup(s => s.GetCredentials(It.IsAny<string>(), out It.Ref<SecureDataEntry>.IsAny, It.IsAny<CredentialParameter>()))
+                .Returns(new StoredCredentials((string k, out SecureDataEntry e, CredentialParameter p) => entries.TryGetValue(k, out e)));
+            store.Setup(s => s.IsCredentialsSet(It.IsAny<string>())).Returns<string>(k => entries[k].UserName != "" && entries[k].Password != "");
+            store.Setup(s => s.ClearCredentials(It.IsAny<string>())).Returns<string>(entries.Remove);
+            store.Setup(s => s.Save<CredentialStoreSecureDataEntryCollection>()).Callback(() => saved.Add(string.Join(",", entries.Keys.OrderBy(k => k))));
+            var container = new DIContainer();
+            container.AddSingleton(() => Mock.Of<ISecureDataStoreService>(s => s.GetStore(DataStoreType.User, SourceComponent.AsoManager) == store.Object));
+            var entered = ("bob", "b0b!", true);
+            var dialog = new Mock<ICredentialDialogService>();
+            dialog.Setup(d => d.ShowCredentialDialog(It.IsAny<string>(), It.IsAny<SecureString>(), out It.Ref<string>.IsAny, out It.Ref<SecureString>.IsAny))
+                .Returns(new EnteredCredentials((string u, SecureString p, out string user, out SecureString password) =>
+                {
+                    (user, password) = (entered.Item1, SecureDataEntry.Secure(entered.Item2));
+                    return entered.Item3;
+                }));
+            var aso = new AssistedSignOnService(container, dialog.Object);
+
+            aso.AddApplication("Citrix", "", "", "", "", "Citrix", true);
+            aso.AddApplication("Mail", "ada", "pw", "corp", "", "", false);
+            Assert.Equal(new[] { "Mail" }, saved);
+            Assert.Null(aso.GetCredentials("Unknown", null));
+
+            var citrix = aso.GetCredentials("Citrix", null);
+            Assert.Equal(("bob", "b0b!", ""), (citrix.UserName, citrix.Password, citrix.Domain));
+            aso.RemoveApplication("Citrix");
+            Assert.Single(saved);
+
+            entered = ("ada", "pw", true);
+            aso.ShowCredentialDialog("Mail", "Sign in", out bool usedDefaults, out bool cancelled);
+            Assert.True(usedDefaults && !cancelled);
+            aso.AddApplication("Portal", "", "", "", "", "", false);
+            entered = (null, null, false);
+            Assert.Null(aso.GetCredentials("Portal", null));
+            Assert.Equal(new[] { "Mail", "Mail,Portal" }, saved);
+        }
+
+        // Designer settings: a provider that saves its designer's state gets its settings back from the workspace, even
+        // in a new session; the others get theirs back while the studio runs. Each designer has its own.
+        [Fact]
+        public void WorkspaceSettingsManager_DesignerStateComesBackFromTheWorkspaceOtherSettingsForTheSession()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wsm-" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                var container = NewContainer();
+                var workspace = Mock.Of<IWorkspaceService>(w => w.WorkspaceFile == Path.Combine(folder, "Demo.torrovioProject"));
+                WorkspaceSettingsManager NewManager() => new WorkspaceSettingsManager(
+                    new WorkspaceSettingsService(workspace, container.GetInstance<IFileService>(), container.GetInstance<ISerializerService>()));
+                IWorkspaceSettingsProvider Provider(string name, string designer, bool saveState, object value)
+                {
+                    var settings = new Dictionary<string, object> { ["Value"] = value };
+                    return Mock.Of<IWorkspaceSettingsProvider>(p => p.Name == name && p.DesignerId == designer && p.SaveDesignerState == saveState && p.GetSettings() == settings);
+                }
+                var properties = Provider("Properties", "A", true, true);
+                var automation = Provider("AutomationDesigner", "A", false, 10.5);
+                var manager = NewManager();
+
+                Assert.Null(manager.RegisterProvider(properties));
+                Assert.Null(manager.RegisterProvider(automation));
+                manager.UnregisterProvider(properties);
+                manager.UnregisterProvider(automation);
+                Assert.Equal(10.5, manager.RegisterProvider(automation)["Value"]);
+                Assert.Null(manager.RegisterProvider(Provider("Properties", "B", true, false)));
+
+                var reopened = NewManager();
+                Assert.Equal(true, reopened.RegisterProvider(properties)["Value"]);
+                Assert.Null(reopened.RegisterProvider(automation));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // The exports' resource managers: the first one added for a file stays; a renamed file's moves (initialized at its
+        // new path), saving the designer saves it, closing the workspace drops them all.
+        [Fact]
+        public void WorkspaceResourceManagers_FollowRenameSaveAndClose()
+        {
+            var index = new Mock<IWorkspaceIndexService>();
+            var designers = new Mock<IDesignerIndexService>();
+            var managers = new WorkspaceResourceManagerService(index.Object, designers.Object);
+            var resources = new Mock<IResourceManager>();
+            resources.Setup(r => r.Path).Returns(@"C:\w\Renamed.pAutomation.resx");
+            resources.Setup(r => r.AutoSave).Returns(true);
+
+            managers.AddResourceManager(@"C:\w\Main.pAutomation", resources.Object);
+            managers.AddResourceManager(@"c:\w\main.pautomation", Mock.Of<IResourceManager>());
+            Assert.Same(resources.Object, managers.GetResourceManager(@"C:\W\MAIN.pAutomation"));
+
+            var file = new FileInformation(@"C:\w\Renamed.pAutomation", "1", DesignerType.Automation);
+            index.Raise(i => i.FileRenamed += null, new FileRenamedEventArgs(file, @"C:\w\Main.pAutomation", file.Path));
+            resources.Verify(r => r.Initialize(file.Path, true));
+            Assert.Null(managers.GetResourceManager(@"C:\w\Main.pAutomation"));
+            designers.Raise(d => d.DesignerSaved += null, new DesignerSavedFileInformationEventArgs(file, false));
+            resources.Verify(r => r.Save());
+
+            index.Raise(i => i.Closed += null, EventArgs.Empty);
+            Assert.Null(managers.GetResourceManager(file.Path));
+            Assert.Throws<ArgumentNullException>(() => managers.GetResourceManager(" "));
         }
 
         private static DIContainer NewContainer()
