@@ -364,6 +364,11 @@ namespace Torrovio.Tests
                 compression.CreateArchive(Path.Combine(folder, "in"), Path.Combine(folder, "in.zip"));
                 compression.ExtractArchive(Path.Combine(folder, "in.zip"), Path.Combine(folder, "out"));
                 Assert.Equal("A", File.ReadAllText(Path.Combine(folder, "out", "Sub", "a.txt")));
+                using (var archive = new ReadOnlyZipFileFactory().Open(Path.Combine(folder, "in.zip")))
+                {
+                    Assert.Equal("A", archive.GetText(archive.GetFileNames().Single()));
+                    Assert.Throws<FileNotFoundException>(() => archive.GetText("b.txt"));
+                }
 
                 var environment = new EnvironmentVariableService();
                 environment.SetEnvironmentVariable("STUDIO_TEST_DIR", folder, VariableTarget.Process);
@@ -549,6 +554,22 @@ namespace Torrovio.Tests
             index.Raise(i => i.Closed += null, EventArgs.Empty);
             Assert.Null(managers.GetResourceManager(file.Path));
             Assert.Throws<ArgumentNullException>(() => managers.GetResourceManager(" "));
+        }
+
+        // Component names: the rules' valid name, made unique in its container by the first free number after it,
+        // whatever the case of the names there; a name the rules refuse is refused.
+        [Fact]
+        public void NamingService_NamesAreUniqueInTheirContainer()
+        {
+            var rules = Mock.Of<Torrovio.RaltaRix.Design.INamingRulesService>(r => r.GetValidName("Button") == "Button" && r.GetValidName(typeof(string)) == "str");
+            var container = new System.ComponentModel.Container();
+            container.Add(new System.ComponentModel.Component(), "Button");
+            container.Add(new System.ComponentModel.Component(), "button1");
+            var naming = new Torrovio.RaltaRix.Services.NamingService(rules);
+
+            Assert.Equal("Button2", naming.CreateName(container, "Button"));
+            Assert.Equal("str", naming.CreateName(container, typeof(string)));
+            Assert.Throws<ArgumentException>(() => naming.ValidateName("1 bad"));
         }
 
         private static DIContainer NewContainer()
