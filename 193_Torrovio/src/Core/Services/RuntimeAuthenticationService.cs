@@ -5,6 +5,7 @@ namespace Torrovio.Core.Services
     /// <summary>
     /// Implementation of <see cref="IAuthenticationService"/> which stores the authentication data for the Runtime.
     /// </summary>
+    [Torrovio.RaltaRix.Service(typeof(IAuthenticationService), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class RuntimeAuthenticationService:IAuthenticationService
     {
         private readonly IRuntimeSettingsProvider mRuntimeSettingsProvider;

@@ -8,6 +8,7 @@ namespace Torrovio.Core.Services
     /// <summary>
     /// Implementation of <see cref="IRuntimeSettingsProvider"/>.
     /// </summary>
+    [Service(typeof(IRuntimeSettingsProvider), ServiceType.Singleton, SupportedContainers.Studio)]
     public class RuntimeSettingsProvider : IRuntimeSettingsProvider, IStartupInitialization
 
     {
