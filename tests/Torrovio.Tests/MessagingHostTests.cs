@@ -33,8 +33,7 @@ namespace Torrovio.Tests
             return buffer;
         }
 
-        [Fact(Skip = "Under Mono the host's synchronization thread, started with it, ends the process at kernel32's "
-            + "CreateFileMapping (the shared memory it serves the web adapter by), before or after the answer is written")]
+        [Fact]
         public void HostAnswersTheExtensionsFramedMessagesOnStandardOutputAndSkipsOnesThatAreNoJson()
         {
             // the browser starts the host and writes its messages, length-prefixed, on the host's standard input
