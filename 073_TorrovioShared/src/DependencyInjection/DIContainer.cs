@@ -95,6 +95,11 @@ namespace Torrovio.Shared.DependencyInjection
                     AddSingleton(pair.Key, pair.Value);
                 }
             }
+            // The file logger is the logger service too: the container's logger answers for both.
+            if (!IsAdded(typeof(ILoggerService)))
+            {
+                AddSingleton(typeof(ILoggerService), () => GetInstance(typeof(ILogger)) as ILoggerService, false);
+            }
             Registered = true;
         }
 
