@@ -11,7 +11,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.RASL.Design.Services
 {
-    [Service(typeof(IPlaceholderMemberService), ServiceType.Design, SupportedContainers.RaltaRix)]
+    [Service(typeof(IPlaceholderMemberService), ServiceType.Design, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class PlaceholderMemberService : IPlaceholderMemberService
     {
         private readonly IComponentInfoService mCompInfoService;
