@@ -715,7 +715,7 @@ namespace Torrovio.RaltaRix
         RuntimeBuilderContainer = RuntimeEngine,
         RuntimeContainer = RuntimeEngine,
         RuntimeLauncher = RuntimeEngine,
-        RuntimeOrDesigNorOther = RuntimeEngine | Designer,
+        RuntimeOrDesigNorOther = All, // runtime, design or other: the studio's asset monitor and placeholder member service take the component info service too
         RuntimeServices = RuntimeEngine,
         RuntimeTest = RuntimeEngine,
         RuntimeUnattended = RuntimeEngine,
