@@ -14,7 +14,7 @@ using System.Linq;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Service(typeof(ITestExplorerLoaderService), ServiceType.External, SupportedContainers.VSCode)]
+    [Service(typeof(ITestExplorerLoaderService), ServiceType.External, SupportedContainers.VSCode | SupportedContainers.Studio)]
     internal class TestExplorerLoaderService : ITestExplorerLoaderService
     {
         private readonly ITestCaseLoader mTestCaseLoader;
