@@ -14,7 +14,7 @@ namespace Torrovio.Autopilot.Design.Services
     /// <summary>
     /// Applies best practices to automation steps by inserting wait steps and renumbering the steps.
     /// </summary>
-    [Service(typeof(IBestPracticesHelper), ServiceType.Transient, SupportedContainers.Container)]
+    [Service(typeof(IBestPracticesHelper), ServiceType.Transient, SupportedContainers.Container | SupportedContainers.Studio)]
     public class BestPracticesHelper
         : IBestPracticesHelper
     {

@@ -12,7 +12,7 @@ namespace Torrovio.Autopilot.Design.Services;
 /// <summary>
 ///     Represents a provider for capabilities.
 /// </summary>
-[Service(typeof(ICapabilityProvider), ServiceType = ServiceType.Singleton, Containers = SupportedContainers.DOT_NET)]
+[Service(typeof(ICapabilityProvider), ServiceType = ServiceType.Singleton, Containers = SupportedContainers.DOT_NET | SupportedContainers.Studio)]
 public class CapabilityProvider : ICapabilityProvider
 {
     /// <summary>
