@@ -639,7 +639,7 @@ namespace Torrovio.RaltaRix
         CoreDotNetContainer = RuntimeEngine,
         CrossContainer = All,
         DDI = RuntimeEngine,
-        DOT_NET = RuntimeEngine,
+        DOT_NET = StudioRuntime, // only the autopilot's capability and context action services (181) name it; the studio's autopilot view models take them
         Default = All,
         Design = Designer,
         DesignConsole = Designer,
