@@ -12,7 +12,7 @@ namespace Torrovio.Design.Services
     /// RASL file (its path with the RASL extension, which the automation designer monitor writes on save and moves
     /// and removes with the automation) stands beside it.
     /// </summary>
-    [Service(typeof(IAutomationCapabilitiesService), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Service(typeof(IAutomationCapabilitiesService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class AutomationCapabilitiesService : IAutomationCapabilitiesService
     {
         private readonly IFileService mFileService;
