@@ -15,23 +15,20 @@ namespace Torrovio.Environments.Design.Services
     /// The environment override editor of the property viewers: a property that can be written and whose value
     /// converts from text (as the override's value text is put back on the component when its environment is active)
     /// can be overridden. The editor (<see cref="EditEnvironmentOverrideWindow"/>) is shown for the component's
-    /// property; what it gives back goes to the environments designer, whose view model takes it into the overrides
-    /// and marks itself changed, so that designer is opened (in the background) when it is not open yet.
+    /// property; what it gives back goes to the environments designer, whose view model takes it into the overrides.
     /// </summary>
     [Service(typeof(IEnvironmentOverrideEditorUIService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class EnvironmentOverrideEditorUIService : IEnvironmentOverrideEditorUIService
     {
         private readonly IDialogService mDialogService;
         private readonly IEnvironmentOverrideService mEnvironmentOverrideService;
-        private readonly IDesignerIndexService mDesignerIndexService;
         private readonly ITypeConversionService mTypeConversionService;
 
         public EnvironmentOverrideEditorUIService(IDialogService dialogService, IEnvironmentOverrideService environmentOverrideService,
-            IDesignerIndexService designerIndexService, ITypeConversionService typeConversionService)
+            ITypeConversionService typeConversionService)
         {
             mDialogService = dialogService;
             mEnvironmentOverrideService = environmentOverrideService;
-            mDesignerIndexService = designerIndexService;
             mTypeConversionService = typeConversionService;
         }
 
@@ -52,12 +49,6 @@ namespace Torrovio.Environments.Design.Services
             if (result == null)
             {
                 return;
-            }
-
-            string environmentsId = mEnvironmentOverrideService.GetEnvironmentsId();
-            if (!string.IsNullOrWhiteSpace(environmentsId) && !mDesignerIndexService.IsDesignerOpen(environmentsId))
-            {
-                mDesignerIndexService.OpenDesigner(environmentsId, false);
             }
 
             mEnvironmentOverrideService.NotifyEnvironmentEdited(result);
