@@ -14,7 +14,7 @@ using System.Linq;
 
 namespace Torrovio.Citrix.Design.Services
 {
-    [Service(typeof(IStudioContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix)]
+    [Service(typeof(IStudioContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     [Service(typeof(IContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix)]
     public class ContextHelperService : IStudioContextHelperService, IContextHelperService
     {
