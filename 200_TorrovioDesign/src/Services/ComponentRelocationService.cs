@@ -75,12 +75,14 @@ public class ComponentRelocationService : IComponentRelocationService
         var automation = mComponentDictionaryService.GetDesignComponent(automatorId, true);
         var localId = mComponentInfoService.GetUniqueId(component);
 
-        // The same component, with the same name and property values, in the Globals the automation uses.
+        // The same component, with the same name and property values, in the Globals the automation uses; the
+        // extended properties (name, identity, scope) stay the new component's own.
         var changeService = mGlobalContainerChangeServiceFactory.CreateGlobalContainerChangeService(automatorId);
         var globalComponent = changeService.CreateComponent(mComponentInfoService.GetComponentType(component), mComponentInfoService.GetName(component));
         foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(component))
         {
-            if (!property.IsReadOnly && property.Name != "Name" && property.Name != ExtendedProperty.Scope && property.ShouldSerializeValue(component))
+            if (!property.IsReadOnly && property.Name != ExtendedProperty.Name && !property.Attributes.Contains(ExtendedProperty.FilterAttributes[0])
+                && property.ShouldSerializeValue(component))
             {
                 property.SetValue(globalComponent, property.GetValue(component));
             }

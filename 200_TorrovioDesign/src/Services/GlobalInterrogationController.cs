@@ -56,12 +56,12 @@ public class GlobalInterrogationController : IGlobalInterrogationController
         var interrogationService = adapter.Site.GetService<IInterrogationService>(true);
         if (interrogationService.Interrogating)
         {
-            Add(adapterId);
+            NotifyInterrogationStarted(adapterId);
             return InterrogationStartType.AlreadyStarted;
         }
 
         bool started = false;
-        mUIThreadInvoker.Invoke(() => started = interrogationService.StartInterrogation(showInterrogationForm, false));
+        mUIThreadInvoker.Invoke(() => started = interrogationService.StartInterrogation(showInterrogationForm, showInterrogationForm));
         if (!started)
         {
             return InterrogationStartType.StartedAndFailed;
