@@ -13,7 +13,7 @@ using Torrovio.Core.Shared;
 
 namespace Torrovio.Core.ComponentServices
 {
-    [Service(typeof(IComponentDictionaryService), ServiceType.Singleton, SupportedContainers.Designer)]
+    [Service(typeof(IComponentDictionaryService), ServiceType.Singleton, SupportedContainers.Designer | SupportedContainers.Studio)]
     public class ComponentDictionaryService : IComponentDictionaryService, IStartupInitialization
     {
         protected ILogger Logger { get; private set; }

@@ -17,7 +17,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Core.ComponentServices
 {
-  [Service(typeof(IHierarchyHelperService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer)]
+  [Service(typeof(IHierarchyHelperService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer | SupportedContainers.Studio)]
   public class HierarchyHelperService : IHierarchyHelperService
   {
     #region Public Member Functions
