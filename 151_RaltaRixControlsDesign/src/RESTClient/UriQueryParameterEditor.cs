@@ -1,30 +1,16 @@
 using System;
-using System.ComponentModel;
-using RaltaRix.Controls;
 
 namespace RaltaRix.Controls.Design.RESTClient
 {
-  public class UriQueryParameterEditor : RaltaRix.Design.CustomCollectionEditor
+  /// <summary>
+  /// The query parameters of a REST client: like its input parameters, they become inputs of its dynamic members
+  /// (SetUriQueryWithParameters), which are refreshed once they are edited.
+  /// </summary>
+  public class UriQueryParameterEditor : InputParameterEditor
   {
     public UriQueryParameterEditor(Type type) : base(type)
     {
-      this.AllowItemsEdit = true;
-      this.AllowMultiSelect = false;
       this.Text = "Uri Query Parameter Editor";
-    }
-
-    public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
-    {
-      object p = base.EditValue(context, provider, value);
-
-      // The query parameters become the inputs of the dynamic SetUriQueryWithParameters method.
-      RestClientBase _restClient = context.Instance as RestClientBase;
-      if (_restClient != null)
-      {
-        _restClient.RefreshDynamicMembers();
-      }
-
-      return p;
     }
   }
 }
