@@ -60,6 +60,10 @@ namespace Torrovio.Updater.TypeManagement
 
         private byte[]? mSignatureValidationPublicKey;
 
+        private static readonly object sLibraryLock = new();
+        private static int sLibraryResolvers;
+        private bool mLibraryResolving;
+
         public ProductAssemblyResolver(string productName)
             : this(productName, null,
                   AssemblyResolverFlag.AssemblyResolution | AssemblyResolverFlag.UseLog4net, null,
@@ -146,10 +150,43 @@ namespace Torrovio.Updater.TypeManagement
             {
                 Trace.WriteLine("Resolver: assembly resolution is not required for '" + productName + "' product");
             }
+
+            if (mFlagAssemblyResolution)
+            {
+                lock (sLibraryLock)
+                {
+                    // kept the last handler: a resolver made later still looks in its product folders first
+                    AppDomain.CurrentDomain.AssemblyResolve -= ProductLibraryResolve;
+                    AppDomain.CurrentDomain.AssemblyResolve += ProductLibraryResolve;
+                    sLibraryResolvers++;
+                    mLibraryResolving = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The product's assemblies now stand in one library, the one holding this class: a product assembly
+        /// name (RaltaRix, RaltaRix.*, Torrovio.*) that no handler answered with a file resolves to it.
+        /// </summary>
+        private static System.Reflection.Assembly? ProductLibraryResolve(object sender, ResolveEventArgs args)
+        {
+            var name = new System.Reflection.AssemblyName { Name = args.Name.Split(',')[0].Trim() };
+            var loader = new AssemblyLoader();
+            bool derived = name.Name.EndsWith(".resources", StringComparison.OrdinalIgnoreCase) || name.Name.EndsWith(".XmlSerializers", StringComparison.OrdinalIgnoreCase);
+            return !derived && loader.IsQualifiedProductAssembly(name) && !loader.IsThirdPartyAssembly(name) ? typeof(ProductAssemblyResolver).Assembly : null;
         }
 
         public void Dispose()
         {
+            lock (sLibraryLock)
+            {
+                if (mLibraryResolving && --sLibraryResolvers == 0)
+                {
+                    AppDomain.CurrentDomain.AssemblyResolve -= ProductLibraryResolve;
+                }
+                mLibraryResolving = false;
+            }
+
             AssemblyResolutionRequired = false;
             ProductAssemblyResolutionRequired = false;
 
