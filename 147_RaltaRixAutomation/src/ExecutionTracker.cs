@@ -12,7 +12,7 @@ namespace RaltaRix.Automation
 	/// <summary>
 	/// An automation service that implements <see cref="IExecutionTracker"/>.
 	/// </summary>
-	[global::Torrovio.RaltaRix.ServiceAttribute(typeof(global::RaltaRix.Automation.IExecutionTracker), global::Torrovio.RaltaRix.ServiceType.AutoService, global::Torrovio.RaltaRix.SupportedContainers.Automation | global::Torrovio.RaltaRix.SupportedContainers.Designer)]
+	[global::Torrovio.RaltaRix.ServiceAttribute(typeof(global::RaltaRix.Automation.IExecutionTracker), global::Torrovio.RaltaRix.ServiceType.AutoService, global::Torrovio.RaltaRix.SupportedContainers.Automation | global::Torrovio.RaltaRix.SupportedContainers.Designer | global::Torrovio.RaltaRix.SupportedContainers.Studio)]
 	[Serializable()]
 	public class ExecutionTracker : IExecutionTracker, IDisposable
 	{

@@ -42,8 +42,8 @@ namespace RaltaRix.Automation.Runtime
 	/// instance) should include / register it's entire tree.
 	/// </summary>
 	/////////////////////////////////////////////////////////////////////////
-	[Torrovio.RaltaRix.Service(typeof(IClonedInstanceBroker), Torrovio.RaltaRix.ServiceType.NonPersistent, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Automation)]
-  [Torrovio.RaltaRix.Service(typeof(RaltaRix.Services.ICloningService), Torrovio.RaltaRix.ServiceType.NonPersistent, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Automation)]
+	[Torrovio.RaltaRix.Service(typeof(IClonedInstanceBroker), Torrovio.RaltaRix.ServiceType.NonPersistent, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Automation | Torrovio.RaltaRix.SupportedContainers.Studio)]
+  [Torrovio.RaltaRix.Service(typeof(RaltaRix.Services.ICloningService), Torrovio.RaltaRix.ServiceType.NonPersistent, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Automation | Torrovio.RaltaRix.SupportedContainers.Studio)]
 	public class ClonedInstanceBroker : IClonedInstanceBroker, ICloningService, IAlternativeClonedInstanceBroker, IStartupInitialization
 	{
 		//////////////////////////////////////////////////////////////////////

@@ -6,7 +6,7 @@ using Torrovio.RaltaRix.Services;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IAdapterInfoService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IAdapterInfoService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     public class AdapterInfoService : IAdapterInfoService
     {
         #region Member Variables

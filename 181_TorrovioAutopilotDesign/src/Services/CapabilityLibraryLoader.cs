@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace Torrovio.Autopilot.Design.Services
 {
-    [Service(typeof(ICapabilityLibraryLoader), ServiceType.Singleton, SupportedContainers.Container)]
+    [Service(typeof(ICapabilityLibraryLoader), ServiceType.Singleton, SupportedContainers.Container | SupportedContainers.Studio)]
     public class CapabilityLibraryLoader : ICapabilityLibraryLoader
     {
         private readonly ISerializerService mSerializerService;

@@ -15,7 +15,7 @@ using System.Linq;
 namespace Torrovio.Citrix.Design.Services
 {
     [Service(typeof(IStudioContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
-    [Service(typeof(IContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix)]
+    [Service(typeof(IContextHelperService), ServiceType.Singleton, SupportedContainers.RaltaRix | SupportedContainers.Studio)]
     public class ContextHelperService : IStudioContextHelperService, IContextHelperService
     {
         private readonly IWorkspaceIndexService mWorkspaceIndexService;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Torrovio.Runtime.Core.Services
 {
-    [RaltaRix.Service(typeof(IRuntimeStatusService), ServiceType.Single, SupportedContainers.SdkRuntime | SupportedContainers.FullFramework | SupportedContainers.Designer)]
+    [RaltaRix.Service(typeof(IRuntimeStatusService), ServiceType.Single, SupportedContainers.SdkRuntime | SupportedContainers.FullFramework | SupportedContainers.Designer | SupportedContainers.Studio)]
     public class RuntimeStatusService : IRuntimeStatusService, IDisposable
     {
         private readonly ISyncEventFactory mSyncEventFactory;

@@ -10,7 +10,7 @@ namespace Torrovio.Core.ComponentServices
     /// <summary>
     /// A design component creator service that creates the design component from the id and the service's content provider.
     /// </summary>
-    [Service(typeof(IDesignComponentCreator), ServiceType.Singleton, SupportedContainers.ComponentContainer | SupportedContainers.ServiceContainer)]
+    [Service(typeof(IDesignComponentCreator), ServiceType.Singleton, SupportedContainers.ComponentContainer | SupportedContainers.ServiceContainer | SupportedContainers.Studio)]
     public class DesignComponentCreator : IDesignComponentCreator
     {
         private readonly IDesignComponentContentProvider mContentProvider;

@@ -9,7 +9,7 @@ namespace Torrovio.Core.ComponentServices
   /// <summary>
   /// Provides methods for adding and getting extensions to components.
   /// </summary>
-  [Service(typeof(IExtensionProviderService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer)]
+  [Service(typeof(IExtensionProviderService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer | SupportedContainers.Studio)]
   public class ExtensionProviderService : IExtensionProviderService
   {
     #region Instance Properties

@@ -11,7 +11,7 @@ using Torrovio.Shared;
 namespace Torrovio.Core.ComponentServices
 {
     [Service(typeof(IScopedExecutionEvaluator), ServiceType.Singleton, 
-        SupportedContainers.Designer | SupportedContainers.Json | SupportedContainers.Test)]
+        SupportedContainers.Designer | SupportedContainers.Json | SupportedContainers.Test | SupportedContainers.Studio)]
     public class ScopedExecutionEvaluator : IScopedExecutionEvaluator
     {
         private readonly IScopedAutomationHelper mScopedAutomationHelper;

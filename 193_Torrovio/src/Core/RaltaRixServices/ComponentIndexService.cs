@@ -17,7 +17,7 @@ namespace Torrovio.Core.RaltaRixServices
     /// the factory.
     /// </para>
     /// </summary>
-    [Service(typeof(IComponentIndexService), ServiceType.Singleton, SupportedContainers.DesignTimeApplication)]
+    [Service(typeof(IComponentIndexService), ServiceType.Singleton, SupportedContainers.DesignTimeApplication | SupportedContainers.Studio)]
     public class ComponentIndexService : IComponentIndexService, IStartupInitialization, IDisposable
     {
         /// <summary>

@@ -8,7 +8,7 @@ namespace Torrovio.Core.Services
     /// <summary>
     /// Definition for the Interaction Manager Service.
     /// </summary>
-    [Service(typeof(IInteractionManagerService), ServiceType.Global, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer | SupportedContainers.Designer)]
+    [Service(typeof(IInteractionManagerService), ServiceType.Global, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer | SupportedContainers.Designer | SupportedContainers.Studio)]
     public class InteractionManagerService : IInteractionManagerService
     {
         private const string INTERACTION_CONFIGURATION_FILE = "Interaction.xml";

@@ -9,7 +9,7 @@ namespace Torrovio.Core.Services
     /// <summary>
     /// Defines the legacy serializer service.
     /// </summary>
-    [Service(typeof(ILegacySerializer), ServiceType.Local, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer | SupportedContainers.Designer)]
+    [Service(typeof(ILegacySerializer), ServiceType.Local, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer | SupportedContainers.Designer | SupportedContainers.Studio)]
     public class LegacySerializer : ILegacySerializer
     {
         private readonly IDIContainer mDIContainer;

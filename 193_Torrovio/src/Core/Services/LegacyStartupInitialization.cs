@@ -9,7 +9,7 @@ namespace Torrovio.Core.Services
     /// <summary>
     /// Defines the startup initialization service.
     /// </summary>
-    [Service(typeof(ILegacyStartupInitialization), ServiceType.Global, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer | SupportedContainers.DesignerContainer)]
+    [Service(typeof(ILegacyStartupInitialization), ServiceType.Global, SupportedContainers.RuntimeBuilderContainer | SupportedContainers.StandardComponentClassLoadContainer | SupportedContainers.RuntimeContainer | SupportedContainers.DesignerContainer | SupportedContainers.Studio)]
     public class LegacyStartupInitialization : ILegacyStartupInitialization
     {
         private readonly IDIContainer mDIContainer;

@@ -17,7 +17,7 @@ namespace Torrovio.Runtime.Updater.Services
     [Service(typeof(IAgileDesktopController),
         ServiceType.Singleton,
         SupportedContainers.Runtime |
-        SupportedContainers.RuntimeLauncher)]
+        SupportedContainers.RuntimeLauncher | SupportedContainers.Studio)]
     public class AgileDesktopController : IAgileDesktopController, IDisposable
     {
         private const string PRODUCT_NAME = "Torrovio Robotics Agile Desktop";

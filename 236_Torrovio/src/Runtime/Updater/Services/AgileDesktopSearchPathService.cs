@@ -11,7 +11,7 @@ namespace Torrovio.Runtime.Updater.Services
     [Service(typeof(IAgileDesktopSearchPathService),
         ServiceType.Transient,
         SupportedContainers.Runtime |
-        SupportedContainers.RuntimeLauncher)]
+        SupportedContainers.RuntimeLauncher | SupportedContainers.Studio)]
     public class AgileDesktopSearchPathService : IAgileDesktopSearchPathService
     {
         private readonly ILogger mLogger;
