@@ -65,6 +65,27 @@ namespace Torrovio.Tests
             }
         }
 
+        // A project holding an asset (the sample's own asset package in its Assets folder) opens, its asset's files
+        // initialized by the designer container's asset file initializers, and the asset goes into the package.
+        [Fact]
+        public void DeployPackagesAProjectThatHoldsAnAsset()
+        {
+            var asset = Path.Combine(mTemp, "asset");
+            RunDeploy($"-p \"{SampleProject.Create(mTemp)}\" -o \"{asset}\" --projectAsset", out int exitCode);
+            Assert.Equal(0, exitCode);
+            var project = SampleProject.Create(Path.Combine(mTemp, "holder"));
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(project), "Assets"));
+            File.Copy(Path.Combine(asset, SampleProject.Name + ".torrovioAsset"), Path.Combine(Path.GetDirectoryName(project), "Assets", "Lib.torrovioAsset"));
+
+            var console = RunDeploy($"-p \"{project}\" -o \"{Path.Combine(mTemp, "out")}\"", out exitCode);
+
+            Assert.True(exitCode == 0, console);
+            using (var zip = new System.IO.Compression.ZipArchive(File.OpenRead(Path.Combine(mTemp, "out", SampleProject.Name + ".torrovio"))))
+            {
+                Assert.Contains(zip.Entries, e => e.FullName == "Assets/Lib.torrovioAsset");
+            }
+        }
+
         [Fact]
         public void MissingProjectFileFailsBeforeTheProjectIsOpened()
         {

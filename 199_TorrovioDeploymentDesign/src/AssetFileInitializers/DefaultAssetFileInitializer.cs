@@ -5,7 +5,7 @@ using Torrovio.Deployment.Design.Services;
 
 namespace Torrovio.Deployment.Design.AssetFileInitializers;
 
-[Service(typeof(IDefaultAssetFileInitializer), ServiceType.SingletonType, SupportedContainers.Studio)]
+[Service(typeof(IDefaultAssetFileInitializer), ServiceType.SingletonType, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class DefaultAssetFileInitializer : IDefaultAssetFileInitializer
 {
     public AssetItemInfo InitializeFile(IAssetReader reader, string assetFile, string itemFile, string assetDir,

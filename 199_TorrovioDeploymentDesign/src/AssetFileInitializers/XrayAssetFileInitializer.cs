@@ -6,7 +6,7 @@ using Torrovio.Studio.Exports;
 
 namespace Torrovio.Deployment.Design.AssetFileInitializers;
 
-[Service(typeof(IXrayAssetFileInitializer), ServiceType.SingletonType, SupportedContainers.Studio)]
+[Service(typeof(IXrayAssetFileInitializer), ServiceType.SingletonType, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class XrayAssetFileInitializer : IXrayAssetFileInitializer
 {
     private IOriginalServiceProvider mOriginalServiceProvider;
