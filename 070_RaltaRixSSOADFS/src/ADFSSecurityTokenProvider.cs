@@ -15,7 +15,7 @@ namespace RaltaRix.SSO.ADFS
 {
     [Torrovio.RaltaRix.Service(typeof(ISecurityTokenProvider), 
         Torrovio.RaltaRix.ServiceType.Local,
-        Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer | Torrovio.RaltaRix.SupportedContainers.Server)]
+        Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer | Torrovio.RaltaRix.SupportedContainers.Server | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class AdfsSamlTokenProvider : ISecurityTokenProvider
     {
         private const String WST_FEB2005_KEY_TYPE_NO_PROOF_KEY =

@@ -41,6 +41,9 @@ namespace Torrovio.Studio
                 // services first), the Studio container, the plug-in, the monitors, then the view models and windows.
                 registrationService.RegisterStartupServices(e.Args, options);
                 registrationService.RegisterRequiredServices();
+                // The studio runs no robot: its runtime container factory hands the runtimes no robotic component service
+                // (the runtime works without one), as the tools' registration does.
+                mContainer.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
                 LoadStudioContainer();
                 if (!registrationService.RegisterPlugin(out error))
                 {

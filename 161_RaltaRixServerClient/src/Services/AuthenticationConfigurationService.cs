@@ -17,7 +17,7 @@ using Torrovio.Core.Shared.Services;
 
 namespace RaltaRix.Server.Client.Services
 {
-    [Torrovio.RaltaRix.Service(typeof(IAuthenticationConfigurationService), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer)]
+    [Torrovio.RaltaRix.Service(typeof(IAuthenticationConfigurationService), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class AuthenticationConfigurationService : IAuthenticationConfigurationService
     {
         private readonly ISecurityTokenProvider mSecurityTokenProvider;

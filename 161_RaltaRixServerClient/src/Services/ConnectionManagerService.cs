@@ -35,7 +35,7 @@ namespace RaltaRix.Server.Client.Services
     /// <summary>
     /// Manages connections between client and server
     /// </summary>
-    [Torrovio.RaltaRix.Service(typeof(IConnectionManagerService), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer)]
+    [Torrovio.RaltaRix.Service(typeof(IConnectionManagerService), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class ConnectionManagerService : IConnectionManagerService
     {
         private const string TORROVIO_ROBOT_GET_ENDPOINTS_BASIC_PATH = "/api/robotics/v1/RM/details";

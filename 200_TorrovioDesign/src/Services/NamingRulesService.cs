@@ -12,7 +12,7 @@ namespace Torrovio.Design.Services
     /// Resolved as INamingRulesService. Every name it returns is filtered to the characters that
     /// IsValidChar accepts.
     /// </summary>
-    [Service(typeof(INamingRulesService), ServiceType.Mixed, SupportedContainers.Component)]
+    [Service(typeof(INamingRulesService), ServiceType.Mixed, SupportedContainers.Component | SupportedContainers.Studio)]
     public class NamingRulesService : INamingRulesService, Torrovio.RaltaRix.IStartupInitialization
     {
         private readonly IConfigurationService mConfigurationService;

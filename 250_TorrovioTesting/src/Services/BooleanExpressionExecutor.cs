@@ -8,7 +8,7 @@ using Torrovio.Design.Services;
 namespace Torrovio.Testing.Services
 {
     [ExcludeFromCodeCoverage]
-    [Service(typeof(IBooleanExpressionExecutor), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer)]
+    [Service(typeof(IBooleanExpressionExecutor), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer | SupportedContainers.Studio)]
     public class BooleanExpressionExecutor : IBooleanExpressionExecutor
     {
         public bool Evaluate(string expression, out string message)

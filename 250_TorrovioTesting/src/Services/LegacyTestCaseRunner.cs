@@ -9,7 +9,7 @@ namespace Torrovio.Testing.Services
     /// <summary>
     /// The class that is being used for legacy test case run.
     /// </summary>
-    [Service(typeof(ILegacyTestCaseRunner), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Designer)]
+    [Service(typeof(ILegacyTestCaseRunner), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Designer | SupportedContainers.Studio)]
     public class LegacyTestCaseRunner : ILegacyTestCaseRunner
     {
         /// <inheritdoc/>

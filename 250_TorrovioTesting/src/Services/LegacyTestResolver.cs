@@ -17,7 +17,7 @@ namespace Torrovio.Testing.Services
     /// <summary>
     /// Determines the legacy tests from a package.
     /// </summary>
-    [Service(typeof(ILegacyTestResolver), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Designer)]
+    [Service(typeof(ILegacyTestResolver), ServiceType.Transient, SupportedContainers.Runtime | SupportedContainers.Designer | SupportedContainers.Studio)]
     public class LegacyTestResolver : ILegacyTestResolver
     {
         /// <inheritdoc/>

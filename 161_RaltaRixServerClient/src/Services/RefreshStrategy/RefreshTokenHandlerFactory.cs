@@ -3,7 +3,7 @@ using Torrovio.Shared;
 
 namespace RaltaRix.Server.Client.Services.RefreshStrategy
 {
-    [Torrovio.RaltaRix.Service(typeof(IRefreshTokenHandlerFactory), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer)]
+    [Torrovio.RaltaRix.Service(typeof(IRefreshTokenHandlerFactory), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Runtime | Torrovio.RaltaRix.SupportedContainers.Designer | Torrovio.RaltaRix.SupportedContainers.Studio)]
     public class RefreshTokenHandlerFactory : IRefreshTokenHandlerFactory
     {
         private readonly ITokenRefreshStrategyResolver mRefreshTokenStrategyResolver;

@@ -149,7 +149,9 @@ namespace Torrovio.Core.ServiceManagement
                     return null;
                 }
 
-                serviceTypes = assembly.GetTypesWithAttribute<ServiceAttribute>();
+                // not the diagnostics tool's services (Torrovio.Diagnostics.*): in their own assemblies they carried the diagnostics'
+                // own service mark, which only the diagnostics' assembly-loaded service reads, into the diagnostics' container
+                serviceTypes = assembly.GetTypesWithAttribute<ServiceAttribute>().Where(t => !t.FullName.StartsWith("Torrovio.Diagnostics."));
             }
             catch (ReflectionTypeLoadException exRTLE)
             {

@@ -14,7 +14,7 @@ namespace Torrovio.Core.Services
     /// The service form of the server connection: the connection manager does the connecting, and
     /// <see cref="RaltaRixServerHelper"/> and <see cref="RpaCredentialsHelper"/> keep the server items and credentials.
     /// </summary>
-    [Service(typeof(IServerConnectionService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer)]
+    [Service(typeof(IServerConnectionService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer | SupportedContainers.Studio)]
     public class ServerConnectionService : IServerConnectionService
     {
         private readonly IConnectionManagerService mConnectionManagerService;
