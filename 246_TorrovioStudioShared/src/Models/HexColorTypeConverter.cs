@@ -6,7 +6,8 @@ using System.Globalization;
 namespace Torrovio.Studio.Shared.Models
 {
     /// <summary>
-    /// Converts a <see cref="Color"/> to and from its hex form: "#RRGGBB", or "#AARRGGBB" where it is not opaque.
+    /// Converts a <see cref="Color"/> to and from its hex form: "#RRGGBB", or "#AARRGGBB" where it is not opaque
+    /// (read also as "0xRRGGBB").
     /// </summary>
     public class HexColorTypeConverter : TypeConverter
     {
@@ -28,6 +29,11 @@ namespace Torrovio.Studio.Shared.Models
             }
 
             string hex = text.Trim().TrimStart('#');
+            // the autopilot's default colors are written "0xRRGGBB"
+            if (hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+            {
+                hex = hex.Substring(2);
+            }
             if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint argb))
             {
                 throw new FormatException($"'{text}' is not a hex color (#RRGGBB or #AARRGGBB).");
