@@ -41,23 +41,37 @@ namespace Torrovio.Tests
             string exeDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "..", "programs", "MessagingHost", "bin",
                 Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/'))), "net48"));
             var start = new ProcessStartInfo("mono", $"\"{Path.Combine(exeDir, "Torrovio.Web.MessagingHost.exe")}\" chrome-extension://test/")
-                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["TORROVIO_PRODUCT_BrowserExtension"] = exeDir;
             start.EnvironmentVariables["TORROVIO_PRODUCT_NativeFoundation"] = exeDir;
-            using (var host = Process.Start(start))
+            // the adapter's synchronization thread opens kernel32's file mapping, which Linux has not: a run in which that
+            // thread gets there before the end of input dies there (EntryPointNotFoundException), and is run again
+            for (int attempt = 1; ; attempt++)
             {
-                Stream stdin = host.StandardInput.BaseStream;
-                WriteFrame(stdin, "no json");
-                WriteFrame(stdin, "{\"messageType\":5,\"traceLevel\":3,\"message\":\"hello\"}");
-                stdin.Close();
+                using (var host = Process.Start(start))
+                {
+                    var error = new StringBuilder();
+                    host.ErrorDataReceived += (sender, e) => error.AppendLine(e.Data);
+                    host.BeginErrorReadLine();
+                    Stream stdin = host.StandardInput.BaseStream;
+                    WriteFrame(stdin, "no json");
+                    WriteFrame(stdin, "{\"messageType\":5,\"traceLevel\":3,\"message\":\"hello\"}");
+                    stdin.Close();
 
-                Stream stdout = host.StandardOutput.BaseStream;
-                int length = BitConverter.ToInt32(ReadExactly(stdout, 4), 0);
-                string reply = Encoding.UTF8.GetString(ReadExactly(stdout, length));
-                Assert.StartsWith("{\"featureFlags\":{", reply);
-                Assert.EndsWith("\"messageType\":13}", reply);
-                Assert.True(host.WaitForExit(30000));
-                Assert.Equal(0, host.ExitCode);
+                    var stdout = new MemoryStream();
+                    host.StandardOutput.BaseStream.CopyTo(stdout);
+                    Assert.True(host.WaitForExit(30000));
+                    host.WaitForExit();
+                    if (attempt < 3 && error.ToString().Contains("CreateFileMapping"))
+                        continue;
+                    byte[] output = stdout.ToArray();
+                    Assert.Equal(BitConverter.ToInt32(output, 0), output.Length - 4);
+                    string reply = Encoding.UTF8.GetString(output, 4, output.Length - 4);
+                    Assert.StartsWith("{\"featureFlags\":{", reply);
+                    Assert.EndsWith("\"messageType\":13}", reply);
+                    Assert.Equal(0, host.ExitCode);
+                    return;
+                }
             }
         }
 
