@@ -572,14 +572,14 @@ namespace Torrovio.Tests
             Assert.Throws<ArgumentException>(() => naming.ValidateName("1 bad"));
         }
 
-        private static DIContainer NewContainer()
+        internal static DIContainer NewContainer()
         {
             var container = new DIContainer();
             container.RegisterCoreServices();
             return container;
         }
 
-        private static WorkspaceService NewWorkspaceService(DIContainer container, IMessageService messages, IWorkspaceEvents events)
+        internal static WorkspaceService NewWorkspaceService(DIContainer container, IMessageService messages, IWorkspaceEvents events)
         {
             var subscription = new SubscriberService<IWorkspaceEvents>();
             subscription.SubscribeEvents(events);

@@ -14,8 +14,8 @@ namespace Torrovio.Studio.Services
     /// The content of a designer tab: the view the file's type names (its [DesignerView], through the file support
     /// service), in a container of its own under the studio's, with the view model of the view's name (its name and
     /// "Model") as its data context. The view model is initialized with that container and the file's information;
-    /// a design component file (one that is no text designer file) has its component loaded into the container
-    /// first and attached to the file. No designer, view model or load gives null: the tab shows its error.
+    /// a design component file (an XmlDesignerFile type: its XML holds the component) has its component loaded into the
+    /// container first and attached to the file. No designer, view model or load gives null: the tab shows its error.
     /// </summary>
     [Service(typeof(IContentProvider), ServiceType.Singleton, SupportedContainers.Studio)]
     public class ContentProvider : IContentProvider
@@ -69,7 +69,7 @@ namespace Torrovio.Studio.Services
             {
                 var view = (ContentControl)Activator.CreateInstance(designerInfo.ViewType);
                 var viewModel = (IContentProviderViewModel)container.GetInstance(viewModelType);
-                if (!designerInfo.Attribute.XmlDesignerFile)
+                if (designerInfo.Attribute.XmlDesignerFile)
                 {
                     mWorkspaceIndexService.UpdateData(file.Path, mDesignerStackLoader.Load(container, file.Id), container);
                 }
