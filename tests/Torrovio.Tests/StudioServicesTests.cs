@@ -404,6 +404,30 @@ namespace Torrovio.Tests
             Assert.False(rules.IsValidName("  ", ' '));
         }
 
+        // The rename dialog: a name the naming rules refuse keeps the dialog open with its error; the name typed after it
+        // renames (the file keeps its extension) and closes the dialog.
+        [Fact]
+        public void RenameDialog_AMistakeIsShownAndTheNextValidNameRenames()
+        {
+            string main = Path.Combine(Path.GetTempPath(), "Main.pAutomation"), none = null;
+            var validation = new Mock<IFileNameValidationService>();
+            validation.Setup(v => v.IsValidFileName("Start", main, "1", out none)).Returns(true);
+            var dialog = new RenameFileViewModel(NewContainer(), new CommandFactory(new Mock<IMessageService>().Object, new Mock<ILogger>().Object),
+                new FileNamingRulesService(), validation.Object);
+            dialog.InitializeDialog(new object[] { main, "File", "1" });
+            Assert.Equal("Main", dialog.NewName);
+
+            dialog.NewName = "Start!";
+            dialog.RenameCommand.Execute(null);
+            Assert.Equal(new[] { "Invalid name" }, dialog.GetErrors(nameof(dialog.NewName)).Cast<string>());
+            Assert.False(dialog.CloseWindow);
+
+            dialog.NewName = "Start";
+            dialog.RenameCommand.Execute(null);
+            Assert.Equal(Path.Combine(Path.GetTempPath(), "Start.pAutomation"), dialog.Result);
+            Assert.True(dialog.CloseWindow);
+        }
+
         // Project properties: the grid's object takes the workspace's settings of its properties' names (a setting not set
         // keeps the default); an edited property is written back and saved beside the workspace; a read-only one is refused.
         [Fact]

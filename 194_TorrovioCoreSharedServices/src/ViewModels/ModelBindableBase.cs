@@ -77,12 +77,13 @@ namespace Torrovio.Core.Shared.ViewModels
         #region IValidationProvider
 
         /// <summary>
-        /// Validates the view model; derived ones raise their errors and then call this.
+        /// Validates the view model; derived ones check their own rules (raising an error and returning false on the
+        /// first that fails) and then call this, which judges what the input controls reported.
         /// </summary>
-        /// <returns>true if no error is raised.</returns>
+        /// <returns>true if no input control reports an error.</returns>
         public virtual bool Validate()
         {
-            return !HasErrors;
+            return !ContainsErrors;
         }
 
         #endregion
