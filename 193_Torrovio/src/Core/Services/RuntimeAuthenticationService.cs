@@ -20,6 +20,8 @@ namespace Torrovio.Core.Services
         {
             
             mRuntimeSettingsProvider = runtimeSettingsProvider;
+            // The provider's settings are read once (its Initialize is guarded): the load may ask for the user name first.
+            mRuntimeSettingsProvider.Initialize();
             mDataProtectionService = dataProtectionService;
         }
 

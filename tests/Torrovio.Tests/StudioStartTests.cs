@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using Moq;
+using Torrovio.Core.ServiceManagement;
+using Torrovio.Core.Shared;
+using Torrovio.Core.Shared.Services;
+using Torrovio.Options.ViewModels;
+using Torrovio.RaltaRix;
+using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Studio;
+using Torrovio.Studio.Services;
+using Torrovio.Studio.Workspace;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// The studio's start (programs/Studio App.OnStartup) step by step, with the user's folders in a temporary folder,
+    /// as far as it goes without WPF.
+    /// </summary>
+    public class StudioStartTests : IDisposable
+    {
+        private readonly string mTemp = Path.Combine(Path.GetTempPath(), "studiostart-" + Guid.NewGuid().ToString("N"));
+        private readonly string mUserConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private readonly string mUserData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly DIContainer mContainer = new DIContainer();
+        private readonly StudioOptions mOptions = new StudioOptions();
+        private readonly RegistrationService<StudioOptions> mRegistration;
+        // The machine's common configuration, put by the installer in the common application data folder (Mono's is
+        // /usr/share, fixed): the credential store reads it in the Studio load (SecurityServiceInitializer). Where there
+        // is none, one without servers, keeping the user's configurations in the user's application data, is there meanwhile.
+        private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
+        private readonly bool mWroteCommonConfig;
+
+        public StudioStartTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(mTemp, "config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(mTemp, "data"));
+            if (!File.Exists(mCommonConfig))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
+                File.WriteAllText(mCommonConfig, "<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation><ServerConfiguration><Servers>" +
+                    "<Server name=\"RobotManager\" enabled=\"false\" /><Server name=\"CredentialManager\" enabled=\"false\" /><Server name=\"IdP\" enabled=\"false\" />" +
+                    "</Servers></ServerConfiguration></manifest>");
+                mWroteCommonConfig = true;
+            }
+
+            // StudioRegistrationService is internal to the library (visible to the studio's exe only)
+            mRegistration = (RegistrationService<StudioOptions>)Activator.CreateInstance(
+                typeof(StudioOptions).Assembly.GetType("Torrovio.Studio.Services.StudioRegistrationService", true), mContainer);
+            mRegistration.RegisterStartupServices(new string[0], mOptions);
+            mRegistration.RegisterRequiredServices();
+        }
+
+        public void Dispose()
+        {
+            mContainer.Dispose();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", mUserData);
+            if (mWroteCommonConfig) File.Delete(mCommonConfig);
+            if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
+        }
+
+        // the user's studio configuration (its Shell section) names the plug-in: in this build it stands in the library
+        private void WriteShellConfiguration(string json)
+        {
+            string userFolder = mContainer.GetInstance<IConfigurationService>().GetUserPath();
+            Directory.CreateDirectory(userFolder);
+            File.WriteAllText(Path.Combine(userFolder, "ShellConfigModel.json"), json);
+        }
+
+        [Fact]
+        public void Start_BuildsTheStudioContainerAndRunsTheStartupServicesOfItsLoad()
+        {
+            mContainer.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
+            // WPF under Mono: the window, dialog and main window services (IWindowManagementService, IDialogService,
+            // IMainWindowService) name WPF types, so neither they nor mocks of them load. The connection manager the legacy
+            // start creates in the load is built with mocks of what takes them (its credential dialog, the sign-in
+            // configuration with the main window's handle) and of the UI service (WpfUIService, WPF).
+            mContainer.AddSingleton<global::RaltaRix.Server.IConnectionManagerService>(() => new global::RaltaRix.Server.Client.Services.ConnectionManagerService(
+                mContainer, Mock.Of<Torrovio.RaltaRix.Services.ICredentialDialogService>(), mContainer.GetInstance<Torrovio.Authentication.Services.IAuthenticationOptionsService>(),
+                Mock.Of<global::RaltaRix.Server.Client.Services.IAuthenticationConfigurationService>(),
+                mContainer.GetInstance<global::RaltaRix.Server.Client.Services.RefreshStrategy.IRefreshTokenHandlerFactory>(), Mock.Of<System.Windows.Forms.Design.IUIService>(), mContainer.GetInstance<ILogger>()));
+            // The load's other services that take them stand in: registered first, the load keeps them and does not start
+            // them (the message boxes; the design-time runtime, a WPF class; the autopilot's capabilities, the asset upgrade,
+            // what's new, notification, debugger, evaluation and ASO monitors, the console test runner's runtime containers).
+            foreach (var wpfBound in new[] { typeof(IMessageService), typeof(Torrovio.Design.Services.IRuntimeService),
+                typeof(Torrovio.Autopilot.Design.Capabilities.ICapabilityExecutor), typeof(Torrovio.Deployment.Design.Services.IAssetsUpgradeMonitor),
+                typeof(Torrovio.Design.Services.IWhatsNewSettingsService), typeof(Torrovio.Notifications.Services.INotificationMonitor),
+                typeof(global::RaltaRix.Automation.Debugging.IDebugInitializer), typeof(Torrovio.Studio.Debugging.Services.Evaluation.IEvaluationController),
+                typeof(Torrovio.Studio.Plugin.Services.IAssistedSignOnMonitor), typeof(Torrovio.Testing.Services.IConsoleTestRunner) })
+            {
+                var standIn = ((Mock)Activator.CreateInstance(typeof(Mock<>).MakeGenericType(wpfBound))).Object;
+                mContainer.AddSingleton(wpfBound, () => standIn);
+            }
+
+            // App.LoadStudioContainer
+            mContainer.AddSingleton<IBootstrapServiceLoader, BootstrapServiceLoader>();
+            mContainer.GetInstance<IBootstrapServiceLoader>().LoadBootstrapServices(mContainer).LoadContainerServices(mContainer, SupportedContainers.Studio);
+            // the server connectivity options page, started in the load, read its user name through the runtime settings
+            var serverOptions = mContainer.GetInstance<ServerConnectivityOptionsViewModel>();
+            Assert.Equal(string.Empty, serverOptions.Username);
+
+            // The start stops here under Mono. RegisterPlugin asks the plug-in (the library) for its exported types, which
+            // fail to load where WPF is missing (ReflectionTypeLoadException), then initializes its exports, of which the debugger
+            // service (main window, dialogs, notifications), the deploy, message manifest and password dialogs, find usages,
+            // recording import and launcher and the AI query UI take WPF services; CreateMonitorServices resolves the state
+            // change service (the debugger service); StudioViewModel holds WPF fields; IApplicationInitializationService's
+            // startup options take the WPF file pickers and its system events the window interop service.
+            // RegisterUI and the options take nothing of these: they run.
+            WriteShellConfiguration("{\"Shell\":{\"pluginAssembly\":\"Torrovio.Product.dll\"}}");
+            Assert.Equal("Torrovio.Product", mContainer.GetInstance<IPluginDiscoveryService>().GetPluginFileName());
+            mRegistration.RegisterUI();
+            mContainer.GetInstance<IStudioOptionsService>().SetOptions(mOptions);
+
+            Assert.IsAssignableFrom<IWorkspaceFileService>(mContainer.GetInstance<IFileService>());
+            Assert.Same(mOptions, mContainer.GetInstance<IStudioOptionsService>().GetOptions());
+            Assert.IsType<ServerConnectivityOptionsViewModel>(Torrovio.Core.Shared.ViewModels.ViewModelLocator.GetService(typeof(ServerConnectivityOptionsViewModel)));
+        }
+
+        [Fact]
+        public void RegisterPlugin_AShellConfigurationWithASyntaxErrorIsAnErrorNamingTheFileAndThePlace()
+        {
+            WriteShellConfiguration("{\"Shell\":{\"pluginAssembly\":");
+
+            Assert.False(mRegistration.RegisterPlugin(out string error));
+
+            string file = Path.Combine(mContainer.GetInstance<IConfigurationService>().GetUserPath(), "ShellConfigModel.json");
+            Assert.StartsWith("A configuration file contains an invalid value and Robot Studio cannot continue.", error);
+            Assert.Contains("open the " + file + " file in a text editor and replace the invalid value 'Shell.pluginAssembly' that is found on line # 1 at position 27.", error);
+        }
+    }
+}
