@@ -62,7 +62,7 @@ namespace Torrovio.Tests
             if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
         }
 
-        // the user's studio configuration (its Shell section) names the plug-in: in this build it stands in the library
+        // the user's studio configuration (its Shell section), read before the one beside the exe
         private void WriteShellConfiguration(string json)
         {
             string userFolder = mContainer.GetInstance<IConfigurationService>().GetUserPath();
@@ -109,7 +109,12 @@ namespace Torrovio.Tests
             // change service (the debugger service); StudioViewModel holds WPF fields; IApplicationInitializationService's
             // startup options take the WPF file pickers and its system events the window interop service.
             // RegisterUI and the options take nothing of these: they run.
-            WriteShellConfiguration("{\"Shell\":{\"pluginAssembly\":\"Torrovio.Product.dll\"}}");
+            // the studio's Shell configuration, shipped beside its exe, names the plug-in: it stands in the library
+            // (the application folder is the library's, which the test runner copies elsewhere)
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ShellConfigModel.json"),
+                Path.Combine(mContainer.GetInstance<IConfigurationLocationService>().GetApplicationLocation(), "ShellConfigModel.json"), true);
+            // the user's folder, which the installed product has: the Shell configuration is copied into it on its first read
+            Directory.CreateDirectory(mContainer.GetInstance<IConfigurationService>().GetUserPath());
             Assert.Equal("Torrovio.Product", mContainer.GetInstance<IPluginDiscoveryService>().GetPluginFileName());
             mRegistration.RegisterUI();
             mContainer.GetInstance<IStudioOptionsService>().SetOptions(mOptions);
