@@ -431,7 +431,8 @@ namespace Microsoft.Xaml.Behaviors
     }
 
     /// <summary>Runs <see cref="Command"/> when invoked, with <see cref="CommandParameter"/>, or with the event's
-    /// arguments where <see cref="PassEventArgsToCommand"/> is set (the studio's window passes its Closing event's).</summary>
+    /// arguments where <see cref="PassEventArgsToCommand"/> is set (the studio's window passes its Closing event's),
+    /// or with the property of them <see cref="EventArgsParameterPath"/> names.</summary>
     public sealed class InvokeCommandAction : TriggerAction<DependencyObject>
     {
         public static readonly DependencyProperty CommandProperty =
@@ -454,9 +455,21 @@ namespace Microsoft.Xaml.Behaviors
 
         public bool PassEventArgsToCommand { get; set; }
 
+        /// <summary>The path of the event arguments' property passed instead of the arguments (a key event's
+        /// <c>Key</c>: the studio's autopilot window passes the key pressed).</summary>
+        public string EventArgsParameterPath { get; set; }
+
         protected override void Invoke(object parameter)
         {
-            var argument = CommandParameter ?? (PassEventArgsToCommand ? parameter : null);
+            if (!string.IsNullOrEmpty(EventArgsParameterPath))
+            {
+                foreach (var name in EventArgsParameterPath.Split('.'))
+                {
+                    parameter = parameter?.GetType().GetProperty(name)?.GetValue(parameter);
+                }
+            }
+
+            var argument = CommandParameter ?? (PassEventArgsToCommand || !string.IsNullOrEmpty(EventArgsParameterPath) ? parameter : null);
             if (AssociatedObject != null && Command != null && Command.CanExecute(argument))
             {
                 Command.Execute(argument);

@@ -43,8 +43,15 @@ namespace Torrovio.Studio.Models
         /// <value>The type.</value>
         public System.Type Type { get; }
 
+        private IOptionsControl mContent;
+
         /// <summary>Gets or sets the content.</summary>
         /// <value>The content.</value>
-        public IOptionsControl Content { get; set; }
+        public IOptionsControl Content
+        {
+            // Raised: the options dialog shows the selected page, whose control is made after it is selected.
+            get => this.mContent;
+            set => this.SetProperty(ref this.mContent, value);
+        }
     }
 }
