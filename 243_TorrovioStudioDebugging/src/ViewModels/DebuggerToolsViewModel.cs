@@ -45,7 +45,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
         /// <summary>
         /// The current visisbity of the view.
         /// </summary>
-        private Visibility mViewVisibility = Visibility.Hidden;
+        private Visibility mViewVisibility = Visibility.Collapsed;
 
         /// <summary>
         /// The tab index that is currently selected.
@@ -206,7 +206,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
         /// <param name="parameter">The command parameter.</param>
         protected internal void CloseExecute(object parameter)
         {
-            ViewVisibility = Visibility.Hidden;
+            ViewVisibility = Visibility.Collapsed;
             SelectedTabIndex = 0;
         }
 

@@ -6,7 +6,7 @@ using System.Windows;
 
 namespace Torrovio.Studio.Debugging.UI.Views
 {
-    [Service(typeof(IDebuggerToolsView), ServiceType.Service, SupportedContainers.DDI)]
+    [Service(typeof(IDebuggerToolsView), ServiceType.Service, SupportedContainers.DDI | SupportedContainers.Studio)]
     public partial class DebuggerToolsView : TorrovioUserControl, IDebuggerToolsView
     {
         public DebuggerToolsView() => InitializeComponent();
