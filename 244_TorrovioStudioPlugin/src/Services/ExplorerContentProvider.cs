@@ -27,9 +27,10 @@ namespace Torrovio.Studio.Plugin.Services
 		#region Member Variables
 
 		/// <summary>
-		/// Both assemblies are searched for in the directory of this assembly.
+		/// Both assemblies are searched for in the directory of this assembly; so is this assembly, the one library
+		/// that holds the studio's explorer views (ProjectExplorerView) here.
 		/// </summary>
-		private readonly IEnumerable<string> mExplorerProviderAssemblies = new List<string> { TORROVIO_STUDIO, TORROVIO_OVERVIEW_DLL };
+		private readonly IEnumerable<string> mExplorerProviderAssemblies = new List<string> { TORROVIO_STUDIO, TORROVIO_OVERVIEW_DLL, System.IO.Path.GetFileName(typeof(ExplorerContentProvider).Assembly.Location) };
 		private List<ExplorerInfo> mExplorerControls;
 		private readonly ITypeAttributeDiscoveryService mTypeAttributeDiscoveryService;
 		private readonly IDIProvider mDiProvider;
