@@ -236,9 +236,6 @@ public class NewCustomFileViewModel : ModelBindableBase, IDialogResultProvider<N
 	/// </summary>
 	public override bool Validate()
 	{
-		// Errors of an earlier attempt are cleared first, else a corrected name stays refused.
-		ClearErrors();
-
 		// Check if name is empty
 		if (string.IsNullOrWhiteSpace(Name))
 		{

@@ -306,9 +306,6 @@ namespace Torrovio.Studio.ViewModels
 		/// </summary>
 		public override bool Validate()
 		{
-			// Errors of an earlier attempt are cleared first, else a corrected name stays refused.
-			ClearErrors();
-
 			// Check if name or location empty
 			if (string.IsNullOrWhiteSpace(Name) || string.IsNullOrWhiteSpace(Location))
 			{
