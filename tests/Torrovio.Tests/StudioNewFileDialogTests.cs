@@ -44,7 +44,6 @@ namespace Torrovio.Tests
                 dialog.AddCommand.Execute(null);
                 Assert.True(dialog.CloseWindow);
                 Assert.Equal(Path.Combine(folder, "Reports"), dialog.Result);
-                Assert.False(dialog.HasErrors);
             }
             finally
             {

@@ -32,6 +32,7 @@ namespace Torrovio.Tests
         // is none, one without servers, keeping the user's configurations in the user's application data, is there meanwhile.
         private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
         private readonly bool mWroteCommonConfig;
+        private string mShippedShellConfig;
 
         public StudioStartTests()
         {
@@ -56,9 +57,13 @@ namespace Torrovio.Tests
         public void Dispose()
         {
             mContainer.Dispose();
+            // the registration service's assembly resolvers live as long as the studio; the test process goes on
+            AppDomain.CurrentDomain.AssemblyResolve -= (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), mRegistration, "AssemblyResolve");
+            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), mRegistration, "ReflectionOnlyAssemblyResolve");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", mUserData);
             if (mWroteCommonConfig) File.Delete(mCommonConfig);
+            if (mShippedShellConfig != null) File.Delete(mShippedShellConfig);
             if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
         }
 
@@ -111,8 +116,8 @@ namespace Torrovio.Tests
             // RegisterUI and the options take nothing of these: they run.
             // the studio's Shell configuration, shipped beside its exe, names the plug-in: it stands in the library
             // (the application folder is the library's, which the test runner copies elsewhere)
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ShellConfigModel.json"),
-                Path.Combine(mContainer.GetInstance<IConfigurationLocationService>().GetApplicationLocation(), "ShellConfigModel.json"), true);
+            mShippedShellConfig = Path.Combine(mContainer.GetInstance<IConfigurationLocationService>().GetApplicationLocation(), "ShellConfigModel.json");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ShellConfigModel.json"), mShippedShellConfig, true);
             // the user's folder, which the installed product has: the Shell configuration is copied into it on its first read
             Directory.CreateDirectory(mContainer.GetInstance<IConfigurationService>().GetUserPath());
             Assert.Equal("Torrovio.Product", mContainer.GetInstance<IPluginDiscoveryService>().GetPluginFileName());
