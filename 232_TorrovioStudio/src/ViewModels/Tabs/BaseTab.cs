@@ -15,6 +15,11 @@ namespace Torrovio.Studio.ViewModels.Tabs
 		/// Backing field for FileName
 		/// </summary>
 		private string mFileName;
+
+		/// <summary>
+		/// Backing field for IsSelected
+		/// </summary>
+		private bool mIsSelected;
         #endregion Fields
 
         /// <summary>
@@ -60,6 +65,20 @@ namespace Torrovio.Studio.ViewModels.Tabs
         /// Gets whether the content cannot be modified.
         /// </summary>
         public bool IsReadOnly { get; private set; }
+
+        /// <summary>
+        /// Gets or sets whether this is the selected tab (set by the tab strip of TabsView, which shows only the
+        /// selected tab's content while every open tab keeps its own).
+        /// </summary>
+        public bool IsSelected
+        {
+            get { return mIsSelected; }
+            set
+            {
+                mIsSelected = value;
+                RaisePropertyChanged(nameof(IsSelected));
+            }
+        }
 
         #region public methods
 
