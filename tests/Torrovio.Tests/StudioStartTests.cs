@@ -17,9 +17,52 @@ namespace Torrovio.Tests
 {
     /// <summary>
     /// The studio's start (programs/Studio App.OnStartup) step by step, with the user's folders in a temporary folder,
-    /// as far as it goes without WPF.
+    /// as far as it goes without WPF. The start sets what lives as long as the studio (the view model locator, the server
+    /// helpers, the registration service's assembly resolvers): each case runs in an application domain of its own.
     /// </summary>
-    public class StudioStartTests : IDisposable
+    public class StudioStartTests
+    {
+        [Fact]
+        public void Start_BuildsTheStudioContainerAndRunsTheStartupServicesOfItsLoad() => RunInOwnDomain(nameof(StudioStart.Start));
+
+        [Fact]
+        public void RegisterPlugin_AShellConfigurationWithASyntaxErrorIsAnErrorNamingTheFileAndThePlace() => RunInOwnDomain(nameof(StudioStart.RegisterPluginWithASyntaxError));
+
+        private static void RunInOwnDomain(string scenario)
+        {
+            var domain = AppDomain.CreateDomain("StudioStart-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("scenario", scenario);
+                domain.DoCallBack(RunScenario);
+                var failure = (string)domain.GetData("failure");
+                Assert.True(failure == null, failure);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void RunScenario()
+        {
+            string failure = null;
+            try
+            {
+                using (var start = new StudioStart())
+                {
+                    typeof(StudioStart).GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(start, null);
+                }
+            }
+            catch (Exception e)
+            {
+                failure = ((e as System.Reflection.TargetInvocationException)?.InnerException ?? e).ToString();
+            }
+            AppDomain.CurrentDomain.SetData("failure", failure);
+        }
+    }
+
+    internal class StudioStart : IDisposable
     {
         private readonly string mTemp = Path.Combine(Path.GetTempPath(), "studiostart-" + Guid.NewGuid().ToString("N"));
         private readonly string mUserConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
@@ -34,7 +77,7 @@ namespace Torrovio.Tests
         private readonly bool mWroteCommonConfig;
         private string mShippedShellConfig;
 
-        public StudioStartTests()
+        public StudioStart()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(mTemp, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(mTemp, "data"));
@@ -57,9 +100,6 @@ namespace Torrovio.Tests
         public void Dispose()
         {
             mContainer.Dispose();
-            // the registration service's assembly resolvers live as long as the studio; the test process goes on
-            AppDomain.CurrentDomain.AssemblyResolve -= (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), mRegistration, "AssemblyResolve");
-            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), mRegistration, "ReflectionOnlyAssemblyResolve");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", mUserData);
             if (mWroteCommonConfig) File.Delete(mCommonConfig);
@@ -75,8 +115,7 @@ namespace Torrovio.Tests
             File.WriteAllText(Path.Combine(userFolder, "ShellConfigModel.json"), json);
         }
 
-        [Fact]
-        public void Start_BuildsTheStudioContainerAndRunsTheStartupServicesOfItsLoad()
+        public void Start()
         {
             mContainer.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
             // WPF under Mono: the window, dialog and main window services (IWindowManagementService, IDialogService,
@@ -129,8 +168,7 @@ namespace Torrovio.Tests
             Assert.IsType<ServerConnectivityOptionsViewModel>(Torrovio.Core.Shared.ViewModels.ViewModelLocator.GetService(typeof(ServerConnectivityOptionsViewModel)));
         }
 
-        [Fact]
-        public void RegisterPlugin_AShellConfigurationWithASyntaxErrorIsAnErrorNamingTheFileAndThePlace()
+        public void RegisterPluginWithASyntaxError()
         {
             WriteShellConfiguration("{\"Shell\":{\"pluginAssembly\":");
 
