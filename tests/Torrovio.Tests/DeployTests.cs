@@ -61,7 +61,11 @@ namespace Torrovio.Tests
             Assert.Contains($"Deployment package created - '{package}'", console);
             using (var zip = new System.IO.Compression.ZipArchive(File.OpenRead(package)))
             {
-                Assert.Contains(zip.Entries, e => e.FullName == "_package_.manifest");
+                // the project made from the studio's default template has a new project's deployment version
+                using (var manifest = new StreamReader(zip.GetEntry("_package_.manifest").Open()))
+                {
+                    Assert.Equal("1.0", (string)Newtonsoft.Json.Linq.JObject.Parse(manifest.ReadToEnd())["Version"]);
+                }
             }
         }
 
@@ -175,7 +179,9 @@ namespace Torrovio.Tests
         /// Starts the built Deploy.exe with the runtime product pointing at its folder, as the tool's
         /// assembly resolver asks; returns what it wrote.
         /// </summary>
-        private string RunDeploy(string arguments, out int exitCode)
+        private string RunDeploy(string arguments, out int exitCode) => RunDeploy(mTemp, arguments, out exitCode);
+
+        internal static string RunDeploy(string home, string arguments, out int exitCode)
         {
             string testDir = AppDomain.CurrentDomain.BaseDirectory;
             string configuration = Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/')));
@@ -196,7 +202,7 @@ namespace Torrovio.Tests
                 }
             }
             info.EnvironmentVariables["TORROVIO_PRODUCT_Runtime3"] = deployDir;
-            info.EnvironmentVariables["HOME"] = mTemp;
+            info.EnvironmentVariables["HOME"] = home;
 
             using (var process = Process.Start(info))
             {

@@ -121,6 +121,15 @@ namespace Torrovio.Tests
             Assert.Contains("Service stopped", log);
         }
 
+        // the session manager starts the Scheduler from the folder of the library the service runs with
+        [Fact]
+        public void SchedulerStandsBesideTheServiceLibrary()
+        {
+            string folder = Path.Combine(Root(), "programs", "RpaService", "bin", Configuration(), "net48");
+            Assert.True(File.Exists(Path.Combine(folder, "Torrovio.Product.dll")));
+            Assert.True(File.Exists(Path.Combine(folder, "Torrovio.RpaService.Scheduler.exe")));
+        }
+
         [Fact]
         public void RegistrationRefusedUpToTheFailureLimitStopsTheService()
         {

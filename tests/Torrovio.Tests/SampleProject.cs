@@ -8,10 +8,13 @@ using RaltaRix.Serialization;
 using RaltaRix.Serialization.Wrappers;
 using RaltaRix.Services;
 using RaltaRix.TypeManagement;
+using Moq;
+using Torrovio.Core.Shared;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
 using Torrovio.Studio.Plugin.Services;
 using Torrovio.Studio.Shared.Models;
+using Torrovio.Studio.Workspace;
 
 namespace Torrovio.Tests
 {
@@ -32,7 +35,9 @@ namespace Torrovio.Tests
         public const string AutomationExtension = ".pAutomation";
 
         /// <summary>
-        /// Creates the project in <paramref name="folder"/>/SampleProject and returns the project file's path.
+        /// Creates the project in <paramref name="folder"/>/SampleProject and returns the project file's path. Its project
+        /// file is made from the studio's default project template (<see cref="TemplateService"/>), so it holds a new
+        /// project's settings (deployment version 1.0).
         /// </summary>
         public static string Create(string folder)
         {
@@ -48,10 +53,20 @@ namespace Torrovio.Tests
 
             var directory = Path.Combine(folder, Name);
             var projectFile = Path.Combine(directory, Name + ProjectExtension);
-            if (!persistence.Save(projectFile, new WorkspaceFileInfo { Id = Guid.NewGuid().ToString() }))
+            // the project file is the studio's default project template's, with an id of its own, as a new project's
+            var templates = Path.Combine(folder, "templates");
+            var locations = Mock.Of<IConfigurationLocationService>(l => l.GetApplicationLocation() == templates && l.GetUserLocation(ConfigurationLocation.ApplicationData) == templates);
+            using (var templateService = new TemplateService(locations, container.GetInstance<IFileService>(), container.GetInstance<IDirectoryService>(), persistence, container, Mock.Of<ILogger>()))
             {
-                throw new IOException("Project file not saved: " + projectFile);
+                var template = templateService.GetDefaultWorkspaceTemplate(TemplateType.Default);
+                var project = persistence.Load<WorkspaceFileInfo>(Path.Combine(templateService.UserTemplateFolder, template.Id, template.MainItem.Path));
+                project.Id = Guid.NewGuid().ToString();
+                if (!persistence.Save(projectFile, project))
+                {
+                    throw new IOException("Project file not saved: " + projectFile);
+                }
             }
+            Directory.Delete(templates, true);
 
             SaveAutomation(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), false);
             SaveAutomation(container, persistence, Path.Combine(directory, TestAutomation + AutomationExtension), true);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Torrovio.Core.Shared;
+using Torrovio.RaltaRix.Settings;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
@@ -241,7 +242,7 @@ namespace Torrovio.Studio.Workspace
                     return false;
                 }
 
-                if (!mPersistenceService.Save(Path.Combine(folder, workspaceFile), new WorkspaceFileInfo()) || !mPersistenceService.Save(file, template))
+                if (!mPersistenceService.Save(Path.Combine(folder, workspaceFile), new WorkspaceFileInfo { Settings = NewProjectSettings() }) || !mPersistenceService.Save(file, template))
                 {
                     return false;
                 }
@@ -255,6 +256,15 @@ namespace Torrovio.Studio.Workspace
             Reload();
             return true;
         }
+
+        // a project's settings as this version gives a new one (the upgrade's project settings step sets the same),
+        // in the project file's form: each value as its JSON text
+        private static List<ProjectSetting> NewProjectSettings() => new List<ProjectSetting>
+        {
+            new ProjectSetting { Name = ProjectSettingsConsts.DEPLOYMENT_VERSION, ValueText = "\"1.0\"" },
+            new ProjectSetting { Name = ProjectSettingsConsts.DEPLOYMENT_INCREMENT_VERSION, ValueText = "true" },
+            new ProjectSetting { Name = ProjectSettingsConsts.ASSEMBLY_REFERENCES, ValueText = "[]" }
+        };
 
         private void Watch(string folder)
         {
