@@ -87,6 +87,20 @@ namespace Torrovio.Tests
                 new[] { "dc_name", "component_name", "property", "value" }.Select(k => (string)metadata["configs"][0]["content"][0][k]));
         }
 
+        // a new project (the sample, made from the studio's default template) deployed by the Deploy program, then
+        // published: the package carries the project's deployment version, under which the server keeps it
+        [Fact]
+        public void PublishesThePackageTheDeployProgramMakesOfANewProject()
+        {
+            string output = DeployTests.RunDeploy(mTemp, $"-p \"{SampleProject.Create(mTemp)}\" -o \"{mTemp}\"", out int exitCode);
+            Assert.True(exitCode == 0, output);
+            WriteCommonConfig(StartServer("store", PASSWORD), true);
+
+            Assert.Equal("loaded verified connected deployed", Publish(Path.Combine(mTemp, SampleProject.Name + DeploymentConsts.PACKAGE_EXTENSION), null));
+            var metadata = Directory.GetFiles(Path.Combine(mTemp, "store"), "metadata.json", SearchOption.AllDirectories).Single();
+            Assert.Equal("1.0", (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(metadata))["version"]);
+        }
+
         [Fact]
         public void PackageMissingBlankOrNotAPackageStopsBeforeTheServer()
         {
@@ -220,9 +234,8 @@ namespace Torrovio.Tests
 
         /// <summary>
         /// The tool's container as ServerDeployRegistrationService builds it (RegisterStartupServices, then
-        /// RegisterRequiredServices of the tools and of the tool). Built by the tool itself, under Mono the container's
-        /// startup stops where it creates the connection manager: its UI service (WpfUIService) and its credential
-        /// dialog's DialogService name WPF, which Mono lacks. So here, as in the runtime container's test, the UI service
+        /// RegisterRequiredServices of the tools and of the tool). The exe builds it itself and runs to the end under
+        /// Mono; here, in the test's process, as in the runtime container's test, the UI service
         /// is a mock, the [Registration] classes that hold WPF windows (DialogService, MainWindowService) stand as none
         /// (the publisher uses none of the others), and the service classes whose types name WPF are left out. Of the
         /// container's startup initializations, the two the publisher rests on run: the legacy one (server
