@@ -1,5 +1,6 @@
 using Torrovio.RaltaRix;
 using Torrovio.Core.UI.Controls;
+using Torrovio.Credentials.UI.ViewModels;
 
 namespace Torrovio.Credentials.UI.UI.Windows;
 
@@ -11,5 +12,13 @@ public partial class CredentialsWindow : TorrovioWindow
     public CredentialsWindow()
     {
         InitializeComponent();
+    }
+
+    private void PasswordBox_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
+    {
+        if (DataContext is CredentialsViewModel viewModel)
+        {
+            viewModel.Password = ((System.Windows.Controls.PasswordBox)sender).SecurePassword;
+        }
     }
 }
