@@ -44,6 +44,9 @@ namespace Torrovio.Studio
                 // The studio runs no robot: its runtime container factory hands the runtimes no robotic component service
                 // (the runtime works without one), as the tools' registration does.
                 mContainer.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
+                // The notification manager service's process events (its driver is no part of these files): the runtime container
+                // factory and the adapter info service take them; the stand-in keeps the registered process handlers.
+                mContainer.AddSingleton<global::RaltaRix.Services.IDriverEventServiceEx, global::Torrovio.NotificationManager.DriverEventService>();
                 LoadStudioContainer();
                 if (!registrationService.RegisterPlugin(out error))
                 {

@@ -86,6 +86,19 @@ namespace Torrovio.Runtime
             mRegistrationService = new RuntimeRegistrationService(mContainer);
             // Service registration must finish before any GetInstance call below.
             mRegistrationService.RegisterStartupServices(e.Args, mRuntimeOptions);
+            // The runtime program's window, message box, file dialog and UI thread services (the studio's: their marks name the
+            // Studio container only), its tray icon and startup package loader (marked the same), no robotic component service
+            // (as the tools register none) and the notification manager's process events (a stand-in): the main window's view
+            // model, the runtime controller and its container factory take them.
+            mContainer.AddSingleton<IWindowManagementService, global::Torrovio.Studio.Services.WindowManagementService>();
+            mContainer.AddSingleton<IMessageService, global::Torrovio.Studio.Services.MessageService>();
+            mContainer.AddSingleton<ISelectionDialogService, global::Torrovio.Studio.Services.SelectionDialogService>();
+            mContainer.AddSingleton<IUIThreadInvoker, global::Torrovio.Studio.Services.UIThreadInvoker>();
+            mContainer.AddSingleton<IRuntimeSystemTrayService, RuntimeSystemTrayService>();
+            mContainer.AddSingleton<IRuntimeSystemTrayWrapper, RuntimeSystemTrayWrapper>();
+            mContainer.AddTransient<IStartupPackageLoader, StartupPackageLoader>();
+            mContainer.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
+            mContainer.AddSingleton<global::RaltaRix.Services.IDriverEventServiceEx, global::Torrovio.NotificationManager.DriverEventService>();
             mRegistrationService.RegisterRequiredServices();
             mRegistrationService.CreateMonitorServices();
             mRegistrationService.RegisterUI(new[] { GetType().Assembly });
