@@ -77,9 +77,10 @@ namespace Torrovio.Studio.Runtime.ViewModels
 
             object[] args = (object[])arguments;
 
-            if(args.Length != 4)
+            // 4 arguments to test an automation, 2 (the automator, whether it uses adapters) to test an event
+            if(args.Length != 4 && args.Length != 2)
             {
-                throw new ArgumentException($"Expected to 4 arguments, but had {args.Length}", nameof(arguments));
+                throw new ArgumentException($"Expected to 4 or 2 arguments, but had {args.Length}", nameof(arguments));
             }
 
             var automator       = (IAutomator)args[0];
