@@ -105,8 +105,9 @@ public class TestCaseActivitiesViewModel : BaseTestViewModel
   {
     Results.Clear();
 
+    // A test case that has never run has no result set.
     TestCaseResultSet resultSet = mTestCaseResultManager.GetTestCaseResultSet(Model.TestCase.AutomationId, Model.TestCase.TestCaseId);
-    foreach (var result in resultSet.TestCaseResults)
+    foreach (var result in resultSet?.TestCaseResults ?? Array.Empty<TestCaseRun>())
     {
       if (Results.Count == MAX_DISPLAY_RESULTS)
       {
