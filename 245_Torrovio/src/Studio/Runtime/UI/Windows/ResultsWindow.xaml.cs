@@ -6,7 +6,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Studio.Runtime.UI.Windows;
 
-[Service(typeof(ResultsWindow))]
+[Service(typeof(ResultsWindow), ServiceType.Transient)]
 public partial class ResultsWindow : TorrovioWindow
 {
     public ResultsWindow()

@@ -6,7 +6,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Studio.Runtime.UI.Windows;
 
-[Service(typeof(StartTestEventView))]
+[Service(typeof(StartTestEventView), ServiceType.Transient)]
 public partial class StartTestEventView : Window
 {
     public StartTestEventView()

@@ -6,7 +6,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Studio.Runtime.UI.Windows;
 
-[Service(typeof(TestWindow))]
+[Service(typeof(TestWindow), ServiceType.Transient)]
 public partial class TestWindow : TorrovioWindow
 {
     public TestWindow()
