@@ -623,7 +623,7 @@ namespace Torrovio.RaltaRix
         BizWorks = RuntimeEngine,
         Both = All,
         Browser = Studio,
-        Buddy = RuntimeEngine,
+        Buddy = StudioRuntime, // only 173's Buddy AI engine and its Robot Manager service name it: the studio's assistant (174) asks through them
         COMMON = RuntimeEngine,
         Client = Studio,
         Clients = Studio,

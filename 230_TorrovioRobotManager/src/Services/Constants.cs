@@ -9,7 +9,7 @@ namespace Torrovio.RobotManager.Services
     {
         public const SupportedContainers RUNTIME = SupportedContainers.Runtime;
         public const SupportedContainers DEV = SupportedContainers.Development;
-        public const SupportedContainers DESIGN_MODE = SupportedContainers.DesignTime;
+        public const SupportedContainers DESIGN_MODE = SupportedContainers.DesignTime | SupportedContainers.Studio; // the studio designs: its AI callers (assistant, script query, global container, script code) take the AI service
         public const SupportedContainers APPLICATION = SupportedContainers.Application;
         public const SupportedContainers ALL = SupportedContainers.ALL;
     }
