@@ -442,7 +442,7 @@ namespace Torrovio.RaltaRix
         AutoService,
         Automation,
         Autonomous,
-        Available,
+        Available = Singleton, // only the application index (225) names it: one index the application designers fill and the recording reads
         Bean,
         BestEffort,
         Bridge,
@@ -601,7 +601,7 @@ namespace Torrovio.RaltaRix
         ALL = All,
         AOExport = RuntimeEngine,
         Absolute = All,
-        Add_In_AND_RaltaRixLibrary = RuntimeEngine,
+        Add_In_AND_RaltaRixLibrary = Studio, // only 176's recorder services name it: the studio's application designers record through them
         Agent = RuntimeEngine,
         AllContainers = All,
         AllTypes = All,
@@ -681,7 +681,7 @@ namespace Torrovio.RaltaRix
         New = Studio, // only the server connectivity options page (216) names it: a page of the studio's Options window, as the other option pages (Studio, ToolWindow)
         NoContainer = None,
         OptimizedApplication = RuntimeApplication,
-        Other = RuntimeEngine,
+        Other = Studio, // only 176's event proxy provider and recording box name it: the studio's recording uses them
         Owned = RuntimeEngine,
         Pag = Studio,
         Page = Studio,
@@ -697,7 +697,7 @@ namespace Torrovio.RaltaRix
         RaltaRixDesigner = Designer,
         RaltaRixDesignhost = Designer,
         RaltaRixStudio = Studio,
-        Recorder = Recording,
+        Recorder = Studio, // only the application index (225) names it: the recording's container takes the studio's one
         RecordingManager = Recording,
         Repository = RuntimeEngine,
         Rest4DotNet1 = RuntimeEngine,

@@ -1,0 +1,179 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using Moq;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Events;
+using RaltaRix.Adapters.Targets;
+using RaltaRix.Adapters.Windows;
+using RaltaRix.Design;
+using RaltaRix.Server;
+using RaltaRix.Server.Client.Services;
+using RaltaRix.Server.Configuration;
+using Torrovio.AI.Design.Services;
+using Torrovio.AI.Services;
+using Torrovio.Applications.Recording.Models;
+using Torrovio.Applications.Recording.Recorders;
+using Torrovio.Applications.Recording.Services;
+using Torrovio.Container.Design.Services;
+using Torrovio.Core.ComponentServices;
+using Torrovio.Core.Services;
+using Torrovio.Design.Services;
+using Torrovio.RaltaRix;
+using Torrovio.RaltaRix.Configuration;
+using Torrovio.Recording.Models;
+using Torrovio.Recording.Services;
+using Torrovio.Recording.Shared.Models;
+using Torrovio.Recording.Shared.Services;
+using Torrovio.RobotManager.Services;
+using Torrovio.Shared;
+using Torrovio.Studio.Shared;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// The assistant (174) in the Robot Manager mode, against the generative AI stand-in (stubs/GenerativeAIServer)
+    /// started on a free loopback port as AutopilotTests starts it: the connection names it and the endpoint cache
+    /// holds what its details answer.
+    /// </summary>
+    public class AIBuddyServerTests : IDisposable
+    {
+        private readonly Process mServer;
+        private readonly string mUrl;
+
+        public AIBuddyServerTests()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            mUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            string testDir = AppDomain.CurrentDomain.BaseDirectory;
+            string exe = Path.Combine(testDir, "..", "..", "..", "..", "..", "stubs", "GenerativeAIServer", "bin",
+                Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/'))), "net48", "GenerativeAIServer.exe");
+            mServer = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --url {mUrl}")
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            Assert.StartsWith("Listening on", mServer.StandardOutput.ReadLine());
+            using (var details = new HttpClient())
+                RobotManagerEndpointHelper.UpdateCache(mUrl, details.GetStringAsync(mUrl + "api/robotics/v1/RM/details").Result);
+        }
+
+        public void Dispose()
+        {
+            mServer.StandardInput.Close();
+            if (!mServer.WaitForExit(10000))
+                mServer.Kill();
+            mServer.Dispose();
+        }
+
+        // BuddyQuestionViewModel.ProcessResponse: the connection factory gives the response service of the mode; in the
+        // server mode the question goes through the Buddy AI engine and its Robot Manager service to the generativeAI endpoint.
+        [Fact]
+        public void AQuestionInTheServerModeIsAnsweredByTheServer()
+        {
+            var logger = Mock.Of<ILogger>();
+            var connection = new Mock<IServerConnectionService>();
+            connection.Setup(c => c.IsConnected).Returns(true);
+            connection.Setup(c => c.ServerUrl).Returns(mUrl);
+            connection.Setup(c => c.GetServerConfigurationItem(ServerType.RobotManager))
+                .Returns(new ServerConfigurationItem { Name = ServerType.RobotManager, BaseUrl = mUrl, Enabled = true });
+            HttpClientHandler handler;
+            connection.Setup(c => c.GetAuthenticatedHttpClient(out handler)).Returns(() => new HttpClient());
+            var endpoints = new RobotManagerEndpointsService();
+            var engine = new BuddyAIEngine(logger, new RobotManagerAIService(logger, connection.Object, endpoints, null, null, null),
+                new Torrovio.Shared.Persistence.SerializerService(), new BuddyRobotManagerAIService(logger, connection.Object, endpoints, null, null, null));
+            var factory = new BuddyConnectionFactory(Mock.Of<IBuddyDemoModeService>(), new BuddyResponseGenerationService(engine));
+
+            var response = factory.CreateResponseInstance(BuddyConnectionMode.RMServer).GetResponseData("How do I compare two dates?", out string error);
+
+            Assert.Null(error);
+            Assert.Equal("How do I compare two dates?", response.Question);
+            // the stand-in answers with what it derives from the user prompt it got: the question
+            Assert.Contains("\"StepDescription\":\"How do I compare two dates?\"", response.Answer);
+        }
+    }
+
+    /// <summary>
+    /// An application designer's recordable application (176) recording into the recording session (225).
+    /// </summary>
+    public class ApplicationRecordingTests
+    {
+        private class ButtonTarget : Target
+        {
+            public override ITarget ParentTarget => null;
+        }
+
+        // AdapterDesignerViewModelBase.Initialize hands the application its adapter and adds it to the index; the
+        // recording's application manager starts it; a click on a button (the event the recorder subscriber asked
+        // for) goes to the button's action recorder, whose step the step creator adds through the recording controller.
+        [Fact]
+        public void AClickInARecordedApplicationBecomesAStepOfTheRecordingUnlessPaused()
+        {
+            var logger = Mock.Of<ILogger>();
+            var targets = new RecordersTargetConfig();
+            targets.Targets.Add(new RecorderTargetModel
+            {
+                FullName = typeof(ButtonTarget).FullName + ", " + typeof(ButtonTarget).Assembly.GetName().Name,
+                Action = new ActionTargetModel { Enabled = true, RecorderName = typeof(GenericActionRecorder).AssemblyQualifiedName, Member = "Click" }
+            });
+            var configuration = new Mock<IConfigurationService>();
+            configuration.Setup(c => c.Load(out targets)).Returns(true);
+
+            var appId = new ComponentIdentity(Guid.NewGuid().ToString());
+            var controlId = new ComponentIdentity(Guid.NewGuid().ToString());
+            var control = Mock.Of<IControl>(c => c.UniqueId == controlId);
+            var click = new MemberData(typeof(IControlTarget).GetMethod("PerformClick", Type.EmptyTypes), MemberUsage.Method, "Click");
+            var members = Mock.Of<IPriorityMemberFinder>(f => f.GetActionPriorityMember(control) == click);
+
+            // the recording session as RecordingTests makes it, put into Recording as Start does
+            var index = new ApplicationIndexService();
+            var manager = new ApplicationManager(Mock.Of<IDesignerIndexService>(), index, Mock.Of<ITaskRunner>(), logger);
+            var info = Mock.Of<IComponentInfoService>(i => i.GetDesignComponentId(controlId) == appId);
+            var inputs = new Mock<IInputResolver>();
+            inputs.Setup(r => r.GetInputInfo(controlId, It.IsAny<object>(), click, null)).Returns(new InputInfo { InputType = InputTypes.Static });
+            var ui = new Mock<IUIThreadInvoker>();
+            ui.Setup(u => u.Invoke(It.IsAny<Action>(), It.IsAny<object[]>())).Callback((Action a, object[] _) => a()).Returns(true);
+            var session = new RecordingSession(inputs.Object, null, new StepFactory(Mock.Of<IStepInfoService>()), null, null, manager, null,
+                Mock.Of<global::Torrovio.RaltaRix.Design.IGlobalComponentChangeService>(), info, ui.Object, null, null, null, null, null,
+                logger, null, Mock.Of<ILoginDetectionService>(), null, null, null, Mock.Of<IMethodDescriptorFactory>());
+            typeof(RecordingSession).GetMethod("ChangeState", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(session, new object[] { RecordingState.Recording });
+            // RecordingController.StartRecording shows the recording window (WPF): its session is set as StartRecording sets it
+            var controller = new RecordingController(null, null, logger, members);
+            typeof(RecordingController).GetField("mSession", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, session);
+
+            var recorders = new RecorderDictionary(configuration.Object, new StepCreator(controller, members, logger), new TargetValueFinder(logger),
+                controller, Mock.Of<IEqualityService>(), logger);
+            var application = new RecordableAdapterApplication(new RecorderEventSubscriber(recorders, new EventProxyProvider(), logger), recorders, members, logger);
+            var interrogation = new Mock<IInterrogationService>();
+            interrogation.Setup(i => i.StartInterrogation(false, true)).Returns(true);
+            var site = new Mock<System.ComponentModel.ISite>();
+            site.Setup(s => s.GetService(typeof(IInterrogationService))).Returns(interrogation.Object);
+            site.Setup(s => s.GetService(typeof(ITargetContainer))).Returns(Mock.Of<ITargetContainer>());
+            var adapter = Mock.Of<IWindowsAdapter>(a => a.UniqueId == appId && a.Site == site.Object);
+
+            application.Initialize(adapter);
+            index.AddApplication(application);
+            manager.StartApplications(new[] { appId });
+
+            Assert.Equal(ApplicationManagerState.Started, manager.CurrentState);
+            interrogation.VerifySet(i => i.Recording = true);
+
+            var button = new ButtonTarget();
+            button.Attach(control);
+            application.HandleEventProxyEvent(new TargetEventOccurredEventArgs("Click", EventArgs.Empty, button));
+            manager.ChangePauseState(true);
+            application.HandleEventProxyEvent(new TargetEventOccurredEventArgs("Click", EventArgs.Empty, button));
+
+            var step = Assert.Single(session.Steps);
+            Assert.Equal(controlId, step.ControlId);
+            Assert.Same(application, step.Application);
+            Assert.Same(click, step.MemberData);
+        }
+    }
+}
