@@ -7,7 +7,7 @@ using Torrovio.RaltaRix;
 
 namespace RaltaRix.Automation.Design
 {
-	[Service(typeof(IAutomationDocumentCreator), ServiceType.Singleton, SupportedContainers.DesignerShell)]
+	[Service(typeof(IAutomationDocumentCreator), ServiceType.Singleton, SupportedContainers.DesignerShell | SupportedContainers.Studio)]
 	public class AutomationDocumentCreator : IAutomationDocumentCreator
 	{
 		public IAutomationDocument CreateAutomationDocument(IDesignComponent owner, IServiceProvider serviceProvider)

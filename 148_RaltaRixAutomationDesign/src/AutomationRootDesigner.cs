@@ -5,13 +5,17 @@ using RaltaRix.Design;
 namespace RaltaRix.Automation.Design
 {
     /// <summary>
-    /// The root designer the Automator's [Designer] attribute names; like the global container's, it makes no view of its own.
+    /// The root designer the Automator's [Designer] attribute names. Its view is the automation's diagram, the
+    /// <see cref="AutomationDesignerControl"/>, made once for the designed automator: the control registers itself on
+    /// the automator's site (IAutomationView, IAutomationDesigner, IConnectionService, ...).
     /// </summary>
     public class AutomationRootDesigner : RootComponentDesigner
     {
+        private AutomationDesignerControl mView;
+
         protected override object GetView()
         {
-            return null;
+            return mView ??= new AutomationDesignerControl((IAutomator)Component);
         }
 
         protected override bool GetToolSupported(ToolboxItem tool)
@@ -21,6 +25,17 @@ namespace RaltaRix.Automation.Design
 
         protected override void ToolPicked(ToolboxItem tool)
         {
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && mView != null)
+            {
+                mView.Dispose();
+                mView = null;
+            }
+
+            base.Dispose(disposing);
         }
     }
 }

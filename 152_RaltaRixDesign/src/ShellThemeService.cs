@@ -11,7 +11,7 @@ namespace RaltaRix.Design
 	/// <summary>
 	/// Implementation of IThemeService to expose theming properties to this application at design time.
 	/// </summary>
-	[Service(typeof(IShellThemeService), ServiceType.Singleton, SupportedContainers.AutomationDirectorIDE)]
+	[Service(typeof(IShellThemeService), ServiceType.Singleton, SupportedContainers.AutomationDirectorIDE | SupportedContainers.Studio)]
 	public class ShellThemeService : IShellThemeService
 	{
 		#region Events

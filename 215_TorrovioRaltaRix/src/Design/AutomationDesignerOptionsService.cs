@@ -1,13 +1,17 @@
+using System;
+using RaltaRix.Automation.Design.Services;
 using Torrovio.RaltaRix.Design.Models;
 using Torrovio.Shared;
 
 namespace Torrovio.RaltaRix.Design;
 
 /// <summary>
-/// Reads and writes the automation designer options in the studio configuration.
+/// Reads and writes the automation designer options in the studio configuration; saved options are told to the
+/// automation designers (one instance answers both interfaces).
 /// </summary>
 [Service(typeof(IAutomationDesignerOptionsService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
-public class AutomationDesignerOptionsService : IAutomationDesignerOptionsService
+[Service(typeof(IAutomationDesignerOptionsChangeNotifier), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
+public class AutomationDesignerOptionsService : IAutomationDesignerOptionsService, IAutomationDesignerOptionsChangeNotifier
 {
     private readonly IConfigurationService mConfigurationService;
 
@@ -28,8 +32,11 @@ public class AutomationDesignerOptionsService : IAutomationDesignerOptionsServic
         return model;
     }
 
+    public event EventHandler DesignerOptionsChanged;
+
     public void Save(AutomationDesignerOptionsModel model)
     {
         mConfigurationService.Save(model);
+        DesignerOptionsChanged?.Invoke(this, EventArgs.Empty);
     }
 }

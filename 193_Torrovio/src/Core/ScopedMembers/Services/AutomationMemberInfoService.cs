@@ -10,7 +10,7 @@ using System.Reflection;
 
 namespace Torrovio.Core.ScopedMembers.Services;
 
-[RaltaRix.Service(typeof(IAutomationMemberInfoService), ServiceType.Transient, SupportedContainers.Contained | SupportedContainers.Runtime)]
+[RaltaRix.Service(typeof(IAutomationMemberInfoService), ServiceType.Transient, SupportedContainers.Contained | SupportedContainers.Runtime | SupportedContainers.Studio)]
 public class AutomationMemberInfoService : IAutomationMemberInfoService
 {
     protected internal const string GETTER_SUFFIX = "_Get";
