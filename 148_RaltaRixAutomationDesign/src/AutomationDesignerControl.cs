@@ -246,7 +246,6 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
             InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
             mSelectionService?.SetSelectedComponents(new object[] { mAutomator });
             mBlockKeyController = new BlockKeyController(((IDesignComponent)mAutomator).ServiceContainer);
-            mComponentIntellisense.Initialize(this);
             mCreateInstanceIntellisense.Initialize(this);
             UpdateStyle(false);
             ShellStateUpdate();

@@ -17,7 +17,7 @@ using global::RaltaRix.Automation.Design;
 using Torrovio.Studio.Exports;
 using Torrovio.AI.Services;
 
-[Service(typeof(IAutopilotBridge), ServiceType.Transient, SupportedContainers.Design)]
+[Service(typeof(IAutopilotBridge), ServiceType.Transient, SupportedContainers.Design | SupportedContainers.Studio)]
 public class AutopilotBridge : IAutopilotBridge
 {
     public AutopilotBridge(IAutopilotController autopilotController, 
