@@ -1,3 +1,4 @@
+using System;
 using System.Drawing.Design;
 
 using RaltaRix.Design;
@@ -7,11 +8,12 @@ namespace RaltaRix.Automation.Design
     /// <summary>
     /// The root designer the Automator's [Designer] attribute names. Its view is the automation's diagram, the
     /// <see cref="AutomationDesignerControl"/>, made once for the designed automator: the control registers itself on
-    /// the automator's site (IAutomationView, IAutomationDesigner, IConnectionService, ...).
+    /// the automator's site (IAutomationView, IAutomationDesigner, IConnectionService, ...). The field names only the
+    /// interface: the control holds WPF scroll bars, and a designer whose fields name it could not load where WPF is missing.
     /// </summary>
     public class AutomationRootDesigner : RootComponentDesigner
     {
-        private AutomationDesignerControl mView;
+        private IAutomationView mView;
 
         protected override object GetView()
         {
@@ -31,7 +33,7 @@ namespace RaltaRix.Automation.Design
         {
             if (disposing && mView != null)
             {
-                mView.Dispose();
+                ((IDisposable)mView).Dispose();
                 mView = null;
             }
 
