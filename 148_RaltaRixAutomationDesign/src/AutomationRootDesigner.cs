@@ -1,3 +1,4 @@
+using System;
 using System.Drawing.Design;
 
 using RaltaRix.Design;
@@ -5,13 +6,18 @@ using RaltaRix.Design;
 namespace RaltaRix.Automation.Design
 {
     /// <summary>
-    /// The root designer the Automator's [Designer] attribute names; like the global container's, it makes no view of its own.
+    /// The root designer the Automator's [Designer] attribute names. Its view is the automation's diagram, the
+    /// <see cref="AutomationDesignerControl"/>, made once for the designed automator: the control registers itself on
+    /// the automator's site (IAutomationView, IAutomationDesigner, IConnectionService, ...). The field names only the
+    /// interface: the control holds WPF scroll bars, and a designer whose fields name it could not load where WPF is missing.
     /// </summary>
     public class AutomationRootDesigner : RootComponentDesigner
     {
+        private IAutomationView mView;
+
         protected override object GetView()
         {
-            return null;
+            return mView ??= new AutomationDesignerControl((IAutomator)Component);
         }
 
         protected override bool GetToolSupported(ToolboxItem tool)
@@ -21,6 +27,17 @@ namespace RaltaRix.Automation.Design
 
         protected override void ToolPicked(ToolboxItem tool)
         {
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && mView != null)
+            {
+                ((IDisposable)mView).Dispose();
+                mView = null;
+            }
+
+            base.Dispose(disposing);
         }
     }
 }
