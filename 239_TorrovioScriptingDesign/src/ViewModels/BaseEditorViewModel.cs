@@ -26,6 +26,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 		private bool mIsReadOnly;
 		private bool mIsActive;
 		private int mActiveLine;
+		private bool mLoaded;
 
 		/// <summary>
 		///     The id of the file (and of its designer) this editor shows.
@@ -68,7 +69,14 @@ namespace Torrovio.Scripting.Design.ViewModels
 		public string Code
 		{
 			get => mCode;
-			set => SetProperty(ref mCode, value);
+			set
+			{
+				// an edit of the loaded text (the editor's two-way binding) leaves the designer with unsaved changes
+				if (SetProperty(ref mCode, value) && mLoaded)
+				{
+					CodeChangedExecute(null);
+				}
+			}
 		}
 
 		public bool IsReadOnly
@@ -100,6 +108,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 			mDesignerIndexService.DesignerSaved += DesignerIndexService_DesignerSaved;
 			DebuggerService.StateChanged += DebuggerService_StateChanged;
 			UpdateVisibility();
+			mLoaded = true;
 		}
 
 		/// <summary>

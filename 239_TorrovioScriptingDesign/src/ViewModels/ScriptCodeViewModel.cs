@@ -169,6 +169,11 @@ namespace Torrovio.Scripting.Design.ViewModels
 			IsReadOnly = mDesignerIndexService.IsDesignerReadOnly(DesignerId);
 		}
 
+		/// <summary>
+		/// The compiler errors shown under the editor.
+		/// </summary>
+		public ICompilerErrorsUIService CompilerErrors => mCompilerErrorsService;
+
 		public ICommand ValidateCommand { get; }
 
 		public ICommand ShowErrorsCommand { get; }

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Torrovio.Core;
 using Torrovio.Core.UI.Controls;
+using Torrovio.Design.ViewModels;
 using Torrovio.Studio.Exports;
 using Torrovio.RaltaRix;
 using Torrovio.Studio.UI;
@@ -20,6 +21,8 @@ namespace Torrovio.WinForms.Design.UI.Views
         public WinFormsView()
         {
             InitializeComponent();
+            // WindowsFormsHost.Child takes no binding: the view model's Windows Forms view is set here
+            DataContextChanged += (sender, e) => ((System.Windows.Forms.Integration.WindowsFormsHost)Design.DesignerHost).Child = (e.NewValue as DesignComponentViewModel)?.LegacyDesignComponentView as System.Windows.Forms.Control;
         }
 
         #endregion
