@@ -583,6 +583,10 @@ public class TargetsViewModel : DesignComponentChildViewModel
     mMatchRules = new DisposableCollectionView(MatchRuleModels);
     mMatchRuleTypeEntries = new DisposableCollectionView(MatchRuleTypeEntries);
     mTargets.Filter = OnTargetsFilter;
+    // the view is bound before the tab's view model initializes: it takes the new lists now
+    RaisePropertyChanged(nameof(Targets));
+    RaisePropertyChanged(nameof(MatchRules));
+    RaisePropertyChanged(nameof(MatchRuleTypeEntriesView));
     SetRulesAppliedText();
     // Dynamically resolve dynamic target description properties
     int count = GetType().GetProperties()

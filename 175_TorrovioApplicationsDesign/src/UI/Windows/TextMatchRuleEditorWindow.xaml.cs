@@ -5,7 +5,7 @@ using RaltaRixTextMatchRuleEditorWindow = global::RaltaRix.Adapters.Design.IText
 
 namespace Torrovio.Applications.Design.UI.Windows
 {
-    [Service(typeof(RaltaRixTextMatchRuleEditorWindow), ServiceType.View, SupportedContainers.Designer)]
+    [Service(typeof(RaltaRixTextMatchRuleEditorWindow), ServiceType.View, SupportedContainers.Designer | SupportedContainers.Studio)]
     public partial class TextMatchRuleEditorWindow : TorrovioWindow, global::RaltaRix.Adapters.Design.ITextMatchRuleEditorWindow
     {
         public TextMatchRuleEditorWindow()
