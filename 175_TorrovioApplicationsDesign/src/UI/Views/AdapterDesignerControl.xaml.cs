@@ -6,7 +6,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.UI.Views
 {
-    [Service(typeof(IAdapterDesignerControl), ServiceType.View, SupportedContainers.Designer)]
+    [Service(typeof(IAdapterDesignerControl), ServiceType.View, SupportedContainers.Designer | SupportedContainers.Studio)]
     public partial class AdapterDesignerControl : TorrovioUserControl, IAdapterDesignerControl
     {
         public AdapterDesignerControl()
