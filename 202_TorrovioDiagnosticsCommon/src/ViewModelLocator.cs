@@ -24,6 +24,15 @@ public static class ViewModelLocator
         sProvider = provider ?? throw new ArgumentNullException(nameof(provider));
     }
 
+    /// <summary>
+    /// The view model of the given type from the container, or null: for a view that shows a view model not named
+    /// after it (XAML: an ObjectDataProvider over this method).
+    /// </summary>
+    public static object GetViewModel(Type viewModelType)
+    {
+        return sProvider?.TryGetInstance(viewModelType);
+    }
+
     public static bool GetAutoWireViewModel(DependencyObject obj)
     {
         return (bool)obj.GetValue(AutoWireViewModelProperty);
