@@ -51,7 +51,7 @@ namespace Torrovio.Tests
             public bool HasAttribute<T>() => true;
         }
 
-        private static XElement Block(string automationId, string componentId, int partId, string displayName = null) =>
+        internal static XElement Block(string automationId, string componentId, int partId, string displayName = null) =>
             new XElement("ConnectionBlock",
                 new XElement("ConnectableUniqueId", new XAttribute("Value", automationId + "\\" + componentId)),
                 new XElement("PartID", new XAttribute("Value", partId)),
@@ -69,7 +69,7 @@ namespace Torrovio.Tests
 
         // the studio's services that the overview asks for and that stand outside this part: the workspace's files, the components'
         // information, the legacy start
-        private static DIContainer Studio(Action<DIContainer> more, params FileInformation[] files)
+        internal static DIContainer Studio(Action<DIContainer> more, params FileInformation[] files)
         {
             var container = new DIContainer();
             var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
