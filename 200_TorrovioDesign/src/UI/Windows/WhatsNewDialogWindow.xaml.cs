@@ -4,7 +4,7 @@ using Torrovio.RaltaRix;
 namespace Torrovio.Design.UI.Windows
 {
     /// <summary>
-    /// Tells the user which version of the studio now runs; shown once after an upgrade (WhatsNewSettingsService).
+    /// Tells the user of the configured what's-new version (WhatsNewDialogViewModel); shown once after an upgrade (WhatsNewSettingsService).
     /// </summary>
     [Service(typeof(WhatsNewDialogWindow), ServiceType.View, SupportedContainers.AppDomain)]
     public partial class WhatsNewDialogWindow : TorrovioWindow
@@ -12,7 +12,6 @@ namespace Torrovio.Design.UI.Windows
         public WhatsNewDialogWindow()
         {
             InitializeComponent();
-            versionText.Text = $"Welcome to version {GetType().Assembly.GetName().Version} of the studio.";
         }
     }
 }
