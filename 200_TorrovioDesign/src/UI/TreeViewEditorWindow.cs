@@ -18,12 +18,12 @@ namespace Torrovio.Design.UI
   /// </summary>
   //Disable resharper from attempting to convert strings to text keys
   //ReSharper disable LocalizableElement
-  [Service(typeof(Torrovio.Design.UI.TreeViewEditorWindow), ServiceType.Singleton, SupportedContainers.Design)]
+  [Service(typeof(Torrovio.Design.UI.TreeViewEditorWindow), ServiceType.Transient, SupportedContainers.Design)]
   public partial class TreeViewEditorWindow : TorrovioWindow
   {
     /// <summary>
-    /// Registered as a design-container singleton, so one instance is shared. Its only content is
-    /// the tree view declared in the XAML.
+    /// New each time the dialog service asks (a closed window cannot show again); its view model,
+    /// TreeViewEditorViewModel, comes from ViewModelLocator.
     /// </summary>
     public TreeViewEditorWindow()
     {
