@@ -16,7 +16,7 @@ namespace Torrovio.Core.ComponentServices
 	[Service(
 		typeof(IReplaceUsageHelperService),
 		ServiceType.Singleton,
-		SupportedContainers.Export | SupportedContainers.AOExport
+		SupportedContainers.Export | SupportedContainers.AOExport | SupportedContainers.Studio
 	)]
 	public class ReplaceUsageHelperService : IReplaceUsageHelperService
 	{
