@@ -3,7 +3,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.RASL.Design.Recording.UI.Windows
 {
-    [Torrovio.RaltaRix.Service(typeof(RecordingListWindow), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Torrovio.RaltaRix.Service(typeof(RecordingListWindow), ServiceType.Transient, SupportedContainers.Studio)]
     public partial class RecordingListWindow : TorrovioWindow
     {
         public RecordingListWindow()
