@@ -7,7 +7,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IEmulatorDetailsWindowService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IEmulatorDetailsWindowService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     public class EmulatorDetailsWindowService : IEmulatorDetailsWindowService
     {
         private readonly IDialogService mDialogService;

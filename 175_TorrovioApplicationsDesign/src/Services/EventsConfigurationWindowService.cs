@@ -8,7 +8,7 @@ using Torrovio.Core.Shared.Services;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IEventsConfigurationWindowService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IEventsConfigurationWindowService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     public class EventsConfigurationWindowService : IEventsConfigurationWindowService
     {
         #region Members ....................................

@@ -9,7 +9,7 @@ using Torrovio.Applications.Design.UI.Windows;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IEventsSelectionWindowService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer)]
+    [Service(typeof(IEventsSelectionWindowService), ServiceType = ServiceType.Global, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     public class EventsSelectionWindowService : IEventsSelectionWindowService
     {
         #region Members ....................................

@@ -15,7 +15,7 @@ namespace Torrovio.Applications.Design.Services
     /// <summary>
     /// Service to invoke a query editor
     /// </summary>
-    [Service(typeof(IQueryEditorWindowService), ServiceType.UI, SupportedContainers.WPFDesigner)]
+    [Service(typeof(IQueryEditorWindowService), ServiceType.UI, SupportedContainers.WPFDesigner | SupportedContainers.Studio)]
     public class QueryEditorWindowService : IQueryEditorWindowService
     {
         private readonly IDialogService mDialogService;
