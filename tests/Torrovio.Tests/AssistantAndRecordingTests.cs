@@ -49,18 +49,7 @@ namespace Torrovio.Tests
 
         public AIBuddyServerTests()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            mUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            string testDir = AppDomain.CurrentDomain.BaseDirectory;
-            string exe = Path.Combine(testDir, "..", "..", "..", "..", "..", "stubs", "GenerativeAIServer", "bin",
-                Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/'))), "net48", "GenerativeAIServer.exe");
-            mServer = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --url {mUrl}")
-                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
-            Assert.StartsWith("Listening on", mServer.StandardOutput.ReadLine());
-            using (var details = new HttpClient())
-                RobotManagerEndpointHelper.UpdateCache(mUrl, details.GetStringAsync(mUrl + "api/robotics/v1/RM/details").Result);
+            mServer = AutopilotTests.StartServer(out mUrl);
         }
 
         public void Dispose()

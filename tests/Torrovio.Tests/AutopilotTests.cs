@@ -37,20 +37,29 @@ namespace Torrovio.Tests
         private readonly AutopilotPromptEngine mPromptEngine;
         private string mRequest;
 
-        public AutopilotTests()
+        /// <summary>
+        /// Starts the generative AI stand-in on a free loopback port and fills the endpoint cache with what its details answer.
+        /// </summary>
+        internal static Process StartServer(out string url)
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
-            mUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
             port.Stop();
             string testDir = AppDomain.CurrentDomain.BaseDirectory;
             string exe = Path.Combine(testDir, "..", "..", "..", "..", "..", "stubs", "GenerativeAIServer", "bin",
                 Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/'))), "net48", "GenerativeAIServer.exe");
-            mServer = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --url {mUrl}")
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --url {url}")
                 { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
-            Assert.StartsWith("Listening on", mServer.StandardOutput.ReadLine());
+            Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
             using (var details = new HttpClient())
-                RobotManagerEndpointHelper.UpdateCache(mUrl, details.GetStringAsync(mUrl + "api/robotics/v1/RM/details").Result);
+                RobotManagerEndpointHelper.UpdateCache(url, details.GetStringAsync(url + "api/robotics/v1/RM/details").Result);
+            return server;
+        }
+
+        public AutopilotTests()
+        {
+            mServer = StartServer(out mUrl);
 
             var logger = Mock.Of<ILogger>();
             var serializer = new Torrovio.Shared.Persistence.SerializerService();

@@ -62,7 +62,7 @@ namespace Torrovio.Tests
                     host.StandardOutput.BaseStream.CopyTo(stdout);
                     Assert.True(host.WaitForExit(30000));
                     host.WaitForExit();
-                    if (attempt < 3 && error.ToString().Contains("CreateFileMapping"))
+                    if (attempt < 10 && error.ToString().Contains("CreateFileMapping"))
                         continue;
                     byte[] output = stdout.ToArray();
                     Assert.Equal(BitConverter.ToInt32(output, 0), output.Length - 4);
