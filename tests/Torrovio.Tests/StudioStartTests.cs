@@ -28,7 +28,7 @@ namespace Torrovio.Tests
         [Fact]
         public void RegisterPlugin_AShellConfigurationWithASyntaxErrorIsAnErrorNamingTheFileAndThePlace() => RunInOwnDomain(nameof(StudioStart.RegisterPluginWithASyntaxError));
 
-        private static void RunInOwnDomain(string scenario)
+        internal static void RunInOwnDomain(string scenario)
         {
             var domain = AppDomain.CreateDomain("StudioStart-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
             try
@@ -62,7 +62,7 @@ namespace Torrovio.Tests
         }
     }
 
-    internal class StudioStart : IDisposable
+    internal partial class StudioStart : IDisposable
     {
         private readonly string mTemp = Path.Combine(Path.GetTempPath(), "studiostart-" + Guid.NewGuid().ToString("N"));
         private readonly string mUserConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");

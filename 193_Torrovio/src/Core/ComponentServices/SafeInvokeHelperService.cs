@@ -8,7 +8,7 @@ namespace Torrovio.Core.ComponentServices
 {
     [ExcludeFromCodeCoverage]
     [Service(typeof (ISafeInvokeHelperService), ServiceType.Singleton,
-        SupportedContainers.Designer | SupportedContainers.Json | SupportedContainers.Test)]
+        SupportedContainers.Designer | SupportedContainers.Json | SupportedContainers.Test | SupportedContainers.Studio)]
     public class SafeInvokeHelperService : ISafeInvokeHelperService
     {
         public void SetPropertyValue(object instance, PropertyInfo propertyInfo, object value)

@@ -5,7 +5,7 @@ using Torrovio.RaltaRix.Services;
 
 namespace Torrovio.Core.ScopedMembers.Services;
 
-[RaltaRix.Service(typeof(IScopedEventService), ServiceType.Singleton, SupportedContainers.Contained | SupportedContainers.Runtime)]
+[RaltaRix.Service(typeof(IScopedEventService), ServiceType.Singleton, SupportedContainers.Contained | SupportedContainers.Runtime | SupportedContainers.Studio)]
 public class ScopedEventService : IScopedEventService
 {
     public event EventHandler<ScopedEventArgs>? EventFired;

@@ -12,7 +12,7 @@ using System.Reflection;
 
 namespace Torrovio.Core.ScopedMembers.Services;
 
-[RaltaRix.Service(typeof(IScopedMemberResolver), ServiceType.Transient, SupportedContainers.Contained | SupportedContainers.Runtime)]
+[RaltaRix.Service(typeof(IScopedMemberResolver), ServiceType.Transient, SupportedContainers.Contained | SupportedContainers.Runtime | SupportedContainers.Studio)]
 public class ScopedMemberResolver : IScopedMemberResolver
 {
     private readonly IComponentInfoService mComponentInfoService;
