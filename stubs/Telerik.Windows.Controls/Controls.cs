@@ -150,9 +150,13 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>Shows the properties of <see cref="Item"/>; with <see cref="AutoGeneratePropertyDefinitions"/> it lists
-    /// the item's browsable properties itself.</summary>
+    /// the item's browsable properties itself. Each definition is a row: its display name and a <see cref="PropertyGridField"/>
+    /// holding its editor.</summary>
     public class RadPropertyGrid : Control
     {
+        public static readonly DependencyProperty EditorTemplateSelectorProperty =
+            DependencyProperty.Register(nameof(EditorTemplateSelector), typeof(DataTemplateSelector), typeof(RadPropertyGrid), new PropertyMetadata(null));
+
         public static readonly DependencyProperty ItemProperty =
             DependencyProperty.Register(nameof(Item), typeof(object), typeof(RadPropertyGrid), new PropertyMetadata(null, OnItemChanged));
 
@@ -165,6 +169,26 @@ namespace Telerik.Windows.Controls
         public RadPropertyGrid()
         {
             PropertyDefinitions = new PropertyDefinitionCollection();
+            var row = new FrameworkElementFactory(typeof(UniformGrid));
+            row.SetValue(UniformGrid.ColumnsProperty, 2);
+            var name = new FrameworkElementFactory(typeof(TextBlock));
+            name.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(nameof(PropertyDefinition.DisplayName)));
+            row.AppendChild(name);
+            row.AppendChild(new FrameworkElementFactory(typeof(PropertyGridField)));
+            var fields = new FrameworkElementFactory(typeof(ItemsControl));
+            fields.SetBinding(ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(PropertyDefinitions)) { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent });
+            fields.SetValue(ItemsControl.ItemTemplateProperty, new DataTemplate { VisualTree = row });
+            var scroll = new FrameworkElementFactory(typeof(ScrollViewer));
+            scroll.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, new TemplateBindingExtension(ScrollViewer.VerticalScrollBarVisibilityProperty));
+            scroll.AppendChild(fields);
+            Template = new ControlTemplate(typeof(RadPropertyGrid)) { VisualTree = scroll };
+        }
+
+        /// <summary>Picks the editor of each field (the field is the container it is given).</summary>
+        public DataTemplateSelector EditorTemplateSelector
+        {
+            get => (DataTemplateSelector)GetValue(EditorTemplateSelectorProperty);
+            set => SetValue(EditorTemplateSelectorProperty, value);
         }
 
         public object Item
@@ -519,6 +543,7 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
         {
             DataContextChanged += (s, e) =>
                 SetValue(ShouldDisplayNestedPropertiesPropertyKey, (e.NewValue as PropertyDefinition)?.HasNestedProperties == true);
+            Loaded += (s, e) => SelectEditor();
         }
 
         public bool IsExpanded
@@ -530,6 +555,23 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
         public bool ShouldDisplayNestedProperties => (bool)GetValue(ShouldDisplayNestedPropertiesProperty);
 
         public RadPropertyGrid ParentPropertyGrid => this.ParentOfType<RadPropertyGrid>();
+
+        /// <summary>Shows the definition in the editor the grid's selector picks, else its own, else a text box of its value.</summary>
+        private void SelectEditor()
+        {
+            if (!(DataContext is PropertyDefinition definition)) return;
+            var grid = ParentPropertyGrid;
+            ContentTemplate = grid?.EditorTemplateSelector?.SelectTemplate(definition, this) ?? definition.EditorTemplate ?? TextEditor(definition.IsReadOnly || grid?.IsReadOnly == true);
+            Content = definition;
+        }
+
+        private static DataTemplate TextEditor(bool isReadOnly)
+        {
+            var box = new FrameworkElementFactory(typeof(TextBox));
+            box.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding(nameof(PropertyDefinition.Value)) { Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnSourceUpdated = true });
+            box.SetValue(TextBoxBase.IsReadOnlyProperty, isReadOnly);
+            return new DataTemplate(typeof(PropertyDefinition)) { VisualTree = box };
+        }
     }
 
     /// <summary>Groups property definitions by their <see cref="PropertyDefinition.GroupName"/>, in the order the groups
