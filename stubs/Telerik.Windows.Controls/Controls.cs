@@ -162,6 +162,9 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty IsReadOnlyProperty =
             DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(RadPropertyGrid), new PropertyMetadata(false));
 
+        public static readonly DependencyProperty EditorTemplateSelectorProperty =
+            DependencyProperty.Register(nameof(EditorTemplateSelector), typeof(DataTemplateSelector), typeof(RadPropertyGrid));
+
         public RadPropertyGrid()
         {
             PropertyDefinitions = new PropertyDefinitionCollection();
@@ -183,6 +186,12 @@ namespace Telerik.Windows.Controls
         {
             get => (bool)GetValue(IsReadOnlyProperty);
             set => SetValue(IsReadOnlyProperty, value);
+        }
+
+        public DataTemplateSelector EditorTemplateSelector
+        {
+            get => (DataTemplateSelector)GetValue(EditorTemplateSelectorProperty);
+            set => SetValue(EditorTemplateSelectorProperty, value);
         }
 
         public PropertyDefinitionCollection PropertyDefinitions { get; }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -5,8 +6,10 @@ using System.Windows.Data;
 using Microsoft.Xaml.Behaviors;
 using Microsoft.Xaml.Behaviors.Core;
 using Torrovio.Core.Shared.Services;
+using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Core.UI.Behaviors;
 using Torrovio.Core.UI.Extensions;
+using Torrovio.Core.UI.ViewModels;
 using Telerik.Windows.Controls.Data.PropertyGrid;
 
 namespace Torrovio.Core.UI.Controls
@@ -32,7 +35,20 @@ namespace Torrovio.Core.UI.Controls
 			set { SetValue(LocationProperty, value); }
 		}
 
+		public static readonly DependencyProperty ViewModelTypeProperty = DependencyProperty.Register("ViewModelType", typeof(Type), typeof(EditorViewControl));
+
+		/// <summary>
+		/// The editor's view model type: given a grid field's <see cref="PropertyDefinition"/> as data context, the control
+		/// takes this view model from the container, initializes it for the definition and shows it instead.
+		/// </summary>
+		public Type ViewModelType
+		{
+			get { return (Type)GetValue(ViewModelTypeProperty); }
+			set { SetValue(ViewModelTypeProperty, value); }
+		}
+
 		private Microsoft.Xaml.Behaviors.EventTrigger mLoadedEventTrigger;
+		private BaseEditorViewModel mViewModel;
 
 		public EditorViewControl()
 		{
@@ -62,6 +78,8 @@ namespace Torrovio.Core.UI.Controls
 			Loaded -= OnLoaded;
 			Unloaded -= OnUnloaded;
 			DataContextChanged -= OnDataContextChanged;
+			mViewModel?.Dispose();
+			mViewModel = null;
 
 			if (mLoadedEventTrigger != null)
 			{
@@ -87,6 +105,16 @@ namespace Torrovio.Core.UI.Controls
 
 		private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+			if (e.NewValue is PropertyDefinition propertyDefinition && ViewModelType != null
+				&& ViewModelLocator.GetService(ViewModelType) is BaseEditorViewModel viewModel)
+			{
+				viewModel.PropertyDefinition = propertyDefinition;
+				viewModel.Initialize();
+				mViewModel = viewModel;
+				DataContext = viewModel;
+				return;
+			}
+
 			Interaction.GetTriggers(this).Clear();
 			SetLoadedTrigger();
 		}
