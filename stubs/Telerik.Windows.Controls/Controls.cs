@@ -166,9 +166,6 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty IsReadOnlyProperty =
             DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(RadPropertyGrid), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty EditorTemplateSelectorProperty =
-            DependencyProperty.Register(nameof(EditorTemplateSelector), typeof(DataTemplateSelector), typeof(RadPropertyGrid));
-
         public RadPropertyGrid()
         {
             PropertyDefinitions = new PropertyDefinitionCollection();
@@ -210,12 +207,6 @@ namespace Telerik.Windows.Controls
         {
             get => (bool)GetValue(IsReadOnlyProperty);
             set => SetValue(IsReadOnlyProperty, value);
-        }
-
-        public DataTemplateSelector EditorTemplateSelector
-        {
-            get => (DataTemplateSelector)GetValue(EditorTemplateSelectorProperty);
-            set => SetValue(EditorTemplateSelectorProperty, value);
         }
 
         public PropertyDefinitionCollection PropertyDefinitions { get; }
@@ -528,6 +519,11 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
             {
                 if (Instance != null && PropertyDescriptor != null && !IsReadOnly)
                 {
+                    // A text editor gives text: the property's converter makes the property's type of it.
+                    if (value is string text && PropertyType != typeof(string) && PropertyDescriptor.Converter?.CanConvertFrom(this, typeof(string)) == true)
+                    {
+                        value = PropertyDescriptor.Converter.ConvertFromString(this, System.Globalization.CultureInfo.CurrentCulture, text);
+                    }
                     PropertyDescriptor.SetValue(Instance, value);
                     OnPropertyChanged(nameof(Value));
                 }
