@@ -561,13 +561,13 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
 
         public RadPropertyGrid ParentPropertyGrid => this.ParentOfType<RadPropertyGrid>();
 
-        /// <summary>Shows the definition in the editor the grid's selector picks, else its own, else a text box of its value.</summary>
+        /// <summary>Shows the definition in the editor the grid's selector picks, else its own, else a text box of its value.
+        /// The editor is the field's content (its child, taking the definition as data context).</summary>
         private void SelectEditor()
         {
             if (!(DataContext is PropertyDefinition definition)) return;
             var grid = ParentPropertyGrid;
-            ContentTemplate = grid?.EditorTemplateSelector?.SelectTemplate(definition, this) ?? definition.EditorTemplate ?? TextEditor(definition.IsReadOnly || grid?.IsReadOnly == true);
-            Content = definition;
+            Content = (grid?.EditorTemplateSelector?.SelectTemplate(definition, this) ?? definition.EditorTemplate ?? TextEditor(definition.IsReadOnly || grid?.IsReadOnly == true)).LoadContent();
         }
 
         private static DataTemplate TextEditor(bool isReadOnly)
