@@ -174,7 +174,7 @@ namespace RaltaRix.Controls.CallScripting
 			using(Package pkg = Package.Open(mysteam,FileMode.Open,FileAccess.Read))
 			{
 				// find the bitmap
-				PackagePart bitmapPart = pkg.GetPart(new Uri(Path.ChangeExtension(fileName,".bmp")));
+				PackagePart bitmapPart = pkg.GetPart(PackUriHelper.CreatePartUri(new Uri(Path.ChangeExtension(fileName,".bmp"), UriKind.Relative)));
 				if(bitmapPart != null)
 				{
 					Bitmap image = new Bitmap(bitmapPart.GetStream());
