@@ -1,9 +1,18 @@
 using System;
+using System.ComponentModel.Design;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
+using Moq;
+using Northwoods.Go;
+using RaltaRix.Automation;
 using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
+using RaltaRix.Automation.Design.Debugging;
+using RaltaRix.Automation.Design.Services;
 using RaltaRix.Design;
+using RaltaRix.Services;
+using Torrovio.RaltaRix.Design;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -85,6 +94,27 @@ namespace Torrovio.Tests
             Assert.True(textIn.IsValidTo && !textIn.IsValidFrom);
             textOut.IsConnectable = false;
             Assert.False(textOut.IsValidFrom);
+        }
+
+        // A block's data fitting whose member the sensitive data service names shows the lock, an image of the library.
+        [Fact]
+        public void ASensitiveDataFittingShowsItsLock() => InFreshDomain(SensitiveDataFittingShowsItsLock);
+
+        private static void SensitiveDataFittingShowsItsLock()
+        {
+            var id = new ComponentIdentity("Automation-1\\Host-1");
+            var services = new ServiceContainer();
+            services.AddService(typeof(IAutomationThemeService), new AutomationThemeService(Mock.Of<IAutomationDebuggerService>(), Mock.Of<IStudioThemeService>(), Mock.Of<IAutomationDebuggerBridge>()));
+            services.AddService(typeof(IAutomationUIBridge), Mock.Of<IAutomationUIBridge>());
+            services.AddService(typeof(ISensitiveDataService), Mock.Of<ISensitiveDataService>(s => s.IsSensitive(It.IsAny<ComponentIdentity>(), It.IsAny<MemberInfo>())));
+            var fitting = new DataFitting(id, new PropertyConnectionInfo("Password", typeof(string), true, true, null), services);
+
+            var block = new FittingBlock();
+            block.Initialize(fitting, Mock.Of<IConnectableHost>(h => h.UniqueId == id), services);
+
+            GoImage lockImage = block.OfType<GoImage>().Single();
+            Assert.NotNull(lockImage.Image);
+            Assert.True(lockImage.Width > 0);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using RaltaRix.Automation;
 using RaltaRix.Controls;
+using RaltaRix.Controls.XML;
 using RaltaRix.Interactions;
 using RaltaRix.Interactions.Controls;
 using Moq;
@@ -112,6 +113,18 @@ namespace Torrovio.Tests
 
             Assert.Throws<BaseApplicationException>(() => second.FieldName = "NewField1");
             Assert.Equal("NewField2", second.FieldName);
+        }
+
+        // The XmlDocument component takes its complex type icon from the library when it is made.
+        [Fact]
+        public void AnXmlDocumentComponentIsMadeAndLoadsItsXml()
+        {
+            using (var document = new XmlDocumentComponent())
+            {
+                Assert.True(document.LoadXml("<order><item id=\"7\"/></order>"));
+                Assert.True(document.GetFirstChild(out XmlElementComponent order));
+                Assert.Equal("<order><item id=\"7\" /></order>", document.ToString());
+            }
         }
 
         [Fact]
