@@ -500,7 +500,7 @@ namespace RaltaRix.Adapters.Design
 			this.lblFormTitle.Content = title + " - " + adapterName;
 			this.Title = title;
 			BitmapImage bi3 = new BitmapImage();
-			using (Stream stream = Application.GetResourceStream(new Uri(@"pack://application:,,,/RaltaRix.Adapters.Design;component//Resources/SuspendedInterrogator.Image.gif"))?.Stream)
+			using (Stream stream = Application.GetResourceStream(new Uri(@"pack://application:,,,/Torrovio.Product;component//113_RaltaRixAdaptersDesign/src/Resources/SuspendedInterrogator.Image.gif"))?.Stream)
 			{
 				bi3.BeginInit();
 				bi3.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad; // To release the stream
@@ -523,7 +523,7 @@ namespace RaltaRix.Adapters.Design
 			this.lblFormTitle.Content = "Interrogation Form - " + adapterName;
 			this.Title = NORMAL_INTERROGATION_TITLE;
 			BitmapImage bi3 = new BitmapImage();
-			using (Stream stream = Application.GetResourceStream(new Uri(@"pack://application:,,,/RaltaRix.Adapters.Design;component//Resources/InterrogationIcon.bmp"))?.Stream)
+			using (Stream stream = Application.GetResourceStream(new Uri(@"pack://application:,,,/Torrovio.Product;component//113_RaltaRixAdaptersDesign/src/Resources/InterrogationIcon.bmp"))?.Stream)
 			{
 				bi3.BeginInit();
 				bi3.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad; // To release the stream

@@ -97,6 +97,36 @@ namespace Torrovio.Tests
             Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => new ControlDesigner().Initialize(new System.ComponentModel.Component()));
         }
 
+        [Fact]
+        public void SelectElementFormOpensOnItsElementWithItsImagesUpToTheCueBannerCall()
+        {
+            // Under Mono user32's SendMessage (the search box's cue banner, near the end of Load) is missing.
+            var element = new Mock<ICommonWebTarget>();
+            element.Setup(e => e.TagName).Returns("div");
+            element.Setup(e => e.OuterHtml).Returns("<div id='a'></div>");
+            var designer = new Mock<ITargetDesigner>();
+            designer.As<IWebTargetDesigner>();
+            var container = new Mock<ITargetDesignerContainer>();
+            container.Setup(c => c.GetDesigner(element.Object)).Returns(designer.Object);
+            Exception error = null;
+            System.Threading.ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
+            System.Windows.Forms.Application.ThreadException += onError;
+            try
+            {
+                using (var form = new SelectElementForm(element.Object, container.Object, new System.Collections.Generic.List<ITarget>()))
+                {
+                    Assert.All(new[] { "btnCopy", "btnNext" }, n => Assert.NotNull(((System.Windows.Forms.Button)form.Controls.Find(n, true).Single()).Image));
+                    form.Show();
+                    Assert.Same(element.Object, form.SelectedElement);
+                }
+            }
+            finally
+            {
+                System.Windows.Forms.Application.ThreadException -= onError;
+            }
+            Assert.IsType<EntryPointNotFoundException>(error);
+        }
+
         private sealed class ExpressDesigner : InterrogationTargetDesigner
         {
             public override Type GetControlType() => typeof(TabStrip);
