@@ -193,7 +193,7 @@ public enum ObjectExplorerGroupName {
     [ObjectExplorerTypedGroup("Global Web Pages", "RaltaRix.Adapters.Web.Controls.WebPage, RaltaRix.Adapters.Web")]
     GlobalWebPages = 12,
 
-    [ObjectExplorerTypedGroup("Applications", "RaltaRix.Adapters.Windows.Application, RaltaRix.Adapters.Windows")]
+    [ObjectExplorerTypedGroup("Applications", "RaltaRix.Adapters.Windows.WindowsAdapter, RaltaRix.Adapters.Windows")]
     Applications = 13,
 
     [ObjectExplorerTypedGroup("Screens", "RaltaRix.Adapters.Text.Automation.Screen, RaltaRix.Adapters.Text")]
