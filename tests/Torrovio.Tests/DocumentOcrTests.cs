@@ -3,8 +3,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using Moq;
 using RaltaRix.Diagnostics;
 using RaltaRix.DocumentOcr;
+using Torrovio.Controls.Services;
+using Torrovio.Core.ServiceManagement;
+using Torrovio.RaltaRix;
+using Torrovio.Shared.DependencyInjection;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -45,6 +51,38 @@ namespace Torrovio.Tests
             }
             lock (messages)
                 Assert.Equal(2, messages.FindAll(m => m.StartsWith("OCR ProcessWorkQueue: Failed to initialize ABBYY engine: ")).Count);
+        }
+
+        // An automation's document OCR service (191's LegacyDocumentOcrService, which the legacy upgrade puts in projects), made
+        // by a run's container from the library's services, extracts through IDocumentOcrService's class, the DocumentOcr component
+        [Fact]
+        public void TheAutomationsOcrServiceExtractsTextThroughTheDocumentOcrComponent()
+        {
+            string scan = Path.Combine(Path.GetTempPath(), "scan-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(scan, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+            var messages = new List<string>();
+            EventHandler<LogMessageEventArgs> logged = (s, e) => { lock (messages) messages.Add(e.Message); };
+            Diagnostic.MessageLogged += logged;
+            var container = new DIContainer();
+            try
+            {
+                var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
+                container.AddSingleton(() => Mock.Of<ILegacyStartupInitialization>());
+                var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(typeof(DocumentOcr).Assembly));
+                library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => !c.TypeName.EndsWith("DocumentOcrService"));
+                loader.LoadContainerServices(container, library, SupportedContainers.Runner);
+
+                Assert.False(container.GetInstance<ILegacyDocumentOcrService>().ProcessToText(scan, out string text));
+                Assert.Equal("", text);
+            }
+            finally
+            {
+                Diagnostic.MessageLogged -= logged;
+                container.Dispose();
+                File.Delete(scan);
+            }
+            lock (messages)
+                Assert.Single(messages, m => m.StartsWith("OCR ProcessWorkQueue: Failed to initialize ABBYY engine: "));
         }
     }
 }
