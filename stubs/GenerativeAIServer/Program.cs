@@ -4,11 +4,20 @@
 // RobotManager server setting (baseURL in CommonConfig.xml, the connection's ServerUrl) names. It answers:
 //   GET  /api/robotics/v1/RM/details        the endpoints of the server (RM_endpoints): generativeAI
 //   POST /api/robotics/v1/genai/completion  a prompt: { model, userPrompt (base64), systemPrompt (base64) | promptKey, ... }
-// The answer to a prompt is derived from the prompt sent, no model behind it: { responseData, GenAIModel } where
-// responseData is the step list of an automation (CreateStepsResponse): one step a non-empty line of the user prompt
-// (step number, the line's first word as its name, the line as its description), the automation named after the
-// first line; GenAIModel names the model requested as the one applied. A prompt without text or without a model is
-// refused (400, errorDetails[0].message says why).
+//                                           or { model, prompt } (the prompt's text as it is)
+// The answer to a prompt is derived from the prompt's text, no model behind it: { responseData, GenAIModel }, where
+// GenAIModel names the model requested as the one applied and responseData is
+//  - for "Create a C# class with a non-static method that <description>. The method should return true/false and an
+//    out parameter named <name> ..." (AIMethodGenerationService): a C# class in a markdown code block, whose method
+//    "public bool <Description's words>(out string <name>)" returns true;
+//  - for "Generate a json array with <N> sets of test data for a function with name: <method> and fields: <field> of
+//    type <type>, ... . Have the json ..." (AITestDataGenerationService): a JSON array of N objects, each with the
+//    fields by name, valued for their types (numbers 1..N, booleans alternating, dates a day apart, else text);
+//  - for any other text: the step list of an automation (CreateStepsResponse): one step a non-empty line of the
+//    prompt (step number, the line's first word as its name, the line as its description), the automation named
+//    after the first line.
+// A prompt without text or without a model, or a test data request naming no field with its type, is refused (400,
+// errorDetails[0].message says why).
 //
 //   GenerativeAIServer.exe --url http://127.0.0.1:PORT/
 //
@@ -19,6 +28,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
 
@@ -107,7 +117,8 @@ namespace GenerativeAIServer
             var prompt = sJson.Deserialize<Dictionary<string, object>>(text) ?? new Dictionary<string, object>();
             string model = prompt.TryGetValue("model", out object m) ? m as string : null;
             string userPrompt = prompt.TryGetValue("userPrompt", out object u) && u is string encoded
-                ? Encoding.UTF8.GetString(Convert.FromBase64String(encoded)) : null;
+                ? Encoding.UTF8.GetString(Convert.FromBase64String(encoded))
+                : prompt.TryGetValue("prompt", out object p) ? p as string : null;
             if (string.IsNullOrWhiteSpace(model))
             {
                 return (400, Error("The prompt names no model."));
@@ -118,22 +129,67 @@ namespace GenerativeAIServer
                 return (400, Error("The prompt has no text."));
             }
 
-            var steps = lines.Select((line, i) => new Dictionary<string, object>
+            string responseData;
+            Match methodRequest = Regex.Match(userPrompt, @"^Create a C# class with a (?:non-static )?method that (.+?)\. The method should return true/false and an out parameter named (\w+)");
+            Match testDataRequest = Regex.Match(userPrompt, @"^Generate a json array with (\d+) sets of test data for a function with name: .+? and fields: (.+)\. Have the json");
+            if (methodRequest.Success)
             {
-                ["StepNumber"] = (i + 1).ToString(),
-                ["StepName"] = line.Split(' ')[0],
-                ["StepDescription"] = line,
-            }).ToArray();
-            var response = new Dictionary<string, object>
+                string name = Pascal(Regex.Matches(methodRequest.Groups[1].Value, "[A-Za-z0-9]+").Cast<Match>().Select(w => w.Value));
+                responseData = string.Join("\n", "```csharp", "using System;", "", $"public class {name}Class", "{",
+                    $"    /// <summary>{methodRequest.Groups[1].Value}.</summary>", $"    public bool {name}(out string {methodRequest.Groups[2].Value})", "    {",
+                    $"        {methodRequest.Groups[2].Value} = string.Empty;", "        return true;", "    }", "}", "```");
+            }
+            else if (testDataRequest.Success)
             {
-                ["AutomationName"] = string.Concat(lines[0].Split(' ').Select(w => w.Length == 0 ? w : char.ToUpperInvariant(w[0]) + w.Substring(1))),
-                ["Steps"] = steps,
-            };
+                var fields = Regex.Matches(testDataRequest.Groups[2].Value, @"(\S+) of type (.+?)(?=, \S+ of type |$)").Cast<Match>().ToArray();
+                if (fields.Length == 0)
+                {
+                    return (400, Error("The test data request names no field with its type."));
+                }
+                responseData = sJson.Serialize(Enumerable.Range(0, int.Parse(testDataRequest.Groups[1].Value))
+                    .Select(i => fields.ToDictionary(f => f.Groups[1].Value, f => Value(f.Groups[2].Value.TrimEnd('&'), f.Groups[1].Value, i))));
+            }
+            else
+            {
+                var steps = lines.Select((line, i) => new Dictionary<string, object>
+                {
+                    ["StepNumber"] = (i + 1).ToString(),
+                    ["StepName"] = line.Split(' ')[0],
+                    ["StepDescription"] = line,
+                }).ToArray();
+                responseData = sJson.Serialize(new Dictionary<string, object>
+                {
+                    ["AutomationName"] = Pascal(lines[0].Split(' ')),
+                    ["Steps"] = steps,
+                });
+            }
             return (200, new Dictionary<string, object>
             {
-                ["responseData"] = sJson.Serialize(response),
+                ["responseData"] = responseData,
                 ["GenAIModel"] = new Dictionary<string, string> { ["Requested"] = model, ["Applied"] = model },
             });
+        }
+
+        private static string Pascal(IEnumerable<string> words) =>
+            string.Concat(words.Select(w => w.Length == 0 ? w : char.ToUpperInvariant(w[0]) + w.Substring(1)));
+
+        // the i-th set's value of a field of the type named (its full name)
+        private static object Value(string type, string field, int i)
+        {
+            switch (type)
+            {
+                case "System.Byte": case "System.SByte": case "System.Int16": case "System.UInt16": case "System.Int32": case "System.UInt32":
+                case "System.Int64": case "System.UInt64": case "System.Single": case "System.Double": case "System.Decimal":
+                    return i + 1;
+                case "System.Boolean":
+                    return i % 2 == 0;
+                case "System.Char":
+                    return ((char)('a' + i % 26)).ToString();
+                case "System.DateTime":
+                    return new DateTime(2024, 1, 1).AddDays(i).ToString("s");
+                default:
+                    return $"{field} {i + 1}";
+            }
         }
 
         private static object Error(string message) =>

@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using Moq;
+using Newtonsoft.Json.Linq;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Events;
 using RaltaRix.Adapters.Targets;
@@ -22,6 +23,7 @@ using Torrovio.Applications.Recording.Recorders;
 using Torrovio.Applications.Recording.Services;
 using Torrovio.Container.Design.Services;
 using Torrovio.Core.ComponentServices;
+using Torrovio.Core.ServiceManagement;
 using Torrovio.Core.Services;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
@@ -32,13 +34,14 @@ using Torrovio.Recording.Shared.Models;
 using Torrovio.Recording.Shared.Services;
 using Torrovio.RobotManager.Services;
 using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
 using Torrovio.Studio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The assistant (174) in the Robot Manager mode, against the generative AI stand-in (stubs/GenerativeAIServer)
+    /// The assistant, the script and the test data generation (174) in the Robot Manager mode, against the generative AI stand-in (stubs/GenerativeAIServer)
     /// started on a free loopback port as AutopilotTests starts it: the connection names it and the endpoint cache
     /// holds what its details answer.
     /// </summary>
@@ -60,22 +63,49 @@ namespace Torrovio.Tests
             mServer.Dispose();
         }
 
-        // BuddyQuestionViewModel.ProcessResponse: the connection factory gives the response service of the mode; in the
-        // server mode the question goes through the Buddy AI engine and its Robot Manager service to the generativeAI endpoint.
-        [Fact]
-        public void AQuestionInTheServerModeIsAnsweredByTheServer()
+        // the connection, logged in, to the stand-in as the Robot Manager server
+        private IServerConnectionService Connection()
         {
-            var logger = Mock.Of<ILogger>();
             var connection = new Mock<IServerConnectionService>();
+            connection.Setup(c => c.IsServerEnabled).Returns(true);
             connection.Setup(c => c.IsConnected).Returns(true);
             connection.Setup(c => c.ServerUrl).Returns(mUrl);
             connection.Setup(c => c.GetServerConfigurationItem(ServerType.RobotManager))
                 .Returns(new ServerConfigurationItem { Name = ServerType.RobotManager, BaseUrl = mUrl, Enabled = true });
             HttpClientHandler handler;
             connection.Setup(c => c.GetAuthenticatedHttpClient(out handler)).Returns(() => new HttpClient());
+            return connection.Object;
+        }
+
+        // the studio's container as its loader fills it from the product library's [Service] entries (SupportedContainers.Studio),
+        // of the AI engine, the script and test data generation and the Robot Manager's AI and endpoint services; what they take
+        // from the rest of the studio (the connection, the component index, the UI thread, the message boxes, the legacy start) stands in
+        private IDIContainer Studio()
+        {
+            var container = new DIContainer();
+            var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
+            container.AddSingleton(() => Connection());
+            container.AddSingleton(() => Mock.Of<IComponentIndexService>());
+            container.AddSingleton(() => Mock.Of<IUIThreadInvoker>());
+            container.AddSingleton(() => Mock.Of<IMessageService>());
+            container.AddSingleton(() => Mock.Of<ILegacyStartupInitialization>());
+            var served = new[] { typeof(AIEngine), typeof(AIMethodGenerationService), typeof(AITestDataGenerationService), typeof(RobotManagerAIService), typeof(RobotManagerEndpointsService) };
+            var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(typeof(AIEngine).Assembly));
+            library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => !served.Any(t => t.FullName == c.TypeName));
+            loader.LoadContainerServices(container, library, SupportedContainers.Studio);
+            return container;
+        }
+
+        // BuddyQuestionViewModel.ProcessResponse: the connection factory gives the response service of the mode; in the
+        // server mode the question goes through the Buddy AI engine and its Robot Manager service to the generativeAI endpoint.
+        [Fact]
+        public void AQuestionInTheServerModeIsAnsweredByTheServer()
+        {
+            var logger = Mock.Of<ILogger>();
+            var connection = Connection();
             var endpoints = new RobotManagerEndpointsService();
-            var engine = new BuddyAIEngine(logger, new RobotManagerAIService(logger, connection.Object, endpoints, null, null, null),
-                new Torrovio.Shared.Persistence.SerializerService(), new BuddyRobotManagerAIService(logger, connection.Object, endpoints, null, null, null));
+            var engine = new BuddyAIEngine(logger, new RobotManagerAIService(logger, connection, endpoints, null, null, null),
+                new Torrovio.Shared.Persistence.SerializerService(), new BuddyRobotManagerAIService(logger, connection, endpoints, null, null, null));
             var factory = new BuddyConnectionFactory(Mock.Of<IBuddyDemoModeService>(), new BuddyResponseGenerationService(engine));
 
             var response = factory.CreateResponseInstance(BuddyConnectionMode.RMServer).GetResponseData("How do I compare two dates?", out string error);
@@ -84,6 +114,33 @@ namespace Torrovio.Tests
             Assert.Equal("How do I compare two dates?", response.Question);
             // the stand-in answers with what it derives from the user prompt it got: the question
             Assert.Contains("\"StepDescription\":\"How do I compare two dates?\"", response.Answer);
+        }
+
+        // AIScriptQueryViewModel (the script editor's AI query): the method's code is asked through the AI engine the studio serves
+        [Fact]
+        public void AMethodIsGeneratedByTheServer()
+        {
+            var studio = Studio();
+
+            var code = studio.GetInstance<IAIMethodGenerationService>().Generate(studio.GetInstance<IAIEngine>(), "checks the invoice total", out string methodName, out string error);
+
+            Assert.Equal(string.Empty, error);
+            Assert.Equal("ChecksTheInvoiceTotal", methodName);
+            Assert.Contains("public bool ChecksTheInvoiceTotal(out string message)", code);
+        }
+
+        // test data for a method of two parameters (string.Insert(int startIndex, string value)), one JSON object a set
+        [Fact]
+        public void TestDataForAMethodIsGeneratedByTheServer()
+        {
+            var data = Studio().GetInstance<IAITestDataGenerationService>()
+                .GenerateTestData(new ComponentIdentity(Guid.NewGuid().ToString()), typeof(string).GetMethod("Insert"), 3, out string error);
+
+            Assert.Null(error);
+            var sets = JArray.Parse(data);
+            Assert.Equal(3, sets.Count);
+            Assert.All(sets, set => Assert.Equal(new[] { "startIndex", "value" }, ((JObject)set).Properties().Select(p => p.Name)));
+            Assert.Equal(JTokenType.Integer, sets[0]["startIndex"].Type);
         }
     }
 
