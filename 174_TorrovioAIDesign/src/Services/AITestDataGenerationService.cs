@@ -120,7 +120,6 @@ namespace Torrovio.AI.Design.Services
             };
 
             var data = mAiEngine.GetCompletionResult(promptQuery, outputProperties, "generativeAI", out error);
-            data = mAiEngine.ParseResponseData(data);
 
             // some error received
             if (!string.IsNullOrWhiteSpace(error))
@@ -133,6 +132,8 @@ namespace Torrovio.AI.Design.Services
                 error = "Empty result received from AI.";
                 return string.Empty;
             }
+
+            data = mAiEngine.ParseResponseData(data);
 
             var markdownRe = new Regex("```.*?\n(.*?)\n```", RegexOptions.Singleline);
             var markdownMatch = markdownRe.Match(data);
