@@ -254,7 +254,7 @@ public class EditEnvironmentOverrideViewModel : ModelBindableBase, IDialogResult
     /// <param name="obj">Object from mvvm command.</param>
     /// <returns>Flag value indicating whether the submit command can execute.</returns>
     protected internal bool SubmitCanExecute(object obj)
-        => EnvironmentObject.Parameters.Any() && Validate();
+        => EnvironmentObject != null && EnvironmentObject.Parameters.Any() && Validate();
 
     /// <summary>
     /// Executes command for managing environments (adding and deleting).
