@@ -199,7 +199,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
             {
                 imageContent = "ProcessIcon.png";
 
-                var imageLocation = @"pack://application:,,,/Torrovio.Xray.Design;component//AdapterDesignerTab/Images/" + imageContent;
+                var imageLocation = @"pack://application:,,,/Torrovio.Product;component//265_TorrovioXrayDesignAdapterDesigne/src/Images/" + imageContent;
                 var img2 = new BitmapImage();
                 var resourceStreamInfo = Application.GetResourceStream(new Uri(imageLocation));
                 using (Stream s = resourceStreamInfo?.Stream)
@@ -233,7 +233,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
             {
                 return;
             }
-            var imageLocation = @"pack://application:,,,/Torrovio.Xray.Design;component//AdapterDesignerTab/Images/" + "ContainerIcon.png";
+            var imageLocation = @"pack://application:,,,/Torrovio.Product;component//265_TorrovioXrayDesignAdapterDesigne/src/Images/" + "ContainerIcon.png";
             using (Stream s = Application.GetResourceStream(new Uri(imageLocation))?.Stream)
             {
                 mContainerImage = IImage.FromStream(s);

@@ -673,7 +673,7 @@ namespace RaltaRix.Pdf.PdfConnector.UI
                 if (needsWarning)
                 {
                     var warningImage = new BitmapImage();
-                    using (Stream stream = Application.GetResourceStream(new Uri("pack://application:,,,/RaltaRix.Pdf.PdfConnector;component//UI/Images/WarningIcon.png"))?.Stream)
+                    using (Stream stream = Application.GetResourceStream(new Uri("pack://application:,,,/Torrovio.Product;component//159_RaltaRixPdfPdfConnector/src/UI/Images/WarningIcon.png"))?.Stream)
                     {
                         warningImage.BeginInit();
                         warningImage.CacheOption = BitmapCacheOption.OnLoad;

@@ -27,7 +27,7 @@ public class Chevron : Label, IChevron
 
     static Chevron()
     {
-        sCheckMarkImage = new BitmapImage(new Uri("pack://application:,,,/Torrovio.Diagnostics.Common;Component/Images/Navigation/CheckAdd.png"));
+        sCheckMarkImage = new BitmapImage(new Uri("pack://application:,,,/Torrovio.Product;Component/202_TorrovioDiagnosticsCommon/src/Images/Navigation/CheckAdd.png"));
     }
 
     public Chevron(string text, Position position)

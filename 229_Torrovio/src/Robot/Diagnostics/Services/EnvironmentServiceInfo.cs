@@ -20,7 +20,7 @@ namespace Torrovio.Robot.Diagnostics.Services
 
         public override string ShortName => "Environment";
 
-        public override string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Environment_64x.png";
+        public override string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Environment_64x.png";
 
         public override string Description => "Run diagnostics and collect information about the system/environment and Torrovio Robotics products such as Sync Engine.";
     }

@@ -17,7 +17,7 @@ namespace Torrovio.Robot.Diagnostics.Services
 
         public override string ShortName => "Integration";
 
-        public override string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Integration_64x.png";
+        public override string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Integration_64x.png";
 
         public override string Description => "Run diagnostics and collect information about the various technologies and platforms that can be integrated with Torrovio Robotics.";
     }

@@ -19,7 +19,7 @@ namespace Torrovio.Robot.Diagnostics.Services
 
         public override string ShortName => "Process";
 
-        public override string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Process_64x.png";
+        public override string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Process_64x.png";
 
         public override string Description => "Capture process memory dumps by ID or Name. View running processes and see which are injected by Torrovio. Dump hung processes.";
     }

@@ -7,7 +7,7 @@ namespace Torrovio.Robot.Diagnostics.ViewModels
 
         public override string ShortName => this.Name;
 
-        public override string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Home_64x.png";
+        public override string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Home_64x.png";
         #endregion        
     }
 }

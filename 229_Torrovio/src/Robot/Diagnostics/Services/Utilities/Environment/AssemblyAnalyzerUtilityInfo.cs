@@ -15,7 +15,7 @@ namespace Torrovio.Robot.Diagnostics.Services.Utilities.Environment
 
         public string ShortName => "Assembly";
 
-        public string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Assembly_Analyzer_64x.png";
+        public string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Assembly_Analyzer_64x.png";
 
         public string Description => "Finds all processes that contain Torrovio Scout and verifies that their Torrovio binaries are being loaded from the expected location.";
 

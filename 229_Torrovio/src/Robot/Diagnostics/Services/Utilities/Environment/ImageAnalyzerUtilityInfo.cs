@@ -15,7 +15,7 @@ namespace Torrovio.Robot.Diagnostics.Services.Utilities.Environment
 
         public string ShortName => "Image";
 
-        public string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Image_Analyzer_64x.png";
+        public string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Image_Analyzer_64x.png";
 
         public string Description => "Finds all installed Torrovio Products and reads all their related environment variables. Validates the cache folders for Sync Engine.";
 

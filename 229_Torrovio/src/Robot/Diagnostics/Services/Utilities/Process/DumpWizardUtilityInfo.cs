@@ -15,7 +15,7 @@ namespace Torrovio.Robot.Diagnostics.Services.Utilities.Process
 
         public string ShortName => "Dump";
 
-        public string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Dump_Wizard_64x.png";
+        public string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Dump_Wizard_64x.png";
 
         public string Description => "Capture process memory dumps for common hang and crash scenarios.";
 

@@ -15,7 +15,7 @@ namespace Torrovio.Robot.Diagnostics.Services.Utilities.Process
 
         public string ShortName => "Monitor";
 
-        public string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Monitor_64x.png";
+        public string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Monitor_64x.png";
 
         public string Description => "Capture memory dumps for processes that crash immediately on startup.";
 

@@ -15,7 +15,7 @@ namespace Torrovio.Robot.Diagnostics.Services.Utilities.Process
 
         public string ShortName => "Performance";
 
-        public string ImageSource => "pack://application:,,,/Torrovio.Robot.Diagnostics;Component/Images/Performance_64x.png";
+        public string ImageSource => "pack://application:,,,/Torrovio.Product;Component/229_Torrovio/src/Robot/Diagnostics/Images/Performance_64x.png";
 
         public string Description => "Capture memory dumps for processes whose performance degrades over time.";
         public UtilityType UtilityType => UtilityType.Performance;
