@@ -45,7 +45,7 @@ public class CapabilityProvider : ICapabilityProvider
             return mCapabilityTypes;
         }
 
-        mCapabilityTypes = GetType().Assembly.GetTypes()
+        mCapabilityTypes = mAssemblyHelperService.CreateWrapper(GetType().Assembly).GetTypes()
             .Where(t => !t.IsInterface && !t.IsAbstract && typeof(ICapability).IsAssignableFrom(t));
 
         return mCapabilityTypes;
