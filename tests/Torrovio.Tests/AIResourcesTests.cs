@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using Moq;
+using Torrovio.AI.Services;
+using Torrovio.Autopilot.Design.Capabilities.Save.SaveProjectItem;
+using Torrovio.Autopilot.Design.Services;
+using Torrovio.Core.AssemblyServices;
+using Torrovio.Design.Services;
+using Torrovio.RaltaRix.Services;
+using Torrovio.Shared;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// The autopilot's resources in the library: the capability library (181), read in the studio's container, and the
+    /// prompt map with its prompts (173), read from the library as the former Torrovio.Autopilot.Design assembly.
+    /// </summary>
+    public class AIResourcesTests
+    {
+        [Fact]
+        public void StudioContainer_FindsACapabilityAndItsCommandInTheCapabilityLibrary() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.FindCapabilityInLibrary));
+
+        [Fact]
+        public void ThePromptMapGivesTheAutopilotItsPrompts()
+        {
+            // where a product assembly resolver lives the former assembly's name loads the library
+            var assemblies = Mock.Of<IAssemblyLoaderService>(l => l.LoadByName("Torrovio.Autopilot.Design") == new AssemblyWrapper(typeof(PromptHelper).Assembly));
+            var map = new PromptMapService(new PromptMapResourceLoaderService(new Torrovio.Shared.Persistence.SerializerService()),
+                new PromptHelper(Mock.Of<Torrovio.Shared.IFileService>(), assemblies, Mock.Of<ILogger>()), Mock.Of<ILogger>());
+
+            string prompt = map.GetUserPrompt("Autopilot", "DetectIntent", new Dictionary<string, string>
+                { ["capabilities"] = "{\"SaveAll\": {}}", ["request"] = "save everything", ["defaultCapability"] = "DocumentationHelp" });
+
+            Assert.Contains("{\"SaveAll\": {}}", prompt);
+            Assert.Contains("save everything", prompt);
+            Assert.Contains("Answer with JSON only: {\"CapabilityName\": \"<name>\", \"Inputs\": {\"<input>\": \"<value>\"}}", prompt);
+            Assert.Contains("when none fits, it is DocumentationHelp.", prompt);
+            Assert.Equal(new[] { "RaslSyntax" }, map.GetRequiredClassifierFiles("GenerateRASL"));
+            Assert.StartsWith("RASL is the text form of a Torrovio automation", map.GetSystemPrompt(new[] { "RaslSyntax" }));
+        }
+    }
+
+    internal partial class StudioStart
+    {
+        public void FindCapabilityInLibrary()
+        {
+            Start();
+            var capability = mContainer.GetInstance<ICapabilityProvider>().GetCapability("SaveProjectItem");
+            var profile = mContainer.GetInstance<ICapabilityProfileService>().GetCapabilityProfile(capability);
+
+            Assert.IsType<SaveProjectItemCapability>(capability);
+            Assert.Equal(new object[] { "Save", AutopilotRequirement.ProjectOpen, "DesignCompName" }, new object[] { profile.DisplayName, profile.Requires, string.Join(",", profile.Inputs) });
+            Assert.True(mContainer.GetInstance<ICapabilityMatchService>().IsMatch("save Invoices", "SaveProjectItem", out string input, out string value));
+            Assert.Equal(new[] { "DesignCompName", "Invoices" }, new[] { input, value });
+        }
+    }
+}
