@@ -9,6 +9,7 @@ using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
 using Torrovio.Studio.Services;
 using Torrovio.Studio.UI.Windows;
+using Torrovio.Updater.TypeManagement;
 
 namespace Torrovio.Studio
 {
@@ -27,10 +28,13 @@ namespace Torrovio.Studio
         private const string START_ERROR = TORROVIO_TITLE + " cannot start.\r\n\r\n{0}";
 
         private IDIContainer mContainer = new DIContainer();
+        private ProductAssemblyResolver mProductResolver;
 
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // As the runtime's start: the product's former assembly names (designers, images, prompts) resolve to the library.
+            mProductResolver = new ProductAssemblyResolver("Runtime3", "NativeFoundation");
 
             var options = new StudioOptions();
             var registrationService = new StudioRegistrationService(mContainer);
@@ -83,6 +87,7 @@ namespace Torrovio.Studio
             base.OnExit(e);
             (mContainer as IDisposable)?.Dispose();
             mContainer = null;
+            mProductResolver?.Dispose();
         }
 
         // The [Service] classes of the studio's container, loaded the way the runtime loads its own.
