@@ -138,7 +138,8 @@ namespace Torrovio.Tests
 
             var recorders = new RecorderDictionary(configuration.Object, new StepCreator(controller, members, logger), new TargetValueFinder(logger),
                 controller, Mock.Of<IEqualityService>(), logger);
-            var application = new RecordableAdapterApplication(new RecorderEventSubscriber(recorders, new EventProxyProvider(), logger), recorders, members, logger);
+            var application = new RecordableAdapterApplication(new RecorderEventSubscriber(recorders, new EventProxyProvider(), logger), recorders, members, logger,
+                Mock.Of<IRecordingMousePositionTracker>());
             var interrogation = new Mock<IInterrogationService>();
             interrogation.Setup(i => i.StartInterrogation(false, true)).Returns(true);
             var site = new Mock<System.ComponentModel.ISite>();

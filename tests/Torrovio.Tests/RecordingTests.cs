@@ -1,7 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Drawing;
+using System.IO;
 using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Design;
+using RaltaRix.Adapters.Targets;
+using RaltaRix.Adapters.Windows;
 using RaltaRix.Design;
+using Torrovio.Applications.Recording.Services;
+using Torrovio.Recording.Shared;
 using Torrovio.Recording.Models;
 using Torrovio.Recording.Services;
 using Torrovio.Recording.Shared.Models;
@@ -9,6 +20,9 @@ using Moq;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Recording.Shared.Services;
 using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
+using Torrovio.Shared.System.Services;
+using Torrovio.Studio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -84,6 +98,167 @@ namespace Torrovio.Tests
             Assert.Same(app, session.Steps[0].Application);
             Assert.Equal("ada", session.Steps[0].InputInfo.Single().InputValue);
             Assert.Equal(OutputTypes.None, session.Steps[1].OutputInfo.OutputType);
+        }
+
+        // The recording window (RecordingView, shown by RecordingController from the recording's container over the studio's)
+        // takes RecordingViewModel, whose full constructor the studio's container fills.
+        [Fact]
+        public void StudioContainer_MakesTheRecordingViewModelWithItsFullConstructor() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.MakeRecordingViewModel));
+
+        // Export to Word (RecordingViewModel's ExportToWordCommand): each step gets its header and the screenshot of its
+        // control's window, or the "no screenshot" part where its control is not on the screen; the document is then opened.
+        [Fact]
+        public void ExportingTwoStepsWritesTheScreenshotOfEachOrItsNoScreenshotPart()
+        {
+            var window = new Mock<IWindow>();
+            window.Setup(w => w.Handle).Returns(new IntPtr(1));
+            window.Setup(w => w.ScreenRectangle).Returns(new Rectangle(0, 0, 80, 60));
+            window.Setup(w => w.GetTopParentForm()).Returns(window.Object);
+            IComponent shown = Mock.Of<IControl>(c => c.Target == Mock.Of<IBasicControlTarget>(t => t.Visible && t.ParentTarget == window.Object
+                && t.ScreenRectangle == new Rectangle(10, 10, 30, 20)));
+            IComponent hidden = Mock.Of<IControl>(c => c.Target == Mock.Of<IBasicControlTarget>(t => !t.Visible && t.ParentTarget == window.Object));
+            var components = new Mock<IComponentDictionaryService>();
+            var save = new ComponentIdentity(Guid.NewGuid().ToString());
+            var cancel = new ComponentIdentity(Guid.NewGuid().ToString());
+            components.Setup(c => c.TryGet(save, out shown)).Returns(true);
+            components.Setup(c => c.TryGet(cancel, out hidden)).Returns(true);
+            string document = null;
+            var process = new Mock<IProcessService>();
+            process.Setup(p => p.StartProcess(It.IsAny<string>())).Callback<string>(f => document = f);
+            var container = new DIContainer();
+            container.AddTransient<IWordDocumentService>(() => new WordDocumentService(Mock.Of<ILogger>()));
+            var export = new ExportRecordingStepsService(new DirectoryService(Mock.Of<ILogger>()), process.Object,
+                new WordDocumentServiceFactory(container), new ScreenshotService(components.Object));
+
+            export.ExportToWord(new[] { save, cancel }.Select((id, i) => new Step(i)
+            {
+                ApplicationName = "Billing", ControlName = id == save ? "Save" : "Cancel", ActionDescription = "Click", ControlId = id,
+                InputInfo = new[] { new InputInfo { InputType = InputTypes.None } }, OutputInfo = new OutputInfo { OutputType = OutputTypes.None }
+            }).ToList());
+
+            try
+            {
+                using (var word = WordprocessingDocument.Open(document, false))
+                {
+                    var items = word.MainDocumentPart.Document.Body.Elements().ToList();
+                    // after each step's header and its description
+                    var saveShot = items[items.FindIndex(e => e.InnerText == "Click of Billing.Save") + 2];
+                    var cancelShot = items[items.FindIndex(e => e.InnerText == "Click of Billing.Cancel") + 2];
+                    Assert.NotEmpty(saveShot.Descendants<DocumentFormat.OpenXml.Wordprocessing.Drawing>());
+                    Assert.Equal("[No screenshot available]", cancelShot.InnerText);
+                    // the logo and the one screenshot
+                    Assert.Equal(2, word.MainDocumentPart.ImageParts.Count());
+                }
+            }
+            finally
+            {
+                File.Delete(document);
+            }
+        }
+
+        // RecordableAdapterApplication.StartRecording starts its mouse tracker for its adapter; a target the tracker makes
+        // ready for a step reaches the recording (the application manager, whose TargetReady the session passes on to the
+        // recording window); StopRecording stops the tracker.
+        [Fact]
+        public void ATargetTheApplicationsMouseTrackerMakesReadyReachesTheRecording()
+        {
+            var appId = new ComponentIdentity(Guid.NewGuid().ToString());
+            var site = Mock.Of<ISite>(s => s.GetService(typeof(IInterrogationService)) == Mock.Of<IInterrogationService>(i => i.StartInterrogation(false, true)));
+            var adapter = Mock.Of<IAdapter>(a => a.UniqueId == appId && a.Site == site);
+            var tracker = new Mock<IRecordingMousePositionTracker>();
+            var application = new RecordableAdapterApplication(null, null, null, Mock.Of<ILogger>(), tracker.Object);
+            var index = new ApplicationIndexService();
+            var manager = new ApplicationManager(Mock.Of<IDesignerIndexService>(), index, Mock.Of<ITaskRunner>(), Mock.Of<ILogger>());
+            ApplicationTargetReadyEventArgs ready = null;
+            manager.TargetReady += (sender, e) => ready = e;
+
+            application.Initialize(adapter);
+            index.AddApplication(application);
+            manager.StartApplications(new[] { appId });
+            tracker.Verify(t => t.Start(adapter, application));
+            var target = new ApplicationTargetReadyEventArgs(application, new ComponentIdentity(Guid.NewGuid().ToString()), "TargetId_1",
+                new System.Windows.Rect(10, 20, 30, 40), null, false);
+            tracker.Raise(t => t.TargetReady += null, target);
+            application.StopRecording(false);
+
+            Assert.Same(target, ready);
+            tracker.Verify(t => t.Stop());
+        }
+
+        /// <summary>The recording box's click handler takes WPF's RoutedEventArgs: where WPF is missing (Mono) the tracker
+        /// cannot make it, and the fact is skipped.</summary>
+        public sealed class WpfFactAttribute : FactAttribute
+        {
+            public WpfFactAttribute()
+            {
+                Skip = Type.GetType("System.Windows.RoutedEventArgs, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null
+                    ? "the recording box's click handler takes WPF's RoutedEventArgs; this runtime has no WPF" : null;
+            }
+        }
+
+        // RecordingMousePositionTracker: the target under the mouse, as the adapter's designer finds it for its interrogation,
+        // gets one recording box; the box's click makes it ready with the control the interrogation service makes for it and
+        // the box's rectangle.
+        [WpfFact]
+        public void ATargetUnderTheMouseGetsARecordingBoxWhoseClickMakesItReady()
+        {
+            var mouse = new Point(40, 30);
+            var target = Mock.Of<IBasicControlTarget>(t => t.UniqueId == "TargetId_1" && t.Name == "Save");
+            var designer = Mock.Of<IInterrogationTargetDesigner>(d => d.Target == target);
+            var adapterDesigner = new Mock<IDesigner>();
+            adapterDesigner.As<IInterrogationTargetProvider>().Setup(p => p.GetDesignerAtPoint(mouse, "Default")).Returns(designer);
+            var controlId = new ComponentIdentity(Guid.NewGuid().ToString());
+            var newlyCreated = true;
+            var interrogation = new Mock<IInterrogationService>();
+            interrogation.Setup(i => i.SelectedMode).Returns("Default");
+            interrogation.Setup(i => i.TryGetOrCreateControl(It.Is<CreateControlArgs>(a => a.ControlName == "Save" && a.FromRecording), out controlId, out newlyCreated)).Returns(true);
+            var site = new Mock<ISite>();
+            site.Setup(s => s.GetService(typeof(IInterrogationService))).Returns(interrogation.Object);
+            var adapter = Mock.Of<IAdapter>(a => a.UniqueId == new ComponentIdentity("app1") && a.Site == site.Object);
+            site.Setup(s => s.GetService(typeof(IDesignerHost))).Returns(Mock.Of<IDesignerHost>(h => h.GetDesigner(adapter) == adapterDesigner.Object));
+            TargetButtonClickEventHandler click = null;
+            var boxes = new Mock<IRecordingBoxFactory>();
+            boxes.Setup(f => f.CreateRecordingBox(target, designer, mouse, It.IsAny<TargetButtonClickEventHandler>(), It.IsAny<PromptForRecordStepHandler>(),
+                    It.IsAny<ControlCreationHandler>(), false))
+                .Callback<IBasicControlTarget, IInterrogationTargetDesigner, Point, TargetButtonClickEventHandler, PromptForRecordStepHandler, ControlCreationHandler, bool>(
+                    (t, d, p, c, prompt, create, automatic) => click = c)
+                .Returns(Mock.Of<IRecordingBox>(b => b.Target == target));
+            var ui = new Mock<IUIThreadInvoker>();
+            ui.Setup(u => u.Invoke(It.IsAny<Action>(), It.IsAny<object[]>())).Callback((Action a, object[] _) => a()).Returns(true);
+            var tracker = new RecordingMousePositionTracker(boxes.Object, Mock.Of<IRecordingController>(), ui.Object);
+            var application = Mock.Of<IRecordableAdapterApplication>();
+            ApplicationTargetReadyEventArgs ready = null;
+            tracker.TargetReady += (sender, e) => ready = e;
+
+            tracker.Start(adapter, application);
+            tracker.CheckMousePosition(mouse);
+            tracker.CheckMousePosition(mouse);
+            click(null, null, target, new System.Windows.Rect(10, 20, 30, 40));
+            tracker.Stop();
+
+            boxes.Verify(f => f.CreateRecordingBox(target, designer, mouse, It.IsAny<TargetButtonClickEventHandler>(), It.IsAny<PromptForRecordStepHandler>(),
+                It.IsAny<ControlCreationHandler>(), false), Times.Once);
+            Assert.Same(application, ready.Application);
+            Assert.Equal(controlId, ready.ControlId);
+            Assert.Equal(new System.Windows.Rect(10, 20, 30, 40), ready.TargetControlScreenRectangle);
+        }
+    }
+
+    internal partial class StudioStart
+    {
+        public void MakeRecordingViewModel()
+        {
+            Start();
+            // the view model (its fields are WPF's) does not load under Mono: its constructor is read from the library's metadata,
+            // and what the studio's container serves from its [Service] entries, as ApplicationDesignerOpenTests reads them
+            var taken = ApplicationDesignerOpenTests.TakenByTheFullestConstructor("Torrovio.Recording.ViewModels.RecordingViewModel");
+            var served = ApplicationDesignerOpenTests.ServedInTheStudioContainer();
+            // their classes (195's DialogService, 232's WindowManagementService) name WPF: Mono does not load them
+            served.AddRange(new[] { "Torrovio.Core.Shared.Services.IDialogService", "Torrovio.Core.Shared.Services.IWindowManagementService" });
+            Assert.Equal(21, taken.Count);
+            Assert.Equal("", string.Join(", ", taken.Where(t => !served.Contains(t))));
+            // the one of them whose class took what no class served (the screenshot service)
+            Assert.IsType<ExportRecordingStepsService>(mContainer.GetInstance<IExportRecordingStepsService>());
         }
     }
 }

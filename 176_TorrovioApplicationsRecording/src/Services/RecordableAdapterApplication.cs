@@ -23,7 +23,8 @@ namespace Torrovio.Applications.Recording.Services
     /// <summary>
     /// The application (adapter) of an application designer as the recording sees it. Recording runs the adapter's
     /// interrogation in recording mode; the target events the recorder subscriber asks for come back here and go to
-    /// the recorders of the target, which add the steps. Each designer has its own.
+    /// the recorders of the target, which add the steps; the targets its mouse tracker makes ready for a step are passed on.
+    /// Each designer has its own.
     /// </summary>
     [Service(typeof(IRecordableAdapterApplication), ServiceType.Transient, SupportedContainers.Studio)]
     public class RecordableAdapterApplication : IRecordableAdapterApplication, IAdapterEventHandler
@@ -34,26 +35,26 @@ namespace Torrovio.Applications.Recording.Services
         private readonly IRecorderDictionary mRecorderDictionary;
         private readonly IPriorityMemberFinder mPriorityMemberFinder;
         private readonly ILogger mLogger;
+        private readonly IRecordingMousePositionTracker mRecordingMousePositionTracker;
         private IAdapter mAdapter;
         private bool mRecording;
         private bool mPaused;
 
         public RecordableAdapterApplication(IRecorderEventSubscriber recorderEventSubscriber, IRecorderDictionary recorderDictionary,
-            IPriorityMemberFinder priorityMemberFinder, ILogger logger)
+            IPriorityMemberFinder priorityMemberFinder, ILogger logger, IRecordingMousePositionTracker recordingMousePositionTracker)
         {
             mRecorderEventSubscriber = recorderEventSubscriber;
             mRecorderDictionary = recorderDictionary;
             mPriorityMemberFinder = priorityMemberFinder;
             mLogger = logger;
+            mRecordingMousePositionTracker = recordingMousePositionTracker;
+            mRecordingMousePositionTracker.TargetReady += (sender, e) => TargetReady?.Invoke(this, e);
         }
 
         public event EventHandler<ApplicationEventArgs> Started;
 
         public event EventHandler<ApplicationEventArgs> Stopped;
 
-        /// <summary>
-        /// Not raised: no part tracks the mouse over the targets while recording.
-        /// </summary>
         public event EventHandler<ApplicationTargetReadyEventArgs> TargetReady;
 
         public event EventHandler<ApplicationTargetFocusedEventArgs> TargetFocused;
@@ -86,6 +87,7 @@ namespace Torrovio.Applications.Recording.Services
 
             mPaused = false;
             mRecording = true;
+            mRecordingMousePositionTracker.Start(mAdapter, this);
             Started?.Invoke(this, new ApplicationEventArgs(this));
         }
 
@@ -97,6 +99,7 @@ namespace Torrovio.Applications.Recording.Services
         public void StopRecording(bool abandon)
         {
             mRecording = false;
+            mRecordingMousePositionTracker.Stop();
             UnsubscribeTargetEvents();
             InterrogationService.StopInterrogation();
             Stopped?.Invoke(this, new ApplicationEventArgs(this));

@@ -29,7 +29,7 @@ namespace Torrovio.Applications.Recording.UI.Windows
             if (_contentLoaded)
                 return;
             _contentLoaded = true;
-            var resourceLocater = new System.Uri("/Torrovio.Applications.Recording;component/ui/windows/recordingbuttonwindow.xaml", System.UriKind.Relative);
+            var resourceLocater = new System.Uri("/Torrovio.Product;component/176_torrovioapplicationsrecording/src/ui/windows/recordingbuttonwindow.xaml", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 
