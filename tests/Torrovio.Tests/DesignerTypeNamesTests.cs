@@ -28,29 +28,6 @@ namespace Torrovio.Tests
     /// </summary>
     public class DesignerTypeNamesTests
     {
-        // A rich text box of a Windows application, found while interrogating, gets its designer from the design-time
-        // container (as RaltaRixAdaptersVendorDesignersTests makes it), and the designer sets up the control it creates.
-        [Fact]
-        public void ARichTextBoxTargetIsInterrogatedThroughItsRichEditDesigner()
-        {
-            var services = new ServiceContainer();
-            var adapter = new Mock<IAdapter>();
-            adapter.Setup(a => a.Site.DesignMode).Returns(true);
-            adapter.Setup(a => a.Site.GetService(It.IsAny<Type>())).Returns((Type type) => services.GetService(type));
-            services.AddService(typeof(IAdapter), adapter.Object);
-            services.AddService(typeof(IDynamicTabController), new Mock<IDynamicTabController>().Object);
-            var container = new TargetDesignerContainer(adapter.Object, services);
-            services.AddService(typeof(ITargetContainer), container);
-            services.AddService(typeof(ITargetDesignerContainer), container);
-
-            ITarget target = container.CreateTarget(typeof(global::RaltaRix.Adapters.Windows.Targets.RichTextBox));
-            var designer = Assert.IsType<RichEditDesigner>(container.GetDesigner(target));
-            var control = (IControl)Activator.CreateInstance(designer.GetControlType());
-            designer.InitializeControl(control);
-            Assert.IsType<global::RaltaRix.Adapters.Controls.RichTextBox>(control);
-            Assert.Same(target, control.Target);
-        }
-
         // A Script put on an automation's design surface (as SampleProject builds one) gets its ScriptDesigner, which its
         // [Designer] names by the former assembly Torrovio.Scripting.Design (resolved to the library by the product assembly
         // resolver, as the programs make it); when the automation is saved, the designer makes the script's code file.

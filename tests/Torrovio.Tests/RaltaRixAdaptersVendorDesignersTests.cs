@@ -49,6 +49,7 @@ namespace Torrovio.Tests
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.DateTimePicker), typeof(global::RaltaRix.Adapters.Windows.Design.DateTimePickerDesigner), typeof(global::RaltaRix.Adapters.Controls.DateTimePicker));
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.TabStrip), typeof(global::RaltaRix.Adapters.Windows.Design.TabStripDesigner), typeof(global::RaltaRix.Adapters.Controls.TabStrip));
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.TextBox), typeof(global::RaltaRix.Adapters.Windows.Design.TextBoxDesigner), typeof(global::RaltaRix.Adapters.Controls.TextBox));
+            Check(typeof(global::RaltaRix.Adapters.Windows.Targets.RichTextBox), typeof(global::RaltaRix.Adapters.Windows.Design.RichEditDesigner), typeof(global::RaltaRix.Adapters.Controls.RichTextBox));
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ToolBar), typeof(global::RaltaRix.Adapters.Windows.Design.ToolBarDesigner), typeof(global::RaltaRix.Adapters.Controls.ToolBar));
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.Dialog), typeof(global::RaltaRix.Adapters.Windows.Design.DialogDesigner), typeof(global::RaltaRix.Adapters.Controls.Form));
             Check(typeof(global::RaltaRix.Adapters.Windows.Targets.ToolBarButton), typeof(global::RaltaRix.Adapters.Windows.Design.ToolBarButtonDesigner), typeof(global::RaltaRix.Adapters.Controls.ToolBarButton));

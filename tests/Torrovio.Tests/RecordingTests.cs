@@ -253,8 +253,8 @@ namespace Torrovio.Tests
             // and what the studio's container serves from its [Service] entries, as ApplicationDesignerOpenTests reads them
             var taken = ApplicationDesignerOpenTests.LargestConstructor("Torrovio.Recording.ViewModels.RecordingViewModel");
             var served = ApplicationDesignerOpenTests.StudioServices();
-            // their classes (195's DialogService, 232's WindowManagementService) name WPF: Mono does not load them
-            served.AddRange(new[] { "Torrovio.Core.Shared.Services.IDialogService", "Torrovio.Core.Shared.Services.IWindowManagementService" });
+            // their classes (195's DialogService, 232's WindowManagementService and MessageService) name WPF: Mono does not load them
+            served.AddRange(new[] { "Torrovio.Core.Shared.Services.IDialogService", "Torrovio.Core.Shared.Services.IWindowManagementService", "Torrovio.Shared.IMessageService" });
             Assert.Equal(21, taken.Count);
             Assert.Equal("", string.Join(", ", taken.Where(t => !served.Contains(t))));
             // the one of them whose class took what no class served (the screenshot service)
