@@ -44,8 +44,9 @@ namespace Torrovio.Tests
                 { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["TORROVIO_PRODUCT_BrowserExtension"] = exeDir;
             start.EnvironmentVariables["TORROVIO_PRODUCT_NativeFoundation"] = exeDir;
-            // the adapter's synchronization thread opens kernel32's file mapping, which Linux has not: a run in which that
-            // thread gets there before the end of input dies there (EntryPointNotFoundException), and is run again
+            // the adapter's synchronization thread opens kernel32's file mapping and user32's window messages, which Linux has
+            // not: a run in which that thread gets there before the end of input dies there (EntryPointNotFoundException, on
+            // standard error or output, or its message form does not start), and is run again
             for (int attempt = 1; ; attempt++)
             {
                 using (var host = Process.Start(start))
@@ -62,9 +63,10 @@ namespace Torrovio.Tests
                     host.StandardOutput.BaseStream.CopyTo(stdout);
                     Assert.True(host.WaitForExit(30000));
                     host.WaitForExit();
-                    if (attempt < 10 && error.ToString().Contains("CreateFileMapping"))
-                        continue;
                     byte[] output = stdout.ToArray();
+                    string died = error + Encoding.UTF8.GetString(output);
+                    if (attempt < 10 && (died.Contains("EntryPointNotFoundException") || died.Contains("Unable to start message form")))
+                        continue;
                     Assert.Equal(BitConverter.ToInt32(output, 0), output.Length - 4);
                     string reply = Encoding.UTF8.GetString(output, 4, output.Length - 4);
                     Assert.StartsWith("{\"featureFlags\":{", reply);
