@@ -46,7 +46,8 @@ namespace Torrovio.Tests
             start.EnvironmentVariables["TORROVIO_PRODUCT_NativeFoundation"] = exeDir;
             // the adapter's synchronization thread opens kernel32's file mapping and user32's window messages, which Linux has
             // not: a run in which that thread gets there before the end of input dies there (EntryPointNotFoundException, on
-            // standard error or output, or its message form does not start), and is run again
+            // standard error or output, or its message form does not start), and is run again; so is one whose end aborts that
+            // thread inside its form's message loop, which Mono's Windows Forms reports on standard output
             for (int attempt = 1; ; attempt++)
             {
                 using (var host = Process.Start(start))
@@ -65,7 +66,8 @@ namespace Torrovio.Tests
                     host.WaitForExit();
                     byte[] output = stdout.ToArray();
                     string died = error + Encoding.UTF8.GetString(output);
-                    if (attempt < 10 && (died.Contains("EntryPointNotFoundException") || died.Contains("Unable to start message form")))
+                    if (attempt < 10 && (died.Contains("EntryPointNotFoundException") || died.Contains("Unable to start message form")
+                        || died.Contains("ThreadAbortException")))
                         continue;
                     Assert.Equal(BitConverter.ToInt32(output, 0), output.Length - 4);
                     string reply = Encoding.UTF8.GetString(output, 4, output.Length - 4);
