@@ -142,6 +142,17 @@ namespace Torrovio.Tests
             Assert.All(sets, set => Assert.Equal(new[] { "startIndex", "value" }, ((JObject)set).Properties().Select(p => p.Name)));
             Assert.Equal(JTokenType.Integer, sets[0]["startIndex"].Type);
         }
+
+        // without an AI server the engine's error comes back with no data, not an exception
+        [Fact]
+        public void TestDataWithoutTheAIServerGivesTheEnginesError()
+        {
+            var engine = new AIEngine(Mock.Of<ILogger>(), Mock.Of<IRobotManagerAIService>(), Mock.Of<ISerializerService>());
+            var service = new AITestDataGenerationService(engine, Mock.Of<IComponentIndexService>());
+
+            Assert.Equal("", service.GenerateTestData(new ComponentIdentity(Guid.NewGuid().ToString()), typeof(string).GetMethod("Insert"), 3, out string error));
+            Assert.Equal("AI is not available.", error);
+        }
     }
 
     /// <summary>
