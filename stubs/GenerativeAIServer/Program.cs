@@ -13,6 +13,11 @@
 //  - for "Generate a json array with <N> sets of test data for a function with name: <method> and fields: <field> of
 //    type <type>, ... . Have the json ..." (AITestDataGenerationService): a JSON array of N objects, each with the
 //    fields by name, valued for their types (numbers 1..N, booleans alternating, dates a day apart, else text);
+//  - for "Pick the Autopilot capability that fits the user's request. The capabilities, by name: <JSON> The request:
+//    <request> Answer with JSON only: ... when none fits, it is <default>. ..." (CapabilityManager's DetectIntent):
+//    {"CapabilityName": ..., "Inputs": {}}, the capability of the JSON's "Capabilities" whose name (its words by their
+//    capitals) and Description share the most words with the request, of equals the one of the fewest words, or the
+//    default when none shares a word;
 //  - for any other text: the step list of an automation (CreateStepsResponse): one step a non-empty line of the
 //    prompt (step number, the line's first word as its name, the line as its description), the automation named
 //    after the first line.
@@ -132,6 +137,7 @@ namespace GenerativeAIServer
             string responseData;
             Match methodRequest = Regex.Match(userPrompt, @"^Create a C# class with a (?:non-static )?method that (.+?)\. The method should return true/false and an out parameter named (\w+)");
             Match testDataRequest = Regex.Match(userPrompt, @"^Generate a json array with (\d+) sets of test data for a function with name: .+? and fields: (.+)\. Have the json");
+            Match intentRequest = Regex.Match(userPrompt, @"^Pick the Autopilot capability that fits the user's request\.\s+The capabilities, by name:\s+(.+?)\s+The request:\s+(.+?)\s+Answer with JSON only: .+?when none fits, it is (\w*)\.", RegexOptions.Singleline);
             if (methodRequest.Success)
             {
                 string name = Pascal(Regex.Matches(methodRequest.Groups[1].Value, "[A-Za-z0-9]+").Cast<Match>().Select(w => w.Value));
@@ -148,6 +154,19 @@ namespace GenerativeAIServer
                 }
                 responseData = sJson.Serialize(Enumerable.Range(0, int.Parse(testDataRequest.Groups[1].Value))
                     .Select(i => fields.ToDictionary(f => f.Groups[1].Value, f => Value(f.Groups[2].Value.TrimEnd('&'), f.Groups[1].Value, i))));
+            }
+            else if (intentRequest.Success)
+            {
+                var request = new HashSet<string>(Words(intentRequest.Groups[2].Value));
+                var capabilities = (Dictionary<string, object>)sJson.Deserialize<Dictionary<string, object>>(intentRequest.Groups[1].Value)["Capabilities"];
+                var best = capabilities.Select(c => (Name: c.Key, Words: new HashSet<string>(Words(Regex.Replace(c.Key, "(?<=[a-z0-9])(?=[A-Z])", " ") + " "
+                        + (c.Value is Dictionary<string, object> profile && profile.TryGetValue("Description", out object d) ? d as string : "")))))
+                    .OrderByDescending(c => c.Words.Count(request.Contains)).ThenBy(c => c.Words.Count).FirstOrDefault();
+                responseData = sJson.Serialize(new Dictionary<string, object>
+                {
+                    ["CapabilityName"] = best.Words?.Any(request.Contains) == true ? best.Name : intentRequest.Groups[3].Value,
+                    ["Inputs"] = new Dictionary<string, string>(),
+                });
             }
             else
             {
@@ -169,6 +188,9 @@ namespace GenerativeAIServer
                 ["GenAIModel"] = new Dictionary<string, string> { ["Requested"] = model, ["Applied"] = model },
             });
         }
+
+        private static IEnumerable<string> Words(string text) =>
+            Regex.Matches(text, "[A-Za-z0-9]+").Cast<Match>().Select(w => w.Value.ToLowerInvariant());
 
         private static string Pascal(IEnumerable<string> words) =>
             string.Concat(words.Select(w => w.Length == 0 ? w : char.ToUpperInvariant(w[0]) + w.Substring(1)));
