@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.Threading;
 using Moq;
 using Torrovio.AI.Services;
+using Torrovio.Autopilot.Design.Capabilities.DocumentationHelp;
+using Torrovio.Autopilot.Design.Capabilities.OpenClose.OpenLogs;
 using Torrovio.Autopilot.Design.Capabilities.Save.SaveProjectItem;
 using Torrovio.Autopilot.Design.Services;
 using Torrovio.Core.AssemblyServices;
@@ -19,6 +22,9 @@ namespace Torrovio.Tests
     {
         [Fact]
         public void StudioContainer_FindsACapabilityAndItsCommandInTheCapabilityLibrary() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.FindCapabilityInLibrary));
+
+        [Fact]
+        public void StudioContainer_AsksTheAIServerForTheCapabilityNoCommandMatches() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.DetectIntentThroughTheAIServer));
 
         [Fact]
         public void ThePromptMapGivesTheAutopilotItsPrompts()
@@ -52,6 +58,29 @@ namespace Torrovio.Tests
             Assert.Equal(new object[] { "Save", AutopilotRequirement.ProjectOpen, "DesignCompName" }, new object[] { profile.DisplayName, profile.Requires, string.Join(",", profile.Inputs) });
             Assert.True(mContainer.GetInstance<ICapabilityMatchService>().IsMatch("save Invoices", "SaveProjectItem", out string input, out string value));
             Assert.Equal(new[] { "DesignCompName", "Invoices" }, new[] { input, value });
+        }
+
+        // a request no command matches goes, while the Robot Manager server is connected, as the DetectIntent prompt to the
+        // generative AI stand-in (AutopilotTests.StartServer), which the connection, logged in, names
+        public void DetectIntentThroughTheAIServer()
+        {
+            var server = AutopilotTests.StartServer(out string url);
+            try
+            {
+                mContainer.AddSingleton(() => AIBuddyServerTests.Connection(url));
+                Start();
+                // the plug-in's service load (PluginService.RegisterServices), which LoadPlugin reaches after its exports (WPF under Mono)
+                new Torrovio.Studio.Plugin.Imports.PluginService(mContainer).RegisterServices();
+                var capabilities = mContainer.GetInstance<ICapabilityManager>();
+
+                Assert.IsType<OpenStudioLogCapability>(capabilities.GetCapability("I want to see the studio's log", CancellationToken.None));
+                Assert.IsType<DocumentationHelpCapability>(capabilities.GetCapability("Good morning", CancellationToken.None));
+            }
+            finally
+            {
+                server.StandardInput.Close();
+                server.WaitForExit(10000);
+            }
         }
     }
 }

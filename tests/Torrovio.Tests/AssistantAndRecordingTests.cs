@@ -63,15 +63,15 @@ namespace Torrovio.Tests
             mServer.Dispose();
         }
 
-        // the connection, logged in, to the stand-in as the Robot Manager server
-        private IServerConnectionService Connection()
+        // the connection, logged in, to the stand-in at url as the Robot Manager server
+        internal static IServerConnectionService Connection(string url)
         {
             var connection = new Mock<IServerConnectionService>();
             connection.Setup(c => c.IsServerEnabled).Returns(true);
             connection.Setup(c => c.IsConnected).Returns(true);
-            connection.Setup(c => c.ServerUrl).Returns(mUrl);
+            connection.Setup(c => c.ServerUrl).Returns(url);
             connection.Setup(c => c.GetServerConfigurationItem(ServerType.RobotManager))
-                .Returns(new ServerConfigurationItem { Name = ServerType.RobotManager, BaseUrl = mUrl, Enabled = true });
+                .Returns(new ServerConfigurationItem { Name = ServerType.RobotManager, BaseUrl = url, Enabled = true });
             HttpClientHandler handler;
             connection.Setup(c => c.GetAuthenticatedHttpClient(out handler)).Returns(() => new HttpClient());
             return connection.Object;
@@ -84,7 +84,7 @@ namespace Torrovio.Tests
         {
             var container = new DIContainer();
             var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
-            container.AddSingleton(() => Connection());
+            container.AddSingleton(() => Connection(mUrl));
             container.AddSingleton(() => Mock.Of<IComponentIndexService>());
             container.AddSingleton(() => Mock.Of<IUIThreadInvoker>());
             container.AddSingleton(() => Mock.Of<IMessageService>());
@@ -102,7 +102,7 @@ namespace Torrovio.Tests
         public void AQuestionInTheServerModeIsAnsweredByTheServer()
         {
             var logger = Mock.Of<ILogger>();
-            var connection = Connection();
+            var connection = Connection(mUrl);
             var endpoints = new RobotManagerEndpointsService();
             var engine = new BuddyAIEngine(logger, new RobotManagerAIService(logger, connection, endpoints, null, null, null),
                 new Torrovio.Shared.Persistence.SerializerService(), new BuddyRobotManagerAIService(logger, connection, endpoints, null, null, null));

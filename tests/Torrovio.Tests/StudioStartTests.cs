@@ -11,6 +11,7 @@ using Torrovio.Shared.DependencyInjection;
 using Torrovio.Studio;
 using Torrovio.Studio.Services;
 using Torrovio.Studio.Workspace;
+using Torrovio.Updater.TypeManagement;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -68,6 +69,8 @@ namespace Torrovio.Tests
         private readonly string mUserConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private readonly string mUserData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         private readonly DIContainer mContainer = new DIContainer();
+        private readonly string mProduct = Environment.GetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3");
+        private readonly ProductAssemblyResolver mProductResolver;
         private readonly StudioOptions mOptions = new StudioOptions();
         private readonly RegistrationService<StudioOptions> mRegistration;
         // The machine's common configuration, put by the installer in the common application data folder (Mono's is
@@ -81,6 +84,10 @@ namespace Torrovio.Tests
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(mTemp, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(mTemp, "data"));
+            // the installed product's folder, and the resolver the Studio's start makes before its registration service:
+            // the product's former assembly names (the autopilot's prompts among them) resolve to the library
+            Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", AppDomain.CurrentDomain.BaseDirectory);
+            mProductResolver = new ProductAssemblyResolver("Runtime3", "NativeFoundation");
             if (!File.Exists(mCommonConfig))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
@@ -100,8 +107,10 @@ namespace Torrovio.Tests
         public void Dispose()
         {
             mContainer.Dispose();
+            mProductResolver.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", mUserData);
+            Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", mProduct);
             if (mWroteCommonConfig) File.Delete(mCommonConfig);
             if (mShippedShellConfig != null) File.Delete(mShippedShellConfig);
             if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
