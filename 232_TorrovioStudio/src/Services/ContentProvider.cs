@@ -71,6 +71,8 @@ namespace Torrovio.Studio.Services
                 var viewModel = (IContentProviderViewModel)container.GetInstance(viewModelType);
                 if (designerInfo.Attribute.XmlDesignerFile)
                 {
+                    container.AddSingleton<IDesignerPathService, DesignerPathService>();
+                    container.GetInstance<IDesignerPathService>().Initialize(file.Path);
                     mWorkspaceIndexService.UpdateData(file.Path, mDesignerStackLoader.Load(container, file.Id), container);
                 }
 

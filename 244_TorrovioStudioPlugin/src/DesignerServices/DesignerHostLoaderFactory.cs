@@ -26,7 +26,7 @@ namespace Torrovio.Studio.Plugin.DesignerServices
                 return designerHostLoaderFileTypeService;
             }
 
-            return serviceProvider.GetService<IDesignerHostLoaderService>();
+            return serviceProvider.GetService<IDesignerHostLoaderService>(false);
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using RaltaRix;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
+using Torrovio.Core.ComponentServices;
 using Torrovio.Design;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
@@ -57,10 +58,15 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 				serviceContainer.AddService<IMenuCommandService>(new DesignerMenuCommandService(host), false);
 				// Grid off, smart tags and snap lines on. The same instance goes under both option
 				// service types, so either lookup sees these settings.
+				// Elsewhere (Mono) the Windows Forms designer has no compatibility options (NotImplementedException): its
+				// defaults serve.
 				var optionsService = new System.Windows.Forms.Design.WindowsFormsDesignerOptionService();
-				optionsService.CompatibilityOptions.ShowGrid = false;
-				optionsService.CompatibilityOptions.UseSmartTags = true;
-				optionsService.CompatibilityOptions.UseSnapLines = true;
+				if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				{
+					optionsService.CompatibilityOptions.ShowGrid = false;
+					optionsService.CompatibilityOptions.UseSmartTags = true;
+					optionsService.CompatibilityOptions.UseSnapLines = true;
+				}
 				host.AddService(typeof(DesignerOptionService), optionsService);
 				host.AddService(typeof(IDesignerOptionService), optionsService);
 				// Loading starts after the menu command and option services exist. Invokers,
@@ -79,6 +85,13 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 				host.AddService(typeof(UndoEngine), service.UndoEngine);
 				host.AddService<IUndoEngineService>(service, false);
 				SetupDesignerHelper(host);
+				// the loaded component made, its own components found in the studio's dictionary: the document's blocks
+				// and links, then undo on
+				if (host.RootComponent is IDesignComponent designComponent)
+				{
+					serviceContainer.GetService<IComponentDictionaryService>(true).AddDesignComponent(designComponent, true);
+					serviceContainer.GetService<IDesignComponentLoader>(true).Initialize(designComponent);
+				}
 				return host?.RootComponent as IDesignComponent;
 			}
 		}
