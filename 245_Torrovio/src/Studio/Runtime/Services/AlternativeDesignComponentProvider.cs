@@ -18,6 +18,7 @@ using Torrovio.Shared;
 
 namespace Torrovio.Studio.Runtime.Services
 {
+    [Service(typeof(IAlternativeDesignComponentProvider), ServiceType.Singleton, SupportedContainers.Studio)]
     public class AlternativeDesignComponentProvider : IAlternativeDesignComponentProvider
     {
         private readonly List<AdapterInfo> mAdapterInfos = new List<AdapterInfo>();

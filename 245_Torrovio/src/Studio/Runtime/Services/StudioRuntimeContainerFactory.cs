@@ -135,6 +135,8 @@ namespace Torrovio.Studio.Runtime.Services
                 else
                 {
                     container.AddSingleton(() => mProjectContentService);
+                    // the components of the workspace's automations, as the studio's own provider finds them
+                    container.AddSingleton(() => mStudioContainer.GetInstance<IAlternativeDesignComponentProvider>());
                 }
 
                 container.AddSingleton(() => mRuntimePackageFactory);
