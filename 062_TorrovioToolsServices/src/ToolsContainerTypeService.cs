@@ -3,7 +3,7 @@ using Torrovio.RaltaRix.Services;
 
 namespace Torrovio.Tools.Services
 {
-    [Service(typeof(IContainerTypeService), ServiceType.Ctor, SupportedContainers.All)]
+    [Service(typeof(IContainerTypeService), ServiceType.Ctor, SupportedContainers.None)]
     public class ToolsContainerTypeService : IContainerTypeService
     {
         public ContainerType GetContainerType()

@@ -37,6 +37,8 @@ namespace Torrovio.Tools.Services
             Container.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
             // Nor does it debug automations: the studio's debugger, the default of the design side's debugger mux, does nothing.
             Container.StubSingleton<Torrovio.Studio.Debugging.Services.IStandardAutomationDebugger>();
+            // A tool's container is the tools' (its [Service] mark names no container: the studio's and the runtime's have their own).
+            Container.AddTransient<Torrovio.RaltaRix.Services.IContainerTypeService, ToolsContainerTypeService>();
 
             Container.ResolveDependencies();
 

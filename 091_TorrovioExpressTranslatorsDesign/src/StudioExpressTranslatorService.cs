@@ -12,6 +12,7 @@ using global::RaltaRix.Adapters.ExpressTranslators;
 /// Implementation of <see cref="IExpressTranslatorService"/> for use with the Torrovio.Studio.
 /// </summary>
 /// <seealso cref="Torrovio.ExpressTranslators.BaseExpressTranslatorService" />
+[Service(typeof(IExpressTranslatorService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class StudioExpressTranslatorService : BaseExpressTranslatorService
 {
     private readonly IAssetManager mAssetManager;

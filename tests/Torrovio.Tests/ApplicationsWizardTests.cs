@@ -45,9 +45,9 @@ namespace Torrovio.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(program));
                 File.WriteAllText(program, "");
                 var container = new DIContainer();
-                container.RegisterCoreServices();
                 var logger = new Mock<ILogger>();
                 container.AddSingleton(() => logger.Object);
+                container.RegisterCoreServices();
                 container.AddSingleton<ITemplatePropertiesPathEscapingService, TemplatePropertiesPathEscapingService>();
                 var escaping = container.GetInstance<ITemplatePropertiesPathEscapingService>();
                 var files = container.GetInstance<IFileService>();

@@ -21,11 +21,13 @@ namespace Torrovio.Tests
         public class Loop2 { public Loop2(Loop1 l) { } }
 
         [Fact]
-        public void LastRegistrationWinsAndCoreServicesKeepWhatIsThere()
+        public void FirstRegistrationStaysUnlessReplacedAndCoreServicesKeepWhatIsThere()
         {
             var container = new DIContainer();
             container.AddSingleton<IA, A>();
-            container.AddSingleton<IA, A2>();
+            container.AddTransient<IA, A2>();
+            Assert.IsType<A>(container.GetInstance<IA>());
+            container.ReplaceTransient<IA, A2>();
             Assert.IsType<A2>(container.GetInstance<IA>());
 
             container.AddSingleton<IFileService>(() => null, false);

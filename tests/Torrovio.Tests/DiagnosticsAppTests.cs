@@ -44,14 +44,14 @@ namespace Torrovio.Tests
             new System.Xml.Linq.XElement("manifest", new System.Xml.Linq.XElement("ConfigurationLocation", mRuntime)).Save(mCommonConfig);
             Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", mRuntime);
 
+            // registered first, the registration keeps them: the real command line service shows the console and waits for a key
+            mContainer.AddSingleton(typeof(IApplicationWindowService), () => null);
+            mContainer.AddSingleton(() => mCommandLine.Object);
             // as the tool's start does, less the watch on assemblies loaded later (it would outlive the test)
             var registrationService = new RegistrationService(mContainer);
             registrationService.RegisterStartupServices(new string[0]);
             registrationService.RegisterRequiredServices();
             registrationService.RegisterUI();
-            mContainer.AddSingleton(typeof(IApplicationWindowService), () => null);
-            // the real one shows the console and waits for a key
-            mContainer.AddSingleton(() => mCommandLine.Object);
         }
 
         public void Dispose()

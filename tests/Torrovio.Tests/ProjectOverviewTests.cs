@@ -73,6 +73,8 @@ namespace Torrovio.Tests
         {
             var container = new DIContainer();
             var loader = new BootstrapServiceLoader().LoadBootstrapServices(container);
+            // a case's own stand-ins first: the container keeps the first registration
+            more?.Invoke(container);
             container.AddSingleton<ITypeResolutionService>(() => new TypeResolutionService(container));
             var workspace = new Mock<IWorkspaceIndexService>();
             workspace.Setup(w => w.GetAllFiles()).Returns(files);
@@ -84,7 +86,6 @@ namespace Torrovio.Tests
             container.AddSingleton(() => new Mock<IMemberService>().Object);
             container.AddSingleton(() => new Mock<ILegacySerializer>().Object);
             container.AddSingleton(() => new Mock<ILegacyStartupInitialization>().Object);
-            more?.Invoke(container);
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ServiceTypes());
             loader.LoadContainerServices(container, library, SupportedContainers.Studio);
             return container;

@@ -300,8 +300,9 @@ namespace Torrovio.Tests
                 }));
             var invoker = new Mock<IUIThreadInvoker>();
             invoker.Setup(i => i.Invoke(It.IsAny<Action>(), It.IsAny<object[]>())).Callback<Action, object[]>((a, _) => a()).Returns(true);
-            container.AddSingleton(() => dialog.Object);
-            container.AddSingleton(() => invoker.Object);
+            // in place of the loaded ones
+            container.AddService(typeof(ICredentialDialogService), dialog.Object);
+            container.AddService(typeof(IUIThreadInvoker), invoker.Object);
 
             var ai = container.GetInstance<IRobotManagerAIService>();
             lines.Add("canceled: " + ai.ConnectToAIServer("generativeAI", true, out string message) + " " + message);

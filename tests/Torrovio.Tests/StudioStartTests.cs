@@ -160,6 +160,8 @@ namespace Torrovio.Tests
             // the user's folder, which the installed product has: the Shell configuration is copied into it on its first read
             Directory.CreateDirectory(mContainer.GetInstance<IConfigurationService>().GetUserPath());
             Assert.Equal("Torrovio.Product", mContainer.GetInstance<IPluginDiscoveryService>().GetPluginFileName());
+            // the plug-in's load of the design side (PluginService.RegisterServices), which needs no exported type
+            new Torrovio.Studio.Plugin.Imports.PluginService(mContainer).RegisterServices();
             mRegistration.RegisterUI();
             mContainer.GetInstance<IStudioOptionsService>().SetOptions(mOptions);
 

@@ -11,8 +11,9 @@ namespace Torrovio.Shared.DependencyInjection
 {
     /// <summary>
     /// The dependency injection container every program builds its services in.
-    /// <para>Rules: the last registration of a service type wins (Add, Replace and the IServiceContainer calls alike);
-    /// <see cref="RegisterCoreServices"/> only adds what is not added yet. A singleton is made once, on first request,
+    /// <para>Rules: an Add keeps a service type's first registration (a later load or scan does not replace what a program
+    /// registered before it); Replace and the IServiceContainer calls replace it; <see cref="RegisterCoreServices"/> only adds
+    /// what is not added yet. A singleton is made once, on first request,
     /// and one registered for several interfaces is one instance for all of them. An implementation is built through
     /// its public constructor with the most parameters that can all be resolved (a parameter with a default value
     /// may stay unresolved). A type registered nowhere is asked of the parent provider; a concrete class that is not
@@ -287,12 +288,12 @@ namespace Torrovio.Shared.DependencyInjection
 
         public void ReplaceTransient<TInterface, TImplementation>()
         {
-            AddTransient(typeof(TInterface), typeof(TImplementation));
+            Register(new[] { typeof(TInterface) }, new Registration { ImplementationType = CheckImplementation(typeof(TInterface), typeof(TImplementation)) }, true);
         }
 
         public void ReplaceSingleton<TInterface, TImplementation>()
         {
-            AddSingleton(typeof(TInterface), typeof(TImplementation));
+            Register(new[] { typeof(TInterface) }, new Registration { ImplementationType = CheckImplementation(typeof(TInterface), typeof(TImplementation)), Singleton = true }, true);
         }
 
         /// <summary>
@@ -313,7 +314,7 @@ namespace Torrovio.Shared.DependencyInjection
             AddSingleton(typeof(TInterface), () => new StubProxy(typeof(TInterface)).GetTransparentProxy(), false);
         }
 
-        private void Register(IEnumerable<Type> serviceTypes, Registration registration)
+        private void Register(IEnumerable<Type> serviceTypes, Registration registration, bool replace = false)
         {
             lock (mSync)
             {
@@ -321,6 +322,10 @@ namespace Torrovio.Shared.DependencyInjection
                 foreach (var type in serviceTypes)
                 {
                     if (type == null) throw new ArgumentNullException("interfaceType");
+                    if (!replace && mRegistrations.ContainsKey(type))
+                    {
+                        continue;
+                    }
                     mRegistrations[type] = registration;
                 }
                 mConstructors.Clear();
@@ -605,7 +610,7 @@ namespace Torrovio.Shared.DependencyInjection
                 parent.AddService(serviceType, serviceInstance, true);
                 return;
             }
-            Register(new[] { serviceType }, new Registration { Instance = serviceInstance, Created = true, Singleton = true, Dispose = false, ImplementationType = serviceInstance?.GetType() });
+            Register(new[] { serviceType }, new Registration { Instance = serviceInstance, Created = true, Singleton = true, Dispose = false, ImplementationType = serviceInstance?.GetType() }, true);
         }
 
         public void AddService(Type serviceType, ServiceCreatorCallback callback)
@@ -621,7 +626,7 @@ namespace Torrovio.Shared.DependencyInjection
                 parent.AddService(serviceType, callback, true);
                 return;
             }
-            AddSingleton(serviceType, () => callback(this, serviceType), false);
+            Register(new[] { serviceType }, new Registration { Factory = () => callback(this, serviceType), Singleton = true, Dispose = false }, true);
         }
 
         public void RemoveService(Type serviceType)

@@ -13,7 +13,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Design.Services
 {
-  [Service(typeof(IProjectContentService))]
+  [Service(typeof(IProjectContentService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
   public class ProjectContentService : IProjectContentService
   {
     #region Constructor

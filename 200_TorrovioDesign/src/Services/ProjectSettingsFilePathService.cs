@@ -6,7 +6,7 @@ using Torrovio.RaltaRix.Services;
 
 namespace Torrovio.Design.Services
 {
-  [Service(typeof(IProjectSettingsFilePathService), ServiceType.Service)]
+  [Service(typeof(IProjectSettingsFilePathService), ServiceType.Service, SupportedContainers.Studio | SupportedContainers.Designer)]
   public class ProjectSettingsFilePathService : IProjectSettingsFilePathService
   {
     public ProjectSettingsFilePathService(ILogger logger,

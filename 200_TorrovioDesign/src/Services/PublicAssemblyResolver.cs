@@ -8,7 +8,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Design.Services
 {
-  [Service(typeof(Torrovio.RaltaRix.Services.IPublicAssemblyResolver))]
+  [Service(typeof(Torrovio.RaltaRix.Services.IPublicAssemblyResolver), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
   public class PublicAssemblyResolver : Torrovio.RaltaRix.Services.IPublicAssemblyResolver
   {
     #region Constructor

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Torrovio.Runtime.Core.MessageManifest
 {
-    [Service(typeof(IMessageManifestContentService), ServiceType.Singleton)]
+    [Service(typeof(IMessageManifestContentService), ServiceType.Singleton, SupportedContainers.Runtime | SupportedContainers.Designer)]
     public class MessageManifestContentService : IMessageManifestContentService
     {
         private readonly IProjectContentService mProjectContentService;

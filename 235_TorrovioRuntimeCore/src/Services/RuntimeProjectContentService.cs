@@ -11,7 +11,7 @@ using Torrovio.Deployment;
 
 namespace Torrovio.Runtime.Core.Services
 {
-    [Service(typeof(IProjectContentService))]
+    [Service(typeof(IProjectContentService), ServiceType.Singleton, SupportedContainers.Runtime)]
     public class RuntimeProjectContentService : IProjectContentService
     {
         readonly IRuntimePackage mRuntimePackage;

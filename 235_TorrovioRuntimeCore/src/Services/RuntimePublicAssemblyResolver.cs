@@ -13,7 +13,7 @@ using System.Reflection;
 
 namespace Torrovio.Runtime.Core.Services
 {
-    [Service(typeof(IPublicAssemblyResolver))]
+    [Service(typeof(IPublicAssemblyResolver), ServiceType.Singleton, SupportedContainers.Runtime)]
     public class RuntimePublicAssemblyResolver : IPublicAssemblyResolver
     {
         private readonly IProjectContentService mProjectContentService;

@@ -13,7 +13,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.Runtime.Core.Services
 {
-    [Service(typeof(IScopedMemberService))]
+    [Service(typeof(IScopedMemberService), ServiceType.Singleton, SupportedContainers.Runtime)]
     public class RuntimeScopedMemberService : IScopedMemberService
     {
         private readonly IResourceHelper mResourceHelper;

@@ -11,7 +11,7 @@ using Torrovio.Scripting.Services;
 
 namespace Torrovio.Runtime.Core.Services
 {
-    [Service(typeof(IScriptAssemblyProvider), ServiceType.Plugin)]
+    [Service(typeof(IScriptAssemblyProvider), ServiceType.Plugin, SupportedContainers.Runtime)]
     public class RuntimeScriptAssemblyProvider : IScriptAssemblyProvider
     {
         private readonly IRuntimePackage mRuntimePackage;

@@ -17,7 +17,7 @@ using IAssembly = Torrovio.RaltaRix.Services.IAssembly;
 
 namespace Torrovio.Runtime.Core.Services
 {
-    [Service(typeof(IScriptTypeLoader))]
+    [Service(typeof(IScriptTypeLoader), ServiceType.Singleton, SupportedContainers.Runtime)]
     public class RuntimeScriptTypeLoader : IScriptTypeLoader, IDelayedInitialization
     {
         private readonly IProjectContentService mProjectContentService;

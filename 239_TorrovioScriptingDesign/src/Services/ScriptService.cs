@@ -19,6 +19,7 @@ namespace Torrovio.Scripting.Design.Services
 {
     [Service(typeof(IScriptService), ServiceType.Studio, SupportedContainers.Design | SupportedContainers.Studio)]
     [Service(typeof(IScriptValidatorService), ServiceType.Studio, SupportedContainers.Design)]
+    [Service(typeof(IScriptTypeLoader), ServiceType.Studio, SupportedContainers.Design | SupportedContainers.Studio)]
     public class ScriptService : IScriptService, IScriptTypeLoader, IStartupInitialization, IScriptValidatorService
     {
         private readonly ConcurrentDictionary<string, IEnumerable<Type>> mScriptTypeCache = new ConcurrentDictionary<string, IEnumerable<Type>>();

@@ -10,7 +10,7 @@ namespace Torrovio.Studio.Plugin.Services
 	/// <summary>
 	/// Service for retrieving IDesignComponent content.
 	/// </summary>
-	[Service(typeof(IDesignComponentContentProvider))]
+	[Service(typeof(IDesignComponentContentProvider), ServiceType.Singleton, SupportedContainers.Studio)]
 	public class DesignComponentContentProvider : IDesignComponentContentProvider
 	{
 		#region Constructors

@@ -11,7 +11,7 @@ namespace Torrovio.Studio.Plugin.Services
 	/// <summary>
 	/// Component Dictionary event source for adding design components to the dictionary.
 	/// </summary>
-	[Service(typeof(IDesignComponentProvider))]
+	[Service(typeof(IDesignComponentProvider), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Designer)]
 	public class DesignComponentProvider : IDesignComponentProvider
 	{
 		#region Constructors

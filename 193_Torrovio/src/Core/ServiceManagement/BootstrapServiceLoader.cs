@@ -30,8 +30,12 @@ namespace Torrovio.Core.ServiceManagement
                 container.RegisterCoreServices();
             }
 
-            AddIfMissing<IExtendedTypeResolutionService, TypeResolutionService>(container);
-            AddIfMissing<IAssemblyHelperService, AssemblyHelperService>(container);
+            // the assembly helper reads types through a type resolution service of its own: the container's (its [Service] class
+            // for three interfaces, one instance) comes with the load, which initializes it
+            if (!container.IsAdded(typeof(IAssemblyHelperService)))
+            {
+                container.AddSingleton<IAssemblyHelperService>(() => new AssemblyHelperService(new TypeResolutionService(container), container.GetInstance<ILogger>()));
+            }
             AddIfMissing<IAssemblyQualificationService, AssemblyQualificationService>(container);
             AddIfMissing<IAssemblyLoaderService, AssemblyLoaderService>(container);
             AddIfMissing<IServiceLibraryCreator, ServiceLibraryCreator>(container);

@@ -413,18 +413,14 @@ namespace Torrovio.Core.ServiceManagement
             if (singletonTypes.Any())
             {
                 var isNotAdded = true;
-                if (singletonTypes.Count() == 1)
+                // a singleton of several interfaces too: a later load (the studio's plug-in) meets it again
+                if (singletonTypes.All(container.IsAdded))
                 {
-                    var singletonType = singletonTypes.FirstOrDefault();
-                    var added = container.IsAdded(singletonType);
-                    if (added)
+                    isNotAdded = false;
+                    if (container.Primary)
                     {
-                        isNotAdded = false;
-                        if (container.Primary)
-                        {
-                            mLogger.LogDebug<ContainerLoader>(RuntimeLoggerConsts.RUNTIME,
-                                $"Singleton service already registered - Interface: {singletonType} Service: {serviceClassType.FullName}");
-                        }
+                        mLogger.LogDebug<ContainerLoader>(RuntimeLoggerConsts.RUNTIME,
+                            $"Singleton service already registered - Interface: {string.Join(", ", singletonTypes)} Service: {serviceClassType.FullName}");
                     }
                 }
 
