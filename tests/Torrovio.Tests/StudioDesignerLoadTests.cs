@@ -52,12 +52,11 @@ namespace Torrovio.Tests
             // the automation's designer view (180's AutomationView) is WPF: its file type is read from a class here
             var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType) });
             mContainer.AddSingleton<IFileSupportService>(() => new FileSupportService(types, Mock.Of<ILogger>()));
-            Start();
-            mContainer.AddSingleton<IContainerTypeService, StudioContainerTypeService>();
             // their classes take WPF's windows and dialogs (the state change service is the studio's debugger service, the UI
-            // service 193's WpfUIService)
-            mContainer.AddSingleton(() => Mock.Of<IStateChangeService>());
-            mContainer.AddSingleton(() => Mock.Of<System.Windows.Forms.Design.IUIService>());
+            // service 193's WpfUIService): they replace them, and the load keeps them
+            mContainer.AddService(typeof(IStateChangeService), Mock.Of<IStateChangeService>());
+            mContainer.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());
+            Start();
             var project = SampleProject.Create(mTemp);
             Assert.True(mContainer.GetInstance<IWorkspaceService>().Open(project));
             var main = mContainer.GetInstance<IWorkspaceIndexService>().GetFile(Path.Combine(Path.GetDirectoryName(project), "Main.pAutomation"));
