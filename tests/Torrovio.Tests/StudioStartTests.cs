@@ -28,11 +28,15 @@ namespace Torrovio.Tests
         [Fact]
         public void RegisterPlugin_AShellConfigurationWithASyntaxErrorIsAnErrorNamingTheFileAndThePlace() => RunInOwnDomain(nameof(StudioStart.RegisterPluginWithASyntaxError));
 
-        internal static void RunInOwnDomain(string scenario)
+        internal static void RunInOwnDomain(string scenario) => RunInOwnDomain(typeof(StudioStart), scenario);
+
+        /// <summary>A scenario (a method) of a fixture that is made for it and disposed after it, in a domain of its own.</summary>
+        internal static void RunInOwnDomain(Type fixture, string scenario)
         {
-            var domain = AppDomain.CreateDomain("StudioStart-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
+            var domain = AppDomain.CreateDomain(fixture.Name + "-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
+                domain.SetData("fixture", fixture.FullName);
                 domain.SetData("scenario", scenario);
                 domain.DoCallBack(RunScenario);
                 var failure = (string)domain.GetData("failure");
@@ -49,9 +53,10 @@ namespace Torrovio.Tests
             string failure = null;
             try
             {
-                using (var start = new StudioStart())
+                var fixture = typeof(StudioStart).Assembly.GetType((string)AppDomain.CurrentDomain.GetData("fixture"));
+                using (var start = (IDisposable)Activator.CreateInstance(fixture, true))
                 {
-                    typeof(StudioStart).GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(start, null);
+                    fixture.GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(start, null);
                 }
             }
             catch (Exception e)
@@ -67,6 +72,8 @@ namespace Torrovio.Tests
         private readonly string mTemp = Path.Combine(Path.GetTempPath(), "studiostart-" + Guid.NewGuid().ToString("N"));
         private readonly string mUserConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private readonly string mUserData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly string mRuntime3 = Environment.GetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3");
+        private readonly Torrovio.Updater.TypeManagement.ProductAssemblyResolver mProductResolver;
         private readonly DIContainer mContainer = new DIContainer();
         private readonly StudioOptions mOptions = new StudioOptions();
         private readonly RegistrationService<StudioOptions> mRegistration;
@@ -81,6 +88,9 @@ namespace Torrovio.Tests
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(mTemp, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(mTemp, "data"));
+            // as App.OnStartup: the product's former assembly names (the type names its services read) resolve to the library
+            Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", AppDomain.CurrentDomain.BaseDirectory);
+            mProductResolver = new Torrovio.Updater.TypeManagement.ProductAssemblyResolver("Runtime3", "NativeFoundation");
             if (!File.Exists(mCommonConfig))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
@@ -100,6 +110,8 @@ namespace Torrovio.Tests
         public void Dispose()
         {
             mContainer.Dispose();
+            mProductResolver.Dispose();
+            Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", mRuntime3);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", mUserData);
             if (mWroteCommonConfig) File.Delete(mCommonConfig);

@@ -5,7 +5,7 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Notifications.Services
 {
-    [Service(typeof(INotificationMonitor), ServiceType.Bridge)]
+    [Service(typeof(INotificationMonitor), ServiceType.Bridge, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class NotificationMonitor : IStartupInitialization, INotificationMonitor
     {
         private IWorkspaceIndexService mWorkspaceIndexService;

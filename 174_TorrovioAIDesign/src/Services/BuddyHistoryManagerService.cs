@@ -8,7 +8,7 @@ namespace Torrovio.AI.Design.Services
     using Torrovio.Controls.Services;
     using Torrovio.RaltaRix;
 
-    [Service(typeof(IBuddyHistoryManagerService), ServiceType.Designer, SupportedContainers.All)]
+    [Service(typeof(IBuddyHistoryManagerService), ServiceType.Singleton, SupportedContainers.All)]
     public class BuddyHistoryManagerService : IBuddyHistoryManagerService
     {
         private readonly IDateTimeService mDateTimeService;

@@ -8,7 +8,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Applications.Design.Services
 {
-    [Service(typeof(IAdapterSceenshotService), ServiceType = ServiceType.DesignComponent, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
+    [Service(typeof(IAdapterSceenshotService), ServiceType = ServiceType.Singleton, SupportedContainers = SupportedContainers.Designer | SupportedContainers.Studio)]
     public class AdapterScreenshotService : IAdapterSceenshotService
     {
         #region Constants

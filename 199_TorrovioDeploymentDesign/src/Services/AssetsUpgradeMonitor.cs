@@ -19,7 +19,7 @@ namespace Torrovio.Deployment.Design.Services
     /// If any asset is corrupted it may indicate that asset package binary is from an older version of Torrovio Studio
     /// and may prompt the user to reset the package.
     /// </summary>
-    [Service(typeof(IAssetsUpgradeMonitor), ServiceType.Startup, SupportedContainers.All)]
+    [Service(typeof(IAssetsUpgradeMonitor), ServiceType.Startup, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class AssetsUpgradeMonitor : IAssetsUpgradeMonitor, IStartupInitialization, IDisposable
     {
         private const string INVALID_ASSETS_CONFIRMATION =

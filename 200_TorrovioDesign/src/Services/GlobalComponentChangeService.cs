@@ -18,7 +18,7 @@ namespace Torrovio.Design.Services
     /// Service that relays the component change events of the loaded designers
     /// and notifies the designer index about changed designers.
     /// </summary>
-    [Torrovio.RaltaRix.Service(typeof(IGlobalComponentChangeService), ServiceType.Project)]
+    [Torrovio.RaltaRix.Service(typeof(IGlobalComponentChangeService), ServiceType.Project, SupportedContainers.Studio | SupportedContainers.Designer)]
     public class GlobalComponentChangeService : IGlobalComponentChangeService, IStartupInitialization
     {
         private class DesignerInfo

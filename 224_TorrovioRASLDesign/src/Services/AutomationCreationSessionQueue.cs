@@ -12,7 +12,7 @@ namespace Torrovio.RASL.Design.Services;
 /// <summary>
 /// Object responsible for managing outstanding <see cref="IAutomationCreationSession"/>.
 /// </summary>
-[ServiceAttribute(typeof(IAutomationCreationSessionQueue), ServiceType.FactoryProxied)]
+[ServiceAttribute(typeof(IAutomationCreationSessionQueue), ServiceType.FactoryProxied, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class AutomationCreationSessionQueue : IAutomationCreationSessionQueue, IStartupInitialization
 {
     private readonly IWorkspaceIndexService mWorkspaceIndexService;

@@ -16,7 +16,7 @@ namespace Torrovio.RASL.Design.Services;
 /// <summary>
 /// Object responsible for managing designer file instances when they are created, deleted, or saved.
 /// </summary>
-[ServiceAttribute(typeof(Torrovio.Design.Services.IAutomationDesignerMonitor), ServiceType.FactoryProxied)]
+[ServiceAttribute(typeof(Torrovio.Design.Services.IAutomationDesignerMonitor), ServiceType.FactoryProxied, SupportedContainers.Studio | SupportedContainers.Designer)]
 public class AutomationDesignerMonitor : Torrovio.Design.Services.IAutomationDesignerMonitor, IStartupInitialization
 {
     private readonly IDesignerIndexService mDesignerIndexService;

@@ -21,9 +21,9 @@ using ComponentIdentity = RaltaRix.Design.ComponentIdentity;
 
 namespace Torrovio.Recording.Services
 {
-    [Service(typeof(IRecordingController), ServiceType.Service, SupportedContainers.Studio)]
-    [Service(typeof(IRecordingControllerUIService), ServiceType.Service, SupportedContainers.Studio)]
-    [Service(typeof(global::RaltaRix.Automation.Design.IAutomationRecorderBridge), ServiceType.Service, SupportedContainers.Studio)]
+    [Service(typeof(IRecordingController), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Service(typeof(IRecordingControllerUIService), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Service(typeof(global::RaltaRix.Automation.Design.IAutomationRecorderBridge), ServiceType.Singleton, SupportedContainers.Studio)]
     public class RecordingController : IRecordingController, IRecordingControllerUIService, global::RaltaRix.Automation.Design.IAutomationRecorderBridge, IDisposable
     {
         private IRecordingSession mSession;

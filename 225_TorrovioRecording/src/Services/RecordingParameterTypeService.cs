@@ -7,7 +7,7 @@ using Torrovio.RaltaRix.Design;
 
 namespace Torrovio.Recording.Services;
 
-[Service(typeof(IRecordingParameterTypeService), ServiceType.Service, SupportedContainers.Studio | SupportedContainers.Recording)]
+[Service(typeof(IRecordingParameterTypeService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Recording)]
 public class RecordingParameterTypeService : IRecordingParameterTypeService, IStartupInitialization
 {
     private readonly ITypeResolutionService mTypeResolutionService;

@@ -12,7 +12,7 @@ using OS = RaltaRix;
 
 namespace Torrovio.Runtime.Core.Playback
 {
-    [Service(typeof(OS.Automation.IPlaybackLogger), ServiceType.Instance)]
+    [Service(typeof(OS.Automation.IPlaybackLogger), ServiceType.Singleton)]
     public class PlaybackLogger : OS.Automation.IPlaybackLogger, IStartupInitialization, IDisposable
     {
         #region Constants

@@ -7,7 +7,7 @@ namespace Torrovio.Scripting.Services
     /// <summary>
     /// Keeps track of whether or not an instance type has changed
     /// </summary>
-    [RaltaRix.Service(typeof(IInstanceTypeChangedService), RaltaRix.ServiceType.Instance, SupportedContainers.All)]
+    [RaltaRix.Service(typeof(IInstanceTypeChangedService), RaltaRix.ServiceType.Singleton, SupportedContainers.All)]
     public class InstanceTypeChangedService : Torrovio.RaltaRix.Services.IInstanceTypeChangedService
     {
         /// <summary>

@@ -4,7 +4,7 @@ using Torrovio.RaltaRix;
 
 namespace Torrovio.Studio.Debugging.Services
 {
-    [ServiceAttribute(typeof(IDebugInitializer), ServiceType.Silent, SupportedContainers.All)]
+    [ServiceAttribute(typeof(IDebugInitializer), ServiceType.Silent, SupportedContainers.Studio)]
     public class DebugInitializer : IDebugInitializer, IStartupInitialization
     {
         private readonly IBreakpointService mBreakpointService;

@@ -11,7 +11,7 @@ using RaltaRix.Design;
 
 namespace Torrovio.Testing.Design.Services
 {
-    [Service(typeof(IWorkspaceUnitTestMonitor), ServiceType.Startup, SupportedContainers.All)]
+    [Service(typeof(IWorkspaceUnitTestMonitor), ServiceType.Startup, SupportedContainers.Studio)]
     public class WorkspaceUnitTestMonitor : IWorkspaceUnitTestMonitor, IStartupInitialization, IDisposable
     {
         private readonly IMessageService mMessageService;

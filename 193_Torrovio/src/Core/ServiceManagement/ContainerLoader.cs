@@ -413,10 +413,14 @@ namespace Torrovio.Core.ServiceManagement
             if (singletonTypes.Any())
             {
                 var isNotAdded = true;
-                // a singleton of several interfaces too: a later load (the studio's plug-in) meets it again
-                if (singletonTypes.All(container.IsAdded))
+                // a singleton of several interfaces too: a later load (the studio's plug-in) meets it again, and the interfaces
+                // the earlier load did not take resolve to the one instance that load registered (and initialized)
+                var registeredType = singletonTypes.Any(container.IsAdded) ? container.GetRegisteredServices()
+                    .FirstOrDefault(s => s.ImplementingType == serviceClassType && singletonTypes.Contains(s.ServiceType))?.ServiceType : null;
+                if (singletonTypes.All(container.IsAdded) || registeredType != null)
                 {
                     isNotAdded = false;
+                    singletonTypes.Where(t => !container.IsAdded(t)).ToList().ForEach(t => container.AddSingleton(t, () => container.GetInstance(registeredType)));
                     if (container.Primary)
                     {
                         mLogger.LogDebug<ContainerLoader>(RuntimeLoggerConsts.RUNTIME,

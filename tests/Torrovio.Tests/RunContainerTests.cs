@@ -1,0 +1,85 @@
+using System;
+using System.ComponentModel.Design;
+using System.IO;
+using Moq;
+using Torrovio.Core.Shared.Services;
+using Torrovio.Deployment;
+using Torrovio.Deployment.Services;
+using Torrovio.Runtime.Core;
+using Torrovio.Runtime.Core.Services;
+using Torrovio.Shared;
+using Torrovio.Shared.DependencyInjection;
+using Xunit;
+
+namespace Torrovio.Tests
+{
+    /// <summary>
+    /// A run's container as the robot runtime makes it: the runtime program's container (its App's registrations, then
+    /// RuntimeRegistrationService's, the Runtime load), whose runtime container factory (235) makes the run's container of the
+    /// package it loaded over a bare service container (RuntimeController.StartRuntime). The runtime's registration and startup
+    /// services live as long as their domain: each case runs in a domain of its own.
+    /// </summary>
+    public class RunContainerTests
+    {
+        [Fact]
+        public void ARunsExecutionTrackerAndEventBusAreOneInstance() => StudioStartTests.RunInOwnDomain(typeof(RuntimeRun), nameof(RuntimeRun.ResolveTheRunsSharedServicesTwice));
+    }
+
+    internal partial class RuntimeRun : IDisposable
+    {
+        private readonly string mTemp = Path.Combine(Path.GetTempPath(), "run-" + Guid.NewGuid().ToString("N"));
+        // the machine's common configuration, which the runtime's security initializer reads: one without servers where none is
+        private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
+        private readonly bool mWroteCommonConfig;
+        private readonly DIContainer mRuntime = new DIContainer();
+
+        public RuntimeRun()
+        {
+            if (!File.Exists(mCommonConfig))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
+                File.WriteAllText(mCommonConfig, "<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation></manifest>");
+                mWroteCommonConfig = true;
+            }
+
+            // the App registers the studio's window, message, selection and UI thread services (WPF: none or a mock here), no robotic
+            // component service and the driver events stand-in, then its registration service, whose base registration's WPF
+            // services (dialog, main window, UI service) likewise stand in
+            mRuntime.AddSingleton<IWindowManagementService>(() => null, false);
+            mRuntime.AddSingleton(() => Mock.Of<IMessageService>());
+            mRuntime.AddSingleton(() => Mock.Of<IUIThreadInvoker>());
+            mRuntime.AddSingleton<global::RaltaRix.Robotics.IRoboticComponentService>(() => null, false);
+            mRuntime.AddSingleton<global::RaltaRix.Services.IDriverEventServiceEx, global::Torrovio.NotificationManager.DriverEventService>();
+            mRuntime.AddSingleton<IDialogService>(() => null, false);
+            mRuntime.AddSingleton<IMainWindowService>(() => null, false);
+            mRuntime.AddSingleton(() => Mock.Of<System.Windows.Forms.Design.IUIService>());
+            var registration = new RuntimeRegistrationService(mRuntime);
+            registration.RegisterStartupServices(new string[0], new RuntimeOptions());
+            registration.RegisterRequiredServices();
+        }
+
+        public void Dispose()
+        {
+            // the runtime's listener for an external shutdown runs on a task of its own
+            mRuntime.GetInstance<IExternalShutdownService>().StopListening();
+            if (mWroteCommonConfig) File.Delete(mCommonConfig);
+            if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
+        }
+
+        // the run of the sample project's package that Deploy makes, loaded by the runtime's package loader (RuntimeController.LoadPackage)
+        private IDIContainer Run(out IRuntimePackage runtimePackage)
+        {
+            DeployTests.RunDeploy(mTemp, "-p \"" + SampleProject.Create(mTemp) + "\" -o \"" + mTemp + "\"", out int exitCode);
+            Assert.True(mRuntime.GetInstance<IPackageLoader>().TryLoadPackage(Path.Combine(mTemp, SampleProject.Name + DeploymentConsts.PACKAGE_EXTENSION), out runtimePackage));
+            return mRuntime.GetInstance<IRuntimeContainerFactory>().CreateContainer(runtimePackage, new ServiceContainer());
+        }
+
+        public void ResolveTheRunsSharedServicesTwice()
+        {
+            var run = Run(out _);
+            // the entry point registers its session on the tracker the blocks subscribe on
+            Assert.Same(run.GetInstance<global::RaltaRix.Automation.IExecutionTracker>(), run.GetInstance<global::RaltaRix.Automation.IExecutionTracker>());
+            Assert.Same(run.GetInstance<global::RaltaRix.Server.Events.IEventDataService>(), run.GetInstance<global::RaltaRix.Server.Events.IEventDataService>());
+        }
+    }
+}
