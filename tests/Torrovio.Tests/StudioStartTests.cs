@@ -29,11 +29,15 @@ namespace Torrovio.Tests
         [Fact]
         public void RegisterPlugin_AShellConfigurationWithASyntaxErrorIsAnErrorNamingTheFileAndThePlace() => RunInOwnDomain(nameof(StudioStart.RegisterPluginWithASyntaxError));
 
-        internal static void RunInOwnDomain(string scenario)
+        internal static void RunInOwnDomain(string scenario) => RunInOwnDomain(typeof(StudioStart), scenario);
+
+        /// <summary>A scenario (a method) of a fixture that is made for it and disposed after it, in a domain of its own.</summary>
+        internal static void RunInOwnDomain(Type fixture, string scenario)
         {
-            var domain = AppDomain.CreateDomain("StudioStart-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
+            var domain = AppDomain.CreateDomain(fixture.Name + "-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
+                domain.SetData("fixture", fixture.FullName);
                 domain.SetData("scenario", scenario);
                 domain.DoCallBack(RunScenario);
                 var failure = (string)domain.GetData("failure");
@@ -50,9 +54,10 @@ namespace Torrovio.Tests
             string failure = null;
             try
             {
-                using (var start = new StudioStart())
+                var fixture = typeof(StudioStart).Assembly.GetType((string)AppDomain.CurrentDomain.GetData("fixture"));
+                using (var start = (IDisposable)Activator.CreateInstance(fixture, true))
                 {
-                    typeof(StudioStart).GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(start, null);
+                    fixture.GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(start, null);
                 }
             }
             catch (Exception e)
