@@ -610,7 +610,7 @@ namespace Torrovio.RaltaRix
         Anywhere = All,
         App = RuntimeApplication,
         AppDomain = All,
-        Application = RuntimeApplication,
+        Application = RuntimeApplication | RuntimeEngine, // the Citrix context services (187) a run's Citrix context and its blocks' context proxies ask; the runtime application is the runtime's
         Applications = RuntimeApplication,
         Asset = Designer,
         Aurelius = Studio,
@@ -645,7 +645,7 @@ namespace Torrovio.RaltaRix
         Design = Designer,
         DesignConsole = Designer,
         DesignEditor = Designer,
-        DesignEnvironment = Designer,
+        DesignEnvironment = Designer | RuntimeEngine, // only the link fixup service (147) names it: a run connects its links through it
         DesignRunActiveLink = Studio, // only 245's studio-run services name it (two of them windows): the studio's debugger and runtime service (Studio) take them
         DesignSurface = Designer,
         DesignTime = Designer,
@@ -665,7 +665,7 @@ namespace Torrovio.RaltaRix
         Form = Studio,
         Framework = RuntimeEngine,
         FullFramework = RuntimeEngine,
-        Global = All,
+        Global = Studio | Designer, // only the metrics calculators (082), whose calculator manager is the designer's, and the toolbox's static members view model (254) name it
         HubDotNetContainer = RuntimeEngine,
         Instance = RuntimeEngine,
         Interface = All, // only the remote service loader (187) names it: the runtime container factory (RunnerHost) takes it in every container

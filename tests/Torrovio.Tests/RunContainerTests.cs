@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
+using System.Linq;
 using Moq;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Deployment;
@@ -21,6 +22,12 @@ namespace Torrovio.Tests
     /// </summary>
     public class RunContainerTests
     {
+        [Fact]
+        public void ARunsContainerHoldsItsPackageAnswersRuntimeAndServesTheRuntimesConstructor() => StudioStartTests.RunInOwnDomain(typeof(RuntimeRun), nameof(RuntimeRun.MakeTheRunsContainer));
+
+        [Fact]
+        public void TheRuntimesLoadStartsNoStudioViewModel() => StudioStartTests.RunInOwnDomain(typeof(RuntimeRun), nameof(RuntimeRun.ReadTheRuntimesLoad));
+
         [Fact]
         public void ARunsExecutionTrackerAndEventBusAreOneInstance() => StudioStartTests.RunInOwnDomain(typeof(RuntimeRun), nameof(RuntimeRun.ResolveTheRunsSharedServicesTwice));
     }
@@ -72,6 +79,30 @@ namespace Torrovio.Tests
             DeployTests.RunDeploy(mTemp, "-p \"" + SampleProject.Create(mTemp) + "\" -o \"" + mTemp + "\"", out int exitCode);
             Assert.True(mRuntime.GetInstance<IPackageLoader>().TryLoadPackage(Path.Combine(mTemp, SampleProject.Name + DeploymentConsts.PACKAGE_EXTENSION), out runtimePackage));
             return mRuntime.GetInstance<IRuntimeContainerFactory>().CreateContainer(runtimePackage, new ServiceContainer());
+        }
+
+        public void MakeTheRunsContainer()
+        {
+            var run = Run(out var package);
+            Assert.Same(package, run.GetInstance<IRuntimePackage>());
+            Assert.Equal(SampleProject.Name, run.GetInstance<IRuntimePackage>().GetManifest(true).Name);
+            Assert.Equal(Torrovio.RaltaRix.Services.ContainerType.Runtime, run.GetInstance<Torrovio.RaltaRix.Services.IContainerTypeService>().GetContainerType());
+            // Runtime itself names WPF (Mono does not load it): its constructor is read from the library's metadata; of what it takes,
+            // the window helper's class (193's WindowHelperService, every container) names WPF too
+            var taken = ApplicationDesignerOpenTests.LargestConstructor("Torrovio.Runtime.Core.Services.Runtime");
+            Assert.Equal("Torrovio.Core.Services.IWindowHelperService", string.Join(", ", taken.Where(name => run.TryGetInstance(typeof(RuntimeContainerFactory).Assembly.GetType(name) ?? Type.GetType(name)) == null)));
+            // the settings it runs with are its package's: the new project's deployment version
+            Assert.Equal(new Version(1, 0), run.GetInstance<Torrovio.RaltaRix.Settings.IProjectSettingsService>().GetSettingValue<Version>(Torrovio.RaltaRix.Settings.ProjectSettingsConsts.DEPLOYMENT_VERSION));
+        }
+
+        public void ReadTheRuntimesLoad()
+        {
+            // the classes the runtime's load registers as singletons, and so starts, read as its container loader reads the library
+            var library = mRuntime.GetInstance<Torrovio.Core.ServiceManagement.IServiceLibraryCreator>().CreateLibraryForAssembly(typeof(RuntimeContainerFactory).Assembly.GetName().Name);
+            var loaded = library.AssemblyEntries.Single().ClassEntries.Where(c => c.SingletonEntries.Any(e => e.SupportedContainers.HasFlag(Torrovio.RaltaRix.SupportedContainers.Runtime)))
+                .Select(c => c.TypeName).ToList();
+            Assert.Empty(ApplicationDesignerOpenTests.Metadata(product => loaded.Where(name => name.EndsWith("ViewModel")
+                && product.GetType(name).GetInterfaces().Any(i => i.Name == nameof(Torrovio.RaltaRix.IStartupInitialization))).ToList()));
         }
 
         public void ResolveTheRunsSharedServicesTwice()

@@ -12,7 +12,7 @@ namespace Torrovio.Options.ViewModels;
 ///         ViewModel definition to be used for a Log Options page
 ///     </para>
 /// </summary>
-[Service(typeof(StudioLogOptionsViewModel))]
+[Service(typeof(StudioLogOptionsViewModel), ServiceType.Singleton, SupportedContainers.Studio)]
 public class StudioLogOptionsViewModel : LogOptionsViewModel
 {
     [ExcludeFromCodeCoverage]

@@ -31,7 +31,7 @@ namespace Torrovio.Studio.Services
 		public event EventHandler Loaded;
 
 		/// <summary>Loads the settings of the open project (none with no project open).</summary>
-		public void Initialize()
+		public virtual void Initialize()
 		{
 			mProjectPath = mProjectInformationService.ProjectPath;
 			Load(mProjectPath == null ? null : mWorkspaceFileInformationService.GetSettingsContent(mProjectPath));

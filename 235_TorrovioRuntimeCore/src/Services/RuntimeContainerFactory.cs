@@ -14,6 +14,7 @@ using RaltaRix.Robotics;
 using Torrovio.Core.Environments;
 using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Services;
+using Torrovio.RaltaRix.Settings;
 
 namespace Torrovio.Runtime.Core.Services
 {
@@ -59,6 +60,8 @@ namespace Torrovio.Runtime.Core.Services
             if (runtimePackage != null)
             {
                 container.AddSingleton(() => runtimePackage);
+                // the run's project settings are its package's
+                container.AddSingleton<IProjectSettingsService, RuntimeProjectSettingsService>();
                 container.ResolveDependencies();
             }
             else

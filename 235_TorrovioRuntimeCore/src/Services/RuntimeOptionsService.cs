@@ -9,7 +9,7 @@ namespace Torrovio.Runtime.Core.Services;
 /// <summary>
 /// Stores and returns runtime options specified on application startup.
 /// </summary>
-[Torrovio.RaltaRix.Service(typeof(IRuntimeOptionsService), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Runtime)]
+[Torrovio.RaltaRix.Service(typeof(IRuntimeOptionsService), Torrovio.RaltaRix.ServiceType.Singleton, Torrovio.RaltaRix.SupportedContainers.Runtime, Torrovio.RaltaRix.ServicePromotionMode.Promote)]
 public class RuntimeOptionsService
 	: IRuntimeOptionsService
 {

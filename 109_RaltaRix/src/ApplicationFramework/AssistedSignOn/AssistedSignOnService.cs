@@ -18,7 +18,7 @@ namespace RaltaRix.ApplicationFramework.AssistedSignOn
 	/// dialogs take the user name and password through the credential dialog, which starts from the stored ones; the
 	/// credential manager asks for each saved application in turn, until one is cancelled.
 	/// </summary>
-	[Service(typeof(IAssistedSignOnService), ServiceType.Singleton, SupportedContainers.Studio)]
+	[Service(typeof(IAssistedSignOnService), ServiceType.Singleton, SupportedContainers.Studio | SupportedContainers.Runtime)]
 	public class AssistedSignOnService : IAssistedSignOnService
 	{
 		private const string ENTER_CREDENTIALS = "Enter the credentials of '{0}'.";

@@ -3,7 +3,7 @@ using Torrovio.RaltaRix.Services;
 
 namespace Torrovio.Core.ComponentServices
 {
-    [Torrovio.RaltaRix.Service(typeof(Torrovio.RaltaRix.Services.IConnectableHostHelperBridgeService), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Design)]
+    [Torrovio.RaltaRix.Service(typeof(Torrovio.RaltaRix.Services.IConnectableHostHelperBridgeService), Torrovio.RaltaRix.ServiceType.Transient, Torrovio.RaltaRix.SupportedContainers.Design | Torrovio.RaltaRix.SupportedContainers.Runtime)]
     public class ConnectableHostHelperBridgeService : Torrovio.RaltaRix.Services.IConnectableHostHelperBridgeService
     {
         private readonly IConnectableHostHelperService mConnectableHostHelperService;
