@@ -576,6 +576,7 @@ namespace Torrovio.RaltaRix
         ViewModel,
         ViewToolbox,
         WorkspaceService = Singleton,
+
         // the diagnostics' process service: one instance shares the wizard's state with its view models
         Utility = Singleton,
 
