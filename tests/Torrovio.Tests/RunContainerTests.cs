@@ -73,12 +73,17 @@ namespace Torrovio.Tests
             if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
         }
 
-        // the run of the sample project's package that Deploy makes, loaded by the runtime's package loader (RuntimeController.LoadPackage)
-        private IDIContainer Run(out IRuntimePackage runtimePackage)
+        // the run of the sample project's package that Deploy makes (or of the given package), loaded by the runtime's package
+        // loader (RuntimeController.LoadPackage); with a parent, a child run's (ChildRuntimeManager.LoadRuntimes)
+        private IDIContainer Run(out IRuntimePackage runtimePackage, string package = null, IRuntime parent = null)
         {
-            DeployTests.RunDeploy(mTemp, "-p \"" + SampleProject.Create(mTemp) + "\" -o \"" + mTemp + "\"", out int exitCode);
-            Assert.True(mRuntime.GetInstance<IPackageLoader>().TryLoadPackage(Path.Combine(mTemp, SampleProject.Name + DeploymentConsts.PACKAGE_EXTENSION), out runtimePackage));
-            return mRuntime.GetInstance<IRuntimeContainerFactory>().CreateContainer(runtimePackage, new ServiceContainer());
+            if (package == null)
+            {
+                DeployTests.RunDeploy(mTemp, "-p \"" + SampleProject.Create(mTemp) + "\" -o \"" + mTemp + "\"", out int exitCode);
+                package = Path.Combine(mTemp, SampleProject.Name + DeploymentConsts.PACKAGE_EXTENSION);
+            }
+            Assert.True(mRuntime.GetInstance<IPackageLoader>().TryLoadPackage(package, out runtimePackage));
+            return mRuntime.GetInstance<IRuntimeContainerFactory>().CreateContainer(runtimePackage, new ServiceContainer(), parent);
         }
 
         public void MakeTheRunsContainer()

@@ -37,9 +37,9 @@ namespace Torrovio.Tests
         /// <summary>
         /// Creates the project in <paramref name="folder"/>/SampleProject and returns the project file's path. Its project
         /// file is made from the studio's default project template (<see cref="TemplateService"/>), so it holds a new
-        /// project's settings (deployment version 1.0).
+        /// project's settings (deployment version 1.0). Main also holds a component of each of <paramref name="mainComponents"/>.
         /// </summary>
-        public static string Create(string folder)
+        public static string Create(string folder, params Type[] mainComponents)
         {
             var container = new DIContainer();
             container.RegisterCoreServices();
@@ -68,12 +68,12 @@ namespace Torrovio.Tests
             }
             Directory.Delete(templates, true);
 
-            SaveAutomation(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), false);
+            SaveAutomation(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), false, mainComponents);
             SaveAutomation(container, persistence, Path.Combine(directory, TestAutomation + AutomationExtension), true);
             return projectFile;
         }
 
-        private static void SaveAutomation(DIContainer container, IPersistenceService persistence, string path, bool unitTest)
+        private static void SaveAutomation(DIContainer container, IPersistenceService persistence, string path, bool unitTest, params Type[] components)
         {
             using (var surface = new DesignSurface(container))
             {
@@ -86,6 +86,10 @@ namespace Torrovio.Tests
 
                 var entryPoint = (EntryPoint)creator.CreateComponent(typeof(EntryPoint), "entryPoint1");
                 entryPoint.UnitTest = unitTest;
+                foreach (var type in components)
+                {
+                    creator.CreateComponent(type, type.Name.ToLowerInvariant() + "1");
+                }
 
                 if (!persistence.Save(path, new LegacyContentSerializer().Serialize(automation)))
                 {

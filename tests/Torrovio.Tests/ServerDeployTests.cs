@@ -71,7 +71,7 @@ namespace Torrovio.Tests
         [Fact]
         public void PublishesThePackageWithItsCommentAndEnvironmentsToTheServer()
         {
-            string package = MakePackage();
+            string package = MakePackage(mTemp);
             WriteCommonConfig(StartServer("store", PASSWORD), true);
 
             Assert.Equal("loaded verified connected deployed", Publish(package, "first release"));
@@ -117,7 +117,7 @@ namespace Torrovio.Tests
         [Fact]
         public void ServerTurnedOffInTheSettingStopsBeforeConnecting()
         {
-            string package = MakePackage();
+            string package = MakePackage(mTemp);
             WriteCommonConfig("https://127.0.0.1:" + FreePort() + "/", false);
 
             // the Main exits 1
@@ -127,7 +127,7 @@ namespace Torrovio.Tests
         [Fact]
         public void CredentialsTheServerRefusesAreACredentialError()
         {
-            string package = MakePackage();
+            string package = MakePackage(mTemp);
             WriteCommonConfig(StartServer("store", "another password"), true);
 
             // the Main exits 3; the server keeps nothing
@@ -138,7 +138,7 @@ namespace Torrovio.Tests
         [Fact]
         public void VersionTheServerHoldsAlreadyFailsTheDeploy()
         {
-            string package = MakePackage();
+            string package = MakePackage(mTemp);
             WriteCommonConfig(StartServer("store", PASSWORD), true);
 
             Assert.Equal("loaded verified connected deployed", Publish(package, "first"));
@@ -283,9 +283,9 @@ namespace Torrovio.Tests
         /// The sample project packaged by the product's package writer, as a deployment of it: its two automations
         /// (Main the start) and an environments file with one environment that overrides one property of Main.
         /// </summary>
-        private string MakePackage()
+        internal static string MakePackage(string mTemp, params Type[] mainComponents)
         {
-            string projectFile = SampleProject.Create(mTemp);
+            string projectFile = SampleProject.Create(mTemp, mainComponents);
             string project = Path.GetDirectoryName(projectFile);
             string environments = Path.Combine(project, EnvironmentConsts.ENVIRONMENTS_FILE);
             File.WriteAllText(environments, "{ \"Environments\": [ { \"Id\": \"Environment-1\", \"Name\": \"Test\", \"Overrides\": [ { \"ComponentId\": \"Automator-1\", "
@@ -308,7 +308,9 @@ namespace Torrovio.Tests
             using (var creator = container.GetInstance<IPackageCreatorFactory>().GetCreator(packagePath, info))
             {
                 string main = Path.Combine(project, SampleProject.MainAutomation + SampleProject.AutomationExtension);
-                creator.AddFile(main, "Main", PackageFileType.DesignComponent, new PackageCreatorFileInfo(main) { IsStartupFile = true });
+                // Main under its automator's id, as Deploy adds a design component: a run reads its document by that id
+                string mainId = System.Xml.Linq.XElement.Load(main).Descendants().First(e => e.Attribute("Id") != null).Attribute("Id").Value;
+                creator.AddFile(main, mainId, PackageFileType.DesignComponent, new PackageCreatorFileInfo(main) { IsStartupFile = true });
                 creator.AddFile(Path.Combine(project, SampleProject.TestAutomation + SampleProject.AutomationExtension), "MainTest", PackageFileType.DesignComponent);
                 creator.AddFile(environments, "Environments", PackageFileType.Overrides);
             }

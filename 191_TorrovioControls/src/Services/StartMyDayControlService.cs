@@ -26,10 +26,12 @@ public class StartMyDayControlService : IStartMyDayControlService, IDisposable
     /// </summary>
     /// <param name="containerTypeService">A reference to the ContainerTypeService.</param>
     /// <param name="projectSettingsService">A reference to the ProjectSettingsService.</param>
-    public StartMyDayControlService(IContainerTypeService containerTypeService, IProjectSettingsService projectSettingsService)
+    /// <param name="startMyDayService">The StartMyDayService every call is passed on to.</param>
+    public StartMyDayControlService(IContainerTypeService containerTypeService, IProjectSettingsService projectSettingsService, IStartMyDayService startMyDayService)
     {
         mContainerTypeService = containerTypeService;
         mProjectSettingsService = projectSettingsService;
+        Initialize(startMyDayService);
     }
 
 

@@ -8,6 +8,7 @@ using Torrovio.Core.Configuration.Models;
 using Torrovio.Core.Shared.Model.Interfaces;
 
 using Torrovio.Shared;
+using ServiceSettings = RaltaRix.ApplicationFramework.StartMyDay.StartMyDaySettings;
 
 namespace Torrovio.Core.Configuration.Processors
 {
@@ -58,6 +59,11 @@ namespace Torrovio.Core.Configuration.Processors
 
             // The location is copied verbatim, null included, with no check that it exists.
             model.StartMyDay.FileLocation = settings.Configuration.StartMyDay.FileLocation;
+
+            // the Start My Day service reads its settings
+            ServiceSettings.AllowLocalApplications = model.StartMyDay.AllowLocalApplications;
+            ServiceSettings.ShowPathColumn = model.StartMyDay.ShowPathColumn;
+            ServiceSettings.FileLocation = model.StartMyDay.FileLocation;
         }
     }
 }
