@@ -1,18 +1,25 @@
 using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
 using System.Resources;
 using System.Text;
 using Moq;
+using RaltaRix.Adapters;
+using RaltaRix.Adapters.Windows;
 using RaltaRix.Automation;
 using RaltaRix.Design;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Core;
 using Torrovio.Core.ComponentServices;
+using Torrovio.Core.Shared;
 using Torrovio.Core.TypeManagement;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix.Services;
 using Torrovio.Shared;
+using Torrovio.Studio.Exports;
 using Torrovio.Studio.Plugin.Services;
 using Torrovio.Studio.Runtime.Services;
 using Torrovio.Studio.Shared;
@@ -32,6 +39,22 @@ namespace Torrovio.Tests
         [Fact]
         public void AFileOnDiskAndANewFileLoadIntoTheirDesigners_AStudioRunAsksTheWorkspaceForItsComponents() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.LoadDesigners));
 
+        [Fact]
+        public void ADesignersSiteAnswersTheTargetFactoriesOfItsHost() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.ServeTargetFactories));
+
+        [VerbFact]
+        public void ADesignersSiteServesTheVerbsOfItsSelection() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.ServeDesignerVerbs));
+
+        /// <summary>The designer verb service's interface names WPF's Visibility: where WPF is missing (Mono) no class of it
+        /// loads, the designer's container holds none and the facts about it are skipped.</summary>
+        internal static readonly string sWithoutWpf = System.Type.GetType("System.Windows.Visibility, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null
+            ? "the designer verb service names WPF's Visibility; this runtime has no WPF" : null;
+
+        public sealed class VerbFactAttribute : FactAttribute
+        {
+            public VerbFactAttribute() { Skip = sWithoutWpf; }
+        }
+
         // The toolbox's tree is a drag source (the view model gives the selected item; the designer takes the drop). WPF does
         // not run under Mono: the view's compiled XAML names the drag source manager.
         [Fact]
@@ -49,17 +72,7 @@ namespace Torrovio.Tests
     {
         public void LoadDesigners()
         {
-            // the automation's designer view (180's AutomationView) is WPF: its file type is read from a class here
-            var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType) });
-            mContainer.AddSingleton<IFileSupportService>(() => new FileSupportService(types, Mock.Of<ILogger>()));
-            // their classes take WPF's windows and dialogs (the state change service is the studio's debugger service, the UI
-            // service 193's WpfUIService): they replace them, and the load keeps them
-            mContainer.AddService(typeof(IStateChangeService), Mock.Of<IStateChangeService>());
-            mContainer.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());
-            Start();
-            var project = SampleProject.Create(mTemp);
-            Assert.True(mContainer.GetInstance<IWorkspaceService>().Open(project));
-            var main = mContainer.GetInstance<IWorkspaceIndexService>().GetFile(Path.Combine(Path.GetDirectoryName(project), "Main.pAutomation"));
+            var main = OpenSampleProject();
 
             // Main from disk: its automation and its entry point; it is what the studio's components resolve to (the blocks
             // find their connectables so), and it is initialized (undo is on only then)
@@ -79,18 +92,102 @@ namespace Torrovio.Tests
             Assert.IsType<AlternativeDesignComponentProvider>(mContainer.GetInstance<IAlternativeDesignComponentProvider>());
         }
 
+        // The Studio started, the sample project open: its Main.
+        private FileInformation OpenSampleProject()
+        {
+            // the automation's designer view (180's AutomationView) is WPF: its file type is read from a class here
+            var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType) });
+            mContainer.AddSingleton<IFileSupportService>(() => new FileSupportService(types, Mock.Of<ILogger>()));
+            // their classes take WPF's windows and dialogs (the state change and debugger services are the studio's debugger
+            // service, the UI service 193's WpfUIService): they replace them, and the load keeps them
+            mContainer.AddService(typeof(IStateChangeService), Mock.Of<IStateChangeService>());
+            mContainer.AddService(typeof(IDebuggerService), Mock.Of<IDebuggerService>());
+            mContainer.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());
+            Start();
+            var project = SampleProject.Create(mTemp);
+            Assert.True(mContainer.GetInstance<IWorkspaceService>().Open(project));
+            return mContainer.GetInstance<IWorkspaceIndexService>().GetFile(Path.Combine(Path.GetDirectoryName(project), "Main.pAutomation"));
+        }
+
         // the designer's container, as ContentProvider makes it, loaded
         private IDesignComponent Load(System.Action<IDesignerPathService> file, string id)
         {
             var designer = mContainer.GetInstance<IDIContainerFactory>().CreateContainer(mContainer);
             designer.AddSingleton<IDesignerPathService, DesignerPathService>();
             file(designer.GetInstance<IDesignerPathService>());
-            return mContainer.GetInstance<IDesignerStackLoader>().Load(designer, id);
+            var designComponent = mContainer.GetInstance<IDesignerStackLoader>().Load(designer, id);
+            designer.AddService(typeof(ITargetFactoryService), new TargetFactoryService(designComponent.Site.Container));
+            if (StudioDesignerLoadTests.sWithoutWpf == null)
+            {
+                designer.AddSingleton<IDesignerVerbService, DesignerVerbService>();
+                designer.GetInstance<IDesignerVerbService>().Initialize(designComponent, designComponent);
+            }
+            return designComponent;
+        }
+
+        // Main open in its designer: its site answers the verb service of the designer's container, which follows the
+        // selection. Selecting an item (as the global container's view model does) gives its designer's verbs;
+        // InvokeDefaultAction (the global container's double click) runs its default action, here its verb; OnRefresh (as
+        // the application designers' Interrogate does) reads the verbs again; InvokeVerb runs a verb by its number.
+        public void ServeDesignerVerbs()
+        {
+            var main = OpenSampleProject();
+            var automation = Load(d => d.Initialize(main.Path), main.Id);
+            var verbs = automation.Site.GetService<IDesignerVerbService>(false);
+            var events = new List<string>();
+            verbs.Initialized += (s, e) => events.Add("Initialized");
+            verbs.Refreshed += (s, e) => events.Add("Refreshed");
+
+            var item = (Item)Add(automation, typeof(Item), "item1");
+            automation.Site.GetService<ISelectionService>(true).SetSelectedComponents(new[] { item });
+            Assert.Equal(new[] { "Run item1 (0)" }, verbs.Verbs.Select(v => v.Text));
+            verbs.InvokeDefaultAction();
+            verbs.OnRefresh();
+            Assert.Equal(new[] { "Run item1 (1)" }, verbs.Verbs.Select(v => v.Text));
+            Assert.Equal(new[] { "Initialized", "Refreshed" }, events);
+            verbs.InvokeVerb(1);
+            Assert.Equal(2, item.Runs);
+        }
+
+        // Main open in its designer: any site of the designer answers the target factories among its host's components, as
+        // an adapter's does (no adapter designer loads under Mono: the Windows adapter has none here, the text adapter's takes
+        // 193's WPF UI service).
+        public void ServeTargetFactories()
+        {
+            var main = OpenSampleProject();
+            var automation = Load(d => d.Initialize(main.Path), main.Id);
+            var factories = automation.Site.GetService<ITargetFactoryService>(true);
+            Assert.Empty(factories.Factories);
+            var factory = Add(automation, typeof(WindowsTargetFactory), "factory1");
+            Assert.Equal(new[] { factory }, factory.Site.GetService<ITargetFactoryService>(true).Factories);
+        }
+
+        // a component added to the design component's host, undo off (with undo on, the add fails: the
+        // host's serialization service asks the designer's container for an UndoMonitor, which the container builds with itself
+        // as the provider, and the undo monitor does not find the host there)
+        private static IComponent Add(IDesignComponent designComponent, System.Type type, string name)
+        {
+            designComponent.Site.GetService<IUndoEngineService>(true).Enabled = false;
+            return designComponent.Site.GetService<IDesignerHost>(true).CreateComponent(type, name);
         }
 
         [DesignerView(200, ".pAutomation", KnownFileType.Automation)]
         private class AutomationViewType
         {
+        }
+
+        // an item whose designer has one verb, which runs it, and runs it as its default action
+        [Designer(typeof(ItemDesigner))]
+        private class Item : System.ComponentModel.Component
+        {
+            public int Runs { get; set; }
+        }
+
+        private class ItemDesigner : ComponentDesigner
+        {
+            public override DesignerVerbCollection Verbs => new DesignerVerbCollection(new[] { new DesignerVerb($"Run {Component.Site.Name} ({((Item)Component).Runs})", (s, e) => ((Item)Component).Runs++) });
+
+            public override void DoDefaultAction() => Verbs[0].Invoke();
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;
+using RaltaRix.Adapters;
 using Torrovio.Core.Shared;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix;
@@ -15,7 +16,8 @@ namespace Torrovio.Studio.Services
     /// service), in a container of its own under the studio's, with the view model of the view's name (its name and
     /// "Model") as its data context. The view model is initialized with that container and the file's information;
     /// a design component file (an XmlDesignerFile type: its XML holds the component) has its component loaded into the
-    /// container first and attached to the file. No designer, view model or load gives null: the tab shows its error.
+    /// container first and attached to the file; the container then serves the component's target factories (an adapter's)
+    /// and the verbs of the designer's selection. No designer, view model or load gives null: the tab shows its error.
     /// </summary>
     [Service(typeof(IContentProvider), ServiceType.Singleton, SupportedContainers.Studio)]
     public class ContentProvider : IContentProvider
@@ -73,7 +75,11 @@ namespace Torrovio.Studio.Services
                 {
                     container.AddSingleton<IDesignerPathService, DesignerPathService>();
                     container.GetInstance<IDesignerPathService>().Initialize(file.Path);
-                    mWorkspaceIndexService.UpdateData(file.Path, mDesignerStackLoader.Load(container, file.Id), container);
+                    var designComponent = mDesignerStackLoader.Load(container, file.Id);
+                    container.AddService(typeof(ITargetFactoryService), new TargetFactoryService(designComponent.Site.Container));
+                    container.AddSingleton<IDesignerVerbService, DesignerVerbService>();
+                    container.GetInstance<IDesignerVerbService>().Initialize(designComponent, designComponent);
+                    mWorkspaceIndexService.UpdateData(file.Path, designComponent, container);
                 }
 
                 viewModel.Initialize(container, file);
