@@ -13,10 +13,11 @@
 // What it is sent is kept under --store: <package id>/<version>/<package file> and metadata.json; a version
 // whose binary is kept already is refused (409).
 //
-//   RobotManagerServer.exe --url https://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD
+//   RobotManagerServer.exe --url https://localhost:PORT/ --store DIR --user NAME --password PASSWORD
+// It listens on each address the host of the URL names.
 //
 // The RPA service's requests (register, profile, heartbeat, commandStatus) are answered in RpaService.cs, those of
-// the robot manager client services (task models, class fields) in RobotManager.cs.
+// the robot manager client services (task models, class fields) in RobotManager.cs, those of an RPA robot in Robots.cs.
 // It writes "Listening on <url>" (and "Certificate <thumbprint>") when it is ready and stops when its
 // standard input closes.
 using System;
@@ -69,7 +70,7 @@ namespace RobotManagerServer
                 || !options.TryGetValue("--user", out var user) || !options.TryGetValue("--password", out var password)
                 || !Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != "https" && uri.Scheme != "http"))
             {
-                Console.Error.WriteLine("usage: RobotManagerServer --url https://127.0.0.1:PORT/ --store DIR --user NAME --password PASSWORD");
+                Console.Error.WriteLine("usage: RobotManagerServer --url https://localhost:PORT/ --store DIR --user NAME --password PASSWORD");
                 return 2;
             }
 
@@ -77,15 +78,16 @@ namespace RobotManagerServer
             sAuthorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
             Directory.CreateDirectory(sStore);
 
-            var listener = new TcpListener(IPAddress.Parse(uri.Host), uri.Port);
-            listener.Start();
+            var listeners = (IPAddress.TryParse(uri.Host, out var address) ? new[] { address } : Dns.GetHostAddresses(uri.Host))
+                .Select(a => new TcpListener(a, uri.Port)).ToList();
+            listeners.ForEach(l => l.Start());
             if (uri.Scheme == "https")
             {
                 sCertificate = MakeCertificate(uri.Host);
                 File.WriteAllText(Path.Combine(sStore, "server.crt"), "-----BEGIN CERTIFICATE-----\n"
                     + Convert.ToBase64String(sCertificate.Export(X509ContentType.Cert), Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
             }
-            new Thread(() => Serve(listener)) { IsBackground = true }.Start();
+            listeners.ForEach(l => new Thread(() => Serve(l)) { IsBackground = true }.Start());
 
             Console.WriteLine("Listening on " + url);
             if (sCertificate != null)
@@ -101,7 +103,7 @@ namespace RobotManagerServer
                 QueueRpaCommand(line);
             }
 
-            listener.Stop();
+            listeners.ForEach(l => l.Stop());
             return 0;
         }
 
@@ -193,6 +195,11 @@ namespace RobotManagerServer
         {
             Console.WriteLine(request.Method + " " + request.Path);
 
+            if (RobotAnswer(request) is (int, object) robotAnswer)
+            {
+                return robotAnswer;
+            }
+
             if (RpaServiceAnswer(request) is (int, object) rpaAnswer)
             {
                 return rpaAnswer;
@@ -206,16 +213,7 @@ namespace RobotManagerServer
             Match binary = sBinaryPath.Match(request.Path);
             if (request.Method == "GET" && request.Path == DETAILS_PATH)
             {
-                return (200, new Dictionary<string, object>
-                {
-                    ["PlatformVersion"] = "1.0",
-                    ["RobotManagerVersion"] = "1.0",
-                    ["RM_endpoints"] = new[]
-                    {
-                        new Dictionary<string, string> { ["key"] = "packageBinary_POST", ["end_point"] = PACKAGE_BINARY_ENDPOINT, ["HttpMethod"] = "POST" },
-                        new Dictionary<string, string> { ["key"] = "package_POST", ["end_point"] = PACKAGE_ENDPOINT, ["HttpMethod"] = "POST" },
-                    }.Concat(RpaServiceEndpoints).Concat(RobotManagerEndpoints).ToArray(),
-                });
+                return (200, Details());
             }
 
             if (request.Method == "GET" && request.Path == CONNECTION_PATH)
@@ -240,6 +238,17 @@ namespace RobotManagerServer
 
             return (404, new { message = $"No endpoint {request.Method} {request.Path}." });
         }
+
+        private static Dictionary<string, object> Details() => new Dictionary<string, object>
+        {
+            ["PlatformVersion"] = "1.0",
+            ["RobotManagerVersion"] = "1.0",
+            ["RM_endpoints"] = new[]
+            {
+                new Dictionary<string, string> { ["key"] = "packageBinary_POST", ["end_point"] = PACKAGE_BINARY_ENDPOINT, ["HttpMethod"] = "POST" },
+                new Dictionary<string, string> { ["key"] = "package_POST", ["end_point"] = PACKAGE_ENDPOINT, ["HttpMethod"] = "POST" },
+            }.Concat(RpaServiceEndpoints).Concat(RobotManagerEndpoints).Concat(RobotEndpoints).ToArray(),
+        };
 
         /// <summary>
         /// Keeps the package file (and any config files) of a version that has none kept yet.
@@ -300,9 +309,9 @@ namespace RobotManagerServer
 
         private static void Reply(Stream stream, int status, object body)
         {
-            byte[] content = Encoding.UTF8.GetBytes(sJson.Serialize(body));
+            byte[] content = body as byte[] ?? Encoding.UTF8.GetBytes(sJson.Serialize(body));
             string reason = status == 200 ? "OK" : status == 400 ? "Bad Request" : status == 401 ? "Unauthorized" : status == 404 ? "Not Found" : status == 409 ? "Conflict" : "Error";
-            byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {reason}\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n");
+            byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {reason}\r\nContent-Type: {(body is byte[] ? "application/octet-stream" : "application/json; charset=utf-8")}\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n");
             stream.Write(head, 0, head.Length);
             stream.Write(content, 0, content.Length);
             stream.Flush();

@@ -1,5 +1,8 @@
+using Moq;
 using RaltaRix.Connectors.Citrix.ICAClient;
+using Torrovio.Citrix.Services;
 using Torrovio.RaltaRix.Citrix;
+using Torrovio.Shared.Remoting.Server;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -32,6 +35,34 @@ namespace Torrovio.Tests
 
             Assert.False(icaFile.CreateIcaFile("/app:Notepad"));
             Assert.Equal(string.Empty, icaFile.FailReason);
+        }
+
+        // A run's Citrix connection manager starts a context's connection to its Citrix server (ContextServerManager.StartServer):
+        // a client listener initialized with the context's data and subscribed to the run's context server, its runtime ready;
+        // the Citrix client itself does not start here.
+        [Fact]
+        public void ServerConnectionOfAContextGetsAClientListenerInitializedWithTheContextsData() => StudioStartTests.RunInOwnDomain(typeof(RuntimeRun), nameof(RuntimeRun.StartACitrixContextsServerConnection));
+    }
+
+    internal partial class RuntimeRun
+    {
+        public void StartACitrixContextsServerConnection()
+        {
+            var run = Run(out _);
+            // the server that the run's context server manager keeps (ContextServerManager.CreateServer)
+            run.GetInstance<IServerReferenceService>().StoreServer(Mock.Of<IRemotingServer>());
+            // the native components' initialization registers Windows messages: Windows only
+            run.AddService(typeof(IPnfInitializerService), Mock.Of<IPnfInitializerService>());
+            var manager = run.GetInstance<ICitrixConnectionManagerService>();
+            var data = new CitrixContextData { Name = "Claims", ContextUniqueId = "CitrixContext-1", UniqueId = "1", CitrixConnectionType = CitrixConnectionType.MetaFrame };
+
+            manager.StartConnectionToServer(data);
+
+            var listener = Assert.IsType<ClientCitrixListener>(manager.GetCitrixListener(data.UniqueId));
+            Assert.Same(data, listener.ContextData);
+            Assert.True(listener.IsClient && listener.CitrixRuntimeReady.IsSet);
+            Assert.False(listener.IsConnected);
+            manager.StopAllCitrixConnections();
         }
     }
 }

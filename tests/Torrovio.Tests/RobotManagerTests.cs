@@ -314,10 +314,11 @@ namespace Torrovio.Tests
 
         /// <summary>
         /// The runtime container as RuntimeRegistrationService loads it (as CoreServicesTests builds it under Mono: the UI
-        /// service a mock, the WPF-holding registrations none, the Runtime class out), with the one startup service the
-        /// robot manager's services rest on: the legacy one (server configuration, connection manager).
+        /// service a mock, the WPF-holding registrations none, the Runtime class out), with the two startup services the
+        /// robot manager's services rest on: the legacy one (server configuration, connection manager) and the security one
+        /// (the secure data store of the Registration Operator's credentials).
         /// </summary>
-        private static IDIContainer BuildRuntimeContainer()
+        internal static IDIContainer BuildRuntimeContainer()
         {
             var container = new DIContainer();
             container.RegisterCoreServices();
@@ -332,7 +333,7 @@ namespace Torrovio.Tests
             var library = container.GetInstance<IServiceLibraryCreator>().CreateLibraryForAssembly(new ProductAssemblyView(product));
             library.AssemblyEntries.Single().ClassEntries.RemoveAll(c => c.TypeName == typeof(global::Torrovio.Core.RaltaRixServices.WpfUIService).FullName
                 || c.TypeName == typeof(global::Torrovio.Runtime.Core.Services.Runtime).FullName
-                || c.TypeName != typeof(LegacyStartupInitialization).FullName && c.SingletonEntries.Any() && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
+                || c.TypeName != typeof(LegacyStartupInitialization).FullName && c.TypeName != typeof(SecurityServiceInitializer).FullName && c.SingletonEntries.Any() && typeof(IStartupInitialization).IsAssignableFrom(product.GetType(c.TypeName)));
             loader.LoadContainerServices(container, library, SupportedContainers.Runtime);
             return container;
         }
@@ -349,7 +350,7 @@ namespace Torrovio.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            mServerUrl = "https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            mServerUrl = "https://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
 
             string testDir = AppDomain.CurrentDomain.BaseDirectory;

@@ -15,6 +15,7 @@ using Torrovio.Core.ServiceManagement;
 using Torrovio.Deployment;
 using Torrovio.Deployment.Services;
 using Torrovio.RaltaRix;
+using Torrovio.RobotManager.Services;
 using Torrovio.ServerDeploy;
 using Torrovio.ServerDeploy.Services;
 using Torrovio.Shared;
@@ -32,7 +33,8 @@ namespace Torrovio.Tests
     /// Manager stand-in (stubs/RobotManagerServer). The test starts the stand-in on a free loopback port, names it in
     /// CommonConfig.xml (the setting the product reads its server from) and trusts its certificate. Each run of the
     /// publisher has an application domain of its own, as the tool has a process of its own: the server
-    /// configuration, the connection and the operator's credentials are static state, read once.
+    /// configuration, the connection and the operator's credentials are static state, read once. An RPA robot of the robot
+    /// runtime then gets the published package from the server, in a domain of its own as well.
     /// </summary>
     public class ServerDeployTests : IDisposable
     {
@@ -106,7 +108,7 @@ namespace Torrovio.Tests
         {
             string notAPackage = Path.Combine(mTemp, "Notes" + DeploymentConsts.PACKAGE_EXTENSION);
             File.WriteAllText(notAPackage, "not a package");
-            WriteCommonConfig("https://127.0.0.1:" + FreePort() + "/", true);
+            WriteCommonConfig("https://localhost:" + FreePort() + "/", true);
 
             // the Main exits 5, 6 and (for the exception) -1
             Assert.Equal("file not found", Publish(Path.Combine(mTemp, "Missing" + DeploymentConsts.PACKAGE_EXTENSION), null));
@@ -118,7 +120,7 @@ namespace Torrovio.Tests
         public void ServerTurnedOffInTheSettingStopsBeforeConnecting()
         {
             string package = MakePackage();
-            WriteCommonConfig("https://127.0.0.1:" + FreePort() + "/", false);
+            WriteCommonConfig("https://localhost:" + FreePort() + "/", false);
 
             // the Main exits 1
             Assert.Equal("loaded server disabled", Publish(package, null));
@@ -145,6 +147,26 @@ namespace Torrovio.Tests
             // the Main exits 4; the metadata of the first stays
             Assert.Equal("loaded verified connected deploy failed", Publish(package, "second"));
             Assert.Contains("\"comment\":\"first\"", File.ReadAllText(Path.Combine(mTemp, "store", "SampleProject", "1.0", "metadata.json")));
+        }
+
+        // the robot runtime started as an RPA robot (RuntimeController.ConnectToRobotManager, then the startup package
+        // loader's package) against the server the package is published to: the robot the server holds, the package assigned
+        // to it, is registered by the Registration Operator (whose credentials the publisher's run saved) and downloads the
+        // package; a robot the server does not hold is refused
+        [Fact]
+        public void RpaRobotIsRegisteredAndDownloadsThePublishedPackageAssignedToIt()
+        {
+            string package = MakePackage();
+            WriteCommonConfig(StartServer("store", PASSWORD), true);
+            Assert.Equal("loaded verified connected deployed", Publish(package, null));
+            Directory.CreateDirectory(Path.Combine(mTemp, "store", "robots"));
+            File.WriteAllText(Path.Combine(mTemp, "store", "robots", "Robot1.json"),
+                "{\"workgroup\":\"Claims\",\"package_assignments\":[{\"package_id\":\"SampleProject!1.0\",\"package_name\":\"SampleProject\"}]}");
+
+            string[] result = InOwnDomain(RunRobots, null, null).Split('|');
+
+            Assert.Equal(new[] { "Robot9 registered: False", "Robot1 registered: True", "assigned: SampleProject 1.0" }, result.Take(3));
+            Assert.Equal(File.ReadAllBytes(package), File.ReadAllBytes(result[3]));
         }
 
         [Fact]
@@ -183,10 +205,15 @@ namespace Torrovio.Tests
         /// Runs the publisher as the Main does (load the package, verify the server settings, connect, deploy) and
         /// returns the steps it passed, ending with the one that stopped it, or what it threw.
         /// </summary>
-        private string Publish(string package, string comment)
+        private string Publish(string package, string comment) => InOwnDomain(RunPublisher, package, comment);
+
+        /// <summary>
+        /// Runs the callback in a new domain, given the package and the comment, and returns its result. The user's
+        /// configuration folder (Mono's trust store of the user in it) and data folder (the product's log) are the test's
+        /// own meanwhile.
+        /// </summary>
+        private string InOwnDomain(CrossAppDomainDelegate callback, string package, string comment)
         {
-            // the user's configuration folder (Mono's trust store of the user in it) and data folder (the product's log)
-            // are the test's own meanwhile
             string userConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), userData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(mTemp, "user data"));
@@ -195,7 +222,7 @@ namespace Torrovio.Tests
             {
                 domain.SetData("package", package);
                 domain.SetData("comment", comment);
-                domain.DoCallBack(RunPublisher);
+                domain.DoCallBack(callback);
                 return (string)domain.GetData("result");
             }
             finally
@@ -211,6 +238,24 @@ namespace Torrovio.Tests
             var domain = AppDomain.CurrentDomain;
             // what the run throws comes back as text: not every exception of the product crosses domains
             try { domain.SetData("result", RunPublisher((string)domain.GetData("package"), (string)domain.GetData("comment"))); }
+            catch (Exception e) { domain.SetData("result", e.ToString()); }
+        }
+
+        /// <summary>
+        /// The robot runtime's connection to the Robot Manager, in the runtime's container: a robot the server does not
+        /// hold, then one it holds, and the package of the latter.
+        /// </summary>
+        private static void RunRobots()
+        {
+            var domain = AppDomain.CurrentDomain;
+            try
+            {
+                var robotManager = RobotManagerTests.BuildRuntimeContainer().GetInstance<IRobotManagerConnectionService>();
+                string Register(string robot) => $"{robot} registered: {robotManager.Connect(robot, "Claims", "1", false, null, null, null, out _)}";
+                string unknown = Register("Robot9"), known = Register("Robot1");
+                string packagePath = robotManager.GetPackage(false, null, out var assignment);
+                domain.SetData("result", string.Join("|", unknown, known, $"assigned: {assignment?.PackageId} {assignment?.VersionString}", packagePath));
+            }
             catch (Exception e) { domain.SetData("result", e.ToString()); }
         }
 
@@ -322,7 +367,7 @@ namespace Torrovio.Tests
         /// </summary>
         private string StartServer(string store, string password)
         {
-            string url = "https://127.0.0.1:" + FreePort() + "/";
+            string url = "https://localhost:" + FreePort() + "/";
             string testDir = AppDomain.CurrentDomain.BaseDirectory;
             string exe = Path.Combine(Root(testDir), "stubs", "RobotManagerServer", "bin", Configuration(testDir), "net48", "RobotManagerServer.exe");
             var server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --url {url} --store \"{Path.Combine(mTemp, store)}\" --user {USER} --password \"{password}\"")

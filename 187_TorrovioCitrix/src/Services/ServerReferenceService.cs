@@ -7,7 +7,7 @@ using Torrovio.Shared.Remoting.Server;
 
 namespace Torrovio.Citrix.Services
 {
-    [Service(typeof(IServerReferenceService), ServiceType.Transient, SupportedContainers.Design | SupportedContainers.Runtime)]
+    [Service(typeof(IServerReferenceService), ServiceType.Singleton, SupportedContainers.Design | SupportedContainers.Runtime)]
     public class ServerReferenceService : IServerReferenceService
     {
         IRemotingServer mServer;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Security;
 using RaltaRix.Robotics;
 using RaltaRix.Server;
+using RaltaRix.Utils.Extensions;
 using Torrovio.Core;
 using Torrovio.Core.Services;
 using Torrovio.RaltaRix;
@@ -56,6 +57,12 @@ namespace Torrovio.RobotManager.Services
             if (!string.IsNullOrEmpty(serverUserName))
             {
                 mServerConnectionService.SetServerCredentials(serverUserName, serverPassword);
+            }
+            else if (IsRpa)
+            {
+                // an RPA robot signs in as the Registration Operator of the secure data store, who registers it
+                mServerConnectionService.ReadRpaCredentials(out var rpaUserName, out var rpaPassword);
+                mServerConnectionService.SetServerCredentials(rpaUserName.FromSecureString(), rpaPassword);
             }
 
             for (int attempt = 1; !mServerConnectionService.Connect(true, ExceptionNotificationType.All); attempt++)
