@@ -24,7 +24,14 @@ namespace Torrovio.Design.Models
 			}
 		}
 
-		public ContentControl Control { get; set; }
+		// held as an object: a model whose field names WPF's ContentControl does not load where WPF is missing (Mono)
+		private object mControl;
+
+		public ContentControl Control
+		{
+			get => (ContentControl)mControl;
+			set => mControl = value;
+		}
 
 		public ObservableCollection<AIChatHistoryButtonModel> Buttons { get; set; } = new ObservableCollection<AIChatHistoryButtonModel>();
 
