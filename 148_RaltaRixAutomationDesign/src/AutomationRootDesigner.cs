@@ -1,7 +1,11 @@
 using System;
+using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Drawing.Design;
 
 using RaltaRix.Design;
+using RaltaRix.Utils.Extensions;
+using Torrovio.Design.Services;
 
 namespace RaltaRix.Automation.Design
 {
@@ -10,10 +14,17 @@ namespace RaltaRix.Automation.Design
     /// <see cref="AutomationDesignerControl"/>, made once for the designed automator: the control registers itself on
     /// the automator's site (IAutomationView, IAutomationDesigner, IConnectionService, ...). The field names only the
     /// interface: the control holds WPF scroll bars, and a designer whose fields name it could not load where WPF is missing.
+    /// The automator's summary is served on its site (IAutomationSummaryUIService).
     /// </summary>
     public class AutomationRootDesigner : RootComponentDesigner
     {
         private IAutomationView mView;
+
+        public override void Initialize(IComponent component)
+        {
+            base.Initialize(component);
+            component.Site.GetService<IDesignerHost>(true).AddService<IAutomationSummaryUIService>(new AutomationSummaryUIService((IAutomator)component), false);
+        }
 
         protected override object GetView()
         {

@@ -36,6 +36,14 @@ namespace RaltaRix.Design
 		private readonly ComponentIdentity mProjectId;
 
 		/// <summary>
+		/// An empty identity: the serializer makes one before it reads a property's value into it (a type's extended
+		/// metadata, such as an entry point's InstanceUniqueId).
+		/// </summary>
+		public ComponentIdentity() : this(string.Empty)
+		{
+		}
+
+		/// <summary>
 		/// Creates an identity from its persisted text. A null text gives an empty identity.
 		/// </summary>
 		public ComponentIdentity(string id)

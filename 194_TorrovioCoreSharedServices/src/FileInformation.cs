@@ -6,8 +6,8 @@ namespace Torrovio.Core.Shared
     public enum DesignerType
     {
         Design,
+        DesignComponent = Design,
         Automation,
-        DesignComponent,
         DesignComponentXml,
         Nested,
         Control,
@@ -15,9 +15,10 @@ namespace Torrovio.Core.Shared
         IDE,
         Application,
         Component,
-        // a C# code file (design components are), and the global container's file (the design services ask for them)
+        // a C# code file (design components are); the global container's file is a design component's (the design
+        // services ask for its kind among them)
         CSharpCode,
-        Global,
+        Global = Design,
         // the interaction configuration file (the interaction manager monitor asks for it)
         Interaction,
         // an XML document the index holds as its text (the studio's content serializer saves that text)

@@ -18,6 +18,17 @@
 //    {"CapabilityName": ..., "Inputs": {}}, the capability of the JSON's "Capabilities" whose name (its words by their
 //    capitals) and Description share the most words with the request, of equals the one of the fewest words, or the
 //    default when none shares a word;
+//  - for the autopilot's computer-use prompts (181's prompts), what each asks, from the sections of its text:
+//    "Break the user's goal into tasks ..." (TaskBreakdown): {GoalSummary, ComponentTasks}, a task for each listed
+//    component the goal names, in the goal's order, or else one new Automation task named after the goal;
+//    "Give the steps of an automation that does the current task ..." (GetAutomationSteps): {AutomationName, Steps, ...},
+//    a TodoStep a line of the request, the automation named after the current task, the goal completed;
+//    "Name the sections of the RASL reference ..." (the classifiers): the names of the sections the prompt lists;
+//    "Write, in RASL, the automation that carries out the steps below." (GenerateRASL): {AutomationName,
+//    AutomationSummary, Rasl, ...}, an entry point calling a todo a step (its description), named after the task;
+//    "The user changed the summary of an automation. ..." (ModifyAutomationSummary): the automation as it is, with the
+//    new summary as its description;
+//    "The user rejected the steps proposed ..." (WhatsWrongWithSteps): the user's request and what is wrong, as text;
 //  - for any other text: the step list of an automation (CreateStepsResponse): one step a non-empty line of the
 //    prompt (step number, the line's first word as its name, the line as its description), the automation named
 //    after the first line.
@@ -168,6 +179,10 @@ namespace GenerativeAIServer
                     ["Inputs"] = new Dictionary<string, string>(),
                 });
             }
+            else if (ComputerUseAnswer(userPrompt.Replace("\r\n", "\n")) is string answer)
+            {
+                responseData = answer;
+            }
             else
             {
                 var steps = lines.Select((line, i) => new Dictionary<string, object>
@@ -188,6 +203,81 @@ namespace GenerativeAIServer
                 ["GenAIModel"] = new Dictionary<string, string> { ["Requested"] = model, ["Applied"] = model },
             });
         }
+
+        // the answer to one of the autopilot's computer-use prompts, or null for another prompt
+        private static string ComputerUseAnswer(string prompt)
+        {
+            if (prompt.StartsWith("Break the user's goal into tasks"))
+            {
+                string goal = Section(prompt, "The goal:");
+                var components = Regex.Matches(Section(prompt, "The project's components, with their types:"), @"\s*(.+?) \((\w+)\)(?:,|$)").Cast<Match>()
+                    .Select(c => (Name: c.Groups[1].Value, Type: c.Groups[2].Value, At: goal.IndexOf(c.Groups[1].Value, StringComparison.OrdinalIgnoreCase)))
+                    .Where(c => c.At >= 0).OrderBy(c => c.At).ToList();
+                var tasks = components.Select(c => Task(c.Name, c.Type, goal, false)).ToList();
+                if (tasks.Count == 0)
+                    tasks.Add(Task(Pascal(Words(goal)), "Automation", goal, true));
+                return sJson.Serialize(new Dictionary<string, object> { ["GoalSummary"] = goal, ["ComponentTasks"] = tasks, ["DurableMemoryWrites"] = new object[0] });
+            }
+            if (prompt.StartsWith("Give the steps of an automation that does the current task"))
+            {
+                string[] request = Section(prompt, "The request:").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
+                return sJson.Serialize(new Dictionary<string, object>
+                {
+                    ["AutomationName"] = Pascal(Words(Section(prompt, "The current task:"))),
+                    ["StepDescription"] = string.Join(" ", request),
+                    ["Reasoning"] = "A step a line of the request.",
+                    ["GoalCompleted"] = true,
+                    ["Steps"] = request.Select((line, i) => new Dictionary<string, object>
+                    {
+                        ["StepType"] = "TodoStep", ["StepNumber"] = (i + 1).ToString(), ["StepName"] = Pascal(Words(line)), ["StepDescription"] = line, ["TodoDescription"] = line,
+                    }).ToArray(),
+                    ["CompletedStepSummaries"] = request,
+                    ["DurableMemoryWrites"] = new object[0],
+                });
+            }
+            if (prompt.StartsWith("Name the sections of the RASL reference"))
+                return string.Join(", ", Regex.Matches(Regex.Match(prompt, @"^The sections: (.+)\.$", RegexOptions.Multiline).Groups[1].Value, @"(\w+) \(").Cast<Match>().Select(m => m.Groups[1].Value));
+            if (prompt.StartsWith("Write, in RASL, the automation that carries out the steps below."))
+            {
+                var steps = sJson.Deserialize<List<Dictionary<string, object>>>(Section(prompt, "The steps:"))
+                    .Select(step => (Number: step["StepNumber"] as string, Description: step["StepDescription"] as string)).ToArray();
+                string task = Section(prompt, "The task:");
+                string name = Pascal(Words(task.Length > 0 ? (string)sJson.Deserialize<Dictionary<string, object>>(task)["TaskSummary"] : steps[0].Description));
+                var rasl = new StringBuilder($"entryPoint {name}()\n{{\n");
+                foreach (var step in steps)
+                    rasl.Append($"    Step{step.Number}();\n");
+                rasl.Append("}\n");
+                foreach (var step in steps)
+                    rasl.Append($"todo Step{step.Number}()\n[\n    Description = \"{step.Description.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"\n];\n");
+                return sJson.Serialize(new Dictionary<string, object>
+                {
+                    ["AutomationName"] = name, ["AutomationSummary"] = string.Join("; ", steps.Select(step => step.Description)),
+                    ["Reasoning"] = "A todo a step.", ["Rasl"] = rasl.ToString(), ["DurableMemoryWrites"] = new object[0],
+                });
+            }
+            if (prompt.StartsWith("The user changed the summary of an automation."))
+            {
+                string rasl = Section(prompt, "The automation:");
+                return sJson.Serialize(new Dictionary<string, object>
+                {
+                    ["AutomationName"] = Regex.Match(rasl, @"entryPoint (\w+)").Groups[1].Value, ["Description"] = Section(prompt, "The new summary:"),
+                    ["Details"] = "The summary changed.", ["Rasl"] = rasl, ["IsValidRasl"] = true,
+                });
+            }
+            if (prompt.StartsWith("The user rejected the steps proposed"))
+                return Section(prompt, "The user's request and what the user said is wrong:");
+            return null;
+        }
+
+        // the text under a heading line of a prompt, up to the blank line before the next heading or the answer's form
+        private static string Section(string prompt, string heading) =>
+            Regex.Match(prompt, "^" + Regex.Escape(heading) + @"[ \t]*\n(.*?)(?=\n[ \t]*\n(?:The |Its |What |Answer )|\z)", RegexOptions.Singleline | RegexOptions.Multiline)
+                .Groups[1].Value.Trim();
+
+        private static Dictionary<string, object> Task(string component, string type, string goal, bool isNew) => new Dictionary<string, object>
+        {
+            ["ComponentName"] = component, ["ComponentType"] = type, ["Task"] = goal, ["TaskSummary"] = goal, ["IsNewComponent"] = isNew,
+        };
 
         private static IEnumerable<string> Words(string text) =>
             Regex.Matches(text, "[A-Za-z0-9]+").Cast<Match>().Select(w => w.Value.ToLowerInvariant());

@@ -239,7 +239,7 @@ namespace Torrovio.Tests
                 new FileInformation(WriteFile("Automations/Main.xml", "<automation name=\"Main\"/>"), "main", DesignerType.DesignComponent),
                 new FileInformation(WriteFile("Automations/Test Main.xml", "<automation name=\"Test\"/>"), "test", DesignerType.DesignComponent),
                 new FileInformation(WriteFile("Contexts/Web.xml", "<context/>"), "web", DesignerType.DesignComponent),
-                new FileInformation(WriteFile(EnvironmentConsts.ENVIRONMENTS_FILE, "{ \"Environments\": [] }"), "overrides", DesignerType.Design),
+                new FileInformation(WriteFile(EnvironmentConsts.ENVIRONMENTS_FILE, "{ \"Environments\": [] }"), "overrides", DesignerType.Xml),
             };
             WriteFile("Miscellaneous Files/Notes/readme.txt", "notes");
 

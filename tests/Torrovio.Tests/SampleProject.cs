@@ -41,14 +41,7 @@ namespace Torrovio.Tests
         /// </summary>
         public static string Create(string folder, params Type[] mainComponents)
         {
-            var container = new DIContainer();
-            container.RegisterCoreServices();
-            // The studio's designer shell, its WPF UI service and the sensitive-data index live in the studio,
-            // which is not here: the container's do-nothing stand-ins answer for them.
-            container.StubSingleton<IDesignerShell>();
-            container.StubSingleton<IUIService>();
-            container.StubSingleton<ISensitiveDataService>();
-            container.AddSingleton<ITypeResolutionService>(() => new TypeResolutionService(container));
+            var container = NewContainer();
             var persistence = container.GetInstance<IPersistenceService>();
 
             var directory = Path.Combine(folder, Name);
@@ -68,32 +61,67 @@ namespace Torrovio.Tests
             }
             Directory.Delete(templates, true);
 
-            SaveAutomation(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), false, mainComponents);
-            SaveAutomation(container, persistence, Path.Combine(directory, TestAutomation + AutomationExtension), true);
+            Save(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), typeof(Automator), false, mainComponents);
+            Save(container, persistence, Path.Combine(directory, TestAutomation + AutomationExtension), typeof(Automator), true);
             return projectFile;
         }
 
-        private static void SaveAutomation(DIContainer container, IPersistenceService persistence, string path, bool unitTest, params Type[] components)
+        /// <summary>
+        /// Adds the project's global container (<c>Globals.pGlobals</c>: the autopilot's automation tasks take it) and writes the
+        /// new-automation template (id 1080: an empty automation, which the studio copies for an automation the autopilot
+        /// writes) in <paramref name="templatesFolder"/>, as the installed studio has it.
+        /// </summary>
+        public static void AddGlobalsAndAutomationTemplate(string projectFile, string templatesFolder)
+        {
+            var container = NewContainer();
+            var persistence = container.GetInstance<IPersistenceService>();
+            Save(container, persistence, Path.Combine(Path.GetDirectoryName(projectFile), "Globals.pGlobals"), typeof(global::RaltaRix.Automation.GlobalContainer), false);
+            var folder = Path.Combine(templatesFolder, "Automation");
+            var item = new TemplateItemModel { Name = "Automation", Main = true, Path = "Automation" + AutomationExtension, TargetName = "Automation" + AutomationExtension };
+            Save(container, persistence, Path.Combine(folder, item.Path), typeof(Automator), false);
+            var template = new TemplateModel { Id = "1080", Type = TemplateType.File, Name = item.Name, TargetName = item.TargetName };
+            template.Items.Add(item);
+            persistence.Save(Path.Combine(folder, TemplateService.TEMPLATE_FILE), template);
+        }
+
+        private static DIContainer NewContainer()
+        {
+            var container = new DIContainer();
+            container.RegisterCoreServices();
+            // The studio's designer shell, its WPF UI service and the sensitive-data index live in the studio,
+            // which is not here: the container's do-nothing stand-ins answer for them.
+            container.StubSingleton<IDesignerShell>();
+            container.StubSingleton<IUIService>();
+            container.StubSingleton<ISensitiveDataService>();
+            container.AddSingleton<ITypeResolutionService>(() => new TypeResolutionService(container));
+            return container;
+        }
+
+        // a design component of the type (an automation with its entry point and the components given), saved as the studio saves it
+        private static void Save(DIContainer container, IPersistenceService persistence, string path, Type type, bool unitTest, params Type[] components)
         {
             using (var surface = new DesignSurface(container))
             {
                 var host = (IDesignerHost)surface.GetService(typeof(IDesignerHost));
                 var creator = new DesignerHostComponentCreator(container.GetInstance<ITypeResolutionService>(), host);
 
-                var automation = (Automator)creator.CreateComponent(typeof(Automator), Path.GetFileNameWithoutExtension(path));
-                host.AddService(typeof(IDesignComponent), automation);
-                ((IPostInitialization)automation).OnInitializationComplete(automation);
+                var component = (IDesignComponent)creator.CreateComponent(type, Path.GetFileNameWithoutExtension(path));
+                host.AddService(typeof(IDesignComponent), component);
+                ((IPostInitialization)component).OnInitializationComplete(component);
 
-                var entryPoint = (EntryPoint)creator.CreateComponent(typeof(EntryPoint), "entryPoint1");
-                entryPoint.UnitTest = unitTest;
-                foreach (var type in components)
+                if (component is Automator)
                 {
-                    creator.CreateComponent(type, type.Name.ToLowerInvariant() + "1");
+                    var entryPoint = (EntryPoint)creator.CreateComponent(typeof(EntryPoint), "entryPoint1");
+                    entryPoint.UnitTest = unitTest;
+                }
+                foreach (var child in components)
+                {
+                    creator.CreateComponent(child, child.Name.ToLowerInvariant() + "1");
                 }
 
-                if (!persistence.Save(path, new LegacyContentSerializer().Serialize(automation)))
+                if (!persistence.Save(path, new LegacyContentSerializer().Serialize(component)))
                 {
-                    throw new IOException("Automation not saved: " + path);
+                    throw new IOException("Not saved: " + path);
                 }
             }
         }

@@ -92,19 +92,21 @@ namespace Torrovio.Tests
             Assert.IsType<AlternativeDesignComponentProvider>(mContainer.GetInstance<IAlternativeDesignComponentProvider>());
         }
 
-        // The Studio started, the sample project open: its Main.
-        private FileInformation OpenSampleProject()
+        // The Studio started, the sample project (with what prepare adds to it) open: its Main.
+        private FileInformation OpenSampleProject(System.Action<string> prepare = null)
         {
-            // the automation's designer view (180's AutomationView) is WPF: its file type is read from a class here
-            var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType) });
+            // the automation's and the global container's designer views (180's AutomationView, 206's GlobalContainerView) are
+            // WPF: their file types are read from classes here
+            var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType), typeof(GlobalContainerViewType) });
             mContainer.AddSingleton<IFileSupportService>(() => new FileSupportService(types, Mock.Of<ILogger>()));
             // their classes take WPF's windows and dialogs (the state change and debugger services are the studio's debugger
             // service, the UI service 193's WpfUIService): they replace them, and the load keeps them
-            mContainer.AddService(typeof(IStateChangeService), Mock.Of<IStateChangeService>());
+            mContainer.AddService(typeof(IStateChangeService), Mock.Of<IStateChangeService>(s => s.State == ShellState.Idle));
             mContainer.AddService(typeof(IDebuggerService), Mock.Of<IDebuggerService>());
             mContainer.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());
             Start();
             var project = SampleProject.Create(mTemp);
+            prepare?.Invoke(project);
             Assert.True(mContainer.GetInstance<IWorkspaceService>().Open(project));
             return mContainer.GetInstance<IWorkspaceIndexService>().GetFile(Path.Combine(Path.GetDirectoryName(project), "Main.pAutomation"));
         }
@@ -173,6 +175,11 @@ namespace Torrovio.Tests
 
         [DesignerView(200, ".pAutomation", KnownFileType.Automation)]
         private class AutomationViewType
+        {
+        }
+
+        [DesignerView(50, ".pGlobals", KnownFileType.GlobalContainer)]
+        private class GlobalContainerViewType
         {
         }
 

@@ -1,10 +1,13 @@
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Diagnostics.CodeAnalysis;
+using System.Windows;
 using System.Windows.Controls;
 using RaltaRix.Automation.Design;
 using RaltaRix.Utils.Extensions;
 using Torrovio.Automation.Design.Services;
+using Torrovio.Autopilot.Design.Services;
+using Torrovio.Design.Services;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.UI.Services;
 using Torrovio.Design.ViewModels;
@@ -18,9 +21,10 @@ namespace Torrovio.Automation.Design.ViewModels
     /// The view model of an automation's designer (<see cref="UI.Views.AutomationView"/>). Its view is the legacy
     /// (Windows Forms) view of the automator's root designer, the automation's diagram (<see cref="AutomationDesignerControl"/>,
     /// which registers itself as the automator's IAutomationView); the diagram's place and zoom are kept by the
-    /// automation settings provider while the designer is open.
+    /// automation settings provider while the designer is open. It is the automator's IAutomationDesignerUIService: asked so,
+    /// it shows the automation's summary (<see cref="UI.Views.AutomationSummaryView"/>) above the diagram.
     /// </summary>
-    public class AutomationViewModel : DesignComponentViewModel
+    public class AutomationViewModel : DesignComponentViewModel, IAutomationDesignerUIService
     {
         private IAutomationSettingsProvider mSettingsProvider;
         private bool mRegistered;
@@ -67,7 +71,19 @@ namespace Torrovio.Automation.Design.ViewModels
                 mRegistered = true;
             }
 
+            host.AddService<IAutomationDesignerUIService>(this, false);
+            host.GetService<IAutomationSummaryUIService>(true).Changed += (sender, e) => RaisePropertyChanged(nameof(Summary));
             return (IComponent)view;
+        }
+
+        public Visibility SummaryVisibility { get; private set; } = Visibility.Collapsed;
+
+        public string Summary => DesignComponent.Site.GetService<IAutomationSummaryService>(true).GetExistingSummary(DesignComponent.Id);
+
+        public void ShowSummaryView()
+        {
+            SummaryVisibility = Visibility.Visible;
+            RaisePropertyChanged(nameof(SummaryVisibility));
         }
     }
 }

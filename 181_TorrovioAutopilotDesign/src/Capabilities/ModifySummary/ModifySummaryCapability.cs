@@ -110,7 +110,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.ModifySummary
             {
                 var task = mTaskRunner.Run(() =>
                 {
-                    summaryUIService.UpdateAutomationFromSummary(summary);
+                    summaryUIService.UpdateAutomationFromSummary(currentSummary);
                 });
                 task.Wait();
             }
