@@ -48,7 +48,7 @@ using System.Xml.XPath;
 [KnownDynamicMemberNames(new[] { "Run" })]
 [ApplicationName("Automation")]
 [DesignComponentInfo(DesignComponentKind.Automation)]
-public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDynamicMemberProvider
+public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDynamicMemberProvider, IDynamicMethodHandler
     {
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]

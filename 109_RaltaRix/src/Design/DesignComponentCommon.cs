@@ -705,8 +705,7 @@ namespace RaltaRix.Design
             // No designtime UI service has been registered
             if (ServiceContainer.GetService<IUIService>(false) == null)
             {
-                // Create a UIService in non-Design time mode.
-                UIService uiService = new UIService(false);
+                object uiService = CreateUIService();
                 // The fallback UIService also serves as INotificationService, but only when no UI
                 // service was present and no notification service exists.
                 ServiceContainer.AddService(typeof(IUIService), uiService);
@@ -742,6 +741,9 @@ namespace RaltaRix.Design
 
             return result;
         }
+
+        // Create a UIService in non-Design time mode: a method of its own, as its class names WPF's Window (Mono compiles Start without it)
+        private static object CreateUIService() => new UIService(false);
 
         /// <summary>
         /// With no PerformStart handlers, the start succeeds and IsStarted stays false. IsStarted
