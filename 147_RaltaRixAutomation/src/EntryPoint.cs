@@ -34,7 +34,7 @@ namespace RaltaRix.Automation
     [DesignerAttribute("RaltaRix.Automation.Design.SuppressNameDesigner, RaltaRix.Automation.Design")]
     [ConnectionBlock("RaltaRix.Automation.Design.ConnectionBlocks.EntryPointBlock", "RaltaRix.Automation.Design", true)]
     [ToolboxBitmap(typeof(EntryPoint), "EntryPoint.bmp")]
-    [Scope(ConnectableScope.Local, true)]
+    [Scope(ConnectableScope.Global, true, false)]
     [ObjectExplorerContainer(true, false)]
     [ObjectExplorerAutoAddChildren(false)]
     [DebuggerShowComponentName(false)]
