@@ -328,9 +328,10 @@ namespace Torrovio.Tests
         /// The sample project packaged by the product's package writer, as a deployment of it: its two automations
         /// (Main the start) and an environments file with one environment that overrides one property of Main.
         /// </summary>
-        internal static string MakePackage(string mTemp, params Type[] mainComponents)
+        internal static string MakePackage(string mTemp, params Type[] mainComponents) => MakePackage(mTemp, SampleProject.Create(mTemp, mainComponents));
+
+        internal static string MakePackage(string mTemp, string projectFile)
         {
-            string projectFile = SampleProject.Create(mTemp, mainComponents);
             string project = Path.GetDirectoryName(projectFile);
             string environments = Path.Combine(project, EnvironmentConsts.ENVIRONMENTS_FILE);
             File.WriteAllText(environments, "{ \"Environments\": [ { \"Id\": \"Environment-1\", \"Name\": \"Test\", \"Overrides\": [ { \"ComponentId\": \"Automator-1\", "
