@@ -83,8 +83,10 @@ namespace Torrovio.Tests
             });
         }
 
-        // the user changes the summary and does not have the automation changed to match it (an automation's RASL cannot be
-        // made here yet: 224's syntax creation session asks for block syntax creators that no class serves)
+        // the user changes the summary and has the automation changed to match it: Main's RASL is made (the syntax creation
+        // session asks the studio's container for every block syntax creator) and sent with both summaries to the AI, whose
+        // answer goes to the automation's diagram (IAutomationDesigner) to be made anew. The diagram is WPF and makes the blocks:
+        // Main has none here, its RASL and the AI's answer are empty, and the update ends in the message service's error
         public void ModifyTheSummary()
         {
             WithTheAIServer(project =>
@@ -92,6 +94,7 @@ namespace Torrovio.Tests
                 var main = mContainer.GetInstance<IWorkspaceIndexService>().GetFile(Path.Combine(Path.GetDirectoryName(project), "Main.pAutomation"));
                 mContainer.GetInstance<IFileInformationService>().SetFileDescription(main.Path, "Does nothing yet.");
                 mChat.Setup(c => c.GetUserInput("Please update the summary below.")).Returns("Logs a greeting.");
+                mChat.Setup(c => c.GetConfirmation("Update automation to match summary?")).Returns(true);
 
                 var capability = mContainer.GetInstance<IModifySummaryCapability>();
                 capability.AutomationId = new ComponentIdentity(main.Id);
@@ -100,8 +103,7 @@ namespace Torrovio.Tests
                 mDesignerUI.Verify(d => d.ShowSummaryView());
                 mChat.Verify(c => c.SetUserPrompt("Does nothing yet."));
                 Assert.Equal("Logs a greeting.", mContainer.GetInstance<IAutomationSummaryService>().GetExistingSummary(new ComponentIdentity(main.Id)));
-                mChat.Verify(c => c.GetConfirmation("Update automation to match summary?"));
-                Assert.Empty(mMessages);
+                Assert.Equal(new[] { "Please review the automation changes." }, mMessages);
             });
         }
 

@@ -1,5 +1,5 @@
 namespace Torrovio.RASL.Design.BlockSyntaxCreators;
 
-public interface IBranchingBlockSyntaxCreator : IBlockSyntaxCreator
+public interface IBranchingBlockSyntaxCreator
 {
 }

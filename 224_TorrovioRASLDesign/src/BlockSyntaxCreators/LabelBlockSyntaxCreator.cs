@@ -8,7 +8,7 @@ using RaltaRix.DynamicMembers;
 
 namespace Torrovio.RASL.Design.BlockSyntaxCreators
 {
-    [Service(typeof(ILabelBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.None)]
+    [Service(typeof(ILabelBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.AutomationObject)]
     public class LabelBlockSyntaxCreator : BaseBlockSyntaxCreator<LabelHost>, ILabelBlockSyntaxCreator
     {
         protected internal override bool HandlesChildProcessing => true;

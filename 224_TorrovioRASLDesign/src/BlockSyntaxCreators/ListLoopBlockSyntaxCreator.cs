@@ -10,7 +10,7 @@ using RaltaRix.Controls.Design.ConnectionBlocks;
 
 namespace Torrovio.RASL.Design.BlockSyntaxCreators
 {
-    [Service(typeof(IListLoopBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.None)]
+    [Service(typeof(IListLoopBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.AutomationObject)]
     public class ListLoopBlockSyntaxCreator : BranchingBlockSyntaxCreator<ListLoop>, IListLoopBlockSyntaxCreator
     {
         public override bool HandlesBlock(IConnectionBlock block) => block is ListLoopBlock;

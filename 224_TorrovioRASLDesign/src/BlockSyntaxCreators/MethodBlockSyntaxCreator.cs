@@ -17,7 +17,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
     /// BlockSyntaxCreator implementation for creating the syntax
     /// of method blocks
     /// </summary>
-    [Service(typeof(IMethodBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.None)]
+    [Service(typeof(IMethodBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.AutomationObject)]
     public class MethodBlockSyntaxCreator : BaseBlockSyntaxCreator<ConnectableMethod>, IMethodBlockSyntaxCreator
     {
         private readonly IBlockIdentifierResolutionService mBlockIdentifierResolutionService;

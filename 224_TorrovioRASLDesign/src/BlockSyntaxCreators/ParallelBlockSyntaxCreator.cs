@@ -10,7 +10,7 @@ using RaltaRix.Controls.Threading;
 
 namespace Torrovio.RASL.Design.BlockSyntaxCreators
 {
-    [Service(typeof(IParallelBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.None)]
+    [Service(typeof(IParallelBlockSyntaxCreator), ServiceType.Singleton, SupportedContainers.AutomationObject)]
     public class ParallelBlockSyntaxCreator : BaseBlockSyntaxCreator<ParallelProcess>, IParallelBlockSyntaxCreator
     {
         protected internal override Torrovio.RASL.Syntax.Syntax InternalCreateBlockSyntax(IConnectionBlock block, BodySyntax bodySyntax)
