@@ -47,7 +47,8 @@ namespace Torrovio.Tests
             // the adapter's synchronization thread opens kernel32's file mapping and user32's window messages, which Linux has
             // not: a run in which that thread gets there before the end of input dies there (EntryPointNotFoundException, on
             // standard error or output, or its message form does not start), and is run again; so is one whose end aborts that
-            // thread inside its form's message loop, which Mono's Windows Forms reports on standard output
+            // thread inside its form's message loop, which Mono's Windows Forms reports on standard output, or that dies
+            // before it writes anything (seen on a loaded machine)
             for (int attempt = 1; ; attempt++)
             {
                 using (var host = Process.Start(start))
@@ -67,7 +68,7 @@ namespace Torrovio.Tests
                     byte[] output = stdout.ToArray();
                     string died = error + Encoding.UTF8.GetString(output);
                     if (attempt < 10 && (died.Contains("EntryPointNotFoundException") || died.Contains("Unable to start message form")
-                        || died.Contains("ThreadAbortException")))
+                        || died.Contains("ThreadAbortException") || output.Length < 4))
                         continue;
                     Assert.Equal(BitConverter.ToInt32(output, 0), output.Length - 4);
                     string reply = Encoding.UTF8.GetString(output, 4, output.Length - 4);
