@@ -25,6 +25,10 @@ namespace Torrovio.Deployment
         Manifest,
         Asset,
         ProjectAsset,
+        /// <summary>
+        /// A child package (.zip) nested in the package: a project asset
+        /// </summary>
+        Package = ProjectAsset,
         Binary,
         Text,
         Overrides,
@@ -34,10 +38,6 @@ namespace Torrovio.Deployment
         /// An assembly (.dll) of the project, such as its scripts assembly
         /// </summary>
         Assembly,
-        /// <summary>
-        /// A child package (.zip) nested in the package
-        /// </summary>
-        Package,
         /// <summary>
         /// A project package started with the package
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
@@ -11,6 +12,7 @@ using RaltaRix.ApplicationFramework.StartMyDay;
 using RaltaRix.Design;
 using RaltaRix.Services;
 using Torrovio.Core.ComponentServices;
+using Torrovio.Deployment;
 using Torrovio.Runtime.Core.Services;
 using Xunit;
 
@@ -56,11 +58,13 @@ namespace Torrovio.Tests
 
         public void StartMyDayInAChildRun()
         {
-            string packageFile = ServerDeployTests.MakePackage(mTemp);
-            var parent = Run(out _, packageFile);
+            // the project holds a child project as Deploy packs it as a project asset; the child run is of the package its run gets from its package
+            string childProject = SampleProject.Create(Path.Combine(mTemp, "child"));
+            DeployTests.RunDeploy(mTemp, "-p \"" + childProject + "\" -o \"" + Path.Combine(mTemp, SampleProject.Name, DeploymentConsts.ASSET_IMPORT_DIRECTORY) + "\" --projectAsset", out _);
+            var parent = Run(out _);
             var parentRuntime = new Mock<IRuntime>();
             parentRuntime.Setup(r => r.GetInstance<It.IsAnyType>()).Returns(new InvocationFunc(call => parent.GetInstance(call.Method.GetGenericArguments()[0])));
-            var child = Run(out _, packageFile, parentRuntime.Object);
+            var child = mRuntime.GetInstance<IRuntimeContainerFactory>().CreateContainer(parent.GetInstance<IChildPackageProvider>().GetChildPackages().Single(), new ServiceContainer(), parentRuntime.Object);
             Assert.Same(parent.GetInstance<IStartMyDayService>(), child.GetInstance<IStartMyDayService>());
 
             // the Start My Day file names an executable, which marks its start
