@@ -50,6 +50,9 @@ namespace Torrovio.Tests
             mContainer.AddTransient(typeof(IComputerUseSession), () => { sessions.Add(new ComputerUseSession()); return sessions.Last(); });
             WithTheAIServer(project =>
             {
+                // a new project: the default template's, with its global container
+                string folder = Path.GetDirectoryName(project);
+                Assert.True(File.Exists(Path.Combine(folder, "Globals.pGlobals")));
                 mChat.Setup(c => c.GetUserInput("What do you want the automation to do?")).Returns("log the greeting");
                 mChat.Setup(c => c.AddControl<IReviewTasksControl>(It.IsAny<object>())).Callback<object>(review =>
                 {
@@ -61,12 +64,11 @@ namespace Torrovio.Tests
                 int answer = 2;
                 mChat.Setup(c => c.GetUserChoice("Here are the steps to 'log the greeting'. Shall I create the automation?", It.IsAny<IEnumerable<VerifyAutomationStep>>(), It.IsAny<string[]>()))
                     .Callback<string, IEnumerable<VerifyAutomationStep>, string[]>((q, s, c) => steps = s.ToList()).Returns(() => answer);
-                string folder = Path.GetDirectoryName(project);
 
                 // "No": no automation
                 mContainer.GetInstance<IAutomateCapability>().Execute();
                 Assert.Equal(new[] { "log the greeting" }, steps.Select(s => s.StepDescription));
-                Assert.Equal(2, Directory.GetFiles(folder, "*.pAutomation").Length);
+                Assert.Empty(Directory.GetFiles(folder, "*.pAutomation"));
                 Assert.Empty(sessions.Single().CreatedAutomationFiles);
 
                 // "Yes": the automation, with its summary; the user does not test it
@@ -80,7 +82,7 @@ namespace Torrovio.Tests
                 Assert.Contains("Created automation named ‘LogTheGreeting’.", mMessages);
                 Assert.True(sessions.Last().ComponentTasks.Single().TaskCompleted);
                 mChat.Verify(c => c.GetConfirmation("Do you want to test 'LogTheGreeting'?"));
-            });
+            }, NewProject);
         }
 
         // the user changes the summary and has the automation changed to match it: Main's RASL is made (the syntax creation
@@ -120,9 +122,9 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { true, false }, locks);
         }
 
-        // the studio started against the AI stand-in, the sample project open (with its global container, the automation
-        // template installed), the chat the controller's UI
-        private void WithTheAIServer(System.Action<string> scenario)
+        // the studio started against the AI stand-in, the sample project (or the one newProject makes) open, the chat the
+        // controller's UI
+        private void WithTheAIServer(System.Action<string> scenario, System.Func<string> newProject = null)
         {
             var server = AutopilotTests.StartServer(out string url);
             try
@@ -133,8 +135,7 @@ namespace Torrovio.Tests
                 var uiThread = new Mock<IUIThreadInvoker>();
                 uiThread.Setup(i => i.Invoke(It.IsAny<System.Action>(), It.IsAny<object[]>())).Callback<System.Action, object[]>((action, args) => action()).Returns(true);
                 mContainer.AddService(typeof(IUIThreadInvoker), uiThread.Object);
-                string project = null;
-                OpenSampleProject(p => SampleProject.AddGlobalsAndAutomationTemplate(project = p, ((TemplateService)mContainer.GetInstance<ITemplateService>()).UserTemplateFolder));
+                OpenSampleProject(newProject);
                 mContainer.GetInstance<IDesignerIndexService>().DesignerOpening += (sender, e) =>
                 {
                     var automation = Load(d => d.Initialize(e.FileInfo.Path), e.FileInfo.Id);
@@ -143,7 +144,7 @@ namespace Torrovio.Tests
                 };
                 mChat.Setup(c => c.AddResponse(It.IsAny<string>())).Callback<string>(mMessages.Add).Returns(() => new AutopilotResponse());
                 mContainer.GetInstance<IAutopilotController>().Initialize(mChat.Object);
-                scenario(project);
+                scenario(mContainer.GetInstance<IWorkspaceService>().WorkspaceFile);
             }
             finally
             {

@@ -49,42 +49,23 @@ namespace Torrovio.Tests
 
             var directory = Path.Combine(folder, Name);
             var projectFile = Path.Combine(directory, Name + ProjectExtension);
-            // the project file is the studio's default project template's, with an id of its own, as a new project's
-            var templates = Path.Combine(folder, "templates");
-            var locations = Mock.Of<IConfigurationLocationService>(l => l.GetApplicationLocation() == templates && l.GetUserLocation(ConfigurationLocation.ApplicationData) == templates);
+            // the project file is the studio's default project template's (the templates the build ships beside the tests), with an
+            // id of its own, as a new project's
+            var locations = Mock.Of<IConfigurationLocationService>(l => l.GetApplicationLocation() == AppDomain.CurrentDomain.BaseDirectory && l.GetUserLocation(ConfigurationLocation.ApplicationData) == folder);
             using (var templateService = new TemplateService(locations, container.GetInstance<IFileService>(), container.GetInstance<IDirectoryService>(), persistence, container, Mock.Of<ILogger>()))
             {
                 var template = templateService.GetDefaultWorkspaceTemplate(TemplateType.Default);
-                var project = persistence.Load<WorkspaceFileInfo>(Path.Combine(templateService.UserTemplateFolder, template.Id, template.MainItem.Path));
+                var project = persistence.Load<WorkspaceFileInfo>(Path.Combine(template.Path, template.MainItem.Path));
                 project.Id = Guid.NewGuid().ToString();
                 if (!persistence.Save(projectFile, project))
                 {
                     throw new IOException("Project file not saved: " + projectFile);
                 }
             }
-            Directory.Delete(templates, true);
 
             Save(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), typeof(Automator), false, main, mainComponents);
             Save(container, persistence, Path.Combine(directory, TestAutomation + AutomationExtension), typeof(Automator), true);
             return projectFile;
-        }
-
-        /// <summary>
-        /// Adds the project's global container (<c>Globals.pGlobals</c>: the autopilot's automation tasks take it) and writes the
-        /// new-automation template (id 1080: an empty automation, which the studio copies for an automation the autopilot
-        /// writes) in <paramref name="templatesFolder"/>, as the installed studio has it.
-        /// </summary>
-        public static void AddGlobalsAndAutomationTemplate(string projectFile, string templatesFolder)
-        {
-            var container = NewContainer();
-            var persistence = container.GetInstance<IPersistenceService>();
-            Save(container, persistence, Path.Combine(Path.GetDirectoryName(projectFile), "Globals.pGlobals"), typeof(global::RaltaRix.Automation.GlobalContainer), false);
-            var folder = Path.Combine(templatesFolder, "Automation");
-            var item = new TemplateItemModel { Name = "Automation", Main = true, Path = "Automation" + AutomationExtension, TargetName = "Automation" + AutomationExtension };
-            Save(container, persistence, Path.Combine(folder, item.Path), typeof(Automator), false);
-            var template = new TemplateModel { Id = "1080", Type = TemplateType.File, Name = item.Name, TargetName = item.TargetName };
-            template.Items.Add(item);
-            persistence.Save(Path.Combine(folder, TemplateService.TEMPLATE_FILE), template);
         }
 
         private static DIContainer NewContainer()

@@ -92,8 +92,8 @@ namespace Torrovio.Tests
             Assert.IsType<AlternativeDesignComponentProvider>(mContainer.GetInstance<IAlternativeDesignComponentProvider>());
         }
 
-        // The Studio started, the sample project (with what prepare adds to it) open: its Main.
-        private FileInformation OpenSampleProject(System.Action<string> prepare = null)
+        // The Studio started, the sample project (or the one newProject makes in the started studio) open: its Main.
+        private FileInformation OpenSampleProject(System.Func<string> newProject = null)
         {
             // the automation's and the global container's designer views (180's AutomationView, 206's GlobalContainerView) are
             // WPF: their file types are read from classes here
@@ -105,8 +105,7 @@ namespace Torrovio.Tests
             mContainer.AddService(typeof(IDebuggerService), Mock.Of<IDebuggerService>());
             mContainer.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());
             Start();
-            var project = SampleProject.Create(mTemp);
-            prepare?.Invoke(project);
+            var project = newProject?.Invoke() ?? SampleProject.Create(mTemp);
             Assert.True(mContainer.GetInstance<IWorkspaceService>().Open(project));
             return mContainer.GetInstance<IWorkspaceIndexService>().GetFile(Path.Combine(Path.GetDirectoryName(project), "Main.pAutomation"));
         }

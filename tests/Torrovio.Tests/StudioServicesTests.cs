@@ -163,7 +163,7 @@ namespace Torrovio.Tests
                 var files = container.GetInstance<IFileService>();
                 var directories = container.GetInstance<IDirectoryService>();
                 var workspace = NewWorkspaceService(container, Mock.Of<IMessageService>(), Mock.Of<IWorkspaceEvents>(e => e.NotifyWorkspaceClosing(It.IsAny<string>()) == true));
-                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>());
+                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ICapabilitiesService>(), Mock.Of<IUniqueIdGenerator>(), Mock.Of<ILogger>());
                 var projectFile = new WorkspacePathService(files, directories).GetNewWorkspacePath(folder, "Demo");
 
                 Assert.True(creator.CreateWorkspace(template, projectFile));
@@ -210,12 +210,10 @@ namespace Torrovio.Tests
             Assert.Equal(1, started);
         }
 
-        // Templates: none ship, so a new project's default template (an empty project) is made by the service in the
-        // user's templates; a project is made from it and opens. A file template of the application's templates is
-        // found by its id and makes a file in the project; each template handed out is a copy; a broken template file
-        // is logged and left out, the others stay.
+        // Templates: a file template of the application's templates is found by its id and makes a file in a project;
+        // each template handed out is a copy; a broken template file is logged and left out, the others stay.
         [Fact]
-        public void Templates_DefaultProjectMadeByTheServiceAndAFileFromTheApplicationsTemplate()
+        public void Templates_AFileFromTheApplicationsTemplate()
         {
             var folder = Path.Combine(Path.GetTempPath(), "tp-" + Guid.NewGuid().ToString("N"));
             try
@@ -237,20 +235,15 @@ namespace Torrovio.Tests
                 var logger = new Mock<ILogger>();
                 using var templates = new TemplateService(locations, files, directories, container.GetInstance<IPersistenceService>(), container, logger.Object);
                 var workspace = NewWorkspaceService(container, Mock.Of<IMessageService>(), Mock.Of<IWorkspaceEvents>(e => e.NotifyWorkspaceClosing(It.IsAny<string>()) == true));
-                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>());
+                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ICapabilitiesService>(), Mock.Of<IUniqueIdGenerator>(), Mock.Of<ILogger>());
 
                 Assert.Equal(new[] { "Note" }, templates.GetWorkspaceTemplates(TemplateType.Any).Select(t => t.Id));
                 logger.Verify(l => l.LogError<TemplateService>(ShellLoggerConsts.SHELL, It.IsAny<Exception>(), It.Is<string>(m => m.Contains("Broken"))));
-                var project = templates.GetDefaultWorkspaceTemplate(TemplateType.Default);
-                Assert.True(File.Exists(Path.Combine(folder, "user", TemplateService.TEMPLATES_FOLDER, "Project", TemplateService.TEMPLATE_FILE)));
-                Assert.Equal(TemplateType.Project, project.Type);
-                Assert.Equal(new[] { "Project", "Note" }, templates.GetWorkspaceTemplates(TemplateType.Any).Select(t => t.Id).OrderByDescending(i => i));
                 Assert.Empty(templates.GetWorkspaceTemplates(TemplateType.CustomFile));
 
-                var projectFile = new WorkspacePathService(files, directories).GetNewWorkspacePath(Path.Combine(folder, "work"), project.TargetName);
-                Assert.True(creator.CreateWorkspace(project, projectFile));
+                var projectFile = new WorkspacePathService(files, directories).GetNewWorkspacePath(Path.Combine(folder, "work"), "Demo");
+                Assert.True(creator.CreateWorkspace(new TemplateModel { Name = "Project" }, projectFile));
                 Assert.True(workspace.Open(projectFile));
-                Assert.Empty(workspace.Model.Items);
 
                 templates.GetTemplate("Note").Items.Clear();
                 var created = creator.CreateFile(templates.GetTemplate("Note"), Path.GetDirectoryName(projectFile), true, new Dictionary<string, string> { ["$name$"] = "Ada" });

@@ -84,6 +84,7 @@ namespace Torrovio.Tests
         private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
         private readonly bool mWroteCommonConfig;
         private string mShippedShellConfig;
+        private string mShippedTemplates;
 
         public StudioStart()
         {
@@ -118,6 +119,7 @@ namespace Torrovio.Tests
             Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", mProduct);
             if (mWroteCommonConfig) File.Delete(mCommonConfig);
             if (mShippedShellConfig != null) File.Delete(mShippedShellConfig);
+            if (mShippedTemplates != null) Directory.Delete(mShippedTemplates, true);
             if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
         }
 
@@ -171,6 +173,8 @@ namespace Torrovio.Tests
             // (the application folder is the library's, which the test runner copies elsewhere)
             mShippedShellConfig = Path.Combine(mContainer.GetInstance<IConfigurationLocationService>().GetApplicationLocation(), "ShellConfigModel.json");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ShellConfigModel.json"), mShippedShellConfig, true);
+            // and its templates, shipped beside it too
+            ShipTemplates(Path.GetDirectoryName(mShippedShellConfig));
             // the user's folder, which the installed product has: the Shell configuration is copied into it on its first read
             Directory.CreateDirectory(mContainer.GetInstance<IConfigurationService>().GetUserPath());
             Assert.Equal("Torrovio.Product", mContainer.GetInstance<IPluginDiscoveryService>().GetPluginFileName());
@@ -182,6 +186,25 @@ namespace Torrovio.Tests
             Assert.IsAssignableFrom<IWorkspaceFileService>(mContainer.GetInstance<IFileService>());
             Assert.Same(mOptions, mContainer.GetInstance<IStudioOptionsService>().GetOptions());
             Assert.IsType<ServerConnectivityOptionsViewModel>(Torrovio.Core.Shared.ViewModels.ViewModelLocator.GetService(typeof(ServerConnectivityOptionsViewModel)));
+        }
+
+        // the templates the build ships beside the tests, put beside the library where that is elsewhere
+        private void ShipTemplates(string applicationFolder)
+        {
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TemplateService.TEMPLATES_FOLDER);
+            string templates = Path.Combine(applicationFolder, TemplateService.TEMPLATES_FOLDER);
+            if (string.Equals(Path.GetFullPath(shipped), Path.GetFullPath(templates), StringComparison.Ordinal) || Directory.Exists(templates))
+            {
+                return;
+            }
+
+            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                var copy = templates + file.Substring(shipped.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            mShippedTemplates = templates;
         }
 
         public void RegisterPluginWithASyntaxError()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Torrovio.Core.Shared;
-using Torrovio.RaltaRix.Settings;
 using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
@@ -25,11 +24,6 @@ namespace Torrovio.Studio.Workspace
 
         /// <summary>The folder of the templates, in the application folder and in the user's application data.</summary>
         public const string TEMPLATES_FOLDER = "Templates";
-
-        /// <summary>The folder (under the user's templates) of the default project template the service makes.</summary>
-        public const string DEFAULT_PROJECT_FOLDER = "Project";
-
-        private const string WORKSPACE_EXTENSION = ".torrovioProject";
 
         private readonly IConfigurationLocationService mConfigurationLocationService;
         private readonly IFileService mFileService;
@@ -66,7 +60,7 @@ namespace Torrovio.Studio.Workspace
         };
 
         /// <summary>
-        /// The user's templates folder, where the default project template is made when there is none.
+        /// The user's templates folder.
         /// </summary>
         public virtual string UserTemplateFolder => Path.Combine(mConfigurationLocationService.GetUserLocation(ConfigurationLocation.ApplicationData), TEMPLATES_FOLDER);
 
@@ -107,13 +101,7 @@ namespace Torrovio.Studio.Workspace
             bool project = type == TemplateType.Default || type == TemplateType.Any;
             Func<TemplateModel, bool> ofType = t => project ? t.Type == TemplateType.Project || t.Type == TemplateType.Workspace : t.Type == type;
 
-            var template = WorkspaceTemplates.FirstOrDefault(t => t.Default && ofType(t));
-            if (template == null && project && CreateDefaultProjectTemplate())
-            {
-                template = WorkspaceTemplates.FirstOrDefault(t => t.Default && ofType(t));
-            }
-
-            return template?.Clone();
+            return WorkspaceTemplates.FirstOrDefault(t => t.Default && ofType(t))?.Clone();
         }
 
         /// <inheritdoc />
@@ -215,56 +203,6 @@ namespace Torrovio.Studio.Workspace
 
             return templates;
         }
-
-        // No template ships with the studio: the default project template (an empty project: its main item is the
-        // workspace file, which the workspace creator copies and gives an id of its own) is made in the user's
-        // templates folder the first time a new project asks for it.
-        private bool CreateDefaultProjectTemplate()
-        {
-            var folder = Path.Combine(UserTemplateFolder, DEFAULT_PROJECT_FOLDER);
-            var file = Path.Combine(folder, TEMPLATE_FILE);
-            var workspaceFile = DEFAULT_PROJECT_FOLDER + WORKSPACE_EXTENSION;
-            var template = new TemplateModel
-            {
-                Id = DEFAULT_PROJECT_FOLDER,
-                Type = TemplateType.Project,
-                Name = "Empty project",
-                TargetName = DEFAULT_PROJECT_FOLDER,
-                Description = "A project with no files.",
-                Default = true
-            };
-            template.Items.Add(new TemplateItemModel { Name = DEFAULT_PROJECT_FOLDER, Main = true, Path = workspaceFile, TargetName = workspaceFile });
-
-            try
-            {
-                if (!mDirectoryService.DirectoryExists(folder) && !mDirectoryService.CreateDirectory(folder))
-                {
-                    return false;
-                }
-
-                if (!mPersistenceService.Save(Path.Combine(folder, workspaceFile), new WorkspaceFileInfo { Settings = NewProjectSettings() }) || !mPersistenceService.Save(file, template))
-                {
-                    return false;
-                }
-            }
-            catch (Exception ex)
-            {
-                mLogger.LogError<TemplateService>(ShellLoggerConsts.SHELL, ex, $"Failed to create the default project template '{file}'.");
-                return false;
-            }
-
-            Reload();
-            return true;
-        }
-
-        // a project's settings as this version gives a new one (the upgrade's project settings step sets the same),
-        // in the project file's form: each value as its JSON text
-        private static List<ProjectSetting> NewProjectSettings() => new List<ProjectSetting>
-        {
-            new ProjectSetting { Name = ProjectSettingsConsts.DEPLOYMENT_VERSION, ValueText = "\"1.0\"" },
-            new ProjectSetting { Name = ProjectSettingsConsts.DEPLOYMENT_INCREMENT_VERSION, ValueText = "true" },
-            new ProjectSetting { Name = ProjectSettingsConsts.ASSEMBLY_REFERENCES, ValueText = "[]" }
-        };
 
         private void Watch(string folder)
         {

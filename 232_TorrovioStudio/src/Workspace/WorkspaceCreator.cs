@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Torrovio.Core.Shared;
 using Torrovio.Shared;
+using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
 using Torrovio.Studio.Workspace.Models;
@@ -14,7 +15,8 @@ namespace Torrovio.Studio.Workspace
     /// Makes workspaces and files from templates. Each item of a template is copied from its source
     /// (<see cref="TemplateItemModel.Path"/>, relative to the template's folder <see cref="TemplateModel.Path"/>)
     /// to its <see cref="TemplateItemModel.TargetName"/> in the target folder, with the replacements made in its
-    /// text; a file that stands there already is not overwritten: the item takes the next free name.
+    /// text; a file that stands there already is not overwritten: the item takes the next free name. A design
+    /// component file made so is a new component: it takes a component id of its own.
     /// </summary>
     [Registration(RegistrationType.Singleton)]
     public class WorkspaceCreator : IWorkspaceCreator
@@ -26,16 +28,21 @@ namespace Torrovio.Studio.Workspace
         private readonly IPersistenceService mPersistenceService;
         private readonly IWorkspacePathService mWorkspacePathService;
         private readonly IWorkspaceService mWorkspaceService;
+        private readonly ICapabilitiesService mCapabilitiesService;
+        private readonly IUniqueIdGenerator mUniqueIdGenerator;
         private readonly ILogger mLogger;
 
         public WorkspaceCreator(IFileService fileService, IDirectoryService directoryService, IPersistenceService persistenceService,
-            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ILogger logger)
+            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ICapabilitiesService capabilitiesService,
+            IUniqueIdGenerator uniqueIdGenerator, ILogger logger)
         {
             mFileService = fileService;
             mDirectoryService = directoryService;
             mPersistenceService = persistenceService;
             mWorkspacePathService = workspacePathService;
             mWorkspaceService = workspaceService;
+            mCapabilitiesService = capabilitiesService;
+            mUniqueIdGenerator = uniqueIdGenerator;
             mLogger = logger;
         }
 
@@ -173,7 +180,20 @@ namespace Torrovio.Studio.Workspace
 
             target = mWorkspacePathService.GetNewFilePath(targetDirectory, Path.GetFileName(target));
             CopyItem(template, item, target, replacements);
+            NewComponentId(target);
             return target;
+        }
+
+        // The template's component id ("prefix-XXXXXXXXXXXXXXX") is replaced wherever it stands in the copy by a new
+        // one of its prefix, as an existing file added with a new id takes one.
+        private void NewComponentId(string path)
+        {
+            var id = mCapabilitiesService.GetFileInfo(path)?.Id;
+            var pair = id?.Split('-');
+            if (pair?.Length == 2)
+            {
+                mFileService.WriteAllText(path, mFileService.ReadAllText(path).Replace(id, mUniqueIdGenerator.Generate(pair[0])));
+            }
         }
 
         private void CopyItem(TemplateModel template, TemplateItemModel item, string target, IDictionary<string, string> replacements)

@@ -218,7 +218,7 @@ namespace Torrovio.Studio.Workspace
                     templateId = "2500";
                     break;
                 case AddType.EnvironmentOverrides:
-                    templateId = "3000";
+                    templateId = "8000";
                     currentPath = Path.GetDirectoryName(mWorkspaceService.WorkspaceFile);
                     break;
                 case AddType.Automation:

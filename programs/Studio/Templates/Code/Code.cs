@@ -1,0 +1,8 @@
+using System;
+
+public class Code
+{
+    public void Run()
+    {
+    }
+}
