@@ -6,7 +6,6 @@ using Moq;
 using RaltaRix.Design;
 using Torrovio.Core.ComponentServices;
 using Torrovio.Core.Environments;
-using Torrovio.Core.Shared;
 using Torrovio.Core.Services;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
@@ -107,7 +106,7 @@ namespace Torrovio.Tests
                 var template = templates.GetConfiguredTemplates(TemplateItemType.CustomFile).Single();
                 Assert.Equal(new[] { "Sign in", "Signs in to the portal", "Login.pAutomation" }, new[] { template.Name, template.Description, template.MainItem.TargetName });
 
-                var creator = new WorkspaceCreator(files, directories, persistence, new WorkspacePathService(files, directories), Mock.Of<IWorkspaceService>(), Mock.Of<ICapabilitiesService>(), Mock.Of<IUniqueIdGenerator>(), Mock.Of<ILogger>());
+                var creator = new WorkspaceCreator(files, directories, persistence, new WorkspacePathService(files, directories), Mock.Of<IWorkspaceService>(), Mock.Of<ILogger>());
                 var made = creator.CreateFile(template, Path.GetDirectoryName(automation), false, null);
                 Assert.Equal(Path.Combine(folder, "work", "Login1.pAutomation"), made);
                 Assert.Equal("<Automation Name=\"Login\"/>", File.ReadAllText(made));

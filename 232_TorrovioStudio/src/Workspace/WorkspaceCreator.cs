@@ -32,9 +32,11 @@ namespace Torrovio.Studio.Workspace
         private readonly IUniqueIdGenerator mUniqueIdGenerator;
         private readonly ILogger mLogger;
 
+        // The capabilities and the unique ids are the studio's: in a container without them (the command-line tools') the
+        // files made keep the template's component ids.
         public WorkspaceCreator(IFileService fileService, IDirectoryService directoryService, IPersistenceService persistenceService,
-            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ICapabilitiesService capabilitiesService,
-            IUniqueIdGenerator uniqueIdGenerator, ILogger logger)
+            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ILogger logger,
+            ICapabilitiesService capabilitiesService = null, IUniqueIdGenerator uniqueIdGenerator = null)
         {
             mFileService = fileService;
             mDirectoryService = directoryService;
@@ -188,7 +190,7 @@ namespace Torrovio.Studio.Workspace
         // one of its prefix, as an existing file added with a new id takes one.
         private void NewComponentId(string path)
         {
-            var id = mCapabilitiesService.GetFileInfo(path)?.Id;
+            var id = mUniqueIdGenerator == null ? null : mCapabilitiesService?.GetFileInfo(path)?.Id;
             var pair = id?.Split('-');
             if (pair?.Length == 2)
             {
