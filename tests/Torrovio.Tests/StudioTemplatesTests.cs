@@ -54,11 +54,13 @@ namespace Torrovio.Tests
 
         public void AddFormAndGlobals()
         {
+            // the new file dialog's model as NewFileDialogService makes it, from the TestBatch template of the id
             var dialog = new Mock<INewFileDialogService>();
             dialog.Setup(d => d.PromptForNewFileName(It.IsAny<string>(), It.IsAny<string>(), It.IsAny<bool>()))
                 .Returns((string id, string folder, bool scoped) => Answer<NewFileViewModel, string>(new NewFileModel
                 {
-                    TemplateId = id, Name = mContainer.GetInstance<ITemplateNameService>().GetTemplateTargetName(id), Path = folder, Scoped = scoped
+                    TemplateId = id, Path = folder, Scoped = scoped,
+                    Name = mContainer.GetInstance<ITemplateService>().GetWorkspaceTemplates(TemplateType.TestBatch).Single(t => t.Id == id).MainItem.TargetName
                 }));
             mContainer.AddService(typeof(INewFileDialogService), dialog.Object);
             var logger = new Mock<ILogger>();
