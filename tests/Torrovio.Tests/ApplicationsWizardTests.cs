@@ -57,7 +57,7 @@ namespace Torrovio.Tests
                 var workspace = new WorkspaceService(events, new SubscriberService<IWorkspaceSelectionEvents>(),
                     new WorkspaceLoaderService(container.GetInstance<IPersistenceService>(), directories, new FileMatcher()), new WorkspaceMonitorService(),
                     files, directories, Mock.Of<IMessageService>(), Mock.Of<ILogger>(), container);
-                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>());
+                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>(), new Torrovio.Studio.Workspace.Templates.DefaultTemplateProcessor());
                 var empty = new TemplateModel { Name = "Project", Path = Path.Combine(folder, "Empty") };
                 Directory.CreateDirectory(empty.Path);
                 var projectFile = new WorkspacePathService(files, directories).GetNewWorkspacePath(Path.Combine(folder, "work"), "Demo");

@@ -106,7 +106,7 @@ namespace Torrovio.Tests
                 var template = templates.GetConfiguredTemplates(TemplateItemType.CustomFile).Single();
                 Assert.Equal(new[] { "Sign in", "Signs in to the portal", "Login.pAutomation" }, new[] { template.Name, template.Description, template.MainItem.TargetName });
 
-                var creator = new WorkspaceCreator(files, directories, persistence, new WorkspacePathService(files, directories), Mock.Of<IWorkspaceService>(), Mock.Of<ILogger>());
+                var creator = new WorkspaceCreator(files, directories, persistence, new WorkspacePathService(files, directories), Mock.Of<IWorkspaceService>(), Mock.Of<ILogger>(), new Torrovio.Studio.Workspace.Templates.DefaultTemplateProcessor());
                 var made = creator.CreateFile(template, Path.GetDirectoryName(automation), false, null);
                 Assert.Equal(Path.Combine(folder, "work", "Login1.pAutomation"), made);
                 Assert.Equal("<Automation Name=\"Login\"/>", File.ReadAllText(made));

@@ -93,11 +93,11 @@ namespace Torrovio.Tests
         }
 
         // The Studio started, the sample project (with what prepare adds to it) open: its Main.
-        private FileInformation OpenSampleProject(System.Action<string> prepare = null)
+        private FileInformation OpenSampleProject(System.Action<string> prepare = null, params System.Type[] views)
         {
             // the automation's and the global container's designer views (180's AutomationView, 206's GlobalContainerView) are
-            // WPF: their file types are read from classes here
-            var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType), typeof(GlobalContainerViewType) });
+            // WPF: their file types are read from classes here (and those of the views given)
+            var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType), typeof(GlobalContainerViewType) }.Concat(views).ToArray());
             mContainer.AddSingleton<IFileSupportService>(() => new FileSupportService(types, Mock.Of<ILogger>()));
             // their classes take WPF's windows and dialogs (the state change and debugger services are the studio's debugger
             // service, the UI service 193's WpfUIService): they replace them, and the load keeps them

@@ -163,7 +163,7 @@ namespace Torrovio.Tests
                 var files = container.GetInstance<IFileService>();
                 var directories = container.GetInstance<IDirectoryService>();
                 var workspace = NewWorkspaceService(container, Mock.Of<IMessageService>(), Mock.Of<IWorkspaceEvents>(e => e.NotifyWorkspaceClosing(It.IsAny<string>()) == true));
-                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>());
+                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>(), new Torrovio.Studio.Workspace.Templates.DefaultTemplateProcessor());
                 var projectFile = new WorkspacePathService(files, directories).GetNewWorkspacePath(folder, "Demo");
 
                 Assert.True(creator.CreateWorkspace(template, projectFile));
@@ -237,7 +237,7 @@ namespace Torrovio.Tests
                 var logger = new Mock<ILogger>();
                 using var templates = new TemplateService(locations, files, directories, container.GetInstance<IPersistenceService>(), container, logger.Object);
                 var workspace = NewWorkspaceService(container, Mock.Of<IMessageService>(), Mock.Of<IWorkspaceEvents>(e => e.NotifyWorkspaceClosing(It.IsAny<string>()) == true));
-                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>());
+                var creator = new WorkspaceCreator(files, directories, container.GetInstance<IPersistenceService>(), new WorkspacePathService(files, directories), workspace, Mock.Of<ILogger>(), new Torrovio.Studio.Workspace.Templates.DefaultTemplateProcessor());
 
                 Assert.Equal(new[] { "Note" }, templates.GetWorkspaceTemplates(TemplateType.Any).Select(t => t.Id));
                 logger.Verify(l => l.LogError<TemplateService>(ShellLoggerConsts.SHELL, It.IsAny<Exception>(), It.Is<string>(m => m.Contains("Broken"))));

@@ -7,6 +7,7 @@ using Torrovio.Shared;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
 using Torrovio.Studio.Workspace.Models;
+using Torrovio.Studio.Workspace.Templates;
 
 namespace Torrovio.Studio.Workspace
 {
@@ -14,7 +15,8 @@ namespace Torrovio.Studio.Workspace
     /// Makes workspaces and files from templates. Each item of a template is copied from its source
     /// (<see cref="TemplateItemModel.Path"/>, relative to the template's folder <see cref="TemplateModel.Path"/>)
     /// to its <see cref="TemplateItemModel.TargetName"/> in the target folder, with the replacements made in its
-    /// text; a file that stands there already is not overwritten: the item takes the next free name.
+    /// text; a file that stands there already is not overwritten: the item takes the next free name. The values of the
+    /// item's parameters go where its text names them (their tokens, by name: <see cref="ITemplateProcessor.Expand"/>).
     /// </summary>
     [Registration(RegistrationType.Singleton)]
     public class WorkspaceCreator : IWorkspaceCreator
@@ -27,9 +29,10 @@ namespace Torrovio.Studio.Workspace
         private readonly IWorkspacePathService mWorkspacePathService;
         private readonly IWorkspaceService mWorkspaceService;
         private readonly ILogger mLogger;
+        private readonly IDefaultTemplateProcessor mTemplateProcessor;
 
         public WorkspaceCreator(IFileService fileService, IDirectoryService directoryService, IPersistenceService persistenceService,
-            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ILogger logger)
+            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ILogger logger, IDefaultTemplateProcessor templateProcessor)
         {
             mFileService = fileService;
             mDirectoryService = directoryService;
@@ -37,6 +40,7 @@ namespace Torrovio.Studio.Workspace
             mWorkspacePathService = workspacePathService;
             mWorkspaceService = workspaceService;
             mLogger = logger;
+            mTemplateProcessor = templateProcessor;
         }
 
         /// <summary>
@@ -184,7 +188,7 @@ namespace Torrovio.Studio.Workspace
                 throw new FileNotFoundException($"Template file of '{item.Name}' not found.", source);
             }
 
-            if (replacements == null || replacements.Count == 0)
+            if ((replacements == null || replacements.Count == 0) && item.Parameters.Count == 0)
             {
                 if (!mFileService.CopyFile(source, target, false))
                 {
@@ -195,10 +199,12 @@ namespace Torrovio.Studio.Workspace
             }
 
             var content = mFileService.ReadAllText(source);
-            foreach (var replacement in replacements.Where(r => !string.IsNullOrEmpty(r.Key)))
+            foreach (var replacement in (replacements ?? new Dictionary<string, string>()).Where(r => !string.IsNullOrEmpty(r.Key)))
             {
                 content = content.Replace(replacement.Key, replacement.Value ?? string.Empty);
             }
+
+            content = mTemplateProcessor.Expand(content, item.Parameters.ToDictionary(p => p.Name, p => p.Value), item.Parameters.Where(p => p.Raw).Select(p => p.Name));
 
             mFileService.WriteAllText(target, content);
         }

@@ -13,7 +13,7 @@ namespace Torrovio.Studio.Workspace.Templates
         /// </summary>
         /// <param name="content">The file content to process.</param>
         /// <param name="replacements">Dictionary of token names to replacement values.</param>
-        /// <param name="rawValues">Token names whose values are used as-is without casing transformation.</param>
+        /// <param name="rawValues">Token names whose values are used as given, without escaping.</param>
         /// <returns>Content with all tokens replaced.</returns>
         string Expand(string content, IDictionary<string, string> replacements, IEnumerable<string> rawValues);
 
@@ -21,6 +21,13 @@ namespace Torrovio.Studio.Workspace.Templates
         /// Returns the set of characters not permitted in a C# identifier.
         /// </summary>
         char[] GetInvalidChars();
+    }
+
+    /// <summary>
+    /// The processor of the default template, the one files are made with.
+    /// </summary>
+    public interface IDefaultTemplateProcessor : ITemplateProcessor
+    {
     }
 
     /// <summary>
