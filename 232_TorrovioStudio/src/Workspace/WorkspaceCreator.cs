@@ -8,6 +8,7 @@ using Torrovio.Studio.Exports;
 using Torrovio.Studio.Shared;
 using Torrovio.Studio.Shared.Models;
 using Torrovio.Studio.Workspace.Models;
+using Torrovio.Studio.Workspace.Templates;
 
 namespace Torrovio.Studio.Workspace
 {
@@ -15,8 +16,9 @@ namespace Torrovio.Studio.Workspace
     /// Makes workspaces and files from templates. Each item of a template is copied from its source
     /// (<see cref="TemplateItemModel.Path"/>, relative to the template's folder <see cref="TemplateModel.Path"/>)
     /// to its <see cref="TemplateItemModel.TargetName"/> in the target folder, with the replacements made in its
-    /// text; a file that stands there already is not overwritten: the item takes the next free name. A design
-    /// component file made so is a new component: it takes a component id of its own.
+    /// text; a file that stands there already is not overwritten: the item takes the next free name. The values of the
+    /// item's parameters go where its text names them (their tokens, by name: <see cref="ITemplateProcessor.Expand"/>).
+    /// A design component file made so is a new component: it takes a component id of its own.
     /// </summary>
     [Registration(RegistrationType.Singleton)]
     public class WorkspaceCreator : IWorkspaceCreator
@@ -31,11 +33,12 @@ namespace Torrovio.Studio.Workspace
         private readonly ICapabilitiesService mCapabilitiesService;
         private readonly IUniqueIdGenerator mUniqueIdGenerator;
         private readonly ILogger mLogger;
+        private readonly IDefaultTemplateProcessor mTemplateProcessor;
 
         // The capabilities and the unique ids are the studio's: in a container without them (the command-line tools') the
         // files made keep the template's component ids.
         public WorkspaceCreator(IFileService fileService, IDirectoryService directoryService, IPersistenceService persistenceService,
-            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ILogger logger,
+            IWorkspacePathService workspacePathService, IWorkspaceService workspaceService, ILogger logger, IDefaultTemplateProcessor templateProcessor,
             ICapabilitiesService capabilitiesService = null, IUniqueIdGenerator uniqueIdGenerator = null)
         {
             mFileService = fileService;
@@ -46,6 +49,7 @@ namespace Torrovio.Studio.Workspace
             mCapabilitiesService = capabilitiesService;
             mUniqueIdGenerator = uniqueIdGenerator;
             mLogger = logger;
+            mTemplateProcessor = templateProcessor;
         }
 
         /// <summary>
@@ -206,7 +210,7 @@ namespace Torrovio.Studio.Workspace
                 throw new FileNotFoundException($"Template file of '{item.Name}' not found.", source);
             }
 
-            if (replacements == null || replacements.Count == 0)
+            if ((replacements == null || replacements.Count == 0) && item.Parameters.Count == 0)
             {
                 if (!mFileService.CopyFile(source, target, false))
                 {
@@ -217,10 +221,12 @@ namespace Torrovio.Studio.Workspace
             }
 
             var content = mFileService.ReadAllText(source);
-            foreach (var replacement in replacements.Where(r => !string.IsNullOrEmpty(r.Key)))
+            foreach (var replacement in (replacements ?? new Dictionary<string, string>()).Where(r => !string.IsNullOrEmpty(r.Key)))
             {
                 content = content.Replace(replacement.Key, replacement.Value ?? string.Empty);
             }
+
+            content = mTemplateProcessor.Expand(content, item.Parameters.ToDictionary(p => p.Name, p => p.Value), item.Parameters.Where(p => p.Raw).Select(p => p.Name));
 
             mFileService.WriteAllText(target, content);
         }
