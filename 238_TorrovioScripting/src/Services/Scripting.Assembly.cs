@@ -351,8 +351,12 @@ namespace Torrovio.Scripting.Services
 			foreach (var reference in mProjectReferencesService.GetReferences())
 			{
 				var assemblyName = new AssemblyName(reference.Name);
-				var assembly = mTypeResolutionService.GetAssembly(assemblyName, true);
-				result.Add(mAssemblyHelperService.CreateWrapper(assembly));
+				// a reference this framework lacks is left out: the implicit ones name .NET's (System.Private.CoreLib, ...)
+				var assembly = mTypeResolutionService.GetAssembly(assemblyName, false);
+				if (assembly != null)
+				{
+					result.Add(mAssemblyHelperService.CreateWrapper(assembly));
+				}
 			}
 			return result;
 		}

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Torrovio.Core.AssemblyServices;
+using Torrovio.Core.Shared;
 using Torrovio.Design;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
@@ -60,6 +61,7 @@ namespace Torrovio.Scripting.Design.Services
         public void Initialize()
         {
             this.mWorkspaceIndexService.Closed += this.WorkspaceIndexService_Closed;
+            this.mWorkspaceIndexService.FileAdded += this.WorkspaceIndexService_FileAdded;
         }
 
         public event EventHandler<ScriptChangeEventArgs> ScriptModified;
@@ -533,6 +535,15 @@ namespace Torrovio.Scripting.Design.Services
             }
 
             return scriptInfo.ScriptType;
+        }
+
+        // a code file added (a UI connector, a script) is a script the types of the containers did not hold
+        private void WorkspaceIndexService_FileAdded(object sender, FileInformationEventArgs e)
+        {
+            if (e.FileInfo.Type == DesignerType.CSharpCode)
+            {
+                ClearScriptTypeCache();
+            }
         }
 
         private void WorkspaceIndexService_Closed(object sender, EventArgs e)

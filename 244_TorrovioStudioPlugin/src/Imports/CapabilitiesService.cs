@@ -81,7 +81,18 @@ namespace Torrovio.Studio.Plugin.Imports
         public FileInformation GetFileInfo(string path)
         {
             var attribute = GetAttribute(path);
-            if (attribute == null || !attribute.XmlDesignerFile || !File.Exists(path))
+            if (attribute == null || !File.Exists(path))
+            {
+                return null;
+            }
+
+            // a C# code file (a script, a UI connector) holds no component id: its path is its id
+            if (attribute.KnownFileType == KnownFileType.Code)
+            {
+                return new FileInformation(path, path, DesignerType.CSharpCode);
+            }
+
+            if (!attribute.XmlDesignerFile)
             {
                 return null;
             }
