@@ -18,48 +18,77 @@ namespace Torrovio.Tests
 {
     /// <summary>
     /// A run of an automation in a run's container as <see cref="RunContainerTests"/> makes it, of the package that
-    /// <see cref="ServerDeployTests.MakePackage(string, string)"/> makes: Main, whose entry point takes a text and is linked to its exit
-    /// point, the text linked to the result; the run's component dictionary gives it and its automator invokes its entry point, as
+    /// <see cref="ServerDeployTests.MakePackage(string, string)"/> makes of the sample project whose Main the studio gave a text and a
+    /// result (<see cref="StudioStart.GiveMainATextAndAResult"/>): its entry point takes a text and is linked to its exit point, the text
+    /// linked to the result; the run's component dictionary gives it and its automator invokes its entry point, as
     /// Runtime.InternalExecuteAutomation does. Deploy's index is the studio's (under Mono it is empty): its resolver is shown the file as
     /// the capabilities service indexes it.
     /// </summary>
     public class RunAutomationTests
     {
         [Fact]
-        public void ARunExecutesMainFromItsEntryPointToItsExitPoint() => StudioStartTests.RunInOwnDomain(typeof(RuntimeRun), nameof(RuntimeRun.ExecuteMain));
+        public void ARunExecutesMainFromItsEntryPointToItsExitPoint()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "main-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                StudioStartTests.RunInOwnDomain(typeof(StudioStart), nameof(StudioStart.GiveMainATextAndAResult), folder);
+                StudioStartTests.RunInOwnDomain(typeof(RuntimeRun), nameof(RuntimeRun.ExecuteMain), folder);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+
+    internal partial class StudioStart
+    {
+        // The sample project made in the folder, open in the studio, its Main in its designer (as ContentProvider loads it): the user gives
+        // its entry point a text (the entry point block's add parameter) and a result, adds an exit point, which takes the signature of its
+        // entry point as its first initialization does, and saves (the designer service's save). The design host names the entry point's
+        // proxies of its text and its result, added without a name, through the studio's naming service: the file holds them with
+        // names and ids.
+        public void GiveMainATextAndAResult(string folder)
+        {
+            var main = OpenSampleProject(() => SampleProject.Create(folder));
+            var automation = Load(d => d.Initialize(main.Path), main.Id);
+            var entryPoint = (EntryPoint)automation.Site.Container.Components[1];
+            var exitPoint = (ExitPoint)Add(automation, typeof(ExitPoint), null);
+            entryPoint.AddParameter("Text", typeof(string), true, false);
+            entryPoint.SetReturnType(typeof(string));
+            exitPoint.EntryPoint = entryPoint;
+            exitPoint.SyncWithSignature();
+            mContainer.GetInstance<IContentSerializer>().SerializeContent(main.Path);
+
+            var proxies = XDocument.Load(main.Path).Descendants("RaltaRix.Automation.HiddenTypeProxy").ToList();
+            Assert.Equal(new[] { "Text HiddenTypeProxy", "Result HiddenTypeProxy1" }, proxies.Select(p => p.Element("AliasName").Attribute("Value").Value + " " + (string)p.Attribute("Name")));
+            Assert.All(proxies, p => Assert.StartsWith("HiddenTypeProxy-", (string)p.Attribute("Id")));
+            Assert.NotEqual((string)proxies[0].Attribute("Id"), (string)proxies[1].Attribute("Id"));
+        }
     }
 
     internal partial class RuntimeRun
     {
-        public void ExecuteMain()
+        public void ExecuteMain(string folder)
         {
-            // Main: its entry point (part 1) runs its exit point (part 2), its text the exit point's result, the links as the designer's document
-            // saves them (an execution port names its block's connectable, a parameter's port no member component)
-            string project = SampleProject.Create(mTemp, (creator, entryPoint) =>
-            {
-                entryPoint.AddParameter("Text", typeof(string), true, false);
-                entryPoint.SetReturnType(typeof(string));
-                // a new exit point takes the signature of its entry point (its result), as its first initialization does in the designer
-                var exitPoint = (ExitPoint)creator.CreateComponent(typeof(ExitPoint), "exitPoint1");
-                exitPoint.EntryPoint = entryPoint;
-                exitPoint.SyncWithSignature();
-                // the studio's naming service names the entry point's proxies of its text and its result (here none stands: by hand)
-                foreach (var proxy in entryPoint.Controls.OfType<TypeProxy>()) proxy.Site.Name = "proxy" + proxy.AliasName;
-            });
+            // Main as the studio saved it in the folder: its entry point (part 1) runs its exit point (part 2), its text the exit point's result,
+            // the links as the designer's document saves them (an execution port names its block's connectable, a parameter's port no member component)
+            string project = Path.Combine(folder, SampleProject.Name, SampleProject.Name + SampleProject.ProjectExtension);
             string main = Path.Combine(Path.GetDirectoryName(project), SampleProject.MainAutomation + SampleProject.AutomationExtension);
             var document = XDocument.Load(main);
             var automator = document.Descendants("RaltaRix.Automation.Automator").Single();
             string id = automator.Attribute("Id").Value;
             string entry = document.Descendants("RaltaRix.Automation.EntryPoint").Single().Attribute("Id").Value;
             string exit = document.Descendants("RaltaRix.Automation.ExitPoint").Single().Attribute("Id").Value;
-            automator.Add(new XElement("AutomationDocument",
+            automator.Element("AutomationDocument").ReplaceWith(new XElement("AutomationDocument",
                 new XElement("Objects", ProjectOverviewTests.Block(id, entry, 1), ProjectOverviewTests.Block(id, exit, 2)),
                 new XElement("Links", Link(3, 1, id + "\\" + entry, "Event", "Complete", 2, id + "\\" + exit, "Method", "DoWork"),
                     Link(4, 1, "", "Property", "Text", 2, "", "Property", "Result"))));
             document.Save(main);
 
             // the run's container; Runtime and the run's UI service (193's WpfUIService) name WPF, which Mono does not load: mocks stand in
-            var run = Run(out _, ServerDeployTests.MakePackage(mTemp, project));
+            var run = Run(out _, ServerDeployTests.MakePackage(folder, project));
             run.AddService(typeof(IRuntime), Mock.Of<IRuntime>(r => r.ChildRuntimes == new IRuntime[0]));
             run.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());
             var dictionary = run.GetInstance<IRuntimeComponentDictionary>();

@@ -37,12 +37,9 @@ namespace Torrovio.Tests
         /// <summary>
         /// Creates the project in <paramref name="folder"/>/SampleProject and returns the project file's path. Its project
         /// file is made from the studio's default project template (<see cref="TemplateService"/>), so it holds a new
-        /// project's settings (deployment version 1.0). Main also holds a component of each of <paramref name="mainComponents"/>;
-        /// <paramref name="main"/> adds to Main (its creator, its entry point).
+        /// project's settings (deployment version 1.0). Main also holds a component of each of <paramref name="mainComponents"/>.
         /// </summary>
-        public static string Create(string folder, params Type[] mainComponents) => Create(folder, null, mainComponents);
-
-        public static string Create(string folder, Action<DesignerHostComponentCreator, EntryPoint> main, params Type[] mainComponents)
+        public static string Create(string folder, params Type[] mainComponents)
         {
             var container = NewContainer();
             var persistence = container.GetInstance<IPersistenceService>();
@@ -63,7 +60,7 @@ namespace Torrovio.Tests
                 }
             }
 
-            Save(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), typeof(Automator), false, main, mainComponents);
+            Save(container, persistence, Path.Combine(directory, MainAutomation + AutomationExtension), typeof(Automator), false, mainComponents);
             Save(container, persistence, Path.Combine(directory, TestAutomation + AutomationExtension), typeof(Automator), true);
             return projectFile;
         }
@@ -82,7 +79,7 @@ namespace Torrovio.Tests
         }
 
         // a design component of the type (an automation with its entry point and the components given), saved as the studio saves it
-        private static void Save(DIContainer container, IPersistenceService persistence, string path, Type type, bool unitTest, Action<DesignerHostComponentCreator, EntryPoint> more = null, params Type[] components)
+        private static void Save(DIContainer container, IPersistenceService persistence, string path, Type type, bool unitTest, params Type[] components)
         {
             using (var surface = new DesignSurface(container))
             {
@@ -97,7 +94,6 @@ namespace Torrovio.Tests
                 {
                     var entryPoint = (EntryPoint)creator.CreateComponent(typeof(EntryPoint), "entryPoint1");
                     entryPoint.UnitTest = unitTest;
-                    more?.Invoke(creator, entryPoint);
                 }
                 foreach (var child in components)
                 {

@@ -46,6 +46,8 @@ namespace Torrovio.Tests
                 Assert.True(ReferenceEquals(mContainer.GetInstance(type), mContainer.GetInstance(type)), type.Name);
             }
             Assert.Same(mContainer.GetInstance<Torrovio.Recording.Shared.Services.IRecordingController>(), mContainer.GetInstance<global::RaltaRix.Automation.Design.IAutomationRecorderBridge>());
+            // the naming service is the design host's name creation service
+            Assert.Same(mContainer.GetInstance<INamingService>(), mContainer.GetInstance<System.ComponentModel.Design.Serialization.INameCreationService>());
             // started at load: the recording's parameter types are read
             Assert.Contains(typeof(string), mContainer.GetInstance<IRecordingParameterTypeService>().SupportedTypes);
 

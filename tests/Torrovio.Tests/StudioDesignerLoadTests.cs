@@ -100,8 +100,10 @@ namespace Torrovio.Tests
             var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType), typeof(GlobalContainerViewType) }.Concat(views).ToArray());
             mContainer.AddSingleton<IFileSupportService>(() => new FileSupportService(types, Mock.Of<ILogger>()));
             // their classes take WPF's windows and dialogs (the state change and debugger services are the studio's debugger
-            // service, the UI service 193's WpfUIService): they replace them, and the load keeps them
+            // service, the UI service 193's WpfUIService, the designer tabs service the tabs' view model): they replace them, and the
+            // load keeps them
             mContainer.AddService(typeof(IStateChangeService), Mock.Of<IStateChangeService>(s => s.State == ShellState.Idle));
+            mContainer.AddService(typeof(Torrovio.Studio.Services.IDesignerTabsService), Mock.Of<Torrovio.Studio.Services.IDesignerTabsService>());
             mContainer.AddService(typeof(IDebuggerService), Mock.Of<IDebuggerService>());
             mContainer.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());
             Start();
@@ -110,7 +112,7 @@ namespace Torrovio.Tests
             return mContainer.GetInstance<IWorkspaceIndexService>().GetFile(Path.Combine(Path.GetDirectoryName(project), "Main.pAutomation"));
         }
 
-        // the designer's container, as ContentProvider makes it, loaded
+        // the designer's container, as ContentProvider makes it, loaded; the file holds its component (the save writes it)
         private IDesignComponent Load(System.Action<IDesignerPathService> file, string id)
         {
             var designer = mContainer.GetInstance<IDIContainerFactory>().CreateContainer(mContainer);
@@ -123,6 +125,7 @@ namespace Torrovio.Tests
                 designer.AddSingleton<IDesignerVerbService, DesignerVerbService>();
                 designer.GetInstance<IDesignerVerbService>().Initialize(designComponent, designComponent);
             }
+            mContainer.GetInstance<IWorkspaceIndexService>().UpdateData(designer.GetInstance<IDesignerPathService>().Path, designComponent, designer);
             return designComponent;
         }
 

@@ -31,14 +31,15 @@ namespace Torrovio.Tests
 
         internal static void RunInOwnDomain(string scenario) => RunInOwnDomain(typeof(StudioStart), scenario);
 
-        /// <summary>A scenario (a method) of a fixture that is made for it and disposed after it, in a domain of its own.</summary>
-        internal static void RunInOwnDomain(Type fixture, string scenario)
+        /// <summary>A scenario (a method, given the arguments) of a fixture that is made for it and disposed after it, in a domain of its own.</summary>
+        internal static void RunInOwnDomain(Type fixture, string scenario, params object[] arguments)
         {
             var domain = AppDomain.CreateDomain(fixture.Name + "-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
                 domain.SetData("fixture", fixture.FullName);
                 domain.SetData("scenario", scenario);
+                domain.SetData("arguments", arguments);
                 domain.DoCallBack(RunScenario);
                 var failure = (string)domain.GetData("failure");
                 Assert.True(failure == null, failure);
@@ -57,7 +58,7 @@ namespace Torrovio.Tests
                 var fixture = typeof(StudioStart).Assembly.GetType((string)AppDomain.CurrentDomain.GetData("fixture"));
                 using (var start = (IDisposable)Activator.CreateInstance(fixture, true))
                 {
-                    fixture.GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(start, null);
+                    fixture.GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(start, (object[])AppDomain.CurrentDomain.GetData("arguments"));
                 }
             }
             catch (Exception e)
@@ -155,6 +156,12 @@ namespace Torrovio.Tests
                 mContainer.AddSingleton(wpfBound, () => standIn);
             }
 
+            // the naming rules, shipped beside the studio's exe, are read in the load (the naming rules service starts there): they are put
+            // in the application folder (the library's, which the test runner copies elsewhere; left there for the other domains' loads) and
+            // copied into the user's folder, which the installed product has, on their first read, as the Shell configuration is
+            string namingRules = Path.Combine(mContainer.GetInstance<IConfigurationLocationService>().GetApplicationLocation(), "NamingRules.json");
+            if (!File.Exists(namingRules)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NamingRules.json"), namingRules, true);
+            Directory.CreateDirectory(mContainer.GetInstance<IConfigurationService>().GetUserPath());
             // App.LoadStudioContainer
             mContainer.AddSingleton<IBootstrapServiceLoader, BootstrapServiceLoader>();
             mContainer.GetInstance<IBootstrapServiceLoader>().LoadBootstrapServices(mContainer).LoadContainerServices(mContainer, SupportedContainers.Studio);
@@ -175,8 +182,6 @@ namespace Torrovio.Tests
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ShellConfigModel.json"), mShippedShellConfig, true);
             // and its templates, shipped beside it too
             ShipTemplates(Path.GetDirectoryName(mShippedShellConfig));
-            // the user's folder, which the installed product has: the Shell configuration is copied into it on its first read
-            Directory.CreateDirectory(mContainer.GetInstance<IConfigurationService>().GetUserPath());
             Assert.Equal("Torrovio.Product", mContainer.GetInstance<IPluginDiscoveryService>().GetPluginFileName());
             // the plug-in's load of the design side (PluginService.RegisterServices), which needs no exported type
             new Torrovio.Studio.Plugin.Imports.PluginService(mContainer).RegisterServices();

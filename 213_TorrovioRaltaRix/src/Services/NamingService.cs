@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.ComponentModel.Design.Serialization;
 using System.Linq;
 using Torrovio.RaltaRix.Design;
 
@@ -9,9 +10,11 @@ namespace Torrovio.RaltaRix.Services
     /// <summary>
     /// Names of components by the naming rules: a name (or the base name of a type, with the type's prefix) in its
     /// valid form; in a container, made unique by the first free number after it (Button, Button1, Button2, ...),
-    /// whatever the case of the names the container holds.
+    /// whatever the case of the names the container holds. It is the design host's name creation service too, which names a
+    /// component added to a designer without a name.
     /// </summary>
     [Service(typeof(INamingService), ServiceType.Singleton, SupportedContainers.Studio)]
+    [Service(typeof(INameCreationService), ServiceType.Singleton, SupportedContainers.Studio)]
     public class NamingService : INamingService
     {
         private readonly INamingRulesService mNamingRulesService;
