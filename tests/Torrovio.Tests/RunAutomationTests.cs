@@ -45,7 +45,7 @@ namespace Torrovio.Tests
     internal partial class StudioStart
     {
         // The sample project made in the folder, open in the studio, its Main in its designer (as ContentProvider loads it): the user gives
-        // its entry point a text (the entry point block's add parameter) and a result, adds an exit point, which takes the signature of its
+        // its entry point a text (the entry point block's add parameter, undo on as the load leaves it) and a result, adds an exit point, which takes the signature of its
         // entry point as its first initialization does, and saves (the designer service's save). The design host names the entry point's
         // proxies of its text and its result, added without a name, through the studio's naming service: the file holds them with
         // names and ids.
@@ -54,9 +54,9 @@ namespace Torrovio.Tests
             var main = OpenSampleProject(() => SampleProject.Create(folder));
             var automation = Load(d => d.Initialize(main.Path), main.Id);
             var entryPoint = (EntryPoint)automation.Site.Container.Components[1];
-            var exitPoint = (ExitPoint)Add(automation, typeof(ExitPoint), null);
             entryPoint.AddParameter("Text", typeof(string), true, false);
             entryPoint.SetReturnType(typeof(string));
+            var exitPoint = (ExitPoint)Add(automation, typeof(ExitPoint), null);
             exitPoint.EntryPoint = entryPoint;
             exitPoint.SyncWithSignature();
             mContainer.GetInstance<IContentSerializer>().SerializeContent(main.Path);

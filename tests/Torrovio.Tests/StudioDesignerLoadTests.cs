@@ -166,9 +166,8 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { factory }, factory.Site.GetService<ITargetFactoryService>(true).Factories);
         }
 
-        // a component added to the design component's host, undo off (with undo on, the add fails: the
-        // host's serialization service asks the designer's container for an UndoMonitor, which the container builds with itself
-        // as the provider, and the undo monitor does not find the host there)
+        // a component added to the design component's host, undo off (the undo unit serializes what is added, and the serializer
+        // refuses a design component other than the root: in the studio adapters are not added to an automation so)
         private static IComponent Add(IDesignComponent designComponent, System.Type type, string name)
         {
             designComponent.Site.GetService<IUndoEngineService>(true).Enabled = false;

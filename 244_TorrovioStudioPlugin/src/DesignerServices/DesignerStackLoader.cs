@@ -84,6 +84,9 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 				UndoEngineService service = new UndoEngineService(host);
 				host.AddService(typeof(UndoEngine), service.UndoEngine);
 				host.AddService<IUndoEngineService>(service, false);
+				// the undo monitor stands in the host (it adds itself there), before a change asks the container, which would build one
+				// of its own that finds no host
+				new UndoMonitor(host);
 				SetupDesignerHelper(host);
 				// the loaded component made, its own components found in the studio's dictionary: the document's blocks
 				// and links, then undo on
