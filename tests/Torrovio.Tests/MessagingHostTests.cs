@@ -44,39 +44,27 @@ namespace Torrovio.Tests
                 { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["TORROVIO_PRODUCT_BrowserExtension"] = exeDir;
             start.EnvironmentVariables["TORROVIO_PRODUCT_NativeFoundation"] = exeDir;
-            // the adapter's synchronization thread opens kernel32's file mapping and user32's window messages, which Linux has
-            // not: a run in which that thread gets there before the end of input dies there (EntryPointNotFoundException, on
-            // standard error or output, or its message form does not start), and is run again; so is one whose end aborts that
-            // thread inside its form's message loop, which Mono's Windows Forms reports on standard output, or that dies
-            // before it writes anything (seen on a loaded machine)
-            for (int attempt = 1; ; attempt++)
+            using (var host = Process.Start(start))
             {
-                using (var host = Process.Start(start))
-                {
-                    var error = new StringBuilder();
-                    host.ErrorDataReceived += (sender, e) => error.AppendLine(e.Data);
-                    host.BeginErrorReadLine();
-                    Stream stdin = host.StandardInput.BaseStream;
-                    WriteFrame(stdin, "no json");
-                    WriteFrame(stdin, "{\"messageType\":5,\"traceLevel\":3,\"message\":\"hello\"}");
-                    stdin.Close();
+                var error = new StringBuilder();
+                host.ErrorDataReceived += (sender, e) => error.AppendLine(e.Data);
+                host.BeginErrorReadLine();
+                Stream stdin = host.StandardInput.BaseStream;
+                WriteFrame(stdin, "no json");
+                WriteFrame(stdin, "{\"messageType\":5,\"traceLevel\":3,\"message\":\"hello\"}");
+                stdin.Close();
 
-                    var stdout = new MemoryStream();
-                    host.StandardOutput.BaseStream.CopyTo(stdout);
-                    Assert.True(host.WaitForExit(30000));
-                    host.WaitForExit();
-                    byte[] output = stdout.ToArray();
-                    string died = error + Encoding.UTF8.GetString(output);
-                    if (attempt < 10 && (died.Contains("EntryPointNotFoundException") || died.Contains("Unable to start message form")
-                        || died.Contains("ThreadAbortException") || output.Length < 4))
-                        continue;
-                    Assert.Equal(BitConverter.ToInt32(output, 0), output.Length - 4);
-                    string reply = Encoding.UTF8.GetString(output, 4, output.Length - 4);
-                    Assert.StartsWith("{\"featureFlags\":{", reply);
-                    Assert.EndsWith("\"messageType\":13}", reply);
-                    Assert.Equal(0, host.ExitCode);
-                    return;
-                }
+                var stdout = new MemoryStream();
+                host.StandardOutput.BaseStream.CopyTo(stdout);
+                Assert.True(host.WaitForExit(30000));
+                host.WaitForExit();
+                byte[] output = stdout.ToArray();
+                Assert.True(output.Length >= 4, "the host wrote nothing: " + error);
+                Assert.Equal(BitConverter.ToInt32(output, 0), output.Length - 4);
+                string reply = Encoding.UTF8.GetString(output, 4, output.Length - 4);
+                Assert.StartsWith("{\"featureFlags\":{", reply);
+                Assert.EndsWith("\"messageType\":13}", reply);
+                Assert.Equal(0, host.ExitCode);
             }
         }
 

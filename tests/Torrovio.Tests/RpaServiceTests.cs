@@ -59,16 +59,10 @@ namespace Torrovio.Tests
                 mSaved[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
             }
 
-            // the credential store reads the machine's CommonConfig.xml once a process: where there is none, one
-            // without servers is there while the test runs
-            if (mSaved[sMachineFiles[0]] == null)
-            {
-                Directory.CreateDirectory(sAllUsers);
-                File.WriteAllText(sMachineFiles[0], "<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation><ServerConfiguration><Servers>" +
-                    "<Server name=\"RobotManager\" enabled=\"false\" RPA=\"false\" suppressNotificationsForRPA=\"false\" />" +
-                    "<Server name=\"CredentialManager\" enabled=\"false\" /><Server name=\"IdP\" enabled=\"false\" />" +
-                    "</Servers></ServerConfiguration></manifest>");
-            }
+            // the credential store reads the machine's CommonConfig.xml once a process: one without servers is there while
+            // the test runs
+            Directory.CreateDirectory(sAllUsers);
+            File.WriteAllText(sMachineFiles[0], SecurityConfigFixture.NO_SERVERS);
 
             var logger = new Mock<ILogger>();
             logger.Setup(l => l.LogError(It.IsAny<string>(), It.IsAny<string>())).Callback<string, string>((c, m) => mErrors.Add(m));

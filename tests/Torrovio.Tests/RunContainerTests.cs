@@ -35,20 +35,13 @@ namespace Torrovio.Tests
     internal partial class RuntimeRun : IDisposable
     {
         private readonly string mTemp = Path.Combine(Path.GetTempPath(), "run-" + Guid.NewGuid().ToString("N"));
-        // the machine's common configuration, which the runtime's security initializer reads: one without servers where none is
-        private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
-        private readonly bool mWroteCommonConfig;
+        // the machine's common configuration, which the runtime's security initializer reads: one without servers meanwhile
+        private readonly MachineFile mCommonConfig =
+            MachineFile.CommonConfig("<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation></manifest>");
         private readonly DIContainer mRuntime = new DIContainer();
 
         public RuntimeRun()
         {
-            if (!File.Exists(mCommonConfig))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
-                File.WriteAllText(mCommonConfig, "<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation></manifest>");
-                mWroteCommonConfig = true;
-            }
-
             // the App registers the studio's window, message, selection and UI thread services (WPF: none or a mock here), no robotic
             // component service and the driver events stand-in, then its registration service, whose base registration's WPF
             // services (dialog, main window, UI service) likewise stand in
@@ -69,7 +62,7 @@ namespace Torrovio.Tests
         {
             // the runtime's listener for an external shutdown runs on a task of its own
             mRuntime.GetInstance<IExternalShutdownService>().StopListening();
-            if (mWroteCommonConfig) File.Delete(mCommonConfig);
+            mCommonConfig.Dispose();
             if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);
         }
 

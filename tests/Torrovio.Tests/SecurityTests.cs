@@ -10,31 +10,23 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The secure data store reads CommonConfig.xml from the all-users configuration folder; where
-    /// there is none, one with the credential manager off (so the DPAPI stores) is written for the
-    /// tests and removed after them.
+    /// The secure data store reads CommonConfig.xml from the all-users configuration folder: one with the credential
+    /// manager off (so the DPAPI stores) is there for the tests, and what was there before is put back after them.
     /// </summary>
     public class SecurityConfigFixture : IDisposable
     {
-        private readonly string mWrittenConfig;
-        private readonly string mCreatedFolder;
+        /// <summary>CommonConfig.xml with no server on, the user's configurations in the user's application data.</summary>
+        internal const string NO_SERVERS =
+            "<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation><ServerConfiguration><Servers>" +
+            "<Server name=\"RobotManager\" enabled=\"false\" RPA=\"false\" suppressNotificationsForRPA=\"false\" />" +
+            "<Server name=\"CredentialManager\" enabled=\"false\" />" +
+            "<Server name=\"IdP\" enabled=\"false\" />" +
+            "</Servers></ServerConfiguration></manifest>";
+
+        private readonly MachineFile mCommonConfig = MachineFile.CommonConfig(NO_SERVERS);
 
         public SecurityConfigFixture()
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera");
-            var config = Path.Combine(folder, "CommonConfig.xml");
-            if (!File.Exists(config))
-            {
-                mCreatedFolder = Directory.Exists(folder) ? null : folder;
-                Directory.CreateDirectory(folder);
-                File.WriteAllText(config,
-                    "<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation><ServerConfiguration><Servers>" +
-                    "<Server name=\"RobotManager\" enabled=\"false\" RPA=\"false\" suppressNotificationsForRPA=\"false\" />" +
-                    "<Server name=\"CredentialManager\" enabled=\"false\" />" +
-                    "<Server name=\"IdP\" enabled=\"false\" />" +
-                    "</Servers></ServerConfiguration></manifest>");
-                mWrittenConfig = config;
-            }
             Folder = Path.Combine(Path.GetTempPath(), "SecurityTests-" + Guid.NewGuid().ToString("N"));
         }
 
@@ -42,10 +34,7 @@ namespace Torrovio.Tests
 
         public void Dispose()
         {
-            if (mWrittenConfig != null)
-                File.Delete(mWrittenConfig);
-            if (mCreatedFolder != null)
-                Directory.Delete(mCreatedFolder, true);
+            mCommonConfig.Dispose();
             if (Directory.Exists(Folder))
                 Directory.Delete(Folder, true);
         }

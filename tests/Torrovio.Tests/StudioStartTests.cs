@@ -78,11 +78,10 @@ namespace Torrovio.Tests
         private readonly ProductAssemblyResolver mProductResolver;
         private readonly StudioOptions mOptions = new StudioOptions();
         private readonly RegistrationService<StudioOptions> mRegistration;
-        // The machine's common configuration, put by the installer in the common application data folder (Mono's is
-        // /usr/share, fixed): the credential store reads it in the Studio load (SecurityServiceInitializer). Where there
-        // is none, one without servers, keeping the user's configurations in the user's application data, is there meanwhile.
-        private readonly string mCommonConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrera", "CommonConfig.xml");
-        private readonly bool mWroteCommonConfig;
+        // The machine's common configuration, put by the installer in the common application data folder: the credential
+        // store reads it in the Studio load (SecurityServiceInitializer). One without servers, keeping the user's
+        // configurations in the user's application data, is there meanwhile.
+        private readonly MachineFile mCommonConfig;
         private string mShippedShellConfig;
         private string mShippedTemplates;
 
@@ -94,14 +93,7 @@ namespace Torrovio.Tests
             // the product's former assembly names (the autopilot's prompts among them) resolve to the library
             Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", AppDomain.CurrentDomain.BaseDirectory);
             mProductResolver = new ProductAssemblyResolver("Runtime3", "NativeFoundation");
-            if (!File.Exists(mCommonConfig))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(mCommonConfig));
-                File.WriteAllText(mCommonConfig, "<manifest><ConfigurationLocation>ApplicationData</ConfigurationLocation><ServerConfiguration><Servers>" +
-                    "<Server name=\"RobotManager\" enabled=\"false\" /><Server name=\"CredentialManager\" enabled=\"false\" /><Server name=\"IdP\" enabled=\"false\" />" +
-                    "</Servers></ServerConfiguration></manifest>");
-                mWroteCommonConfig = true;
-            }
+            mCommonConfig = MachineFile.CommonConfig(SecurityConfigFixture.NO_SERVERS);
 
             // StudioRegistrationService is internal to the library (visible to the studio's exe only)
             mRegistration = (RegistrationService<StudioOptions>)Activator.CreateInstance(
@@ -117,7 +109,7 @@ namespace Torrovio.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mUserConfig);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", mUserData);
             Environment.SetEnvironmentVariable("TORROVIO_PRODUCT_Runtime3", mProduct);
-            if (mWroteCommonConfig) File.Delete(mCommonConfig);
+            mCommonConfig.Dispose();
             if (mShippedShellConfig != null) File.Delete(mShippedShellConfig);
             if (mShippedTemplates != null) Directory.Delete(mShippedTemplates, true);
             if (Directory.Exists(mTemp)) Directory.Delete(mTemp, true);

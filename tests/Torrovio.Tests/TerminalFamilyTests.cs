@@ -48,6 +48,9 @@ namespace Torrovio.Tests
             var session = new Reflection2007DotNetSession(adapter) { Adapter = adapter, Designing = true };
             // The host initializes the extension helper at startup; the screen's events reach the session through it.
             global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new Moq.Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            // It has Windows Forms running too (its display open in this domain), so the monitor form starts within its 5 s on a
+            // loaded machine as well
+            _ = System.Windows.Forms.SystemInformation.PrimaryMonitorSize;
             session.Start();
             try
             {

@@ -136,6 +136,9 @@ namespace Torrovio.Tests
 
             // The host initializes the extension helper at startup; the monitor form is closed through it.
             global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            // It has Windows Forms running too (its display open in this domain), so the monitor form starts within its 5 s on a
+            // loaded machine as well
+            _ = System.Windows.Forms.SystemInformation.PrimaryMonitorSize;
             Assert.True(Adapter.StartSession());
             try
             {

@@ -256,10 +256,11 @@ namespace RaltaRix.Adapters.Text.NativeClasses
 
             Initialize();
 
-            StartMonitorThread();
-
             try
             {
+                // a monitor form that starts after its timeout is closed by the stop below, not left pumping
+                StartMonitorThread();
+
                 Connect();
             }
             catch (Exception e)
@@ -564,6 +565,12 @@ namespace RaltaRix.Adapters.Text.NativeClasses
 
             //Close monitor form
             SafeInvokeHelper.Invoke(mMonitorForm, "Close", new object[0]);
+
+            // its thread ends with the form's message loop: a stopped session leaves no thread pumping
+            if (Thread.CurrentThread != mMonitorFormThread)
+            {
+                mMonitorFormThread.Join(MONITOR_FORM_TIMEOUT);
+            }
 
             mMonitorForm = null;
         }

@@ -58,6 +58,14 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         {
             var methodName = ClassName + ".Start";
 
+            // the synchronization is Windows' window messages and file mapping (user32, kernel32): where there are none
+            // (Mono on Linux) it does not start, and the messaging host answers its browser without it
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                Trace(TraceLevel.Warning, $"{methodName}: no window messages on this platform, not synchronizing {infixName}");
+                return false;
+            }
+
             if (!base.Start(infixName))
             {
                 return false;
@@ -103,6 +111,12 @@ namespace RaltaRix.Adapters.Web.Universal.Common
         {
             var methodName = ClassName + ".Stop";
             var success = true;
+
+            // not started where there are no window messages (see Start): no remote to tell
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return base.Stop();
+            }
 
             try
             {

@@ -94,7 +94,10 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
             // connecting still signals the end of the thread.
             mCitrixForm.Closed += OnMessageFormClosed;
 
-            // The form is hidden and flagged as ready once it has loaded
+            // The form is hidden and flagged as ready once it has loaded; it leaves the taskbar before its window
+            // exists, since a form whose ShowInTaskbar changes afterwards makes its window anew (Mono), and meanwhile
+            // has none for the callers' Invoke
+            mCitrixForm.ShowInTaskbar = false;
             mCitrixForm.Load += OnMessageFormLoad;
             System.Windows.Forms.ApplicationContext context = new System.Windows.Forms.ApplicationContext(mCitrixForm);
             context.ThreadExit += c_ThreadExit;
@@ -125,7 +128,6 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
         private void OnMessageFormLoad(object sender, EventArgs e)
         {
             mCitrixForm.Hide();
-            mCitrixForm.ShowInTaskbar = false;
             mCitrixForm.Opacity = 0;
             mReadyEvent.Set();
         }

@@ -84,6 +84,9 @@ namespace RaltaRix.Adapters.Windows
             }
         }
 
+        /// <summary>Milliseconds Stop waits for the thread's message loop to end.</summary>
+        private const int STOP_TIMEOUT = 5000;
+
         private ManualResetEvent mEvent;
         private InvocationContext mContext;
         private IWndProc mListener;
@@ -170,6 +173,11 @@ namespace RaltaRix.Adapters.Windows
             if (mContext != null)
             {
                 mContext.Exit();
+                // the thread ends with its message loop: once stopped, no form of it is left pumping
+                if (Thread.CurrentThread != mThread)
+                {
+                    mThread.Join(STOP_TIMEOUT);
+                }
             }
             mContext = null;
             mHandle = IntPtr.Zero;
