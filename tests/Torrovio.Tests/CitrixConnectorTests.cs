@@ -56,13 +56,20 @@ namespace Torrovio.Tests
             var manager = run.GetInstance<ICitrixConnectionManagerService>();
             var data = new CitrixContextData { Name = "Claims", ContextUniqueId = "CitrixContext-1", UniqueId = "1", CitrixConnectionType = CitrixConnectionType.MetaFrame };
 
-            manager.StartConnectionToServer(data);
+            try
+            {
+                manager.StartConnectionToServer(data);
 
-            var listener = Assert.IsType<ClientCitrixListener>(manager.GetCitrixListener(data.UniqueId));
-            Assert.Same(data, listener.ContextData);
-            Assert.True(listener.IsClient && listener.CitrixRuntimeReady.IsSet);
-            Assert.False(listener.IsConnected);
-            manager.StopAllCitrixConnections();
+                var listener = Assert.IsType<ClientCitrixListener>(manager.GetCitrixListener(data.UniqueId));
+                Assert.Same(data, listener.ContextData);
+                Assert.True(listener.IsClient && listener.CitrixRuntimeReady.IsSet);
+                Assert.False(listener.IsConnected);
+            }
+            finally
+            {
+                // its connector form's thread ends with it, before the domain goes
+                manager.StopAllCitrixConnections();
+            }
         }
     }
 }
