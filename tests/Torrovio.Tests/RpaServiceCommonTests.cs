@@ -39,6 +39,8 @@ namespace Torrovio.Tests
             mConfigFolderExisted = Directory.Exists(Path.GetDirectoryName(mConfigFile));
             mOldConfig = File.Exists(mConfigFile) ? File.ReadAllBytes(mConfigFile) : null;
             mOldStore = File.Exists(mStoreFile) ? File.ReadAllBytes(mStoreFile) : null;
+            // the machine's store starts empty, whatever another test or a run that died left in it; it is put back after
+            File.Delete(mStoreFile);
         }
 
         public void Dispose()
