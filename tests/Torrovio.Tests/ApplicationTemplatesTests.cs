@@ -109,7 +109,7 @@ namespace Torrovio.Tests
             quickStart.Items.Single(i => i.WizardType == WizardType.WebAdapter).Parameters.Single(p => p.Name == "page").Value = "https://portal.example.com";
             var projectFile = Path.Combine(mTemp, "Quick", "Quick.torrovioProject");
             Assert.True(mContainer.GetInstance<IWorkspaceCreator>().CreateWorkspace(quickStart, projectFile));
-            Assert.Equal(new[] { "Chrome.pApplication", "GlobalContainer.pGlobals", "Login.pAutomation", "Quick.torrovioProject" },
+            Assert.Equal(new[] { "Chrome.pApplication", "Globals.pGlobals", "Login.pAutomation", "Quick.torrovioProject" },
                 Directory.GetFiles(Path.GetDirectoryName(projectFile)).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Contains("<StartPage Value=\"https://portal.example.com\" />", File.ReadAllText(Path.Combine(mTemp, "Quick", "Chrome.pApplication")));
         }
