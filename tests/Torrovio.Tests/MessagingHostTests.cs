@@ -97,5 +97,50 @@ namespace Torrovio.Tests
                 handler.VerifyNoOtherCalls();
             }
         }
+
+        [Fact]
+        public void ChildHostReadsAFrameWhoseBodyReachesThePipeInTwoParts()
+        {
+            // the child host is one for the process: the pipe another test left it is dropped, so it connects to this parent
+            var pipeField = typeof(ChildMessagingHost).GetField("mPipe", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            (pipeField.GetValue(ChildMessagingHost.GetMessagingHostInstance()) as IDisposable)?.Dispose();
+            pipeField.SetValue(ChildMessagingHost.GetMessagingHostInstance(), null);
+            string pipeName = "Parent_" + Guid.NewGuid().ToString("N");
+            try
+            {
+                using (var parent = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                {
+                    var connected = parent.WaitForConnectionAsync();
+                    ChildMessagingHost.GetMessagingHostInstance().CommandLine = new ChildCommandLine(new[]
+                        { "TorrovioMessagingHostChild", "browserType:Chrome", "server:" + pipeName, "childStoppedEvent:stop" });
+                    Assert.NotNull(ChildMessagingHost.GetMessagingHostInstance().Pipe);
+                    Assert.True(connected.Wait(10000));
+
+                    // the parent writes the length and the body but its last two bytes, and these a moment later
+                    byte[] body = Encoding.UTF8.GetBytes("{\"messageType\":1,\"transactionId\":8,\"invokeResultJson\":\"42\"}");
+                    var writer = System.Threading.Tasks.Task.Run(() =>
+                    {
+                        parent.Write(BitConverter.GetBytes(body.Length), 0, 4);
+                        parent.Write(body, 0, body.Length - 2);
+                        parent.Flush();
+                        System.Threading.Thread.Sleep(500);
+                        parent.Write(body, body.Length - 2, 2);
+                        parent.Flush();
+                        parent.Disconnect();
+                    });
+
+                    var handler = new Mock<IVirtualControlExtensionMessageHandler>();
+                    new PipeReader(handler.Object).Run();
+                    Assert.True(writer.Wait(10000));
+                    handler.Verify(h => h.HandleInvokeReply(It.Is<InvokeMethodReply>(r => r.TransactionId == 8 && r.InvokeResultJson == "42")), Times.Once);
+                    handler.VerifyNoOtherCalls();
+                }
+            }
+            finally
+            {
+                (pipeField.GetValue(ChildMessagingHost.GetMessagingHostInstance()) as IDisposable)?.Dispose();
+                pipeField.SetValue(ChildMessagingHost.GetMessagingHostInstance(), null);
+            }
+        }
     }
 }

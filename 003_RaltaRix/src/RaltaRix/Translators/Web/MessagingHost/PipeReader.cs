@@ -90,10 +90,14 @@ namespace RaltaRix.Translators.Web.MessagingHost
         private int Read(byte[] buffer)
         {
             int offet = 0;
-            int bytesRead = mPipe.Read(buffer, offet, buffer.Length);
+            int bytesRead;
+            while (offet < buffer.Length && (bytesRead = mPipe.Read(buffer, offet, buffer.Length - offet)) > 0)
+            {
+                offet += bytesRead;
+            }
 
-            Tracing.TraceVerbose("ReadPipe", string.Format("Read complete: {0}", bytesRead));
-            return bytesRead;
+            Tracing.TraceVerbose("ReadPipe", string.Format("Read complete: {0}", offet));
+            return offet;
         }
 
         /// <summary>
