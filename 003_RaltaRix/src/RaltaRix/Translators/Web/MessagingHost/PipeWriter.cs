@@ -133,7 +133,7 @@ namespace RaltaRix.Translators.Web.MessagingHost
         /// <param name="buffer">The buffer.</param>
         private void Write(Byte[] buffer)
         {
-            this.Pipe.WriteAsync(buffer, 0, buffer.Length);
+            this.Pipe.Write(buffer, 0, buffer.Length);
         }
 
         /// <summary>
