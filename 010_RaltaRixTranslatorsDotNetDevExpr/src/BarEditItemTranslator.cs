@@ -171,7 +171,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
 			string value = GetEditValue(editItem);
 			if (value == string.Empty)
-				return -1;
+				return 0;
 
 			return value.Length;
 		}
