@@ -559,7 +559,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             try
             {
                 Type viewType = DevExpressUtilities.GetInstance(GRID_VIEW, false).GetType();
-                if (sender.GetType() != viewType)
+                if (sender.GetType() == viewType)
                 {
                     int rowHandle = this.GetFirstSelectedRow(sender);
                     int columnId = this.GetFirstSelectedColumn(sender);
