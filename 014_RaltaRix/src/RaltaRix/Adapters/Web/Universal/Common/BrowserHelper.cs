@@ -473,7 +473,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
 
 			try
 			{
-				Mutex.OpenExisting(mutexName);
+				Mutex.OpenExisting(mutexName).Dispose();
 				isRunning = true; // If we make it here it exists (edge case match where the mutex exists for other reasons)
 			}
 			catch (UnauthorizedAccessException e) // The mutex exists, but the desktop isn't interactive, which means someone is holding the lock
