@@ -368,7 +368,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
             String strippedWindowTitle = browserWindowTitle;
             bool goodMatch = false;
 
-            Regex pageCountRegex = new Regex(@".*and (\d) more page(s?)$");
+            Regex pageCountRegex = new Regex(@".*and (\d+) more page(s?)$");
 
             foreach (string theText in mBrowserTitlesAppendText)
             {
@@ -385,7 +385,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
                     if (pageCountRegex.IsMatch(strippedWindowTitle))
                     {
                         strippedWindowTitle = Regex.Replace(
-                            strippedWindowTitle, $" and (\\d) more page(s?)", string.Empty);
+                            strippedWindowTitle, $" and (\\d+) more page(s?)", string.Empty);
                         mTracingHandler?.Invoke(TraceLevel.Verbose, "Stripped title is " + strippedWindowTitle);
                     }
 
