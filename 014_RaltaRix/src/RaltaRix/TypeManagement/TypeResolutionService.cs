@@ -299,7 +299,7 @@ namespace RaltaRix.TypeManagement
                             {
                                 byte[] token1 = assemblyName.GetPublicKeyToken();
                                 byte[] token2 = asm.GetName().GetPublicKeyToken();
-                                if (token1.Length != 0 && token1.Length == token2.Length)
+                                if (token1 != null && token2 != null && token1.Length != 0 && token1.Length == token2.Length)
                                 {
                                     for (int i = 0; i < token1.Length; ++i)
                                     {
@@ -363,11 +363,6 @@ namespace RaltaRix.TypeManagement
                 }
             }
 
-            if (assembly == (Assembly)null && throwOnError && assemblyLoadError != null)
-            {
-                throw assemblyLoadError;
-            }
-
             // third attempt: assemblies in application folder
             if (assembly == (Assembly)null)
             {
@@ -406,6 +401,11 @@ namespace RaltaRix.TypeManagement
                             assemblyName.FullName, foundFullName, span.TotalSeconds, assemblyLocation));
                     }
                 }
+            }
+
+            if (assembly == (Assembly)null && throwOnError && assemblyLoadError != null)
+            {
+                throw assemblyLoadError;
             }
 
             if (assembly == (Assembly)null && throwOnError)
