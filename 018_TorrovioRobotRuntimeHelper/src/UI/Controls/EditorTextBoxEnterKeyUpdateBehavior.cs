@@ -29,6 +29,7 @@ public class EditorTextBoxEnterKeyUpdateBehavior : Behavior<TextBox>
 	{
 		AssociatedObject.Unloaded -= this.AssociatedObject_Unloaded;
 		this.AssociatedObject.KeyDown -= this.AssociatedObject_KeyDown;
+		AssociatedObject.Loaded += this.AssociatedObject_Loaded;
 	}
 
 	private void AssociatedObject_KeyDown(object sender, KeyEventArgs e)
