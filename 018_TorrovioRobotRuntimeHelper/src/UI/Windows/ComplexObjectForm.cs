@@ -54,6 +54,11 @@ namespace Torrovio.RobotRuntimeHelper.UI.Windows
         /// </summary>
         private void Ok_Click(object sender, EventArgs e)
         {
+            if (mParameterModel == null || mParameterModel.Type == null)
+            {
+                return;
+            }
+
             mParameterModel.Tag = pgComplexObject.SelectedObject;
         }
         #endregion
