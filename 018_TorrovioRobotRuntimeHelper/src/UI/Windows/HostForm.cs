@@ -43,9 +43,12 @@ namespace Torrovio.RobotRuntimeHelper.UI.Windows
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && components != null)
+            if (disposing)
             {
-                components.Dispose();
+                if (components != null)
+                {
+                    components.Dispose();
+                }
                 // The hosted window is closed and the reference dropped, so it does not outlive
                 // the form.
                 if (RobotRuntimeHelperWindow != null)
