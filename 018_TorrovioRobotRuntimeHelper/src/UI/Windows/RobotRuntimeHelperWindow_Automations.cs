@@ -254,7 +254,10 @@ namespace Torrovio.RobotRuntimeHelper.UI.Windows
                     else
                     {
                         if (model.Tag == null)
+                        {
+                            inputs.Add(null);
                             return;
+                        }
 
                         inputObject = model.Tag;
                     }
@@ -312,7 +315,9 @@ namespace Torrovio.RobotRuntimeHelper.UI.Windows
                         model.ResultValue = EnsureSafeValue(model.IsSensitive, robotAutomationInputParameters[i]?.ToString());
                     }
 
-                    mCurrentAutomationParameters.Last().ResultValue = EnsureSafeValue(mCurrentAutomationParameters.Last().IsSensitive, result?.ToString());
+                    ParameterModel returnModel = mCurrentAutomationParameters.FirstOrDefault(p => p.ParameterMode == AutomationParameterMode.ReturnValue);
+                    if (returnModel != null)
+                        returnModel.ResultValue = EnsureSafeValue(returnModel.IsSensitive, result?.ToString());
                 }
 
                 // Analyze results
@@ -336,6 +341,12 @@ namespace Torrovio.RobotRuntimeHelper.UI.Windows
             catch (Exception ex)
             {
                 mRobotRuntimeHelperService.TraceVerbose(ex.Message);
+                mRobotRuntimeHelperService.PublishException(ex);
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    WindowState = WindowState.Normal;
+                    MessageBox.Show(this, ex.Message, "Torrovio Robot Runtime Helper", MessageBoxButton.OK, MessageBoxImage.Error);
+                }));
             }
         }
 
