@@ -52,6 +52,8 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
         // Get the text value of the control
         public override string GetText(ref ObjectUri o)
         {
+            object obj = VerifyXamDateTimeEditor(o, "GetText");
+            if (Utilities.GetProperty(obj, null, "Value", out object result)) return result?.ToString() ?? string.Empty;
             return GetValue(ref o).ToString();
         }
 
