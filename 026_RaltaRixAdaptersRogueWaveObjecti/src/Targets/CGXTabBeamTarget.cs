@@ -84,7 +84,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid.Targets
 			remove 
 			{
 				RemoveEventHandler(SelectedIndexChangedEvent, value);
-				if (SubscribedEvents.Contains(SelectedIndexChangedEvent)) 
+				if (SubscribedEvents.Contains(SelectedIndexChangedEvent) && Events[SelectedIndexChangedEvent] == null) 
 				{
 					if (!IsDestroying) 
 					{
