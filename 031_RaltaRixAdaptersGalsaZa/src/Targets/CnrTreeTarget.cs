@@ -199,7 +199,7 @@ namespace RaltaRix.Adapters.GalsaZa.Targets
                 this.RemoveEventHandler(NodeClickedEvent, value);
 
                 // if subscribed, unsubscribe from the event
-                if (SubscribedEvents.Contains(NodeClickedEvent))
+                if (SubscribedEvents.Contains(NodeClickedEvent) && Events[NodeClickedEvent] == null)
                 {
                     if (!IsDestroying)
                       mVirtualTreeView.NodeClicked -= NodeClickedEventHandler;
@@ -230,7 +230,7 @@ namespace RaltaRix.Adapters.GalsaZa.Targets
                 this.RemoveEventHandler(NodeDoubleClickedEvent, value);
 
                 // if subscribed, unsubscribe from the event
-                if (SubscribedEvents.Contains(NodeDoubleClickedEvent))
+                if (SubscribedEvents.Contains(NodeDoubleClickedEvent) && Events[NodeDoubleClickedEvent] == null)
                 {
                     if (!IsDestroying)
                       mVirtualTreeView.NodeDoubleClicked -= NodeDoubleClickedEventHandler;
@@ -261,7 +261,7 @@ namespace RaltaRix.Adapters.GalsaZa.Targets
                 this.RemoveEventHandler(NodeSelectedEvent, value);
 
                 // if subscribed, unsubscribe from the event
-                if (SubscribedEvents.Contains(NodeSelectedEvent))
+                if (SubscribedEvents.Contains(NodeSelectedEvent) && Events[NodeSelectedEvent] == null)
                 {
                     if (!IsDestroying)
                       mVirtualTreeView.NodeSelected -= NodeSelectedEventHandler;
@@ -545,7 +545,7 @@ namespace RaltaRix.Adapters.GalsaZa.Targets
             {
                 this.RemoveEventHandler(GridCellClickedEvent, value);
 
-                if (SubscribedEvents.Contains(GridCellClickedEvent))
+                if (SubscribedEvents.Contains(GridCellClickedEvent) && Events[GridCellClickedEvent] == null)
                 {
                     mVirtualGrid.GridCellClicked -= GridCellClickedEventHandler;
                     SubscribedEvents.Remove(GridCellClickedEvent);
@@ -570,7 +570,7 @@ namespace RaltaRix.Adapters.GalsaZa.Targets
             {
                 this.RemoveEventHandler(GridCellDoubleClickedEvent, value);
 
-                if (SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+                if (SubscribedEvents.Contains(GridCellDoubleClickedEvent) && Events[GridCellDoubleClickedEvent] == null)
                 {
                     mVirtualGrid.GridCellDoubleClicked -= GridCellDoubleClickedEventHandler;
                     SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -595,7 +595,7 @@ namespace RaltaRix.Adapters.GalsaZa.Targets
             {
                 this.RemoveEventHandler(GridCellSelectedEvent, value);
 
-                if (SubscribedEvents.Contains(GridCellSelectedEvent))
+                if (SubscribedEvents.Contains(GridCellSelectedEvent) && Events[GridCellSelectedEvent] == null)
                 {
                     mVirtualGrid.GridCellSelected -= GridCellSelectedEventHandler;
                     SubscribedEvents.Remove(GridCellSelectedEvent);
