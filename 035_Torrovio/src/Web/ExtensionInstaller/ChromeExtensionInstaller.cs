@@ -139,7 +139,7 @@ namespace Torrovio.Web.ExtensionInstaller
 
                 if (flashRegKey != null)
                 {
-                    flashRegKey.DeleteValue(CHROME_FLASH_ENABLED_VALUE);
+                    flashRegKey.DeleteValue(CHROME_FLASH_ENABLED_VALUE, false);
                     System.Console.WriteLine("Deleted Registry key value ChromeFlashEnabled");
                 }
                 else
