@@ -114,7 +114,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 		public override void SubscribeToEvents(object o)
 		{
 			base.SubscribeToEvents(o);
-			if (o == null || !Utilities.IsSubclassOf(o.GetType(), ULTRA_CALENDARCOMBO_TYPE))
+			if (o == null || (!Utilities.IsSubclassOf(o.GetType(), ULTRA_CALENDARCOMBO_TYPE) && !Utilities.IsSubclassOf(o.GetType(), ULTRA_DATETIMEEDITOR_TYPE)))
 			{
 				return;
 			}
@@ -142,7 +142,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 		public override void UnSubscribeToEvents(object o)
 		{
 			base.UnSubscribeToEvents(o);
-			if (o == null || !Utilities.IsSubclassOf(o.GetType(), ULTRA_CALENDARCOMBO_TYPE))
+			if (o == null || (!Utilities.IsSubclassOf(o.GetType(), ULTRA_CALENDARCOMBO_TYPE) && !Utilities.IsSubclassOf(o.GetType(), ULTRA_DATETIMEEDITOR_TYPE)))
 			{
 				return;
 			}
@@ -171,7 +171,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
 		{
 			try
 			{
-				if (sender == null || !Utilities.IsSubclassOf(sender.GetType(), ULTRA_CALENDARCOMBO_TYPE))
+				if (sender == null || (!Utilities.IsSubclassOf(sender.GetType(), ULTRA_CALENDARCOMBO_TYPE) && !Utilities.IsSubclassOf(sender.GetType(), ULTRA_DATETIMEEDITOR_TYPE)))
 				{
 					return;
 				}
