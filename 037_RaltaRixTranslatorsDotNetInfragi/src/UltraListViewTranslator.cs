@@ -142,7 +142,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object items = GetItems(ultraListView);
       object item = GetItem(items, index);
 
-      var clickEventArgs = Type.GetType("Infragistics.Win.UltraWinListView.ItemDoubleClickEventArgs, Infragistics2.Win.UltraWinListView.v9.2, Version=9.2.20092.1003, Culture=neutral, PublicKeyToken=7dd5c3163f2cd0cb");
+      var clickEventArgs = ultraListView.GetType().GetEvent("ItemDoubleClick").EventHandlerType.GetMethod("Invoke").GetParameters()[1].ParameterType;
       object args = Activator.CreateInstance(clickEventArgs, item);
       object[] actions = { args };
       if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(ultraListView, actions, "OnClick", out _, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
@@ -178,7 +178,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       object items = GetItems(ultraListView);
       object item = GetItem(items, index);
 
-      var clickEventArgs = Type.GetType("Infragistics.Win.UltraWinListView.ItemDoubleClickEventArgs, Infragistics2.Win.UltraWinListView.v9.2, Version=9.2.20092.1003, Culture=neutral, PublicKeyToken=7dd5c3163f2cd0cb");
+      var clickEventArgs = ultraListView.GetType().GetEvent("ItemDoubleClick").EventHandlerType.GetMethod("Invoke").GetParameters()[1].ParameterType;
       object args = Activator.CreateInstance(clickEventArgs, item);
       object[] actions = { args };
       if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(ultraListView, actions, "OnItemDoubleClick", out _, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
