@@ -120,7 +120,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
             string currentText;
             if (!GetUltraNumericText(ultraNumeric, out currentText))
             {
-                return;
+                currentText = string.Empty;
             }
 
             if (!Utilities.SetProperty(ultraNumeric, currentText + text, null, "Value"))
