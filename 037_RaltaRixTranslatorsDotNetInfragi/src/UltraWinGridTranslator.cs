@@ -754,12 +754,12 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 {
                     return;
                 }
-                if (control.Parent != null && sender.GetType().IsSubclassOf(ULTRA_GRID))
+                if (control.Parent != null && control.Parent.GetType().IsSubclassOf(ULTRA_GRID))
                 {
                     var row = -1;
                     var column = -1;
                     var path = DEFAULT_RETURN;
-                    if (sender.GetProperty("ActiveCell", out var ultraGridCell) && ultraGridCell != null)
+                    if (control.Parent.GetProperty("ActiveCell", out var ultraGridCell) && ultraGridCell != null)
                     {
                         GetUltraGridCellIndices(ultraGridCell, out row, out column);
                         GetUltraGridCellPath(ultraGridCell, ref path);
@@ -768,7 +768,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                     {
                         ScoutInterop.Trace(TraceSource.RaltaRix, TraceLevel.Warning, LOG_MESSAGE, nameof(OnUltraGridEditorDoubleClick), "ActiveCell");
                     }
-                    var ultraGridKey = Broker.GetObjectId(sender);
+                    var ultraGridKey = Broker.GetObjectId(control.Parent);
                     ThrowEvent(ultraGridKey, "TreeGridCellDoubleClicked", row, column, path);
                     ThrowEvent(ultraGridKey, "GridCellDoubleClicked", row, column);
                     lastTimeDblClickSent = DateTime.Now.Ticks;
