@@ -2,6 +2,7 @@ namespace Torrovio.ClientCredentialProvider
 {
     using System;
     using System.Reflection;
+    using System.Runtime.InteropServices;
 
     /// <summary>
     /// Provides helper methods to verify the assembly is trusted or not.
@@ -91,7 +92,22 @@ namespace Torrovio.ClientCredentialProvider
                 }
             }
 
+            // the strong name signature itself must be valid, not only the token.
+            bool wasVerified = false;
+            if (string.IsNullOrEmpty(assembly.Location)
+                || !StrongNameSignatureVerificationEx(assembly.Location, true, ref wasVerified))
+            {
+                return false;
+            }
+
             return true;
         }
+
+        [DllImport("mscoree.dll", CharSet = CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.U1)]
+        private static extern bool StrongNameSignatureVerificationEx(
+            [MarshalAs(UnmanagedType.LPWStr)] string wszFilePath,
+            [MarshalAs(UnmanagedType.U1)] bool fForceVerification,
+            [MarshalAs(UnmanagedType.U1)] ref bool pfWasVerified);
     }
 }
