@@ -697,7 +697,7 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 }
 
                 ulong treeHandle = this.Broker.GetIdFromObject(sender);
-                ulong selectedNodeId = this.Broker.GetIdFromObject(treeNode);
+                ulong selectedNodeId = this.Broker.GetObjectId(treeNode);
                 this.ThrowEvent(treeHandle, "NodeClicked", new TreeNodeId(selectedNodeId));
             }
             catch (Exception ex)
