@@ -1047,8 +1047,9 @@ namespace RaltaRix.Translators.DotNet.Infragistics
                 var ctrl = sender as Control;
                 if (ctrl != null)
                 {
-                    if (ctrl.Parent != null && sender.GetType().IsSubclassOf(ULTRA_GRID))
+                    if (ctrl.Parent != null && ctrl.Parent.GetType().IsSubclassOf(ULTRA_GRID))
                     {
+                        sender = ctrl.Parent;
                         int rowTgt = -1;
                         int colTgt = -1;
                         string path = DEFAULT_RETURN;
