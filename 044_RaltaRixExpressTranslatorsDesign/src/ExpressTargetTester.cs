@@ -37,6 +37,7 @@ namespace RaltaRix.ExpressTranslators.Design
             }
 
             mComponentIndexService = serviceProvider.GetService<IComponentIndexService>(true);
+            mSolutionService = serviceProvider.GetService<ISolutionService>(true);
 
             HideAllButLblNoControlSelected();
             // The designer starts targetMemberTester with CanTest false, so testing is enabled
