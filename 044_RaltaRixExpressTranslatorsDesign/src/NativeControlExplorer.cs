@@ -75,6 +75,12 @@ namespace RaltaRix.ExpressTranslators.Design
                 this.mInitialized = true;
             }
 
+            this.UnsubscribeFromEvents();
+            if (this.mVirtualControl != null)
+            {
+                this.mVirtualControl.DynamicEventFired -= this.OnControlEventFired;
+            }
+
             this.mVirtualControl = virtualControl;
 
             this.propertyGrid.SetObject(virtualControl.Name, virtualControl);
@@ -104,6 +110,12 @@ namespace RaltaRix.ExpressTranslators.Design
                     this.InvokeTestMethod);
 
                 this.mInitialized = true;
+            }
+
+            this.UnsubscribeFromEvents();
+            if (this.mVirtualControl != null)
+            {
+                this.mVirtualControl.DynamicEventFired -= this.OnControlEventFired;
             }
 
             this.mVirtualControl = virtualControl;
