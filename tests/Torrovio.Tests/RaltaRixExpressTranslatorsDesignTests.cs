@@ -25,6 +25,31 @@ namespace Torrovio.Tests
         [Fact]
         public void ATranslatorChosenFromTheStoreIsAddedToTheProjectAndFoundForItsNativeType() => StudioStartTests.RunInOwnDomain(nameof(StudioStart.AddATranslatorFromTheStore));
 
+        // A translator file in a store folder with no metadata beside it: the store reads its id and native type from its code.
+        [Fact]
+        public void AStoreTranslatorWithoutMetadataIsReadFromItsCode()
+        {
+            string store = Path.Combine(Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(store);
+            try
+            {
+                File.WriteAllText(Path.Combine(store, "SuperGridConnector.cs"), "using RaltaRix.Adapters.ExpressTranslators; using RaltaRix.Adapters.Targets;\n" +
+                    "namespace Vendor.Translators { [ExpressTranslator(\"vendor.supergrid\", \"1.2.0.0\")] [NativeType(\"Vendor.Controls.SuperGrid\", \"1.0\", \"3.0\")]\n" +
+                    "public class SuperGridConnector : RaltaRix.ExpressTranslators.ExpressTargetBase, IControlTarget { } }");
+                var translators = new ExpressTranslatorStore(Mock.Of<IExpressTranslatorDirectoryProvider>(d => d.GetExpressTranslatorDirectories() == new[] { store }));
+                translators.Initialize();
+
+                IExpressTranslatorEntry entry = Assert.Single(translators.GetMatchingEntries("Vendor.Controls.SuperGrid", new Version(2, 0)));
+                Assert.Equal("vendor.supergrid", entry.Id);
+                Assert.Equal("Vendor.Translators.SuperGridConnector", entry.Name);
+                translators.Dispose();
+            }
+            finally
+            {
+                Directory.Delete(store, true);
+            }
+        }
+
         private static ReturnInfo Success(object value) =>
             new ReturnInfo { Status = ResultStatus.Success, ObjectInfo = ObjectInfoHelper.CreateObjectInfo(value) };
 

@@ -447,7 +447,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
                     var entry = new ExpressTranslatorEntry();
                     foreach (var attribute in declaredClass.DescendantNodes().OfType<AttributeSyntax>())
                     {
-                        if (attribute.Name.ToString().Contains(typeof(ExpressTranslatorAttribute).Name))
+                        if (attribute.Name.ToString().Contains(typeof(ExpressTranslatorAttribute).Name.Replace("Attribute", string.Empty)))
                         {
                             //get values within the "ExpressTranslatorAttribute" attribute block
                             var children = new List<LiteralExpressionSyntax>(attribute.DescendantNodes().OfType<LiteralExpressionSyntax>());
@@ -463,7 +463,7 @@ namespace RaltaRix.ExpressTranslators.Design.Services
                                 }
                             }
                         }
-                        else if (attribute.Name.ToString().Contains(typeof(NativeTypeAttribute).Name))
+                        else if (attribute.Name.ToString().Contains(typeof(NativeTypeAttribute).Name.Replace("Attribute", string.Empty)))
                         {
                             var children = new List<LiteralExpressionSyntax>(attribute.DescendantNodes().OfType<LiteralExpressionSyntax>());
                             if (children.Count == 3)
