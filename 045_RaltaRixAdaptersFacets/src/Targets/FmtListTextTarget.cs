@@ -220,7 +220,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellClickedEvent, value);
-				if (this.SubscribedEvents.Contains(GridCellClickedEvent))
+				if (!IsEventHandlerRegister(GridCellClickedEvent) && this.SubscribedEvents.Contains(GridCellClickedEvent))
 				{
 					mVirtualGrid.GridCellClicked -= new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
 					this.SubscribedEvents.Remove(GridCellClickedEvent);
@@ -248,7 +248,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellDoubleClickedEvent, value);
-				if (this.SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+				if (!IsEventHandlerRegister(GridCellDoubleClickedEvent) && this.SubscribedEvents.Contains(GridCellDoubleClickedEvent))
 				{
 					mVirtualGrid.GridCellDoubleClicked -= new VirtualGridCellEventDelegate(GridCellDoubleClickedEventHandler);
 					this.SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -276,7 +276,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellSelectedEvent, value);
-				if (this.SubscribedEvents.Contains(GridCellSelectedEvent))
+				if (!IsEventHandlerRegister(GridCellSelectedEvent) && this.SubscribedEvents.Contains(GridCellSelectedEvent))
 				{
 					mVirtualGrid.GridCellSelected -= new VirtualGridCellEventDelegate(GridCellSelectedEventHandler);
 					this.SubscribedEvents.Remove(GridCellSelectedEvent);
@@ -304,7 +304,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(ChildrenUpdatingEvent, value);
-				if (this.SubscribedEvents.Contains(ChildrenUpdatingEvent))
+				if (!IsEventHandlerRegister(ChildrenUpdatingEvent) && this.SubscribedEvents.Contains(ChildrenUpdatingEvent))
 				{
 					if (!this.IsDestroying) mVirtualFmtListText.ChildrenUpdating -= new VirtualEventDelegate(ChildrenUpdatingEventHandler);
 					this.SubscribedEvents.Remove(ChildrenUpdatingEvent);
@@ -326,7 +326,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(ChildrenUpdatedEvent, value);
-				if (this.SubscribedEvents.Contains(ChildrenUpdatedEvent))
+				if (!IsEventHandlerRegister(ChildrenUpdatedEvent) && this.SubscribedEvents.Contains(ChildrenUpdatedEvent))
 				{
 					if (!this.IsDestroying) mVirtualFmtListText.ChildrenUpdated -= new VirtualEventDelegate(ChildrenUpdatedEventHandler);
 					this.SubscribedEvents.Remove(ChildrenUpdatedEvent);
