@@ -215,7 +215,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellClickedEvent, value);
-				if (this.SubscribedEvents.Contains(GridCellClickedEvent))
+				if (!IsEventHandlerRegister(GridCellClickedEvent) && this.SubscribedEvents.Contains(GridCellClickedEvent))
 				{
 					mVirtualGrid.GridCellClicked -= new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
 					this.SubscribedEvents.Remove(GridCellClickedEvent);
@@ -243,7 +243,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellDoubleClickedEvent, value);
-				if (this.SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+				if (!IsEventHandlerRegister(GridCellDoubleClickedEvent) && this.SubscribedEvents.Contains(GridCellDoubleClickedEvent))
 				{
 					mVirtualGrid.GridCellDoubleClicked -= new VirtualGridCellEventDelegate(GridCellDoubleClickedEventHandler);
 					this.SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -271,7 +271,7 @@ namespace RaltaRix.Adapters.Facets.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellSelectedEvent, value);
-				if (this.SubscribedEvents.Contains(GridCellSelectedEvent))
+				if (!IsEventHandlerRegister(GridCellSelectedEvent) && this.SubscribedEvents.Contains(GridCellSelectedEvent))
 				{
 					mVirtualGrid.GridCellSelected -= new VirtualGridCellEventDelegate(GridCellSelectedEventHandler);
 					this.SubscribedEvents.Remove(GridCellSelectedEvent);
