@@ -74,7 +74,7 @@ namespace RaltaRix.Adapters.Facets.Targets
             remove
             {
                 RemoveEventHandler(SelectedIndexChangedEvent, value);
-                if (SubscribedEvents.Contains(SelectedIndexChangedEvent))
+                if (SubscribedEvents.Contains(SelectedIndexChangedEvent) && Events[SelectedIndexChangedEvent] == null)
                 {
                     mVirtualComboBox.SelectedIndexChanged -= SelectedIndexChangedEventHandler;
                     SubscribedEvents.Remove(SelectedIndexChangedEvent);
