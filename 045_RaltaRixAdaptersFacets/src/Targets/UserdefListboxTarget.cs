@@ -128,7 +128,7 @@ namespace RaltaRix.Adapters.Facets.Targets
             remove
             {
                 RemoveEventHandler(GridCellClickedEvent, value);
-                if (SubscribedEvents.Contains(GridCellClickedEvent))
+                if (!IsEventHandlerRegister(GridCellClickedEvent) && SubscribedEvents.Contains(GridCellClickedEvent))
                 {
                     mVirtualGrid.GridCellClicked -= GridCellClickedEventHandler;
                     SubscribedEvents.Remove(GridCellClickedEvent);
@@ -153,7 +153,7 @@ namespace RaltaRix.Adapters.Facets.Targets
             remove
             {
                 RemoveEventHandler(GridCellDoubleClickedEvent, value);
-                if (SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+                if (!IsEventHandlerRegister(GridCellDoubleClickedEvent) && SubscribedEvents.Contains(GridCellDoubleClickedEvent))
                 {
                     mVirtualGrid.GridCellDoubleClicked -= GridCellDoubleClickedEventHandler;
                     SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -178,7 +178,7 @@ namespace RaltaRix.Adapters.Facets.Targets
             remove
             {
                 RemoveEventHandler(GridCellSelectedEvent, value);
-                if (SubscribedEvents.Contains(GridCellSelectedEvent))
+                if (!IsEventHandlerRegister(GridCellSelectedEvent) && SubscribedEvents.Contains(GridCellSelectedEvent))
                 {
                     mVirtualGrid.GridCellSelected -= GridCellSelectedEventHandler;
                     SubscribedEvents.Remove(GridCellSelectedEvent);
