@@ -104,6 +104,7 @@ public class PdfViewer : UserControl, ICustomControlSelector, IPostDeserializati
     private readonly List<PdfMatch> mMatches;
     private int mMatchIndex;
     private PdfConnector.PdfConnector mConnector;
+    private PdfConnector.PdfConnector mAutoConnector;
     private ReferenceIdentity mConnectorRef;
     private bool mToolbarFileSection = true;
     private bool mToolbarPageSection = true;
@@ -1119,6 +1120,8 @@ public class PdfViewer : UserControl, ICustomControlSelector, IPostDeserializati
     /// </summary>
     private void SetFileName(string newFileName)
     {
+        if (mConnector != null && mConnector == mAutoConnector)
+            mConnector = null;
         if (newFileName == null)
         {
             mFileName = ExpandableFilePath.Empty;
@@ -1259,7 +1262,8 @@ public class PdfViewer : UserControl, ICustomControlSelector, IPostDeserializati
             viewer.Renderer.HasFormFields = mConnector.HasFormFields;
             //viewer.Document is a wrapped Document. You can override the HasFormFields to true if you have read the 
             //file in  as a PdfReader with flattened form-fields.
-            viewer.Document.HasFormFields = mConnector.HasFormFields;
+            if (viewer.Document != null)
+                viewer.Document.HasFormFields = mConnector.HasFormFields;
         }
         else
         {
@@ -1483,6 +1487,7 @@ public class PdfViewer : UserControl, ICustomControlSelector, IPostDeserializati
             {
                 FileName = mFileName
             };
+            mAutoConnector = mConnector;
             mConnector.SetInitializationComplete(true);
         }
         catch (Exception ex)
