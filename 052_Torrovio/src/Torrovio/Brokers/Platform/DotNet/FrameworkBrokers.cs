@@ -241,7 +241,7 @@ namespace Torrovio.Brokers.Platform.DotNet
 				// The resolver result may hold several paths separated by ';'. Each is loaded in
 				// order, but only the assembly from the last path is searched for the attribute
 				// below.
-				String[] assemblyLocations = assemblyLocation.Split(';');
+				String[] assemblyLocations = string.IsNullOrEmpty(assemblyLocation) ? new String[0] : assemblyLocation.Split(';');
 				Assembly foundAssembly = null;
 				foreach (var location in assemblyLocations)
 				{
