@@ -107,6 +107,7 @@ namespace Torrovio.Brokers.Platform.DotNet
       if (!possibleSetMethodName.StartsWith("set_")) { return null; }
 
       MethodInfo methodInfo = control.GetType().GetMethod(possibleSetMethodName);
+      if (methodInfo == null) { return null; }
       string propertyName = possibleSetMethodName.Substring(4);
       PropertyInfo p = methodInfo.DeclaringType.GetProperty(propertyName);
       if (p != null)
