@@ -595,7 +595,7 @@ namespace RaltaRix.ExpressTranslators
         {
             if (mObjectInfo != null)
             {
-                return Convert.ToInt32(mObjectInfo.Handle);
+                return mObjectInfo.Handle.GetHashCode();
             }
             //This will be the underlying type (VirtaulControl or VirtualControlContainer) plus the internal virtual control definition
             else
