@@ -140,7 +140,7 @@ namespace RaltaRix.ExpressTranslators
 					if (i > 0)
 						s.Append(" ,");
 
-					s.Append(args[i].Name);
+					s.Append(GetTypeName(args[i]));
 				}
 
 			s.Append(">");
