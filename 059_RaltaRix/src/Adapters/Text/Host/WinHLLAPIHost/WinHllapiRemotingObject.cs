@@ -170,6 +170,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public void SetHLLAPIProcName(string procName)
         {
             mInboundCallPending.Reset();
+            try
+            {
             if (mMonitorForm.InvokeRequired && mSerializeWinhllapiAccess)
             {
                 mMonitorForm.Invoke(new SetHLLAPIProcNameDelegate(this.SetHLLAPIProcName), procName);
@@ -187,7 +189,11 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
                 }
                 CheckLastError("SetHLLAPIProcName");
             }
-            mInboundCallPending.Set();
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -196,6 +202,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public bool InitializeWinHLLAPI(string dllName)
         {
             mInboundCallPending.Reset();
+            try
+            {
             if (mMonitorForm.InvokeRequired && mSerializeWinhllapiAccess)
             {
                 return (bool)mMonitorForm.Invoke(new InitWinHllapiDelegate(this.InitializeWinHLLAPI), dllName);
@@ -218,8 +226,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
             }
             CheckLastError("InitializeWinHllapi");
             LogMessage("   Returns " + returnValue.ToString(), false);
-            mInboundCallPending.Set();
             return returnValue;
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -228,6 +240,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public bool GetIsWinHLLAPIInitialized()
         {
             mInboundCallPending.Reset();
+            try
+            {
             LogMessage("IsWinHLLAPIInitialized called");
             bool returnValue = false;
 
@@ -242,8 +256,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
             }
             CheckLastError("IsWinHllapiInitialized");
             LogMessage("   Returns " + returnValue.ToString(), false);
-            mInboundCallPending.Set();
             return returnValue;
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -252,6 +270,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public void WinHLLAPI(ref short function, ref byte[] dataString, ref short length, ref short returnCode)
         {
             mInboundCallPending.Reset();
+            try
+            {
 
             CheckInitialized();
 
@@ -291,7 +311,11 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
                     Marshal.FreeHGlobal(ptr);
                 }
             }
-            mInboundCallPending.Set();
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -300,6 +324,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public string WinHLLAPI_S(ref short function, StringBuilder dataString, ref short length, ref short returnCode)
         {
             mInboundCallPending.Reset();
+            try
+            {
 
             CheckInitialized();
             if (mWinHLLAPIDelegateSB_S == null)
@@ -332,8 +358,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
                 CheckLastError("WinHllapi_S");
                 LogMessage("   Returns " + returnCode.ToString(), false);
             }
-            mInboundCallPending.Set();
             return returnData;
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -342,6 +372,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public void WinHLLAPI(ref short function, StringBuilder dataString, ref short length, ref short returnCode)
         {
             mInboundCallPending.Reset();
+            try
+            {
 
             CheckInitialized();
             if (mWinHLLAPIDelegateSB == null)
@@ -371,7 +403,11 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
                 CheckLastError("WinHllapi");
                 LogMessage("   Returns " + returnCode.ToString(), false);
             }
-            mInboundCallPending.Set();
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -380,6 +416,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public void WinHLLAPI(ref short function, string dataString, ref short length, ref short returnCode)
         {
             mInboundCallPending.Reset();
+            try
+            {
 
             CheckInitialized();
             if (mWinHLLAPIDelegate == null)
@@ -409,7 +447,11 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
                 CheckLastError("WinHllapi");
                 LogMessage("   Returns " + returnCode.ToString(), false);
             }
-            mInboundCallPending.Set();
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -442,6 +484,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public int WinHLLAPIStartup(short versionRequired, byte major, byte minor)
         {
             mInboundCallPending.Reset();
+            try
+            {
 
             CheckInitialized();
             if (mWinHLLAPIStartupDelegate == null)
@@ -469,8 +513,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
 
             CheckLastError("WinHllapiStartup");
             LogMessage("   Returns " + ret.ToString(), false);
-            mInboundCallPending.Set();
             return ret;
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -535,6 +583,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public int WinHLLAPIAsync(ref short function, ref byte[] dataString, ref short length, ref short returnCode)
         {
             mInboundCallPending.Reset();
+            try
+            {
 
             CheckInitialized();
 
@@ -577,8 +627,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
             {
                 Marshal.FreeHGlobal(ptrToData);
             }
-            mInboundCallPending.Set();
             return ret.ToInt32();
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -587,6 +641,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public int WinHLLAPIAsync(ref short function, StringBuilder dataString, ref short length, ref short returnCode)
         {
             mInboundCallPending.Reset();
+            try
+            {
             CheckInitialized();
 
             if (mWinHLLAPIAsyncDelegateSB == null)
@@ -615,8 +671,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
 
             CheckLastError("WinHllapiAsync");
             LogMessage(string.Format("   Returns: handle={0}, returnCode={1}", ret, returnCode), false);
-            mInboundCallPending.Set();
             return ret;
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
@@ -625,6 +685,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         public int WinHLLAPIAsync(ref short function, string dataString, ref short length, ref short returnCode)
         {
             mInboundCallPending.Reset();
+            try
+            {
 
             CheckInitialized();
 
@@ -655,8 +717,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
             CheckLastError("WinHllapiAsync");
             LogMessage(string.Format("   Returns: handle={0}, returnCode={1}", ret, returnCode), false);
 
-            mInboundCallPending.Set();
             return ret;
+            }
+            finally
+            {
+                mInboundCallPending.Set();
+            }
         }
 
         /// <summary>
