@@ -401,7 +401,17 @@ namespace RaltaRix.Translators
                 // after invoking the method, the sTraceSourceEnumType is set and now available for the trace method.  we
                 // don't need a result from this call - it is a void method and will throw an exception on error which will
                 // then result in our returning false.
-                sScoutInitMethod.Invoke(null, new object[] { null });
+                try
+                {
+                    sScoutInitMethod.Invoke(null, new object[] { null });
+                }
+                catch (Exception ex)
+                {
+                    // scout is not usable, so tracing falls back to the debugging window only
+                    sScoutInteropAssembly = null;
+                    System.Diagnostics.Trace.WriteLine("[ERROR] Interop.ScoutInit: " + ex.GetType() + " (" + ex.Message + ")");
+                    return false;
+                }
 
                 sTraceLevelEnumType = GetEnum(sScoutInteropAssembly, "Torrovio.Interop.TraceLevel");
                 sTraceSourceEnumType = GetEnum(sScoutInteropAssembly, "Torrovio.Interop.TraceSource");
@@ -430,7 +440,15 @@ namespace RaltaRix.Translators
             {
                 // After invoking the method, we don't need a result from this call - it is a void method and will
                 // throw an exception on error which will then result in our returning false
-                sRpcInteropInitMethod.Invoke(null, new object[] { "dummy_path" });
+                try
+                {
+                    sRpcInteropInitMethod.Invoke(null, new object[] { "dummy_path" });
+                }
+                catch (Exception ex)
+                {
+                    Trace(TraceLevel.Error, "Interop.RpcInteropInit", ex.GetType() + " (" + ex.Message + ")");
+                    return false;
+                }
                 success = true;
             }
 
