@@ -858,7 +858,7 @@ namespace Torrovio.Memory
 		{
 			if(mSharedMemory != null)
 			{	
-				Marshal.Copy(this.GetBuffer(), 0, mSharedMemory.Pointer, (int)this.Length);
+				Marshal.Copy(this.ToArray(), 0, mSharedMemory.Pointer, Math.Min((int)this.Length, mSharedMemory.Size));
 			}
 		}	
 
@@ -888,7 +888,7 @@ namespace Torrovio.Memory
 		{
 			if(mSharedMemory != null)
 			{	
-				Marshal.Copy(text.ToCharArray(),0, mSharedMemory.Pointer, text.Length);
+				mSharedMemory.WriteStringUnicode(text);
 			}
 		}
 
@@ -905,7 +905,7 @@ namespace Torrovio.Memory
 		{
 			int capacity = (int)(Position + this.Capacity);
 			mSharedMemory = new SharedMemory(capacity);
-			Marshal.Copy(this.GetBuffer(), 0, mSharedMemory.Pointer, (int)Length);
+			Marshal.Copy(this.ToArray(), 0, mSharedMemory.Pointer, (int)Length);
 		}
 
 		protected override void Dispose(bool disposing)
@@ -916,6 +916,7 @@ namespace Torrovio.Memory
 				{
 					mSharedMemory.DeallocateAll();
 					mSharedMemory.Dispose();
+					mSharedMemory = null;
 				}
 			}
 			base.Dispose (disposing);
