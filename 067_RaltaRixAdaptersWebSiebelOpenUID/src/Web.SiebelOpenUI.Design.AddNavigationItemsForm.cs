@@ -44,7 +44,32 @@ public partial class AddNavigationItemsForm : System.Windows.Forms.Form
     if ((mSingleton == null))
     {
       mSingleton = new AddNavigationItemsForm();
-      mSingleton.Initialize(navControl);
+      AddNavigationItemsForm form = mSingleton;
+      try
+      {
+        form.Initialize(navControl);
+      }
+      catch
+      {
+        form.tvwItems.EndUpdate();
+        if (form.mNavCancelMutex != null)
+        {
+          form.mNavCancelMutex.ReleaseMutex();
+          form.mNavCancelMutex = null;
+        }
+        if (form.mControl != null)
+        {
+          form.mControl.Destroyed -= new EventHandler<ControlDestroyedEventArgs>(form.OnControlDestroyedOrDisposed);
+          form.mControl.Disposed -= new EventHandler(form.OnControlDestroyedOrDisposed);
+          if (form.mControl.NavTarget != null)
+          {
+            form.mControl.NavTarget.Navigating -= new SiebelNavControl.SiebelNavEventHandler(form.OnNavigating);
+          }
+        }
+        mSingleton = null;
+        form.Dispose();
+        throw;
+      }
       mSingleton.Show();
     }
   }
