@@ -132,7 +132,7 @@ public class SiebelOpenUINavTargetDesigner : VirtualHtmlElementDesigner
     string prefix = "navSelect";
     // The prefix is navSelect for NavControlBar; other styles get navDetail inside a view and
     // navScreen outside one.
-    if (mSiebelNavElement.NavStyle != SiebelNavStyle.NavControlBar)
+    if (mSiebelNavElement != null && mSiebelNavElement.NavStyle != SiebelNavStyle.NavControlBar)
     {
       prefix = mSiebelNavElement.IsViewChild ? "navDetail" : "navScreen";
     }
