@@ -253,7 +253,7 @@ namespace Torrovio.RpaService.Service.Services
                     {
                         mDelayProfileUpdate = (profileLoadTime - DateTime.UtcNow).TotalMilliseconds;
                         Loggers.Info($"Waiting time for applying profile changes: {(profileLoadTime - DateTime.UtcNow).Minutes} minutes.");
-                        await UpdateProfileResponse(mHeartbeatInterval);
+                        _ = UpdateProfileResponse(mHeartbeatInterval);
                     }
                 }
 
