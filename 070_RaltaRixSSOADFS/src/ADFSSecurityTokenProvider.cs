@@ -116,7 +116,7 @@ namespace RaltaRix.SSO.ADFS
             try
             {
                 var trustChannel = securityTokenService.CreateTrustChannel();
-                securityToken = trustChannel.IssueAsync(trustRequest).Result as GenericXmlSecurityToken;
+                securityToken = trustChannel.IssueAsync(trustRequest).GetAwaiter().GetResult() as GenericXmlSecurityToken;
                 Diagnostic.TraceVerbose(TraceCategory.OSS, "Successfully received STS response.");
                 serverResponded = true;
             }
