@@ -1497,7 +1497,7 @@ namespace RaltaRix.Office
             }
             catch (COMException)
             {
-                return;
+                throw;
             }
             finally
             {
@@ -1677,7 +1677,7 @@ namespace RaltaRix.Office
             }
             catch (COMException)
             {
-                return;
+                throw;
             }
             finally
             {
@@ -1998,7 +1998,28 @@ namespace RaltaRix.Office
             {
                 throw new ArgumentNullException("cellEnd");
             }
-            return this.InternalExportData(worksheet.Application, false, cellStart, cellEnd, createHeader);
+            DataTable dt = new DataTable();
+            var cultureInfo = Thread.CurrentThread.CurrentCulture;
+            if (mNoMUIPackMode)
+            {
+                Thread.CurrentThread.CurrentCulture = mNoMUIPackCulture;
+            }
+
+            try
+            {
+                XL.Range range;
+                this.WorksheetGetRange(worksheet, cellStart, cellEnd, out range);
+                InternalRangeToTable(range, dt, createHeader);
+            }
+            finally
+            {
+                if (mNoMUIPackMode)
+                {
+                    Thread.CurrentThread.CurrentCulture = cultureInfo;
+                }
+            }
+
+            return dt;
         }
 
         /// <summary>
@@ -2987,7 +3008,7 @@ namespace RaltaRix.Office
             {
                 throw new ArgumentNullException("workbook");
             }
-            if (index < 0 || index >= workbook.Worksheets.Count)
+            if (index < 1 || index > workbook.Worksheets.Count)
             {
                 throw new IndexOutOfRangeException("index");
             }

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using Moq;
 using RaltaRix.Office.Excel;
 using Torrovio.Exceptions;
 using Xunit;
+using XL = Microsoft.Office.Interop.Excel;
 
 namespace Torrovio.Tests
 {
@@ -70,6 +73,49 @@ namespace Torrovio.Tests
             Assert.False(validator.ValidateSheetName("a/b", false));
             Assert.Throws<ArgumentNullException>(() => validator.ValidateSheetName("", true));
             Assert.Throws<ArgumentException>(() => validator.ValidateSheetName("a[1]", true));
+        }
+
+        /// <summary>A one-column range of the given cell values, as Excel hands it out.</summary>
+        private static XL.Range Column(params string[] values)
+        {
+            var rows = new Mock<XL.Range>();
+            rows.Setup(r => r.Count).Returns(values.Length);
+            var columns = new Mock<XL.Range>();
+            columns.Setup(r => r.Count).Returns(1);
+            var range = new Mock<XL.Range>();
+            range.Setup(r => r.Rows).Returns(rows.Object);
+            range.Setup(r => r.Columns).Returns(columns.Object);
+            range.Setup(r => r[It.IsAny<object>(), It.IsAny<object>()]).Returns((object row, object column) =>
+            {
+                var cell = new Mock<XL.Range>();
+                cell.Setup(c => c.Value2).Returns(values[(int)row - 1]);
+                return cell.Object;
+            });
+            return range.Object;
+        }
+
+        private static XL.RangeIndexer Cells(XL.Range range)
+        {
+            var indexer = new Mock<XL.RangeIndexer>();
+            indexer.Setup(i => i["A1", "A2"]).Returns(range);
+            return indexer.Object;
+        }
+
+        [Fact]
+        public void ExportingAWorksheetReadsThatSheetAndNotTheActiveOne()
+        {
+            var application = new Mock<XL.Application>();
+            application.Setup(a => a.Range).Returns(Cells(Column("active", "sheet")));
+            var worksheet = new Mock<XL.Worksheet>();
+            worksheet.Setup(w => w.Application).Returns(application.Object);
+            worksheet.Setup(w => w.Range).Returns(Cells(Column("Apples", "Pears")));
+
+            using (var excel = new global::RaltaRix.Office.MicrosoftExcel())
+            {
+                var table = excel.ExportData(worksheet.Object, "A1", "A2", false);
+
+                Assert.Equal(new object[] { "Apples", "Pears" }, table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]).ToArray());
+            }
         }
     }
 }
