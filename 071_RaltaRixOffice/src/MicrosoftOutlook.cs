@@ -383,7 +383,7 @@ namespace RaltaRix.Office
 
 		private void SetupMonitor()
 		{
-			if(Site.DesignMode)
+			if(Site != null && Site.DesignMode)
 				return;
 
 			ReleaseMonitor();
@@ -442,7 +442,8 @@ namespace RaltaRix.Office
 					break;
 			}
 
-			if(mCachedOutlookMailCollection != null)
+			if(mCachedOutlookMailCollection != null &&
+				mCachedOutlookMailCollection != mMonitoredItems)
 				mCachedOutlookMailCollection.Dispose();
 
 			mCachedOutlookMailCollection = new MicrosoftOutlookMailCollection();
@@ -484,6 +485,11 @@ namespace RaltaRix.Office
 				if(!found)
 					mMonitoredItems.Add(mail);
 			}
+		}
+
+		private static string EscapeFilterValue(string value)
+		{
+			return value.Replace("'", "''");
 		}
 
 		#endregion
@@ -687,13 +693,13 @@ namespace RaltaRix.Office
 
 			if(!string.IsNullOrEmpty(to))
 			{
-				string filter = "[To] = '" + to + "'";
+				string filter = "[To] = '" + EscapeFilterValue(to) + "'";
 				items = items.Restrict(filter);
 			}
 
 			if(!string.IsNullOrEmpty(from))
 			{
-				string filter = "[From] = '" + from + "'";
+				string filter = "[From] = '" + EscapeFilterValue(from) + "'";
 				items = items.Restrict(filter);
 			}
 
@@ -760,13 +766,13 @@ namespace RaltaRix.Office
 
 			if(!string.IsNullOrEmpty(name))
 			{
-				string filter = "[FullName] = '" + name + "'";
+				string filter = "[FullName] = '" + EscapeFilterValue(name) + "'";
 				items = items.Restrict(filter);
 			}
 
 			if(!string.IsNullOrEmpty(email))
 			{
-				string filter = "[Email1Address] = '" + email + "'";
+				string filter = "[Email1Address] = '" + EscapeFilterValue(email) + "'";
 				items = items.Restrict(filter);
 			}
 
@@ -819,7 +825,7 @@ namespace RaltaRix.Office
 
 			if(!string.IsNullOrEmpty(subject))
 			{
-				string filter = "[Subject] = '" + subject + "'";
+				string filter = "[Subject] = '" + EscapeFilterValue(subject) + "'";
 				items = items.Restrict(filter);
 			}
 
@@ -893,7 +899,7 @@ namespace RaltaRix.Office
 
 			if(!string.IsNullOrEmpty(subject))
 			{
-				string filter = "[Subject] = '" + subject + "'";
+				string filter = "[Subject] = '" + EscapeFilterValue(subject) + "'";
 				items = items.Restrict(filter);
 			}
 
@@ -938,7 +944,7 @@ namespace RaltaRix.Office
 			MAPIFolder findFolder = (MAPIFolder)mOutlook.Session.GetDefaultFolder(
 				OlDefaultFolders.olFolderNotes);
 
-			string findContent = "[Subject] = '" + subject + "'";
+			string findContent = "[Subject] = '" + EscapeFilterValue(subject) + "'";
 			object item = findFolder.Items.Find(findContent);
 
 			if(item != null && item is Microsoft.Office.Interop.Outlook.NoteItem)
