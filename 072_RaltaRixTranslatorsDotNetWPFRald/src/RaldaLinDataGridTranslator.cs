@@ -100,7 +100,7 @@ namespace RaltaRix.Translators.DotNet.WPF.RaldaLin
                     {
                         if (behavior.GetType().ToString() != mHoverPopupTypeName)
                         {
-                            break;
+                            continue;
                         }
                         //Get the HoverPopup Behavior 'Details' Property
                         PropertyInfo details = behavior.GetType().GetProperty("Details");
@@ -112,7 +112,7 @@ namespace RaltaRix.Translators.DotNet.WPF.RaldaLin
                         //Get the Value of the 'Details' Property
                         var detailsValue = details.GetValue(behavior, null);
 
-                        if (!this.Supports(detailsValue))
+                        if (detailsValue == null)
                         {
                             break;
                         }
