@@ -68,7 +68,7 @@ namespace RaltaRix.Translators.DotNet.WPF.RaldaLin
             {
                 if (behavior.GetType().ToString() != mHoverPopupTypeName)
                 {
-                    break;
+                    continue;
                 }
                 //Get the HoverPopup Behavior 'Details' Property
                 PropertyInfo details = behavior.GetType().GetProperty("Details");
