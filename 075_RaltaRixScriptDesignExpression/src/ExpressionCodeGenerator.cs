@@ -96,7 +96,7 @@ namespace RaltaRix.Script.Design.Expression
             //Property named <name> of type <type> (ie. public DateTime Now   )
             CodeMemberProperty property = new CodeMemberProperty();
             property.Name = name;
-            property.Type = new CodeTypeReference(type.Name);
+            property.Type = new CodeTypeReference(type);
             property.Attributes = MemberAttributes.Public | MemberAttributes.Final;
 
             classDeclaration.Members.Add(property);
@@ -114,7 +114,7 @@ namespace RaltaRix.Script.Design.Expression
 
         private CodeMemberField GenerateField(CodeTypeDeclaration classDeclaration, string name, Type type)
         {
-            CodeMemberField field = new CodeMemberField(type.Name, FIELD_PREFIX + name);
+            CodeMemberField field = new CodeMemberField(type, FIELD_PREFIX + name);
             field.Attributes = MemberAttributes.Private;
             
             //Strings start out empty; all other types need no initialization.

@@ -102,6 +102,23 @@ public class Greeter
         }
 
         [Fact]
+        public void ExpressionOverGenericAndOtherNamespaceTypesCompilesAndEvaluates()
+        {
+            var identifiers = new[] { new ExpressionIdentifier("Orders", typeof(System.Collections.Generic.List<int>)), new ExpressionIdentifier("Note", typeof(System.Text.StringBuilder)) };
+            var source = new ExpressionCodeGenerator().GenerateExpressionSource("Orders.Count > 2 && Note.Length > 0", identifiers, typeof(bool));
+
+            var result = NewCompilationService().Emit("Expression3", source, References, OptimizationLevel.Release, out _);
+
+            Assert.True(result.Success, string.Join(Environment.NewLine, result.DiagnosticInfos.Select(d => d.Message)));
+            var type = System.Reflection.Assembly.Load(result.AssemblyData).GetType(ExpressionCodeGenerator.DEFAULT_EXPRESSION_CLASS_NAME);
+            var expression = Activator.CreateInstance(type);
+            type.GetProperty("Orders").SetValue(expression, new System.Collections.Generic.List<int> { 4, 5, 6 });
+            type.GetProperty("Note").SetValue(expression, new System.Text.StringBuilder("rush"));
+            type.GetMethod(ExpressionNameHelper.METHOD_NAME).Invoke(expression, null);
+            Assert.Equal(true, type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).GetValue(expression));
+        }
+
+        [Fact]
         public void BooleanExpressionFindsItsIdentifiersKeepsTheirTypesAndEvaluates()
         {
             var expression = new BooleanExpression { Expression = "Price * Quantity > Limit && Customer.Length > 0 && Price > 1" };
