@@ -154,7 +154,7 @@ namespace RaltaRix.Security
 				lock (mLock)
 				{ // Need concurrency handling since we use External Secure Store Client DLL for Desktop Modeller flow
 					var providerInstance = Activator.CreateInstance(ClassType); // No need to throw exception if instance creation fails.
-					Logger.TraceInfo($"Workgroup: {credential.Attributes["Workgroup"]}, CurrentUser: {credential.Attributes["CurrentUser"]}, Domain: {credential.Attributes["Domain"]}, AdapterFriendlyName: {credential.Attributes["AdapterFriendlyName"]}, RobotName: {credential.Attributes["RobotName"]}, MachineName: {credential.Attributes["MachineName"]} values for {applicationKey} to Client");
+					Logger.TraceInfo($"Workgroup: {credential["Workgroup"]}, CurrentUser: {credential["CurrentUser"]}, Domain: {credential["Domain"]}, AdapterFriendlyName: {credential["AdapterFriendlyName"]}, RobotName: {credential["RobotName"]}, MachineName: {credential["MachineName"]} values for {applicationKey} to Client");
 					invokeResult = GetMethodInfo.Invoke(providerInstance, parameters);
 					_ = DisposeMethodInfo.Invoke(providerInstance, null);
 				}
@@ -209,7 +209,7 @@ namespace RaltaRix.Security
 				lock (mLock)
 				{ // Need concurrency handling since we use External Secure Store Client DLL for Desktop Modeller flow
 					var providerInstance = Activator.CreateInstance(ClassType); // No need to throw exception if instance creation fails.
-					Logger.TraceInfo($"Workgroup: {credential.Attributes["Workgroup"]}, CurrentUser: {credential.Attributes["CurrentUser"]}, Domain: {credential.Attributes["Domain"]} values for {applicationKey} to Client");
+					Logger.TraceInfo($"Workgroup: {credential["Workgroup"]}, CurrentUser: {credential["CurrentUser"]}, Domain: {credential["Domain"]} values for {applicationKey} to Client");
 					invokeResult = SetMethodInfo.Invoke(providerInstance, parameters);
 					_ = DisposeMethodInfo.Invoke(providerInstance, null);
 				}
