@@ -27,6 +27,11 @@ namespace RaltaRix.Security.Configuration
                 Name = Name
             };
 
+            foreach (var attribute in Attributes)
+            {
+                ret.Attributes[attribute.Key] = attribute.Value;
+            }
+
             Credentials.ForEach(cred => ret.Credentials.Add(cred.Clone()));
 
             return ret;
@@ -56,6 +61,12 @@ namespace RaltaRix.Security.Configuration
                     for (int i = 0; i < Credentials.Count; i++)
                     {
                         var credential = Credentials[i];
+                        credential.Name = Regex.Replace(
+                                credential.Name,
+                                oldValue,
+                                item.Value,
+                                RegexOptions.IgnoreCase);
+
                         foreach (var key in credential.Attributes.Keys.ToList())
                         {
                             if (credential[key].Contains(oldValue))
