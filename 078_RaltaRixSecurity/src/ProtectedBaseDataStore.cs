@@ -134,7 +134,7 @@ namespace RaltaRix.Security
             var provider = mScope == DataStoreType.Client ? mClientProvider : mProvider.Clone();
             provider.ReplacePlaceholder(WORKGROUP_ATTRIBUTE, workgroup);
 
-            var credential = ResolveCredentialByWorkgroup(application, workgroup);
+            var credential = ResolveCredentialByWorkgroup(application, workgroup, provider);
             entry = GetCredentialFromProvider(credential, parameter, application);
 
             if (entry != null)
@@ -274,7 +274,7 @@ namespace RaltaRix.Security
                     collection = BeyondTrustProvider.GetCredential(bCredential, parameter);
                     break;
             }
-            if (collection.Count > 0)
+            if (collection != null && collection.Count > 0)
             {
                 var json = JsonConvert.SerializeObject(collection);
                 if (!string.IsNullOrEmpty(json))
