@@ -260,12 +260,12 @@ namespace RaltaRix.Security
 
         private void SetCredentialByWorkgroup(string application, SecureDataEntry entry)
         {
-            var configClone = this.mProvider.Clone();
             var indexes = entry.Workgroup.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var index in indexes)
             {
-                configClone.ReplacePlaceholder(WORKGROUP_ATTRIBUTE, entry.Workgroup);
-                var outCredential = this.ResolveCredentials(application, configClone, index);
+                var configClone = this.mProvider.Clone();
+                configClone.ReplacePlaceholder(WORKGROUP_ATTRIBUTE, index.Trim());
+                var outCredential = this.ResolveCredentials(application, configClone, index.Trim());
                 if (outCredential == null)
                 {
                     Logger.TraceError($"Client Provider: Failed to set credentials in {mProvider.Name} for {index} of {application}.");
