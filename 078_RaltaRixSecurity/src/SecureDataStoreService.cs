@@ -199,7 +199,7 @@ namespace RaltaRix.Security
         /// </summary>
         private void CheckClientProvidedAttributes(Provider provider)
         {
-            if (provider["ProviderType"] != DataStoreType.Client.ToString())
+            if (!string.Equals(provider["ProviderType"], DataStoreType.Client.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 mLogger.TraceError("For the " + provider.Name + @" provider: , ProviderType attribute value is not " + nameof(DataStoreType.Client));
                 throw new ArgumentException("ProviderType attribute value is not Client");
