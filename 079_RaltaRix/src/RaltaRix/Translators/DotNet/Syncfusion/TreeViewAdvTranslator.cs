@@ -70,8 +70,9 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
             ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "TreeViewAdvTranslator.EnsureVisible: TreeNodeId {0}", nodeId.Id);
             object treeViewAdv = VerifyTreeViewAdv(o, "EnsureVisible");
 
-            // nodeId is read here only for the trace; nothing in this method passes it to the
-            // control.
+            // The node for nodeId is selected first, so the selected node brought into view is
+            // the requested one.
+            Select(ref o, ref nodeId);
             if (!Utilities.SetProperty(treeViewAdv, true, null, "EnsureVisibleSelectedNode"))
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, "TreeViewAdvTranslator.EnsureVisible: Failed to set EnsureVisibleSelectedNode");
