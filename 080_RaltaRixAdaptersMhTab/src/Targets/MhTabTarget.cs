@@ -95,7 +95,7 @@ namespace RaltaRix.Adapters.MhTab.Targets
 			{
 				RemoveEventHandler(SelectedIndexChangedEvent, value);
 
-				if (SubscribedEvents.Contains(SelectedIndexChangedEvent))
+				if (!IsEventHandlerRegister(SelectedIndexChangedEvent) && SubscribedEvents.Contains(SelectedIndexChangedEvent))
 				{
 					if (!IsDestroying)
 						mVirtualTabStrip.SelectedIndexChanged -= SelectedIndexChangedEventHandler;
