@@ -161,6 +161,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
             }
 
             // search children for most recent elimintation.
+            Ghost mostRecentGhost = ghost;
             foreach (Ghost childGhost in ghost.Children)
             {
                 if (!DateTime.TryParse(childGhost.LatestMatchTimestamp, out DateTime theDate))
@@ -172,12 +173,13 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
                 if (theDate > mostRecentXrayDate)
                 {
                     mostRecentXrayDate = theDate;
+                    mostRecentGhost = childGhost;
                 }
             }
 
-            if (ghost.EliminatedAttributes.Count > 0)
+            if (mostRecentGhost.EliminatedAttributes.Count > 0)
             {
-                FinalizeMetric(ghost.EliminatedAttributes[0], ghost.EliminatedAttributes[0]);
+                FinalizeMetric(mostRecentGhost.EliminatedAttributes[0], mostRecentGhost.EliminatedAttributes[0]);
             }
             else
             {
