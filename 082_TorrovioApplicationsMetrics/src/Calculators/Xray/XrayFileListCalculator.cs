@@ -116,7 +116,7 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
             docs = this.GetDocumentsUnderAdapter(adapter);
 
             //there are documents to link it to
-            if (docs.Count > 0)
+            if (docs.Count > 0 && ghostListModels.Count > 0)
             {
                 metric.InnerListTitle = "All files can be found at:" + Path.GetDirectoryName(ghostListModels.First().XrayDbFileName);
             }
@@ -164,6 +164,11 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
                         ghostListModels
                             .Where(x => x.XrayDbFileName.Contains(guid))
                             .FirstOrDefault();
+
+                    if (ghostList == null)
+                    {
+                        continue;
+                    }
 
                     string xrayMasterNameFile = Directory.GetFiles(Path.GetDirectoryName(ghostList.XrayDbFileName))
                         .FirstOrDefault(p => p.Contains(xrayMasterName));
@@ -229,7 +234,11 @@ namespace Torrovio.Applications.Metrics.Calculators.Xray
             foreach (var document in documents)
             {
                 var ghostList = ghostListModels
-                    .First(x => x.XrayDbFileName.Contains(document.XrayGuid));
+                    .FirstOrDefault(x => document.XrayGuid != null && x.XrayDbFileName.Contains(document.XrayGuid));
+                if (ghostList == null)
+                {
+                    continue;
+                }
                 name = ((IControl)document).Name;
                 retVal.Add(name + " (" + Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(ghostList.XrayDbFileName)) + ")");
             }
