@@ -72,6 +72,7 @@ namespace Torrovio.Applications.Metrics.Services
                 xrayGuid = matchControl.XrayGuid;
                 torrovioId = matchControl.TorrovioId;
             }
+            if (xrayGuid == null) return null;
 
             foreach (var ghostListModel in ghostListModels)
             {
@@ -116,7 +117,7 @@ namespace Torrovio.Applications.Metrics.Services
             return container.Components.OfType<IMatchControl>().Where(x => x.TorrovioId > 1000
                                                                            && x.MatchRules.FindFirst<TorrovioIdMatchRule>() !=
                                                                            null
-                                                                           && xrayFileName.Contains(x.XrayGuid)).ToList();
+                                                                           && x.XrayGuid != null && xrayFileName.Contains(x.XrayGuid)).ToList();
         }
 
         public IList<Ghost> GetInterrogatedGhosts(ComponentIdentity compId, GhostListModel ghostListModel)
