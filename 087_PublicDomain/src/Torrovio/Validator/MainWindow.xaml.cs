@@ -90,7 +90,9 @@ namespace Torrovio.Validator
             if (e.Argument is string path)
             {
                 var arguments = new List<string>(path.Split(' '));
-                var filepath = arguments[0];
+                var filepath = File.Exists(path) ? path
+                    : path.EndsWith(" force32") && File.Exists(path.Substring(0, path.Length - 8)) ? path.Substring(0, path.Length - 8)
+                    : arguments[0];
                 var force32 = false;
                 var is32 = false;
                 
@@ -124,7 +126,7 @@ namespace Torrovio.Validator
                             OutputBoxWriteLine("Using " + Environment.CurrentDirectory + @"\Torrovio.Validator.Delegate.x64.exe");
                         }
 
-                        delegateProcess.SetArgumentsRaw(path);
+                        delegateProcess.SetArgumentsRaw(filepath.Contains(" ") ? "\"" + filepath + "\"" + path.Substring(filepath.Length) : path);
                         delegateProcess.Run();
 
                         if (delegateProcess.ExitCode == 0 && is32.Equals(false))
