@@ -134,7 +134,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (!clickOccurred)
             {
-                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "Infragistics XamRibbonTranslator.PerformClick: no item found to click");
+                ScoutInterop.Trace(TraceSource.Translator, TraceLevel.Warning, "Infragistics XamRibbonTranslator.PerformClick: no item found to click");
             }
         }
 
