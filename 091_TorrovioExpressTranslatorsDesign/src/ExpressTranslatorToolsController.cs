@@ -130,7 +130,7 @@ namespace Torrovio.ExpressTranslators.Design
             lock (this.mDesignerServices)
             {
                 var info = this.mDesignerServices.Values.FirstOrDefault(v => v.DesignSurface == designSurface);
-                if (info != null)
+                if (info != null && info.SelectionService != null)
                 {
                     var selectionService = info.SelectionService;
                     selectionService.SelectionChanged -= this.OnSelectionChanged;
