@@ -825,7 +825,7 @@ namespace RaltaRix.OCR
 				mWorkQueue.Add(workItem);
 				Monitor.Pulse(mWorkQueueLock);
 			}
-			if (!workItem.WaitHandle.WaitOne(WORK_ITEM_TIMEOUT))
+			if (!workItem.WaitHandle.WaitOne(timeOutMilliseconds))
 			{
 				// timeout occurred - log a warning
 				Diagnostic.TraceWarning(TraceCategory.OCR, $"OCR {nameof(DoWork)}: Work Item for function: {workItem.FunctionName} timed out");
@@ -853,6 +853,8 @@ namespace RaltaRix.OCR
 			AbbyyOpticalMark [] opticalMarks)
 		{
 			var doc = engineLoader.Engine.CreateFRDocument();
+			try
+			{
 			doc.AddImageFileFromStream(new AbbyyStreamReader(inputDocument,true), null, null, null, "0");
 			ICheckmarkBlock[] checkMarkBlocks = new ICheckmarkBlock[opticalMarks.Length];
 			for(int cnt = 0; cnt < opticalMarks.Length; cnt++)
@@ -872,6 +874,11 @@ namespace RaltaRix.OCR
 					opticalMarks[cnt].Result = (AbbyyOpticalMarkState)checkMarkBlocks[cnt].CheckmarkState;
 			}
 			return true;
+			}
+			finally
+			{
+				doc.Close();
+			}
 		}
 
 		/// <summary>
@@ -1474,7 +1481,11 @@ namespace RaltaRix.OCR
 
 		private static void SetupSynthesisParams(SynthesisParamsForDocument synParams, AbbyyEngineParameters engParams)
 		{
-			var language = (ScanLanguage)Enum.Parse(typeof(ScanLanguage), engParams.ScanLanguage.Replace("+", "_And_"));
+			ScanLanguage language;
+			if (!Enum.TryParse(engParams.ScanLanguage.Replace("+", "_And_"), out language))
+			{
+				return;
+			}
 			switch(language)
 			{
 				case ScanLanguage.ChinesePRC:
