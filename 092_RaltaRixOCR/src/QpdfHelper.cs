@@ -134,6 +134,7 @@ namespace RaltaRix.OCR
             }
 
             IntPtr pdfPtr = IntPtr.Zero;
+            GCHandle inputHandle = default(GCHandle);
 
             try
             {
@@ -145,6 +146,7 @@ namespace RaltaRix.OCR
 
                 //Convert stream to byte array
                 byte[] inputBytes = inputStream.ToArray();
+                inputHandle = GCHandle.Alloc(inputBytes, GCHandleType.Pinned);
 
                 //We have to read the input
                 int qpdfRetCode = qpdf_read_memory(pdfPtr, string.Empty, ref inputBytes[0], (ulong)inputBytes.Length, IntPtr.Zero);
@@ -199,6 +201,8 @@ namespace RaltaRix.OCR
                 //Cleanup
                 if (pdfPtr != IntPtr.Zero)
                     qpdf_cleanup(ref pdfPtr);
+                if (inputHandle.IsAllocated)
+                    inputHandle.Free();
             }
         }
     }
