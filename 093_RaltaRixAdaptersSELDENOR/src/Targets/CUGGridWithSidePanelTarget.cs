@@ -122,7 +122,7 @@ namespace RaltaRix.Adapters.SELDENOR.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellClickedEvent, value);
-				if (SubscribedEvents.Contains(GridCellClickedEvent))
+				if (!IsEventHandlerRegister(GridCellClickedEvent) && SubscribedEvents.Contains(GridCellClickedEvent))
 				{
 					mVirtualGrid.GridCellClicked -= new VirtualGridCellEventDelegate(this.GridCellClickedEventHandler);
 					SubscribedEvents.Remove(GridCellClickedEvent);
@@ -147,7 +147,7 @@ namespace RaltaRix.Adapters.SELDENOR.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellDoubleClickedEvent, value);
-				if (SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+				if (!IsEventHandlerRegister(GridCellDoubleClickedEvent) && SubscribedEvents.Contains(GridCellDoubleClickedEvent))
 				{
 					mVirtualGrid.GridCellDoubleClicked -= new VirtualGridCellEventDelegate(this.GridCellDoubleClickedEventHandler);
 					SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -173,7 +173,7 @@ namespace RaltaRix.Adapters.SELDENOR.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellSelectedEvent, value);
-				if (SubscribedEvents.Contains(GridCellSelectedEvent))
+				if (!IsEventHandlerRegister(GridCellSelectedEvent) && SubscribedEvents.Contains(GridCellSelectedEvent))
 				{
 					mVirtualGrid.GridCellSelected -= new VirtualGridCellEventDelegate(this.GridCellSelectedEventHandler);
 					SubscribedEvents.Remove(GridCellSelectedEvent);
