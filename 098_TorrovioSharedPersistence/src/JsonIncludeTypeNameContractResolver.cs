@@ -38,7 +38,8 @@ namespace Torrovio.Shared.Persistence
 
         private JsonArrayContract ApplyIncludeTypeNameAttribute(JsonArrayContract contract)
         {
-            if (contract.CollectionItemType.GetCustomAttribute<JsonIncludeTypeNameAttribute>(false) != null)
+            if (contract.CollectionItemType != null &&
+                contract.CollectionItemType.GetCustomAttribute<JsonIncludeTypeNameAttribute>(false) != null)
             {
                 contract.ItemTypeNameHandling = TypeNameHandling.All;
             }
