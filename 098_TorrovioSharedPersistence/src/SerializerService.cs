@@ -211,7 +211,7 @@ namespace Torrovio.Shared.Persistence
             }
 
             var current = json[name];
-            var value = current.ToObject<T>();
+            var value = current.ToObject<T>(JsonSerializer.Create(mSettings));
             return value;
         }
 
