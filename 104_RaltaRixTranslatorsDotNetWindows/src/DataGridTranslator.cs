@@ -492,12 +492,12 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
             {
                if (grid.SelectionMode == DataGridViewSelectionMode.FullColumnSelect)
                {
-                  grid.Columns[column].Selected = true;
+                  grid.Columns[column].Selected = value;
                   return;
                }
                if (grid.SelectionMode == DataGridViewSelectionMode.ColumnHeaderSelect)
                {
-                  grid.Columns[column].HeaderCell.Selected = true;
+                  grid.Columns[column].HeaderCell.Selected = value;
                   return;
                }
                string message = "Grid is not in column select mode: " + grid.SelectionMode.ToString();
@@ -681,7 +681,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                var clicks = e.Clicks;
                if (e.Button == MouseButtons.Left && clicks == 1)
                {
-                  ThrowEvent(Broker.GetIdFromObject(grid), "GridCellClicked", rowId, colId);
+                  // Left single clicks are reported by the cell-click handler
                }
                else if (e.Button == MouseButtons.Right && clicks == 1)
                {
@@ -732,7 +732,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                var clicks = e.Clicks;
                if (e.Button == MouseButtons.Left && clicks == 1)
                {
-                  ThrowEvent(Broker.GetIdFromObject(grid), "GridCellClicked", rowId, colId);
+                  // Left single clicks are reported by the cell-click handler
                }
                else if (e.Button == MouseButtons.Right && clicks == 1)
                {
