@@ -313,7 +313,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
             String[] items = new String[target.Items.Count];
             for (int curItem = 0; curItem < target.Items.Count; curItem++)
-                items[curItem] = target.Items[curItem].ToString();
+                items[curItem] = target.Items[curItem].Text;
 			return items;
         }
 

@@ -106,6 +106,24 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void AListViewsItemsAreReadAsTheirText()
+        {
+            using (var form = new Form())
+            {
+                var orders = new ListView { View = View.Details };
+                orders.Items.Add("Pens");
+                orders.Items.Add("Ink");
+                form.Controls.Add(orders);
+                form.Show();
+
+                TranslatorManager manager = LoadTranslators(out ObjectCollectionManager objects);
+                var items = Assert.IsType<ListViewTranslator>(manager.GetTranslator(orders));
+                var uri = new ObjectUri(objects.GetObjectId(orders));
+                Assert.Equal(new[] { "Pens", "Ink" }, items.GetItems(ref uri));
+            }
+        }
+
+        [Fact]
         public void TheLookupPicksTheMostDerivedControlsTranslatorAndNoneForWhatIsNoControl()
         {
             TranslatorManager manager = LoadTranslators(out _);
