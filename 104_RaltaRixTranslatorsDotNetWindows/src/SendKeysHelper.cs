@@ -75,6 +75,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                      bool isCommand = false;
                      bool skip = false;
                      Keys key = Keys.None;
+                     char typed = keys[i];
 
                      // Check for a command
                      if (keys[i] == '{')
@@ -89,6 +90,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                         }
 
                         key = ParseCommand(commandBuilder.ToString(), out isCommand);
+                        typed = commandBuilder.Length == 1 ? commandBuilder[0] : '\0';
                      }
                      // Else parse a charcter
                      else
@@ -114,14 +116,16 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                         PostKeyDown(control, key);
 
                         // Get the correct message to send it based on the character case
+                        if (key == Keys.Enter || key == Keys.Back || key == Keys.Tab || key == Keys.Escape)
+                           typed = (char)(int)key;
                         int result = 0;
                         if (shift)
-                           result = char.ToUpper(keys[i]);
+                           result = char.ToUpper(typed);
                         else
-                           result = keys[i];
+                           result = typed;
 
                         // send the WM_CHAR message
-                        if (!ctrl && !alt)
+                        if (!ctrl && !alt && typed != '\0')
                            InteropExternal.Windows.User.SendMessage(control.Handle, WM_CHAR, result, 0);
 
                         // Pause a bit
