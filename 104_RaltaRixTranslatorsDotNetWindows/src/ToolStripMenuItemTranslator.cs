@@ -102,9 +102,9 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                 }
 
                 Rectangle boundsRect = mi.Bounds;
-                Point p = new Point(
-                    ownerStrip.Bounds.X + boundsRect.Width / 2,
-                    ownerStrip.Bounds.Y + MenuY + boundsRect.Height / 2);
+                Point p = ownerStrip.PointToScreen(new Point(
+                    boundsRect.X + boundsRect.Width / 2,
+                    boundsRect.Y + boundsRect.Height / 2));
 
                 ScoutInterop.Trace(Torrovio.Interop.TraceSource.Framework, Torrovio.Interop.TraceLevel.Verbose,
                     "ToolStripMenuItemTranslator.PerformClick: Move cursor to {0}", p);
