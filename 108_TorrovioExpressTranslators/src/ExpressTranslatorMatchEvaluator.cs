@@ -44,8 +44,6 @@ namespace Torrovio.ExpressTranslators
                     {
                         bestMatchScore = matchScore;
                     }
-
-                    break;
                 }
             }
 
