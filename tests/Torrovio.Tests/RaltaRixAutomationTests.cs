@@ -179,5 +179,19 @@ namespace Torrovio.Tests
             Assert.Equal(string.Empty, variable.ValueText);
             Assert.Throws<FormatException>(() => variable.SetDataValue("Value", "forty", null));
         }
+
+        // A signature's parameter found by its position is the one now in the list, after a replace and after a clear.
+        [Fact]
+        public void SignatureParametersAreFoundByPositionAfterAReplaceAndAClear()
+        {
+            var parameters = new MethodSignature().ParameterPrototype;
+            parameters.Add(new ParameterPrototype { ParamName = "first", Position = 0 });
+            parameters[0] = new ParameterPrototype { ParamName = "second", Position = 0 };
+            Assert.Equal("second", parameters.GetForPosition(0).ParamName);
+
+            parameters.Clear();
+            parameters.Add(new ParameterPrototype { ParamName = "third", Position = 0 });
+            Assert.Equal("third", parameters.GetForPosition(0).ParamName);
+        }
     }
 }

@@ -22,8 +22,18 @@ namespace RaltaRix.Automation
 			}
 			set
 			{
+				ParameterPrototype old = List[ index ] as ParameterPrototype;
 				List[ index ] = value;
+				if ( old != null )
+					mPrototypeFromPosition.Remove( old.Position );
+				mPrototypeFromPosition[ value.Position ] = value;
 			}
+		}
+
+		protected override void OnClear()
+		{
+			mPrototypeFromPosition.Clear();
+			base.OnClear();
 		}
 
 		public int Add( ParameterPrototype prototype )
