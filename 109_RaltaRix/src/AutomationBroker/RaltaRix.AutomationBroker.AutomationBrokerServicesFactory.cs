@@ -84,7 +84,6 @@ public static class AutomationBrokerServicesFactory
         {
             Diagnostic.PublishException(e, null);
             mDynamicSessionManagementServiceInstance = null;
-            throw;
         }
     }
     private const string ASSEMBLY_NAME = "RaltaRix.AutomationBroker.dll";
