@@ -203,7 +203,7 @@ namespace RaltaRix.Common.Utils
             {
                 throw new ArgumentNullException("configurationId");
             }
-            return mProfiles.ContainsKey(configurationId);
+            return mProfiles.ContainsKey(configurationId.Replace(CONFIG_ID_PREFIX, string.Empty));
         }
 
         /// <summary>
