@@ -22,7 +22,7 @@ namespace RaltaRix.Common.Utils
             int[] rgDispids = new int[names.Length];
             int lcid = (int)Kernel.GetThreadLocale();
             //Get the DisPId for above method
-            int ret = dispatchObject.GetIDsOfNames(ref riid, names, 1, lcid, rgDispids);
+            int ret = dispatchObject.GetIDsOfNames(ref riid, names, names.Length, lcid, rgDispids);
             const int DISPID_UNKNOWN = -2147352570; //DISP_E_UNKNOWNNAME
             if (ret < 0)
             {
@@ -68,6 +68,7 @@ namespace RaltaRix.Common.Utils
             //Reverse the arguments
             if (arguments != null)
             {
+                arguments = (object[])arguments.Clone();
                 Array.Reverse(arguments);
             }
             //Fill in DISPPARAMS struct
