@@ -87,7 +87,7 @@ namespace RaltaRix.Common.Utils
         /// <param name="idleTimeout">Timer interval after which the timer should go idle, in milliseconds.</param>
         public IdleTimer(double idleTimeout)
         {
-            this.mIdleTimeout = new TimeSpan(0, 0, 0, 0, DEFAULT_IDLE_TIMEOUT);
+            this.mIdleTimeout = TimeSpan.FromMilliseconds(idleTimeout);
             this.mIsIdle = true;
 
             mTimer = new System.Timers.Timer(idleTimeout);
