@@ -69,7 +69,7 @@ namespace RaltaRix.Common.Utils
                     value = Environment.GetEnvironmentVariable("SystemDrive");
                     if (!string.IsNullOrEmpty(value))
                     {
-                        path = Path.Combine(value, defaultValue + @"\Internet Explorer\iexplore.exe");
+                        path = Path.Combine(value + @"\", defaultValue + @"\Internet Explorer\iexplore.exe");
                     }
                     else
                     {
