@@ -134,7 +134,16 @@ namespace RaltaRix.Common.Utils
         /// <remarks>The subkey is completely contained in the security context.</remarks>
         public object GetValue(string subKey, string name)
         {
-            return OpenSubKey(subKey).GetValue(name);
+            NonVirtualizedRegistryKey key = OpenSubKey(subKey);
+            if (key == null)
+            {
+                return null;
+            }
+
+            using (key)
+            {
+                return key.GetValue(name);
+            }
         }
 
         /// <summary>
@@ -195,7 +204,13 @@ namespace RaltaRix.Common.Utils
 
                 case NativeMethods.REG_MULTI_SZ:
                 {
-                    string strValue = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(value);
+                    int length = 0;
+                    while (System.Runtime.InteropServices.Marshal.ReadByte(value, length) != 0 || System.Runtime.InteropServices.Marshal.ReadByte(value, length + 1) != 0)
+                    {
+                        length++;
+                    }
+
+                    string strValue = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(value, length);
                     return strValue.Split(new char[] { '\0' });
                 }
 
@@ -250,7 +265,7 @@ namespace RaltaRix.Common.Utils
                 cbData = strValue.Length;
                 marshaledValue = System.Runtime.InteropServices.Marshal.AllocHGlobal((cbData + 1) * 2);
                 System.Runtime.InteropServices.Marshal.Copy(strValue.ToCharArray(), 0, marshaledValue, cbData);
-                System.Runtime.InteropServices.Marshal.Copy(new byte[2], cbData, marshaledValue, 2);
+                System.Runtime.InteropServices.Marshal.WriteInt16(marshaledValue, cbData * 2, 0);
                 regType = NativeMethods.REG_SZ;
             }
         }

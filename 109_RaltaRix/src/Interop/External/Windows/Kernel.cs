@@ -45,7 +45,7 @@ namespace RaltaRix.Interop.External.Windows
         [DllImport(ADVAPI32, CharSet = CharSet.Unicode)]
         public static extern int RegQueryValueEx(UIntPtr hKey, string lpValueName, int lpReserved, out uint lpType, byte[] lpData, ref uint lpcbData);
 
-        [DllImport(ADVAPI32, CharSet = CharSet.Unicode)]
+        [DllImport(ADVAPI32, CharSet = CharSet.Ansi)]
         public static extern int RegQueryValueEx(UIntPtr hKey, string lpValueName, int lpReserved, out uint lpType, IntPtr lpData, ref uint lpcbData);
     }
 
