@@ -52,7 +52,7 @@ public static class ReparentingHelper
 
         var size = new Size(rect.Right - rect.Left, rect.Bottom - rect.Top);
 
-        control.Size = new Size(0, 0);
+        control.Size = size;
         if (offsetFromUpperLeft.X != 0 || offsetFromUpperLeft.Y != 0)
         {
             control.Left = offsetFromUpperLeft.X;
