@@ -120,7 +120,7 @@ namespace RaltaRix.ComponentModel
 
             // then try the type converter of the value type
             converter = Descriptor.GetConverter(value.GetType());
-            if (converter != null && converter.CanConvertFrom(context, destinationType))
+            if (converter != null && converter.CanConvertTo(context, destinationType))
                 return converter.ConvertTo(context, culture, value, destinationType);
 
             if (IConvertibleSupported(value.GetType(), destinationType, true))
