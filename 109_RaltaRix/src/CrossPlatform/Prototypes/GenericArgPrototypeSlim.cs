@@ -41,7 +41,8 @@ namespace RaltaRix.CrossPlatform.Prototypes
                 throw new ArgumentNullException("paramType");
 
             this.Name = paramType.Name;
-            this.Position = paramType.GenericParameterPosition;
+            if (paramType.IsGenericParameter)
+                this.Position = paramType.GenericParameterPosition;
             this.ConstraintNames = new List<string>();
             this.ConstraintTypeNames = new List<string>();
             if (paramType.IsGenericParameter)
