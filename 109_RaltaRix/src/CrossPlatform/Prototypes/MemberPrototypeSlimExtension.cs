@@ -107,7 +107,7 @@ public static class MemberPrototypeSlimExtension
       throw new ArgumentNullException(nameof (prototype));
     if (typeResolutionService == null)
       throw new ArgumentNullException(nameof (typeResolutionService));
-    return new DynamicEventInfo(prototype.Name, typeof (EventHandler), MemberVisibilityLevel.DefaultOn);
+    return new DynamicEventInfo(prototype.Name, typeResolutionService.GetType(prototype.TypeName) ?? typeof (EventHandler), MemberVisibilityLevel.DefaultOn);
   }
 
   /// <summary>
@@ -269,6 +269,8 @@ public static class MemberPrototypeSlimExtension
       return false;
     if (compPrototype.GenericArguments != null && prototype.GenericArguments != null)
     {
+      if (compPrototype.GenericArguments.Count != prototype.GenericArguments.Count)
+        return false;
       for (int index = 0; index < compPrototype.GenericArguments.Count; ++index)
       {
         GenericArgPrototypeSlim genericArgument = compPrototype.GenericArguments[index];
