@@ -248,5 +248,19 @@ namespace Torrovio.Tests
                 Directory.Delete(root, true);
             }
         }
+
+        public class Reader
+        {
+            public bool TryRead(string key, out int value) { value = key.Length; return true; }
+        }
+
+        // The prototype made from a method with an out parameter finds that method again.
+        [Fact]
+        public void MethodWithAnOutParameterIsFoundFromItsOwnPrototype()
+        {
+            MethodInfo method = typeof(Reader).GetMethod(nameof(Reader.TryRead));
+            var prototype = new global::RaltaRix.CrossPlatform.Prototypes.MethodPrototypeSlim(method);
+            Assert.Equal(method, new MemberPrototypeService().GetMatchingMethod(typeof(Reader), prototype));
+        }
     }
 }

@@ -105,12 +105,12 @@ public class ParamPrototypeSlim : IEqualityComparer<ParamPrototypeSlim>
     Name = paramInfo.Name;
     Position = paramInfo.Position;
     ParamTypeName = BuiltinTypeHelper.GetBuiltinTypeName(paramInfo.ParameterType.GetFundamentalType(false));
-    if (paramInfo.IsOut)
+    if (paramInfo.ParameterType.IsByRef)
     {
-      if (paramInfo.ParameterType.IsByRefParameterType())
-        IsRef = true;
-      else
+      if (paramInfo.IsOut)
         IsOut = true;
+      else
+        IsRef = true;
     }
     if (!IsOut && !IsRef)
       IsIn = true;
