@@ -328,7 +328,7 @@ namespace RaltaRix.Design
 			if (data == null)
 				return;
 
-			dataXPath = "//" + propertyElement.Name;
+			dataXPath = ".//" + propertyElement.Name;
 			XPathNavigator result = data.SelectSingleNavigator(dataXPath);
 			if (result == null)
 			{
