@@ -789,6 +789,7 @@ namespace RaltaRix.Design
             if (this.InvokeRequired)
             {
                 this.TryInvoke(new MethodInvoker(this.Stop));
+                return;
             }
             else
             {
@@ -1482,7 +1483,7 @@ namespace RaltaRix.Design
 
         protected override void OnVisibleChanged(EventArgs e)
         {
-            // When unsited, neither branch runs and the VisibleChanged event is not raised.
+            // When unsited, the base handler runs and the VisibleChanged event is raised as usual.
             if (Site != null)
             {
                 IRuntimeBehavior runtimeBehavior = Site.GetService(typeof(IRuntimeBehavior)) as IRuntimeBehavior;
@@ -1502,6 +1503,10 @@ namespace RaltaRix.Design
                 {
                     base.OnVisibleChanged(e);
                 }
+            }
+            else
+            {
+                base.OnVisibleChanged(e);
             }
         }
 
