@@ -369,6 +369,7 @@ namespace RaltaRix.Design
 				service.RemoveExtenderProvider(ctrl.NameExtender);
 				service.RemoveExtenderProvider(ctrl.NameInheritedExtender);
 			}
+			container.RemoveService(typeof(IComponentRenameService));
 			ctrl.Dispose();
 		}
 	}
