@@ -348,7 +348,7 @@ namespace RaltaRix.Design
                 if (mAssemblyChangedService != null)
                     mAssemblyChangedService.AssemblyChanged += new EventHandler<AssemblyChangedEventArgs>(mAssemblyChangedService_AssemblyChanged);
             }
-            ITypeResolutionService ts = Site.GetService(typeof(ITypeResolutionService)) as ITypeResolutionService;
+            ITypeResolutionService ts = serviceProvider.GetService(typeof(ITypeResolutionService)) as ITypeResolutionService;
             if(ts == null)
                 throw new ServiceNotAvailableException(typeof(ITypeResolutionService));
 
