@@ -177,7 +177,7 @@ namespace RaltaRix.Dialogs
             {
                 this.mTempBitmap.Dispose();
             }
-            this.mTempBitmap = new Bitmap((base.Width - (2 * this.mXMargin)), (base.Height - (2 * this.mYMargin)), PixelFormat.Format32bppArgb);
+            this.mTempBitmap = new Bitmap(Math.Max(1, base.Width - (2 * this.mXMargin)), Math.Max(1, base.Height - (2 * this.mYMargin)), PixelFormat.Format32bppArgb);
             if (!tempEnabled)
             {
                 // This is applied only when scrolling was off at the time of the call.
