@@ -367,7 +367,7 @@ namespace RaltaRix.Dialogs
 			{
 				messageHeight = this.mDefaultDialogHeight + messageFont.Height + (textHeight - this.mDefaultMessageHeight);
 			}
-			if (messageWidth > this.mDefaultMessageHeight)
+			if (textWidth > messageWidth - (this.mDefaultDialogWidth - this.mDefaultMessageWidth))
 			{
 				this.txtMessageText.ScrollBars |= ScrollBars.Horizontal;
 			}
