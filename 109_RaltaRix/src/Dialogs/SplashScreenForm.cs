@@ -340,8 +340,10 @@ namespace RaltaRix.Dialogs
             }
             else
             {
-                var g = this.pbxInfo.CreateGraphics();
-                g.DrawImage(image, 0, 0);
+                var previous = this.pbxInfo.Image;
+                this.pbxInfo.Image = image;
+                previous.Dispose();
+                this.pbxInfo.Refresh();
             }
         }
         /// <summary>
