@@ -125,12 +125,12 @@ namespace RaltaRix.DynamicMembers
 
       public override MethodInfo GetAddMethod(bool nonPublic)
       {
-         return this.GetType().GetMethod("AddEvent");
+         return this.GetType().GetMethod("AddEvent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
       }
 
       public override MethodInfo GetRemoveMethod(bool nonPublic)
       {
-         return this.GetType().GetMethod("RemoveEvent");
+         return this.GetType().GetMethod("RemoveEvent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
       }
 
       public override MethodInfo GetRaiseMethod(bool nonPublic)
@@ -411,6 +411,8 @@ namespace RaltaRix.DynamicMembers
 				   value = RaltaRix.Utils.Compressor.DecompressFromXmlString(value);
 
             this.mCodeDomData = value;
+				if ( String.IsNullOrEmpty(value) )
+					return;
 
 				// then deal with the name
 				XmlDocument xDoc = new XmlDocument();
