@@ -8,6 +8,7 @@ using RaltaRix.Automation.Services;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
 using RaltaRix.Serialization;
+using RaltaRix.TypeManagement;
 using RaltaRix.Utils;
 using Xunit;
 
@@ -162,6 +163,53 @@ namespace Torrovio.Tests
             System.Threading.Thread.Sleep(200);
             Assert.Equal(new[] { stack.SessionId }, completed);
             Assert.Throws<ApplicationException>(() => tracker.UnregisterArgs(inner));
+        }
+
+        private class MemberComponent : System.ComponentModel.Component, IDynamicMemberProvider, IDynamicEventHandler, IDynamicPropertyHandler
+        {
+            public MemberComponent()
+            {
+                DynamicMembers = new DynamicMemberCollection(this);
+            }
+
+            public DynamicMemberCollection DynamicMembers { get; }
+
+            public void GetInitialServicingEvent(string name, out object instance, out System.Reflection.EventInfo eventInfo, string source)
+            {
+                instance = null;
+                eventInfo = null;
+            }
+
+            public object GetPropertyValue(string propertyName, string source)
+            {
+                return null;
+            }
+
+            public void SetPropertyValue(string propertyName, object newValue, string source)
+            {
+            }
+        }
+
+        [Fact]
+        public void DynamicMembersAnnounceAnAddedEventOnceAndARenamedPropertyKeepsItsAttributes()
+        {
+            var changes = new DynamicMemberChangeService();
+            var added = new List<string>();
+            changes.MemberAdded += (sender, e) => added.Add(e.MemberInfo.Name);
+            var services = new ServiceContainer();
+            services.AddService(typeof(IMemberChangeService), changes);
+            var component = new MemberComponent();
+            component.Site = new ComponentSite(component, "Switch1", services, null);
+
+            // A switch adds the event of its first case.
+            component.DynamicMembers.AddEvent("Case001", typeof(ExecutionEventHandler), MemberVisibilityLevel.Private);
+            Assert.Equal(new[] { "Case001" }, added);
+
+            DynamicPropertyInfo property = component.DynamicMembers.AddProperty("Count", typeof(int), true, true, true,
+                MemberVisibilityLevel.DefaultOn, new object[] { new CategoryAttribute("Data") }, false);
+            component.DynamicMembers.RenameProperty("Count", "Total", true);
+            Assert.Equal("Total", property.Name);
+            Assert.Single(property.GetCustomAttributes(typeof(CategoryAttribute), true));
         }
 
         [Fact]

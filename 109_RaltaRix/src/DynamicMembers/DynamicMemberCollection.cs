@@ -1294,7 +1294,6 @@ namespace RaltaRix.DynamicMembers
             {
                 ReferenceAssembly(eventHandlerType);
             }
-            this.OnMemberAdded(newEvent);
 
             return newEvent;
         }
@@ -1437,6 +1436,13 @@ namespace RaltaRix.DynamicMembers
 
                 mPropertyFromName[newName] = dpi;
                 mPropertyFromName.Remove(name);
+
+                List<Attribute> renamedAttributes;
+                if (mAttributesFromMemberName.TryGetValue(name, out renamedAttributes))
+                {
+                    mAttributesFromMemberName[newName] = renamedAttributes;
+                    mAttributesFromMemberName.Remove(name);
+                }
 
                 this.OnMemberRename(name, newName, dpi);
             }
