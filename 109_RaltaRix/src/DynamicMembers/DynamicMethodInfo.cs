@@ -451,6 +451,9 @@ namespace RaltaRix.DynamicMembers
                     value = Compressor.DecompressFromXmlString(value);
 
                 mCodeDomData = value;
+                if (string.IsNullOrEmpty(value))
+                    return;
+
                 XmlDocument document = new XmlDocument();
                 document.LoadXml(value);
                 XmlNode methodNode = document.SelectSingleNode(METHOD_NODE);
