@@ -213,6 +213,10 @@ namespace RaltaRix.DynamicMembers
             xAttr.Value = mIsOut.ToString();
             xItem.Attributes.Append(xAttr);
 
+            xAttr = document.CreateAttribute("position");
+            xAttr.Value = mPosition.ToString();
+            xItem.Attributes.Append(xAttr);
+
             return xItem;
         }
 
@@ -262,7 +266,7 @@ namespace RaltaRix.DynamicMembers
 
         public override object GetValue(object component)
         {
-            return mPropertyInfo.GetValue(this);
+            return mPropertyInfo.GetValue(component);
         }
        public override void SetValue(object component, object value)
         {
