@@ -571,6 +571,10 @@ namespace RaltaRix.DynamicMembers
         }
 
         mCodeDomData = value;
+        if (string.IsNullOrEmpty(value))
+        {
+          return;
+        }
 
         XmlDocument document = new XmlDocument();
         document.LoadXml(value);
