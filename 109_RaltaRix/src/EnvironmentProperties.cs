@@ -471,7 +471,7 @@ namespace RaltaRix
 
 			// get the application configuration filename - Call to secure method not neccessary since we are only using the file name
 			// and not the fully qualified name.
-			string configFileName = Path.ChangeExtension(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase,".config");
+			string configFileName = Path.GetFileName(System.AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
 
 			// The friendly name plus .exe is compared case-insensitively with the known executable
 			// names. For example, Torrovio.RobotRuntime gives Torrovio.RobotRuntime.exe.
