@@ -68,6 +68,7 @@ namespace RaltaRix
 			URIParser urip = new URIParser(url);
 			string retUrl = urip.AuthorityWithoutSlash;
 			if(string.IsNullOrEmpty(retUrl)) retUrl = url;
+			else retUrl += urip.FullPath + urip.Query + urip.Fragment;
 			return retUrl;
 		}
 
@@ -431,6 +432,7 @@ namespace RaltaRix
 			}
 
 			DirectoryInfo dir = new DirectoryInfo(sourceDir);
+			Directory.CreateDirectory(destinationDir);
 			foreach(FileSystemInfo thing in dir.GetFileSystemInfos())
 			{
 				//build path to the destination
@@ -505,11 +507,11 @@ namespace RaltaRix
 				do
 				{
 					lastCurrDirName = relativePath;
-					parentDirInfo = new DirectoryInfo(currDir.Parent.FullName);
+					parentDirInfo = currDir.Parent == null ? currDir : new DirectoryInfo(currDir.Parent.FullName);
 					relativePath = PathEx.Combine(parentDirInfo.Name, lastCurrDirName);
 					currDir = parentDirInfo;
 				}
-				while(string.Compare(baseDir.FullName, parentDirInfo.FullName, true) != 0);
+				while(string.Compare(baseDir.FullName, parentDirInfo.FullName, true) != 0 && currDir.Parent != null);
 			}
 			return relativePath;
 		}
@@ -831,7 +833,7 @@ namespace RaltaRix
 			   string outPath = path;
 				if(!string.IsNullOrEmpty(path))
 				{
-					if(path.LastIndexOf(@"/") > 0)
+					if(path.LastIndexOf(@"/") >= 0)
 					{
 						outPath = path.Substring(0, path.LastIndexOf(@"/"));
 					}
