@@ -191,8 +191,10 @@ namespace RaltaRix.Reflection.SystemMembers
         /// </returns>
         public object CreateObject(Type objectClass, object[] args)
         {
-            // The constructor arguments are ignored and the parameterless constructor is used.
-            return CreateObject(objectClass);
+            // Without constructor arguments the parameterless path is used.
+            if (args == null || args.Length == 0)
+                return CreateObject(objectClass);
+            return Activator.CreateInstance(objectClass, args);
         }
 
         /// <summary>
