@@ -114,10 +114,10 @@ namespace RaltaRix.Reflection.SystemMembers
             if (comp is IDesignComponent)
             {
                 // The whole container of the design component is walked. Skipping comp itself
-                // stops it from resetting itself again recursively.
+                // and other design components in the container stops them resetting each other recursively.
                 foreach (IComponent temp in comp.Site.Container.Components)
                 {
-                    if (comp != temp)
+                    if (comp != temp && !(temp is IDesignComponent))
                     {
                         // The same exclude lists are passed down, so excluded ids and properties
                         // hold for children too.
