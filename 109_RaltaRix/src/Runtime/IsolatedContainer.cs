@@ -114,7 +114,7 @@ namespace RaltaRix.Runtime
         /// <param name="promote"></param>
         public void AddService(Type serviceType, ServiceCreatorCallback callback, bool promote)
         {
-            mServiceContainer.AddService(serviceType, callback, true);
+            mServiceContainer.AddService(serviceType, callback, promote);
         }
 
         public void RemoveService(Type serviceType)
@@ -124,7 +124,7 @@ namespace RaltaRix.Runtime
 
         public void RemoveService(Type serviceType, bool promote)
         {
-            mServiceContainer.RemoveService(serviceType, true);
+            mServiceContainer.RemoveService(serviceType, promote);
         }
 
         #region IRuntimeContainer implementation
