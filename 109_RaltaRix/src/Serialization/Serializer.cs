@@ -1440,7 +1440,9 @@ namespace RaltaRix.Serialization
                         // isn't valid; just convert to the first value in this case.
                         if (obj is Enum && !Enum.IsDefined(obj.GetType(), obj))
                         {
-                            FlagsAttribute flags = (FlagsAttribute)property.Attributes[typeof(FlagsAttribute)];
+                            FlagsAttribute flags = property != null
+                                ? (FlagsAttribute)property.Attributes[typeof(FlagsAttribute)]
+                                : (FlagsAttribute)Attribute.GetCustomAttribute(obj.GetType(), typeof(FlagsAttribute));
                             if (flags == null) // Not a flags enum
                             {
                                 Array vals = Enum.GetValues(obj.GetType());
