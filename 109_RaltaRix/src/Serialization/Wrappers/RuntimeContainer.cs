@@ -181,7 +181,10 @@ namespace RaltaRix.Serialization.Wrappers
 				}
 			}
 			this.AddToContainerPostProcess(component);
-			this.mCompFromName.Add(component.Site.Name, component);
+			if (!string.IsNullOrEmpty(component.Site.Name))
+			{
+				this.mCompFromName.Add(component.Site.Name, component);
+			}
 		}
 
 		public void Remove(IComponent component)
