@@ -156,7 +156,8 @@ namespace RaltaRix.Server.Clients
             }
 
             // Execute request
-            var client = GetHttpClient(configuration, out var handler);
+            using var client = GetHttpClient(configuration, out var handler);
+            using var clientHandler = handler;
             var uri = new Uri(url);
             HttpResponseMessage response;
             switch (httpMethod.ToUpperInvariant())
