@@ -199,7 +199,7 @@ namespace RaltaRix.Server.Clients
             using (var httpClient = new HttpClient(customHandler.Handler))
             {
                 // Use longer timeout for Kerberos auth
-                int timeout = useDefaultCredentials ? mUploadTimeout * 2 : mUploadTimeout;
+                int timeout = useDefaultCredentials && mUploadTimeout > 0 ? mUploadTimeout * 2 : mUploadTimeout;
                 httpClient.Timeout = TimeSpan.FromMilliseconds(timeout);
                 httpClient.DefaultRequestHeaders.ConnectionClose = !mUploadKeepAlive;
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(acceptType));
