@@ -25,7 +25,7 @@ namespace RaltaRix.Server
                     {
                         foreach (Type interfaceType in type.GetInterfaces())
                         {
-                            if (interfaceType.FullName.Equals(serviceType.FullName))
+                            if (string.Equals(interfaceType.FullName, serviceType.FullName))
                             {
                                 classType = type;
                                 break;
@@ -67,7 +67,7 @@ namespace RaltaRix.Server
                     {
                         foreach (Type interfaceType in type.GetInterfaces())
                         {
-                            if (interfaceType.FullName.Equals(serviceType.FullName))
+                            if (string.Equals(interfaceType.FullName, serviceType.FullName))
                             {
                                 classType = type;
                                 break;
