@@ -298,6 +298,11 @@ namespace RaltaRix.Server.Events
             mProcessKey = eventDataArgs.ProcessKey;
             mProcessName = eventDataArgs.ProcessName;
             mProcessState = eventDataArgs.ProcessState;
+            mSessionId = eventDataArgs.SessionId;
+            mProcessId = eventDataArgs.ProcessId;
+            mOperationId = eventDataArgs.OperationId;
+            mAssociatedOperationIds.AddRange(eventDataArgs.AssociatedOperationIds);
+            mAutomatedFlag = eventDataArgs.Automated;
         }
         #endregion
         private Guid mProcessKey;
@@ -905,6 +910,7 @@ namespace RaltaRix.Server.Events
             // since these properties do not exist in the constructor, we set them here
             result.mEventSequenceNumber = eventSequence;
             result.mSessionId = sessionId;
+            result.mProcessId = processId;
             result.OperationId = operationId;
             #endregion
 
