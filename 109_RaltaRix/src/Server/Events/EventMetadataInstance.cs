@@ -183,7 +183,8 @@ namespace RaltaRix.Server.Events
 		/// <returns>Hash code.</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			int hash = this.MetadataKey.GetHashCode() ^ this.MetadataType.GetHashCode();
+			return this.MetadataName == null ? hash : hash ^ this.MetadataName.GetHashCode();
 		}
 
 		/// <summary>
