@@ -390,6 +390,18 @@ namespace RaltaRix.Server.Events
 			Torrovio.RaltaRix.EventSource eventSource,
 			TimeZoneInfo timeZone,
 			EventMetadata metadata)
+			: this(
+			eventName,
+			eventSource,
+			timeZone,
+			Guid.Empty,
+			null,
+			DateTime.MinValue,
+			TimeSpan.Zero,
+			null,
+			DateTime.MinValue,
+			TimeSpan.Zero,
+			metadata)
 		{
 			this.mProcessKey = processKey;
 			this.mProcessName = processName;
