@@ -301,7 +301,7 @@ namespace RaltaRix.Server
                 mCurrentUpn = GetCurrentUserPrincipalName();
                 mCurrentUpnInitialized = true;
 
-                return mCurrentUpn;
+                return mCurrentUpn ?? string.Empty;
             }
         }
 
