@@ -103,6 +103,23 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void EndpointNamesThatDifferOnlyInCaseKeepTheirOwnUrls()
+        {
+            // the server lists the task model download and the task model analysis under names apart only in case
+            const string server = "http://endpoint-names.test/";
+            RobotManagerEndpointHelper.UpdateCache(server, "{\"RM_endpoints\":[{\"key\":\"taskmodel_GET\",\"end_point\":\"/taskmodels/binary\"},{\"key\":\"taskModel_GET\",\"end_point\":\"/taskmodels/analysis\"}]}");
+            try
+            {
+                Assert.Equal("/taskmodels/binary", RobotManagerEndpointHelper.GetEndpoint(server, RobotManagerEndpointHelper.EndpointNames.TASK_MODEL_BINARY_GET));
+                Assert.Equal("/taskmodels/analysis", RobotManagerEndpointHelper.GetEndpoint(server, RobotManagerEndpointHelper.EndpointNames.TASK_MODEL_ANALYSIS_GET));
+            }
+            finally
+            {
+                RobotManagerEndpointHelper.ClearCache(server);
+            }
+        }
+
+        [Fact]
         public void ClassFieldsComeFromTheServersDataPage()
         {
             StartServer();

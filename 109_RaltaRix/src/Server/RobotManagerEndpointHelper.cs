@@ -32,7 +32,7 @@ namespace RaltaRix.Server
 
         private class ServerEndpoints
         {
-            public Dictionary<string, EndpointCache> EndpointByName { get; } = new Dictionary<string, EndpointCache>(StringComparer.OrdinalIgnoreCase);
+            public Dictionary<string, EndpointCache> EndpointByName { get; } = new Dictionary<string, EndpointCache>(StringComparer.Ordinal);
         }
 
         private static readonly Dictionary<string, ServerEndpoints> mEndpointsByServer = new Dictionary<string, ServerEndpoints>(StringComparer.OrdinalIgnoreCase);
