@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -97,6 +98,51 @@ namespace Torrovio.Tests
             step.Initialize(new UpgradeOptions { RunAll = true });
             Assert.True(step.ShouldRun());
             Assert.Throws<ApplicationException>(() => new StartAtRuntimeStep(null, null, null).ShouldRun());
+        }
+
+        // The Copy Files step lists a legacy resource file's screenshots: an item whose stored type no longer resolves
+        // is listed like the others, and the items after it are not lost.
+        [Fact]
+        public void BinaryResources_AnItemOfAnUnresolvableTypeKeepsTheItemsAfterIt()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "Legacy-" + Guid.NewGuid().ToString("N") + ".resources");
+            var types = new Mock<ITypeResolutionService>();
+            types.Setup(t => t.GetType(It.IsAny<string>(), false)).Returns((string name, bool throwOnError) => Type.GetType(name, false));
+            var provider = Mock.Of<IDIProvider>(p => p.GetService(typeof(ITypeResolutionService)) == types.Object);
+            try
+            {
+                global::RaltaRix.Services.BinaryResourceManager.CreateResourcesFile(file);
+                using (var writer = new global::RaltaRix.Services.BinaryResourceManager(provider, file))
+                {
+                    writer.WriteValue("button1", new byte[] { 1 });
+                    writer.WriteValue("legacy1", new byte[] { 2 });
+                    writer.WriteValue("button2", new byte[] { 3 });
+                    writer.Save();
+                }
+                // the second item's type is one of an older product, gone today
+                byte[] bytes = File.ReadAllBytes(file);
+                byte[] byteType = System.Text.Encoding.UTF8.GetBytes(typeof(byte[]).FullName);
+                int first = IndexOf(bytes, byteType, 0);
+                System.Text.Encoding.UTF8.GetBytes("Legacy.Blob[]").CopyTo(bytes, IndexOf(bytes, byteType, first + 1));
+                File.WriteAllBytes(file, bytes);
+
+                var service = new UpgradeBinaryResourceManagerService(null, null, provider);
+                service.Initialize(file);
+                Assert.Equal(new[] { "button1", "legacy1", "button2" }, service.GetControlNames());
+                service.Dispose();
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        private static int IndexOf(byte[] bytes, byte[] part, int start)
+        {
+            for (int i = start; i <= bytes.Length - part.Length; i++)
+                if (bytes.Skip(i).Take(part.Length).SequenceEqual(part))
+                    return i;
+            return -1;
         }
 
         private static readonly PersistenceService Persistence = new PersistenceService(new PersistorFactory(new SerializerService(),

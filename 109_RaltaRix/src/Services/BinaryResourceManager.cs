@@ -524,7 +524,7 @@ namespace RaltaRix.Services
                     }
                     string typeName = Encoding.UTF8.GetString(typeData);
                     Type type = mTypeResolutionService.GetType(typeName, false);
-                    if (type == null)
+                    if (type == null && String.IsNullOrEmpty(typeName))
                     {
                         break;
                     }
@@ -543,7 +543,7 @@ namespace RaltaRix.Services
                     {
                         break;
                     }
-                    ItemInfo itemInfo = new ItemInfo(key, data, type.AssemblyQualifiedName);
+                    ItemInfo itemInfo = new ItemInfo(key, data, type != null ? type.AssemblyQualifiedName : typeName);
                     if (mItems.Contains(itemInfo) == false)
                     {
                         mItems.Add(itemInfo);
