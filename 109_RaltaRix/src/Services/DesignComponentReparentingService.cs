@@ -147,7 +147,7 @@ namespace RaltaRix.Services
 
                 //check if a reparenting user control has registered for this type of design component
                 Type designComponentBaseType = reparentingManager.DesignComponent.GetType().BaseType;
-                string baseTypeString = string.Format("{0},{1}", designComponentBaseType.FullName, designComponentBaseType.Namespace);
+                string baseTypeString = designComponentBaseType.FullName;
 
                 if (mRegistrationsForTypeString.ContainsKey(baseTypeString))
                 {
