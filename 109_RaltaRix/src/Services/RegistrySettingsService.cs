@@ -134,7 +134,8 @@ namespace RaltaRix.Services
 			{
 				mSettings.Remove(name);
 			}
-			mSettings[name] = value;
+			if (value != null)
+				mSettings[name] = value;
 			mDirty = true;
 		}
 		
