@@ -224,8 +224,12 @@ namespace RaltaRix.Services
 			
 			object value = null;
 			
-			if (mUpdating && mWriteValues.ContainsKey(name))
+			if (mUpdating)
 			{
+				if (mWriteValues.ContainsKey(name) == false)
+				{
+					return null;
+				}
 				object resourceValue = mWriteValues[name].GetValue(mTypeResolutionService);
 				if (resourceValue is string)
 				{
@@ -238,6 +242,11 @@ namespace RaltaRix.Services
 						value = (string)resourceValue;
 					}
 				}
+				else
+				{
+					value = resourceValue;
+				}
+				return value;
 			}
 			
 			if (!mUpdating && mReadValues.Count > 0)
