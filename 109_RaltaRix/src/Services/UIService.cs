@@ -207,7 +207,7 @@ namespace RaltaRix.Services
             {
                 if (mRPAIsEnabled)
                 {
-                    Diagnostic.TraceInfo(TraceCategory.EVENTLOG, string.Format(LOGGING_RPAMODE_ON, GetOwner().ToString()));
+                    Diagnostic.TraceInfo(TraceCategory.EVENTLOG, string.Format(LOGGING_RPAMODE_ON, GetOwner()));
                     return DialogResult.Ignore;
                 }
 
@@ -310,7 +310,9 @@ namespace RaltaRix.Services
 			ScrollableMessageBox dialog = new ScrollableMessageBox();
 			using (dialog)
 			{
-				dialog.Parent = (Form)Form.FromHandle(GetOwner().Handle);
+				IWin32Window owner = GetOwner();
+				if (owner != null)
+					dialog.Owner = Form.FromHandle(owner.Handle) as Form;
 				dialog.MessageIcon = icon;
 				dialog.MessageButtons = buttons;
 				dialog.MessageIcon = icon;
@@ -448,7 +450,7 @@ namespace RaltaRix.Services
 			{
                 if (mRPAIsEnabled)
                 {
-                    Diagnostic.TraceInfo(TraceCategory.EVENTLOG, string.Format(LOGGING_RPAMODE_ON, GetOwner().ToString()));
+                    Diagnostic.TraceInfo(TraceCategory.EVENTLOG, string.Format(LOGGING_RPAMODE_ON, GetOwner()));
                     return null;
                 }
 
