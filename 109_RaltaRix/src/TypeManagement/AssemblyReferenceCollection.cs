@@ -116,6 +116,7 @@ namespace RaltaRix.TypeManagement
             private AssemblyName mAssemblyName;
             private int mAssemblyNameHashCode = 0;
             private string mDescription = string.Empty;
+            private string mRuntimeVersion = string.Empty;
 
             public AssemblyReferenceItem(AssemblyName assemblyName, ITypeResolutionService typeResolutionService)
                 : base(assemblyName.Name)
@@ -133,6 +134,7 @@ namespace RaltaRix.TypeManagement
                     {
                         mDescription = RaltaRix.Utils.RuntimeHelper.GetAssemblyAttributeValue(
                             assembly, typeof(AssemblyProductAttribute));
+                        mRuntimeVersion = assembly.ImageRuntimeVersion;
                     }
                 }
             }
@@ -196,7 +198,7 @@ namespace RaltaRix.TypeManagement
             {
                 get
                 {
-                    return mAssemblyName.GetType().Assembly.ImageRuntimeVersion;
+                    return mRuntimeVersion;
                 }
             }
 
