@@ -80,7 +80,7 @@ namespace RaltaRix.TypeManagement
                 }
             }
             dp.Ids.Clear();
-            XPathNavigator[] idNavigators = SerializationHelper.SelectNavigators(navigator, "//Ids/Id");
+            XPathNavigator[] idNavigators = SerializationHelper.SelectNavigators(navigator, "Ids/Id");
             if (idNavigators != null)
             {
                 foreach (XPathNavigator idNavigator in idNavigators)
