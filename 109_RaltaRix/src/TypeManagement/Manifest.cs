@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -306,9 +307,9 @@ namespace RaltaRix.TypeManagement
                 double mFileVersion = 0;
                 if (!string.IsNullOrEmpty(mVersionString))
                 {
-                    // Parsed with the current culture's number format; when parsing fails the out
+                    // Parsed with the invariant number format; when parsing fails the out
                     // value is 0, so the file counts as out of date.
-                    double.TryParse(mVersionString, out mFileVersion);
+                    double.TryParse(mVersionString, NumberStyles.Float, CultureInfo.InvariantCulture, out mFileVersion);
                 }
 
                 if (mFileVersion < CURRENT_MANIFEST_VERSION)
