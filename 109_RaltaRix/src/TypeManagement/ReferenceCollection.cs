@@ -92,7 +92,9 @@ namespace RaltaRix.TypeManagement
         private void AddItem(T item)
         {
             // Duplicates are checked again under the lock because the Contains check in Add runs
-            // outside it. ReferenceAdded is raised while the lock is held.
+            // outside it. On the UI thread ReferenceAdded is raised while the lock is held; other
+            // threads marshal it to the UI thread after the lock is released.
+            bool marshal = false;
             lock (mReferencesLock)
             {
                 //prevent duplicates added
@@ -118,14 +120,19 @@ namespace RaltaRix.TypeManagement
                     }
                     else
                     {
-                        IExtendedUIService OS = mServiceProvider.GetService(typeof(IExtendedUIService)) as IExtendedUIService;
-                        if (OS != null)
-                        {
-                            // Argument array matches the single T parameter of ReferenceInvoker.
-                            object[] ar = { item };
-                            OS.Invoke(new ReferenceInvoker(DoReferenceAdded), ar);
-                        }
+                        marshal = true;
                     }
+                }
+            }
+
+            if (marshal)
+            {
+                IExtendedUIService OS = mServiceProvider.GetService(typeof(IExtendedUIService)) as IExtendedUIService;
+                if (OS != null)
+                {
+                    // Argument array matches the single T parameter of ReferenceInvoker.
+                    object[] ar = { item };
+                    OS.Invoke(new ReferenceInvoker(DoReferenceAdded), ar);
                 }
             }
         }
@@ -135,6 +142,7 @@ namespace RaltaRix.TypeManagement
         /// </remarks>
         private void RemoveItem(T item)
         {
+            bool marshal = false;
             lock (mReferencesLock)
             {
                 // List.Remove drops the first entry Equals-matching item; with ReferenceItem that
@@ -156,13 +164,18 @@ namespace RaltaRix.TypeManagement
                     else
                     {
                         //everything else will be handled through the singleton delegated approach as above
-                        IExtendedUIService OS = mServiceProvider.GetService(typeof(IExtendedUIService)) as IExtendedUIService;
-                        if (OS != null)
-                        {
-                            object[] ar = { item };
-                            OS.Invoke(new ReferenceInvoker(DoReferenceRemoved), ar);
-                        }
+                        marshal = true;
                     }
+                }
+            }
+
+            if (marshal)
+            {
+                IExtendedUIService OS = mServiceProvider.GetService(typeof(IExtendedUIService)) as IExtendedUIService;
+                if (OS != null)
+                {
+                    object[] ar = { item };
+                    OS.Invoke(new ReferenceInvoker(DoReferenceRemoved), ar);
                 }
             }
         }
