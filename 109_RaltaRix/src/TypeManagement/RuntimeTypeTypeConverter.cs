@@ -47,7 +47,7 @@ namespace RaltaRix.TypeManagement
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
             // A type with an alias converts to the first alias found; any other type converts to
-            // Type.Name without namespace, e.g. typeof(System.String) gives "String".
+            // Type.FullName with namespace, e.g. typeof(System.String) gives "System.String".
             if (destinationType == typeof(string) && value != null && value is Type)
             {
                 Type t = value as Type;
@@ -57,7 +57,7 @@ namespace RaltaRix.TypeManagement
                 }
                 else
                 {
-                    return t.Name;
+                    return t.FullName;
                 }
             }
             return base.ConvertTo(context, culture, value, destinationType);
