@@ -224,6 +224,9 @@ namespace RaltaRix.TypeManagement
 			if (mLoading)
 				return;
 
+			if (!mLoaded)
+				Load();
+
 			XmlElement data = obj.Serialize( mDocument, name, mServiceProvider );
 			if (data != null)
 			{
