@@ -144,7 +144,8 @@ namespace RaltaRix.TypeManagement
 						}
 					}
 
-					mAssemblyFromAssemblyName[ assemblyName ] = asm; // remember the assembly to  backlink it with the types obtained from it later.
+					if (asm != null)
+						mAssemblyFromAssemblyName[ assemblyName ] = asm; // remember the assembly to  backlink it with the types obtained from it later.
 				}
 			}
 
@@ -238,7 +239,7 @@ namespace RaltaRix.TypeManagement
 			// We'll be looking for the type name by splitting the 
 			// type full name string at the ","
 			const string sep = ", ";
-			int index = typeResolutionFriendlyName.LastIndexOf(sep, StringComparison.OrdinalIgnoreCase);
+			int index = typeResolutionFriendlyName.IndexOf(sep, Math.Max(typeResolutionFriendlyName.LastIndexOf(']'), 0), StringComparison.OrdinalIgnoreCase);
 
 			// we found the ","
 			if (index >= 0)
