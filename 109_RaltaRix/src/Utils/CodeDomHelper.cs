@@ -235,6 +235,11 @@ public static class CodeDomHelper
             {
                 foreach (ConstructorInfo constructor in constructors)
                 {
+                    if (constructor.IsPrivate)
+                    {
+                        continue;
+                    }
+
                     CodeConstructor code = new();
 
                     if (constructor.IsPublic)
@@ -1406,6 +1411,10 @@ public static class CodeDomHelper
     public static CodeDomProvider GetCodeDomProvider(FrameworkVersion frameworkVersion, bool vb)
     {
         string fullName = frameworkVersion.ToString().Replace('_', '.');
+        if (frameworkVersion == FrameworkVersion.v45 || frameworkVersion == FrameworkVersion.v46)
+        {
+            fullName = FrameworkVersion.v4.ToString();
+        }
         fullName = $"{fullName}{(fullName.Contains(".") ? string.Empty : ".0")}";
 
         return GetCodeDomProvider(fullName, vb);
