@@ -305,7 +305,7 @@ namespace RaltaRix.Utils;
         /// <returns>Whether the supplied component has a control list.</returns>
         public static bool HasControlList(System.ComponentModel.IComponent comp)
         {
-            return HierarchyHelper.GetControlList(comp) != null;
+            return HierarchyHelper.GetControlList(comp).Count > 0;
         }
 
         /// <summary>
