@@ -115,7 +115,12 @@ namespace RaltaRix.Utils {
 		/// </para> 
 		/// </returns>
 		public System.ComponentModel.IExtenderProvider[] GetExtenderProviders() {
-			return new IExtenderProvider[] {this};
+			if (mExtenderProviders == null)
+				return new IExtenderProvider[] {this};
+			ArrayList providers = new ArrayList(mExtenderProviders);
+			if (!providers.Contains(this))
+				providers.Insert(0, this);
+			return (IExtenderProvider[])providers.ToArray(typeof(IExtenderProvider));
 		}
 		#endregion
 
