@@ -788,7 +788,12 @@ namespace RaltaRix.Utils
 				foreach (XmlNode importNode in xmlDoc.SelectNodes(xmlSearch))
 				{
 					importNode.Attributes[TYPE_ATTRIB].Value = newType.FullName;
-					foreach (XmlNode childImportNode in importNode.ChildNodes)
+					List<XmlNode> childImportNodes = new List<XmlNode>();
+					foreach (XmlNode node in importNode.ChildNodes)
+					{
+						childImportNodes.Add(node);
+					}
+					foreach (XmlNode childImportNode in childImportNodes)
 					{
 						bool nodeRenamed;
 						if (!ChildCompExists(importComp, childImportNode, out nodeRenamed) || nodeRenamed)
