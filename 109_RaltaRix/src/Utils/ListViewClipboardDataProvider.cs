@@ -53,7 +53,7 @@ namespace RaltaRix.Utils {
 								foreach (ListViewItem.ListViewSubItem sub in item.SubItems) {
 
 									string name;
-									if (!string.IsNullOrEmpty(mListView.Columns[colIndex].Name)) {
+									if (colIndex < mListView.Columns.Count && !string.IsNullOrEmpty(mListView.Columns[colIndex].Name)) {
 										name = mListView.Columns[colIndex].Name;
 									} else {
 										name = "col";
