@@ -67,6 +67,16 @@ namespace RaltaRix.Utils {
 		}
 
 		private void TimerCallback(Object state) {
+			if (mDisposed || !IsHandleCreated) return;
+			try {
+				BeginInvoke(new MethodInvoker(AdvanceMarquee));
+			} catch (InvalidOperationException) {
+				// Handle was destroyed or control disposed meanwhile; nothing to update.
+			}
+		}
+
+		private void AdvanceMarquee() {
+			if (mDisposed) return;
 			if (this.Width > 0) {
 				mMarqueePosition = (mMarqueePosition + MARQUEE_STEP_SIZE) % (Width + ENTIRE_MARQUEE_LENGTH);
 				this.Invalidate();
