@@ -74,6 +74,9 @@ namespace RaltaRix.Utils {
 				if (result == 0) {
 					mNetJoinStatus = status;
 					mDomainWorkGroupName = Marshal.PtrToStringAuto(lpBuffer);
+				} else {
+					mNetJoinStatus = NetJoinStatus.NetSetupUnknownStatus;
+					mDomainWorkGroupName = String.Empty;
 				}
 			} catch {
 				mNetJoinStatus = NetJoinStatus.NetSetupUnknownStatus;
