@@ -406,7 +406,8 @@ namespace RaltaRix.Utils
             //otherwise, if we're loaded in Studio we must be started by the Runtime; THIS IS VERY IMPORTANT for a point item
             //written during design-time, that is going to turn around and launch an application FROM Studio; that item
             //should NOT run IF it is being designed in the Studio.
-            return mStartedByStudio;
+            mStartedByRuntime = StartedByStudio();
+            return mStartedByRuntime;
         }
         #endregion
 
