@@ -57,7 +57,7 @@ namespace RaltaRix.Utils
                     if (thread.IsAlive)
                     {
                         thread.Interrupt();
-                        thread.Join();
+                        thread.Join(timeout);
                     }
                 }
                 catch (Exception ex)
