@@ -35,7 +35,7 @@ namespace RaltaRix.Adapters.AssistedSignOn
 
 		private const string REENTER_CREDENTIALS_MESSAGE = "Failed to automatically login.  Please re-enter your credentials:";
 
-		private static IAdapter mAdapter;
+		private IAdapter mAdapter;
 
 		private readonly IAssistedSignOnService mAssistedSignOnService;
 		private readonly Broker.ITestStatusService mTestStatusService;
@@ -201,14 +201,15 @@ namespace RaltaRix.Adapters.AssistedSignOn
 
 				foreach (ControlInfo info in mInfoFromControl.Values)
 				{
-					if (info.Control.GetType() == typeof(Adapters.Controls.TextBox) && !info.IsControlProcessed)
+					if (info.Control.GetType() == typeof(Adapters.Controls.TextBox) && !info.IsControlProcessed && info.Control.IsCreated)
 					{
 						processedAllControls = false;
 						break;
 					}
 				}
 
-				System.Threading.Thread.Sleep(500);
+				if (!processedAllControls)
+					System.Threading.Thread.Sleep(500);
 			}
 		}
 
@@ -381,6 +382,7 @@ namespace RaltaRix.Adapters.AssistedSignOn
 
 							// Get the new credentials.  This will be used as the default value in the next round of checks
 							ICredentialInfo newCredentialInfo = null;
+							mCredentialInfoCache.Remove(ApplicationKey);
 							if (!mCredentialInfoCache.TryGetValue(ApplicationKey, out newCredentialInfo))
 							{
 								newCredentialInfo = mAssistedSignOnService.GetCredentials(ApplicationKey, null);
@@ -390,6 +392,8 @@ namespace RaltaRix.Adapters.AssistedSignOn
 									throw new ApplicationException(String.Format("Could not find credentials for AppKey: '{0}'",
 										ApplicationKey));
 								}
+
+								mCredentialInfoCache[ApplicationKey] = newCredentialInfo;
 							}
 
 							// Recheck whette we must workaround empty username
