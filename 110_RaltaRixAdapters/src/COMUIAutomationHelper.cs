@@ -55,6 +55,7 @@ namespace RaltaRix.Adapters
         private const int MOUSEEVENTF_RIGHTDOWN = 0x0008;
         private const int MOUSEEVENTF_RIGHTUP = 0x00010;
         private const int MOUSEEVENTF_ABSOLUTE = 0x8000;
+        private const int MOUSEEVENTF_VIRTUALDESK = 0x4000;
 
         //Based off the virtual keyCode from the keys string
         [DllImport("user32", EntryPoint = "VkKeyScanW")]
@@ -236,12 +237,12 @@ namespace RaltaRix.Adapters
 
             Diagnostic.TraceVerbose($"{ClassName}.{nameof(ClickScreenPositionByPoint)}: Clicking screen position ({point.X},{point.Y})");
             //Convert screen to coords, 
-            var bounds = Screen.GetBounds(point);
-            var newX = point.X * 65535 / bounds.Width;
-            var newY = point.Y * 65535 / bounds.Height;
+            var bounds = SystemInformation.VirtualScreen;
+            var newX = (point.X - bounds.Left) * 65535 / bounds.Width;
+            var newY = (point.Y - bounds.Top) * 65535 / bounds.Height;
 
             //send inputs
-            mouse_event(MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_MOVE, newX, newY, 0, 0);
+            mouse_event(MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_VIRTUALDESK | MOUSEEVENTF_MOVE, newX, newY, 0, 0);
             mouse_event(MOUSEEVENTF_LEFTDOWN, 0, 0, 0, 0);
             mouse_event(MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
             return true;
@@ -252,11 +253,11 @@ namespace RaltaRix.Adapters
             Diagnostic.TraceVerbose($"{ClassName}.{nameof(DoubleClickScreenPositionByPoint)}: Double clicking screen position ({point.X},{point.Y})");
 
             //convert screen to coords
-            var bounds = Screen.GetBounds(point);
-            var newX = point.X * 65535 / bounds.Width;
-            var newY = point.Y * 65535 / bounds.Height;
+            var bounds = SystemInformation.VirtualScreen;
+            var newX = (point.X - bounds.Left) * 65535 / bounds.Width;
+            var newY = (point.Y - bounds.Top) * 65535 / bounds.Height;
 
-            mouse_event(MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_MOVE, newX, newY, 0, 0);
+            mouse_event(MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_VIRTUALDESK | MOUSEEVENTF_MOVE, newX, newY, 0, 0);
             mouse_event(MOUSEEVENTF_LEFTDOWN, 0, 0, 0, 0);
             mouse_event(MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
             mouse_event(MOUSEEVENTF_LEFTDOWN, 0, 0, 0, 0);
@@ -752,8 +753,7 @@ namespace RaltaRix.Adapters
                 return false;
             }
             
-            ClickItem(contextMenu, index);
-            return true;
+            return ClickItem(contextMenu, index);
         }
         
         public static bool ClickContextMenuByText(string text)
@@ -783,8 +783,7 @@ namespace RaltaRix.Adapters
                 Diagnostic.TraceError(TraceCategory.ADAPTERS, ClassName + ".ClickContextMenuByText:Could not find context menu");
                 return false;
             }
-            ClickItem(contextMenu, text);
-            return true;
+            return ClickItem(contextMenu, text);
         }
 
         public static IUIAutomationElement FindChildAutomationElementByClass(IUIAutomationElement parentElement, string className)
@@ -1377,7 +1376,7 @@ namespace RaltaRix.Adapters
             }
         }
 
-        private static void ClickItem(IUIAutomationElement menu, int index)
+        private static bool ClickItem(IUIAutomationElement menu, int index)
         {
             //first i gotta get a list of menu items in the context menu...
             var itemCondition = UIAutomation.CreateAndCondition(
@@ -1391,7 +1390,7 @@ namespace RaltaRix.Adapters
             if (index > elements.Length - 1)
             {
                 Diagnostic.TraceWarning(TraceCategory.ADAPTERS, ClassName + ".ClickItem: Index provided is out of range ");
-                return;
+                return false;
             }
 
             var element = elements.GetElement(index);
@@ -1400,7 +1399,7 @@ namespace RaltaRix.Adapters
             if (isEnabled == null)
             {
                 Diagnostic.TraceWarning(TraceCategory.ADAPTERS,  ClassName+".ClickItem: doesn't have IsEnabled property");
-                return;
+                return false;
             }
 
             if ((bool)isEnabled)
@@ -1409,11 +1408,13 @@ namespace RaltaRix.Adapters
                 if (invokePattern != null)
                 {
                     invokePattern.Invoke();
+                    return true;
                 }
             }
+            return false;
         }
 
-        private static void ClickItem(IUIAutomationElement menu, string text)
+        private static bool ClickItem(IUIAutomationElement menu, string text)
         {
             var itemCondition = UIAutomation.CreateAndCondition(
                 UIAutomation.CreatePropertyCondition(
@@ -1426,7 +1427,7 @@ namespace RaltaRix.Adapters
             if(elements.Length < 1)
             {
                 Diagnostic.TraceWarning(TraceCategory.ADAPTERS, ClassName+".ClickItem:No item returned with that string value.");
-                return;
+                return false;
             }
 
             var element = elements.GetElement(0);
@@ -1436,7 +1437,7 @@ namespace RaltaRix.Adapters
             if(isEnabled == null)
             {
                 Diagnostic.TraceWarning(TraceCategory.ADAPTERS, ClassName+ ".ClickItem: doesn't have IsEnabled property");
-                return;
+                return false;
             }
            
             if((bool)isEnabled)
@@ -1445,8 +1446,10 @@ namespace RaltaRix.Adapters
                 if(invokePattern != null)
                 {
                     invokePattern.Invoke();
+                    return true;
                 }
             }
+            return false;
         }
 
         private static Rect BoundingRectangleToRect(object boundingRectangleValue)
