@@ -206,6 +206,36 @@ namespace Torrovio.Tests
             Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => grid.GetCellValue(0, "Price"));
         }
 
+        private class TestListView : global::RaltaRix.Adapters.Controls.ListView
+        {
+            public global::RaltaRix.Adapters.Targets.IListViewTarget ListViewTarget;
+
+            public override global::RaltaRix.Adapters.Targets.IListViewTarget VerifyListViewTarget()
+            {
+                return ListViewTarget;
+            }
+        }
+
+        [Fact]
+        public void AListViewsFullTextListHoldsOneCommaDelimitedLinePerRow()
+        {
+            var rows = new[] { new[] { "12", "Client", "Appl" }, new[] { "13", "Server", "Core" } };
+            var items = new global::RaltaRix.Adapters.Targets.IListViewTargetItem[rows.Length];
+            for (int i = 0; i < rows.Length; i++)
+            {
+                var item = new Mock<global::RaltaRix.Adapters.Targets.IListViewTargetItem>();
+                item.Setup(t => t.Text).Returns(rows[i][0]);
+                item.Setup(t => t.SubItems).Returns(rows[i]);
+                items[i] = item.Object;
+            }
+            var target = new Mock<global::RaltaRix.Adapters.Targets.IListViewTarget>();
+            target.Setup(t => t.Items).Returns(items);
+            target.Setup(t => t.GetTextList()).Returns(new System.Collections.ArrayList { "12", "13" });
+            var list = new TestListView { ListViewTarget = target.Object };
+
+            Assert.Equal(new[] { "12,Client,Appl", "13,Server,Core" }, list.GetFullTextList());
+        }
+
         [Theory]
         [InlineData("Ca*", "Cat", true)]
         [InlineData("C?t", "Cut", true)]

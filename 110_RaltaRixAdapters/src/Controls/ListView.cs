@@ -378,7 +378,13 @@ namespace RaltaRix.Adapters.Controls
     public System.Collections.ICollection GetFullTextList()
     {
       IListViewTarget target = VerifyListViewTarget();
-      return target.GetTextList();
+      IListViewTargetItem[] items = target.Items;
+      System.Collections.ArrayList result = new System.Collections.ArrayList(items.Length);
+      foreach (IListViewTargetItem item in items)
+      {
+        result.Add(string.Join(",", item.SubItems));
+      }
+      return result;
     }
 
     /// <summary>
