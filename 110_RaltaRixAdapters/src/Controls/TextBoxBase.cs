@@ -190,13 +190,13 @@ namespace RaltaRix.Adapters.Controls
 	        if (eventHandlerList[BeginEditEvent] != null || eventHandlerList[EndEditEvent] != null)
 	        {
 		        // Remove delegetes from getting event notification
-		        if (eventHandlerList[GotFocusEvent] != null)
+		        if (eventHandlerList[GotFocusEvent] == null)
                     ControlTarget.GotFocus -= OnGotFocus;
 
-                if (eventHandlerList[TextChangedEvent] != null)
+                if (eventHandlerList[TextChangedEvent] == null)
                     ControlTarget.TextChanged -= OnTextChanged;
          		
-                if (eventHandlerList[LostFocusEvent] != null)
+                if (eventHandlerList[LostFocusEvent] == null)
                     ControlTarget.LostFocus -= OnLostFocus;
 	        }
 	        // Base unregistration runs after this class removes its hooks, the reverse of
