@@ -206,6 +206,36 @@ namespace Torrovio.Tests
             Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => grid.GetCellValue(0, "Price"));
         }
 
+        private class TestTreeGrid : global::RaltaRix.Adapters.Controls.TreeGrid
+        {
+            public global::RaltaRix.Adapters.Targets.ITreeGridTarget TreeGridTarget;
+
+            protected override global::RaltaRix.Adapters.Targets.ITreeGridTarget VerifyTreeGridTarget()
+            {
+                return TreeGridTarget;
+            }
+        }
+
+        [Fact]
+        public void TreeGridCellCommandsTakeTheAliasOfARepeatedHeader()
+        {
+            string[] headers = { "Name", "Qty", "Qty" };
+            string[,] cells = { { "Pen", "5", "1" }, { "Ink", "7", "2" } };
+            var target = new Mock<global::RaltaRix.Adapters.Targets.ITreeGridTarget>();
+            target.Setup(t => t.GetColumnCount("Orders")).Returns(3);
+            target.Setup(t => t.GetRowCount("Orders")).Returns(2);
+            target.Setup(t => t.GetColumnHeader(It.IsAny<int>(), "Orders")).Returns((int c, string p) => headers[c]);
+            target.Setup(t => t.GetColumnIndexByHeader(It.IsAny<string>(), "Orders")).Returns((string h, string p) => Array.IndexOf(headers, h));
+            target.Setup(t => t.GetCellValue(It.IsAny<int>(), It.IsAny<int>(), "Orders")).Returns((int r, int c, string p) => cells[r, c]);
+            var grid = new TestTreeGrid { TreeGridTarget = target.Object };
+
+            Assert.Equal(new[] { "Name", "Qty", "Orders_Qty_1" }, grid.ColumnHeaders("Orders"));
+            Assert.Equal("2", grid.GetCellValue(1, "Orders_Qty_1", "Orders"));
+            Assert.Equal("7", grid.GetCellValue(1, "Qty", "Orders"));
+            grid.SetCellValue(0, "Orders_Qty_1", "9", "Orders");
+            target.Verify(t => t.SetCellValue(0, 2, "9", "Orders"));
+        }
+
         private class TestListView : global::RaltaRix.Adapters.Controls.ListView
         {
             public global::RaltaRix.Adapters.Targets.IListViewTarget ListViewTarget;

@@ -137,9 +137,9 @@ namespace RaltaRix.Adapters.Controls
         {
             ITreeGridTarget target = VerifyTreeGridTarget();
             RebuildColumnNameMap( path );
-            // The header is resolved by the target, and a name missing from the band is handled
-            // there.
-            int column = GetColumnIndexByHeader( columnName, path );
+            // Names in the map, including aliases, are resolved from it; any other header is
+            // resolved by the target, and a name missing from the band is handled there.
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             return target.GetCellValue( row, column, path );
         }
 
@@ -165,7 +165,7 @@ namespace RaltaRix.Adapters.Controls
             // the header is resolved after that.
             int row = FindRow( target, expression, path );
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             return target.GetCellValue( row, column, path );
         }
 
@@ -187,7 +187,7 @@ namespace RaltaRix.Adapters.Controls
         {
             ITreeGridTarget target = VerifyTreeGridTarget();
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.SetCellValue( row, column, value, path );
         }
 
@@ -211,7 +211,7 @@ namespace RaltaRix.Adapters.Controls
             ITreeGridTarget target = VerifyTreeGridTarget();
             int row = FindRow( target, expression, path );
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.SetCellValue( row, column, value, path );
         }
 
@@ -233,7 +233,7 @@ namespace RaltaRix.Adapters.Controls
         {
             ITreeGridTarget target = VerifyTreeGridTarget();
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.ClickCell( row, column, path );
         }
 
@@ -257,7 +257,7 @@ namespace RaltaRix.Adapters.Controls
             ITreeGridTarget target = VerifyTreeGridTarget();
             int row = FindRow( target, expression, path );
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.ClickCell( row, column, path );
         }
 
@@ -279,7 +279,7 @@ namespace RaltaRix.Adapters.Controls
         {
             ITreeGridTarget target = VerifyTreeGridTarget();
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.DoubleClickCell( row, column, path );
         }
 
@@ -303,7 +303,7 @@ namespace RaltaRix.Adapters.Controls
             ITreeGridTarget target = VerifyTreeGridTarget();
             int row = FindRow( target, expression, path );
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.DoubleClickCell( row, column, path );
 
         }
@@ -326,7 +326,7 @@ namespace RaltaRix.Adapters.Controls
         {
             ITreeGridTarget target = VerifyTreeGridTarget();
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.RightClickCell( row, column, path );
         }
 
@@ -350,7 +350,7 @@ namespace RaltaRix.Adapters.Controls
             ITreeGridTarget target = VerifyTreeGridTarget();
             int row = FindRow( target, expression, path );
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.RightClickCell( row, column, path );
         }
 
@@ -372,7 +372,7 @@ namespace RaltaRix.Adapters.Controls
         {
             ITreeGridTarget target = VerifyTreeGridTarget();
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.SelectCell( row, column, path );
         }
 
@@ -396,7 +396,7 @@ namespace RaltaRix.Adapters.Controls
             ITreeGridTarget target = VerifyTreeGridTarget();
             int row = FindRow( target, expression, path );
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.SelectCell( row, column, path );
         }
 
@@ -449,7 +449,7 @@ namespace RaltaRix.Adapters.Controls
         {
             ITreeGridTarget target = VerifyTreeGridTarget();
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.EnsureVisible( row, column, path );
         }
 
@@ -473,7 +473,7 @@ namespace RaltaRix.Adapters.Controls
             ITreeGridTarget target = VerifyTreeGridTarget();
             int row = FindRow( target, expression, path );
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
             target.EnsureVisible( row, column, path );
         }
 
@@ -511,7 +511,7 @@ namespace RaltaRix.Adapters.Controls
             int rowCount = target.GetRowCount( path );
 
             RebuildColumnNameMap( path );
-            int column = GetColumnIndexByHeader( columnName, path );
+            int column = ColumnNameMap.ContainsKey( columnName ) ? ColumnNameMap[ columnName ] : GetColumnIndexByHeader( columnName, path );
 
             for( int row = 0; row < rowCount; row++ )
             {
