@@ -236,6 +236,36 @@ namespace Torrovio.Tests
             target.Verify(t => t.SetCellValue(0, 2, "9", "Orders"));
         }
 
+        private class TestTreeView : global::RaltaRix.Adapters.Controls.TreeView
+        {
+            public global::RaltaRix.Adapters.Targets.ITreeViewTarget TreeViewTarget;
+
+            public override global::RaltaRix.Adapters.Targets.ITreeViewTarget VerifyTreeViewTarget()
+            {
+                return TreeViewTarget;
+            }
+        }
+
+        private static global::RaltaRix.Adapters.Targets.ITreeViewTargetNode TreeNode(string text, params global::RaltaRix.Adapters.Targets.ITreeViewTargetNode[] children)
+        {
+            var node = new Mock<global::RaltaRix.Adapters.Targets.ITreeViewTargetNode>();
+            node.Setup(n => n.Text).Returns(text);
+            node.Setup(n => n.IsExpanded).Returns(true);
+            node.Setup(n => n.Nodes).Returns(new System.Collections.ArrayList(children));
+            return node.Object;
+        }
+
+        [Fact]
+        public void ATreePathEndingInTheSeparatorFindsNoNode()
+        {
+            var target = new Mock<global::RaltaRix.Adapters.Targets.ITreeViewTarget>();
+            target.Setup(t => t.Nodes).Returns(new System.Collections.ArrayList { TreeNode("Orders", TreeNode("2026", TreeNode("March"))) });
+            var tree = new TestTreeView { TreeViewTarget = target.Object };
+
+            Assert.Null(tree.FindNode("Orders/2026/"));
+            Assert.Null(tree.FindNode("/"));
+        }
+
         private class TestListView : global::RaltaRix.Adapters.Controls.ListView
         {
             public global::RaltaRix.Adapters.Targets.IListViewTarget ListViewTarget;

@@ -1226,7 +1226,7 @@ namespace RaltaRix.Adapters.Controls
                newSegments[i] = textArray[i + 1];
             }
 
-            return this.FindNodeByTextRecursively(newSegments, nodeList);
+            return newSegments.Length == 0 ? null : this.FindNodeByTextRecursively(newSegments, nodeList);
          }
 
          foreach (ITreeViewTargetNode node in nodeList)
@@ -1285,7 +1285,7 @@ namespace RaltaRix.Adapters.Controls
                newSegments[i] = textArray[i + 1];
             }
 
-            return this.FindNodeByTextRecursively(newSegments, nodeList, column);
+            return newSegments.Length == 0 ? null : this.FindNodeByTextRecursively(newSegments, nodeList, column);
          }
 
          foreach (ITreeViewTargetNode node in nodeList)
@@ -1344,7 +1344,7 @@ namespace RaltaRix.Adapters.Controls
                newSegments[i] = textArray[i + 1];
             }
 
-            return this.FindNodeByTextRecursively(newSegments, nodeList, columnName);
+            return newSegments.Length == 0 ? null : this.FindNodeByTextRecursively(newSegments, nodeList, columnName);
          }
 
          foreach (ITreeViewTargetNode node in nodeList)
