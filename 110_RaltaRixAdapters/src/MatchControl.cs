@@ -156,7 +156,7 @@ namespace RaltaRix.Adapters
 				if (mMatchingService == null)
 				{
 					mMatchingService = Site.GetService(typeof(IMatchingService)) as IMatchingService;
-					if (MatchingService == null) throw new Torrovio.Exceptions.BaseApplicationException("Could not retrieve IMatchingService.");
+					if (mMatchingService == null) throw new Torrovio.Exceptions.BaseApplicationException("Could not retrieve IMatchingService.");
 				}
 				return mMatchingService;
 			}
