@@ -228,6 +228,7 @@ namespace RaltaRix.Adapters
         public bool MatchControl(IControl control, ITargetProvider provider, bool executingQuery = false)
         {
             bool matched = false;
+            bool updateBegun = false;
             MatchControl matchControl = control as MatchControl;
             if (matchControl != null && matchControl.UseKeysOrQuery == Torrovio.RaltaRix.UseKeysOrQuery.UseQuery && !executingQuery)
             {
@@ -239,6 +240,7 @@ namespace RaltaRix.Adapters
                 if (control.CanMatch)
                 {
                     ClonedInstanceBroker.BeginUpdate();
+                    updateBegun = true;
 
                     // Diagnostic stuff
                     DateTime start = DateTime.Now;
@@ -292,7 +294,10 @@ namespace RaltaRix.Adapters
             }
             finally
             {
-                ClonedInstanceBroker.EndUpdate();
+                if (updateBegun)
+                {
+                    ClonedInstanceBroker.EndUpdate();
+                }
             }
 
             return matched;
