@@ -330,7 +330,7 @@ namespace RaltaRix.Adapters {
                     throw new ArgumentException("Target cannot already be sited.");
                 }
                 
-                globalTarget.Site = new TargetSite(globalTarget, this, Parent.Site.DesignMode);
+                globalTarget.Site = new TargetSite(globalTarget, this, Parent.Site != null && Parent.Site.DesignMode);
                 
                 lock (SyncRoot) {
                     Targets.Add(globalTarget, globalTarget);
