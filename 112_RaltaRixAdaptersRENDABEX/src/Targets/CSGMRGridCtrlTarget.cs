@@ -216,7 +216,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			{
 				RemoveEventHandler( GridCellClickedEvent, value );
 
-				if ( SubscribedEvents.Contains( GridCellClickedEvent ) )
+				if ( SubscribedEvents.Contains( GridCellClickedEvent ) && Events[ GridCellClickedEvent ] == null )
 				{
 					mVirtualGrid.GridCellClicked -= GridCellClickedEventHandler;
 					SubscribedEvents.Remove( GridCellClickedEvent );
@@ -246,7 +246,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			{
 				RemoveEventHandler( GridCellDoubleClickedEvent, value );
 
-				if ( SubscribedEvents.Contains( GridCellDoubleClickedEvent ) )
+				if ( SubscribedEvents.Contains( GridCellDoubleClickedEvent ) && Events[ GridCellDoubleClickedEvent ] == null )
 				{
 					mVirtualGrid.GridCellDoubleClicked -= GridCellDoubleClickedEventHandler;
 					SubscribedEvents.Remove( GridCellDoubleClickedEvent );
@@ -276,7 +276,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			{
 				RemoveEventHandler( GridCellSelectedEvent, value );
 
-				if ( SubscribedEvents.Contains( GridCellSelectedEvent ) )
+				if ( SubscribedEvents.Contains( GridCellSelectedEvent ) && Events[ GridCellSelectedEvent ] == null )
 				{
 					mVirtualGrid.GridCellSelected -= GridCellSelectedEventHandler;
 					SubscribedEvents.Remove( GridCellSelectedEvent );
