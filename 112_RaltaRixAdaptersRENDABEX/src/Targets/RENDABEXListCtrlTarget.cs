@@ -150,7 +150,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			{
 				RemoveEventHandler( SelectedIndexChangedEvent, value );
 
-				if ( SubscribedEvents.Contains( SelectedIndexChangedEvent ) )
+				if ( SubscribedEvents.Contains( SelectedIndexChangedEvent ) && Events[ SelectedIndexChangedEvent ] == null )
 				{
 					mVirtualListBox.SelectedIndexChanged -= SelectedIndexChangedEventHandler;
 					SubscribedEvents.Remove( SelectedIndexChangedEvent );
