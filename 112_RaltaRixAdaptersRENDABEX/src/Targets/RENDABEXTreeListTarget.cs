@@ -137,7 +137,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			remove
 			{
 				RemoveEventHandler(NodeClickedEvent, value);
-				if (this.SubscribedEvents.Contains(NodeClickedEvent))
+				if (this.SubscribedEvents.Contains(NodeClickedEvent) && Events[NodeClickedEvent] == null)
 				{
 					if (!IsDestroying)
 					{
@@ -161,7 +161,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			remove
 			{
 				RemoveEventHandler(NodeDoubleClickedEvent, value);
-				if (this.SubscribedEvents.Contains(NodeDoubleClickedEvent))
+				if (this.SubscribedEvents.Contains(NodeDoubleClickedEvent) && Events[NodeDoubleClickedEvent] == null)
 				{
 					if (!IsDestroying)
 					{
@@ -185,7 +185,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			remove
 			{
 				RemoveEventHandler(NodeSelectedEvent, value);
-				if (this.SubscribedEvents.Contains(NodeSelectedEvent))
+				if (this.SubscribedEvents.Contains(NodeSelectedEvent) && Events[NodeSelectedEvent] == null)
 				{
 					if (!IsDestroying)
 					{
