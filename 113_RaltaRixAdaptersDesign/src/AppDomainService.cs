@@ -55,11 +55,19 @@ namespace RaltaRix.Adapters.Design
 			};
 			appDomain = AppDomain.CreateDomain(domainName, null, appDomainSetup);
 
-			var instanceCreator = (InstanceCreator)appDomain.CreateInstanceAndUnwrap(typeof(InstanceCreator).Assembly.FullName, typeof(InstanceCreator).FullName);
+			try
+			{
+				var instanceCreator = (InstanceCreator)appDomain.CreateInstanceAndUnwrap(typeof(InstanceCreator).Assembly.FullName, typeof(InstanceCreator).FullName);
 
-			// The result has to cross the domain boundary, so the type must be serializable or
-			// marshal-by-reference.
-			instance = instanceCreator.CreateInstance(instanceAssemblyName, instanceTypeName);
+				// The result has to cross the domain boundary, so the type must be serializable or
+				// marshal-by-reference.
+				instance = instanceCreator.CreateInstance(instanceAssemblyName, instanceTypeName);
+			}
+			catch
+			{
+				AppDomain.Unload(appDomain);
+				throw;
+			}
 
 			// True only when the instance was created. The domain is returned either way, so the
 			// caller owns unloading it.
