@@ -90,7 +90,7 @@ namespace RaltaRix.Adapters.RogueWave.ObjectiveGrid.Targets
 		private void Unsubscribe(object key, Delegate value, Action unsubscribe)
 		{
 			RemoveEventHandler(key, value);
-			if (mSubscribedEvents.Contains(key)) 
+			if (mSubscribedEvents.Contains(key) && Events[key] == null) 
 			{
 				if (!IsDestroying) 
 					unsubscribe();
