@@ -166,9 +166,16 @@ namespace Torrovio.Web.MessagingHost.Runtime19_1
             if (Pipe != null)
             {
                 Tracing.TraceVerbose(METHOD_NAME, string.Format("Writing header and message (length {0}) to 19.1 MessagingHost", message.Length));
-                Pipe.WriteAsync(header, 0, header.Length);
-                Pipe.WriteAsync(message, 0, message.Length);
-                Tracing.TraceVerbose(METHOD_NAME, "Write complete");
+                try
+                {
+                    Pipe.Write(header, 0, header.Length);
+                    Pipe.Write(message, 0, message.Length);
+                    Tracing.TraceVerbose(METHOD_NAME, "Write complete");
+                }
+                catch (Exception ex)
+                {
+                    Tracing.TraceException(ex);
+                }
             }
         }
 
