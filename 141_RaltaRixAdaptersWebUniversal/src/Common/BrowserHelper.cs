@@ -552,7 +552,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
             string mutexName = GetMutexName(browserType.ToString());
             try
             {
-                Mutex.OpenExisting(mutexName);
+                Mutex.OpenExisting(mutexName).Dispose();
                 retVal = true;
             }
             catch(UnauthorizedAccessException ex)
