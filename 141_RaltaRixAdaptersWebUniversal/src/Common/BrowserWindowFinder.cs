@@ -294,7 +294,7 @@ public abstract class BrowserWindowFinder : IBrowserWindowFinder
   {
     var strippedWindowTitle = browserWindowTitle;
     var matchFound = false;
-    var morePagesRegex = new System.Text.RegularExpressions.Regex(@".*and (\d) more page(s?)$");
+    var morePagesRegex = new System.Text.RegularExpressions.Regex(@".*and (\d+) more page(s?)$");
     foreach (var titleAppend in mBrowserTitlesAppendText!)
     {
       var appendText = $" - {titleAppend}";
@@ -309,7 +309,7 @@ public abstract class BrowserWindowFinder : IBrowserWindowFinder
         if (morePagesRegex.IsMatch(strippedWindowTitle))
         {
           strippedWindowTitle =
-            System.Text.RegularExpressions.Regex.Replace(strippedWindowTitle, @" and (\d) more page(s?)", string.Empty);
+            System.Text.RegularExpressions.Regex.Replace(strippedWindowTitle, @" and (\d+) more page(s?)", string.Empty);
           mTracingHandler?.Invoke(TraceLevel.Verbose, $"Stripped title is {strippedWindowTitle}");
         }
         matchFound = true;
