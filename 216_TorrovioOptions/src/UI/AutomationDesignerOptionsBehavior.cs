@@ -33,6 +33,7 @@ namespace Torrovio.Options.UI
         {
             AssociatedObject.PropertyEdited -= AssociatedObject_PropertyEdited;
             AssociatedObject.Unloaded -= OnUnloaded;
+            AssociatedObject.Loaded += OnLoaded;
         }
 
         private void AssociatedObject_PropertyEdited(object sender, EventArgs e)
