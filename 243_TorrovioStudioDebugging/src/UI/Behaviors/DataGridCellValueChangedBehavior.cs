@@ -53,6 +53,7 @@ namespace Torrovio.Studio.Debugging.UI.Behaviors
         {
             AssociatedObject.Unloaded -= OnUnloaded;
             Binding.RemoveSourceUpdatedHandler(AssociatedObject, OnValueChanged);
+            AssociatedObject.Loaded += OnLoaded;
         }
     }
 }
