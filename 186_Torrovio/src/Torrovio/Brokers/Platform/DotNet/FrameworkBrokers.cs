@@ -212,7 +212,7 @@ namespace Torrovio.Brokers.Platform.DotNet
                 string fullAssemblyPathName = GetFileLocation(assemblyNameOnly);
                 // The resolver may return several paths separated by ";". Each path is loaded, but
                 // only the last assembly loaded is searched for the attribute.
-                string[] split = fullAssemblyPathName.Split(';');
+                string[] split = string.IsNullOrEmpty(fullAssemblyPathName) ? new string[0] : fullAssemblyPathName.Split(';');
                 Assembly assembly = null;
                 foreach (string path in split)
                 {
