@@ -391,7 +391,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
             if (e.Node != null)
             {
-                TreeNodeId nodeId = new TreeNodeId(Broker.GetIdFromObject(e.Node));
+                TreeNodeId nodeId = new TreeNodeId(Broker.GetObjectId(e.Node));
                 ThrowEvent(Broker.GetIdFromObject(tree), "NodeClicked", nodeId);
             }
         }
@@ -404,7 +404,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
             if (e.Node != null)
             {
-                TreeNodeId nodeId = new TreeNodeId(Broker.GetIdFromObject(e.Node));
+                TreeNodeId nodeId = new TreeNodeId(Broker.GetObjectId(e.Node));
                 ThrowEvent(Broker.GetIdFromObject(tree), "NodeDoubleClicked", nodeId);
             }
         }
@@ -417,7 +417,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
             if (e.Node != null)
             {
-                TreeNodeId nodeId = new TreeNodeId(Broker.GetIdFromObject(e.Node));
+                TreeNodeId nodeId = new TreeNodeId(Broker.GetObjectId(e.Node));
                 ThrowEvent(Broker.GetIdFromObject(tree), "NodeSelected", nodeId);
             }
         }
