@@ -45,7 +45,31 @@ namespace RaltaRix.Adapters.Siebel.Design
             if (mSingleton == null)
             {
                 mSingleton = new AddNavigationItemsForm();
-                mSingleton.Initialize(navControl);
+                AddNavigationItemsForm form = mSingleton;
+                try
+                {
+                    form.Initialize(navControl);
+                }
+                catch
+                {
+                    form.tvwItems.EndUpdate();
+                    if (form.mNavCancelWaitHandle != null)
+                    {
+                        form.mNavCancelWaitHandle.Reset();
+                    }
+                    if (form.mControl != null)
+                    {
+                        form.mControl.Destroyed -= form.OnControlDestroyedOrDisposed;
+                        form.mControl.Disposed -= form.OnControlDestroyedOrDisposed;
+                        if (form.mControl.SiebelNavElement != null)
+                        {
+                            form.mControl.SiebelNavElement.Navigating -= form.OnNavigating;
+                        }
+                    }
+                    mSingleton = null;
+                    form.Dispose();
+                    throw;
+                }
                 mSingleton.Show();
             }
         }

@@ -43,5 +43,29 @@ namespace Torrovio.Tests
             control.Dispose();
             Assert.True(form.IsDisposed);
         }
+
+        [Fact]
+        public void AddNavItemThatFailsToStartLeavesTheNextAddNavItemFreeToOpenTheWindow()
+        {
+            var partial = new Mock<ISite>();
+            partial.Setup(s => s.GetService(typeof(IDesignerHost))).Returns(Mock.Of<IDesignerHost>());
+            var unready = new SiebelNavControl { Site = partial.Object, TagName = "div" };
+            unready.Initialize(new NavBar());
+
+            Assert.Throws<global::RaltaRix.ServiceNotAvailableException>(() => AddNavigationItemsForm.InitializeForm(unready));
+
+            var site = new Mock<ISite>();
+            site.Setup(s => s.GetService(typeof(IDesignerHost))).Returns(Mock.Of<IDesignerHost>());
+            site.Setup(s => s.GetService(typeof(INamingService))).Returns(Mock.Of<INamingService>());
+            site.Setup(s => s.GetService(typeof(IComponentChangeService))).Returns(Mock.Of<IComponentChangeService>());
+            var control = new SiebelNavControl { Site = site.Object, TagName = "div" };
+            control.Initialize(new NavBar());
+
+            AddNavigationItemsForm.InitializeForm(control);
+
+            var form = System.Windows.Forms.Application.OpenForms.OfType<AddNavigationItemsForm>().Single();
+            control.Dispose();
+            Assert.True(form.IsDisposed);
+        }
     }
 }
