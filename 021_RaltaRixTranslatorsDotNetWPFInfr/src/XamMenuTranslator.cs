@@ -142,7 +142,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
             if (!invokeOccured)
             {
-                ScoutInterop.Trace(TraceSource.All, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, "Infragistics XamMenuTranslator.PerformClick: no item found to click");
+                ScoutInterop.Trace(TraceSource.All, TraceLevel.Error, "Infragistics XamMenuTranslator.PerformClick: no item found to click");
                 return;
             }
         }
