@@ -532,7 +532,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress {
             }
 
             if (!result) {
-                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "BarItemTranslator.PerformClick: no item found to click");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "BarItemTranslator.PerformClick: no item found to click");
                 return;
             }
         }
