@@ -106,7 +106,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
 
             if (!clicked)
-                ScoutInterop.Trace(TRACE_SOURCE, LOG_LEVEL_WARNING, LOG_MESSAGE_FAILED_TO_GET, "DevComponents RibbonBarTranslator.PerformClick: no item found to click");
+                ScoutInterop.Trace(TRACE_SOURCE, LOG_LEVEL_WARNING, "DevComponents RibbonBarTranslator.PerformClick: no item found to click");
         }
 
         public void ShowDropDownMenu(ref ObjectUri o, string buttonText)
