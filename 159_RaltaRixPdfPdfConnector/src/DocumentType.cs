@@ -670,12 +670,12 @@ namespace RaltaRix.Pdf.PdfConnector
 
                     if (useTimeOut)
                     {
-                        if (!AbbyyHelper.RecognizeOpticalMarks(stream, markList.ToArray(), 300000))
+                        if (!AbbyyHelper.RecognizeOpticalMarks(stream, markList.ToArray(), miliseconds))
                             return AbbyyOpticalMarkState.InvalidOrMissing;
                     }
                     else
                     {
-                        if (!AbbyyHelper.RecognizeOpticalMarks(stream, markList.ToArray(), miliseconds))
+                        if (!AbbyyHelper.RecognizeOpticalMarks(stream, markList.ToArray(), 300000))
                             return AbbyyOpticalMarkState.InvalidOrMissing;
                     }
                 }
