@@ -140,7 +140,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellClickedEvent, value);
-				if (SubscribedEvents.Contains(GridCellClickedEvent))
+				if (!IsEventHandlerRegister(GridCellClickedEvent) && SubscribedEvents.Contains(GridCellClickedEvent))
 				{
 					mVirtualGrid.GridCellClicked -= new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
 					SubscribedEvents.Remove(GridCellClickedEvent);
@@ -166,7 +166,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellDoubleClickedEvent, value);
-				if (SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+				if (!IsEventHandlerRegister(GridCellDoubleClickedEvent) && SubscribedEvents.Contains(GridCellDoubleClickedEvent))
 				{
 					mVirtualGrid.GridCellDoubleClicked -= new VirtualGridCellEventDelegate(GridCellDoubleClickedEventHandler);
 					SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -192,7 +192,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			remove
 			{
 				RemoveEventHandler(GridCellSelectedEvent, value);
-				if (SubscribedEvents.Contains(GridCellSelectedEvent))
+				if (!IsEventHandlerRegister(GridCellSelectedEvent) && SubscribedEvents.Contains(GridCellSelectedEvent))
 				{
 					mVirtualGrid.GridCellSelected -= new VirtualGridCellEventDelegate(GridCellSelectedEventHandler);
 					SubscribedEvents.Remove(GridCellSelectedEvent);
