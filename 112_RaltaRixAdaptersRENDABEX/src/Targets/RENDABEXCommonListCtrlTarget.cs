@@ -150,7 +150,7 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			remove
 			{
 				RemoveEventHandler(SelectedIndexChangedEvent, value);
-				if (SubscribedEvents.Contains(SelectedIndexChangedEvent))
+				if (!IsEventHandlerRegister(SelectedIndexChangedEvent) && SubscribedEvents.Contains(SelectedIndexChangedEvent))
 				{
 					((IVirtualListControl)mVirtualListBox).SelectedIndexChanged -= new VirtualEventDelegate(SelectedIndexChangedEventHandler);
 					SubscribedEvents.Remove(SelectedIndexChangedEvent);
