@@ -50,7 +50,7 @@ namespace RaltaRix.Adapters.DotNet.WindowsForms
 				remove
 					{
 						RemoveEventHandler(LinkClickEvent, value);
-						if(SubscribedEvents.Contains(LinkClickEvent))
+						if(!IsEventHandlerRegister(LinkClickEvent) && SubscribedEvents.Contains(LinkClickEvent))
 							{
 								if(!mVirtualControlContainer.IsDestroying)
 									mLinkLabelControl.LinkClick -= new LinkClickEventDelegate(LinkLabelClickEventHandler);
