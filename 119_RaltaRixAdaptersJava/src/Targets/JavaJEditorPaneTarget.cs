@@ -124,7 +124,7 @@ namespace RaltaRix.Adapters.Java.Targets
             remove
             {
                 RemoveEventHandler(PageLoadedEvent, value);
-                if (SubscribedEvents.Contains(PageLoadedEvent) == true)
+                if (!IsEventHandlerRegister(PageLoadedEvent) && SubscribedEvents.Contains(PageLoadedEvent) == true)
                 {
                     if (!mVirtualControlContainer.IsDestroying)
                     {
