@@ -58,7 +58,7 @@ namespace RaltaRix.Adapters.Java.Targets
             remove
             {
                 RemoveEventHandler(LinkClickEvent, value);
-                if (SubscribedEvents.Contains(LinkClickEvent) == true)
+                if (!IsEventHandlerRegister(LinkClickEvent) && SubscribedEvents.Contains(LinkClickEvent) == true)
                 {
                     if (!mVirtualControlContainer.IsDestroying)
                     {
