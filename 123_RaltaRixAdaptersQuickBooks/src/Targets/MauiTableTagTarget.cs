@@ -117,7 +117,7 @@ public class MauiTableTagTarget : VirtualGrid
         remove
         {
             this.RemoveEventHandler(GridCellClickedEvent, value);
-            if (this.SubscribedEvents.Contains(GridCellClickedEvent))
+            if (!this.IsEventHandlerRegister(GridCellClickedEvent) && this.SubscribedEvents.Contains(GridCellClickedEvent))
             {
                 this.mVirtualGrid.GridCellClicked -= this.GridCellClickedEventHandler;
                 this.SubscribedEvents.Remove(GridCellClickedEvent);
@@ -141,7 +141,7 @@ public class MauiTableTagTarget : VirtualGrid
         remove
         {
             this.RemoveEventHandler(GridCellDoubleClickedEvent, value);
-            if (this.SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+            if (!this.IsEventHandlerRegister(GridCellDoubleClickedEvent) && this.SubscribedEvents.Contains(GridCellDoubleClickedEvent))
             {
                 this.mVirtualGrid.GridCellDoubleClicked -= this.GridCellDoubleClickedEventHandler;
                 this.SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -165,7 +165,7 @@ public class MauiTableTagTarget : VirtualGrid
         remove
         {
             this.RemoveEventHandler(GridCellSelectedEvent, value);
-            if (this.SubscribedEvents.Contains(GridCellSelectedEvent))
+            if (!this.IsEventHandlerRegister(GridCellSelectedEvent) && this.SubscribedEvents.Contains(GridCellSelectedEvent))
             {
                 this.mVirtualGrid.GridCellSelected -= this.GridCellSelectedEventHandler;
                 this.SubscribedEvents.Remove(GridCellSelectedEvent);
