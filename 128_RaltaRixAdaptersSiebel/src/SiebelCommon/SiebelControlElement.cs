@@ -39,7 +39,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 this.RemoveEventHandler(SiebelControlElement.ControlFocusingEvent, value);
-                if (SubscribedEvents.Contains(ControlFocusingEvent))
+                if (!IsEventHandlerRegister(ControlFocusingEvent) && SubscribedEvents.Contains(ControlFocusingEvent))
                 {
                     if (!mContainer.IsDestroying)
                     {
@@ -64,7 +64,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 this.RemoveEventHandler(SiebelControlElement.ControlLosingFocusEvent, value);
-                if (SubscribedEvents.Contains(ControlLosingFocusEvent))
+                if (!IsEventHandlerRegister(ControlLosingFocusEvent) && SubscribedEvents.Contains(ControlLosingFocusEvent))
                 {
                     if (!mContainer.IsDestroying)
                     {
@@ -89,7 +89,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 this.RemoveEventHandler(SiebelControlElement.ControlPopupDisplayingEvent, value);
-                if (SubscribedEvents.Contains(ControlPopupDisplayingEvent))
+                if (!IsEventHandlerRegister(ControlPopupDisplayingEvent) && SubscribedEvents.Contains(ControlPopupDisplayingEvent))
                 {
                     if (!mContainer.IsDestroying)
                     {
@@ -114,7 +114,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 this.RemoveEventHandler(SiebelControlElement.ControlListBoxSelectEvent, value);
-                if (SubscribedEvents.Contains(ControlListBoxSelectEvent))
+                if (!IsEventHandlerRegister(ControlListBoxSelectEvent) && SubscribedEvents.Contains(ControlListBoxSelectEvent))
                 {
                     if (!mContainer.IsDestroying)
                     {
