@@ -36,7 +36,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( SortingColumnEvent, value );
-                if( SubscribedEvents.Contains( SortingColumnEvent ) )
+                if( !IsEventHandlerRegister( SortingColumnEvent ) && SubscribedEvents.Contains( SortingColumnEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -73,7 +73,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( ActiveRowChangingEvent, value );
-                if( SubscribedEvents.Contains( ActiveRowChangingEvent ) )
+                if( !IsEventHandlerRegister( ActiveRowChangingEvent ) && SubscribedEvents.Contains( ActiveRowChangingEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -110,7 +110,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( ClickingCellEvent, value );
-                if( SubscribedEvents.Contains( ClickingCellEvent ) )
+                if( !IsEventHandlerRegister( ClickingCellEvent ) && SubscribedEvents.Contains( ClickingCellEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -147,7 +147,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( ClickingCellLinkEvent, value );
-                if( SubscribedEvents.Contains( ClickingCellLinkEvent ) )
+                if( !IsEventHandlerRegister( ClickingCellLinkEvent ) && SubscribedEvents.Contains( ClickingCellLinkEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -184,7 +184,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( CellControlFocusingEvent, value );
-                if( SubscribedEvents.Contains( CellControlFocusingEvent ) )
+                if( !IsEventHandlerRegister( CellControlFocusingEvent ) && SubscribedEvents.Contains( CellControlFocusingEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -221,7 +221,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( CellControlLosingFocusEvent, value );
-                if( SubscribedEvents.Contains( CellControlLosingFocusEvent ) )
+                if( !IsEventHandlerRegister( CellControlLosingFocusEvent ) && SubscribedEvents.Contains( CellControlLosingFocusEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -258,7 +258,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( CellControlDisplayingPopupEvent, value );
-                if( SubscribedEvents.Contains( CellControlDisplayingPopupEvent ) )
+                if( !IsEventHandlerRegister( CellControlDisplayingPopupEvent ) && SubscribedEvents.Contains( CellControlDisplayingPopupEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -294,7 +294,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( BeforeLineUpEvent, value );
-                if( SubscribedEvents.Contains( BeforeLineUpEvent ) )
+                if( !IsEventHandlerRegister( BeforeLineUpEvent ) && SubscribedEvents.Contains( BeforeLineUpEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -329,7 +329,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( BeforeLineDownEvent, value );
-                if( SubscribedEvents.Contains( BeforeLineDownEvent ) )
+                if( !IsEventHandlerRegister( BeforeLineDownEvent ) && SubscribedEvents.Contains( BeforeLineDownEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -365,7 +365,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( BeforePageDownEvent, value );
-                if( SubscribedEvents.Contains( BeforePageDownEvent ) )
+                if( !IsEventHandlerRegister( BeforePageDownEvent ) && SubscribedEvents.Contains( BeforePageDownEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -400,7 +400,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( BeforePageUpEvent, value );
-                if( SubscribedEvents.Contains( BeforePageUpEvent ) )
+                if( !IsEventHandlerRegister( BeforePageUpEvent ) && SubscribedEvents.Contains( BeforePageUpEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -450,7 +450,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( BeforeFirstLineEvent, value );
-                if( SubscribedEvents.Contains( BeforeFirstLineEvent ) )
+                if( !IsEventHandlerRegister( BeforeFirstLineEvent ) && SubscribedEvents.Contains( BeforeFirstLineEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
@@ -485,7 +485,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( BeforeLastLineEvent, value );
-                if( SubscribedEvents.Contains( BeforeLastLineEvent ) )
+                if( !IsEventHandlerRegister( BeforeLastLineEvent ) && SubscribedEvents.Contains( BeforeLastLineEvent ) )
                 {
                     if ( !mContainer.IsDestroying )
                     {
