@@ -34,7 +34,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
             remove
             {
                 RemoveEventHandler( NavigatingEvent, value );
-                if( SubscribedEvents.Contains( NavigatingEvent ) )
+                if( !IsEventHandlerRegister( NavigatingEvent ) && SubscribedEvents.Contains( NavigatingEvent ) )
                 {
                     if( !mContainer.IsDestroying )
                     {
