@@ -38,7 +38,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
             remove
             {
                 RemoveEventHandler(ControlFocusingEvent, value);
-                if (SubscribedEvents.Contains(ControlFocusingEvent))
+                if (!IsEventHandlerRegister(ControlFocusingEvent) && SubscribedEvents.Contains(ControlFocusingEvent))
                 {
                     if (!mContainer.IsDestroying)
                         mVirtualInterface.ControlFocusing -= new RaltaRix.Virtual.Interfaces.VirtualEventDelegate(ControlFocusingEventHandler);
@@ -63,7 +63,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
             remove
             {
                 RemoveEventHandler(ControlLosingFocusEvent, value);
-                if (SubscribedEvents.Contains(ControlLosingFocusEvent))
+                if (!IsEventHandlerRegister(ControlLosingFocusEvent) && SubscribedEvents.Contains(ControlLosingFocusEvent))
                 {
                     if (!mContainer.IsDestroying)
                         mVirtualInterface.ControlLosingFocus -= new RaltaRix.Virtual.Interfaces.VirtualEventDelegate(ControlLosingFocusEventHandler);
@@ -88,7 +88,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
             remove
             {
                 RemoveEventHandler(ControlPopupDisplayingEvent, value);
-                if (SubscribedEvents.Contains(ControlPopupDisplayingEvent))
+                if (!IsEventHandlerRegister(ControlPopupDisplayingEvent) && SubscribedEvents.Contains(ControlPopupDisplayingEvent))
                 {
                     if (!mContainer.IsDestroying)
                         mVirtualInterface.ControlPopupDisplaying -= new RaltaRix.Virtual.Interfaces.VirtualEventDelegate(ControlPopupDisplayingEventHandler);
@@ -112,7 +112,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
             remove
             {
                 RemoveEventHandler(ControlListBoxSelectEvent, value);
-                if (SubscribedEvents.Contains(ControlListBoxSelectEvent))
+                if (!IsEventHandlerRegister(ControlListBoxSelectEvent) && SubscribedEvents.Contains(ControlListBoxSelectEvent))
                 {
                     if (!mContainer.IsDestroying)
                         mVirtualInterface.ControlListBoxSelect -= new RaltaRix.Virtual.Interfaces.VirtualEventDelegate(ControlListBoxSelectEventHandler);
