@@ -209,7 +209,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(SortingColumnEvent, value);
 
-				if (this.SubscribedEvents.Contains(SortingColumnEvent))
+				if (!this.IsEventHandlerRegister(SortingColumnEvent) && this.SubscribedEvents.Contains(SortingColumnEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.SortingColumn -= new global::RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelListColumnSortCancelEventHandler(this.SortingColumnEventHandler);
@@ -243,7 +243,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(ActiveRowChangingEvent, value);
 
-				if (this.SubscribedEvents.Contains(ActiveRowChangingEvent))
+				if (!this.IsEventHandlerRegister(ActiveRowChangingEvent) && this.SubscribedEvents.Contains(ActiveRowChangingEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.ActiveRowChanging -= new global::RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelListRowCancelEventHandler(this.ActiveRowChangingEventHandler);
@@ -277,7 +277,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(ClickingCellEvent, value);
 
-				if (this.SubscribedEvents.Contains(ClickingCellEvent))
+				if (!this.IsEventHandlerRegister(ClickingCellEvent) && this.SubscribedEvents.Contains(ClickingCellEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.ClickingCell -= new global::RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelListCellCancelEventHandler(this.ClickingCellEventHandler);
@@ -311,7 +311,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(ClickingCellLinkEvent, value);
 
-				if (this.SubscribedEvents.Contains(ClickingCellLinkEvent))
+				if (!this.IsEventHandlerRegister(ClickingCellLinkEvent) && this.SubscribedEvents.Contains(ClickingCellLinkEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.ClickingCellLink -= new global::RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelListCellCancelEventHandler(this.ClickingCellLinkEventHandler);
@@ -345,7 +345,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(CellControlFocusingEvent, value);
 
-				if (this.SubscribedEvents.Contains(CellControlFocusingEvent))
+				if (!this.IsEventHandlerRegister(CellControlFocusingEvent) && this.SubscribedEvents.Contains(CellControlFocusingEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.CellControlFocusing -= new global::RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelListCellCancelEventHandler(this.CellControlFocusingEventHandler);
@@ -379,7 +379,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(CellControlLosingFocusEvent, value);
 
-				if (this.SubscribedEvents.Contains(CellControlLosingFocusEvent))
+				if (!this.IsEventHandlerRegister(CellControlLosingFocusEvent) && this.SubscribedEvents.Contains(CellControlLosingFocusEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.CellControlLosingFocus -= new global::RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelListCellCancelEventHandler(this.CellControlLosingFocusEventHandler);
@@ -413,7 +413,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(CellControlDisplayingPopupEvent, value);
 
-				if (this.SubscribedEvents.Contains(CellControlDisplayingPopupEvent))
+				if (!this.IsEventHandlerRegister(CellControlDisplayingPopupEvent) && this.SubscribedEvents.Contains(CellControlDisplayingPopupEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.CellControlDisplayingPopup -= new global::RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelListCellCancelEventHandler(this.CellControlDisplayingPopupEventHandler);
@@ -446,7 +446,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(BeforeLineUpEvent, value);
 
-				if (this.SubscribedEvents.Contains(BeforeLineUpEvent))
+				if (!this.IsEventHandlerRegister(BeforeLineUpEvent) && this.SubscribedEvents.Contains(BeforeLineUpEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.BeforeLineUp -= new global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate(this.BeforeLineUpEventHandler);
@@ -479,7 +479,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(BeforeLineDownEvent, value);
 
-				if (this.SubscribedEvents.Contains(BeforeLineDownEvent))
+				if (!this.IsEventHandlerRegister(BeforeLineDownEvent) && this.SubscribedEvents.Contains(BeforeLineDownEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.BeforeLineDown -= new global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate(this.BeforeLineDownEventHandler);
@@ -512,7 +512,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(BeforePageUpEvent, value);
 
-				if (this.SubscribedEvents.Contains(BeforePageUpEvent))
+				if (!this.IsEventHandlerRegister(BeforePageUpEvent) && this.SubscribedEvents.Contains(BeforePageUpEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.BeforePageUp -= new global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate(this.BeforePageUpEventHandler);
@@ -546,7 +546,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(BeforePageDownEvent, value);
 
-				if (this.SubscribedEvents.Contains(BeforePageDownEvent))
+				if (!this.IsEventHandlerRegister(BeforePageDownEvent) && this.SubscribedEvents.Contains(BeforePageDownEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.BeforePageDown -= new global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate(this.BeforePageDownEventHandler);
@@ -579,7 +579,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(BeforeFirstLineEvent, value);
 
-				if (this.SubscribedEvents.Contains(BeforeFirstLineEvent))
+				if (!this.IsEventHandlerRegister(BeforeFirstLineEvent) && this.SubscribedEvents.Contains(BeforeFirstLineEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.BeforeFirstLine -= new global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate(this.BeforeFirstLineEventHandler);
@@ -612,7 +612,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(BeforeLastLineEvent, value);
 
-				if (this.SubscribedEvents.Contains(BeforeLastLineEvent))
+				if (!this.IsEventHandlerRegister(BeforeLastLineEvent) && this.SubscribedEvents.Contains(BeforeLastLineEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.BeforeLastLine -= new global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate(this.BeforeLastLineEventHandler);
