@@ -89,7 +89,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelOpenUI
 			{
 				this.RemoveEventHandler(NavigatingEvent, value);
 
-				if (this.SubscribedEvents.Contains(NavigatingEvent))
+				if (!this.IsEventHandlerRegister(NavigatingEvent) && this.SubscribedEvents.Contains(NavigatingEvent))
 				{
 					if (!((IWindow)mContainer).IsDestroying)
 						mVirtualInterface.Navigating -= new RaltaRix.Adapters.SiebelOpenUI.Interfaces.SiebelNavEventHandler(this.NavigatingEventHandler);
