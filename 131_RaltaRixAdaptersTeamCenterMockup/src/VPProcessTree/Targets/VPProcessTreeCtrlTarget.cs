@@ -193,7 +193,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets
             remove
             {
                 this.RemoveEventHandler(NodeClickedEvent, value);
-                if (SubscribedEvents.Contains(NodeClickedEvent))
+                if (!IsEventHandlerRegister(NodeClickedEvent) && SubscribedEvents.Contains(NodeClickedEvent))
                 {
                     if (!this.IsDestroying)
                         mVirtualTreeView.NodeClicked -= new VirtualTreeEventDelegate(this.NodeClickedEventHandler);
@@ -220,7 +220,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets
             remove
             {
                 this.RemoveEventHandler(NodeDoubleClickedEvent, value);
-                if (SubscribedEvents.Contains(NodeDoubleClickedEvent))
+                if (!IsEventHandlerRegister(NodeDoubleClickedEvent) && SubscribedEvents.Contains(NodeDoubleClickedEvent))
                 {
                     if (!this.IsDestroying)
                         mVirtualTreeView.NodeDoubleClicked -= new VirtualTreeEventDelegate(this.NodeDoubleClickedEventHandler);
@@ -247,7 +247,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets
             remove
             {
                 this.RemoveEventHandler(NodeSelectedEvent, value);
-                if (SubscribedEvents.Contains(NodeSelectedEvent))
+                if (!IsEventHandlerRegister(NodeSelectedEvent) && SubscribedEvents.Contains(NodeSelectedEvent))
                 {
                     if (!this.IsDestroying)
                         mVirtualTreeView.NodeSelected -= new VirtualTreeEventDelegate(this.NodeSelectedEventHandler);
