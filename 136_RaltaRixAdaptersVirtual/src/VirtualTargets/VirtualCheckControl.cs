@@ -102,7 +102,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( CheckedChangedEvent, value );
-				if( SubscribedEvents.Contains( CheckedChangedEvent ) ) 
+				if( !IsEventHandlerRegister( CheckedChangedEvent ) && SubscribedEvents.Contains( CheckedChangedEvent ) ) 
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 					{
@@ -129,7 +129,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( CheckStateChangedEvent, value );
-				if( SubscribedEvents.Contains( CheckStateChangedEvent ) ) 
+				if( !IsEventHandlerRegister( CheckStateChangedEvent ) && SubscribedEvents.Contains( CheckStateChangedEvent ) ) 
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 					{
