@@ -191,6 +191,36 @@ namespace Torrovio.Tests
             Assert.Equal(2, rule.Calls);
         }
 
+        private sealed class ClickTarget : global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl
+        {
+            public ClickTarget(global::RaltaRix.Virtual.Interfaces.IVirtualControl native, global::RaltaRix.Adapters.Virtual.IVirtualControlContainer container)
+            {
+                mVirtualControl = native;
+                mVirtualControlContainer = container;
+            }
+        }
+
+        // Two automations listen to a control's Click; one stops listening: the other still hears the control's clicks.
+        [Fact]
+        public void AClickHandlerLeftOnAControlStillHearsItsClicksWhenAnotherIsRemoved()
+        {
+            var native = new Mock<global::RaltaRix.Virtual.Interfaces.IVirtualControl>();
+            var control = new ClickTarget(native.Object, Mock.Of<global::RaltaRix.Adapters.Virtual.IVirtualControlContainer>());
+            int first = 0, second = 0;
+            EventHandler one = (s, e) => first++;
+            EventHandler two = (s, e) => second++;
+
+            control.Click += one;
+            control.Click += two;
+            control.Click -= one;
+            native.Raise(n => n.Click += null);
+
+            Assert.Equal(0, first);
+            Assert.Equal(1, second);
+            control.Click -= two;
+            native.VerifyRemove(n => n.Click -= It.IsAny<global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate>(), Times.Once());
+        }
+
         private sealed class DocumentTarget : global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl
         {
             public ITarget Up;

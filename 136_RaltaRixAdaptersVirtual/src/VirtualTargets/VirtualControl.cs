@@ -1604,7 +1604,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( ClickEvent, value );
-                if( SubscribedEvents.Contains( ClickEvent ) )
+                if( !IsEventHandlerRegister( ClickEvent ) && SubscribedEvents.Contains( ClickEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1636,7 +1636,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( ClickingEvent, value );
-                if( SubscribedEvents.Contains( ClickingEvent ) )
+                if( !IsEventHandlerRegister( ClickingEvent ) && SubscribedEvents.Contains( ClickingEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1668,7 +1668,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( RightClickEvent, value );
-                if( SubscribedEvents.Contains( RightClickEvent ) )
+                if( !IsEventHandlerRegister( RightClickEvent ) && SubscribedEvents.Contains( RightClickEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1700,7 +1700,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( RightClickingEvent, value );
-                if( SubscribedEvents.Contains( RightClickingEvent ) )
+                if( !IsEventHandlerRegister( RightClickingEvent ) && SubscribedEvents.Contains( RightClickingEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1732,7 +1732,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( DoubleClickEvent, value );
-                if( SubscribedEvents.Contains( DoubleClickEvent ) )
+                if( !IsEventHandlerRegister( DoubleClickEvent ) && SubscribedEvents.Contains( DoubleClickEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1764,7 +1764,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( DoubleClickingEvent, value );
-                if( SubscribedEvents.Contains( DoubleClickingEvent ) )
+                if( !IsEventHandlerRegister( DoubleClickingEvent ) && SubscribedEvents.Contains( DoubleClickingEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1796,7 +1796,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( MouseDownEvent, value );
-                if( SubscribedEvents.Contains( MouseDownEvent ) )
+                if( !IsEventHandlerRegister( MouseDownEvent ) && SubscribedEvents.Contains( MouseDownEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1828,7 +1828,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( MouseUpEvent, value );
-                if( SubscribedEvents.Contains( MouseUpEvent ) )
+                if( !IsEventHandlerRegister( MouseUpEvent ) && SubscribedEvents.Contains( MouseUpEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1860,7 +1860,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( DiscoveredEventFiredEvent, value );
-                if( SubscribedEvents.Contains( DiscoveredEventFiredEvent ) )
+                if( !IsEventHandlerRegister( DiscoveredEventFiredEvent ) && SubscribedEvents.Contains( DiscoveredEventFiredEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1892,7 +1892,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( HierarchyModifiedEvent, value );
-                if( SubscribedEvents.Contains( HierarchyModifiedEvent ) )
+                if( !IsEventHandlerRegister( HierarchyModifiedEvent ) && SubscribedEvents.Contains( HierarchyModifiedEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1924,7 +1924,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( KeyUpEvent, value );
-                if( SubscribedEvents.Contains( KeyUpEvent ) )
+                if( !IsEventHandlerRegister( KeyUpEvent ) && SubscribedEvents.Contains( KeyUpEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1956,7 +1956,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( KeyDownEvent, value );
-                if( SubscribedEvents.Contains( KeyDownEvent ) )
+                if( !IsEventHandlerRegister( KeyDownEvent ) && SubscribedEvents.Contains( KeyDownEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -1988,7 +1988,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( KeyPressEvent, value );
-                if( SubscribedEvents.Contains( KeyPressEvent ) )
+                if( !IsEventHandlerRegister( KeyPressEvent ) && SubscribedEvents.Contains( KeyPressEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2020,7 +2020,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( EnabledChangedEvent, value );
-                if( SubscribedEvents.Contains( EnabledChangedEvent ) )
+                if( !IsEventHandlerRegister( EnabledChangedEvent ) && SubscribedEvents.Contains( EnabledChangedEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2052,7 +2052,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( GotFocusEvent, value );
-                if( SubscribedEvents.Contains( GotFocusEvent ) )
+                if( !IsEventHandlerRegister( GotFocusEvent ) && SubscribedEvents.Contains( GotFocusEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2084,7 +2084,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( LostFocusEvent, value );
-                if( SubscribedEvents.Contains( LostFocusEvent ) )
+                if( !IsEventHandlerRegister( LostFocusEvent ) && SubscribedEvents.Contains( LostFocusEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2161,7 +2161,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( TextChangedEvent, value );
-                if( SubscribedEvents.Contains( TextChangedEvent ) )
+                if( !IsEventHandlerRegister( TextChangedEvent ) && SubscribedEvents.Contains( TextChangedEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2193,7 +2193,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( VisibleChangedEvent, value );
-                if( SubscribedEvents.Contains( VisibleChangedEvent ) )
+                if( !IsEventHandlerRegister( VisibleChangedEvent ) && SubscribedEvents.Contains( VisibleChangedEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2225,7 +2225,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( HiddenEvent, value );
-                if( SubscribedEvents.Contains( HiddenEvent ) )
+                if( !IsEventHandlerRegister( HiddenEvent ) && SubscribedEvents.Contains( HiddenEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2257,7 +2257,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( ShownEvent, value );
-                if( SubscribedEvents.Contains( ShownEvent ) )
+                if( !IsEventHandlerRegister( ShownEvent ) && SubscribedEvents.Contains( ShownEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2289,7 +2289,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( CutEvent, value );
-                if( SubscribedEvents.Contains( CutEvent ) )
+                if( !IsEventHandlerRegister( CutEvent ) && SubscribedEvents.Contains( CutEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2321,7 +2321,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( CopyEvent, value );
-                if( SubscribedEvents.Contains( CopyEvent ) )
+                if( !IsEventHandlerRegister( CopyEvent ) && SubscribedEvents.Contains( CopyEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2353,7 +2353,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( PasteEvent, value );
-                if( SubscribedEvents.Contains( PasteEvent ) )
+                if( !IsEventHandlerRegister( PasteEvent ) && SubscribedEvents.Contains( PasteEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
