@@ -57,7 +57,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(ValueChangedEvent, value);
-                if (SubscribedEvents.Contains(ValueChangedEvent))
+                if (!IsEventHandlerRegister(ValueChangedEvent) && SubscribedEvents.Contains(ValueChangedEvent))
                 {
                     if (!mVirtualControlContainer.IsDestroying)
                     {
