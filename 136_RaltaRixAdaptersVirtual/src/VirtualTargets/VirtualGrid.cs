@@ -163,7 +163,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( GridCellClickedEvent, value );
-				if( SubscribedEvents.Contains( GridCellClickedEvent ) ) 
+				if( !IsEventHandlerRegister( GridCellClickedEvent ) && SubscribedEvents.Contains( GridCellClickedEvent ) ) 
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 					{
@@ -190,7 +190,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( GridCellDoubleClickedEvent, value );
-				if( SubscribedEvents.Contains( GridCellDoubleClickedEvent ) ) 
+				if( !IsEventHandlerRegister( GridCellDoubleClickedEvent ) && SubscribedEvents.Contains( GridCellDoubleClickedEvent ) ) 
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 					{
@@ -217,7 +217,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( GridCellSelectedEvent, value );
-				if( SubscribedEvents.Contains( GridCellSelectedEvent ) ) 
+				if( !IsEventHandlerRegister( GridCellSelectedEvent ) && SubscribedEvents.Contains( GridCellSelectedEvent ) ) 
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 					{
