@@ -78,7 +78,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(SelectedIndexChangedEvent, value);
-                if (SubscribedEvents.Contains(SelectedIndexChangedEvent))
+                if (!IsEventHandlerRegister(SelectedIndexChangedEvent) && SubscribedEvents.Contains(SelectedIndexChangedEvent))
                 {
                     //if we are being destroyed, the event handler may already have been released
                     if (mVirtualControlContainer.IsDestroying == false)
