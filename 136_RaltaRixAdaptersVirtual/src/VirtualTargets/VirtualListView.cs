@@ -259,7 +259,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(ItemClickedEvent, value);
-                if (SubscribedEvents.Contains(ItemClickedEvent))
+                if (!IsEventHandlerRegister(ItemClickedEvent) && SubscribedEvents.Contains(ItemClickedEvent))
                 {
                     //if we are being destroyed, the event handler may already have been released
                     if (mVirtualControlContainer.IsDestroying == false)
@@ -285,7 +285,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(ItemDoubleClickedEvent, value);
-                if (SubscribedEvents.Contains(ItemDoubleClickedEvent))
+                if (!IsEventHandlerRegister(ItemDoubleClickedEvent) && SubscribedEvents.Contains(ItemDoubleClickedEvent))
                 {
                     //if we are being destroyed, the event handler may already have been released
                     if (mVirtualControlContainer.IsDestroying == false)
@@ -311,7 +311,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(ItemsActivatedEvent, value);
-                if (SubscribedEvents.Contains(ItemsActivatedEvent))
+                if (!IsEventHandlerRegister(ItemsActivatedEvent) && SubscribedEvents.Contains(ItemsActivatedEvent))
                 {
                     //if we are being destroyed, the event handler may already have been released
                     if (mVirtualControlContainer.IsDestroying == false)
@@ -337,7 +337,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(ListContentsChangedEvent, value);
-                if (SubscribedEvents.Contains(ListContentsChangedEvent))
+                if (!IsEventHandlerRegister(ListContentsChangedEvent) && SubscribedEvents.Contains(ListContentsChangedEvent))
                 {
                     //if we are being destroyed, the event handler may already have been released
                     if (mVirtualControlContainer.IsDestroying == false)
@@ -376,7 +376,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(ItemSelectedEvent, value);
-                if (SubscribedEvents.Contains(ItemSelectedEvent))
+                if (!IsEventHandlerRegister(ItemSelectedEvent) && SubscribedEvents.Contains(ItemSelectedEvent))
                 {
                     //if we are being destroyed, the event handler may already have been released
                     if (mVirtualControlContainer.IsDestroying == false)
