@@ -203,7 +203,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(ActivatedEvent, value);
 
-				if (SubscribedEvents.Contains(ActivatedEvent))
+				if (!IsEventHandlerRegister(ActivatedEvent) && SubscribedEvents.Contains(ActivatedEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
@@ -231,7 +231,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(ClosingEvent, value);
 
-				if (SubscribedEvents.Contains(ClosingEvent))
+				if (!IsEventHandlerRegister(ClosingEvent) && SubscribedEvents.Contains(ClosingEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
@@ -260,7 +260,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(DeactivatedEvent, value);
 
-				if (SubscribedEvents.Contains(DeactivatedEvent))
+				if (!IsEventHandlerRegister(DeactivatedEvent) && SubscribedEvents.Contains(DeactivatedEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
@@ -382,7 +382,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(FormLostFocusEvent, value);
 
-				if (SubscribedEvents.Contains(FormLostFocusEvent))
+				if (!IsEventHandlerRegister(FormLostFocusEvent) && SubscribedEvents.Contains(FormLostFocusEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
