@@ -246,7 +246,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(ClickEvent, value);
 
-				if (SubscribedEvents.Contains(ClickEvent))
+				if (!IsEventHandlerRegister(ClickEvent) && SubscribedEvents.Contains(ClickEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
@@ -274,7 +274,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(ClickingEvent, value);
 
-				if (SubscribedEvents.Contains(ClickingEvent))
+				if (!IsEventHandlerRegister(ClickingEvent) && SubscribedEvents.Contains(ClickingEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
@@ -303,7 +303,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(EnabledChangedEvent, value);
 
-				if (SubscribedEvents.Contains(EnabledChangedEvent))
+				if (!IsEventHandlerRegister(EnabledChangedEvent) && SubscribedEvents.Contains(EnabledChangedEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
@@ -336,7 +336,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(CheckedChangedEvent, value);
 
-				if (SubscribedEvents.Contains(CheckedChangedEvent))
+				if (!IsEventHandlerRegister(CheckedChangedEvent) && SubscribedEvents.Contains(CheckedChangedEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
@@ -369,7 +369,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(CheckStateChangedEvent, value);
 
-				if (SubscribedEvents.Contains(CheckStateChangedEvent))
+				if (!IsEventHandlerRegister(CheckStateChangedEvent) && SubscribedEvents.Contains(CheckStateChangedEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
