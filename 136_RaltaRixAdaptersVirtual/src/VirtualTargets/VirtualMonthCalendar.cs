@@ -76,7 +76,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			{
 				RemoveEventHandler(DateChangedEvent, value);
 
-				if (SubscribedEvents.Contains(DateChangedEvent))
+				if (!IsEventHandlerRegister(DateChangedEvent) && SubscribedEvents.Contains(DateChangedEvent))
 				{
 					if (! mVirtualControlContainer.IsDestroying)
 					{
