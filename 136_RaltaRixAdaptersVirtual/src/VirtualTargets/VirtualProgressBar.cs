@@ -101,7 +101,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 				RemoveEventHandler(ValueChangedEvent, value);
 
 				// Remove delagate wrapper only if there is no more delegates exists
-				if (SubscribedEvents.Contains(ValueChangedEvent))
+				if (!IsEventHandlerRegister(ValueChangedEvent) && SubscribedEvents.Contains(ValueChangedEvent))
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 						mVirtualProgressBar.ValueChanged -=
@@ -134,7 +134,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 				RemoveEventHandler(MaximumValueReachedEvent, value);
 
 				// Remove delagate wrapper only if there is no more delegates exists
-				if (SubscribedEvents.Contains(MaximumValueReachedEvent))
+				if (!IsEventHandlerRegister(MaximumValueReachedEvent) && SubscribedEvents.Contains(MaximumValueReachedEvent))
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 						mVirtualProgressBar.MaximumValueReached -=
