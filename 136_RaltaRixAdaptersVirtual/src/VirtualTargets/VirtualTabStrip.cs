@@ -107,7 +107,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
                 RemoveEventHandler(SelectedIndexChangedEvent, value);
 
                 // Remove delagate wrapper only if there is no more delegates exists
-                if (SubscribedEvents.Contains(SelectedIndexChangedEvent))
+                if (!IsEventHandlerRegister(SelectedIndexChangedEvent) && SubscribedEvents.Contains(SelectedIndexChangedEvent))
                 {
                     if (!mVirtualControlContainer.IsDestroying)
                         mVirtualTabStrip.SelectedIndexChanged -=
