@@ -137,7 +137,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( ValueChangedEvent, value );
-				if( SubscribedEvents.Contains( ValueChangedEvent ) ) 
+				if( !IsEventHandlerRegister( ValueChangedEvent ) && SubscribedEvents.Contains( ValueChangedEvent ) ) 
 				{
 					// During container teardown the remote detach is skipped. The key is still
 					// dropped, so a later add attaches the remote callback again.
@@ -179,7 +179,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( SliderReleasedEvent, value );
-				if( SubscribedEvents.Contains( SliderReleasedEvent ) ) 
+				if( !IsEventHandlerRegister( SliderReleasedEvent ) && SubscribedEvents.Contains( SliderReleasedEvent ) ) 
 				{
 					// The remote detach is skipped during teardown, for the same reason as in
 					// ValueChanged.
