@@ -199,7 +199,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( TreeGridCellClickedEvent, value );
-				if( SubscribedEvents.Contains( TreeGridCellClickedEvent ) ) 
+				if( !IsEventHandlerRegister( TreeGridCellClickedEvent ) && SubscribedEvents.Contains( TreeGridCellClickedEvent ) ) 
 				{
 					// The remote detach is skipped while the container is being destroyed. The key
 					// is removed either way, so a later add subscribes again.
@@ -233,7 +233,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( TreeGridCellDoubleClickedEvent, value );
-				if( SubscribedEvents.Contains( TreeGridCellDoubleClickedEvent ) ) 
+				if( !IsEventHandlerRegister( TreeGridCellDoubleClickedEvent ) && SubscribedEvents.Contains( TreeGridCellDoubleClickedEvent ) ) 
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 					{
@@ -264,7 +264,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
 			remove
 			{
 				RemoveEventHandler( TreeGridCellSelectedEvent, value );
-				if( SubscribedEvents.Contains( TreeGridCellSelectedEvent ) ) 
+				if( !IsEventHandlerRegister( TreeGridCellSelectedEvent ) && SubscribedEvents.Contains( TreeGridCellSelectedEvent ) ) 
 				{
 					if (!mVirtualControlContainer.IsDestroying)
 					{
