@@ -248,7 +248,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(NodeClickedEvent, value);
-                if (SubscribedEvents.Contains(NodeClickedEvent))
+                if (!IsEventHandlerRegister(NodeClickedEvent) && SubscribedEvents.Contains(NodeClickedEvent))
                 {
                     // During teardown the remote detach is skipped, and the key is still removed.
                     if (!mVirtualControlContainer.IsDestroying)
@@ -281,7 +281,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(NodeDoubleClickedEvent, value);
-                if (SubscribedEvents.Contains(NodeDoubleClickedEvent))
+                if (!IsEventHandlerRegister(NodeDoubleClickedEvent) && SubscribedEvents.Contains(NodeDoubleClickedEvent))
                 {
                     if (!mVirtualControlContainer.IsDestroying)
                     {
@@ -313,7 +313,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler(NodeSelectedEvent, value);
-                if (SubscribedEvents.Contains(NodeSelectedEvent))
+                if (!IsEventHandlerRegister(NodeSelectedEvent) && SubscribedEvents.Contains(NodeSelectedEvent))
                 {
                     if (!mVirtualControlContainer.IsDestroying)
                     {
