@@ -395,7 +395,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(SortingColumnEvent, value);
-                if (SubscribedEvents.Contains(SortingColumnEvent))
+                if (!IsEventHandlerRegister(SortingColumnEvent) && SubscribedEvents.Contains(SortingColumnEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -421,7 +421,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(ActiveRowChangingEvent, value);
-                if (SubscribedEvents.Contains(ActiveRowChangingEvent))
+                if (!IsEventHandlerRegister(ActiveRowChangingEvent) && SubscribedEvents.Contains(ActiveRowChangingEvent))
                 {
                     if (Browser.IsDestroying == false)
                     {
@@ -447,7 +447,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(ClickingCellEvent, value);
-                if (SubscribedEvents.Contains(ClickingCellEvent))
+                if (!IsEventHandlerRegister(ClickingCellEvent) && SubscribedEvents.Contains(ClickingCellEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -473,7 +473,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(ClickingCellLinkEvent, value);
-                if (SubscribedEvents.Contains(ClickingCellLinkEvent))
+                if (!IsEventHandlerRegister(ClickingCellLinkEvent) && SubscribedEvents.Contains(ClickingCellLinkEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -499,7 +499,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(CellControlFocusingEvent, value);
-                if (SubscribedEvents.Contains(CellControlFocusingEvent))
+                if (!IsEventHandlerRegister(CellControlFocusingEvent) && SubscribedEvents.Contains(CellControlFocusingEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -526,7 +526,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(CellControlLosingFocusEvent, value);
-                if (SubscribedEvents.Contains(CellControlLosingFocusEvent))
+                if (!IsEventHandlerRegister(CellControlLosingFocusEvent) && SubscribedEvents.Contains(CellControlLosingFocusEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -553,7 +553,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(CellControlDisplayingPopupEvent, value);
-                if (SubscribedEvents.Contains(CellControlDisplayingPopupEvent))
+                if (!IsEventHandlerRegister(CellControlDisplayingPopupEvent) && SubscribedEvents.Contains(CellControlDisplayingPopupEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -580,7 +580,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(BeforeLineUpEvent, value);
-                if (SubscribedEvents.Contains(BeforeLineUpEvent))
+                if (!IsEventHandlerRegister(BeforeLineUpEvent) && SubscribedEvents.Contains(BeforeLineUpEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -607,7 +607,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(BeforeLineDownEvent, value);
-                if (SubscribedEvents.Contains(BeforeLineDownEvent))
+                if (!IsEventHandlerRegister(BeforeLineDownEvent) && SubscribedEvents.Contains(BeforeLineDownEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -634,7 +634,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(BeforePageUpEvent, value);
-                if (SubscribedEvents.Contains(BeforePageUpEvent))
+                if (!IsEventHandlerRegister(BeforePageUpEvent) && SubscribedEvents.Contains(BeforePageUpEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -660,7 +660,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(BeforePageDownEvent, value);
-                if (SubscribedEvents.Contains(BeforePageDownEvent))
+                if (!IsEventHandlerRegister(BeforePageDownEvent) && SubscribedEvents.Contains(BeforePageDownEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -687,7 +687,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(BeforeFirstLineEvent, value);
-                if (SubscribedEvents.Contains(BeforeFirstLineEvent))
+                if (!IsEventHandlerRegister(BeforeFirstLineEvent) && SubscribedEvents.Contains(BeforeFirstLineEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
@@ -714,7 +714,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(BeforeLastLineEvent, value);
-                if (SubscribedEvents.Contains(BeforeLastLineEvent))
+                if (!IsEventHandlerRegister(BeforeLastLineEvent) && SubscribedEvents.Contains(BeforeLastLineEvent))
                 {
                     if (!Browser.IsDestroying)
                     {
