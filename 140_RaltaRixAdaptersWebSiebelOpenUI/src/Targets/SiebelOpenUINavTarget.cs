@@ -86,7 +86,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
             remove
             {
                 RemoveEventHandler(NavigatingEvent, value);
-                if (SubscribedEvents.Contains(NavigatingEvent))
+                if (!IsEventHandlerRegister(NavigatingEvent) && SubscribedEvents.Contains(NavigatingEvent))
                 {
                     if (!Document.Browser.IsDestroying)
                     {
