@@ -168,7 +168,7 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Targets
 			{
 				RemoveEventHandler(ViewReloadedEvent, value);
 
-				if(SubscribedEvents.Contains(ViewReloadedEvent))
+				if(!IsEventHandlerRegister(ViewReloadedEvent) && SubscribedEvents.Contains(ViewReloadedEvent))
 				{
 					SubscribedEvents.Remove(ViewReloadedEvent);
 				}
