@@ -99,7 +99,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 			remove
 			{
 				RemoveEventHandler( SelectedIndexChangedEvent, value );
-				if ( SubscribedEvents.Contains( SelectedIndexChangedEvent ) )
+				if ( !IsEventHandlerRegister( SelectedIndexChangedEvent ) && SubscribedEvents.Contains( SelectedIndexChangedEvent ) )
 				{
 					NativeSelectElement.SelectedIndexChanged -= new VirtualEventDelegate(SelectedIndexChangedEventHandler);
 					SubscribedEvents.Remove( SelectedIndexChangedEvent );
