@@ -789,7 +789,10 @@ public class UndoComponentCreator : IComponentCreator
     /// </summary>
     public object CreateObject(Type objectClass, object[] args)
     {
-        return CreateObject(objectClass);
+        if (args == null || args.Length == 0)
+            return CreateObject(objectClass);
+
+        return Activator.CreateInstance(objectClass, args);
     }
 
     /// <summary>
