@@ -508,11 +508,11 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 				{
 					if (grid.SelectionMode == DataGridViewSelectionMode.FullColumnSelect)
 					{
-						grid.Columns[column].Selected = true;
+						grid.Columns[column].Selected = value;
 					}
 					else if (grid.SelectionMode == DataGridViewSelectionMode.ColumnHeaderSelect)
 					{
-						grid.Columns[column].HeaderCell.Selected = true;
+						grid.Columns[column].HeaderCell.Selected = value;
 					}
 					else
 					{
@@ -692,7 +692,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
 					if (e.Button == MouseButtons.Left && clickNum == 1)
 					{
-						ThrowEvent(Broker.GetIdFromObject(c), "GridCellClicked", rowIndex, columnIndex);
+						// Left single clicks are reported by the cell-click handler
 					}
 					else if (e.Button == MouseButtons.Right && clickNum == 1)
 					{
@@ -739,7 +739,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
 					if (e.Button == MouseButtons.Left && clickNum == 1)
 					{
-						ThrowEvent(Broker.GetIdFromObject(c), "GridCellClicked", rowIndex, columnIndex);
+						// Left single clicks are reported by the cell-click handler
 					}
 					else if (e.Button == MouseButtons.Right && clickNum == 1)
 					{

@@ -106,6 +106,29 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void AGridColumnSelectedThroughTheTranslatorIsDeselectedAgain()
+        {
+            using (var form = new Form())
+            {
+                var grid = new DataGridView { AllowUserToAddRows = false };
+                grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Item", SortMode = DataGridViewColumnSortMode.NotSortable });
+                grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Qty", SortMode = DataGridViewColumnSortMode.NotSortable });
+                grid.Rows.Add("Pens", "5");
+                grid.SelectionMode = DataGridViewSelectionMode.FullColumnSelect;
+                form.Controls.Add(grid);
+                form.Show();
+
+                TranslatorManager manager = LoadTranslators(out ObjectCollectionManager objects);
+                var cells = Assert.IsType<DataGridTranslator>(manager.GetTranslator(grid));
+                var gridUri = new ObjectUri(objects.GetObjectId(grid));
+                cells.SelectColumn(ref gridUri, 1, true);
+                Assert.True(grid.Columns[1].Selected);
+                cells.SelectColumn(ref gridUri, 1, false);
+                Assert.False(grid.Columns[1].Selected);
+            }
+        }
+
+        [Fact]
         public void AListViewsItemsAreReadAsTheirText()
         {
             using (var form = new Form())
