@@ -217,7 +217,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms {
 
 			string[] items = new string[me.Items.Count];
 			for (int i = 0; i < me.Items.Count; i ++)
-				items[i] = me.Items[i].ToString();
+				items[i] = me.Items[i].Text;
 
 			return items;
 		}
