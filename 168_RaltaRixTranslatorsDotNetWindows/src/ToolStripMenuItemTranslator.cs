@@ -92,7 +92,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
                 // Compute a point in the center of the menu item.
                 Rectangle menuBounds = control.Bounds;
-                Point pointInMenu = new Point(parent.Bounds.X + menuBounds.Width / 2, parent.Bounds.Y + yOffset + menuBounds.Height / 2);
+                Point pointInMenu = parent.PointToScreen(new Point(menuBounds.X + menuBounds.Width / 2, menuBounds.Y + menuBounds.Height / 2));
 
                 // Move the mouse to the calculated point in the menu.
                 ScoutInterop.Trace(TraceSource.WindowsTranslators, TraceLevel.Medium, "ToolStripMenuItemTranslator.PerformClick: Move cursor to {0}", pointInMenu);
