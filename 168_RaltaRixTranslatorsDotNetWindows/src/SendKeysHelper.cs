@@ -69,6 +69,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                             bool skip = false;
 
                             Keys key;
+                            char typed = keys[i];
                             if (keys[i] == '{')
                             {
                                 StringBuilder sb = new StringBuilder();
@@ -80,6 +81,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
                                 key = ParseCommand(sb.ToString(),
                                                    out extendedKey);
+                                typed = sb.Length == 1 ? sb[0] : '\0';
                             }
                             else
                             {
@@ -107,18 +109,24 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
                                 PostKeyDown(control,
                                             key);
 
+                                if (key == Keys.Enter || key == Keys.Back || key == Keys.Tab || key == Keys.Escape)
+                                {
+                                    typed = (char)(int)key;
+                                }
+
                                 int keyChar = 0;
                                 if (shiftState)
                                 {
-                                    keyChar = char.ToUpper(keys[i]);
+                                    keyChar = char.ToUpper(typed);
                                 }
                                 else
                                 {
-                                    keyChar = keys[i];
+                                    keyChar = typed;
                                 }
 
                                 if (!altState
-                                    && !ctlState)
+                                    && !ctlState
+                                    && typed != '\0')
                                 {
 
                                     User.SendMessage(control.Handle,
