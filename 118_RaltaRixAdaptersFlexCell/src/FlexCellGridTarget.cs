@@ -106,7 +106,7 @@ public class FlexCellGridTarget : VirtualControlContainer,
     {
       RemoveEventHandler (GridCellClickedEvent, value);
 
-      if ( mSubscribedEvents.Contains (GridCellClickedEvent) )
+      if ( mSubscribedEvents.Contains (GridCellClickedEvent) && Events[GridCellClickedEvent] == null )
       {
         if ( !(  IsDestroying ) )
           mVirtualGrid.GridCellClicked -= new
