@@ -248,7 +248,7 @@ namespace RaltaRix.Adapters.Sheridan.Targets
             {
                 RemoveEventHandler(GridCellClickedEvent, value);
 
-                if (SubscribedEvents.Contains(GridCellClickedEvent))
+                if (SubscribedEvents.Contains(GridCellClickedEvent) && Events[GridCellClickedEvent] == null)
                 {
                     mVirtualGrid.GridCellClicked -= GridCellClickedEventHandler;
                     SubscribedEvents.Remove(GridCellClickedEvent);
@@ -274,7 +274,7 @@ namespace RaltaRix.Adapters.Sheridan.Targets
             {
                 RemoveEventHandler(GridCellDoubleClickedEvent, value);
 
-                if (SubscribedEvents.Contains(GridCellDoubleClickedEvent))
+                if (SubscribedEvents.Contains(GridCellDoubleClickedEvent) && Events[GridCellDoubleClickedEvent] == null)
                 {
                     mVirtualGrid.GridCellDoubleClicked -= GridCellDoubleClickedEventHandler;
                     SubscribedEvents.Remove(GridCellDoubleClickedEvent);
@@ -300,7 +300,7 @@ namespace RaltaRix.Adapters.Sheridan.Targets
             {
                 RemoveEventHandler(GridCellSelectedEvent, value);
 
-                if (SubscribedEvents.Contains(GridCellSelectedEvent))
+                if (SubscribedEvents.Contains(GridCellSelectedEvent) && Events[GridCellSelectedEvent] == null)
                 {
                     mVirtualGrid.GridCellSelected -= GridCellSelectedEventHandler;
                     SubscribedEvents.Remove(GridCellSelectedEvent);
