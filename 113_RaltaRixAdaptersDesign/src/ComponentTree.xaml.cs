@@ -239,7 +239,8 @@ namespace RaltaRix.Adapters.Design
 
 		public void CancelSelection()
 		{
-			SelectComponent(mSavedSelectedItem);
+			if (mSavedSelectedItem != null)
+				SelectComponent(mSavedSelectedItem);
 			popDropDown.IsOpen = false;
 		}
 
@@ -439,10 +440,12 @@ namespace RaltaRix.Adapters.Design
 			bool controlExistsInMap = false;
 			if (mItemsByComponent.ContainsKey(component))
 			{
+				//clean up the orphan tree node and images
+				ComponentTreeItem orphan = mItemsByComponent[component];
+				(orphan.Parent as ItemsControl)?.Items.Remove(orphan);
+				DeleteAllChildren(orphan);
 				//remove indexer from the collection so that we can add it
 				mItemsByComponent.Remove(component);
-				//clean up the orphan tree node and images
-				RemoveComponent(component);
 				controlExistsInMap = true;
 			}
 
