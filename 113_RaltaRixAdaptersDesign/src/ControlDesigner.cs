@@ -723,7 +723,7 @@ namespace RaltaRix.Adapters.Design
 
         /// <summary>
         /// Asks for confirmation, then destroys the control inside a designer transaction. Returns
-        /// true after Yes and false after No.
+        /// true after Yes once the control is destroyed, and false after No or a failed delete.
         /// </summary>
         public virtual bool InvokeDestroyControl()
         {
@@ -745,10 +745,13 @@ namespace RaltaRix.Adapters.Design
                     // is cancelled instead.
                     transaction.Commit();
                 }
-                catch
+                catch (Exception ex)
                 {
                     if (transaction != null)
                         transaction.Cancel();
+                    Diagnostic.PublishException(ex, (NameValueCollection)null);
+                    UIService.ShowError(ex, "Error deleting control.");
+                    return false;
                 }
                 return true;
             }
