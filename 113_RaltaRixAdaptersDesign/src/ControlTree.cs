@@ -21,6 +21,7 @@ namespace RaltaRix.Adapters.Design
 		private IDesignerHost mDesignerHost;
 		private Hashtable mNodeHash;
 		private TreeNode nodAdapter;
+		private bool mSelectingComponent;
 
 		private System.Windows.Forms.ImageList imgControls;
 		private System.Windows.Forms.TreeView tvwControls;
@@ -315,7 +316,8 @@ namespace RaltaRix.Adapters.Design
 					if (component == mAdapter)
 					{
 						// select adapter node
-						tvwControls.SelectedNode = nodAdapter;
+						mSelectingComponent = true;
+						try { tvwControls.SelectedNode = nodAdapter; } finally { mSelectingComponent = false; }
 					}
 					else
 					{
@@ -323,7 +325,8 @@ namespace RaltaRix.Adapters.Design
 						TreeNode node = mNodeHash[component] as TreeNode;
 						if (node != null)
 						{
-							tvwControls.SelectedNode = node;
+							mSelectingComponent = true;
+							try { tvwControls.SelectedNode = node; } finally { mSelectingComponent = false; }
 						}
 					}
 				}
@@ -624,7 +627,8 @@ namespace RaltaRix.Adapters.Design
 		}
 
 		private void tvwControls_AfterSelect(object sender, TreeViewEventArgs e) {
-			mSelectionService.SetSelectedComponents(new object[] { e.Node.Tag });
+			if (!mSelectingComponent)
+				mSelectionService.SetSelectedComponents(new object[] { e.Node.Tag });
 		}
 		#endregion
 	}
