@@ -106,6 +106,7 @@ namespace RaltaRix.Adapters.Design.Editors
         private void TextBox_MouseClick(object sender, MouseEventArgs e)
         {
             mCurrentWord = "";
+            mSuggestionBox.Hide();
         }
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
@@ -113,6 +114,12 @@ namespace RaltaRix.Adapters.Design.Editors
             if (mSuggestionBox.Visible && e.KeyCode != Keys.Back)
             {
                 e.Handled = true; // prevent key from beeing catched by TextBox_KeyPress
+            }
+
+            if (!mSuggestionBox.Visible && (e.KeyCode == Keys.Left || e.KeyCode == Keys.Right || e.KeyCode == Keys.Home || e.KeyCode == Keys.End
+                || e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.PageUp || e.KeyCode == Keys.PageDown))
+            {
+                mCurrentWord = "";
             }
 
             if (mSuggestionBox.Visible && e.KeyCode == Keys.Up)
