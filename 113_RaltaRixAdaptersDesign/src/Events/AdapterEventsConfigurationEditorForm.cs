@@ -101,6 +101,11 @@ namespace RaltaRix.Adapters.Design.Events
       // state and panels itself.
       e.Node.Checked = !e.Node.Checked;
       tvEvents.Enabled = e.Node.Checked;
+      if (!e.Node.Checked)
+      {
+        tvTargetTypes.SelectedNode = e.Node;
+        DeselectAllEventsForCurrentType();
+      }
 
       UpdateOptionsFromConfiguration();
       UpdateOverridingControls();
@@ -109,6 +114,7 @@ namespace RaltaRix.Adapters.Design.Events
     private void tvEvents_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
     {
       e.Node.Checked = !e.Node.Checked;
+      tvEvents_AfterCheck(sender, new TreeViewEventArgs(e.Node, TreeViewAction.ByMouse));
     }
 
     private void tvTargetTypes_AfterSelect(object sender, TreeViewEventArgs e)
