@@ -191,8 +191,16 @@ namespace RaltaRix.Adapters.Design.Interrogation
                     return mModeStrings.ToArray();
             }
 
-            lock (mModesLock)
-                return this.InterrogationForm.ModeItems;
+            string[] modes = null;
+            if (this.InterrogationForm.InvokeRequired == true)
+                this.InterrogationForm.Dispatcher.Invoke(delegate { return modes = this.GetModes(); });
+            else
+            {
+                lock (mModesLock)
+                    modes = this.InterrogationForm.ModeItems;
+            }
+
+            return modes;
         }
 
         private string GetSelectedMode()
@@ -203,8 +211,16 @@ namespace RaltaRix.Adapters.Design.Interrogation
                     return mSelectedMode;
             }
 
-            lock (mModesLock)
-                return this.InterrogationForm.SelectedMode;
+            string selected = null;
+            if (this.InterrogationForm.InvokeRequired == true)
+                this.InterrogationForm.Dispatcher.Invoke(delegate { return selected = this.GetSelectedMode(); });
+            else
+            {
+                lock (mModesLock)
+                    selected = this.InterrogationForm.SelectedMode;
+            }
+
+            return selected;
         }
 
         private void SetSelectedMode(string value)
