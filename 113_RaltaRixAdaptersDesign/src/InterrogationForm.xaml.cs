@@ -1591,6 +1591,11 @@ namespace RaltaRix.Adapters.Design
 		/// </summary>
 		private void ComponentChangeService_ComponentChanged(object sender, ComponentChangedEventArgs e)
 		{
+			if (InvokeRequired)
+			{
+				Dispatcher.Invoke(() => ComponentChangeService_ComponentChanged(sender, e));
+				return;
+			}
 			if (this.Visibility == Visibility.Hidden)
 			{
 				return;
@@ -1774,7 +1779,7 @@ namespace RaltaRix.Adapters.Design
 
 			// Wipe out all of the existing match rules
 			// Switches the underlying collection to Legacy
-			targetDesigner.ClearControlMatchRules(control);
+			targetDesigner?.ClearControlMatchRules(control);
 
 			// Flip the flags to reexamine match rules
 			control.IsMatchedWithTorrovioID = false;
