@@ -71,9 +71,9 @@ public class InterrogationHelper
 
 				// Bottom line
 				bl.Left = rect.Left;
-				bl.Top = rect.Bottom;
+				bl.Top = rect.Bottom - HIGHLIGHT_SIZE;
 				bl.Right = rect.Right;
-				bl.Bottom = rect.Bottom - HIGHLIGHT_SIZE;
+				bl.Bottom = rect.Bottom;
 				User.InvertRect(hDC, ref bl);
 			}
 			finally {
