@@ -864,9 +864,24 @@ namespace RaltaRix.Adapters.Design
                     }
                     catch (Exception ex)
                     {
-                        HandleInterrogationException(ex);
+                        InterrogationForm form = mForm;
+                        if (form is null || form.IsDisposed)
+                        {
+                            Diagnostic.PublishException(ex, null);
+                        }
+                        else
+                        {
+                            form.Dispatcher.BeginInvoke(() => HandleInterrogationException(ex));
+                        }
                     }
                     Thread.Sleep(DEFAULT_DELAY);
+                }
+                lock (mThreadLock)
+                {
+                    if (mForm is null || mForm.IsDisposed)
+                    {
+                        mDelayedInterrogationActive = false;
+                    }
                 }
             });
             mDelayedInterrogationThread.Start();
@@ -1141,8 +1156,11 @@ namespace RaltaRix.Adapters.Design
                 displayException = ex.InnerException;
             }
             UIService.ShowError(displayException, "An error occurred while performing interrogation:");
-            mForm.InterrogationTargetImage.Cursor = null;
-            mForm.InterrogationTargetImage.ReleaseMouseCapture();
+            if (mForm is not null)
+            {
+                mForm.InterrogationTargetImage.Cursor = null;
+                mForm.InterrogationTargetImage.ReleaseMouseCapture();
+            }
             mCurrentDesigner = null;
         }
 
@@ -1167,6 +1185,11 @@ namespace RaltaRix.Adapters.Design
             // If we are unable to invoke the UI element
             // we will get an exception. We want to display the UI elements
             // only if the Winform us alive.
+            if (mForm == null)
+            {
+                return;
+            }
+
             if (mForm.InvokeRequired)
             {
                 mForm.Dispatcher.Invoke(new AddErrorDelegate(this.AddError), control, error);
