@@ -98,7 +98,8 @@ namespace RaltaRix.Adapters.Design
 		{
 			if (control == null || !(control.Target is Target))
 			{
-				control.IsMatchedWithTorrovioID = false;
+				if (control != null)
+					control.IsMatchedWithTorrovioID = false;
 				return false;
 			}
 
