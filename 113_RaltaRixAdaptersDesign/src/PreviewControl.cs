@@ -43,6 +43,7 @@ namespace RaltaRix.Adapters.Design
                     this.Editor.Editor?.PaintValue(this.Editor.Value, g, rect);
             }
             g.DrawRectangle(System.Drawing.SystemPens.WindowText, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
+            g.Dispose();
 
             //now cleanup and return a usable BitmapImage and paint
             var image = new BitmapImage();
@@ -55,6 +56,7 @@ namespace RaltaRix.Adapters.Design
                 image.CacheOption = BitmapCacheOption.OnLoad;
                 image.EndInit();
             }
+            bitmap.Dispose();
 
             var imgBrush = new ImageBrush();
             imgBrush.ImageSource = image;
