@@ -448,10 +448,11 @@ namespace RaltaRix.Adapters.Design
 
         private static IEnumerable<int> GetAllIndexes(string source, string matchString)
         {
-            // Escaped so the search text matches literally: "a.b" matches only "a.b", not "axb".
+            // Escaped so the search text matches literally, ignoring case: "a.b" matches "a.b" or
+            // "A.B", not "axb".
             // Matches do not overlap, so "aa" in "aaa" yields index 0 only.
             matchString = Regex.Escape(matchString);
-            foreach (Match match in Regex.Matches(source, matchString))
+            foreach (Match match in Regex.Matches(source, matchString, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant))
             {
                 yield return match.Index;
             }
