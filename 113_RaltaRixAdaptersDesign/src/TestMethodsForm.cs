@@ -47,6 +47,17 @@ namespace RaltaRix.Adapters.Design
 
     private IComponent mComponent;
     private List<MethodReflector> mMethods;
+    private List<Tuple<object, EventInfo, Delegate>> mEventHandlers = new List<Tuple<object, EventInfo, Delegate>>();
+
+    private void RemoveEventHandlers()
+    {
+      foreach (Tuple<object, EventInfo, Delegate> entry in mEventHandlers)
+      {
+        try { entry.Item2.RemoveEventHandler(entry.Item1, entry.Item3); }
+        catch (Exception) { }
+      }
+      mEventHandlers.Clear();
+    }
 
     private IContainer components;
     private ListBox lbxMethods;
@@ -87,6 +98,7 @@ namespace RaltaRix.Adapters.Design
     {
       const string METHOD_NAME = "TestMethodsForm.InitializeTarget";
 
+      RemoveEventHandlers();
       this.mComponent = component;
       lbxEvents.Items.Clear();
 
@@ -118,11 +130,13 @@ namespace RaltaRix.Adapters.Design
           {
             EventHandler added = (sender, args) => OnEventOccurred(eventName);
             evt.AddEventHandler(component, added);
+            mEventHandlers.Add(Tuple.Create((object)component, evt, (Delegate)added));
           }
           catch (Exception)
           {
             EventHandler<CutCopyPasteEventArgs> added = (sender, args) => OnEventOccurred(eventName);
             evt.AddEventHandler(component, added);
+            mEventHandlers.Add(Tuple.Create((object)component, evt, (Delegate)added));
           }
         }
         catch (Exception)
@@ -713,6 +727,8 @@ namespace RaltaRix.Adapters.Design
 
     protected override void Dispose(bool disposing)
     {
+      if (disposing)
+        RemoveEventHandlers();
       if (disposing && components != null)
       {
         components.Dispose();

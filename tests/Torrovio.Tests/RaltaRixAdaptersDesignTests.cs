@@ -97,6 +97,24 @@ namespace Torrovio.Tests
             Assert.Throws<Torrovio.Exceptions.BaseApplicationException>(() => new ControlDesigner().Initialize(new System.ComponentModel.Component()));
         }
 
+        private sealed class Pinger : System.ComponentModel.Component
+        {
+            public event EventHandler Ping;
+            public int Listeners() => Ping?.GetInvocationList().Length ?? 0;
+        }
+
+        [Fact]
+        public void TestMethodsFormListensOnceAfterARebuildAndLetsGoWhenDisposed()
+        {
+            var pinger = new Pinger();
+            using (var form = new TestMethodsForm(pinger))
+            {
+                form.InitializeTarget(pinger);
+                Assert.Equal(1, pinger.Listeners());
+            }
+            Assert.Equal(0, pinger.Listeners());
+        }
+
         [Fact]
         public void SelectElementFormOpensOnItsElementWithItsImagesUpToTheCueBannerCall()
         {
