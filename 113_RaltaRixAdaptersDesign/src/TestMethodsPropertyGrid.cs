@@ -56,7 +56,7 @@ namespace RaltaRix.Adapters.Design
 		private bool SelectNextGridItem()
 		{
 			// A selected return value ends Tab handling inside the grid.
-			if (this.SelectedGridItem.PropertyDescriptor.Category == RETURN_CATEGORY)
+			if (this.SelectedGridItem == null || (this.SelectedGridItem.PropertyDescriptor != null && this.SelectedGridItem.PropertyDescriptor.Category == RETURN_CATEGORY))
 				return false;
 
 			GridItem item = GetRootItem(this.SelectedGridItem);
