@@ -59,7 +59,7 @@ namespace RaltaRix.Adapters.Design.UserControls
 
         private bool SelectNextGridItem()
         {
-            if (this.SelectedGridItem.PropertyDescriptor.Category == RETURN_CATEGORY)
+            if (this.SelectedGridItem == null || (this.SelectedGridItem.PropertyDescriptor != null && this.SelectedGridItem.PropertyDescriptor.Category == RETURN_CATEGORY))
                 return false;
 
             GridItem root = this.GetRootItem(this.SelectedGridItem);
