@@ -587,10 +587,11 @@ namespace RaltaRix.Adapters.Design
             // Ignore empty html
             if (string.IsNullOrWhiteSpace(html))
             {
-                // Unlike the rich text version, leading new lines are not removed here before
-                // parsing.
+                // Leading whitespace, including line breaks, is trimmed below before parsing.
                 return string.Empty;
             }
+
+            html = html.TrimStart();
 
             // Create the doc from the html and get the root node
             HtmlDocument document = new HtmlDocument();

@@ -116,6 +116,14 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void FormatHtmlFormatsHtmlThatBeginsWithALineBreak()
+        {
+            string formatted = WebControlDesignerHelper.FormatHtml("<div id='a'><span>b</span></div>");
+            Assert.NotEmpty(formatted);
+            Assert.Equal(formatted, WebControlDesignerHelper.FormatHtml("\r\n<div id='a'><span>b</span></div>"));
+        }
+
+        [Fact]
         public void SelectElementFormOpensOnItsElementWithItsImagesUpToTheCueBannerCall()
         {
             // Under Mono user32's SendMessage (the search box's cue banner, near the end of Load) is missing.
