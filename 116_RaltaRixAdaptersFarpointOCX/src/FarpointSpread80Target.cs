@@ -30,6 +30,7 @@ namespace RaltaRix.Adapters.FarpointOCX
         protected static readonly object GridCellClickedEvent = new object();
         protected static readonly object GridCellDoubleClickedEvent = new object();
         protected static readonly object GridCellSelectedEvent = new object();
+        private int mGridCellClickedCount;
 
         /// <summary>
         /// Setup for accessing remote application grid through IVirtualGrid 
@@ -522,12 +523,14 @@ namespace RaltaRix.Adapters.FarpointOCX
             add
             {
                 AddEventHandler(GridCellClickedEvent, value);
-                mVirtualGrid.GridCellClicked += new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
+                if (mGridCellClickedCount++ == 0)
+                    mVirtualGrid.GridCellClicked += new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
             }
             remove
             {
                 RemoveEventHandler(GridCellClickedEvent, value);
-                mVirtualGrid.GridCellClicked -= new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
+                if (mGridCellClickedCount > 0 && --mGridCellClickedCount == 0)
+                    mVirtualGrid.GridCellClicked -= new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
             }
         }
         #endregion
