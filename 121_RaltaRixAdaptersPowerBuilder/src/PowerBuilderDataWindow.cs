@@ -43,6 +43,8 @@ namespace RaltaRix.Adapters.PowerBuilder
 
         protected static readonly object DataGridCellValueChangedObject = new object();
 
+        private readonly Dictionary<object, int> mSubscriberCounts = new Dictionary<object, int>();
+
         public PowerBuilderDataWindow()
             : base()
         {
@@ -626,17 +628,28 @@ namespace RaltaRix.Adapters.PowerBuilder
 
         #region Dw Events
 
+        private int ChangeSubscriberCount(object key, int delta)
+        {
+            int count;
+            mSubscriberCounts.TryGetValue(key, out count);
+            count = Math.Max(0, count + delta);
+            mSubscriberCounts[key] = count;
+            return count;
+        }
+
         public event DataGridTargetEventHandler CellClicked
         {
             add
             {
                 this.AddEventHandler(DataGridCellClickedObject, value);
-                mVirtualDataGrid.CellClicked += CellClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellClickedObject, 1) == 1)
+                    mVirtualDataGrid.CellClicked += CellClickedEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellClickedObject, value);
-                mVirtualDataGrid.CellClicked -= CellClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellClickedObject, -1) == 0)
+                    mVirtualDataGrid.CellClicked -= CellClickedEventHandler;
             }
         }
 
@@ -651,12 +664,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellClickingObject, value);
-                mVirtualDataGrid.CellClicking += CellClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellClickingObject, 1) == 1)
+                    mVirtualDataGrid.CellClicking += CellClickingEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellClickingObject, value);
-                mVirtualDataGrid.CellClicking -= CellClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellClickingObject, -1) == 0)
+                    mVirtualDataGrid.CellClicking -= CellClickingEventHandler;
             }
         }
 
@@ -671,12 +686,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellDoubleClickedObject, value);
-                mVirtualDataGrid.CellDoubleClicked += CellDoubleClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellDoubleClickedObject, 1) == 1)
+                    mVirtualDataGrid.CellDoubleClicked += CellDoubleClickedEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellDoubleClickedObject, value);
-                mVirtualDataGrid.CellDoubleClicked -= CellDoubleClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellDoubleClickedObject, -1) == 0)
+                    mVirtualDataGrid.CellDoubleClicked -= CellDoubleClickedEventHandler;
             }
         }
 
@@ -691,12 +708,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellDoubleClickingObject, value);
-                mVirtualDataGrid.CellDoubleClicking += CellDoubleClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellDoubleClickingObject, 1) == 1)
+                    mVirtualDataGrid.CellDoubleClicking += CellDoubleClickingEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellDoubleClickingObject, value);
-                mVirtualDataGrid.CellDoubleClicking -= CellDoubleClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellDoubleClickingObject, -1) == 0)
+                    mVirtualDataGrid.CellDoubleClicking -= CellDoubleClickingEventHandler;
             }
         }
 
@@ -711,12 +730,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellRightClickedObject, value);
-                mVirtualDataGrid.CellRightClicked += CellRightClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightClickedObject, 1) == 1)
+                    mVirtualDataGrid.CellRightClicked += CellRightClickedEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightClickedObject, value);
-                mVirtualDataGrid.CellRightClicked -= CellRightClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightClickedObject, -1) == 0)
+                    mVirtualDataGrid.CellRightClicked -= CellRightClickedEventHandler;
             }
         }
 
@@ -731,12 +752,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellRightClickingObject, value);
-                mVirtualDataGrid.CellRightClicking += CellRightClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightClickingObject, 1) == 1)
+                    mVirtualDataGrid.CellRightClicking += CellRightClickingEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightClickingObject, value);
-                mVirtualDataGrid.CellRightClicking -= CellRightClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightClickingObject, -1) == 0)
+                    mVirtualDataGrid.CellRightClicking -= CellRightClickingEventHandler;
             }
         }
 
@@ -751,12 +774,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellRightDoubleClickedObject, value);
-                mVirtualDataGrid.CellRightDoubleClicked += CellRightDoubleClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightDoubleClickedObject, 1) == 1)
+                    mVirtualDataGrid.CellRightDoubleClicked += CellRightDoubleClickedEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightDoubleClickedObject, value);
-                mVirtualDataGrid.CellRightDoubleClicked -= CellRightDoubleClickedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightDoubleClickedObject, -1) == 0)
+                    mVirtualDataGrid.CellRightDoubleClicked -= CellRightDoubleClickedEventHandler;
             }
         }
 
@@ -771,12 +796,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellRightDoubleClickingObject, value);
-                mVirtualDataGrid.CellRightDoubleClicking += CellRightDoubleClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightDoubleClickingObject, 1) == 1)
+                    mVirtualDataGrid.CellRightDoubleClicking += CellRightDoubleClickingEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightDoubleClickingObject, value);
-                mVirtualDataGrid.CellRightDoubleClicking -= CellRightDoubleClickingEventHandler;
+                if (ChangeSubscriberCount(DataGridCellRightDoubleClickingObject, -1) == 0)
+                    mVirtualDataGrid.CellRightDoubleClicking -= CellRightDoubleClickingEventHandler;
             }
         }
 
@@ -791,12 +818,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridSelectionChangedObject, value);
-                mVirtualDataGrid.SelectionChanged += SelectionChangedEventHandler;
+                if (ChangeSubscriberCount(DataGridSelectionChangedObject, 1) == 1)
+                    mVirtualDataGrid.SelectionChanged += SelectionChangedEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridSelectionChangedObject, value);
-                mVirtualDataGrid.SelectionChanged -= SelectionChangedEventHandler;
+                if (ChangeSubscriberCount(DataGridSelectionChangedObject, -1) == 0)
+                    mVirtualDataGrid.SelectionChanged -= SelectionChangedEventHandler;
             }
         }
 
@@ -811,12 +840,14 @@ namespace RaltaRix.Adapters.PowerBuilder
             add
             {
                 this.AddEventHandler(DataGridCellValueChangedObject, value);
-                mVirtualDataGrid.CellValueChanged += CellValueChangedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellValueChangedObject, 1) == 1)
+                    mVirtualDataGrid.CellValueChanged += CellValueChangedEventHandler;
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellValueChangedObject, value);
-                mVirtualDataGrid.CellValueChanged -= CellValueChangedEventHandler;
+                if (ChangeSubscriberCount(DataGridCellValueChangedObject, -1) == 0)
+                    mVirtualDataGrid.CellValueChanged -= CellValueChangedEventHandler;
             }
         }
 

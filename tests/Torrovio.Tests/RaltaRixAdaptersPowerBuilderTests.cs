@@ -76,6 +76,25 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void DataWindowGivesEachCellClickOnceToEachHandlerAndKeepsTheOneLeft()
+        {
+            var grid = new Mock<global::RaltaRix.Virtual.Interfaces.IVirtualDataGrid>();
+            var window = new PowerBuilderDataWindow();
+            typeof(PowerBuilderDataWindow).GetField("mVirtualDataGrid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(window, grid.Object);
+            int first = 0, second = 0;
+            global::RaltaRix.Adapters.Targets.DataGridTargetEventHandler one = (s, e) => first++;
+            window.CellClicked += one;
+            window.CellClicked += (s, e) => second++;
+
+            grid.Raise(g => g.CellClicked += null, 1, 2, "Name", "Ann");
+            Assert.Equal((1, 1), (first, second));
+
+            window.CellClicked -= one;
+            grid.Raise(g => g.CellClicked += null, 1, 2, "Name", "Ann");
+            Assert.Equal((1, 2), (first, second));
+        }
+
+        [Fact]
         public void DataWindowRuleMatchesTheControlNameExactlyAndLeavesOtherTargets()
         {
             var window = new Mock<ITarget>();
