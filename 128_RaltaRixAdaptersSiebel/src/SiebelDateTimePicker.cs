@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using RaltaRix.Design;
 using RaltaRix.TypeManagement;
 using Torrovio.Exceptions;
@@ -54,6 +55,9 @@ namespace RaltaRix.Adapters.Siebel
 		{
 			if (!IsNull)
 			{
+				string format = Format;
+				if (format != null && format.Trim() != "")
+					return DateTime.TryParseExact(Text, SiebelDateHandler.GetDateTimeFormat(format), CultureInfo.CurrentCulture, DateTimeStyles.None, out date);
 				return DateTime.TryParse(Text, out date) ;
 			}
 			else

@@ -101,5 +101,36 @@ namespace Torrovio.Tests
             Assert.Equal("MM/DD/YYYY hh:mm:ss p", SiebelDateHandler.GetSiebelFormat("MM/dd/yyyy hh:mm:ss tt"));
             Assert.Equal("dd.MM.yyyy HH:mm", SiebelDateHandler.GetDateTimeFormat(SiebelDateHandler.GetSiebelFormat("dd.MM.yyyy HH:mm")));
         }
+
+        // A date picker on a Siebel field, whose element (in the Siebel client, absent here) keeps what is written to it.
+        private class Picker : SiebelDateTimePicker
+        {
+            public ITarget Field;
+            public override ITarget Target => Field;
+        }
+
+        [Fact]
+        public void DatePickerReadsBackInItsFieldsDayFirstFormatTheDateItSet()
+        {
+            var element = new Mock<global::RaltaRix.Adapters.Web.HtmlElement>();
+            var field = element.As<ISiebelControlElement>();
+            field.SetupProperty(f => f.Format);
+            field.SetupProperty(f => f.Value);
+            var picker = new Picker { Field = element.Object };
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try
+            {
+                picker.SetDate(new DateTime(2026, 3, 4), "dd/MM/yyyy");
+                Assert.Equal("04/03/2026", picker.Text);
+
+                Assert.True(picker.GetDate(out DateTime date));
+                Assert.Equal(new DateTime(2026, 3, 4), date);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
