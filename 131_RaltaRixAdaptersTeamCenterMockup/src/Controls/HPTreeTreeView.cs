@@ -201,7 +201,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.Controls {
 						string[] newLabel = new String[label.Length - 1];
 						for(int index = 0; index < label.Length - 1; ++index)
 							newLabel[index] = label[index + 1];
-						ITreeViewTargetNode childSearch = this.FindNode(newLabel, node.Nodes);
+						ITreeViewTargetNode childSearch = this.FindNode(newLabel, node.Nodes, column);
 						if(childSearch != null)
 							return childSearch;
 						continue;
@@ -244,7 +244,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.Controls {
 						string[] newLabel = new String[label.Length - 1];
 						for(int index = 0; index < label.Length - 1; ++index)
 							newLabel[index] = label[index + 1];
-						ITreeViewTargetNode childSearch = this.FindNode(newLabel, node.Nodes);
+						ITreeViewTargetNode childSearch = this.FindNode(newLabel, node.Nodes, columnName);
 						if(childSearch != null)
 							return childSearch;
 						continue;
