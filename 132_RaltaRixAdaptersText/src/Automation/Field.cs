@@ -85,7 +85,7 @@ namespace RaltaRix.Adapters.Text.Automation
 			get
 			{
 				VerifyScreen();
-				return this.mTextField.HighIntensity;
+				return NativeTextField != null && NativeTextField.HighIntensity;
 			}
 		}
 
