@@ -182,6 +182,41 @@ namespace Torrovio.Tests
             Assert.Equal(0, item.MatchedScreenCount);
         }
 
+        // A partial screen whose clones are made here, as the cloned instance broker of a running project makes them.
+        private sealed class MadePartialScreen : PartialScreen
+        {
+            protected override PartialScreen CreateClone()
+            {
+                var clone = Sited(new MadePartialScreen());
+                clone.MatchRules.Add(Rule(1, 4, "ITEM"));
+                Clones.Add(clone);
+                clone.Prototype = this;
+                return clone;
+            }
+        }
+
+        [Fact]
+        public void EachPartialScreenInstanceIsFoundAgainByTheKeyItGives() => InFreshDomain(EachPartialScreenInstanceIsFoundAgainByTheKeyItGivesHere);
+
+        private static void EachPartialScreenInstanceIsFoundAgainByTheKeyItGivesHere()
+        {
+            var native = Show(Rows("ORDERS", "TOTAL  42", "ITEM  42"));
+            var item = Sited(new MadePartialScreen());
+            item.MatchRules.Add(Rule(1, 4, "ITEM"));
+            var orders = Sited(new Screen());
+            orders.Controls.Add(item);
+            BaseScreen.MatchPartialScreens(orders, Adapter.CreateTextTarget(native, 0, orders));
+
+            // A row above the first one matches later: its instance is made after the first and stands before it.
+            native.Shown = Rows("ORDERS", "ITEM   7", "ITEM  42");
+            native.DidScreenTextChange();
+            BaseScreen.MatchPartialScreens(orders, Adapter.CreateTextTarget(native, 0, orders));
+            Assert.Equal(2, item.MatchedScreenCount);
+
+            foreach (PartialScreen instance in item.MatchedScreens)
+                Assert.Same(instance, item.GetKeyInstance(instance.GetKeyContext().Pop()));
+        }
+
         [Fact]
         public void RegionRuleRefusesTargetsOtherThanTextAndDoesNotMatchPastTheScreenEnd() => InFreshDomain(RegionRuleRefusesTargetsOtherThanTextAndDoesNotMatchPastTheScreenEndHere);
 

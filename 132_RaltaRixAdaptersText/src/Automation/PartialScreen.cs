@@ -331,12 +331,15 @@ namespace RaltaRix.Adapters.Text.Automation
 
 		private int GetIndex()
 		{
-			PartialScreen[] matchedScreens = this.MatchedScreens;
-			for (int i = 0; i < matchedScreens.Length; i++)
+			System.Collections.SortedList sl = GetPrototype().SortedPartialScreens;
+			lock (sl.SyncRoot)
 			{
-				PartialScreen ps = matchedScreens[i];
-				if (ps == this)
-					return i;
+				for (int i = 0; i < sl.Count; i++)
+				{
+					PartialScreen ps = (PartialScreen)sl.GetByIndex(i);
+					if (ps == this)
+						return i;
+				}
 			}
 
 			return -1;
