@@ -326,11 +326,10 @@ namespace RaltaRix.Adapters.Text.MatchRules
 
         public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
         {
-            // With no property commands yet, returns the last cached collection without rebuilding
-            // it.
+            // With no property commands yet, fills them before building the collection.
             if (PropertyCommands.Count == 0)
             {
-                return mDynamicProps;
+                EndInit();
             }
             var pdColl = TypeDescriptor.GetProperties(this, attributes, true);
 
