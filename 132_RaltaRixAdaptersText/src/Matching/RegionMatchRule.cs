@@ -404,8 +404,8 @@ namespace RaltaRix.Adapters.Text.Matching
 
         public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
         {
-            // Before any command exists, the collection from an earlier call is returned as it is.
-            if (PropertyCommands.Count == 0)
+            // Before any command exists, the collection from an earlier call, if any, is returned as it is.
+            if (PropertyCommands.Count == 0 && this.mDynamicProps != null)
             {
                 return this.mDynamicProps;
             }
