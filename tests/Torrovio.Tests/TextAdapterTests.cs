@@ -30,6 +30,7 @@ namespace Torrovio.Tests
             public readonly System.Collections.Generic.Queue<string> Next = new System.Collections.Generic.Queue<string>();
             public int Cursor = 1;
             public MadeSession(TextScreenDefinition definition) : base(definition, false) { }
+            public System.Threading.Thread MonitorThread => mMonitorFormThread;
             protected override NativeScreen CreateNativeScreen(NativeSession session) => new MadeScreen(session);
             public override void InternalConnect() { }
             public override void SendKeyString(string key)
@@ -156,6 +157,26 @@ namespace Torrovio.Tests
             {
                 Adapter.Stop();
             }
+        }
+
+        [Fact]
+        public void SessionStartedAgainAfterAStopClosesItsNewMonitorFormOnTheNextStop() => InFreshDomain(SessionStartedAgainAfterAStopClosesItsNewMonitorFormOnTheNextStopHere);
+
+        private static void SessionStartedAgainAfterAStopClosesItsNewMonitorFormOnTheNextStopHere()
+        {
+            Show(Rows("LOGON", "USER:", "PASS:"));
+            var session = new MadeSession(Adapter.ScreenDefinition) { Adapter = Adapter };
+            ((MadeScreen)session.Screen).Shown = Rows("LOGON", "USER:", "PASS:");
+            global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            _ = System.Windows.Forms.SystemInformation.PrimaryMonitorSize;
+
+            session.Start();
+            session.Stop();
+            session.Start();
+            System.Threading.Thread monitor = session.MonitorThread;
+            session.Stop();
+
+            Assert.False(monitor.IsAlive);
         }
 
         [Fact]

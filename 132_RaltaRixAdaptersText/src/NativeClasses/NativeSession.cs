@@ -506,6 +506,7 @@ namespace RaltaRix.Adapters.Text.NativeClasses
         /// </summary>
         protected virtual void StartMonitorThread()
         {
+            mMonitorFormStarted.Reset();
             mMonitorFormThread = new Thread(StartMonitorForm);
             mMonitorFormThread.Name = "MonitorForm Thread";
             mMonitorFormThread.IsBackground = true;
