@@ -97,8 +97,8 @@ namespace RaltaRix.Adapters.Text.Utilities
     /// </summary>
     public TextScreenDefinition()
     {
-      mRows = 80;
-      mColumns = 24;
+      mRows = 24;
+      mColumns = 80;
       mTypeTag = "Standard";
       mSupportsFields = false;
       mAllowSizeEdits = true;
