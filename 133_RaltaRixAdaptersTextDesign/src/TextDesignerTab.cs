@@ -286,7 +286,8 @@ namespace RaltaRix.Adapters.Text.Design
                     {
                         if (mAdapter.Connected)
                         {
-                            if (matchResults[index].IsMatch)
+                            IMatchResult itemResult = Array.Find(matchResults, r => r != null && (object)r.MatchRule == this.lvMatchRules.Items[index].Tag);
+                            if (itemResult != null && itemResult.IsMatch)
                             {
                                 lvMatchRules.Items[index].ImageIndex = 0;
 
