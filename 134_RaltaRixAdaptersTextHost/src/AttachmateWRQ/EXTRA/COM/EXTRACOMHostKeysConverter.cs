@@ -165,13 +165,13 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.COM
         {
 
             // An empty string throws IndexOutOfRangeException at the first-character index. Any
-            // other string not starting with "@" yields the enum value of its first character, so
-            // "ab" converts the same as "a".
+            // other string not starting with "@", and "@" alone, yields the enum value of its first
+            // character, so "ab" converts the same as "a".
             if (value is string)
             {
-                if (((string)value).StartsWith("@"))
+                if (((string)value).StartsWith("@") && ((string)value).Length > 1)
                 {
-                    return (HostKeys)mHostKeysDictionary[((string)value)];
+                    return (HostKeys)Enum.Parse(typeof(HostKeys), ((string)value).Substring(1));
                 }
                 //if there are multiple characters, return the first character
                 return (HostKeys)((string)value)[0];
