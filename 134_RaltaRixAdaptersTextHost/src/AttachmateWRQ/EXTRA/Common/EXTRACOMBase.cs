@@ -190,7 +190,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.Common
          }
      
          // Create COM objects using reflection
-         if (mExtraSystemType == null)
+         if (mExtraSystemType == null || mExtraSessionsType == null || mExtraSessionType == null)
          {
             mExtraSystemType = Type.GetTypeFromProgID("EXTRA.System");
             mExtraSessionsType = Type.GetTypeFromProgID("EXTRA.Sessions");
