@@ -122,7 +122,8 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.WinHllapi
             else
             {
                 var reflectSession = mSession as EXTRAWinHllapiSession;
-                reflectSession.Visible = true;
+                if (reflectSession != null)
+                    reflectSession.Visible = true;
             }
         }
 
@@ -137,7 +138,8 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.WinHllapi
             else
             {
                 var reflectSession = mSession as EXTRAWinHllapiSession;
-                reflectSession.Visible = false;
+                if (reflectSession != null)
+                    reflectSession.Visible = false;
             }
         }
 
