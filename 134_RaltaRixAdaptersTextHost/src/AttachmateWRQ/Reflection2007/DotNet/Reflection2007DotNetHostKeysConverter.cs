@@ -69,7 +69,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.Reflection2007.DotNet
 
             mHostKeysDictionary.Add(RaltaRix.Adapters.Text.Utilities.HostKeys.ATTENTION, System.Windows.Forms.Keys.Attn);
             mHostKeysDictionary.Add(RaltaRix.Adapters.Text.Utilities.HostKeys.BACKSPACE, System.Windows.Forms.Keys.Back);
-            mHostKeysDictionary.Add(RaltaRix.Adapters.Text.Utilities.HostKeys.CLEAR, System.Windows.Forms.Keys.Clear);
+            mHostKeysDictionary.Add(RaltaRix.Adapters.Text.Utilities.HostKeys.CLEAR, Attachmate.Reflection.Emulation.IbmHosts.ControlKeyCode.Clear);
             mHostKeysDictionary.Add(RaltaRix.Adapters.Text.Utilities.HostKeys.DOWN, System.Windows.Forms.Keys.Down);
             mHostKeysDictionary.Add(RaltaRix.Adapters.Text.Utilities.HostKeys.LEFT, System.Windows.Forms.Keys.Left);
             mHostKeysDictionary.Add(RaltaRix.Adapters.Text.Utilities.HostKeys.RIGHT, System.Windows.Forms.Keys.Right);
