@@ -79,6 +79,40 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void Reflection2007DotNetReportsTheKeysTheUserTypesNotTheOnesItSendsItself() => InFreshDomain(Reflection2007DotNetInterceptHere);
+
+        private static void Reflection2007DotNetInterceptHere()
+        {
+            var screen = new IbmScreen(24, 80);
+            screen.AddField(1, 1, 5, "USER:", true);
+            screen.AddField(1, 7, 8, "", false);
+            var workspace = new Workspace(5102);
+            workspace.AddSessionFile(@"C:\hosts\orders.rd3x", new IbmTerminal(screen));
+
+            var adapter = new Reflection2007DotNetAdapter { SessionName = @"C:\hosts\orders.rd3x", PortNumber = 5102 };
+            var session = new Reflection2007DotNetSession(adapter) { Adapter = adapter, Designing = true };
+            global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new Moq.Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            _ = System.Windows.Forms.SystemInformation.PrimaryMonitorSize;
+            session.Start();
+            try
+            {
+                var ownKeysReported = new System.Threading.ManualResetEvent(false);
+                var userKeysReported = new System.Threading.ManualResetEvent(false);
+                session.KeystrokeIntercepted += (sender, args) => (args.KeyString == "JOE" ? ownKeysReported : userKeysReported).Set();
+
+                session.SendKeyString("JOE");
+                screen.SendKeys("X");   // the user types in the emulator's window
+
+                Assert.True(userKeysReported.WaitOne(5000));
+                Assert.False(ownKeysReported.WaitOne(1000));
+            }
+            finally
+            {
+                session.Stop();
+            }
+        }
+
+        [Fact]
         public void Reflection2007DotNetRefusesABlankSessionFileAndAKeyReflectionHasNot() => InFreshDomain(Reflection2007DotNetMistakesHere);
 
         private static void Reflection2007DotNetMistakesHere()

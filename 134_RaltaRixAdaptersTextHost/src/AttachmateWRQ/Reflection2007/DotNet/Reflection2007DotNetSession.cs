@@ -65,6 +65,10 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.Reflection2007.DotNet
                 {
                     Diagnostic.PublishException(ex);
                 }
+                if (mReflectionApp == null)
+                {
+                    throw new ApplicationException(string.Format("Fatal error attempting to connect to \"{0}\"", mParentAdapter.SessionName));
+                }
             }
             if (!GetExistingControl())
             {
@@ -72,6 +76,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.Reflection2007.DotNet
                 if (control == null)
                 {
                     Diagnostic.TraceError(TraceCategory.TEXT, Adapter, null, string.Format("InternalConnect: Error obtaining terminal object from session {0}", mParentAdapter.SessionName));
+                    throw new ApplicationException(string.Format("Fatal error attempting to connect to \"{0}\"", mParentAdapter.SessionName));
                 }
                 else if (control is IIbmTerminal)
                 {
@@ -80,6 +85,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.Reflection2007.DotNet
                 else
                 {
                     Diagnostic.TraceError(TraceCategory.TEXT, Adapter, null, string.Format("InternalConnect: Terminal object with type other than IbmTerminal defined for session {0}", mParentAdapter.SessionName));
+                    throw new ApplicationException(string.Format("Fatal error attempting to connect to \"{0}\"", mParentAdapter.SessionName));
                 }
             }
             mIbmTerminal.AfterConnect += new EventHandler(OnAfterConnect);
@@ -171,6 +177,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.Reflection2007.DotNet
         {
             VerifyInitialized();
             Diagnostic.TraceVerbose(TraceCategory.TEXT, Adapter, null, "SendKeyString: Sending key {0} to emulator", key);
+            sendKeyCount++;
             HandleReturnCode(mIbmTerminal.Screen.SendKeys(key), "SendKeyString");
         }
 
