@@ -126,7 +126,7 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.COM
             if (value is string)
             {
                 if(((string)value).StartsWith("@"))
-                    return (Text.Utilities.HostKeys)mHostKeysDictionary[(string)value];
+                    return Text.Utilities.HostKeys.AtSign;
                 else
                     return (Text.Utilities.HostKeys)((string)value)[0];
             }
