@@ -81,8 +81,10 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.COM
             {
                 mAxContainer.SendFunctionKey(keyId);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Diagnostic.PublishException(ex);
+                throw;
             }
         }
 
@@ -93,8 +95,10 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.COM
             {
                 mAxContainer.SendTextToCurrentPosition(text);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Diagnostic.PublishException(ex);
+                throw;
             }
         }
         #endregion
