@@ -179,14 +179,16 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.Common
         }
 
         /// <summary>
-        /// Only reports through the container's error event. It neither throws nor returns a
-        /// result, so the caller carries on.
+        /// Reports through the container's error event. It throws only when the control has not
+        /// been created yet; otherwise the caller carries on.
         /// </summary>
         void ValidateAxControl()
         {            
             if (!mInitialized)
             {
                 mAxSessionFormContainer.LaunchDriftErrorEvent(this, new Exception("AxSession control not initialized"));
+                if (mAxControl == null)
+                    throw new InvalidOperationException("AxSession control not created");
             }
         }
 
