@@ -172,6 +172,10 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.Common
                         //Set Data Signal so our wait handles are not blocked
                         this.mGotDataSignal.Set();
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
             }
             else
@@ -592,7 +596,7 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.Common
                 switch ((enumRTMMsg)responseEvent.rType)
                 {
                     case enumRTMMsg.enumRTMForms:
-                        if (IsScreenReady)
+                        if (mIsScreenReady || (mIsHostReady && mGotDataSignal.WaitOne(0, false)))
                         {
                             IsScreenReady = false;
                         }
