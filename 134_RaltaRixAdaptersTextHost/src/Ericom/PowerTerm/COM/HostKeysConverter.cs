@@ -36,10 +36,10 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.COM
             mHostKeysDictionary.Add(HostKeys.HKEY_LEFT, Keys.Left);
             mHostKeysDictionary.Add(HostKeys.HKEY_RIGHT, Keys.Right);
             mHostKeysDictionary.Add(HostKeys.HKEY_UP, Keys.Up);
-            mHostKeysDictionary.Add(HostKeys.HKEY_INSERT, Keys.Delete);
-            mHostKeysDictionary.Add(HostKeys.HKEY_HOME, Keys.End);
+            mHostKeysDictionary.Add(HostKeys.HKEY_INSERT, Keys.Insert);
+            mHostKeysDictionary.Add(HostKeys.HKEY_HOME, Keys.Home);
             mHostKeysDictionary.Add(HostKeys.HKEY_ENTER, Keys.Enter);
-            mHostKeysDictionary.Add(HostKeys.HKEY_TAB, Keys.Home);
+            mHostKeysDictionary.Add(HostKeys.HKEY_TAB, Keys.Tab);
         }
 
         public override bool CanConvertFrom(ITypeDescriptorContext context, System.Type sourceType)
