@@ -106,7 +106,8 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.COM
     {
       int row = 1;
       int col = 1;
-      if (position > this.Columns)
+      position--;
+      if (position >= this.Columns)
       {
         row = position / this.Columns + 1;
         col = position - (row - 1) * this.Columns + 1;
