@@ -180,6 +180,7 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM
         {
             int row = 1;
             int col = 1;
+            position--;
             if (position >= Columns)
             {
                 row = ((position / Columns) + 1);
