@@ -105,16 +105,16 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.Common
                 return;
             }
 
-            try
+            if (System.Threading.Interlocked.Decrement(ref mOpenSessions) == 0)
             {
-                mHostExApplicationType.InvokeMember("ExitAll", global::System.Reflection.BindingFlags.InvokeMethod, null, mHostExApplicationInstance, null);
+                try
+                {
+                    mHostExApplicationType.InvokeMember("ExitAll", global::System.Reflection.BindingFlags.InvokeMethod, null, mHostExApplicationInstance, null);
+                }
+                catch { }
             }
-            catch { }
 
-            System.Threading.Interlocked.Decrement(ref mOpenSessions);
-
-            if (mOpenSessions == 0)
-                mHostExApplicationInstance = null;
+            mHostExApplicationInstance = null;
         }
 
         public override nint GetApplicationHwnd()
