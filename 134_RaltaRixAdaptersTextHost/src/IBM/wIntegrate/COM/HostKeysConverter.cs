@@ -82,9 +82,9 @@ namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrate.COM
 			if (k != null)
 			{
                 // key string 
-                if (k.StartsWith("@"))
+                if (k.StartsWith("@") && k.Length > 1)
                 {
-                    return (HostKeys)mHostKeysDictionary[k];
+                    return (HostKeys)Enum.Parse(typeof(HostKeys), k.Substring(1));
                 }
                 else
                 {
