@@ -138,7 +138,8 @@ namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrate.COM {
       // convert from 1 based position to 0 based row/col position
       int row, col;
 
-      if (position > Columns) {
+      position--;
+      if (position >= Columns) {
         row = position / Columns;
         col = position - (row * Columns);
       }
