@@ -340,10 +340,10 @@ namespace RaltaRix.Adapters.Text.Host.Milavia.Ctt.THllapi
         {
             if (value is System.String)
             {
-                // Strings starting with "@" are looked up in the two-way table. Any other string
-                // is read as the code of its first char, so "A" gives (HostKeys)65 and an empty
-                // string throws IndexOutOfRangeException.
-                if (((System.String)value).StartsWith("@"))
+                // 0xFF-prefixed sequences found in the two-way table are looked up there. Any other
+                // string is read as the code of its first char, so "A" gives (HostKeys)65 and an
+                // empty string throws IndexOutOfRangeException.
+                if (((System.String)value).StartsWith("\u00FF", StringComparison.Ordinal) && mWinHllapiKeyDictionary.Contains(value))
                 {
                     return (HostKeys)mWinHllapiKeyDictionary[value];
                 }
