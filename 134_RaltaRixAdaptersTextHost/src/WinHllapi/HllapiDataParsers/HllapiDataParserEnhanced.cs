@@ -60,8 +60,8 @@ public class HllapiDataParserEnhanced : IHllapiDataParser
         chars[0] = mSessionId;
         if (startWithAsyncProtocol)
         {
-            chars[4] = 'A';
-            chars[12] = 'P';
+            chars[4] = 'P';
+            chars[12] = 'A';
         }
         else
         {
