@@ -58,8 +58,8 @@ public class HllapiDataParserStandard : IHllapiDataParser
         chars[0] = mSessionId;
         if (startWithAsyncProtocol)
         {
-            chars[1] = 'A';
-            chars[6] = 'P';
+            chars[1] = 'P';
+            chars[6] = 'A';
         }
         else
         {
