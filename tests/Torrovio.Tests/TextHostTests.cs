@@ -50,6 +50,15 @@ namespace Torrovio.Tests
             Assert.Empty(truncated);
         }
 
+        [Fact]
+        public void KeysConverterGivesTheMnemonicsOfEnterTypedAsACharAndOfHome()
+        {
+            var converter = new global::RaltaRix.Adapters.Text.Host.WinHllapi.HostKeysConverter();
+
+            Assert.Equal("@E", converter.ConvertToString('\r'));
+            Assert.Equal("@0", converter.ConvertToString(System.Windows.Forms.Keys.Home));
+        }
+
         // A text adapter registers the code pages provider for its whole domain (see TextAdapterTests): a domain of its own.
         [Fact]
         public void VendorAdapterStartsOnlyWithASessionNameThenItsSessionAndDll()

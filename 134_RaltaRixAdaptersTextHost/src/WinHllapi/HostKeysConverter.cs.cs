@@ -43,6 +43,9 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
 
             // These are not really but close enough...
             mKeyCharDictionary.Add(Backspace, "@<");
+            mKeyCharDictionary.Add(Enter, "@E");
+            mKeyCharDictionary.Add(Tab, "@T");
+            mKeyCharDictionary.Add(ControlR, "@R");
             // The literal '@' is written as "@@", the same string the reverse entries read back as
             // AtKey.
             mKeyCharDictionary.Add(AtSign, "@@");
@@ -54,7 +57,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             mKeyFormDictionary.Add(Keys.Delete, "@D");
             mKeyFormDictionary.Add(Keys.End, "@q");
             mKeyFormDictionary.Add(Keys.Enter, "@E");
-            mKeyFormDictionary.Add(Keys.Home, "@O");
+            mKeyFormDictionary.Add(Keys.Home, "@0");
             mKeyFormDictionary.Add(Keys.Insert, "@I");
             mKeyFormDictionary.Add(Keys.PageUp, "@u");
             mKeyFormDictionary.Add(Keys.PageDown, "@v");
