@@ -41,6 +41,11 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         /// </summary>
         private string mMutexName;
 
+        /// <summary>
+        /// True if the calling thread was granted initial ownership of the mutex.
+        /// </summary>
+        private bool mOwnsMutex;
+
         #endregion
 
         #region Constructor
@@ -82,6 +87,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             else
             {
                 mMutex = new Mutex(true, name, out createdNew);
+                mOwnsMutex = createdNew;
                 Diagnostic.TraceInfo(TraceCategory.TEXT, "WinHllapiRemoting Mutex created");
             }
             return createdNew;
@@ -101,7 +107,11 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
                 }
                 else
                 {
-                    mMutex.ReleaseMutex();
+                    if (mOwnsMutex)
+                    {
+                        mMutex.ReleaseMutex();
+                        mOwnsMutex = false;
+                    }
                     mMutex = null;
                 }
             }
