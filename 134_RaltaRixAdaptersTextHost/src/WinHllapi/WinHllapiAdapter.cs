@@ -556,9 +556,11 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             Diagnostic.TraceInfo(TraceCategory.TEXT,
                                  methodName + ": Starting emulator process: " + commandLine);
             string expandedCommandLine = Environment.ExpandEnvironmentVariables(commandLine);
+            string expandedExePath = Environment.ExpandEnvironmentVariables(WindowStartupConfig.ExePath);
+            string expandedArguments = Environment.ExpandEnvironmentVariables(WindowStartupConfig.Arguments ?? string.Empty);
             try
             {
-                emulatorProcess = Process.Start(expandedCommandLine);
+                emulatorProcess = Process.Start(expandedExePath, expandedArguments);
             }
             catch (Exception ex)
             {
