@@ -123,6 +123,13 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
 
             // Register WinHllapi Remote Object Id to get an instance of eHLLAPI object from the host process.
             bool created = remotingClient.TryCreateProxy(REMOTE_OBJECT_REGISTRATION_NAME, out mWinHllapiProxy);
+            if (!created || mWinHllapiProxy == null)
+            {
+                Diagnostic.TraceError(TraceCategory.TEXT, mAdapter, null, "Unable to create remote proxy");
+                mHostProcess.Kill();
+                ReleaseMutex();
+                throw new Exception("Unable to create remote proxy for " + REMOTE_OBJECT_REGISTRATION_NAME + ".  Host process killed");
+            }
             mWinhllapiRemoteObject = new RemoteObject(mWinHllapiProxy);
 
             //Subscribe to events like before from remote domain
