@@ -416,7 +416,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
                 mWinHllapiSessionMonitor.StartMonitoring();
             }
 
-            if (WinHllapiSessionManager.IsMonitoringEvents((WinHllapiAdapter)Adapter))
+            if (!mIsDynamicSession && WinHllapiSessionManager.IsMonitoringEvents((WinHllapiAdapter)Adapter))
                 CacheObjectIds();
         }
 
@@ -1030,6 +1030,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
                 InitializeHllapiDataParser();
 
                 base.Connect();
+                if (WinHllapiSessionManager.IsMonitoringEvents((WinHllapiAdapter)Adapter))
+                    CacheObjectIds();
                 FireScreenTextChangedEvent();
             }
             catch
