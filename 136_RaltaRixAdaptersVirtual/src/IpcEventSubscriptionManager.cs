@@ -79,7 +79,9 @@ namespace RaltaRix.Adapters.Virtual
             {
                 foreach (IpcEventRefCounter counter in actualCounters)
                 {
-                    counter.RemoveSubscriptionRef(); //decrement the ref
+                    while (!counter.RemoveSubscriptionRef()) //decrement the ref until it reaches 0
+                    {
+                    }
                 }
             }
         }
