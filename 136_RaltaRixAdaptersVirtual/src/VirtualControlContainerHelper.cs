@@ -400,8 +400,11 @@ namespace RaltaRix.Adapters.Virtual
         /// </remarks>
         public static InvokeTransportContainer OpenTransportContainer(ref Message m)
         {
-            SharedMemory sharedMemory = new SharedMemory(m.LParam);
-            InvokeTransportContainer transportContainer = (InvokeTransportContainer)sharedMemory.ReadStructure(typeof(InvokeTransportContainer));
+            InvokeTransportContainer transportContainer;
+            using (SharedMemory sharedMemory = new SharedMemory(m.LParam))
+            {
+                transportContainer = (InvokeTransportContainer)sharedMemory.ReadStructure(typeof(InvokeTransportContainer));
+            }
 
             // we are handling this call, return success
             m.Result = (IntPtr)43947;
@@ -813,6 +816,7 @@ namespace RaltaRix.Adapters.Virtual
             Version version = new Version(0, 0, 0, 0);
             if (!Version.TryParse(nativeVersion, out version))
             {
+                version = new Version(0, 0, 0, 0);
                 Diagnostic.TraceWarning(TraceCategory.ADAPTERS, this.mWindowsAdapter, null, $"{ClassName}.{nameof(CreateTargetFromVirtualInterface)} ({WindowHelper.HwndToString(this.mContainer.Handle)}: Invalid version string '{nativeVersion}' provided.  Defaulting to {version}");
 
             }
@@ -838,7 +842,7 @@ namespace RaltaRix.Adapters.Virtual
             {
                 window.Disposed += this.OnWindowDisposed;
                 ITarget parentTarget = this.AssociateTargetWithParent(window, parentUri);
-                if (parentTarget.IsAttached && parentTarget.Control != null)
+                if (parentTarget != null && parentTarget.IsAttached && parentTarget.Control != null)
                 {
                     this.MatchingService.MatchTarget(window, parentTarget.Control.Controls);
                 }
@@ -1200,7 +1204,7 @@ namespace RaltaRix.Adapters.Virtual
             newTarget.NativeControlTypeName = nativeTypeName;
             Version version = new Version(0, 0, 0, 0);
             Version.TryParse(nativeVersion, out version);
-            newTarget.NativeControlVersion = version;
+            newTarget.NativeControlVersion = version ?? new Version(0, 0, 0, 0);
             object proxy = RaltaRixIPCProxy.CreateProxyByType(interfaceType, uri, this.InvokeManager, true, this.mContainer.ChildControlGenericEventsSupport == GenericEventsSupport.None);
             newTarget.Initialize(uri, new object[1] { proxy }, (IVirtualControlContainer)this.mContainer);
             Diagnostic.TraceInfo(TraceCategory.ADAPTERS, mWindowsAdapter, null, c_methodInfo + ": New target created, adding to collections");
