@@ -85,6 +85,8 @@ namespace RaltaRix.Adapters.Virtual.VirtualControls
                 {
                     if (control is ITextBoxTarget)
                     {
+                        control.Click -= this.LogicalGridCell_Click;
+                        control.DoubleClick -= this.LogicalGridCell_DoubleClick;
                         control.Click += this.LogicalGridCell_Click;
                         control.DoubleClick += this.LogicalGridCell_DoubleClick;
                     }
@@ -451,6 +453,11 @@ namespace RaltaRix.Adapters.Virtual.VirtualControls
 
         protected override void UnregisterEvents()
         {
+            VirtualControl virtualParent = VerifyLogicalGridTarget() as VirtualControl;
+            if (virtualParent != null)
+            {
+                virtualParent.VirtualControlContainer.Process.Idle -= Process_Idle;
+            }
             base.UnregisterEvents();
             foreach (IControlTarget control in this.mChildTargets)
             {
