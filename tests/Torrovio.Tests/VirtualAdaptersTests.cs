@@ -221,6 +221,27 @@ namespace Torrovio.Tests
             native.VerifyRemove(n => n.Click -= It.IsAny<global::RaltaRix.Virtual.Interfaces.VirtualEventDelegate>(), Times.Once());
         }
 
+        private sealed class OffsetTarget : global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl
+        {
+            public ITarget Up;
+            public override ITarget ParentTarget => Up;
+            public override bool NativeSupportsScreenRectangle => false;
+        }
+
+        // A control that reports no screen rectangle of its own, under an item that is no control: its offset comes from the window above.
+        [Fact]
+        public void AControlUnderAnItemThatIsNoControlTakesItsScreenOffsetFromTheWindowAbove()
+        {
+            var window = new Mock<global::RaltaRix.Adapters.Targets.IControlTarget>();
+            var item = new Mock<ITarget>();
+            item.Setup(t => t.ParentTarget).Returns(window.Object);
+            var control = new OffsetTarget { Up = item.Object };
+
+            var read = System.Threading.Tasks.Task.Run(() => control.ScreenRectangleOffsetProvider);
+            Assert.True(read.Wait(TimeSpan.FromSeconds(10)), "the search for the offset provider did not end");
+            Assert.Same(window.Object, read.Result);
+        }
+
         private sealed class DocumentTarget : global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl
         {
             public ITarget Up;

@@ -631,6 +631,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
                         {
                             if( target is IControlTarget )
                                 break;
+                            target = target.ParentTarget;
                         }
                     }
 
