@@ -695,6 +695,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		[Description("Returns a DataSet containing data tables for each TableSection defined in the table.")]
 		public DataSet GetDataSet()
 		{
+			mDataSet = null;
 			return InternalGetDataSet();
 		}
 
@@ -940,6 +941,7 @@ namespace RaltaRix.Adapters.Web.Controls
 				else if (matchedTableSchemaPart is TableSchemaCell)
 				{
 					TableSchemaCell tableSchemaCell = ((TableSchemaCell)matchedTableSchemaPart);
+					IHTMLElement element = (IHTMLElement)results[index++];
 
 					foreach (IControl control in Controls)
 					{
@@ -947,7 +949,6 @@ namespace RaltaRix.Adapters.Web.Controls
 	
 						if (tableCell != null && tableCell.CanMatch && tableCell.CellSchemaId == matchedSchemaId)
 						{
-							IHTMLElement element = (IHTMLElement)results[index++];
 							
 							HtmlTableCellElement cellElement 
 								= (HtmlTableCellElement) table.Document.CreateElement(element);
