@@ -94,7 +94,7 @@ namespace RaltaRix.Adapters.Web.Controls {
 			}
 			set { 
 				VerifyElement();
-				TableCellElement.WrapText = !value; 
+				TableCellElement.WrapText = value; 
 			}
 		}
 		#endregion
