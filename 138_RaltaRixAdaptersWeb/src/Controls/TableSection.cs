@@ -270,7 +270,7 @@ namespace RaltaRix.Adapters.Web.Controls
                                 && tableSection.CanMatch)
                             {
 
-                                tableSection.AttachResults(table, rows, this.Target, schema, schemaPartSection, results, ref index);
+                                tableSection.AttachResults(table, rows, target, schema, schemaPartSection, results, ref index);
 
                                 if (tableSection.Target == null)
                                     break;
@@ -282,6 +282,7 @@ namespace RaltaRix.Adapters.Web.Controls
                     }
                     else
                     {
+                        var startId = (mshtml.IHTMLElement)results[index++];
                         foreach (var control in parent.Controls)
                         {
                             var tableCell = control as TableCell;
@@ -290,7 +291,6 @@ namespace RaltaRix.Adapters.Web.Controls
                                 && tableCell.CellSchemaId == schemaId
                                 && tableCell.CanMatch)
                             {
-                                var startId = (mshtml.IHTMLElement)results[index++];
                                 var cell = (HtmlTableCellElement)table.Document.CreateElement(startId);
 
                                 cell.CellSchema = (TableSchemaCell)schemaPart;
