@@ -1221,6 +1221,7 @@ namespace RaltaRix.Adapters.Web
 							Diagnostic.TraceWarning(TraceCategory.WEB, Adapter, null, 
 								$@"WebBaseControl.Attach: {ex.GetType().Name} occurred for control '{Name}'; skipping control");
 							Diagnostic.TraceVerbose(TraceCategory.WEB, Adapter, null, ex.ToString());
+							collection = new HtmlElementCache();
 						}
 						else
 						{
