@@ -267,6 +267,7 @@ using RaltaRix.Adapters.Web.WebBase;
 					
 					if(newEmbedWindow != null)
 					{
+						OnEmbedWindowFound(newEmbedWindow);
 						StopWatchingNewWindows();
 					}
 				}
