@@ -466,6 +466,7 @@ namespace RaltaRix.Adapters.Web
 
 			if (document != null)
 			{
+        if (this.Documents != null)
         lock (this.Documents)
         {
           if (this.Documents.Contains(document))
