@@ -102,7 +102,7 @@ namespace RaltaRix.Adapters.Web
         /// </returns>
         public override int GetHashCode()
         {
-            return this.mNativeObject.GetHashCode();
+            return GetPointerValue().GetHashCode();
         }
 
         /// <summary>
