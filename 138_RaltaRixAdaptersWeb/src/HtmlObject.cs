@@ -353,6 +353,9 @@ namespace RaltaRix.Adapters.Web
 				{
 					if(!mIsDisposed)
 					{
+						if(disconnect)
+							DisconnectEvents();
+
 						mIsDisposed		= true;
             			mNativeObject	= null;
 						mPointer		= null;
