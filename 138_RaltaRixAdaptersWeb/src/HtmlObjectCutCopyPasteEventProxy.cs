@@ -22,13 +22,12 @@ namespace RaltaRix.Adapters.Web
     protected override void FireEvent(HtmlElementEventArgs htmlElementEventArgs)
     {
       // The text comes from the clipboard of the window owning the source element, in the "Text"
-      // format only. If getData returns null, ToString throws and the event under mKey is never
-      // raised.
+      // format only. If getData returns null, the event under mKey is raised with empty text.
       HtmlElement targetElement = htmlElementEventArgs.SourceElement;
       //Grab the clipboard data of the html window
       IHTMLDataTransfer clipboardData = targetElement.Window.ClipboardData;
       //Grab the data
-      string dataText = clipboardData.getData("Text").ToString();
+      string dataText = System.Convert.ToString(clipboardData.getData("Text"));
       //Create the args
       CutCopyPasteEventArgs args = new CutCopyPasteEventArgs(dataText);
       //Fire the event
