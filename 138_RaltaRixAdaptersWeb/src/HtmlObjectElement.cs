@@ -399,6 +399,10 @@ namespace RaltaRix.Adapters.Web
 			{
 				IWindow overlayWindow = null;
 				IWindow window = this.ObjectWindow;
+				if (window == null)
+				{
+					return null;
+				}
 				Rectangle rect = ((IBasicControlTarget)window).Bounds;
 
 				//get the window with the most overlapping area
@@ -520,6 +524,7 @@ namespace RaltaRix.Adapters.Web
 					}
 					if(objectWindow != null)
 					{
+						OnObjectWindowFound(objectWindow);
 						StopWatchingNewWindows();
 					}
 					//else, must have been a different hwnd
@@ -773,7 +778,8 @@ namespace RaltaRix.Adapters.Web
 					CoClassAttribute att = (Attribute.GetCustomAttribute(t, typeof(CoClassAttribute))) as CoClassAttribute;
 					if(att != null && att.CoClass == objectType)
 					{
-						InitializeDynamicMembers(control, objectType);
+						InitializeDynamicMembers(control, t);
+						break;
 					}
 				}
 			}
