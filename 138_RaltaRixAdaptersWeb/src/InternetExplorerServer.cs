@@ -657,10 +657,10 @@ namespace RaltaRix.Adapters.Web
                 if (!IsDisposed)
                 {
                     // Just update the LoadedType for the document or browser
-                    if (Browser == null)
-                        mDocument.LoadedType = loadedType;
-                    else
+                    if (Browser != null)
                         Browser.LoadedType = loadedType;
+                    else if (mDocument != null)
+                        mDocument.LoadedType = loadedType;
                 }
                 return;
             }
