@@ -72,7 +72,7 @@ namespace RaltaRix.Adapters.Web.MatchRules
         {
             HtmlTableCellElement element = target as HtmlTableCellElement;
 
-            if (element != null)
+            if (element != null && element.CellSchema != null)
             {
                 this.mSchemaCellId = element.CellSchema.Id;
             }
