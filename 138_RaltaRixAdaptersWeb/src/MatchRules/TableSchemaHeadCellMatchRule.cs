@@ -62,7 +62,7 @@ namespace RaltaRix.Adapters.Web.MatchRules
         {
             HtmlTableHeadCellElement element = target as HtmlTableHeadCellElement;
 
-            if (element != null)
+            if (element != null && element.CellSchema != null)
             {
                 this.mSchemaCellId = element.CellSchema.Id;
             }
