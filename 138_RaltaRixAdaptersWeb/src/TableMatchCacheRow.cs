@@ -94,7 +94,7 @@ namespace RaltaRix.Adapters.Web
                     for (int i = 0; i < priorRowSpans.Count; i++)
                     {
                         TableMatchCacheCell rowspanCell = priorRowSpans[i];
-                        if (rowspanCell.Cell.Index <= currentColumn)
+                        if (rowspanCell.StartColumn <= currentColumn)
                         {
 
                             TableMatchCacheCell newCell = new TableMatchCacheCell(rowspanCell.Cell, rowspanCell.Row, rowspanCell.CellPosition);
@@ -143,6 +143,16 @@ namespace RaltaRix.Adapters.Web
                     }
 
                     currentColumn += sourceCell.ColumnSpan;
+                }
+
+                // Adds the row span cells that follow the last physical cell in the row
+                foreach (TableMatchCacheCell rowspanCell in priorRowSpans)
+                {
+                    TableMatchCacheCell newCell = new TableMatchCacheCell(rowspanCell.Cell, rowspanCell.Row, rowspanCell.CellPosition);
+                    newCell.StartColumn = rowspanCell.StartColumn;
+                    newCell.OriginatingCell = rowspanCell;
+                    DefineCellPosition(newCell, list.Count, Index);
+                    list.Insert(list.Count, newCell);
                 }
 
                 mSpacedCellsArray = list.ToArray();

@@ -100,6 +100,16 @@ namespace Torrovio.Tests
             Assert.Contains("'Price' not found", failure.Message);
         }
 
+        // A cell spanning two rows, after a wide cell and at the row's end, stands in the next row at its own column.
+        [Fact]
+        public void ARowSpanningCellKeepsItsColumnInTheNextRow()
+        {
+            var cache = new TableMatchCache(Parse(
+                "<table><tr><td colspan='2'>Order 7</td><td rowspan='2'>Paid</td></tr><tr><td>Pen</td><td>2</td></tr></table>"));
+
+            Assert.Equal(new[] { "Pen", "2", "Paid" }, cache.GetRow(1).Cells.Select(c => c.InnerText));
+        }
+
         [Fact]
         public void MissingRequiredSectionFailsAtTheFooter()
         {
