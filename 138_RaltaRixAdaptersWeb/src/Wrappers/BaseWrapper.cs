@@ -13,6 +13,10 @@ namespace RaltaRix.Adapters.Web.Wrappers
 		protected const string RetryLogMessage = "InvalidCastException occurred. Try {0} of {1}. Sleeping {2} milliseconds. Ex:{3}";
 		protected static bool IsIgnoreableException(Exception ex)
 		{
+			if ((ex is System.Reflection.TargetInvocationException) && (null != ex.InnerException))
+			{
+				ex = ex.InnerException;
+			}
 			if ((ex is System.InvalidCastException) && ex.Message.Contains("RPC_E_WRONG_THREAD"))
 			{
 				return true;
