@@ -63,7 +63,7 @@ namespace RaltaRix.Adapters.Web.Wrappers
         /// <returns></returns>
         public object item(object name, object index)
         {
-            IEnumerator result = null;
+            object result = null;
             if (InvokeMethod(mHtmlElement, MethodInfo.GetCurrentMethod().Name, out result, new object[] { name, index }))
                 return result;
             else
@@ -77,7 +77,7 @@ namespace RaltaRix.Adapters.Web.Wrappers
         /// <returns></returns>
         public object tags(object tagName)
         {
-            IEnumerator result = null;
+            object result = null;
             if (InvokeMethod(mHtmlElement, MethodInfo.GetCurrentMethod().Name, out result, new object[] { tagName }))
                 return result;
             else
