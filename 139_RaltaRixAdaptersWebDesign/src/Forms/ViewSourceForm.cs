@@ -91,6 +91,7 @@ namespace RaltaRix.Adapters.Web.Design.Forms
 			AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			ClientSize = new System.Drawing.Size(592, 518);
 			this.Controls.Add(this.txtSource);
+			this.Controls.Add(this.mainMenu);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
 			this.MainMenuStrip = this.mainMenu;
 			this.Name = "ViewSourceForm";
