@@ -263,7 +263,8 @@ namespace RaltaRix.Adapters.Web.Design
 							HtmlElement htmlElement = this.GetElementFromPoint(point);
 							
 							interrogationDesigner = (IInterrogationTargetDesigner)this.TargetDesignerContainer.GetDesigner(htmlElement);
-							return interrogationDesigner.GetDesignerAtPoint(point, mode);
+							if (interrogationDesigner != null)
+								return interrogationDesigner.GetDesignerAtPoint(point, mode);
 						}
 					} //End if the Source control and Parent selected control are null.
 
@@ -311,9 +312,10 @@ namespace RaltaRix.Adapters.Web.Design
 							{
 								interrogationDesigner = (IInterrogationTargetDesigner)this.TargetDesignerContainer.GetDesigner(htmlElementFromPoint);
 
-								interrogationDesigner = interrogationDesigner.GetDesignerAtPoint(
-									point,
-									mode);
+								if (interrogationDesigner != null)
+									interrogationDesigner = interrogationDesigner.GetDesignerAtPoint(
+										point,
+										mode);
 
 								if (interrogationDesigner != null && selectedControl.GetType().IsAssignableFrom(interrogationDesigner.GetControlType()) == false)
 							    {
