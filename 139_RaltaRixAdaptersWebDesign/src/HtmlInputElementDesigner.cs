@@ -153,7 +153,7 @@ namespace RaltaRix.Adapters.Web.Design
     {
         bool rulesCreated = false;
 
-        rulesCreated |= this.CreateInputTypeMatchRule(control, provider);
+        bool typeRuleCreated = this.CreateInputTypeMatchRule(control, provider);
         rulesCreated |= this.CreateElementIdMatchRule(control, provider)
             || this.CreateTableSchemaRowMatchRule(control, provider)
             || this.CreateInputNameMatchRule(control, provider)
@@ -178,7 +178,7 @@ namespace RaltaRix.Adapters.Web.Design
             }
         }
 
-        return rulesCreated;
+        return rulesCreated || typeRuleCreated;
 
     }
 
