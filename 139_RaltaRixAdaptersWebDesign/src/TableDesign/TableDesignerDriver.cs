@@ -294,7 +294,7 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
          {
             this.RollBack(this.ActiveDesignerTableSection.EmbeddedDepth);
          }
-         else if(this.mActiveDesignerTableSection.ParentTableSection != null)
+         else if(this.mActiveDesignerTableSection != null && this.mActiveDesignerTableSection.ParentTableSection != null)
          {
             this.SetActiveSchemaPart(this.mActiveDesignerTableSection.ParentTableSection.Schema);
          }
@@ -1412,6 +1412,9 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
 						if(result == SAVE_CHANGES)
 						{
 							FinishDesigningCurrentTableSection();
+							if(ptsd.Finalized)
+								SetActiveSchemaPart(tableSchemaPart);
+							return;
 						}
 						else
 						{
