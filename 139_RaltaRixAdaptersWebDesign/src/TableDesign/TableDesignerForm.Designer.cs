@@ -325,7 +325,7 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
             // miExit
             //
             this.miExit.Name = "miExit";
-            this.miExit.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.X)));
+            this.miExit.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.F4)));
             this.miExit.Size = new System.Drawing.Size(159, 24);
             this.miExit.Text = "Exit";
             this.miExit.Click += new System.EventHandler(this.ExitClickEventHandler);
