@@ -900,6 +900,10 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
             mDesignDriver.DefineSchemaMatchCells(cells);
 
             tableContainer.Refresh();
+            if (cells.Count == 0)
+            {
+                return;
+            }
             TableMatchCacheCell cell = mDesignDriver.MatchingCache.GetCell(cells[0].Y, cells[0].X);
             mDesignDriver.SetActiveSchemaPart(cell.Schema);
         }
@@ -920,6 +924,10 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
             mDesignDriver.DefineSchemaDataCells(cells);
 
             tableContainer.Refresh();
+            if (cells.Count == 0)
+            {
+                return;
+            }
             TableMatchCacheCell cachedCell = mDesignDriver.MatchingCache.GetCell(cells[0].Y, cells[0].X);
             mDesignDriver.SetActiveSchemaPart(cachedCell.Schema);
         }
@@ -1577,7 +1585,7 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
 					bool nameValid = this.mDesignDriver.ValidateName(namableSchemaPart, e.ChangedItem.Value.ToString());
 					if (!nameValid)
 					{
-						namableSchemaPart.Name = e.OldValue.ToString();
+						namableSchemaPart.Name = e.OldValue == null ? null : e.OldValue.ToString();
 						this.pgrdSchema.Refresh();
 						return;
 					}
