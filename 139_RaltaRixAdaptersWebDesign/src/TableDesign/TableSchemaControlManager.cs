@@ -190,11 +190,12 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
         {
             if (control != null)
             {
-                PropertyDescriptor controlCollectionProperty = TypeDescriptor.GetProperties(control.Parent)["Controls"];
+                var oldParent = control.Parent;
+                PropertyDescriptor controlCollectionProperty = TypeDescriptor.GetProperties(oldParent)["Controls"];
 
-                ComponentChangeService.OnComponentChanging(control.Parent, controlCollectionProperty);
-                control.Parent.Controls.Remove(control);
-                ComponentChangeService.OnComponentChanged(control.Parent, controlCollectionProperty, null, control.Controls);
+                ComponentChangeService.OnComponentChanging(oldParent, controlCollectionProperty);
+                oldParent.Controls.Remove(control);
+                ComponentChangeService.OnComponentChanged(oldParent, controlCollectionProperty, null, oldParent.Controls);
 
                 controlCollectionProperty = TypeDescriptor.GetProperties(newParent)["Controls"];
 
