@@ -576,7 +576,6 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign {
             this.deleteTableSectionToolStripMenuItem});
       this.mnuTreeTableSection.Name = "hierarchyMenuStrip";
       this.mnuTreeTableSection.Size = new System.Drawing.Size(288, 54);
-      this.mnuTreeTableSection.Click += new System.EventHandler(this.RenameMenuItemClickEventHandler);
       // 
       // miRenameTableSection
       // 
@@ -584,6 +583,7 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign {
       this.miRenameTableSection.ShortcutKeys = System.Windows.Forms.Keys.F2;
       this.miRenameTableSection.Size = new System.Drawing.Size(287, 22);
       this.miRenameTableSection.Text = "Rename";
+      this.miRenameTableSection.Click += new System.EventHandler(this.RenameMenuItemClickEventHandler);
       // 
       // toolStripSeparator2
       // 
