@@ -174,6 +174,7 @@ namespace RaltaRix.Adapters.Web.Design.Tabs
 			{
 				throw new ServiceNotAvailableException(typeof(IDesignerShell));
 			}
+			mDesignerShell.StateChange += DesignerShell_StateChange;
 			ShellStateUpdate();
         }
 
@@ -902,6 +903,7 @@ namespace RaltaRix.Adapters.Web.Design.Tabs
 			{
 				if (mDesignerShell != null)
 				{
+					mDesignerShell.StateChange -= DesignerShell_StateChange;
 					mDesignerShell = null;
 				}
 			}
