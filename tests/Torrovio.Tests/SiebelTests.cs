@@ -95,6 +95,31 @@ namespace Torrovio.Tests
             Assert.Null(global::RaltaRix.Adapters.Web.SiebelOpenUI.SiebelOpenUIHelper.GetTargetForCurrentView(page));
         }
 
+        // A nav item of the view, told by its translator that the page is about to navigate to it.
+        private sealed class NavItem : global::RaltaRix.Adapters.Web.SiebelOpenUI.Controls.SiebelNavItem
+        {
+            public bool PageNavigates(string data) => OnNavigating(data, data);
+        }
+
+        // A Navigating handler that sets Cancel stops the navigation: the page is told so and Navigated does not follow.
+        [Fact]
+        public void NavigationCancelledByANavigatingHandlerIsStopped()
+        {
+            var item = new NavItem { Data = "Accounts" };
+            bool cancel = false;
+            var navigated = new System.Threading.ManualResetEventSlim();
+            item.Navigating += (sender, e) => e.Cancel = cancel;
+            item.Navigated += (sender, e) => navigated.Set();
+
+            Assert.False(item.PageNavigates("Accounts"));
+            Assert.True(navigated.Wait(5000));
+
+            navigated.Reset();
+            cancel = true;
+            Assert.True(item.PageNavigates("Accounts"));
+            Assert.False(navigated.Wait(500));
+        }
+
         [Fact]
         public void DateFormatsConvertBetweenSiebelAndDotNetBothWays()
         {

@@ -51,6 +51,8 @@ namespace RaltaRix.Adapters.Web.SiebelOpenUI.Controls
 				SiebelNavControl.SiebelNavEventArgs args 
 					= new SiebelNavControl.SiebelNavEventArgs(data, caption);
 				FireEvent(NavigatingEvent, args);
+				if( args.Cancel )
+					return true;
 				FireEventAsynchronously(NavigatedEvent, args);
 			}
 			return false;
