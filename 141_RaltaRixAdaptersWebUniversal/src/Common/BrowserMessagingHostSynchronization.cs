@@ -121,7 +121,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
             try
             {
                 var result = SendMessageToRemote(RemoteShutdownMessageId, IntPtr.Zero, Handle);
-                if (result.ToInt32() != 1)
+                if (result != IntPtr.Zero)
                 {
                     Trace(TraceLevel.Error, $"{methodName}: Message failed to be sent. Error {result}");
                     success = false;
