@@ -115,6 +115,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
                     "Invocation thread is null, no longer attempting to connect MessagingHost");
                 return;
             }
+            mQuitStartupWait.Reset();
             mInvocationThread?.BeginInvoke(new Action(FinishConnectToMessagingHost), null);
         }
 
