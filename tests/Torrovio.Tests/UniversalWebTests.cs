@@ -45,7 +45,7 @@ namespace Torrovio.Tests
 
             adapter.AdditionalArguments = "--incognito --profile-directory=\"Profile 2\" --user-data-dir=/data/args/";
 
-            Assert.Equal("\"Profile 2\"", MultiProfileHelper.GetProfile(adapter));
+            Assert.Equal("Profile 2", MultiProfileHelper.GetProfile(adapter));
             Assert.Equal("/data/args", MultiProfileHelper.GetUserDataDirectory(adapter));
         }
 

@@ -39,7 +39,7 @@ namespace Torrovio.Tests
         {
             const string arguments = "--user-data-dir=\"C:\\My Data\" --profile-directory=Profile 2 --new-window";
 
-            Assert.Equal("\"C:\\My Data\"", MultiProfileHelper.GetArgument(arguments, MultiProfileHelper.USER_DATA_DIR_ARGUMENT));
+            Assert.Equal("C:\\My Data", MultiProfileHelper.GetArgument(arguments, MultiProfileHelper.USER_DATA_DIR_ARGUMENT));
             Assert.Equal("Profile", MultiProfileHelper.GetArgument(arguments, MultiProfileHelper.PROFILE_DIRECTORY_ARGUMENT));
             Assert.Equal(string.Empty, MultiProfileHelper.GetArgument("--new-window", MultiProfileHelper.PROFILE_DIRECTORY_ARGUMENT));
             Assert.Equal("Torrovio_2_Chrome_ProfileSupported_Mutex", MultiProfileHelper.GetProfileMutexName(BrowserType.Chrome));

@@ -68,7 +68,7 @@ public static class MultiProfileHelper
             Match match = Regex.Match(additionalArguments, profileRegex);
             if (match.Success)
             {
-                return match.Groups[1].Value;
+                return match.Groups[1].Value.Trim('"');
             }
         }
 
