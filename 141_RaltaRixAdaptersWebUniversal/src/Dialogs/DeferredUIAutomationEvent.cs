@@ -161,11 +161,16 @@ namespace RaltaRix.Adapters.Web.Universal.Dialogs
                 return;
             }
             
-            if (mProcessingEvents)
+            lock (mPendingEvents)
             {
-                // We are likely in a situation where the thread is finishing up but the idle timer fired.
-                // Simply reschedule the timer.
-                UpdateIdleTimer();
+                if (mProcessingEvents)
+                {
+                    // We are likely in a situation where the thread is finishing up but the idle timer fired.
+                    // Simply reschedule the timer.
+                    UpdateIdleTimer();
+                    return;
+                }
+                mProcessingEvents = true;
             }
 
             try
