@@ -156,22 +156,25 @@ namespace RaltaRix.Adapters.Web.Universal.Dialogs
             if (infixName == null)
                 throw new ApplicationException ($"{CallingMethod}: Failed getting infix name.");
 
-            mInfixToAdapter[infixName].Remove(adapter);
-
-            if (!mInfixToAdapter[infixName].Any())
+            lock (mStartMonitoringLock)
             {
-                mInfixToAdapter.TryRemove(infixName, out _);
-                EnableDialogInfoCollection(false, adapter);
-                if (mDialogMonitorHelper != null)
+                mInfixToAdapter[infixName].Remove(adapter);
+
+                if (!mInfixToAdapter[infixName].Any())
                 {
-                    mDialogMonitorHelper.StopMonitoring();
-                    mDialogMonitorHelper = null;
+                    mInfixToAdapter.TryRemove(infixName, out _);
+                    EnableDialogInfoCollection(false, adapter);
+                    if (mInfixToAdapter.IsEmpty && mDialogMonitorHelper != null)
+                    {
+                        mDialogMonitorHelper.StopMonitoring();
+                        mDialogMonitorHelper = null;
+                    }
+
+                    return mInfixToAdapter.IsEmpty;
                 }
 
-                return true;
+                return false;
             }
-
-            return false;
         }
 
         public void EnableDialogInfoCollection(bool enable, UniversalWebAdapter adapter)
@@ -377,9 +380,9 @@ namespace RaltaRix.Adapters.Web.Universal.Dialogs
                     mDialogMonitorManagers[browserType] = new DialogMonitorManager(browserType);
                 }
                 dialogMonitorManager = mDialogMonitorManagers[browserType];
+                dialogMonitorManager.StartMonitoringDialogs(adapter);
             }
 
-            dialogMonitorManager.StartMonitoringDialogs(adapter);
             return dialogMonitorManager;
         }
 
