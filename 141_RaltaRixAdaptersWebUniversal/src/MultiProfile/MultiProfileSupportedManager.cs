@@ -53,6 +53,11 @@ namespace RaltaRix.Adapters.Web.Universal.MultiProfile
         private Mutex mMultiProfileSupportedMutex;
 
         /// <summary>
+        /// True when this instance holds ownership of the multi-profile supported mutex
+        /// </summary>
+        private bool mOwnsSupportedMutex;
+
+        /// <summary>
         /// The mutex to lock until we guarantee only a single process instance of the RpcServer runs.
         /// A singleton process means a single main process (either Studio or AppServer). This instance
         /// of the RpcServer becomes the 'Main' server that dispatches all connection data information.
@@ -301,7 +306,7 @@ namespace RaltaRix.Adapters.Web.Universal.MultiProfile
                 this.TraceMessage(TraceLevel.Info, methodName, $"Waiting {200} milliseconds before creating new multi-profile mutex and taking ownership");
                 Thread.Sleep(200);
 
-                mMultiProfileSupportedMutex = new Mutex(true, MultiProfileHelper.GetProfileMutexName(this.mBrowserType));
+                mMultiProfileSupportedMutex = new Mutex(true, MultiProfileHelper.GetProfileMutexName(this.mBrowserType), out mOwnsSupportedMutex);
             }
 
             if (mMultiProfileSupportedWaitHandle == null)
@@ -326,7 +331,9 @@ namespace RaltaRix.Adapters.Web.Universal.MultiProfile
 
             if (mMultiProfileSupportedMutex != null)
             {
-                mMultiProfileSupportedMutex.ReleaseMutex();
+                if (mOwnsSupportedMutex)
+                    mMultiProfileSupportedMutex.ReleaseMutex();
+                mOwnsSupportedMutex = false;
                 mMultiProfileSupportedMutex.Close();
                 mMultiProfileSupportedMutex = null;
 
