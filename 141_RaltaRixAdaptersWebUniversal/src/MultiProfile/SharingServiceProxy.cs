@@ -143,7 +143,7 @@ namespace RaltaRix.Adapters.Web.Universal.MultiProfile
 
         public void MonitorAllBrowserStopped()
         {
-            if (UwaSharingService.IsLegacyService)
+            if (UwaSharingService?.IsLegacyService == true)
                 return;
 
             InternalCleanup(mRegisteredHandler);
