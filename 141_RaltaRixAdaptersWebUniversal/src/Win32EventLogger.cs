@@ -47,6 +47,11 @@ namespace RaltaRix.Adapters.Web.Universal
 		private static List<CheckListEvent> sWin32Events = new List<CheckListEvent>();
 
 		/// <summary>
+		/// Serializes the stop of prior logging performed by StartLogging.
+		/// </summary>
+		private static readonly object sStartLock = new object();
+
+		/// <summary>
 		/// Flag that indicates if new Win32 events should be logged.
 		/// </summary>
 		/// <remarks>This flag allows StopLogging to be called before StartLogging and prevent the clean up thread from starting.</remarks>
@@ -335,9 +340,14 @@ namespace RaltaRix.Adapters.Web.Universal
 			bool stopped = false;
 
 			//If the logging thread is still active - exit it
-			lock (sWin32Events)
+			lock (sStartLock)
 			{
-				if (!mAllowEvents)
+				bool allowEvents;
+				lock (sWin32Events)
+				{
+					allowEvents = mAllowEvents;
+				}
+				if (!allowEvents)
 				{
 					Win32EventLogger.StopLogging();
 
@@ -350,7 +360,10 @@ namespace RaltaRix.Adapters.Web.Universal
 						}
 					}
 					stopped = true;
-					mAllowEvents = true;
+					lock (sWin32Events)
+					{
+						mAllowEvents = true;
+					}
 				}
 			}
 			return stopped;
