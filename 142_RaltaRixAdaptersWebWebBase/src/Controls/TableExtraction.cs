@@ -339,7 +339,13 @@ namespace RaltaRix.Adapters.Web.WebBase.Controls
                             destroyedHandle.Set();
                         };
 
-                        previousPage = ExtractTabularData(rowQuery, columns, selectors, queries);
+                        var currentPage = ExtractTabularData(rowQuery, columns, selectors, queries);
+                        if (previousPage != null && previousPage.ToString() == currentPage.ToString())
+                        {
+                            break;
+                        }
+
+                        previousPage = currentPage;
                         foreach (JToken row in previousPage)
                         {
                             returnValue.Add(row);
