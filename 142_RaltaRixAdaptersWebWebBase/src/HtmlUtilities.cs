@@ -10,6 +10,7 @@ using RaltaRix.Adapters;
 using RaltaRix.Design;
 using RaltaRix.Adapters.Xray;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using RaltaRix.Adapters.Web.WebBase.Controls.Dialogs;
 using RaltaRix.Adapters.Web.WebBase.Controls;
 using Torrovio.Xray;
@@ -262,7 +263,7 @@ namespace RaltaRix.Adapters.Web.WebBase
             }
         }
 
-        private static bool mXrayAppServiceAvailableFired = false;
+        private static readonly ConditionalWeakTable<IAdapter, object> sXrayAppServiceAvailableFiredAdapters = new ConditionalWeakTable<IAdapter, object>();
         public static IUniversalHtmlMatchingService GetUniversalHtmlMatchingService(IAdapter adapter)
         {
             lock (sGetUniversalHtmlMatchingServiceLock)
@@ -294,10 +295,11 @@ namespace RaltaRix.Adapters.Web.WebBase
                         Diagnostic.TraceInfo(TraceCategory.XRAY, adapter, null, ClassName + ".GetUniversalHtmlMatchingService: Added WebXrayApplicationProvider to X-ray Application Service");
                     }
 
-                    if (!mXrayAppServiceAvailableFired)
+                    object firedMarker;
+                    if (!sXrayAppServiceAvailableFiredAdapters.TryGetValue(adapter, out firedMarker))
                     {
                         ((IXrayHost)adapter).InvokeXrayApplicationServiceAvailable();
-                        mXrayAppServiceAvailableFired = true;
+                        sXrayAppServiceAvailableFiredAdapters.Add(adapter, new object());
                     }
                 }
 

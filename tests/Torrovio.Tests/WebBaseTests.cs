@@ -34,6 +34,21 @@ namespace Torrovio.Tests
             Assert.False(accepted.IsObjectAccepted("not a url"));
         }
 
+        // Each web adapter that asks for the matching service is told that its X-ray application service is there.
+        [Fact]
+        public void EachAdapterIsToldItsXrayApplicationServiceIsAvailable()
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                var adapter = new Mock<IAdapter>();
+                adapter.Setup(a => a.ServiceContainer).Returns(new System.ComponentModel.Design.ServiceContainer());
+                var xray = adapter.As<global::RaltaRix.Adapters.Xray.IXrayHost>();
+
+                Assert.NotNull(HtmlUtilities.GetUniversalHtmlMatchingService(adapter.Object));
+                xray.Verify(x => x.InvokeXrayApplicationServiceAvailable(), Times.Once());
+            }
+        }
+
         private class Host : WaitForDownloadsHost
         {
             public Host() { mExecutionTracker = new Mock<IExecutionTracker>().Object; }
