@@ -44,6 +44,8 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
         private IVirtualBrowserDownloadManager mNativeDownloadManager;
         private SafeDictionary<int, DownloadItem> mDownloadItems = new SafeDictionary<int, DownloadItem>();
         private object mHandleEventLock = new object();
+        private object mEventThreadLock = new object();
+        private Thread mLastEventThread;
         private bool mDownloadItemsRetrieved = false;
         private List<DownloadItem> mStartedDownloads;
 
@@ -397,8 +399,18 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 
             if (downloadItem != null)
             {
-                var handleDownloadEventThread = new Thread(() => HandleDownloadEventThread(downloadItem, filePath, newStatus));
-                handleDownloadEventThread.Start();
+                lock (mEventThreadLock)
+                {
+                    var previousEventThread = mLastEventThread;
+                    var handleDownloadEventThread = new Thread(() =>
+                    {
+                        previousEventThread?.Join();
+                        previousEventThread = null;
+                        HandleDownloadEventThread(downloadItem, filePath, newStatus);
+                    });
+                    mLastEventThread = handleDownloadEventThread;
+                    handleDownloadEventThread.Start();
+                }
             }
             
             return false;
