@@ -64,9 +64,9 @@ namespace RaltaRix.Adapters.Web.WebBase.Targets
 					VirtualHtmlElementTargetCollection images = Document.GetElementsByTagName("IMG");
 					foreach(VirtualHtmlElementTarget i in images)
 					{
-						if(i.NativeElement is VirtualHtmlImageElementTarget)
+						if(i is VirtualHtmlImageElementTarget)
 						{
-							string map = ((VirtualHtmlImageElementTarget)i.NativeElement).UseMap;
+							string map = ((VirtualHtmlImageElementTarget)i).UseMap;
 
 							if(map != null && map.ToUpper() == useMap)
 							{
