@@ -313,7 +313,7 @@ namespace RaltaRix.Adapters.Web.WebBase
     #region IEnumerable<VirtualObject> Members
     IEnumerator<VirtualObject> IEnumerable<VirtualObject>.GetEnumerator()
     {
-      return this;
+      return EnumerateItems();
     }
     #endregion
 
@@ -321,7 +321,7 @@ namespace RaltaRix.Adapters.Web.WebBase
 
     public IEnumerator GetEnumerator()
     {
-      return this;
+      return EnumerateItems();
     }
     #endregion
 
@@ -416,6 +416,14 @@ namespace RaltaRix.Adapters.Web.WebBase
       }
 
       mCollectionLength = mLocalObjectList.Count;
+    }
+
+    private IEnumerator<VirtualObject> EnumerateItems()
+    {
+      for (int i = 0; i < mCollectionLength; i++)
+      {
+        yield return (VirtualObject)this[i];
+      }
     }
 
     private string GetInterrogationProperties()

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Threading;
 using Moq;
 using RaltaRix.Adapters;
+using RaltaRix.Adapters.Virtual.VirtualTargets;
 using RaltaRix.Adapters.Web.WebBase;
 using RaltaRix.Adapters.Web.WebBase.ConnectableHosts;
 using RaltaRix.Adapters.Web.WebBase.Controls;
@@ -47,6 +48,21 @@ namespace Torrovio.Tests
                 Assert.NotNull(HtmlUtilities.GetUniversalHtmlMatchingService(adapter.Object));
                 xray.Verify(x => x.InvokeXrayApplicationServiceAvailable(), Times.Once());
             }
+        }
+
+        // A collection of the page's elements is read by foreach more than once, as a script walks a table's rows twice.
+        [Fact]
+        public void HtmlCollectionIsEnumeratedAgainAfterAForeach()
+        {
+            var first = new VirtualHtmlElementTarget();
+            var second = new VirtualHtmlElementTarget();
+            var collection = new VirtualHtmlCollection(new VirtualObject[] { first, second });
+
+            var seen = new ArrayList();
+            foreach (object element in collection) seen.Add(element);
+            foreach (object element in collection) seen.Add(element);
+
+            Assert.Equal(new object[] { first, second, first, second }, seen.ToArray());
         }
 
         private class Host : WaitForDownloadsHost
