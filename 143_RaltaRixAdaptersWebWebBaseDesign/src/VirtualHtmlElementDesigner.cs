@@ -720,8 +720,9 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
                                 if (target != ElementTarget && !target.IsDisposed)
                                 {
                                     TargetDesignerContainer.RemoveDesignerSubstitute(target);
-                                    ITarget parentTarget = GetParentTarget(null);
-                                    if (TargetDesignerContainer.GetDesigner(parentTarget) is VirtualHtmlTableExtractionDesigner)
+                                    VirtualHtmlElementDesigner targetDesigner = TargetDesignerContainer.GetDesigner(target) as VirtualHtmlElementDesigner;
+                                    ITarget parentTarget = targetDesigner?.GetParentTarget(null);
+                                    if (parentTarget != null && TargetDesignerContainer.GetDesigner(parentTarget) is VirtualHtmlTableExtractionDesigner)
                                     {
                                         TargetDesignerContainer.RemoveDesignerSubstitute(parentTarget);
                                     }
