@@ -398,6 +398,41 @@ namespace RaltaRix.Adapters.Windows.Reparenting
 		/// </summary>
 		public void Dispose()
 		{
+			// Unsubscribe from process events
+			if (mRunningProcesses != null)
+			{
+				foreach (IWindowsProcess process in mRunningProcesses)
+				{
+					process.WindowCreated -= new WindowEventHandler(Process_WindowCreated);
+					process.WindowDestroyed -= new WindowEventHandler(Process_WindowDestroyed);
+					process.Idle -= new EventHandler<IdleEventArgs>(Process_Idle);
+					((IComponent) process).Disposed -= new EventHandler(Process_Disposed);
+				}
+			}
+
+			// Unsubscribe from tracked window and popup window events
+			if (mTrackedWindows != null)
+			{
+				lock (mTrackedWindows)
+				{
+					foreach (TrackedWindowInfo info in mTrackedWindows.Values)
+					{
+						UnsubscribeFromWindowEvents(info.IWindow, WindowStatus.Reparented);
+						info.RemovePopUpWindows(new WindowEventHandler(window_ForegroundWindowSet));
+					}
+				}
+			}
+
+			// Unsubscribe from candidate window events
+			if (mSubscribedCandidates != null)
+			{
+				foreach (IWindow window in new List<IWindow>(mSubscribedCandidates))
+				{
+					UnsubscribeFromWindowEvents(window, WindowStatus.Candidate);
+					window.Activated -= window_Activated;
+				}
+			}
+
 			if (mAdapter != null)
 			{
 				// Unsubscribe from adapter events
