@@ -475,6 +475,8 @@ namespace RaltaRix.Adapters.Windows.Targets
 
 			//read back the results
 			resp = (BrokersInterop.CommandResponse)mem.ReadStructure(resp.GetType());
+			mem.DeallocateAll();
+			mem.Dispose();
             if (resp.command == BrokersInterop.WM_OS_CAPTURE_BITMAP)
             {
                 try
