@@ -128,8 +128,8 @@ namespace RaltaRix.Adapters.Windows.Targets {
           int items = Count;
           if (value.Length > -1 && value.Length < items) {
             foreach (int i in value) {
-              if (SendMessage(LB_SETCURSEL, i, 0) == -1) {
-                throw new BaseApplicationException("LB_SETCURSEL message failed.");
+              if (SendMessage(LB_SETSEL, 1, i) == -1) {
+                throw new BaseApplicationException("LB_SETSEL message failed.");
               }
 
               Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, Adapter, null, $"ListBox.set_SelectedIndex - PostCommandMessage - {WindowHelper.HwndToString(this.Handle)}, command: LBN_SELCHANGE");
