@@ -90,7 +90,7 @@ public class WindowFactoryConfigurationList : IList
 	object System.Collections.IList.this[int index]
 	{
 		get => mList[index];
-		set => mList[index] = value;
+		set => this[index] = (IWindowFactoryConfiguration)value;
 	}
 
 	void System.Collections.IList.Insert(int index, object value)
