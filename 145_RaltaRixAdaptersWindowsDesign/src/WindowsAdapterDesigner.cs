@@ -117,7 +117,7 @@ namespace RaltaRix.Adapters.Windows.Design
 			{
 				sb = new StringBuilder(nBufferSize);
 				SHLWAPI.AssocQueryString(ASSOCF.NONE, ASSOCSTR.EXECUTABLE, ext, "open", sb, ref nBufferSize);
-				if (nBufferSize > 0)
+				if (nBufferSize > 0 && sb.Length > 0)
 				{
 					targetPath = sb.ToString();
 					startMethod = WindowsProcessStartMethod.Start; // this version starts the document and follows the program it launches, targetPath
