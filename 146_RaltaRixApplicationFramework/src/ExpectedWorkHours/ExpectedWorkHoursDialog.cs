@@ -535,6 +535,7 @@ namespace RaltaRix.ApplicationFramework.ExpectedWorkHours
                 Top = TOTAL_TOP,
                 Text = TOTAL_TEXT
             };
+            mHoursForm.Controls.Add(this.lblTotal);
             
             btnMoreLess = new Button()
 
