@@ -22,6 +22,10 @@ namespace RaltaRix.ApplicationFramework.MessageManifest
 
         public MessageEditingControl()
         {
+            mTextBox.Dock = DockStyle.Fill;
+            mButton.Dock = DockStyle.Right;
+            Controls.Add(mTextBox);
+            Controls.Add(mButton);
 
             mButton.Click += MessageEditingControlButtonClickHanlder;
             mTextBox.LostFocus += TextBoxLostFocusHandler;
