@@ -215,7 +215,7 @@ namespace RaltaRix.ApplicationFramework.MessageManifest
                     Diagnostic.TraceError(TraceCategory.APPLICATION_FRAMEWORK,
                         "MessageManifestService.mRuntimeProjectManager_ProjectLoaded() - " +
                         "Resource manager for ResourceType.MessageManifest is null.");
-                    return;
+                    continue;
                 }
 
                 Assembly ownerAssembly = resourceManager.GetOwnerAssembly();
@@ -225,7 +225,7 @@ namespace RaltaRix.ApplicationFramework.MessageManifest
                     Diagnostic.TraceError(TraceCategory.APPLICATION_FRAMEWORK,
                         "MessageManifestService.mRuntimeProjectManager_ProjectLoaded() - " +
                         "Owner assembly for resource manager is null.");
-                    return;
+                    continue;
                 }
 
                 // A failure for one project is logged and published, and the loop goes on with the
