@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 
 namespace RaltaRix.ApplicationFramework.StartMyDay.RoboticActivityHelper
@@ -64,7 +65,12 @@ namespace RaltaRix.ApplicationFramework.StartMyDay.RoboticActivityHelper
         /// <inheritdoc/>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int urlHash = URL == null ? 0 : StringComparer.CurrentCulture.GetHashCode(URL);
+                int browserHash = BrowserType == null ? 0 : StringComparer.CurrentCulture.GetHashCode(BrowserType);
+                return (urlHash * 397) ^ browserHash;
+            }
         }
     }
 }
