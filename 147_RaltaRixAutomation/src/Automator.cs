@@ -439,23 +439,22 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                 {
                     if (baseLink is EventLink eventLink)
                     {
-                        // This drops the whole list kept for that host, not just this link, so
-                        // GetOutputEventLinks and GetInputEventLinks return an empty list for the
-                        // host afterwards.
-                        if (baseLink.SourceHost != null)
-                            this.mEventLinksFromSource.Remove(baseLink.SourceHost);
-                        if (baseLink.TargetHost != null)
-                            this.mEventLinksFromTarget.Remove(baseLink.TargetHost);
+                        // Only this link is taken out of the lists kept for its hosts, so other
+                        // links of those hosts stay in GetOutputEventLinks and GetInputEventLinks.
+                        if (baseLink.SourceHost != null && this.mEventLinksFromSource.TryGetValue(baseLink.SourceHost, out List<EventLink> sourceEventLinks))
+                            sourceEventLinks.Remove(eventLink);
+                        if (baseLink.TargetHost != null && this.mEventLinksFromTarget.TryGetValue(baseLink.TargetHost, out List<EventLink> targetEventLinks))
+                            targetEventLinks.Remove(eventLink);
                         eventLink.Raising -= new EventHandler(this.OnEventLinkRaising);
                         eventLink.Raised -= new EventHandler(this.OnEventLinkRaised);
                         eventLink.Dispose();
                     }
                     else if (baseLink is PropertyLink propertyLink)
                     {
-                        if (propertyLink.SourceHost != null)
-                            this.mDataLinksFromSource.Remove(propertyLink.SourceHost);
-                        if (propertyLink.TargetHost != null)
-                            this.mDataLinksFromTarget.Remove(propertyLink.TargetHost);
+                        if (propertyLink.SourceHost != null && this.mDataLinksFromSource.TryGetValue(propertyLink.SourceHost, out List<PropertyLink> sourceDataLinks))
+                            sourceDataLinks.Remove(propertyLink);
+                        if (propertyLink.TargetHost != null && this.mDataLinksFromTarget.TryGetValue(propertyLink.TargetHost, out List<PropertyLink> targetDataLinks))
+                            targetDataLinks.Remove(propertyLink);
                         propertyLink.Dispose();
                     }
                     EventHandler<LinkEventArgs> handler = this.LinkRemoved;
