@@ -1601,9 +1601,10 @@ namespace RaltaRix.Automation
         //--------------------------------------------------------------
         public override object GetPropertyValue(string propertyName, string source)
         {
-            if (!this.mParamRecFromParamName.ContainsKey(propertyName))
+            if (!this.mParamRecFromParamName.ContainsKey(propertyName)
+                && (this.mParamsParamRec == null || !this.mParamsParamRec.ChildParamRecFromParamName.ContainsKey(propertyName)))
             {
-                base.GetPropertyValue(propertyName, source);
+                return base.GetPropertyValue(propertyName, source);
             }
             return this.mParamsValueFromName[propertyName];
         }
