@@ -250,7 +250,7 @@ namespace RaltaRix.Automation
         /// <returns></returns>
         private string ConvertToString(object value, bool displayString)
         {
-            TypeConverter cvt = Descriptor.GetConverter(mVariableType);
+            TypeConverter cvt = Descriptor.GetConverter(VariableType);
             if (cvt == null)
             {
                 throw new NullReferenceException(
