@@ -241,5 +241,37 @@ namespace Torrovio.Tests
             parameters.Add(new ParameterPrototype { ParamName = "third", Position = 0 });
             Assert.Equal("third", parameters.GetForPosition(0).ParamName);
         }
+
+        [Fact]
+        public void ADetachLetsThroughTheLinksWaitingBehindAStoppedOne()
+        {
+            var debugger = new global::RaltaRix.Automation.Debugging.AutomationDebugger(
+                Moq.Mock.Of<global::RaltaRix.Automation.Debugging.IBreakpointService>(), Moq.Mock.Of<global::RaltaRix.Automation.Debugging.IRunToInterruptService>(),
+                Moq.Mock.Of<Torrovio.Shared.ILogger>(), Moq.Mock.Of<Torrovio.RaltaRix.Services.ISafeEventInvokerService>());
+            var stopped = new System.Threading.ManualResetEvent(false);
+            debugger.LinkStopped += (sender, e) => stopped.Set();
+            debugger.Attach();
+            debugger.Pause();
+
+            System.Threading.Thread first = Interrupting(debugger, 1);
+            Assert.True(stopped.WaitOne(5000));
+            System.Threading.Thread second = Interrupting(debugger, 2);
+            Assert.False(second.Join(200));
+
+            debugger.Detach();
+            Assert.True(first.Join(5000));
+            Assert.True(second.Join(5000));
+        }
+
+        // A link of its own automation thread reaching the debugger.
+        private static System.Threading.Thread Interrupting(global::RaltaRix.Automation.Debugging.AutomationDebugger debugger, int linkPartId)
+        {
+            var interruptible = new Moq.Mock<IInterruptable>();
+            interruptible.SetupProperty(i => i.IsInterrupted);
+            interruptible.Setup(i => i.DesignComponentId).Returns(new ComponentIdentity("Automation-1"));
+            var thread = new System.Threading.Thread(() => debugger.Interrupt(interruptible.Object, linkPartId, true, 0, false, false)) { IsBackground = true };
+            thread.Start();
+            return thread;
+        }
     }
 }

@@ -61,7 +61,7 @@ namespace RaltaRix.Automation.Debugging
 			mLogger = logger;
 			mSafeEventInvokerService = safeEventInvokerService;
 			// This cap applies to the whole process. Every link stopped in Interrupt holds one
-			// pool thread, through Task.Run, for as long as it stays paused.
+			// dedicated thread, not a pool thread, for as long as it stays paused.
 			System.Threading.ThreadPool.SetMaxThreads(50, 50);
 
 		}
@@ -175,7 +175,7 @@ namespace RaltaRix.Automation.Debugging
 
 		/// <summary>
 		/// IsAttached is cleared before the event is set, so the released Interrupt sees the detach
-		/// and returns. The semaphore is disposed here and a new one is created on Attach.
+		/// and returns. The semaphore is released and dropped here and a new one is created on Attach.
 		/// </summary>
 		private void PerformDetach()
 		{
@@ -191,7 +191,13 @@ namespace RaltaRix.Automation.Debugging
 			}
 			if (mSemaphore != null)
 			{
-				mSemaphore.Dispose();
+				try
+				{
+					mSemaphore.Release();
+				}
+				catch (SemaphoreFullException)
+				{
+				}
 				mSemaphore = null;
 			}
 		}
@@ -229,7 +235,7 @@ namespace RaltaRix.Automation.Debugging
 		public IEnumerable<int> GetActiveThreads()
 		{
 			lock (mThreadInfoFromID)
-				return mThreadInfoFromID.Keys;
+				return new List<int>(mThreadInfoFromID.Keys);
 		}
 
 		#endregion Methods
@@ -411,7 +417,7 @@ namespace RaltaRix.Automation.Debugging
 			if (interruptible == null)
 				throw new ArgumentNullException("interruptible");
 
-			// ThreadId is read here on the automation thread. InterruptProc runs on a pool thread
+			// ThreadId is read here on the automation thread. InterruptProc runs on another thread
 			// that has a different id.
 			InterruptInfo info = new InterruptInfo()
 			{
@@ -426,13 +432,13 @@ namespace RaltaRix.Automation.Debugging
 			};
 
 			// Interrupts on the same interruptible run one at a time. IsInterrupted stays true
-			// until the pool task has finished and set WaitEvent.
+			// until the task has finished and set WaitEvent.
 			lock (interruptible)
 			{
 				interruptible.IsInterrupted = true;
 				try
 				{
-					Task.Run(() => InterruptProc(info));
+					Task.Factory.StartNew(() => InterruptProc(info), TaskCreationOptions.LongRunning);
 					ThreadHelper.WaitWithoutUIBlock(info.WaitEvent);
 				}
 				finally
@@ -512,8 +518,8 @@ namespace RaltaRix.Automation.Debugging
 
 		/// <summary>
 		/// The stepping thread is about to block, so it releases the semaphore so that other
-		/// threads are not held behind it. Errors are traced because a detach may have disposed the
-		/// semaphore.
+		/// threads are not held behind it. Errors are traced because a detach may have left the
+		/// semaphore full.
 		/// </summary>
 		public void EnterBlockingWait(int threadId)
 		{
@@ -596,10 +602,11 @@ namespace RaltaRix.Automation.Debugging
 			// A thread that is stepping already holds the one semaphore slot from its previous
 			// stop, so taking it again here would block that thread forever. Every other thread
 			// waits here until the stepping thread lets go.
+			Semaphore semaphore = mSemaphore;
 			if (mStepThreadId != threadId)
 			{
 				Diagnostic.TraceVerbose(TraceCategory.DEBUGGER, string.Format("Interrupt() Try Acquiring Semaphore - AutxID: {0} PartId: {1} ThreadID: {2}", automationId, linkPartId, threadId));
-				mSemaphore.WaitOne();
+				semaphore.WaitOne();
 			}
 			try
 			{
@@ -713,7 +720,7 @@ namespace RaltaRix.Automation.Debugging
 					if (mStepThreadId == -1)
 					{
 						Diagnostic.TraceVerbose(TraceCategory.DEBUGGER, string.Format("Interrupt() Releasing Semaphore - AutxID: {0} PartId: {1} ThreadID: {2}", automationId, linkPartId, threadId));
-						mSemaphore?.Release();
+						semaphore?.Release();
 					}
 					else
 						Diagnostic.TraceVerbose(TraceCategory.DEBUGGER, string.Format("Leaving Interrupt() but not releasing Semaphore - AutxID: {0} PartId: {1} ThreadID: {2}", automationId, linkPartId, threadId));
@@ -721,11 +728,11 @@ namespace RaltaRix.Automation.Debugging
 				else
 				{
 					Diagnostic.TraceVerbose(TraceCategory.DEBUGGER, $"Interrupt() AutomationDebugger is detached, try release Semaphore");
-					// After a detach the semaphore may already be disposed, or may already be at
-					// its maximum count of 1, so the release can throw. The error is only traced.
+					// After a detach the semaphore may already be at its maximum count of 1,
+					// so the release can throw. The error is only traced.
 					try
 					{
-						mSemaphore?.Release();
+						semaphore?.Release();
 					}
 					catch (Exception ex)
 					{
