@@ -1513,7 +1513,7 @@ namespace RaltaRix.Automation
                 SetPropertyValue(actualParamName, result[actualParamName], e);
             }
 
-            entryPointArgs.ExitPointExecuted = new ExitPoint();
+            entryPointArgs.ExitPointExecuted = sender as ExitPoint ?? new ExitPoint();
         }
 
         public override object GetDataValue(string outputName, ExecutionEventArgs executionArgs)
@@ -1574,7 +1574,10 @@ namespace RaltaRix.Automation
             DynamicParameterInfo[] paramInfos = GetParameters();
             mParamNameFromPosition = new Hashtable(paramInfos.Length);
             mParamInfoFromParamName = new Dictionary<string, ParameterInfo>();
-            mParamValuesFromSessionId = new Dictionary<Guid, Hashtable>();
+            if (mParamValuesFromSessionId == null)
+            {
+                mParamValuesFromSessionId = new Dictionary<Guid, Hashtable>();
+            }
 
             foreach (DynamicParameterInfo p in paramInfos)
             {
