@@ -113,6 +113,7 @@ namespace RaltaRix.Automation
 		protected override void DoCustomWork(object instance, Hashtable inputValueHash, Hashtable outputValueHash, ExecutionEventArgs e)
 		{
 			mInitialArgs = e;
+			mHandledException = false;
 			e.AddExceptionHost(this.UniqueId);
 		}
 
