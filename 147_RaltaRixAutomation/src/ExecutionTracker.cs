@@ -162,7 +162,8 @@ namespace RaltaRix.Automation
 		{
 			if (this.SessionCompleted == null)
 			{
-				return;
+				Diagnostic.TraceVerbose(TraceCategory.EXECUTION_TRACKER,
+					"SessionCompleted.  No subscribers.  SessionID: " + executionArgs.SessionId.ToString());
 			}
 
 			// A separate background thread keeps handlers from running under the lock held by
@@ -566,7 +567,7 @@ namespace RaltaRix.Automation
 							}
 							else
 							{
-								delg.DynamicInvoke(new object[] { sender, eventArgs });
+								delg2.DynamicInvoke(new object[] { sender, eventArgs });
 							}
 						}
 					}

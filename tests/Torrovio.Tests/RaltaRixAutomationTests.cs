@@ -165,6 +165,57 @@ namespace Torrovio.Tests
             Assert.Throws<ApplicationException>(() => tracker.UnregisterArgs(inner));
         }
 
+        // An event block's handler: FireEvent queues it on a pool thread and tracks the execution it starts.
+        private class QueuedListener : ConnectableEvent
+        {
+            public EventHandler Run;
+
+            public void Handle(object sender, EventArgs e) => Run(sender, e);
+        }
+
+        [Fact]
+        public void ExecutionTrackerReleasesAFiredExecutionWhenItsSessionCompletesWithNoSubscriber()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(IComponentIndexService), new Torrovio.Core.RaltaRixServices.ComponentIndexService(null, null));
+            services.AddService(typeof(IClonedInstanceBroker), new global::RaltaRix.Automation.Runtime.ClonedInstanceBroker(services, null));
+            var automator = new Automator();
+            automator.Site = new ComponentSite(automator, "Automation", services, null);
+            var tracker = new ExecutionTracker(null);
+            var listener = new QueuedListener();
+            listener.Run = (sender, e) =>
+            {
+                var args = new ExecutionEventArgs(null, new LocalStack(automator), null, e);
+                tracker.RegisterExecution(e, args.SessionId);
+                tracker.RegisterArgs(args);
+                tracker.UnregisterArgs(args);
+            };
+
+            ExecutionInfo execution = tracker.FireEvent(new EventHandler(listener.Handle), this, new EventArgs());
+            Assert.True(execution.WaitHandle.WaitOne(5000));
+        }
+
+        // An aggregating event (IBeforeRaiseEvent) hands back the handlers to run instead of its own.
+        private class Bubbler : IBeforeRaiseEvent
+        {
+            public readonly List<string> Ran = new List<string>();
+
+            public void Outer(object sender, EventArgs e) => Ran.Add("outer");
+
+            public bool ShouldRaiseEvent(System.Reflection.MethodInfo methodInfo, EventArgs args) => true;
+
+            public ICollection<Delegate> GetInvocationList(string eventHandlerName) =>
+                new Delegate[] { new EventHandler((sender, e) => Ran.Add("inner")) };
+        }
+
+        [Fact]
+        public void ExecutionTrackerRunsThePlainHandlerABubblingEventHandsBack()
+        {
+            var bubbler = new Bubbler();
+            new ExecutionTracker(null).FireEvent(new EventHandler(bubbler.Outer), this, new EventArgs());
+            Assert.Equal(new[] { "inner" }, bubbler.Ran);
+        }
+
         private class MemberComponent : System.ComponentModel.Component, IDynamicMemberProvider, IDynamicEventHandler, IDynamicPropertyHandler
         {
             public MemberComponent()
