@@ -195,7 +195,29 @@ namespace RaltaRix.Automation
                     return null;
                 return List[index] as BaseFitting;
             }
-            set { this.List[index] = value; }
+            set
+            {
+                BaseFitting oldFitting = this[index];
+                if (oldFitting != null)
+                {
+                    this.mFittingsFromName.Remove(oldFitting.DisplayName);
+                    if (oldFitting.OutMember != null)
+                        this.mFittingsFromOutMemberName.Remove(oldFitting.OutMember.Name);
+                    if (oldFitting.InMember != null)
+                        this.mFittingsFromInMemberName.Remove(oldFitting.InMember.Name);
+                }
+
+                this.List[index] = value;
+                if (value != null)
+                {
+                    value.Owner = this;
+                    this.mFittingsFromName[value.DisplayName] = value;
+                    if (value.OutMember != null)
+                        this.mFittingsFromOutMemberName[value.OutMember.Name] = value;
+                    if (value.InMember != null)
+                        this.mFittingsFromInMemberName[value.InMember.Name] = value;
+                }
+            }
         }
 
         #endregion

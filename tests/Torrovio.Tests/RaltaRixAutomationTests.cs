@@ -216,6 +216,21 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { "inner" }, bubbler.Ran);
         }
 
+        [Fact]
+        public void AFittingSetAtAnIndexIsFoundByItsNameAndTheOneItReplacedIsNot()
+        {
+            var services = new ServiceContainer();
+            var fittings = new FittingCollection();
+            var first = new DataFitting(HostId, new PropertyConnectionInfo("First", typeof(string), true, true, null), services);
+            var second = new DataFitting(HostId, new PropertyConnectionInfo("Second", typeof(string), true, true, null), services);
+            fittings.Add(first);
+
+            fittings[0] = second;
+            Assert.Same(second, fittings.GetFitting(second.DisplayName));
+            Assert.Null(fittings.GetFitting(first.DisplayName));
+            Assert.Same(fittings, second.Owner);
+        }
+
         private class MemberComponent : System.ComponentModel.Component, IDynamicMemberProvider, IDynamicEventHandler, IDynamicPropertyHandler
         {
             public MemberComponent()
