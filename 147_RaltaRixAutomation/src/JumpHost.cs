@@ -31,7 +31,12 @@ namespace RaltaRix.Automation
         {
             get
             {
-                return "Jump To " + LabelHost.LabelName;        
+                LabelHost labelHost = LabelHost;
+                if( labelHost == null )
+                {
+                    return base.InstanceName;
+                }
+                return "Jump To " + labelHost.LabelName;        
             }          
         }
 
