@@ -105,7 +105,10 @@ namespace RaltaRix.Automation.Links
                 EventInfo = null;
                 MethodInfo = null;
                 mInvokeDelegate = null;
-                mExecutionInfoFromArgs.Clear();
+                lock (mExecutionInfoFromArgs)
+                {
+                    mExecutionInfoFromArgs.Clear();
+                }
             }
             base.Dispose(disposing);
         }
@@ -238,11 +241,21 @@ namespace RaltaRix.Automation.Links
                         else
                         {
                             AutoResetEvent waitHandle = new AutoResetEvent(false);
-                            Task.Run(() => mInvokeDelegate(executeInfo.ExecuteLink.GetTarget(e),
-                                executeInfo.ExecuteLink.MethodInfo,
-                                executeInfo.Sender,
-                                executeInfo.Args,
-                                waitHandle));
+                            Task.Run(() =>
+                            {
+                                try
+                                {
+                                    mInvokeDelegate(executeInfo.ExecuteLink.GetTarget(e),
+                                        executeInfo.ExecuteLink.MethodInfo,
+                                        executeInfo.Sender,
+                                        executeInfo.Args,
+                                        waitHandle);
+                                }
+                                finally
+                                {
+                                    waitHandle.Set();
+                                }
+                            });
                             waitHandle.WaitOne();
                         }
                     }
@@ -427,23 +440,23 @@ namespace RaltaRix.Automation.Links
                     info.Args = args;
                     mExecutionInfoFromArgs.Add(args, info);
                 }
-            }
 
-            List<string> methodNames;
-            if (info.MemberNamesFromTarget.ContainsKey(mTargetPrototype))
-            {
-                methodNames = info.MemberNamesFromTarget[mTargetPrototype];
-                if (methodNames.Contains(MethodInfo.Name))
-                    return false;
-                methodNames.Add(MethodInfo.Name);
+                List<string> methodNames;
+                if (info.MemberNamesFromTarget.ContainsKey(mTargetPrototype))
+                {
+                    methodNames = info.MemberNamesFromTarget[mTargetPrototype];
+                    if (methodNames.Contains(MethodInfo.Name))
+                        return false;
+                    methodNames.Add(MethodInfo.Name);
+                }
+                else
+                {
+                    methodNames = new List<string>();
+                    methodNames.Add(MethodInfo.Name);
+                    info.MemberNamesFromTarget.Add(mTargetPrototype, methodNames);
+                }
+                info.CallStack.Push(eventLink);
             }
-            else
-            {
-                methodNames = new List<string>();
-                methodNames.Add(MethodInfo.Name);
-                info.MemberNamesFromTarget.Add(mTargetPrototype, methodNames);
-            }
-            info.CallStack.Push(eventLink);
             return true;
         }
 
@@ -461,23 +474,22 @@ namespace RaltaRix.Automation.Links
             EventLink link = info.CallStack.Pop();
             InterruptService?.Unwind(AutomationId, link.RuntimeLink.PartId, threadId);
 
-            if (!mExecutionInfoFromArgs.ContainsKey(args)) return null;
             lock (mExecutionInfoFromArgs)
             {
-                info = mExecutionInfoFromArgs[args];
-            }
-            if (!info.MemberNamesFromTarget.ContainsKey(mTargetPrototype)) return null;
+                if (!mExecutionInfoFromArgs.TryGetValue(args, out info)) return null;
+                if (!info.MemberNamesFromTarget.ContainsKey(mTargetPrototype)) return null;
 
-            List<string> methodNames = info.MemberNamesFromTarget[mTargetPrototype];
-            methodNames.Remove(MethodInfo.Name);
-            if (methodNames.Count == 0)
-            {
-                info.MemberNamesFromTarget.Remove(mTargetPrototype);
-                if (info.MemberNamesFromTarget.Count == 0)
+                List<string> methodNames = info.MemberNamesFromTarget[mTargetPrototype];
+                methodNames.Remove(MethodInfo.Name);
+                if (methodNames.Count == 0)
                 {
-                    lock (mExecutionInfoFromArgs)
+                    info.MemberNamesFromTarget.Remove(mTargetPrototype);
+                    if (info.MemberNamesFromTarget.Count == 0)
                     {
-                        mExecutionInfoFromArgs.Remove(args);
+                        lock (mExecutionInfoFromArgs)
+                        {
+                            mExecutionInfoFromArgs.Remove(args);
+                        }
                     }
                 }
             }
