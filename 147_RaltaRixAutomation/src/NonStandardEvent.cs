@@ -31,10 +31,10 @@ namespace RaltaRix.Automation
         protected EventInfo mEventInfo;
         protected ParameterInfo[] mParameters;
         protected PropertyConnectionInfo mResult;
-        private Hashtable mValuesFromKey = new Hashtable();
+        private Hashtable mValuesFromKey = Hashtable.Synchronized(new Hashtable());
         private ArrayList mValuesChanged = new ArrayList();
         private Hashtable mPropInfoFromName = new Hashtable();
-        private Hashtable mValuesChangedFromKey = new Hashtable();
+        private Hashtable mValuesChangedFromKey = Hashtable.Synchronized(new Hashtable());
         private bool mForceOnNewThread;
         private bool mDisposing;
         private IExecutionTracker mExecutionTracker;
@@ -56,6 +56,8 @@ namespace RaltaRix.Automation
                     DetachFromInstanceEvent(key);
                 }
                 mEventRecFromInstance.Clear();
+                if (mExecutionTracker != null)
+                    mExecutionTracker.SessionCompleted -= mExecutionTracker_SessionCompleted;
                 mParameters = null;
                 mParameterMembers = null;
                 mResult = null;
@@ -101,6 +103,17 @@ namespace RaltaRix.Automation
             }
             Diagnostic.TraceVerbose(TraceCategory.AUTOMATION, this, $"{nameof(NonStandardEvent)}.GetKey returning [{executionArgs.InnerMostArgs.GetHashCode()}]");
             return executionArgs.InnerMostArgs.GetHashCode();
+        }
+
+        // The values of an event fired without a clone context are kept until its session
+        // completes, as links that run asynchronously may still read them.
+        private void mExecutionTracker_SessionCompleted(object sender, SessionEventArgs args)
+        {
+            if (CloneContextId != ComponentIdentity.Empty || args.ExecutionArgs == null)
+                return;
+            object key = args.ExecutionArgs.InnerMostArgs.GetHashCode();
+            mValuesFromKey.Remove(key);
+            mValuesChangedFromKey.Remove(key);
         }
 
         private delegate void ProcessEventDelegate(Type eventType, object instance, object[] args);
@@ -260,6 +273,8 @@ namespace RaltaRix.Automation
 				mExecutionTracker = serviceProvider.GetService(typeof(IExecutionTracker)) as IExecutionTracker;
 				if (mExecutionTracker == null)
 					throw new ServiceNotAvailableException(typeof(IExecutionTracker));
+				mExecutionTracker.SessionCompleted -= mExecutionTracker_SessionCompleted;
+				mExecutionTracker.SessionCompleted += mExecutionTracker_SessionCompleted;
 
                 ForceOnNewThreadAttribute forceOnNewThreadAttrib = Attribute.GetCustomAttribute(mEventInfo, typeof(ForceOnNewThreadAttribute), true) as ForceOnNewThreadAttribute;
                 if (forceOnNewThreadAttrib != null)
@@ -349,7 +364,7 @@ namespace RaltaRix.Automation
 
         public void DetachFromInstanceEvent(object instance)
         {
-            if (!DesignMode)
+            if (DesignMode)
                 return;
 
             if (instance == null)
@@ -401,7 +416,9 @@ namespace RaltaRix.Automation
                 throw new KeyException(message, CloneContextId, key);
             }
             values[paramName] = value;
-            mValuesChanged.Add(paramName);   
+            ArrayList modifiedParams = mValuesChangedFromKey[key] as ArrayList;
+            if (modifiedParams != null)
+                modifiedParams.Add(paramName);
         }
 
         public override void ReplaceMemberInfos(MemberInfo[] memberInfos)
