@@ -224,12 +224,11 @@ namespace RaltaRix.Runtime
                 throw new InvalidLinkException("To element does not have PartId attribute." + string.Format(ERROR_DETAILS, mOwner.Name, source.InstanceName, "Unknown", partId), partId);
             int targetPartId = XmlConvert.ToInt32(temp);
             object targetObject = mObjects[targetPartId];
-            // These throw NullReferenceException and InvalidCastException rather than
-            // InvalidLinkException. They are not caught per link and stop the whole load.
+            // These throw InvalidLinkException, so the link is reported and skipped per link.
             if (targetObject == null)
-                throw new NullReferenceException("Could not find reference for target connectable.  PartId = " + targetPartId.ToString());
+                throw new InvalidLinkException("Could not find reference for target connectable.  PartId = " + targetPartId.ToString() + string.Format(ERROR_DETAILS, mOwner.Name, source.InstanceName, "Unknown", partId), partId);
             if (!(targetObject is IConnectableHost))
-                throw new InvalidCastException("Target connectable does not implement IConnectableHost.  PartId = " + targetPartId.ToString());
+                throw new InvalidLinkException("Target connectable does not implement IConnectableHost.  PartId = " + targetPartId.ToString() + string.Format(ERROR_DETAILS, mOwner.Name, source.InstanceName, "Unknown", partId), partId);
             target = (IConnectableHost) targetObject;
             temp = SerializationHelper.GetAttributeValue(to_current, "MemberComponentId", null);
             if (temp == null)
