@@ -442,7 +442,7 @@ namespace RaltaRix.Automation.Design
             var control = (Control.ModifierKeys & Keys.Control) == Keys.Control;
             if (control)
             {
-                ZoomScaleChanged?.Invoke(this, new ZoomScaleChangeEventArgs() { IsZoomIn = args.Delta > 100 });
+                ZoomScaleChanged?.Invoke(this, new ZoomScaleChangeEventArgs() { IsZoomIn = args.Delta > 0 });
             }
 
             base.DoWheel(args);
