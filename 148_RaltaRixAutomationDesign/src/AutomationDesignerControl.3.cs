@@ -724,7 +724,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
   {
     bool objectIsInSubGraph = false;
 
-    for (GoObject parent = obj.Parent; parent != null; parent = obj.Parent)
+    for (GoObject parent = obj.Parent; parent != null; parent = parent.Parent)
     {
       if (parent == subGraph)
       {
@@ -732,9 +732,9 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
         break;
       }
 
-      // If the object we found is the object's parent, we are at the top
+      // If the object we found is its own parent, we are at the top
       // of the object heirarchy and no need to continue checking.
-      if (parent == obj.Parent)
+      if (parent == parent.Parent)
         break;
     }
     return objectIsInSubGraph;
