@@ -765,7 +765,15 @@ namespace RaltaRix.Automation.Design
                                 bool removed;
                                 mDocument.Remove(part, out removed);
                                 if(!removed)
+                                {
+                                    mUndoTransaction.Cancel();
+                                    mUndoTransaction = null;
+                                    foreach (AutomationLink removingLink in links)
+                                    {
+                                        removingLink.IsRemoving = false;
+                                    }
                                     return;
+                                }
                             }
 
                         }
