@@ -606,7 +606,7 @@ namespace RaltaRix.Automation.Design
         if (!(instance is GoObject))
           throw new InvalidCastException("Connection block does not implement IConnectionBlock.");
         connectionBlock = (IConnectionBlock) instance;
-        if (connectionBlock is IChangeableNameBlock)
+        if (connectionBlock is IChangeableNameBlock && attribute != null)
         {
           if (attribute.DefaultName != string.Empty)
             ((IChangeableNameBlock) connectionBlock).DefaultName = attribute.DefaultName;
