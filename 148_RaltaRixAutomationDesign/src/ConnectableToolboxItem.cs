@@ -218,6 +218,7 @@ namespace RaltaRix.Automation.Design
       if (this.mMemberInfos == null)
       {
         //Look for MemberInfos in the property bag.  Hopefully, this will keep backwards-compatibility
+        this.mMemberInfos = this.MemberInfos;
         SerializationInfoEnumerator enumerator = info.GetEnumerator();
         while (enumerator.MoveNext())
         {
@@ -335,7 +336,8 @@ namespace RaltaRix.Automation.Design
       if (trs == null) throw new ServiceNotAvailableException(typeof(ITypeResolutionService));
       this.mInstanceType = trs.GetType(SerializationHelper.GetAttributeValue(navigator, "typeName", null), true);
       string memberName = SerializationHelper.GetAttributeValue(navigator, "memberName", null);
-      MemberTypes memberType = (MemberTypes)Enum.Parse(typeof(MemberTypes), SerializationHelper.GetAttributeValue(navigator, "memberType", null));
+      string memberTypeText = SerializationHelper.GetAttributeValue(navigator, "memberType", null);
+      MemberTypes memberType = string.IsNullOrEmpty(memberTypeText) ? MemberTypes.Method : (MemberTypes)Enum.Parse(typeof(MemberTypes), memberTypeText);
       if (string.IsNullOrEmpty(memberName))
       {
         memberName = SerializationHelper.GetAttributeValue(navigator, "method", null);  // "method" is obsolete now that we support properties and events.
