@@ -137,10 +137,12 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                         }
                         else if (!(prevNode is CatchBlock)) // Recursively seek backwards
                         {
-                            GetCaughtLinks(prevNode, links, processedLinks, foundTryBlocks, out tryFound);
-                            if (tryFound)
+                            bool prevTryFound;
+                            GetCaughtLinks(prevNode, links, processedLinks, foundTryBlocks, out prevTryFound);
+                            if (prevTryFound)
                             {
                                 links.Add(automationLink);
+                                tryFound = true;
                             }
                         }
                     }
