@@ -200,6 +200,13 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 mResizing = false;
                 mTransaction.Commit();
             }
+            else if (evttype == GoInputState.Cancel && mResizing)
+            {
+                PropertyDescriptor widthProp = TypeDescriptor.GetProperties(this)["Text"];
+                ComponentChangeService.OnComponentChanged(this, widthProp, null, null);
+                mResizing = false;
+                mTransaction.Cancel();
+            }
         }
 
         #region Custom Serializer
