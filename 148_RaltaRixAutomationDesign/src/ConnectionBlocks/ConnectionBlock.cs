@@ -408,7 +408,13 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     continue;
 
                 if (memberInfo.MemberType != MemberTypes.Property)
+                {
+                    // Keep non-property members and their links in place
+                    fittingDataList.Add(i < BodyFittings.Count ?
+                        SaveFittingLinkData(BodyFittings[i] as FittingBlock) : null);
+                    newMemberInfos.Add(memberInfo);
                     continue;
+                }
 
                 PropertyInfo oldProperty = (PropertyInfo)memberInfo;
                 PropertyInfo newProperty = Reflector.GetProperty(memberInfo.Name, newInstance);
@@ -1790,6 +1796,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     handleKeyExceptionMenu.DropDownItems.Add(disconnectOutputdatalinks);
                 }
 
+                ToolStripMenuItem replaceMenu = null;
                 if (!this.ConnectableHost.IsPlaceholder)
                 {
                     menu.AddSeparator();
@@ -1797,6 +1804,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     handleKeyExceptionMenu = new ToolStripMenuItem("&Replace");
                     handleKeyExceptionMenu.Click += new EventHandler(Replace_Click);
                     menu.Add(handleKeyExceptionMenu);
+                    replaceMenu = handleKeyExceptionMenu;
 
                     if (ComponentIdentity.IsNullOrEmpty(ConnectableHost.InstanceUniqueId) == false &&
                         ConnectableHost.InstanceUniqueId.ParentId != this.ConnectableHost.Automator?.UniqueId)
@@ -1809,9 +1817,9 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 
                 IAutomationDesigner automationDesigner = this.ServiceProvider.GetService<RaltaRix.Automation.Design.Services.IAutomationDesigner>(true);
                 bool replaceBlockResult;
-                if (!automationDesigner.CanReplaceBlock(this, out replaceBlockResult))
+                if (!automationDesigner.CanReplaceBlock(this, out replaceBlockResult) && replaceMenu != null)
                 {
-                    handleKeyExceptionMenu.Enabled = false;
+                    replaceMenu.Enabled = false;
                 }
             }
 
