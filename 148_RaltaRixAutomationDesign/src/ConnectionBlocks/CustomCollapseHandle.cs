@@ -38,7 +38,10 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 {
                     Collapsed(this, ce);
                     if (ce.Cancel)
+                    {
+                        IsCollapsed = !collapsed;
                         return;
+                    }
                 }
             }
             else
@@ -49,7 +52,10 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                 {
                     Expanded(this, ce);
                     if (ce.Cancel)
+                    {
+                        IsCollapsed = !collapsed;
                         return;
+                    }
                 }
             }
 
