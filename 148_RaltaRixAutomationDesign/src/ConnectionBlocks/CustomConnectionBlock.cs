@@ -595,11 +595,16 @@ public abstract class CustomConnectionBlock : BaseBlockComponent, IPostLinkDeser
         foreach (MemberPrototype memberPrototype in this.ConnectableHost.MemberPrototypes)
         {
             FittingBlock fittingBlock = GetMatchingBodyFitting(memberPrototype.MatchingMember);
-            matchedFittings.Add(fittingBlock);
+            if (fittingBlock != null)
+                matchedFittings.Add(fittingBlock);
         }
+        // Keep the fittings that match nothing, after the others
+        foreach (FittingBlock fittingBlock in this.BodyFittings)
+            if (!matchedFittings.Contains(fittingBlock))
+                matchedFittings.Add(fittingBlock);
 
         // Change the order of the fittings within the list to match what is laid out
-        for (int i = 0; i < matchedFittings.Count; i++)
+        for (int i = 0; i < matchedFittings.Count && i < this.BodyFittings.Count; i++)
             this.BodyFittings[i] = matchedFittings[i];
         Layout();
     }
@@ -1142,7 +1147,7 @@ public abstract class CustomConnectionBlock : BaseBlockComponent, IPostLinkDeser
                     if (parameterName != null)
                     {
                         FittingBlock iAndO;
-                        FittingBlock fitting = (iAndO = BodyFittings[i] as FittingBlock);
+                        FittingBlock fitting = (iAndO = i < this.mFittingProvider.BodyFittings.Count ? GetMatchingFittingBlock(this.mFittingProvider.BodyFittings[i]) : null);
                         if (iAndO != null && fitting.DisplayName != parameterName)
                         {
                             fitting.SetDisplayName(parameterName);
@@ -1639,11 +1644,16 @@ public abstract class CustomConnectionBlock : BaseBlockComponent, IPostLinkDeser
         foreach (BaseFitting baseFitting in this.mFittingProvider.BodyFittings)
         {
             FittingBlock fittingBlock = GetMatchingFittingBlock(baseFitting);
-            matchedFittings.Add(fittingBlock);
+            if (fittingBlock != null)
+                matchedFittings.Add(fittingBlock);
         }
+        // Keep the fittings that match nothing, after the others
+        foreach (FittingBlock fittingBlock in this.BodyFittings)
+            if (!matchedFittings.Contains(fittingBlock))
+                matchedFittings.Add(fittingBlock);
 
         // Change the order of the fittings within the list to match what is laid out
-        for (int i = 0; i < this.mFittingProvider.BodyFittings.Count; i++)
+        for (int i = 0; i < matchedFittings.Count && i < this.BodyFittings.Count; i++)
             this.BodyFittings[i] = matchedFittings[i];
 
         UpdateFittingsSensitivity();
