@@ -398,6 +398,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         null :
         site.GetService<IAutomationView>(true);
       AutomationDesignerControl view = (AutomationDesignerControl)automationView;
+      mView = view;
       this.DoEdit(view);
     }
 
