@@ -287,7 +287,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             SetText(this.EditableFitting.DefaultText, false);
             this.Edited = false;
             object newEditValue = null;
-            object[] foundAttributes = this.EditableFitting.InMember.GetCustomAttributes(typeof(DefaultValueAttribute), true);
+            object[] foundAttributes = (this.EditableFitting.InMember ?? this.EditableFitting.OutMember).GetCustomAttributes(typeof(DefaultValueAttribute), true);
             if (foundAttributes.Length > 0)
             {
                 newEditValue = ((DefaultValueAttribute)foundAttributes[0]).Value;
