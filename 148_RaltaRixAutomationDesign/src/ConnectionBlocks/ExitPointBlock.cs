@@ -204,6 +204,8 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             if ( result == DialogResult.No )
             {
               cancel = true;
+              transaction.Cancel();
+              transaction = null;
               return;
             }
             else
