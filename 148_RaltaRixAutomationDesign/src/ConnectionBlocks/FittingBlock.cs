@@ -662,9 +662,22 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         {
             if (Expandable)
             {
+                if (this.mCollapseHandle != null)
+                {
+                    this.mCollapseHandle.Collapsed -= mCollapseHandle_Collapsed;
+                    this.mCollapseHandle.Expanded -= mCollapseHandle_Expanded;
+                    this.mCollapseHandle.Parent?.Remove(mCollapseHandle);
+                }
+
                 mCollapseHandle = new FittingCollapseHandle(this.ServiceProvider);
                 mCollapseHandle.Collapsed += mCollapseHandle_Collapsed;
                 mCollapseHandle.Expanded += mCollapseHandle_Expanded;
+
+                foreach (ChildFittingRec oldRec in this.mChildFittings)
+                {
+                    oldRec.TextBox.Parent?.Remove(oldRec.TextBox);
+                    oldRec.Port.Parent?.Remove(oldRec.Port);
+                }
 
                 mChildFittings.Clear();
                 String[] childFittingNames = GetChildFittingNames();
