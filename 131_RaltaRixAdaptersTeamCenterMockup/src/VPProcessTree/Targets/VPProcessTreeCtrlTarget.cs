@@ -146,6 +146,7 @@ namespace RaltaRix.Adapters.TeamCenterMockup.VPProcessTree.Targets
         {
             Diagnostics.Diagnostic.TraceVerbose($"VirtualTreeView.NodesChangedEventHandler: parentId={parentId.Id} nodeId={nodeId.Id}");
             Nodes.Clear();
+            mNodesDict.Clear();
             RefreshNodes();
             return false;
         }
