@@ -1570,7 +1570,7 @@ namespace RaltaRix.Adapters.Controls
                      newLabel[i] = label[i + 1];
                   }
 
-                  ITreeViewTargetNode searchResult = this.FindNode(newLabel, node.Nodes);
+                  ITreeViewTargetNode searchResult = this.FindNode(newLabel, node.Nodes, column);
 
                   if (searchResult != null)
                   {
@@ -1657,7 +1657,7 @@ namespace RaltaRix.Adapters.Controls
                      newLabel[i] = label[i + 1];
                   }
 
-                  ITreeViewTargetNode searchResult = this.FindNode(newLabel, node.Nodes);
+                  ITreeViewTargetNode searchResult = this.FindNode(newLabel, node.Nodes, columnName);
 
                   if (searchResult != null)
                   {
