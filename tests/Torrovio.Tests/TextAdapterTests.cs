@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Design;
+using System.Linq;
 using Moq;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Text;
@@ -250,6 +251,15 @@ namespace Torrovio.Tests
             Assert.Throws<BaseApplicationException>(() => rule.IsMatch(new Mock<ITarget>().Object));
             Assert.False(rule.IsMatch(Adapter.CreateTextTarget(native, 0, null)));
             Assert.True(Rule(41, 4, "PASS").IsMatch(Adapter.CreateTextTarget(native, 0, null)));
+        }
+
+        [Fact]
+        public void NewRegionRuleAndItsTextListTheirPropertiesToTheFirstPropertyGridRequest()
+        {
+            var grid = new Attribute[] { System.ComponentModel.BrowsableAttribute.Yes };
+
+            Assert.Contains(new RegionMatchRule().GetProperties(grid).Cast<System.ComponentModel.PropertyDescriptor>(), p => p.Name == "Length");
+            Assert.Contains(new global::RaltaRix.Adapters.Text.MatchRules.RegionTextMatchData().GetProperties(grid).Cast<System.ComponentModel.PropertyDescriptor>(), p => p.Name == "Text");
         }
     }
 }
