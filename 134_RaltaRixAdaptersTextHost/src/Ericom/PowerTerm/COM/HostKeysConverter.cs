@@ -9,7 +9,7 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.COM
 {
     /// <summary>
     /// Converts HostKeys to and from one-character strings for the designer. Strings starting with
-    /// "@" are looked up in the table; any other string uses its first character's code.
+    /// "@" name a HostKeys member ("@HKEY_TAB"); any other string uses its first character's code.
     /// </summary>
     public class HostKeysConverter : TypeConverter
     {
@@ -63,8 +63,8 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.COM
             {
                 // Only the first character counts for strings without "@", so "AB" gives the code
                 // of 'A'. An empty string throws IndexOutOfRangeException.
-                if (s.StartsWith("@"))
-                    return (HostKeys)mHostKeysDictionary[s];
+                if (s.StartsWith("@") && s.Length > 1)
+                    return (HostKeys)Enum.Parse(typeof(HostKeys), s.Substring(1));
                 else
                     return (HostKeys)s[0];
             }
