@@ -56,8 +56,10 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.COM
         {
           mIApplicationType.InvokeMember("SendRawText", BindingFlags.InvokeMethod, null, this.mIApplicationInstance, new object[] { text });
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+          Diagnostic.PublishException(ex);
+          throw;
         }
       }
       else
