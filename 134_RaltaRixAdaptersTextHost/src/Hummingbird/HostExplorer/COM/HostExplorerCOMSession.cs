@@ -95,8 +95,10 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM
                     mHostExHostType.InvokeMember("RunCmd", global::System.Reflection.BindingFlags.InvokeMethod,
                         null, mHostExHostInstance, new object[] { text });
                 }
-                catch (global::System.Exception)
+                catch (global::System.Exception ex)
                 {
+                    RaltaRix.Diagnostics.Diagnostic.PublishException(ex);
+                    throw;
                 }
             }
             else
@@ -114,8 +116,10 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM
                     mHostExHostType.InvokeMember("Keys", global::System.Reflection.BindingFlags.InvokeMethod,
                         null, mHostExHostInstance, new object[] { text });
                 }
-                catch (global::System.Exception)
+                catch (global::System.Exception ex)
                 {
+                    RaltaRix.Diagnostics.Diagnostic.PublishException(ex);
+                    throw;
                 }
             }
             else
