@@ -96,7 +96,9 @@ namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrate.COM {
                                      mISessionInstance,
                                      new object[] {text});
         }
-        catch (Exception) {
+        catch (Exception ex) {
+          RaltaRix.Diagnostics.Diagnostic.PublishException(ex);
+          throw;
         }
       }
       else {
