@@ -51,6 +51,17 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void ParsersAskForPresentationSpaceUpdatesAndMarkTheAsynchronousRequest()
+        {
+            new HllapiDataParserStandard('A').BuildArgsAsyncHostNotification(true, out string standard);
+            new HllapiDataParserEnhanced('C').BuildArgsAsyncHostNotification(true, out string enhanced);
+
+            // update type at position 2 (5), the asynchronous marker at position 7 (13)
+            Assert.Equal("AP\0\0\0\0A", standard);
+            Assert.Equal("C\0\0\0P\0\0\0\0\0\0\0A\0\0\0", enhanced);
+        }
+
+        [Fact]
         public void KeysConverterGivesTheMnemonicsOfEnterTypedAsACharAndOfHome()
         {
             var converter = new global::RaltaRix.Adapters.Text.Host.WinHllapi.HostKeysConverter();
