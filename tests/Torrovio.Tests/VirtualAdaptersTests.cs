@@ -242,6 +242,48 @@ namespace Torrovio.Tests
             Assert.Same(window.Object, read.Result);
         }
 
+        private sealed class TreeTarget : global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualTreeView
+        {
+            public TreeTarget(global::RaltaRix.Virtual.Interfaces.IVirtualTreeView native, global::RaltaRix.Adapters.Virtual.IVirtualControlContainer container)
+            {
+                mVirtualTreeView = native;
+                mVirtualControl = native;
+                mVirtualControlContainer = container;
+            }
+        }
+
+        private delegate global::RaltaRix.Virtual.Interfaces.TreeNodeId[] Children(
+            ref global::RaltaRix.Virtual.Interfaces.ObjectUri tree, ref global::RaltaRix.Virtual.Interfaces.TreeNodeId node);
+
+        // A folder is added, the tree reloads its nodes, then a file is added to the folder: the file goes under the folder shown in the tree.
+        [Fact]
+        public void AChildAddedAfterTheTreeReloadsGoesUnderTheNodeInTheTree()
+        {
+            var native = new Mock<global::RaltaRix.Virtual.Interfaces.IVirtualTreeView>();
+            global::RaltaRix.Virtual.Interfaces.VirtualTreeStructureEventDelegate added = null, changed = null;
+            native.SetupAdd(n => n.NodeChildAdded += It.IsAny<global::RaltaRix.Virtual.Interfaces.VirtualTreeStructureEventDelegate>())
+                .Callback<global::RaltaRix.Virtual.Interfaces.VirtualTreeStructureEventDelegate>(h => added = h);
+            native.SetupAdd(n => n.NodesChanged += It.IsAny<global::RaltaRix.Virtual.Interfaces.VirtualTreeStructureEventDelegate>())
+                .Callback<global::RaltaRix.Virtual.Interfaces.VirtualTreeStructureEventDelegate>(h => changed = h);
+            var topLevel = new global::RaltaRix.Virtual.Interfaces.TreeNodeId[0];
+            native.Setup(n => n.GetChildren(ref It.Ref<global::RaltaRix.Virtual.Interfaces.ObjectUri>.IsAny, ref It.Ref<global::RaltaRix.Virtual.Interfaces.TreeNodeId>.IsAny))
+                .Returns(new Children((ref global::RaltaRix.Virtual.Interfaces.ObjectUri tree, ref global::RaltaRix.Virtual.Interfaces.TreeNodeId node) =>
+                    node.Id == 0 ? topLevel : new global::RaltaRix.Virtual.Interfaces.TreeNodeId[0]));
+            var tree = new TreeTarget(native.Object, Mock.Of<global::RaltaRix.Adapters.Virtual.IVirtualControlContainer>());
+            tree.SubscribeToEvents();
+
+            var root = new global::RaltaRix.Virtual.Interfaces.TreeNodeId(0);
+            var folder = new global::RaltaRix.Virtual.Interfaces.TreeNodeId(5);
+            var file = new global::RaltaRix.Virtual.Interfaces.TreeNodeId(7);
+            added(ref folder, ref root);
+            topLevel = new[] { folder };
+            changed(ref root, ref root);
+            added(ref file, ref folder);
+
+            var shown = (global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualTreeNode)Assert.Single(tree.Nodes.Cast<object>());
+            Assert.Single(shown.Nodes.Cast<object>());
+        }
+
         private sealed class DocumentTarget : global::RaltaRix.Adapters.Virtual.VirtualTargets.VirtualControl
         {
             public ITarget Up;

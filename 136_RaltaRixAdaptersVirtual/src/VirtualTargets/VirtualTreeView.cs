@@ -429,6 +429,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             // The old list is emptied before it is replaced, so any caller still holding the
             // previous Nodes instance sees it cleared.
             Nodes.Clear();
+            this.mNodesDict.Clear();
             RefreshNodes();
 
             return false;
