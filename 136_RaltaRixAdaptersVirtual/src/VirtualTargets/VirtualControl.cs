@@ -2122,7 +2122,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
             remove
             {
                 RemoveEventHandler( UserModifiedEvent, value );
-                if( SubscribedEvents.Contains( GotFocusEvent ) )
+                if( !IsEventHandlerRegister( UserModifiedEvent ) && !IsEventHandlerRegister( GotFocusEvent ) && SubscribedEvents.Contains( GotFocusEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
@@ -2130,7 +2130,7 @@ namespace RaltaRix.Adapters.Virtual.VirtualTargets
                     }
                     SubscribedEvents.Remove( GotFocusEvent );
                 }
-                if( SubscribedEvents.Contains( LostFocusEvent ) )
+                if( !IsEventHandlerRegister( UserModifiedEvent ) && !IsEventHandlerRegister( LostFocusEvent ) && SubscribedEvents.Contains( LostFocusEvent ) )
                 {
                     if( !mVirtualControlContainer.IsDestroying )
                     {
