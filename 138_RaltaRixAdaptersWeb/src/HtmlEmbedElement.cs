@@ -167,6 +167,10 @@ using RaltaRix.Adapters.Web.WebBase;
 				IWindow overlayWindow = null;
 				
 				IWindow embedWindow = this.EmbedWindow;
+				if(embedWindow == null)
+				{
+					return null;
+				}
 				Rectangle embedWindowRect = embedWindow.Bounds;
 				
 				lock(this.InternetExplorerServer.Windows.SyncRoot)
