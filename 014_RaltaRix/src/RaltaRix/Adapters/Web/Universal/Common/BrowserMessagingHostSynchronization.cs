@@ -109,7 +109,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
             {
                 //Send a command to each of the remote services shutting it down
                 var result = SendMessageToRemote(RemoteShutdownMessageId, IntPtr.Zero, Handle);
-                if (result.ToInt32() != MESSAGE_SUCCESS)
+                if (result != IntPtr.Zero)
                 {
                     Trace(TraceLevel.Error, $@"{className}: Message failed to be sent. Error {result}");
                     retVal = false;
