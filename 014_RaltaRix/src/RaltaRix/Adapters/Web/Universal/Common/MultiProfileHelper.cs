@@ -84,7 +84,7 @@ namespace RaltaRix.Adapters.Web.Universal.Common
 
                 if (userDataDir.Success)
                 {
-                    return userDataDir.Groups[1].Value;
+                    return userDataDir.Groups[1].Value.Trim('"');
                 }
             }
 
