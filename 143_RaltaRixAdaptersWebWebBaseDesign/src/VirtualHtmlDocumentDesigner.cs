@@ -433,7 +433,8 @@ namespace RaltaRix.Adapters.Web.WebBase.Design
                     else if (element != null)
                     {
                         targetDesigner = (IInterrogationTargetDesigner)TargetDesignerContainer.GetDesigner(element);
-                        targetDesigner = ((IInterrogationTargetProvider)targetDesigner).GetDesignerAtPoint(point, "Replace Control");
+                        if (targetDesigner != null)
+                            targetDesigner = ((IInterrogationTargetProvider)targetDesigner).GetDesignerAtPoint(point, "Replace Control");
                         if (targetDesigner != null && !debugControl.GetType().IsAssignableFrom(targetDesigner.GetControlType()))
                         {
                             targetDesigner = null;
