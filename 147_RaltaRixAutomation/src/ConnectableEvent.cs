@@ -33,9 +33,9 @@ namespace RaltaRix.Automation
         DynamicPropertyInfo mSenderPropInfo;
         readonly Hashtable mPropInfoFromName = new Hashtable();
         readonly Hashtable mArgPropInfoFromName = new Hashtable();
-        readonly Hashtable mValuesFromKey = new Hashtable();
+        readonly Hashtable mValuesFromKey = Hashtable.Synchronized(new Hashtable());
 		readonly ArrayList mAttachedInstances = new ArrayList();
-        readonly Hashtable mValuesChangedFromKey = new Hashtable();
+        readonly Hashtable mValuesChangedFromKey = Hashtable.Synchronized(new Hashtable());
 		bool mDisposing;
 		bool mForceOnNewThread;
 
@@ -75,6 +75,10 @@ namespace RaltaRix.Automation
                 {
                     this.mMemberChangeService.MemberRenamed -= mMemberChangeService_MemberRenamed;
                     this.mMemberChangeService.MemberChanged -= mMemberChangeService_MemberChanged;
+                }
+                if (this.mExecutionTracker != null)
+                {
+                    this.mExecutionTracker.SessionCompleted -= this.mExecutionTracker_SessionCompleted;
                 }
                 if (mEventProxy != null)
                 {
@@ -237,6 +241,8 @@ namespace RaltaRix.Automation
 				{
 				    throw new ServiceNotAvailableException(typeof(IExecutionTracker));
 				}
+				this.mExecutionTracker.SessionCompleted -= this.mExecutionTracker_SessionCompleted;
+				this.mExecutionTracker.SessionCompleted += this.mExecutionTracker_SessionCompleted;
 
                 ForceOnNewThreadAttribute forceAttribute = System.Attribute.GetCustomAttribute(this.mPrimaryEventInfo, typeof(ForceOnNewThreadAttribute), true) as ForceOnNewThreadAttribute;
 
@@ -619,6 +625,19 @@ namespace RaltaRix.Automation
                 }
                 
             }
+		}
+
+		// The values of an event fired without a clone context are kept until its session
+		// completes, as links that run asynchronously may still read them.
+		private void mExecutionTracker_SessionCompleted(object sender, SessionEventArgs args)
+		{
+			if (CloneContextId != ComponentIdentity.Empty || args.ExecutionArgs == null)
+			{
+				return;
+			}
+			object key = args.ExecutionArgs.InnerMostArgs.GetHashCode();
+			this.mValuesFromKey.Remove(key);
+			this.mValuesChangedFromKey.Remove(key);
 		}
 
 		protected void GenericEventReceived(object sender, EventArgs args)
