@@ -89,7 +89,7 @@ public class WindowFactoryList : IList
 	object System.Collections.IList.this[int index]
 	{
 		get => mList[index];
-		set => mList[index] = value;
+		set => this[index] = (IWindowFactory)value;
 	}
 
 	void System.Collections.IList.Insert(int index, object value)
