@@ -30,7 +30,6 @@ namespace RaltaRix.Adapters.FarpointOCX
         protected static readonly object GridCellClickedEvent = new object();
         protected static readonly object GridCellDoubleClickedEvent = new object();
         protected static readonly object GridCellSelectedEvent = new object();
-        private int mGridCellClickedCount;
 
         /// <summary>
         /// Setup for accessing remote application grid through IVirtualGrid 
@@ -522,14 +521,14 @@ namespace RaltaRix.Adapters.FarpointOCX
         {
             add
             {
-                AddEventHandler(GridCellClickedEvent, value);
-                if (mGridCellClickedCount++ == 0)
+                if (!IsEventHandlerRegister(GridCellClickedEvent))
                     mVirtualGrid.GridCellClicked += new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
+                AddEventHandler(GridCellClickedEvent, value);
             }
             remove
             {
                 RemoveEventHandler(GridCellClickedEvent, value);
-                if (mGridCellClickedCount > 0 && --mGridCellClickedCount == 0)
+                if (!IsEventHandlerRegister(GridCellClickedEvent))
                     mVirtualGrid.GridCellClicked -= new VirtualGridCellEventDelegate(GridCellClickedEventHandler);
             }
         }

@@ -43,8 +43,6 @@ namespace RaltaRix.Adapters.PowerBuilder
 
         protected static readonly object DataGridCellValueChangedObject = new object();
 
-        private readonly Dictionary<object, int> mSubscriberCounts = new Dictionary<object, int>();
-
         public PowerBuilderDataWindow()
             : base()
         {
@@ -628,27 +626,18 @@ namespace RaltaRix.Adapters.PowerBuilder
 
         #region Dw Events
 
-        private int ChangeSubscriberCount(object key, int delta)
-        {
-            int count;
-            mSubscriberCounts.TryGetValue(key, out count);
-            count = Math.Max(0, count + delta);
-            mSubscriberCounts[key] = count;
-            return count;
-        }
-
         public event DataGridTargetEventHandler CellClicked
         {
             add
             {
-                this.AddEventHandler(DataGridCellClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellClickedObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellClickedObject))
                     mVirtualDataGrid.CellClicked += CellClickedEventHandler;
+                this.AddEventHandler(DataGridCellClickedObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellClickedObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellClickedObject))
                     mVirtualDataGrid.CellClicked -= CellClickedEventHandler;
             }
         }
@@ -663,14 +652,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellClickingObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellClickingObject))
                     mVirtualDataGrid.CellClicking += CellClickingEventHandler;
+                this.AddEventHandler(DataGridCellClickingObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellClickingObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellClickingObject))
                     mVirtualDataGrid.CellClicking -= CellClickingEventHandler;
             }
         }
@@ -685,14 +674,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellDoubleClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellDoubleClickedObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellDoubleClickedObject))
                     mVirtualDataGrid.CellDoubleClicked += CellDoubleClickedEventHandler;
+                this.AddEventHandler(DataGridCellDoubleClickedObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellDoubleClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellDoubleClickedObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellDoubleClickedObject))
                     mVirtualDataGrid.CellDoubleClicked -= CellDoubleClickedEventHandler;
             }
         }
@@ -707,14 +696,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellDoubleClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellDoubleClickingObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellDoubleClickingObject))
                     mVirtualDataGrid.CellDoubleClicking += CellDoubleClickingEventHandler;
+                this.AddEventHandler(DataGridCellDoubleClickingObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellDoubleClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellDoubleClickingObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellDoubleClickingObject))
                     mVirtualDataGrid.CellDoubleClicking -= CellDoubleClickingEventHandler;
             }
         }
@@ -729,14 +718,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellRightClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightClickedObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellRightClickedObject))
                     mVirtualDataGrid.CellRightClicked += CellRightClickedEventHandler;
+                this.AddEventHandler(DataGridCellRightClickedObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightClickedObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellRightClickedObject))
                     mVirtualDataGrid.CellRightClicked -= CellRightClickedEventHandler;
             }
         }
@@ -751,14 +740,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellRightClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightClickingObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellRightClickingObject))
                     mVirtualDataGrid.CellRightClicking += CellRightClickingEventHandler;
+                this.AddEventHandler(DataGridCellRightClickingObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightClickingObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellRightClickingObject))
                     mVirtualDataGrid.CellRightClicking -= CellRightClickingEventHandler;
             }
         }
@@ -773,14 +762,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellRightDoubleClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightDoubleClickedObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellRightDoubleClickedObject))
                     mVirtualDataGrid.CellRightDoubleClicked += CellRightDoubleClickedEventHandler;
+                this.AddEventHandler(DataGridCellRightDoubleClickedObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightDoubleClickedObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightDoubleClickedObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellRightDoubleClickedObject))
                     mVirtualDataGrid.CellRightDoubleClicked -= CellRightDoubleClickedEventHandler;
             }
         }
@@ -795,14 +784,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellRightDoubleClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightDoubleClickingObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellRightDoubleClickingObject))
                     mVirtualDataGrid.CellRightDoubleClicking += CellRightDoubleClickingEventHandler;
+                this.AddEventHandler(DataGridCellRightDoubleClickingObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellRightDoubleClickingObject, value);
-                if (ChangeSubscriberCount(DataGridCellRightDoubleClickingObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellRightDoubleClickingObject))
                     mVirtualDataGrid.CellRightDoubleClicking -= CellRightDoubleClickingEventHandler;
             }
         }
@@ -817,14 +806,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridSelectionChangedObject, value);
-                if (ChangeSubscriberCount(DataGridSelectionChangedObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridSelectionChangedObject))
                     mVirtualDataGrid.SelectionChanged += SelectionChangedEventHandler;
+                this.AddEventHandler(DataGridSelectionChangedObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridSelectionChangedObject, value);
-                if (ChangeSubscriberCount(DataGridSelectionChangedObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridSelectionChangedObject))
                     mVirtualDataGrid.SelectionChanged -= SelectionChangedEventHandler;
             }
         }
@@ -839,14 +828,14 @@ namespace RaltaRix.Adapters.PowerBuilder
         {
             add
             {
-                this.AddEventHandler(DataGridCellValueChangedObject, value);
-                if (ChangeSubscriberCount(DataGridCellValueChangedObject, 1) == 1)
+                if (!IsEventHandlerRegister(DataGridCellValueChangedObject))
                     mVirtualDataGrid.CellValueChanged += CellValueChangedEventHandler;
+                this.AddEventHandler(DataGridCellValueChangedObject, value);
             }
             remove
             {
                 this.RemoveEventHandler(DataGridCellValueChangedObject, value);
-                if (ChangeSubscriberCount(DataGridCellValueChangedObject, -1) == 0)
+                if (!IsEventHandlerRegister(DataGridCellValueChangedObject))
                     mVirtualDataGrid.CellValueChanged -= CellValueChangedEventHandler;
             }
         }

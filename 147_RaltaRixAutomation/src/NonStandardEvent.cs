@@ -32,7 +32,6 @@ namespace RaltaRix.Automation
         protected ParameterInfo[] mParameters;
         protected PropertyConnectionInfo mResult;
         private Hashtable mValuesFromKey = Hashtable.Synchronized(new Hashtable());
-        private ArrayList mValuesChanged = new ArrayList();
         private Hashtable mPropInfoFromName = new Hashtable();
         private Hashtable mValuesChangedFromKey = Hashtable.Synchronized(new Hashtable());
         private bool mForceOnNewThread;

@@ -486,10 +486,7 @@ namespace RaltaRix.Automation.Links
                     info.MemberNamesFromTarget.Remove(mTargetPrototype);
                     if (info.MemberNamesFromTarget.Count == 0)
                     {
-                        lock (mExecutionInfoFromArgs)
-                        {
-                            mExecutionInfoFromArgs.Remove(args);
-                        }
+                        mExecutionInfoFromArgs.Remove(args);
                     }
                 }
             }
