@@ -90,7 +90,8 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 		{
 			base.OnPortDisconnected(link, port, otherPort, connectingToPort);
 
-			if (port.PortStyle == default) return;
+			//if execution port exit
+			if (port.MemberInfo == null) return;
 
 			if (!mConnectableMethod.IsParamsParameter(port.MemberInfo.Name)) return;
 
