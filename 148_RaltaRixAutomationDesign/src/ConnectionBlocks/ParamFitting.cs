@@ -336,6 +336,10 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 						sendsTypeChanged = false;
 					}
 				}
+				else
+				{
+					mParamType = paramType;
+				}
 
 				//change the display on the port to reflect the new type
 				mPort.Tooltip = mParamType.Type.FullName;
