@@ -18,7 +18,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 			var f1 = (ParamFitting)x;
 			var f2 = (ParamFitting)y;
 
-			if (f1.ParamInfo.Name == "Result") return 1;
+			if (f1.ParamInfo.Name == "Result") return f2.ParamInfo.Name == "Result" ? 0 : 1;
 			if (f2.ParamInfo.Name == "Result") return -1;
 
 			if (f1.ParamInfo.Position == f2.ParamInfo.Position) return 0;
