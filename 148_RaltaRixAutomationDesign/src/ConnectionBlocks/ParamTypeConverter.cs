@@ -47,7 +47,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             ParamTypeConverter.mParamTypefromType.Add(typeof(float), paramType);
 
             // Add MessageDetails to paramType list
-            Assembly messageDetailsAssembly = Assembly.Load(new AssemblyName(MESSAGE_DETAILS_ASSEMBLY));
+            Assembly messageDetailsAssembly = TryLoadAssembly(MESSAGE_DETAILS_ASSEMBLY);
             if (messageDetailsAssembly != null)
             {
                 Type messageDetailsType = messageDetailsAssembly.GetType(MESSAGE_DETAILS_TYPE);
@@ -70,7 +70,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             }
 
             // Add SensitiveData to paramType list
-            Assembly sensitiveDataAssembly = Assembly.Load(new AssemblyName(SENSITIVE_DATA_ASSEMBLY));
+            Assembly sensitiveDataAssembly = TryLoadAssembly(SENSITIVE_DATA_ASSEMBLY);
             if (sensitiveDataAssembly != null)
             {
                 Type sensitiveDataType = sensitiveDataAssembly.GetType(SENSITIVE_DATA_TYPE);
@@ -88,6 +88,18 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
             else
             {
                 Diagnostic.TraceError(TraceCategory.STUDIO, "ParamTypeConverter static constructor - Cannot add SensitiveData to param type list. Assembly: '" + SENSITIVE_DATA_ASSEMBLY + "' not found.");
+            }
+        }
+
+        private static Assembly TryLoadAssembly(string assemblyName)
+        {
+            try
+            {
+                return Assembly.Load(new AssemblyName(assemblyName));
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return null;
             }
         }
 
