@@ -539,7 +539,20 @@ namespace RaltaRix.Automation.Design.Debugging
 
         private void mDebugger_LinkStopped(object sender, DebugLinkEventArgs e)
         {
-            InternalLinkStopped(e);
+            Control invoker = GetActiveAutomationView();
+            if (invoker == null && Application.OpenForms.Count > 0)
+            {
+                invoker = Application.OpenForms[0];
+            }
+
+            if (invoker != null && invoker.InvokeRequired)
+            {
+                invoker.Invoke(new Action<DebugLinkEventArgs>(InternalLinkStopped), e);
+            }
+            else
+            {
+                InternalLinkStopped(e);
+            }
         }
 
         private void mDebugger_Detached(object sender, EventArgs e)
