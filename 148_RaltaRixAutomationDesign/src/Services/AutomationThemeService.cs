@@ -652,6 +652,8 @@ namespace RaltaRix.Automation.Design.Services
             this.EventBodyTextColor = this.mWhiteBrush;
             this.DisconnectedDataPortColor = this.mWhiteBrush;
             this.EditedFittingTextColor = this.mStudioThemeService.GetGDIColorFromResource("TorrovioAutomationDesignerEvaluatedTextBrush");
+            this.AutomationSelectionOutlineColor = this.mStudioThemeService.GetGDIColorFromResource("TorrovioAutomationSelectionOutlineBrush");
+            this.AutopilotSelectionOverlayColor = this.mStudioThemeService.GetGDIColorFromResource("TorrovioAutopilotSelectionOverlayBrush");
         }
 
         private void SetDesignMode()
@@ -674,7 +676,8 @@ namespace RaltaRix.Automation.Design.Services
         
         private void StudioThemeService_ThemeChanged(object sender, EventArgs e)
         {
-            SetMode(ThemeMode.Design);
+            InitializeDefaultColors();
+            SetMode(mAutomationDebuggerBridge.IsDebugging ? ThemeMode.Debugging : ThemeMode.Design);
         }
         
         public void Dispose()
