@@ -45,6 +45,7 @@ namespace RaltaRix.Automation.Design
 				return;
 			}
 
+			UnhighlightLinks();
 			mHighlightedLinks.AddRange(TryBlock.GetCaughtLinks(link.SourcePort.ParentNode as IGoNode));
 			if (mHighlightedLinks.Count == 0)
 				mHighlightedLinks.Add(link);
