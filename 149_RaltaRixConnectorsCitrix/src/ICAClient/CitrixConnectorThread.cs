@@ -123,6 +123,7 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
         {
             mCitrixForm.DisconnectHost();
             mReadyEvent.Set();
+            Closed?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnMessageFormLoad(object sender, EventArgs e)
