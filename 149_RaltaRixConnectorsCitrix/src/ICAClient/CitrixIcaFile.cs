@@ -246,13 +246,13 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
                 // we just return the line as the split command line
                 return new string[] {longCommandLine};
             }
-            // Sets the number of passes: a 500-character line gives 500 / 224 = 2, so up to three
+            // A rough piece count: a 500-character line gives 500 / 224 = 2, so three
             // pieces, 224 + 224 + 52 when no split point lands next to a space.
             int keyCount = longCommandLine.Length / MAX_LINE_LENGTH;
             List<string> ICAFileKeys = new List<string>();
             int startIndex = 0;
             int endIndex = MAX_LINE_LENGTH;
-            for (int i = 0; i <= keyCount; ++i)
+            for (int i = 0; startIndex < longCommandLine.Length; ++i)
             {
                 string key;
                 // if the endIndex is greater than what is left of the string, then we just set the final key
