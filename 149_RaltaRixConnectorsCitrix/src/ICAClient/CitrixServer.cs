@@ -123,6 +123,11 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
                     if (addrIndex >= 0)
                     {
                         int addrEndIndex = response.Message.IndexOf(':', addrIndex);
+                        int lineEndIndex = response.Message.IndexOfAny(new[] { '\r', '\n' }, addrIndex);
+                        if (lineEndIndex >= 0 && (addrEndIndex < 0 || lineEndIndex < addrEndIndex))
+                        {
+                            addrEndIndex = lineEndIndex;
+                        }
                         if (addrEndIndex >= 0 && addrEndIndex > addrIndex)
                         {
                             string sub = response.Message.Substring(addrIndex, addrEndIndex - addrIndex);
@@ -172,7 +177,7 @@ namespace RaltaRix.Connectors.Citrix.ICAClient
             // Posts the explicit logon form back to the login URL; "Log+In" is the form-encoded
             // button text "Log In".
             string body =
-                $"LoginType=Explicit&user={login}&password={password}&domain={domain}&submitMode=submit" +
+                $"LoginType=Explicit&user={WebUtility.UrlEncode(login)}&password={WebUtility.UrlEncode(password)}&domain={WebUtility.UrlEncode(domain)}&submitMode=submit" +
                 "&slLanguage=en&ReconnectAtLoginOption=DisconnectedAndActive&login=Log+In";
 
             return mCommand.Send(HttpCommandCode.Post, mContextData.CitrixLoginUrl, body);
