@@ -157,7 +157,7 @@ namespace RaltaRix.Connectors.Citrix.Tcp
                 {
                     ipEndPoint = new IPEndPoint(ipAddress, port);
                     // create a socket, and try to connect to the endpoint
-                    Socket	socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    Socket	socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                     socket.Connect(ipEndPoint); 
                     if (socket.Connected == false)
                     {
@@ -774,7 +774,7 @@ namespace RaltaRix.Connectors.Citrix.Tcp
 					else
 					{
 						// Continue the read operation from where we left off
-						ios.offset = ios.bytesSoFar;
+						ios.offset += bytesRecv;
 						this.AsyncRead(ios);
 					}
 
