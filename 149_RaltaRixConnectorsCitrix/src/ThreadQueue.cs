@@ -82,7 +82,19 @@ namespace RaltaRix.Connectors.Citrix
 			// Waits only when the queue is empty. If the timeout expires, the following Receive
 			// returns null.
 			if (mQueue.Count == 0)
-				mMessageReceivedEvent.WaitOne(timeout, true);
+			{
+				int start     = System.Environment.TickCount;
+				int remaining = timeout;
+				while (mQueue.Count == 0 && mMessageReceivedEvent.WaitOne(remaining, true))
+				{
+					if (timeout >= 0)
+					{
+						remaining = timeout - (System.Environment.TickCount - start);
+						if (remaining <= 0)
+							break;
+					}
+				}
+			}
 
 			return Receive();
 		}
