@@ -69,8 +69,8 @@ namespace RaltaRix.Connectors.Citrix.Threading
 		/// <param name="obj">Another object to compare to</param>
 		public override bool Equals(object obj)
 		{
-			// Compare to internal thread object.
-			return mThread.Equals(obj);
+			// Compare to self, then to internal thread object.
+			return ReferenceEquals(this, obj) || mThread.Equals(obj);
 		}
 
 		/// <summary>
@@ -201,7 +201,11 @@ namespace RaltaRix.Connectors.Citrix.Threading
 			{
 				DebugOut("BaseThread.InternalThreadStart - About to call Run");
  
-				Running = true;
+				lock(this)
+				{
+					if (!mRequestTerminateEvent.WaitOne(0, false))
+						Running = true;
+				}
 				Run();
 
 				DebugOut("BaseThread.InternalThreadStart - Run has exited");
