@@ -162,6 +162,7 @@ namespace RaltaRix.Connectors.Citrix.Threading
 		/// <returns>the messages</returns>
 		public static object Receive(string name)
 		{
+			IQueue queue;
 			lock(mSyncObject)
 			{
 				QueueEntry entry = (QueueEntry) mQueues[name];
@@ -172,9 +173,10 @@ namespace RaltaRix.Connectors.Citrix.Threading
 				}
 				else
 				{
-					return entry.Queue.Receive(Timeout.Infinite);
+					queue = entry.Queue;
 				}
 			}
+			return queue.Receive(Timeout.Infinite);
 		}
 
 		class QueueEntry
