@@ -110,8 +110,8 @@ namespace RaltaRix.Connectors.Citrix.Threading
 					else
 					{
 						quantumWait = (int)(DateTime.Now - startTime).TotalMilliseconds;
-						timeout = millisecondsTimeout - quantumWait;
-						if (timeout < 0)
+						timeout = millisecondsTimeout == Timeout.Infinite ? Timeout.Infinite : millisecondsTimeout - quantumWait;
+						if (timeout < 0 && millisecondsTimeout != Timeout.Infinite)
 						{
 							timeout = 0;
 						}
