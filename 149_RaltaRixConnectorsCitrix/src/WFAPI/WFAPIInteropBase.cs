@@ -75,6 +75,7 @@ namespace RaltaRix.Connectors.Citrix.WFAPI
 		{
 			public int fAutoClientDrives;
 			public int Count;
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)]
 			public WF_DRIVES[] Drives;
 
 			public void Initialize()
