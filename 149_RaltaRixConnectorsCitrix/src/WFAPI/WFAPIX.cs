@@ -166,6 +166,10 @@ namespace RaltaRix.Connectors.Citrix.WFAPI
                     }
                     else
                     {
+                        Diagnostic.TraceError(
+                            TraceCategory.CITRIX_CONNECTOR,
+                            context + ": WFVirtualChannelWrite failed." +
+                            "  Last error=" + RaltaRix.Interop.External.Windows.Kernel.GetLastError());
                         WFAPI.WFVirtualChannelClose(virtualChannelHandle);
                     }
 				}
