@@ -341,7 +341,7 @@ namespace RaltaRix.Controls
             eventInfo = typeof(EventHelper).GetEvent("CaseTriggered");
 
             object value;
-            if (mCaseValueFromName.TryGetValue(name, out value) && !mEventHelperFromCaseValue.Contains(value))
+            if (mCaseValueFromName.TryGetValue(name, out value) && value != null && !mEventHelperFromCaseValue.Contains(value))
             {
                 mEventHelperFromCaseValue.Add(value, helper);
             }
@@ -364,7 +364,7 @@ namespace RaltaRix.Controls
 
         public override void SetPropertyValue(string propertyName, object newValue, string source)
         {
-            if (newValue != null)
+            if (newValue != null && IsCaseProperty(propertyName))
             {
                 foreach (object curValue in mCaseValueFromName.Values)
                 {
