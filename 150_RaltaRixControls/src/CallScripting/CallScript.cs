@@ -493,6 +493,19 @@ namespace RaltaRix.Controls.CallScripting
 
 			// create message from tokens
 			BuildMessage();
+
+			// show the script device on its own UI thread
+			if(mThread == null || !mThread.IsAlive)
+			{
+				mThread = new Thread(new ThreadStart(CreateForm));
+				mThread.SetApartmentState(ApartmentState.STA);
+				mThread.IsBackground = true;
+				mThread.Start();
+			}
+			else if(mScriptDevice.IsHandleCreated)
+			{
+				mScriptDevice.Invoke(new ScriptDevice.ShowDevice(delegate { mScriptDevice.Script = mMessage; mScriptDevice.Show(); }));
+			}
 		}
 
 		/// <summary>
