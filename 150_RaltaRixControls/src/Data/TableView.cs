@@ -446,7 +446,7 @@ namespace RaltaRix.Controls.Data
 
 		private void PopulateOutParams(object[] parameters)
 		{
-			if (this.RowCount == 0)
+			if (this.Count == 0)
 				return;
 
 			if (parameters.Length != this.Table.Columns.Count)
@@ -581,13 +581,13 @@ namespace RaltaRix.Controls.Data
 		{
 			lock (this)
 			{
+				this.mLoopBroken = false;
 				//Loop through the table rows and push values through the links
 				if (this.Table != null && this.Count > 0)
 				{
-					this.mLoopBroken = false;
 					//Loop through rows
 					mLoopIndex=0;
-					while (mLoopIndex < this.Count)
+					while (mLoopIndex < this.Count || mLoopBroken)
 					{
 						//We need to be able to break out of the while loop with a call to .Break() method
 						if (mLoopBroken)
