@@ -231,7 +231,7 @@ namespace RaltaRix.Controls
     [MemberVisibility(MemberVisibilityLevel.Public)]
     public bool Date( DateTime Value1, DateTime Value2)
     {
-      return Value1.Equals(Value2);
+      return Value1.Date.Equals(Value2.Date);
     }
 
     [MemberVisibility(MemberVisibilityLevel.Public)]
