@@ -270,6 +270,7 @@ namespace RaltaRix.Controls
 						else
 						{
 							mLogInstance.LogLevel = mLogLevel;
+							mLogInstance.Enabled = mEnabled;
 							mLogInstance.MaximumKilobytes = mMaximumKilobytes;
 							mLogInstance.OverflowAction = mOverflowAction;
 							mLogInstance.MinimumRetentionDays = mMinimumRetentionDays;
