@@ -274,7 +274,7 @@ namespace RaltaRix.Controls
 						key = e.KeyContainer.GetKeyForContextId(CloneContextId);
 					}
 
-					mValuesFromKey[key] = outputValueHash;
+					mValuesFromKey[key] = outputValueHash.Clone();
 
 					// update property
 					mItem = item;
