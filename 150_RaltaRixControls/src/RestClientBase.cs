@@ -832,7 +832,7 @@ namespace RaltaRix.Controls
                     value = parameters[i] as string;
                 }
 
-                query += $"{item.Key}={value}&";
+                query += $"{item.Key}={Uri.EscapeDataString(value ?? string.Empty)}&";
                 i++;
             }
             UriQueryString = query.TrimEnd('&');
@@ -896,7 +896,7 @@ namespace RaltaRix.Controls
             {
                 for (int j = 0; j < inputs.Count; j++)
                 {
-                    if (i != j && inputs[i].Key.Contains(inputs[j].Key))
+                    if (i != j && inputs[i].Key.StartsWith(inputs[j].Key + "."))
                     {
                         nestedKeys.Add(inputs[i].Key);
                         break;
