@@ -104,7 +104,7 @@ namespace RaltaRix.Controls
             {
                 case ExpressionTypes.Equal:
                     {
-                        if ( mCurrent >= mEnd )
+                        if ( mIncrement < 0 ? mCurrent <= mEnd : mCurrent >= mEnd )
                         {
                             endLoop = true;
                         }//if
