@@ -83,6 +83,8 @@ namespace RaltaRix.Controls
         /// </summary>
         protected override void Dispose ( bool disposing )
         {
+            if ( disposing )
+                ReleaseAttachments ( mAttachments );
             if ( disposing && components != null )
                 components.Dispose ();
             base.Dispose ( disposing );
@@ -226,6 +228,8 @@ namespace RaltaRix.Controls
             }//if
             //create a new mime message
             MimeMessage mimeMessage = CreateMimeMessage ( );
+            try
+            {
             //create smtp client
             using ( SmtpClient smtpClient = new SmtpClient ( ) )
             {
@@ -234,6 +238,10 @@ namespace RaltaRix.Controls
                 //Authenticate
                 if ( !string.IsNullOrEmpty ( SmtpUserName ) || !string.IsNullOrEmpty ( SmtpUserPassword ) )
                 {
+                    if ( !smtpClient.IsSecure )
+                    {
+                        throw new Exception ( "Secure connection not available for authentication" );
+                    }//if
                     smtpClient.Authenticate ( SmtpUserName , SmtpUserPassword );
                 }//if
                 //Clone the current FormatOptions
@@ -249,6 +257,11 @@ namespace RaltaRix.Controls
                 //Disconnect SMTP client
                 smtpClient.Disconnect ( true );
             }//using
+            }//try
+            finally
+            {
+                ReleaseAttachments ( mimeMessage.BodyParts );
+            }//finally
 		}//Send -
         /// <summary>
         /// Sends the configured message using the underlying transport.
@@ -264,6 +277,8 @@ namespace RaltaRix.Controls
             }//if
              //create a new mime message
             MimeMessage mimeMessage = CreateMimeMessage ( );
+            try
+            {
             //create smtp client
             using ( SmtpClient smtpClient = new SmtpClient ( ) )
             {
@@ -287,6 +302,11 @@ namespace RaltaRix.Controls
                 //Disconnect SMTP client
                 smtpClient.Disconnect ( true );
             }//using
+            }//try
+            finally
+            {
+                ReleaseAttachments ( mimeMessage.BodyParts );
+            }//finally
         }//Send -
 
         /// <summary>
@@ -340,6 +360,7 @@ namespace RaltaRix.Controls
             mSubject = string.Empty;
             mBody = string.Empty;
             mIsBodyHtml = false;
+            ReleaseAttachments ( mAttachments );
             mAttachments.Clear ( );
         }//Reset -
 
@@ -356,6 +377,7 @@ namespace RaltaRix.Controls
                 mSubject = string.Empty;
                 mBody = string.Empty;
                 mIsBodyHtml = false;
+                ReleaseAttachments ( mAttachments );
                 mAttachments.Clear ( );
             }//if
             else
@@ -460,12 +482,23 @@ namespace RaltaRix.Controls
             //set the friendly name if any
             if ( !string.IsNullOrEmpty ( mFromName ) )
             {
-                mimeMessage.Headers.Add ( "From" , mFromName + " <" + mFrom + ">" );
                 address.Name = mFromName;
             }//if
             //add the from address
             mimeMessage.From.Add ( address );
         }//ProcessFromDetails -
+
+        /// <summary>
+        /// Releases the content streams of the specified parts.
+        /// </summary>
+        /// <param name="parts">The parts whose content streams are released.</param>
+        private static void ReleaseAttachments ( IEnumerable<MimeEntity> parts )
+        {
+            foreach ( var part in parts )
+            {
+                ( part as MimePart )?.Content?.Stream?.Dispose ( );
+            }//for
+        }//ReleaseAttachments -
         #endregion
     }
 }
