@@ -109,10 +109,11 @@ namespace RaltaRix.Controls.Sql
         /// </summary>
         protected override void DoCustomWork(object instance, Hashtable inputValueHash, Hashtable outputValueHash, ExecutionEventArgs e)
         {
-            // Store input values into Tokens
+            // Store input values by token name
+            Hashtable tokenValues = new Hashtable();
             foreach (string inToken in inputValueHash.Keys)
             {
-                this.mTokens[inToken] = inputValueHash[inToken];
+                tokenValues[inToken] = inputValueHash[inToken];
             }
 
             // Build list of token names in their order of appearance to form SQL parameter names
@@ -150,7 +151,7 @@ namespace RaltaRix.Controls.Sql
                     for (int i = 0; i < orderedTokenNames.Count; i++)
                     {
                         string tokenName = orderedTokenNames[i];
-                        object paramValue = mTokens[tokenName];
+                        object paramValue = tokenValues[tokenName];
                         
                         if (paramValue == null)
                         {
