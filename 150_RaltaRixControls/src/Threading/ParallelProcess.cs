@@ -142,13 +142,14 @@ namespace RaltaRix.Controls.Threading
             }
 
             WaitHandle[] arrEventHandlesArray = lstAllArgsRegisteredEvents.ToArray();
-            WaitHandle.WaitAll(arrEventHandlesArray);
+            if (arrEventHandlesArray.Length > 0)
+                WaitHandle.WaitAll(arrEventHandlesArray);
             allArgsRegisteredEvent.Set();
 
             WaitHandle[] handles = (WaitHandle[])arrWaitHandles.ToArray(typeof(WaitHandle));
-            if (mTimeout > 0)
+            if (mTimeout > 0 && handles.Length > 0)
                 WaitHandle.WaitAll(handles, mTimeout, false);
-            else
+            else if (handles.Length > 0)
                 WaitHandle.WaitAll(handles);
 
             ExecutionEventArgs procArgs = new ExecutionEventArgs(args.KeyContainer, args.LocalStack, args);
