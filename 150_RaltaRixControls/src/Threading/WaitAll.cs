@@ -70,12 +70,17 @@ namespace RaltaRix.Controls.Threading
             }
 
             WaitHandle[] handles = (WaitHandle[])arrWaitHandles.ToArray(typeof(WaitHandle));
-            if (WaitHandle.WaitAll(handles, intTimeout, true))
-                this.FireWaitCompleted(e);
-            else
-                this.FireTimedOut(e);
-
-            waitHandle.Set();
+            try
+            {
+                if (WaitHandle.WaitAll(handles, intTimeout, true))
+                    this.FireWaitCompleted(e);
+                else
+                    this.FireTimedOut(e);
+            }
+            finally
+            {
+                waitHandle.Set();
+            }
         }
 
         /// <summary>
