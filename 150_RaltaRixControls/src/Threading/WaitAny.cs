@@ -66,10 +66,13 @@ namespace RaltaRix.Controls.Threading
             {
                 string strHandleName = (string)arrHandleNames[intResult];
                 EventTrigger trigger = (EventTrigger)mTriggerFromHandleName[EVENT_BASE_NAME + strHandleName];
-                AutoResetEvent eventHandle = new AutoResetEvent(false);
-                trigger.Fire(e, eventHandle);
+                if (trigger != null)
+                {
+                    AutoResetEvent eventHandle = new AutoResetEvent(false);
+                    trigger.Fire(e, eventHandle);
 
-                eventHandle.WaitOne();
+                    eventHandle.WaitOne();
+                }
                 this.FireWaitCompleted(e);
             }
             else
@@ -124,7 +127,7 @@ namespace RaltaRix.Controls.Threading
         {
             foreach (BaseFitting fitting in fittings)
             {
-                this.mTriggerFromHandleName.Remove(fitting.InMember.Name);
+                this.mTriggerFromHandleName.Remove(EVENT_BASE_NAME + fitting.InMember.Name);
                 this.DynamicMembers.RemoveProperty(fitting.InMember.Name);
                 this.DynamicMembers.RemoveEvent(fitting.OutMember.Name);
                 this.BodyFittings.Remove(fitting);
