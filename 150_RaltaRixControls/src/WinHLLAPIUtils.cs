@@ -245,6 +245,7 @@ namespace RaltaRix.Controls
             {
                 Diagnostic.TraceError(TraceCategory.APPLICATION_FRAMEWORK, "WinHLLAPI failed.");
                 Diagnostic.PublishException(ex);
+                throw;
             }
             CheckLastError();
 
