@@ -57,7 +57,7 @@ namespace RaltaRix.Controls.XML
         // Create a new XmlElementComponent that belongs to the given document.
         internal static XmlElementComponent XmlElementComponentFromXml(XmlDocumentComponent document, string xml)
         {
-            XmlElementComponent result = new XmlElementComponent(document);
+            XmlElementComponent result = new XmlElementComponent(document, GetNodeFromXmlString(xml));
             return result;
         }
 
