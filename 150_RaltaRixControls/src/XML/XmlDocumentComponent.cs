@@ -282,6 +282,11 @@ namespace RaltaRix.Controls.XML
                     break;
 
                 case XmlLoadMode.Stream:
+                    if (mDocumentStream != null && mDocumentStream.CanSeek && mDocumentStream.CanWrite)
+                    {
+                        mDocumentStream.Position = 0;
+                        mDocumentStream.SetLength(0);
+                    }
                     result = Save(mDocumentStream);
                     break;
 
