@@ -128,7 +128,7 @@ namespace RaltaRix.Controls.XML
                     {
                         if(rootNavigator.MoveToChild(elementName, nameSpace))
                         {
-                            rootNavigator.SetValue(propertyValue.ToString());
+                            rootNavigator.SetValue(propertyValue != null ? propertyValue.ToString() : string.Empty);
                         }
                     }
                 }
