@@ -55,8 +55,9 @@ namespace RaltaRix.Controls.Design.Data
                     return connectionString;
                return ((dynamic)connection).ConnectionString;
       }
-              catch{
-                    return string.Empty;
+              catch(Exception ex){
+                    MessageBox.Show("Unable to edit the connection string.  Error: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return value;
               }
       }
 
