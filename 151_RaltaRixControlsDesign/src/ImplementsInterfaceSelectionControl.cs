@@ -204,7 +204,7 @@ namespace RaltaRix.Controls.Design
 
             // add any other included comps to the end of the list.
             if(otherIncludedComps != null && otherIncludedComps.Any())
-                comps.AddRange(otherIncludedComps);
+                (comps = comps ?? new List<IComponent>()).AddRange(otherIncludedComps);
 
             CreateComponentsTree(comps,filterDelegate,designComponent);
             this.SetBounds(provider);
@@ -267,14 +267,14 @@ namespace RaltaRix.Controls.Design
             {
                 // skip design components unless they are automators.
                 if(comp is RaltaRix.Design.IDesignComponent && !(comp is RaltaRix.Automation.IAutomator) &&
-                    !(((comp as ComponentTypeInfo)?.FundamentalType.IsAssignableFrom(typeof(RaltaRix.Automation.Automator))) ?? false))
+                    !typeof(RaltaRix.Automation.Automator).IsAssignableFrom((comp as ComponentTypeInfo)?.FundamentalType))
                     continue;
 
                 // get the parent
                 RaltaRix.Design.IDesignComponent     designParent=HierarchyHelper.GetDesignComponentForInstance(comp);
                 if(ReferenceEquals(designParent, comp))
                     // the passed in root will be the common GLOBAL Component this item can point to.
-                    designParent = rootDesignComponent;
+                    designParent = rootDesignComponent ?? designParent;
 
                 // if there's no filter, or the the component's type matches
                 if(filterDelegate==null || filterDelegate.Invoke(comp))
@@ -364,7 +364,7 @@ namespace RaltaRix.Controls.Design
             // if there is no interface type, or the interface type is assignble from the component type, set the unique id from the component,
             //   also, if the component is derived from automator - directly assign the selected id
             if(mInterfaceType == null || mInterfaceType.IsAssignableFrom(compType) || comp is RaltaRix.Automation.IAutomator || 
-                (((comp as ComponentTypeInfo)?.FundamentalType.IsAssignableFrom(typeof(RaltaRix.Automation.Automator))) ?? false))
+                typeof(RaltaRix.Automation.Automator).IsAssignableFrom((comp as ComponentTypeInfo)?.FundamentalType))
                 this.mSelectedUniqueId=new RaltaRix.Design.ReferenceIdentity(RaltaRix.Design.ExtendedProperty.GetUniqueId(comp).ToString());
         }
     }
