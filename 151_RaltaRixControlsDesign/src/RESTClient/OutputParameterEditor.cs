@@ -30,7 +30,7 @@ namespace RaltaRix.Controls.Design.RESTClient
           f.ShowDialog();
         }
 
-        return newMethod;
+        return newMethod ?? value;
       }
       catch (Exception ex)
       {
