@@ -144,10 +144,13 @@ namespace RaltaRix.Controls.Design.RESTClient
                     var json = JObject.Parse(responseBody);
                     IList<string> propList = json.Properties().Select(p => p.Name).ToList();
 
-                    foreach (var outputParam in propList)
-                    {
-                        mOutputList.Add(outputParam);
-                    }
+                    Invoke(new MethodInvoker(() =>
+                                                    {
+                                                        foreach (var outputParam in propList)
+                                                        {
+                                                            mOutputList.Add(outputParam);
+                                                        }
+                                                    }));
                 }
                 catch 
                 {
@@ -163,7 +166,9 @@ namespace RaltaRix.Controls.Design.RESTClient
             finally
             {
                 // Runs whether the call succeeded or threw, so the Validate button is always
-                // re-enabled.
+                // re-enabled while the form is still open.
+                try
+                {
                 Invoke(new MethodInvoker(() =>
                                                 {
                                                     btnValidate.Enabled = true;
@@ -173,6 +178,15 @@ namespace RaltaRix.Controls.Design.RESTClient
                                                     lbOutputParams.DataSource = null;
                                                     lbOutputParams.DataSource = mOutputList;
                                                 }));
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The form was closed while the request was pending.
+                }
+                catch (InvalidOperationException)
+                {
+                    // The form's handle is gone; nothing left to update.
+                }
             }
             
         }
