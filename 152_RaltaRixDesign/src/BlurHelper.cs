@@ -35,10 +35,10 @@ namespace RaltaRix.Design
 
             int colorChannels = 3;
             int kernelOffset = (kernel.GetLength(0) - 1) / 2;
-            Parallel.For(kernelOffset, height - kernelOffset, (int y) =>
+            Parallel.For(0, height, (int y) =>
             {
                 var kernelSum = new double[colorChannels];
-                for (int x = kernelOffset; x < width - kernelOffset; x++)
+                for (int x = 0; x < width; x++)
                 {
                     for (int j = 0; j < colorChannels; j++)
                     {
@@ -50,7 +50,7 @@ namespace RaltaRix.Design
                     {
                         for (int j1 = -kernelOffset; j1 <= kernelOffset; j1++)
                         {
-                            int calcOffset = index + i1 * imageData.Stride + j1 * 4;
+                            int calcOffset = System.Math.Min(System.Math.Max(y + i1, 0), height - 1) * imageData.Stride + System.Math.Min(System.Math.Max(x + j1, 0), width - 1) * 4;
                             for (int k = 0; k < colorChannels; k++)
                             {
                                 kernelSum[k] += buffer[calcOffset + k] * kernel[i1 + kernelOffset, j1 + kernelOffset];
