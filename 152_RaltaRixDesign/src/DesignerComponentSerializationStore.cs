@@ -443,7 +443,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
         var type = typeService.GetType(data.Type);
         bool instanceProvided = comp != null;
 
-        if (comp == null)
+        if (comp == null && type != null)
             comp = Activator.CreateInstance(type);
 
         if (type != null && typeof(ICustomSerialization).IsAssignableFrom(type))
@@ -575,7 +575,7 @@ public class DesignerComponentSerializationStore : SerializationStore, global::S
 
                             if (instance is IComponent)
                             {
-                                container.Add((IComponent)instance);
+                                container?.Add((IComponent)instance);
                                 if (undoType == UndoType.FullRestore)
                                 {
                                     RestoreAllProperties((IComponent)instance, host, data);
