@@ -54,8 +54,8 @@ namespace RaltaRix.Design
                 ofd.FileName = fileName;
                 ofd.Multiselect = false;
                 ofd.CheckFileExists = attribute.FileMustExist;
-                // On cancel, null is returned and the dialog's file name is not read.
-                if (ofd.ShowDialog() != DialogResult.OK) return null;
+                // On cancel, the incoming value is returned and the dialog's file name is not read.
+                if (ofd.ShowDialog() != DialogResult.OK) return value;
                 fileName = ofd.FileName;
             }
              
