@@ -248,6 +248,7 @@ namespace RaltaRix.Design
 		public ObjectExplorerTypedGroupAttribute(string groupDisplayName, Type type) : base(groupDisplayName)
 		{
 			mType = type;
+			ResolveType();
 		}
 
 		/// <summary>
