@@ -189,7 +189,7 @@ namespace RaltaRix.Design
                 mUndoStatus = mUndoEngine.Enabled;
                 mUndoEngine.Enabled = false;
             }
-            else
+            else if (mUndoCount == 0)
                 mUndoStatus = false;
 
             mUndoCount++;
