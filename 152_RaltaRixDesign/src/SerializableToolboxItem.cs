@@ -88,7 +88,8 @@ namespace RaltaRix.Design
             if (type != null)
             {
                 toolboxItem.AssemblyName = new AssemblyName(AssemblyName);
-                toolboxItem.DependentAssemblies = DependentAssemblies.Select(a => new AssemblyName(a)).ToArray();
+                if (DependentAssemblies != null)
+                    toolboxItem.DependentAssemblies = DependentAssemblies.Select(a => new AssemblyName(a)).ToArray();
                 toolboxItem.Bitmap = ArrayToBitmap(Bitmap);
                 toolboxItem.OriginalBitmap = ArrayToBitmap(OriginalBitmap);
             }
@@ -97,7 +98,7 @@ namespace RaltaRix.Design
             toolboxItem.Company = Company;
             toolboxItem.Description = Description;
             toolboxItem.DisplayName = DisplayName;
-            toolboxItem.Filter = Filter.Select(f =>
+            toolboxItem.Filter = (Filter ?? new List<string>()).Select(f =>
             {
                 if (string.IsNullOrEmpty(f))
                     return null;
@@ -166,8 +167,11 @@ namespace RaltaRix.Design
 
         private Bitmap ArrayToBitmap(byte[] data)
         {
-            using (var stream = new MemoryStream(data))
-                return new Bitmap(stream);
+            if (data == null)
+                return null;
+
+            // The stream must stay open for the lifetime of the bitmap.
+            return new Bitmap(new MemoryStream(data));
         }
 
         public Dictionary<string, object> Properties { get; private set; } = new Dictionary<string, object>();
