@@ -104,6 +104,8 @@ namespace RaltaRix.Design
                 return value;
             }
 
+            mEditorService = null;
+            mListBox.SelectedIndex = -1;
             mEditorService = service;
             UpdateDropDownSize();
             service.DropDownControl(mListBox);
