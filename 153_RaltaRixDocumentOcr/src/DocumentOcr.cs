@@ -225,7 +225,11 @@ namespace RaltaRix.DocumentOcr
             }
             
             byte[] data = documentStream.ToArray();
-            string buffer = Encoding.Default.GetString(data);
+            string buffer;
+            using (var reader = new StreamReader(new MemoryStream(data), Encoding.UTF8, true))
+            {
+                buffer = reader.ReadToEnd();
+            }
 
             return buffer;
         }
