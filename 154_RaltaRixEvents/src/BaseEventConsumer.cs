@@ -89,10 +89,10 @@ namespace RaltaRix.Events
 
             mEventDataService.EventDataOccurred -= new EventDataOccurredHandler(mEventDataService_EventDataOccurred);
 
+            mReadyToExit.Reset();
+
             // This will cause the worker thread to exit after processing any remaining events
             mKeepProcessing = false;
-
-            mReadyToExit.Reset();
 
             // This will cause ProcessEventQueue to exit either after processing the remaining queue batches
             // if more than one, or immediately if there are no batches remaining to process.
@@ -121,7 +121,18 @@ namespace RaltaRix.Events
 
                 // Since we are inside the loop, there should be something in the cache to process
                 byte[] batch;
-                object id = CacheProvider.ReadOldestBatch(out batch);
+                object id;
+                try
+                {
+                    id = CacheProvider.ReadOldestBatch(out batch);
+                }
+                catch (Exception ex)
+                {
+                    Diagnostic.TraceError(TraceCategory.EVENTS, "Error reading oldest batch of events from cache.");
+                    Diagnostic.PublishException(ex);
+                    Thread.Sleep(Settings.CacheProvider.WaitOnError);
+                    continue;
+                }
 
                 // If no batches, then sleep and continue loop
                 if (id == null && batch.Length == 0)
@@ -151,7 +162,18 @@ namespace RaltaRix.Events
 
                 // If batch processed, then delete it. 
                 // If batch not processed, then sleep and continue loop                    
-                if (SendBatch(batch))
+                bool sent = false;
+                try
+                {
+                    sent = SendBatch(batch);
+                }
+                catch (Exception ex)
+                {
+                    Diagnostic.TraceError(TraceCategory.EVENTS, "Error sending cached event data.");
+                    Diagnostic.PublishException(ex);
+                }
+
+                if (sent)
                 {
                     try
                     {
@@ -204,7 +226,7 @@ namespace RaltaRix.Events
 
         protected virtual void ProcessEventQueue()
         {
-            while (mKeepProcessing)
+            while (mKeepProcessing || mEventQueue.Count > 0)
             {
                 // Sleep the thread until a batch's worth of events are available.
                 mWaitForBatchEvent.WaitOne();
@@ -290,7 +312,8 @@ namespace RaltaRix.Events
                 finally
                 {
                     Diagnostic.TraceVerbose(TraceCategory.EVENTS, string.Format("ProcessEventQueue - Exit. {0} events processed. {1} events total.", batch.Length, mEventCount));
-                    mReadyToExit.Set();
+                    if (mEventQueue.Count == 0)
+                        mReadyToExit.Set();
                 }
             }
         }
