@@ -81,9 +81,17 @@ namespace RaltaRix.Interactions
                     return leftValue;
                 }
 
-                if ((op == Operator.And) || (op == Operator.Or))
+                if (op == Operator.And)
                 {
-                    // AND and OR operators don't get to dive down and parse
+                    // AND binds tighter than OR, so it only takes the next
+                    // comparison as its right side
+                    rightValue = EvaluateAndTerm();
+                    leftValue = EvaluateAndOr(leftValue, op, rightValue);
+                    continue;
+                }
+                if (op == Operator.Or)
+                {
+                    // OR operators don't get to dive down and parse
                     // the next variable, because they're processed at the
                     // top of the recursion stack
                     rightValue = EvaluateExpression();
@@ -333,6 +341,9 @@ namespace RaltaRix.Interactions
                         case ValueType.Decimal:
                             return new ExpressionValue(leftValue.GetDecimalValue() < rightValue.GetDecimalValue());
 
+                        case ValueType.Date:
+                            return new ExpressionValue(ToDateValue(leftValue) < ToDateValue(rightValue));
+
                         default:
                             return new ExpressionValue(string.Compare(leftValue.GetValue(), rightValue.GetValue(),
                                                                       StringComparison.InvariantCultureIgnoreCase) < 0);
@@ -349,6 +360,9 @@ namespace RaltaRix.Interactions
 
                         case ValueType.Decimal:
                             return new ExpressionValue(leftValue.GetDecimalValue() > rightValue.GetDecimalValue());
+
+                        case ValueType.Date:
+                            return new ExpressionValue(ToDateValue(leftValue) > ToDateValue(rightValue));
 
                         default:
                             return new ExpressionValue(string.Compare(leftValue.GetValue(), rightValue.GetValue(),
@@ -368,6 +382,9 @@ namespace RaltaRix.Interactions
                         case ValueType.Decimal:
                             return new ExpressionValue(leftValue.GetDecimalValue() <= rightValue.GetDecimalValue());
 
+                        case ValueType.Date:
+                            return new ExpressionValue(ToDateValue(leftValue) <= ToDateValue(rightValue));
+
                         default:
                             return new ExpressionValue(string.Compare(leftValue.GetValue(), rightValue.GetValue(),
                                                                       StringComparison.InvariantCultureIgnoreCase) <= 0);
@@ -385,6 +402,9 @@ namespace RaltaRix.Interactions
 
                         case ValueType.Decimal:
                             return new ExpressionValue(leftValue.GetDecimalValue() >= rightValue.GetDecimalValue());
+
+                        case ValueType.Date:
+                            return new ExpressionValue(ToDateValue(leftValue) >= ToDateValue(rightValue));
 
                         default:
                             return new ExpressionValue(string.Compare(leftValue.GetValue(), rightValue.GetValue(),
@@ -418,6 +438,41 @@ namespace RaltaRix.Interactions
                     return new ExpressionValue(source.Contains(target));
             }
             return new ExpressionValue(false);
+        }
+
+        /// <summary>
+        /// Parses a value followed by any comparison operators, stopping before
+        /// an AND/OR operator or the end of the sub-expression.
+        /// </summary>
+        /// <returns></returns>
+        private ExpressionValue EvaluateAndTerm()
+        {
+            SkipWhitespace();
+            ExpressionValue value = GetValue();
+            while (true)
+            {
+                SkipWhitespace();
+                int startPos = mParsePos;
+                Operator op = GetOperator();
+                if ((op == Operator.None) || (op == Operator.And) || (op == Operator.Or))
+                {
+                    mParsePos = startPos;
+                    return value;
+                }
+                SkipWhitespace();
+                ExpressionValue rightValue = GetValue();
+                value = EvaluateCompare(value, op, rightValue);
+            }
+        }
+
+        /// <summary>
+        /// Gets the date held by a value of Date type.
+        /// </summary>
+        /// <param name="value">The value.</param>
+        /// <returns></returns>
+        private static DateTime ToDateValue(ExpressionValue value)
+        {
+            return DateTime.Parse(value.GetValue(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -554,7 +609,8 @@ namespace RaltaRix.Interactions
             if (haveDecimal)
             {
                 decimal decVal;
-                if (!decimal.TryParse(val, out decVal))
+                if (!decimal.TryParse(val, System.Globalization.NumberStyles.Number,
+                                      System.Globalization.CultureInfo.InvariantCulture, out decVal))
                 {
                     return 0;
                 }
