@@ -10,7 +10,7 @@ namespace RaltaRix.Interactions.Robotics
         public string UpdateTime { get; private set; }      
         public int HeartbeatInterval { get; private set; }          //Converted in Milliseconds 
         public int FailedAutomationsThresholdValue { get; private set; }
-        public int RuntimeEvaluationIntervalMin { get; private set; }        //Converted in Milliseconds
+        public int RuntimeEvaluationIntervalMin { get; private set; }        //In minutes
         public int ConsecutiveFailuresThresholdValue { get; private set; }
         public string ApplicationName { get; private set; }
         public int RobotNotReadyThreshold { get; private set; }
@@ -124,13 +124,13 @@ namespace RaltaRix.Interactions.Robotics
                 case "RuntimeEvaluationTimeInterval":
                     if (!int.TryParse(content.RuntimeEvaluationTimeInterval, out intValue))
                     {
-                        RuntimeEvaluationIntervalMin = 60 * 1000;
+                        RuntimeEvaluationIntervalMin = 60;
                         this.RobotProfileProperties.Add("RuntimeEvaluationIntervalMin", "Invalid (Default Value : 60)");
                     }
          
                     else
                     {  
-                        RuntimeEvaluationIntervalMin = intValue * 1000;
+                        RuntimeEvaluationIntervalMin = intValue;
                         this.RobotProfileProperties.Add("RuntimeEvaluationIntervalMin", "'" + intValue.ToString() + "' minutes");
                     }
            
