@@ -505,7 +505,7 @@ namespace RaltaRix.Interactions.Robotics
             }
 
             // cancel work if there is not an automation specified
-            if (string.IsNullOrWhiteSpace(workAssignment.AutomationId))
+            if (string.IsNullOrWhiteSpace(workAssignment?.AutomationId))
             {
                 #region TRACE
 
