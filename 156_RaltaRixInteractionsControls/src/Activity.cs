@@ -362,7 +362,8 @@ namespace RaltaRix.Interactions.Controls
                     (methodName == START_NOW_AND_WAIT_METHOD))
                 {
                     WaitInfo waitInfo;
-                    lock (this.mWaitInfoFromWorkItemId)
+                    this.mWaitInfoLock.AcquireWriterLock(Timeout.Infinite);
+                    try
                     {
                         int workItemId;
                         if (methodName == START_AND_WAIT_METHOD)
@@ -383,6 +384,10 @@ namespace RaltaRix.Interactions.Controls
                         waitInfo = new WaitInfo(workItemId);
                         this.mWaitInfoFromWorkItemId.Add(workItemId,
                             waitInfo);
+                    }
+                    finally
+                    {
+                        this.mWaitInfoLock.ReleaseWriterLock();
                     }
 
                     waitInfo.WaitHandle.WaitOne();
