@@ -137,7 +137,7 @@ namespace RaltaRix.Interactions.Controls
         {
             get
             {
-                if (!Site.DesignMode && string.IsNullOrWhiteSpace(mServerBaseUrl))
+                if (!(Site?.DesignMode ?? false) && string.IsNullOrWhiteSpace(mServerBaseUrl))
                 {
                     var baseServerUrl = RaltaRixServerHelper.GetServerBaseUrl(ServerType.TorrovioDevServer);
 
