@@ -422,7 +422,7 @@ namespace RaltaRix.Office.Excel
             message = null;
 
             if (!Modified && !force)
-                return false;
+                return true;
 
             try
             {
@@ -2958,7 +2958,7 @@ namespace RaltaRix.Office.Excel
         private LoadSaveOptions GetLoadSaveOptions(string fileName)
         {
             LoadSaveOptions options = null;
-            string ext = System.IO.Path.GetExtension(fileName);
+            string ext = System.IO.Path.GetExtension(fileName)?.ToLowerInvariant();
 
             switch (ext)
             {
