@@ -68,6 +68,11 @@ namespace GemBox.Spreadsheet
         }
     }
 
+    public class XlsLoadOptions : LoadOptions
+    {
+        public string Password { get; set; }
+    }
+
     public class XlsbLoadOptions : LoadOptions
     {
         public string Password { get; set; }

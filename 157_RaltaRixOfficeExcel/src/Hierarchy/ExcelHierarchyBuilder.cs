@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using GemBox.Spreadsheet;
@@ -16,6 +17,8 @@ namespace RaltaRix.Office.Excel.Hierarchy
     {
         private const string LOG_CATEGORY = "AI";
         private const string XLSB_EXTENSION = ".xlsb";
+        private const string XLS_EXTENSION = ".xls";
+        private const string ODS_EXTENSION = ".ods";
 
         private readonly ILogger mLogger;
 
@@ -64,7 +67,8 @@ namespace RaltaRix.Office.Excel.Hierarchy
         /// <summary>
         /// Loads a workbook from file with optional password protection.
         /// For .xlsb (XLSB binary) files, uses XlsbLoadOptions with the Password property.
-        /// For all other formats (.xlsx, .xls, .xlsm, .ods, etc.), uses XlsxLoadOptions.
+        /// For .xls files, uses XlsLoadOptions; .ods files are loaded with format detection.
+        /// For all other formats (.xlsx, .xlsm, etc.), uses XlsxLoadOptions.
         /// </summary>
         private ExcelFile LoadWorkbook(string filePath, string password)
         {
@@ -81,6 +85,18 @@ namespace RaltaRix.Office.Excel.Hierarchy
                 };
                 return ExcelFile.Load(filePath, options);
             }
+
+            if (string.Equals(extension, XLS_EXTENSION, StringComparison.OrdinalIgnoreCase))
+            {
+                var xlsOptions = new XlsLoadOptions
+                {
+                    Password = password
+                };
+                return ExcelFile.Load(filePath, xlsOptions);
+            }
+
+            if (string.Equals(extension, ODS_EXTENSION, StringComparison.OrdinalIgnoreCase))
+                return ExcelFile.Load(filePath);
 
             var xlsxOptions = new XlsxLoadOptions
             {
@@ -843,7 +859,8 @@ namespace RaltaRix.Office.Excel.Hierarchy
                         string fmtLower = numFormat.ToLowerInvariant();
                         if (fmtLower.Contains("$") || fmtLower.Contains("£") || fmtLower.Contains("€") || fmtLower.Contains("¥") || fmtLower.Contains("currency"))
                             return ColumnDataType.Currency;
-                        if (fmtLower.Contains("d") || fmtLower.Contains("m/") || fmtLower.Contains("/y") || fmtLower.Contains("yyyy") || fmtLower.Contains("h:"))
+                        string dateFmt = Regex.Replace(fmtLower, @"\[[^\]]*\]|""[^""]*""", string.Empty);
+                        if (dateFmt.Contains("d") || dateFmt.Contains("m/") || dateFmt.Contains("/y") || dateFmt.Contains("yyyy") || dateFmt.Contains("h:"))
                             return ColumnDataType.Date;
                     }
 
@@ -1060,13 +1077,34 @@ namespace RaltaRix.Office.Excel.Hierarchy
                     ExcelColumn refCol = kvp.Value;
                     if (refCol.DataType != ColumnDataType.Mixed && refCol.DataType != ColumnDataType.Empty) continue;
 
-                    if (this.IsNumericContext(colFormula, kvp.Key))
+                    string cellRef = this.FindColumnReference(colFormula, kvp.Key);
+                    if (cellRef != null && this.IsNumericContext(colFormula, cellRef))
                     {
                         this.mLogger.LogDebug<ExcelHierarchyBuilder>(LOG_CATEGORY, $"    [TableCol] {refCol.Letter} ({refCol.HeadingName}): type upgraded {refCol.DataType}->Numeric via cell reference in {col.HeadingName} formula");
                         refCol.DataType = ColumnDataType.Numeric;
                     }
                 }
             }
+        }
+
+        private string FindColumnReference(string formula, string letter)
+        {
+            int idx = formula.IndexOf(letter, StringComparison.OrdinalIgnoreCase);
+            while (idx >= 0)
+            {
+                int end = idx + letter.Length;
+                if (end < formula.Length && formula[end] == '$') end++;
+                int digitStart = end;
+                while (end < formula.Length && char.IsDigit(formula[end])) end++;
+
+                bool boundaryBefore = idx == 0 || !char.IsLetterOrDigit(formula[idx - 1]);
+                bool boundaryAfter = end >= formula.Length || !char.IsLetterOrDigit(formula[end]);
+                if (end > digitStart && boundaryBefore && boundaryAfter)
+                    return formula.Substring(idx, end - idx);
+
+                idx = formula.IndexOf(letter, idx + 1, StringComparison.OrdinalIgnoreCase);
+            }
+            return null;
         }
 
         private List<ExcelMergedRegion> BuildMergedRegions(ExcelWorksheet ws)
