@@ -50,7 +50,8 @@ namespace RaltaRix.Office.Excel.Hierarchy
 
 			// A hit needs the same password, compared ordinally; null matches only null. A
 			// different password rebuilds the hierarchy and replaces the entry.
-			if (this.mCache.TryGetValue(filePath, out CacheEntry cached) && string.Equals(cached.Password, password, StringComparison.Ordinal))
+			DateTime lastWriteUtc = System.IO.File.GetLastWriteTimeUtc(filePath);
+			if (this.mCache.TryGetValue(filePath, out CacheEntry cached) && string.Equals(cached.Password, password, StringComparison.Ordinal) && cached.LastWriteUtc == lastWriteUtc)
 			{
 				this.mLogger.LogDebug<ExcelHierarchyService>(LOG_CATEGORY, $"Returning cached hierarchy for '{filePath}'.");
 				return cached.Json;
@@ -63,7 +64,7 @@ namespace RaltaRix.Office.Excel.Hierarchy
 
 				// Only successful builds reach the cache; a failure leaves any earlier entry for
 				// the path untouched.
-				this.mCache[filePath] = new CacheEntry(password, json);
+				this.mCache[filePath] = new CacheEntry(password, json) { LastWriteUtc = lastWriteUtc };
 
 				this.mLogger.LogDebug<ExcelHierarchyService>(LOG_CATEGORY, $"Built and cached hierarchy for '{filePath}'.");
 				return json;
@@ -76,6 +77,9 @@ namespace RaltaRix.Office.Excel.Hierarchy
 		}
 
 		// ----------------------------------------------------------------
-		private sealed record CacheEntry(string Password, string Json);
+		private sealed record CacheEntry(string Password, string Json)
+		{
+			public DateTime LastWriteUtc { get; init; }
+		}
 	}
 }
