@@ -499,10 +499,14 @@ namespace RaltaRix.Pdf.PdfConnector
             if (array.Elements.Count == 0)
             {
                 dict.Elements.Remove("/I"); //bug249044
+                dict.Value = new Pdf.PdfString(string.Empty);
             }
             else
             {
                 dict.Elements["/I"] = array;
+                var newPdfString = new Pdf.PdfString(VisibleItems[(array.Elements[0] as Pdf.PdfInteger).Value]);
+                dict.Value = newPdfString;
+                dict.Elements["/V"] = newPdfString;
             }
 
             Connector.AssureNeedAppearances();
@@ -536,7 +540,7 @@ namespace RaltaRix.Pdf.PdfConnector
             if (IsSelected(wildCard))
             {
                 var varray = dict.Elements["/V"] as Pdf.PdfArray;
-                if (varray != null)
+                if (varray != null || dict.Elements["/V"] is Pdf.PdfString)
                 {
                     var items = SelectedItems;
                     var index = -1;
