@@ -269,7 +269,11 @@ namespace RaltaRix.Pdf.PdfConnector
             
             if (useTimeOut)
             {
-                mIsCreated = parent.GetOmrValue(this, miliseconds) != AbbyyOpticalMarkState.XOpticalMarkStateNotRead;
+                if (parent.GetOmrValue(this, miliseconds) == AbbyyOpticalMarkState.XOpticalMarkStateNotRead)
+                {
+                    return false;
+                }
+                mIsCreated = true;
             }
             else
             {
