@@ -1043,7 +1043,39 @@ namespace RaltaRix.Pdf.PdfConnector
 
             HashSet<PdfSegment> localSegments = new HashSet<PdfSegment>();
             PdfSegment[] allSegments;
-            FindSegments(searchFor, searchAfter.PageNumber, mPages.Length, matchingStrategy, out allSegments);
+            if (matchingStrategy == MatchingStrategy.Closest)
+            {
+                // Closest matching only considers segments after the specified segment
+                int closestLevenstein = -1;
+                int maxDistance = GetMaxLevensteinDistance(searchFor.Length);
+                List<PdfSegment> closestSegments = new List<PdfSegment>();
+
+                for (int i = searchAfter.PageNumber - 1; i < mPages.Length; i++)
+                {
+                    foreach (PdfSegment candidate in mPages[i].PdfSegments)
+                    {
+                        if (!IsAfter(candidate, searchAfter))
+                            continue;
+
+                        int segmentLevenstein = LevensteinDistance(searchFor, candidate.Text);
+                        if (segmentLevenstein > maxDistance)
+                            continue;
+
+                        if (closestLevenstein == -1 || segmentLevenstein < closestLevenstein)
+                        {
+                            closestSegments.Clear();
+                            closestLevenstein = segmentLevenstein;
+                        }
+
+                        if (segmentLevenstein == closestLevenstein)
+                            closestSegments.Add(candidate);
+                    }
+                }
+
+                allSegments = closestSegments.ToArray();
+            }
+            else
+                FindSegments(searchFor, searchAfter.PageNumber, mPages.Length, matchingStrategy, out allSegments);
 
             foreach (PdfSegment currentSegment in allSegments)
                 if (IsAfter(currentSegment, searchAfter))
