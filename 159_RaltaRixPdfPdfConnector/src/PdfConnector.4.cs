@@ -97,6 +97,11 @@ public partial class PdfConnector
             var page = mPages[curPage];
             foreach (var a in page.Annotations)
             {
+                if (a.AnnotationType != annotationType)
+                {
+                    continue;
+                }
+
                 annotation = a;
                 return true;
             }
@@ -550,6 +555,13 @@ public partial class PdfConnector
     public bool GetValues(out DataTable resultTable, out string documentType)
     {
         EnsureOpen();
+
+        if (DetectedDocumentType == null)
+        {
+            resultTable = new DataTable();
+            documentType = string.Empty;
+            return false;
+        }
 
         resultTable = DetectedDocumentType.GetLandmarkDataTable();
 
