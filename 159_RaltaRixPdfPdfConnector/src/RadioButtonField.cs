@@ -96,7 +96,7 @@ namespace RaltaRix.Pdf.PdfConnector
                 {
                     parent.SelectedIndex = GroupIndex;
                 }
-                else
+                else if (parent.SelectedIndex == GroupIndex)
                 {
                     parent.SelectedIndex = -1;
                 }
