@@ -147,8 +147,8 @@ namespace RaltaRix.Pdf.PdfConnector
             int hour = Int32.Parse( encodedDateTime.Substring( 8, 2 ) );
             int minute = Int32.Parse( encodedDateTime.Substring( 10, 2 ) );
             int second = Int32.Parse( encodedDateTime.Substring( 12, 2 ) );
-            string timeZoneAdjustHourString = encodedDateTime.Substring( 14, 1 );
-            int timeZoneAdjustHours = Int32.Parse( encodedDateTime.Substring( 15, 2 ) );
+            string timeZoneAdjustHourString = encodedDateTime.Length > 14 ? encodedDateTime.Substring( 14, 1 ) : "Z";
+            int timeZoneAdjustHours = encodedDateTime.Length >= 17 ? Int32.Parse( encodedDateTime.Substring( 15, 2 ) ) : 0;
 
             // negate for negative timezones
             if( timeZoneAdjustHourString == "-" )
@@ -156,7 +156,7 @@ namespace RaltaRix.Pdf.PdfConnector
                timeZoneAdjustHours = -timeZoneAdjustHours;
             }
 
-            int timeZoneAdjustMinutes = Int32.Parse( encodedDateTime.Substring( 18, 2 ) );
+            int timeZoneAdjustMinutes = encodedDateTime.Length >= 20 ? Int32.Parse( encodedDateTime.Substring( 18, 2 ) ) : 0;
             TimeSpan offset = new TimeSpan( timeZoneAdjustHours, timeZoneAdjustMinutes, 0 );
 
             DateTimeOffset dateFound = new DateTimeOffset( year, month, day, hour, minute, second, offset );
