@@ -24,7 +24,7 @@ namespace RaltaRix.Pdf.PdfConnector.UI
 {
     public partial class ReconcilePdf : Window, IDisposable
     {
-        const string NULLCHAR_EMPTY_WHITESPACE_REGEX = "^(\\s*\\x00*\\s*)*$";
+        const string NULLCHAR_EMPTY_WHITESPACE_REGEX = "^[\\s\\x00]*$";
         const string CLASS_NAME = "ReconcilePdf";
 
         LandmarkPanel mActivePanel;
@@ -319,6 +319,7 @@ namespace RaltaRix.Pdf.PdfConnector.UI
 
             dataRow[2] = mConnector.GetTextInArea(Convert.ToInt32(dataRow[3]) - 1, left, right, top, bottom);
             dataRow[13] = dataRow[2].ToString() != originalLandmarkValue;
+            mActivePanel.TextBoxExtended.TextBox.Text = dataRow[2].ToString();
 
             Landmark lm = mActivePanel.Landmark;
 
