@@ -60,7 +60,7 @@ namespace RaltaRix.Pdf.PdfConnector.Design
 
             string[] dependencyNames = connectableIndexService.GetDependantComponentNames(unqiueID);
 
-            if (dependencyNames is not null && dependencyNames.Length == 0)
+            if (dependencyNames is null || dependencyNames.Length == 0)
                 return [];
 
             // The only dependent is the host itself.
