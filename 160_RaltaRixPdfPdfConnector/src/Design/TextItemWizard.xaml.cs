@@ -156,12 +156,12 @@ namespace RaltaRix.Pdf.PdfConnector.Design
             this.FillInColumnHeaders(tableLandmark, dataTable);
 
             this.cBoxColumnName.SelectedIndex = 0;
+            this.txtNewColumnName.Clear();
             this.txtNewColumnName.Text = tableLandmark.Columns[0].Name;
 
             this.cBoxColumnName.IsEnabled = true;
             this.txtNewColumnName.IsEnabled = true;
 
-            this.txtNewColumnName.Clear();
             this.btnTableSelect.IsChecked = false;
             this.fSelectorTable.IsEnabled = true;
             this.fSelectorTable.FilterEnabled = false;
@@ -1196,9 +1196,7 @@ namespace RaltaRix.Pdf.PdfConnector.Design
                 return false;
             }
 
-            this.ValidateSearchText();
-
-            return true;
+            return this.ValidateSearchText();
         }
 
         private bool ValidateFriendlyName()
