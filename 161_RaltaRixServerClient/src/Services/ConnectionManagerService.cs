@@ -771,7 +771,7 @@ namespace RaltaRix.Server.Client.Services
                     notificationType,
                     showProgressBar: true,
                     allowPartialConnection: true,
-                    force: false);
+                    force: force);
 
                 if (connected)
                 {
