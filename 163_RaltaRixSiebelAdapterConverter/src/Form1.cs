@@ -135,7 +135,7 @@ namespace RaltaRix.SiebelAdapterConverter
             mFollowup.Clear();
             mItemsProcessed.Clear();
 
-            string fullFilePath = textBox1.Text;
+            string fullFilePath = OnUiThread(() => textBox1.Text);
 
             LogItemProcessed($"Converting file {fullFilePath}");
 
@@ -258,7 +258,7 @@ namespace RaltaRix.SiebelAdapterConverter
                         foreach (XmlNode documentUrlNode in documentUrlNodeList)
                         {
                             LogItemProcessed($"   Removed DocumentUrlMatchRule");
-                            itemsNode.RemoveChild(documentUrlNode);
+                            documentUrlNode.ParentNode.RemoveChild(documentUrlNode);
                         }
 
                         // Replace title match rules
@@ -345,11 +345,12 @@ namespace RaltaRix.SiebelAdapterConverter
                                 siebelMatchRule.AppendChild(titleNode.FirstChild);
                             }
 
-                            itemsNode.RemoveChild(titleNode);
+                            XmlNode titleParent = titleNode.ParentNode;
+                            titleParent.RemoveChild(titleNode);
 
-                            // The new rule goes to the end of Items, after any rules that were not
-                            // replaced.
-                            itemsNode.AppendChild(siebelMatchRule);
+                            // The new rule goes to the end of the same parent, after any rules that
+                            // were not replaced.
+                            titleParent.AppendChild(siebelMatchRule);
                         }
 
                         // A MatchRules Content holds no controls, so the control handling below is
@@ -382,7 +383,7 @@ namespace RaltaRix.SiebelAdapterConverter
                             tagName = node["TagName"].Attributes["Value"].Value;
                         }
 
-                        if ((chkChangeLinkToButton.Checked && tagName.ToLower() == "a") || (chkChangeSpanToButton.Checked && tagName.ToLower() == "span"))
+                        if ((OnUiThread(() => chkChangeLinkToButton.Checked) && tagName.ToLower() == "a") || (OnUiThread(() => chkChangeSpanToButton.Checked) && tagName.ToLower() == "span"))
                         {
                             if (node.HasAttribute("Name") && node.Attributes["Name"].Value != null)
                             {
@@ -392,7 +393,7 @@ namespace RaltaRix.SiebelAdapterConverter
                                 // tested with Contains against the lower-cased Name. With the
                                 // default "btn, button", "SaveBtn" matches. An empty fragment,
                                 // such as one left by a trailing comma, matches every name.
-                                string[] fragments = (tagName.ToLower() == "span" ? txtSpanToButtonNameFragments : txtLinkToButtonNameFragments).Text.Split(',');
+                                string[] fragments = OnUiThread(() => (tagName.ToLower() == "span" ? txtSpanToButtonNameFragments : txtLinkToButtonNameFragments).Text).Split(',');
 
                                 bool contains = false;
 
@@ -670,10 +671,10 @@ namespace RaltaRix.SiebelAdapterConverter
 
             if (topLevelParentNode != null)
             {
-                LogItemProcessed($"Adding top-level Global WebPage control with name [{topPageName.Text}]");
+                LogItemProcessed($"Adding top-level Global WebPage control with name [{OnUiThread(() => topPageName.Text)}]");
 
                 XmlElement topLevelWebPage = doc.CreateElement("RaltaRix.Adapters.Web.Controls.WebPage");
-                topLevelWebPage.SetAttribute("Name", topPageName.Text);
+                topLevelWebPage.SetAttribute("Name", OnUiThread(() => topPageName.Text));
                 topLevelWebPage.SetAttribute("Id", WEBPAGE_ID);
 
                 XmlElement dummyProp = doc.CreateElement("DummyPropertyToDetectReplaceUndo");
@@ -718,28 +719,28 @@ namespace RaltaRix.SiebelAdapterConverter
                 contentMatchRules.AppendChild(doc.CreateElement("Items"));
 
                 XmlElement matchRule = doc.CreateElement("RaltaRix.Adapters.Web.MatchRules.DocumentUrlMatchRule");
-                matchRule.SetAttribute("Name", matchRuleName.Text);
-                matchRule.SetAttribute("Id", matchRuleID.Text);
+                matchRule.SetAttribute("Name", OnUiThread(() => matchRuleName.Text));
+                matchRule.SetAttribute("Id", OnUiThread(() => matchRuleID.Text));
 
                 XmlElement fragmentItem = doc.CreateElement("Fragment");
-                fragmentItem.SetAttribute("Value", matchRuleFragment.Text);
+                fragmentItem.SetAttribute("Value", OnUiThread(() => matchRuleFragment.Text));
 
                 XmlElement hostItem = doc.CreateElement("Host");
-                hostItem.SetAttribute("Value", matchRuleHost.Text);
+                hostItem.SetAttribute("Value", OnUiThread(() => matchRuleHost.Text));
 
                 XmlElement pathItem = doc.CreateElement("Path");
-                pathItem.SetAttribute("Value", matchRulePath.Text);
+                pathItem.SetAttribute("Value", OnUiThread(() => matchRulePath.Text));
 
                 XmlElement portItem = doc.CreateElement("Port");
-                portItem.SetAttribute("Value", matchRulePort.Text);
+                portItem.SetAttribute("Value", OnUiThread(() => matchRulePort.Text));
 
                 XmlElement queryItem = doc.CreateElement("Query");
-                queryItem.SetAttribute("Value", matchRuleQuery.Text);
+                queryItem.SetAttribute("Value", OnUiThread(() => matchRuleQuery.Text));
 
                 XmlElement schemeItem = doc.CreateElement("Scheme");
-                schemeItem.SetAttribute("Value", matchRuleScheme.Text);
+                schemeItem.SetAttribute("Value", OnUiThread(() => matchRuleScheme.Text));
 
-                LogItemProcessed($"   Adding DocumentUrlMatchRule.  Host={matchRuleHost.Text}, Path={matchRulePath.Text}, Port={matchRulePort.Text}");
+                LogItemProcessed($"   Adding DocumentUrlMatchRule.  Host={hostItem.GetAttribute("Value")}, Path={pathItem.GetAttribute("Value")}, Port={portItem.GetAttribute("Value")}");
 
                 // The URL parts are written in the order Fragment, Host, Path, Port, Query,
                 // Scheme, each with the text box value verbatim.
@@ -859,6 +860,11 @@ namespace RaltaRix.SiebelAdapterConverter
             }
             mResultsForm = new ConversionResults(mItemsProcessed, mErrors, mFollowup);
             mResultsForm.Show();
+        }
+
+        private T OnUiThread<T>(Func<T> read)
+        {
+            return (T)Invoke(read);
         }
 
         private void LogItemProcessed(string itemInfo)
