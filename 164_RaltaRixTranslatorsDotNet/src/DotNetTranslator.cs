@@ -149,7 +149,7 @@ namespace RaltaRix.Translators.DotNet
             {
                 //Try a regex match
                 //typical names: DevXpress.XtraGrid.v15.1, Infragistics2.Win.v11.1
-                Regex assemblyNameRegex = new Regex(TargetAssembly.Replace("*",".*"));
+                Regex assemblyNameRegex = new Regex("^" + Regex.Escape(TargetAssembly).Replace("\\*",".*") + "$");
                 return assemblyNameRegex.IsMatch(assemblyNameString);
             }
 
