@@ -782,7 +782,10 @@ namespace RaltaRix.Translators.DotNet
                 return CreateWinFormsVirtualControls(control);
             }
 
-            mWinFormsControlQueue.Enqueue(control);
+            lock (mWinFormsControlQueue)
+            {
+                mWinFormsControlQueue.Enqueue(control);
+            }
             UpdateWinFormsIdleTimer();
             return WinFormCreate.ENQUEUED;
         }
@@ -2109,10 +2112,11 @@ namespace RaltaRix.Translators.DotNet
 
             ScoutInterop.Trace(TraceSource.RAW, TraceLevel.INFO, $"{nameof (DotNetVirtualBroker)}.{nameof(ElementHost_Disposed)}: Clean Up {host}");
             IpcUri uri = GetUriFromObject(host);
+            ulong childId = host.Child != null ? GetIdFromObject(host.Child) : 0;
 
             foreach(var kv in mElementHostHwndMap.ToList())
             {
-                if(kv.Key == uri.ObjectId)
+                if(kv.Key == childId)
                 {
                     ScoutInterop.Trace(TraceSource.RAW, TraceLevel.VERBOSE,
                         $"{nameof (DotNetVirtualBroker)}.{nameof (ElementHost_Disposed)}: Removed ElementHost with uri={uri}");
