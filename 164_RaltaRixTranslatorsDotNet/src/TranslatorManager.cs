@@ -74,7 +74,16 @@ namespace RaltaRix.Translators.DotNet
                                      ScoutInterop.Trace(TraceSource.InternalParagon, TraceLevel.Verbose, LOGHEAD + @": Translator for " + dotNetTranslator.TranslatorClassName + " already exists!");
                                      break; //no need to continue loop over translators
                                 }
-                                CVirtualTranslator virtualTrans = LoadTranslator(dotNetTranslator.TranslatorDll, dotNetTranslator.TranslatorClassName);
+                                CVirtualTranslator virtualTrans = null;
+                                try
+                                {
+                                    virtualTrans = LoadTranslator(dotNetTranslator.TranslatorDll, dotNetTranslator.TranslatorClassName);
+                                }
+                                catch (Exception loadEx)
+                                {
+                                    ScoutInterop.Trace(TraceSource.InternalParagon, TraceLevel.Error, LOGHEAD + @": Translator " + dotNetTranslator.TranslatorClassName + " could not be loaded");
+                                    ScoutInterop.TraceException(TraceSource.InternalParagon, loadEx);
+                                }
                                 if (virtualTrans != null)
                                 {
                                     AddTranslator(virtualTrans);
