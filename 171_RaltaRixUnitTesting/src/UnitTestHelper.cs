@@ -190,6 +190,7 @@ namespace RaltaRix.UnitTesting
 				IDesignComponent dc = adapterDCs.FirstOrDefault(a => a.Name == AdapterName);
 				if (dc != null)
 					requestedComponent = GetMatchingComponent(dc);
+				return requestedComponent;
 			}
 
 			if (requestedComponent != null)
