@@ -172,6 +172,7 @@ public class PromptHelper : IPromptHelper
                         // Extra closing brace at end? (We've gone below zero) - drop it
                         if (braceCount < 0)
                         {
+                            braceCount = 0;
                             endPos++;
                             continue;
                         }
@@ -220,13 +221,20 @@ public class PromptHelper : IPromptHelper
                 {
                     ProcessEndBraces(sb);
                 }
-                sb.Append(raslText.Substring(endPos));
+                int tailPos = endPos;
+                endPos = sb.Length;
+                sb.Append(raslText.Substring(tailPos));
                 break;
             }
 
             sb.Append(ch);
 
             endPos++;
+        }
+
+        if (!isEnd)
+        {
+            endPos = sb.Length;
         }
 
         return sb.ToString();
@@ -282,7 +290,7 @@ public class PromptHelper : IPromptHelper
         }
 
         // Find last end block
-        for (int index = 0; index < blocks.Count; index++)
+        for (int index = blocks.Count - 1; index >= 0; index--)
         {
             // Walk from start of block till we find another block or the end
             var blockStart = blocks[index].Pos;
