@@ -210,9 +210,12 @@ namespace Torrovio.Applications.Design.Services
                         {
                             var childrenCopy = new List<WindowTreeNode>(processData.Node.Children);
                             
-                            foreach (var child in childrenCopy)
+                            lock (mWindowNodeByHandle)
                             {
-                                RemoveWindowNodeRecursive(child, mWindowNodes);
+                                foreach (var child in childrenCopy)
+                                {
+                                    RemoveWindowNodeRecursive(child, mWindowNodes);
+                                }
                             }
 
                             mWindowNodes?.Remove(processData.Node);
@@ -308,6 +311,11 @@ namespace Torrovio.Applications.Design.Services
                 else
                 {
                     windowNodes?.Remove(node);
+
+                    if (window.Process != null && mProcessDataById.TryGetValue(window.Process.Pid, out var processData))
+                    {
+                        processData.Node.Children.Remove(node);
+                    }
                 }
             }
         }
@@ -326,6 +334,16 @@ namespace Torrovio.Applications.Design.Services
                         UnsubscribeFromProcessEvents(process);
                     }
                     mProcessById.Clear();
+                }
+
+                lock (mProcessDataById)
+                {
+                    mProcessDataById.Clear();
+                }
+
+                lock (mWindowNodeByHandle)
+                {
+                    mWindowNodeByHandle.Clear();
                 }
 
                 mAdapter = null;
