@@ -206,7 +206,7 @@ namespace Torrovio.Applications.Design.Services
                 var paramName = m.Value.TrimStart('@');
                 var param = modelParameters.FirstOrDefault(p => p.Name == paramName);
 
-                if (!parametersFromQuery.Contains(param))
+                if (param != null && !parametersFromQuery.Contains(param))
                 {
                     parametersFromQuery.Add(param);
                 }
