@@ -116,7 +116,7 @@ public class XrayComponentMonitorService : IXrayComponentMonitorService, IStartu
             webPageControl = control;
             while (webPageControl != null)
             {
-                if (webPageControl.TargetType.Name.Equals(HTML_DOCUMENT_TARGET_TYPE, StringComparison.OrdinalIgnoreCase))
+                if (webPageControl.TargetType != null && webPageControl.TargetType.Name.Equals(HTML_DOCUMENT_TARGET_TYPE, StringComparison.OrdinalIgnoreCase))
                 {
                     break;
                 }
@@ -146,7 +146,7 @@ public class XrayComponentMonitorService : IXrayComponentMonitorService, IStartu
         var parent = mHierarchyHelperService.GetParent(component);
         if (parent != null)
         {
-            if (parent is IMatchControl matchControl && matchControl.TargetType.Name.Equals(HTML_DOCUMENT_TARGET_TYPE, StringComparison.OrdinalIgnoreCase))
+            if (parent is IMatchControl matchControl && matchControl.TargetType != null && matchControl.TargetType.Name.Equals(HTML_DOCUMENT_TARGET_TYPE, StringComparison.OrdinalIgnoreCase))
             {
                 return GetWebPageXrayMaster(parent);
             }
