@@ -409,7 +409,7 @@ namespace Torrovio.Applications.Design.Services
                     mLogger.LogWarning(StudioLoggerConsts.XRAY, $"Owning component of {componentIdentity.ChildId} is not an adapter! Returning empty X-ray files list.");
                 }
 
-                if (xrayFiles.Count > 0)
+                if (xrayFiles.Count > 0 && !webFiles.HasValue)
                 {
                     UpdateCacheForComponent(component, componentIdentity, owningComponent, xrayFiles);
                 }
@@ -429,7 +429,7 @@ namespace Torrovio.Applications.Design.Services
         /// <returns>True if a cache was found.</returns>
         private bool CheckCacheForXrayFiles(IComponent component, bool isRunning, out List<string> xrayFiles)
         {
-            lock (mComponentIdToXrayFilesDictionary)
+            lock (this.mLock)
             {
                 if (component != null && mComponentIdToXrayFilesDictionary.ContainsKey(mComponentInfoService.GetUniqueId(component)))
                 {
@@ -472,7 +472,7 @@ namespace Torrovio.Applications.Design.Services
         /// <param name="xrayFiles">The List of cached Xray files.</param>
         private void UpdateCacheForComponent(IComponent component, ComponentIdentity componentIdentity, IDesignComponent owningComponent, List<string> xrayFiles)
         {
-            lock (this.mComponentIdToXrayFilesDictionary)
+            lock (this.mLock)
             {
                 // Handles case where we've retrieved an X-ray DB that was staged during recording. We need to
                 // remove it from the cache so that when we send another message to get it, we get the actual results from disk.
