@@ -86,7 +86,7 @@ namespace Torrovio.Applications.Design.ViewModels
             {
                 mSelectedItems.AddRange(model.AdapterEvents);
             }
-            else
+            else if (model.SelectedEvents != null)
             {
                 mSelectedItems.AddRange(model.SelectedEvents);
             }
