@@ -77,7 +77,7 @@ namespace Torrovio.Applications.Design.Wizard
       // A target path produced by resolution wins. The template's own target_path is only used
       // when resolution left it blank or whitespace.
       if (string.IsNullOrWhiteSpace(targetPath) && replacements.TryGetValue("target_path", out escapedTargetPath))
-        targetPath = escapedTargetPath;
+        targetPath = mTemplatePropertiesPathEscapingService.Unescape(escapedTargetPath);
 
       string escapedStartMethodValue;
       // The same precedence applies to the start method: the template's start_method is only used
