@@ -134,7 +134,7 @@ namespace Torrovio.Applications.Recording.Services
             // Size the main recording window
             Rect scaledRect = GetScaledRectAndUpdateWindow(unscaledTargetRect, recordingWidget, buttonWindow, out Button button);
 
-            if (mode == ButtonMode.Automatic)
+            if (mode == ButtonMode.NotReady)
             {
                 bcTarget.Attached += (sender, args) => BcTarget_Attached(sender, args, recordingBox);   
             }
@@ -200,7 +200,7 @@ namespace Torrovio.Applications.Recording.Services
 
             if (targetedRectangle.Top < screenWhereBoxWouldBe.Bounds.Top)        // Off top
             {
-                targetedRectangle.Height = targetedRectangle.Top - screenWhereBoxWouldBe.Bounds.Top - (int)widthAdjustment;
+                targetedRectangle.Height = targetedRectangle.Bottom - screenWhereBoxWouldBe.Bounds.Top - (int)widthAdjustment;
                 if (targetedRectangle.Height < 2)
                 {
                     targetedRectangle.Height = 2;
