@@ -111,7 +111,7 @@ namespace Torrovio.Authentication.TokenProviders
             }
 
             var refreshed = await mOidcPkceTokenService
-                .RefreshAsync(idpConfig.IdentityProviderUrl, mClientDetails.ClientId, mOidcToken)
+                .RefreshAsync(!string.IsNullOrWhiteSpace(idpConfig.IdentityProviderUrl) ? idpConfig.IdentityProviderUrl : mClientDetails.IssuerUri, mClientDetails.ClientId, mOidcToken)
                 .ConfigureAwait(false);
 
             // A failed refresh falls back to the full sign-in rather than returning null directly.
