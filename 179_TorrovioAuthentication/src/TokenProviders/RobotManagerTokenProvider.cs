@@ -152,7 +152,7 @@ namespace Torrovio.Authentication.TokenProviders
             }
 
             string url = rmConfig.ServerUrl.UrlCombine(RM_CERT_AUTH_URL);
-            StringContent content = new(JsonConvert.SerializeObject(request));
+            StringContent content = new(JsonConvert.SerializeObject(request), System.Text.Encoding.UTF8, "application/json");
 
             HttpResponseMessage response = await client.PostAsync(url, content).ConfigureAwait(false);
             await mHttpClientFactory.LogHttpResponse(response).ConfigureAwait(false);
