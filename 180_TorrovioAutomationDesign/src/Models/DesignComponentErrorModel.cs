@@ -59,7 +59,7 @@ namespace Torrovio.Automation.Design.Models
 
                 if (nameComparisonResult == 0)
                 {
-                    return -1;
+                    return 0;
                 }
 
                 return nameComparisonResult;
@@ -67,7 +67,7 @@ namespace Torrovio.Automation.Design.Models
 
             if (UniqueId == other.UniqueId)
             {
-                return -1;
+                return 0;
             }
 
             if (global::RaltaRix.Design.ComponentIdentity.IsNullOrEmpty(UniqueId))
