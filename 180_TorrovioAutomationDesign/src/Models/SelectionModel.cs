@@ -28,11 +28,11 @@ namespace Torrovio.Automation.Design.Models
                 return 0;
 
             //NOTE: This means, self-reference and priority references should appear first (in this order) and then any other item should appear.
-            if ((!IsSelfReference && other.IsSelfReference) || (!PriorityCompare && other.PriorityCompare))
-                return 1;
+            if (IsSelfReference != other.IsSelfReference)
+                return IsSelfReference ? -1 : 1;
 
-            if ((IsSelfReference && !other.IsSelfReference) || (PriorityCompare && !other.PriorityCompare))
-                return -1;
+            if (PriorityCompare != other.PriorityCompare)
+                return PriorityCompare ? -1 : 1;
 
             return string.Compare(Name, other.Name, StringComparison.OrdinalIgnoreCase);
         }
