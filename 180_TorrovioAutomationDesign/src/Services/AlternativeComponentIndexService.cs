@@ -129,7 +129,7 @@ namespace Torrovio.Automation.Design.Services
                 return string.Empty;
 
             if (!this.mComponents.TryGetValue(uniqueId, out var component))
-                return string.Empty;
+                return uniqueId.ParentId == this.mDesignComponentId ? string.Empty : this.mOriginalComponentIndexService.GetFullName(uniqueId);
 
             var properties = TypeDescriptor.GetProperties(component);
             var nameDescriptor = properties[ExtendedProperty.Name];
