@@ -56,7 +56,7 @@ namespace Torrovio.Automation.Design.Services
 
                 if (!usingHost.BoundToInstance)
                 {
-                    return;
+                    continue;
                 }
 
                 if (e.InstanceUniqueId == usage.AutomationId && usingHost.InstanceType != typeof(EntryPoint) && usingHost.InstanceType != typeof(Automator))
