@@ -21,9 +21,6 @@ namespace Torrovio.Autopilot.Design.Capabilities.Analyze
             mProjectAnalysisManager = projectAnalysisManager;
             mDebuggerToolsDisplayService = debuggerToolsDisplayService;
             mUiThreadInvoker = uiThreadInvoker;
-
-            mProjectAnalysisManager.AnalysisStarted += OnAnalysisStarted;
-            mProjectAnalysisManager.AnalysisCompleted += OnAnalysisCompleted;
         }
 
         public void Dispose()
@@ -37,6 +34,9 @@ namespace Torrovio.Autopilot.Design.Capabilities.Analyze
 
         public override void Execute()
         {
+            mProjectAnalysisManager.AnalysisStarted += OnAnalysisStarted;
+            mProjectAnalysisManager.AnalysisCompleted += OnAnalysisCompleted;
+
             mProjectAnalysisManager.Analyze(true);
         }
 
