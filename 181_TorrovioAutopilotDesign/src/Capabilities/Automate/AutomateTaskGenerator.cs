@@ -49,7 +49,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
 
             var response = mAutopilotPromptEngine.ExecutePrompt<ComponentTasksResponse>(promptData, cancellationToken);
 
-            if (response != null && response.ComponentTasks.Any())
+            if (response != null && response.ComponentTasks != null && response.ComponentTasks.Any())
             {
                 ResolveComponentIds(response.ComponentTasks, projectComponents);
             }
