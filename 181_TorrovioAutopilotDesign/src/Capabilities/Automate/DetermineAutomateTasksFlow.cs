@@ -169,7 +169,7 @@ public class DetermineAutomateTasksFlow : BaseWorkflow, IDetermineAutomateTasksF
             if (revisedTasks == null || IsCanceled)
                 return null;
 
-            result = new ComponentTaskResult { Tasks = revisedTasks, GoalSummary = result.GoalSummary };
+            result = new ComponentTaskResult { Tasks = revisedTasks, GoalSummary = result.GoalSummary, DurableMemoryWrites = result.DurableMemoryWrites };
         }
     }
 
