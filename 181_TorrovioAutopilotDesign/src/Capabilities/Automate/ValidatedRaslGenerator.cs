@@ -70,21 +70,24 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             }
 
             List<string> files = classifierFiles.ToList();
-            GenerateRaslAndGetMatchingParams(session, hostAction, files, out matchingParams);
+            RaslGenerationOutcome firstOutcome = GenerateRaslAndGetMatchingParams(session, hostAction, files, out matchingParams);
 
             if (hostAction.IsCanceled)
             {
                 return RaslGenerationOutcome.Canceled;
             }
 
-            if (ValidateGeneratedRasl(session.LastRaslResponse?.Rasl))
+            if (firstOutcome != RaslGenerationOutcome.Failed && ValidateGeneratedRasl(session.LastRaslResponse?.Rasl))
             {
                 mDurableMemoryService.HarvestWrites(session.DurableMemory, session.LastRaslResponse?.DurableMemoryWrites);
                 return RaslGenerationOutcome.Proceed;
             }
 
             mLogger.LogDebug<ValidatedRaslGenerator>(StudioLoggerConsts.AUTOPILOT, "Generated RASL failed validation.");
-            RemoveLastRaslResponse(session);
+            if (firstOutcome != RaslGenerationOutcome.Failed)
+            {
+                RemoveLastRaslResponse(session);
+            }
 
             RaslRegenerationDecision decision = GetRaslRegenerationDecision(hostAction);
             if (hostAction.IsCanceled || decision == RaslRegenerationDecision.Canceled)
