@@ -103,6 +103,10 @@ namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.CloseAll
                     return false;
                 }
             }
+            else if (adapter.IsRunning)
+            {
+                InterrogationController.StopInterrogation(new ComponentIdentity(id));
+            }
 
             return true;
         }
