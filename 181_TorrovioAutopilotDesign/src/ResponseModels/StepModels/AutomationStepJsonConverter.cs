@@ -57,6 +57,9 @@ public class AutomationStepJsonConverter : JsonConverter<BaseAutomationStep>, IS
             case "WhileLoopStartStep":
                 targetObj = new WhileLoopStartStep();
                 break;
+            case "WaitOnStep":
+                targetObj = new WaitOnStep();
+                break;
             default:
                 throw new ApplicationException($"Unexpected StepType: '{stepType}'");
         }
