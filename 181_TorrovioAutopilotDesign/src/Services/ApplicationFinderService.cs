@@ -106,6 +106,8 @@ public class ApplicationFinderService : IApplicationFinderService
     {
         bookmarkName = null;
         var bookmarkNameToUrl = CreateBookmarkDictionary(bookmarkPath);
+        string? bestUrl = null;
+        var bestConfidence = FuzzyMatchConfidence.None;
 
         foreach (var pair in bookmarkNameToUrl)
         {
@@ -118,17 +120,23 @@ public class ApplicationFinderService : IApplicationFinderService
                 return pair.Value;
             }
 
-            if (mFuzzyMatchService.IsFuzzyMatch(pair.Key, fuzzyName, out confidence))
+            if (mFuzzyMatchService.IsFuzzyMatch(pair.Key, fuzzyName, out var currentConfidence) &&
+                (bestUrl == null || currentConfidence > bestConfidence))
             {
-                mLogger.LogDebug<ApplicationFinderService>(StudioLoggerConsts.AI,
-                    $"Fuzzy matched '{fuzzyName}' to '{pair.Key}' with {confidence} confidence.");
                 bookmarkName = pair.Key;
-                return pair.Value;
+                bestUrl = pair.Value;
+                bestConfidence = currentConfidence;
             }
         }
 
-        confidence = FuzzyMatchConfidence.None;
-        return null;
+        if (bestUrl != null)
+        {
+            mLogger.LogDebug<ApplicationFinderService>(StudioLoggerConsts.AI,
+                $"Fuzzy matched '{fuzzyName}' to '{bookmarkName}' with {bestConfidence} confidence.");
+        }
+
+        confidence = bestConfidence;
+        return bestUrl;
     }
 
 
