@@ -275,8 +275,6 @@ public class AutomationUpdateService : IAutomationUpdateService
             secondAutomationId, out _, out var secondFileInfo);
 
         var raslResponse = this.mRaslGenerator.CombineRasl(firstRasl, secondRasl);
-        this.mUIThreadInvoker.Invoke(
-            () => this.mWorkspaceIndexService.RemoveFile(secondFileInfo.Path, false));
 
         this.ApplyNewRasl(raslResponse, newName, firstAutomator, firstFileInfo,
             new AutomationUpdate(AutomationUpdateType.Combined)
@@ -284,6 +282,12 @@ public class AutomationUpdateService : IAutomationUpdateService
                 SaveAutomation = false,
                 RenameAutomation = true
             });
+
+        if (raslResponse != null && raslResponse.IsValidRasl)
+        {
+            this.mUIThreadInvoker.Invoke(
+                () => this.mWorkspaceIndexService.RemoveFile(secondFileInfo.Path, false));
+        }
     }
 
     private void ApplyNewRasl(RaslResponse raslResponse, string newAutomationName,
@@ -353,6 +357,8 @@ public class AutomationUpdateService : IAutomationUpdateService
 
             this.Updated?.Invoke(this, new AutomationUpdateFileInformationEventArgs(automationUpdate.Type, fileInfo));
 
+            raslResponse.IsValidRasl = true;
+
             if (automationUpdate.RenameAutomation)
             {
                 if (string.IsNullOrEmpty(newAutomationName))
@@ -369,8 +375,6 @@ public class AutomationUpdateService : IAutomationUpdateService
                 var newPath = Path.Combine(folder, newAutomationName + this.mCapabilitiesService.GetAutomationExtension());
                 this.mWorkspaceIndexService.RenameFile(fileInfo.Path, newPath);
             }
-
-            raslResponse.IsValidRasl = true;
         }
         catch (Exception exception)
         {
