@@ -133,6 +133,8 @@ public class AutopilotInterrogationHelper : IAutopilotInterrogationHelper
             }
         }
 
+        var resolvedCandidates = new List<CandidateElementModel>();
+
         foreach (var candidate in response.Candidates)
         {
             var elementControl = this.automationHierarchyService.GetElementById(appModel, candidate.ElementReferenceId);
@@ -186,10 +188,12 @@ public class AutopilotInterrogationHelper : IAutopilotInterrogationHelper
             }
 
             this.autopilotLogicHelper.FixupCandidateElementModel(candidate, appModel, designComponent);
+
+            resolvedCandidates.Add(candidate);
         }
 
         // Return the candidates
-        return response!.Candidates;
+        return resolvedCandidates;
     }
 
     /// <summary>
