@@ -165,6 +165,7 @@ public class AutopilotPromptHistoryService : IAutopilotPromptHistoryService
     public void Clear()
     {
         mHistory.Clear();
+        mCursorIndex = mHistory.Count;
         Reset();
     }
 
