@@ -62,6 +62,7 @@ public class AutopilotPromptValidator : IAutopilotPromptValidator
         int totalTokens = userPromptTokens + systemPromptTokens;
         if (totalTokens > maxTokens)
         {
+            errorMessage = "User prompt is too long.";
             mLogger.LogError<AutopilotPromptValidator>(StudioLoggerConsts.AUTOPILOT, $"{errorMessage} Prompt measures {totalTokens} tokens and exceeds limit of {maxTokens} tokens.");
             return false;
         }
