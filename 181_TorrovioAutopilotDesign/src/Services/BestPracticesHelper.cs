@@ -59,7 +59,7 @@ namespace Torrovio.Autopilot.Design.Services
                 // if the step is a WaitOn that had a SetupStep, renumber .1 the StepNumber
                 if (step is WaitOnStep waitOnStep && waitOnStep.SetupStep != null)
                 {
-                    waitOnStep.StepNumber = $"{step.StepNumber}.1";
+                    waitOnStep.SetupStep.StepNumber = $"{step.StepNumber}.1";
                 }
 
                 if (step is INestedStep nestedStep)
