@@ -335,11 +335,26 @@ namespace Torrovio.Autopilot.Design.Services
             combinedMapping.WaitOnEvents.AddRange(newWaitOnEvents);
             
             if (controlTypeMapping.BaseClass != null && 
-                controlTypeMappings.TryGetValue(controlTypeMapping.BaseClass, out var baseMapping)
+                controlTypeMappings.TryGetValue(controlTypeMapping.BaseClass, out var baseMapping) &&
+                !IsInBaseChain(baseMapping.ClassName, combinedMapping.ClassName, controlTypeMapping.ClassName, controlTypeMappings)
                )
             {
                 GetCombinedControlTypeMapping(combinedMapping, baseMapping, controlTypeMappings, ignoreExclusions);
             }
+        }
+
+        // true if className is on the base chain from rootClassName up to and including lastClassName
+        private static bool IsInBaseChain(string className, string rootClassName, string lastClassName, Dictionary<string, ControlTypeMapping> controlTypeMappings)
+        {
+            var visited = new HashSet<string>();
+            string? current = rootClassName;
+            while (current != null && visited.Add(current))
+            {
+                if (current == className) return true;
+                if (current == lastClassName || !controlTypeMappings.TryGetValue(current, out var mapping)) break;
+                current = mapping.BaseClass;
+            }
+            return false;
         }
 
         private Dictionary<string, ControlTypeMapping> GetControlTypeMappingsForTechnology(ITechnologyControlTypeConfig technologyControlTypeConfig)
