@@ -58,7 +58,7 @@ namespace Torrovio.Autopilot.Design.Services
             }
 
             // if there isn't an executable in the match, remove the trailing space
-            javaExe = match.Value.Trim();
+            javaExe = match.Groups[1].Value.Trim();
 
             // add the .exe if needed
             if (!javaExe.EndsWith(@".exe", StringComparison.OrdinalIgnoreCase))
