@@ -131,7 +131,7 @@ namespace Torrovio.Autopilot.Design.Services
 
         private void WorkspaceIndexService_Closed(object sender, EventArgs e)
         {
-            mDesigners.Clear();
+            mDesigners?.Clear();
             SelectedDesigner = null;
         }
 
@@ -153,7 +153,7 @@ namespace Torrovio.Autopilot.Design.Services
                 return;
             }
 
-            OpenDesignerModel closedDesigner = mDesigners.FirstOrDefault(p => p.FileInfo != null && string.Equals(p.FileInfo.Path, fileInformation.Path, StringComparison.OrdinalIgnoreCase));
+            OpenDesignerModel closedDesigner = mDesigners?.FirstOrDefault(p => p.FileInfo != null && string.Equals(p.FileInfo.Path, fileInformation.Path, StringComparison.OrdinalIgnoreCase));
 
             if (closedDesigner != null)
             {
@@ -176,7 +176,7 @@ namespace Torrovio.Autopilot.Design.Services
                     return;
                 }
 
-                SelectedDesigner = mDesigners.FirstOrDefault(p => p.FileInfo == null && p.DisplayName == PROJECT);
+                SelectedDesigner = mDesigners?.FirstOrDefault(p => p.FileInfo == null && p.DisplayName == PROJECT);
                 return;
             }
 
