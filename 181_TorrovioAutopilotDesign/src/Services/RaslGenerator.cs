@@ -271,6 +271,7 @@ namespace Torrovio.Autopilot.Design.Services
 
             if (isExclusive)
             {
+                containerId = distinctContainerIds.First();
                 foreach (var id in simpleAutomationIds)
                 {
                     var name = this.mCompInfoService.GetName(id);
