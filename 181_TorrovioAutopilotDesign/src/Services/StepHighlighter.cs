@@ -71,7 +71,7 @@ namespace Torrovio.Autopilot.Design.Services
 
         /** Track movement of the application window in background */
         private IThread mUpdateWindowsThread;
-        private bool mUpdateThreadRunning;
+        private volatile bool mUpdateThreadRunning;
 
         /** Track adapter state for highlighting window */
         private IAutopilotInfoProvider mCurrentAutopilotInfoProvider;
@@ -258,7 +258,10 @@ namespace Torrovio.Autopilot.Design.Services
                     // Track application-specific information for this highlighting window
                     mControlToHighlightBox.Add(autopilotStepBox, applicationStep.WindowHandle);
                     mControlToIdString.Add(autopilotStepBox, applicationStep.Id);
-                    mCurrentHighlightingBoxes.Add(autopilotStepBox);
+                    lock (mCurrentHighlightingBoxes)
+                    {
+                        mCurrentHighlightingBoxes.Add(autopilotStepBox);
+                    }
                 }
                 else
                 {
@@ -287,7 +290,10 @@ namespace Torrovio.Autopilot.Design.Services
 
             mLatestDrawnBoxHandle = IntPtr.Zero;
             mHighlightedAppHwnd = IntPtr.Zero;
-            mCurrentHighlightingBoxes.Clear();
+            lock (mCurrentHighlightingBoxes)
+            {
+                mCurrentHighlightingBoxes.Clear();
+            }
             mControlToHighlightBox.Clear();
             mControlToIdString.Clear();
             mHasScrolledRecently = false;
@@ -620,7 +626,12 @@ namespace Torrovio.Autopilot.Design.Services
                             double offsety = mAppMovementTrackingRect.Top - mAppLastStableRect.Top;
 
                             // Move highlighter with new coordinates
-                            foreach (var window in mCurrentHighlightingBoxes)
+                            Window[] boxesToMove;
+                            lock (mCurrentHighlightingBoxes)
+                            {
+                                boxesToMove = mCurrentHighlightingBoxes.ToArray();
+                            }
+                            foreach (var window in boxesToMove)
                             {
                                 MoveHighlightBox(window, offsetx, offsety);
                             }
