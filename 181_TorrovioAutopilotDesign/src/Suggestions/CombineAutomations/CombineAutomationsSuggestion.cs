@@ -17,7 +17,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.CombineAutomations
         public string AutomationName { get; set; }
         public ComponentIdentity AutomationId { get; set; }
         public override string SuggestionText => "Combine automations";
-        public override bool IsEnabled { get;}
+        public override bool IsEnabled { get; } = true;
         protected override void PerformAction()
         {
             ICombineAutomationsCapability combineAutomationsCapability = DIProvider.GetInstance<ICombineAutomationsCapability>();
