@@ -20,7 +20,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.ModifySummary
         public ComponentIdentity AutomationId { get; set; }
         public string AutomationName { get; set; }
         public override string SuggestionText => $"Modify {AutomationName} Summary";
-        public override bool IsEnabled { get; }
+        public override bool IsEnabled { get; } = true;
         protected override void PerformAction()
         {
             IModifySummaryCapability capability = DIProvider.GetInstance<IModifySummaryCapability>();
