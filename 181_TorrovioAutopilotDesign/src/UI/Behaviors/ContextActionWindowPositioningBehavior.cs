@@ -75,7 +75,7 @@ public class ContextActionWindowPositioningBehavior : Behavior<TorrovioWindow>
 
         // Narrow the bounds to the owner window when it is visible on that screen
         var owner = AssociatedObject.Owner;
-        if(owner != null && owner.WindowState != WindowState.Minimized)
+        if(owner != null && owner.WindowState == WindowState.Normal)
         {
             var ownerBounds = new Rect(
                 owner.Left,
