@@ -36,12 +36,24 @@ public class DynamicButtonsTabNavigationBehavior : Behavior<FrameworkElement>
     {
         base.OnAttached();
         AssociatedObject.Loaded += OnLoaded;
+        AssociatedObject.Unloaded += OnUnloaded;
     }
 
     protected override void OnDetaching()
     {
         base.OnDetaching();
         AssociatedObject.Loaded -= OnLoaded;
+        AssociatedObject.Unloaded -= OnUnloaded;
+        if(mParentWindow != null)
+        {
+            mParentWindow.PreviewKeyDown -= OnPreviewKeyDown;
+            mParentWindow.Deactivated -= OnDeactivated;
+            mParentWindow.GotKeyboardFocus -= OnGotKeyboardFocus;
+            mParentWindow = null;
+        }
+    }
+    private void OnUnloaded(object sender, RoutedEventArgs e)
+    {
         if(mParentWindow != null)
         {
             mParentWindow.PreviewKeyDown -= OnPreviewKeyDown;
@@ -122,11 +134,12 @@ public class DynamicButtonsTabNavigationBehavior : Behavior<FrameworkElement>
             // button takes focus, so the new index survives.
             Message?.Buttons?.ForEach(b => b.IsSelected = false);
             // Runs at Loaded priority, after pending layout, so the button control can be found.
-            // The lambda reads the index when it runs, not when it is queued.
+            // The button is taken from the index when the callback is queued.
+            var selectedButton = visibleButtons[mCurrentSelectedIndex];
             Application.Current.Dispatcher.BeginInvoke(
                 new Action(() =>
                 {
-                    SelectButtonControl(visibleButtons[mCurrentSelectedIndex]);
+                    SelectButtonControl(selectedButton);
                 }), DispatcherPriority.Loaded);
 
             // Tab is marked handled only when a button was chosen; otherwise normal Tab navigation
