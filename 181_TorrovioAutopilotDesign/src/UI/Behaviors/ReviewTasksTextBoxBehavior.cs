@@ -67,7 +67,9 @@ namespace Torrovio.Autopilot.Design.UI.Behaviors
                 }
                 else if (e.Key == Key.Delete && textBox.CaretIndex < textBox.Text.Length)
                 {
-                    textBox.Text = textBox.Text.Remove(textBox.CaretIndex, 1);
+                    int selStart = textBox.CaretIndex;
+                    textBox.Text = textBox.Text.Remove(selStart, 1);
+                    textBox.CaretIndex = selStart;
                 }
             }
         }
