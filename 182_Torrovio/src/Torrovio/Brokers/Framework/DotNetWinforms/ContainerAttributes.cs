@@ -103,7 +103,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
         static private UInt32 GetColorBit(Control control)
         {
             UInt32 ctlcolor = (UInt32)0;
-            if (control is Label) // Labels does not have a Type Enum so this must be done first.
+            if (control is Label && !(control is LinkLabel)) // Labels does not have a Type Enum so this must be done first.
                 ctlcolor |= TYPE_LABEL;
             else if (control is TextBox)
                 ctlcolor |= TYPE_TEXT_BOX;
@@ -141,7 +141,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
                 ctlcolor |= TYPE_LINKLABEL;
             else if (control is ToolBar || control is ToolStrip) 
                 ctlcolor |= TYPE_TOOLSTRIP;
-            else if (control is Panel) 
+            else if (control is Panel && !(control is TableLayoutPanel || control is FlowLayoutPanel)) 
                 ctlcolor |= TYPE_PANEL;
             else if (control is GroupBox) 
                 ctlcolor |= TYPE_GROUP_BOX;
