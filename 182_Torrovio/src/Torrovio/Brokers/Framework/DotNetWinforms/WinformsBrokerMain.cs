@@ -1780,7 +1780,10 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             else
             {
-                mWinFormsControlQueue.Enqueue(control);
+                lock (mWinFormsControlQueue)
+                {
+                    mWinFormsControlQueue.Enqueue(control);
+                }
                 if (mWinFormsIdleTimer.Enabled)
                 {
                     mWinFormsIdleTimer.UpdateTimerState();
