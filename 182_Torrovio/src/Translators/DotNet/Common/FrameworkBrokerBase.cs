@@ -551,7 +551,7 @@ namespace Translators.DotNet.Common
 					PropertyInfo propInfo = control.GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
 					if (propInfo != null)
 					{
-						string propValue2 = propInfo.GetValue(control, null).ToString();
+						string propValue2 = (propInfo.GetValue(control, null) ?? TypeAttribute.NullValue).ToString();
 						result.Add(propValue2);
 					}
 				}
