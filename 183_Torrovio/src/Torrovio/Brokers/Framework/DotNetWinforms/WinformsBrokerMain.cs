@@ -532,6 +532,10 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
 
             Control parent = arg.Parent;
+            if (parent == null)
+            {
+                parent = controlCollection.Owner;
+            }
 
             NotifyXrayEvent(FULL_METHOD, "Control=" + control.GetType().Name, TraceLevel.Verbose);
 
@@ -1604,7 +1608,10 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
             else
             {
-                mWinFormsControlQueue.Enqueue(control);
+                lock (mWinFormsControlQueue)
+                {
+                    mWinFormsControlQueue.Enqueue(control);
+                }
 
                 if (mWinFormsIdleTimer.Enabled)
                 {
