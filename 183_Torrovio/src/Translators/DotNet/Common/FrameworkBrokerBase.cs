@@ -261,7 +261,7 @@ namespace Translators.DotNet.Common
           if (framework != null)
           {
             ControlIdTechniqueConfig controlIdTechnique = framework.Techniques.Find(technique => "Control Id".Equals(technique.Name)) as ControlIdTechniqueConfig;
-            mControlIdPropertyNames = controlIdTechnique.IdentifierPropertyName;
+            mControlIdPropertyNames = controlIdTechnique?.IdentifierPropertyName;
           }
         }
         return mControlIdPropertyNames;
@@ -413,7 +413,7 @@ namespace Translators.DotNet.Common
       object textProperty = null;
       if (GetPropertyValue(o, "Text", out textProperty))
       {
-        objectDescription = objectDescription + ":" + textProperty.ToString();
+        objectDescription = objectDescription + ":" + textProperty?.ToString();
       }
       return objectDescription;
     }
@@ -558,7 +558,7 @@ namespace Translators.DotNet.Common
           var propInfo = control.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
           if (propInfo != null)
           {
-            string propValue = propInfo.GetValue(control, new object[] { }).ToString();
+            string propValue = propInfo.GetValue(control, new object[] { })?.ToString();
             controlIdValues.Add(propValue);
           }
         }
