@@ -338,9 +338,10 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
                         GetSupportedGhostParent(element, ref parent);   // Get the actual ghost parent
 
                         object[] children = GetChildControls(parent);
-                        foreach (FrameworkElement childControl in children)
+                        foreach (object child in children)
                         {
-                            if (childControl != element)
+                            FrameworkElement childControl = child as FrameworkElement;
+                            if (childControl != null && childControl != element)
                             {
                                 string[] childIdValues = GetControlIdValues(childControl);
                                 string childId = string.Join(DELIMITER, childIdValues);
@@ -1184,7 +1185,7 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
                 {
                     // Remove all children first
                     object[] children = GetChildControls(element);
-                    foreach (FrameworkElement child in children)
+                    foreach (object child in children)
                     {
                         RemoveGhost(child, disposing);
                     }
