@@ -89,7 +89,7 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
                 return true;
             }
 
-            if(GetContentText(frameworkServices, o, out initialText))
+            if(GetContentText(frameworkServices, o, out initialText) && !string.IsNullOrEmpty(initialText as string))
             {
                 return true;
             }
