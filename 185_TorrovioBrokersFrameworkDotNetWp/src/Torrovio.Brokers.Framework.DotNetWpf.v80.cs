@@ -480,7 +480,7 @@ namespace Translators.DotNet.Common
                                 delegate (XrayTechniqueConfig technique) {
                                     return "Control Id".Equals(technique.Name);
                                 }) as ControlIdTechniqueConfig;
-                        mControlIdPropertyNames = controlIdTechnique.IdentifierPropertyName;
+                        mControlIdPropertyNames = controlIdTechnique?.IdentifierPropertyName;
                     }
                 }
                 return mControlIdPropertyNames;
@@ -688,7 +688,7 @@ namespace Translators.DotNet.Common
                     propertyName,
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (info != null) {
-                    string value = info.GetValue(control, new object[0]).ToString();
+                    string value = (info.GetValue(control, new object[0]) ?? TypeAttribute.NullValue).ToString();
                     values.Add(value);
                 }
             }
