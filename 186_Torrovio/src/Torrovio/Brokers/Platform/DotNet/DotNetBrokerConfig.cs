@@ -151,10 +151,11 @@ namespace Torrovio.Brokers.Platform.DotNet
             if (!targetAssemblyName.Equals(TargetAssembly))
             {
                 // 2. if not check that replacing "*" to ".*" leads to a matching regex
-                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(TargetAssembly.Replace("*", ".*"));
-                // Only "*" is translated to ".*". Other characters keep their regex meaning, and
-                // the pattern is not anchored. For example, "Grid*" becomes "Grid.*" and also
-                // matches "MyGrid.Controls".
+                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(
+                    "^" + System.Text.RegularExpressions.Regex.Escape(TargetAssembly).Replace("\\*", ".*") + "$");
+                // Only "*" is translated to ".*". Other characters match literally, and the
+                // pattern must match the whole name. For example, "Grid*" matches "Grid.Controls"
+                // but not "MyGrid.Controls".
                 return regex.IsMatch(targetAssemblyName);
             }
             return true;
