@@ -41,7 +41,8 @@ namespace Torrovio.Citrix.RemoteServices
             
             data = (byte[])args[1];
 
-            mRemoteContentCache.TryAdd(key, data);
+            if ((bool)result)
+                mRemoteContentCache.TryAdd(key, data);
 
             return (bool)result;
         }
@@ -68,7 +69,8 @@ namespace Torrovio.Citrix.RemoteServices
 
             content = (string)args[1];
 
-            mRemoteContentCache.TryAdd(key, content);
+            if ((bool)result)
+                mRemoteContentCache.TryAdd(key, content);
 
             return (bool)result;
         }
@@ -100,7 +102,8 @@ namespace Torrovio.Citrix.RemoteServices
 
             content = (string)args[1];
 
-            mRemoteContentCache.TryAdd(key, content);
+            if ((bool)result)
+                mRemoteContentCache.TryAdd(key, content);
 
             return (bool)result;
         }
@@ -146,7 +149,8 @@ namespace Torrovio.Citrix.RemoteServices
 
             fileList = (string)args[0];
 
-            mRemoteContentCache.TryAdd(key, fileList);
+            if ((bool)result)
+                mRemoteContentCache.TryAdd(key, fileList);
 
             return (bool)result;
         }
@@ -168,7 +172,8 @@ namespace Torrovio.Citrix.RemoteServices
 
             files = (IEnumerable<string>)args[0];
 
-            mRemoteContentCache.TryAdd(key, files);
+            if ((bool)result)
+                mRemoteContentCache.TryAdd(key, files);
 
             return (bool)result;
         }
@@ -195,7 +200,8 @@ namespace Torrovio.Citrix.RemoteServices
 
             filePath = (string)args[1];
 
-            mRemoteContentCache.TryAdd(key, filePath);
+            if ((bool)result)
+                mRemoteContentCache.TryAdd(key, filePath);
 
             return (bool)result;
         }
@@ -241,7 +247,7 @@ namespace Torrovio.Citrix.RemoteServices
                 throw new ArgumentNullException(nameof(directory));
             }
 
-            var key = "GetIdsInDirectory_" + directory;
+            var key = "GetIdsInDirectory_" + directory + "_" + includeSubdirectories;
             if (mRemoteContentCache.TryGetValue(key, out var value))
             {
                 return (IEnumerable<string>)value;
