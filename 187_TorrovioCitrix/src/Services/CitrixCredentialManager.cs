@@ -63,7 +63,7 @@ namespace Torrovio.Citrix.Services
                 this.mAsoService.ShowCredentialDialog(contextName, CitrixCredentialManager.ASO_TITLE, out wasCancelledByUser);
             }
 
-            if (cred_info == null && !wasCancelledByUser)
+            if (cred_info == null && wasCancelledByUser)
             {
                 this.mAsoService.RemoveApplication(contextName);
                 throw new ApplicationException("No credentials entered for Citrix. Credentials are required.");
