@@ -84,6 +84,7 @@ namespace Torrovio.Citrix.Services
                 // if we are running locally we can stop the process by setting the terminate event
                 mLogger.LogInformation<RuntimeContextController>(RuntimeLoggerConsts.CITRIX, $"Signaling context runtime to stop.  ContextId: {contextId} PID: {id}");
                 mWaitService.SetNamedEvent($"{RuntimeConsts.TERMINATE_EVENT_PREFIX}{id}");
+                mProcessIdFromContextId.Remove(contextId);
             }
         }
     }
