@@ -111,6 +111,20 @@ namespace Torrovio.Tests
             Assert.Equal("{Tab}{Enter}", result.DismissalSpecifications[1].Keys);
         }
 
+        // The editor's view model is one instance for the whole session: opened and confirmed a second time, Done gives
+        // only the list of the second opening.
+        [Fact]
+        public void DialogDismissalEditor_OpenedTwice_GivesOnlyTheSecondList()
+        {
+            var dialog = new DialogDismissalEditorViewModel(Commands());
+            dialog.InitializeDialog(new List<DismissalSpecification> { new DismissalSpecification("Error", CultureInfoData.InvariantCulture, TextMatchStyle.Simple, true, "{Enter}") });
+            dialog.DoneCommand.Execute(null);
+            dialog.InitializeDialog(new List<DismissalSpecification> { new DismissalSpecification("Warning", CultureInfoData.InvariantCulture, TextMatchStyle.Simple, true, "{Esc}") });
+            dialog.DoneCommand.Execute(null);
+
+            Assert.Equal(new[] { "Warning" }, dialog.Result.DismissalSpecifications.Select(s => s.TitleText));
+        }
+
         // A text file's designer (ScriptTextView's view model, as ContentProvider initializes it): it shows the file's
         // text; loading marks nothing, an edit in the editor marks the designer dirty, and saving writes the edit.
         [Fact]

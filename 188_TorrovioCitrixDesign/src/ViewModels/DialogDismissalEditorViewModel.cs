@@ -59,6 +59,7 @@ namespace Torrovio.Citrix.Design.ViewModels
 
         public void InitializeDialog(object arguments = null)
         {
+            Specifications.Clear();
             if (!(arguments is IEnumerable<DismissalSpecification> specifications))
             {
                 return;
@@ -107,6 +108,7 @@ namespace Torrovio.Citrix.Design.ViewModels
         protected internal void DoneExecute(object parameter)
         {
             Result.Edited = true;
+            Result.DismissalSpecifications.Clear();
             Specifications.ForEach(s => Result.DismissalSpecifications.Add(CreateSpecification(s)));
 
             CloseWindow = true;
