@@ -123,7 +123,7 @@ namespace Torrovio.Component.Usages.Services
             }
             if (results.Count > 0)
             {
-                this.Replaced(this, new ReplaceEventArgs(oldInstanceId, newInstanceId, results));
+                this.Replaced?.Invoke(this, new ReplaceEventArgs(oldInstanceId, newInstanceId, results));
             }
             return results;
         }
