@@ -37,7 +37,7 @@ namespace Torrovio.Component.Usages.Services
 
             ComponentIdentity componentRefID = mCompInfoService.GetUniqueId(comp);
             var usages = mCompNavigationService.GetUsages(componentRefID).Where(
-                (u) => u.MemberPrototypes.Any(p => p.Matches(memberInfo, true)));
+                (u) => u.MemberPrototypes != null && u.MemberPrototypes.Any(p => p.Matches(memberInfo, true)));
             automationIds = usages.Select((u) => u.AutomationId).Distinct();
             return automationIds.Any();
         }
