@@ -194,9 +194,10 @@ namespace Torrovio.Container.Design.Services
 
         private List<MemberModelData> UpdateTypeToActionAndSetValueMemberInfo(Type controlType)
         {
-            if (!mTypeToActionAndSetValueMemberInfo.TryGetValue(controlType, out List<MemberModelData> memberModelDataList))
+            List<MemberModelData> memberModelDataList;
+            lock (mTypeToActionAndSetValueMemberInfo)
             {
-                lock (mTypeToActionAndSetValueMemberInfo)
+                if (!mTypeToActionAndSetValueMemberInfo.TryGetValue(controlType, out memberModelDataList))
                 {
                     memberModelDataList = new List<MemberModelData>();
                     MethodInfo[] methods = controlType.GetMethods();
