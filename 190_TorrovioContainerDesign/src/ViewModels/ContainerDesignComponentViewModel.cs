@@ -303,7 +303,7 @@ namespace Torrovio.Container.Design.ViewModels
                 }
             }
             tab.Visibility = Visibility.Visible;
-            LoadVisibleTabs(SelectedTabIndex);
+            LoadVisibleTabs(SelectedTabIndex < 0 ? Tabs.IndexOf(tab) : SelectedTabIndex);
         }
 
         protected virtual void InitializeTabs()
