@@ -137,6 +137,13 @@ public class SfDataGridExtended :
 
 	public bool GetCurrentCellValue(out string? result, out string? errorMessage)
 	{
+		if (CurrentCell?.Column == null)
+		{
+			result = string.Empty;
+			errorMessage = "No current cell";
+			return false;
+		}
+
 		return GetCellValue(CurrentCell.RowIndex, CurrentCell.Column.MappingName, out result, out errorMessage);
 	}
 
@@ -302,7 +309,7 @@ public class SfDataGridExtended :
 
 			SelectionMode = GridSelectionMode.Single;
 			SelectionUnit = SelectionUnit.Cell;
-			base.SelectCell(displayElement, column);
+			base.SelectCell(((RecordEntry)displayElement).Data, column);
 
 			return true;
 		}
@@ -361,7 +368,7 @@ public class SfDataGridExtended :
 
 			if (proInfo != null)
 			{
-				return proInfo.GetValue(recordItem)!.ToString();
+				return proInfo.GetValue(recordItem)?.ToString() ?? string.Empty;
 			}
 
 			// Try to get the indexer
@@ -372,7 +379,7 @@ public class SfDataGridExtended :
 				throw new ApplicationException("Unable to access item getter");
 			}
 
-			return mi.Invoke(recordItem, [columnName])!.ToString();
+			return mi.Invoke(recordItem, [columnName])?.ToString() ?? string.Empty;
 		}
 		catch (Exception ex)
 		{
