@@ -30,13 +30,21 @@ namespace Torrovio.Controls.Extensions {
             }
 
             try {
-                var thread = new Thread(() => Clipboard.SetText(stringValue));
+                var copied = false;
+                var thread = new Thread(() => {
+                    try {
+                        Clipboard.SetText(stringValue);
+                        copied = true;
+                    } catch {
+                        copied = false;
+                    }
+                });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 // Join blocks the caller until the clipboard thread ends, so the method returns
                 // only after the write has run.
                 thread.Join();
-                return true;
+                return copied;
             } catch {
                 // Failures while creating or starting the thread come back as false instead of an
                 // exception.
