@@ -789,7 +789,7 @@ namespace Torrovio.Controls.RestApi.TorrovioApi.V2.DigitalExperience
                 return false;
             }
 
-            string filePath = attachment.FileName;
+            string filePath = Path.GetFileName(attachment.FileName);
 
             if (!string.IsNullOrWhiteSpace(attachment.Extension) && !filePath.EndsWith(attachment.Extension, StringComparison.InvariantCultureIgnoreCase))
                 filePath = filePath + "." + attachment.Extension.TrimStart('.');
