@@ -28,7 +28,7 @@ namespace Torrovio.Controls.Services
         }
         public bool Date( DateTime Value1, DateTime Value2 )
         {
-            return Value1.Equals( Value2 );
+            return Value1.Date.Equals( Value2.Date );
         }
 
         public bool Equals( DateTime Value1, object value2 )
