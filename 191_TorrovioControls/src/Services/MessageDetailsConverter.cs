@@ -55,14 +55,15 @@ namespace Torrovio.Controls.Services
                 };
 
             var jsonObject = JObject.Parse(propertyValue);
-            var messageDetails = new MessageDetails(jsonObject[CODE_PROPERTY].ToString())
-            {
-                Caption = jsonObject[CAPTION_PROPERTY].ToString(),
-                Message = jsonObject[MESSAGE_PROPERTY].ToString(),
-                Buttons = JsonConvert.DeserializeObject<MessageBoxButtons>(jsonObject[BUTTONS_PROPERTY].ToString()),
-                DefaultButton = JsonConvert.DeserializeObject<MessageBoxDefaultButton>(jsonObject[DEFAULT_BUTTON_PROPERTY].ToString()),
-                Icon = JsonConvert.DeserializeObject<MessageBoxIcon>(jsonObject[ICON_PROPERTY].ToString())
-            };
+            var code = jsonObject[CODE_PROPERTY]?.ToString() ?? string.Empty;
+            var messageDetails = string.IsNullOrWhiteSpace(code)
+                ? new MessageDetails { Code = code }
+                : new MessageDetails(code);
+            messageDetails.Caption = jsonObject[CAPTION_PROPERTY].ToString();
+            messageDetails.Message = jsonObject[MESSAGE_PROPERTY].ToString();
+            messageDetails.Buttons = JsonConvert.DeserializeObject<MessageBoxButtons>(jsonObject[BUTTONS_PROPERTY].ToString());
+            messageDetails.DefaultButton = JsonConvert.DeserializeObject<MessageBoxDefaultButton>(jsonObject[DEFAULT_BUTTON_PROPERTY].ToString());
+            messageDetails.Icon = JsonConvert.DeserializeObject<MessageBoxIcon>(jsonObject[ICON_PROPERTY].ToString());
             return messageDetails;
         }
 
