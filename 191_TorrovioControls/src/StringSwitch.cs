@@ -115,6 +115,10 @@ namespace Torrovio.Controls
             var caseValuePair = this.mCaseValueFromName.FirstOrDefault(pair =>
             {
                 var pairString = pair.Value?.ToString();
+                if (pairString == null)
+                {
+                    return false;
+                }
 
                 switch (this.MatchMode)
                 {
