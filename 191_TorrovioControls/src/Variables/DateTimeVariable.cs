@@ -658,7 +658,8 @@ namespace Torrovio.Controls.Variables
         {
             if (string.IsNullOrEmpty(input))
             {
-                throw new ArgumentNullException("input");
+                output = default(DateTime);
+                return false;
             }
 
             lock (mValueLock)
