@@ -224,7 +224,8 @@ namespace Torrovio.Controls.Variables
         {
             if (string.IsNullOrEmpty(input))
             {
-                throw new ArgumentNullException("input");
+                output = 0m;
+                return false;
             }
 
             lock (mValueLock)
