@@ -24,6 +24,7 @@ namespace Torrovio.Core.ComponentServices
         private readonly IDesignComponentProvider mDesignComponentProvider;
         private readonly Torrovio.Core.Services.IProjectContentService mProjectContentService;
         private readonly Dictionary<ComponentIdentity, ReaderWriterLockSlim> mDesignComponentLocks = new Dictionary<ComponentIdentity, ReaderWriterLockSlim>();
+        private readonly Dictionary<ComponentIdentity, int> mDesignComponentLockUsers = new Dictionary<ComponentIdentity, int>();
         private readonly ConcurrentDictionary<ComponentIdentity, DesignComponentDictionary> mDictionaries = new ConcurrentDictionary<ComponentIdentity, DesignComponentDictionary>();
         private IComponentInfoService mCompInfoService;
 
@@ -728,34 +729,47 @@ namespace Torrovio.Core.ComponentServices
 
         }
 
+        private ReaderWriterLockSlim TrackLock(ComponentIdentity designCompId, int delta)
+        {
+            lock (mDesignComponentLocks)
+            {
+                mDesignComponentLockUsers.TryGetValue(designCompId, out int users);
+                mDesignComponentLockUsers[designCompId] = users + delta;
+                return GetLock(designCompId);
+            }
+        }
+
         private void EnterReadLock(ComponentIdentity designCompId)
         {
-            GetLock(designCompId).EnterReadLock();
+            TrackLock(designCompId, 1).EnterReadLock();
         }
 
         private void ExitReadLock(ComponentIdentity designCompId)
         {
             GetLock(designCompId).ExitReadLock();
+            TrackLock(designCompId, -1);
         }
 
         private void EnterUpgradeableReadLock(ComponentIdentity designCompId)
         {
-            GetLock(designCompId).EnterUpgradeableReadLock();
+            TrackLock(designCompId, 1).EnterUpgradeableReadLock();
         }
 
         private void ExitUpgradeableReadLock(ComponentIdentity designCompId)
         {
             GetLock(designCompId).ExitUpgradeableReadLock();
+            TrackLock(designCompId, -1);
         }
 
         private void EnterWriteLock(ComponentIdentity designCompId)
         {
-            GetLock(designCompId).EnterWriteLock();
+            TrackLock(designCompId, 1).EnterWriteLock();
         }
 
         private void ExitWriteLock(ComponentIdentity designCompId, bool dispose = false)
         {
             GetLock(designCompId).ExitWriteLock();
+            TrackLock(designCompId, -1);
             if (dispose)
             {
                 lock (mDesignComponentLocks)
@@ -763,10 +777,12 @@ namespace Torrovio.Core.ComponentServices
                     ReaderWriterLockSlim lockObj;
                     if (mDesignComponentLocks.TryGetValue(designCompId, out lockObj))
                     {
-                        if (!lockObj.IsReadLockHeld && !lockObj.IsWriteLockHeld)
+                        if (!lockObj.IsReadLockHeld && !lockObj.IsWriteLockHeld
+                            && (!mDesignComponentLockUsers.TryGetValue(designCompId, out int users) || users == 0))
                         {
                             lockObj.Dispose();
                             mDesignComponentLocks.Remove(designCompId);
+                            mDesignComponentLockUsers.Remove(designCompId);
                         }
                     }
                 }
