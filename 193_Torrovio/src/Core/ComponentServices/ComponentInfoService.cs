@@ -69,7 +69,7 @@ namespace Torrovio.Core.ComponentServices
             }
             else
             {
-                parentId = uniqueId.ParentId;
+                parentId = uniqueId != null ? uniqueId.ParentId : null;
             }
             return !ComponentIdentity.IsNullOrEmpty(uniqueId);
         }
