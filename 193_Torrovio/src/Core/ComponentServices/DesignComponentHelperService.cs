@@ -482,7 +482,7 @@ namespace Torrovio.Core.ComponentServices
                 return ids;
             }
 
-            var descs = doc.Descendants().Where(e => !string.IsNullOrEmpty(e.Attribute(ID_ATTRIB)?.Value));
+            var descs = component.Descendants().Where(e => !string.IsNullOrEmpty(e.Attribute(ID_ATTRIB)?.Value));
 
             IEnumerable<string> strIds = descs.Select(e => e.Attribute(ID_ATTRIB).Value);
 
