@@ -32,7 +32,7 @@ namespace Torrovio.Core.ComponentServices
         throw new ApplicationException("Could not find property that matched prototype.");
       }
 
-      return prop;
+      return prop != null && prototype.Matches(prop) ? prop : null;
     }
 
     public MethodInfo GetMatchingMethod(Type type, MethodPrototypeSlim prototype, bool throwIfNotFound = true)
@@ -84,7 +84,7 @@ namespace Torrovio.Core.ComponentServices
         throw new ApplicationException("Could not find method that matched prototype.");
       }
 
-      return ev;
+      return ev != null && prototype.Matches(ev) ? ev : null;
     }
     #endregion
   }
