@@ -136,7 +136,7 @@ namespace Torrovio.Core.ComponentServices
                         }
 
                         // add mapping from automation id to container id
-                        mContainerIdFromDesignCompId.Add(designCompId.ToString(), containerId);
+                        mContainerIdFromDesignCompId[designCompId.ToString()] = containerId;
                     }
                 }
                 mContainersProcessed = true;
