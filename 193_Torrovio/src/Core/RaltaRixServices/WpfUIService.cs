@@ -41,6 +41,7 @@ namespace Torrovio.Core.RaltaRixServices
         private readonly UIService mLegacyService;
         private readonly IMessageService mMessageService;
         private readonly IUIThreadInvoker mUIThreadInvoker;
+        private NativeWindow mOwnerWindow;
         #endregion Fields
 
         public WpfUIService(IMessageService messageService, IUIThreadInvoker uiThreadInvoker, IDIProvider diProvider)
@@ -129,8 +130,17 @@ namespace Torrovio.Core.RaltaRixServices
                 // WindowInteropHelper.Handle is zero until the main window's native handle has
                 // been created.
                 WindowInteropHelper wih = new WindowInteropHelper(MainWindow);
-                window = new NativeWindow();
-                window.AssignHandle(wih.Handle);
+                IntPtr handle = wih.Handle;
+                if (mOwnerWindow == null || mOwnerWindow.Handle != handle)
+                {
+                    if (mOwnerWindow != null)
+                    {
+                        mOwnerWindow.ReleaseHandle();
+                    }
+                    mOwnerWindow = new NativeWindow();
+                    mOwnerWindow.AssignHandle(handle);
+                }
+                window = mOwnerWindow;
             });
             
             return window;
