@@ -28,7 +28,7 @@ public class RedirectedEventListener : IRedirectedEventListener, IDisposable
 
     public void Dispose()
     {
-        mRedirectedEventInfo.RemoveEventHandler(mRedirectedObject, mEventHandler);
+        mRedirectedEventInfo?.RemoveEventHandler(mRedirectedObject, mEventHandler);
     }
 
     public void Initialize(RedirectedEventModel redirectedEventModel, object redirectedObject)
@@ -40,6 +40,10 @@ public class RedirectedEventListener : IRedirectedEventListener, IDisposable
                                 ?? throw new ArgumentNullException(nameof(redirectedObject));
 
         mMemberResolver.ResolveRedirectedEvent(redirectedEventModel, out mRedirectedEventInfo);
+        if (mRedirectedEventInfo == null)
+        {
+            return;
+        }
 
         var handlerType = EventInfoHelper.GetEventHandlerType(mRedirectedEventInfo);
         var methodInfo = GetType().GetMethod(nameof(EventReceived), BindingFlags.Instance | BindingFlags.NonPublic);
