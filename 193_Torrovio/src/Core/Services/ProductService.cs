@@ -26,6 +26,7 @@ public class ProductService : IProductService
     private readonly IDirectoryService mDirectoryService;
     private readonly IContainerTypeService mContainerTypeService;
     private Dictionary<string, Version> mProductVersions;
+    private Dictionary<string, Version> mProductVersionsWithRequired;
     private Dictionary<string, Version> mBrowserVersions;
     #endregion
 
@@ -58,7 +59,8 @@ public class ProductService : IProductService
     /// <inheritdoc/>
     public IReadOnlyDictionary<string, Version> GetProductVersions(bool includeRequiredProducts)
     {
-        if (mProductVersions is not null) { return mProductVersions; }
+        var cachedVersions = includeRequiredProducts ? mProductVersionsWithRequired : mProductVersions;
+        if (cachedVersions is not null) { return cachedVersions; }
 
         var productVersions = new Dictionary<string, Version>();
 
@@ -132,8 +134,9 @@ public class ProductService : IProductService
             }
         }
 
-        mProductVersions = productVersions;
-        return mProductVersions;
+        if (includeRequiredProducts) { mProductVersionsWithRequired = productVersions; }
+        else { mProductVersions = productVersions; }
+        return productVersions;
     }
 
     /// <inheritdoc/>
