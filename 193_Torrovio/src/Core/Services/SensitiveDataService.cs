@@ -100,7 +100,7 @@ namespace Torrovio.Core.Services
 
             //Buld-4514
             var comp = instance as DesignComponentTypeInfo;
-            if (comp != null)
+            if (comp != null && connectableMemberInfo != null)
 			{
 				foreach (var componentInContainer in comp.Container.Components)
 				{
