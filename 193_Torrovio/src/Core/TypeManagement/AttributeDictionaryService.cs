@@ -124,8 +124,7 @@ namespace Torrovio.Core.TypeManagement
                     if (memberModel == null)
                     {
                         // Check if the member or its attributes are inherited.
-                        if (type == member.DeclaringType)
-                            dictionaryAttributes = new List<AttributeDictionaryAttributeModel>(typeModel.Attributes);
+                        dictionaryAttributes = null;
                     }
                     else
                     {
