@@ -307,7 +307,7 @@ namespace Torrovio.Updater.TypeManagement
 			}
 			finally
 			{
-				if (!mCachedRequests.ContainsKey(requestString))
+				if (versions != null && !mCachedRequests.ContainsKey(requestString))
 				{
 					mCachedRequests.TryAdd(requestString, versions);
 				}
@@ -399,7 +399,7 @@ namespace Torrovio.Updater.TypeManagement
 												break;
 											}
 										}
-										if (directory == null)
+										if (directory == null || mPrioritizeSubFolders)
 										{
 											string cacheAndSubFolder = Path.Combine(path, subFolder);
 											if (File.Exists(Path.Combine(cacheAndSubFolder, fileName)))
