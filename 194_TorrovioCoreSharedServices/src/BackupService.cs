@@ -94,7 +94,7 @@ namespace Torrovio.Core.Shared.Services
 					backupFullPath = $"{path}_{++number}";
 				}
 
-				backupFileName = Path.GetFileNameWithoutExtension(backupFullPath);
+				backupFileName = Path.GetFileName(backupFullPath);
 			}
 
 			if (backupOption.HasFlag(BackupOption.Timestamp))
