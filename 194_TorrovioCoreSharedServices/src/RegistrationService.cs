@@ -172,8 +172,8 @@ namespace Torrovio.Core.Shared.Services
 
         private Assembly AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            string path = args.RequestingAssembly.Location;
-            if (!File.Exists(path)) return null;
+            string path = args.RequestingAssembly?.Location;
+            if (path != null && !File.Exists(path)) return null;
 
             string dllname = args.Name.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0];
             if (dllname.EndsWith(".resources", StringComparison.OrdinalIgnoreCase)) return null;
@@ -199,7 +199,7 @@ namespace Torrovio.Core.Shared.Services
         [ExcludeFromCodeCoverage]
         private Assembly ReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            string path = args.RequestingAssembly.Location;
+            string path = args.RequestingAssembly?.Location;
             if (!File.Exists(path)) return null;
             return Assembly.ReflectionOnlyLoadFrom(path);
         }
