@@ -117,6 +117,17 @@ namespace Torrovio.Tests
             Assert.True(lockImage.Width > 0);
         }
 
+        // A parameter's type list offers the four basic types also where the optional assemblies of MessageDetails and
+        // SensitiveData cannot be loaded (here the product is one library).
+        [Fact]
+        public void AParametersTypeListOffersTheBasicTypes()
+        {
+            var names = new ParamTypeConverter().GetStandardValues(null).Cast<ParamType>().Select(t => t.DisplayName).ToList();
+
+            Assert.Equal(new[] { "String", "Boolean", "Integer", "Float" }, names.Take(4));
+            Assert.Equal("Browse...", names.Last());
+        }
+
         [Fact]
         public void ASavedLinkWithoutItsToEndIsRejected()
         {
