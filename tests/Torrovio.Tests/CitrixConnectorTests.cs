@@ -1,5 +1,9 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Moq;
+using RaltaRix.Connectors.Citrix;
 using RaltaRix.Connectors.Citrix.ICAClient;
+using RaltaRix.Connectors.Citrix.Threading;
 using Torrovio.Citrix.Services;
 using Torrovio.RaltaRix.Citrix;
 using Torrovio.Shared.Remoting.Server;
@@ -35,6 +39,22 @@ namespace Torrovio.Tests
 
             Assert.False(icaFile.CreateIcaFile("/app:Notepad"));
             Assert.Equal(string.Empty, icaFile.FailReason);
+        }
+
+        // A receive without a time limit waits for the next item, also when earlier sends left the queue's event set.
+        [Fact]
+        public void ThreadQueue_ReceiveWithoutTimeLimit_WaitsForTheNextItem()
+        {
+            var queue = new ThreadQueue("Messages", 5);
+            queue.Send("first");
+            queue.Send("second");
+            Assert.Equal("first", queue.Receive(Timeout.Infinite));
+            Assert.Equal("second", queue.Receive(Timeout.Infinite));
+
+            var sender = new Thread(() => { Thread.Sleep(200); queue.Send("third"); });
+            sender.Start();
+            Assert.Equal("third", queue.Receive(Timeout.Infinite));
+            sender.Join();
         }
 
         // A run's Citrix connection manager starts a context's connection to its Citrix server (ContextServerManager.StartServer):
