@@ -57,6 +57,23 @@ namespace Torrovio.Tests
             sender.Join();
         }
 
+        // A receive waiting on an empty named queue lets a send through to it.
+        [Fact]
+        public void QueueManager_ReceiveOnAnEmptyQueue_LetsASendThrough()
+        {
+            const string name = "QueueManagerTests.Messages";
+            QueueManager.CreateQueue(name, 5, new BaseThread(name));
+
+            Task<object> receive = Task.Run(() => QueueManager.Receive(name));
+            Thread.Sleep(200);
+            Task send = Task.Run(() => QueueManager.Send(name, "item"));
+
+            Assert.True(send.Wait(5000));
+            Assert.True(receive.Wait(5000));
+            Assert.Equal("item", receive.Result);
+            QueueManager.CloseQueue(name);
+        }
+
         // A run's Citrix connection manager starts a context's connection to its Citrix server (ContextServerManager.StartServer):
         // a client listener initialized with the context's data and subscribed to the run's context server, its runtime ready;
         // the Citrix client itself does not start here.
