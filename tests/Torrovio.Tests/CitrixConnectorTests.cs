@@ -74,6 +74,21 @@ namespace Torrovio.Tests
             QueueManager.CloseQueue(name);
         }
 
+        // Claiming every unit without a time limit waits until the other holder has given them all back.
+        [Fact]
+        public void Semaphore_AcquireAllWithoutTimeLimit_WaitsForEveryUnit()
+        {
+            var semaphore = new global::RaltaRix.Connectors.Citrix.Threading.Semaphore(2);
+            semaphore.Acquire();
+            semaphore.Acquire();
+            var holder = new Thread(() => { Thread.Sleep(100); semaphore.Release(); Thread.Sleep(200); semaphore.Release(); });
+            holder.Start();
+
+            Assert.True(semaphore.AcquireAll());
+            Assert.Equal(0, semaphore.Count);
+            holder.Join();
+        }
+
         // A run's Citrix connection manager starts a context's connection to its Citrix server (ContextServerManager.StartServer):
         // a client listener initialized with the context's data and subscribed to the run's context server, its runtime ready;
         // the Citrix client itself does not start here.
