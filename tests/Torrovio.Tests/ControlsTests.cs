@@ -244,5 +244,27 @@ namespace Torrovio.Tests
             var bare = new Mock<ISite>();
             Assert.Throws<ApplicationException>(() => new Activity { Site = bare.Object, ActivityName = "Lookup" }.OnDeserializationComplete(null));
         }
+
+        [Fact]
+        public void BooleanExpressionBindsAndBeforeOrAndOrdersDatesAndDecimalLiteralsByValue()
+        {
+            Assert.True(new BooleanExpression("false and false or true", null).Evaluate());
+
+            BooleanExpression.VariableCallback dates = name => new BooleanExpression.ExpressionValue(name == "a" ? new DateTime(2023, 12, 1) : new DateTime(2024, 2, 1));
+            Assert.True(new BooleanExpression("a < b", dates).Evaluate());
+            Assert.True(new BooleanExpression("a <= b", dates).Evaluate());
+            Assert.False(new BooleanExpression("a > b", dates).Evaluate());
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(new BooleanExpression("1.5 < 2", null).Evaluate());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
