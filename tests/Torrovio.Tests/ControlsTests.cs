@@ -266,5 +266,24 @@ namespace Torrovio.Tests
                 Thread.CurrentThread.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void SimpleLoopCountsDownToItsEndAndEndsOnAnEndItStepsOver()
+        {
+            Assert.Equal(10, Iterations(new SimpleLoop { Start = 10, End = 0, Increment = -1 }));
+            Assert.Equal(4, Iterations(new SimpleLoop { Start = 0, End = 10, Increment = 3 }));
+        }
+
+        // The iterations a loop makes before it completes; -1 if it does not complete within 100 calls.
+        private static int Iterations(SimpleLoop loop)
+        {
+            int iterations = 0;
+            bool completed = false;
+            loop.Iterate += (s, e) => iterations++;
+            loop.Complete += (s, e) => completed = true;
+            for (int i = 0; i < 100 && !completed; i++)
+                loop.Loop();
+            return completed ? iterations : -1;
+        }
     }
 }
