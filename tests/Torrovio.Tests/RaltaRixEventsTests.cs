@@ -49,6 +49,7 @@ namespace Torrovio.Tests
         {
             public int Failures;
             public readonly List<string> Sent = new List<string>();
+            public ManualResetEvent Sending, Gate;
 
             protected override byte[] SerializeBatch(ICollection<EventDataArgs> eventBatch)
             {
@@ -57,6 +58,8 @@ namespace Torrovio.Tests
 
             protected override bool SendBatch(byte[] batchData)
             {
+                Sending?.Set();
+                Gate?.WaitOne();
                 lock (Sent)
                 {
                     if (Failures-- > 0) return false;
@@ -104,6 +107,27 @@ namespace Torrovio.Tests
             {
                 consumer.Stop();
             }
+        }
+
+        [Fact]
+        public void StopSendsTheEventsQueuedWhileABatchWasBeingSent()
+        {
+            var events = new EventDataService(null);
+            var services = new ServiceContainer();
+            services.AddService(typeof(IEventDataService), events);
+            var consumer = new Consumer { Sending = new ManualResetEvent(false), Gate = new ManualResetEvent(false) };
+            consumer.Initialize(services, new ConsumerModel { BatchSize = 1, SendFailuresBeforeWaiting = 5 }, null);
+
+            events.OnEventDataOccurred(this, new EventDataArgs("a", EventSource.Runtime));
+            Assert.True(consumer.Sending.WaitOne(5000));
+            events.OnEventDataOccurred(this, new EventDataArgs("b", EventSource.Runtime));
+            var stop = new Thread(consumer.Stop);
+            stop.Start();
+            Thread.Sleep(300);
+            consumer.Gate.Set();
+
+            Assert.True(stop.Join(10000));
+            Assert.Equal(new[] { "a", "b" }, consumer.Sent);
         }
 
         [Fact]
