@@ -137,10 +137,6 @@ namespace RaltaRix.Design
 			if(mUndoCount == 0) {
 				mUndoStatus = mUndoEngine.Enabled;
 				mUndoEngine.Enabled = false;
-			} else {
-				// Nested disables leave the engine alone, since the outermost call already turned
-				// it off.
-				mUndoStatus = false;
 			}
 			mUndoCount ++;
 		}
