@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Moq;
 using RaltaRix.Office.Excel;
+using RaltaRix.Office.Excel.Hierarchy;
+using RaltaRix.Office.Excel.Hierarchy.Models;
 using Torrovio.Exceptions;
 using Xunit;
 using XL = Microsoft.Office.Interop.Excel;
@@ -62,6 +64,33 @@ namespace Torrovio.Tests
         {
             Assert.Empty(new ExcelHelper().GetAllSheets(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx")));
             Assert.Empty(new ExcelHelper().GetAllSheets(" "));
+        }
+
+        [Fact]
+        public void AWorkbooksHierarchyIsBuiltAgainOnceTheWorkbookIsSaved()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                var files = new Mock<Torrovio.Shared.IFileService>();
+                files.Setup(f => f.FileExists(file)).Returns(true);
+                var builder = new Mock<IExcelHierarchyBuilder>();
+                builder.SetupSequence(b => b.BuildHierarchy(file, null))
+                    .Returns(new ExcelWorkbookHierarchy { WorkbookName = "old" })
+                    .Returns(new ExcelWorkbookHierarchy { WorkbookName = "new" });
+                var serializer = new Mock<Torrovio.Shared.ISerializerService>();
+                serializer.Setup(z => z.Serialize(It.IsAny<object>(), Torrovio.Shared.SerializationType.None)).Returns((object h, Torrovio.Shared.SerializationType t) => ((ExcelWorkbookHierarchy)h).WorkbookName);
+                var service = new ExcelHierarchyService(new Mock<Torrovio.Shared.ILogger>().Object, files.Object, builder.Object, serializer.Object);
+
+                Assert.Equal("old", service.GetHierarchyJson(file));
+                Assert.Equal("old", service.GetHierarchyJson(file));
+                File.SetLastWriteTimeUtc(file, File.GetLastWriteTimeUtc(file).AddMinutes(1));
+                Assert.Equal("new", service.GetHierarchyJson(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
