@@ -122,6 +122,30 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void AnAnnotationIsFoundByItsTypeAndValuesWantADetectedDocumentType()
+        {
+            string file = MakeForm();
+            try
+            {
+                using (var connector = Open(file))
+                {
+                    Assert.True(connector.Annotate(AnnotationType.Highlight, 1, "seen", 72, 132, 732, 720, System.Drawing.Color.Yellow));
+                    Assert.True(connector.Annotate(AnnotationType.Text, 1, "note", 300, 320, 732, 720, System.Drawing.Color.Yellow));
+                    Assert.True(connector.GetAnnotation(AnnotationType.Text, out var note));
+                    Assert.Equal(AnnotationType.Text, note.AnnotationType);
+
+                    // No document type is loaded, so none is detected.
+                    Assert.False(connector.GetValues(out DataTable values, out string documentType));
+                    Assert.Equal(string.Empty, documentType);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void AMissingOrDamagedFileDoesNotOpenAndItsTextIsRefused()
         {
             string damaged = Path.Combine(Path.GetTempPath(), "damaged-" + Guid.NewGuid().ToString("N") + ".pdf");
