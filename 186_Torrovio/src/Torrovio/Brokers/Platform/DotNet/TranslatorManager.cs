@@ -187,8 +187,18 @@ namespace Torrovio.Brokers.Platform.DotNet
                                 break;
                             }
 
-                            var translator = LoadTranslator(newTranslator.TranslatorDll,
+                            CVirtualTranslator translator = null;
+                            try
+                            {
+                                translator = LoadTranslator(newTranslator.TranslatorDll,
                                                             newTranslator.TranslatorClassName);
+                            }
+                            catch (Exception loadException)
+                            {
+                                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Critical,
+                                    MethodName + ": Translator " + newTranslator.TranslatorClassName + " could not be loaded");
+                                ScoutInterop.TraceException(TraceSource.Framework, loadException);
+                            }
 
                             if (translator != null)
                             {
