@@ -167,7 +167,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             if (!clicked)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, TRANSLATOR + ".PerformClick: no item found to click");
+                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, TRANSLATOR + ".PerformClick: no item found to click");
             }
         }
 
@@ -193,7 +193,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object res = null;
             if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(barItem, null, "OnLinkClick", out res, BindingFlags.Instance | BindingFlags.NonPublic))
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, TRANSLATOR + ".PerformClickXY: no item found to click");
+                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, TRANSLATOR + ".PerformClickXY: no item found to click");
                 return;
             }
         }
