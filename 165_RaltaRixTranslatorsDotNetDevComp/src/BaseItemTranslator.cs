@@ -758,7 +758,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!bSuccess)
             {// nothing clicked - tell caller
-                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "BaseItemTranslator.PerformClick: no item found to click" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "BaseItemTranslator.PerformClick: no item found to click");
                 throw new ArgumentNullException("o");
             }
         }
