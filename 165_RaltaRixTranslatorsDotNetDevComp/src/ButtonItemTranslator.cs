@@ -137,7 +137,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
 
             if (!bSuccess)
             {// nothing clicked - tell caller
-                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "DevComponents ButtonItemTranslator.PerformClick: no item found to click" });
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "DevComponents ButtonItemTranslator.PerformClick: no item found to click");
             }
         }
 
