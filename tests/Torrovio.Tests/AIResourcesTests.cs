@@ -44,6 +44,22 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { "RaslSyntax" }, map.GetRequiredClassifierFiles("GenerateRASL"));
             Assert.StartsWith("RASL is the text form of a Torrovio automation", map.GetSystemPrompt(new[] { "RaslSyntax" }));
         }
+
+        [Fact]
+        public void ARaslReplyIsCleanedOfStrayBracesAndOutParameters()
+        {
+            var helper = new PromptHelper(Mock.Of<Torrovio.Shared.IFileService>(), Mock.Of<IAssemblyLoaderService>(), Mock.Of<ILogger>());
+            string Sanitize(string rasl) => helper.SanitizeResponse("{\"Rasl\": \"" + rasl, "json");
+
+            // an extra closing brace is dropped, the braces after it are kept
+            Assert.Equal("{\"Rasl\": \"entryPoint Main\\n{\\n  Save();\\n}\\nlabel Done\\n{\\n  Close();\\n}\", \"Name\": \"Orders\"}",
+                Sanitize("entryPoint Main\\n{\\n  Save(out ok);\\n}}\\nlabel Done\\n{\\n  Close();\\n}\", \"Name\": \"Orders\"}"));
+            // a reply cut off before its closing quote
+            Assert.Equal("{\"Rasl\": \"entryPoint Main\\n{\\n  Go(a);\\n}", Sanitize("entryPoint Main\\n{\\n  Go(a, out b);\\n}}"));
+            // two blocks each missing their closing brace
+            Assert.Equal("{\"Rasl\": \"x\\nlabel A\\n{\\n  Go();\\n}\\n  label B\\n{\\n  Stop();}\\n  \", \"Name\": \"N\"}",
+                Sanitize("x\\nlabel A\\n{\\n  Go();\\nlabel B\\n{\\n  Stop();\", \"Name\": \"N\"}"));
+        }
     }
 
     internal partial class StudioStart
