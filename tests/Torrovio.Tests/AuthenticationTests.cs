@@ -230,6 +230,31 @@ namespace Torrovio.Tests
             Assert.Equal(idpAccessToken, exchange["assertion"]);
         }
 
+        [Fact]
+        public void CommonOidcRefreshGoesToTheIssuerTheSignInUsed()
+        {
+            using var server = new StandInServer();
+            string redirect = $"http://localhost:{FreePort()}/callback/";
+            string idpAccessToken = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(new JwtHeader(), new JwtPayload { { "torrovio_oauth2_client_id", "cid" }, { "torrovio_oauth2_client_secret", "csecret" } }));
+            server.Routes["/api/RMAuthentication/v1/idp/clientdetails"] = _ =>
+                $"{{\"clientId\":\"app\",\"issuerUri\":\"{server.Url}/idp\",\"redirectUri\":\"{redirect}\",\"scope\":\"openid\"}}";
+            server.Routes["/idp/.well-known/openid-configuration"] = _ =>
+                $"{{\"authorization_endpoint\":\"{server.Url}/idp/authorize\",\"token_endpoint\":\"{server.Url}/idp/token\"}}";
+            // an OIDC token that has run out: the next refresh renews it with its refresh token
+            server.Routes["/idp/token"] = _ => $"{{\"access_token\":\"{idpAccessToken}\",\"refresh_token\":\"r1\",\"expires_in\":0}}";
+            server.Routes[TokenPath] = _ => "{\"access_token\":\"torrovio\",\"expires_in\":600}";
+            var provider = new CommonOidcTokenProvider(mContainer.GetInstance<ILogger>(), mContainer.GetInstance<ITokenProviderResolver>(),
+                mContainer.GetInstance<IRobotManagerIdpMetadataService>(), new SignedInBrowserPkce(mContainer.GetInstance<ILogger>(), mContainer.GetInstance<Torrovio.Authentication.Contracts.IHttpClientFactory>(), redirect));
+            var configuration = new IdpConfiguration { ProviderType = IdpProvider.Common, ServerUrl = server.Url };
+
+            Assert.NotNull(provider.GetTokenAsync(configuration).Result);
+            Assert.Equal("torrovio", Plain(provider.RefreshTokenAsync(configuration).Result.AccessToken));
+
+            // no identity provider URL is configured: the refresh goes to the metadata's issuer, with no second sign-in
+            var form = server.Posts.FindLast(p => p.Path == "/idp/token").Form;
+            Assert.Equal(new[] { "refresh_token", "r1" }, new[] { form["grant_type"], form["refresh_token"] });
+        }
+
         private sealed class Metadata : IRobotManagerIdpMetadataService
         {
             public int Calls;
