@@ -164,6 +164,20 @@ namespace Torrovio.Tests
             Assert.Null(manager.GetTranslator(new System.Windows.Forms.Timer()));
             Assert.Null(manager.GetTranslator("Smith"));
         }
+
+        [Fact]
+        public void ATranslatorThatCannotBeMadeLeavesTheOtherTranslatorsLoaded()
+        {
+            var manager = new TranslatorManager(new Mock<CVirtualBroker> { CallBase = true }.Object);
+            // a configured class that has no translator's constructor comes first; the WinForms translator after it
+            manager.AddConfiguredTranslators(new[] {
+                new DotNetTranslator { TargetAssembly = "System.Windows.Forms*", TranslatorClassName = typeof(TranslatorManager).FullName, TranslatorDll = "Torrovio.Product.dll" },
+                new DotNetTranslator { TargetAssembly = "System.Windows.Forms", TranslatorClassName = "RaltaRix.Translators.DotNet.WindowsForms.WinFormsTranslator",
+                    TranslatorDll = "Torrovio.Translators.DotNet.v40.WindowsForms.dll", Version = "4.0.0.0" } });
+            manager.LoadTranslators();
+
+            Assert.IsType<TextBoxTranslator>(manager.GetTranslator(new TextBox()));
+        }
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.Bool)]
         private delegate bool RegisterHandlerMethod(IntPtr hwnd, uint message, IntPtr handler, uint timing);
