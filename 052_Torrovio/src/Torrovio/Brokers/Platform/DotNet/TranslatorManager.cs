@@ -155,8 +155,16 @@ namespace Torrovio.Brokers.Platform.DotNet
                   break; //  no need to match on this translator again...
                 }
 
-                RaltaRix.Translators.DotNet.Virtual.CVirtualTranslator translator =
-                    LoadTranslator(newTranslator.TranslatorDll, newTranslator.TranslatorClassName);
+                RaltaRix.Translators.DotNet.Virtual.CVirtualTranslator translator = null;
+                try
+                {
+                  translator = LoadTranslator(newTranslator.TranslatorDll, newTranslator.TranslatorClassName);
+                }
+                catch (System.Exception loadException)
+                {
+                  ScoutInterop.Trace(TraceSource.Environment, TraceLevel.Warning, methodName + ": Translator " + newTranslator.TranslatorClassName + " could not be loaded");
+                  ScoutInterop.TraceException(TraceSource.Environment, loadException);
+                }
                 if (translator != null)
                 {
                   AddTranslator(translator);
