@@ -102,6 +102,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.OpenClose.OpenCloseProjectItem
 
 			if (!VerbosityAtLeast(ConfirmationVerbosity.High))
 			{
+				mInterrogationController.StopInterrogation(new ComponentIdentity(id));
 				return true;
 			}
 
