@@ -22,7 +22,7 @@ namespace Torrovio.Autopilot.Design.Suggestions.Summarize
         public override string SuggestionText => "View summary for " + AutomationName;
 
         /// <inheritdoc />
-        public override bool IsEnabled { get; }
+        public override bool IsEnabled { get; } = true;
 
         /// <inheritdoc cref="ISummarizeCapability.AutomationId"/>
         public ComponentIdentity AutomationId { get; set; }
