@@ -132,7 +132,7 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
             ComponentTasksResponse response = mAutopilotPromptEngine.ExecutePrompt<ComponentTasksResponse>(promptDataTemplate, cancellationToken);
 
             // Set Component Id
-            if (response != null && response.ComponentTasks.Any())
+            if (response != null && response.ComponentTasks != null && response.ComponentTasks.Any())
             {
                 foreach (var appTask in response.ComponentTasks)
                 {
