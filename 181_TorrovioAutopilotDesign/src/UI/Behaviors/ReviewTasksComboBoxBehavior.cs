@@ -163,7 +163,9 @@ public class ReviewTasksComboBoxBehavior : Behavior<RadComboBox>
         }
         else if(e.Key == Key.Delete && textBox.CaretIndex < textBox.Text.Length)
         {
-            textBox.Text = textBox.Text.Remove(textBox.CaretIndex, 1);
+            var caret = textBox.CaretIndex;
+            textBox.Text = textBox.Text.Remove(caret, 1);
+            textBox.CaretIndex = caret;
         }
     }
 
