@@ -196,5 +196,50 @@ namespace Torrovio.Tests
 
             Assert.Equal(new[] { true, false, false }, new[] { Buddy(withBuddy, true), Buddy(without, true), Buddy(withBuddy, false) }.Select(b => b.IsBuddyAIAvailable));
         }
+
+        [Fact]
+        public void EveryProjectAnalysisTheAutopilotStartsIsReportedAndNoOther()
+        {
+            var manager = new Mock<Torrovio.Design.Services.IProjectAnalysisManager>();
+            var done = new Torrovio.Design.Services.ProjectAnalysisEventArgs(new AnalysisResult());
+            manager.Setup(m => m.Analyze(true)).Callback(() => manager.Raise(m => m.AnalysisCompleted += null, done));
+            var controller = new Mock<Torrovio.Design.Services.IAutopilotController>();
+            var capability = new Torrovio.Autopilot.Design.Capabilities.Analyze.AnalyzeProjectCapability(
+                Mock.Of<IDIProvider>(p => p.GetInstance<Torrovio.Design.Services.IAutopilotController>() == controller.Object), manager.Object,
+                Mock.Of<IDebuggerToolsDisplayService>(), Mock.Of<IUIThreadInvoker>());
+
+            manager.Raise(m => m.AnalysisCompleted += null, done); // one the studio started
+            capability.Execute();
+            capability.Execute();
+
+            controller.Verify(c => c.AddResponse("Project analysis completed."), Times.Exactly(2));
+        }
+
+        [Fact]
+        public void AWaitOnStepIsReadBackWithItsSetupStep()
+        {
+            var converters = new[] { new AutomationStepJsonConverter() };
+            var serializer = new Torrovio.Shared.Persistence.SerializerService();
+            var written = new CreateStepsResponse();
+            written.Steps.Add(new WaitOnStep { StepType = "WaitOnStep", StepNumber = "1", ControlName = "SaveButton",
+                SetupStep = new ApplicationMethodStep { StepType = "ApplicationMethodStep", StepNumber = "1.1", MethodName = "Click" } });
+
+            var read = serializer.Deserialize<CreateStepsResponse>(serializer.Serialize(written, converters), converters);
+
+            var waitOn = Assert.IsType<WaitOnStep>(Assert.Single(read.Steps));
+            Assert.Equal(new[] { "SaveButton", "1.1", "Click" }, new[] { waitOn.ControlName, waitOn.SetupStep.StepNumber, waitOn.SetupStep.MethodName });
+        }
+
+        [Fact]
+        public void AfterTheHistoryIsClearedUpGoesBackToTheDraft()
+        {
+            var history = new AutopilotPromptHistoryService();
+            history.Add("open the portal");
+            history.Add("save the invoice");
+            history.Clear();
+
+            Assert.Equal("", history.GetNext("log the greeting"));
+            Assert.Equal("log the greeting", history.GetPrevious(""));
+        }
     }
 }
