@@ -613,6 +613,10 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             }
 
             Control parent = removedControl.Parent;
+            if (parent == null)
+            {
+                parent = controlCollection.Owner;
+            }
 
             NotifyXrayEvent(name, "Control=" + control.GetType().Name, TraceLevel.Verbose);
 
