@@ -66,9 +66,9 @@ namespace Torrovio.Brokers.Framework.DotNetWpf
 
                 object[] children = (object[])frameworkServices.GetChildControls(control);
 
-                foreach (FrameworkElement child in children)
+                foreach (object child in children)
                 {
-                    names += child.Name + ";";
+                    names += (child as FrameworkElement)?.Name + ";";
                 }
 
                 names = names.TrimEnd(';');
