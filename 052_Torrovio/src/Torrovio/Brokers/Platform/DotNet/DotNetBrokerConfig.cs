@@ -150,12 +150,13 @@ namespace Torrovio.Brokers.Platform.DotNet
 
 			// Check the assembly name
 			string name = assemblyName.Name;
-			// An exact name match is tried first. Otherwise each '*' becomes ".*" and the rest of
-			// TargetAssembly is used as an unanchored pattern, so "Grid*" also matches
-			// "MyGridView", and a '.' in the name matches any character.
+			// An exact name match is tried first. Otherwise each '*' becomes ".*", the rest of
+			// TargetAssembly matches literally, and the pattern must match the whole name, so
+			// "Grid*" does not match "MyGridView".
 			if (!name.Equals(TargetAssembly))
 			{
-				System.Text.RegularExpressions.Regex exp = new System.Text.RegularExpressions.Regex(TargetAssembly.Replace("*", ".*"));
+				System.Text.RegularExpressions.Regex exp = new System.Text.RegularExpressions.Regex(
+					"^" + System.Text.RegularExpressions.Regex.Escape(TargetAssembly).Replace("\\*", ".*") + "$");
 
 				// Try using regular expression shorthand
 				if (exp.IsMatch(name))
