@@ -256,7 +256,7 @@ namespace Translators.DotNet.Common
 					if (config != null)
 					{
 						var controlIdTechnique = config.Techniques.Find(technique => "Control Id".Equals(technique.Name)) as ControlIdTechniqueConfig;
-						mControlIdPropertyNames = controlIdTechnique.IdentifierPropertyName;
+						mControlIdPropertyNames = controlIdTechnique?.IdentifierPropertyName;
 					}
 				}
 				return mControlIdPropertyNames;
@@ -373,7 +373,7 @@ namespace Translators.DotNet.Common
 			object textValue = null;
 			if (GetPropertyValue(o, "Text", out textValue))
 			{
-				objectString += ":" + textValue.ToString();
+				objectString += ":" + textValue?.ToString();
 			}
 			return objectString;
 		}
