@@ -554,7 +554,7 @@ namespace Translators.DotNet.Common
             object value = null;
 
             if (this.GetPropertyValue(o, "Text", out value)) {
-                retval = retval + ":" + value.ToString();
+                retval = retval + ":" + value?.ToString();
             }
             return (retval);
         }
