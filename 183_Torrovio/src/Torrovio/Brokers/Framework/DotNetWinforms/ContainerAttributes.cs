@@ -93,7 +93,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
         {
             UInt32 colorBits = 0;
 
-            if (control is Label)
+            if (control is Label && !(control is LinkLabel))
             {
                 colorBits |= TYPE_LABEL;
             }
@@ -169,7 +169,7 @@ namespace Torrovio.Brokers.Framework.DotNetWinforms
             {
                 colorBits |= TYPE_TOOLSTRIP;
             }
-            else if (control is Panel)
+            else if (control is Panel && !(control is TableLayoutPanel || control is FlowLayoutPanel))
             {
                 colorBits |= TYPE_PANEL;
             }
