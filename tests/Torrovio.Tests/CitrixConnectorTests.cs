@@ -1,6 +1,8 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Moq;
+using RaltaRix.ApplicationFramework.AssistedSignOn;
 using RaltaRix.Connectors.Citrix;
 using RaltaRix.Connectors.Citrix.ICAClient;
 using RaltaRix.Connectors.Citrix.Threading;
@@ -87,6 +89,25 @@ namespace Torrovio.Tests
             Assert.True(semaphore.AcquireAll());
             Assert.Equal(0, semaphore.Count);
             holder.Join();
+        }
+
+        // A context with no stored Citrix credentials asks for them: what the user enters and confirms is kept; only a
+        // cancelled dialog drops the temporary entry and fails.
+        [Fact]
+        public void CheckCitrixCredentials_NoneStored_ConfirmedKeeps_CancelledFails()
+        {
+            var data = new CitrixContextData { Name = "ctx", CitrixConnectionType = CitrixConnectionType.StoreFront };
+            var confirmed = new Mock<IAssistedSignOnService>();
+            bool cancelled = false;
+            confirmed.Setup(a => a.ShowCredentialDialog("ctx", It.IsAny<string>(), out cancelled));
+            new CitrixCredentialManager(confirmed.Object).CheckCitrixCredentials("ctx", data);
+            confirmed.Verify(a => a.RemoveApplication(It.IsAny<string>()), Times.Never());
+
+            var dismissed = new Mock<IAssistedSignOnService>();
+            cancelled = true;
+            dismissed.Setup(a => a.ShowCredentialDialog("ctx", It.IsAny<string>(), out cancelled));
+            Assert.Throws<ApplicationException>(() => new CitrixCredentialManager(dismissed.Object).CheckCitrixCredentials("ctx", data));
+            dismissed.Verify(a => a.RemoveApplication("ctx"));
         }
 
         // A run's Citrix connection manager starts a context's connection to its Citrix server (ContextServerManager.StartServer):
