@@ -6,8 +6,10 @@ using RaltaRix.ApplicationFramework.AssistedSignOn;
 using RaltaRix.Connectors.Citrix;
 using RaltaRix.Connectors.Citrix.ICAClient;
 using RaltaRix.Connectors.Citrix.Threading;
+using Torrovio.Citrix.RemoteServices;
 using Torrovio.Citrix.Services;
 using Torrovio.RaltaRix.Citrix;
+using Torrovio.Shared.Remoting.Common;
 using Torrovio.Shared.Remoting.Server;
 using Xunit;
 
@@ -108,6 +110,19 @@ namespace Torrovio.Tests
             dismissed.Setup(a => a.ShowCredentialDialog("ctx", It.IsAny<string>(), out cancelled));
             Assert.Throws<ApplicationException>(() => new CitrixCredentialManager(dismissed.Object).CheckCitrixCredentials("ctx", data));
             dismissed.Verify(a => a.RemoveApplication("ctx"));
+        }
+
+        // A file the remote project does not have stays missing when asked again: a failed lookup is not cached as found.
+        [Fact]
+        public void RemoteProjectContent_MissingFile_IsMissingAgain()
+        {
+            var proxy = new Mock<IProxyObject>();
+            proxy.Setup(p => p.InvokeMethod("TryGetContent", It.IsAny<object[]>())).Returns(false);
+            var creator = Mock.Of<IRemoteServiceCreator>(c => c.CreateRemoteServiceProxy(It.IsAny<Type>()) == proxy.Object);
+            var content = new RemoteProjectContentService(creator);
+
+            Assert.False(content.TryGetContent("notes.txt", out string first));
+            Assert.False(content.TryGetContent("notes.txt", out string second));
         }
 
         // A run's Citrix connection manager starts a context's connection to its Citrix server (ContextServerManager.StartServer):
