@@ -20,5 +20,16 @@ namespace Torrovio.Tests
             Assert.Same(control, Utilities.GetObjectForObjectId((ulong)id.ToInt64()));
             Assert.Null(Utilities.GetObjectForObjectId(0));
         }
+
+        // A translator's target name with a '*' names the assemblies whose whole name fits it, not every assembly that
+        // holds the name somewhere.
+        [Fact]
+        public void TranslatorTargetWithWildcard_MatchesWholeAssemblyNamesOnly()
+        {
+            var assembly = typeof(Assert).Assembly; // xunit.assert
+
+            Assert.True(new DotNetTranslator { TargetAssembly = "xunit.*" }.IsMatch(assembly));
+            Assert.False(new DotNetTranslator { TargetAssembly = "unit*" }.IsMatch(assembly));
+        }
     }
 }
