@@ -228,7 +228,8 @@ namespace Torrovio.Controls.Variables
         {
             if (string.IsNullOrEmpty(input))
             {
-                throw new ArgumentNullException("input");
+                output = 0;
+                return false;
             }
 
             lock (mValueLock)
