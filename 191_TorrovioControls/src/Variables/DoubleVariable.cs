@@ -148,7 +148,8 @@ namespace Torrovio.Controls.Variables
         {
             if (string.IsNullOrEmpty(input))
             {
-                throw new ArgumentNullException("input");
+                output = 0d;
+                return false;
             }
 
             lock (mValueLock)
