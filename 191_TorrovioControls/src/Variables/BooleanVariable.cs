@@ -53,7 +53,8 @@ namespace Torrovio.Controls.Variables
 		{
 			if (string.IsNullOrEmpty(input))
 			{
-				throw new ArgumentNullException("input");
+				output = false;
+				return false;
 			}
 			lock (this.mValueLock)
 			{
