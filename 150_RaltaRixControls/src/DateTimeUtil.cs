@@ -344,9 +344,6 @@ namespace RaltaRix.Controls
     [MemberVisibility(MemberVisibilityLevel.Public)]
     public bool TryParse(string input,out DateTime output)
     {
-      if (input==null || input==string.Empty)
-        throw new ArgumentNullException("input");
-
       return DateTime.TryParse(input,out output);
     }
 
