@@ -322,7 +322,7 @@ namespace Torrovio.Updater.TypeManagement
             }
             finally
             {
-                if (!this.mCachedRequests.ContainsKey(key))
+                if (products != null && !this.mCachedRequests.ContainsKey(key))
                 {
                     this.mCachedRequests.TryAdd(key, products);
                 }
@@ -435,7 +435,7 @@ namespace Torrovio.Updater.TypeManagement
                                     }                    
                                 }
 
-                                if (result == null)
+                                if (result == null || this.mPrioritizeSubFolders)
                                 {
                                     string searchDir = Path.Combine(product, subFolder);
 
