@@ -242,7 +242,7 @@ internal class ProductFileDiscovery : IProductFileDiscovery
         finally
         {
             // allow only one process to add it, this is a like a minor cache
-            if (!mCachedRequests.ContainsKey(requestName))
+            if (versions != null && !mCachedRequests.ContainsKey(requestName))
             {
                 _ = mCachedRequests.TryAdd(requestName, versions!);
             }
@@ -339,7 +339,7 @@ internal class ProductFileDiscovery : IProductFileDiscovery
                                     }
                                 }
 
-                                if (result == null)
+                                if (result == null || mPrioritizeSubFolders)
                                 {
                                     string dirSub = Path.Combine(dir, subName);
                                     if (File.Exists(Path.Combine(dirSub, fileName)))
