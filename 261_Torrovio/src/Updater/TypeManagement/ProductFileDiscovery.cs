@@ -266,7 +266,7 @@ namespace Torrovio.Updater.TypeManagement
             }
             finally
             {
-                if(!mCachedRequests.ContainsKey(queryKey))
+                if(contentArray != null && !mCachedRequests.ContainsKey(queryKey))
                     mCachedRequests.TryAdd(queryKey, contentArray);
             }
         }
