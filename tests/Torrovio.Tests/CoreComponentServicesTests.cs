@@ -249,6 +249,17 @@ namespace Torrovio.Tests
             }
         }
 
+        [Fact]
+        public void RequiredProductsAreListedWhenAskedForAfterAListWithoutThem()
+        {
+            var host = new Mock<IContainerTypeService>();
+            host.Setup(c => c.GetContainerType()).Returns(ContainerType.Runtime);
+            var service = new FixedVersionProductService(host.Object);
+
+            Assert.False(service.GetProductVersions(false).ContainsKey("Torrovio Synchronization Engine"));
+            Assert.True(service.GetProductVersions(true).ContainsKey("Torrovio Synchronization Engine"));
+        }
+
         public class Reader
         {
             public bool TryRead(string key, out int value) { value = key.Length; return true; }

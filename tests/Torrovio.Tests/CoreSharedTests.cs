@@ -200,6 +200,16 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void BackupsOfADirectoryWithADotInItsNameAreNumberedApart()
+        {
+            var project = Directory.CreateDirectory(Path.Combine(mFolder, "Sales.Robot")).FullName;
+            var service = new BackupService(mContainer.GetInstance<IDirectoryService>(), mContainer.GetInstance<IFileService>(), new Archiver());
+
+            Assert.Equal(Path.Combine(mFolder, "Backups", "Sales.Robot_1.zip"), service.Backup(project));
+            Assert.Equal(Path.Combine(mFolder, "Backups", "Sales.Robot_2.zip"), service.Backup(project));
+        }
+
+        [Fact]
         public void TimestampedBackupsGoToTheDestinationAndMissingDirectoriesAreNotBackedUp()
         {
             var project = Directory.CreateDirectory(Path.Combine(mFolder, "proj")).FullName;

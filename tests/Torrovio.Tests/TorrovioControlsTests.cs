@@ -69,6 +69,28 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void TryParseOfAnEmptyTextReturnsFalse()
+        {
+            Assert.False(new DecimalVariable().TryParse("", out _));
+            Assert.False(new DateTimeVariable().TryParse("", out _));
+            Assert.False(new IntegerVariable().TryParse("", out _));
+            Assert.False(new DoubleVariable().TryParse("", out _));
+            Assert.False(new BooleanVariable().TryParse("", out _));
+        }
+
+        [Fact]
+        public void MessageDetailsWithoutACodeAreReadBackAsSaved()
+        {
+            var converter = new MessageDetailsConverter();
+            var details = new MessageDetails { Code = "", Caption = "Saved", Message = "Done", Buttons = System.Windows.Forms.MessageBoxButtons.YesNo };
+
+            var text = converter.ConvertToString(details);
+            var read = (MessageDetails)converter.ConvertFromString(text);
+
+            Assert.Equal(("", "Saved", "Done", System.Windows.Forms.MessageBoxButtons.YesNo), (read.Code, read.Caption, read.Message, read.Buttons));
+        }
+
+        [Fact]
         public void LegacyDateAndTimeSpanServicesAnswerThroughTheServices()
         {
             var dates = new LegacyDateTimeService(new DateTimeService());
