@@ -885,6 +885,12 @@ namespace RaltaRix.Pdf.PdfConnector
         [MemberVisibility(MemberVisibilityLevel.Event)]
         public bool FindSegments(string searchFor, int startPage, int endPage, MatchingStrategy matchingStrategy, out PdfSegment[] segments)
         {
+            return FindSegments(searchFor, startPage, endPage, matchingStrategy, null, out segments);
+        }
+
+        // Only segments after searchAfter take part in the search, when it is given.
+        private bool FindSegments(string searchFor, int startPage, int endPage, MatchingStrategy matchingStrategy, PdfSegment searchAfter, out PdfSegment[] segments)
+        {
 
             EnsureOpen();
 
@@ -914,6 +920,9 @@ namespace RaltaRix.Pdf.PdfConnector
 
                 foreach (PdfSegment currentSegment in currentPdfPage.PdfSegments)
                 {
+                    if (searchAfter != null && !IsAfter(currentSegment, searchAfter))
+                        continue;
+
                     if (matchingStrategy == MatchingStrategy.Closest)
                     {
                         int segmentLevenstein = LevensteinDistance(searchFor, currentSegment.Text);
@@ -1043,39 +1052,7 @@ namespace RaltaRix.Pdf.PdfConnector
 
             HashSet<PdfSegment> localSegments = new HashSet<PdfSegment>();
             PdfSegment[] allSegments;
-            if (matchingStrategy == MatchingStrategy.Closest)
-            {
-                // Closest matching only considers segments after the specified segment
-                int closestLevenstein = -1;
-                int maxDistance = GetMaxLevensteinDistance(searchFor.Length);
-                List<PdfSegment> closestSegments = new List<PdfSegment>();
-
-                for (int i = searchAfter.PageNumber - 1; i < mPages.Length; i++)
-                {
-                    foreach (PdfSegment candidate in mPages[i].PdfSegments)
-                    {
-                        if (!IsAfter(candidate, searchAfter))
-                            continue;
-
-                        int segmentLevenstein = LevensteinDistance(searchFor, candidate.Text);
-                        if (segmentLevenstein > maxDistance)
-                            continue;
-
-                        if (closestLevenstein == -1 || segmentLevenstein < closestLevenstein)
-                        {
-                            closestSegments.Clear();
-                            closestLevenstein = segmentLevenstein;
-                        }
-
-                        if (segmentLevenstein == closestLevenstein)
-                            closestSegments.Add(candidate);
-                    }
-                }
-
-                allSegments = closestSegments.ToArray();
-            }
-            else
-                FindSegments(searchFor, searchAfter.PageNumber, mPages.Length, matchingStrategy, out allSegments);
+            FindSegments(searchFor, searchAfter.PageNumber, mPages.Length, matchingStrategy, searchAfter, out allSegments);
 
             foreach (PdfSegment currentSegment in allSegments)
                 if (IsAfter(currentSegment, searchAfter))

@@ -30,8 +30,8 @@ namespace Torrovio.Tests
                 GlobalFontSettings.FallbackFontResolver = new SystemFontResolver();
         }
 
-        // A one-page PDF showing "Invoice 42" with two text fields: Name (filled with "Ann") and City (empty).
-        private static string MakeForm()
+        // A one-page PDF showing "Invoice 42" (or the given text) with two text fields: Name (filled with "Ann") and City (empty).
+        private static string MakeForm(string text = "BT /F1 12 Tf 72 720 Td (Invoice 42) Tj ET")
         {
             string file = Path.Combine(Path.GetTempPath(), "pdfform-" + Guid.NewGuid().ToString("N") + ".pdf");
             var doc = new PdfDocument();
@@ -45,7 +45,7 @@ namespace Torrovio.Tests
             fonts.Elements["/F1"] = font.Reference;
             page.Resources.Elements["/Font"] = fonts;
             var content = new PdfDictionary(doc);
-            content.CreateStream(Encoding.ASCII.GetBytes("BT /F1 12 Tf 72 720 Td (Invoice 42) Tj ET"));
+            content.CreateStream(Encoding.ASCII.GetBytes(text));
             doc.Internals.AddObject(content);
             page.Elements["/Contents"] = content.Reference;
             PdfDictionary Field(string name, string value, double x)
@@ -137,6 +137,26 @@ namespace Torrovio.Tests
                     // No document type is loaded, so none is detected.
                     Assert.False(connector.GetValues(out DataTable values, out string documentType));
                     Assert.Equal(string.Empty, documentType);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // The closest match after a segment is looked for among the segments after it, not among all of them.
+        [Fact]
+        public void TheClosestSegmentAfterAnotherIsTheBestOneBelowIt()
+        {
+            string file = MakeForm("BT /F1 12 Tf 72 720 Td (Invoice 42) Tj ET BT /F1 12 Tf 72 600 Td (Total) Tj ET BT /F1 12 Tf 72 500 Td (Invoice 43) Tj ET");
+            try
+            {
+                using (var connector = Open(file))
+                {
+                    var total = connector.Pages[0].PdfSegments.Single(s => s.Text == "Total");
+                    Assert.True(connector.FindSegments("Invoice 42", total, MatchingStrategy.Closest, out PdfSegment[] found));
+                    Assert.Equal("Invoice 43", found.Single().Text);
                 }
             }
             finally

@@ -44,13 +44,7 @@ public class DynamicButtonsTabNavigationBehavior : Behavior<FrameworkElement>
         base.OnDetaching();
         AssociatedObject.Loaded -= OnLoaded;
         AssociatedObject.Unloaded -= OnUnloaded;
-        if(mParentWindow != null)
-        {
-            mParentWindow.PreviewKeyDown -= OnPreviewKeyDown;
-            mParentWindow.Deactivated -= OnDeactivated;
-            mParentWindow.GotKeyboardFocus -= OnGotKeyboardFocus;
-            mParentWindow = null;
-        }
+        OnUnloaded(AssociatedObject, null);
     }
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
