@@ -49,7 +49,14 @@ namespace Torrovio.Tests
         {
             public int Failures;
             public readonly List<string> Sent = new List<string>();
-            public ManualResetEvent Sending, Gate;
+            public ManualResetEvent Sending, Gate, Queued;
+
+            // The service hands each event to its subscribers on the thread pool: this tells when one has come in.
+            protected override bool ShouldProcess(EventDataArgs args)
+            {
+                Queued?.Set();
+                return base.ShouldProcess(args);
+            }
 
             protected override byte[] SerializeBatch(ICollection<EventDataArgs> eventBatch)
             {
@@ -120,7 +127,9 @@ namespace Torrovio.Tests
 
             events.OnEventDataOccurred(this, new EventDataArgs("a", EventSource.Runtime));
             Assert.True(consumer.Sending.WaitOne(5000));
+            consumer.Queued = new ManualResetEvent(false);
             events.OnEventDataOccurred(this, new EventDataArgs("b", EventSource.Runtime));
+            Assert.True(consumer.Queued.WaitOne(5000));
             var stop = new Thread(consumer.Stop);
             stop.Start();
             Thread.Sleep(300);
