@@ -97,6 +97,19 @@ namespace Torrovio.Core.UI.Controls
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
+			GotMouseCapture -= OnGotMouseCapture;
+			GotMouseCapture += OnGotMouseCapture;
+			DropDownOpened -= OnDropDownOpened;
+			DropDownOpened += OnDropDownOpened;
+			DropDownOpening -= OnDropDownOpening;
+			DropDownOpening += OnDropDownOpening;
+			Unloaded -= OnUnloaded;
+			Unloaded += OnUnloaded;
+
+			if (mDropDownPopup != null)
+			{
+				mDropDownPopup.MouseLeftButtonUp -= OnDropDownClosed;
+			}
 			mDropDownPopup = GetTemplateChild("DropDownPopup") as System.Windows.Controls.Primitives.Popup;
 			if (mDropDownPopup != null)
 			{
@@ -142,7 +155,6 @@ namespace Torrovio.Core.UI.Controls
 			DropDownOpened -= OnDropDownOpened;
 			DropDownOpening -= OnDropDownOpening;
 			Unloaded -= OnUnloaded;
-			Loaded -= OnLoaded;
 		}
 
 		private void RaiseEvent(TorrovioButtonEventType evtType, RoutedEventArgs args)
