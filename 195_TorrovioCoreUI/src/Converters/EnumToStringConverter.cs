@@ -11,7 +11,7 @@ namespace Torrovio.Core.UI.Converters
     {
         string GetEnumDescription(Enum enumValue)
         {
-            var memberInfo = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault();
+            var memberInfo = enumValue.GetType().GetField(enumValue.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault();
 
             if (memberInfo is DescriptionAttribute attribute)
             {
