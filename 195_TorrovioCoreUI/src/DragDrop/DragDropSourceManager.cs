@@ -40,13 +40,19 @@ namespace Torrovio.Core.UI.DragDrop
                 if (dependencyObject is FrameworkElement element && !mElements.ContainsKey(element) && !DesignerProperties.GetIsInDesignMode(element))
                 {
                     //avoid multiple events
+                    element.Loaded -= OnLoaded;
                     element.Loaded += OnLoaded;
                     mElements.Add(element, new DragDropInfo { Source = source });
                 }
+                else if (dependencyObject is FrameworkElement registered && mElements.TryGetValue(registered, out DragDropInfo registeredInfo))
+                    registeredInfo.Source = source;
         }
 
         private static void OnLoaded(object sender, RoutedEventArgs e)
         {
+            if (sender is FrameworkElement loaded && !mElements.ContainsKey(loaded) && GetSource(loaded) is IDragDropSource loadedSource)
+                mElements.Add(loaded, new DragDropInfo { Source = loadedSource });
+
             if (sender is FrameworkElement element && mElements.ContainsKey(element))
             {
                 //signal up/down are not good for multiple selection ListView
@@ -85,7 +91,6 @@ namespace Torrovio.Core.UI.DragDrop
                 if (!element.IsRdpRemoteDisconnect())
                 {
                     mElements.Remove(element);
-                    element.Loaded -= OnLoaded;
                 }
             }
         }
