@@ -34,6 +34,7 @@ namespace Torrovio.Core.UI.DragDrop
                     element.AllowDrop = true;
                     //1. avoid multiple events
                     //2. ItemSource value set later than load
+                    element.Loaded -= OnLoaded;
                     element.Loaded += OnLoaded;
                     mElements.Add(element, new DragDropInfo { Target = target });
                 }
@@ -41,6 +42,9 @@ namespace Torrovio.Core.UI.DragDrop
 
         private static void OnLoaded(object sender, RoutedEventArgs e)
         {
+            if (sender is FrameworkElement reloaded && !mElements.ContainsKey(reloaded) && GetTarget(reloaded) is IDragDropTarget target)
+                mElements.Add(reloaded, new DragDropInfo { Target = target });
+
             if (sender is FrameworkElement element && mElements.ContainsKey(element))
             {
                 element.DragEnter += OnDragEnter;
@@ -66,7 +70,6 @@ namespace Torrovio.Core.UI.DragDrop
                 if (!element.IsRdpRemoteDisconnect())
                 {
                     mElements.Remove(element);
-                    element.Loaded -= OnLoaded;
                 }
             }
         }
