@@ -59,7 +59,7 @@ namespace Torrovio.Core.UI.Extensions
             }
 
             var fields = radPropertyGrid.ChildrenOfType<PropertyGridField>();
-            RefreshFields(fields.FirstOrDefault(), fields);
+            RefreshFields(null, fields);
 
             if (radPropertyGrid is ITelerikPropertyGrid propertyGrid)
             {
@@ -111,12 +111,13 @@ namespace Torrovio.Core.UI.Extensions
                 return;
             }
 
+            if (!ignoreErrors && propertyGridField.HasError())
+            {
+                return;
+            }
+
             if (propertyGridField.Content is EditorViewControl editorViewControl)
             {
-                if (!ignoreErrors && propertyGridField.HasError())
-                {
-                    return;
-                }
                 if (editorViewControl.DataContext is IUITypeEditorUIService service)
                 {
                     service.Refresh();
@@ -136,7 +137,7 @@ namespace Torrovio.Core.UI.Extensions
         /// <param name="propertyGridFields">Enumeration of PropertyGridFields</param>
         private static void RefreshFields(PropertyGridField field, IEnumerable<PropertyGridField> propertyGridFields)
         {
-            if (field == null || propertyGridFields == null)
+            if (propertyGridFields == null)
             {
                 return;
             }
@@ -144,7 +145,7 @@ namespace Torrovio.Core.UI.Extensions
             foreach (var fieldItem in propertyGridFields)
             {
                 var propertyDefinition = fieldItem.DataContext as PropertyDefinition;
-                if (propertyDefinition == field.DataContext)
+                if (field != null && propertyDefinition == field.DataContext)
                 {
                     continue;
                 }
