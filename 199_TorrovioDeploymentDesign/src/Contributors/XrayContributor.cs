@@ -189,11 +189,17 @@ namespace Torrovio.Deployment.Design.Contributors
                                 json["Database"] = new JArray(mXrayDbToBeDeployed.OrderBy(ghost => ghost[TORROVIO_ID].ToString()));
 
                                 var xray = JsonConvert.SerializeObject(json, Newtonsoft.Json.Formatting.Indented);
-                                mFileService.WriteAllBytes(file, mCompressionService.Compress(System.Text.Encoding.UTF8.GetBytes(xray)));
-                                packageCreator.AddFile(file, torrovioDesignTimeXrayFilePath, null, PackageFileType.DesignTimeOnly, null,
-                                    null);
-                                isTrimmed = true;
-                                mFileService.WriteAllBytes(file, fileBytes);
+                                try
+                                {
+                                    mFileService.WriteAllBytes(file, mCompressionService.Compress(System.Text.Encoding.UTF8.GetBytes(xray)));
+                                    packageCreator.AddFile(file, torrovioDesignTimeXrayFilePath, null, PackageFileType.DesignTimeOnly, null,
+                                        null);
+                                    isTrimmed = true;
+                                }
+                                finally
+                                {
+                                    mFileService.WriteAllBytes(file, fileBytes);
+                                }
                             }
                         }
                     }
