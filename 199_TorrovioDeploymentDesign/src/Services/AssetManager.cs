@@ -366,7 +366,7 @@ namespace Torrovio.Deployment.Design.Services
         {
             lock (mLock)
             {
-                return mAssetInfos.Values.Select(info => info.Path);
+                return mAssetInfos.Values.Select(info => info.Path).ToList();
             }
         }
 
@@ -1022,6 +1022,11 @@ namespace Torrovio.Deployment.Design.Services
                     .Select(item => item.AssetFile).Distinct().ToList();
                 foreach (string assetFile in assetFiles)
                 {
+                    if (!IsAssetRegistered(assetFile))
+                    {
+                        continue;
+                    }
+
                     UnregisterAsset(assetFile);
                     mWorkspaceAssetIndexService.NotifyAssetRemoved(assetFile);
                 }
@@ -1211,6 +1216,8 @@ namespace Torrovio.Deployment.Design.Services
 
                 itemsToRemove.Select(item => item.Reader).Distinct().ForEach(assetInfo => assetInfo.Dispose(), false);
                 itemsToRemove.ForEach(assetInfo => mAssetItemInfos.Remove(assetInfo.ItemFile), false);
+
+                mAssetItemDirectories.RemoveAll(dirInfo => !mAssetItemInfos.Keys.Any(k => k.StartsWith(dirInfo.Path.AddDirectorySeparator(), StringComparison.OrdinalIgnoreCase)));
 
                 UpdateFolderCache(false);
             }
@@ -1428,7 +1435,17 @@ namespace Torrovio.Deployment.Design.Services
                 return false;
             }
 
-            PackageManifest manifest = GetPackageManifest(path);
+            IAssetReader reader = mAssetReaderFactory.CreateReader(path);
+            PackageManifest manifest;
+            try
+            {
+                manifest = reader.GetManifest();
+            }
+            finally
+            {
+                reader.Dispose();
+            }
+
             if (manifest == null)
             {
                 return false;
