@@ -200,6 +200,7 @@ namespace Torrovio.Deployment.Design.ViewModels
             }
             mProcessingIndicator.Show("Downloading asset...");
             var downloadedAssetDeleted = false;
+            var assetReplaced = false;
             string errorMessage = null;
             try
             {
@@ -239,11 +240,17 @@ namespace Torrovio.Deployment.Design.ViewModels
                     mWorkspaceAssetIndexService.NotifyAssetRemoving(currentAssetPath);
                 }
 
+                assetReplaced = true;
                 Result = new AssetsResult(newAssetPath, currentAssetPath);
                 CloseWindow = true;
             }
             finally
             {
+                if (existingAssetFiles != null && !assetReplaced && !downloadedAssetDeleted)
+                {
+                    GetAssetFiles(path, newAssetFileName).ForEach(f => coreFileService.DeleteFile(f));
+                    downloadedAssetDeleted = true;
+                }
                 existingAssetFiles?.ForEach(file =>
                 {
                     if (downloadedAssetDeleted)
