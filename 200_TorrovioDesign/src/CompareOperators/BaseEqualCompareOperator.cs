@@ -88,8 +88,15 @@ namespace Torrovio.Design.CompareOperators
 
             if (actualValue is IConvertible && expectedValue is IConvertible)
             {
-                var convertedExpectedValue = Convert.ChangeType(expectedValue, actualValue.GetType());
-                return actualValue.Equals(convertedExpectedValue);
+                try
+                {
+                    var convertedExpectedValue = Convert.ChangeType(expectedValue, actualValue.GetType());
+                    return actualValue.Equals(convertedExpectedValue);
+                }
+                catch (FormatException)
+                {
+                    return false;
+                }
             }
 
             return actualValue.Equals(expectedValue);
