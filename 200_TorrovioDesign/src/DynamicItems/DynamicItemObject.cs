@@ -89,16 +89,9 @@ namespace Torrovio.Design.DynamicItems
 
             var result = new PropertyDescriptorCollection(null);
 
-            foreach (var attribute in attributes)
+            foreach (PropertyDescriptor PropertyDescriptor in PropertyDescriptors)
             {
-                foreach (PropertyDescriptor PropertyDescriptor in PropertyDescriptors)
-                {
-                    var pdAttribute = PropertyDescriptor.Attributes
-                                                        .Cast<Attribute>()
-                                                        .FirstOrDefault(pdAttribute => pdAttribute.GetType() == attribute.GetType());
-
-                    if (pdAttribute != null) result.Add(PropertyDescriptor);
-                }
+                if (attributes.All(attribute => PropertyDescriptor.Attributes.Contains(attribute))) result.Add(PropertyDescriptor);
             }
 
             return result;
