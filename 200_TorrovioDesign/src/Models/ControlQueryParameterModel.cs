@@ -30,7 +30,7 @@ namespace Torrovio.Design.Models
         {
             get
             {
-                if (mRealType == null)
+                if (mRealType == null && Type != QueryParameterType.BrowsedType)
                 {
                     mRealType = GetRealType(Type);
                 }
