@@ -71,8 +71,14 @@ namespace Torrovio.Design.Services
             {
                 if (this.mDesignerServices.TryGetValue(e.DesignComponent.UniqueId.ToString(), out var info))
                 {
-                    this.mLogger.LogWarning<GlobalComponentChangeService>(StudioLoggerConsts.DESIGN, $"Received {nameof(IDesignComponentLoader.Initialized)} event but is already listening to that Change Service.  Id: {e.DesignComponent.UniqueId}");
-                    return;
+                    if (info.ComponentChangeService != null)
+                    {
+                        this.mLogger.LogWarning<GlobalComponentChangeService>(StudioLoggerConsts.DESIGN, $"Received {nameof(IDesignComponentLoader.Initialized)} event but is already listening to that Change Service.  Id: {e.DesignComponent.UniqueId}");
+                        return;
+                    }
+
+                    info.DesignSurface.Unloading -= this.OnDesignSurfaceUnloading;
+                    this.mDesignerServices.Remove(e.DesignComponent.UniqueId.ToString());
                 }
 
                 var changeService = e.DesignComponent.Site.GetService<IComponentChangeService>(true);
