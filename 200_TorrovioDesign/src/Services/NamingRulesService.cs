@@ -134,7 +134,7 @@ namespace Torrovio.Design.Services
         /// <returns></returns>
         public string GetValidName(string name)
         {
-            if (string.IsNullOrEmpty(name))
+            if (string.IsNullOrEmpty(name) || !mLoaded)
             {
                 return string.Empty;
             }
