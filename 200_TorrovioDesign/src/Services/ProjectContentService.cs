@@ -252,6 +252,13 @@ namespace Torrovio.Design.Services
       // Aquire project directory
       String dirPath = GetFullPath();
 
+      // Check that the project path exists
+      if (String.IsNullOrEmpty(dirPath))
+      {
+        files = Enumerable.Empty<String>();
+        return false;
+      }
+
 
       // Check whether the project path points at a file
       if (mFileService.FileExists(dirPath))
