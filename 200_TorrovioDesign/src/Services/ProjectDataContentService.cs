@@ -143,7 +143,7 @@ namespace Torrovio.Design.Services
       if (!projectPath.EndsWith("\\"))
         projectPath += "\\";
 
-      projectPath = Regex.Escape(Path.GetDirectoryName(projectPath));
+      projectPath = Regex.Escape(Path.GetDirectoryName(mProjectMetadataService.ProjectPath));
 
       Regex regex = new Regex(projectPath + @"[\\]*",  // Match the project directory folder path
                               RegexOptions.IgnoreCase | RegexOptions.Compiled);
