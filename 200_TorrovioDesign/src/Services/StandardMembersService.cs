@@ -74,14 +74,18 @@ namespace Torrovio.Design.Services
                 return;
             }
 
-            StandardTypeModel standardTypeModel = GetTypeModel(type);
+            StandardTypeModel standardTypeModel = Model.Types.FirstOrDefault(tm => tm.FullName == type.FullName);
 
             if (standardTypeModel == null)
             {
-                standardTypeModel = new StandardTypeModel
+                StandardTypeModel baseTypeModel = GetTypeModel(type);
+                var newTypeModel = new StandardTypeModel
                 {
                     FullName = type.FullName
                 };
+                baseTypeModel?.Properties.ForEach(p => { newTypeModel.Properties.Add(p); });
+                baseTypeModel?.Methods.ForEach(m => { newTypeModel.Methods.Add(m); });
+                standardTypeModel = newTypeModel;
                 Model.Types.Add(standardTypeModel);
             }
 
