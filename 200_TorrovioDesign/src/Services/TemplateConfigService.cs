@@ -59,9 +59,10 @@ public class TemplateConfigService : ITemplateConfigService
 
         var customItemConfig = GetCustomConfigItem(templateItemType);
         
-        customItemConfig.SaveLocations.Clear();
         // Default locations are dropped so they are not stored again in the custom config.
-        customItemConfig.SaveLocations.AddRange(saveLocations.Where(location => !IsDefaultSaveLocation(location, templateItemType)));
+        var newCustomLocations = saveLocations.Where(location => !IsDefaultSaveLocation(location, templateItemType)).ToList();
+        customItemConfig.SaveLocations.Clear();
+        customItemConfig.SaveLocations.AddRange(newCustomLocations);
         mTemplateConfigLoaderService.SaveCustomConfig();
         SaveLocationsChanged?.Invoke(this, templateItemType);
     }
