@@ -86,7 +86,7 @@ namespace Torrovio.Design.Services
 			var xrayFiles =
 	            mDirectoryService.GetFiles(Path.Combine(projectPath, XRAY_DIRECTORY), $"{xrayId}.*", false);
 			
-			if (xrayFiles != null && !xrayFiles.Any())
+			if (xrayFiles == null || !xrayFiles.Any())
 			{
 				return;
 			}
