@@ -11,10 +11,10 @@ namespace Torrovio.Design.UI.Views
     /// </summary>
     public partial class DesignView : TorrovioUserControl, IDesignView
     {
-        private static bool mIsDesignerStatusPaneChanged;
-        private static bool mIsExplorerPaneChanged;
-        private static bool mIsPropertyGridPaneChanged;
-        private static bool mIsToolbarPaneChanged;
+        private bool mIsDesignerStatusPaneChanged;
+        private bool mIsExplorerPaneChanged;
+        private bool mIsPropertyGridPaneChanged;
+        private bool mIsToolbarPaneChanged;
 
         private ContentPresenter mDesignViewContentPresenter;
 
@@ -59,19 +59,19 @@ namespace Torrovio.Design.UI.Views
             if (view != null)
             {
                 view.DefaultDesignerStatusPane = e.NewValue as DesignerStatusPane;
-                mIsDesignerStatusPaneChanged = true;
+                view.mIsDesignerStatusPaneChanged = true;
             }
         }
 
         private static void OnDesignerStatusContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (mIsDesignerStatusPaneChanged)
+            DesignView view = d as DesignView;
+            if (view != null && view.mIsDesignerStatusPaneChanged)
             {
-                mIsDesignerStatusPaneChanged = false;
+                view.mIsDesignerStatusPaneChanged = false;
                 return;
             }
 
-            DesignView view = d as DesignView;
             if (view != null)
             {
                 view.DefaultDesignerStatusPane.Clear();
@@ -234,19 +234,19 @@ namespace Torrovio.Design.UI.Views
             if (view != null)
             {
                 view.DefaultExplorerPane = e.NewValue as ExplorerPane;
-                mIsExplorerPaneChanged = true;
+                view.mIsExplorerPaneChanged = true;
             }
         }
 
         private static void OnExplorerContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (mIsExplorerPaneChanged)
+            DesignView view = d as DesignView;
+            if (view != null && view.mIsExplorerPaneChanged)
             {
-                mIsExplorerPaneChanged = false;
+                view.mIsExplorerPaneChanged = false;
                 return;
             }
 
-            DesignView view = d as DesignView;
             if (view != null)
             {
                 view.DefaultExplorerPane.Clear();
@@ -298,19 +298,19 @@ namespace Torrovio.Design.UI.Views
             if (view != null)
             {
                 view.DefaultPropertyGridPane = e.NewValue as PropertyGridPane;
-                mIsPropertyGridPaneChanged = true;
+                view.mIsPropertyGridPaneChanged = true;
             }
         }
 
         private static void OnPropertyGridContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (mIsPropertyGridPaneChanged)
+            DesignView view = d as DesignView;
+            if (view != null && view.mIsPropertyGridPaneChanged)
             {
-                mIsPropertyGridPaneChanged = false;
+                view.mIsPropertyGridPaneChanged = false;
                 return;
             }
 
-            DesignView view = d as DesignView;
             if (view != null)
             {
                 view.DefaultPropertyGridPane.Clear();
@@ -451,19 +451,19 @@ namespace Torrovio.Design.UI.Views
             if (view != null)
             {
                 view.DefaultToolbarPane = e.NewValue as ToolbarPane;
-                mIsToolbarPaneChanged = true;
+                view.mIsToolbarPaneChanged = true;
             }
         }
 
         private static void OnToolbarContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (mIsToolbarPaneChanged)
+            DesignView view = d as DesignView;
+            if (view != null && view.mIsToolbarPaneChanged)
             {
-                mIsToolbarPaneChanged = false;
+                view.mIsToolbarPaneChanged = false;
                 return;
             }
 
-            DesignView view = d as DesignView;
             if (view != null)
             {
                 view.DefaultToolbarPane.Clear();
