@@ -37,7 +37,7 @@ namespace Torrovio.Diagnostics.Common.Services
         [DllImport(@"user32.dll", SetLastError = true)]
         private static extern int GetClassName(
                 [In] IntPtr hWnd,
-                [In] StringBuilder lpClassName,
+                [Out] StringBuilder lpClassName,
                 [In] int nMaxCount);
 
         [DllImport(@"user32.dll")]
