@@ -108,7 +108,13 @@ namespace Torrovio.Diagnostics.Common.Startup.Services
     /// <returns>Normalized path.</returns>
     public string NormalizePath(string path)
     {
-      return Path.GetFullPath(new Uri(path).LocalPath)
+      if (string.IsNullOrWhiteSpace(path))
+      {
+        return path;
+      }
+
+      var localPath = Uri.TryCreate(path, UriKind.Absolute, out var uri) ? uri.LocalPath : path;
+      return Path.GetFullPath(localPath)
         .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
     }
 
