@@ -23,7 +23,7 @@ public static class WindowDrag
 
     private static void MovePropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
     {
-        if (obj is Window window && window.DataContext != null && !DesignerProperties.GetIsInDesignMode(window) && (bool)e.NewValue)
+        if (obj is Window window && !DesignerProperties.GetIsInDesignMode(window) && (bool)e.NewValue)
         {
             window.MouseLeftButtonDown += Window_MouseLeftButtonDown;
             window.Unloaded += Window_Unloaded;
