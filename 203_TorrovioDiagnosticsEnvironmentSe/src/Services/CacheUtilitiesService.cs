@@ -66,7 +66,7 @@ public class CacheUtilitiesService : ICacheUtilitiesService
                 {
                     // make sure there is another cache folder to return; make sure it is not the extra folder
                     if (i >= cacheFolderDirectories.Count - 1 ||
-                        cacheFolderDirectories[i].Version == new Version(0, 0, 0, 0))
+                        cacheFolderDirectories[i + 1].Version == new Version(0, 0, 0, 0))
                     {
                         return string.Empty;
                     }
