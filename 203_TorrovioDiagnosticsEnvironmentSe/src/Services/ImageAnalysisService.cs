@@ -143,6 +143,10 @@ namespace Torrovio.Diagnostics.EnvironmentService.Services
                     }
                 }
             }
+            foreach (var backfillVersion in backfilledCacheFolders)
+            {
+                CacheResultsList.Add(this.BuildCacheFolderResult(new List<ChangeFile>(), backfillVersion, false, CacheFolderResult.FolderStatusEnum.Valid));
+            }
             foreach (var sv in serverVersions)
             {
                 erroredCacheFolders.Add(this.BuildCacheFolderResult(new List<ChangeFile>(), sv.ToString(), false, CacheFolderResult.FolderStatusEnum.Missing));
