@@ -316,6 +316,11 @@ namespace Torrovio.Diagnostics.ProcessService.Services
         /// </summary>
         public void StopDebugger()
         {
+            if (mDebuggerProcessId <= 0)
+            {
+                return;
+            }
+
             try
             {
                 Process debuggerProcess = Process.GetProcessById(mDebuggerProcessId);
@@ -602,6 +607,7 @@ namespace Torrovio.Diagnostics.ProcessService.Services
             UnsubscribeDebuggerEvents(debuggerProcess);
             IsDebuggerRunning = false;
             mFileLoggerService.Debug($"Debugger {mDebuggerProcessId} has exited");
+            mDebuggerProcessId = 0;
 
             DebuggerExitEvent.Set();
         }
