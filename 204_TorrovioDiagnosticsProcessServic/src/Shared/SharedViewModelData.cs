@@ -113,7 +113,7 @@ namespace Torrovio.Diagnostics.ProcessService.Shared
         /// <param name="dumpTaskProcess">DumpTaskProcess param</param>
         public void AddProcess(DumpTaskProcess dumpTaskProcess)
         {
-            lock (dumpTaskProcess)
+            lock (DumpTaskProcesses)
             {
                 if (DumpTaskProcesses.Any(proc => proc.Id == dumpTaskProcess.Id && proc.Name == dumpTaskProcess.Name))
                 {
@@ -132,7 +132,7 @@ namespace Torrovio.Diagnostics.ProcessService.Shared
             const string METHOD_NAME = CLASS_NAME + "." + nameof(RemoveProcess) + ":";
 
             LogCategories logCategory = LogCategories.ProcessService;
-            lock(dumpTaskProcess)
+            lock(DumpTaskProcesses)
             {
                 int processIndex = DumpTaskProcesses.IndexOf(dumpTaskProcess);
                 if(processIndex == -1)
