@@ -200,7 +200,8 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 			{
 				Status = TaskStatus.Failed;
 				mCollectionCompleteEvent.Set();
-				throw new ApplicationException($"{methodName}: Failed to zip up the collected files");
+				mFileLoggerService.FatalError($"{methodName}: Failed to zip up the collected files");
+				return;
 			}
 			mLatestZipFile = "";
 			mCollectionCompleteEvent.Set();
