@@ -27,7 +27,17 @@ namespace Torrovio.Diagnostics.ProcessService.ViewModels
         {
             mProgressWindow = progressWindow;
 
-            Task.Run(() => AddInjectedProcess());
+            Task.Run(() =>
+            {
+                try
+                {
+                    AddInjectedProcess();
+                }
+                catch (System.Exception)
+                {
+                    CloseProgressWindow();
+                }
+            });
 
             mProgressWindow.ShowDialog();
         }
