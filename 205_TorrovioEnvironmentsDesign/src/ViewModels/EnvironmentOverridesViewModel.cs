@@ -648,6 +648,8 @@ namespace Torrovio.Environments.Design.ViewModels
                 {
                     CombinedEnvironmentOverrideItemModel existingCombined = FindCombinedModel(mSelectedOverride);
                     existingCombined?.RemoveEnvironment(existingOverrideItemModel.EnvironmentId);
+                    if (existingCombined?.Environments.Count == 0)
+                        CombinedOverridesModels.Remove(existingCombined);
                     EnvironmentOverridesModels.Remove(existingOverrideItemModel);
                     return;
                 }
@@ -839,7 +841,7 @@ namespace Torrovio.Environments.Design.ViewModels
 
                 // Environment tabs show per-environment rows, so a combined selection is swapped
                 // for a matching visible row of the chosen environment.
-                if (lastSelection is CombinedEnvironmentOverrideItemModel)
+                if (lastSelection is CombinedEnvironmentOverrideItemModel && SelectedTabIndex > 0)
                     newOverrideList = EnvironmentOverridesModels;
             }
 
