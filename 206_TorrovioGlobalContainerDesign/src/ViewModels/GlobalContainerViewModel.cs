@@ -1250,11 +1250,11 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
 
                 // if the selected node is a Folder, add there, else add to the selected node's parent
                 IGlobalContainerItemOwner containerOwner;
-                // If the selected item is not a folder, the new folder becomes its sibling under
-                // the selected item's parent.
+                // If the selected item is not a folder, the new folder goes into the folder that
+                // directly contains it, or to the root otherwise.
                 if (selectedModel.ComponentType != Models.ComponentType.Folder)
                 {
-                    containerOwner = selectedModel.Parent;
+                    containerOwner = (IGlobalContainerItemOwner)GetFolderContainer(selectedModel) ?? mGlobalContainerService.Model;
                 }
                 else
                 {
@@ -1264,7 +1264,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
                 mGlobalContainerService.AddComponent(folder, containerOwner);
 
                 // when added to a folder, refresh the hierarchy controls immediately
-                if (selectedModel.ComponentType == Models.ComponentType.Folder)
+                if (containerOwner != mGlobalContainerService.Model)
                 {
                     IList controls = mHierarchyHelperService.GetHierarchyControlList(containerOwner.Component);
                     OnComponentReparented(containerOwner.Component, controls);
