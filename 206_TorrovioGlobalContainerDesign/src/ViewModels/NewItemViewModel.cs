@@ -149,7 +149,7 @@ namespace Torrovio.GlobalContainer.Design.ViewModels
                 return false;
             }
 
-            if (this.mGlobalContainerService.ComponentNameExists(this.Name))
+            if (this.mGlobalContainerService.ComponentNameExists(this.Name.Trim()))
             {
                 this.RaiseError(nameof(this.Name), COMPONENT_NAME_EXIST);
                 return false;
