@@ -144,7 +144,7 @@ namespace Torrovio.GlobalContainer.Design.ViewModels
                 return false;
             }
 
-            if (this.mGlobalContainerService.ComponentNameExists(this.NewName))
+            if (this.mGlobalContainerService.ComponentNameExists(this.NewName.Trim()))
             {
                 this.RaiseError(nameof(this.NewName), COMPONENT_NAME_EXIST);
                 return false;
