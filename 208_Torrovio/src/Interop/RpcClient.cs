@@ -204,7 +204,7 @@ namespace Torrovio.Interop
             IntPtr source = pinnedBuffer.AddrOfPinnedObject();
 
             ArrayList aList = new ArrayList();
-            for (int count = 0; count < buf.Length; count += Marshal.SizeOf(elementType))
+            for (int count = 0; count + Marshal.SizeOf(elementType) <= buf.Length; count += Marshal.SizeOf(elementType))
             {
                 IntPtr currentPos = new IntPtr(source.ToInt64() + (long)count);
                 object val = Marshal.PtrToStructure(currentPos, elementType);
