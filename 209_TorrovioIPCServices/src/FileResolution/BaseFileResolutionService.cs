@@ -73,6 +73,11 @@ namespace Torrovio.IPC.Services.FileResolution
 			mRpcServer.OnRpcMessage += RpcServer_OnRpcMessage;
 			bool result = mRpcServer.Start();
 			mLogger.LogInformation("Runtime", $"Created RPC server with name: {RemoteConfigConstants.ConfigServerName}, started: {result}");
+			if (!result)
+			{
+				mRpcServer.OnRpcMessage -= RpcServer_OnRpcMessage;
+				mRpcServer = null;
+			}
 			return result;
 		}
 
