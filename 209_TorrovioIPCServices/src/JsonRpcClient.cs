@@ -43,7 +43,7 @@ namespace Torrovio.IPC.Services
 
 			if (reply != null)
 			{
-				string replyString = Encoding.Default.GetString(reply);
+				string replyString = Encoding.UTF8.GetString(reply).TrimEnd('\0');
 				answerObject = JsonConvert.DeserializeObject(replyString, answerObjectType);
 			}
 			else
