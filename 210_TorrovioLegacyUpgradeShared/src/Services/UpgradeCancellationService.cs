@@ -69,6 +69,8 @@ namespace Torrovio.LegacyUpgrade.Shared.Services
         public void CancellationComplete()
         {
             mIsUpgradeCancelInProgress = false;
+            mCancellationTokenSource?.Dispose();
+            mCancellationTokenSource = new CancellationTokenSource();
             mExtendedApplicationUIService.UpdateUI(true, false);
             mProcessingIndicator.Clear();
 
