@@ -244,7 +244,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Services
                 mStepResultsSummary.ForEach(m => mLogger.LogInformation(m));
             }
 
-            if (upgradeAnyWarning)
+            if (upgradeAnyWarning && !upgradeAnyCheckFailure)
             {
                 mLogger.LogInformation(UPGRADE_COMPLETED_WITH_WARNINGS);
                 mUpgradeViewLoggerService?.LogToUpgradeView(UPGRADE_COMPLETED_WITH_WARNINGS);
