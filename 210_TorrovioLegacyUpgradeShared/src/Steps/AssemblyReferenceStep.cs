@@ -213,6 +213,7 @@ public class AssemblyReferenceStep : BaseStep, IAssemblyReferenceStep
             case "RaltaRix.Adapters.Text.Host.Milavia.Ctt.THllapi.CttTHllapiAdapter":
             case "RaltaRix.Adapters.Text.Host.Fujitsu.HostTalk.IclHllapi.HostTalkIclHllapiAdapter":
             case "RaltaRix.Adapters.Text.Host.AttachmateWRQ.Reflection.WinHllapi.ReflectionWinHllapiAdapter":
+            case "RaltaRix.Adapters.Text.Host.IBM.PComm.WinHllapi.PCommWinHllapiAdapter":
                 assemblyNodes.Add(CreateAssemblyNode("mscorlib"));
                 assemblyNodes.Add(CreateAssemblyNode("RaltaRix.Adapters"));
                 assemblyNodes.Add(CreateAssemblyNode("RaltaRix.Adapters.Text"));
