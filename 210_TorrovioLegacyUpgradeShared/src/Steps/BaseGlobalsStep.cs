@@ -340,7 +340,10 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         }
 
                         // process all internal folders
-                        ProcessFolders(name, folder, ref globalsRootNode, ref folderItems);
+                        if (mProjectHelper.GetProjectFolders(folder).Any())
+                        {
+                            ProcessFolders(name, folder, ref globalsRootNode, ref folderItems);
+                        }
                     }
                 }
             }
