@@ -199,7 +199,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
 										LogMessage($"Updating InstanceName for '{displayNameValue}()' ConnectionBlock to '{INSTANCE_NAME}'");
 										instanceNameNode?.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, INSTANCE_NAME);
 									}
-									connectableMethodCollection.Remove(connectableMethodId);
 									break;
 								}
 							}
@@ -214,7 +213,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
 									LogMessage($"Updating Deprecated Id for 'This {displayNameValue}' ConnectionBlock");
 									string deprecatedConnectableUniqueId = connectableUniqueId.Replace(DesignCompXmlConsts.CONNECTABLE_PROPERTIES_NODE, DesignCompXmlConsts.DEPRECATED_NODE);
 									connectableIdNode.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, deprecatedConnectableUniqueId);
-									connectablePropertiesCollection.Remove(connectablePropertyId);
 									break;
 								}
 							}
