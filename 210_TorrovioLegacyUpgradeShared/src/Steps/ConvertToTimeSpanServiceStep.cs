@@ -462,7 +462,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                     block.Descendants()
                         .FirstOrDefault(n => n.Name.LocalName == DesignCompXmlConsts.DISPLAY_NAME_NODE);
                 string? displayNameValue = displayNameNode?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE)?.Value;
-                if (string.IsNullOrEmpty(displayNameValue)) return;
+                if (string.IsNullOrEmpty(displayNameValue)) continue;
                 if (displayNameValue == "ResetState")
                 {
                     // If the method is "ResetState" deprecate the connectable method block
