@@ -47,7 +47,9 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
         private readonly IAssetDownloadFactory mAssetDownloadFactory;
         private readonly IConfigurationService mConfigurationService;
         private bool mIsFirstCopy;
+        private bool mIsXrayTargetCleaned;
         private string mMainProjectFile;
+        private readonly Dictionary<string, string> mUpdatedDesignCompContents = [];
         private readonly List<string> mDesignCompFileNames = [];
         private readonly Dictionary<string, string> mDesignComponentIds = [];
         private const string LEGACY_FILE_EXTENSION = ".os";
@@ -252,7 +254,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
             }
             componentMetadataNode.SetAttributeValue(DesignCompXmlConsts.NAME_ATTRIBUTE, fileName);
             string updatedContent = doc.Serialize();
-            mPersistenceService.Save(filePath, updatedContent);
+            mUpdatedDesignCompContents[filePath] = updatedContent;
             return true;
         }
 
@@ -307,7 +309,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                 // Check if there are files rto be copied to target directory as we don't want the empty _xray_ directory to be created in ProjectFolder.
                 if (xrayFiles.Any())
                 {
-                    if (mDirectoryService.DirectoryExists(targetDir))
+                    if (!mIsXrayTargetCleaned && mDirectoryService.DirectoryExists(targetDir))
                     {
                         foreach (var xrayFile in mDirectoryService.GetFiles(targetDir))
                         {
@@ -315,6 +317,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                             this.LogInformation($"Removed old Xray file : '{xrayFile}'");
                         }
                     }
+                    mIsXrayTargetCleaned = true;
 
                     this.LogInformation($"Started Copying Xray files to: '{targetDir}'");
                 }
@@ -611,7 +614,13 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         }
 
                         var projItemTargetRelativePath = Path.Combine(projectItemRootDirPath, fileNameFromAttribute + extension);
-                        status &= CopyToTargetLocation(legacyProjItemPath, projItemTargetRelativePath);
+                        var isCopied = CopyToTargetLocation(legacyProjItemPath, projItemTargetRelativePath);
+                        if (isCopied && mUpdatedDesignCompContents.TryGetValue(legacyProjItemPath, out var renamedContent))
+                        {
+                            mPersistenceService.Save(projItemTargetRelativePath, renamedContent);
+                        }
+                        mUpdatedDesignCompContents.Remove(legacyProjItemPath);
+                        status &= isCopied;
                     }
                 }
             }
@@ -917,6 +926,8 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
             {
                 mDesignCompFileNames.Clear();
                 mDesignComponentIds.Clear();
+                mUpdatedDesignCompContents.Clear();
+                mIsXrayTargetCleaned = false;
             }
 
             if (!status)
