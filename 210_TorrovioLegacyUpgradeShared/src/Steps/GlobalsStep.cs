@@ -722,7 +722,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                 var instanceNode = connectableNode.Descendants().FirstOrDefault(n => n.Name.LocalName == "RaltaRix.DynamicMembers.DynamicPropertyInfo");
                 if (instanceNode?.Attribute("typeAssembly") == null)
                 {
-                    return;
+                    continue;
                 }
 
                 instanceNode.SetAttributeValue("typeAssembly", typeAssemblyValue);
