@@ -169,7 +169,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         }
 
                         // Connection
-                        var connections = node.Descendants().FirstOrDefault(n => {
+                        var connectionNodes = node.Descendants().Where(n => {
                             if (n.Name.LocalName != DesignCompXmlConsts.CONNECTION_NODE)
                                 return false;
 
@@ -177,29 +177,32 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                             string id = idNode?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE)?.Value;
 
                             return id == automatorId + "\\" + connectableId;
-                        });
+                        }).ToList();
 
-                        XAttribute connectionMemberNameNode = connections?.Descendants()
-                        .FirstOrDefault(c => c.Name.LocalName == DesignCompXmlConsts.DISPLAY_NAME_NODE)
-                        ?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE);
-
-                        string connectionMemberName = connectionMemberNameNode?.Value;
-
-                        if (connectionMemberName == "TurnFilePublisherOn")
+                        foreach (var connections in connectionNodes)
                         {
-                            connectionMemberNameNode.Value = "TurnLoggingOn";
-                        }
-                        else if (connectionMemberName == "TurnFilePublisherOff")
-                        {
-                            connectionMemberNameNode.Value = "TurnLoggingOff";
-                        }
+                            XAttribute connectionMemberNameNode = connections?.Descendants()
+                            .FirstOrDefault(c => c.Name.LocalName == DesignCompXmlConsts.DISPLAY_NAME_NODE)
+                            ?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE);
 
-                        // Connections instance type
-                        var connectionInstanceTypeNode = connections?.Descendants().FirstOrDefault(cn => cn.Name.LocalName == DesignCompXmlConsts.INSTANCE_NAME_NODE);
-                        XAttribute connectionInstanceType = connectionInstanceTypeNode?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE);
-                        if (connectionInstanceType != null)
-                        {
-                            connectionInstanceType.Value = "ILogControllerService";
+                            string connectionMemberName = connectionMemberNameNode?.Value;
+
+                            if (connectionMemberName == "TurnFilePublisherOn")
+                            {
+                                connectionMemberNameNode.Value = "TurnLoggingOn";
+                            }
+                            else if (connectionMemberName == "TurnFilePublisherOff")
+                            {
+                                connectionMemberNameNode.Value = "TurnLoggingOff";
+                            }
+
+                            // Connections instance type
+                            var connectionInstanceTypeNode = connections?.Descendants().FirstOrDefault(cn => cn.Name.LocalName == DesignCompXmlConsts.INSTANCE_NAME_NODE);
+                            XAttribute connectionInstanceType = connectionInstanceTypeNode?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE);
+                            if (connectionInstanceType != null)
+                            {
+                                connectionInstanceType.Value = "ILogControllerService";
+                            }
                         }
                     }
 
