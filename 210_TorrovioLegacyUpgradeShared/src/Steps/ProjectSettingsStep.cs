@@ -112,7 +112,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                 LogInformation($"Added assembly reference settings from: '{projectFile}' to the upgrade.");
             }
 
-            InitializeSetting<string[]>(ProjectSettingsConsts.ASSEMBLY_REFERENCES, assemblyNames.OrderBy(name => name));
+            InitializeSetting<string[]>(ProjectSettingsConsts.ASSEMBLY_REFERENCES, assemblyNames.OrderBy(name => name).ToArray());
             var projectFiles = mProjectHelper.GetProjectFiles().Where(f => Path.GetExtension(f).Equals(UpgradeConsts.LEGACY_RESOURCE_EXTENSION, StringComparison.OrdinalIgnoreCase)).ToList();
 
             var success = true;
