@@ -96,6 +96,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                     if (document.Serialize().Contains("RaltaRix.Runtime"))
                         mUpgradeHelper.AddAssemblyReference(ref root, "Torrovio.Runtime.Core");
 
+                    mConnectableNodeUniqueIds.Clear();
                     UpdateConnectableMethod(connectableMethods);
                     UpdateConnectableEvent(connectableEvents);
                     UpdateConnectableProperties(connectableProperties);
@@ -317,7 +318,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                     var uniqueId = connectableIdNode?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE)?.Value;
                     if (!string.IsNullOrEmpty(uniqueId))
                     {
-                        var matchedKvp = mConnectableNodeUniqueIds.FirstOrDefault(kvp => uniqueId.Contains(kvp.Key));
+                        var matchedKvp = mConnectableNodeUniqueIds.FirstOrDefault(kvp => uniqueId == kvp.Key || uniqueId.EndsWith("\\" + kvp.Key));
 
                         if (!string.IsNullOrWhiteSpace(matchedKvp.Key) && !string.IsNullOrWhiteSpace(matchedKvp.Value))
                         {
