@@ -110,6 +110,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         catch (System.Exception ex)
                         {
                             this.LogWarning($"Error applying transformation for {transformation.Version}. {ex.Message}.");
+                            throw;
                         }
                     }
 
