@@ -72,7 +72,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         foreach (string citrixFile in citrixFiles)
                         {
                             string citrixFileName = node.Attribute("Include")?.Value;
-                            if (string.IsNullOrEmpty(citrixFileName) || !Directory.GetParent(citrixFile).Name.ToLower().Contains(citrixFileName.ToLower()))
+                            if (string.IsNullOrEmpty(citrixFileName) || Directory.GetParent(citrixFile).Name.ToLower() != citrixFileName.ToLower())
                             {
                                 continue;
                             }
