@@ -143,7 +143,11 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         var connectableEventsNode = rootNode.Descendants().Where(n => n.Name.LocalName == DesignCompXmlConsts.CONNECTABLE_EVENT).ToList();
 
                         if ( !connectablePropertiesNode.Any() && !connectableMethodsNode.Any() && !connectableEventsNode.Any() )
+                        {
+                            // Save the upgraded variables even when there are no connectable members to update
+                            mPersistenceService.Save(project, xmlDoc.Serialize().Replace(OLD_STRING_VARIABLE, "Torrovio.Controls.Variables.StringVariable"));
                             continue;
+                        }
 
                         // Loop through all the connectable properties and update its variableTypeName attribute with the new namespace String like Before "RaltaRix.Automation.ConnectableVariable" and after "Torrovio.Controls.Variables.StringVariable"
                         foreach(var connectablePropertyNode in connectablePropertiesNode)
