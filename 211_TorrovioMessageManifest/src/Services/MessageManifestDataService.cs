@@ -193,7 +193,8 @@ namespace Torrovio.MessageManifest.Services
             {
                 return value;
             }
-            var dataForExport = $"\"{value}\"";
+            var text = Convert.ToString(value) ?? string.Empty;
+            var dataForExport = "\"" + text.Replace("\"", "\"\"") + "\"";
             dataForExport = dataForExport.Replace("\r\n\r\n", "\r\n\u00AD\r\n");
             return dataForExport;
         }
