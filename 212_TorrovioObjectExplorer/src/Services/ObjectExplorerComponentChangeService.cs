@@ -366,7 +366,7 @@ public class ObjectExplorerComponentChangeService : IObjectExplorerComponentChan
 
         this.mLogger.LogDebug<ObjectExplorerComponentChangeService>(StudioLoggerConsts.OBJECT_EXPLORER, $"Component '{component.Site?.Name}' IsUIConnector changed");
         this.mComponentInfoService.TryGetUniqueId(component, out ComponentIdentity parentUniqueId, out ComponentIdentity uniqueId);
-        ObjectExplorerItemModel componentModel = this.Model.FindItem(uniqueId, parentUniqueId, CategoryType.Controls);
+        ObjectExplorerItemModel componentModel = this.Model.FindItem(parentUniqueId, uniqueId, CategoryType.Controls);
         if(componentModel == null)
         {
             this.mLogger.LogError<ObjectExplorerComponentChangeService>(StudioLoggerConsts.OBJECT_EXPLORER, string.Format(FAILED_TO_RESOLVE_COMPONENT_MODEL, component));
