@@ -214,7 +214,7 @@ namespace Torrovio.ObjectExplorer.Services
             TypeDescriptor.CreateProperty(
                propertyContainer.GetType(),
                "PaletteVisibility",
-               typeof(bool));
+               typeof(PaletteVisibility));
          service.OnComponentChanging(component, propertyDescriptor);
          propertyContainer.PaletteVisibility = visibilitySetting;
          service.OnComponentChanged(component, propertyDescriptor, paletteVisibility, propertyContainer.PaletteVisibility);
