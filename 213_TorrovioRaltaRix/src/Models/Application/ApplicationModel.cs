@@ -46,7 +46,9 @@ namespace Torrovio.RaltaRix.Models.Application
         public override ApplicationModel ReadJson(JsonReader reader, Type objectType, ApplicationModel existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
             JObject value = JObject.Load(reader);
-            return value.ToObject<ApplicationModel>(serializer);
+            ApplicationModel model = new ApplicationModel();
+            serializer.Populate(value.CreateReader(), model);
+            return model;
         }
 
         /// <inheritdoc cref="ISerializerConverter.WriteJson" />
