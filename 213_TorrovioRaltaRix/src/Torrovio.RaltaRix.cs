@@ -492,7 +492,7 @@ namespace Torrovio.RaltaRix
                         return this.DisplayName == cid.DisplayName;
 
                     default:
-                        return this.CultureInfo == cid.CultureInfo;
+                        return object.Equals(this.CultureInfo, cid.CultureInfo);
                 }
             }
 
