@@ -374,7 +374,7 @@ namespace Torrovio.ProductLoader.Services
 
     protected void SetSplashScreenImage(Image image)
     {
-      this.SplashScreenController?.SetImage(Resources.DefaultSplashImage);
+      this.SplashScreenController?.SetImage(image);
     }
 
     /// <summary>
@@ -537,7 +537,7 @@ namespace Torrovio.ProductLoader.Services
 
       var specifiedVersion = this.GetLoadVersion(version);
       // The version is passed in its string form, so new Version(8, 5, 1) is sent as "8.5.1".
-      if (this.ProductService.IsProductDownloaded(this.ProductName, specifiedVersion.ToString()))
+      if (specifiedVersion != null && this.ProductService.IsProductDownloaded(this.ProductName, specifiedVersion.ToString()))
       {
         Logger.Debug($"Product: {this.ProductName} Version: {specifiedVersion} already downloaded");
         return;
@@ -546,7 +546,7 @@ namespace Torrovio.ProductLoader.Services
       // The marquee only appears when a download is actually needed.
       this.ShowSplashMarquee($"Applying {this.ProductName} Version: {specifiedVersion}");
       Logger.Info($"Downloading Product: {this.ProductName} Version: {specifiedVersion}");
-      this.ProductService.DownloadProduct(this.ProductName, specifiedVersion.ToString());
+      this.ProductService.DownloadProduct(this.ProductName, specifiedVersion?.ToString());
     }
 
     /// <summary>
