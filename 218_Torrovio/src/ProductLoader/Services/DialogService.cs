@@ -25,8 +25,7 @@ namespace Torrovio.ProductLoader.Services
         }
 
         /// <summary>
-        /// Returns true only when the user pressed OK; Yes, No and Cancel all return false, so a
-        /// YesNo dialog can never report true.
+        /// Returns true when the user pressed OK or Yes; No and Cancel return false.
         /// </summary>
         public bool Show(string text, string caption, DialogButtons buttons, DialogIcon icon)
         {
@@ -66,7 +65,7 @@ namespace Torrovio.ProductLoader.Services
 
             var result = MessageBox.Show(text, caption, buttonsType, iconType);
 
-            return result == DialogResult.OK ? true : false;
+            return result == DialogResult.OK || result == DialogResult.Yes;
         }
 
         public bool ShowError(string text)
