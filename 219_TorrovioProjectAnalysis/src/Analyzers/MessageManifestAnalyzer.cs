@@ -65,7 +65,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             {
                 return violations;
             }
-            var messageManifestMethods = automationModel.Blocks.Where(b => b.InstanceType != null && b.InstanceType.IsAssignableFrom(typeof(IMessageManifestService)));
+            var messageManifestMethods = automationModel.Blocks.Where(b => b.InstanceType != null && typeof(IMessageManifestService).IsAssignableFrom(b.InstanceType));
             foreach (var block in messageManifestMethods)
             {
                 if (!ComponentIdentity.IsNullOrEmpty(block.ConnectableId))
