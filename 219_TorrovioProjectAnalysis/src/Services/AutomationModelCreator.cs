@@ -398,7 +398,7 @@ namespace Torrovio.ProjectAnalysis.Services
                         }
                     }
                 }
-                else if (block.ConnectableType == typeof(LabelHost) || block.ConnectableType == typeof(ExitPoint) || block.ConnectableType.IsSubclassOf(typeof(BaseSwitch)))
+                else if (block.ConnectableType == typeof(LabelHost) || block.ConnectableType == typeof(ExitPoint) || block.ConnectableType?.IsSubclassOf(typeof(BaseSwitch)) == true)
                 {
                     if (string.IsNullOrWhiteSpace(block.DisplayName))
                     {
@@ -423,7 +423,7 @@ namespace Torrovio.ProjectAnalysis.Services
                         }
                     }
                 }
-                else if (block.ConnectableType.IsAssignableTo(typeof(ConnectableEvent)))
+                else if (block.ConnectableType?.IsAssignableTo(typeof(ConnectableEvent)) == true)
                 {
                     if (block.AdditionalEventSourceIds.Any())
                     {
