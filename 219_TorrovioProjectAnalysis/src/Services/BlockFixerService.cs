@@ -56,7 +56,7 @@ namespace Torrovio.ProjectAnalysis.Services
                         if (dynamicMethodInfo != (MethodInfo) null)
                             block.MemberPrototypes.Add(new MemberPrototype((System.Reflection.MemberInfo) dynamicMethodInfo));
                     }
-                    else if (block.ConnectableType == typeof (ExitPoint) || block.ConnectableType == typeof (LabelHost) || block.ConnectableType.IsSubclassOf(typeof (BaseSwitch)))
+                    else if (block.ConnectableType == typeof (ExitPoint) || block.ConnectableType == typeof (LabelHost) || (block.ConnectableType != null && block.ConnectableType.IsSubclassOf(typeof (BaseSwitch))))
                     {
                         List<System.Reflection.MemberInfo> memberInfoList = new List<System.Reflection.MemberInfo>();
                         this.mLegacySerializer.ReadList(navigator, (object)memberInfoList);
