@@ -276,7 +276,7 @@ namespace Torrovio.ProjectAnalysis.ViewModels
 
 			foreach (var v in this.mViolationCollection)
 			{
-				sb.AppendLine($"{v.Severity}, {v.Name}, {v.Description}, {v.LocationText}, {v.File}");
+				sb.AppendLine($"{CsvField(v.Severity)},{CsvField(v.Name)},{CsvField(v.Description)},{CsvField(v.LocationText)},{CsvField(v.File)}");
 			}
 
 			this.mFileService.WriteAllText(fileName, sb.ToString());
@@ -287,6 +287,12 @@ namespace Torrovio.ProjectAnalysis.ViewModels
 		protected internal bool ExportResultsCanExecute(object parameter)
 		{
 			return this.mViolationCollection.Count != 0;
+		}
+
+		private static string CsvField(object value)
+		{
+			var text = value?.ToString() ?? string.Empty;
+			return "\"" + text.Replace("\"", "\"\"") + "\"";
 		}
 
 		
