@@ -28,18 +28,18 @@ namespace Torrovio.RASL.Parser.Services
         {
             try
             {
-                mTokens = mTokenizer.Tokenize(text);
-                if (!mTokens.Any())
+                var tokens = mTokenizer.Tokenize(text);
+                if (!tokens.Any())
                     return null;
 
-                mAutomationSyntax = new AutomationSyntax();
-                var items = mSyntaxFactory.CreateSyntaxList(mTokens, typeof(AutomationSyntax));
+                var automationSyntax = new AutomationSyntax();
+                var items = mSyntaxFactory.CreateSyntaxList(tokens, typeof(AutomationSyntax));
                 foreach (var item in items)
                 {
-                    mAutomationSyntax.SyntaxParts.Add(item);
+                    automationSyntax.SyntaxParts.Add(item);
                 }
 
-                return mAutomationSyntax;
+                return automationSyntax;
             }
             catch (Exception e)
             {
