@@ -88,9 +88,9 @@ namespace Torrovio.RASL.Parser.Services
                     if (syntaxToken is SyntaxTrivia trivia)
                     {
                         var triviaChars = trivia.ToString().Distinct();
-                        if (triviaChars.Count() != 1 && trivia.ToString() != TRIVIA_SPEARATOR)
+                        if (triviaChars.Count() > 1 && trivia.ToString() != TRIVIA_SPEARATOR)
                         {
-                            trivia.ReplaceTrivia(string.Empty);
+                            trivia.ReplaceTrivia(TRIVIA_SPEARATOR);
                         }
                         else if (triviaChars.Count() == 1 && trivia.ToString().Length > 1)
                         {
@@ -100,7 +100,7 @@ namespace Torrovio.RASL.Parser.Services
                             }
                             else
                             {
-                                trivia.ReplaceTrivia(string.Empty);
+                                trivia.ReplaceTrivia(TRIVIA_SPEARATOR);
                             }
                         }
                     }
