@@ -176,7 +176,7 @@ public class SyntaxFactory(IDIProvider diProvider) : ISyntaxFactory
                 // Search for the else token.
                 var elseToken = tokens.NextNonTrivia(tokenBlock.Last(), out _);
 
-                if (elseToken != null && elseToken.TokenType == TokenType.Else)
+                while (elseToken != null && elseToken.TokenType == TokenType.Else)
                 {
                     // If we found an else token then search the block of tokens after the else token block for the next syntax.
                     var elseIndex = initialTokenBlock.IndexOf(elseToken);
@@ -194,6 +194,9 @@ public class SyntaxFactory(IDIProvider diProvider) : ISyntaxFactory
 
                     // Appent the else token block to the tokenBlock
                     tokenBlock.Append(elseTokenBlock);
+
+                    // Look for a further else following an else-if branch
+                    elseToken = tokens.NextNonTrivia(tokenBlock.Last(), out _);
                 }
             }
 
