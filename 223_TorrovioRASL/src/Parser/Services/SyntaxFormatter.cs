@@ -232,6 +232,12 @@ public class SyntaxFormatter : ISyntaxFormatter
             // For non-container syntax parts, store the current line as the token's start.
             s.StartLine = currentLine;
 
+            // If we haven't set the node's start line, use this token's start.
+            if (nodeStartLine == -1 && s is not SyntaxTrivia)
+            {
+                nodeStartLine = s.StartLine;
+            }
+
             // If the syntax part is a SyntaxTrivia, update the current line based on newlines in its text.
             if (s is SyntaxTrivia st)
             {
