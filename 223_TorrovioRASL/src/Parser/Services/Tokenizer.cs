@@ -225,7 +225,7 @@ namespace Torrovio.RASL.Parser.Services
                     // A '.' right before a word is folded into it. In "a .b", the tokens "." and
                     // "b" become ".b" at the index of the '.'. The character is read from the
                     // source text, so this relies on the '.' having been the last token added.
-                    if (prevChar == ".")
+                    if (prevChar == "." && commentStringBuilder == null)
                     {
                         value = "." + match.Value;
                         index--;
