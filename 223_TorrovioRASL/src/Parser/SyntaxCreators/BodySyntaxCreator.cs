@@ -21,6 +21,11 @@ namespace Torrovio.RASL.Parser.SyntaxCreators
         {
             bodySyntax = null;
 
+            if (bodyTokens.Any() == false)
+            {
+                return false;
+            }
+
             bool hasBraces = bodyTokens.First().TokenType == TokenType.OpenBrace;
 
             if (hasBraces == false)
