@@ -69,6 +69,12 @@ namespace Torrovio.RASL.Parser.SyntaxCreators
             }
 
             var valueToken = tokens.NextNonTrivia(first, out var exitPointTrivia);
+            if (valueToken == null)
+            {
+                syntax = new ExitPointSyntax();
+                return true;
+            }
+
             var extraToken = tokens.NextNonTrivia(valueToken, out _);
             if (extraToken != null)
                 throw new SyntaxException($"Unexpected token: '{extraToken}'", extraToken.Index);
