@@ -39,7 +39,7 @@ namespace Torrovio.RASL.Parser.SyntaxCreators
                 return false;
             }
 
-            Token typeToken = tokens.NextNonTrivia(newToken, out TokenBlock _);
+            Token typeToken = tokens.NextNonTrivia(newToken, out TokenBlock typeWSPrefix);
             if (typeToken == null || typeToken.TokenType != TokenType.Identifier)
             {
                 throw new SyntaxException("Expected identifier", newToken.RightIndex);
@@ -92,7 +92,7 @@ namespace Torrovio.RASL.Parser.SyntaxCreators
             NewSyntax result = new NewSyntax(typeIdentifier, nameIdentifier, argList, body);
 
             // Preserve whitespace for correct round-trip serialization
-            result.TypeIdentifier.ReplaceLeadingTrivia(varNameWSPrefix.ToString());
+            result.TypeIdentifier.ReplaceLeadingTrivia(typeWSPrefix.ToString());
             result.NameIdentifier.ReplaceLeadingTrivia(varNameWSPrefix.ToString());
             if (argList != null)
             {
