@@ -86,6 +86,11 @@ public abstract class ParameterizedFunctionSyntaxCreator<T>(ISyntaxFactory synta
 			out var parameterListTrailingTrivia,
 			out _
 		);
+		if (!tokensAfterClose.Any())
+		{
+			throw new SyntaxException("Expected body.", closeParenthesisToken.RightIndex);
+		}
+
 		if (tokensAfterClose.First().TokenType == TokenType.Colon)
 		{
 			var identifiersTokens = tokensAfterClose.BeforeNext(TokenType.OpenBrace);
