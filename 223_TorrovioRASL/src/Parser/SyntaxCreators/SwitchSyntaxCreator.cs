@@ -133,6 +133,10 @@ public class SwitchSyntaxCreator(ISyntaxFactory syntaxFactory)
 			}
 
 			var closeBraceToken2 = remainingTokens.NextMatching(openBraceToken);
+			if (closeBraceToken2 == null)
+			{
+				throw new SyntaxException("Expected }", openBraceToken.RightIndex);
+			}
 			var caseTokens = remainingTokens.BeforeAndIncluding(closeBraceToken2);
 
 			remainingTokens = remainingTokens.After(closeBraceToken2);
