@@ -86,7 +86,7 @@ namespace Torrovio.RASL.Parser
 					break;
 				}
 
-				leadingTrivia.Add(lToken);
+				leadingTrivia.Insert(0, lToken);
 			}
 			return new TokenBlock(leadingTrivia);
 		}
