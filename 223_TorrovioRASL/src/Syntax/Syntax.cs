@@ -154,7 +154,7 @@ namespace Torrovio.RASL.Syntax
 
             foreach (Syntax syntax in newSyntax)
             {
-                InsertItem(existingIndex, syntax);
+                InsertItem(IndexOf(existingPart), syntax);
             }
         }
 
