@@ -32,7 +32,8 @@ public class TypeProxyBlockSyntaxCreator : BaseBlockSyntaxCreator<ConnectableTyp
 	protected internal override Syntax InternalCreateBlockSyntax( IConnectionBlock block, BodySyntax bodySyntax )
 	{
 		string? lProxiedTypeName = (block.Connectable as IConnectableTypeProxy)?.ProxiedTypeName;
-		TypeProxySyntax lTypeProxySyntax = new TypeProxySyntax( new IdentifierSyntax( block.Connectable.InstanceName ), new IdentifierSyntax( this.mTypeResolutionService.GetType( lProxiedTypeName! ).ToString() ) );
+		string lTypeName = ( lProxiedTypeName != null ? this.mTypeResolutionService.GetType( lProxiedTypeName )?.ToString() : null ) ?? lProxiedTypeName ?? string.Empty;
+		TypeProxySyntax lTypeProxySyntax = new TypeProxySyntax( new IdentifierSyntax( block.Connectable.InstanceName ), new IdentifierSyntax( lTypeName ) );
 		IStandardConnectionBlock lStandardConnectionBlock = (IStandardConnectionBlock)block;
 		IFittingBlock lFittingBlock = lStandardConnectionBlock.GetBodyFittings().First();
 		Syntax lSyntax = this.BlockSyntaxHelper.GetAssignmentSyntax( lFittingBlock.InPort );
