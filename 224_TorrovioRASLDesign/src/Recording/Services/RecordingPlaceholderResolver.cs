@@ -164,7 +164,7 @@ namespace Torrovio.RASL.Design.Recording.Services
             completionSource.Task.Wait();
             newControlId = newControlCompId?.ToString() ?? string.Empty;
 
-            if (controlNewlyCreated)
+            if (controlCreated)
             {
                 RecordingPlaceholderChanged?.Invoke(this, 
                     new ConfirmReplacementEventArgs(connectableHostId, placeholderId, newControlId));
