@@ -61,7 +61,7 @@ namespace Torrovio.RASL.Design.Recording.Services
                 if (documentElement != null)
                 {
                     uiElement.AppName = documentElement.Value;
-                    if (Uri.TryCreate(uiElement.Value, UriKind.Absolute, out var uri) &&
+                    if (Uri.TryCreate(documentElement.Value, UriKind.Absolute, out var uri) &&
                         (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                         uiElement.AppName = uri.Host;
                 }
@@ -94,7 +94,7 @@ namespace Torrovio.RASL.Design.Recording.Services
                 HelpText = element.CurrentHelpText,
                 IsPassword = Convert.ToBoolean(element.CurrentIsPassword),
                 Rect = ParseRectangle(element),
-                Value = GetComValue(element),
+                Value = Convert.ToBoolean(element.CurrentIsPassword) ? null : GetComValue(element),
                 IsMultiSelect = SupportsComMultipleSelection(element)
             };
 
@@ -111,7 +111,7 @@ namespace Torrovio.RASL.Design.Recording.Services
                 if (documentElement != null)
                 {
                     uiElement.AppName = documentElement.Value;
-                    if (Uri.TryCreate(uiElement.Value, UriKind.Absolute, out var uri) &&
+                    if (Uri.TryCreate(documentElement.Value, UriKind.Absolute, out var uri) &&
                         (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                         uiElement.AppName = uri.Host;
                 }
