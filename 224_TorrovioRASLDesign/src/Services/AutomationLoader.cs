@@ -74,6 +74,14 @@ public class AutomationLoader : IAutomationLoader
             return false;
         }
 
+        IncludeSyntax missingInclude = syntax.SyntaxParts.OfType<IncludeSyntax>().FirstOrDefault(i => GetIdForName(i.IncludeIdentifier.Value) == null);
+        if (missingInclude != null)
+        {
+            designComponent = null;
+            error = $"Included automation '{missingInclude.IncludeIdentifier.Value}' could not be found in the workspace.";
+            return false;
+        }
+
         IAutomator automator = compCreator.CreateComponent(typeof(Automator)) as IAutomator;
         automator.Id = new ComponentIdentity(automationId);
         ((IDesignComponent)automator).Name = Path.GetFileNameWithoutExtension(file.Path);
@@ -102,7 +110,7 @@ public class AutomationLoader : IAutomationLoader
 
     private string GetIdForName(string name)
     {
-        FileInformation inc = mWorkspaceIndexService.GetAllFiles().First(f => f.Type == DesignerType.Automation && Path.GetFileNameWithoutExtension(f.Path).Replace(" ", "_").Equals(name, StringComparison.OrdinalIgnoreCase));
-        return inc.Id;
+        FileInformation inc = mWorkspaceIndexService.GetAllFiles().FirstOrDefault(f => f.Type == DesignerType.Automation && Path.GetFileNameWithoutExtension(f.Path).Replace(" ", "_").Equals(name, StringComparison.OrdinalIgnoreCase));
+        return inc?.Id;
     }
 }
