@@ -243,7 +243,7 @@ namespace Torrovio.RASL.Design.Services
             {
                 MemberPrototype toPrototype = fromBlock.Connectable?.MemberPrototypes?.ToList()?.FirstOrDefault(
                     prototype =>
-                        string.Equals(prototype.MemberName, fromMemberPrototype.MemberName, StringComparison.Ordinal));
+                        string.Equals(prototype.MemberName, toMember.Name, StringComparison.Ordinal));
                 if (toPrototype != null)
                     toPrototype.CastTypeName = fromMemberPrototype.CastTypeName;
             }
