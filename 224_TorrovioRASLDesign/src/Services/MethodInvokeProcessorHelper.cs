@@ -190,7 +190,7 @@ namespace Torrovio.RASL.Design.Services
 
             if (methodBlock.DefaultExecutionOutPort != null && newMethodBlock.DefaultExecutionOutPort != null)
             {
-                foreach (var link in methodBlock.DefaultExecutionOutPort.OutgoingLinks)
+                foreach (var link in methodBlock.DefaultExecutionOutPort.OutgoingLinks.ToList())
                 {
                     var toBlock = link.ToBlock;
                     session.Designer.DeleteLink(link.LinkPartId);
@@ -220,7 +220,7 @@ namespace Torrovio.RASL.Design.Services
 
                 if (fitting.InPort != null)
                 {
-                    foreach (var link in fitting.InPort.IncomingLinks)
+                    foreach (var link in fitting.InPort.IncomingLinks.ToList())
                     {
                         var fromPort = link.FromConnectionPort;
                         session.Designer.DeleteLink(link.LinkPartId);
@@ -230,7 +230,7 @@ namespace Torrovio.RASL.Design.Services
 
                 if (fitting.OutPort != null)
                 {
-                    foreach (var link in fitting.OutPort.OutgoingLinks)
+                    foreach (var link in fitting.OutPort.OutgoingLinks.ToList())
                     {
                         var toPort = link.ToConnectionPort;
                         session.Designer.DeleteLink(link.LinkPartId);
