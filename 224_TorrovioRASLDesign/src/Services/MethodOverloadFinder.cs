@@ -328,6 +328,7 @@ namespace Torrovio.RASL.Design.Services
                     if (link?.FromConnectionPort != null)
                     {
                         info.InputType = link.FromConnectionPort.DataType;
+                        continue;
                     }
                 }
 
