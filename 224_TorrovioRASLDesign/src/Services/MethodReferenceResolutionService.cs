@@ -47,7 +47,8 @@ namespace Torrovio.RASL.Design.Services
         public MethodInvokeSyntax RetrieveAndRemoveSyntax(SyntaxNode inputSyntax)
         {
             //  Remove surrounding trivia
-            while (inputSyntax.Parent.SyntaxParts[inputSyntax.Parent.SyntaxParts.IndexOf(inputSyntax) - 1] is SyntaxTrivia)
+            while (inputSyntax.Parent.SyntaxParts.IndexOf(inputSyntax) > 0
+                && inputSyntax.Parent.SyntaxParts[inputSyntax.Parent.SyntaxParts.IndexOf(inputSyntax) - 1] is SyntaxTrivia)
             {
                 inputSyntax.Parent.SyntaxParts.RemoveAt(inputSyntax.Parent.SyntaxParts.IndexOf(inputSyntax) - 1);
             }
