@@ -43,7 +43,11 @@ namespace Torrovio.RASL.Design.Services
             CloneKeyType keyType = ParseKeyType(keyTypeText);
             bool setUpstream = string.Equals(setUpstreamText, "true", StringComparison.OrdinalIgnoreCase);
 
-            KeyInfo keyInfo = FindMatchingKeyInfo(connectableHost) ?? new KeyInfo();
+            KeyInfo keyInfo = string.IsNullOrWhiteSpace(keyName)
+                ? FindMatchingKeyInfo(connectableHost)
+                : connectableHost.KeyInfos.Cast<KeyInfo>().FirstOrDefault(k => string.Equals(k.KeyName, keyName, StringComparison.Ordinal))
+                  ?? connectableHost.KeyInfos.Cast<KeyInfo>().FirstOrDefault(k => string.IsNullOrWhiteSpace(k.KeyName));
+            keyInfo = keyInfo ?? new KeyInfo();
             if (keyInfo.CloneContextId == null || ComponentIdentity.IsNullOrEmpty(keyInfo.CloneContextId))
             {
                 keyInfo.CloneContextId = connectableHost.CloneContextId;
