@@ -105,6 +105,9 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
                 Session.SetBlockExecutionOutPort(getBlock, getBlock.DefaultExecutionOutPort);
             }
 
+            Session.SetLastBlock(getBlock);
+            SyntaxProcessorHelper.ProcessChildSyntax(syntax.Body);
+
             return true;
         }
     }
