@@ -88,7 +88,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
             else if (parameterDeclarations.Any(p => p.ModifierKeyword != null))
             {
                 // If there's no named exit points, create a single exit point block if there are output parameters, but only once
-                IExitPointBlock exitPointBlock = installedExitPointBlocks.SingleOrDefault() ?? Session.Designer.CreateExitPointBlock();
+                IExitPointBlock exitPointBlock = installedExitPointBlocks.FirstOrDefault() ?? Session.Designer.CreateExitPointBlock();
                 exitPointBlocks.Add(exitPointBlock);
                 Session.AddBlock(exitPointBlock, entryPointSyntax);
             }
