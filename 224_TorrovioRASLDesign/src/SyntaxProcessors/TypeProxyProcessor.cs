@@ -99,6 +99,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
             result.Append(baseType);
             result.Append('`');
             result.Append(GetGenericArgumentCount(genericArguments));
+            result.Append('[');
 
             var argumentList = SplitGenericArguments(genericArguments);
             for (int i = 0; i < argumentList.Length; i++) {
@@ -110,6 +111,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
                 result.Append(']');
             }
 
+            result.Append(']');
             return result.ToString();
         }
 
