@@ -167,8 +167,9 @@ namespace Torrovio.Recording.Services
             {
                 if (CurrentState == ApplicationManagerState.Restarting)
                 {
+                    var appIds = mApplicationDictionary.Keys.ToList();
                     ClearAppDictionary();
-                    InternalStartApplications(new[] { e.Application.Id });
+                    InternalStartApplications(appIds);
                     return;
                 }
 
