@@ -109,6 +109,9 @@ namespace Torrovio.Recording.Services
                                .Where( a => mDesignerIndexService.IsDesignerOpen(a) && 
                                mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(a), DesignComponentKind.Adapter)) ;
             
+            if (appIds == null)
+                return;
+
             foreach(var appId in appIds)
             {
                 mDesignerIndexService.SaveDesigner(appId);
