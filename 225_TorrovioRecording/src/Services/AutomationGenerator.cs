@@ -539,9 +539,9 @@ namespace Torrovio.Recording.Services
 							AddCopyFromControlSourceBlock(generationInfo, newBlock, step.Application, inputInfo, paramInfo.Name, inputBlocks);
 							break;
 						case InputTypes.Variable:
-							if (step.PrimaryInput.VariableInputInfo != null)
+							if (inputInfo.VariableInputInfo != null)
 							{
-                                AddInputVariableDataTargetBlock(generationInfo, newBlock, step.ControlId, paramInfo.Name, step.PrimaryInput.VariableInputInfo, ref inputBlocks);
+                                AddInputVariableDataTargetBlock(generationInfo, newBlock, step.ControlId, paramInfo.Name, inputInfo.VariableInputInfo, ref inputBlocks);
 							}
 							break;
 					}
