@@ -56,7 +56,7 @@ namespace Torrovio.Recording.Services
       if (inputDataType == null)
       {
         inputInfo.InputType = InputTypes.None;
-        inputInfo.InputValue = inputValue;
+        inputInfo.InputValue = inputValue is InputInfo ? inputInfo.InputValue : inputValue;
         return inputInfo;
       }
 
@@ -67,11 +67,11 @@ namespace Torrovio.Recording.Services
         return inputInfo;
       }
 
-      bool isNullOrEmpty = inputValue == null || inputValue is string stringInputValue && string.IsNullOrEmpty(stringInputValue);
+      bool isNullOrEmpty = inputInfo.InputValue == null || inputInfo.InputValue is string stringInputValue && string.IsNullOrEmpty(stringInputValue);
       if (!isNullOrEmpty)
       {
         // Check for any matches
-        var matches = mControlAccessMonitor.FindMatches(inputDataType, inputValue).
+        var matches = mControlAccessMonitor.FindMatches(inputDataType, inputInfo.InputValue).
           Where(t => !targetId.Equals(t.Id));
         TargetDataInfo firstMatch = matches.FirstOrDefault();
         if (firstMatch != null)
@@ -113,7 +113,7 @@ namespace Torrovio.Recording.Services
       if (inputDataType == null)
       {
         inputInfo.InputType = InputTypes.None;
-        inputInfo.InputValue = inputValue;
+        inputInfo.InputValue = inputValue is InputInfo ? inputInfo.InputValue : inputValue;
         return inputInfo;
       }
 
