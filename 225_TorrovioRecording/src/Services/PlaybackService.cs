@@ -516,14 +516,14 @@ namespace Torrovio.Recording.Services
 				}
 
 				// Convert to the parameter type
-				if (!mTypeConversionService.CanConvert(value.GetType(), parameterInfos[i].ParameterType))
+				if (value != null && !mTypeConversionService.CanConvert(value.GetType(), parameterInfos[i].ParameterType))
 				{
 					mLogger.LogError<PlaybackService>(StudioLoggerConsts.RECORDING,
 						$"Cannot convert parameter {parameterInfos[i].Name} to {parameterInfos[i].ParameterType.Name}.  ControlId: {step.ControlId} Method: {methodInfo.Name}");
 					return;
 				}
 
-				args.Add(mTypeConversionService.ConvertTo(value, parameterInfos[i].ParameterType));
+				args.Add(value == null ? null : mTypeConversionService.ConvertTo(value, parameterInfos[i].ParameterType));
 			} // for method parameter count
 
 			// Highlight if we need to
@@ -654,8 +654,8 @@ namespace Torrovio.Recording.Services
 			try
 			{
 				// Do we have an output type? If so, set it in our collection
-				string outputValueName = TryGetOutputValueName(step.OutputInfo);
-				if (!string.IsNullOrWhiteSpace(outputValueName) || !mInputValues.ContainsKey(outputValueName))
+				string outputValueName = step.OutputInfo.OutputType == OutputTypes.None ? null : TryGetOutputValueName(step.OutputInfo);
+				if (!string.IsNullOrWhiteSpace(outputValueName))
 				{
 					object outputValue = mValueManager.GetPropertyValue(propInfo, control);
 
