@@ -461,24 +461,25 @@ namespace Torrovio.Recording.Services
                 if (app != null)
                 {
                     // Create it
+                    Step step;
                     mLock.EnterWriteLock();
                     try
                     {
-                        var step = mStepFactory.CreateStep(app, controlId, memberData,inputs.ToArray(), output);
+                        step = mStepFactory.CreateStep(app, controlId, memberData,inputs.ToArray(), output);
                         step.TargetId = targetElementId;
-
-                        mUIThreadInvoker.Invoke(() =>
-                        {
-                            mSteps.Add(step);
-
-                            if (mCurrentDetectionState == LoginDetectionState.None)
-                                LoginDetectionCheck();
-                        });
                     }
                     finally
                     {
                         mLock.ExitWriteLock();
                     }
+
+                    mUIThreadInvoker.Invoke(() =>
+                    {
+                        mSteps.Add(step);
+
+                        if (mCurrentDetectionState == LoginDetectionState.None)
+                            LoginDetectionCheck();
+                    });
                 }
                 else
                 {
@@ -594,14 +595,14 @@ namespace Torrovio.Recording.Services
         /// </summary>
         public void ClearSteps()
         {
-            mLock.EnterReadLock();
+            mLock.EnterWriteLock();
             try
             {
                 mSteps.Clear();
             }
             finally
             {
-                mLock.ExitReadLock();
+                mLock.ExitWriteLock();
             }
         }
 
