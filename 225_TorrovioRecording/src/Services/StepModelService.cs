@@ -407,7 +407,7 @@ namespace Torrovio.Recording.Services
                     {
                         ParameterInfo currentInput = memberInputs[i];
 
-                        if (inputInfos.Count < (i + 1))
+                        while (inputInfos.Count < (i + 1))
                         {
                             InputTypes type = i == 0 && !(mStep is ManualStep) ? InputTypes.Control : InputTypes.Static;
                             inputInfos.Add(new InputInfo { InputType = type });
