@@ -772,7 +772,14 @@ namespace Torrovio.Remoting
                         throw new ApplicationException(String.Format("Struct {0} does not contain a field with name {1} and cannot be unmarshalled", actualRecordType, strName));
                     }
 
-                    fi.SetValue(retVal, memberVariant.GetValue(true));
+                    if (memberVariant.IsRecord)
+                    {
+                        fi.SetValue(retVal, memberVariant.GetRecord(fi.FieldType));
+                    }
+                    else
+                    {
+                        fi.SetValue(retVal, memberVariant.GetValue(true));
+                    }
                 }
 
                 return retVal;
@@ -781,7 +788,7 @@ namespace Torrovio.Remoting
 
         public void SetObjectRefValueFull(IpcUri uri, IpcUri parentUri, string virtualInterfaceTypeName, string virtualTargetTypeName, string nativeTypeName, string nativeVersion)
         {
-            int len = (Marshal.SizeOf(uri.GetType()) * 2) + 8;
+            int len = (Marshal.SizeOf(uri.GetType()) * 2) + (Marshal.SizeOf(typeof(int)) * 4);
             SharedMemory sm = new SharedMemory(len);
             IntPtr p = sm.Pointer;
 
