@@ -53,7 +53,7 @@ namespace Torrovio.Remoting
                     Guid iid = Marshal.GenerateGuidForType(interfaceType);
                     if (!mIidToTypeMap.ContainsKey(iid))
                     {
-                        mIidToTypeMap[iid] = type;
+                        mIidToTypeMap[iid] = interfaceType;
                     }
                 }
             }
