@@ -42,6 +42,7 @@ namespace Torrovio.Remoting
     protected object mSyncRoot = new object();
 
     protected static uint sNextSequenceNumber = 1;
+    private static readonly object sSequenceNumberLock = new object();
 
     protected abstract string GetEndpointDescription();
     protected abstract void SetupTransport();
@@ -121,7 +122,14 @@ namespace Torrovio.Remoting
         InvokeTransportContainer invokeContainer = new InvokeTransportContainer(sharedMemHandle);
 
         newInvokeWait.SharedMemoryHandles.Add(sharedMemHandle);
-        SendAsynchronous(invokeContainer, newInvokeWait);
+        if (!SendAsynchronous(invokeContainer, newInvokeWait))
+        {
+          lock (mQueuedInvokes)
+          {
+            mQueuedInvokes.Remove(newSequenceNumber);
+          }
+          ((InvokeWait)newInvokeWait).InvokeComplete(new ReturnMessage(new InvokeNotHandledException(string.Format("Method invocation for method {0} to URI {1} at endpoint {2} was not handled", message.MethodName, GetProxyFromMessage(message).Uri, this.GetEndpointDescription())), message));
+        }
       }
       else
       {
@@ -398,7 +406,10 @@ namespace Torrovio.Remoting
 
     protected static uint GetNextSequenceNumber()
     {
-      return sNextSequenceNumber++;
+      lock (sSequenceNumberLock)
+      {
+        return sNextSequenceNumber++;
+      }
     }
 
     IMethodReturnMessage ProcessInvokeResult(IMethodCallMessage originalMessage, InvokeTransportContainer invokeContainer)
