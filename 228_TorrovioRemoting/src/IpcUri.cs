@@ -81,6 +81,15 @@ namespace Torrovio.Remoting
 			return new IpcUri(DEFAULT, DEFAULT, DEFAULT, (ulong)virtualWindowHandle);
 		}
 
+        private static bool TryParseId(string text, out ulong value){
+            string trimmed = text.Trim();
+            if (trimmed == "DEFAULT" || trimmed == "Current"){
+                value = DEFAULT;
+                return true;
+            }
+            return ulong.TryParse(trimmed, System.Globalization.NumberStyles.HexNumber, null, out value);
+        }
+
         public static bool Parse(string uriString, out IpcUri uri){
             //Empty IpcUri means no ipc packet
             uri = IpcUri.Empty;
@@ -102,22 +111,22 @@ namespace Torrovio.Remoting
                 }
                 switch (pairs[0].Trim().ToLower()){
                     case "o":
-                        if (!ulong.TryParse(pairs[1].Trim(), System.Globalization.NumberStyles.HexNumber, null, out outUri.ObjectId)){
+                        if (!TryParseId(pairs[1], out outUri.ObjectId)){
                             return false;
                         }
                         break;
                     case "t":
-                        if (!ulong.TryParse(pairs[1].Trim(), System.Globalization.NumberStyles.HexNumber, null, out outUri.TranslatorId)){
+                        if (!TryParseId(pairs[1], out outUri.TranslatorId)){
                             return false;
                         }
                         break;
                     case "b":
-                        if (!ulong.TryParse(pairs[1].Trim(), System.Globalization.NumberStyles.HexNumber, null, out outUri.BrokerId)){
+                        if (!TryParseId(pairs[1], out outUri.BrokerId)){
                             return false;
                         }
                         break;
                     case "p":
-                        if (!ulong.TryParse(pairs[1].Trim(), System.Globalization.NumberStyles.HexNumber, null, out outUri.ProcessId)){
+                        if (!TryParseId(pairs[1], out outUri.ProcessId)){
                             return false;
                         }
                         break;
