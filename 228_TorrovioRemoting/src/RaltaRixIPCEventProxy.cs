@@ -96,6 +96,11 @@ namespace Torrovio.Remoting
 			{
 				retVal = InvokeManagement.RaiseEvent((IMethodCallMessage)msg);
 			}
+			else
+			{
+				System.Threading.ThreadPool.QueueUserWorkItem(state => InvokeManagement.RaiseEvent(methodCallMessage));
+				retVal = new ReturnMessage(null, null, 0, methodCallMessage.LogicalCallContext, methodCallMessage);
+			}
 
 			return retVal;
 		}
