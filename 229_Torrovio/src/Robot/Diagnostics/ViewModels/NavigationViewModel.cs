@@ -96,6 +96,7 @@ using Services;
         #region IUtilityEvents Interface methods
         public void NotifyUtilityOpen(IUtilityInfo utility)
         {
+            bool isFound = false;
             foreach (var buttonInfo in ActiveButtonInfos)
             {
                 if (buttonInfo is BaseButtonInfo baseButtonInfo)
@@ -107,11 +108,14 @@ using Services;
                     utilityButtonInfo.UtilityInfo == utility)
                 {
                     utilityButtonInfo.IsMenuSelected = true;
-                    return;
+                    isFound = true;
                 }
 
             }
-            ActiveButtonInfos.Add(new UtilityButtonInfo(utility){IsMenuSelected = true} );
+            if (!isFound)
+            {
+                ActiveButtonInfos.Add(new UtilityButtonInfo(utility){IsMenuSelected = true} );
+            }
         }
 
         [ExcludeFromCodeCoverage]
