@@ -79,6 +79,10 @@ namespace Torrovio.Runtime
             {
                 LogErrors(errors);
             });
+            if (mRuntimeOptions == null)
+            {
+                return;
+            }
 
             base.OnStartup(e);
 
