@@ -443,15 +443,14 @@ namespace Torrovio.Studio.Services
 			this.mWorkspaceIndexService.UpdateData(fileName, null);
 
 			// get a designer located at the same position as this designer
-			int designerIndex = mDesigners.IndexOf(fileName);
+			int designerIndex = mDesigners.FindIndex(d => d.Equals(fileName, StringComparison.OrdinalIgnoreCase));
 
-			// Remove and IndexOf compare exactly, while the earlier Contains check ignores case,
-			// so a name differing only in case passes the check but removes nothing and leaves
-			// designerIndex at -1.
-			mDesigners.Remove(fileName);
+			// The index is found ignoring case, like the earlier Contains check, so a name
+			// differing only in case still removes the listed tab.
+			mDesigners.RemoveAt(designerIndex);
 
 			// activate another designer if currently activated designer is being closed
-			if (fileName == ActiveDesignerFileName)
+			if (string.Equals(fileName, ActiveDesignerFileName, StringComparison.OrdinalIgnoreCase))
 			{
 				if (mDesigners.Count == 0)
 				{
@@ -1218,6 +1217,11 @@ namespace Torrovio.Studio.Services
 						if (mDesigners[i].Equals(oldPath, StringComparison.OrdinalIgnoreCase))
 						{
 							// rename designer
+							if (mDesigners[i].Equals(mActiveDesignerFileName, StringComparison.OrdinalIgnoreCase))
+							{
+								mActiveDesignerFileName = newPath;
+							}
+
 							mDesigners[i] = newPath;
 							break;
 						}
