@@ -277,11 +277,11 @@ namespace Torrovio.Studio.Services
 			}));
 
 			mWorkspaceIndexService.UpdateData(fileName, null, null); 
-			var i = mDesigners.IndexOf(fileName);
-			mDesigners.Remove(fileName);
+			var i = mDesigners.FindIndex(d => d.Equals(fileName, StringComparison.OrdinalIgnoreCase));
+			mDesigners.RemoveAt(i);
 			// The tab that slid into the closed slot becomes active, or the new last tab if the
 			// closed one was last. With [a,b,c], closing c activates b and closing a activates b.
-			if (fileName == ActiveDesignerFileName)
+			if (string.Equals(fileName, ActiveDesignerFileName, StringComparison.OrdinalIgnoreCase))
 			{
 				if (mDesigners.Count == 0)
 					ActiveDesignerFileName = null;
@@ -821,9 +821,13 @@ namespace Torrovio.Studio.Services
 						if (mDesigners[i].StartsWith(oldPath, StringComparison.OrdinalIgnoreCase))
 							mDesigners[i] = newPath + mDesigners[i].Substring(oldPath.Length);
 					}
+					if (mActiveDesignerFileName != null && mActiveDesignerFileName.StartsWith(oldPath, StringComparison.OrdinalIgnoreCase))
+						mActiveDesignerFileName = newPath + mActiveDesignerFileName.Substring(oldPath.Length);
 					break;
 				case ItemType.File:
 				case ItemType.FileContainer:
+					if (string.Equals(mActiveDesignerFileName, oldPath, StringComparison.OrdinalIgnoreCase))
+						mActiveDesignerFileName = newPath;
 					for (var i = 0; i < mDesigners.Count; i++)
 					{
 						if (mDesigners[i].Equals(oldPath, StringComparison.OrdinalIgnoreCase))
