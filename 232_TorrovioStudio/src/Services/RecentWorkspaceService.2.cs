@@ -14,7 +14,7 @@ namespace Torrovio.Studio.Services
     /// <summary>
     /// Keeps at most ten recent projects, newest first, and saves the list after every change.
     /// </summary>
-    [Registration(RegistrationType.SINGLETON)]
+    [Registration(RegistrationType.Singleton)]
     public class RecentWorkspaceService : IRecentWorkspaceService, IWorkspaceEvents
     {
         private readonly IConfigurationService mConfigurationService;
