@@ -71,10 +71,13 @@ namespace Torrovio.Studio.Services
         /// </summary>
         public void SubscribeEvents(T events, int priority)
         {
-            SubscribeEvents(events);
-            SubscriberInfo existing = mSubscribers.First(s => s.Subscriber == events);
-            existing.Priority = priority;
-            mSubscribers.Sort(this);
+            lock (mLock)
+            {
+                SubscribeEvents(events);
+                SubscriberInfo existing = mSubscribers.First(s => s.Subscriber == events);
+                existing.Priority = priority;
+                mSubscribers.Sort(this);
+            }
         }
 
         public void UnsubscribeEvents(T events)
