@@ -99,8 +99,8 @@ namespace Torrovio.Studio.UI.Behaviors
 
             fe.Unloaded -= FrameworkElement_Unloaded;
 
-            // Unloaded is handled once. The entry is dropped at the end, so a reloaded element is
-            // not recorded.
+            // The entry is dropped at the end; the bindings go back to the element and both
+            // handlers are attached again, so a reloaded element moves them once more.
             if (!mWindowCommands.ContainsKey(fe))
             {
                 return;
@@ -120,6 +120,15 @@ namespace Torrovio.Studio.UI.Behaviors
                     window.InputBindings.Remove(ibZero);
                 }
             }
+
+            // Recorded in reverse, so adding from the end restores the original order.
+            for (var j = commands.InputBindings.Count - 1; j >= 0; --j)
+            {
+                fe.InputBindings.Add(commands.InputBindings[j]);
+            }
+
+            fe.Loaded += FrameworkElement_Loaded;
+            fe.Unloaded += FrameworkElement_Unloaded;
 
             mWindowCommands.Remove(fe);
         }
