@@ -126,10 +126,10 @@ namespace Torrovio.Studio.ViewModels
 				return false;
 			}
 
-			// Suffix match with case ignored: "log.txt" also matches an existing "mylog.txt", so
-			// such names are rejected as duplicates as well.
+			// File name match with case ignored: "log.txt" matches an existing "LOG.TXT" but not
+			// "mylog.txt".
 			var containsFile = mWorkspaceIndexService.GetAllFiles(true)
-				.Any(f => f.EndsWith(NewName, StringComparison.OrdinalIgnoreCase));
+				.Any(f => string.Equals(Path.GetFileName(f), NewName, StringComparison.OrdinalIgnoreCase));
 			if(containsFile)
 			{
 				RaiseError(nameof(NewName), $"File named '{NewName}' already exists.");
