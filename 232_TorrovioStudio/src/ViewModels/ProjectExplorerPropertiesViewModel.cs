@@ -337,7 +337,7 @@ namespace Torrovio.Studio.ViewModels
       // Reference comparison: only a rename of the item currently shown refreshes the panel.
       if (currentItem == null || (object) currentItem != mItem)
         return;
-      UpdateProperties(currentItem.Name, currentItem.ItemType, oldPath);
+      UpdateProperties(currentItem.Name, currentItem.ItemType, newPath);
     }
 
     public void NotifyWorkspaceItemDeleted(string path, ItemType type)
@@ -402,6 +402,8 @@ namespace Torrovio.Studio.ViewModels
       // A new delegate still removes the handler because delegates compare by target and method.
       // The fields are nulled so a second Dispose does nothing and Description stops writing
       // through.
+      mSubscription?.UnsubscribeEvents(this);
+      mWorkspaceService?.Subscription?.UnsubscribeEvents(this);
       if (mDeploymentService != null)
       {
         mDeploymentService.AssetDeployed -= new EventHandler(DeploymentService_AssetDeployed);
