@@ -286,7 +286,7 @@ namespace Torrovio.Studio.ViewModels
             {
                 case ItemType.Directory:
                     // Directories are checked against the current path without the file id.
-                    if (!mFileNameValidationService.IsValidDirectoryName(NewName, mPath, out var directoryNameError))
+                    if (!mFileNameValidationService.IsValidDirectoryName(NewName.Trim(), mPath, out var directoryNameError))
                     {
                         this.RaiseError(nameof(NewName), directoryNameError);
                         return false;
@@ -297,7 +297,7 @@ namespace Torrovio.Studio.ViewModels
                 case ItemType.FileContainer:
                     // File kinds, including DirectoryContainerHost, are checked with the file id,
                     // which may be null.
-                    if (!mFileNameValidationService.IsValidFileName(NewName, mPath, mFileId, out var fileNameError))
+                    if (!mFileNameValidationService.IsValidFileName(NewName.Trim(), mPath, mFileId, out var fileNameError))
                     {
                         this.RaiseError(nameof(NewName), fileNameError);
                         return false;
