@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Collections.Generic;
 using Torrovio.Core.Shared.Services;
 using Torrovio.Core.Shared.ViewModels;
 using Torrovio.Shared;
@@ -185,8 +186,8 @@ namespace Torrovio.Studio.ViewModels
 
         private void ProcessingIndicator_ClearIndicator(object sender, ClearIndicatorEventArgs e)
         {
-            // There are three clear forms: ClearAll empties the stack, no GroupId pops the top
-            // entry, and a GroupId removes every message with that SessionId.
+            // There are three clear forms: ClearAll empties the stack, no GroupId removes the topmost
+            // Processing entry, and a GroupId removes every message with that SessionId.
             if (e.ClearAll)
             {
                 mStatusBarMessageStack.Clear();
@@ -195,9 +196,18 @@ namespace Torrovio.Studio.ViewModels
             {
                 // This guard is needed because Pop on an empty Stack throws
                 // InvalidOperationException.
+                var aboveProcessing = new Stack<StatusBarMessage>();
+                while (mStatusBarMessageStack.Count > 0 && mStatusBarMessageStack.Peek().StatusMode != StatusMode.Processing)
+                {
+                    aboveProcessing.Push(mStatusBarMessageStack.Pop());
+                }
                 if (mStatusBarMessageStack.Count > 0)
                 {
                     mStatusBarMessageStack.Pop();
+                }
+                while (aboveProcessing.Count > 0)
+                {
+                    mStatusBarMessageStack.Push(aboveProcessing.Pop());
                 }
             }
             else
