@@ -436,7 +436,7 @@ namespace Torrovio.Studio.ViewModels
             }
             else
             {
-                args.Cancel = false;
+                args.Cancel = true;
             }
         }
 
