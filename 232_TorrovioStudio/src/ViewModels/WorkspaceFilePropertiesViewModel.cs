@@ -456,7 +456,7 @@ namespace Torrovio.Studio.ViewModels
                 return;
             }
 
-            this.UpdateProperties(item.Name, item.ItemType, oldPath);
+            this.UpdateProperties(item.Name, item.ItemType, newPath);
         }
 
         /// <summary>
