@@ -526,7 +526,7 @@ namespace Torrovio.Studio.ViewModels
             get
             {
                 return mStateChangeService == null || mStateChangeService.State == ShellState.Design
-                    || mDebuggerService.State == DebuggerState.Paused ?
+                    || mDebuggerService?.State == DebuggerState.Paused ?
                         Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -1455,6 +1455,11 @@ namespace Torrovio.Studio.ViewModels
         /// </returns>
         protected internal bool RunWithoutDebuggerCanExecute(object parameter)
         {
+            if (!mWorkspaceIndexService.IsOpen())
+            {
+                return false;
+            }
+
             return RunWithoutDebuggerVisibility == Visibility.Visible;
         }
 
