@@ -91,9 +91,9 @@ namespace Torrovio.Studio.Workspace
                 throw new ArgumentNullException("folderName");
             }
 
-            // The extension is stripped from the last path segment, so a folder path "C:\P\v1.2"
-            // creates a folder named "v1" under "C:\P".
-            this.mWorkspaceFolderCreator.CreateFolder(Path.GetFileNameWithoutExtension(folderName), Path.GetDirectoryName(folderName));
+            // The last path segment is used whole as the folder name, so a folder path "C:\P\v1.2"
+            // creates a folder named "v1.2" under "C:\P".
+            this.mWorkspaceFolderCreator.CreateFolder(Path.GetFileName(folderName), Path.GetDirectoryName(folderName));
         }
     }
 }
