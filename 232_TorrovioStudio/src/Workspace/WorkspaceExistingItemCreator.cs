@@ -174,7 +174,7 @@ namespace Torrovio.Studio.Workspace {
             var misceFiles = files.Where(f => f.Type == FileType.Extra);
             // Extra files are updated only when IDs change, and they get the primary file's old
             // and new ID pair.
-            if (misceFiles.Any() && generateNewId) {
+            if (misceFiles.Any() && generateNewId && (string.IsNullOrEmpty(files.First().Id) || !string.IsNullOrEmpty(files.First().NewId))) {
                 /*
                  * Files were found of type 'Extra' that might need updating ... especially if they are new
                  */
@@ -307,9 +307,8 @@ namespace Torrovio.Studio.Workspace {
             }
 
             var ids = new Dictionary<string, string>();
-            // When the primary file has an ID, it is mapped even if NewId stayed null; a null
-            // NewId would then reach string.Replace as the replacement.
-            if (!string.IsNullOrEmpty(files[0].Id)) {
+            // The primary file's ID is mapped only when it has both an ID and a new ID.
+            if (!string.IsNullOrEmpty(files[0].Id) && !string.IsNullOrEmpty(files[0].NewId)) {
                 ids.Add(files[0].Id, files[0].NewId);
             }
 
