@@ -431,12 +431,11 @@ namespace Torrovio.Studio.Workspace
                 }
             }
 
-            // Container was resolved only when the selection was modifiable. For DoNotAdd and
-            // AlwaysAdd the new item is reported to that container. Folders are reported but are
+            // Container was resolved only when the selection was modifiable. For every type other
+            // than DoNotAdd the new item is reported to that container. Folders are reported but are
             // never indexed as container children.
             if (container != null &&
-                (addsToContainer == AddToContainerType.DoNotAdd ||
-                 addsToContainer == AddToContainerType.AlwaysAdd))
+                addsToContainer != AddToContainerType.DoNotAdd)
             {
                 mWorkspaceService.NotifyContainerItemAdded(container.Path, path);
                 if (itemType != AddType.Folder)
