@@ -135,7 +135,7 @@ namespace Torrovio.RpaService.Common
                 RobotManagerBaseUrl = Settings[BASE_URL_KEY];
                 Loggers.Debug($"RPA Service '{BASE_URL_KEY}': '{RobotManagerBaseUrl}' Source Config File: 'RpaService.config'");
 
-                RobotManagerProxy = Settings[PROXY_ADDRESS_KEY];
+                RobotManagerProxy = Settings.ContainsKey(PROXY_ADDRESS_KEY) ? Settings[PROXY_ADDRESS_KEY] : string.Empty;
                 Loggers.Debug($"RPA Service '{PROXY_ADDRESS_KEY}': '{RobotManagerProxy}' Source Config File: 'RpaService.config'");
             }
             else
