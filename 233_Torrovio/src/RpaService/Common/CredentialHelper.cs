@@ -176,7 +176,7 @@ namespace Torrovio.RpaService.Common
             // Continue if credentials do not exist. No need to check duplicate if credentials do not exist.
             if (GetCredentials(entryName, targetWorkgroup, targetRobotIndex, out string domain, out string userName, out SecureString password, out string workgroup, useDpapi: true) == false)
                 return false;
-            return userName.Equals(targetUserName, StringComparison.InvariantCultureIgnoreCase) || workgroup.Equals(targetWorkgroup, StringComparison.InvariantCultureIgnoreCase);
+            return userName.Equals(targetUserName, StringComparison.InvariantCultureIgnoreCase) || string.Equals(workgroup, targetWorkgroup, StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>
