@@ -78,6 +78,7 @@ namespace Torrovio.RpaService.Common
 
             AxMsRdpClient9NotSafeForScripting rdpConnection = null;
             Form rdpForm = null;
+            var connectionCreated = new System.Threading.ManualResetEventSlim(false);
 
             // Create an STA thread, and add the RDP control to its parent form
             var thread = new System.Threading.Thread(() =>
@@ -168,6 +169,8 @@ namespace Torrovio.RpaService.Common
                     // Connect
                     rdpConnection.Connect();
 
+                    connectionCreated.Set();
+
                     // Start a new message loop for the parent form
                     System.Windows.Forms.Application.Run(rdpForm);
                 };
@@ -176,6 +179,7 @@ namespace Torrovio.RpaService.Common
             thread.IsBackground = true;
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();
+            connectionCreated.Wait();
 
             return (rdpConnection, rdpForm);
         }
