@@ -96,14 +96,14 @@ namespace Torrovio.RpaService.Common
 
 			// the (mMaxEntries % 2) keeps the number of retry times as even (this is needed 
 			//  when checking in RuntimeLaunchController.WaitForRuntimeBackoff)
-			int toRemove = mMaxEntries % 2;
+			int toRemove = mMaxEntries / 2 + mMaxEntries % 2;
 			var currentItems = File.ReadAllLines(fileName);
 			// The file is left unchanged when it holds fewer lines than toRemove.
 			if (currentItems.Length < toRemove)
 				return;
-			// Keeps only the last toRemove lines. With 100 entries that is 0, so the file is
-			// emptied; with 101 the last line is kept.
-			File.WriteAllLines(fileName, currentItems.Skip(currentItems.Length - toRemove));
+			// Removes the oldest toRemove lines and keeps the rest. With 100 entries that is 50;
+			// with 101 it is 51.
+			File.WriteAllLines(fileName, currentItems.Skip(toRemove));
 		}
 	}
 }
