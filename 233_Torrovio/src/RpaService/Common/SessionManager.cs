@@ -37,6 +37,7 @@ namespace Torrovio.RpaService.Common
         // WARNING! The RDP client has a bug. It can be used only once per process and then the application hangs till the RDP connection is closed..
         private readonly Dictionary<string, RdpSessionInfo> mRdpSessionsByOperatorId = new Dictionary<string, RdpSessionInfo>(StringComparer.OrdinalIgnoreCase);
         private readonly SemaphoreSlim mRdpAccessControl = new SemaphoreSlim(1, 1);
+        private readonly object mRdpSessionsLock = new object();
 
         // The service publishes this class as a single-call remoting object, which remoting creates with no arguments.
         public SessionManager() : this(false)
@@ -76,13 +77,19 @@ namespace Torrovio.RpaService.Common
             errorMessage = null;
 
             Action clientLogonWatchUnSubscriber = null;
+            int rdpAccessHeld = 0;
             try
             {
                 string forwardedArgs = $"-w \"{EscapeArg(workgroup)}\" -o \"{EscapeArg(operatorId)}\" --robotIndex \"{robotIndex}\" -e \"{EscapeArg(encryptedCredentials)}\" ";
-                if (mRdpSessionsByOperatorId.ContainsKey(operatorId))
+                RdpSessionInfo existingRdpSessionInfo;
+                bool sessionCached;
+                lock (mRdpSessionsLock)
+                {
+                    sessionCached = mRdpSessionsByOperatorId.TryGetValue(operatorId, out existingRdpSessionInfo);
+                }
+                if (sessionCached)
                 {
                     // Operator RDP session object already exists, reuse and reconnect as required.
-                    RdpSessionInfo existingRdpSessionInfo = mRdpSessionsByOperatorId[operatorId];
                     Loggers.Info($"{operatorId} - RDP session '{existingRdpSessionInfo.SessionId}' already exists for this operator, will use existing session to start Runtime. Windows user '{existingRdpSessionInfo.WindowsUser}', domain '{existingRdpSessionInfo.WindowsDomain}', robot index '{existingRdpSessionInfo.RobotIndex}', workgroup '{existingRdpSessionInfo.Workgroup}'.");
 
                     // Get session's logon screen process
@@ -127,14 +134,17 @@ namespace Torrovio.RpaService.Common
                         }
 
                         // We still need to cache the session ID for this operator to avoid a session process race when starting multiple Runtimes
-                        mRdpSessionsByOperatorId.Add(operatorId, new RdpSessionInfo()
+                        lock (mRdpSessionsLock)
                         {
-                            SessionId = sessionId,
-                            Workgroup = workgroup,
-                            WindowsUser = userName,
-                            WindowsDomain = domain,
-                            RobotIndex = robotIndex
-                        });
+                            mRdpSessionsByOperatorId[operatorId] = new RdpSessionInfo()
+                            {
+                                SessionId = sessionId,
+                                Workgroup = workgroup,
+                                WindowsUser = userName,
+                                WindowsDomain = domain,
+                                RobotIndex = robotIndex
+                            };
+                        }
 
                         return true;
                     }
@@ -143,6 +153,7 @@ namespace Torrovio.RpaService.Common
 
                 // Synchronize RDP session creation, but do not block launching Schedulers
                 mRdpAccessControl.Wait();
+                rdpAccessHeld = 1;
 
                 // Listen for process that triggers our connection's disclaimer screen to be removed.
                 ManualResetEvent completedEvent = new ManualResetEvent(false); // success for OnClientLoginComplete or OnConnected
@@ -159,17 +170,23 @@ namespace Torrovio.RpaService.Common
                     rdpSessionObjectCreateEvent.WaitOne();
 
                     // Update session id for operator in cache
-                    mRdpSessionsByOperatorId[operatorId].SessionId = sessionId;
+                    lock (mRdpSessionsLock)
+                    {
+                        mRdpSessionsByOperatorId[operatorId].SessionId = sessionId;
+                    }
                     Loggers.Info($"{operatorId} - Done storing session id.");
                     rdpSessionObjectWriteEvent.Set();
+
+                    // Unblock waiting for new session creation to proceed
+                    if (Interlocked.Exchange(ref rdpAccessHeld, 0) == 1)
+                    {
+                        mRdpAccessControl.Release();
+                    }
 
                     // Get process instance
                     Process newProcess = Process.GetProcessById(int.Parse(newProcId));
                     Loggers.Info($"{operatorId} - Preparing to start scheduler due to explorer or LogonUI process found.");
                     
-                    // Unblock waiting for new session creation to proceed 
-                    mRdpAccessControl.Release();
-
                     // Start scheduler
                     if (!StartScheduler(true, forwardedArgs, newProcess, operatorId))
                     {
@@ -201,7 +218,10 @@ namespace Torrovio.RpaService.Common
                     clientLogonWatchUnSubscriber();
                     RdpConnectionHelper.DestroyRdpConnection(rdpClient, rdpForm);
                     // Clear up RDP access control
-                    mRdpAccessControl.Release();
+                    if (Interlocked.Exchange(ref rdpAccessHeld, 0) == 1)
+                    {
+                        mRdpAccessControl.Release();
+                    }
 
                     errorMessage = $"Failed to create RDP session for operator '{operatorId}' workgroup '{workgroup}' robot index '{robotIndex}'.";
                     Loggers.Error($"{operatorId} - {errorMessage}");
@@ -209,16 +229,19 @@ namespace Torrovio.RpaService.Common
                 }
 
                 // Store session information for future reuse.
-                mRdpSessionsByOperatorId.Add(operatorId, new RdpSessionInfo()
+                lock (mRdpSessionsLock)
                 {
-                    RdpConnection = rdpClient,
-                    RdpForm = rdpForm,
-                    SessionId = 0, // Session ID will be obtained when watcher is triggered for user process
-                    Workgroup = workgroup,
-                    WindowsUser = userName,
-                    WindowsDomain = domain,
-                    RobotIndex = robotIndex
-                });
+                    mRdpSessionsByOperatorId.Add(operatorId, new RdpSessionInfo()
+                    {
+                        RdpConnection = rdpClient,
+                        RdpForm = rdpForm,
+                        SessionId = 0, // Session ID will be obtained when watcher is triggered for user process
+                        Workgroup = workgroup,
+                        WindowsUser = userName,
+                        WindowsDomain = domain,
+                        RobotIndex = robotIndex
+                    });
+                }
                 Loggers.Info($"{operatorId} - Session object created.");
                 rdpSessionObjectCreateEvent.Set();
                 Loggers.Info($"{operatorId} - Waiting for session id to be stored.");
@@ -237,7 +260,10 @@ namespace Torrovio.RpaService.Common
             catch
             {
                 clientLogonWatchUnSubscriber?.Invoke();
-                mRdpAccessControl.Release();
+                if (Interlocked.Exchange(ref rdpAccessHeld, 0) == 1)
+                {
+                    mRdpAccessControl.Release();
+                }
                 throw;
             }
         }
@@ -254,13 +280,17 @@ namespace Torrovio.RpaService.Common
             }
 
             Loggers.Info($"{operatorId} - Started destroying RDP session.");
-            if (!mRdpSessionsByOperatorId.ContainsKey(operatorId))
+            RdpSessionInfo rdpSessionInfo;
+            lock (mRdpSessionsLock)
             {
-                Loggers.Info($"{operatorId} - RDP session not found for operator.");
-                return;
-            }
+                if (!mRdpSessionsByOperatorId.ContainsKey(operatorId))
+                {
+                    Loggers.Info($"{operatorId} - RDP session not found for operator.");
+                    return;
+                }
 
-            RdpSessionInfo rdpSessionInfo = this.mRdpSessionsByOperatorId[operatorId];
+                rdpSessionInfo = this.mRdpSessionsByOperatorId[operatorId];
+            }
             RdpConnectionHelper.DestroyRdpConnection(rdpSessionInfo.RdpConnection, rdpSessionInfo.RdpForm);
 
             try
@@ -274,7 +304,10 @@ namespace Torrovio.RpaService.Common
             }
 
             // Ensure removing entry for operator from cache so next time a new session can be created
-            this.mRdpSessionsByOperatorId.Remove(operatorId);
+            lock (mRdpSessionsLock)
+            {
+                this.mRdpSessionsByOperatorId.Remove(operatorId);
+            }
 
             Loggers.Info($"{operatorId} - RDP session destroyed and cached information removed for operator. Session ID '{rdpSessionInfo.SessionId}', Windows User '{rdpSessionInfo.WindowsUser}', Domain '{rdpSessionInfo.WindowsDomain}', Robot Index '{rdpSessionInfo.RobotIndex}', Workgroup '{rdpSessionInfo.Workgroup}'.");
         }
@@ -286,12 +319,15 @@ namespace Torrovio.RpaService.Common
                 throw new ArgumentNullException(nameof(operatorId));
             }
 
-            if(!mRdpSessionsByOperatorId.ContainsKey(operatorId) || mRdpSessionsByOperatorId[operatorId].SessionId == 0)
+            lock (mRdpSessionsLock)
             {
-                return null;
-            }
+                if(!mRdpSessionsByOperatorId.ContainsKey(operatorId) || mRdpSessionsByOperatorId[operatorId].SessionId == 0)
+                {
+                    return null;
+                }
 
-            return mRdpSessionsByOperatorId[operatorId].SessionId;
+                return mRdpSessionsByOperatorId[operatorId].SessionId;
+            }
         }
 
         /// <summary>
