@@ -97,9 +97,9 @@ namespace Torrovio.Runtime.Core.MessageManifest
         private List<MessageManifest> GetChildRuntimeManifests()
         {
             if (mChildManifests != null) { return mChildManifests; }
-            mChildManifests = new List<MessageManifest>();
+            List<MessageManifest> childManifests = new List<MessageManifest>();
             IRuntime parentRuntime = mDiProvider.TryGetInstance<IRuntime>();
-            if (parentRuntime == null) { return mChildManifests; }
+            if (parentRuntime == null) { mChildManifests = childManifests; return childManifests; }
 
             foreach (IRuntime runtime in parentRuntime.ChildRuntimes)
             {
@@ -108,29 +108,33 @@ namespace Torrovio.Runtime.Core.MessageManifest
                 if (!string.IsNullOrEmpty(jsonContent))
                 {
                     MessageManifest manifest = mSerializerService.Deserialize<MessageManifest>(jsonContent);
-                    mChildManifests.Add(manifest);
+                    childManifests.Add(manifest);
                 }
             }
 
-            return mChildManifests;
+            mChildManifests = childManifests;
+            return childManifests;
         }
 
         private MessageManifest GetScopedManifest(string containerId)
         {
-            if (mScopedManifests.ContainsKey(containerId))
+            lock (mScopedManifests)
             {
-                return mScopedManifests[containerId];
+                if (mScopedManifests.ContainsKey(containerId))
+                {
+                    return mScopedManifests[containerId];
+                }
             }
 
             string jsonContent = mMessageManifestContentService.GetScopedMessageManifestJson(containerId);
             if (string.IsNullOrEmpty(jsonContent))
             {
-                mScopedManifests[containerId] = null;
+                lock (mScopedManifests) { mScopedManifests[containerId] = null; }
                 return null;
             }
 
             MessageManifest manifest = mSerializerService.Deserialize<MessageManifest>(jsonContent);
-            mScopedManifests[containerId] = manifest;
+            lock (mScopedManifests) { mScopedManifests[containerId] = manifest; }
             return manifest;
         }
     }
