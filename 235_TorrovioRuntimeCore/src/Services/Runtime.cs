@@ -338,7 +338,7 @@ namespace Torrovio.Runtime.Core.Services
                     throw new RuntimeAbortedException($"Invalid state: {currentStatus}");
             }
 
-            return mMessageLoop.Invoke(() => InternalExecuteAutomation(automationId, paramValues));
+            return MessageLoop.Invoke(() => InternalExecuteAutomation(automationId, paramValues));
         }
 
         public void DisconnectLinks()
