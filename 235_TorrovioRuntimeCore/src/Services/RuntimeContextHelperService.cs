@@ -93,7 +93,7 @@ namespace Torrovio.Runtime.Core.Services
         public bool IsContextInstance()
         {
             var options = mRuntimeOptionsService.GetOptions();
-            return String.IsNullOrEmpty(options.ContextId);
+            return !String.IsNullOrEmpty(options.ContextId);
         }
         #endregion
     }
