@@ -56,9 +56,20 @@ namespace Torrovio.Runtime.Core.Services
             var waitInfo = new RuntimeStatusWaitInfo(waitForStatus, syncEvent);
             lock (mWaitList)
             {
+                if (waitForStatus == GetStatus())
+                {
+                    waitInfo.Dispose();
+                    return true;
+                }
                 mWaitList.Add(waitInfo);
             }
-            return waitInfo.Wait(timeoutMilliseconds);
+            var result = waitInfo.Wait(timeoutMilliseconds);
+            lock (mWaitList)
+            {
+                mWaitList.Remove(waitInfo);
+                waitInfo.Dispose();
+            }
+            return result;
         }
 
         public void Dispose()
@@ -98,7 +109,6 @@ namespace Torrovio.Runtime.Core.Services
                     else if (info.WaitForStatus == status)
                     {
                         info.Release();
-                        info.Dispose();
                         mWaitList.Remove(info);
                     }
                 }
