@@ -36,7 +36,7 @@ namespace Torrovio.Scripting.MethodInfos
 		protected internal override string GetMethodBodyCode(string codeFragment, out string returnTypeName,
 			out string parameterCode)
 		{
-			returnTypeName = mReturnType.FullName;
+			returnTypeName = GetCodeSafeTypeName(mReturnType);
 			var parameterTypename = GetCodeSafeTypeName(mInputType);
 			parameterCode = parameterTypename + " list";
 			var result = "return list." + mQueryName + "(" + codeFragment + ");";
