@@ -103,7 +103,7 @@ namespace Torrovio.Scripting.MethodInfos
             }
             else
             {
-                returnTypeName = this.ReturnType.FullName;
+                returnTypeName = this.GetCodeSafeTypeName(this.ReturnType);
             }
 
             var parameterCodes = new List<string>(this.QueryParameters.Select(param => this.GetParameterTypeName(param.ParameterType) + " " + param.Name));
