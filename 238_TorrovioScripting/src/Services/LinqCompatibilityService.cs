@@ -81,7 +81,7 @@ namespace Torrovio.Scripting.Services
             Type itemType = null;
             if (IsNativelyCompatible(type))
             {
-                itemType = type.IsGenericType ? type.GenericTypeArguments[0] : type.GetElementType();
+                itemType = type.IsArray ? type.GetElementType() : (GetGenericEnumerableItemType(type) ?? type.GenericTypeArguments[0]);
             }
 
             if (itemType == null)
@@ -140,7 +140,25 @@ namespace Torrovio.Scripting.Services
             }
 
             return (typeof (IEnumerable).IsAssignableFrom(type) && 
-                    type.IsGenericType);
+                    (type.IsGenericType || GetGenericEnumerableItemType(type) != null));
+        }
+
+        private static Type GetGenericEnumerableItemType(Type type)
+        {
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+            {
+                return type.GenericTypeArguments[0];
+            }
+
+            foreach (var i in type.GetInterfaces())
+            {
+                if (i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                {
+                    return i.GenericTypeArguments[0];
+                }
+            }
+
+            return null;
         }
 
         private bool TryConvertCollection(ICollection collection, out IEnumerable convertedCollection)
