@@ -121,6 +121,12 @@ namespace Torrovio.Scripting.Design.CodeGenerators
                 where n is ClassDeclarationSyntax c && c.Identifier.Text.EqualsIgnoreCase(rootClassName)
                 select n).FirstOrDefault();
 
+            if (rootClass == null)
+            {
+                // Root class not found - keep the order as generated
+                return codeRoot.ToFullString();
+            }
+
             // Replace classes
             codeRoot = codeRoot.ReplaceNodes(new[] {firstClass, rootClass}, (original, _) => original == firstClass ? rootClass : firstClass);
 
