@@ -70,7 +70,7 @@ namespace Torrovio.Scripting.Design.Services
                                                              .WithLeadingTrivia(leadingTrivia);
 
             //Add namespace to script if missing
-            //namespace  12c05b34c40a435d9024c052ecc4c51e
+            //namespace  _12c05b34c40a435d9024c052ecc4c51e
             IEnumerable<SyntaxNode> namespaces = root.DescendantNodes().Where(n => n is NamespaceDeclarationSyntax);
             if (namespaces.Any())
             {
@@ -82,6 +82,10 @@ namespace Torrovio.Scripting.Design.Services
             {
                 string tempNamespace = scriptId.Replace(@"\", string.Empty)
                                                .Replace("-", string.Empty);
+                if (tempNamespace.Length > 0 && char.IsDigit(tempNamespace[0]))
+                {
+                    tempNamespace = "_" + tempNamespace;
+                }
                 NamespaceDeclarationSyntax namespaceNode = SyntaxFactory.NamespaceDeclaration(SyntaxFactory.ParseName(tempNamespace))
                                                                   .WithTrailingTrivia(SyntaxFactory.CarriageReturnLineFeed)
                                                                   .WithTrailingTrivia(SyntaxFactory.CarriageReturnLineFeed) as NamespaceDeclarationSyntax;
