@@ -99,6 +99,7 @@ namespace Torrovio.Scripting.Design.Services
                     if (!tree.IsEquivalentTo(scriptInfo.SyntaxTree))
                     {
                         scriptInfo.SyntaxTree = tree;
+                        this.ClearScriptTypeCache();
                         scriptInfo.ScriptType = null;
                         scriptInfo.AssemblyData = null;
                         scriptInfo.Assembly = null;
@@ -267,6 +268,7 @@ namespace Torrovio.Scripting.Design.Services
                 {
                     var scriptInfo = this.mScriptDictionary[scriptId];
                     this.mScriptDictionary.Remove(scriptId);
+                    this.ClearScriptTypeCache();
 
                     if (scriptInfo.Assembly != null)
                     {
