@@ -43,6 +43,7 @@ namespace Torrovio.Scripting.Design.Services
             {
                 throw new ArgumentNullException(nameof(configuration));
             }
+            Initialize();
             Configuration = configuration;
             mSettingsManager.Save();
         }
