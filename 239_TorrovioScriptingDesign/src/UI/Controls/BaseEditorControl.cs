@@ -316,8 +316,13 @@ namespace Torrovio.Scripting.Design.UI.Controls
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            TextChanged -= OnInputTextChanged;
+            TextChanged += OnInputTextChanged;
             Text = Code;
-            FontSize = CodeFontSize;
+            if (CodeFontSize > 0)
+            {
+                FontSize = CodeFontSize;
+            }
             LineNumbersVisible = CodeLineNumbers;
             LineModificatorsVisible = CodeLineChanges;
             AllowOutlining = CodeOutlining;
@@ -383,10 +388,8 @@ namespace Torrovio.Scripting.Design.UI.Controls
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            // Loaded is detached as well, so setup runs for the first load only; a later reload
-            // does not reattach the theme service.
-            this.Loaded -= OnLoaded;
-            this.Unloaded -= OnUnloaded;
+            // Loaded and Unloaded stay attached, so a later reload runs setup again and reattaches
+            // the theme service and the text handler.
             TextChanged -= OnInputTextChanged;
 
             if (mThemeService != null)
