@@ -376,8 +376,12 @@ namespace Torrovio.Scripting.Design.Validators
         /// <returns>A new string with the Unicode escape sequences replaced by their corresponding characters.</returns>
         private string RestoreEncodedToText(string jsonSchemaString)
         {
-            return Regex.Replace(jsonSchemaString, @"\\u([0-9A-Fa-f]{4})", match =>
+            return Regex.Replace(jsonSchemaString, @"\\\\|\\u([0-9A-Fa-f]{4})", match =>
             {
+                if (!match.Groups[1].Success)
+                {
+                    return match.Value;
+                }
                 string hex = match.Groups[1].Value;
                 int codepoint = int.Parse(hex, System.Globalization.NumberStyles.HexNumber);
                 if (codepoint == '"' || codepoint == '\\' || codepoint < 0x20)
