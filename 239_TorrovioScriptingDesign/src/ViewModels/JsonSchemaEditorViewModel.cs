@@ -86,6 +86,8 @@ namespace Torrovio.Scripting.Design.ViewModels
 			{
 				throw new ArgumentException($"Expected 2 arguments, but received {argArray.Length}");
 			}
+			Result = null;
+			CloseWindow = false;
 			Header = argArray[0]?.ToString();
 			Schema = argArray[1]?.ToString();
 			SubHeader = "Schema - editor";
@@ -198,6 +200,7 @@ namespace Torrovio.Scripting.Design.ViewModels
 
 		protected internal void CancelExecute(object parameter)
 		{
+			Result = null;
 			CloseWindow = true;
 		}
 
