@@ -90,7 +90,7 @@ namespace Torrovio.Shared.Remoting.Channels.CrossProcess
         public void Disconnect()
         {
             var timeout = mConfigurationService.ClientDisconnectTimeout == -1 ?
-                TimeSpan.MaxValue : new TimeSpan(mConfigurationService.ClientDisconnectTimeout);
+                TimeSpan.MaxValue : TimeSpan.FromMilliseconds(mConfigurationService.ClientDisconnectTimeout);
 
             mServiceHost?.Close(timeout);
             mServiceHost = null;
