@@ -60,6 +60,15 @@ namespace Torrovio.Shared.Remoting.Channels.DomainSockets
 
 			mServer.Close();
 			mServer = null;
+
+			lock (mClientChannels)
+			{
+				foreach (var client in mClientChannels.Values)
+				{
+					(client.Channel as IDisposable)?.Dispose();
+				}
+				mClientChannels.Clear();
+			}
 		}
 
 		public string Send(string clientId, string messageData)
@@ -127,9 +136,13 @@ namespace Torrovio.Shared.Remoting.Channels.DomainSockets
 
 			lock (mClientChannels)
 			{
-				if (!mClientChannels.Remove(clientId, out _))
+				if (!mClientChannels.Remove(clientId, out var client))
 				{
 					mLogger.LogWarning<DomainSocketServerChannel>(RemotingLoggerConstants.Remoting, $"Received Disconnect for unconnected clientId: {clientId}");
+				}
+				else
+				{
+					(client.Channel as IDisposable)?.Dispose();
 				}
 			}
 		}
