@@ -16,8 +16,7 @@ namespace Torrovio.Shared.Remoting.Client
 
         public string GetNextId()
         {
-            Interlocked.Increment(ref mCurrentId);
-            return mCurrentId.ToString();
+            return Interlocked.Increment(ref mCurrentId).ToString();
         }
     }
 }
