@@ -104,7 +104,7 @@ namespace Torrovio.Shared.Remoting.Common
             return new RemoteEnumerator( new RemoteObject( proxyEnumerator ) );
         }
 
-        private class RemoteEnumerator : IEnumerator
+        private class RemoteEnumerator : IEnumerator, IDisposable
         {
             private readonly object mEnumerator;
 
@@ -126,6 +126,11 @@ namespace Torrovio.Shared.Remoting.Common
             public void Reset()
             {
                 ( (dynamic) this.mEnumerator ).Reset();
+            }
+
+            public void Dispose()
+            {
+                ( this.mEnumerator as IDisposable )?.Dispose();
             }
         }
         #endregion
