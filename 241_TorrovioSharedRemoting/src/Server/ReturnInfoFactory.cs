@@ -51,7 +51,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 // internally the server assumes lifetime management support when this call is received
                 // externally the client-side assumes a normal returned object with no further tethered object lifetime management
-                mServerObjectDictionary.Add(returnValue.GetHashCode().ToString(), returnValue, false);
+                mServerObjectDictionary.Add(Guid.NewGuid().ToString(), returnValue, false);
                 // false means the lifetime is not explicitly managed 
             }
 
