@@ -41,7 +41,7 @@ namespace Torrovio.Studio.Shared.Extensions
 
         public static string GetEnumDescription(this Enum enumValue)
         {
-            var descriptionAttribute = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false)
+            var descriptionAttribute = enumValue.GetType().GetField(enumValue.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false)
                 .Cast<DescriptionAttribute>()
                 .FirstOrDefault();
 
