@@ -52,7 +52,7 @@ public class XrayAssetFileInitializer : IXrayAssetFileInitializer
         if (isXrayAsset)
         {
             var assetFileNoExt = Path.GetFileNameWithoutExtension(assetFile);
-            var assetDirUri = new Uri(assetDir, UriKind.Absolute);
+            var assetDirUri = new Uri(assetDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar, UriKind.Absolute);
             var itemUri = new Uri(assetDirUri, itemFile);
             var itemFilePath = itemUri.LocalPath;
             
