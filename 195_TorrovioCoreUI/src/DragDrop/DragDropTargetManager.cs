@@ -38,6 +38,8 @@ namespace Torrovio.Core.UI.DragDrop
                     element.Loaded += OnLoaded;
                     mElements.Add(element, new DragDropInfo { Target = target });
                 }
+                else if (dependencyObject is FrameworkElement registered && mElements.TryGetValue(registered, out DragDropInfo registeredInfo))
+                    registeredInfo.Target = target;
         }
 
         private static void OnLoaded(object sender, RoutedEventArgs e)
