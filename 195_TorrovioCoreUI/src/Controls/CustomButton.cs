@@ -49,7 +49,16 @@ namespace Torrovio.Core.UI.Controls
 		{
 			GotMouseCapture += OnGotMouseCapture;
 			Unloaded += OnUnloaded;
+			Loaded += OnLoaded;
 			RdpSessionSupport.SetEnabled(this, true);
+		}
+
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			GotMouseCapture -= OnGotMouseCapture;
+			GotMouseCapture += OnGotMouseCapture;
+			Unloaded -= OnUnloaded;
+			Unloaded += OnUnloaded;
 		}
 
 		private void OnGotMouseCapture(object sender, MouseEventArgs e)
