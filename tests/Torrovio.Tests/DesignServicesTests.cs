@@ -12,6 +12,7 @@ using RaltaRix.Serialization;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix.Query;
+using Torrovio.Studio.Shared.Models;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -93,6 +94,19 @@ namespace Torrovio.Tests
             service.RemoveDependency(new ComponentIdentity("Other"), automator.Object);
             Assert.Equal(new[] { "App1", "Rules" }, dependencies.Select(d => d.Id.ToString()));
             Assert.Equal(new[] { new ComponentIdentity("App2") }, removed);
+        }
+
+        [Fact]
+        public void SaveLocationsSetFromTheOnesGetSaveLocationsGaveKeepTheCustomOnes()
+        {
+            var custom = new TemplateCustomConfig();
+            custom.Items[TemplateItemType.CustomFile] = new TemplateConfigItem { SaveLocations = { @"C:\Mine" } };
+            var loader = Mock.Of<ITemplateConfigLoaderService>(l => l.GetCustomConfig() == custom && l.GetDefaultConfig() == new TemplateDefaultConfig());
+            var service = new TemplateConfigService(loader, Mock.Of<Torrovio.Shared.IEnvironmentVariableService>());
+
+            service.SetSaveLocations(service.GetSaveLocations(TemplateItemType.CustomFile).Concat(new[] { @"C:\New" }), TemplateItemType.CustomFile);
+
+            Assert.Equal(new[] { @"C:\Mine", @"C:\New" }, custom.Items[TemplateItemType.CustomFile].SaveLocations);
         }
     }
 }
