@@ -9,6 +9,7 @@ using RaltaRix;
 using RaltaRix.Automation;
 using RaltaRix.Design;
 using RaltaRix.Serialization;
+using Torrovio.Design.DynamicItems;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
 using Torrovio.RaltaRix.Query;
@@ -107,6 +108,17 @@ namespace Torrovio.Tests
             service.SetSaveLocations(service.GetSaveLocations(TemplateItemType.CustomFile).Concat(new[] { @"C:\New" }), TemplateItemType.CustomFile);
 
             Assert.Equal(new[] { @"C:\Mine", @"C:\New" }, custom.Items[TemplateItemType.CustomFile].SaveLocations);
+        }
+
+        [Fact]
+        public void ADynamicItemGivesThePropertyGridItsBrowsableParameters()
+        {
+            var url = TypeDescriptor.CreateProperty(typeof(System.ComponentModel.Component), "Url", typeof(string));
+            var item = new DynamicItemObject(new System.ComponentModel.Component(), new[] { new DynamicItemParameter(url) { Description = "Test" }, new DynamicItemParameter(url) { Description = "Production" } });
+
+            var shown = ((ICustomTypeDescriptor)item).GetProperties(new Attribute[] { BrowsableAttribute.Yes });
+
+            Assert.Equal(new[] { "Test", "Production" }, shown.Cast<PropertyDescriptor>().Select(p => p.Name));
         }
     }
 }
