@@ -269,5 +269,12 @@ namespace Torrovio.Tests
             var forStrings = provider.GetOperators(typeof(string)).Select(o => o.Id).ToList();
             Assert.True(forStrings.IndexOf(CompareOperator.IsEqualTo) < forStrings.IndexOf(CompareOperator.Contains));
         }
+
+        [Fact]
+        public void ANumberComparedWithAWordIsUnequalRatherThanAnError()
+        {
+            Assert.False(new IsEqualCompareOperator().Compare(5, "five"));
+            Assert.True(new IsNotEqualCompareOperator().Compare(5, "five"));
+        }
     }
 }
