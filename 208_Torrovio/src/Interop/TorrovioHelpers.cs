@@ -71,7 +71,7 @@ namespace Torrovio.Interop
             IntPtr buffer = stealthHandle.AddrOfPinnedObject();
 
             ArrayList list = new ArrayList();
-            for (int offset = 0; offset < buf.Length; offset += Marshal.SizeOf(elementType))
+            for (int offset = 0; offset + Marshal.SizeOf(elementType) <= buf.Length; offset += Marshal.SizeOf(elementType))
             {
                 System.IntPtr cur = new System.IntPtr(buffer.ToInt64() + offset);
                 object obj = Marshal.PtrToStructure(cur, elementType);
