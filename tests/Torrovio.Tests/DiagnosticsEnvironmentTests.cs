@@ -190,7 +190,7 @@ namespace Torrovio.Tests
             Assert.Equal("1.10.0.0", cacheUtilities.GetLatestRuntimeVersion());
             Assert.Equal(Path.Combine(cache, "1.10.0.0"), cacheUtilities.GetLatestCacheLocation(cache));
             Assert.Equal(Path.Combine(cache, "1.9.0.0"), cacheUtilities.DecrementCacheFolder(Path.Combine(cache, "1.10.0.0"), cache));
-            Assert.Equal(Path.Combine(cache, "draft"), cacheUtilities.DecrementCacheFolder(Path.Combine(cache, "1.9.0.0"), cache));
+            Assert.Equal(string.Empty, cacheUtilities.DecrementCacheFolder(Path.Combine(cache, "1.9.0.0"), cache));
             Assert.Equal(string.Empty, cacheUtilities.DecrementCacheFolder(Path.Combine(cache, "draft"), cache));
             Assert.Equal(string.Empty, cacheUtilities.DecrementCacheFolder(mFolder, cache));
         }
