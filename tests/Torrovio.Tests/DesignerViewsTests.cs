@@ -64,6 +64,18 @@ namespace Torrovio.Tests
             Assert.Equal("Reports", dialog.Result);
         }
 
+        // A taken name padded with spaces is refused too: the name the dialog would give is the trimmed one.
+        [Fact]
+        public void NewFolderDialog_RefusesATakenNamePaddedWithSpaces()
+        {
+            var dialog = new NewItemViewModel(Commands(), Mock.Of<INamingRulesService>(n => n.IsValidName(It.IsAny<string>()) == true));
+            dialog.InitializeDialog(Globals());
+            dialog.Name = " Folder1 ";
+            dialog.AddCommand.Execute(null);
+            Assert.False(dialog.CloseWindow);
+            Assert.Null(dialog.Result);
+        }
+
         // The rename dialog (InvokeCommand(Rename)'s RenameItemWindow) takes { name, service }; Cancel gives no name.
         [Fact]
         public void RenameItemDialog_GivesTheNewName_CancelGivesNone()
