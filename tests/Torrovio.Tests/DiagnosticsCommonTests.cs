@@ -184,5 +184,13 @@ namespace Plugin
                 File.Delete(folder + ".zip");
             }
         }
+
+        [Fact]
+        public void PathsAreCombinedFromRelativePartsAndABlankOneIsGivenBack()
+        {
+            var paths = new PathService(new Mock<IFileSystemService>().Object, new Mock<IFileLoggerService>().Object);
+            Assert.Equal(Path.Combine(Environment.CurrentDirectory, "logs", "run"), paths.CombinePath("logs", "run"));
+            Assert.Equal(" ", paths.NormalizePath(" "));
+        }
     }
 }
