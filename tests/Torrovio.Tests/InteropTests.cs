@@ -68,6 +68,12 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void AnAnswerEndingInAPartOfAnElementGivesOnlyTheWholeElements()
+        {
+            Assert.Equal(new[] { 1 }, (int[])RpcClient.CopyDataToArray(typeof(int), new byte[] { 1, 0, 0, 0, 2, 0 }));
+        }
+
+        [Fact]
         public void IpcQueueAnswersAMarshalledStructure()
         {
             var name = NewEndpoint();
