@@ -279,7 +279,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                                         node?.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, INSTANCE_NAME);
                                     }
 
-                                    connectableMethodCollection.Remove(methodName);
                                     break;
                                 }
                             }
@@ -293,7 +292,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                                     LogMessage("'This " + displayNameValue + "' ConnectionBlock is Deprecated");
                                     var deprecatedID = connectableIdValue.Replace(DesignCompXmlConsts.CONNECTABLE_PROPERTIES_NODE, DesignCompXmlConsts.DEPRECATED_NODE);
                                     connectableId.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, deprecatedID);
-                                    connectablePropertiesCollection.Remove(methodName);
                                     break;
                                 }
                             }
