@@ -211,8 +211,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                                         instanceNameNode?.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, INSTANCE_NAME);
                                     }
                             
-                                    //For optmized way of iteration after finding matched id
-                                    connectableMethodCollection.Remove(methodId);
                                     break;
                                 }
                             }
