@@ -250,7 +250,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                                         LogMessage($"Updating Instance Name for '{displayNameValue}()' ConnectionBlock to '{FILE_INSTANCE_NAME}'");
                                         instanceName?.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, FILE_INSTANCE_NAME);
                                     }
-                                    connectableMethodCollection.Remove(metohdId);
                                     break;
                                 }
                             }
@@ -264,7 +263,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                                     LogMessage($"'This {displayNameValue}' ConnectionBlock is Deprecated");
                                     var deprecationUniqueId = uniqueId.Replace(DesignCompXmlConsts.CONNECTABLE_PROPERTIES_NODE, DesignCompXmlConsts.DEPRECATED_NODE);
                                     connectableId.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, deprecationUniqueId);
-                                    connectablePropertiesCollection.Remove(connectablePropertyId);
                                     break;
                                 }
                             }
