@@ -354,8 +354,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                             instanceNameElement?.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, INSTANCE_NAME);
                         }
 
-                        // Remove the connectable method from collection list.
-                        connectableMethodCollection.Remove(deprecatedConnectablemethodId);
                         break;
                     }
                 }
@@ -373,7 +371,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         // Deprecate the Connections block updated to the Deprecated Connections
 
                         connectableIdElement.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, connect);
-                        connectablePropertiesCollection.Remove(deprecatedConnectablePropertiesId);
 
                         LogMessage("'This " + displayNameValue + "' ConnectionBlock is Deprecated");
                         break;
