@@ -194,7 +194,6 @@ public class ConvertToAsoManagerStep : BaseStep, IConvertToAsoManagerStep, IProj
                         instanceName?.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, INSTANCE_NAME);
                     }
                     
-                    connectableMethodCollection.Remove(id);
                     break;
                 }
             }
