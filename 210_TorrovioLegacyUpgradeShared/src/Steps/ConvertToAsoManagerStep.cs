@@ -260,7 +260,7 @@ public class ConvertToAsoManagerStep : BaseStep, IConvertToAsoManagerStep, IProj
             var instanceUniqueId = block.Descendants().FirstOrDefault(n => n.Name.LocalName == DesignCompXmlConsts.INSTANCE_ID_NODE);
             var displayName = block.Descendants().FirstOrDefault(n => n.Name.LocalName == DesignCompXmlConsts.DISPLAY_NAME_NODE);
             var displayNameValue = displayName?.Attribute(DesignCompXmlConsts.VALUE_ATTRIBUTE)?.Value;
-            if (string.IsNullOrEmpty(displayNameValue)) return;
+            if (string.IsNullOrEmpty(displayNameValue)) continue;
             
             if (displayNameValue == "ResetState")
             {
