@@ -290,7 +290,7 @@ public class ConvertToDocumentOcrStep : BaseStep, IConvertToDocumentOcrStep
 
             if (string.IsNullOrEmpty(displayNameValue))
             {
-                return;
+                continue;
             }
 
             switch (displayNameValue)
