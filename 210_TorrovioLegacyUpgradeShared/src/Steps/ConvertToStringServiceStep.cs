@@ -341,7 +341,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
 
                         if (string.IsNullOrEmpty(displayNameValue))
                         {
-                            return;
+                            continue;
                         }
 
                         if (Enum.IsDefined(typeof(LegacyStringService), displayNameValue))
