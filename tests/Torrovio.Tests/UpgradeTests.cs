@@ -88,6 +88,22 @@ namespace Torrovio.Tests
             }
         }
 
+        // An upgrade where one step warns and a later step fails is reported as completed with errors, as its result says.
+        [Fact]
+        public void UpgradeController_AWarningAndAFailedStepAreReportedAsErrors()
+        {
+            var view = new Mock<IUpgradeViewLoggerService>();
+            var logged = new System.Collections.Generic.List<string>();
+            view.Setup(v => v.LogToUpgradeView(It.IsAny<string>())).Callback<string>(logged.Add);
+            var steps = new[] { StepResult.Warning, StepResult.Error }.Select(r => Mock.Of<ILegacyUpgradeStep>(s => s.ShouldRun() == true && s.Run() == r && s.Name == r.ToString())).ToArray();
+            var controller = new UpgradeController(Mock.Of<IStepProvider>(p => p.GetSteps() == steps), new UpgradeInfoService(), Mock.Of<IConsoleLogger>(),
+                Mock.Of<IConfigurationLocationService>(l => l.GetApplicationLocation() == Path.GetTempPath() && l.GetUserLocation(ConfigurationLocation.Static) == Path.GetTempPath()),
+                Mock.Of<IFileService>(), Mock.Of<ILogFileLauncher>(), Mock.Of<IProcessingIndicator>(), view.Object, Mock.Of<IUpgradeCancellationService>());
+
+            Assert.False(controller.Upgrade(new UpgradeOptions { SolutionFile = Path.Combine(Path.GetTempPath(), "Legacy.sln"), ProjectDirectory = Path.GetTempPath(), NoUpgrade = true }, out _));
+            Assert.Equal("UPGRADE COMPLETED WITH ERRORS", logged.Last());
+        }
+
         [Fact]
         public void Step_RunsOnlyWhenItsFlagOrRunAllIsSet()
         {
