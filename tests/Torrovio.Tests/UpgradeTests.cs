@@ -104,6 +104,20 @@ namespace Torrovio.Tests
             Assert.Equal("UPGRADE COMPLETED WITH ERRORS", logged.Last());
         }
 
+        // A user cancels one upgrade: once the cancellation completes, the next upgrade is not cancelled before its first step.
+        [Fact]
+        public void UpgradeCancellation_ACompletedCancellationLeavesTheNextUpgradeRunning()
+        {
+            var service = new UpgradeCancellationService(Mock.Of<IProcessingIndicator>(), Mock.Of<IExtendedApplicationUIService>(),
+                Mock.Of<IMessageService>(m => m.ShowMessageConfirmation(It.IsAny<string>()) == true));
+            Assert.False(service.IsCancellationRequested());
+            Assert.True(service.RequestCancellation(() => Torrovio.LegacyUpgrade.Shared.ViewModels.UpgradeStatus.InProgress));
+            Assert.True(service.IsCancellationRequested());
+
+            service.CancellationComplete();
+            Assert.False(service.IsCancellationRequested());
+        }
+
         [Fact]
         public void Step_RunsOnlyWhenItsFlagOrRunAllIsSet()
         {
