@@ -129,6 +129,27 @@ namespace Torrovio.Tests
             Assert.Throws<ApplicationException>(() => messages.GetMessageDetails("X9"));
         }
 
+        // A message whose text holds double quotes is exported to CSV as one field and read back with the same text.
+        [Fact]
+        public void MessageDefinitionWithQuotesIsExportedAsOneCsvField()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "mm-" + Guid.NewGuid().ToString("N") + ".csv");
+            var dialogs = Mock.Of<Torrovio.Core.Shared.Services.ISelectionDialogService>(d => d.GetSaveFileName(It.IsAny<string>(), It.IsAny<string>(), It.IsAny<string>()) == file);
+            var files = new Mock<IFileService>();
+            files.Setup(f => f.WriteAllText(file, It.IsAny<string>())).Callback<string, string>(File.WriteAllText);
+            var service = new MessageManifestDataService(new Mock<ILogger>().Object, dialogs, new Mock<IMessageService>().Object, files.Object, new MessageManifestReader());
+            try
+            {
+                Assert.True(service.Export(new[] { new Torrovio.MessageManifest.Models.MessageDefinitionModel { Code = "E1", Caption = "Say \"hi\"", Message = "Press \"OK\", then wait" } }));
+                string[] fields = new MessageManifestReader().GetFields(file).Last().Fields;
+                Assert.Equal(new[] { "E1", "Say \"hi\"", "Press \"OK\", then wait" }, new[] { fields[0], fields[2], fields[6] });
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         // Two environments are kept with their override values; a second environment of the same name is refused.
         [Fact]
         public void EnvironmentsKeepTheirOverrideValues()
