@@ -118,6 +118,25 @@ namespace Torrovio.Tests
             Assert.False(service.IsCancellationRequested());
         }
 
+        // An automation with a variable but no connectable members: the upgraded variable is saved.
+        [Fact]
+        public void VariablesStep_SavesTheVariablesOfAnAutomationWithoutConnectableMembers()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "Main-" + Guid.NewGuid().ToString("N") + ".pAutomation");
+            File.WriteAllText(file, "<Automation><RaltaRix.Automation.Automator Id=\"Automator-1\" /><RaltaRix.Controls.StringVariable Name=\"text\" Id=\"StringVariable-1\" /></Automation>");
+            try
+            {
+                var step = new VariablesStep(Mock.Of<IProjectHelper>(p => p.GetDesignComponentProjectFiles() == new[] { file }), Persistence, Mock.Of<IUpgradeHelper>(), Mock.Of<IConsoleLogger>());
+
+                Assert.Equal(StepResult.Success, step.Run());
+                Assert.Equal("text", XElement.Load(file).Element("Torrovio.Controls.Variables.StringVariable").Attribute("Name").Value);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void Step_RunsOnlyWhenItsFlagOrRunAllIsSet()
         {
