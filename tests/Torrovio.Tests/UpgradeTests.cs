@@ -137,6 +137,27 @@ namespace Torrovio.Tests
             }
         }
 
+        // Two connections to the same DateTimeUtil method: both are moved to the date-time service.
+        [Fact]
+        public void ConvertToDateService_UpdatesEveryConnectionToTheSameMethod()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "Main-" + Guid.NewGuid().ToString("N") + ".pAutomation");
+            string connection = "<ConnectionBlock><ConnectableUniqueId Value=\"Automator-1\\ConnectableMethod-1\" /><DisplayName Value=\"Now\" /><InstanceName Value=\"dateTimeUtil1\" /></ConnectionBlock>";
+            File.WriteAllText(file, "<Automation><RaltaRix.Automation.ConnectableMethod Id=\"ConnectableMethod-1\"><InstanceTypeName Value=\"RaltaRix.Controls.DateTimeUtil\" /><DisplayName Value=\"Now\" />" +
+                "</RaltaRix.Automation.ConnectableMethod><RaltaRix.Automation.Automator Id=\"Automator-1\">" + connection + connection + "</RaltaRix.Automation.Automator></Automation>");
+            try
+            {
+                var step = new ConvertToDateServiceStep(Mock.Of<IProjectHelper>(p => p.GetDesignComponentProjectFiles() == new[] { file }), Persistence, Mock.Of<IConsoleLogger>());
+
+                Assert.Equal(StepResult.Success, step.Run());
+                Assert.Equal(new[] { "IDateTimeService", "IDateTimeService" }, XElement.Load(file).Descendants("InstanceName").Select(n => n.Attribute("Value").Value));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void Step_RunsOnlyWhenItsFlagOrRunAllIsSet()
         {
