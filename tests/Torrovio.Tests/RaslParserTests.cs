@@ -201,5 +201,13 @@ todo Later()
             Assert.StartsWith("\"if (Count)", description.Right.ToString());
             Assert.StartsWith("\"label Inner()", todos[1].Initializer.Assignments.Single().Right.ToString());
         }
+
+        [Fact]
+        public void AnEllipsisInALineCommentStaysInTheCommentAndTakesNoOtherToken()
+        {
+            // the designer's tokenizer: a comment first in the file, and one after a statement
+            const string text = "// see...more\nCount = 1; // wait...done\n";
+            Assert.Equal(text, string.Concat(new Tokenizer().Tokenize(text).Select(t => t.Value)));
+        }
     }
 }
