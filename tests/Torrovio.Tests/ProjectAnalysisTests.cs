@@ -153,6 +153,16 @@ namespace Torrovio.Tests
                 result.Violations.Select(v => $"{v.Code} {Path.GetFileNameWithoutExtension(v.File)} {v.Location.ComponentId.ChildId} {v.Severity}").OrderBy(s => s));
             Assert.Equal("No link connected to Yielded port.", result.Violations.First(v => v.Code == "021").Description);
         }
+
+        [Fact]
+        public void ABlockWhoseTypeIsNotLoadedIsReadWithTheRestOfItsAutomation()
+        {
+            // a step of a plug-in not loaded here: its type name resolves to no type
+            WriteAutomation("Main", Host("Main", typeof(EntryPoint), "entry") + @"<Missing.Plugin.Step Name=""step"" Id=""step""><InstanceUniqueId Value=""Main\step"" /></Missing.Plugin.Step>",
+                Block("Main", "entry", 1) + Block("Main", "step", 2), Link(10, 1, "Run", 2));
+            var model = Analyzer<IAutomationModelCreator>().GetModelFromFile(mFiles.Single());
+            Assert.Equal(new[] { typeof(EntryPoint), null }, model.Blocks.Select(b => b.ConnectableType));
+        }
         private static readonly ComponentIdentity[] NoExternalIds = new ComponentIdentity[0];
 
         private static AutomationModel Automation(string id = "A") => new AutomationModel { Id = new ComponentIdentity(id), Name = id };
