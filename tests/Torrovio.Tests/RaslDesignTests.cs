@@ -5,9 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Moq;
+using RaltaRix.Serialization;
 using RaltaRix.TypeManagement;
 using Torrovio.Core.ReflectionOnly;
 using Torrovio.Core.ServiceManagement;
+using Torrovio.Core.Shared;
 using Torrovio.Core.Services;
 using Torrovio.RASL;
 using Torrovio.RASL.Design.Services;
@@ -17,6 +19,7 @@ using Torrovio.RaltaRix;
 using Torrovio.Shared;
 using Torrovio.Shared.DependencyInjection;
 using Torrovio.Shared.System.Services;
+using Torrovio.Studio.Shared;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -89,6 +92,22 @@ namespace Torrovio.Tests
             Assert.Null(mLoader.LoadSyntax(broken, throwOnError: false));
 
             Assert.Throws<ArgumentNullException>(() => mLoader.LoadSyntax(""));
+        }
+
+        [Fact]
+        public void AnAutomationWhoseIncludeIsGoneIsNotLoadedButNamesIt()
+        {
+            File.WriteAllText(Path.Combine(mFolder, "Main.rasl"), "include Helpers;\n\nentryPoint Main()\n{\n}\n");
+            var main = new FileInformation(Path.Combine(mFolder, "Main.xml"), "id-main", DesignerType.Automation);
+            var workspace = Mock.Of<IWorkspaceIndexService>(w => w.GetFileById("id-main") == main && w.GetAllFiles() == new[] { main });
+            var creator = new Mock<IComponentCreator>();
+
+            bool loaded = new AutomationLoader(Mock.Of<ILogger>(), workspace, mLoader).LoadAutomation("id-main", creator.Object, out var component, out string error);
+
+            Assert.False(loaded);
+            Assert.Null(component);
+            Assert.Contains("'Helpers'", error);
+            creator.Verify(c => c.CreateComponent(It.IsAny<Type>()), Times.Never);
         }
     }
 }
