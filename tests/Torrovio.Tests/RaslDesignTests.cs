@@ -109,5 +109,16 @@ namespace Torrovio.Tests
             Assert.Contains("'Helpers'", error);
             creator.Verify(c => c.CreateComponent(It.IsAny<Type>()), Times.Never);
         }
+
+        [Fact]
+        public void ACallStandingFirstInItsBodyIsTakenOutOfIt()
+        {
+            var body = new BodySyntax(false);
+            var call = new MethodInvokeSyntax("Log");
+            body.Add(call);
+
+            Assert.Same(call, new MethodReferenceResolutionService().RetrieveAndRemoveSyntax(call));
+            Assert.Empty(body.SyntaxParts);
+        }
     }
 }
