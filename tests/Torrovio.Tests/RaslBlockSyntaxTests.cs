@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
+using Moq;
+using RaltaRix.Automation;
+using RaltaRix.Automation.Design;
 using RaltaRix.Automation.Design.ConnectionBlocks;
+using Torrovio.Core.ComponentServices;
 using Torrovio.Design.CompareOperators;
 using Torrovio.Design.Models;
 using Torrovio.RaltaRix.Query;
@@ -69,6 +73,25 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { "1 Data.City DoesNotStartWith B\"er False", "2 Data.City IsEqualTo home True", "3 Data.Zip IsNull  False" }, conditions);
             // a value that names no parameter leaves the whole query unread
             Assert.Empty(parser.Parse(query.Replace("(home)", "(away)"), parameters));
+        }
+
+        [Fact]
+        public void EachUseKeyStatementOfAHostRestoresItsOwnKey()
+        {
+            var host = new Mock<ConnectableHost> { CallBase = true }.Object;
+            var helper = new Mock<IConnectableHostHelperService>();
+            helper.Setup(h => h.SetKeyInfos(host, It.IsAny<KeyInfo[]>())).Callback((ConnectableHost h, KeyInfo[] keys) => h.KeyInfos = new KeyInfoCollection(keys));
+            var block = Mock.Of<IConnectionBlock>(b => b.ConnectableHost == host);
+            var service = new UseKeyRestorationService(helper.Object);
+
+            foreach (string key in new[] { "Account", "Region" })
+            {
+                var useKey = new UseKeySyntax(new IdentifierSyntax("Get"));
+                useKey.AddAssignment(new AssignmentSyntax("KeyName", new IdentifierSyntax(key)));
+                service.ApplyUseKeyToBlock(block, useKey, null);
+            }
+
+            Assert.Equal(new[] { "Account", "Region" }, host.KeyInfos.Cast<KeyInfo>().Select(k => k.KeyName));
         }
     }
 }
