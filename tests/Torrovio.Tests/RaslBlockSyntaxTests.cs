@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Design;
 using System.Linq;
 using Moq;
 using RaltaRix.Automation;
@@ -92,6 +93,23 @@ namespace Torrovio.Tests
             }
 
             Assert.Equal(new[] { "Account", "Region" }, host.KeyInfos.Cast<KeyInfo>().Select(k => k.KeyName));
+        }
+
+        [Fact]
+        public void ATypeProxyWhoseTypeNoLongerResolvesIsWrittenWithItsStoredTypeName()
+        {
+            var fitting = Mock.Of<IFittingBlock>();
+            var block = new Mock<IStandardConnectionBlock>();
+            block.Setup(b => b.Connectable).Returns(Mock.Of<IConnectableTypeProxy>(p => p.InstanceName == "Total" && p.ProxiedTypeName == "Shop.Order, Shop"));
+            block.Setup(b => b.GetBodyFittings()).Returns(new[] { fitting });
+            var creator = new TypeProxyBlockSyntaxCreator(Mock.Of<ITypeResolutionService>());
+            creator.Initialize(new Mock<ISyntaxCreationSession> { DefaultValue = DefaultValue.Mock }.Object,
+                Mock.Of<IBlockSyntaxHelper>(h => h.GetAssignmentSyntax(fitting.InPort) == new IdentifierSyntax("Result")));
+            var body = new BodySyntax(false);
+
+            creator.CreateBlockSyntax(block.Object, null, body);
+
+            Assert.Equal("Shop.Order, Shop", body.SyntaxParts.OfType<TypeProxySyntax>().Single().ProxiedType.Value);
         }
     }
 }
