@@ -802,7 +802,7 @@ namespace Torrovio.Recording.Services
 			 	}
 			
 			 	// Convert to the parameter type
-			 	if (!parameterInfos[i].IsOut && !mTypeConversionService.CanConvert(value.GetType(), parameterInfos[i].ParameterType))
+			 	if (!parameterInfos[i].IsOut && value != null && !mTypeConversionService.CanConvert(value.GetType(), parameterInfos[i].ParameterType))
 			 	{
 			 		mLogger.LogError<PlaybackService>(StudioLoggerConsts.RECORDING,
 			 			$"Cannot convert parameter {parameterInfos[i].Name} to {parameterInfos[i].ParameterType.Name}.  ControlId: {step.ControlId} Method: {methodInfo.Name}");
