@@ -185,6 +185,36 @@ namespace Torrovio.Tests
             tracker.Verify(t => t.Stop());
         }
 
+        // Restarting a recording of two applications stops both and, once the last has stopped, starts both again.
+        [Fact]
+        public void RestartingTheRecordingStartsEveryApplicationAgain()
+        {
+            var index = new ApplicationIndexService();
+            var stops = new List<Action>();
+            var runner = new Mock<ITaskRunner>();
+            runner.Setup(r => r.Run(It.IsAny<Action>())).Callback<Action>(stops.Add);
+            var apps = new[] { new Mock<IRecordableApplication>(), new Mock<IRecordableApplication>() };
+            foreach (var app in apps)
+            {
+                app.Setup(a => a.Id).Returns(new ComponentIdentity(Guid.NewGuid().ToString()));
+                app.Setup(a => a.StartRecording()).Raises(a => a.Started += null, new ApplicationEventArgs(app.Object));
+                app.Setup(a => a.StopRecording(false)).Raises(a => a.Stopped += null, new ApplicationEventArgs(app.Object));
+                index.AddApplication(app.Object);
+            }
+            var manager = new ApplicationManager(Mock.Of<IDesignerIndexService>(), index, runner.Object, Mock.Of<ILogger>());
+
+            manager.StartApplications(apps.Select(a => a.Object.Id));
+            manager.RestartApplications();
+            stops.ForEach(stop => stop());
+
+            Assert.Equal(ApplicationManagerState.Started, manager.CurrentState);
+            foreach (var app in apps)
+            {
+                app.Verify(a => a.StartRecording(), Times.Exactly(2));
+                Assert.Same(app.Object, manager.GetApplication(app.Object.Id));
+            }
+        }
+
         /// <summary>The recording box's click handler takes WPF's RoutedEventArgs: where WPF is missing (Mono) the tracker
         /// cannot make it, and the fact is skipped.</summary>
         public sealed class WpfFactAttribute : FactAttribute
