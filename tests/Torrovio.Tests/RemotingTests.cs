@@ -21,6 +21,12 @@ namespace Torrovio.Tests
             public int Height;
         }
 
+        public struct Frame
+        {
+            public Size Size;
+            public int Depth;
+        }
+
         private static readonly IpcUri sControl = new IpcUri(0x10, 2, 3, 4);
 
         public interface ICalculator
@@ -86,6 +92,17 @@ namespace Torrovio.Tests
             });
 
             Assert.True(call.Wait(TimeSpan.FromSeconds(30)), "the loopback call did not come back");
+        }
+
+        [Fact]
+        public void AStructHoldingAStructTravelsAsARecordAndComesBack()
+        {
+            Torrovio.Memory.SharedMemory.Initialize(null);
+            var frame = new Frame { Size = new Size { Width = 3, Height = 4 }, Depth = 5 };
+            var variant = new IPC_VARIANT();
+            variant.SetValue(frame, typeof(Frame));
+
+            Assert.Equal(frame, variant.GetRecord(typeof(Frame)));
         }
 
         [Fact]
