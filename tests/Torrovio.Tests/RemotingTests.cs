@@ -106,6 +106,20 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void AnAsynchronousCallThatCannotBeSentFailsInsteadOfWaiting()
+        {
+            Torrovio.Memory.SharedMemory.Initialize(null);
+            var call = Task.Run(() =>
+            {
+                var calculator = RaltaRixIPCProxy.CreateProxy<ICalculator>(sControl, new LoopbackInvokeManagementService(new CalculatorBroker()), false);
+
+                Assert.Throws<InvokeNotHandledException>(() => calculator.Add(2, 3));
+            });
+
+            Assert.True(call.Wait(TimeSpan.FromSeconds(30)), "the call that could not be sent is still waiting");
+        }
+
+        [Fact]
         public void TranslatorAnswerReachesTheAdapterAsJson()
         {
             // the translator in the application answers with JSON, the adapter validates and converts it
