@@ -151,6 +151,15 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void ServiceSettingsWithABaseUrlAndNoProxyAddressLoad()
+        {
+            Assert.True(LoadSettings(("BaseURL", "https://manager.test")));
+            Assert.Equal(("https://manager.test", ""), (AppSettings.RobotManagerBaseUrl, AppSettings.RobotManagerProxy));
+            // back to the common configuration's server for the tests after
+            Assert.True(LoadSettings());
+        }
+
+        [Fact]
         public void RobotCredentialsAreStoredByWorkgroupEncryptedForTheSchedulerAndRemoved()
         {
             CredentialHelper.AddEntry("WindowsUser", null, "robot", Secure("default-pw"), null, null);
