@@ -84,13 +84,16 @@ namespace Torrovio.Studio.Services
 		/// <param name="priority">Indicates the priority in executing the subscriber. Large number = high priority</param>
 		public void SubscribeEvents(T events, int priority)
 		{
-			SubscribeEvents(events);
-			// Subscribing again with a priority updates the existing entry instead of adding a new
-			// one.
-			var subscriber = mSubscribers.First(s => s.Subscriber == events);
-			subscriber.Priority = priority;
-			// sorting by largest number first. Lower number = less priority
-			mSubscribers.Sort(this);
+			lock(mLock)
+			{
+				SubscribeEvents(events);
+				// Subscribing again with a priority updates the existing entry instead of adding a new
+				// one.
+				var subscriber = mSubscribers.First(s => s.Subscriber == events);
+				subscriber.Priority = priority;
+				// sorting by largest number first. Lower number = less priority
+				mSubscribers.Sort(this);
+			}
 		}
 
 		/// <summary>
