@@ -133,9 +133,9 @@ namespace Torrovio.Studio.ViewModels
                 return false;
             }
 
-            // Suffix match without case against every indexed path. "notes.txt" is blocked by
-            // "C:\A\notes.txt" in any folder.
-            bool exists = mWorkspaceIndexService.GetAllFiles().Any(f => f.Path.EndsWith(NewName, StringComparison.OrdinalIgnoreCase));
+            // File name match without case against every indexed path. "notes.txt" is blocked by
+            // "C:\A\notes.txt" in any folder, not by "C:\A\mynotes.txt".
+            bool exists = mWorkspaceIndexService.GetAllFiles().Any(f => string.Equals(Path.GetFileName(f.Path), NewName, StringComparison.OrdinalIgnoreCase));
             if (exists)
             {
                 RaiseError(nameof(NewName), $"File named '{NewName}' already exists.");
