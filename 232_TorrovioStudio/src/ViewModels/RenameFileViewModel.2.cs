@@ -240,7 +240,7 @@ namespace Torrovio.Studio.ViewModels
       {
         case ItemType.File:
         case ItemType.FileContainer:
-          if (!mFileNameValidationService.IsValidFileName(NewName, mPath, mFileId, out errorMessage))
+          if (!mFileNameValidationService.IsValidFileName(NewName.Trim(), mPath, mFileId, out errorMessage))
           {
             RaiseError(nameof(NewName), errorMessage);
             return false;
@@ -249,7 +249,7 @@ namespace Torrovio.Studio.ViewModels
 
         case ItemType.Directory:
         case ItemType.DirectoryContainerHost:
-          if (!mFileNameValidationService.IsValidDirectoryName(NewName, mPath, out errorMessage))
+          if (!mFileNameValidationService.IsValidDirectoryName(NewName.Trim(), mPath, out errorMessage))
           {
             RaiseError(nameof(NewName), errorMessage);
             return false;
