@@ -357,7 +357,7 @@ namespace Torrovio.Studio.ViewModels
             get
             {
                 // Shown when Ready, or while the debugger is paused so the same button resumes.
-                return (mStateChangeService == null || mStateChangeService.State == ShellState.Idle || mDebuggerService.State == DebuggerState.Paused) ? Visibility.Visible : Visibility.Collapsed;
+                return (mStateChangeService == null || mStateChangeService.State == ShellState.Idle || mDebuggerService?.State == DebuggerState.Paused) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -722,6 +722,11 @@ namespace Torrovio.Studio.ViewModels
         /// <returns>A value indicating whether can execute.</returns>
         protected internal bool RunWithoutDebuggerCanExecute(object parameter)
         {
+            if (!mWorkspaceIndexService.IsOpen())
+            {
+                return false;
+            }
+
             return RunWithoutDebuggerVisibility == Visibility.Visible;
         }
 
