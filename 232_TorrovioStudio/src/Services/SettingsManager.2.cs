@@ -11,7 +11,7 @@ namespace Torrovio.Studio.Services
     /// Loads settings once and hands each registered provider its saved section, keyed by provider
     /// name.
     /// </summary>
-    [Registration(RegistrationType.SINGLETON)]
+    [Registration(RegistrationType.Singleton)]
     public class SettingsManager : ISettingsManagerInitializer, ISettingsManager
     {
         protected internal SettingsModel Model { get; private set; } = new SettingsModel();
