@@ -9,7 +9,7 @@ namespace Torrovio.Studio.Services
     /// Forwards open and close requests to the workspace service; open state is read from the
     /// workspace index service instead.
     /// </summary>
-    [Registration(RegistrationType.SINGLETON)]
+    [Registration(RegistrationType.Singleton)]
     public class ProjectService : IProjectService
     {
         private readonly IWorkspaceService mWorkspaceService;
