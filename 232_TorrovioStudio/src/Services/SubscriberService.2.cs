@@ -12,12 +12,12 @@ namespace Torrovio.Studio.Services
     /// One instance per registered event interface; subscribers are delivered in descending
     /// priority order.
     /// </summary>
-    [Registration(RegistrationType.SINGLETON, typeof(ISubscriberService<IStartupEvents>))]
-    [Registration(RegistrationType.SINGLETON, typeof(ISubscriberService<IDebuggerEvents>))]
-    [Registration(RegistrationType.SINGLETON, typeof(ISubscriberService<IDesignerEvents>))]
-    [Registration(RegistrationType.SINGLETON, typeof(ISubscriberService<IWorkspaceEvents>))]
-    [Registration(RegistrationType.SINGLETON, typeof(ISubscriberService<IWorkspaceSelectionEvents>))]
-    [Registration(RegistrationType.SINGLETON, typeof(ISubscriberService<IProcessingIndicatorEvents>))]
+    [Registration(RegistrationType.Singleton, typeof(ISubscriberService<IStartupEvents>))]
+    [Registration(RegistrationType.Singleton, typeof(ISubscriberService<IDebuggerEvents>))]
+    [Registration(RegistrationType.Singleton, typeof(ISubscriberService<IDesignerEvents>))]
+    [Registration(RegistrationType.Singleton, typeof(ISubscriberService<IWorkspaceEvents>))]
+    [Registration(RegistrationType.Singleton, typeof(ISubscriberService<IWorkspaceSelectionEvents>))]
+    [Registration(RegistrationType.Singleton, typeof(ISubscriberService<IProcessingIndicatorEvents>))]
     public class SubscriberService<T> : ISubscriberService<T>, IComparer<SubscriberService<T>.SubscriberInfo> where T : class
     {
         public int SubscriberCount => mSubscribers.Count;
