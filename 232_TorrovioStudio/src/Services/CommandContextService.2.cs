@@ -13,7 +13,7 @@ namespace Torrovio.Studio.Services
     /// Holds the command invoker that shell commands act on, and clears it whenever a workspace
     /// closes.
     /// </summary>
-    [Registration(RegistrationType.SINGLETON, typeof(ICommandContextService))]
+    [Registration(RegistrationType.Singleton, typeof(ICommandContextService))]
     public class CommandContextService : ICommandContextService, IWorkspaceEvents
     {
         public event EventHandler ContextChanged;
