@@ -12,7 +12,7 @@ namespace Torrovio.Studio.Services
     /// Tracks the shell state from workspace and debugger events and reports each change to
     /// subscribers.
     /// </summary>
-    [Registration(RegistrationType.SINGLETON, typeof(IStateChangeService))]
+    [Registration(RegistrationType.Singleton, typeof(IStateChangeService))]
     public class StateChangeService : IStateChangeService, IWorkspaceEvents
     {
         public event StateChangeEventHandler StateChanged;
