@@ -141,6 +141,17 @@ namespace Torrovio.Tests
             mTabs.Verify(t => t.NotifyDesignerClosed(mMain.Path));
         }
 
+        // The active tab's file renamed in the workspace: the tab stays the active one, under its new name.
+        [Fact]
+        public void TheActiveTabRenamedStaysActiveUnderItsNewName()
+        {
+            mCommands.Open(mMain);
+            Loaded(mMain.Path);
+            string renamed = Path.Combine(Path.GetDirectoryName(mMain.Path), "Start.pAutomation");
+            mWorkspace.RenameItem(mMain, renamed);
+            Assert.Equal(renamed, mDesigners.GetActiveFileName());
+        }
+
         // What DesignerViewModel does once its view loaded: the view model ContentProvider made is handed to the service.
         private void Loaded(string path)
         {
