@@ -1,5 +1,10 @@
 using System.Linq;
+using Moq;
+using Torrovio.Core.Shared.Services;
+using Torrovio.Shared;
 using Torrovio.Studio.Models;
+using Torrovio.Studio.Services;
+using Torrovio.Studio.Shared;
 using Torrovio.Studio.ViewModels;
 using Xunit;
 
@@ -40,6 +45,22 @@ namespace Torrovio.Tests
 
             stack.RemoveBySessionId("s1");
             Assert.Equal(new[] { "d", "b" }, stack.Select(m => m.Message));
+        }
+
+        // A run starts while a processing message shows: clearing that message leaves the run's state on the bar, and
+        // the busy indicator goes.
+        [Fact]
+        public void ClearingTheIndicatorUnderARunsStateLeavesTheState()
+        {
+            var indicator = new ProcessingIndicator();
+            var state = new Mock<IStateChangeService>();
+            var bar = new StatusBarViewModel(Mock.Of<IDIProvider>(), state.Object, Mock.Of<ICommandFactory>(), indicator, Mock.Of<IAutopilotService>());
+            indicator.Show("Loading options...");
+            state.Raise(s => s.StateChanged += null, new StateChangeEventArgs(ShellState.Design, ShellState.DebuggerStarted));
+
+            indicator.Clear();
+            Assert.Equal(StatusMode.Running, bar.StatusMode);
+            Assert.False(bar.ShowIndicator);
         }
     }
 }
