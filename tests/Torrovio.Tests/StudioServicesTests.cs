@@ -298,6 +298,16 @@ namespace Torrovio.Tests
             }
         }
 
+        // A folder added by path (an express translator's project folder): its dotted name is kept whole.
+        [Fact]
+        public void ProjectItemCreator_AFolderKeepsItsDottedName()
+        {
+            var folders = new Mock<IWorkspaceFolderCreator>();
+            string root = Path.Combine(Path.GetTempPath(), "w");
+            new ProjectItemCreator(null, null, folders.Object).AddFolder(Path.Combine(root, "v1.2"));
+            folders.Verify(f => f.CreateFolder("v1.2", root));
+        }
+
         // The Add commands: an item is made only where the creator allows it; adding needs an open workspace.
         [Fact]
         public void WorkspaceItemService_AddsOnlyWhereTheCreatorAllows()
