@@ -1898,6 +1898,7 @@ namespace Torrovio.Studio.ViewModels
             RaisePropertyChanged(nameof(AddVisibility));
             RaisePropertyChanged(nameof(AddContainerVisibility));
             RaisePropertyChanged(nameof(AddAssetContainerVisibility));
+            RaisePropertyChanged(nameof(AddEnvironmentOverridesVisibility));
             RaisePropertyChanged(nameof(AddApplicationMethodVisibility));
             RaisePropertyChanged(nameof(AddApplicationWinFormVisibility));
             RaisePropertyChanged(nameof(AddContainerItemsVisibility));
