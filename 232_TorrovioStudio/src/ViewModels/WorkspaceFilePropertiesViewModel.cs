@@ -559,7 +559,9 @@ namespace Torrovio.Studio.ViewModels
         public void Dispose()
         {
             // Each service is set to null after its handler is removed, so a second Dispose call
-            // does nothing. Workspace subscriptions are not released here.
+            // does nothing. The workspace and selection subscriptions are released too.
+            this.mSubscription?.UnsubscribeEvents(this);
+            this.mWorkspaceService?.Subscription?.UnsubscribeEvents(this);
             if (this.mDeploymentService != null)
             {
                 this.mDeploymentService.AssetDeployed -= this.DeploymentService_AssetDeployed;
