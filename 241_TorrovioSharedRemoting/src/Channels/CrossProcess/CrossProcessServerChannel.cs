@@ -55,7 +55,7 @@ namespace Torrovio.Shared.Remoting.Channels.CrossProcess
                 mClientChannels.Clear();
             }
 
-            TimeSpan closeTimeoutCal = mConfigurationService.ServerCloseTimeout == -1 ? TimeSpan.MaxValue : new TimeSpan(mConfigurationService.ServerCloseTimeout);
+            TimeSpan closeTimeoutCal = mConfigurationService.ServerCloseTimeout == -1 ? TimeSpan.MaxValue : TimeSpan.FromMilliseconds(mConfigurationService.ServerCloseTimeout);
 
             mServiceHost?.Close(closeTimeoutCal);
             mServiceHost = null;
