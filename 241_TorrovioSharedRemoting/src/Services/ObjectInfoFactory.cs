@@ -94,7 +94,7 @@ namespace Torrovio.Shared.Remoting.Services
 				{
 					if (!serverObjectDictionary.TryGetId(value, out string? id))
 					{
-						id = value.GetHashCode().ToString();
+						id = Guid.NewGuid().ToString();
 						serverObjectDictionary.Add(id, value, false);
 					}
 
