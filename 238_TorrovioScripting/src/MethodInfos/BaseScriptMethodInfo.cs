@@ -243,9 +243,17 @@ namespace Torrovio.Scripting.MethodInfos
 		{
 			if (type.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(type))
 			{
-				return "IEnumerable<" + type.GenericTypeArguments[0].FullName + ">";
+				return "IEnumerable<" + GetCodeSafeTypeName(type.GenericTypeArguments[0]) + ">";
 			}
-			return type.FullName;
+			if (type.IsGenericType)
+			{
+				return type.GetGenericTypeDefinition().FullName.Split('`')[0].Replace('+', '.') + "<" + string.Join(", ", type.GenericTypeArguments.Select(GetCodeSafeTypeName)) + ">";
+			}
+			if (type.IsArray)
+			{
+				return GetCodeSafeTypeName(type.GetElementType()) + "[]";
+			}
+			return type.FullName.Replace('+', '.');
 		}
 
 		private void ValidateScript(string innerCode, out IAssembly scriptAssembly)
