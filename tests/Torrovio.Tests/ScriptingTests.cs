@@ -144,5 +144,17 @@ public class Greeter
             type.GetMethod(ExpressionNameHelper.METHOD_NAME).Invoke(instance, null);
             Assert.Equal(false, type.GetProperty(ExpressionNameHelper.RESULT_PROPERTY_NAME).GetValue(instance));
         }
+
+        [Fact]
+        public void DeployedScriptWithoutNamespaceCompilesWhenItsIdStartsWithADigit()
+        {
+            var tree = Microsoft.CodeAnalysis.CSharp.CSharpSyntaxTree.ParseText("public class Script4 { public int Run() { return 4; } }");
+            var deployed = new Torrovio.Scripting.Design.Services.DeploymentSyntaxService(mContainer.GetInstance<ILogger>())
+                .ApplyDeploymentSyntax("12c05b34-c40a-435d-9024-c052ecc4c51e", "Script4.cs", tree);
+
+            var result = NewCompilationService().Emit("Script4", deployed.ToString(), References, OptimizationLevel.Release, out _);
+
+            Assert.True(result.Success, string.Join(Environment.NewLine, result.DiagnosticInfos.Select(d => d.Message)));
+        }
     }
 }
