@@ -156,5 +156,18 @@ public class Greeter
 
             Assert.True(result.Success, string.Join(Environment.NewLine, result.DiagnosticInfos.Select(d => d.Message)));
         }
+
+        private class Numbers : System.Collections.Generic.List<int> { }
+
+        [Fact]
+        public void LinqItemTypeIsWhatADictionaryOrADerivedListEnumerates()
+        {
+            var linq = new LinqCompatibilityService();
+
+            Assert.True(linq.IsLinqCompatible(typeof(System.Collections.Generic.Dictionary<string, int>), out _, out var itemType));
+            Assert.Equal(typeof(System.Collections.Generic.KeyValuePair<string, int>), itemType);
+            Assert.True(linq.IsLinqCompatible(typeof(Numbers), out _, out itemType));
+            Assert.Equal(typeof(int), itemType);
+        }
     }
 }
