@@ -169,5 +169,15 @@ public class Greeter
             Assert.True(linq.IsLinqCompatible(typeof(Numbers), out _, out itemType));
             Assert.Equal(typeof(int), itemType);
         }
+
+        [Fact]
+        public void PrettyPrintKeepsAnEscapedBackslashBeforeAUnicodeLikeSequence()
+        {
+            var validator = new Torrovio.Scripting.Design.Validators.JsonScriptValidator(null, mContainer.GetInstance<ILogger>());
+
+            var pretty = validator.PrettyPrint(@"{""pattern"":""[\\u0041-\\u005A]""}", out _);
+
+            Assert.Contains(@"""[\\u0041-\\u005A]""", pretty);
+        }
     }
 }
