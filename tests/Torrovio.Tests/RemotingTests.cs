@@ -245,5 +245,19 @@ namespace Torrovio.Tests
             Assert.Equal("calc", message.RemoteId);
             Assert.Throws<ApplicationException>(() => deserializer.Deserialize(new MessageSerializer(serializer).Serialize("NoSuchMessage", message)));
         }
+
+        [Fact]
+        public void ForcedComplexReturnValuesWithEqualHashCodesAreBothServed()
+        {
+            var entries = new Moq.Mock<Torrovio.Shared.Remoting.Server.IObjectDictionaryEntryFactory>();
+            entries.Setup(f => f.CreateEntry(Moq.It.IsAny<string>(), Moq.It.IsAny<object>())).Returns(() => Moq.Mock.Of<Torrovio.Shared.Remoting.Server.IObjectDictionaryEntry>());
+            var dictionary = new Torrovio.Shared.Remoting.Server.ServerObjectDictionary(entries.Object, Moq.Mock.Of<Torrovio.Shared.ILogger>());
+            var factory = new Torrovio.Shared.Remoting.Server.ReturnInfoFactory(Moq.Mock.Of<Torrovio.Shared.Remoting.Services.IObjectInfoFactory>(), dictionary);
+
+            factory.CreateReturnInfo(1, typeof(int), true);
+            factory.CreateReturnInfo(1L, typeof(long), true);
+
+            Assert.Equal(2, dictionary.Count);
+        }
     }
 }
