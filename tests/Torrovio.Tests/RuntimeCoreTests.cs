@@ -568,5 +568,16 @@ namespace Torrovio.Tests
 
             Assert.Equal("http://test", urlAtInitialize);
         }
+
+        [Fact]
+        public void StatusSetJustBeforeTheWaiterIsListedStillReleasesIt()
+        {
+            RuntimeStatusService status = null;
+            var events = Fake.Of<ISyncEventFactory>(out var eventsFake);
+            eventsFake.On("CreateManualResetEvent", _ => { status.SetStatus(RuntimeStatus.Started); return new Torrovio.Shared.System.Services.ManualResetSynchEvent(false); });
+            status = new RuntimeStatusService(events);
+
+            Assert.True(status.WaitForStatus(RuntimeStatus.Started, 200));
+        }
     }
 }
