@@ -170,6 +170,16 @@ public class Greeter
             Assert.Equal(typeof(int), itemType);
         }
 
+        [Theory]
+        [InlineData(typeof(System.Collections.Generic.KeyValuePair<string, int>))]
+        [InlineData(typeof(Environment.SpecialFolder))]
+        public void IndexQueryOverAGenericOrNestedElementTypeIsValidSource(Type element)
+        {
+            var code = new Torrovio.Scripting.MethodInfos.LinqIndexMethodInfo("ElementAt", typeof(System.Collections.Generic.IEnumerable<>).MakeGenericType(element), element, null).GetScriptCode("index");
+
+            Assert.Empty(Microsoft.CodeAnalysis.CSharp.CSharpSyntaxTree.ParseText(code).GetDiagnostics());
+        }
+
         [Fact]
         public void PrettyPrintKeepsAnEscapedBackslashBeforeAUnicodeLikeSequence()
         {
