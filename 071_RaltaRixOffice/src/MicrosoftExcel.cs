@@ -770,7 +770,7 @@ namespace RaltaRix.Office
             }
         }
 
-        private DataTable InternalExportData(XL._Application excelApplication, bool ensureActive, string cellStart, string cellEnd, bool createHeader)
+        private DataTable InternalExportData(XL._Application excelApplication, bool ensureActive, string cellStart, string cellEnd, bool createHeader, XL._Worksheet worksheet = null)
         {
             DataTable dt = new DataTable();
 
@@ -791,7 +791,7 @@ namespace RaltaRix.Office
                     {
                         EnsureStartupWorkbookAndWorksheet();
                     }
-                    range = excelApplication.Range[cellStart, cellEnd];
+                    range = worksheet == null ? excelApplication.Range[cellStart, cellEnd] : worksheet.Range[cellStart, cellEnd];
                 }
                 catch (COMException ex)
                 {
@@ -1998,28 +1998,7 @@ namespace RaltaRix.Office
             {
                 throw new ArgumentNullException("cellEnd");
             }
-            DataTable dt = new DataTable();
-            var cultureInfo = Thread.CurrentThread.CurrentCulture;
-            if (mNoMUIPackMode)
-            {
-                Thread.CurrentThread.CurrentCulture = mNoMUIPackCulture;
-            }
-
-            try
-            {
-                XL.Range range;
-                this.WorksheetGetRange(worksheet, cellStart, cellEnd, out range);
-                InternalRangeToTable(range, dt, createHeader);
-            }
-            finally
-            {
-                if (mNoMUIPackMode)
-                {
-                    Thread.CurrentThread.CurrentCulture = cultureInfo;
-                }
-            }
-
-            return dt;
+            return this.InternalExportData(worksheet.Application, false, cellStart, cellEnd, createHeader, worksheet);
         }
 
         /// <summary>

@@ -595,18 +595,24 @@ public abstract class CustomConnectionBlock : BaseBlockComponent, IPostLinkDeser
         foreach (MemberPrototype memberPrototype in this.ConnectableHost.MemberPrototypes)
         {
             FittingBlock fittingBlock = GetMatchingBodyFitting(memberPrototype.MatchingMember);
-            if (fittingBlock != null)
-                matchedFittings.Add(fittingBlock);
+            matchedFittings.Add(fittingBlock);
         }
-        // Keep the fittings that match nothing, after the others
+
+        ReorderBodyFittings(matchedFittings);
+        Layout();
+    }
+
+    // Change the order of the fittings within the list to match what is laid out: the matched ones
+    // (null where nothing matched is skipped), then the fittings that match nothing
+    private void ReorderBodyFittings(List<FittingBlock> matchedFittings)
+    {
+        matchedFittings.RemoveAll(fittingBlock => fittingBlock == null);
         foreach (FittingBlock fittingBlock in this.BodyFittings)
             if (!matchedFittings.Contains(fittingBlock))
                 matchedFittings.Add(fittingBlock);
 
-        // Change the order of the fittings within the list to match what is laid out
         for (int i = 0; i < matchedFittings.Count && i < this.BodyFittings.Count; i++)
             this.BodyFittings[i] = matchedFittings[i];
-        Layout();
     }
     #endregion
     #region ValidateBodyFitting
@@ -1644,17 +1650,10 @@ public abstract class CustomConnectionBlock : BaseBlockComponent, IPostLinkDeser
         foreach (BaseFitting baseFitting in this.mFittingProvider.BodyFittings)
         {
             FittingBlock fittingBlock = GetMatchingFittingBlock(baseFitting);
-            if (fittingBlock != null)
-                matchedFittings.Add(fittingBlock);
+            matchedFittings.Add(fittingBlock);
         }
-        // Keep the fittings that match nothing, after the others
-        foreach (FittingBlock fittingBlock in this.BodyFittings)
-            if (!matchedFittings.Contains(fittingBlock))
-                matchedFittings.Add(fittingBlock);
 
-        // Change the order of the fittings within the list to match what is laid out
-        for (int i = 0; i < matchedFittings.Count && i < this.BodyFittings.Count; i++)
-            this.BodyFittings[i] = matchedFittings[i];
+        ReorderBodyFittings(matchedFittings);
 
         UpdateFittingsSensitivity();
         Layout();
