@@ -26,8 +26,7 @@ namespace Torrovio.Tests
             public override IWindowsProcess Process => Mock.Of<IWindowsProcess>(p => p.Pid == 4312);
         }
 
-        [Fact]
-        public void AddNavItemOpensTheNavigationItemsWindowWithItsInstructionsAndTheControlsDisposalClosesIt()
+        private static SiebelNavControl ReadyNavControl()
         {
             var site = new Mock<ISite>();
             site.Setup(s => s.GetService(typeof(IDesignerHost))).Returns(Mock.Of<IDesignerHost>());
@@ -35,6 +34,13 @@ namespace Torrovio.Tests
             site.Setup(s => s.GetService(typeof(IComponentChangeService))).Returns(Mock.Of<IComponentChangeService>());
             var control = new SiebelNavControl { Site = site.Object, TagName = "div" };
             control.Initialize(new NavBar());
+            return control;
+        }
+
+        [Fact]
+        public void AddNavItemOpensTheNavigationItemsWindowWithItsInstructionsAndTheControlsDisposalClosesIt()
+        {
+            var control = ReadyNavControl();
 
             AddNavigationItemsForm.InitializeForm(control);
 
@@ -54,12 +60,7 @@ namespace Torrovio.Tests
 
             Assert.Throws<global::RaltaRix.ServiceNotAvailableException>(() => AddNavigationItemsForm.InitializeForm(unready));
 
-            var site = new Mock<ISite>();
-            site.Setup(s => s.GetService(typeof(IDesignerHost))).Returns(Mock.Of<IDesignerHost>());
-            site.Setup(s => s.GetService(typeof(INamingService))).Returns(Mock.Of<INamingService>());
-            site.Setup(s => s.GetService(typeof(IComponentChangeService))).Returns(Mock.Of<IComponentChangeService>());
-            var control = new SiebelNavControl { Site = site.Object, TagName = "div" };
-            control.Initialize(new NavBar());
+            var control = ReadyNavControl();
 
             AddNavigationItemsForm.InitializeForm(control);
 
