@@ -99,7 +99,7 @@ namespace Torrovio.Shared.Remoting.Services
 
 			// Check if the source type can convert to the destination.
 			converter = TypeDescriptor.GetConverter(value.GetType());
-			if (converter.CanConvertFrom(destinationType))
+			if (converter.CanConvertTo(destinationType))
 			{
 				return converter.ConvertTo(value, destinationType);
 			}
