@@ -114,7 +114,7 @@ namespace Torrovio.Shared.Remoting.Services
 			if (!string.IsNullOrWhiteSpace(returnInfo.ExceptionType))
 			{
 				Type? t = mTypeResolver.ResolveType(returnInfo.ExceptionType, false);
-				if (t != null)
+				if (t != null && typeof(Exception).IsAssignableFrom(t))
 				{
 					var c = t.GetConstructor(new[] { typeof(string) });
 					if (c != null)
