@@ -187,8 +187,16 @@ namespace Torrovio.Shared.System.Services
                 {
                     if (overwriteDestination)
                     {
-                        // If destination file exists then delete it before operation
-                        File.Delete(destinationPath);
+                        // The very source file is never replaced by itself
+                        if (string.Equals(Path.GetFullPath(sourcePath), Path.GetFullPath(destinationPath), StringComparison.OrdinalIgnoreCase))
+                        {
+                            message = $"Source and destination are the same file '{sourcePath}'";
+                            return false;
+                        }
+
+                        // If destination file exists then replace it as part of the move
+                        FileSystem.MoveFile(sourcePath , destinationPath , true);
+                        return true;
                     }
                     else
                     {
