@@ -150,7 +150,22 @@ namespace Torrovio.Shared.System.Services
                 });
             }
 
-            initializationAction(name, this);
+            try
+            {
+                initializationAction(name, this);
+            }
+            catch
+            {
+                lock (mWaitEvents)
+                {
+                    if (mWaitEvents.TryGetValue(name, out EventInfo info) && info.WaitEvent == waitEvent)
+                    {
+                        mWaitEvents.Remove(name);
+                    }
+                }
+
+                throw;
+            }
 
             mTaskRunner.Run(() =>
             {
