@@ -114,7 +114,14 @@ namespace Torrovio.Shared.System.Services
 
 
             var mutex = mMutexByName[mutexInfo.MutexName];
-            mutex.ReleaseMutex();
+            try
+            {
+                mutex.ReleaseMutex();
+            }
+            catch (ApplicationException)
+            {
+                // The calling thread does not own the mutex, so there is nothing to release
+            }
             mutex.Close();
             mutex.Dispose();
             mMutexByName.Remove(mutexInfo.MutexName);
