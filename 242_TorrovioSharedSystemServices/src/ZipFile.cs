@@ -46,6 +46,9 @@ namespace Torrovio.Shared.System.Services
         {
             if (mZipArchive == null) mZipArchive = GetZipArchive();
 
+            // Complete the archive (central directory) in the memory stream before writing it out:
+            mZipArchive.Dispose();
+
             using (var fileStream = new FileStream(mFileName, FileMode.OpenOrCreate))
             {
                 // Buffer the memory stream position for subsequent entries to insert:
@@ -56,6 +59,9 @@ namespace Torrovio.Shared.System.Services
                 // Restore the memory stream position:
                 mZipStream.Position = zipStreamPosition;
             }
+
+            // Reopen the archive so that subsequent entries can still be added:
+            mZipArchive = new ZipArchive(mZipStream, ZipArchiveMode.Update, true);
         }
 
         public void Dispose()
