@@ -131,7 +131,11 @@ namespace Torrovio.Studio.Debugging.Services.Evaluation
         {
             lock (mTaskDictionary)
             {
-                mTaskDictionary.Remove(evalTaskInfo.AutomationId);
+                if (mTaskDictionary.TryGetValue(evalTaskInfo.AutomationId, out var currentTaskInfo) &&
+                    ReferenceEquals(currentTaskInfo, evalTaskInfo))
+                {
+                    mTaskDictionary.Remove(evalTaskInfo.AutomationId);
+                }
                 evalTaskInfo.Dispose();
             }
 
