@@ -155,7 +155,7 @@ namespace Torrovio.Studio.Debugging.Services
                     {
                         if (!DBNull.Value.Equals(dataRow[dataColumn.ColumnName]))
                         {
-                            rowString.Append($"\"{dataRow[dataColumn.ColumnName]}\",");
+                            rowString.Append($"\"{dataRow[dataColumn.ColumnName].ToString().Replace("\"", "\"\"")}\",");
                         }
                         else
                         {
@@ -198,7 +198,7 @@ namespace Torrovio.Studio.Debugging.Services
                 {
                     for (int i = 0; i < dataRow.ItemArray.Length; i++)
                     {
-                        if (dataRow.ItemArray[i] == DBNull.Value)
+                        if (dataRow.ItemArray[i] == DBNull.Value && dataTable.Columns[i].DataType == typeof(string))
                         {
                             dataRow.SetField(i, string.Empty);
                         }
