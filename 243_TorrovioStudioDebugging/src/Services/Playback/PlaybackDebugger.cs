@@ -257,9 +257,9 @@ namespace Torrovio.Studio.Debugging.Services.Playback
 			}
 
 			ValidateSession();
-			// SingleOrDefault requires the link to occur at most once in the session. If it occurs
-			// more than once, this throws instead of returning a step.
-			var step = mExecutionSession.Steps.SingleOrDefault(s => $"{s.AutomationId}" == automationId && s.PartId == linkPartId);
+			// FirstOrDefault picks the earliest occurrence of the link when it occurs more than
+			// once in the session.
+			var step = mExecutionSession.Steps.FirstOrDefault(s => $"{s.AutomationId}" == automationId && s.PartId == linkPartId);
 			if(step == null) {
 				throw new ApplicationException("Link is not in current session");
 			}
