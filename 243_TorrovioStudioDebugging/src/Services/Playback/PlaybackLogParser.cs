@@ -69,11 +69,14 @@ namespace Torrovio.Studio.Debugging.Services.Playback
                             };
 
                             int index = logLines.ToList().IndexOf(line);
-                            var stackLine = logLines.ElementAt(index + 1);
-                            var typenames = stackLine.Message.Split(new string[] { "--->" }, StringSplitOptions.RemoveEmptyEntries);
-                            var typeString = typenames.Length > 1 ? typenames[1]?.Split(':')[0] : typenames[0]?.Split(':')[0];
-                            exceptionStep.Description = string.IsNullOrWhiteSpace(Type.GetType(typeString)?.Name) ? typeString.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries).Last() : Type.GetType(typeString)?.Name;
-                            exceptionStep.StackTrace = stackLine.Message;
+                            var stackLine = logLines.ElementAtOrDefault(index + 1);
+                            if (stackLine != null)
+                            {
+                                var typenames = stackLine.Message.Split(new string[] { "--->" }, StringSplitOptions.RemoveEmptyEntries);
+                                var typeString = typenames.Length > 1 ? typenames[1]?.Split(':')[0] : typenames[0]?.Split(':')[0];
+                                exceptionStep.Description = string.IsNullOrWhiteSpace(Type.GetType(typeString)?.Name) ? typeString.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries).Last() : Type.GetType(typeString)?.Name;
+                                exceptionStep.StackTrace = stackLine.Message;
+                            }
                             session.Steps.Add(exceptionStep);
 
                         }
