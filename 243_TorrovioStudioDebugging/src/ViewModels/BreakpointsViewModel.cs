@@ -237,6 +237,8 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     public void Dispose()
     {
+      if (BreakpointService != null)
+        ReleaseSubscriptions();
       if (mBreakpoints == null)
         return;
       mBreakpoints.Dispose();
@@ -259,6 +261,10 @@ namespace Torrovio.Studio.Debugging.ViewModels
     }
 
     protected internal void UnloadedExecute(object parameter)
+    {
+    }
+
+    private void ReleaseSubscriptions()
     {
       if (BreakpointService != null)
       {
