@@ -210,8 +210,10 @@ namespace Torrovio.Studio.Debugging.ViewModels
                     int columnIndex = mDataTable.Columns.IndexOf(mPrimaryKeyColumn.ColumnName);
                     if (mDataTable.Rows.Count > 0)
                     {
-                        maxValue = Convert.ToInt32(
-                            mDataTable.Rows[mDataTable.Rows.Count - 1].ItemArray[columnIndex]) + 1;
+                        foreach (DataRow row in mDataTable.Rows)
+                        {
+                            maxValue = Math.Max(maxValue, Convert.ToInt32(row.ItemArray[columnIndex]) + 1);
+                        }
                     }
 
                     mDataTable.Columns[mPrimaryKeyColumn.ColumnName].ReadOnly = true;
@@ -408,6 +410,11 @@ namespace Torrovio.Studio.Debugging.ViewModels
         /// <param name="parameter">The command parameter.</param>
         protected internal void DeleteExecute(object parameter)
         {
+            if (SelectedDataRow == null)
+            {
+                return;
+            }
+
             DataTable.Rows.Remove(SelectedDataRow.Row);
         }
 
@@ -521,9 +528,21 @@ namespace Torrovio.Studio.Debugging.ViewModels
                 return;
             }
 
+            DataTable originalTable = mLookupTable.GetTable();
             mLookupTable.ReplaceTable(DataTable);
 
-            if (mLookupTableImportExportService.TryExport(mLookupTable, filename, out string reason))
+            bool exported;
+            string reason;
+            try
+            {
+                exported = mLookupTableImportExportService.TryExport(mLookupTable, filename, out reason);
+            }
+            finally
+            {
+                mLookupTable.ReplaceTable(originalTable);
+            }
+
+            if (exported)
             {
                 return;
             }
