@@ -47,17 +47,17 @@ namespace Torrovio.Studio.Plugin.RaltaRixServices
 
             mDesignerIndexService.DesignerOpened += delegate(object sender, FileInformationEventArgs e)
             {
-                if (string.IsNullOrEmpty(e.FileInfo?.Id) || e.FileInfo.Type == DesignerType.Rule)
+                if (!string.IsNullOrEmpty(e.FileInfo?.Id) && e.FileInfo.Type != DesignerType.Rule)
                     DesignerOpened?.Invoke(this, GetComponentDesignerEventArgs(e.FileInfo));
             };
             mDesignerIndexService.DesignerClosing += delegate(object sender, FileInformationEventArgs e)
             {
-                if (string.IsNullOrEmpty(e.FileInfo?.Id) || e.FileInfo.Type == DesignerType.Rule)
+                if (!string.IsNullOrEmpty(e.FileInfo?.Id) && e.FileInfo.Type != DesignerType.Rule)
                     DesignerClosing?.Invoke(this, GetComponentDesignerEventArgs(e.FileInfo));
             };
             mDesignerIndexService.DesignerClosed += delegate(object sender, DesignerClosedFileInformationEventArgs e)
             {
-                if (string.IsNullOrEmpty(e.FileInfo?.Id) || e.FileInfo.Type == DesignerType.Rule)
+                if (!string.IsNullOrEmpty(e.FileInfo?.Id) && e.FileInfo.Type != DesignerType.Rule)
                     DesignerClosed?.Invoke(this, GetComponentDesignerEventArgs(e.FileInfo));
             };
             mDesignComponentLoader.Initialized += delegate(object sender, DesignComponentEventArgs e) { DesignComponentInitialized?.Invoke(this, e); };
