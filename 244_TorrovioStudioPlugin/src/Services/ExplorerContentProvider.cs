@@ -144,7 +144,7 @@ namespace Torrovio.Studio.Plugin.Services
 		/// <returns>True, if the explorer supports project properties; otherwise False.</returns>
 		public bool SupportsProjectProperties(KnownExplorerType explorerType)
 		{
-			ExplorerInfo explorerInfo = mExplorerControls.FirstOrDefault(e => e.ExplorerType == explorerType);
+			ExplorerInfo explorerInfo = mExplorerControls?.FirstOrDefault(e => e.ExplorerType == explorerType);
 			// Returns true when the explorer is unknown, has no selection-providing view model, or
 			// has nothing selected. It returns false only while a selection exists.
 			return !(explorerInfo?.Content?.DataContext is IExplorerSelectionProvider propertyEditor) ||
@@ -177,7 +177,7 @@ namespace Torrovio.Studio.Plugin.Services
 		private void OnSelectionChanged(object sender, EventArgs args)
 		{
 			// The sending view model is matched to its explorer through the content's DataContext.
-			ExplorerInfo explorerInfo = mExplorerControls.FirstOrDefault(e => ((FrameworkElement)e.Content)?.DataContext == sender);
+			ExplorerInfo explorerInfo = mExplorerControls?.FirstOrDefault(e => ((FrameworkElement)e.Content)?.DataContext == sender);
 
 			// Forward event to client passing the known explorer type.
 			if (explorerInfo != null)
