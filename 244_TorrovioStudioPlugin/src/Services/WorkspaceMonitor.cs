@@ -266,7 +266,7 @@ namespace Torrovio.Studio.Plugin.Services
                 mProjectModelCacheBridge.UnlockCache();
             }
 
-            mComponentInfoService.SetName(new ComponentIdentity(e.FileInfo.Id), currentName);
+            mComponentInfoService.SetName(new ComponentIdentity(e.FileInfo.Id), newName);
         }
 
         /// Assigns dependencies for the design item when a file is added directly.
