@@ -94,23 +94,24 @@ public class ExternalRuntimeController : IExternalRuntimeController
 
 	public void Stop()
 	{
-		if (mProcessInfo == null)
+		var processInfo = mProcessInfo;
+		if (processInfo == null)
 			return;
 
 		// Signal the runtime to terminate by setting the named event
-		mWaitService.SetNamedEvent($"{RuntimeConsts.TERMINATE_EVENT_PREFIX}{mProcessInfo.Id}");
+		mWaitService.SetNamedEvent($"{RuntimeConsts.TERMINATE_EVENT_PREFIX}{processInfo.Id}");
 
 		// Load the shutdown timeout from the configuration
 		int shutdownTimeout = GetShutdownTimeout();
 
 		// Determine if the process actually terminates
-		bool processExit = mProcessService.WaitForExit(mProcessInfo.Id, shutdownTimeout);
+		bool processExit = mProcessService.WaitForExit(processInfo.Id, shutdownTimeout);
 
 		// If the runtime process hasn't exited, kill it
 		if (!processExit)
 		{
-			mLogger.LogInformation<ExternalRuntimeController>(StudioLoggerConsts.RUNTIME, $"Runtime did not shutdown in {shutdownTimeout}ms.  Killing process: {mProcessInfo.Id}");
-			mProcessService.KillProcess(mProcessInfo.Id);
+			mLogger.LogInformation<ExternalRuntimeController>(StudioLoggerConsts.RUNTIME, $"Runtime did not shutdown in {shutdownTimeout}ms.  Killing process: {processInfo.Id}");
+			mProcessService.KillProcess(processInfo.Id);
 		}
 	}
 
