@@ -308,7 +308,7 @@ namespace Torrovio.Studio.Runtime.Services
                 throw new ArgumentNullException(nameof(automationId));
             }
 
-            if (!IsRunning)
+            if (!IsRunning || RuntimeContainer == null)
             {
                 mLogger.LogError<RuntimeService>(StudioLoggerConsts.RUNTIME, $"{nameof(RuntimeService)} - cannot execute automation (Id: {automationId}).  No Runtime exists.");
                 mMessageService.ShowError("Cannot run test.  Project is not running.");
