@@ -38,8 +38,8 @@ namespace Torrovio.Studio.Shared.Extensions
             foreach (var itemValue in enumerable)
             {
                 if ((comparer is not null && comparer
-                    .Equals(itemValue, item)) || (comparer is null && itemValue!
-                    .Equals(item)))
+                    .Equals(itemValue, item)) || (comparer is null && EqualityComparer<T>.Default
+                    .Equals(itemValue, item)))
                 {
                     return index;
                 }
