@@ -52,7 +52,7 @@ namespace Torrovio.Studio.Shared.Models
             }
         }
 
-        public TemplateItemType MainItemType => MainItem.Type;
+        public TemplateItemType MainItemType => MainItem?.Type ?? default;
 
         #endregion
         #region Methods
