@@ -49,8 +49,9 @@ namespace Torrovio.Studio.UI.Behaviors
             var element = sender as FrameworkElement;
             if (element == null) return;
 
-            // Both handlers are removed on the first unload, so a control that is later reloaded
-            // is not checked again.
+            // Both handlers stay attached while DisableWhenReadOnly is set, so a control that is
+            // later reloaded is checked again.
+            if (GetDisableWhenReadOnly(element)) return;
             element.Loaded -= Element_Loaded;
             element.Unloaded -= Element_Unloaded;
         }
