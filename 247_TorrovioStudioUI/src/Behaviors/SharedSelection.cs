@@ -11,7 +11,7 @@ namespace Torrovio.Studio.UI.Behaviors
 {
     /// <summary>
     /// When this behavior is applied to several controls (like list boxes or tree views), selecting an item in one of them
-    /// deselects the item currently selected in each of the other <see cref="Selector"/>s.
+    /// deselects the item currently selected in each of the other controls.
     /// </summary>
     public static class SharedSelection
     {
@@ -156,6 +156,10 @@ namespace Torrovio.Studio.UI.Behaviors
                     {
                         item.IsSelected = false;
                     }
+                }
+                else if (selector is TreeView treeView && treeView.SelectedItem is ModelBindableBase treeItem)
+                {
+                    treeItem.IsSelected = false;
                 }
             }
         }
