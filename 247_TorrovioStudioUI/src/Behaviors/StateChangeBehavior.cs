@@ -94,7 +94,6 @@ namespace Torrovio.Studio.UI.Behaviors
         {
             if (sender is FrameworkElement element && !element.IsRdpRemoteDisconnect())
             {
-                element.Loaded -= OnControlLoaded;
                 element.Unloaded -= OnControlUnloaded;
             }
         }
@@ -105,6 +104,9 @@ namespace Torrovio.Studio.UI.Behaviors
             {
                 return;
             }
+
+            element.Unloaded -= OnControlUnloaded;
+            element.Unloaded += OnControlUnloaded;
 
             // If this is already read-only, then just apply the read-only state
             if (IsDesignerReadOnly(element))
