@@ -32,6 +32,7 @@ namespace Torrovio.Studio.UI.Behaviors
                 if (DesignerProperties.GetIsInDesignMode(view) == false &&
                     e.NewValue != null)
                 {
+                    view.Expanded -= TreeViewItem_Expanded;
                     view.Expanded += TreeViewItem_Expanded;
                 }
             }
