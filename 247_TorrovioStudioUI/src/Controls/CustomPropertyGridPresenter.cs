@@ -11,7 +11,7 @@ namespace Torrovio.Studio.UI.Controls
     /// </summary>
     public class CustomPropertyGridPresenter : PropertyGridPresenter
     {
-        public static readonly DependencyProperty FilterSearchTextProperty = DependencyProperty.Register("FilterText", typeof(string), typeof(CustomPropertyGridPresenter), new PropertyMetadata(OnFilterTextChanged));
+        public static readonly DependencyProperty FilterSearchTextProperty = DependencyProperty.Register(nameof(FilterSearchText), typeof(string), typeof(CustomPropertyGridPresenter), new PropertyMetadata(OnFilterTextChanged));
 
         public string FilterSearchText
         {
