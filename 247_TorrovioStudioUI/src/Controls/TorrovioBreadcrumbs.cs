@@ -77,7 +77,10 @@ namespace Torrovio.Studio.UI.Controls
             mOverflowPopup = GetTemplateChild("PART_OverflowPopup") as TorrovioPopup;
 
             // Initialize collections
-            VisibleItems = new ObservableCollection<object>();
+            if (VisibleItems == null)
+            {
+                VisibleItems = new ObservableCollection<object>();
+            }
 
             // Attach event handlers
             SizeChanged += OnSizeChanged;
@@ -88,10 +91,8 @@ namespace Torrovio.Studio.UI.Controls
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            // Loaded is detached as well. A control that is unloaded and then loaded again does
-            // not look up its parts again or re-subscribe to SizeChanged or Click.
-            Unloaded -= OnUnloaded;
-            Loaded -= OnLoaded;
+            // Loaded and Unloaded stay attached. A control that is unloaded and then loaded again
+            // looks up its parts again and re-subscribes to SizeChanged and Click.
             SizeChanged -= OnSizeChanged;
             mOverflowButton.Click -= OverflowButton_Click;
         }
@@ -133,7 +134,7 @@ namespace Torrovio.Studio.UI.Controls
         }
         private void ArrangeBreadcrumbs()
         {
-            if (ItemsSource == null)
+            if (ItemsSource == null || VisibleItems == null)
             {
                 return;
             }
