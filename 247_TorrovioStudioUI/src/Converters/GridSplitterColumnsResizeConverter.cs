@@ -25,6 +25,10 @@ namespace Torrovio.Studio.UI.Converters
             {
                 throw new ArgumentException("Invalid parameters.", "values");
             }
+            if (!(values[0] is Visibility))
+            {
+                return DependencyProperty.UnsetValue;
+            }
             Visibility visibility = (Visibility) values[0];
             Grid grid = values[1] as Grid;
             if (grid != null)
@@ -48,9 +52,12 @@ namespace Torrovio.Studio.UI.Converters
                     {
                         // Split the left and right property grids
                         double margin = splitter.Width + splitter.Margin.Left  + splitter.Margin.Right;
-                        grid.ColumnDefinitions[2].MinWidth = grid.ColumnDefinitions[0].MinWidth;
-                        grid.ColumnDefinitions[2].MaxWidth = (grid.ActualWidth * 3) / 4;
-                        grid.ColumnDefinitions[2].Width = new GridLength((grid.ActualWidth - margin) / 2 );     
+                        if (grid.ActualWidth > margin)
+                        {
+                            grid.ColumnDefinitions[2].MinWidth = grid.ColumnDefinitions[0].MinWidth;
+                            grid.ColumnDefinitions[2].MaxWidth = (grid.ActualWidth * 3) / 4;
+                            grid.ColumnDefinitions[2].Width = new GridLength((grid.ActualWidth - margin) / 2 );     
+                        }
                     }
                 }
             }
