@@ -374,7 +374,7 @@ namespace Torrovio.Studio.UI.Editors.Services
                 // initialize the editor module once.
                 if (!this.mInitialized)
                 {
-                    this.mEditorProvider.Initialize(this.mServiceProvider, service);
+                    this.mEditorProvider?.Initialize(this.mServiceProvider, service);
                     this.mInitialized = true;
                 }
 
