@@ -99,7 +99,7 @@ namespace Torrovio.Studio.UI.Editors.Services
             if (ChangesSuspended)
                 return true;
             if (mComponentChangeService == null)
-                return false;
+                return true;
             mComponentChangeService.OnComponentChanging(Instance, PropertyDescriptor);
             return true;
         }
