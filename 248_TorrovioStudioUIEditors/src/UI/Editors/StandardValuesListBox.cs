@@ -69,7 +69,6 @@ namespace Torrovio.Studio.UI.Editors.UI.Editors
                     pen.Dispose();
                 }
             }
-            else
             {
                 var brush = new SolidBrush(e.ForeColor);
                 var sf = new StringFormat();
