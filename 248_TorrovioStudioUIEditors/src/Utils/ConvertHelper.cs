@@ -213,7 +213,7 @@ namespace Torrovio.Studio.UI.Editors.Utils
             foreach (MethodInfo methodInfo in methodInfos)
             {
                 // try getting the interface type's concrete implemetation
-                MethodInfo implementingMethodInfo = implementingType.GetMethod(methodInfo.Name, BindingFlags.Public | BindingFlags.Instance);
+                MethodInfo implementingMethodInfo = implementingType.GetMethod(methodInfo.Name, BindingFlags.Public | BindingFlags.Instance, null, methodInfo.GetParameters().Select(p => p.ParameterType).ToArray(), null);
                 if (implementingMethodInfo == null)
                 {
                     return false;
