@@ -50,7 +50,7 @@ namespace Torrovio.Studio.UI.Editors.ViewModels
 
                 // Without a parent descriptor there is nothing to write back to, and only the
                 // instance changes.
-                ParentPropertyDefinition.PropertyDescriptor?.SetValue(ParentInstance, instance);
+                ParentPropertyDefinition?.PropertyDescriptor?.SetValue(ParentInstance, instance);
 
                 IsEditorDirty = true;
                 // Raised here because base.Value is never set in this setter.
