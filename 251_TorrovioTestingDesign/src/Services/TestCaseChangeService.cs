@@ -178,7 +178,7 @@ namespace Torrovio.Testing.Design.Services
 				{
 					condition.Field = paramTestData2;
 					ParamTestData paramTestData3 = paramTestDatas.FirstOrDefault((ParamTestData p) => p.Name == condition.Field.Name);
-					if (paramTestData3 != null && mTypeConversionService.CanConvert(condition.Field.Type, paramTestData3.Type))
+					if (paramTestData3 != null && mTypeConversionService.CanConvert(paramTestData3.Type, condition.Field.Type))
 					{
 						try
 						{
