@@ -168,7 +168,7 @@ namespace Torrovio.Testing.Design.Services
 
             // The stored list is cleared and refilled from testCases in the order given, so any
             // case not passed in is dropped.
-            var testCaseSet = mTestCaseLoader.GetTestCaseSet(automationId);
+            var testCaseSet = mTestCaseLoader.GetTestCaseSet(automationId) ?? new AutomationTestCaseSet { AutomationId = automationId };
             testCaseSet?.TestCases.Clear();
 
             foreach (var testCase in testCases)
