@@ -72,7 +72,6 @@ namespace Torrovio.Testing.Design.UI.Behaviors
             }
 
             UnsubscribeFromChanges(sender as FrameworkElement);
-            element.Loaded -= Element_Loaded;
             element.Unloaded -= Element_UnLoaded;
         }
 
