@@ -31,7 +31,12 @@ namespace Torrovio.Testing.Design.UI.Behaviors
             AssociatedObject.SourceUpdated -= OnSourceUpdated;
             AssociatedObject.SelectionChanged -= OnSelectionChanged;
             AssociatedObject.Unloaded -= OnUnloaded;
+        }
+
+        protected override void OnDetaching()
+        {
             AssociatedObject.Loaded -= OnLoaded;
+            base.OnDetaching();
         }
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
