@@ -198,6 +198,7 @@ namespace Torrovio.Testing.Design.ViewModels
                     result.ContainsExpectedValue = mCompareOperatorProvider.GetOperator(result.Relationship)?.ValueEditorRequired ?? false;
                 }
             }
+            mTestCases.Filter = OnTestCasesFilter;
             //Setting the selected item manually to raise property changed for SelectedItem Binding
             TestCase? selectedItem = mTestCases.FindFirst<TestCase>();
             // With an empty view, the previous selection is kept.
