@@ -93,10 +93,18 @@ namespace Torrovio.Testing.Design.ViewModels
         protected internal void OpenTestCaseOverviewExecute(object parameter)
         {  
             // Requires a selected result. The overview is opened through the test case id.
+            if (SelectedItem == null)
+            {
+                return;
+            }
             mTestExplorerIndexService.NotifySelectionChanged(SelectedItem.TestCaseResult.TestCaseId);
         }
         protected internal void OpenTestCaseResultsViewExecute(object parameter)
         {
+            if (SelectedItem == null)
+            {
+                return;
+            }
             mTestExplorerIndexService.NotifyTestCaseResultsViewActivated(SelectedItem.TestCaseResult.TestCaseId);
         }
         #endregion        
