@@ -180,6 +180,8 @@ namespace Torrovio.Testing.Design.ViewModels
 				mFileInformationService.FileDescriptionChanged -= FileInformationService_FileDescriptionChanged;
 				mFileInformationService = null;
 			}
+			mSetupAutomations?.Dispose();
+			mCleanupAutomations?.Dispose();
 			base.Dispose();
 		}
 
