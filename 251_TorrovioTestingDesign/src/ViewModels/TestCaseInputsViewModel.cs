@@ -232,7 +232,7 @@ namespace Torrovio.Testing.Design.ViewModels
             // set values in Descriptor from Test Case
             for (var i = 0; i < attributes.Count; i++)
             {
-                MethodDescriptor.SetValue(i, testData[i].Value);
+                MethodDescriptor.SetValue(i, testData.Where(param => param.IsIn).ElementAt(i).Value);
             }
             ParameterCount = listParameterItem.Count;
             // The expander shows input data only when there is at least one input parameter.
