@@ -249,6 +249,11 @@ namespace Torrovio.Testing.Design.ViewModels
                 mTestExplorerRuntimeService.TestCaseRunCompleted -= OnTestCaseRunCompleted;
                 mTestExplorerRuntimeService = null;
             }
+
+            mValidations?.Dispose();
+            mValidations = null;
+            mOutputParameters?.Dispose();
+            mOutputParameters = null;
             base.Dispose();
         }
         #endregion
@@ -271,6 +276,7 @@ namespace Torrovio.Testing.Design.ViewModels
             outputParameter.Add(new ExceptionParamTestData());
             outputParameter.Add(new ExitPointParamTestData());
 
+            mOutputParameters?.Dispose();
             mOutputParameters = new DisposableCollectionView(outputParameter);
         }
 
@@ -504,6 +510,7 @@ namespace Torrovio.Testing.Design.ViewModels
             // conditions are rebuilt.
             Initialized = false;
             LoadOutParameters();
+            mValidations?.Dispose();
             mValidations = new DisposableCollectionView(Model.TestCase.OutcomeConditions);
             // Only fields and operators are reloaded here; last-run results are not reapplied on
             // this path.
@@ -573,6 +580,7 @@ namespace Torrovio.Testing.Design.ViewModels
         {
             LoadOutParameters();
 
+            mValidations?.Dispose();
             mValidations = new DisposableCollectionView(Model.TestCase.OutcomeConditions);
             Model.TestCase.OutcomeConditions.ForEach(item =>
             { 
