@@ -480,12 +480,12 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
   internal protected void ExpandAllExecute(object parameter)
   {
     // Acts on the first root item only.
-    this.ExpandOrCollapseItem(this.mTestExplorerService.Model.Items.ElementAt(0), true);
+    this.ExpandOrCollapseItem(this.mTestExplorerService.Model.Items.ElementAtOrDefault(0), true);
   }
 
   internal protected void CollapseAllExecute(object parameter)
   {
-    this.ExpandOrCollapseItem(this.mTestExplorerService.Model.Items.ElementAt(0), false);
+    this.ExpandOrCollapseItem(this.mTestExplorerService.Model.Items.ElementAtOrDefault(0), false);
   }
 
   private void ExpandOrCollapseItem(TestExplorerItemModel parent, bool isExpanded)
@@ -824,6 +824,11 @@ public class TestExplorerViewModel : DesignComponentViewModel, IDisposable
 
   private void InternalRunAllTestCases(bool attachDebugger)
   {
+    if (this.SelectedItem == null)
+    {
+      return;
+    }
+
     var testCaseSets = new List<AutomationTestCaseSet>();
 
     if (this.SelectedItem is AutomationItemModel automationItemModel)
