@@ -405,7 +405,7 @@ namespace Torrovio.Toolbox.ViewModels
             }
             if (this.SystemAssemblyNames == null)
             {
-                this.SystemAssemblyNames = this.SystemAssemblies.Keys.Where(a => a.Name.StartsWith(SYSTEM_PREFIX)).Select(a => Path.GetFileNameWithoutExtension(a.Name)).Distinct().OrderBy(a => a);
+                this.SystemAssemblyNames = this.SystemAssemblies.Keys.Where(a => a.Name.StartsWith(SYSTEM_PREFIX)).Select(a => a.Name).Distinct().OrderBy(a => a);
             }
 
             this.AssemblyNames = new ObservableCollection<string>(this.SystemAssemblyNames);
