@@ -65,7 +65,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
 
             DependencyObject depObj = new DependencyObject();
             BindingOperations.SetBinding(depObj, BindingEvalProperty, b);
-            return depObj.GetValue(BindingEvalProperty).ToString();
+            return (depObj.GetValue(BindingEvalProperty) ?? string.Empty).ToString();
         }
 
         static readonly MethodInfo miGetPrimaryTextFromItem = typeof(TextSearch).GetMethod("GetPrimaryTextFromItem", BindingFlags.Static | BindingFlags.NonPublic);
