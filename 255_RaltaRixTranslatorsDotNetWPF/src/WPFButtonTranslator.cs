@@ -105,7 +105,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             }
             else
             {
-                button.RaiseEvent(new RoutedEventArgs(Control.MouseDoubleClickEvent, button));
+                button.RaiseEvent(new MouseButtonEventArgs(Mouse.PrimaryDevice, Environment.TickCount, MouseButton.Left) { RoutedEvent = Control.MouseDoubleClickEvent, Source = button });
             }
         }
 
