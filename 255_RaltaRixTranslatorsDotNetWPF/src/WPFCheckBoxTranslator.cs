@@ -85,7 +85,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 throw new ArgumentNullException(nameof(o));
             }
 
-            return (bool)checkBox.IsChecked;
+            return checkBox.IsChecked == true;
         }
         /// <summary>
         /// Gets a value indicating whether the <see cref="System.Windows.Controls.CheckBox" /> is checked, unchecked, or, in the case of a <see cref="System.Windows.Controls.CheckBox" />, indeterminate.
