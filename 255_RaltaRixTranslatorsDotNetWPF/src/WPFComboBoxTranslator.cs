@@ -128,8 +128,9 @@ namespace RaltaRix.Translators.DotNet.WPF
 			for (int i = 0; i < count; i++)
 			{
 				// Get the text of this item.
-				var text = string.Empty;
-				GetItemText(comboBox, i, ref text);
+				var text = comboBox.Items[i] as string ?? string.Empty;
+				if (!(comboBox.Items[i] is string))
+					GetItemText(comboBox, i, ref text);
 				items[i] = text;
 			}
 
