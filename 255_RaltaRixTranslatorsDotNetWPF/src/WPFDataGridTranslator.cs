@@ -238,7 +238,7 @@ namespace RaltaRix.Translators.DotNet.WPF
 				{
 					DataGridColumn dataGridColumn = dataGrid.ColumnFromDisplayIndex(column);
 					dataGrid.CurrentColumn = dataGridColumn;
-					DataGridCell dataGridCell = GetCell(dataGrid, dataGrid.SelectedIndex, column);
+					DataGridCell dataGridCell = dataGrid.SelectedIndex < 0 ? null : GetCell(dataGrid, dataGrid.SelectedIndex, column);
 					if (dataGridCell != null)
 						dataGridCell.Focus();
 				}
@@ -305,7 +305,7 @@ namespace RaltaRix.Translators.DotNet.WPF
 				{
 					if (dataGridColumn is DataGridHyperlinkColumn)
 					{
-						DataGridHyperlinkColumn hyperlinkColumn = cell.Content as DataGridHyperlinkColumn;
+						DataGridHyperlinkColumn hyperlinkColumn = (DataGridHyperlinkColumn)dataGridColumn;
 						hyperlinkColumn.TargetName = value;
 						return;
 					}
@@ -355,7 +355,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (dataGrid == null)
                 return;
             DependencyObject d = (DependencyObject)e.OriginalSource;
-            for (; d !=null && !(d is DataGridCell) && !(d is DataGridColumnHeader); d = VisualTreeHelper.GetParent(d))
+            for (; d !=null && !(d is DataGridCell) && !(d is DataGridColumnHeader); d = GetParentObject(d))
             {
             }
             if(d == null)
@@ -381,7 +381,7 @@ namespace RaltaRix.Translators.DotNet.WPF
         #endregion
         #region Helpers
         static readonly MethodInfo miOnSelectedCellsChanged = typeof (DataGrid).GetMethod("OnSelectedCellsChanged", BindingFlags.NonPublic | BindingFlags.Instance, null,
-                                                                                          new Type[] {typeof (SelectedCellsChangedEventArgs).MakeByRefType()}, null);
+                                                                                          new Type[] {typeof (SelectedCellsChangedEventArgs)}, null);
         public static void OnSelectedCellsChanged(DataGrid grid, SelectedCellsChangedEventArgs e)
         {
             miOnSelectedCellsChanged.Invoke(grid, new Object[]{e});
@@ -390,6 +390,12 @@ namespace RaltaRix.Translators.DotNet.WPF
         public static void MakeCellSelection(DataGrid grid, DataGridCellInfo cellInfo)
         {
             miMakeCellSelection.Invoke(grid, new Object[]{cellInfo, true, false});
+        }
+        private static DependencyObject GetParentObject(DependencyObject d)
+        {
+            if (d is Visual || d is System.Windows.Media.Media3D.Visual3D)
+                return VisualTreeHelper.GetParent(d);
+            return LogicalTreeHelper.GetParent(d);
         }
         public static DataGridCell GetCell(DataGrid dataGrid, Int32 row, Int32 column)
         {
@@ -410,6 +416,8 @@ namespace RaltaRix.Translators.DotNet.WPF
                     dataGrid.ScrollIntoView(dataGrid.Items[row], column2);
                     visualChild = TreeHelper.GetVisualChild<DataGridCellsPresenter>(dataGridRow);
                 }
+                if (visualChild == null)
+                    return null;
                 Int32 index = dataGrid.Columns.IndexOf(column2);
                 return visualChild.ItemContainerGenerator.ContainerFromIndex(index) as DataGridCell;
             }
