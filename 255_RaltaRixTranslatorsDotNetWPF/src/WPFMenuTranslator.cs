@@ -151,6 +151,13 @@ namespace RaltaRix.Translators.DotNet.WPF
             {
                 menuItemTranslator.UnSubscribeToEvents(menuItem);
             }
+
+            ItemsControl itemsControl = menuItem as ItemsControl;
+            if (itemsControl != null)
+            {
+                foreach (object child in itemsControl.Items)
+                    UnSubscribeToChildControlEvents(child);
+            }
         }
         #endregion
         protected readonly WPFMenuItemTranslator mWPFMenuItemTranslator;
