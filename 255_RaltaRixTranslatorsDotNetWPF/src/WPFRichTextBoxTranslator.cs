@@ -45,7 +45,11 @@ namespace RaltaRix.Translators.DotNet.WPF
 		{
 			  RichTextBox rtb = this.GetUIElement<System.Windows.Controls.RichTextBox>(o);
 			  if (rtb == null) throw new ArgumentNullException("o");
-			  return new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd).Text;
+			  using (MemoryStream stream = new MemoryStream())
+			  {
+				  new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd).Save(stream, DataFormats.Rtf);
+				  return Encoding.UTF8.GetString(stream.ToArray());
+			  }
 		}
 
 		public virtual void SetRtf(ref ObjectUri o, string value)
@@ -54,7 +58,7 @@ namespace RaltaRix.Translators.DotNet.WPF
 			  if (rtb == null) throw new ArgumentNullException("o");
 			  using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(value)))
 			  {
-				  rtb.Selection.Load(stream, DataFormats.Rtf);
+				  new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd).Load(stream, DataFormats.Rtf);
 			  }
 		}
 
