@@ -54,10 +54,15 @@ namespace RaltaRix.Translators.DotNet.WPF
             string text = string.Empty;
             for (int i = 0; i < tb.Inlines.Count; i++)
             {
-                Run r = tb.Inlines.FirstOrDefault() as Run;
+                Inline inline = tb.Inlines.ElementAt(i);
+                Run r = inline as Run;
                 if (r != null)
                 {
-                    text = r.Text;
+                    text += r.Text;
+                }
+                else if (inline is Span)
+                {
+                    text += new TextRange(inline.ContentStart, inline.ContentEnd).Text;
                 }
             }
             return text;
