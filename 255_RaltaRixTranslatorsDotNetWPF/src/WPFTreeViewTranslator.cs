@@ -134,7 +134,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             {
                 this.EnsureVisible(ref o, ref nodeId);
 
-                TreeViewItem item = objItem as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, objItem);
                 if (item != null)
                 {
                     item.IsExpanded = false;
@@ -166,7 +166,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                     //need to expand this node as there maybe unexpanded child nodes that need to be expanded
                     ExpandSubtree(tv, rootContainer);
 
-                    item=tv.ItemContainerGenerator.ContainerFromItem(objItem) as TreeViewItem;
+                    item = GetItemContainer(tv, objItem);
                     if (item != null)
                     {
                         item.BringIntoView();
@@ -196,6 +196,43 @@ namespace RaltaRix.Translators.DotNet.WPF
             return Convert.ToBoolean(miExpandSubtree.Invoke(tree, new object[] { container }));
         }
 
+        private static TreeViewItem GetItemContainer(TreeView tv, object objItem)
+        {
+            TreeViewItem item = objItem as TreeViewItem;
+            if (item != null || objItem == null)
+            {
+                return item;
+            }
+            return FindItemContainer(tv, tv, objItem);
+        }
+
+        private static TreeViewItem FindItemContainer(TreeView tv, ItemsControl parent, object objItem)
+        {
+            foreach (object child in parent.Items)
+            {
+                TreeViewItem container = parent.ItemContainerGenerator.ContainerFromItem(child) as TreeViewItem;
+                if (container == null)
+                {
+                    continue;
+                }
+                if (object.Equals(child, objItem))
+                {
+                    return container;
+                }
+                if (object.ReferenceEquals(parent, tv))
+                {
+                    //need to expand this node as there maybe unexpanded child nodes that need to be expanded
+                    ExpandSubtree(tv, container);
+                }
+                TreeViewItem found = FindItemContainer(tv, container, objItem);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
         public void Expand(ref ObjectUri o, ref TreeNodeId nodeId)
         {
             TreeView tv = this.GetUIElement<TreeView>(o);
@@ -209,7 +246,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             {
                 this.EnsureVisible(ref o, ref nodeId);
 
-                TreeViewItem item = objItem as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, objItem);
                 if (item != null)
                 {
                     item.IsExpanded = true;
@@ -242,7 +279,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             }
             else
             {
-                TreeViewItem item = this.Broker.GetObjectFromId(nodeId.Id) as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, this.Broker.GetObjectFromId(nodeId.Id));
                 if (item != null)
                 {
                     int items = item.Items.Count;
@@ -348,7 +385,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (objItem != null)
             {
                 this.EnsureVisible(ref o, ref nodeId);
-                TreeViewItem item = objItem as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, objItem);
                 if (item != null)
                 {
                     return item.IsSelected;
@@ -372,7 +409,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (objItem != null)
             {
                 this.EnsureVisible(ref o, ref nodeId);
-                TreeViewItem item = objItem as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, objItem);
                 if (item != null)
                 {
                     MouseButtonEventArgs mbea = new MouseButtonEventArgs( Mouse.PrimaryDevice, 100, MouseButton.Left );
@@ -406,7 +443,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (objItem != null)
             {
                 this.EnsureVisible(ref o, ref nodeId);
-                TreeViewItem item = objItem as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, objItem);
                 if (item != null)
                 {
                     MouseButtonEventArgs mbea = new MouseButtonEventArgs(Mouse.PrimaryDevice, 100, MouseButton.Left);
@@ -435,7 +472,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (objItem != null)
             {
                 this.EnsureVisible(ref o, ref nodeId);
-                TreeViewItem item = objItem as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, objItem);
                 if (item != null)
                 {
                     //simulate a right click
@@ -463,7 +500,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (objItem != null)
             {
                 this.EnsureVisible(ref o, ref nodeId);
-                TreeViewItem item = objItem as TreeViewItem;
+                TreeViewItem item = GetItemContainer(tv, objItem);
                 if (item != null)
                 {
                     item.IsSelected = true;
