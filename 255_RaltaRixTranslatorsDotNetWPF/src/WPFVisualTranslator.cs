@@ -365,7 +365,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 return default(System.Drawing.Rectangle);
             }
 
-            if (GetVisible(ref o))
+            if (GetVisible(ref o) && PresentationSource.FromVisual(visual) != null)
             {
                 System.Windows.Rect r = VisualTreeHelper.GetDescendantBounds(visual);
                 System.Windows.Point tl = visual.PointToScreen(new System.Windows.Point(r.X, r.Y));
