@@ -674,7 +674,7 @@ namespace Torrovio.UIAutomation.ControlWrappers
                   currentChild = UIAutomationUtilities.UIAutomation.ControlViewWalker.GetNextSiblingElement(currentChild);
                }
                catch  //embedded COM exceptions wrapped with invalid data on VS2005.
-               { }
+               { currentChild = null; }
             }
          }
          return virtualChildren;
