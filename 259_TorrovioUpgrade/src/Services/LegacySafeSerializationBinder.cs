@@ -2,6 +2,7 @@ using Torrovio.Core.AssemblyServices;
 using Torrovio.RaltaRix;
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 
 namespace Torrovio.Upgrade.Services
@@ -34,7 +35,27 @@ namespace Torrovio.Upgrade.Services
                     "Only framework and Torrovio assemblies are permitted in legacy project upgrade.");
             }
 
-            return Type.GetType($"{typeName}, {assemblyName}");
+            return Type.GetType($"{typeName}, {assemblyName}", ResolveAllowedAssembly, null);
+        }
+
+        private Assembly ResolveAllowedAssembly(AssemblyName name)
+        {
+            string fullName = name.FullName;
+            if (!mAssemblyHelperService.IsFrameworkAssembly(fullName) && !mAssemblyHelperService.IsTorrovioAssembly(fullName))
+            {
+                throw new SerializationException(
+                    $"Blocked deserialization of a type from assembly '{name.Name}'. " +
+                    "Only framework and Torrovio assemblies are permitted in legacy project upgrade.");
+            }
+
+            try
+            {
+                return Assembly.Load(name);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return null;
+            }
         }
     }
 }
