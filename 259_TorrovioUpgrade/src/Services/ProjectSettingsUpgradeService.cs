@@ -44,6 +44,8 @@ namespace Torrovio.Upgrade.Services
                 return default(T);
 
             object value = mData[propertyName];
+            if (value == null)
+                return default(T);
 
             if (value.GetType() == typeof(string))
                 return (T)Convert.ChangeType(value, typeof(T));
