@@ -86,6 +86,8 @@ namespace Torrovio.Web.MessagingHost
                             if (messageSize >= 0 && nread == messageSize)
                             {
                                 json = Encoding.UTF8.GetString(message);
+                                try
+                                {
                                 if (JSONHelper.IsPossibleJsonObjectString((json))) // JObject.Parse doesn't check for objects?!?
                                 {
                                     var jsonObject = JsonConvert.DeserializeObject(json) as JObject;
@@ -177,6 +179,12 @@ namespace Torrovio.Web.MessagingHost
                                 else
                                 {
                                     Tracing.TraceError(methodName, "Message read does not appear to be JSON: {0}", json);
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    Tracing.TraceError(methodName, "Exception caught processing JSON: '{0}'", json);
+                                    Tracing.TraceException(ex);
                                 }
                             }
                             else
