@@ -195,6 +195,12 @@ namespace Torrovio.Web.MessagingHost
                     // the profile event had been set and we acquired the mutex...
                     OnMutexAcquired(mutex, profileNotificationWaitHandle);
                 }
+                catch (WaitHandleCannotBeOpenedException)
+                {
+                    // The extension's mutex does not exist, so wait for the next notification
+                    Tracing.TraceInfo(methodName, $"Mutex {mutexName} does not exist");
+                    profileNotificationWaitHandle.Reset();
+                }
                 finally
                 {
                     if (mutex != null)
