@@ -161,6 +161,11 @@ namespace Torrovio.Web.MessagingHost
 
             var xrayMaster = ValidateXray(xrayGhostListMessage.Id, true, out XrayFileSearchResult searchResult);
             var uri = xrayGhostListMessage.Uri;
+            if (xrayMaster == null)
+            {
+                Tracing.TraceWarning(CLASS_NAME + ": X-ray master is not available; GhostList not sent");
+                return;
+            }
             if (searchResult == XrayFileSearchResult.FilesCreated)
             {
                 ulong currProcess = (ulong)Process.GetCurrentProcess().Id;
