@@ -69,7 +69,10 @@ namespace Torrovio.Interop
       public void Close()
       {
          if (mQueue != INVALID_QUEUE)
+         {
             WinQueueInterop.CloseQueue(mQueue);
+            mQueue = INVALID_QUEUE;
+         }
 
          ReleaseMutex();
       }
