@@ -80,7 +80,7 @@ namespace Torrovio.Xray.DataLoaders
           return default(T);
         }
 
-        return JsonConvert.DeserializeObject<T>( data, mDefaultJsonDeserializerSettings );
+        return JsonConvert.DeserializeObject<T>( data, DeserializerSettings );
       }
 
       public void SaveData( T data, string destination )
@@ -106,7 +106,7 @@ namespace Torrovio.Xray.DataLoaders
 
       public string SerializeData( T data )
       {
-        return JsonConvert.SerializeObject( data, mDefaultJsonSerializerSettings );
+        return JsonConvert.SerializeObject( data, SerializerSettings );
       }
 
       /// <summary>
