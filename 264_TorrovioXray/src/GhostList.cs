@@ -281,6 +281,8 @@ namespace Torrovio.Xray
         /// <summary>Adds a child ghost to a parent ghost.</summary>
         public static void AddGhost(Ghost parent, Ghost ghost)
         {
+            if (ghost == Ghost.RootGhost) { return; }
+
             lock (s_Lock)
             {
                 // A duplicate id throws before any collection is changed.
@@ -393,9 +395,8 @@ namespace Torrovio.Xray
             // changed.
             Dictionary<Ghost, List<string>> output = new Dictionary<Ghost, List<string>>();
 
-            foreach (var ghostPair in s_Ghosts)
+            foreach (Ghost ghost in GetAllGhosts())
             {
-                Ghost ghost = ghostPair.Value;
                 if (IsRoot(ghost)) { continue; }
 
                 bool updated = ghost.UpdateAttributes(tad);
