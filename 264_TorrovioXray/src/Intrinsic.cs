@@ -27,6 +27,11 @@ namespace Torrovio.Xray
         /// The default value.
         /// </summary>
         private T mDefaultValue;
+
+        /// <summary>
+        /// Whether a value has been assigned.
+        /// </summary>
+        private bool mHasValue;
         #endregion
         #region Constructors
 
@@ -67,7 +72,7 @@ namespace Torrovio.Xray
             get
             {
                 if (this.mValue != null)
-                    if (this.mValue.Equals(default(T)) == false)
+                    if (this.mHasValue)
                         return this.mValue;
                                      
                 return mDefaultValue;
@@ -75,6 +80,7 @@ namespace Torrovio.Xray
             set
             {
                 this.mValue = value;
+                this.mHasValue = true;
             }
         }
 
