@@ -102,7 +102,10 @@ namespace RaltaRix.Utils
 
                 if (expectedFilePaths.Any())
                 {
-                    filePathsByProcessName.Add(xrayProcessNames[i], new List<string>(expectedFilePaths));
+                    if (filePathsByProcessName.TryGetValue(xrayProcessNames[i], out List<string> existingFilePaths))
+                        existingFilePaths.AddRange(expectedFilePaths);
+                    else
+                        filePathsByProcessName.Add(xrayProcessNames[i], new List<string>(expectedFilePaths));
                 }
             }
 
