@@ -84,6 +84,11 @@ namespace Torrovio.Xray
 
             RelativePositionIndices other = obj as RelativePositionIndices;
 
+            if (Count != other.Count)
+            {
+                return false;
+            }
+
             int minCount = System.Math.Min(Count, other.Count);
             for (int i = 0; i < minCount; i++)
             {
@@ -97,15 +102,16 @@ namespace Torrovio.Xray
                 // if the keys match, we can compare the value lists to
                 // see if we have the exact same set
 
-                bool foundInstance = false;
+                bool foundInstance = Values[i].Count == other.Values[i].Count;
                 foreach (var instance in Values[i])
                 {
-                    if (other.Values[i].Contains(instance))
+                    if (!other.Values[i].Contains(instance))
                     {
-                        foundInstance = true;
+                        foundInstance = false;
                         break;
                     }
                 }
+                foundInstance = foundInstance && other.Values[i].TrueForAll(Values[i].Contains);
 
                 if (!foundInstance)
                 {
