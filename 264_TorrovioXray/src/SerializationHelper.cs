@@ -91,7 +91,7 @@ namespace Torrovio.Xray
             // Walks the type and then its base types, stopping before Object or ValueType.
             while (currentType != null && currentType != typeof(Object) && currentType != typeof(ValueType))
             {
-                foreach (PropertyInfo property in currentType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                foreach (PropertyInfo property in currentType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 {
                     String name;
 
