@@ -94,7 +94,7 @@ namespace Torrovio.Xray
             if(!FrameworkServices.GetAttributeValue(instance, AttributeName, out attributeValue))
             {
                 attributeValue = Inaccessible;
-                return true;
+                return SetValue(attributeValue.ToString());
             }
             
             if(attributeValue == null)
