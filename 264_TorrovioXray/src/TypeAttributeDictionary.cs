@@ -134,6 +134,10 @@ namespace Torrovio.Xray
                                     baseLayerAttributeCollection.AttributeCollectionDictionary.Add(newLayerTypeAttribute.AttributeName, newLayerTypeAttribute);
                                 }
                             }
+                            else
+                            {
+                                baseLayerAttributeCollection.AttributeCollectionDictionary.Add(newLayerTypeAttribute.AttributeName, newLayerTypeAttribute);
+                            }
                         }
                     }
                 }
