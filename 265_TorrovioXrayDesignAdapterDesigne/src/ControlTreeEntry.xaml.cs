@@ -235,8 +235,9 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
             }
             var imageLocation = @"pack://application:,,,/Torrovio.Product;component//265_TorrovioXrayDesignAdapterDesigne/src/Images/" + "ContainerIcon.png";
             using (Stream s = Application.GetResourceStream(new Uri(imageLocation))?.Stream)
+            using (var loadedImage = IImage.FromStream(s))
             {
-                mContainerImage = IImage.FromStream(s);
+                mContainerImage = new System.Drawing.Bitmap(loadedImage);
             }
         }
 
