@@ -57,6 +57,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
                     OnFilterChanged(filter, false);
                 }
             }
+            ToggleFilterActiveLook(false);
         }
 
         /// <summary>
@@ -83,7 +84,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
             mActiveFilters[name] = false;
             OnFilterChanged(name, false);
 
-            ToggleFilterActiveLook(false);
+            ToggleFilterActiveLook(mActiveFilters.ContainsValue(true));
         }
 
         private void mItmFilter_Click(object sender, RoutedEventArgs e)
