@@ -108,7 +108,8 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab.TechniqueEditors
             {
                 // bring up the window
                 var tEditor = new NeighborsTechniqueEditorWindow(technique);
-                return tEditor.ShowDialog();
+                tEditor.ShowDialog();
+                return technique;
             }
             return null;
         }
