@@ -107,7 +107,8 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab.TechniqueEditors
             {
                 // bring up the window
                 var tEditor = new UniqueIdTechniqueEditorWindow(technique);
-                return tEditor.ShowDialog();
+                tEditor.ShowDialog();
+                return technique;
             }
             return null;
         }
