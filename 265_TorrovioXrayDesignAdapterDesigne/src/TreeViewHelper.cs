@@ -69,7 +69,8 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
         {
             static bool CollapseAction(TreeViewItem item)
             {
-                return item.IsExpanded = false;
+                item.IsExpanded = false;
+                return true;
             }
             
             TraverseChildren(parent, CollapseAction, true);
