@@ -266,7 +266,17 @@ public partial class TadCreationWizard
         tvControlTypes.Items.Clear();
         mLastCheckedItem = null;
 
-        var types = assembly.GetTypes();
+        Type[] types;
+        try
+        {
+            types = assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            Diagnostic.TraceError("Some types could not be loaded from: " + filePath + ".");
+            Diagnostic.PublishException(ex);
+            types = ex.Types;
+        }
         // Dispatcher processing is suspended while the tree is built, so no queued work runs
         // between items.
         using (tvControlTypes.Dispatcher.DisableProcessing())
