@@ -85,10 +85,13 @@ public static class ContainerAttributes
 
         if (frameworkConfig != null)
         {
-            NeighborsTechniqueConfig techniqueConfig = (NeighborsTechniqueConfig)frameworkConfig.Techniques.Find(technique => technique.Name.Equals("Neighbors"));
+            NeighborsTechniqueConfig techniqueConfig = frameworkConfig.Techniques.Find(technique => technique.Name.Equals("Neighbors")) as NeighborsTechniqueConfig;
 
-            x_tolerance = techniqueConfig.X_Tolerance;
-            y_tolerance = techniqueConfig.Y_Tolerance;
+            if (techniqueConfig != null)
+            {
+                x_tolerance = techniqueConfig.X_Tolerance;
+                y_tolerance = techniqueConfig.Y_Tolerance;
+            }
         }
 
         int visibleChildrenCounts;
