@@ -465,6 +465,11 @@ namespace Torrovio.Xray.DotNet
                     ghost = CreateGhostToAdd(parentGhost, instance, insertMode, frameworkServices);
                 }
 
+                if (ghost == null)
+                {
+                    return null;
+                }
+
                 if (ghost.XrayTechniqueUsed == XrayTechniqueEnum.Created)
                 {
                     Ghost foundGhost = controlIdentifier.IdentifyInstance(parentGhost, instance, frameworkServices,
