@@ -10,7 +10,8 @@ namespace Torrovio.Xray.DotNet
 
         public ControlIdentifier(IFrameworkServices frameworkServices)
         {
-            SortedList<int, IIdentificationTechnique> identificationTechiniques = new SortedList<int, IIdentificationTechnique>();
+            SortedList<int, IIdentificationTechnique> identificationTechiniques =
+                new SortedList<int, IIdentificationTechnique>(new DuplicatePriorityComparer());
             HashSet<XrayTechniqueConfig> techniqueConfigs = frameworkServices.GetTechniqueConfigs();
             foreach (XrayTechniqueConfig xrayTechniqueConfig in techniqueConfigs)
             {
@@ -39,6 +40,15 @@ namespace Torrovio.Xray.DotNet
             }
 
             return ghost;
+        }
+
+        private sealed class DuplicatePriorityComparer : IComparer<int>
+        {
+            public int Compare(int x, int y)
+            {
+                int result = x.CompareTo(y);
+                return result == 0 ? 1 : result;
+            }
         }
     }
 }
