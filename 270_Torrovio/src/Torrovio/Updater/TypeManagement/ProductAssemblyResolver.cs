@@ -495,7 +495,7 @@ namespace Torrovio.Updater.TypeManagement
 
             if (mProcessedAssemblies.ContainsKey(simpleName))
             {
-                return mProcessedAssemblies[simpleName];
+                return VerifySignedAssembly(mProcessedAssemblies[simpleName]);
             }
 
             var assembly = AssemblyResolveAction(simpleName, string.Empty, fileName => mAssemblyLoader.LoadFrom(fileName));
