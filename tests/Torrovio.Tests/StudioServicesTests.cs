@@ -394,6 +394,32 @@ namespace Torrovio.Tests
             }
         }
 
+        // A move that overwrites: the destination is replaced by the source; a file moved onto itself stays as it was.
+        [Fact]
+        public void FileService_MoveWithOverwriteReplacesTheDestinationAndKeepsAFileMovedOntoItself()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "mv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
+                File.WriteAllText(a, "A");
+                File.WriteAllText(b, "B");
+                var files = new FileService(new Mock<ILogger>().Object);
+
+                Assert.True(files.MoveFile(a, b, true, out _));
+                Assert.False(File.Exists(a));
+                Assert.Equal("A", File.ReadAllText(b));
+
+                Assert.False(files.MoveFile(b, b, true, out _));
+                Assert.Equal("A", File.ReadAllText(b));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         // Names of new projects, files and renames: letters, digits, spaces, '_' and '-'; a dot only where the caller
         // allows it; blank names never.
         [Fact]
