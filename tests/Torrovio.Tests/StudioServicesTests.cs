@@ -420,6 +420,31 @@ namespace Torrovio.Tests
             }
         }
 
+        // A zip file written by the factory's archive: a text file added and saved reads back from the file on disk.
+        [Fact]
+        public void ZipFile_SavedArchiveReadsBackItsTextFile()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "zip-" + Guid.NewGuid().ToString("N") + ".zip");
+            try
+            {
+                using (var zip = new ZipFileFactory().Create(path))
+                {
+                    zip.AddTextFile("log.txt", "L");
+                    zip.Save();
+                }
+
+                using (var archive = new System.IO.Compression.ZipArchive(File.OpenRead(path)))
+                using (var reader = new StreamReader(archive.GetEntry("log.txt").Open()))
+                {
+                    Assert.Equal("L", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         // Names of new projects, files and renames: letters, digits, spaces, '_' and '-'; a dot only where the caller
         // allows it; blank names never.
         [Fact]
