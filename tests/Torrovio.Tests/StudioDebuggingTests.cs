@@ -88,6 +88,24 @@ namespace Torrovio.Tests
             Assert.Equal("Invalid file extension: .txt", extensionError);
         }
         [Fact]
+        public void AQuotedTextAndAnEmptyNumberCellExportAndImportBack()
+        {
+            LookupTable source = MakeTable("Name");
+            var count = new LookupField();
+            source.Fields.Add(count);
+            count.FieldName = "Count";
+            count.Type = typeof(int).FullName;
+            source.GetTable().Rows.Add(1, "say \"hi\", bye", null);
+
+            foreach (string file in new[] { Path.Combine(mFolder, "table.xml"), Path.Combine(mFolder, "table.csv") })
+            {
+                Assert.True(mService.TryExport(source, file, out string exportError), exportError);
+                Assert.True(mService.TryImport(source, file, out string importError), importError);
+                Assert.Equal("say \"hi\", bye", source.GetTable().Rows.Find(1)["Name"]);
+            }
+        }
+
+        [Fact]
         public void APlaybackLogReadsBackIntoSessionsThatCountEventAndPropertyLinksEvenWithoutTheirStart()
         {
             var lines = new List<LogLineModel>();
