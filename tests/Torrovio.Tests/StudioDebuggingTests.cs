@@ -179,5 +179,27 @@ namespace Torrovio.Tests
             debugger.Resume();
             Assert.False(debugger.IsAttached);
         }
+
+        [Fact]
+        public void APlaybackLogCutShortAfterAnExceptionLineStillReadsBack()
+        {
+            var lines = new List<LogLineModel>();
+            var logger = new Mock<ILogger>();
+            logger.Setup(l => l.LogInformation<PlaybackLogger>(It.IsAny<string>(), It.IsAny<string>()))
+                .Callback<string, string>((category, message) => lines.Add(new LogLineModel { Category = category, Message = message, LineNumber = lines.Count + 1 }));
+            var playback = new PlaybackLogger(logger.Object, new SerializerService(), new Mock<IDIProvider>().Object);
+            var main = new ComponentIdentity("main");
+            playback.StartSession(main, "s1");
+            playback.AddExecutionStep(new PlaybackStepInfo { AutomationId = main, SessionId = "s1", PartId = 1, Description = "Click" });
+            lines.Add(new LogLineModel { Category = RuntimeLoggerConsts.EXCEPTION, Message = "Click failed", LineNumber = lines.Count + 1 });
+
+            string header = "header";
+            var logParser = new Mock<ILogParser>();
+            logParser.Setup(p => p.ParseLog("playback.log", TraceLevel.Info, out header)).Returns(lines);
+            var log = new PlaybackLogParser(new SerializerService(), new Mock<IComponentInfoService>().Object, logParser.Object, new Mock<ILogger>().Object).Parse("playback.log", out _, out _);
+
+            Assert.Equal(2, log.Sessions.Single().Steps.Count);
+            Assert.Equal("Click failed", log.Sessions.Single().Steps[1].Data);
+        }
     }
 }
