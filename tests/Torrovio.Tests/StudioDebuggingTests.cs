@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading.Tasks;
 using Moq;
 using RaltaRix.Automation;
 using RaltaRix.Automation.Debugging;
@@ -200,6 +201,27 @@ namespace Torrovio.Tests
 
             Assert.Equal(2, log.Sessions.Single().Steps.Count);
             Assert.Equal("Click failed", log.Sessions.Single().Steps[1].Data);
+        }
+
+        [Fact]
+        public void AnEvaluationCancelledAndStartedAgainStaysActiveWhenTheOldOneEnds()
+        {
+            var continuations = new List<Action<Task>>();
+            var task = new Mock<ITask>();
+            task.Setup(t => t.ContinueWith(It.IsAny<Action<Task>>())).Callback<Action<Task>>(continuations.Add).Returns(Task.CompletedTask);
+            var runner = new Mock<ITaskRunner>();
+            runner.Setup(r => r.Run(It.IsAny<Action>())).Returns(task.Object);
+            var evaluator = new AutomationEvaluator(new Mock<IAutomationDebuggerService>().Object, runner.Object, new Mock<ILogger>().Object);
+            var main = new ComponentIdentity("main");
+
+            evaluator.StartEvaluation(main, new List<IEvaluationFitting>());
+            evaluator.CancelAllEvaluations();
+            evaluator.StartEvaluation(main, new List<IEvaluationFitting>());
+            continuations[0](null);
+
+            Assert.Equal(1, evaluator.ActiveEvaluationCount);
+            evaluator.StartEvaluation(main, new List<IEvaluationFitting>());
+            Assert.Equal(2, continuations.Count);
         }
     }
 }
