@@ -223,5 +223,22 @@ namespace Torrovio.Tests
             evaluator.StartEvaluation(main, new List<IEvaluationFitting>());
             Assert.Equal(2, continuations.Count);
         }
+
+        [Fact]
+        public void RunToALinkThatRanTwiceInTheSessionPausesOnIt()
+        {
+            var main = new ComponentIdentity("main");
+            var debugger = new PlaybackDebugger(new Mock<IAutomationDebuggerMux>().Object, new Mock<IBreakpointService>().Object, new Mock<IEvaluationService>().Object,
+                new Mock<IAutomationDesignerResolver>().Object, new Mock<IComponentIndexService>().Object, new Mock<IPlaybackMatchingService>().Object, new Mock<ILogger>().Object);
+            var session = new ExecutionSessionModel { SessionId = "s1" };
+            session.Steps.AddRange(new[] { 1, 2, 3, 2 }.Select(part => new PlaybackStepModel { AutomationId = main, PartId = part }));
+            var stops = new List<int>();
+            debugger.LinkStopped += (sender, e) => stops.Add(e.LinkPartId);
+            debugger.SetSession(session);
+
+            debugger.Start(true);
+            debugger.RunToLink("main", 2);
+            Assert.Equal(new[] { 1, 2 }, stops);
+        }
     }
 }
