@@ -152,6 +152,28 @@ namespace Torrovio.Tests
             Assert.Equal(renamed, mDesigners.GetActiveFileName());
         }
 
+        // The plug-ins' designer shell (244's DesignerShell) on the tabs: a file's designer opened, closing and closed is
+        // told by the file's id. Its constructor makes a UI invoke control, so it runs in a domain of its own.
+        [Fact]
+        public void ThePluginsDesignerShellTellsOfADesignerOpenedClosingAndClosed() => StudioStartTests.RunInOwnDomain(typeof(StudioDesignerTabsTests), nameof(DesignerShellFollowsTheTabs));
+
+        public void DesignerShellFollowsTheTabs()
+        {
+            var shell = new Torrovio.Studio.Plugin.RaltaRixServices.DesignerShell(mDesigners, Mock.Of<Torrovio.Core.ComponentServices.IDesignComponentLoader>(),
+                Mock.Of<IStateChangeService>(), Mock.Of<IUIThreadInvoker>(), null, Mock.Of<Torrovio.RaltaRix.Design.IGlobalComponentChangeService>(),
+                Mock.Of<System.ComponentModel.Design.ITypeResolutionService>(), Mock.Of<Torrovio.Core.AssemblyServices.IAssemblyHelperService>());
+            var events = new System.Collections.Generic.List<string>();
+            shell.DesignerOpened += (s, e) => events.Add("opened " + e.Id);
+            shell.DesignerClosing += (s, e) => events.Add("closing " + e.Id);
+            shell.DesignerClosed += (s, e) => events.Add("closed " + e.Id);
+
+            mCommands.Open(mMain);
+            Loaded(mMain.Path);
+            Assert.True(mDesigners.Close(mMain.Path, true));
+            string id = mIndex.GetFile(mMain.Path).Id;
+            Assert.Equal(new[] { "opened " + id, "closing " + id, "closed " + id }, events);
+        }
+
         // What DesignerViewModel does once its view loaded: the view model ContentProvider made is handed to the service.
         private void Loaded(string path)
         {
