@@ -82,6 +82,30 @@ namespace Torrovio.Tests
             Assert.Empty(mIndex.GetAllFiles());
         }
 
+        // A design file added whose name is not the name of the component it holds: the studio's workspace monitor (244's
+        // WorkspaceMonitor) renames the component after the file, in the file and in the component names the studio keeps.
+        [Fact]
+        public void ADesignFileAddedUnderAnotherNameRenamesItsComponentInTheFileAndInTheStudio()
+        {
+            string project = SampleProject.Create(mFolder);
+            string design = Path.Combine(Path.GetDirectoryName(project), "Orders.pDesign");
+            Mock.Get(mContainer.GetInstance<ICapabilitiesService>()).Setup(c => c.GetFileInfo(design)).Returns(new FileInformation(design, "orders-id", DesignerType.Design));
+            var names = new Mock<Torrovio.Core.ComponentServices.IComponentInfoService>();
+            names.Setup(n => n.GetName(It.Is<global::RaltaRix.Design.ComponentIdentity>(i => i.ToString() == "orders-id"))).Returns("Customers");
+            var files = new Mock<Torrovio.Core.ComponentServices.IDesignComponentHelperService>();
+            new Torrovio.Studio.Plugin.Services.WorkspaceMonitor(mIndex, Mock.Of<IMessageService>(), Mock.Of<Torrovio.Core.ComponentServices.IComponentDictionaryService>(),
+                names.Object, Mock.Of<Torrovio.Design.Services.IAutomationDependencyService>(), Mock.Of<IDesignerIndexService>(), files.Object,
+                Mock.Of<Torrovio.Design.Services.IDesignComponentDependenciesService>(), Mock.Of<Torrovio.Design.Services.IFileSupportService>(),
+                Mock.Of<Torrovio.Core.Services.IEnumService>(), Mock.Of<Torrovio.Design.Services.IProjectModelCacheBridge>());
+            Assert.True(mWorkspace.Open(project));
+
+            File.WriteAllText(design, "");
+            mWorkspace.AddItem(design, ItemType.File);
+
+            files.Verify(f => f.UpdateDesignComponentName(design, "Orders"));
+            names.Verify(n => n.SetName(It.Is<global::RaltaRix.Design.ComponentIdentity>(i => i.ToString() == "orders-id"), "Orders"));
+        }
+
         // A listener of ContinueOpening that cancels closes the workspace again, and Opened is not raised.
         [Fact]
         public void CancelledOpenIsClosedAgain()
