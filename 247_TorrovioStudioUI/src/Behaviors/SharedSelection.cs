@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Torrovio.Core.Shared.ViewModels;
-using Torrovio.Core.UI.Extensions;
 
 namespace Torrovio.Studio.UI.Behaviors
 {
@@ -102,14 +101,6 @@ namespace Torrovio.Studio.UI.Behaviors
                 }
 
                 mSelectors.Remove(selector);
-
-                if (selector.IsRdpRemoteDisconnect())
-                {
-                    return;
-                }
-
-                selector.Loaded -= OnControlLoaded;
-                selector.Unloaded -= OnControlUnloaded;
             }
         }
 
