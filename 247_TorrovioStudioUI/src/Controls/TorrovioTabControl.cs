@@ -59,11 +59,6 @@ namespace Torrovio.Studio.UI.Controls {
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e) {
-            if (!RdpRemoteDisconnect) {
-                Unloaded -= OnUnloaded;
-                Loaded -= OnLoaded;
-            }
-
             if (System.Windows.Application.Current?.MainWindow != null) {
                 System.Windows.Application.Current.MainWindow.SizeChanged -= TorrovioTabControl_SizeChanged;
             }
