@@ -195,7 +195,7 @@ namespace RaltaRix.ComponentModel
             //			then use the Type.InvokeMember method instead.
             foreach (MethodInfo mi1 in interfaceType.GetMethods())
             {
-                MethodInfo mi2 = implementingType.GetMethod(mi1.Name, BindingFlags.Public | BindingFlags.Instance);
+                MethodInfo mi2 = implementingType.GetMethod(mi1.Name, BindingFlags.Public | BindingFlags.Instance, null, Array.ConvertAll(mi1.GetParameters(), p => p.ParameterType), null);
                 if (mi2 == null)
                     return false;
 
