@@ -215,5 +215,23 @@ namespace Torrovio.Tests
             Assert.Equal(string.Empty, JsonHelper.Serialize(null));
             Assert.Null(JsonHelper.Deserialize<List<object>>(""));
         }
+
+        public interface IGreeter
+        {
+            string Greet(string name);
+        }
+
+        public class Greeter
+        {
+            public string Greet(string name) => "Hello " + name;
+            public string Greet(int times) => "Hello";
+        }
+
+        [Fact]
+        public void InterfaceMethodIsFoundAmongOverloadsOfItsName()
+        {
+            Assert.True(ConvertHelper.CanConvert(typeof(Greeter), typeof(IGreeter)));
+            Assert.True(global::Torrovio.Studio.UI.Editors.Utils.ConvertHelper.CanConvert(typeof(Greeter), typeof(IGreeter)));
+        }
     }
 }
