@@ -388,6 +388,8 @@ namespace Torrovio.Testing.Design.ViewModels
                 mEnvironmentOverrideService = null;
             }
             mEventAggregator?.UnregisterHandler<AIBannerDismissedMessage>(AIBannerDismissedHandler);
+            mSetupAutomations?.Dispose();
+            mCleanupAutomations?.Dispose();
             base.Dispose();
         }
 
