@@ -154,6 +154,10 @@ namespace Torrovio.Testing.Design.ViewModels
         protected internal void DeleteTestCaseExecute(Object parameter)
         {
             // Requires a selected item. If the user declines the confirmation, nothing is deleted.
+            if (SelectedItem == null)
+            {
+                return;
+            }
             if(!mMessageService.ShowMessageConfirmation(String.Format(DELETE_TEST_CASE, SelectedItem.TestCaseName)))
             {
                 return;
