@@ -59,10 +59,15 @@ namespace Torrovio.Testing.Design.UI.Behaviors
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            AssociatedObject.Loaded -= OnLoaded;
             AssociatedObject.Unloaded -= OnUnloaded;
             
             BindingOperations.ClearBinding(this, SelectedModelProperty);
+        }
+
+        protected override void OnDetaching()
+        {
+            AssociatedObject.Loaded -= OnLoaded;
+            base.OnDetaching();
         }
 
         private static void OnSelectedModelChanged(DependencyObject dependencyObject,
