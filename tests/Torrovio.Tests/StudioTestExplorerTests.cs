@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Linq;
 using Moq;
+using RaltaRix.Automation;
+using RaltaRix.CrossPlatform.Prototypes;
 using RaltaRix.Design;
 using RaltaRix.DynamicMembers;
+using Torrovio.Core.ComponentServices;
+using Torrovio.Core.Services;
 using Torrovio.Core.Shared;
 using Torrovio.Design.Models;
 using Torrovio.Design.Services;
+using Torrovio.RaltaRix;
 using Torrovio.RaltaRix.Models;
 using Torrovio.RaltaRix.Query;
 using Torrovio.Shared;
@@ -120,6 +126,45 @@ namespace Torrovio.Tests
             helper.DeleteResourceFile(Login, "TestData");
             dependencies.Verify(d => d.DeleteDependency(@"C:\ws\Login.pAuto.TestResults.pResources"), Times.Once);
             dependencies.Verify(d => d.DeleteDependency(It.IsAny<string>()), Times.Once);
+        }
+
+        // Lookup(string user, out string[] names) becomes Lookup(string user, out IEnumerable<string> names) and is saved:
+        // the outcome condition's expected names can be converted to the new type, so they are kept.
+        [Fact]
+        public void TestCaseChangeService_KeepsAnExpectedValueTheNewOutputTypeTakes()
+        {
+            var oldEntryPoint = new DynamicMethodInfo("Lookup",
+                new[] { new DynamicParameterInfo("user", typeof(string), true, false, 0), new DynamicParameterInfo("names", typeof(string[]), false, true, 1) }, typeof(void));
+            var newEntryPoint = new DynamicMethodInfo("Lookup",
+                new[] { new DynamicParameterInfo("user", typeof(string), true, false, 0), new DynamicParameterInfo("names", typeof(IEnumerable<string>), false, true, 1) }, typeof(void));
+            var testCase = new TestCase { TestCaseId = new ComponentIdentity("lookup-case"), AutomationId = Login };
+            testCase.ParamTestDataEntries.Add(new ParamTestData { Name = "user", AliasName = "user", Type = typeof(string), IsIn = true, Position = 0, Value = "ann" });
+            var names = new ParamTestData { Name = "names", AliasName = "names", Type = typeof(string[]), IsIn = false, Position = 1 };
+            testCase.ParamTestDataEntries.Add(names);
+            var expected = new[] { "ann", "bob" };
+            testCase.OutcomeConditions.Add(new OutcomeCondition { Id = 1, Field = names, ExpectedValue = expected });
+            var set = new AutomationTestCaseSet { AutomationId = Login, Signature = new MethodPrototypeSlim(oldEntryPoint) };
+            set.TestCases.Add(testCase);
+
+            var designers = new Mock<IDesignerIndexService>();
+            var information = new Mock<IComponentInfoService>();
+            information.Setup(i => i.IsDesignComponentKind(Login, DesignComponentKind.Automation)).Returns(true);
+            var automator = new Mock<IAutomator>();
+            automator.Setup(a => a.GetEntryPointMethodInfo()).Returns(newEntryPoint);
+            var components = new Mock<IComponentDictionaryService>();
+            components.Setup(c => c.GetDesignComponent<IAutomator>(Login, true)).Returns(automator.Object);
+            var explorer = new Mock<ITestExplorerService>();
+            explorer.Setup(e => e.GetTestCaseSet(Login)).Returns(set);
+            var service = new TestCaseChangeService(designers.Object, information.Object, components.Object, new TypeConversionService(), Mock.Of<ITestDataHelper>(),
+                Mock.Of<ITestDataFactory>(), explorer.Object, Mock.Of<ILogger>(), Mock.Of<IMemberChangeService>(), Mock.Of<IEnvironmentOverrideService>(),
+                Mock.Of<ITestCaseManager>(), Mock.Of<IWorkspaceIndexService>(), Mock.Of<ITestCaseAutomationResultsLoader>());
+            service.Initialize();
+
+            designers.Raise(d => d.DesignerSaved += null, new DesignerSavedFileInformationEventArgs(new FileInformation(@"C:\ws\Lookup.pAuto", "login-automation", DesignerType.Component), false));
+
+            var condition = Assert.Single(testCase.OutcomeConditions);
+            Assert.Equal(typeof(IEnumerable<string>), condition.Field.Type);
+            Assert.Equal(expected, condition.ExpectedValue);
         }
     }
 }
