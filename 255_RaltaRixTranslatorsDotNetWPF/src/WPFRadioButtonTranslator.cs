@@ -67,7 +67,7 @@ namespace RaltaRix.Translators.DotNet.WPF
         {
             RadioButton radio = this.GetUIElement<System.Windows.Controls.RadioButton>(o);
             if (radio == null) throw new ArgumentNullException("o");
-            return radio.IsChecked.Value;
+            return radio.IsChecked == true;
         }
 
         public CheckState GetCheckState(ref ObjectUri o)
