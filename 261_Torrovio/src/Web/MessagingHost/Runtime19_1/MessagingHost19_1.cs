@@ -115,6 +115,7 @@ namespace Torrovio.Web.MessagingHost.Runtime19_1
                         }
 
                         Tracing.TraceError(METHOD_NAME, "19.1 MessagingHost stopped unexpectedly");
+                        CleanupFailedStart();
                     }
                     else
                     {
@@ -126,7 +127,7 @@ namespace Torrovio.Web.MessagingHost.Runtime19_1
                     Tracing.TraceError(METHOD_NAME, ex.GetType().Name + " starting 19.1 MessagingHost");
                     Tracing.TraceException(ex);
 
-                    mMessagingHost19_1 = null;
+                    CleanupFailedStart();
                 }
             }
 
@@ -138,9 +139,22 @@ namespace Torrovio.Web.MessagingHost.Runtime19_1
             const string METHOD_NAME = ClassName + ".Stop";
             lock (mLock)
             {
+                if (mMessagingHost19_1 == null)
+                {
+                    return;
+                }
+
                 // stop the child process
-                EventWaitHandle childHostStoppedEvent = EventWaitHandle.OpenExisting(string.Format("{0}_{1}", MESSAGING_HOST_19_1_STOP_EVENT, mMessagingHost19_1.Id));
-                bool signaled = childHostStoppedEvent.WaitOne(CHILD_PROCESS_STOP_TIMEOUT_MS);
+                bool signaled = false;
+                try
+                {
+                    EventWaitHandle childHostStoppedEvent = EventWaitHandle.OpenExisting(string.Format("{0}_{1}", MESSAGING_HOST_19_1_STOP_EVENT, mMessagingHost19_1.Id));
+                    signaled = childHostStoppedEvent.WaitOne(CHILD_PROCESS_STOP_TIMEOUT_MS);
+                }
+                catch (Exception ex)
+                {
+                    Tracing.TraceException(ex);
+                }
 
                 Tracing.TraceInfo(METHOD_NAME, string.Format("Stopping 19_1 MessagingHost with process id of {0}. The stop event was signaled: {1}", mMessagingHost19_1.Id, signaled));
 
@@ -197,6 +211,25 @@ namespace Torrovio.Web.MessagingHost.Runtime19_1
 
                 return false;
             }
+        }
+
+        private void CleanupFailedStart()
+        {
+            try
+            {
+                if (mMessagingHost19_1?.HasExited == false)
+                {
+                    mMessagingHost19_1.Kill();
+                }
+                mChildReader?.Stop();
+            }
+            catch (Exception ex)
+            {
+                Tracing.TraceException(ex);
+            }
+
+            mChildReader = null;
+            mMessagingHost19_1 = null;
         }
 
         public string ParentServerPipeName
