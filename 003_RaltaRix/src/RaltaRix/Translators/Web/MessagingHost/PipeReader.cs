@@ -132,6 +132,8 @@ namespace RaltaRix.Translators.Web.MessagingHost
                         {
                             string messageBody = System.Text.Encoding.UTF8.GetString(buffer);
                             // make sure that the message not some garbage that came down the pipe
+                            try
+                            {
                             if (messageBody.StartsWith("{"))
                             {
                                 var jsonMessage = (JObject)JsonConvert.DeserializeObject(messageBody);
@@ -192,6 +194,12 @@ namespace RaltaRix.Translators.Web.MessagingHost
                             else
                             {
                                 Tracing.TraceError(sFunctionName, "Message read does not appear to be JSON: {0}", messageBody);
+                            }
+                            }
+                            catch (Exception ex)
+                            {
+                                Tracing.TraceError(sFunctionName, "Exception caught processing JSON: {0}", messageBody);
+                                Tracing.TraceException(ex);
                             }
                         }
                         else // not as many bytes read as expected
