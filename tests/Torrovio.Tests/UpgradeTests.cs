@@ -46,6 +46,14 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void LegacyBinder_BlocksThirdPartyTypeArgumentOfAFrameworkGeneric()
+        {
+            string list = typeof(System.Collections.Generic.List<>).FullName;
+            Assert.Equal(typeof(System.Collections.Generic.List<string>), CreateBinder().BindToType(typeof(string).Assembly.FullName, $"{list}[[{typeof(string).AssemblyQualifiedName}]]"));
+            Assert.Throws<SerializationException>(() => CreateBinder().BindToType(typeof(string).Assembly.FullName, $"{list}[[{typeof(Newtonsoft.Json.Linq.JObject).AssemblyQualifiedName}]]"));
+        }
+
+        [Fact]
         public void LegacyBinder_RejectsMissingAssemblyName()
         {
             Assert.Throws<ArgumentNullException>(() => CreateBinder().BindToType(" ", "System.Version"));
