@@ -69,6 +69,30 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void HostKeepsReadingAfterAMessageWhoseMessageTypeIsNoNumber()
+        {
+            string testDir = AppDomain.CurrentDomain.BaseDirectory;
+            string exeDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "..", "programs", "MessagingHost", "bin",
+                Path.GetFileName(Path.GetDirectoryName(testDir.TrimEnd('/'))), "net48"));
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(exeDir, "Torrovio.Web.MessagingHost.exe")}\" chrome-extension://test/")
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables["TORROVIO_PRODUCT_BrowserExtension"] = exeDir;
+            start.EnvironmentVariables["TORROVIO_PRODUCT_NativeFoundation"] = exeDir;
+            using (var host = Process.Start(start))
+            {
+                WriteFrame(host.StandardInput.BaseStream, "{\"messageType\":\"trace\"}");
+                WriteFrame(host.StandardInput.BaseStream, "{\"messageType\":5,\"traceLevel\":3,\"message\":\"hello\"}");
+                host.StandardInput.BaseStream.Close();
+
+                var stdout = new MemoryStream();
+                host.StandardOutput.BaseStream.CopyTo(stdout);
+                Assert.True(host.WaitForExit(30000));
+                // the message after the one that cannot be read is still handled: the host answers it with its feature flags
+                Assert.Contains("\"featureFlags\"", Encoding.UTF8.GetString(stdout.ToArray()));
+            }
+        }
+
+        [Fact]
         public void ChildHostExchangesNativeMessagingFramesWithItsParentOverThePipe()
         {
             // the parent (MessagingHost19_1) serves the pipe that the child's command line names
