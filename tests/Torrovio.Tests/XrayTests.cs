@@ -280,5 +280,22 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { typeof(XrayForm).FullName, typeof(XrayButton).FullName }, reloaded.Select(g => g.RealTypeName).OrderBy(n => n.Length));
             GhostList.Clear();
         }
+
+        [Fact]
+        public void ALayeredDictionaryKeepsTheMainFilesAttributesOfATypeItsImportAlsoHas()
+        {
+            var content = new MemoryContent();
+            var loader = new LayeredFileDataLoader<TypeAttributeDictionary>(content);
+            var import = new TypeAttributeDictionary();
+            import.AddType(typeof(XrayButton).FullName, string.Empty).AttributeCollectionDictionary["Text"] = new PropertyTypeAttribute("Text") { Weight = 1 };
+            loader.SaveData(import, @"_xray_\base.xrayTad");
+            var main = new TypeAttributeDictionary { Import = @"_xray_\base.xrayTad" };
+            main.AddType(typeof(XrayButton).FullName, string.Empty).AttributeCollectionDictionary["Name"] = new PropertyTypeAttribute("Name") { Weight = 2 };
+            loader.SaveData(main, @"_xray_\main.xrayTad");
+
+            TypeAttributeDictionary merged = loader.LoadData(@"_xray_\main.xrayTad");
+
+            Assert.Equal(new[] { "Name", "Text" }, merged.TypeAttributes[typeof(XrayButton).FullName].AttributeCollectionDictionary.Keys.OrderBy(k => k));
+        }
     }
 }
