@@ -59,6 +59,33 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void GetChildrenAttributes_KeepsTheDefaultTolerancesWhenTheFrameworkConfigHasNoNeighborsTechnique()
+        {
+            object container = new object(), a = "a", b = "b";
+            var rects = new Dictionary<object, ControlRect>
+            {
+                [a] = new ControlRect(0, 0, 20, 10),
+                [b] = new ControlRect(30, 0, 20, 10),
+            };
+            var framework = new XrayFramework { Name = "Test267NoNeighbors" };
+            framework.Techniques.Add(XrayTechniqueConfig.GetXrayTechniqueConfig("Relative Position"));
+            XrayConfig.Frameworks.Add(framework);
+            try
+            {
+                var services = Services(container, rects);
+                services.Setup(s => s.FrameworkName).Returns("Test267NoNeighbors");
+                var ghost = new Ghost();
+
+                Assert.True(ContainerAttributes.GetChildrenAttributes(services.Object, container, ghost));
+                Assert.Equal(new List<object> { a, null, null, null }, ghost.Neighbors[b]);
+            }
+            finally
+            {
+                XrayConfig.Frameworks.Remove(framework);
+            }
+        }
+
+        [Fact]
         public void GetChildrenAttributes_RefusesNullContainer()
         {
             Assert.False(ContainerAttributes.GetChildrenAttributes(new Mock<IFrameworkServices>().Object, null, new Ghost()));
