@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Moq;
 using Torrovio.Xray;
+using Torrovio.Xray.DataLoaders;
 using Torrovio.Xray.DotNet;
 using Xunit;
 
@@ -83,6 +84,20 @@ namespace Torrovio.Tests
             {
                 XrayConfig.Frameworks.Remove(framework);
             }
+        }
+
+        [Fact]
+        public void ControlIdentificationStartsWhenTwoTechniquesShareAPriority()
+        {
+            var services = new Mock<IFrameworkServices>();
+            services.Setup(s => s.FrameworkName).Returns("Test267Priorities");
+            XrayTechniqueConfig relativePosition = XrayTechniqueConfig.GetXrayTechniqueConfig("Relative Position");
+            relativePosition.Priority = 1; // the default priority of Attribute Path
+            services.Setup(s => s.GetTechniqueConfigs()).Returns(new HashSet<XrayTechniqueConfig> { XrayTechniqueConfig.GetXrayTechniqueConfig("Attribute Path"), relativePosition });
+
+            ControlIdentificationEngine.InitializeControlIdentificationForInjection(services.Object, new Mock<IDataLoader<List<Ghost>, string>>().Object, "db");
+
+            Assert.NotNull(ControlIdentificationEngine.GetControlIdentifier(services.Object));
         }
 
         [Fact]
