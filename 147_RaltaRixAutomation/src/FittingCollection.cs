@@ -197,26 +197,9 @@ namespace RaltaRix.Automation
             }
             set
             {
-                BaseFitting oldFitting = this[index];
-                if (oldFitting != null)
-                {
-                    this.mFittingsFromName.Remove(oldFitting.DisplayName);
-                    if (oldFitting.OutMember != null)
-                        this.mFittingsFromOutMemberName.Remove(oldFitting.OutMember.Name);
-                    if (oldFitting.InMember != null)
-                        this.mFittingsFromInMemberName.Remove(oldFitting.InMember.Name);
-                }
-
-                this.List[index] = value;
-                if (value != null)
-                {
-                    value.Owner = this;
-                    this.mFittingsFromName[value.DisplayName] = value;
-                    if (value.OutMember != null)
-                        this.mFittingsFromOutMemberName[value.OutMember.Name] = value;
-                    if (value.InMember != null)
-                        this.mFittingsFromInMemberName[value.InMember.Name] = value;
-                }
+                // Replacing is removing the old fitting and inserting the new one in its place.
+                this.Remove(index);
+                this.Insert(index, value);
             }
         }
 
