@@ -1,47 +1,30 @@
+using Torrovio.Core.Shared.Models;
+
 namespace Torrovio.Studio.Models
 {
     /// <summary>
-    /// Represents the result of adding existing file items.
+    /// Contains the details of add existing file.
     /// </summary>
     public class AddExistingFileResult
     {
         /// <summary>
-        /// Gets or sets the existing file path of the file that could be added to the workspace item.
+        /// The file to be added.
         /// </summary>
-        public string ExistingFilePath
-        {
-            // These four properties line up with the path, name, generateNewId and
-            // includeChildFiles parameters of IWorkspaceExistingItemCreator.AddExistingFile.
-            get;
-            set;
-        }
+        public string ExistingFilePath { get; set; }
 
         /// <summary>
-        /// Gets or sets the name of file to be added.
+        /// The newname of the file
         /// </summary>
-        public string NewName
-        {
-            get;
-            set;
-        }
+        public string NewName { get; set; }
 
         /// <summary>
-        /// Gets or sets a value indicating whether a new id should be generated.
+        /// Generate new Id for the file content.
         /// </summary>
-        public bool GenerateNewId
-        {
-            // Both flags default to false when not set.
-            get;
-            set;
-        }
+        public bool GenerateNewId { get; set; }
 
         /// <summary>
-        /// Gets or sets a value indicating whether to include child files.
+        /// Include child design files.
         /// </summary>
-        public bool IncludeChildFiles
-        {
-            get;
-            set;
-        }
+        public bool IncludeChildFiles { get; set; }
     }
 }

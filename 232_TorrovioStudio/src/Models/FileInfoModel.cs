@@ -3,12 +3,15 @@ using System.Diagnostics;
 
 namespace Torrovio.Studio.Models
 {
-	/// <summary>Represents file information.</summary>
-	[DebuggerDisplay("Count = {Files.Count}")]
-	public class FileInfoModel
-	{
-		/// <summary>Gets or sets the files.</summary>
-		/// <value>The files.</value>
-		public IList<FileInfoItemModel> Files { get; set; } = new List<FileInfoItemModel>();
-	}
+    /// <summary>
+    /// Collection of file informaiton items
+    /// </summary>
+    [DebuggerDisplay("Count = {Files.Count}")]
+    public class FileInfoModel
+    {
+        /// <summary>
+        /// Starts as an empty list, so callers can add items without a null check.
+        /// </summary>
+        public IList<FileInfoItemModel> Files { get; set; } = new List<FileInfoItemModel>();
+    }
 }

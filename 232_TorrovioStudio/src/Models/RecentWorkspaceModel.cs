@@ -1,14 +1,15 @@
-using Torrovio.Shared;
 using System.Collections.ObjectModel;
+using Torrovio.Shared;
 
 namespace Torrovio.Studio.Models
 {
-	/// <summary>Represents recent workspace model.</summary>
-	[Configuration("RecentProjects.json", ConfigurationLocation.UserProfile, ConfigurationBehavior.Writable, MustExist = false)]
-	public class RecentWorkspaceModel
-	{
-		/// <summary>Gets the items.</summary>
-		/// <value>The items.</value>
-		public ObservableCollection<RecentWorkspaceItemModel> Items { get; set; } = new ObservableCollection<RecentWorkspaceItemModel>();
-	}
+    /// <summary>
+    /// Stored in AppData; a missing file is allowed, because MustExist is false.
+    /// </summary>
+    [Configuration("RecentProjects.json", ConfigurationLocation.AppData, ConfigurationBehavior.CreateW7IfNotExists, MustExist = false)]
+    public class RecentWorkspaceModel
+    {
+        // list of items will need persistence
+        public ObservableCollection<RecentWorkspaceItemModel> Items { get; set; } = new ObservableCollection<RecentWorkspaceItemModel>();
+    }
 }

@@ -1,95 +1,82 @@
-using System;
-using System.Globalization;
-using System.Linq;
 using Torrovio.Core.Shared;
 using Torrovio.Studio.Shared;
+using System.Globalization;
+using System.Linq;
 
 namespace Torrovio.Studio.Services
 {
-	/// <summary>
-	/// Represents file naming rules service.
-	/// </summary>
-	[RegistrationAttribute(RegistrationType.Transient)]
-	public class FileNamingRulesService : IFileNamingRulesService
-	{
-		/// <summary>
-		/// Performs the file name validation.
-		/// </summary>
-		/// <param name="name">A file name.</param>
-		/// <returns>True when a file name is valid per the rule; false otherwise.</returns>
-		public bool IsValidName(string name)
-		{
-			// Null, empty and whitespace-only names are rejected before any character is checked.
-			if (string.IsNullOrWhiteSpace(name))
-			{
-				return false;
-			}
+  /// <summary>
+  /// Implemntation of <see cref="IFileNamingRulesService"/>
+  /// </summary>
+  [Registration(RegistrationType.Transient)]
+  public class FileNamingRulesService : IFileNamingRulesService
+  {
+    #region Methods
 
-			for (int i = 0; i < name.Length; i++)
-			{
-				char ch = name[i];
-				// A single disallowed character fails the whole name. "a.txt" is invalid because
-				// '.' is not in the default set.
-				bool isValidChar = FileNamingRulesService.IsValidChar(ch);
-				if (!isValidChar)
-				{
-					// NOTE: one of the characters is invalid
-					return false;
-				}
-			}
+    /// <summary>
+    /// Check if the whole a name contains by any character expect whitespace and control category.
+    /// And the name is valid if the name doesn't contain the non alphabetic charactr and control Unicode characters.
+    /// </summary>
+    public bool IsValidName(string name)
+    {
+      // Null, empty and all-whitespace names are always invalid, though single spaces inside a
+      // name are allowed.
+      if (string.IsNullOrWhiteSpace(name))
+        return false;
 
-			return true;
-		}
+      int length = name.Length;
 
-		/// <summary>
-		/// Performs the file name validation.
-		/// </summary>
-		/// <param name="name">A file name.</param>
-		/// <param name="validCharacters">A list of valid characters.</param>
-		/// <returns>True when a file name is valid per the rule; false otherwise.</returns>
-		public bool IsValidName(string name, params char[] validCharacters)
-		{
-			if (string.IsNullOrWhiteSpace(name))
-			{
-				return false;
-			}
+      for (int index = 0; index < length; index++)	  
+      { 
+        char ch = name[index];
+        if (!IsValidChar(ch))
+          return false;
+      }
+      
+      return true;
+    }
 
-			// An empty or null list falls back to the default rule.
-			if (validCharacters == null || !validCharacters.Any())
-			{
-				return IsValidName(name);
-			}
 
-			// Listed characters are exempt and the rest must still pass IsValidChar. With '.'
-			// listed, "a.txt" is valid.
-			return name   // NOTE: remove all the valid characters from the name and diagnose the remainder
-				.Where(ch => !validCharacters.Contains(ch))
-				.All(FileNamingRulesService.IsValidChar);
-		}
+    /// <summary>
+    /// Check if the whole name is valid.
+    /// Characters listed in the valid characters are always allowed, all others must pass the character rule.
+    /// </summary>
+    /// <param name="name">File Name string</param>
+    /// <param name="validCharacters">Characters that are always allowed</param>
+    /// <returns>File Name having valid or invalid Name</returns>
+    public bool IsValidName(string name, params char[] validCharacters)
+    {
+      if (string.IsNullOrWhiteSpace(name))
+        return false;
+      if (validCharacters == null || !validCharacters.Any())
+      {
+        return IsValidName(name);
+      }
 
-		protected internal static bool IsValidChar(char ch)
-		{
-			if (ch == '_' || ch == '-')
-			{
-				// NOTE: allow underscore and dash
-				return true;
-			}
+      // Listed characters are skipped, every remaining character must pass IsValidChar; an empty
+      // or null list falls back to the plain rule.
+      return name.Where(ch => !validCharacters.Contains(ch)).All(IsValidChar);
+    }
 
-			UnicodeCategory category = char.GetUnicodeCategory(ch);
-			// Spaces count as valid, so "my file" passes. Punctuation other than '_' and '-'
-			// fails.
-			if (category == UnicodeCategory.UppercaseLetter ||
-				category == UnicodeCategory.LowercaseLetter ||
-				category == UnicodeCategory.LetterNumber ||
-				category == UnicodeCategory.TitlecaseLetter ||
-				category == UnicodeCategory.DecimalDigitNumber ||
-				category == UnicodeCategory.SpaceSeparator)
-			{
-				// NOTE: Letters, Decimal Digits, and Space are Ok
-				return true;
-			}
+    protected internal static bool IsValidChar(char ch)
+    {
+      // Underscore and hyphen are the only punctuation allowed; otherwise letters, digits, letter
+      // numbers and space separators pass, and tabs, dots and slashes fail.
+      if (ch == '_' || ch == '-') return true;
+      UnicodeCategory category = char.GetUnicodeCategory(ch);
+      if (category == UnicodeCategory.UppercaseLetter ||
+          category == UnicodeCategory.LowercaseLetter ||
+          category == UnicodeCategory.LetterNumber ||
+          category == UnicodeCategory.TitlecaseLetter ||
+          category == UnicodeCategory.DecimalDigitNumber ||
+          category == UnicodeCategory.SpaceSeparator)
+      {
+        return true;
+      }
 
-			return false;
-		}
-	}
+      return false;
+    }
+
+    #endregion
+  }
 }

@@ -3,25 +3,24 @@ using Torrovio.Studio.Shared;
 
 namespace Torrovio.Studio.Services
 {
-	/// <summary>
-	/// Represents global command controller.
-	/// </summary>
-	[RegistrationAttribute( RegistrationType.Singleton )]
-	public class GlobalCommandController : IGlobalCommandController
-	{
-		/// <summary>
-		/// A plain flag with no nesting count: two pauses are undone by one resume.
-		/// </summary>
-		public bool GlobalCommandsPaused { get; private set; }
+  [Registration(RegistrationType.Singleton)]
+  public class GlobalCommandController : IGlobalCommandController
+  {
+    #region Methods
+    /// <inheritdoc/>
+    public bool GlobalCommandsPaused { get; private set; }
 
-		public void PauseGlobalCommands()
-		{
-			GlobalCommandsPaused = true;
-		}
+    /// <inheritdoc/>
+    public void PauseGlobalCommands()
+    {
+      GlobalCommandsPaused = true;
+    }
 
-		public void ResumeGlobalCommands()
-		{
-			GlobalCommandsPaused = false;
-		}
-	}
+    /// <inheritdoc/>
+    public void ResumeGlobalCommands()
+    {
+      GlobalCommandsPaused = false;
+    }
+    #endregion
+  }
 }

@@ -1,13 +1,17 @@
 namespace Torrovio.Studio.Services
 {
-    /// <summary>An application shell.</summary>
+    /// <summary>
+    /// Application initialization service
+    /// </summary>
     public interface IApplicationInitializationService
     {
-        /// <summary>Initializes the service.</summary>
+        /// <summary>
+        /// Initialize
+        /// </summary>
         void Initialize();
 
         /// <summary>
-        /// To be Used for  all non  UI Service that needs to be executed after the Autopilot is started 
+        /// Notify started
         /// </summary>
         void NotifyStarted();
     }

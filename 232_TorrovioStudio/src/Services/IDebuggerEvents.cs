@@ -3,13 +3,13 @@ using System.Windows;
 namespace Torrovio.Studio.Services
 {
     /// <summary>
-    /// Exposes methods for monitoring debugger events.
+    /// Subscriber contract for debugger view events.
     /// </summary>
     public interface IDebuggerEvents
     {
-        /// <summary>Notifies the debugger visibility changing.</summary>
-        /// <param name="oldVisibility">The old visibility.</param>
-        /// <param name="newVisibility">The new visibility.</param>
+        /// <summary>
+        /// Notifies changing debugger visibility
+        /// </summary>
         void NotifyDebuggerVisibilityChanging(Visibility oldVisibility, Visibility newVisibility);
     }
 }

@@ -3,16 +3,18 @@ using System.Windows.Controls;
 namespace Torrovio.Studio.Services
 {
     /// <summary>
-    /// Represents the debugger view service
+    /// Debugger view service
     /// </summary>
     public interface IDebuggerViewService
     {
-        /// <summary>Gets the event subscription service.</summary>
-        /// <value>The subscription.</value>
+        /// <summary>
+        /// Gets subscription
+        /// </summary>
         ISubscriberService<IDebuggerEvents> Subscription { get; }
 
-        /// <summary>Gets the debugger tools view.</summary>
-        /// <returns>The debugger tools view.</returns>
+        /// <summary>
+        /// Gets debugger tools view
+        /// </summary>
         ContentControl GetDebuggerToolsView();
     }
 }

@@ -1,44 +1,50 @@
 namespace Torrovio.Studio.Services
 {
-    /// <summary>Represents the event interface for designer events.</summary>
+    /// <summary>
+    /// Designer service
+    /// </summary>
     public interface IDesignerEvents
     {
-        /// <summary>Notifies the active designer changed.</summary>
-        /// <param name="oldFileName">Filename of the old file.</param>
-        /// <param name="newFileName">Filename of the new file.</param>
+        /// <summary>
+        /// Notifies active designer has changed
+        /// </summary>
+        /// <param name="oldFileName"></param>
+        /// <param name="newFileName"></param>
         void NotifyActiveDesignerChanged(string oldFileName, string newFileName);
 
-        /// <summary>Notifies the designer opening.</summary>
-        /// <param name="fileName">Filename of the file.</param>
-        /// <param name="isReadOnly">If designer is in read-only mode,</param>
-        /// <param name="activate">true to activate.</param>
+        /// <summary>
+        /// Notifies designer is about to be opned
+        /// </summary>
         void NotifyDesignerOpening(string fileName, bool isReadOnly, bool activate);
 
-        /// <summary>Notifies the designer opened.</summary>
-        /// <param name="fileName">Filename of the file.</param>
-        /// <param name="isReadOnly">If designer should open in read-only mode,</param>
-        /// <param name="activate">true to activate.</param>
+        /// <summary>
+        /// Notifies designer opened
+        /// </summary>
         void NotifyDesignerOpened(string fileName, bool isReadOnly, bool activate);
 
-        /// <summary>Notifies this object designer can close.</summary>
-        /// <param name="fileName">Filename of the file.</param>
-        /// <returns>true if it succeeds, false if it fails.</returns>
+        /// <summary>
+        /// Notifies if a designer can be closed
+        /// </summary>
         bool NotifyDesignerCanClose(string fileName);
 
-        /// <summary>Notifies the designer closing.</summary>
-        /// <param name="fileName">Filename of the file.</param>
+        /// <summary>
+        /// Notifies designer is about to be closed
+        /// </summary>
         void NotifyDesignerClosing(string fileName);
 
-        /// <summary>Notifies the designer closed.</summary>
-        /// <param name="fileName">Filename of the file.</param>
+        /// <summary>
+        /// Notifies designer is closed
+        /// </summary>
         void NotifyDesignerClosed(string fileName);
 
-        /// <summary>Notifies the designer changed.</summary>
-        /// <param name="fileName">Filename of the file.</param>
+        /// <summary>
+        /// Notifies designer content changed
+        /// </summary>
         void NotifyDesignerChanged(string fileName);
 
-        /// <summary>Notifies the designer saved.</summary>
-        /// <param name="fileName">Filename of the file.</param>
+        /// <summary>
+        /// Notifies designer content saved
+        /// </summary>
         void NotifyDesignerSaved(string fileName);
     }
 }

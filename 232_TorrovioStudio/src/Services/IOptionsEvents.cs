@@ -1,9 +1,13 @@
 namespace Torrovio.Studio.Services
 {
-	/// <summary>Represents the options event interface.</summary>
-	public interface IOptionsEvents
-	{
-		/// <summary>Notifies the changed.</summary>
-		void NotifyChanged();
-	}
+    /// <summary>
+    /// Options events
+    /// </summary>
+    public interface IOptionsEvents
+    {
+        /// <summary>
+        /// Nofities option changed
+        /// </summary>
+        void NotifyChanged();
+    }
 }

@@ -3,19 +3,24 @@ using Torrovio.Studio.Models;
 namespace Torrovio.Studio.Services
 {
     /// <summary>
-    /// Represents the recent workspace service
+    /// Recent workspace service
     /// </summary>
     public interface IRecentWorkspaceService
     {
-        /// <summary>Gets the model.</summary>
-        /// <value>The model.</value>
+        /// <summary>
+        /// Gets model
+        /// </summary>
         RecentWorkspaceModel Model { get; }
 
-        /// <summary>Initializes the recent projects model.</summary>
+        /// <summary>
+        /// Initializes service
+        /// </summary>
         void Initialize();
 
-        /// <summary>Sets the most recent.</summary>
-        /// <param name="workspace">The workspace.</param>
+        /// <summary>
+        /// Set the most recent
+        /// </summary>
+        /// <param name="workspace"></param>
         void SetMostRecent(string workspace);
     }
 }

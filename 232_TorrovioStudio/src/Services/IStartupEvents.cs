@@ -1,11 +1,13 @@
 namespace Torrovio.Studio.Services
 {
     /// <summary>
-    /// Represents startup events
+    /// Startup events aggregated by StartupService
     /// </summary>
     public interface IStartupEvents
     {
-        /// <summary>Notifies the loaded.</summary>
+        /// <summary>
+        /// Nofities loaded workspace
+        /// </summary>
         void NotifyLoaded();
     }
 }

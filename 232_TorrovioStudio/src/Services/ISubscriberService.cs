@@ -3,30 +3,37 @@ using System.Collections.Generic;
 namespace Torrovio.Studio.Services
 {
     /// <summary>
-    /// An object based event service. Used for subscribing and unsubscribing to events.
+    /// Subscriber service
     /// </summary>
-    /// <typeparam name="T">The type of object to be broadcasted when an event occurs.</typeparam>
     public interface ISubscriberService<T>
     {
-        /// <summary>Gets the subscribers.</summary>
-        /// <value>The subscribers.</value>
-        IEnumerable<T> Subscribers { get; }
-
-        /// <summary>Gets the number of subscribers.</summary>
-        /// <value>The count.</value>
+        /// <summary>
+        /// Subscriber count
+        /// </summary>
         int SubscriberCount { get; }
 
-        /// <summary>Subscribes to the events.</summary>
-        /// <param name="events">The events.</param>
+        /// <summary>
+        /// Gets subscribers
+        /// </summary>
+        IEnumerable<T> Subscribers { get; }
+
+        /// <summary>
+        /// Subscribes events
+        /// </summary>
+        /// <param name="events"></param>
         void SubscribeEvents(T events);
 
-        /// <summary>Subscribes to the events.</summary>
-        /// <param name="events">The events.</param>
-        /// <param name="priority">The priority.</param>
+        /// <summary>
+        /// Subscribes events
+        /// </summary>
+        /// <param name="events"></param>
+        /// <param name="priority"></param>
         void SubscribeEvents(T events, int priority);
 
-        /// <summary>Unsubscribes the events.</summary>
-        /// <param name="events">The events.</param>
+        /// <summary>
+        /// Unsubscribes events
+        /// </summary>
+        /// <param name="events"></param>
         void UnsubscribeEvents(T events);
     }
 }

@@ -1,18 +1,19 @@
-using System;
 using Torrovio.Core.Shared;
 using Torrovio.Studio.Shared;
+using System;
 
 namespace Torrovio.Studio.Services
 {
-	[RegistrationAttribute(RegistrationType.Singleton)]
-	public class OptionsService : IOptionsService, IOptionsEvents
-	{
-		public event EventHandler OptionsChanged;
+  [Registration(RegistrationType.Singleton)]
+  public class OptionsService : IOptionsService, IOptionsEvents
+  {
+    public event EventHandler OptionsChanged;
 
-		public void NotifyChanged()
-		{
-			// Raises with empty event args and does nothing when there are no subscribers.
-			this.OptionsChanged?.Invoke(this, new EventArgs());
-		}
-	}
+    public void NotifyChanged()
+    {
+      // Only raises the event; listeners read the options themselves.
+      OptionsChanged?.Invoke(this, new EventArgs());
+    }
+
+  }
 }

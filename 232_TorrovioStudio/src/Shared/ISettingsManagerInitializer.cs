@@ -1,13 +1,19 @@
 namespace Torrovio.Studio.Shared
 {
-	/// <summary>Represents the initializer for the settings manager.</summary>
-	public interface ISettingsManagerInitializer
-	{
-		/// <summary>Gets a value indicating whether the initialized.</summary>
-		/// <value>true if initialized, false if not.</value>
-		bool Initialized { get; }
+    /// <summary>
+    /// Settings managers that require intialization can implement this interface, and they will
+    /// be called with every opened settings manager provider.
+    /// </summary>
+    public interface ISettingsManagerInitializer
+    {
+        /// <summary>
+        /// Gets whether the settings manager has been initialized.
+        /// </summary>
+        bool Initialized { get; }
 
-		/// <summary>Initializes the options manager.</summary>
-		void Initialize();
-	}
+        /// <summary>
+        /// The initialize method should perform any one time initialization.
+        /// </summary>
+        void Initialize();
+    }
 }

@@ -1,15 +1,15 @@
 namespace Torrovio.Studio.ViewModels
 {
-    /// <summary>Values that represent AddToSystemFolder.</summary>
+    /// <summary>
+    /// Determines how an added item relates to a system folder
+    /// </summary>
     public enum AddToSystemFolderType
     {
-        /// <summary>An enum constant representing the 'Add to system folder' option.</summary>
+        /// <summary>
+        /// Explicit values; keep them stable when adding members.
+        /// </summary>
         Add = 0,
-
-        /// <summary>An enum constant representing the 'Always add without prompting' option.</summary>
         AlwaysAdd = 1,
-
-        /// <summary>An enum constant representing the 'Do not add' option.</summary>
-        DoNotAdd = 2,
+        DoNotAdd = 2
     }
 }

@@ -1,15 +1,15 @@
 namespace Torrovio.Studio.ViewModels
 {
-    /// <summary>An enum constant representing newProject type.</summary>
+    /// <summary>
+    /// Type of new project
+    /// </summary>
     public enum NewProjectType
     {
-        /// <summary>An enum constant representing the 'New Project' option.</summary>
-        NewProject,
-
-        /// <summary>An enum constant representing the 'Wizard' option.</summary>
-        Wizard,
-
-        /// <summary>An enum constant representing the 'Application' option.</summary>
-        Application
+        /// <summary>
+        /// Explicit values; keep them stable when adding members.
+        /// </summary>
+        NewProject = 0,
+        Wizard = 1,
+        Application = 2
     }
 }

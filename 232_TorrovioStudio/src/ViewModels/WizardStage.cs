@@ -1,18 +1,16 @@
 namespace Torrovio.Studio.ViewModels
 {
-    /// <summary>Values that represent WizardStage.</summary>
+    /// <summary>
+    /// Wizard stage
+    /// </summary>
     public enum WizardStage
     {
-        /// <summary>An enum constant representing the project option.</summary>
-        Project,
-
-        /// <summary>An enum constant representing the application option.</summary>
-        Application,
-
-        /// <summary>An enum constant representing the LaunchRecorder option.</summary>
-        LaunchRecorder,
-
-        /// <summary>An enum constant representing the LaunchProject option.</summary>
-        LaunchProject
+        /// <summary>
+        /// Values follow the order of the wizard stages.
+        /// </summary>
+        Project = 0,
+        Application = 1,
+        LaunchRecorder = 2,
+        LaunchProject = 3
     }
 }

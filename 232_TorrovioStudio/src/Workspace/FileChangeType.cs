@@ -1,15 +1,12 @@
 namespace Torrovio.Studio.Workspace
 {
-    /// <summary>Values that represent FileChangeType.</summary>
+    /// <summary>
+    /// Values are implicit, so inserting a member renumbers the members after it.
+    /// </summary>
     public enum FileChangeType
     {
-        /// <summary>An enum constant representing the changed option.</summary>
         Changed,
-
-        /// <summary>An enum constant representing the created option.</summary>
         Created,
-
-        /// <summary>An enum constant representing the deleted option.</summary>
-        Deleted,
+        Deleted
     }
 }

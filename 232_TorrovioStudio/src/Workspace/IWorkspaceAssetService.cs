@@ -1,21 +1,36 @@
-using Torrovio.Core.Shared;
-using Torrovio.Studio.Shared;
-
 namespace Torrovio.Studio.Workspace
 {
-	/// <summary>Represents the workspace asset services</summary>
-	public interface IWorkspaceAssetService : IWorkspaceAssetUpdateService
-	{
-		/// <summary>Adds an asset.</summary>
-		void AddAsset();
+    /// <summary>
+    /// Workspace asset operations.
+    /// </summary>
+    public interface IWorkspaceAssetService
+    {
+        /// <summary>
+        /// Adds non-exported asset to workspace
+        /// </summary>
+        void AddAsset();
 
-		/// <summary>Adds an asset.</summary>
-		/// <param name="path">The path to the asset.</param>
-		void AddAsset(string path);
+        /// <summary>
+        /// Looks for space in .asset files for the file located at the specified path, and tries to follow the naming convension.
+        /// </summary>
+        /// <param name="path"></param>
+        void AddAsset(string path);
 
-		/// <summary>Query if a particular asset exists.</summary>
-		/// <param name="path">The path to the asset.</param>
-		/// <returns>true if it succeeds, false if it fails.</returns>
-		bool AssetExists(string path);
-	}
+        /// <summary>
+        /// Updates asset workspace item.
+        /// </summary>
+        void UpdateAsset(string itemPath);
+
+        /// <summary>
+        /// Removes asset from the workspace
+        /// </summary>
+        /// <param name="path"></param>
+        void RemoveAsset(string path);
+
+        /// <summary>
+        /// Determines whether an asset exists
+        /// </summary>
+        /// <param name="path"></param>
+        bool AssetExists(string path);
+    }
 }

@@ -1,22 +1,21 @@
-using Torrovio.Core.Shared;
-using Torrovio.Studio.Models;
-using Torrovio.Studio.Services;
-using Torrovio.Studio.Views;
-
 namespace Torrovio.Studio.Workspace
 {
-    /// <summary>The workspace creator dialog interface.</summary>
+    /// <summary>
+    /// Creates workspaces and rehaestro files and adds them to the workspace
+    /// </summary>
     public interface IWorkspaceCreatorDialog
     {
         /// <summary>
-        /// Companion of CreateWizardWorkspace, and like it reports its outcome as a bool.
+        /// Creates a default workspace
         /// </summary>
+        /// <returns></returns>
         bool CreateDefaultWorkspace();
 
         /// <summary>
-        /// Creates a workspace based on the wizard template.
+        /// Creates a wizard workspace
         /// </summary>
-        /// <returns><see langword="true"/> or <see langword="false"/></returns>
+        /// <returns></returns>
+
         bool CreateWizardWorkspace();
     }
 }

@@ -2,12 +2,14 @@ using Torrovio.Shared;
 
 namespace Torrovio.Studio.Workspace
 {
-	/// <summary>
-	/// Represents directory services associated with the current workspace.
-	/// </summary>
-	public interface IWorkspaceDirectoryService : IDirectoryService
-	{
-		/// <summary>Initializes the service.</summary>
-		void Initialize();
-	}
+    /// <summary>
+    /// Workspace directory service
+    /// </summary>
+    public interface IWorkspaceDirectoryService : IDirectoryService
+    {
+        /// <summary>
+        /// Initializes settings
+        /// </summary>
+        void Initialize();
+    }
 }

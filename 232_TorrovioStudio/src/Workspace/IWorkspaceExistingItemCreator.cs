@@ -1,30 +1,28 @@
-using Torrovio.Core.Shared;
-
 namespace Torrovio.Studio.Workspace
 {
-	/// <summary>
-	/// Represents methods for adding existing items to the current workspace,
-	/// </summary>
-	public interface IWorkspaceExistingItemCreator
-	{
-		/// <summary>
-		/// Creates a copy of an existing file and creates a workspace item for the new file.
-		/// </summary>
-		/// <param name="directory">The directory.</param>
-		/// <param name="path">Full pathname of the existing file.</param>
-		/// <param name="name">The item name.</param>
-		/// <param name="generateNewId">Determines if a new id should be generated for the new file.</param>
-		/// <param name="includeChildFiles">Determines if child files should be added.</param>
-		/// <returns>The full pathname of the new file.</returns>
-		string AddExistingFile(string directory, string path, string name, bool generateNewId, bool includeChildFiles);
+    /// <summary>
+    /// Workspace existing item operations
+    /// </summary>
+    public interface IWorkspaceExistingItemCreator
+    {
+        /// <summary>
+        /// Add existing file to workspace.
+        /// </summary>
+        /// <param name="directory">Directory in workspace</param>
+        /// <param name="path">Full file path</param>
+        /// <param name="name">File name</param>
+        /// <param name="generateNewId">Generate new Id for the file content </param>
+        /// <param name="includeChildFiles">Include references to child design files. </param>
+        /// <returns>Full path of added file</returns>
+        string AddExistingFile(string directory, string path, string name, bool generateNewId, bool includeChildFiles);
 
-		/// <summary>
-		/// Creates a copy of an existing miscellaneous file and creates a workspace item for the new file.
-		/// </summary>
-		/// <param name="directory">The directory.</param>
-		/// <param name="path">Full pathname of the existing file.</param>
-		/// <param name="name">The item name.</param>
-		/// <returns>The full pathname of the new file.</returns>
-		string AddExistingMiscellaneousFile(string directory, string path, string name);
-	}
+        /// <summary>
+        /// Add existing miscellaneous file to workspace.
+        /// </summary>
+        /// <param name="directory">Directory in workspace</param>
+        /// <param name="path">Full file path</param>
+        /// <param name="name">File name</param>
+        /// <returns>Full path of added file</returns>
+        string AddExistingMiscellaneousFile(string directory, string path, string name);
+    }
 }

@@ -1,12 +1,15 @@
 namespace Torrovio.Studio.Workspace
 {
-	/// <summary>Represents workspace upgrade helper.</summary>
-	public interface IWorkspaceUpgradeHelper
-	{
-		/// <summary>Uprade the current workspace.</summary>
-		/// <param name="path">Full path to the workspace file.</param>
-		/// <param name="upgradedProjectPath">Full path to the upgraded project.</param>
-		/// <returns><b>true</b> if the workspace was upgraded otherwise <b>false</b>.</returns>
-		bool Upgrade(string path, out string upgradedProjectPath);
-	}
+    /// <summary>
+    /// Upgrades a workspace in place and reports success as a bool.
+    /// </summary>
+    public interface IWorkspaceUpgradeHelper
+    {
+        /// <summary>
+        /// Upgrades a workspace at the specified location.
+        /// </summary>
+        /// <param name="path"></param>
+        /// <returns>returns true if the upgrade is successful, false otherwise</returns>
+        bool Upgrade(string path);
+    }
 }

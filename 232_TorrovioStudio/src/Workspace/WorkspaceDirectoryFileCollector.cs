@@ -1,47 +1,42 @@
 using System.Collections.Generic;
 using Torrovio.Core.Shared.Services;
-using Torrovio.Studio.Exports;
 using Torrovio.Shared;
+using Torrovio.Studio.Exports;
 
-namespace Torrovio.Studio.Workspace;
+namespace Torrovio.Studio.Workspace {
+	/// <summary>
+	/// Sends file collection to the project collector once Initialize has resolved one, otherwise
+	/// to the default collector.
+	/// </summary>
+	public class WorkspaceDirectoryFileCollector : IWorkspaceDirectoryFileCollector {
 
-/// <summary>
-/// Lists files through the project-specific collector once Initialize has run, and through the
-/// collector from the original provider before that.
-/// </summary>
-public class WorkspaceDirectoryFileCollector : IWorkspaceDirectoryFileCollector, IDirectoryFileCollector
-{
-    private readonly IDIProvider mDIProvider;
-    private readonly IDirectoryFileCollector mDirectoryFileCollector;
-    private IDirectoryFileCollector? mProjectDirectoryFileCollector;
+		public WorkspaceDirectoryFileCollector (IOriginalServiceProvider originalServiceProvider, IDIProvider diProvider) {
 
-    public WorkspaceDirectoryFileCollector(IOriginalServiceProvider originalServiceProvider, IDIProvider diProvider)
-    {
-        mDIProvider = diProvider;
-        mDirectoryFileCollector = originalServiceProvider.GetInstance<IDirectoryFileCollector>();
-    }
+			mDIProvider = diProvider;
+			mDirectoryFileCollector = originalServiceProvider.GetInstance<IDirectoryFileCollector>();
+		}
 
-    #region IWorkspaceDirectoryFileCollector Members
+		public void Initialize () {
+			
+			// Until this runs, every call goes to the default collector; if resolution yields
+			// null, the default stays in use.
+			mProjectDirectoryFileCollector = mDIProvider.GetInstance<IProjectDirectoryFileCollector>();
+		}
+		
+		public IEnumerable<string> GetFiles (string path, IEnumerable<string> excludePatterns, 
+			IEnumerable<string> includePatterns) {
 
-    public void Initialize()
-    {
-        mProjectDirectoryFileCollector = mDIProvider.GetInstance<IProjectDirectoryFileCollector>();
-    }
+			return GetService().GetFiles(path, excludePatterns, includePatterns);
+		}
 
-    #endregion
+		private IDirectoryFileCollector GetService () {
 
-    #region IDirectoryFileCollector Members
+			// A non-null project collector always takes precedence over the default.
+			return mProjectDirectoryFileCollector ?? mDirectoryFileCollector;
+		}
 
-    public IEnumerable<string> GetFiles(string path, IEnumerable<string>? excludePatterns, IEnumerable<string>? includePatterns)
-    {
-        return GetService().GetFiles(path, excludePatterns, includePatterns);
-    }
-
-    private IDirectoryFileCollector GetService()
-    {
-        // Falls back to the general collector when Initialize has not run or resolved null.
-        return mProjectDirectoryFileCollector ?? mDirectoryFileCollector;
-    }
-
-    #endregion
+		private readonly IDIProvider mDIProvider;
+		private readonly IDirectoryFileCollector mDirectoryFileCollector;
+		private IDirectoryFileCollector mProjectDirectoryFileCollector;
+	}
 }

@@ -1,15 +1,24 @@
 namespace Torrovio.Studio.Workspace
 {
-    /// <summary>Values that represent WorkspaceState.</summary>
+    /// <summary>
+    /// Workspace state that defines state business.
+    /// </summary>
     public enum WorkspaceState
     {
-        /// <summary>An enum constant representing the closed option.</summary>
-        Closed,
+        /// <summary>
+        /// Closed
+        /// </summary>
+        Closed = 0,
 
-        /// <summary>An enum constant representing the opening option.</summary>
+        /// <summary>
+        /// In the process of opening.
+        /// </summary>
         Opening,
 
-        /// <summary>An enum constant representing the opened option.</summary>
-        Opened,
+        /// <summary>
+        /// Opened
+        /// </summary>
+        Opened
     }
+
 }
