@@ -148,8 +148,8 @@ namespace Torrovio.Studio.ViewModels
         // Automation files (extension compared case-insensitively) are never editable here. Other
         // items need write access, except asset roots and project assets, which stay editable when
         // read-only.
-        bool flag = Path.GetExtension(mItem.Path).Equals(mCapabilitiesService.GetAutomationExtension(), StringComparison.OrdinalIgnoreCase);
-        return !flag && (!IsReadOnly || mWorkspaceAssetCapabilitiesService.IsAssetRoot(mItem.ImmutablePath) || mWorkspaceAssetCapabilitiesService.IsProjectAsset(mItem.ImmutablePath));
+        bool isAutomation = Path.GetExtension(mItem.Path).Equals(mCapabilitiesService.GetAutomationExtension(), StringComparison.OrdinalIgnoreCase);
+        return !isAutomation && (!IsReadOnly || mWorkspaceAssetCapabilitiesService.IsAssetRoot(mItem.ImmutablePath) || mWorkspaceAssetCapabilitiesService.IsProjectAsset(mItem.ImmutablePath));
       }
     }
 
@@ -159,10 +159,10 @@ namespace Torrovio.Studio.ViewModels
       {
         if (mItem == null || mCapabilitiesService == null)
           return Visibility.Collapsed;
-        bool flag = Path.GetExtension(mItem.Path).Equals(mCapabilitiesService.GetAutomationExtension(), StringComparison.OrdinalIgnoreCase);
+        bool isAutomation = Path.GetExtension(mItem.Path).Equals(mCapabilitiesService.GetAutomationExtension(), StringComparison.OrdinalIgnoreCase);
         // Shown exactly for the visible-description items with the automation extension, which are
         // the ones CanUpdateDescription refuses.
-        return !(DescriptionVisibility == Visibility.Visible & flag) ? Visibility.Collapsed : Visibility.Visible;
+        return !(DescriptionVisibility == Visibility.Visible & isAutomation) ? Visibility.Collapsed : Visibility.Visible;
       }
     }
 
@@ -335,7 +335,7 @@ namespace Torrovio.Studio.ViewModels
     {
       WorkspaceItemModel currentItem = mWorkspaceService.Model.GetItem(newPath);
       // Reference comparison: only a rename of the item currently shown refreshes the panel.
-      if (currentItem == null || (object) currentItem != mItem)
+      if (currentItem == null || currentItem != mItem)
         return;
       UpdateProperties(currentItem.Name, currentItem.ItemType, newPath);
     }

@@ -571,12 +571,12 @@ namespace Torrovio.Studio.ViewModels
       ActiveEnvironmentName = mEnvironmentSelectionService.ShowEnvironmentSelectionDialog((int)screenLocation.Right, (int)screenLocation.Bottom);
     }
 
-    protected internal void ExpandAllExecute(object obj)
+    protected internal void ExpandAllExecute(object parameter)
     {
       ExpandCollapseAllItems(true);
     }
 
-    protected internal void CollapseAllExecute(object obj)
+    protected internal void CollapseAllExecute(object parameter)
     {
       ExpandCollapseAllItems(false);
     }
@@ -586,7 +586,7 @@ namespace Torrovio.Studio.ViewModels
       return ExpandCollapseThisVisibility == Visibility.Visible;
     }
 
-    protected internal void ExpandThisExecute(object obj)
+    protected internal void ExpandThisExecute(object parameter)
     {
       ExpandItemRecursively(SelectedFile);
     }
@@ -596,7 +596,7 @@ namespace Torrovio.Studio.ViewModels
       return ExpandCollapseThisVisibility == Visibility.Visible;
     }
 
-    protected internal void CollapseThisExecute(object obj)
+    protected internal void CollapseThisExecute(object parameter)
     {
       CollapseItemRecursively(SelectedFile);
     }

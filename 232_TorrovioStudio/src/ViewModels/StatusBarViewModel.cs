@@ -230,8 +230,8 @@ namespace Torrovio.Studio.ViewModels
         /// <summary>
         /// Handles the event for Autopilot
         /// </summary>
-        /// <param name="obj">The command parameter.</param>
-        protected internal void AutopilotExecute(object obj)
+        /// <param name="parameter">The command parameter.</param>
+        protected internal void AutopilotExecute(object parameter)
         {
             mAutopilotService.ShowWindow(true);
         }

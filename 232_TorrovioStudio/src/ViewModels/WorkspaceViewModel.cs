@@ -733,8 +733,8 @@ namespace Torrovio.Studio.ViewModels
         /// <summary>
         /// Command that will be used to open project properties.
         /// </summary>
-        /// <param name="obj">The passed project item.</param>
-        protected internal void ProjectPropertiesExecute(object obj)
+        /// <param name="parameter">The passed project item.</param>
+        protected internal void ProjectPropertiesExecute(object parameter)
         {
             // Passing null as the file means no file is selected;
             // WorkspaceIndexService_FileSelected treats a blank file name as a request to show

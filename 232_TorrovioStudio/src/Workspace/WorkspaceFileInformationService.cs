@@ -55,8 +55,7 @@ namespace Torrovio.Studio.Workspace {
 
 			// Returns whatever the persistence service yields for the "Settings" entry; no null
 			// check is made here.
-			string settingsContent = mPersistenceService.LoadContent(workspace, "Settings");
-			return settingsContent;
+			return mPersistenceService.LoadContent(workspace, "Settings");
 		}
 
 		public void Save (WorkspaceFileInfo fileInfo) {

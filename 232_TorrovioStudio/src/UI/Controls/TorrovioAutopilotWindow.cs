@@ -34,9 +34,9 @@ namespace Torrovio.Studio.UI.Controls
             foreach (var child in LogicalTreeHelper.GetChildren(parent))
             {
                 // Logical children can be strings or other plain data, hence the type test.
-                if (child is DependencyObject obj)
+                if (child is DependencyObject childObject)
                 {
-                    ClearAllBehaviors(obj);
+                    ClearAllBehaviors(childObject);
                 }
             }
         }
