@@ -16,7 +16,7 @@ namespace Torrovio.Studio.Services
 	[RegistrationAttribute(RegistrationType.Singleton)]
 	public class ProjectInformationService : IProjectInformationService
 	{
-		// The names the project format and transformation verifiers (259) record their versions under in
+		// The names the project format and transformation verifiers of Torrovio.Upgrade record their versions under in
 		// the project file's "Upgrade" entry.
 		private const string PROJECT_FORMAT_UPGRADE = "Project";
 		private const string TRANSFORMATION_UPGRADE = "Transformation";
