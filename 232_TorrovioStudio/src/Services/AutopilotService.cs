@@ -142,19 +142,19 @@ namespace Torrovio.Studio.Services
 
             mInitialized = true;
 
-            var setp = mSettingsManager.RegisterProvider(this);
-            if (setp == null || !setp.ContainsKey(LEFT) || !setp.ContainsKey(TOP) || !setp.ContainsKey(HEIGHT) ||
-                !setp.ContainsKey(WIDTH))
+            var settings = mSettingsManager.RegisterProvider(this);
+            if (settings == null || !settings.ContainsKey(LEFT) || !settings.ContainsKey(TOP) || !settings.ContainsKey(HEIGHT) ||
+                !settings.ContainsKey(WIDTH))
             {
                 return;
             }
 
             // Convert.ToInt32 rounds saved doubles to the nearest even integer, for example 120.5
             // becomes 120. A value that cannot be converted throws.
-            var left = Convert.ToInt32(setp[LEFT]);
-            var top = Convert.ToInt32(setp[TOP]);
-            var height = Convert.ToInt32(setp[HEIGHT]);
-            var width = Convert.ToInt32(setp[WIDTH]);
+            var left = Convert.ToInt32(settings[LEFT]);
+            var top = Convert.ToInt32(settings[TOP]);
+            var height = Convert.ToInt32(settings[HEIGHT]);
+            var width = Convert.ToInt32(settings[WIDTH]);
 
             var rc = new System.Drawing.Rectangle(left, top, width, height);
             var screenRectangle = GetScreenRectangle();

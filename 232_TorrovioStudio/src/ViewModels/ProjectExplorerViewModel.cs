@@ -49,12 +49,12 @@ namespace Torrovio.Studio.ViewModels
     [ExcludeFromCodeCoverage]
     public ProjectExplorerViewModel()
     {
-      WorkspaceModel mw = new WorkspaceModel();
-      mw.Path = "test";
-      mw.Items.Add(new WorkspaceItemModel { Name = "test", Path = "path", ItemType = ItemType.File, FileType = 1000 });
-      mw.Items.Add(new WorkspaceItemModel { Name = "test2", Path = "path", ItemType = ItemType.File, FileType = 1000 });
-      mw.Items.Add(new WorkspaceItemModel { Name = "test3", Path = "path", ItemType = ItemType.Directory,ItemTypeDisplayName = "Project asset", ItemTypeName = "Project_Asset" });
-      Files = new DisposableCollectionView(mw.Items);
+      WorkspaceModel workspaceModel = new WorkspaceModel();
+      workspaceModel.Path = "test";
+      workspaceModel.Items.Add(new WorkspaceItemModel { Name = "test", Path = "path", ItemType = ItemType.File, FileType = 1000 });
+      workspaceModel.Items.Add(new WorkspaceItemModel { Name = "test2", Path = "path", ItemType = ItemType.File, FileType = 1000 });
+      workspaceModel.Items.Add(new WorkspaceItemModel { Name = "test3", Path = "path", ItemType = ItemType.Directory,ItemTypeDisplayName = "Project asset", ItemTypeName = "Project_Asset" });
+      Files = new DisposableCollectionView(workspaceModel.Items);
     }
 
     public ProjectExplorerViewModel(IDIContainer diContainer,
