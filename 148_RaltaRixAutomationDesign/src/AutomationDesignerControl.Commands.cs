@@ -43,16 +43,16 @@ namespace RaltaRix.Automation.Design
       if (block == null)
         throw new ArgumentNullException(nameof (block));
       ComponentIdentity oldId = block.ConnectableHost.InstanceUniqueId;
-      string dn = block.ConnectableHost.DisplayName;
-      string iname = block.ConnectableHost.InstanceTypeName;
-      string blockIName = block.InstanceName;
+      string displayName = block.ConnectableHost.DisplayName;
+      string instanceTypeName = block.ConnectableHost.InstanceTypeName;
+      string blockInstanceName = block.InstanceName;
       ComponentIdentity newId = ComponentIdentity.Generate("Placeholder");
       block.ConnectableHost.InstanceUniqueId = newId;
       block.ConnectableHost.IsNonInstantiatedPlaceholder = true;
       block.ConnectableHost.ClearControlBoundParameterDefaults();
-      block.ConnectableHost.InstanceTypeName = iname;
-      block.ConnectableHost.DisplayName = dn;
-      block.InstanceName = blockIName;
+      block.ConnectableHost.InstanceTypeName = instanceTypeName;
+      block.ConnectableHost.DisplayName = displayName;
+      block.InstanceName = blockInstanceName;
       this.mDocument.UpdateBlockInstanceId(block, oldId, newId);
       if (block is CustomConnectionBlock customConnectionBlock)
       {
@@ -176,12 +176,12 @@ namespace RaltaRix.Automation.Design
       IComponent instance = service.GetInstance(labelId);
       if (instance == null)
         throw new NullReferenceException("Could not find label by ID: " + (object) labelId);
-      MethodInfo method1 = RaltaRix.Reflection.Reflector.GetMethod(LabelHost.METHOD_NAME, (object) instance);
-      if (method1 == (MethodInfo) null)
+      MethodInfo goToLabelMethod = RaltaRix.Reflection.Reflector.GetMethod(LabelHost.METHOD_NAME, (object) instance);
+      if (goToLabelMethod == (MethodInfo) null)
         throw new NullReferenceException("Could not find dyanmic 'GoToLabel()' method for label.");
       GoObject jump = this.AddComponentToDocument((object) component, labelId, typeof (LabelHost), new MemberInfo[1]
       {
-        (MemberInfo) method1
+        (MemberInfo) goToLabelMethod
       }, (string) null, docPoint, fromObjectInspector: false);
       this.Selection.Clear();
       return jump;
@@ -204,15 +204,15 @@ namespace RaltaRix.Automation.Design
     {
       if (!this.CanModify())
         return false;
-      bool flag = false;
+      bool copied = false;
       ICollection selectedComponents = this.GetSelectedComponents();
-      ArrayList arrayList = new ArrayList();
+      ArrayList expandedSubGraphs = new ArrayList();
       foreach (GoObject goObject in (IEnumerable<GoObject>) this.Selection)
       {
         if (goObject is GoSubGraph goSubGraph && !((GoObject) goSubGraph).IsExpanded)
         {
           ((GoGroup) goSubGraph).Expand();
-          arrayList.Add((object) goSubGraph);
+          expandedSubGraphs.Add((object) goSubGraph);
         }
       }
       if (selectedComponents.Count > 0)
@@ -236,13 +236,13 @@ namespace RaltaRix.Automation.Design
         ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner((IComponent) this.mDesignerHost.RootComponent);
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
         dictionary.Add("CopiedBounds", (object) new RectangleF(left, top, right - left, bottom - top));
-        ArrayList arrayList1 = new ArrayList(selectedComponents);
-        arrayList1.Insert(0, (object) new DesignerSerializationOptions(false, false, true, (object) dictionary));
+        ArrayList objectsToSerialize = new ArrayList(selectedComponents);
+        objectsToSerialize.Insert(0, (object) new DesignerSerializationOptions(false, false, true, (object) dictionary));
         designer.StartCopySerialization();
         object data;
         try
         {
-          data = service.Serialize((ICollection) arrayList1);
+          data = service.Serialize((ICollection) objectsToSerialize);
         }
         finally
         {
@@ -250,11 +250,11 @@ namespace RaltaRix.Automation.Design
         }
         DataObject dataObject = new DataObject(AutomationDesignerControl.COPY_PASTE_FORMAT, data);
         Clipboard.SetDataObject((object) dataObject, false);
-        flag = true;
+        copied = true;
       }
-      foreach (GoSubGraph goSubGraph in arrayList)
+      foreach (GoSubGraph goSubGraph in expandedSubGraphs)
         ((GoGroup) goSubGraph).Collapse();
-      return flag;
+      return copied;
     }
 
     /// <summary>
@@ -278,26 +278,26 @@ namespace RaltaRix.Automation.Design
         if (data == null)
           return;
         ICollection collection = serializationService.Deserialize(data);
-        ArrayList arrayList = new ArrayList(collection);
-        Dictionary<string, object> dictionary = (Dictionary<string, object>) arrayList[0];
+        ArrayList deserialized = new ArrayList(collection);
+        Dictionary<string, object> dictionary = (Dictionary<string, object>) deserialized[0];
         if (dictionary == null)
           return;
-        arrayList.RemoveAt(0);
-        RectangleF rectangleF = (RectangleF) dictionary["CopiedBounds"];
-        List<XmlNode> serializationData = new List<XmlNode>(arrayList.Count);
-        foreach (object obj in arrayList)
+        deserialized.RemoveAt(0);
+        RectangleF copiedBounds = (RectangleF) dictionary["CopiedBounds"];
+        List<XmlNode> serializationData = new List<XmlNode>(deserialized.Count);
+        foreach (object item in deserialized)
         {
-          if (obj is XmlNode xmlNode)
+          if (item is XmlNode xmlNode)
             serializationData.Add(xmlNode);
         }
         if (!location.IsEmpty)
         {
-          float right = (float) location.X - rectangleF.Left + ((GoView) this).DocExtent.X;
-          float num = (float) location.Y - rectangleF.Top + ((GoView) this).DocExtent.Y;
-          this.Paste(serializationData, right, num);
+          float offsetX = (float) location.X - copiedBounds.Left + ((GoView) this).DocExtent.X;
+          float offsetY = (float) location.Y - copiedBounds.Top + ((GoView) this).DocExtent.Y;
+          this.Paste(serializationData, offsetX, offsetY);
         }
         else
-          this.Paste(serializationData, rectangleF);
+          this.Paste(serializationData, copiedBounds);
       }
       finally
       {
@@ -373,9 +373,9 @@ namespace RaltaRix.Automation.Design
         else
           displayName = !(instance is IComponent component) ? this.mCompIndexService.GetName(instanceUniqueId) : HierarchyHelper.GetDisplayName(component);
         Point clientPoint = this.ConvertDocToView(new PointF((float) Convert.ToInt32(((GoObject) block).Bounds.Left), (float) Convert.ToInt32(((GoObject) block).Bounds.Top)));
-        Point point1 = this.PointToScreen(clientPoint);
-        Point point2 = new Point(Convert.ToInt32((float) point1.X + ((GoObject) block).Width), point1.Y);
-        MemberSelection memberSelection = this.mAutomationUIBridge.PromptUserForMemberSelect(instanceUniqueId, displayName, instance ?? connectableHost.InstanceType, connectableHost.MemberInfos, point2.X, point2.Y);
+        Point screenPoint = this.PointToScreen(clientPoint);
+        Point memberSelectPoint = new Point(Convert.ToInt32((float) screenPoint.X + ((GoObject) block).Width), screenPoint.Y);
+        MemberSelection memberSelection = this.mAutomationUIBridge.PromptUserForMemberSelect(instanceUniqueId, displayName, instance ?? connectableHost.InstanceType, connectableHost.MemberInfos, memberSelectPoint.X, memberSelectPoint.Y);
         IEnumerable<MemberInfo> selectedMembers = memberSelection?.SelectedMembers;
         if (selectedMembers == null)
           return;
@@ -405,7 +405,7 @@ namespace RaltaRix.Automation.Design
         EntryPoint entryPoint = this.mAutomator.GetEntryPoint();
         if (entryPoint == null || !entryPoint.UnitTest)
           return true;
-        List<IConnectionBlock> list = this.GetBlocks().Where<IConnectionBlock>((Func<IConnectionBlock, bool>) (b =>
+        List<IConnectionBlock> legacyTestBlocks = this.GetBlocks().Where<IConnectionBlock>((Func<IConnectionBlock, bool>) (b =>
         {
           Type instanceType = b.ConnectableHost.InstanceType;
           if ((object) instanceType == null)
@@ -413,18 +413,18 @@ namespace RaltaRix.Automation.Design
           string fullName = instanceType.FullName;
           return fullName == "RaltaRix.UnitTesting.TestFailed" || fullName == "RaltaRix.UnitTesting.TestSuccessful";
         })).ToList<IConnectionBlock>();
-        if (!list.Any<IConnectionBlock>())
+        if (!legacyTestBlocks.Any<IConnectionBlock>())
         {
           Diagnostic.TraceError(TraceCategory.UNIT_TESTING, "Update legacy unit test failed for the automation: " + this.Automator.Name + " : There are no 'TestFailed' or 'TestSuccessful' blocks in the automation");
           return false;
         }
-        IConnectionBlock blockFlow1 = (IConnectionBlock) null;
-        IConnectionBlock blockFlow2 = (IConnectionBlock) null;
-        this.CreateExitAndErrorFlow(ref blockFlow1, ref blockFlow2);
-        foreach (IConnectionBlock oldBlock in list)
+        IConnectionBlock errorLabelBlock = (IConnectionBlock) null;
+        IConnectionBlock exitLabelBlock = (IConnectionBlock) null;
+        this.CreateExitAndErrorFlow(ref errorLabelBlock, ref exitLabelBlock);
+        foreach (IConnectionBlock oldBlock in legacyTestBlocks)
         {
-          IConnectionBlock blockFlow = oldBlock.ConnectableHost.InstanceType?.FullName == "RaltaRix.UnitTesting.TestFailed" ? blockFlow1 : blockFlow2;
-          this.ReplaceLegacyTestBlocks(oldBlock, blockFlow);
+          IConnectionBlock labelBlock = oldBlock.ConnectableHost.InstanceType?.FullName == "RaltaRix.UnitTesting.TestFailed" ? errorLabelBlock : exitLabelBlock;
+          this.ReplaceLegacyTestBlocks(oldBlock, labelBlock);
         }
         entryPoint.UnitTest = false;
         transaction.Commit();
@@ -522,20 +522,20 @@ namespace RaltaRix.Automation.Design
     public AutopilotSelectionInfo GetAutopilotSelectionInfo()
     {
       Point location = Point.Empty;
-      IConnectionBlock[] selection1 = this.Selection.OfType<IConnectionBlock>().ToArray<IConnectionBlock>();
-      GoObject[] array1 = ((IEnumerable) selection1).OfType<GoObject>().ToArray<GoObject>();
-      RectangleF empty = RectangleF.Empty;
-      if (array1.Length != 0)
+      IConnectionBlock[] selectedBlocks = this.Selection.OfType<IConnectionBlock>().ToArray<IConnectionBlock>();
+      GoObject[] selectedObjects = ((IEnumerable) selectedBlocks).OfType<GoObject>().ToArray<GoObject>();
+      RectangleF bounds = RectangleF.Empty;
+      if (selectedObjects.Length != 0)
       {
-        float val1_1 = ((IEnumerable<GoObject>) array1).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Left));
-        float val1_2 = ((IEnumerable<GoObject>) array1).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Top));
-        float val1_3 = ((IEnumerable<GoObject>) array1).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Right));
-        float val1_4 = ((IEnumerable<GoObject>) array1).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Bottom));
-        empty = RectangleF.FromLTRB(val1_1, val1_2, val1_3, val1_4);
-        PointF clientPoint = new PointF((float) (((double) val1_1 + (double) val1_3) / 2.0), val1_4);
+        float left = ((IEnumerable<GoObject>) selectedObjects).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Left));
+        float top = ((IEnumerable<GoObject>) selectedObjects).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Top));
+        float right = ((IEnumerable<GoObject>) selectedObjects).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Right));
+        float bottom = ((IEnumerable<GoObject>) selectedObjects).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Bottom));
+        bounds = RectangleF.FromLTRB(left, top, right, bottom);
+        PointF clientPoint = new PointF((float) (((double) left + (double) right) / 2.0), bottom);
         PointF point = clientPoint;
-        Point point1 = this.ConvertDocToView(point);
-        location = this.PointToScreen(point1);
+        Point viewPoint = this.ConvertDocToView(point);
+        location = this.PointToScreen(viewPoint);
       }
       AutomationDocument document = this.AutomationDocument;
       document.BeginSuppressChangeEvents();
@@ -543,9 +543,9 @@ namespace RaltaRix.Automation.Design
       {
         if (!this.mIsReadOnly)
         {
-          this.SetAutopilotSelectionBounds(empty);
-          Array.ForEach<GoObject>(array1, (Action<GoObject>) (goObject => document.DefaultLayer.MoveAfter((GoObject) null, goObject)));
-          foreach (IConnectionBlock connectionBlock in selection1)
+          this.SetAutopilotSelectionBounds(bounds);
+          Array.ForEach<GoObject>(selectedObjects, (Action<GoObject>) (goObject => document.DefaultLayer.MoveAfter((GoObject) null, goObject)));
+          foreach (IConnectionBlock connectionBlock in selectedBlocks)
           {
             connectionBlock.SetHighlight(HighlightType.Selected);
             this.mHighlightedBlocks.Add(connectionBlock);
@@ -559,9 +559,9 @@ namespace RaltaRix.Automation.Design
       return new AutopilotSelectionInfo()
       {
         IsReadOnly = this.mIsReadOnly,
-        SelectedBlockCount = selection1.Length,
+        SelectedBlockCount = selectedBlocks.Length,
         ScreenPoint = location,
-        SelectedBlockPartIds = (IEnumerable<int>) ((IEnumerable<IConnectionBlock>) selection1).Select<IConnectionBlock, int>((Func<IConnectionBlock, int>) (b => b.PartID)).ToArray<int>()
+        SelectedBlockPartIds = (IEnumerable<int>) ((IEnumerable<IConnectionBlock>) selectedBlocks).Select<IConnectionBlock, int>((Func<IConnectionBlock, int>) (b => b.PartID)).ToArray<int>()
       };
     }
 
@@ -622,9 +622,9 @@ namespace RaltaRix.Automation.Design
     public static GoSubGraph GetSubGraph(GoObject goObject)
     {
       GoSubGraph subGraph = (GoSubGraph) null;
-      for (GoObject goObject1 = goObject.ParentNode; goObject1 != null; goObject1 = goObject1.Parent)
+      for (GoObject parent = goObject.ParentNode; parent != null; parent = parent.Parent)
       {
-        subGraph = goObject1 as GoSubGraph;
+        subGraph = parent as GoSubGraph;
         if (subGraph != null)
           break;
       }
@@ -633,23 +633,23 @@ namespace RaltaRix.Automation.Design
 
     public static Cursor Cursor_FromText(string text, Font font)
     {
-      int num1 = 5;
-      Graphics graphics1;
-      Bitmap bitmap1;
+      int margin = 5;
+      Graphics measureGraphics;
+      Bitmap measureBitmap;
       SizeF sizeF;
-      using (bitmap1 = new Bitmap(1, 1))
+      using (measureBitmap = new Bitmap(1, 1))
       {
-        graphics1 = Graphics.FromImage((Image) bitmap1);
-        sizeF = graphics1.MeasureString(text, font);
-        graphics1.Dispose();
+        measureGraphics = Graphics.FromImage((Image) measureBitmap);
+        sizeF = measureGraphics.MeasureString(text, font);
+        measureGraphics.Dispose();
       }
-      Bitmap bitmap2 = new Bitmap((int) sizeF.Width + 2 * num1, (int) sizeF.Height + 2);
-      Graphics graphics2 = Graphics.FromImage((Image) bitmap2);
-      graphics2.FillRectangle(Brushes.Black, 2, 2, bitmap2.Width - 2, bitmap2.Height - 2);
-      graphics2.FillRectangle(Brushes.Navy, 0, 0, bitmap2.Width - 2, bitmap2.Height - 2);
-      graphics2.DrawString(text, font, Brushes.AliceBlue, (float) num1, 0.0f);
-      graphics2.Dispose();
-      return new Cursor(bitmap2.GetHicon());
+      Bitmap cursorBitmap = new Bitmap((int) sizeF.Width + 2 * margin, (int) sizeF.Height + 2);
+      Graphics cursorGraphics = Graphics.FromImage((Image) cursorBitmap);
+      cursorGraphics.FillRectangle(Brushes.Black, 2, 2, cursorBitmap.Width - 2, cursorBitmap.Height - 2);
+      cursorGraphics.FillRectangle(Brushes.Navy, 0, 0, cursorBitmap.Width - 2, cursorBitmap.Height - 2);
+      cursorGraphics.DrawString(text, font, Brushes.AliceBlue, (float) margin, 0.0f);
+      cursorGraphics.Dispose();
+      return new Cursor(cursorBitmap.GetHicon());
     }
 
     protected override void OnKeyUp(KeyEventArgs e)

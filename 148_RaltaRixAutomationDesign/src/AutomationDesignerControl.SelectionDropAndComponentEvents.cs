@@ -221,10 +221,10 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
     }
 
     Type typeProxy = (Type)callbackInfo[0];
-    Type type1 = mTypeResolutionService.GetType(typeProxy.AssemblyQualifiedName);
-    type1 = TypeHelper.GetReferencedType(type1);
+    Type referencedType = mTypeResolutionService.GetType(typeProxy.AssemblyQualifiedName);
+    referencedType = TypeHelper.GetReferencedType(referencedType);
 
-    return new TypeProxy(type1);
+    return new TypeProxy(referencedType);
   }
 
   private string GetValidName(string baseName)

@@ -520,7 +520,7 @@ namespace RaltaRix.Pdf.PdfConnector
         {
             var resultList = new List<TextWithPos>(parts.Count);
 
-            bool flag = false;
+            bool afterSpace = false;
             foreach (var part in parts)
             {
                 if (part.Text == " ")
@@ -529,15 +529,15 @@ namespace RaltaRix.Pdf.PdfConnector
                     {
                         continue;
                     }
-                    if (flag)
+                    if (afterSpace)
                     {
                         continue;
                     }
-                    flag = true;
+                    afterSpace = true;
                 }
                 else
                 {
-                    flag = false;
+                    afterSpace = false;
                 }
                 resultList.Add(part);
             }
@@ -615,21 +615,21 @@ namespace RaltaRix.Pdf.PdfConnector
 
             foreach (var pr in pageRanges)
             {
-                var pr2 = pr.Trim();
-                if (pr2.Length == 0)
+                var trimmedRange = pr.Trim();
+                if (trimmedRange.Length == 0)
                 {
                     throw new ArgumentException("Empty pdf page found");
                 }
 
                 int pageStart, pageEnd;
 
-                var dashDelimiters = pr2.Split('-');
+                var dashDelimiters = trimmedRange.Split('-');
                 if (dashDelimiters.Length == 1)
                 {
                     int pageNumber;
                     if (!int.TryParse(dashDelimiters[0], out pageNumber) || pageNumber <= 0 || pageNumber > mSharpDoc.PageCount)
                     {
-                        throw new ArgumentException("Invalid pdf page found: " + pr2);
+                        throw new ArgumentException("Invalid pdf page found: " + trimmedRange);
                     }
                     pageStart = pageNumber;
                     pageEnd = pageNumber;
@@ -645,12 +645,12 @@ namespace RaltaRix.Pdf.PdfConnector
                         pageEnd == 0 ||
                         pageStart == 0)
                     {
-                        throw new ArgumentException("Invalid pdf range found: " + pr2);
+                        throw new ArgumentException("Invalid pdf range found: " + trimmedRange);
                     }
                 }
                 else
                 {
-                    throw new ArgumentException("Invalid pdf range found: " + pr2);
+                    throw new ArgumentException("Invalid pdf range found: " + trimmedRange);
                 }
 
                 var processedNow = Tuple.Create(pageStart, pageEnd);

@@ -130,12 +130,12 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 
     public override float GetBestWidth()
     {
-      float num = base.GetBestWidth();
+      float width = base.GetBestWidth();
       var connectableEvent = ConnectableHost as ConnectableEvent;
       if ( connectableEvent != null && connectableEvent.OtherEventSourceIds.Count > 0 )
-        num += MULTIPLE_SOURCES_BUFFER;
+        width += MULTIPLE_SOURCES_BUFFER;
 
-      return num;
+      return width;
     }
 
     #endregion Public Methods

@@ -76,10 +76,10 @@ namespace RaltaRix.Pdf.PdfConnector.Design
 
         private void btnIncrement_Click(object sender, RoutedEventArgs e)
         {
-            double num;
-            if (!double.TryParse(Text, out num)) return;
+            double number;
+            if (!double.TryParse(Text, out number)) return;
 
-            string newtext = (num + 1).ToString();
+            string newtext = (number + 1).ToString();
             if (txtMain.IsValidText(newtext)) Text = newtext;
 
             UpDownButtonClicked?.Invoke(sender, e);
@@ -87,10 +87,10 @@ namespace RaltaRix.Pdf.PdfConnector.Design
 
         private void btnDecrement_Click(object sender, RoutedEventArgs e)
         {
-            double num;
-            if (!double.TryParse(Text, out num)) return;
+            double number;
+            if (!double.TryParse(Text, out number)) return;
 
-            string newtext = (num - 1).ToString();
+            string newtext = (number - 1).ToString();
             if (txtMain.IsValidText(newtext)) Text = newtext;
 
             UpDownButtonClicked?.Invoke(sender, e);
