@@ -684,7 +684,7 @@ namespace RaltaRix.Automation.Design
                     foreach (GoObject obj in sel)
                     {
                         IQueryRemoveChildren ichild = obj.ParentNode as IQueryRemoveChildren;
-                        if ((ichild != null) && ((object)ichild != obj))
+                        if ((ichild != null) && (ichild != obj))
                         {
                             List<GoObject> above =
                                 removers[ichild] as List<GoObject>;

@@ -56,13 +56,13 @@ namespace RaltaRix.Automation.Design
       this.mDocument.UpdateBlockInstanceId(block, oldId, newId);
       if (block is CustomConnectionBlock customConnectionBlock)
       {
-        foreach (EditableFittingBlock editableFittingBlock in customConnectionBlock.BodyFittings.OfType<EditableFittingBlock>().Where<EditableFittingBlock>((Func<EditableFittingBlock, bool>) (f =>
+        foreach (EditableFittingBlock editableFittingBlock in customConnectionBlock.BodyFittings.OfType<EditableFittingBlock>().Where<EditableFittingBlock>(f =>
         {
           if (!f.Edited)
             return false;
           Type typeToEdit = f.TypeToEdit;
-          return (object) typeToEdit != null && typeToEdit.IsDefined(typeof (ControlBoundParameterAttribute), true);
-        })).ToList<EditableFittingBlock>())
+          return typeToEdit != null && typeToEdit.IsDefined(typeof (ControlBoundParameterAttribute), true);
+        }).ToList<EditableFittingBlock>())
           editableFittingBlock.ResetChanges();
       }
       block.Resync();
@@ -78,16 +78,16 @@ namespace RaltaRix.Automation.Design
       try
       {
         EntryPoint component = new EntryPoint();
-        component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
-        GoObject entryPoint = this.AddComponentToDocument((object) component, ComponentIdentity.Empty, typeof (EntryPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, fromObjectInspector: false);
+        component.Site = new ComponentSite(component, string.Empty, ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+        GoObject entryPoint = this.AddComponentToDocument(component, ComponentIdentity.Empty, typeof (EntryPoint), Array.Empty<MemberInfo>(), null, docPoint, fromObjectInspector: false);
         this.Selection.Clear();
         return entryPoint as EntryPointBlock;
       }
       catch
       {
         transaction.Cancel();
-        transaction = (DesignerTransaction) null;
-        return (EntryPointBlock) null;
+        transaction = null;
+        return null;
       }
       finally
       {
@@ -106,9 +106,9 @@ namespace RaltaRix.Automation.Design
       try
       {
         ExitPoint component = new ExitPoint();
-        component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
-        ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId((IComponent) component);
-        ExitPointBlock exitPointBlock = this.AddComponentToDocument((object) component, uniqueId, typeof (ExitPoint), Array.Empty<MemberInfo>(), (string) null, docPoint, fromObjectInspector: false) as ExitPointBlock;
+        component.Site = new ComponentSite(component, string.Empty, ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+        ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId(component);
+        ExitPointBlock exitPointBlock = this.AddComponentToDocument(component, uniqueId, typeof (ExitPoint), Array.Empty<MemberInfo>(), null, docPoint, fromObjectInspector: false) as ExitPointBlock;
         if (!string.IsNullOrWhiteSpace(name))
           component.DisplayName = name;
         this.Selection.Clear();
@@ -117,8 +117,8 @@ namespace RaltaRix.Automation.Design
       catch
       {
         transaction.Cancel();
-        transaction = (DesignerTransaction) null;
-        return (ExitPointBlock) null;
+        transaction = null;
+        return null;
       }
       finally
       {
@@ -142,11 +142,11 @@ namespace RaltaRix.Automation.Design
     {
       Point docPoint = Point.Truncate(this.ConvertViewToDoc(location));
       LabelHost component = new LabelHost();
-      component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+      component.Site = new ComponentSite(component, string.Empty, ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
       if (!string.IsNullOrWhiteSpace(labelName))
         component.LabelName = labelName;
-      ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId((IComponent) component);
-      GoObject labelHost = this.AddComponentToDocument((object) component, uniqueId, typeof (LabelHost), Array.Empty<MemberInfo>(), (string) null, docPoint, fromObjectInspector: false);
+      ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId(component);
+      GoObject labelHost = this.AddComponentToDocument(component, uniqueId, typeof (LabelHost), Array.Empty<MemberInfo>(), null, docPoint, fromObjectInspector: false);
       this.Selection.Clear();
       if (labelHost is IConnectionBlock connectionBlock && string.IsNullOrWhiteSpace(labelName))
         connectionBlock.StartRenaming();
@@ -169,20 +169,20 @@ namespace RaltaRix.Automation.Design
     public GoObject AddJump(ComponentIdentity labelId, Point docPoint)
     {
       JumpHost component = new JumpHost();
-      component.Site = (ISite) new ComponentSite((IComponent) component, string.Empty, (IServiceProvider) ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
+      component.Site = new ComponentSite(component, string.Empty, ((IDesignComponent) this.mAutomator).ServiceContainer, this.mAutomator.Container);
       IComponentIndexService service = ((IComponent) this.mAutomator).Site.GetService(typeof (IComponentIndexService)) as IComponentIndexService;
       if (service == null)
         throw new ServiceNotAvailableException(typeof (IComponentIndexService));
       IComponent instance = service.GetInstance(labelId);
       if (instance == null)
-        throw new NullReferenceException("Could not find label by ID: " + (object) labelId);
-      MethodInfo goToLabelMethod = RaltaRix.Reflection.Reflector.GetMethod(LabelHost.METHOD_NAME, (object) instance);
-      if (goToLabelMethod == (MethodInfo) null)
+        throw new NullReferenceException("Could not find label by ID: " + labelId);
+      MethodInfo goToLabelMethod = RaltaRix.Reflection.Reflector.GetMethod(LabelHost.METHOD_NAME, instance);
+      if (goToLabelMethod == null)
         throw new NullReferenceException("Could not find dyanmic 'GoToLabel()' method for label.");
-      GoObject jump = this.AddComponentToDocument((object) component, labelId, typeof (LabelHost), new MemberInfo[1]
+      GoObject jump = this.AddComponentToDocument(component, labelId, typeof (LabelHost), new MemberInfo[1]
       {
-        (MemberInfo) goToLabelMethod
-      }, (string) null, docPoint, fromObjectInspector: false);
+        goToLabelMethod
+      }, null, docPoint, fromObjectInspector: false);
       this.Selection.Clear();
       return jump;
     }
@@ -207,12 +207,12 @@ namespace RaltaRix.Automation.Design
       bool copied = false;
       ICollection selectedComponents = this.GetSelectedComponents();
       ArrayList expandedSubGraphs = new ArrayList();
-      foreach (GoObject goObject in (IEnumerable<GoObject>) this.Selection)
+      foreach (GoObject goObject in this.Selection)
       {
         if (goObject is GoSubGraph goSubGraph && !((GoObject) goSubGraph).IsExpanded)
         {
           ((GoGroup) goSubGraph).Expand();
-          expandedSubGraphs.Add((object) goSubGraph);
+          expandedSubGraphs.Add(goSubGraph);
         }
       }
       if (selectedComponents.Count > 0)
@@ -221,35 +221,35 @@ namespace RaltaRix.Automation.Design
         float left = this.Selection.Primary.Left;
         float right = this.Selection.Primary.Right;
         float bottom = this.Selection.Primary.Bottom;
-        foreach (GoObject goObject in (IEnumerable<GoObject>) this.Selection)
+        foreach (GoObject goObject in this.Selection)
         {
-          if ((double) goObject.Top < (double) top)
+          if (goObject.Top < top)
             top = goObject.Top;
-          if ((double) goObject.Left < (double) left)
+          if (goObject.Left < left)
             left = goObject.Left;
-          if ((double) goObject.Right > (double) right)
+          if (goObject.Right > right)
             right = goObject.Right;
-          if ((double) goObject.Bottom > (double) bottom)
+          if (goObject.Bottom > bottom)
             bottom = goObject.Bottom;
         }
         IDesignerSerializationService service = this.mDesignerHost.GetService<IDesignerSerializationService>(true);
-        ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner((IComponent) this.mDesignerHost.RootComponent);
+        ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner(this.mDesignerHost.RootComponent);
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        dictionary.Add("CopiedBounds", (object) new RectangleF(left, top, right - left, bottom - top));
+        dictionary.Add("CopiedBounds", new RectangleF(left, top, right - left, bottom - top));
         ArrayList objectsToSerialize = new ArrayList(selectedComponents);
-        objectsToSerialize.Insert(0, (object) new DesignerSerializationOptions(false, false, true, (object) dictionary));
+        objectsToSerialize.Insert(0, new DesignerSerializationOptions(false, false, true, dictionary));
         designer.StartCopySerialization();
         object data;
         try
         {
-          data = service.Serialize((ICollection) objectsToSerialize);
+          data = service.Serialize(objectsToSerialize);
         }
         finally
         {
           designer.EndCopySerialization();
         }
         DataObject dataObject = new DataObject(AutomationDesignerControl.COPY_PASTE_FORMAT, data);
-        Clipboard.SetDataObject((object) dataObject, false);
+        Clipboard.SetDataObject(dataObject, false);
         copied = true;
       }
       foreach (GoSubGraph goSubGraph in expandedSubGraphs)
@@ -264,7 +264,7 @@ namespace RaltaRix.Automation.Design
     {
       if (!this.CanModify())
         return;
-      ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner((IComponent) this.mDesignerHost.RootComponent);
+      ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner(this.mDesignerHost.RootComponent);
       designer.StartPasteTransaction();
       try
       {
@@ -292,8 +292,8 @@ namespace RaltaRix.Automation.Design
         }
         if (!location.IsEmpty)
         {
-          float offsetX = (float) location.X - copiedBounds.Left + ((GoView) this).DocExtent.X;
-          float offsetY = (float) location.Y - copiedBounds.Top + ((GoView) this).DocExtent.Y;
+          float offsetX = location.X - copiedBounds.Left + this.DocExtent.X;
+          float offsetY = location.Y - copiedBounds.Top + this.DocExtent.Y;
           this.Paste(serializationData, offsetX, offsetY);
         }
         else
@@ -372,9 +372,9 @@ namespace RaltaRix.Automation.Design
           displayName = block.ConnectableHost.DisplayName;
         else
           displayName = !(instance is IComponent component) ? this.mCompIndexService.GetName(instanceUniqueId) : HierarchyHelper.GetDisplayName(component);
-        Point clientPoint = this.ConvertDocToView(new PointF((float) Convert.ToInt32(((GoObject) block).Bounds.Left), (float) Convert.ToInt32(((GoObject) block).Bounds.Top)));
+        Point clientPoint = this.ConvertDocToView(new PointF(Convert.ToInt32(block.Bounds.Left), Convert.ToInt32(block.Bounds.Top)));
         Point screenPoint = this.PointToScreen(clientPoint);
-        Point memberSelectPoint = new Point(Convert.ToInt32((float) screenPoint.X + ((GoObject) block).Width), screenPoint.Y);
+        Point memberSelectPoint = new Point(Convert.ToInt32(screenPoint.X + block.Width), screenPoint.Y);
         MemberSelection memberSelection = this.mAutomationUIBridge.PromptUserForMemberSelect(instanceUniqueId, displayName, instance ?? connectableHost.InstanceType, connectableHost.MemberInfos, memberSelectPoint.X, memberSelectPoint.Y);
         IEnumerable<MemberInfo> selectedMembers = memberSelection?.SelectedMembers;
         if (selectedMembers == null)
@@ -385,12 +385,12 @@ namespace RaltaRix.Automation.Design
       {
         MemberInfo[] member = connectableHost.InstanceType.GetMember(connectableHost.MemberInfo.Name);
         MethodBase method = this.mAutomationUIBridge.ShowMethodOverloadWindow(member, connectableHost.MemberInfo);
-        if (method == (MethodBase) null || connectableHost.MemberInfo == (MemberInfo) method)
+        if (method == null || connectableHost.MemberInfo == method)
           return;
         this.ReplaceConnectionBlock(block, new MemberInfo[1]
         {
-          (MemberInfo) method
-        }, (string) null, false);
+          method
+        }, null, false);
       }
     }
 
@@ -405,21 +405,21 @@ namespace RaltaRix.Automation.Design
         EntryPoint entryPoint = this.mAutomator.GetEntryPoint();
         if (entryPoint == null || !entryPoint.UnitTest)
           return true;
-        List<IConnectionBlock> legacyTestBlocks = this.GetBlocks().Where<IConnectionBlock>((Func<IConnectionBlock, bool>) (b =>
+        List<IConnectionBlock> legacyTestBlocks = this.GetBlocks().Where<IConnectionBlock>(b =>
         {
           Type instanceType = b.ConnectableHost.InstanceType;
-          if ((object) instanceType == null)
+          if (instanceType == null)
             return false;
           string fullName = instanceType.FullName;
           return fullName == "RaltaRix.UnitTesting.TestFailed" || fullName == "RaltaRix.UnitTesting.TestSuccessful";
-        })).ToList<IConnectionBlock>();
+        }).ToList<IConnectionBlock>();
         if (!legacyTestBlocks.Any<IConnectionBlock>())
         {
           Diagnostic.TraceError(TraceCategory.UNIT_TESTING, "Update legacy unit test failed for the automation: " + this.Automator.Name + " : There are no 'TestFailed' or 'TestSuccessful' blocks in the automation");
           return false;
         }
-        IConnectionBlock errorLabelBlock = (IConnectionBlock) null;
-        IConnectionBlock exitLabelBlock = (IConnectionBlock) null;
+        IConnectionBlock errorLabelBlock = null;
+        IConnectionBlock exitLabelBlock = null;
         this.CreateExitAndErrorFlow(ref errorLabelBlock, ref exitLabelBlock);
         foreach (IConnectionBlock oldBlock in legacyTestBlocks)
         {
@@ -455,7 +455,7 @@ namespace RaltaRix.Automation.Design
       if (this.IsReadOnly || this.IsDebuggerActive())
         return false;
       ConnectableHost connectableHost = block.ConnectableHost;
-      if (connectableHost?.InstanceType == (Type) null)
+      if (connectableHost?.InstanceType == null)
       {
         Diagnostic.TraceWarning(TraceCategory.AUTOMATION, "Failed to get instance type of the selected block.");
         return false;
@@ -498,20 +498,20 @@ namespace RaltaRix.Automation.Design
     {
       if (this.mAutopilotSelectionOverlay != null)
       {
-        this.mDocument.Remove((GoObject) this.mAutopilotSelectionOverlay);
-        this.mAutopilotSelectionOverlay = (AutopilotSelectionOverlay) null;
+        this.mDocument.Remove(this.mAutopilotSelectionOverlay);
+        this.mAutopilotSelectionOverlay = null;
       }
       if (bounds == RectangleF.Empty)
       {
         if (this.mHighlightedBlocks.Count <= 0)
           return;
-        this.mHighlightedBlocks.ForEach((Action<IConnectionBlock>) (b => b.Unhighlight()));
+        this.mHighlightedBlocks.ForEach(b => b.Unhighlight());
         this.mHighlightedBlocks.Clear();
       }
       else
       {
         this.mAutopilotSelectionOverlay = new AutopilotSelectionOverlay(bounds, this.mAutomationThemeService.AutopilotSelectionOverlayColor);
-        this.mDocument.Add((GoObject) this.mAutopilotSelectionOverlay);
+        this.mDocument.Add(this.mAutopilotSelectionOverlay);
       }
     }
 
@@ -523,14 +523,14 @@ namespace RaltaRix.Automation.Design
     {
       Point location = Point.Empty;
       IConnectionBlock[] selectedBlocks = this.Selection.OfType<IConnectionBlock>().ToArray<IConnectionBlock>();
-      GoObject[] selectedObjects = ((IEnumerable) selectedBlocks).OfType<GoObject>().ToArray<GoObject>();
+      GoObject[] selectedObjects = selectedBlocks.OfType<GoObject>().ToArray<GoObject>();
       RectangleF bounds = RectangleF.Empty;
       if (selectedObjects.Length != 0)
       {
-        float left = ((IEnumerable<GoObject>) selectedObjects).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Left));
-        float top = ((IEnumerable<GoObject>) selectedObjects).Min<GoObject>((Func<GoObject, float>) (o => o.Bounds.Top));
-        float right = ((IEnumerable<GoObject>) selectedObjects).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Right));
-        float bottom = ((IEnumerable<GoObject>) selectedObjects).Max<GoObject>((Func<GoObject, float>) (o => o.Bounds.Bottom));
+        float left = selectedObjects.Min<GoObject>(o => o.Bounds.Left);
+        float top = selectedObjects.Min<GoObject>(o => o.Bounds.Top);
+        float right = selectedObjects.Max<GoObject>(o => o.Bounds.Right);
+        float bottom = selectedObjects.Max<GoObject>(o => o.Bounds.Bottom);
         bounds = RectangleF.FromLTRB(left, top, right, bottom);
         PointF clientPoint = new PointF((float) (((double) left + (double) right) / 2.0), bottom);
         PointF point = clientPoint;
@@ -544,7 +544,7 @@ namespace RaltaRix.Automation.Design
         if (!this.mIsReadOnly)
         {
           this.SetAutopilotSelectionBounds(bounds);
-          Array.ForEach<GoObject>(selectedObjects, (Action<GoObject>) (goObject => document.DefaultLayer.MoveAfter((GoObject) null, goObject)));
+          Array.ForEach<GoObject>(selectedObjects, goObject => document.DefaultLayer.MoveAfter(null, goObject));
           foreach (IConnectionBlock connectionBlock in selectedBlocks)
           {
             connectionBlock.SetHighlight(HighlightType.Selected);
@@ -561,7 +561,7 @@ namespace RaltaRix.Automation.Design
         IsReadOnly = this.mIsReadOnly,
         SelectedBlockCount = selectedBlocks.Length,
         ScreenPoint = location,
-        SelectedBlockPartIds = (IEnumerable<int>) ((IEnumerable<IConnectionBlock>) selectedBlocks).Select<IConnectionBlock, int>((Func<IConnectionBlock, int>) (b => b.PartID)).ToArray<int>()
+        SelectedBlockPartIds = selectedBlocks.Select<IConnectionBlock, int>(b => b.PartID).ToArray<int>()
       };
     }
 
@@ -572,14 +572,14 @@ namespace RaltaRix.Automation.Design
       if (connectableHost == null)
         throw new ArgumentNullException(nameof (connectableHost));
       IConnectionBlock connectionBlock;
-      ConnectionBlockAttribute attribute = (ConnectionBlockAttribute) null;
-      if (connectableHost.MemberInfos?.Length > 0 && connectableHost.MemberInfos[0] != (MemberInfo) null)
+      ConnectionBlockAttribute attribute = null;
+      if (connectableHost.MemberInfos?.Length > 0 && connectableHost.MemberInfos[0] != null)
         attribute = Attribute.GetCustomAttribute(connectableHost.MemberInfos[0], typeof (ConnectionBlockAttribute), true) as ConnectionBlockAttribute;
-      if (!typeof (IConnectableHost).IsAssignableFrom(connectableHost.InstanceType) && attribute == null && connectableHost.InstanceType != (Type) null)
+      if (!typeof (IConnectableHost).IsAssignableFrom(connectableHost.InstanceType) && attribute == null && connectableHost.InstanceType != null)
         attribute = HierarchyHelper.GetSingleAttribute(connectableHost.InstanceType, typeof (ConnectionBlockAttribute), true) as ConnectionBlockAttribute;
       if (attribute == null)
-        attribute = HierarchyHelper.GetSingleAttribute(((object) connectableHost).GetType(), typeof (ConnectionBlockAttribute), true) as ConnectionBlockAttribute;
-      Type type = (Type) null;
+        attribute = HierarchyHelper.GetSingleAttribute(connectableHost.GetType(), typeof (ConnectionBlockAttribute), true) as ConnectionBlockAttribute;
+      Type type = null;
       if (connectableHost.MemberInfos?.Length > 0 && connectableHost.MemberInfos[0] is RaltaRix.DynamicMembers.IDynamicMember)
       {
         string blockTypeName = ((RaltaRix.DynamicMembers.IDynamicMember) connectableHost.MemberInfos[0]).BlockTypeName;
@@ -598,7 +598,7 @@ namespace RaltaRix.Automation.Design
       }
       else if (attribute != null)
         type = attribute.BlockType;
-      if (type != (Type) null)
+      if (type != null)
       {
         object instance = Activator.CreateInstance(type);
         if (!(instance is IConnectionBlock))
@@ -615,13 +615,13 @@ namespace RaltaRix.Automation.Design
         }
       }
       else
-        connectionBlock = (IConnectionBlock) new ConnectionBlock();
+        connectionBlock = new ConnectionBlock();
       return connectionBlock;
     }
 
     public static GoSubGraph GetSubGraph(GoObject goObject)
     {
-      GoSubGraph subGraph = (GoSubGraph) null;
+      GoSubGraph subGraph = null;
       for (GoObject parent = goObject.ParentNode; parent != null; parent = parent.Parent)
       {
         subGraph = parent as GoSubGraph;
@@ -639,15 +639,15 @@ namespace RaltaRix.Automation.Design
       SizeF sizeF;
       using (measureBitmap = new Bitmap(1, 1))
       {
-        measureGraphics = Graphics.FromImage((Image) measureBitmap);
+        measureGraphics = Graphics.FromImage(measureBitmap);
         sizeF = measureGraphics.MeasureString(text, font);
         measureGraphics.Dispose();
       }
       Bitmap cursorBitmap = new Bitmap((int) sizeF.Width + 2 * margin, (int) sizeF.Height + 2);
-      Graphics cursorGraphics = Graphics.FromImage((Image) cursorBitmap);
+      Graphics cursorGraphics = Graphics.FromImage(cursorBitmap);
       cursorGraphics.FillRectangle(Brushes.Black, 2, 2, cursorBitmap.Width - 2, cursorBitmap.Height - 2);
       cursorGraphics.FillRectangle(Brushes.Navy, 0, 0, cursorBitmap.Width - 2, cursorBitmap.Height - 2);
-      cursorGraphics.DrawString(text, font, Brushes.AliceBlue, (float) margin, 0.0f);
+      cursorGraphics.DrawString(text, font, Brushes.AliceBlue, margin, 0.0f);
       cursorGraphics.Dispose();
       return new Cursor(cursorBitmap.GetHicon());
     }
@@ -657,7 +657,7 @@ namespace RaltaRix.Automation.Design
       if (e.KeyCode == Keys.ControlKey)
       {
         if (this.mLinkingPort != null)
-          ((Control) this).Cursor = Cursors.Default;
+          this.Cursor = Cursors.Default;
         if (this.mPanningActivated)
         {
           this.mPanningActivated = false;

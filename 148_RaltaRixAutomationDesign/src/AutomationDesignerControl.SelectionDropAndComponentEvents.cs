@@ -72,7 +72,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
 
             if (ConnectableHost.GetBaseInstance(connectionBlock.ConnectableHost, (ExecutionEventArgs)null) != null && !copiedBlock.HostPointsToItself)
             {
-              if (connectionBlock.ConnectableHost.InstanceType != (Type)null)
+              if (connectionBlock.ConnectableHost.InstanceType != null)
               {
                 if (HierarchyHelper.GetSingleAttribute(connectionBlock.ConnectableHost.InstanceType, typeof(CopyWithHostAttribute), true) is CopyWithHostAttribute copyWithHostAttribute && copyWithHostAttribute.Copy)
                 {
@@ -88,11 +88,11 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
         }
         else if (selObj is AutomationLink link)
         {
-          rootLinks.Add((object)link);
+          rootLinks.Add(link);
         }
         else if (selObj is GoSubGraph)
         {
-          subGraphs.Add((object)selObj);
+          subGraphs.Add(selObj);
         }
         else if (selObj is GoBalloon)
         {
@@ -104,20 +104,20 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
           rootCommentsElement.AppendChild((XmlNode)commentsElement);
           mDocument.SerializeComment(selObj as GoBalloon, rootCommentsElement, doc);
           helper.Xml = rootCommentsElement.InnerXml;
-          objectsToCopy.Add((object)helper);
+          objectsToCopy.Add(helper);
         }
         else
         {
-          objectsToCopy.Add((object)selObj);
+          objectsToCopy.Add(selObj);
         }
       }
     }
 
     foreach (AutomationLink autoLink in rootLinks)
     {
-      if (hosts.Contains((object)autoLink.TargetPort.ConnectableHost) && hosts.Contains((object)autoLink.SourcePort.ConnectableHost))
+      if (hosts.Contains(autoLink.TargetPort.ConnectableHost) && hosts.Contains(autoLink.SourcePort.ConnectableHost))
       {
-        linkablesToExport.Add((object)autoLink);
+        linkablesToExport.Add(autoLink);
       }
     }
 
@@ -126,14 +126,14 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
       foreach (IGoLink link in hostNode.SourceLinks)
       {
         AutomationLink autoLink = (AutomationLink)link;
-        if (!objectsToCopy.Contains((object)autoLink))
+        if (!objectsToCopy.Contains(autoLink))
         {
           GoObject parentNode = ((GoObject)(GoNode)autoLink.FromNode).ParentNode;
-          if (connectionBlocks.Contains((object)parentNode))
+          if (connectionBlocks.Contains(parentNode))
           {
-            if (!linkablesToExport.Contains((object)autoLink))
+            if (!linkablesToExport.Contains(autoLink))
             {
-              linkablesToExport.Add((object)autoLink);
+              linkablesToExport.Add(autoLink);
             }
           }
         }
@@ -153,7 +153,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
       }
       AutomationSerializationHelper helper = new("Links");
       helper.Xml = exportedLinksElement.InnerXml;
-      objectsToCopy.Add((object)helper);
+      objectsToCopy.Add(helper);
     }
 
     if (subGraphs.Count > 0)
@@ -162,7 +162,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
       XmlElement exportedSubGraphsElement = exportedSubGraphsDocument.CreateElement("SubGraphs");
       foreach (Group subGraph in subGraphs)
       {
-        if (temporarilyExpandedSubGraphs.Contains((object)subGraph))
+        if (temporarilyExpandedSubGraphs.Contains(subGraph))
         {
           subGraph.Collapse();
         }
@@ -173,7 +173,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
       AutomationSerializationHelper helper = new("SubGraph");
 
       helper.Xml = exportedSubGraphsElement.InnerXml;
-      objectsToCopy.Add((object)helper);
+      objectsToCopy.Add(helper);
     }
     return objectsToCopy;
   }
@@ -217,7 +217,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
   {
     if (type != typeof(TypeProxy))
     {
-      return (IComponent)null;
+      return null;
     }
 
     Type typeProxy = (Type)callbackInfo[0];
@@ -368,7 +368,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
 
   private void Resync(IGoCollection objects)
   {
-    foreach (GoObject goObject in (IEnumerable<GoObject>)objects)
+    foreach (GoObject goObject in objects)
     {
       if (goObject is IConnectionBlock connectionBlock)
         connectionBlock.Resync();
@@ -451,13 +451,13 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
       ToolboxItem? toolboxItem = serializableToolboxItem.GetToolboxItem();
       if (toolboxItem == null)
         throw new ApplicationException("Unexpected ToolboxItem type.");
-      toolboxItem.Properties.Add((object)BLOCK_TITLE_PROPERTY, serializableToolboxItem.Properties[BLOCK_TITLE_PROPERTY]);
-      obj = (object)this.CreateComponentFromToolbox(toolboxItem, docPoint);
+      toolboxItem.Properties.Add(BLOCK_TITLE_PROPERTY, serializableToolboxItem.Properties[BLOCK_TITLE_PROPERTY]);
+      obj = this.CreateComponentFromToolbox(toolboxItem, docPoint);
     }
     else if (e.Data.GetDataPresent("TORROVIO_OE_ITEM"))
     {
       string serializedStr = e.Data.GetData("TORROVIO_OE_ITEM") as string;
-      obj = (object)this.CreateComponentFromObjectExplorer(new ComponentIdentity(serializedStr), docPoint);
+      obj = this.CreateComponentFromObjectExplorer(new ComponentIdentity(serializedStr), docPoint);
     }
     else
     {
@@ -547,7 +547,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
 
   private void DragOverLink(GoObject goObject, DragEventArgs e)
   {
-    if ((object)goObject is AutomationLink link)
+    if (goObject is AutomationLink link)
     {
       if (link.IsExecutionLink)
         this.HighlightLinkOnDragOver(link);
@@ -684,7 +684,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
 
     AutomationAvailablityAttribute? availabilityAttribute = null;
     Type? fundamentalTypeFromInstance = Reflector.GetFundamentalTypeFromInstance(obj);
-    if (fundamentalTypeFromInstance != (Type)null)
+    if (fundamentalTypeFromInstance != null)
     {
       availabilityAttribute = HierarchyHelper.GetSingleAttribute(fundamentalTypeFromInstance, typeof(AutomationAvailablityAttribute), true) as AutomationAvailablityAttribute;
     }
@@ -692,7 +692,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
     if (availabilityAttribute != null && availabilityAttribute.Availability == AutomationAvailability.ParentAutomationOnly)
     {
       IDesignComponent designComponentForInstance = HierarchyHelper.GetDesignComponentForInstance(obj as System.ComponentModel.IComponent);
-      if ((object)designComponentForInstance != (object)this.mAutomator)
+      if (designComponentForInstance != this.mAutomator)
         return false;
     }
     return true;
@@ -751,11 +751,11 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
     {
       if (iter is GoSubGraph)
       {
-        objectList.Add((object)iter);
+        objectList.Add(iter);
       }
       else
       {
-        nonSubGraphs.Add((object)iter);
+        nonSubGraphs.Add(iter);
       }
     }
 
@@ -793,7 +793,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
     {
       if (!flattenedSelection.Contains(iter))
       {
-        flattenedSelection.Add((object)iter);
+        flattenedSelection.Add(iter);
       }
     }
     return flattenedSelection;
