@@ -134,8 +134,7 @@ namespace RaltaRix.Automation.Design
             IConnectableHost placeholder = mDesignerHost.CreateComponent(connectableType) as ConnectableHost;
             ComponentIdentity uniqueId = ComponentIdentity.Generate("Placeholder");
 
-            var placeHolderBlock = AddComponentToDocument(placeholder, uniqueId, instanceType, new MemberInfo[] { memberInfo }, null, Point.Empty, false) as IConnectionBlock;
-            return placeHolderBlock;
+            return AddComponentToDocument(placeholder, uniqueId, instanceType, new MemberInfo[] { memberInfo }, null, Point.Empty, false) as IConnectionBlock;
         }
 
 

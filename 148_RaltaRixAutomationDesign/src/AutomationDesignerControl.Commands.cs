@@ -158,8 +158,7 @@ namespace RaltaRix.Automation.Design
     /// <returns>The added <see cref="T:Northwoods.Go.GoObject" /> representing the jump block, or null on failure.</returns>
     public GoObject AddJump(ComponentIdentity labelId)
     {
-      Point docPoint = Point.Truncate(this.ConvertViewToDoc(new Point(this.mMenuPopupPoint.X, this.mMenuPopupPoint.Y)));
-      return this.AddJump(labelId, docPoint);
+      return this.AddJump(labelId, Point.Truncate(this.ConvertViewToDoc(new Point(this.mMenuPopupPoint.X, this.mMenuPopupPoint.Y))));
     }
 
     /// <summary>Creates and adds a jump block at a specific document point targeting the specified label component.</summary>
@@ -248,8 +247,7 @@ namespace RaltaRix.Automation.Design
         {
           designer.EndCopySerialization();
         }
-        DataObject dataObject = new DataObject(AutomationDesignerControl.COPY_PASTE_FORMAT, data);
-        Clipboard.SetDataObject(dataObject, false);
+        Clipboard.SetDataObject(new DataObject(AutomationDesignerControl.COPY_PASTE_FORMAT, data), false);
         copied = true;
       }
       foreach (GoSubGraph goSubGraph in expandedSubGraphs)
@@ -277,8 +275,7 @@ namespace RaltaRix.Automation.Design
         object data = dataObject.GetData(AutomationDesignerControl.COPY_PASTE_FORMAT);
         if (data == null)
           return;
-        ICollection collection = serializationService.Deserialize(data);
-        ArrayList deserialized = new ArrayList(collection);
+        ArrayList deserialized = new ArrayList(serializationService.Deserialize(data));
         Dictionary<string, object> dictionary = (Dictionary<string, object>) deserialized[0];
         if (dictionary == null)
           return;
@@ -332,8 +329,7 @@ namespace RaltaRix.Automation.Design
     /// </summary>
     public void ClearBreakpoints()
     {
-      string message = $"Do you want to delete all '{this.AutomationDocument.Automator.Name}' breakpoints?";
-      if (!this.mMessageService.ShowMessageConfirmation(message))
+      if (!this.mMessageService.ShowMessageConfirmation($"Do you want to delete all '{this.AutomationDocument.Automator.Name}' breakpoints?"))
         return;
       IBreakpointService service = ((IDesignComponent) this.mAutomator).ServiceContainer.GetService(typeof (IBreakpointService)) as IBreakpointService;
       if (service == null)
@@ -372,8 +368,7 @@ namespace RaltaRix.Automation.Design
           displayName = block.ConnectableHost.DisplayName;
         else
           displayName = !(instance is IComponent component) ? this.mCompIndexService.GetName(instanceUniqueId) : HierarchyHelper.GetDisplayName(component);
-        Point clientPoint = this.ConvertDocToView(new PointF(Convert.ToInt32(block.Bounds.Left), Convert.ToInt32(block.Bounds.Top)));
-        Point screenPoint = this.PointToScreen(clientPoint);
+        Point screenPoint = this.PointToScreen(this.ConvertDocToView(new PointF(Convert.ToInt32(block.Bounds.Left), Convert.ToInt32(block.Bounds.Top))));
         Point memberSelectPoint = new Point(Convert.ToInt32(screenPoint.X + block.Width), screenPoint.Y);
         MemberSelection memberSelection = this.mAutomationUIBridge.PromptUserForMemberSelect(instanceUniqueId, displayName, instance ?? connectableHost.InstanceType, connectableHost.MemberInfos, memberSelectPoint.X, memberSelectPoint.Y);
         IEnumerable<MemberInfo> selectedMembers = memberSelection?.SelectedMembers;
@@ -383,8 +378,7 @@ namespace RaltaRix.Automation.Design
       }
       else
       {
-        MemberInfo[] member = connectableHost.InstanceType.GetMember(connectableHost.MemberInfo.Name);
-        MethodBase method = this.mAutomationUIBridge.ShowMethodOverloadWindow(member, connectableHost.MemberInfo);
+        MethodBase method = this.mAutomationUIBridge.ShowMethodOverloadWindow(connectableHost.InstanceType.GetMember(connectableHost.MemberInfo.Name), connectableHost.MemberInfo);
         if (method == null || connectableHost.MemberInfo == method)
           return;
         this.ReplaceConnectionBlock(block, new MemberInfo[1]
@@ -423,8 +417,7 @@ namespace RaltaRix.Automation.Design
         this.CreateExitAndErrorFlow(ref errorLabelBlock, ref exitLabelBlock);
         foreach (IConnectionBlock oldBlock in legacyTestBlocks)
         {
-          IConnectionBlock labelBlock = oldBlock.ConnectableHost.InstanceType?.FullName == "RaltaRix.UnitTesting.TestFailed" ? errorLabelBlock : exitLabelBlock;
-          this.ReplaceLegacyTestBlocks(oldBlock, labelBlock);
+          this.ReplaceLegacyTestBlocks(oldBlock, oldBlock.ConnectableHost.InstanceType?.FullName == "RaltaRix.UnitTesting.TestFailed" ? errorLabelBlock : exitLabelBlock);
         }
         entryPoint.UnitTest = false;
         transaction.Commit();
@@ -532,10 +525,7 @@ namespace RaltaRix.Automation.Design
         float right = selectedObjects.Max<GoObject>(o => o.Bounds.Right);
         float bottom = selectedObjects.Max<GoObject>(o => o.Bounds.Bottom);
         bounds = RectangleF.FromLTRB(left, top, right, bottom);
-        PointF clientPoint = new PointF((float) (((double) left + (double) right) / 2.0), bottom);
-        PointF point = clientPoint;
-        Point viewPoint = this.ConvertDocToView(point);
-        location = this.PointToScreen(viewPoint);
+        location = this.PointToScreen(this.ConvertDocToView(new PointF((float) (((double) left + (double) right) / 2.0), bottom)));
       }
       AutomationDocument document = this.AutomationDocument;
       document.BeginSuppressChangeEvents();

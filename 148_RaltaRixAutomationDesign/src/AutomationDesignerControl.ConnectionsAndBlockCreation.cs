@@ -542,8 +542,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
 
     public IEntryPointBlock CreateEntryPointBlock(int x, int y)
     {
-        var newBlock = AddEntryPoint(new Point(x, y));
-        return newBlock;
+        return AddEntryPoint(new Point(x, y));
     }
 
     public IExitPointBlock CreateExitPointBlock(string name = null)
@@ -553,8 +552,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
 
     public IExitPointBlock CreateExitPointBlock(int x, int y, string name)
     {
-        var newBlock = AddExitPoint(new Point(x, y), name);
-        return newBlock;
+        return AddExitPoint(new Point(x, y), name);
     }
 
     public IConnectionBlock CreateConnectableHostBlock(IConnectableHost connectableHost)
@@ -569,8 +567,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
 
     public IConnectionBlock CreateLabelBlock(int x, int y, string labelName = null)
     {
-        var label = (LabelBlock)AddLabelHost(new Point(x, y), labelName);
-        return label;
+        return (LabelBlock)AddLabelHost(new Point(x, y), labelName);
     }
 
     public IStandardConnectionBlock CreateJumpBlock(ComponentIdentity labelId)
@@ -585,8 +582,7 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, IAutom
             throw new ArgumentNullException("labelId");
         }
 
-        var jump = (JumpBlock)AddJump(labelId, new Point(x, y));
-        return jump;
+        return (JumpBlock)AddJump(labelId, new Point(x, y));
     }
 
     public IConnectionBlock CreateMethodBlock(ComponentIdentity compId, string name)

@@ -15,8 +15,7 @@ namespace RaltaRix.Automation.Design
 			if(owner == null) throw new ArgumentNullException("owner");
 			Diagnostics.Diagnostic.TraceVerbose(Diagnostics.TraceCategory.AUTOMATION,
 				string.Format("AutomationDocumentCreator.CreateAutomationDocument({0})", owner.Name));
-			IAutomationDocument doc = new AutomationDocument(owner, serviceProvider);
-			return doc;
+			return new AutomationDocument(owner, serviceProvider);
 		}
 	}
 }

@@ -61,8 +61,7 @@ namespace RaltaRix.Automation.Design
 				mVariableType = GetType(host, this.AssemblyName, this.TypeName, true);
 			ConnectableVariable variable = (ConnectableVariable)host.CreateComponent(typeof(ConnectableVariable));
 			variable.VariableType = mVariableType;			
-			IComponent[] comps = new IComponent[]{variable};
-			return comps; 
+			return new IComponent[]{variable};
 		}
 	}
 }

@@ -417,9 +417,7 @@ namespace RaltaRix.Pdf.PdfConnector
                 {
                     return false;
                 }
-                var dict = Connector.GetListBoxField(this, false);
-                var ret = dict != null;
-                return ret;
+                return Connector.GetListBoxField(this, false) != null;
             }
         }
 

@@ -97,8 +97,7 @@ namespace RaltaRix.Pdf.PdfConnector
         /// <summary>The PDF opened for changes (a copy of the bytes, so the stream stays usable).</summary>
         private PdfSharp.Pdf.PdfDocument OpenSharpDoc(MemoryStream stream)
         {
-            PdfSharp.Pdf.PdfDocument document = PdfReader.Open(new MemoryStream(stream.ToArray()), PdfDocumentOpenMode.Modify);
-            return document;
+            return PdfReader.Open(new MemoryStream(stream.ToArray()), PdfDocumentOpenMode.Modify);
         }
 
         private PdfSharp.Pdf.PdfDocument OpenSharpDocForImport()

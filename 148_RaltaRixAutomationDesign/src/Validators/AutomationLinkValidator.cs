@@ -161,14 +161,12 @@ namespace RaltaRix.Automation.Design.Validators
 			if(!(String.IsNullOrEmpty(value)))
 				memberType = (MemberTypes)Enum.Parse(typeof(MemberTypes), value, true);
 
-			ConnectionPortValidator port = new ConnectionPortValidator(inPort, partId, memberName, memberType, componentId, connectableId, serviceProvider);
-			return port;
+			return new ConnectionPortValidator(inPort, partId, memberName, memberType, componentId, connectableId, serviceProvider);
 		}
 
 		private static ConnectionPortValidator DeserializeFromPort(XPathNavigator fromNavigator, IServiceProvider serviceProvider)
 		{
-			ConnectionPortValidator port = GetPortFromXmlElement(fromNavigator, false, serviceProvider);
-			return port;
+			return GetPortFromXmlElement(fromNavigator, false, serviceProvider);
 		}
 
 		private static ConnectionPortValidator DeserializeDecisionFromPort(XPathNavigator fromNavigator, IServiceProvider serviceProvider)
@@ -198,8 +196,7 @@ namespace RaltaRix.Automation.Design.Validators
 
 		private static ConnectionPortValidator DeserializeToPort(XPathNavigator toNavigator, IServiceProvider serviceProvider)
 		{
-			ConnectionPortValidator port = GetPortFromXmlElement(toNavigator, true, serviceProvider);
-            return port;
+			return GetPortFromXmlElement(toNavigator, true, serviceProvider);
 		}
 	}
 }
