@@ -1,5 +1,5 @@
-// The members of PdfConnector that its other pieces and the field, landmark and control classes call and that no
-// piece holds: opening the file, parsing the pages' text and form fields, finding fields for reading and filling,
+// The members of PdfConnector that the connector and its field, landmark and control classes call: opening the
+// file, parsing the pages' text and form fields, finding fields for reading and filling,
 // the Syncfusion round trip, redaction, and the table conversion.
 using System;
 using System.Collections.Generic;
