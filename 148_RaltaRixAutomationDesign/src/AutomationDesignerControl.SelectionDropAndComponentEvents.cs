@@ -70,13 +70,13 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
             hosts.Add(connectionBlock.ConnectableHost);
             connectionBlocks.Add(connectionBlock);
 
-            if (ConnectableHost.GetBaseInstance(connectionBlock.ConnectableHost, (ExecutionEventArgs)null) != null && !copiedBlock.HostPointsToItself)
+            if (ConnectableHost.GetBaseInstance(connectionBlock.ConnectableHost, null) != null && !copiedBlock.HostPointsToItself)
             {
               if (connectionBlock.ConnectableHost.InstanceType != null)
               {
                 if (HierarchyHelper.GetSingleAttribute(connectionBlock.ConnectableHost.InstanceType, typeof(CopyWithHostAttribute), true) is CopyWithHostAttribute copyWithHostAttribute && copyWithHostAttribute.Copy)
                 {
-                  copiedBlock.HostedInstance = connectionBlock.ConnectableHost.GetInstance((ExecutionEventArgs)null);
+                  copiedBlock.HostedInstance = connectionBlock.ConnectableHost.GetInstance(null);
                 }
               }
             }
@@ -471,12 +471,12 @@ public partial class AutomationDesignerControl : GoView, IAutomationView, Servic
     }
 
     if (obj == null)
-      return (IGoCollection)null;
+      return null;
 
     if (!(obj is GoObject))
     {
       if (obj is IComponent)
-        return (IGoCollection)null;
+        return null;
       throw new ApplicationException("Error: instance is not of type GoObject/IComponent");
     }
 

@@ -1695,9 +1695,9 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                         menu.Add(new GoToolStripSeparator());
 
                     if (ConnectableHost.ExceptionsHandled)
-                        handleKeyExceptionMenu = menu.Add("Do not handle KeyNotFoundException", (EventHandler)null);
+                        handleKeyExceptionMenu = menu.Add("Do not handle KeyNotFoundException", null);
                     else
-                        handleKeyExceptionMenu = menu.Add("Handle KeyNotFoundException", (EventHandler)null);
+                        handleKeyExceptionMenu = menu.Add("Handle KeyNotFoundException", null);
 
                     handleKeyExceptionMenu.Click += new EventHandler(HandleKeyNotFound_Click);
                 }
@@ -1707,7 +1707,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
                     if (menu.Items.Count > 0 && handleKeyExceptionMenu == null && !(menu.Items[menu.Items.Count - 1] is GoToolStripSeparator))
                         menu.Add(new GoToolStripSeparator());
 
-                    ToolStripMenuItem overrideContextMenu = menu.Add("Override Key", (EventHandler)null);
+                    ToolStripMenuItem overrideContextMenu = menu.Add("Override Key", null);
 
                     foreach (ComponentIdentity id in mKeyFittingBlock.UpstreamKeyIds)
                     {

@@ -982,7 +982,7 @@ public abstract class CustomConnectionBlock : BaseBlockComponent, IPostLinkDeser
     ///</remarks>
     protected FittingBlock AddFitting(BaseFitting fitting)
     {
-        return AddFitting(fitting, (FittingBlock)null);
+        return AddFitting(fitting, null);
     }
     /// <summary>
     ///   Adds a fitting to the body or header of the CustomBlock.

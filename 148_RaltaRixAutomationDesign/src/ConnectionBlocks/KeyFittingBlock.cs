@@ -801,7 +801,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
 			RaltaRix.Design.ProvidesKeyAttribute keyAttr = RaltaRix.Utils.HierarchyHelper.GetProvidesKeyAttribute(cloneType, keyInfo.KeyName) ?? new RaltaRix.Design.ProvidesKeyAttribute("None");
 
 			// apply selection and text to label
-			keyRecord.Label.EditValue = (object)keyAttr;
+			keyRecord.Label.EditValue = keyAttr;
 			keyRecord.Label.Text = ( keyAttr ).ToString();
 
 			if( !mOverriddenKeys.Contains( cloneContextId ) )

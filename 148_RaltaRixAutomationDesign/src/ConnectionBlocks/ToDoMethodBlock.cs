@@ -67,7 +67,7 @@ namespace RaltaRix.Automation.Design.ConnectionBlocks
         #region Overridden Methods
         public override string FullName => CUSTOM_TITLE;
 
-        private ConnectableToDoMethod ConnectableToDoMethod => (ConnectableToDoMethod)(object)ConnectableHost;
+        private ConnectableToDoMethod ConnectableToDoMethod => (ConnectableToDoMethod)ConnectableHost;
 
         public override void Initialize(IConnectableHost connectableHost, IServiceProvider serviceProvider, bool initialCreate)
         {
