@@ -234,7 +234,7 @@ namespace RaltaRix.Automation.Design
         IDesignerSerializationService service = this.mDesignerHost.GetService<IDesignerSerializationService>(true);
         ICopyPasteSerialization designer = (ICopyPasteSerialization) this.mDesignerHost.GetDesigner(this.mDesignerHost.RootComponent);
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        dictionary.Add("CopiedBounds", new RectangleF(left, top, right - left, bottom - top));
+        dictionary.Add(COPIED_BOUNDS, new RectangleF(left, top, right - left, bottom - top));
         ArrayList objectsToSerialize = new ArrayList(selectedComponents);
         objectsToSerialize.Insert(0, new DesignerSerializationOptions(false, false, true, dictionary));
         designer.StartCopySerialization();
@@ -280,7 +280,7 @@ namespace RaltaRix.Automation.Design
         if (dictionary == null)
           return;
         deserialized.RemoveAt(0);
-        RectangleF copiedBounds = (RectangleF) dictionary["CopiedBounds"];
+        RectangleF copiedBounds = (RectangleF) dictionary[COPIED_BOUNDS];
         List<XmlNode> serializationData = new List<XmlNode>(deserialized.Count);
         foreach (object item in deserialized)
         {
