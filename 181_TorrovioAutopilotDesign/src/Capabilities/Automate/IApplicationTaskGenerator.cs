@@ -1,15 +1,15 @@
-using System.Threading;
-using Torrovio.Autopilot.Design.ResponseModels;
-using Torrovio.Core;
 using RaltaRix.Design;
+using Torrovio.Autopilot.Design.ResponseModels;
+using Torrovio.Design.Services;
+using System.Threading;
 
 namespace Torrovio.Autopilot.Design.Capabilities.Automate
 {
-    /// <summary>
-    /// Returns null when the model response is missing or names an unknown application.
-    /// </summary>
     public interface IApplicationTaskGenerator
     {
+        /// <summary>
+        /// Returns the raw tasks response, whereas the coordinator returns a result object.
+        /// </summary>
         ApplicationTasksResponse GetApplicationTasks(string goalPrompt, ComponentIdentity applicationId, IComputerUseSession session, CancellationToken cancellationToken);
     }
 }
