@@ -1,37 +1,108 @@
-using System;
-using System.Linq;
+namespace Torrovio.RASL.Parser;
 
-namespace Torrovio.RASL.Parser
+/// <summary>
+/// This enumeration holds all possible keyword token types.
+/// </summary>
+public enum Keyword
 {
-	// ReSharper disable InconsistentNaming
-	// ReSharper disable IdentifierTypo
-	// ReSharper disable StringLiteralTypo
-	public class KeywordAttribute : Attribute
-	{
-		public KeywordAttribute(string name)
-		{
-			if (string.IsNullOrWhiteSpace(name))
-			{
-				throw new ArgumentNullException(nameof(name));
-			}
+    None,
 
-			Name = name;
-		}
+    [Keyword("include")]
+    Include,
 
-		public string Name { get; }
-	}
+    [Keyword("entryPoint")]
+    EntryPoint,
 
-	public static class KeywordExtensions
-	{
-		public static string GetKeywordName(this Keyword keyword)
-		{
-			var type = keyword.GetType();
-			var fi = type.GetField(keyword.ToString());
-			var attr = fi.GetCustomAttributes(typeof(KeywordAttribute), false).FirstOrDefault() as KeywordAttribute;
-			return attr?.Name;
-		}
-	}
-	// ReSharper restore IdentifierTypo
-	// ReSharper restore StringLiteralTypo
-	// ReSharper restore InconsistentNaming
+    [Keyword("exitPoint")]
+    ExitPoint,
+
+    [Keyword("out")]
+    Out,
+
+    [Keyword("default")]
+    Default,
+
+    [Keyword("decision")]
+    Decision,
+
+    [Keyword("stringSwitch")]
+    StringSwitch,
+
+    [Keyword("switch")]
+    Switch,
+
+    [Keyword("case")]
+    Case,
+
+    [Keyword("label")]
+    Label,
+
+    [Keyword("on")]
+    On,
+
+    [Keyword("listLoop")]
+    ListLoop,
+
+    [Keyword("forLoop")]
+    ForLoop,
+
+    [Keyword("whileLoop")]
+    WhileLoop,
+
+    [Keyword("doWhileLoop")]
+    DoWhileLoop,
+
+    [Keyword("async")]
+    Async,
+
+    [Keyword("parallel")]
+    Parallel,
+
+    [Keyword("waitOn")]
+    WaitOn,
+
+    [Keyword("waitForDownloads")]
+    WaitForDownloads,
+
+    [Keyword("waitAll")]
+    WaitAll,
+
+    [Keyword("waitAny")]
+    WaitAny,
+
+    [Keyword("if")]
+    If,
+
+    [Keyword("else")]
+    Else,
+
+    [Keyword("new")]
+    New,
+
+    [Keyword("locals")]
+    Locals,
+
+    [Keyword("globals")]
+    Globals,
+
+    [Keyword("typeProxy")]
+    TypeProxy,
+
+    [Keyword("try")]
+    Try,
+
+    [Keyword("catch")]
+    Catch,
+
+    [Keyword("ifException")]
+    IfException,
+
+    [Keyword("goto")]
+    Goto,
+
+    [Keyword("todo")]
+    Todo,
+
+    [Keyword("useKey")]
+    UseKey,
 }
