@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Drawing.Design;
 
-using RaltaRix.Adapters.Text.Host.IBM.wIntegrtae.Common;
+using RaltaRix.Adapters.Text.Host.IBM.wIntegrate.Common;
 using RaltaRix.Adapters.Text.NativeClasses;
 using RaltaRix.Adapters.Text.Utilities;
 

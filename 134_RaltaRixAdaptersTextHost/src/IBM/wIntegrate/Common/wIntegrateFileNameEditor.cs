@@ -2,7 +2,7 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
-namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrtae.Common {
+namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrate.Common {
   public class wIntegrateFileNameEditor : FileNameEditor {
     public wIntegrateFileNameEditor() {
     }
