@@ -50,7 +50,7 @@ namespace SessionLib
             m_aEventSinkHelpers = new ArrayList();
         }
 
-        public void add_GotDRIFTMessage(global::SessionLib._DSessionEvents_GotDRIFTMessageEventHandler A_1)
+        public void add_GotDRIFTMessage(global::SessionLib._DSessionEvents_GotDRIFTMessageEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -63,7 +63,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_GotDRIFTMessageDelegate = A_1;
+                helper.m_GotDRIFTMessageDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -72,7 +72,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_GotDRIFTMessage(global::SessionLib._DSessionEvents_GotDRIFTMessageEventHandler A_1)
+        public void remove_GotDRIFTMessage(global::SessionLib._DSessionEvents_GotDRIFTMessageEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -87,7 +87,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotDRIFTMessageDelegate != null) 
-                                        && ((bool)(helper.m_GotDRIFTMessageDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_GotDRIFTMessageDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -112,7 +112,7 @@ namespace SessionLib
             }
         }
 
-        public void add_GotData(global::SessionLib._DSessionEvents_GotDataEventHandler A_1)
+        public void add_GotData(global::SessionLib._DSessionEvents_GotDataEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -125,7 +125,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_GotDataDelegate = A_1;
+                helper.m_GotDataDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -134,7 +134,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_GotData(global::SessionLib._DSessionEvents_GotDataEventHandler A_1)
+        public void remove_GotData(global::SessionLib._DSessionEvents_GotDataEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -149,7 +149,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotDataDelegate != null) 
-                                        && ((bool)(helper.m_GotDataDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_GotDataDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -174,7 +174,7 @@ namespace SessionLib
             }
         }
 
-        public void add_GotDRIFTError(global::SessionLib._DSessionEvents_GotDRIFTErrorEventHandler A_1)
+        public void add_GotDRIFTError(global::SessionLib._DSessionEvents_GotDRIFTErrorEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -187,7 +187,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_GotDRIFTErrorDelegate = A_1;
+                helper.m_GotDRIFTErrorDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -196,7 +196,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_GotDRIFTError(global::SessionLib._DSessionEvents_GotDRIFTErrorEventHandler A_1)
+        public void remove_GotDRIFTError(global::SessionLib._DSessionEvents_GotDRIFTErrorEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -211,7 +211,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotDRIFTErrorDelegate != null) 
-                                        && ((bool)(helper.m_GotDRIFTErrorDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_GotDRIFTErrorDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -236,7 +236,7 @@ namespace SessionLib
             }
         }
 
-        public void add_GotTrapKey(global::SessionLib._DSessionEvents_GotTrapKeyEventHandler A_1)
+        public void add_GotTrapKey(global::SessionLib._DSessionEvents_GotTrapKeyEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -249,7 +249,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_GotTrapKeyDelegate = A_1;
+                helper.m_GotTrapKeyDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -258,7 +258,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_GotTrapKey(global::SessionLib._DSessionEvents_GotTrapKeyEventHandler A_1)
+        public void remove_GotTrapKey(global::SessionLib._DSessionEvents_GotTrapKeyEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -273,7 +273,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotTrapKeyDelegate != null) 
-                                        && ((bool)(helper.m_GotTrapKeyDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_GotTrapKeyDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -298,7 +298,7 @@ namespace SessionLib
             }
         }
 
-        public void add_GotTrapFunction(global::SessionLib._DSessionEvents_GotTrapFunctionEventHandler A_1)
+        public void add_GotTrapFunction(global::SessionLib._DSessionEvents_GotTrapFunctionEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -311,7 +311,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_GotTrapFunctionDelegate = A_1;
+                helper.m_GotTrapFunctionDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -320,7 +320,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_GotTrapFunction(global::SessionLib._DSessionEvents_GotTrapFunctionEventHandler A_1)
+        public void remove_GotTrapFunction(global::SessionLib._DSessionEvents_GotTrapFunctionEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -335,7 +335,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotTrapFunctionDelegate != null) 
-                                        && ((bool)(helper.m_GotTrapFunctionDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_GotTrapFunctionDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -360,7 +360,7 @@ namespace SessionLib
             }
         }
 
-        public void add_GotResponse(global::SessionLib._DSessionEvents_GotResponseEventHandler A_1)
+        public void add_GotResponse(global::SessionLib._DSessionEvents_GotResponseEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -373,7 +373,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_GotResponseDelegate = A_1;
+                helper.m_GotResponseDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -382,7 +382,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_GotResponse(global::SessionLib._DSessionEvents_GotResponseEventHandler A_1)
+        public void remove_GotResponse(global::SessionLib._DSessionEvents_GotResponseEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -397,7 +397,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotResponseDelegate != null) 
-                                        && ((bool)(helper.m_GotResponseDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_GotResponseDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -422,7 +422,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferCmdDone(global::SessionLib._DSessionEvents_FileTransferCmdDoneEventHandler A_1)
+        public void add_FileTransferCmdDone(global::SessionLib._DSessionEvents_FileTransferCmdDoneEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -435,7 +435,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferCmdDoneDelegate = A_1;
+                helper.m_FileTransferCmdDoneDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -444,7 +444,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferCmdDone(global::SessionLib._DSessionEvents_FileTransferCmdDoneEventHandler A_1)
+        public void remove_FileTransferCmdDone(global::SessionLib._DSessionEvents_FileTransferCmdDoneEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -459,7 +459,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferCmdDoneDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferCmdDoneDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferCmdDoneDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -484,7 +484,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferExeDone(global::SessionLib._DSessionEvents_FileTransferExeDoneEventHandler A_1)
+        public void add_FileTransferExeDone(global::SessionLib._DSessionEvents_FileTransferExeDoneEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -497,7 +497,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferExeDoneDelegate = A_1;
+                helper.m_FileTransferExeDoneDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -506,7 +506,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferExeDone(global::SessionLib._DSessionEvents_FileTransferExeDoneEventHandler A_1)
+        public void remove_FileTransferExeDone(global::SessionLib._DSessionEvents_FileTransferExeDoneEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -521,7 +521,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferExeDoneDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferExeDoneDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferExeDoneDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -546,7 +546,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferEnd(global::SessionLib._DSessionEvents_FileTransferEndEventHandler A_1)
+        public void add_FileTransferEnd(global::SessionLib._DSessionEvents_FileTransferEndEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -559,7 +559,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferEndDelegate = A_1;
+                helper.m_FileTransferEndDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -568,7 +568,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferEnd(global::SessionLib._DSessionEvents_FileTransferEndEventHandler A_1)
+        public void remove_FileTransferEnd(global::SessionLib._DSessionEvents_FileTransferEndEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -583,7 +583,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferEndDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferEndDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferEndDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -608,7 +608,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferError(global::SessionLib._DSessionEvents_FileTransferErrorEventHandler A_1)
+        public void add_FileTransferError(global::SessionLib._DSessionEvents_FileTransferErrorEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -621,7 +621,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferErrorDelegate = A_1;
+                helper.m_FileTransferErrorDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -630,7 +630,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferError(global::SessionLib._DSessionEvents_FileTransferErrorEventHandler A_1)
+        public void remove_FileTransferError(global::SessionLib._DSessionEvents_FileTransferErrorEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -645,7 +645,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferErrorDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferErrorDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferErrorDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -670,7 +670,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferProcessed(global::SessionLib._DSessionEvents_FileTransferProcessedEventHandler A_1)
+        public void add_FileTransferProcessed(global::SessionLib._DSessionEvents_FileTransferProcessedEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -683,7 +683,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferProcessedDelegate = A_1;
+                helper.m_FileTransferProcessedDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -692,7 +692,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferProcessed(global::SessionLib._DSessionEvents_FileTransferProcessedEventHandler A_1)
+        public void remove_FileTransferProcessed(global::SessionLib._DSessionEvents_FileTransferProcessedEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -707,7 +707,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferProcessedDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferProcessedDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferProcessedDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -732,7 +732,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferRetries(global::SessionLib._DSessionEvents_FileTransferRetriesEventHandler A_1)
+        public void add_FileTransferRetries(global::SessionLib._DSessionEvents_FileTransferRetriesEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -745,7 +745,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferRetriesDelegate = A_1;
+                helper.m_FileTransferRetriesDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -754,7 +754,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferRetries(global::SessionLib._DSessionEvents_FileTransferRetriesEventHandler A_1)
+        public void remove_FileTransferRetries(global::SessionLib._DSessionEvents_FileTransferRetriesEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -769,7 +769,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferRetriesDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferRetriesDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferRetriesDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -794,7 +794,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferStart(global::SessionLib._DSessionEvents_FileTransferStartEventHandler A_1)
+        public void add_FileTransferStart(global::SessionLib._DSessionEvents_FileTransferStartEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -807,7 +807,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferStartDelegate = A_1;
+                helper.m_FileTransferStartDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -816,7 +816,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferStart(global::SessionLib._DSessionEvents_FileTransferStartEventHandler A_1)
+        public void remove_FileTransferStart(global::SessionLib._DSessionEvents_FileTransferStartEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -831,7 +831,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferStartDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferStartDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferStartDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -856,7 +856,7 @@ namespace SessionLib
             }
         }
 
-        public void add_FileTransferUnload(global::SessionLib._DSessionEvents_FileTransferUnloadEventHandler A_1)
+        public void add_FileTransferUnload(global::SessionLib._DSessionEvents_FileTransferUnloadEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -869,7 +869,7 @@ namespace SessionLib
                 int cookie = 0;
                 m_ConnectionPoint.Advise(helper, out cookie);
                 helper.m_dwCookie = cookie;
-                helper.m_FileTransferUnloadDelegate = A_1;
+                helper.m_FileTransferUnloadDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
             finally
@@ -878,7 +878,7 @@ namespace SessionLib
             }
         }
 
-        public void remove_FileTransferUnload(global::SessionLib._DSessionEvents_FileTransferUnloadEventHandler A_1)
+        public void remove_FileTransferUnload(global::SessionLib._DSessionEvents_FileTransferUnloadEventHandler handler)
         {
             Monitor.Enter(this);
             try
@@ -893,7 +893,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferUnloadDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferUnloadDelegate.Equals(A_1))))))
+                                        && ((bool)(helper.m_FileTransferUnloadDelegate.Equals(handler))))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -918,9 +918,9 @@ namespace SessionLib
             }
         }
 
-        public _DSessionEvents_EventProvider(object A_1)
+        public _DSessionEvents_EventProvider(object connectionPointContainer)
         {
-            m_ConnectionPointContainer = ((IConnectionPointContainer)(A_1));
+            m_ConnectionPointContainer = ((IConnectionPointContainer)(connectionPointContainer));
         }
 
         public void Dispose()

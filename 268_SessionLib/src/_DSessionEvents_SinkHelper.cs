@@ -21,65 +21,65 @@ namespace SessionLib
         public _DSessionEvents_FileTransferStartEventHandler m_FileTransferStartDelegate;
         public _DSessionEvents_FileTransferUnloadEventHandler m_FileTransferUnloadDelegate;
         public int m_dwCookie;
-        public void GotDRIFTMessage(ref short A_1, ref short A_2)
+        public void GotDRIFTMessage(ref short message, ref short response)
         {
             if (m_GotDRIFTMessageDelegate != null)
             {
-                m_GotDRIFTMessageDelegate(ref A_1, ref A_2);
+                m_GotDRIFTMessageDelegate(ref message, ref response);
                 return;
             }
         }
 
-        public void GotData(ref short A_1, ref int A_2)
+        public void GotData(ref short ack, ref int extraInfo)
         {
             if (m_GotDataDelegate != null)
             {
-                m_GotDataDelegate(ref A_1, ref A_2);
+                m_GotDataDelegate(ref ack, ref extraInfo);
                 return;
             }
         }
 
-        public void GotDRIFTError(ref int A_1, ref string A_2)
+        public void GotDRIFTError(ref int errorId, ref string errorMsg)
         {
             if (m_GotDRIFTErrorDelegate != null)
             {
-                m_GotDRIFTErrorDelegate(ref A_1, ref A_2);
+                m_GotDRIFTErrorDelegate(ref errorId, ref errorMsg);
                 return;
             }
         }
 
-        public void GotTrapKey(ref int A_1, ref short A_2, ref short A_3)
+        public void GotTrapKey(ref int trapKey, ref short keyboard, ref short trapKeyMasked)
         {
             if (m_GotTrapKeyDelegate != null)
             {
-                m_GotTrapKeyDelegate(ref A_1, ref A_2, ref A_3);
+                m_GotTrapKeyDelegate(ref trapKey, ref keyboard, ref trapKeyMasked);
                 return;
             }
         }
 
-        public void GotTrapFunction(ref int A_1, ref short A_2, ref short A_3)
+        public void GotTrapFunction(ref int trapFunction, ref short keyboard, ref short trapKeyMasked)
         {
             if (m_GotTrapFunctionDelegate != null)
             {
-                m_GotTrapFunctionDelegate(ref A_1, ref A_2, ref A_3);
+                m_GotTrapFunctionDelegate(ref trapFunction, ref keyboard, ref trapKeyMasked);
                 return;
             }
         }
 
-        public void GotResponse(ref short A_1, ref short A_2, ref int A_3, ref short A_4)
+        public void GotResponse(ref short responseType, ref short blockNumber, ref int responseTime, ref short blockSize)
         {
             if (m_GotResponseDelegate != null)
             {
-                m_GotResponseDelegate(ref A_1, ref A_2, ref A_3, ref A_4);
+                m_GotResponseDelegate(ref responseType, ref blockNumber, ref responseTime, ref blockSize);
                 return;
             }
         }
 
-        public void FileTransferCmdDone(ref int A_1, ref string A_2)
+        public void FileTransferCmdDone(ref int ftpCommand, ref string ftpResult)
         {
             if (m_FileTransferCmdDoneDelegate != null)
             {
-                m_FileTransferCmdDoneDelegate(ref A_1, ref A_2);
+                m_FileTransferCmdDoneDelegate(ref ftpCommand, ref ftpResult);
                 return;
             }
         }
@@ -93,47 +93,47 @@ namespace SessionLib
             }
         }
 
-        public void FileTransferEnd(ref string A_1, ref short A_2)
+        public void FileTransferEnd(ref string fileName, ref short result)
         {
             if (m_FileTransferEndDelegate != null)
             {
-                m_FileTransferEndDelegate(ref A_1, ref A_2);
+                m_FileTransferEndDelegate(ref fileName, ref result);
                 return;
             }
         }
 
-        public void FileTransferError(ref string A_1)
+        public void FileTransferError(ref string errMessage)
         {
             if (m_FileTransferErrorDelegate != null)
             {
-                m_FileTransferErrorDelegate(ref A_1);
+                m_FileTransferErrorDelegate(ref errMessage);
                 return;
             }
         }
 
-        public void FileTransferProcessed(ref int A_1)
+        public void FileTransferProcessed(ref int bytesProcessed)
         {
             if (m_FileTransferProcessedDelegate != null)
             {
-                m_FileTransferProcessedDelegate(ref A_1);
+                m_FileTransferProcessedDelegate(ref bytesProcessed);
                 return;
             }
         }
 
-        public void FileTransferRetries(ref short A_1)
+        public void FileTransferRetries(ref short retries)
         {
             if (m_FileTransferRetriesDelegate != null)
             {
-                m_FileTransferRetriesDelegate(ref A_1);
+                m_FileTransferRetriesDelegate(ref retries);
                 return;
             }
         }
 
-        public void FileTransferStart(ref string A_1, ref int A_2)
+        public void FileTransferStart(ref string fileName, ref int fileSize)
         {
             if (m_FileTransferStartDelegate != null)
             {
-                m_FileTransferStartDelegate(ref A_1, ref A_2);
+                m_FileTransferStartDelegate(ref fileName, ref fileSize);
                 return;
             }
         }
