@@ -44,9 +44,8 @@ namespace SessionLib
                         106,
                         18,
                         239});
-            Guid tmp0 = g;
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp0, out pCP);
-            m_ConnectionPoint = ((IConnectionPoint)(pCP));
+            m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
+            m_ConnectionPoint = pCP;
             m_aEventSinkHelpers = new ArrayList();
         }
 
@@ -60,9 +59,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_GotDRIFTMessageDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -87,7 +84,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotDRIFTMessageDelegate != null) 
-                                        && ((bool)(helper.m_GotDRIFTMessageDelegate.Equals(handler))))))
+                                        && helper.m_GotDRIFTMessageDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -122,9 +119,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_GotDataDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -149,7 +144,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotDataDelegate != null) 
-                                        && ((bool)(helper.m_GotDataDelegate.Equals(handler))))))
+                                        && helper.m_GotDataDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -184,9 +179,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_GotDRIFTErrorDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -211,7 +204,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotDRIFTErrorDelegate != null) 
-                                        && ((bool)(helper.m_GotDRIFTErrorDelegate.Equals(handler))))))
+                                        && helper.m_GotDRIFTErrorDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -246,9 +239,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_GotTrapKeyDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -273,7 +264,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotTrapKeyDelegate != null) 
-                                        && ((bool)(helper.m_GotTrapKeyDelegate.Equals(handler))))))
+                                        && helper.m_GotTrapKeyDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -308,9 +299,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_GotTrapFunctionDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -335,7 +324,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotTrapFunctionDelegate != null) 
-                                        && ((bool)(helper.m_GotTrapFunctionDelegate.Equals(handler))))))
+                                        && helper.m_GotTrapFunctionDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -370,9 +359,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_GotResponseDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -397,7 +384,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_GotResponseDelegate != null) 
-                                        && ((bool)(helper.m_GotResponseDelegate.Equals(handler))))))
+                                        && helper.m_GotResponseDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -432,9 +419,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferCmdDoneDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -459,7 +444,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferCmdDoneDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferCmdDoneDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferCmdDoneDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -494,9 +479,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferExeDoneDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -521,7 +504,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferExeDoneDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferExeDoneDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferExeDoneDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -556,9 +539,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferEndDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -583,7 +564,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferEndDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferEndDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferEndDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -618,9 +599,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferErrorDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -645,7 +624,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferErrorDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferErrorDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferErrorDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -680,9 +659,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferProcessedDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -707,7 +684,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferProcessedDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferProcessedDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferProcessedDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -742,9 +719,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferRetriesDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -769,7 +744,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferRetriesDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferRetriesDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferRetriesDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -804,9 +779,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferStartDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -831,7 +804,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferStartDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferStartDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferStartDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -866,9 +839,7 @@ namespace SessionLib
                     Init();
                 }
                 global::SessionLib._DSessionEvents_SinkHelper helper = new global::SessionLib._DSessionEvents_SinkHelper();
-                int cookie = 0;
-                m_ConnectionPoint.Advise(helper, out cookie);
-                helper.m_dwCookie = cookie;
+                m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_FileTransferUnloadDelegate = handler;
                 m_aEventSinkHelpers.Add(helper);
             }
@@ -893,7 +864,7 @@ namespace SessionLib
                         {
                             global::SessionLib._DSessionEvents_SinkHelper helper = ((global::SessionLib._DSessionEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if ((((helper.m_FileTransferUnloadDelegate != null) 
-                                        && ((bool)(helper.m_FileTransferUnloadDelegate.Equals(handler))))))
+                                        && helper.m_FileTransferUnloadDelegate.Equals(handler))))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
