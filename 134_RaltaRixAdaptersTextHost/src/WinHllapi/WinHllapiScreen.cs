@@ -187,34 +187,34 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
                 Diagnostic.TraceWarning(TraceCategory.TEXT, "FindFieldLength: Your Windows HLLAPI application is not currently connected, or an invalid session ID was used.");
             }
             short func = 32;
-            string flag;
+            string direction;
             switch (options)
             {
                 case FindFieldOptions.Next:
-                    flag = "N ";
+                    direction = "N ";
                     break;
                 case FindFieldOptions.NextProtected:
-                    flag = "NP";
+                    direction = "NP";
                     break;
                 case FindFieldOptions.NextUnprotected:
-                    flag = "NU";
+                    direction = "NU";
                     break;
                 case FindFieldOptions.Previous:
-                    flag = "P ";
+                    direction = "P ";
                     break;
                 case FindFieldOptions.PreviousProtected:
-                    flag = "PP";
+                    direction = "PP";
                     break;
                 case FindFieldOptions.PreviousUnprotected:
-                    flag = "PU";
+                    direction = "PU";
                     break;
                 default:
-                    flag = "T ";
+                    direction = "T ";
                     break;
             }
             short startPos = (short)position;
             short count = 2; // always returns a short
-            ((WinHllapiSession)mSession).WinHLLAPI(ref func, flag, ref count, ref startPos);
+            ((WinHllapiSession)mSession).WinHLLAPI(ref func, direction, ref count, ref startPos);
             switch (startPos)
             {
                 case (int)WinHllapiDefinitions.ReturnCodes.WinHLLAPI_SESSIONID_ERROR:

@@ -1503,12 +1503,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             string setting = defaultValue.ToString();
             try { setting = AppSettings.GetValue(key); }
             catch { }
-            int num;
-            if (!int.TryParse(setting, out num))
+            int settingValue;
+            if (!int.TryParse(setting, out settingValue))
             {
-                num = defaultValue;
+                settingValue = defaultValue;
             }
-            return num;
+            return settingValue;
         }
 
         private void DisconnectSession()

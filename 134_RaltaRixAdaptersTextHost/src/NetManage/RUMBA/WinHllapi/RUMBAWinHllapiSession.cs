@@ -117,14 +117,14 @@ namespace RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi {
             break;
 
           case 0:
-            var num = 0;
+            var handleValue = 0;
 
             for (var i = 0; i < value.Length; i++) {
-              num += (value[i] * Convert.ToInt32(Math.Pow(256, i)));
+              handleValue += (value[i] * Convert.ToInt32(Math.Pow(256, i)));
             }
 
-            if (num != 0) {
-              hwnd = new IntPtr(num);
+            if (handleValue != 0) {
+              hwnd = new IntPtr(handleValue);
             }
 
             break;
