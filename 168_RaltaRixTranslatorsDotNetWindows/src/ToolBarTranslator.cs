@@ -127,10 +127,10 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
         private void CreateChild(object toolBar, object toolBarButton)
         {
-            ulong ptr = Broker.GetObjectId(toolBar);
+            ulong toolBarId = Broker.GetObjectId(toolBar);
             ulong translatorId = Broker.GetTranslatorId(this);
-            IntPtr hwndTopLevelParent = Broker.GetTopLevelHwndForObject(ptr);
-            IpcUri parentIpcUriChild = new IpcUri(Broker.ProcessId, Broker.BrokerId, translatorId, ptr);
+            IntPtr hwndTopLevelParent = Broker.GetTopLevelHwndForObject(toolBarId);
+            IpcUri parentIpcUriChild = new IpcUri(Broker.ProcessId, Broker.BrokerId, translatorId, toolBarId);
 
             if (!Broker.ContainsObject(toolBarButton))
             {
