@@ -226,8 +226,8 @@ namespace Torrovio.Autopilot.Design.Capabilities.Automate
                 return RaslRegenerationDecision.Regenerate;
             }
 
-            int num = mAutopilotController.GetUserChoice("Please advance the application to the next screen to continue.", new[] { "OK" });
-            if (hostAction.IsCanceled || num != 0)
+            int choice = mAutopilotController.GetUserChoice("Please advance the application to the next screen to continue.", new[] { "OK" });
+            if (hostAction.IsCanceled || choice != 0)
             {
                 return RaslRegenerationDecision.Canceled;
             }

@@ -295,11 +295,11 @@ namespace Torrovio.Autopilot.Design.Capabilities.Interrogate
                 return InterrogateControlResult.ControlNotCreated;
             }
 
-            var result2 = InterrogateCandidateControl(candidate, out var createResult2);
-            if (result2 != InterrogateControlResult.ControlNotCreated)
+            var candidateResult = InterrogateCandidateControl(candidate, out var candidateCreateResult);
+            if (candidateResult != InterrogateControlResult.ControlNotCreated)
             {
-                createdCompId = createResult2.Id;
-                return result2;
+                createdCompId = candidateCreateResult.Id;
+                return candidateResult;
             }
 
             return InterrogateControlResult.ControlNotCreated;

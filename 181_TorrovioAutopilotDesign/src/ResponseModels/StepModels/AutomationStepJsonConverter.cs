@@ -69,7 +69,7 @@ public class AutomationStepJsonConverter : JsonConverter<BaseAutomationStep>, IS
     }
     public override void WriteJson(JsonWriter writer, BaseAutomationStep value, JsonSerializer serializer)
     {
-        JObject obj = new JObject
+        JObject jsonObject = new JObject
         {
             ["StepType"] = value.StepType,
             ["StepNumber"] = value.StepNumber,
@@ -77,214 +77,214 @@ public class AutomationStepJsonConverter : JsonConverter<BaseAutomationStep>, IS
         };
         if (!string.IsNullOrWhiteSpace(value.ApplicationType))
         {
-            obj["ApplicationType"] = value.ApplicationType;
+            jsonObject["ApplicationType"] = value.ApplicationType;
         }
         if (!string.IsNullOrWhiteSpace(value.AutomationContext))
         {
-            obj["AutomationContext"] = value.AutomationContext;
+            jsonObject["AutomationContext"] = value.AutomationContext;
         }
         if (!string.IsNullOrWhiteSpace(value.AutomationCategory))
         {
-            obj["AutomationCategory"] = value.AutomationCategory;
+            jsonObject["AutomationCategory"] = value.AutomationCategory;
         }
         switch (value)
         {
             case ApplicationDecisionStep appDecisionStep:
-                obj["Decision"] = appDecisionStep.Decision;
-                obj["DecisionOperator"] = appDecisionStep.DecisionOperator;
+                jsonObject["Decision"] = appDecisionStep.Decision;
+                jsonObject["DecisionOperator"] = appDecisionStep.DecisionOperator;
                 if (appDecisionStep.Cases != null)
                 {
-                    obj["Cases"] = JToken.FromObject(appDecisionStep.Cases, serializer);
+                    jsonObject["Cases"] = JToken.FromObject(appDecisionStep.Cases, serializer);
                 }
 
                 if (appDecisionStep.DefaultCaseSteps != null)
                 {
-                    obj["DefaultCaseSteps"] = JToken.FromObject(appDecisionStep.DefaultCaseSteps, serializer);
+                    jsonObject["DefaultCaseSteps"] = JToken.FromObject(appDecisionStep.DefaultCaseSteps, serializer);
                 }
-                PopulateValuesForApplicationStep(appDecisionStep, obj);
+                PopulateValuesForApplicationStep(appDecisionStep, jsonObject);
                 break;
             case ApplicationMethodStep appMethodStep:
-                obj["MethodName"] = appMethodStep.MethodName;
+                jsonObject["MethodName"] = appMethodStep.MethodName;
                 if (appMethodStep.MethodResultType != null)
                 {
-                    obj["MethodResultType"] = appMethodStep.MethodResultType;
+                    jsonObject["MethodResultType"] = appMethodStep.MethodResultType;
                 }
                 if (appMethodStep.OutParameters != null)
                 {
-                    obj["OutParameters"] = JToken.FromObject(appMethodStep.OutParameters, serializer);
+                    jsonObject["OutParameters"] = JToken.FromObject(appMethodStep.OutParameters, serializer);
                 }
-                PopulateValuesForApplicationStep(appMethodStep, obj);
+                PopulateValuesForApplicationStep(appMethodStep, jsonObject);
                 break;
             case ApplicationValueStep appValueStep:
-                obj["IsSensitiveData"] = appValueStep.IsSensitiveData;
+                jsonObject["IsSensitiveData"] = appValueStep.IsSensitiveData;
                 if (!string.IsNullOrWhiteSpace(appValueStep.StaticValue))
                 {
-                    obj["StaticValue"] = appValueStep.StaticValue;
+                    jsonObject["StaticValue"] = appValueStep.StaticValue;
                 }
                 if (!string.IsNullOrWhiteSpace(appValueStep.GetValueControl))
                 {
-                    obj["GetValueControl"] = appValueStep.GetValueControl;
+                    jsonObject["GetValueControl"] = appValueStep.GetValueControl;
                 }
 
                 if (!string.IsNullOrWhiteSpace(appValueStep.GetValueProperty))
                 {
-                    obj["GetValueProperty"] = appValueStep.GetValueProperty;
+                    jsonObject["GetValueProperty"] = appValueStep.GetValueProperty;
                 }
 
                 if (!string.IsNullOrWhiteSpace(appValueStep.SetValueControl))
                 {
-                    obj["SetValueControl"] = appValueStep.SetValueControl;
+                    jsonObject["SetValueControl"] = appValueStep.SetValueControl;
                 }
 
                 if (!string.IsNullOrWhiteSpace(appValueStep.SetValueProperty))
                 {
-                    obj["SetValueProperty"] = appValueStep.SetValueProperty;
+                    jsonObject["SetValueProperty"] = appValueStep.SetValueProperty;
                 }
-                PopulateValuesForApplicationStep(appValueStep, obj);
+                PopulateValuesForApplicationStep(appValueStep, jsonObject);
                 break;
             case WaitOnStep appWaitOnStep:
-                PopulateValuesForApplicationStep(appWaitOnStep, obj);
+                PopulateValuesForApplicationStep(appWaitOnStep, jsonObject);
                 if (appWaitOnStep.SetupStep != null)
                 {
-                    obj["SetupStep"] = JToken.FromObject(appWaitOnStep.SetupStep, serializer);
+                    jsonObject["SetupStep"] = JToken.FromObject(appWaitOnStep.SetupStep, serializer);
                 }
                 break;
             case BaseApplicationStep appBaseStep:
-                PopulateValuesForApplicationStep(appBaseStep, obj);
+                PopulateValuesForApplicationStep(appBaseStep, jsonObject);
                 break;
             case DecisionStep decisionStep:
-                obj["Decision"] = decisionStep.Decision;
-                obj["DecisionOperator"] = decisionStep.DecisionOperator;
+                jsonObject["Decision"] = decisionStep.Decision;
+                jsonObject["DecisionOperator"] = decisionStep.DecisionOperator;
                 if (decisionStep.Cases != null)
                 {
-                    obj["Cases"] = JToken.FromObject(decisionStep.Cases, serializer);
+                    jsonObject["Cases"] = JToken.FromObject(decisionStep.Cases, serializer);
                 }
 
                 if (decisionStep.DefaultCaseSteps != null)
                 {
-                    obj["DefaultCaseSteps"] = JToken.FromObject(decisionStep.DefaultCaseSteps, serializer);
+                    jsonObject["DefaultCaseSteps"] = JToken.FromObject(decisionStep.DefaultCaseSteps, serializer);
                 }
                 break;
             case DoWhileLoopStartStep doWhileLoopStartStep:
-                obj["LoopConditionVariable"] = doWhileLoopStartStep.LoopConditionVariable;
-                obj["InitialValue"] = doWhileLoopStartStep.InitialValue;
-                obj["LoopName"] = doWhileLoopStartStep.LoopName;
+                jsonObject["LoopConditionVariable"] = doWhileLoopStartStep.LoopConditionVariable;
+                jsonObject["InitialValue"] = doWhileLoopStartStep.InitialValue;
+                jsonObject["LoopName"] = doWhileLoopStartStep.LoopName;
 
                 if (doWhileLoopStartStep.LoopBreakSteps != null)
                 {
-                    obj["LoopBreakSteps"] = JToken.FromObject(doWhileLoopStartStep.LoopBreakSteps, serializer);
+                    jsonObject["LoopBreakSteps"] = JToken.FromObject(doWhileLoopStartStep.LoopBreakSteps, serializer);
                 }
 
                 if (doWhileLoopStartStep.LoopCompleteSteps != null)
                 {
-                    obj["LoopCompleteSteps"] = JToken.FromObject(doWhileLoopStartStep.LoopCompleteSteps, serializer);
+                    jsonObject["LoopCompleteSteps"] = JToken.FromObject(doWhileLoopStartStep.LoopCompleteSteps, serializer);
                 }
 
                 if (doWhileLoopStartStep.DoSteps != null)
                 {
-                    obj["DoSteps"] = JToken.FromObject(doWhileLoopStartStep.DoSteps, serializer);
+                    jsonObject["DoSteps"] = JToken.FromObject(doWhileLoopStartStep.DoSteps, serializer);
                 }
 
                 if (doWhileLoopStartStep.WhileSteps != null)
                 {
-                    obj["WhileSteps"] = JToken.FromObject(doWhileLoopStartStep.WhileSteps, serializer);
+                    jsonObject["WhileSteps"] = JToken.FromObject(doWhileLoopStartStep.WhileSteps, serializer);
                 }
                 break;
             case ForLoopStartStep forLoopStartStep:
-                obj["Initial"] = forLoopStartStep.Initial;
-                obj["Increment"] = forLoopStartStep.Increment;
-                obj["Limit"] = forLoopStartStep.Limit;
-                obj["LoopName"] = forLoopStartStep.LoopName;
+                jsonObject["Initial"] = forLoopStartStep.Initial;
+                jsonObject["Increment"] = forLoopStartStep.Increment;
+                jsonObject["Limit"] = forLoopStartStep.Limit;
+                jsonObject["LoopName"] = forLoopStartStep.LoopName;
 
                 if (forLoopStartStep.LoopBreakSteps != null)
                 {
-                    obj["LoopBreakSteps"] = JToken.FromObject(forLoopStartStep.LoopBreakSteps, serializer);
+                    jsonObject["LoopBreakSteps"] = JToken.FromObject(forLoopStartStep.LoopBreakSteps, serializer);
                 }
 
                 if (forLoopStartStep.LoopCompleteSteps != null)
                 {
-                    obj["LoopCompleteSteps"] = JToken.FromObject(forLoopStartStep.LoopCompleteSteps, serializer);
+                    jsonObject["LoopCompleteSteps"] = JToken.FromObject(forLoopStartStep.LoopCompleteSteps, serializer);
                 }
 
                 if (forLoopStartStep.LoopingSteps != null)
                 {
-                    obj["LoopingSteps"] = JToken.FromObject(forLoopStartStep.LoopingSteps, serializer);
+                    jsonObject["LoopingSteps"] = JToken.FromObject(forLoopStartStep.LoopingSteps, serializer);
                 }
                 break;
             case JumpToLabelStep jumpToLabelStep:
-                obj["JumpToLabelName"] = jumpToLabelStep.JumpToLabelName;
+                jsonObject["JumpToLabelName"] = jumpToLabelStep.JumpToLabelName;
                 if (jumpToLabelStep.InputParameters != null)
                 {
-                    obj["InputParameters"] = JToken.FromObject(jumpToLabelStep.InputParameters, serializer);
+                    jsonObject["InputParameters"] = JToken.FromObject(jumpToLabelStep.InputParameters, serializer);
                 }
                 break;
             case LabelStep labelStep:
-                obj["LabelName"] = labelStep.LabelName;
+                jsonObject["LabelName"] = labelStep.LabelName;
                 if (labelStep.InputParameters != null)
                 {
-                    obj["InputParameters"] = JToken.FromObject(labelStep.InputParameters, serializer);
+                    jsonObject["InputParameters"] = JToken.FromObject(labelStep.InputParameters, serializer);
                 }
 
                 if (labelStep.LabelSteps != null)
                 {
-                    obj["LabelSteps"] = JToken.FromObject(labelStep.LabelSteps, serializer);
+                    jsonObject["LabelSteps"] = JToken.FromObject(labelStep.LabelSteps, serializer);
                 }
                 break;
             case MethodStep methodStep:
-                obj["ParentObject"] = methodStep.ParentObject;
-                obj["MethodName"] = methodStep.MethodName;
-                obj["MethodResultType"] = methodStep.MethodResultType;
+                jsonObject["ParentObject"] = methodStep.ParentObject;
+                jsonObject["MethodName"] = methodStep.MethodName;
+                jsonObject["MethodResultType"] = methodStep.MethodResultType;
 
                 if (methodStep.OutParameters != null)
                 {
-                    obj["OutParameters"] = JToken.FromObject(methodStep.OutParameters, serializer);
+                    jsonObject["OutParameters"] = JToken.FromObject(methodStep.OutParameters, serializer);
                 }
                 break;
             case ListLoopStartStep listLoopStartStep:
                 if (listLoopStartStep.LoopBreakSteps != null)
                 {
-                    obj["LoopBreakSteps"] = JToken.FromObject(listLoopStartStep.LoopBreakSteps, serializer);
+                    jsonObject["LoopBreakSteps"] = JToken.FromObject(listLoopStartStep.LoopBreakSteps, serializer);
                 }
 
                 if (listLoopStartStep.LoopCompleteSteps != null)
                 {
-                    obj["LoopCompleteSteps"] = JToken.FromObject(listLoopStartStep.LoopCompleteSteps, serializer);
+                    jsonObject["LoopCompleteSteps"] = JToken.FromObject(listLoopStartStep.LoopCompleteSteps, serializer);
                 }
 
                 if (listLoopStartStep.List != null)
                 {
-                    obj["List"] = JToken.FromObject(listLoopStartStep.List, serializer);
+                    jsonObject["List"] = JToken.FromObject(listLoopStartStep.List, serializer);
                 }
-                obj["LoopName"] = listLoopStartStep.LoopName;
+                jsonObject["LoopName"] = listLoopStartStep.LoopName;
 
                 if (listLoopStartStep.LoopingSteps != null)
                 {
-                    obj["LoopingSteps"] = JToken.FromObject(listLoopStartStep.LoopingSteps, serializer);
+                    jsonObject["LoopingSteps"] = JToken.FromObject(listLoopStartStep.LoopingSteps, serializer);
                 }
                 break;
             case TodoStep todoStep:
-                obj["TodoDescription"] = todoStep.TodoDescription;
-                obj["IsComplex"] = todoStep.IsComplex;
+                jsonObject["TodoDescription"] = todoStep.TodoDescription;
+                jsonObject["IsComplex"] = todoStep.IsComplex;
                 break;
             case ValueStep valueStep:
-                obj["GetValueControl"] = valueStep.GetValueControl;
-                obj["GetValueProperty"] = valueStep.GetValueProperty;
-                obj["SetValueControl"] = valueStep.SetValueControl;
-                obj["SetValueProperty"] = valueStep.SetValueProperty;
+                jsonObject["GetValueControl"] = valueStep.GetValueControl;
+                jsonObject["GetValueProperty"] = valueStep.GetValueProperty;
+                jsonObject["SetValueControl"] = valueStep.SetValueControl;
+                jsonObject["SetValueProperty"] = valueStep.SetValueProperty;
                 if (!string.IsNullOrWhiteSpace(valueStep.StaticValue))
                 {
-                    obj["StaticValue"] = valueStep.StaticValue;
+                    jsonObject["StaticValue"] = valueStep.StaticValue;
                 }
-                obj["IsSensitiveData"] = valueStep.IsSensitiveData;
+                jsonObject["IsSensitiveData"] = valueStep.IsSensitiveData;
                 break;
         }
-        obj.WriteTo(writer);
+        jsonObject.WriteTo(writer);
     }
 
-    private void PopulateValuesForApplicationStep(BaseApplicationStep appStep, JObject obj)
+    private void PopulateValuesForApplicationStep(BaseApplicationStep appStep, JObject jsonObject)
     {
-        obj["ApplicationName"] = appStep.ApplicationName;
-        obj["ControlName"] = appStep.ControlName;
-        obj["ControlType"] = appStep.ControlType;
+        jsonObject["ApplicationName"] = appStep.ApplicationName;
+        jsonObject["ControlName"] = appStep.ControlName;
+        jsonObject["ControlType"] = appStep.ControlType;
     }
 }
