@@ -36,25 +36,25 @@ public class AgileDesktopContributor : BaseContributor, IAgileDesktopContributor
 	{
 		void AddFilesRecursive(string folder)
 		{
-			foreach (string item in mDirectoryService.GetFilesInDirectory(folder))
+			foreach (string file in mDirectoryService.GetFilesInDirectory(folder))
 			{
-				int num = item.IndexOf("AgileDesktop\\");
-				if (num >= 0)
+				int index = file.IndexOf("AgileDesktop\\");
+				if (index >= 0)
 				{
-					string text = item.Substring(num);
-					PackageFileType fileType = GetPackageFileType(Path.GetExtension(item));
-					packageCreator.AddFile(item, text, text, fileType, null, null);
+					string relativePath = file.Substring(index);
+					PackageFileType fileType = GetPackageFileType(Path.GetExtension(file));
+					packageCreator.AddFile(file, relativePath, relativePath, fileType, null, null);
 				}
 			}
-			foreach (string item2 in mDirectoryService.GetDirectoriesInDirectory(folder))
+			foreach (string subfolder in mDirectoryService.GetDirectoriesInDirectory(folder))
 			{
-				AddFilesRecursive(item2);
+				AddFilesRecursive(subfolder);
 			}
 		}
 		PackageFileType GetPackageFileType(string extension)
 		{
-			string a = extension.ToLower();
-			if (a == ".png" || a == ".jpg" || a == ".eot" || a == ".ttf" || a == ".woff" || a == ".otf")
+			string lowerExtension = extension.ToLower();
+			if (lowerExtension == ".png" || lowerExtension == ".jpg" || lowerExtension == ".eot" || lowerExtension == ".ttf" || lowerExtension == ".woff" || lowerExtension == ".otf")
 			{
 				return PackageFileType.Binary;
 			}
@@ -70,8 +70,8 @@ public class AgileDesktopContributor : BaseContributor, IAgileDesktopContributor
 		}
 		if (!deploymentFileResolver.IsAssetDeployment)
 		{
-			bool flag = mProjectSettingsService.HasSetting(AGILE_DESKTOP) && mProjectSettingsService.GetSettingValue<bool>(AGILE_DESKTOP);
-			if (flag && mAgileDesktopController.IsAgileDesktopAvailable && mAgileDesktopSearchPathService.GetUIFileDirectory(out var directory) && mDirectoryService.DirectoryExists(directory))
+			bool agileDesktopEnabled = mProjectSettingsService.HasSetting(AGILE_DESKTOP) && mProjectSettingsService.GetSettingValue<bool>(AGILE_DESKTOP);
+			if (agileDesktopEnabled && mAgileDesktopController.IsAgileDesktopAvailable && mAgileDesktopSearchPathService.GetUIFileDirectory(out var directory) && mDirectoryService.DirectoryExists(directory))
 			{
 				AddFilesRecursive(directory);
 			}
