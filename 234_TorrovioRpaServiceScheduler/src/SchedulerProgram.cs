@@ -206,8 +206,8 @@ namespace Torrovio.RpaService.Scheduler
 
         private static bool UnlockScreenAndLogon(string userName, SecureString password, int? sessionId)
         {
-            var obj = new LockScreenLogonProcessor();
-            bool isLoggedIn = obj.Logon(userName, password, sessionId);
+            var logonProcessor = new LockScreenLogonProcessor();
+            bool isLoggedIn = logonProcessor.Logon(userName, password, sessionId);
             if (isLoggedIn)
             {
                 Loggers.Info("Successfully logged in " + userName);
@@ -222,8 +222,8 @@ namespace Torrovio.RpaService.Scheduler
 
         private static bool UnlockScreen(string userName, SecureString password, int? sessionId)
         {
-            var obj = new LockScreenLogonProcessor();
-            bool isUnlockSuccesfull = obj.UnlockScreen(userName, password, sessionId);
+            var logonProcessor = new LockScreenLogonProcessor();
+            bool isUnlockSuccesfull = logonProcessor.UnlockScreen(userName, password, sessionId);
             if (isUnlockSuccesfull)
             {
                 Loggers.Info("Successfully unlocked screen for " + userName);
