@@ -185,7 +185,7 @@ namespace RaltaRix.Adapters.Text.Host.Fujitsu.HostTalk.IclHllapi
         {
             IntPtr window = IntPtr.Zero;
 
-            short hllapiFunction = 137;
+            short hllapiFunction = WinHllapi.Constants.Functions.GET_ICL_WINDOWHANDLE;
             // We must allocate an 18 byte buffer since
             // the HLLAPI function expects session identifier in first
             // one-byte parameter and the function will stomp the window handle
