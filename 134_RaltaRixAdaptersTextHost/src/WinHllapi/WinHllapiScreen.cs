@@ -24,7 +24,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             {
                 Diagnostic.TraceWarning(TraceCategory.TEXT, "GetScreenText: Your Windows HLLAPI application is not currently connected, or an invalid session ID was used.");
             }
-            short func = 5;
+            short func = Constants.Functions.COPYPS;
             StringBuilder buffer = new StringBuilder(new string('\0', 4096));
             short length = (short)buffer.Length;
             short position = 0;
@@ -186,7 +186,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             {
                 Diagnostic.TraceWarning(TraceCategory.TEXT, "FindFieldLength: Your Windows HLLAPI application is not currently connected, or an invalid session ID was used.");
             }
-            short func = 32;
+            short func = Constants.Functions.FINDFIELDLENGTH;
             string direction;
             switch (options)
             {
@@ -242,7 +242,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             {
                 Diagnostic.TraceWarning(TraceCategory.TEXT, "FindFieldPosition: Your Windows HLLAPI application is not currently connected, or an invalid session ID was used.");
             }
-            short func = 31;
+            short func = Constants.Functions.FINDFIELDPOSITION;
             string direction;
             switch (options)
             {
