@@ -121,7 +121,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
             {
                 Diagnostic.TraceWarning(TraceCategory.TEXT, "GetCursorPosition: Your Windows HLLAPI application is not currently connected, or an invalid session ID was used.");
             }
-            if (((object)mSession.Adapter.ScreenDefinition.TypeTag).Equals(WinHllapiHostType.UNIX.ToString()))
+            if (mSession.Adapter.ScreenDefinition.TypeTag.Equals(WinHllapiHostType.UNIX.ToString()))
             {
                 Diagnostic.TraceInfo(TraceCategory.TEXT, "QUERYCURSORLOC not supported on UNIX type screens");
                 return 1;

@@ -154,7 +154,7 @@ public class AutopilotTestRunner : IAutopilotTestRunner, IDisposable
         mEventAggregator.RegisterHandler<TestViewModelCompletedMessage>(TestViewModelCompletedHandler);
 
         // Push start test control
-        mAutopilotController.AddControl<IStartTestControl>((object)startTestControlInputs);
+        mAutopilotController.AddControl<IStartTestControl>(startTestControlInputs);
     }
 
     private void TestViewModelCompletedHandler(TestViewModelCompletedMessage message)
@@ -200,7 +200,7 @@ public class AutopilotTestRunner : IAutopilotTestRunner, IDisposable
         // Push test results control
         ComponentIdentity localComponentId = new ComponentIdentity(e.AutomationId);
         object[] testResultsControlInput = mTestInputProvider.GetTestResultsInputs(localComponentId, e.AutomationResult);
-        mAutopilotController.AddControl<ITestResultsControl>((object)testResultsControlInput);
+        mAutopilotController.AddControl<ITestResultsControl>(testResultsControlInput);
     }
 
     private void ResultsViewModelCompletedHandler(ResultsViewModelCompletedMessage message)

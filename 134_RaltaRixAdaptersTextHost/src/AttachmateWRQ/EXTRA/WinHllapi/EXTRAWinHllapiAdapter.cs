@@ -193,7 +193,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.WinHllapi
             if (this.Site != null && !this.Site.DesignMode && mSessionManagementService != null)
             {
                 int id = (int)DynamicSessionID;
-                mSessionManagementService.FreeSessionReservation((int)id);
+                mSessionManagementService.FreeSessionReservation(id);
                 Diagnostic.TraceVerbose(Diagnostics.TraceCategory.AUTOMATION_BROKER, $"Freed session ID {id}");
             }
         }

@@ -448,7 +448,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.Reflection2007.DotNet
                 }
                 else
                 {
-                    mSessionView = frame.CreateView((object)mIbmTerminal);
+                    mSessionView = frame.CreateView(mIbmTerminal);
                 }
                 if (mSessionView != null)
                     mSessionView.Focus();

@@ -188,7 +188,7 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM
             if (position >= Columns)
             {
                 row = ((position / Columns) + 1);
-                col = (position - (((int)row - 1) * Columns)) + 1;
+                col = (position - ((row - 1) * Columns)) + 1;
             }
             else
             {
