@@ -143,12 +143,12 @@ namespace Torrovio.Autopilot.Design.Services
       if (controlNames.Contains(name.ToLower()))
       {
         var counter = 1;
-        var enumerator = name + (counter++).ToString();
-        while (controlNames.Contains(enumerator.ToLower()))
+        var numberedName = name + (counter++).ToString();
+        while (controlNames.Contains(numberedName.ToLower()))
         {
-          enumerator = name + (counter++).ToString();
+          numberedName = name + (counter++).ToString();
         }
-        name = enumerator;
+        name = numberedName;
       }
       controlNames.Add(name.ToLower());
 
