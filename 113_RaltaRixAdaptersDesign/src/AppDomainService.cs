@@ -32,9 +32,7 @@ namespace RaltaRix.Adapters.Design
 				if (instanceType == null)
 					return null;
 
-				object instance = Activator.CreateInstance(instanceType);
-
-				return instance;
+				return Activator.CreateInstance(instanceType);
 			}
 		}
 

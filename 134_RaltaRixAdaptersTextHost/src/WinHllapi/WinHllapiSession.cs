@@ -1566,9 +1566,7 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
 
         protected internal string WinHLLAPI_S(ref short lpwFunction, StringBuilder lpString, ref short lpwLength, ref short lpwReturnCode)
         {
-            string result = string.Empty;
-            result = mWinHllapiRemoting.RemoteWinHllapi.WinHLLAPI_S(ref lpwFunction, lpString, ref lpwLength, ref lpwReturnCode);
-            return result;
+            return mWinHllapiRemoting.RemoteWinHllapi.WinHLLAPI_S(ref lpwFunction, lpString, ref lpwLength, ref lpwReturnCode);
         }
 
         protected internal void WinHLLAPI(ref short lpwFunction, ref byte[] lpString, ref short lpwLength, ref short lpwReturnCode)
@@ -1596,14 +1594,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
 
         protected internal bool WinHLLAPICleanup()
         {
-            bool result = mWinHllapiRemoting.RemoteWinHllapi.WinHLLAPICleanup();
-            return result;
+            return mWinHllapiRemoting.RemoteWinHllapi.WinHLLAPICleanup();
         }
 
         protected internal int WinHLLAPICancelAsyncRequest(IntPtr hAsyncTaskID, short wFunction)
         {
-            int result = mWinHllapiRemoting.RemoteWinHllapi.WinHLLAPICancelAsyncRequest(hAsyncTaskID, wFunction);
-            return result;
+            return mWinHllapiRemoting.RemoteWinHllapi.WinHLLAPICancelAsyncRequest(hAsyncTaskID, wFunction);
         }
 
         protected internal int WinHLLAPIStartup(short wVersionRequired, ref LPWHLLAPIDATA lpData)

@@ -96,8 +96,7 @@ public class AutomationNamingService : IAutomationNamingService
         if (cancellationToken.IsCancellationRequested || choice == 1) return null;
         if (choice == 0) return initialName;
 
-        var name = GetUserEnteredName(creationDirectory, cancellationToken);
-        return name;
+        return GetUserEnteredName(creationDirectory, cancellationToken);
     }
 
     /// <inheritdoc cref="IAutomationNamingService.GenerateAutomationNameFromGoal"/>

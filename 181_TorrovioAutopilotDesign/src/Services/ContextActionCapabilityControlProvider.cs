@@ -57,9 +57,7 @@ public class ContextActionCapabilityControlProvider : IContextActionCapabilityCo
         }
 
         // Pass through constructor arguments using the control service
-        ContentControl control = mControlService.GetControl(controlType, arguments);
-
-        return control;
+        return mControlService.GetControl(controlType, arguments);
     }
 
     #region Private Members

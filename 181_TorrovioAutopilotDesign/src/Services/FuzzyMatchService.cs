@@ -73,8 +73,7 @@ namespace Torrovio.Autopilot.Design.Services
 			string targetLower = target.ToLower();
 
 			matchRatio = Fuzz.Ratio(srcLower, targetLower);
-			FuzzyMatchConfidence confidence = EvaluateConfidence(matchRatio);
-			return confidence;
+			return EvaluateConfidence(matchRatio);
 		}
 
 		public string GetBestFuzzyMatch(string source, IEnumerable<string> targetList, out FuzzyMatchConfidence confidence)

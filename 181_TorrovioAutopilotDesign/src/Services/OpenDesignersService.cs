@@ -238,8 +238,7 @@ namespace Torrovio.Autopilot.Design.Services
                 return mDesigners.FirstOrDefault(p => p.FileInfo == null && p.DisplayName == PROJECT);
             }
 
-            OpenDesignerModel activeDesigner = mDesigners.FirstOrDefault(p => p.FileInfo != null && string.Equals(p.FileInfo.Path, activeDesignerInfo.Path, StringComparison.OrdinalIgnoreCase));
-            return activeDesigner;
+            return mDesigners.FirstOrDefault(p => p.FileInfo != null && string.Equals(p.FileInfo.Path, activeDesignerInfo.Path, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

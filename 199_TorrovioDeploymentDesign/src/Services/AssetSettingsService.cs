@@ -75,8 +75,7 @@ namespace Torrovio.Deployment.Design.Services
             {
                 return null;
             }
-            AssetSettingsModel assetSettingsModel = mPersistenceService.Load<AssetSettingsModel>(baseFile);
-            return assetSettingsModel;
+            return mPersistenceService.Load<AssetSettingsModel>(baseFile);
         }
 
         private AssetSettingsModel GetSettingsForProject(bool initializeIfMissing)

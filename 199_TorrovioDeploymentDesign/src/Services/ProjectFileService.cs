@@ -192,8 +192,7 @@ public class ProjectFileService : IProjectFileService, IFileService
 		}
 		if (mAssetManager.IsAssetItem(filePath))
 		{
-			string text = mAssetManager.ReadAllText(filePath);
-			return text.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			return mAssetManager.ReadAllText(filePath).Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 		}
 		return Array.Empty<string>();
 	}

@@ -163,8 +163,7 @@ namespace Torrovio.RASL.Parser
 
 		public Token Next(Token startingToken, TokenType tokenType)
 		{
-			var foundToken = mTokens.FirstOrDefault(t => t.Index > startingToken.Index && t.TokenType == tokenType);
-			return foundToken;
+			return mTokens.FirstOrDefault(t => t.Index > startingToken.Index && t.TokenType == tokenType);
 		}
 
 		public Token NextNonTrivia(Token token, out TokenBlock leadingTrivia)

@@ -218,8 +218,7 @@ namespace Torrovio.RASL.Syntax
 
         public override string ToString()
         {
-            var syntax = string.Join(string.Empty, SyntaxParts.Select(s => s.ToString()));
-            return syntax;
+            return string.Join(string.Empty, SyntaxParts.Select(s => s.ToString()));
         }
 
         public void AddEndOfStatement()

@@ -461,9 +461,7 @@ public class SyntaxFactory(IDIProvider diProvider) : ISyntaxFactory
         mGeneratedTodos.Add(todoSyntax);
 
         // Invoke the generated TODO in place of the invalid syntax
-        var methodInvoke = new MethodInvokeSyntax(name);
-
-        return methodInvoke;
+        return new MethodInvokeSyntax(name);
     }
 
     private bool IsOpenBody(Token token)

@@ -11,8 +11,7 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.Common
         {
             AxFieldInfo field1 = (AxFieldInfo)x;
             AxFieldInfo field2 = (AxFieldInfo)y;
-            int returnVal = field2.StartOffset.CompareTo(field1.StartOffset);
-            return returnVal;
+            return field2.StartOffset.CompareTo(field1.StartOffset);
         }
 
         #endregion
