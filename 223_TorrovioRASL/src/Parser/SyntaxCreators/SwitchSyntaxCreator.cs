@@ -132,14 +132,14 @@ public class SwitchSyntaxCreator(ISyntaxFactory syntaxFactory)
 				break;
 			}
 
-			var closeBraceToken2 = remainingTokens.NextMatching(openBraceToken);
-			if (closeBraceToken2 == null)
+			var caseCloseBraceToken = remainingTokens.NextMatching(openBraceToken);
+			if (caseCloseBraceToken == null)
 			{
 				throw new SyntaxException("Expected }", openBraceToken.RightIndex);
 			}
-			var caseTokens = remainingTokens.BeforeAndIncluding(closeBraceToken2);
+			var caseTokens = remainingTokens.BeforeAndIncluding(caseCloseBraceToken);
 
-			remainingTokens = remainingTokens.After(closeBraceToken2);
+			remainingTokens = remainingTokens.After(caseCloseBraceToken);
 
 			caseTokens = caseTokens.TrimTrivia(out var caseLeadingTrivia, out var caseTrailingTrivia);
 
