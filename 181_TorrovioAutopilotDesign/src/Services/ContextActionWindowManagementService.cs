@@ -36,8 +36,8 @@ public class ContextActionWindowManagementService : IContextActionWindowManageme
         if (onClosed == null) throw new ArgumentNullException(nameof(onClosed));
         args.OnClosed = onClosed;
         Window owner = mWindowManagementService.GetMainWindow();
-        Dictionary<string, object> args2 = new(){{"Owner", owner}};
-        mDialogService.ShowWindow<ContextActionWindow>(args, args2);
+        Dictionary<string, object> windowProperties = new(){{"Owner", owner}};
+        mDialogService.ShowWindow<ContextActionWindow>(args, windowProperties);
     }
 
     #region Private Members
