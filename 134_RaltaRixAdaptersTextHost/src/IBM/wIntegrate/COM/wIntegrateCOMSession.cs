@@ -108,10 +108,10 @@ namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrate.COM {
 
     internal string GetScreenText() {
       if (mIDisplayAreaInstance != null) {
-        object o = null;
+        object textValue = null;
 
         try {
-          o = mIDisplayAreaType.InvokeMember("Text",
+          textValue = mIDisplayAreaType.InvokeMember("Text",
                                              BindingFlags.GetProperty,
                                              null,
                                              mIDisplayAreaInstance,
@@ -122,12 +122,12 @@ namespace RaltaRix.Adapters.Text.Host.IBM.wIntegrate.COM {
         }
 
         // If we got a string back, sanitize it and return it
-        if (o != null && o is string) {
+        if (textValue != null && textValue is string) {
           // Remove any newlines
-          var sText = (o as string);
-          sText = sText.Replace("\n", "");
-          sText = sText.Replace("\r", "");
-          return sText;
+          var screenText = (textValue as string);
+          screenText = screenText.Replace("\n", "");
+          screenText = screenText.Replace("\r", "");
+          return screenText;
         }
 
         throw new NativeException(0, "get_Text returned a type other than string");
