@@ -72,8 +72,7 @@ public class RemoteAssetDownloadService : IRemoteAssetDownloadService, IAssetDow
 			errorMessage = SERVER_CONNECTION_ERROR;
 			return false;
 		}
-		KnownFileType[] array = mSupportedFileTypes;
-		foreach (KnownFileType type in array)
+		foreach (KnownFileType type in mSupportedFileTypes)
 		{
 			IEnumerable<PackageAssetVersion> packageAssetVersions = mPackageServerClient.GetAssetVersions(packageId, EnumExtensions.GetEnumDescription(type));
 			if (packageAssetVersions != null && packageAssetVersions.Any())
