@@ -178,8 +178,8 @@ namespace RaltaRix.Controls
 
             //Index     O.	Index as int
             PropertyInfo outputIndex = typeof (ForLoop).GetProperty("Index");
-            DataFitting p1 = new DataFitting(UniqueId, outputIndex, "Index", Site);
-            BodyFittings.Add(p1);
+            DataFitting indexFitting = new DataFitting(UniqueId, outputIndex, "Index", Site);
+            BodyFittings.Add(indexFitting);
 
             // now iv
             PropertyInfo initialInfo = typeof (ForLoop).GetProperty("Initial");

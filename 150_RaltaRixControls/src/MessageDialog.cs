@@ -350,8 +350,7 @@ namespace RaltaRix.Controls
 			// Example: YesNo (0x4) | Question (0x20) | Button2 (0x100) | 0x41000 gives 0x41124.
 			// IntPtr.Zero gives the box no owner window, and language 0 leaves button text to the
 			// system. A return of 0 casts to DialogResult.None.
-			DialogResult topReturn = (DialogResult)MessageBoxEx(IntPtr.Zero, message, caption,(uint) mButtons | (uint) mIcon |(uint) mDefaultButton | topMost , 0 );
-			return topReturn;
+			return (DialogResult)MessageBoxEx(IntPtr.Zero, message, caption,(uint) mButtons | (uint) mIcon |(uint) mDefaultButton | topMost , 0 );
 		}
 
 		public static DialogResult Show(string message, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
@@ -366,8 +365,7 @@ namespace RaltaRix.Controls
 			// TopMost setting to consult.
 			uint topMost = MBModal.MB_SYSTEMMODAL | MBSpecial.MB_TOPMOST;
 
-			DialogResult topReturn = (DialogResult)MessageBoxEx(IntPtr.Zero, message, caption,(uint) buttons | (uint) icon |(uint) defaultButton | topMost , 0 );
-			return topReturn;
+			return (DialogResult)MessageBoxEx(IntPtr.Zero, message, caption,(uint) buttons | (uint) icon |(uint) defaultButton | topMost , 0 );
 		}
 		#endregion
 

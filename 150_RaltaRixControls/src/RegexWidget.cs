@@ -101,8 +101,7 @@ namespace RaltaRix.Controls
         public string Replace(string input)
         {
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(mPattern);
-            string result = regex.Replace(input, mReplace);
-            return result;
+            return regex.Replace(input, mReplace);
         }
         #endregion
     }

@@ -99,8 +99,7 @@ namespace RaltaRix.Controls
         [MemberVisibility(MemberVisibilityLevel.Common)]
         public String Substring(String stringValue, int startIndex)
         {
-            String retString = stringValue.Substring(startIndex);
-            return retString;
+            return stringValue.Substring(startIndex);
         }
         [MemberVisibility(MemberVisibilityLevel.Common)]
         public String Substring(String stringValue, int startIndex, int length)
@@ -119,44 +118,37 @@ namespace RaltaRix.Controls
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String Replace(String stringValue, String oldValue, String newValue)
         {
-            String retString = stringValue.Replace(oldValue, newValue);
-            return retString;
+            return stringValue.Replace(oldValue, newValue);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public int IndexOf(String stringValue, String match, int startIndex, int count)
         {
-            int index = stringValue.IndexOf(match, startIndex, count);
-            return index;
+            return stringValue.IndexOf(match, startIndex, count);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public int IndexOf(String stringValue, String match, int startIndex)
         {
-            int index = stringValue.IndexOf(match, startIndex);
-            return index;
+            return stringValue.IndexOf(match, startIndex);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public int IndexOf(String stringValue, String match)
         {
-            int index = stringValue.IndexOf(match);
-            return index;
+            return stringValue.IndexOf(match);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public int LastIndexOf(String stringValue, String match, int startIndex, int count)
         {
-            int index = stringValue.LastIndexOf(match, startIndex, count);
-            return index;
+            return stringValue.LastIndexOf(match, startIndex, count);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public int LastIndexOf(String stringValue, String match, int startIndex)
         {
-            int index = stringValue.LastIndexOf(match, startIndex);
-            return index;
+            return stringValue.LastIndexOf(match, startIndex);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public int LastIndexOf(String stringValue, String match)
         {
-            int index = stringValue.LastIndexOf(match);
-            return index;
+            return stringValue.LastIndexOf(match);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public bool StartsWith(String stringValue, String match)
@@ -171,50 +163,42 @@ namespace RaltaRix.Controls
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String Insert(String stringValue, int startIndex, String newValue)
         {
-            String retString = stringValue.Insert(startIndex, newValue);
-            return retString;
+            return stringValue.Insert(startIndex, newValue);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String Remove(String stringValue, int startIndex)
         {
-            String retString = stringValue.Remove(startIndex, stringValue.Length - startIndex);
-            return retString;
+            return stringValue.Remove(startIndex, stringValue.Length - startIndex);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String Remove(String stringValue, int startIndex, int count)
         {
-            String retString = stringValue.Remove(startIndex, count);
-            return retString;
+            return stringValue.Remove(startIndex, count);
         }
         [MemberVisibility(MemberVisibilityLevel.Common)]
         public String Trim(String stringValue)
         {
-            String retString = stringValue.Trim();
-            return retString;
+            return stringValue.Trim();
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String ToUpper(String stringValue)
         {
-            String retString = stringValue.ToUpper();
-            return retString;
+            return stringValue.ToUpper();
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String ToLower(String stringValue)
         {
-            String retString = stringValue.ToLower();
-            return retString;
+            return stringValue.ToLower();
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String PadRight(String stringValue, int totalWidth)
         {
-            String retString = stringValue.PadRight(totalWidth);
-            return retString;
+            return stringValue.PadRight(totalWidth);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String PadLeft(String stringValue, int totalWidth)
         {
-            String retString = stringValue.PadLeft(totalWidth);
-            return retString;
+            return stringValue.PadLeft(totalWidth);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public bool IsRegexMatch(String stringValue, String expression)
@@ -222,8 +206,7 @@ namespace RaltaRix.Controls
             // Create a new Regex object.
             Regex r = new Regex(expression);
             // Check for a match.
-            bool isMatch = r.IsMatch(stringValue);
-            return isMatch;
+            return r.IsMatch(stringValue);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String RegexReplace(String stringValue, String expression, String newValue)
@@ -231,8 +214,7 @@ namespace RaltaRix.Controls
             // Create a new Regex object.
             Regex r = new Regex(expression);
             // Check for a match and, if found, do the replace.
-            String retString = r.Replace(stringValue, newValue);
-            return retString;
+            return r.Replace(stringValue, newValue);
         }
         
 		[MemberVisibility(MemberVisibilityLevel.Programmatic)]
@@ -241,8 +223,7 @@ namespace RaltaRix.Controls
             // Create a new Regex object.
             Regex r = new Regex(expression);
             // Check for a match and, if found, do the replace.
-            String retString = r.Replace(stringValue, newValue, count, startat);
-            return retString;
+            return r.Replace(stringValue, newValue, count, startat);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String RegexReplace(String stringValue, String expression, String newValue, int count)
@@ -250,8 +231,7 @@ namespace RaltaRix.Controls
             // Create a new Regex object.
             Regex r = new Regex(expression);
             // Check for a match and, if found, do the replace.
-            String retString = r.Replace(stringValue, newValue, count);
-            return retString;
+            return r.Replace(stringValue, newValue, count);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String Format(String formatString, params String[] list)

@@ -223,8 +223,7 @@ namespace RaltaRix.Controls
             // Create a new Regex object.
             Regex r = new Regex(expression);
             // Check for a match.
-            bool isMatch = r.IsMatch(mValue);
-            return isMatch;
+            return r.IsMatch(mValue);
         }
         [MemberVisibility(MemberVisibilityLevel.Programmatic)]
         public String RegexReplace(String expression, String newValue)

@@ -75,8 +75,7 @@ namespace RaltaRix.Controls
         [MemberVisibility(MemberVisibilityLevel.Common)]
         public string Substring(string input)
         {
-            string sub = input.Substring(mStart, mLength);
-            return sub;
+            return input.Substring(mStart, mLength);
         }
 	}
 }

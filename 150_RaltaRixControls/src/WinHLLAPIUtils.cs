@@ -227,7 +227,7 @@ namespace RaltaRix.Controls
         public char[] QuerySessions()
         {
             // use the 'Query sessions' function to retrieve a list of sessions.
-            short func = 10;
+            short func = Functions.QUERYSESSIONS;
 
             // retrieve the data as if all of the sessions are available.
             var length = 16 * 12;
@@ -252,7 +252,7 @@ namespace RaltaRix.Controls
             // translate the returned error code, if any.
             switch (mode)
             {
-                case 0:
+                case ReturnCodes.WHLLOK:
                     // no error. The buffer contains as many records as were
                     // created and available.
                     var sessions = new char[26];
@@ -268,11 +268,11 @@ namespace RaltaRix.Controls
                     Array.Resize(ref sessions, size);
                     Array.Sort(sessions);
                     return sessions;
-                case 1:
+                case ReturnCodes.WHLLNOTCONNECTED:
                     throw new Exception("An invalid presentation space was specified, or was not connected for window services.");
-                case 2:
+                case ReturnCodes.WHLLPARAMETERERROR:
                     throw new Exception("An invalid option (or string length) was specified.");
-                case 9:
+                case ReturnCodes.WHLLSYSERROR:
                     throw new Exception("The function failed due to a system error.");
                 default:
                     throw new Exception("Unknown error.");

@@ -358,8 +358,7 @@ namespace RaltaRix.Controls.CallScripting
 			/// </returns>
 			public override object[] GetCustomAttributes(bool inherit)
 			{
-				Attribute[] attrs = new Attribute[0];
-				return attrs;
+				return new Attribute[0];
 			}
 
 			/// <summary>
@@ -372,8 +371,7 @@ namespace RaltaRix.Controls.CallScripting
 			/// </returns>
 			public override object[] GetCustomAttributes(Type attributeType, bool inherit)
 			{
-				Attribute[] attrs = new Attribute[0];
-				return attrs;
+				return new Attribute[0];
 			}
 
 			/// <summary>
@@ -419,8 +417,7 @@ namespace RaltaRix.Controls.CallScripting
 			/// </returns>
 			public override MethodInfo[] GetAccessors(bool nonPublic)
 			{
-				MethodInfo[] mis = new MethodInfo[0];
-				return mis;
+				return new MethodInfo[0];
 			}
 
 			/// <summary>
@@ -443,8 +440,7 @@ namespace RaltaRix.Controls.CallScripting
 			/// </returns>
 			public override ParameterInfo[] GetIndexParameters()
 			{
-				ParameterInfo[] pis = new ParameterInfo[0];
-				return pis;
+				return new ParameterInfo[0];
 			}
 			
 			/// <summary>

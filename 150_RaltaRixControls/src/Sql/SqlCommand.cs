@@ -242,14 +242,12 @@ namespace RaltaRix.Controls.Sql
 
             public override object[] GetCustomAttributes(bool inherit)
             {
-                Attribute[] attributes = new Attribute[0];
-                return attributes;
+                return new Attribute[0];
             }
 
             public override object[] GetCustomAttributes(Type attributeType, bool inherit)
             {
-                Attribute[] attributes = new Attribute[0];
-                return attributes;
+                return new Attribute[0];
             }
 
             public override bool IsDefined(Type attributeType, bool inherit)

@@ -108,10 +108,10 @@ namespace RaltaRix.Controls.Threading
             string uniqueName = this.GetUniquePropertyName();
             System.Reflection.PropertyInfo property = this.DynamicMembers.AddProperty(uniqueName, typeof(WaitHandle), false, true);
 
-            DataFitting fitting2 = new DataFitting(this.UniqueId, property, Site as IServiceProvider);
-            fitting2.DisplayName = "";
-            fitting2.Deletable = true;
-            this.BodyFittings.Add(fitting2);
+            DataFitting fitting = new DataFitting(this.UniqueId, property, Site as IServiceProvider);
+            fitting.DisplayName = "";
+            fitting.Deletable = true;
+            this.BodyFittings.Add(fitting);
 
             this.FireFittingsChanged();
         }

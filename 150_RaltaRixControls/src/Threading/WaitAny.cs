@@ -112,10 +112,10 @@ namespace RaltaRix.Controls.Threading
             System.Reflection.EventInfo associateEvent = this.DynamicMembers.AddEvent(EVENT_BASE_NAME + uniqueName, typeof(RaltaRix.Automation.ExecutionEventHandler));
             System.Reflection.PropertyInfo property = this.DynamicMembers.AddProperty(uniqueName, typeof(WaitHandle), false, true);
   
-            CustomFitting fitting2 = new CustomFitting(string.Empty, this.UniqueId, property, this.UniqueId, associateEvent,
+            CustomFitting fitting = new CustomFitting(string.Empty, this.UniqueId, property, this.UniqueId, associateEvent,
                 Site as IServiceProvider);
-            fitting2.Deletable = true;
-            this.BodyFittings.Add(fitting2);
+            fitting.Deletable = true;
+            this.BodyFittings.Add(fitting);
 
             this.FireFittingsChanged();
         }

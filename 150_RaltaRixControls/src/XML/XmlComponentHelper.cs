@@ -50,15 +50,13 @@ namespace RaltaRix.Controls.XML
         // contains a reference to the node.
         internal static XmlElementComponent XmlNodeToXmlElementComponent(XmlDocumentComponent document, XmlNode node)
         {
-            XmlElementComponent result = new XmlElementComponent(document, node);
-            return result;
+            return new XmlElementComponent(document, node);
         }
 
         // Create a new XmlElementComponent that belongs to the given document.
         internal static XmlElementComponent XmlElementComponentFromXml(XmlDocumentComponent document, string xml)
         {
-            XmlElementComponent result = new XmlElementComponent(document, GetNodeFromXmlString(xml));
-            return result;
+            return new XmlElementComponent(document, GetNodeFromXmlString(xml));
         }
 
         // Convert an xmlstring to an XmlNode in order to create XmlElementComponents from a string

@@ -971,10 +971,10 @@ namespace RaltaRix.Controls.XML
                 {
                     XPathNavigator navigator = mXmlNode.CreateNavigator();
                     if (navigator == null) throw new XPathException(string.Format(XPATH_NAVIGATOR_EXCEPTION_FMT, xpath));
-                    XPathNavigator navigator2 = navigator.SelectSingleNode(xpath, mXmlDocumentComponent.XmlNameSpaceManager);
-                    if (navigator2 != null)
+                    XPathNavigator selectedNavigator = navigator.SelectSingleNode(xpath, mXmlDocumentComponent.XmlNameSpaceManager);
+                    if (selectedNavigator != null)
                     {
-                        navigator2.InsertAfter(xml);
+                        selectedNavigator.InsertAfter(xml);
                         retVal = true;
                     }
                     else
@@ -1006,10 +1006,10 @@ namespace RaltaRix.Controls.XML
                 {
                     XPathNavigator navigator = mXmlNode.CreateNavigator();
                     if (navigator == null) throw new XPathException(string.Format(XPATH_NAVIGATOR_EXCEPTION_FMT, xpath));
-                    XPathNavigator navigator2 = navigator.SelectSingleNode(xpath, mXmlDocumentComponent.XmlNameSpaceManager);
-                    if (navigator2 != null)
+                    XPathNavigator selectedNavigator = navigator.SelectSingleNode(xpath, mXmlDocumentComponent.XmlNameSpaceManager);
+                    if (selectedNavigator != null)
                     {
-                        navigator2.InsertBefore(xml);
+                        selectedNavigator.InsertBefore(xml);
                         retVal = true;
                     }
                     else
@@ -1138,10 +1138,10 @@ namespace RaltaRix.Controls.XML
                 {
                     XPathNavigator navigator = mXmlNode.CreateNavigator();
                     if (navigator == null) throw new XPathException(string.Format(XPATH_NAVIGATOR_EXCEPTION_FMT, xpath));
-                    XPathNavigator navigator2 = navigator.SelectSingleNode(xpath, mXmlDocumentComponent.XmlNameSpaceManager);
-                    if (navigator2 != null)
+                    XPathNavigator selectedNavigator = navigator.SelectSingleNode(xpath, mXmlDocumentComponent.XmlNameSpaceManager);
+                    if (selectedNavigator != null)
                     {
-                        navigator2.ReplaceSelf(xml);
+                        selectedNavigator.ReplaceSelf(xml);
                         retVal = true;
                     }
                     else
@@ -1185,8 +1185,7 @@ namespace RaltaRix.Controls.XML
                 XmlNodeList nodes = mXmlNode.SelectNodes(xpath, mXmlDocumentComponent.XmlNameSpaceManager);
                 if (nodes != null)
                 {
-                    List<XmlElementComponent> elements = XmlComponentHelper.XmlNodeListToElementList(this.Document, nodes);
-                    return elements;
+                    return XmlComponentHelper.XmlNodeListToElementList(this.Document, nodes);
                 }
             }
             return null;
