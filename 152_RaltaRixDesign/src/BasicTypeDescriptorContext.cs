@@ -15,7 +15,7 @@ namespace RaltaRix.Design
       get
       {
         if (!(this.Instance is IComponent instance))
-          return (IContainer) null;
+          return null;
         return instance.Site?.Container;
       }
     }
@@ -40,13 +40,13 @@ namespace RaltaRix.Design
     {
       if (this.mComponentChangeService == null)
         return false;
-      this.mComponentChangeService.OnComponentChanging(this.Instance, (MemberDescriptor) this.PropertyDescriptor);
+      this.mComponentChangeService.OnComponentChanging(this.Instance, this.PropertyDescriptor);
       return true;
     }
 
     public void OnComponentChanged()
     {
-      this.mComponentChangeService?.OnComponentChanged(this.Instance, (MemberDescriptor) null, (object) null, (object) null);
+      this.mComponentChangeService?.OnComponentChanged(this.Instance, null, null, null);
     }
   }
 }

@@ -143,8 +143,7 @@ namespace RaltaRix.Design
             if (uniqueId == null)
                 throw new ArgumentNullException("uniqueId");
 
-            ComponentIdentityCollection componentIds = this.mCache.GetReferencedIds(uniqueId, false, false);
-            return componentIds;
+            return this.mCache.GetReferencedIds(uniqueId, false, false);
         }
 
         public ComponentIdentityCollection GetDependantComponentIds(ComponentIdentity uniqueId, bool includeDeletedComponents)
@@ -152,8 +151,7 @@ namespace RaltaRix.Design
             if (uniqueId == null)
                 throw new ArgumentNullException("uniqueId");
 
-            ComponentIdentityCollection componentIds = this.mCache.GetReferencedIds(uniqueId, true, true,includeDeletedComponents);
-            return componentIds;
+            return this.mCache.GetReferencedIds(uniqueId, true, true,includeDeletedComponents);
         }
 
         public string[] GetDependantComponentNames(ComponentIdentity uniqueId)
@@ -182,8 +180,7 @@ namespace RaltaRix.Design
             if (parentId == null)
                 throw new ArgumentNullException("parentId");
 
-            ComponentIdentityCollection componentIds = this.mCache.GetConnectableIds(uniqueId, parentId);
-            return componentIds;
+            return this.mCache.GetConnectableIds(uniqueId, parentId);
         }
 
         public ComponentIdentityCollection GetComponentConnectableIds(ComponentIdentity uniqueId)

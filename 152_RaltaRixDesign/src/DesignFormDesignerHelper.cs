@@ -94,8 +94,8 @@ namespace RaltaRix.Design
 				if(obj is Control control) {			
 					// see if this guy has any parents selected.  If so, we don't want to upgrade.
 					bool parentFound = false;
-					foreach(Object obj2 in objects) {
-						if (obj != obj2 && IsParentControl(obj as Control, obj2)) {
+					foreach(Object other in objects) {
+						if (obj != other && IsParentControl(control, other)) {
 							parentFound = true;
 							break;
 						}

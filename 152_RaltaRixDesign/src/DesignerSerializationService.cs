@@ -109,8 +109,7 @@ public class DesignerSerializationService : IDesignerSerializationService, IDisp
 		}
 		try {
 			using (DesignerComponentSerializationStore store = (DesignerComponentSerializationStore) serializationData) {
-				ICollection result = serializationService.Deserialize(store, host.Container);
-				return result;
+				return serializationService.Deserialize(store, host.Container);
 			}
 		} finally {
 			if (helper != null) {

@@ -128,8 +128,7 @@ namespace RaltaRix.Design
                             return (MemberInfo)method;
                         case MemberTypes.Property:
                             var propertyType = Type.GetType(m.ReturnType);
-                            var property = declaringType.GetProperties().Cast<PropertyInfo>().Where(dp => dp.Name == m.Name && dp.PropertyType == propertyType).FirstOrDefault();
-                            return property;
+                            return declaringType.GetProperties().Cast<PropertyInfo>().Where(dp => dp.Name == m.Name && dp.PropertyType == propertyType).FirstOrDefault();
                         case MemberTypes.Event:
                             var eventReturnType = Type.GetType(m.ReturnType);
                             var eventInfo = declaringType.GetEvents().Cast<EventInfo>().Where(e => {

@@ -32,25 +32,25 @@ class StandardValuesListBox : ListBox {
       if (mEditor.mPaintValueSupported) {
         Pen p = new Pen(ForeColor);
         try {
-          Rectangle r2 = e.Bounds;
+          Rectangle previewBounds = e.Bounds;
           // One pixel less so the preview frame's bottom edge stays within the item.
-          r2.Height -= 1;
+          previewBounds.Height -= 1;
           if (mEditor.ShowPreviewOnly) {
             // Full item preview thing...
-            r2.X += 2;
-            r2.Width -= 5;
+            previewBounds.X += 2;
+            previewBounds.Width -= 5;
           }
           else {
             // A 20 px preview at X+2 and the text moved 22 px. With bounds from 0 the preview
             // spans 2 to 22 and the text starts at 22.
-            r2.Width = 20;
-            r2.X += 2;
+            previewBounds.Width = 20;
+            previewBounds.X += 2;
             // Make room.
             r.X += 22;
             r.Width -= 22;
           }
-          mEditor.Editor.PaintValue(val, e.Graphics, r2);
-          e.Graphics.DrawRectangle(p, r2);
+          mEditor.Editor.PaintValue(val, e.Graphics, previewBounds);
+          e.Graphics.DrawRectangle(p, previewBounds);
         }
         finally {
           p.Dispose();

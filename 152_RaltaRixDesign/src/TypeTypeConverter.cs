@@ -85,8 +85,7 @@ public class TypeTypeConverter : TypeConverter
                 else
                 {
                     // This call neither throws nor ignores case, so an unresolved name gives null.
-                    var rtValue = RaltaRix.ComponentModel.Descriptor.TypeResolutionService.GetType(shortName, false, false);
-                    return rtValue;
+                    return RaltaRix.ComponentModel.Descriptor.TypeResolutionService.GetType(shortName, false, false);
                 }
             }
             catch
