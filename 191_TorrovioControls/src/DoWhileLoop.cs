@@ -62,16 +62,16 @@ namespace Torrovio.Controls
         /// </summary>
         protected override void CreateDataFittings()
         {
-            System.Reflection.EventInfo evenInfo = typeof(DoWhileLoop).GetEvent("Iteration");
-            ExecutionFitting executionFitting = new ExecutionFitting("Do", null, null, this.UniqueId, evenInfo, base.Site);
+            System.Reflection.EventInfo eventInfo = typeof(DoWhileLoop).GetEvent("Iteration");
+            ExecutionFitting executionFitting = new ExecutionFitting("Do", null, null, this.UniqueId, eventInfo, base.Site);
             this.BodyFittings.Add(executionFitting);
 
-            evenInfo = typeof(DoWhileLoop).GetEvent("Evaluate");
-            ExecutionFitting elementevaluate = new ExecutionFitting("While", null, null, this.UniqueId, evenInfo, this.Site);
+            eventInfo = typeof(DoWhileLoop).GetEvent("Evaluate");
+            ExecutionFitting elementevaluate = new ExecutionFitting("While", null, null, this.UniqueId, eventInfo, this.Site);
             this.BodyFittings.Add(elementevaluate);
 
-            evenInfo = typeof(DoWhileLoop).GetEvent("Completed");
-            ExecutionFitting elementcompleted = new ExecutionFitting("Completed", null, null, this.UniqueId, evenInfo, this.Site);
+            eventInfo = typeof(DoWhileLoop).GetEvent("Completed");
+            ExecutionFitting elementcompleted = new ExecutionFitting("Completed", null, null, this.UniqueId, eventInfo, this.Site);
             this.BodyFittings.Add(elementcompleted);
         }
 

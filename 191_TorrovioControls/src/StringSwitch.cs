@@ -40,39 +40,39 @@ namespace Torrovio.Controls
 		{
 			if (initialCreate)
 			{
-				this.CaseSensitive = new bool?(false);
-				this.MatchMode = new StringSwitchMatchMode?(StringSwitchMatchMode.Contains);
+				this.CaseSensitive = false;
+				this.MatchMode = StringSwitchMatchMode.Contains;
 			}
 			base.Initialize(serviceProvider, initialCreate);
 		}
 
 		protected override object ParseInput(Hashtable inputHashTable)
 		{
-			object obj = inputHashTable["CaseSensitive"];
-			bool value;
-			if (!(obj is bool))
+			object inputValue = inputHashTable["CaseSensitive"];
+			bool caseSensitive;
+			if (!(inputValue is bool))
 			{
-				if (bool.TryParse(inputHashTable["CaseSensitive"] as string, out value))
+				if (bool.TryParse(inputHashTable["CaseSensitive"] as string, out caseSensitive))
 				{
-					this.CaseSensitive = new bool?(value);
+					this.CaseSensitive = caseSensitive;
 				}
 			}
 			else
 			{
-				this.CaseSensitive = new bool?((bool)obj);
+				this.CaseSensitive = (bool)inputValue;
 			}
-			obj = inputHashTable["MatchMode"];
-			StringSwitchMatchMode value2;
-			if (!(obj is StringSwitchMatchMode))
+			inputValue = inputHashTable["MatchMode"];
+			StringSwitchMatchMode matchMode;
+			if (!(inputValue is StringSwitchMatchMode))
 			{
-				if (Enum.TryParse<StringSwitchMatchMode>(inputHashTable["MatchMode"] as string, out value2))
+				if (Enum.TryParse<StringSwitchMatchMode>(inputHashTable["MatchMode"] as string, out matchMode))
 				{
-					this.MatchMode = new StringSwitchMatchMode?(value2);
+					this.MatchMode = matchMode;
 				}
 			}
 			else
 			{
-				this.MatchMode = new StringSwitchMatchMode?((StringSwitchMatchMode)obj);
+				this.MatchMode = (StringSwitchMatchMode)inputValue;
 			}
 			return base.ParseInput(inputHashTable);
 		}
@@ -82,19 +82,17 @@ namespace Torrovio.Controls
 			PropertyInfo dataInfo = typeof(StringSwitch).GetProperty("Input");
 			this.BodyFittings.Add(new DataFitting(this.InstanceUniqueId, dataInfo, base.Site));
 			dataInfo = typeof(StringSwitch).GetProperty("CaseSensitive");
-			FittingCollection bodyFittings = this.BodyFittings;
 			EditableFitting fitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.Boolean, "CaseSensitive", "CaseSensitive", this.CaseSensitive != null, base.Site)
 			{
 				ShowEditedPrefix = true
 			};
 			fitting.HideOutPort = true;
-			bodyFittings.Add(fitting);
+			this.BodyFittings.Add(fitting);
 			dataInfo = typeof(StringSwitch).GetProperty("MatchMode");
-			FittingCollection matchModeFittings = this.BodyFittings;
 			EditableFitting editableFitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.Boolean, "MatchMode", "MatchMode", this.MatchMode != null, base.Site);
 			editableFitting.ShowEditedPrefix = true;
 			editableFitting.HideOutPort = true;
-			matchModeFittings.Add(editableFitting);
+			this.BodyFittings.Add(editableFitting);
 			base.CreateDataFittings();
 		}
 

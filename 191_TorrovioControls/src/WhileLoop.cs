@@ -65,14 +65,14 @@ namespace Torrovio.Controls
         /// </summary>
         protected override void CreateDataFittings()
         {
-            System.Reflection.EventInfo evenInfo = typeof(WhileLoop).GetEvent("Evaluate");
-            ExecutionFitting elementevaluate = new ExecutionFitting("While", null, null, this.UniqueId, evenInfo, this.Site);
+            System.Reflection.EventInfo eventInfo = typeof(WhileLoop).GetEvent("Evaluate");
+            ExecutionFitting elementevaluate = new ExecutionFitting("While", null, null, this.UniqueId, eventInfo, this.Site);
             this.BodyFittings.Add(elementevaluate);
-            evenInfo = typeof(WhileLoop).GetEvent("Iteration");
-            ExecutionFitting executionFitting = new ExecutionFitting("Do", null, null, this.UniqueId, evenInfo, base.Site);
+            eventInfo = typeof(WhileLoop).GetEvent("Iteration");
+            ExecutionFitting executionFitting = new ExecutionFitting("Do", null, null, this.UniqueId, eventInfo, base.Site);
             this.BodyFittings.Add(executionFitting);
-            evenInfo = typeof(WhileLoop).GetEvent("Completed");
-            ExecutionFitting elementcompleted = new ExecutionFitting("Completed", null, null, this.UniqueId, evenInfo, this.Site);
+            eventInfo = typeof(WhileLoop).GetEvent("Completed");
+            ExecutionFitting elementcompleted = new ExecutionFitting("Completed", null, null, this.UniqueId, eventInfo, this.Site);
             this.BodyFittings.Add(elementcompleted);
         }
 

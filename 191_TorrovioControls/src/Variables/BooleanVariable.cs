@@ -19,12 +19,12 @@ namespace Torrovio.Controls.Variables
 		{
 			lock (this.mValueLock)
 			{
-				int num = this.mValue.CompareTo(value);
-				if (num > 0)
+				int comparison = this.mValue.CompareTo(value);
+				if (comparison > 0)
 				{
 					return CompareResult.Greater;
 				}
-				if (num >= 0)
+				if (comparison >= 0)
 				{
 					return CompareResult.Equals;
 				}
