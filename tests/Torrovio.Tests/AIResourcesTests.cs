@@ -15,8 +15,8 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The autopilot's resources in the library: the capability library (181), read in the studio's container, and the
-    /// prompt map with its prompts (173), read from the library as the former Torrovio.Autopilot.Design assembly.
+    /// The autopilot's resources in the library: the capability library (Torrovio.Autopilot.Design), read in the studio's container, and the
+    /// prompt map with its prompts (Torrovio.AI), read from the library as the former Torrovio.Autopilot.Design assembly.
     /// </summary>
     public class AIResourcesTests
     {

@@ -37,9 +37,9 @@ namespace Torrovio.Tests
 
     internal partial class StudioStart
     {
-        // 181's AutopilotHelper as the autopilot's Add application calls it: an executable's Windows application (3000), a web
+        // The autopilot designer's AutopilotHelper as the autopilot's Add application calls it: an executable's Windows application (3000), a web
         // page's in Edge (3200) and an emulator's text application (3300), each loaded from its file by its id as the studio
-        // loads a design component outside its designer (193's DesignComponentCreator; the adapters' designers are Windows
+        // loads a design component outside its designer (the core's DesignComponentCreator; the adapters' designers are Windows
         // Forms document designers, which Mono does not implement)
         public void AddApplicationsAsTheAutopilot()
         {
@@ -64,10 +64,10 @@ namespace Torrovio.Tests
             Assert.Equal(new object[] { @"C:\Emulator\ehlapi32.dll", HostSessionId.Dynamic, false }, new object[] { text.DllName, text.SessionID, text.UseExtendedFunctions });
         }
 
-        // Add > Application: 232's NewProjectViewModel, on the wizard template, offers its groups (one a wizard type) and makes the
+        // Add > Application: the Studio's NewProjectViewModel, on the wizard template, offers its groups (one a wizard type) and makes the
         // chosen item's file in the folder. The view model names WPF's Visibility, which Mono does not load: its Application
-        // branch is followed here (the groups as GetTemplateGroups makes them, the choice through 232's TemplateGroupModel and
-        // TemplateObject as the dialog's fields fill them, the result as GetSelectedTemplate gives it) to 232's WorkspaceCreator,
+        // branch is followed here (the groups as GetTemplateGroups makes them, the choice through the Studio's TemplateGroupModel and
+        // TemplateObject as the dialog's fields fill them, the result as GetSelectedTemplate gives it) to the Studio's WorkspaceCreator,
         // as WorkspaceItemCreator hands it over. The quick start's template is the same one.
         public void AddAnApplicationWithTheWizard()
         {
@@ -125,7 +125,7 @@ namespace Torrovio.Tests
             OpenSampleProject(null, typeof(ApplicationViewType), typeof(TextApplicationViewType));
         }
 
-        // the application designers' views (175's AdapterDesignerView, 177's TextAdapterDesignerView) are WPF: their file types
+        // the application designers' views (the application designers' AdapterDesignerView, the text application designer's TextAdapterDesignerView) are WPF: their file types
         [DesignerView(300, ".pApplication", KnownFileType.Adapter)]
         private class ApplicationViewType
         {

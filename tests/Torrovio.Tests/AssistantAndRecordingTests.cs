@@ -41,7 +41,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The assistant, the script and the test data generation (174) in the Robot Manager mode, against the generative AI stand-in (stubs/GenerativeAIServer)
+    /// The assistant, the script and the test data generation (Torrovio.AI.Design) in the Robot Manager mode, against the generative AI stand-in (stubs/GenerativeAIServer)
     /// started on a free loopback port as AutopilotTests starts it: the connection names it and the endpoint cache
     /// holds what its details answer.
     /// </summary>
@@ -156,7 +156,7 @@ namespace Torrovio.Tests
     }
 
     /// <summary>
-    /// An application designer's recordable application (176) recording into the recording session (225).
+    /// An application designer's recordable application (Torrovio.Applications.Recording) recording into the recording session (Torrovio.Recording).
     /// </summary>
     public class ApplicationRecordingTests
     {

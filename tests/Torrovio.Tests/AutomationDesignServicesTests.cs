@@ -17,7 +17,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The automation designer's services (180): the scoped members a container (a utility) gives its
+    /// The automation designer's services (Torrovio.Automation.Design): the scoped members a container (a utility) gives its
     /// automations, and the scope-qualified names of automations in nested containers.
     /// </summary>
     public class AutomationDesignServicesTests

@@ -21,7 +21,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The automation designer (180's AutomationView and its AutomationViewModel, 148's AutomationRootDesigner and its
+    /// The automation designer (Torrovio.Automation.Design's AutomationView and its AutomationViewModel, RaltaRix.Automation.Design's AutomationRootDesigner and its
     /// AutomationDesignerControl) as the studio joins it. The control and the view models do not load under Mono (the control
     /// holds WPF scroll bars, the view models WPF's Visibility): what they hand to the studio's services is run here, with a mock
     /// standing for the diagram (the automator's IAutomationView).

@@ -15,7 +15,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The autopilot's chat (181's AutopilotChatControl, shown by the autopilot window) on the Studio container as its start
+    /// The autopilot's chat (the autopilot designer's AutopilotChatControl, shown by the autopilot window) on the Studio container as its start
     /// builds it, with the generative AI stand-in (AutopilotTests.StartServer) connected. The control is WPF: its view model
     /// is taken from the locator and initialized as the control service does.
     /// </summary>

@@ -23,8 +23,8 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The autopilot's prompt engine (181) asking the AI through the autopilot engine (173) and the Robot Manager client
-    /// (230), against the generative AI stand-in (stubs/GenerativeAIServer) started on a free loopback port: the
+    /// The autopilot's prompt engine (Torrovio.Autopilot.Design) asking the AI through the autopilot engine (Torrovio.AI) and the Robot Manager client
+    /// (Torrovio.RobotManager), against the generative AI stand-in (stubs/GenerativeAIServer) started on a free loopback port: the
     /// connection's ServerUrl names it and the endpoint cache holds what its details answer; the call tracker keeps the
     /// history. The connection (login) and the prompt map are mocks.
     /// </summary>

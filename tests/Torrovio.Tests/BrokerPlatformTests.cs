@@ -5,7 +5,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// 186's broker utilities: an object's id stays the same and resolves back to the object.
+    /// The broker utilities of Torrovio.Brokers.Platform.DotNet: an object's id stays the same and resolves back to the object.
     /// </summary>
     public class BrokerPlatformTests
     {

@@ -16,7 +16,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// Component usages (189): where the automations of a project use a service or static member.
+    /// Component usages (Torrovio.Component.Usages): where the automations of a project use a service or static member.
     /// </summary>
     public class ComponentUsagesTests
     {

@@ -231,7 +231,7 @@ namespace Torrovio.Tests
             private string OpenProject(Mock<IAssetFinalizer> finalizer = null)
         {
             // the open project as the studio's services present it: its workspace index, information and settings; the
-            // deployment services and contributors of 199 are registered as their [Service] attributes say
+            // deployment services and contributors of the deployment designer are registered as their [Service] attributes say
             var projectDirectory = Path.Combine(mFolder, "Project");
             var projectPath = Path.Combine(projectDirectory, "Invoices" + ProjectSettingsConsts.PROJECT_EXTENSION);
             var files = new[]

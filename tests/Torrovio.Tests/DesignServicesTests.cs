@@ -19,7 +19,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// Design services of the studio (200): the query conditions a query builder saves and reads back,
+    /// Design services of the studio (Torrovio.Design): the query conditions a query builder saves and reads back,
     /// and the registry of alternative automations.
     /// </summary>
     public class DesignServicesTests

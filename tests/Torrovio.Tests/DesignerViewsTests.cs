@@ -25,8 +25,8 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The designers' dialogs run as 195's DialogService runs them (arguments in through InitializeDialog, the command,
-    /// the Result out), and a script designer's view model initialized as 232's ContentProvider initializes it. The
+    /// The designers' dialogs run as the core UI's DialogService runs them (arguments in through InitializeDialog, the command,
+    /// the Result out), and a script designer's view model initialized as the Studio's ContentProvider initializes it. The
     /// designer view models of the Citrix context, global container and WinForms designers, and the JSON schema
     /// editor's, name WPF's Visibility and do not load under Mono.
     /// </summary>

@@ -19,7 +19,7 @@ using IProcessService = Torrovio.Diagnostics.Common.Services.IProcessService;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The Robot Diagnostics tool (229) in the container its start (programs/RobotDiagnostics) sets up through the
+    /// The Robot Diagnostics tool (Torrovio.Robot.Diagnostics) in the container its start (programs/RobotDiagnostics) sets up through the
     /// diagnostics' registration service: RobotDiagnosticsShim sends the arguments to the tool, a utility or a headless
     /// service; the home page lists and filters the services' utilities; the navigation bar follows the utilities opened.
     /// Under Mono WPF is missing: the tool and utility windows are not opened (the shim's window launches are replaced),

@@ -21,7 +21,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The environment diagnostics (203): the Image Analyzer's facts of this machine and of a runtime installation made
+    /// The environment diagnostics (Torrovio.Diagnostics.EnvironmentService): the Image Analyzer's facts of this machine and of a runtime installation made
     /// here, the Assembly Analyzer's check of where injected processes load Torrovio modules from, and the settings the
     /// results are saved by.
     /// </summary>

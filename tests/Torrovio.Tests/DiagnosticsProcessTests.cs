@@ -19,7 +19,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The process services of the diagnostics (part 204), in the container the diagnostics set up: their startup
+    /// The process services of the diagnostics (Torrovio.Diagnostics.ProcessService), in the container the diagnostics set up: their startup
     /// services, then what [Registration] and [Service] name for the process service. ProcessService and its tasks
     /// themselves do not load under Mono (their bases hold WPF's UserControl and DrawingImage), nor does the window
     /// service (it names WPF's Window); what they call does.

@@ -8,7 +8,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The master type-attribute dictionary generator's -winforms job (088's Main calls it with a
+    /// The master type-attribute dictionary generator's -winforms job (the dictionary generator's Main calls it with a
     /// DirectFileContentBridgeService): the dictionary is written beside the Xray library.
     /// </summary>
     public class DictionaryGeneratorTests

@@ -53,7 +53,7 @@ namespace Torrovio.Tests
                 Assert.Equal(2, messages.FindAll(m => m.StartsWith("OCR ProcessWorkQueue: Failed to initialize ABBYY engine: ")).Count);
         }
 
-        // An automation's document OCR service (191's LegacyDocumentOcrService, which the legacy upgrade puts in projects), made
+        // An automation's document OCR service (Torrovio.Controls' LegacyDocumentOcrService, which the legacy upgrade puts in projects), made
         // by a run's container from the library's services, extracts through IDocumentOcrService's class, the DocumentOcr component
         [Fact]
         public void TheAutomationsOcrServiceExtractsTextThroughTheDocumentOcrComponent()

@@ -19,9 +19,9 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The environments' windows and views (205). WPF does not run under Mono: the library holds each one's compiled XAML,
+    /// The environments' windows and views (Torrovio.Environments.Design). WPF does not run under Mono: the library holds each one's compiled XAML,
     /// and the active environment window's view model, made by the container as the window's locator makes it, runs as
-    /// 195's DialogService runs it.
+    /// the core UI's DialogService runs it.
     /// </summary>
     public class EnvironmentsDesignViewsTests
     {

@@ -18,7 +18,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The project analyzer (220): the built ProjectAnalyzer.exe started under Mono, and the analysis and
+    /// The project analyzer (Torrovio.ProjectAnalyzer): the built ProjectAnalyzer.exe started under Mono, and the analysis and
     /// report services its Main runs.
     /// </summary>
     public class ProjectAnalyzerTests : IDisposable

@@ -15,11 +15,11 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The data files and .resx of 109, 233 and 210 that the code loads by name from the library.
+    /// The data files and .resx of RaltaRix, Torrovio.RpaService.Common and Torrovio.LegacyUpgrade.Shared that the code loads by name from the library.
     /// </summary>
     public class RaltaRixDataResourcesTests
     {
-        // A form of the WinForms designer takes its icon from 109's Properties.Resources; the About dialog its copyright
+        // A form of the WinForms designer takes its icon from RaltaRix.Properties.Resources; the About dialog its copyright
         // text from its own .resx.
         [Fact]
         public void DesignFormAndAboutFormOpenWithTheirResources()

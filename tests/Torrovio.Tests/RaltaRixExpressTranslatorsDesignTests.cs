@@ -157,7 +157,7 @@ namespace Torrovio.Tests
             Assert.Equal("Vendor.Translators.SuperGridConnector", targetType.FullName);
         }
 
-        // the C# code's designer view (239's ScriptCodeView) is WPF: its file type
+        // the C# code's designer view (the scripting designer's ScriptCodeView) is WPF: its file type
         [DesignerView(900, ".cs", KnownFileType.Code, XmlDesignerFile = false, DragDropSupport = DragDropSupport.None)]
         private class CodeViewType
         {

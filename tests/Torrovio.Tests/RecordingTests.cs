@@ -283,7 +283,7 @@ namespace Torrovio.Tests
             // and what the studio's container serves from its [Service] entries, as ApplicationDesignerOpenTests reads them
             var taken = ApplicationDesignerOpenTests.LargestConstructor("Torrovio.Recording.ViewModels.RecordingViewModel");
             var served = ApplicationDesignerOpenTests.StudioServices();
-            // their classes (195's DialogService, 232's WindowManagementService and MessageService) name WPF: Mono does not load them
+            // their classes (the core UI's DialogService, the Studio's WindowManagementService and MessageService) name WPF: Mono does not load them
             served.AddRange(new[] { "Torrovio.Core.Shared.Services.IDialogService", "Torrovio.Core.Shared.Services.IWindowManagementService", "Torrovio.Shared.IMessageService" });
             Assert.Equal(21, taken.Count);
             Assert.Equal("", string.Join(", ", taken.Where(t => !served.Contains(t))));

@@ -29,7 +29,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The robot manager client services (230) as the runtime container registers them, sending their requests to the
+    /// The robot manager client services (Torrovio.RobotManager) as the runtime container registers them, sending their requests to the
     /// Robot Manager stand-in (stubs/RobotManagerServer) started on a free loopback port, named in CommonConfig.xml and
     /// trusted as ServerDeployTests does; then the activity requests the messaging service hands to the runtime. Each run
     /// against the server has an application domain of its own: the server configuration and connection are static state.

@@ -87,7 +87,7 @@ namespace Torrovio.Tests
                     Link(4, 1, "", "Property", "Text", 2, "", "Property", "Result"))));
             document.Save(main);
 
-            // the run's container; Runtime and the run's UI service (193's WpfUIService) name WPF, which Mono does not load: mocks stand in
+            // the run's container; Runtime and the run's UI service (the core's WpfUIService) name WPF, which Mono does not load: mocks stand in
             var run = Run(out _, ServerDeployTests.MakePackage(folder, project));
             run.AddService(typeof(IRuntime), Mock.Of<IRuntime>(r => r.ChildRuntimes == new IRuntime[0]));
             run.AddService(typeof(System.Windows.Forms.Design.IUIService), Mock.Of<System.Windows.Forms.Design.IUIService>());

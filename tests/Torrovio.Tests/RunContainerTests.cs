@@ -16,7 +16,7 @@ namespace Torrovio.Tests
 {
     /// <summary>
     /// A run's container as the robot runtime makes it: the runtime program's container (its App's registrations, then
-    /// RuntimeRegistrationService's, the Runtime load), whose runtime container factory (235) makes the run's container of the
+    /// RuntimeRegistrationService's, the Runtime load), whose runtime container factory (Torrovio.Runtime.Core) makes the run's container of the
     /// package it loaded over a bare service container (RuntimeController.StartRuntime). The runtime's registration and startup
     /// services live as long as their domain: each case runs in a domain of its own.
     /// </summary>
@@ -86,7 +86,7 @@ namespace Torrovio.Tests
             Assert.Equal(SampleProject.Name, run.GetInstance<IRuntimePackage>().GetManifest(true).Name);
             Assert.Equal(Torrovio.RaltaRix.Services.ContainerType.Runtime, run.GetInstance<Torrovio.RaltaRix.Services.IContainerTypeService>().GetContainerType());
             // Runtime itself names WPF (Mono does not load it): its constructor is read from the library's metadata; of what it takes,
-            // the window helper's class (193's WindowHelperService, every container) names WPF too
+            // the window helper's class (the core's WindowHelperService, every container) names WPF too
             var taken = ApplicationDesignerOpenTests.LargestConstructor("Torrovio.Runtime.Core.Services.Runtime");
             Assert.Equal("Torrovio.Core.Services.IWindowHelperService", string.Join(", ", taken.Where(name => run.TryGetInstance(typeof(RuntimeContainerFactory).Assembly.GetType(name) ?? Type.GetType(name)) == null)));
             // the settings it runs with are its package's: the new project's deployment version

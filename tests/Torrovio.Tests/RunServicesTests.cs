@@ -38,7 +38,7 @@ namespace Torrovio.Tests
             // Mono keeps event logs in files where this names them
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(mTemp, "eventlog"));
             var run = Run(out var package, ServerDeployTests.MakePackage(mTemp, typeof(global::RaltaRix.Controls.EventLog), typeof(ExpectedWorkHours)));
-            // the run's notification service (193's WpfUIService) names WPF, which Mono does not load: a mock stands in
+            // the run's notification service (the core's WpfUIService) names WPF, which Mono does not load: a mock stands in
             run.AddService(typeof(INotificationService), Mock.Of<INotificationService>());
             var main = package.GetManifest(true).Files.First(f => f.File == SampleProject.MainAutomation + SampleProject.AutomationExtension);
 

@@ -20,9 +20,9 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The view models of the runtime's main window (231), the notification (066) and credentials (196) windows as their
+    /// The view models of the runtime's main window (Torrovio.Runtime), the notification (Torrovio.Notifications) and credentials (Torrovio.Credentials.UI) windows as their
     /// windows take them from the container (ViewModelLocator asks it), and the driver events stand-in the studio registers
-    /// (stubs/Torrovio.NotificationManager) as the adapter info service (175) asks it. WPF itself does not run here.
+    /// (stubs/Torrovio.NotificationManager) as the adapter info service (Torrovio.Applications.Design) asks it. WPF itself does not run here.
     /// </summary>
     public class RuntimeWindowsTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The assets the studio offers (199's AssetDownloadFactory, which the Assets dialog and the asset manager's update check
+    /// The assets the studio offers (the deployment designer's AssetDownloadFactory, which the Assets dialog and the asset manager's update check
     /// ask) when it is not connected to a server and its Shell configuration names an asset folder: those of the folder.
     /// </summary>
     public class StudioAssetDownloadTests

@@ -31,7 +31,7 @@ using ComponentTask = Torrovio.Autopilot.Design.ResponseModels.ComponentTask;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The studio's autopilot services (181) and Buddy's state (174): the steps the AI proposes completed from the
+    /// The studio's autopilot services (Torrovio.Autopilot.Design) and Buddy's state (Torrovio.AI.Design): the steps the AI proposes completed from the
     /// application model, the highlight colors, shortcuts, context actions.
     /// </summary>
     public class StudioAutopilotTests

@@ -35,7 +35,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The studio's design dialogs (068, 180, 189, 190, 200) as 195's DialogService runs them: the window's view model
+    /// The studio's design dialogs (Torrovio.QuickAdd, Torrovio.Automation.Design, Torrovio.Component.Usages, Torrovio.Container.Design, Torrovio.Design) as the core UI's DialogService runs them: the window's view model
     /// is initialized with the service's arguments, its commands run, and its Result is what the service reads.
     /// </summary>
     public class StudioDesignDialogsTests

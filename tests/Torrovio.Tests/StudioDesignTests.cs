@@ -13,7 +13,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// Services of the studio's container written in 200 (Torrovio.Design.Services): moving automations between
+    /// Services of the studio's container in Torrovio.Design.Services: moving automations between
     /// containers and the interrogation kept across adapters.
     /// </summary>
     public class StudioDesignTests

@@ -29,8 +29,8 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// Opening a file in the studio: 232's ContentProvider gives each designer a container of its own under the studio's, holding
-    /// the path of the file it opens, and loads the file's component into it through 244's DesignerStackLoader. The view
+    /// Opening a file in the studio: the Studio's ContentProvider gives each designer a container of its own under the studio's, holding
+    /// the path of the file it opens, and loads the file's component into it through the studio plug-in's DesignerStackLoader. The view
     /// (ContentProvider.GetContentControl names WPF's ContentControl) does not load under Mono: the container is made as
     /// ContentProvider makes it.
     /// </summary>
@@ -95,12 +95,12 @@ namespace Torrovio.Tests
         // The Studio started, the sample project (or the one newProject makes in the started studio) open: its Main.
         private FileInformation OpenSampleProject(System.Func<string> newProject = null, params System.Type[] views)
         {
-            // the automation's and the global container's designer views (180's AutomationView, 206's GlobalContainerView) are
+            // the automation's and the global container's designer views (the automation designer's AutomationView, the global container designer's GlobalContainerView) are
             // WPF: their file types are read from classes here (and those of the views given)
             var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType), typeof(GlobalContainerViewType) }.Concat(views).ToArray());
             mContainer.AddSingleton<IFileSupportService>(() => new FileSupportService(types, Mock.Of<ILogger>()));
             // their classes take WPF's windows and dialogs (the state change and debugger services are the studio's debugger
-            // service, the UI service 193's WpfUIService, the designer tabs service the tabs' view model): they replace them, and the
+            // service, the UI service the core's WpfUIService, the designer tabs service the tabs' view model): they replace them, and the
             // load keeps them
             mContainer.AddService(typeof(IStateChangeService), Mock.Of<IStateChangeService>(s => s.State == ShellState.Idle));
             mContainer.AddService(typeof(Torrovio.Studio.Services.IDesignerTabsService), Mock.Of<Torrovio.Studio.Services.IDesignerTabsService>());
@@ -155,7 +155,7 @@ namespace Torrovio.Tests
 
         // Main open in its designer: any site of the designer answers the target factories among its host's components, as
         // an adapter's does (no adapter designer loads under Mono: the Windows adapter has none here, the text adapter's takes
-        // 193's WPF UI service).
+        // the core's WPF UI service).
         public void ServeTargetFactories()
         {
             var main = OpenSampleProject();

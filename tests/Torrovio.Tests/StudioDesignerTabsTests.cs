@@ -20,7 +20,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The designer tabs (232's <see cref="DesignerService"/>) on the sample project, joined as the studio joins them:
+    /// The designer tabs (the Studio's <see cref="DesignerService"/>) on the sample project, joined as the studio joins them:
     /// the workspace explorer's open command opens a file's tab, the tab's view model tells the service its designer
     /// loaded, and the tabs follow the workspace's renames and close with it. The WPF views do not load here (Mono):
     /// a mock stands for the document tabs' view model (TabsViewModel, an <see cref="IDesignerEvents"/> subscriber)
@@ -43,7 +43,7 @@ namespace Torrovio.Tests
             string project = SampleProject.Create(mFolder);
             var container = StudioServicesTests.NewContainer();
             var files = container.GetInstance<IFileService>();
-            // The automation's designer view (180's AutomationView) is WPF: its file type is read from a class here.
+            // The automation's designer view (the automation designer's AutomationView) is WPF: its file type is read from a class here.
             var types = Mock.Of<ITypeAttributeDiscoveryService>(t => t.GetAttributedTypes(It.IsAny<string>(), "Torrovio.Product.dll", typeof(DesignerViewAttribute), false) == new[] { typeof(AutomationViewType) });
             var capabilities = new CapabilitiesService(new FileSupportService(types, Mock.Of<ILogger>()), container);
             container.AddSingleton<ICapabilitiesService>(() => capabilities);
@@ -152,7 +152,7 @@ namespace Torrovio.Tests
             Assert.Equal(renamed, mDesigners.GetActiveFileName());
         }
 
-        // The plug-ins' designer shell (244's DesignerShell) on the tabs: a file's designer opened, closing and closed is
+        // The plug-ins' designer shell (the studio plug-in's DesignerShell) on the tabs: a file's designer opened, closing and closed is
         // told by the file's id. Its constructor makes a UI invoke control, so it runs in a domain of its own.
         [Fact]
         public void ThePluginsDesignerShellTellsOfADesignerOpenedClosingAndClosed() => StudioStartTests.RunInOwnDomain(typeof(StudioDesignerTabsTests), nameof(DesignerShellFollowsTheTabs));

@@ -16,7 +16,7 @@ using Xunit;
 namespace Torrovio.Tests
 {
     /// <summary>
-    /// The Add commands (232's WorkspaceItemCreator) and New project in the studio's container as its start builds it, on the
+    /// The Add commands (the Studio's WorkspaceItemCreator) and New project in the studio's container as its start builds it, on the
     /// templates the build ships beside the studio. The new file dialogs are WPF windows: each is answered as the dialog
     /// service gives it, by its view model given the dialog's model, its Add pressed.
     /// </summary>

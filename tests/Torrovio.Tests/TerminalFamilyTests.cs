@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Torrovio.Tests
 {
-    // The terminal jobs through the emulator families of 134 that reach their emulator through a .NET/COM assembly
+    // The terminal jobs through the emulator families of the text host adapters that reach their emulator through a .NET/COM assembly
     // whose stub holds a screen made here. A text adapter registers the code pages provider for its whole domain
     // (see TextAdapterTests): each test runs in a domain of its own.
     public class TerminalFamilyTests

@@ -83,7 +83,7 @@ namespace Torrovio.Tests
         }
 
         /// <summary>
-        /// The sample project's package as 199's deployment creator makes it from the open project, given its automation files
+        /// The sample project's package as the deployment designer's deployment creator makes it from the open project, given its automation files
         /// as the Windows run's workspace index collects them (design components by the id their file holds): here the index is
         /// empty, its file types being declared by WPF designer views, which Mono does not load.
         /// </summary>

@@ -82,7 +82,7 @@ namespace Torrovio.Tests
             Assert.Empty(mIndex.GetAllFiles());
         }
 
-        // A design file added whose name is not the name of the component it holds: the studio's workspace monitor (244's
+        // A design file added whose name is not the name of the component it holds: the studio's workspace monitor (the studio plug-in's
         // WorkspaceMonitor) renames the component after the file, in the file and in the component names the studio keeps.
         [Fact]
         public void ADesignFileAddedUnderAnotherNameRenamesItsComponentInTheFileAndInTheStudio()

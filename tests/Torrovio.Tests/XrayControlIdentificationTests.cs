@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Torrovio.Tests
 {
-    /// <summary>Xray's .NET control identification (part 267): container neighbours and child behaviour.</summary>
+    /// <summary>Xray's .NET control identification (Torrovio.Xray.DotNet): container neighbours and child behaviour.</summary>
     public class XrayControlIdentificationTests
     {
         private static Mock<IFrameworkServices> Services(object container, Dictionary<object, ControlRect> rects)
