@@ -350,8 +350,7 @@ namespace RaltaRix.Controls.Design
             base.OnAfterSelect (e);
 
             // apend the image index to the selected node text, for "debugging"
-            TreeNode tnode=e.Node;
-            tnode.Text+=" - "+ e.Node.ImageIndex.ToString();
+            e.Node.Text+=" - "+ e.Node.ImageIndex.ToString();
             
             // check for our  none node.
             if(e.Node==mNoneNode)
