@@ -90,8 +90,7 @@ namespace RaltaRix.Controls.Data
       set
       {
         // Many of the ODBC rules are similar to those applying to the Sql and OleDb providers
-        string connStr = value;
-        base.ConnectionString = this.CleanConnectionString(connStr);
+        base.ConnectionString = this.CleanConnectionString(value);
       }
     }
 
