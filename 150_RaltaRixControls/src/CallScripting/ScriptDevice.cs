@@ -170,8 +170,8 @@ namespace RaltaRix.Controls.CallScripting
 			// The resource name is the runtime type's namespace plus the file name, e.g.
 			// RaltaRix.Controls.CallScripting.ScriptDevice2.zip, looked up in the runtime type's
 			// assembly.
-			Stream mysteam = thisExe.GetManifestResourceStream(this.GetType().Namespace + "." + fileName);
-			using(Package pkg = Package.Open(mysteam,FileMode.Open,FileAccess.Read))
+			Stream packageStream = thisExe.GetManifestResourceStream(this.GetType().Namespace + "." + fileName);
+			using(Package pkg = Package.Open(packageStream,FileMode.Open,FileAccess.Read))
 			{
 				// find the bitmap
 				PackagePart bitmapPart = pkg.GetPart(PackUriHelper.CreatePartUri(new Uri(Path.ChangeExtension(fileName,".bmp"), UriKind.Relative)));
