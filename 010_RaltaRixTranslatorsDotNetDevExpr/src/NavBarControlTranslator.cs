@@ -34,15 +34,15 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
         public override bool Supports(object o)
         {
-            bool flag;
+            bool supported;
             if (o.GetType().FullName == NAV_BAR_CONTROL)
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "DevExpress.NavBarControlTranslator.Supports '{0}'", NAV_BAR_CONTROL);
-                flag = true;
+                supported = true;
             }
             else
-                flag = false;
-            return flag;
+                supported = false;
+            return supported;
         }
 
         public override string VirtualInterfaceTypeName(object o)
@@ -72,17 +72,17 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         public bool IsNodeExpanded(ref ObjectUri o, ref TreeNodeId nodeId)
         {
             bool result;
-            object obj = VerifyNavBarItemLink(nodeId, "IsNodeExpanded");
+            object itemLink = VerifyNavBarItemLink(nodeId, "IsNodeExpanded");
 
-            if (!(Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
+            if (!(Utilities.GetProperty(itemLink, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "IsNodeExpanded", "'Group'");
                 result = false;
             }
             else
             {
-                if (Utilities.GetProperty(instance, null, "Expanded", out object flag, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && flag != null)
-                    result = (bool)flag;
+                if (Utilities.GetProperty(instance, null, "Expanded", out object expanded, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && expanded != null)
+                    result = (bool)expanded;
                 else
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "IsNodeExpanded", "'Expanded'");
@@ -95,16 +95,16 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         public bool IsNodeSelected(ref ObjectUri o, ref TreeNodeId nodeId)
         {
             bool result;
-            object obj = VerifyNavBarControl(o, "IsNodeSelected");
+            object navBar = VerifyNavBarControl(o, "IsNodeSelected");
 
-            if (!(Utilities.GetProperty(obj, null, "SelectedLink", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
+            if (!(Utilities.GetProperty(navBar, null, "SelectedLink", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "IsNodeSelected", "'SelectedLink'");
                 result = false;
             }
             else
             {
-                ulong objectId = (ulong)Broker.GetObjectId(instance);
+                ulong objectId = Broker.GetObjectId(instance);
                 result = objectId == nodeId.Id;
             }
             return result;
@@ -113,16 +113,16 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         public TreeNodeId GetSelectedNode(ref ObjectUri o)
         {
             TreeNodeId result;
-            object obj = VerifyNavBarControl(o, "GetSelectedNode");
+            object navBar = VerifyNavBarControl(o, "GetSelectedNode");
 
-            if (!(Utilities.GetProperty(obj, null, "SelectedLink", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
+            if (!(Utilities.GetProperty(navBar, null, "SelectedLink", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetSelectedNode", "'SelectedLink'");
                 result = default(TreeNodeId);
             }
             else
             {
-                ulong objectId = (ulong)Broker.GetObjectId(instance);
+                ulong objectId = Broker.GetObjectId(instance);
                 result = new TreeNodeId(objectId);
             }
             return result;
@@ -131,9 +131,9 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         public string GetNodeText(ref ObjectUri o, ref TreeNodeId nodeId)
         {
             string result;
-            object obj = VerifyNavBarItemLink(nodeId, "GetNodeText");
+            object itemLink = VerifyNavBarItemLink(nodeId, "GetNodeText");
 
-            if (!(Utilities.GetProperty(obj, null, "ItemName", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
+            if (!(Utilities.GetProperty(itemLink, null, "ItemName", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetNodeText", "'ItemName'");
                 result = string.Empty;
@@ -145,8 +145,8 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
         public void Collapse(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            object obj = VerifyNavBarItemLink(nodeId, "Collapse");
-            if (Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null)
+            object itemLink = VerifyNavBarItemLink(nodeId, "Collapse");
+            if (Utilities.GetProperty(itemLink, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null)
             {
                 if (!Utilities.SetProperty(instance, false, null, "Expanded"))
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Collapse", "'Expanded'");
@@ -157,25 +157,25 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
         public void EnsureVisible(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            object obj = VerifyNavBarItemLink(nodeId, "EnsureVisible");
+            object itemLink = VerifyNavBarItemLink(nodeId, "EnsureVisible");
 
-            if (!(Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
+            if (!(Utilities.GetProperty(itemLink, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Group'");
             else
             {
                 if (!Utilities.SetProperty(instance, true, null, "Expanded"))
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Expanded'");
 
-                if (!Utilities.SetProperty(obj, true, null, "Visible"))
+                if (!Utilities.SetProperty(itemLink, true, null, "Visible"))
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "EnsureVisible", "'Visible'");
             }
         }
 
         public void Expand(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            object obj = VerifyNavBarItemLink(nodeId, "Expand");
+            object itemLink = VerifyNavBarItemLink(nodeId, "Expand");
 
-            if (!(Utilities.GetProperty(obj, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
+            if (!(Utilities.GetProperty(itemLink, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Expand", "'Group'");
             else if (!Utilities.SetProperty(instance, true, null, "Expanded"))
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Expand", "'Expanded'");
@@ -183,73 +183,68 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
         public void PerformClick(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            object obj = VerifyNavBarItemLink(nodeId, "PerformClick");
-            if (!Utilities.InvokeMethod(obj, null, "PerformClick", out object uri, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public))
+            object itemLink = VerifyNavBarItemLink(nodeId, "PerformClick");
+            if (!Utilities.InvokeMethod(itemLink, null, "PerformClick", out object uri, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public))
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "PerformClick", "'PerformClick'");
         }
 
         public void Select(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            object obj = VerifyNavBarControl(o, "Select");
-            object obj2 = VerifyNavBarItemLink(nodeId, "Select");
-            if (!(Utilities.GetProperty(obj2, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
+            object navBar = VerifyNavBarControl(o, "Select");
+            object itemLink = VerifyNavBarItemLink(nodeId, "Select");
+            if (!(Utilities.GetProperty(itemLink, null, "Group", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance != null))
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Select", "'Group'");
 
-            if (!Utilities.SetProperty(obj, instance, null, "ActiveGroup"))
+            if (!Utilities.SetProperty(navBar, instance, null, "ActiveGroup"))
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Select", "'ActiveGroup'");
 
-            if (!Utilities.SetProperty(obj, obj2, null, "SelectedLink"))
+            if (!Utilities.SetProperty(navBar, itemLink, null, "SelectedLink"))
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "Select", "'SelectedLink'");
         }
 
         public TreeNodeId[] GetChildren(ref ObjectUri o, ref TreeNodeId nodeId)
         {
-            List<TreeNodeId> list = new List<TreeNodeId>();
+            List<TreeNodeId> children = new List<TreeNodeId>();
             if (nodeId.Id == 0UL)
             {
-                object obj = VerifyNavBarControl(o, "GetChildren");
-                bool property = Utilities.GetProperty(obj, null, "Groups", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
+                object navBar = VerifyNavBarControl(o, "GetChildren");
+                bool hasGroups = Utilities.GetProperty(navBar, null, "Groups", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
 
-                if (!(property && instance != null))
+                if (!(hasGroups && instance != null))
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetChildren", "'Groups'");
-                    List<TreeNodeId> result = list;
-                    return result.ToArray();
+                    return children.ToArray();
                 }
 
-                if (!(instance is ICollection collection))
+                if (!(instance is ICollection groups))
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetChildren", "Conversion as ICollection failed");
-                    List<TreeNodeId> result = list;
-                    return result.ToArray();
+                    return children.ToArray();
                 }
 
-                foreach (var obj2 in collection)
+                foreach (var group in groups)
                 {
-                    if (!(Utilities.GetProperty(obj2, null, "ItemLinks", out object instance2, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && instance2 != null))
+                    if (!(Utilities.GetProperty(group, null, "ItemLinks", out object itemLinks, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) && itemLinks != null))
                     {
                         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "GetChildren", "'ItemLinks'");
-                        List<TreeNodeId> result = list;
-                        return result.ToArray();
+                        return children.ToArray();
                     }
 
-                    if (!(instance2 is ICollection collection2))
+                    if (!(itemLinks is ICollection links))
                     {
                         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetChildren", "Conversion as ICollection failed");
-                        List<TreeNodeId> result = list;
-                        return result.ToArray();
+                        return children.ToArray();
                     }
 
-                    foreach (object obj3 in collection2)
+                    foreach (object itemLink in links)
                     {
-                        ulong objectId = (ulong)Broker.GetObjectId(obj3);
+                        ulong objectId = Broker.GetObjectId(itemLink);
                         TreeNodeId item = new TreeNodeId(objectId);
-                        list.Add(item);
+                        children.Add(item);
                     }
                 }
             }
-            List<TreeNodeId> result2 = list;
-            return result2.ToArray();
+            return children.ToArray();
         }
 
         // A nav bar item link is clicked as a whole: where on the link does not matter.
@@ -292,37 +287,36 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         {
             try
             {
-                object obj = sender;
-                bool property = Utilities.GetProperty(obj, null, "Groups", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
-                if (!(property && instance != null))
+                bool hasGroups = Utilities.GetProperty(sender, null, "Groups", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
+                if (!(hasGroups && instance != null))
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnHandleDestroyed", "'Groups'");
                 }
                 else
                 {
-                    if (!(instance is ICollection collection))
+                    if (!(instance is ICollection groups))
                     {
                         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnHandleDestroyed", "Conversion of Groups as ICollection failed");
                     }
                     else
                     {
-                        foreach (object obj2 in collection)
+                        foreach (object group in groups)
                         {
-                            bool property2 = Utilities.GetProperty(obj2, null, "ItemLinks", out object instance2, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
-                            if (!(property2 && instance2 != null))
+                            bool hasItemLinks = Utilities.GetProperty(group, null, "ItemLinks", out object itemLinks, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
+                            if (!(hasItemLinks && itemLinks != null))
                             {
                                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnHandleDestroyed", "'ItemLinks'");
                                 return;
                             }
-                            if (!(instance2 is ICollection collection2))
+                            if (!(itemLinks is ICollection links))
                             {
                                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "OnHandleDestroyed", "Conversion of ItemLinks as ICollection failed");
                                 return;
                             }
-                            foreach (object obj3 in collection2)
+                            foreach (object itemLink in links)
                             {
-                                Broker.DereferenceControlObjects(obj3);
-                                Broker.RemoveObject(obj3);
+                                Broker.DereferenceControlObjects(itemLink);
+                                Broker.RemoveObject(itemLink);
                             }
                         }
                         base.OnHandleDestroyed(sender, e);
@@ -340,17 +334,17 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             base.SubscribeToEvents(o);
             if (o != null)
             {
-                EventInfo @event = o.GetType().GetEvent("LinkClicked");
-                if (@event == null)
+                EventInfo linkClickedEvent = o.GetType().GetEvent("LinkClicked");
+                if (linkClickedEvent == null)
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "'LinkClicked', event will not fire");
                 else
                 {
-                    var @delegate = (Action<object, EventArgs>)OnLinkClicked;
-                    Delegate @delegate2 = Delegate.CreateDelegate(@event.EventHandlerType, @delegate.Target, @delegate.Method);
-                    if (@delegate2 == null)
+                    var onLinkClicked = (Action<object, EventArgs>)OnLinkClicked;
+                    Delegate handler = Delegate.CreateDelegate(linkClickedEvent.EventHandlerType, onLinkClicked.Target, onLinkClicked.Method);
+                    if (handler == null)
                         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "SubscribeToEvents", "converted event handler, event will not fire");
                     else
-                        @event.AddEventHandler(o, @delegate2);
+                        linkClickedEvent.AddEventHandler(o, handler);
                 }
             }
         }
@@ -360,13 +354,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             base.UnSubscribeToEvents(o);
             if (o != null)
             {
-                EventInfo @event = o.GetType().GetEvent("LinkClicked");
-                if (@event != null)
+                EventInfo linkClickedEvent = o.GetType().GetEvent("LinkClicked");
+                if (linkClickedEvent != null)
                 {
-                    var @delegate = (Action<object, EventArgs>)OnLinkClicked;
-                    Delegate @delegate2 = Delegate.CreateDelegate(@event.EventHandlerType, @delegate.Target, @delegate.Method);
-                    if (@delegate2 != null)
-                        @event.RemoveEventHandler(o, @delegate2);
+                    var onLinkClicked = (Action<object, EventArgs>)OnLinkClicked;
+                    Delegate handler = Delegate.CreateDelegate(linkClickedEvent.EventHandlerType, onLinkClicked.Target, onLinkClicked.Method);
+                    if (handler != null)
+                        linkClickedEvent.RemoveEventHandler(o, handler);
                 }
             }
         }
@@ -381,17 +375,17 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             {
                 if (sender != null)
                 {
-                    bool property = Utilities.GetProperty(e, null, "Link", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
-                    if (!property)
+                    bool hasLink = Utilities.GetProperty(e, null, "Link", out object instance, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null);
+                    if (!hasLink)
                         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "OnLinkClicked", "'Link'");
                     else
                     {
                         if (instance != null)
                         {
-                            ulong objectId = (ulong)Broker.GetObjectId(instance);
+                            ulong objectId = Broker.GetObjectId(instance);
                             TreeNodeId args = new TreeNodeId(objectId);
-                            ThrowEvent((ulong)Broker.GetObjectId(sender), "NodeClicked", args);
-                            ThrowEvent((ulong)Broker.GetObjectId(sender), "NodeSelected", args);
+                            ThrowEvent(Broker.GetObjectId(sender), "NodeClicked", args);
+                            ThrowEvent(Broker.GetObjectId(sender), "NodeSelected", args);
                         }
                     }
                 }
