@@ -11,12 +11,12 @@ public class NXTreeList : TreeView
 {
 	protected override ITreeViewTargetNode FindNode(string[] textArray, IList nodeList)
 	{
-		ITreeViewTargetNode iTreeViewTargetNode = null;
+		ITreeViewTargetNode foundNode = null;
 		if (textArray[0] == string.Empty)
 		{
-			string[] array = new string[textArray.Length - 1];
-			Array.Copy(textArray, 1, array, 0, textArray.Length - 1);
-			return FindNodeByTextRecursively(array, nodeList);
+			string[] remainingPath = new string[textArray.Length - 1];
+			Array.Copy(textArray, 1, remainingPath, 0, textArray.Length - 1);
+			return FindNodeByTextRecursively(remainingPath, nodeList);
 		}
 		foreach (ITreeViewTargetNode node in nodeList)
 		{
@@ -24,29 +24,29 @@ public class NXTreeList : TreeView
 			{
 				if (textArray.Length == 1)
 				{
-					iTreeViewTargetNode = node;
+					foundNode = node;
 					break;
 				}
-				string[] array2 = new string[textArray.Length - 1];
-				Array.Copy(textArray, 1, array2, 0, textArray.Length - 1);
-				iTreeViewTargetNode = FindNode(array2, node.Nodes);
-				if (iTreeViewTargetNode != null)
+				string[] remainingPath = new string[textArray.Length - 1];
+				Array.Copy(textArray, 1, remainingPath, 0, textArray.Length - 1);
+				foundNode = FindNode(remainingPath, node.Nodes);
+				if (foundNode != null)
 				{
 					break;
 				}
 			}
 		}
-		return iTreeViewTargetNode;
+		return foundNode;
 	}
 
 	protected override ITreeViewTargetNode FindNode(string[] textArray, IList nodeList, int column)
 	{
-		ITreeViewTargetNode iTreeViewTargetNode = null;
+		ITreeViewTargetNode foundNode = null;
 		if (textArray[0] == string.Empty)
 		{
-			string[] array = new string[textArray.Length - 1];
-			Array.Copy(textArray, 1, array, 0, textArray.Length - 1);
-			return FindNodeByTextRecursively(array, nodeList, column);
+			string[] remainingPath = new string[textArray.Length - 1];
+			Array.Copy(textArray, 1, remainingPath, 0, textArray.Length - 1);
+			return FindNodeByTextRecursively(remainingPath, nodeList, column);
 		}
 		foreach (ITreeViewTargetNode node in nodeList)
 		{
@@ -54,29 +54,29 @@ public class NXTreeList : TreeView
 			{
 				if (textArray.Length == 1)
 				{
-					iTreeViewTargetNode = node;
+					foundNode = node;
 					break;
 				}
-				string[] array2 = new string[textArray.Length - 1];
-				Array.Copy(textArray, 1, array2, 0, textArray.Length - 1);
-				iTreeViewTargetNode = FindNode(array2, node.Nodes, column);
-				if (iTreeViewTargetNode != null)
+				string[] remainingPath = new string[textArray.Length - 1];
+				Array.Copy(textArray, 1, remainingPath, 0, textArray.Length - 1);
+				foundNode = FindNode(remainingPath, node.Nodes, column);
+				if (foundNode != null)
 				{
 					break;
 				}
 			}
 		}
-		return iTreeViewTargetNode;
+		return foundNode;
 	}
 
 	protected override ITreeViewTargetNode FindNode(string[] textArray, IList nodeList, string columnName)
 	{
-		ITreeViewTargetNode iTreeViewTargetNode = null;
+		ITreeViewTargetNode foundNode = null;
 		if (textArray[0] == string.Empty)
 		{
-			string[] array = new string[textArray.Length - 1];
-			Array.Copy(textArray, 1, array, 0, textArray.Length - 1);
-			return FindNodeByTextRecursively(array, nodeList, columnName);
+			string[] remainingPath = new string[textArray.Length - 1];
+			Array.Copy(textArray, 1, remainingPath, 0, textArray.Length - 1);
+			return FindNodeByTextRecursively(remainingPath, nodeList, columnName);
 		}
 		foreach (ITreeViewTargetNode node in nodeList)
 		{
@@ -84,19 +84,19 @@ public class NXTreeList : TreeView
 			{
 				if (textArray.Length == 1)
 				{
-					iTreeViewTargetNode = node;
+					foundNode = node;
 					break;
 				}
-				string[] array2 = new string[textArray.Length - 1];
-				Array.Copy(textArray, 1, array2, 0, textArray.Length - 1);
-				iTreeViewTargetNode = FindNode(array2, node.Nodes, columnName);
-				if (iTreeViewTargetNode != null)
+				string[] remainingPath = new string[textArray.Length - 1];
+				Array.Copy(textArray, 1, remainingPath, 0, textArray.Length - 1);
+				foundNode = FindNode(remainingPath, node.Nodes, columnName);
+				if (foundNode != null)
 				{
 					break;
 				}
 			}
 		}
-		return iTreeViewTargetNode;
+		return foundNode;
 	}
 
 	protected override void FindAllNodesRecursively(string label, Regex regex, IList nodeList, List<ITreeViewTargetNode> matchedNodes)
@@ -128,32 +128,32 @@ public class NXTreeList : TreeView
 				{
 					return node;
 				}
-				ITreeViewTargetNode iTreeViewTargetNode = FindNodeByTextRecursively(label, node.Nodes);
-				if (iTreeViewTargetNode != null)
+				ITreeViewTargetNode foundNode = FindNodeByTextRecursively(label, node.Nodes);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode;
+					return foundNode;
 				}
 			}
 			return null;
 		}
-		foreach (ITreeViewTargetNode node2 in nodeList)
+		foreach (ITreeViewTargetNode node in nodeList)
 		{
-			if (node2.Text == label[0])
+			if (node.Text == label[0])
 			{
-				string[] array = new string[label.Length - 1];
-				Array.Copy(label, 1, array, 0, label.Length - 1);
-				ITreeViewTargetNode iTreeViewTargetNode2 = FindNode(array, node2.Nodes);
-				if (iTreeViewTargetNode2 != null)
+				string[] remainingPath = new string[label.Length - 1];
+				Array.Copy(label, 1, remainingPath, 0, label.Length - 1);
+				ITreeViewTargetNode foundNode = FindNode(remainingPath, node.Nodes);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode2;
+					return foundNode;
 				}
 			}
 			else
 			{
-				ITreeViewTargetNode iTreeViewTargetNode3 = FindNodeByTextRecursively(label, node2.Nodes);
-				if (iTreeViewTargetNode3 != null)
+				ITreeViewTargetNode foundNode = FindNodeByTextRecursively(label, node.Nodes);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode3;
+					return foundNode;
 				}
 			}
 		}
@@ -170,32 +170,32 @@ public class NXTreeList : TreeView
 				{
 					return node;
 				}
-				ITreeViewTargetNode iTreeViewTargetNode = FindNodeByTextRecursively(label, node.Nodes, column);
-				if (iTreeViewTargetNode != null)
+				ITreeViewTargetNode foundNode = FindNodeByTextRecursively(label, node.Nodes, column);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode;
+					return foundNode;
 				}
 			}
 			return null;
 		}
-		foreach (ITreeViewTargetNode node2 in nodeList)
+		foreach (ITreeViewTargetNode node in nodeList)
 		{
-			if (node2.GetValue(column) == label[0])
+			if (node.GetValue(column) == label[0])
 			{
-				string[] array = new string[label.Length - 1];
-				Array.Copy(label, 1, array, 0, label.Length - 1);
-				ITreeViewTargetNode iTreeViewTargetNode2 = FindNode(array, node2.Nodes, column);
-				if (iTreeViewTargetNode2 != null)
+				string[] remainingPath = new string[label.Length - 1];
+				Array.Copy(label, 1, remainingPath, 0, label.Length - 1);
+				ITreeViewTargetNode foundNode = FindNode(remainingPath, node.Nodes, column);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode2;
+					return foundNode;
 				}
 			}
 			else
 			{
-				ITreeViewTargetNode iTreeViewTargetNode3 = FindNodeByTextRecursively(label, node2.Nodes, column);
-				if (iTreeViewTargetNode3 != null)
+				ITreeViewTargetNode foundNode = FindNodeByTextRecursively(label, node.Nodes, column);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode3;
+					return foundNode;
 				}
 			}
 		}
@@ -212,32 +212,32 @@ public class NXTreeList : TreeView
 				{
 					return node;
 				}
-				ITreeViewTargetNode iTreeViewTargetNode = FindNodeByTextRecursively(label, node.Nodes, columnName);
-				if (iTreeViewTargetNode != null)
+				ITreeViewTargetNode foundNode = FindNodeByTextRecursively(label, node.Nodes, columnName);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode;
+					return foundNode;
 				}
 			}
 			return null;
 		}
-		foreach (ITreeViewTargetNode node2 in nodeList)
+		foreach (ITreeViewTargetNode node in nodeList)
 		{
-			if (node2.GetValue(columnName) == label[0])
+			if (node.GetValue(columnName) == label[0])
 			{
-				string[] array = new string[label.Length - 1];
-				Array.Copy(label, 1, array, 0, label.Length - 1);
-				ITreeViewTargetNode iTreeViewTargetNode2 = FindNode(array, node2.Nodes, columnName);
-				if (iTreeViewTargetNode2 != null)
+				string[] remainingPath = new string[label.Length - 1];
+				Array.Copy(label, 1, remainingPath, 0, label.Length - 1);
+				ITreeViewTargetNode foundNode = FindNode(remainingPath, node.Nodes, columnName);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode2;
+					return foundNode;
 				}
 			}
 			else
 			{
-				ITreeViewTargetNode iTreeViewTargetNode3 = FindNodeByTextRecursively(label, node2.Nodes, columnName);
-				if (iTreeViewTargetNode3 != null)
+				ITreeViewTargetNode foundNode = FindNodeByTextRecursively(label, node.Nodes, columnName);
+				if (foundNode != null)
 				{
-					return iTreeViewTargetNode3;
+					return foundNode;
 				}
 			}
 		}
@@ -261,10 +261,10 @@ public class NXTreeList : TreeView
 			{
 				return node;
 			}
-			ITreeViewTargetNode iTreeViewTargetNode = FindNodeByRegexRecursively(node.Nodes, label);
-			if (iTreeViewTargetNode != null)
+			ITreeViewTargetNode foundNode = FindNodeByRegexRecursively(node.Nodes, label);
+			if (foundNode != null)
 			{
-				return iTreeViewTargetNode;
+				return foundNode;
 			}
 		}
 		return null;
