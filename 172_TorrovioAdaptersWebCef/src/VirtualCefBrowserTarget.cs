@@ -129,13 +129,12 @@ namespace Torrovio.Adapters.Web.Cef
         #region Private Methods
         private bool IsDocumentInWindow(VirtualHtmlDocumentTarget documentTarget)
         {
-            int num = this.NativeBrowser.GetDocumentOwnerWindowId(ref this.mObjectId, documentTarget.Uri.BrokerId);
-            System.IntPtr intPtr = new System.IntPtr(num);
-            return intPtr == this.Handle;
+            int ownerWindowId = this.NativeBrowser.GetDocumentOwnerWindowId(ref this.mObjectId, documentTarget.Uri.BrokerId);
+            return new System.IntPtr(ownerWindowId) == this.Handle;
         }
         private List<ITarget> FilterTargetsByWindow(IEnumerable allTargets)
         {
-            List<global::RaltaRix.Adapters.ITarget> list = new List<global::RaltaRix.Adapters.ITarget>();
+            List<global::RaltaRix.Adapters.ITarget> targetsInWindow = new List<global::RaltaRix.Adapters.ITarget>();
             foreach (global::RaltaRix.Adapters.ITarget current in allTargets)
             {
                 VirtualHtmlDocumentTarget virtualHtmlDocumentTarget = current as VirtualHtmlDocumentTarget;
@@ -143,15 +142,15 @@ namespace Torrovio.Adapters.Web.Cef
                 {
                     if (this.IsDocumentInWindow(virtualHtmlDocumentTarget))
                     {
-                        list.Add(virtualHtmlDocumentTarget);
+                        targetsInWindow.Add(virtualHtmlDocumentTarget);
                     }
                 }
                 else
                 {
-                    list.Add(current);
+                    targetsInWindow.Add(current);
                 }
             }
-            return list;
+            return targetsInWindow;
         }
 
 
