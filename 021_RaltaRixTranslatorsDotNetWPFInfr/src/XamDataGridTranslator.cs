@@ -450,9 +450,9 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
     {
       screenPnt = System.Drawing.Point.Empty;
 
-      var flag = BindingFlags.NonPublic | BindingFlags.Instance;
+      var bindingFlags = BindingFlags.NonPublic | BindingFlags.Instance;
       object valuePresenter;
-      if (!Utilities.GetProperty(cellObj, null, "AssociatedCellValuePresenter", out valuePresenter, flag, null, null) || valuePresenter == null)
+      if (!Utilities.GetProperty(cellObj, null, "AssociatedCellValuePresenter", out valuePresenter, bindingFlags, null, null) || valuePresenter == null)
       {
         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Error, LOG_MESSAGE, "GetCellClickPoint", "AssociatedCellValuePresenter");
         return System.Drawing.Point.Empty;

@@ -556,10 +556,10 @@ namespace RaltaRix.Adapters.Web.Design
                     else if( mode == TABLE_DESIGNER_MODE)
                     {
                         ContextMenu.Items.Clear();
-                        int num=0;
+                        int depth=0;
                         bool selected=true;
 
-                        for(HtmlElement current=Element; current != null && num < CONTEXT_MENU_MAX; num++)
+                        for(HtmlElement current=Element; current != null && depth < CONTEXT_MENU_MAX; depth++)
                         {
                             if( current is HtmlTableElement)
                             {
@@ -584,10 +584,10 @@ namespace RaltaRix.Adapters.Web.Design
                     {
                         WebControl selectedControl = MatchRuleDebuggerService.SelectedControl as WebControl;
                         ContextMenu.Items.Clear();
-                        int num=0;
+                        int depth=0;
                         bool selected=true;
 
-                        for(HtmlElement current=Element; current != null && num < CONTEXT_MENU_MAX; num++)
+                        for(HtmlElement current=Element; current != null && depth < CONTEXT_MENU_MAX; depth++)
                         {
                             if( current.TagName == selectedControl.TagName)
                             {

@@ -72,21 +72,21 @@ public class ContextMenuItem : MenuItem, IContextMenuItemTarget
     /// <param name="menuData"> Receives the array of menu handles, ending with the topmost parent menu, and their count. </param>
     public void GetParentMenuInfo(ref HideContextMenuData menuData)
     {
-        int num = 0;
+        int depth = 0;
         MenuItem menuItem;
 
         // Create the array of ctxmenu handle
         menuData.MenuHierarchy = new IpcHandle[20];
 
         // Store the first MenuHierarchy item (it's actually a menu itself, but we call it the "item"):
-        menuData.MenuHierarchy[num] = new IpcHandle(this.HMenu);
+        menuData.MenuHierarchy[depth] = new IpcHandle(this.HMenu);
 
         // Store the first parent menu:
         for (menuItem = this.Parent as MenuItem; menuItem != null; menuItem = menuItem.Parent as MenuItem)
         {
-            menuData.MenuHierarchy[++num] = new IpcHandle(menuItem.HMenu);
+            menuData.MenuHierarchy[++depth] = new IpcHandle(menuItem.HMenu);
         }
-        menuData.MenuCount = num + 1;
+        menuData.MenuCount = depth + 1;
     }
 
     /// <summary>

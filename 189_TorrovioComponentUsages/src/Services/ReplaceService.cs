@@ -84,18 +84,18 @@ namespace Torrovio.Component.Usages.Services
                             abUndoEngineService.Enabled = false;
                             foreach (var samples in list)
                             {
-                                var flag = false;
+                                var replaced = false;
                                 try
                                 {
                                     abAutomationDesigner.Replace(samples, newInstanceId, false);
-                                    flag = true;
+                                    replaced = true;
                                     dependenciesAdded = true;
                                 }
                                 catch
                                 {
-                                    flag = false;
+                                    replaced = false;
                                 }
-                                results.Add(new ReplaceResult() { IsSuccessful = flag, ConnectableHostId = samples });
+                                results.Add(new ReplaceResult() { IsSuccessful = replaced, ConnectableHostId = samples });
                             }
                         }
                         finally
