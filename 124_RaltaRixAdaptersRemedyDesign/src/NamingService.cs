@@ -8,8 +8,7 @@ namespace RaltaRix.Adapters.Remedy.Design
 	/// Names a new control of the project: the base name made an identifier (letters, digits and '_', a leading
 	/// digit guarded by '_'), the name of the control type when nothing is left of it, and a number added when the
 	/// container holds that name already.
-	/// Written for RemedyRadioButtonDesigner, which names its controls through it; the first commit has no class of
-	/// this name.
+	/// RemedyRadioButtonDesigner names its controls through it.
 	/// </summary>
 	internal static class NamingService
 	{

@@ -4,8 +4,7 @@ namespace RaltaRix.Adapters.OracleForms6.Controls
 {
 	/// <summary>
 	/// A button of an Oracle Forms 6 toolbar.
-	/// Written for OracleForms6ToolbarButtonDesigner, which names this type as the control it creates; the first commit has no class of this
-	/// name. It adds nothing to RaltaRix.Adapters.Controls.Button.
+	/// OracleForms6ToolbarButtonDesigner names this type as the control it creates. It adds nothing to RaltaRix.Adapters.Controls.Button.
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]

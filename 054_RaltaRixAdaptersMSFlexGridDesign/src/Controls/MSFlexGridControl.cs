@@ -4,8 +4,7 @@ namespace RaltaRix.Adapters.MSFlexGrid.Controls
 {
 	/// <summary>
 	/// A Microsoft flex grid (MSFlexGrid).
-	/// Written for MSFlexGridDesigner, which names this type as the control it creates; the first commit has no class of this
-	/// name. It adds nothing to RaltaRix.Adapters.Controls.Grid.
+	/// MSFlexGridDesigner names this type as the control it creates. It adds nothing to RaltaRix.Adapters.Controls.Grid.
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]

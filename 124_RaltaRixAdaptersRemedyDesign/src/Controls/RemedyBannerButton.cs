@@ -4,8 +4,7 @@ namespace RaltaRix.Adapters.Remedy.Controls
 {
 	/// <summary>
 	/// A button of a BMC Remedy form's banner.
-	/// Written for RemedyBannerButtonDesigner, which names this type as the control it creates; the first commit has no class of this
-	/// name. It adds nothing to RaltaRix.Adapters.Controls.Button.
+	/// RemedyBannerButtonDesigner names this type as the control it creates. It adds nothing to RaltaRix.Adapters.Controls.Button.
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]

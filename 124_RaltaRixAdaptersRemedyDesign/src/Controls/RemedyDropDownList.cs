@@ -4,8 +4,7 @@ namespace RaltaRix.Adapters.Remedy.Controls
 {
 	/// <summary>
 	/// A drop-down list of a BMC Remedy form.
-	/// Written for RemedyDropDownListDesigner, which names this type as the control it creates; the first commit has no class of this
-	/// name. It adds nothing to RaltaRix.Adapters.Controls.ComboBox.
+	/// RemedyDropDownListDesigner names this type as the control it creates. It adds nothing to RaltaRix.Adapters.Controls.ComboBox.
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]

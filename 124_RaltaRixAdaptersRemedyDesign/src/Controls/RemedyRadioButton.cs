@@ -4,8 +4,7 @@ namespace RaltaRix.Adapters.Remedy.Controls
 {
 	/// <summary>
 	/// A radio button of a BMC Remedy form.
-	/// Written for RemedyRadioButtonDesigner, which names this type as the control it creates; the first commit has no class of this
-	/// name. It adds nothing to RaltaRix.Adapters.Controls.RadioButton.
+	/// RemedyRadioButtonDesigner names this type as the control it creates. It adds nothing to RaltaRix.Adapters.Controls.RadioButton.
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]

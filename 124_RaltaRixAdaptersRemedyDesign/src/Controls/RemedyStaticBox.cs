@@ -4,8 +4,7 @@ namespace RaltaRix.Adapters.Remedy.Controls
 {
 	/// <summary>
 	/// A box of a BMC Remedy form, worked as a button, as its designer works it.
-	/// Written for RemedyStaticBoxDesigner, which names this type as the control it creates; the first commit has no class of this
-	/// name. It adds nothing to RaltaRix.Adapters.Controls.Button.
+	/// RemedyStaticBoxDesigner names this type as the control it creates. It adds nothing to RaltaRix.Adapters.Controls.Button.
 	/// </summary>
 	[DesignerCategory("Code")]
 	[ToolboxItem(false)]

@@ -15,8 +15,7 @@ namespace RaltaRix.Adapters.SAP.Targets
     /// <summary>
     /// The SAP tree ("SAPTreeList" window whose virtual type is "SapNativeAxTreeView"): a tree view whose nodes
     /// the SAP broker serves through IVirtualTreeView.
-    /// Written for SapTargetFactory, which creates it and calls Initialize and InitializeVirtual; the first commit
-    /// had no class of this name.
+    /// SapTargetFactory creates it and calls Initialize and InitializeVirtual.
     /// </summary>
     [Designer("RaltaRix.Adapters.SAP.Design.SapNativeAxTreeViewDesigner,RaltaRix.Adapters.SAP.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
     public class SapNativeAxTreeViewTarget : VirtualControlContainer, ITreeViewTarget
