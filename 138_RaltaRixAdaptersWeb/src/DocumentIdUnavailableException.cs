@@ -1,4 +1,4 @@
-// Written for the build: the exception InternetExplorerTranslatorDocumentHelper.GetDocumentId throws when the
+// The exception InternetExplorerTranslatorDocumentHelper.GetDocumentId throws when the
 // document id cannot be read from an HTML document (its comment: "Any failure in the call is wrapped in it").
 namespace RaltaRix.Adapters.Web
 {

@@ -1,4 +1,4 @@
-// Written for the build: the event type of InternetExplorerServerIpcMessageQueue, as InternetExplorerServer handles it.
+// The event type of InternetExplorerServerIpcMessageQueue, as InternetExplorerServer handles it.
 namespace RaltaRix.Adapters.Web
 {
 	/// <summary>

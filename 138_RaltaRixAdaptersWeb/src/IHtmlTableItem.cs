@@ -1,4 +1,4 @@
-// Written for the build: an element inside an HTML table, as HtmlElement and the table designer (139) use it.
+// An element inside an HTML table, as HtmlElement and the table designer use it.
 namespace RaltaRix.Adapters.Web
 {
 	/// <summary>

@@ -1,4 +1,4 @@
-// Written for the build: the match-cache container of a table or table section that TableMatchCache,
+// The match-cache container of a table or table section that TableMatchCache,
 // TableMatchCacheSection, TableSchemaMatcher and the schema matches use, with the members they call.
 namespace RaltaRix.Adapters.Web
 {

@@ -1,4 +1,4 @@
-// Written for the build: small types that DocumentLastLoad, InternetExplorerTranslatorElementEventArgs
+// Small types that DocumentLastLoad, InternetExplorerTranslatorElementEventArgs
 // and InternetExplorerServer use, with the values they name.
 namespace RaltaRix.Adapters.Web
 {

@@ -1,5 +1,5 @@
-// Written for the build: the table-schema and HTML-table interfaces that TableSchema*, TableMatchCache*,
-// TableSchemaMatcher, HtmlTable*Element (138) and the table designer (139) use, with the members they call.
+// The table-schema and HTML-table interfaces that TableSchema*, TableMatchCache*,
+// TableSchemaMatcher, the HtmlTable*Element classes and the table designer use, with the members they call.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Written for the build: a match rule the web designers (139) create for a link (A) with a name; it stands with the rules of its namespace.
+// A match rule the web designers create for a link (A) with a name; it stands with the rules of its namespace.
 using System.ComponentModel;
 using RaltaRix.Adapters.MatchRules;
 using RaltaRix.Diagnostics;

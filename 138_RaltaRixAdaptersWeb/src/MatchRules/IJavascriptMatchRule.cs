@@ -1,4 +1,4 @@
-// Written for the build: the interface the web match rules implement and WebControlChildrenMatchRule calls,
+// The interface the web match rules implement and WebControlChildrenMatchRule calls,
 // giving each rule as JSON for the in-page matching script.
 namespace RaltaRix.Adapters.Web.MatchRules
 {

@@ -1,4 +1,4 @@
-// Written for the build: the COM connection-point interfaces (ocidl.h) that ConnectionPointCookie calls,
+// The COM connection-point interfaces (ocidl.h) that ConnectionPointCookie calls,
 // declared with PreserveSig so that its callers read the HRESULTs they test.
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Written for the build: the save point part of TableDesignUndoController. A save point keeps its details
+// The save point part of TableDesignUndoController. A save point keeps its details
 // serialized; the objects of TYPES_TO_SERIALIZE_AS_REFERENCE_ID are written as reference ids (schema parts
 // as their copies in the save point's cloned schema) and read back as the same objects.
 using System;

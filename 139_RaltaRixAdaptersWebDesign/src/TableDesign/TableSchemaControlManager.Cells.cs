@@ -1,4 +1,4 @@
-// Written for the build: the cell part of TableSchemaControlManager (the first commit holds the sections,
+// The cell part of TableSchemaControlManager (TableSchemaControlManager.cs holds the sections,
 // match rule helpers, moves and deletes; CreateControls calls this for each cell of a new schema row).
 using System.ComponentModel;
 using RaltaRix.Adapters.Web.Controls;
