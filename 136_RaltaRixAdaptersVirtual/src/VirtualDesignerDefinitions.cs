@@ -2,7 +2,7 @@ namespace RaltaRix.Adapters.Virtual
 {
 	/// <summary>
 	/// Where the designers of the virtual targets stand, for their [Designer] attributes: the namespace
-	/// of the designer classes (part 137) and the assembly that holds them, the one library.
+	/// of the designer classes and the assembly that holds them, the one library.
 	/// </summary>
 	public static class VirtualDesignerDefinitions
 	{

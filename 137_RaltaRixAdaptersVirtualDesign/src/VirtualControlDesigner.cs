@@ -11,7 +11,7 @@ namespace RaltaRix.Adapters.Virtual.Design
 {
 	/// <summary>
 	/// Designer of a virtual target (a control inside a virtual control container). The specific
-	/// designers of part 137 derive from it and name the control type to create.
+	/// virtual target designers of this namespace derive from it and name the control type to create.
 	/// </summary>
 	public class VirtualControlDesigner : InterrogationTargetDesigner
 	{

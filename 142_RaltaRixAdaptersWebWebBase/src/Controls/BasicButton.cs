@@ -6,7 +6,7 @@ namespace RaltaRix.Adapters.Web.WebBase.Controls
 {
     /// <summary>
     /// A button element (&lt;button&gt;) of a web page, the control the button element designer makes; it is
-    /// clicked as any control is. 138's BasicButton is its counterpart on the IE elements.
+    /// clicked as any control is. RaltaRix.Adapters.Web.Controls.BasicButton is its counterpart on the IE elements.
     /// </summary>
     [DesignerCategory("Code")]
     [ToolboxItem(false)]
