@@ -1,2 +1,2 @@
-// The version of the product's programs (the assembly information of the first commit's programs is not in its files).
+// The version of the product's programs, from ProductVersionConsts.
 [assembly: System.Reflection.AssemblyVersion(Torrovio.RaltaRix.ProductVersionConsts.VERSION + ".0.0")]

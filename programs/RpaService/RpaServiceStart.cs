@@ -1,7 +1,7 @@
 namespace Torrovio.RpaService.Service
 {
     /// <summary>
-    /// The start of Torrovio.RpaService.Service.exe. RpaServiceProgram (069) stands in the library, since the
+    /// The start of Torrovio.RpaService.Service.exe. RpaServiceProgram stands in the library, since the
     /// service's own classes read its container (RpaServiceProgram.ServiceContainer); this runs its Main.
     /// </summary>
     internal static class RpaServiceStart
