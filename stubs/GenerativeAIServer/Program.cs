@@ -18,7 +18,7 @@
 //    {"CapabilityName": ..., "Inputs": {}}, the capability of the JSON's "Capabilities" whose name (its words by their
 //    capitals) and Description share the most words with the request, of equals the one of the fewest words, or the
 //    default when none shares a word;
-//  - for the autopilot's computer-use prompts (181's prompts), what each asks, from the sections of its text:
+//  - for the autopilot's computer-use prompts (the prompts of Torrovio.Autopilot.Design), what each asks, from the sections of its text:
 //    "Break the user's goal into tasks ..." (TaskBreakdown): {GoalSummary, ComponentTasks}, a task for each listed
 //    component the goal names, in the goal's order, or else one new Automation task named after the goal;
 //    "Give the steps of an automation that does the current task ..." (GetAutomationSteps): {AutomationName, Steps, ...},

@@ -1,5 +1,5 @@
 // Stands in for the Robot Manager server's side of the robot manager client services (no part of these files): the
-// requests of 230 (Torrovio.RobotManager.Services) to the server named by the baseURL setting.
+// requests of Torrovio.RobotManager.Services to the server named by the baseURL setting.
 //   GET  /api/robotics/v1/RM/details       also lists the taskModelList_GET, taskModel_GET and data endpoints
 //   GET  the taskModelList_GET endpoint     the task models the server keeps ({"task_models": [...]}: of each its id
 //                                           and its top-level name, status, description, application_names,

@@ -1,5 +1,5 @@
 // Stands in for the Robot Manager server's side of an RPA robot (no part of these files): the requests that the robot
-// runtime's robotics service and package repository (109, through 155's RoboticsApiHelper) send to the server named by
+// runtime's robotics service and package repository (through RoboticsApiHelper) send to the server named by
 // the baseURL setting.
 //   POST the register endpoint            a robot's registration ({RequestedOperatorID, Workgroup, Password}), sent with
 //                                         the registration operator's credentials (--user, --password): a robot the

@@ -1,5 +1,5 @@
 // Stands in for the Robot Manager server's side of the RPA service (no part of these files): the requests the
-// RPA service (069, Torrovio.RpaService.Service.exe) sends to the server named by its baseURL setting.
+// RPA service (Torrovio.RpaService.Service.exe) sends to the server named by its baseURL setting.
 //   GET  /api/robotics/v1/RM/details       also lists the register, profile, heartbeat and commandStatus endpoints
 //   POST the register endpoint              the RPA service operator, its password and its robots (JSON); sent with
 //                                           the registration operator's credentials (--user, --password)
