@@ -37,7 +37,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     }
                 }
             }
-            ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)0xA, "DevExpressUtilities.GetInstance: Failed to create a instance of " + fullyQualifiedClassName);
+            ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, "DevExpressUtilities.GetInstance: Failed to create a instance of " + fullyQualifiedClassName);
             throw new DllNotFoundException();
         }
 
@@ -63,7 +63,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     }
                 }
             }
-            ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)0xA, "DevExpressUtilities.GetInstance: Failed to get Assembly Version " + fullyQualifiedClassName);
+            ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, "DevExpressUtilities.GetInstance: Failed to get Assembly Version " + fullyQualifiedClassName);
             throw new DllNotFoundException();
         }
     }

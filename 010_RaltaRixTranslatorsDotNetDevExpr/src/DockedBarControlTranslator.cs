@@ -59,7 +59,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
         {
             if (o.GetType().FullName.Equals(DOCKED_BAR_CLASS))
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)30, "DockedBarControlTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "DockedBarControlTranslator.Supports: {0} in {1}", o.GetType(), o.GetType().Module.Name);
                 return true;
             }
             return false;
@@ -97,7 +97,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             // Get all items on the toolbar and hook up their events too
             if (o == null || !o.GetType().FullName.Equals(DOCKED_BAR_CLASS))
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)0xA, LOG_MESSAGE_FAILED_TO_GET, "SubscribeToEvents",
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, "SubscribeToEvents",
                     o != null ? o : "");
                 return;
             }
@@ -150,7 +150,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     object possibleButtonItem = null;
                     if (!global::Translators.DotNet.Common.Utilities.GetProperty(list[index], null, "Caption", out possibleButtonItem, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || possibleButtonItem == null)
                     {
-                        ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "PerformClick", "'Text'");
+                        ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "PerformClick", "'Text'");
                         continue;
                     }
 
@@ -167,7 +167,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             }
             if (!clicked)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, TRANSLATOR + ".PerformClick: no item found to click");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, TRANSLATOR + ".PerformClick: no item found to click");
             }
         }
 
@@ -187,13 +187,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object barItem = null;
             if (!GetBarItemFromPoint(dockedBarCtrl, x, y, out barItem) || barItem == null)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "PerformClickXY", "'BarItem'");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "PerformClickXY", "'BarItem'");
                 return;
             }
             object res = null;
             if (!global::Translators.DotNet.Common.Utilities.InvokeMethod(barItem, null, "OnLinkClick", out res, BindingFlags.Instance | BindingFlags.NonPublic))
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, TRANSLATOR + ".PerformClickXY: no item found to click");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, TRANSLATOR + ".PerformClickXY: no item found to click");
                 return;
             }
         }
@@ -204,7 +204,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object bounds = null;
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(barObj, null, "ClientRectangle", out bounds, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || bounds == null)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "GetBarItemFromPoint", "'Bounds'");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetBarItemFromPoint", "'Bounds'");
                 return false;
             }
             Rectangle barRect = (Rectangle)bounds;
@@ -215,12 +215,12 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             if (!barRect.Contains(x, y))
             {
                 string s = string.Format("{0}.GetBarItemFromPoint: X or Y is out of bounds. X: {1}, Y: {2}", TRANSLATOR, x, y);
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)10, s);
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, s);
                 return false;
             }
             if (!global::Translators.DotNet.Common.Utilities.InvokeOverloadedMethod(barObj, new object[]{ screenCoords }, "GetLinkByPoint", new Type[] { screenCoords.GetType() }, out barItem))
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "GetBarItemFromPoint", "'GetLinkByPoint'");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetBarItemFromPoint", "'GetLinkByPoint'");
                 return false;
             }
             return true;
@@ -257,7 +257,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
 
         private CVirtualControlTranslator GetItemTranslator(object item)
         {
-            ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)40, TRANSLATOR + ".GetItemTranslator.Supports:" + item.GetType().FullName);
+            ScoutInterop.Trace(TraceSource.External, TraceLevel.Verbose, TRANSLATOR + ".GetItemTranslator.Supports:" + item.GetType().FullName);
 
             if (mBarButtonItemTranslator.Supports(item))
             {
@@ -283,7 +283,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(docBar, null, "Bar", out barObj, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || barObj == null)
             {
                 items = null;
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'Bar'");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'Bar'");
                 return false;
             }
 
@@ -291,14 +291,14 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(barObj, null, "ItemLinks", out dockInfoVal, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || dockInfoVal == null)
             {
                 items = null;
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'ItemLinks'");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'ItemLinks'");
                 return false;
             }
             IList bLinks = dockInfoVal as IList;
             if (bLinks == null)
             {
                 items = null;
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "ItemLinks as IList");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "ItemLinks as IList");
                 return false;
             }
             if (bLinks.Count == 0)
@@ -314,7 +314,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 if (!global::Translators.DotNet.Common.Utilities.GetProperty(link, null, "Item", out barItemObj, flags, this.GetBarItemType(), null) || barItemObj == null)
                 {
                     items = null;
-                    ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'Item'");
+                    ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "GetItemsOnTheBar", "'Item'");
                     return false;
                 }
                 AddItemsRecursive(barItemObj, items);
@@ -343,7 +343,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object dockInfoVal = null;
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "ItemLinks", out dockInfoVal, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || dockInfoVal == null)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "AddBarSubItem", "'ItemLinks'");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "AddBarSubItem", "'ItemLinks'");
                 return;
             }
 
@@ -356,7 +356,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                     BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public;
                     if (!global::Translators.DotNet.Common.Utilities.GetProperty(link, null, "Item", out barItemObj, flags, this.GetBarItemType(), null) || barItemObj == null)
                     {
-                        ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "AddBarSubItem", "'Item'");
+                        ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "AddBarSubItem", "'Item'");
                         return;
                     }
                     AddItemsRecursive(barItemObj, items);
@@ -369,7 +369,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object barStyle = null;
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "ButtonStyle", out barStyle, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || barStyle == null)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'ButtonStyle'");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'ButtonStyle'");
                 return;
             }
             if (barStyle.ToString().Equals("DropDown"))
@@ -377,13 +377,13 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                 object dropDown = null;
                 if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "DropDownControl", out dropDown, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || dropDown == null)
                 {
-                    ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'DropDownControl'");
+                    ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'DropDownControl'");
                     return;
                 }
                 object dockInfoVal = null;
                 if (!global::Translators.DotNet.Common.Utilities.GetProperty(dropDown, null, "ItemLinks", out dockInfoVal, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || dockInfoVal == null)
                 {
-                    ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'ItemLinks'");
+                    ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'ItemLinks'");
                     return;
                 }
                 var bLinks = dockInfoVal as IList;
@@ -395,7 +395,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
                         BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public;
                         if (!global::Translators.DotNet.Common.Utilities.GetProperty(link, null, "Item", out barItemObj, flags, this.GetBarItemType(), null) || barItemObj == null)
                         {
-                            ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)20, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'Item'");
+                            ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, "AddBarButtonItem", "'Item'");
                             return;
                         }
                         AddItemsRecursive(barItemObj, items);
@@ -413,7 +413,7 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object dockedBarCtrl = Broker.GetObjectFromId(o.Id);
             if (dockedBarCtrl == null)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)10, LOG_MESSAGE_FAILED_TO_GET, methodName, DOCKED_BAR_CLASS);
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, methodName, DOCKED_BAR_CLASS);
                 throw new ArgumentNullException("o");
             }
             return dockedBarCtrl;
@@ -435,18 +435,18 @@ namespace RaltaRix.Translators.DotNet.DevExpress
             object val = null;
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(item, null, "Links", out val, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || val == null)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)10, LOG_MESSAGE_FAILED_TO_GET, "GetParent", "Links");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, "GetParent", "Links");
                 throw new ArgumentNullException("o");
             }
             IList links = val as IList;
             if (links == null || links.Count == 0)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)10, LOG_MESSAGE_FAILED_TO_GET, "GetParent", "Links as List");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, "GetParent", "Links as List");
                 throw new ArgumentNullException("o");
             }
             if (!global::Translators.DotNet.Common.Utilities.GetProperty(links[0], null, "OwnerItem", out parent, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, null) || parent == null)
             {
-                ScoutInterop.Trace(unchecked((TraceSource)(-2147483648)), (TraceLevel)10, LOG_MESSAGE_FAILED_TO_GET, "GetParent", "OwnerItem");
+                ScoutInterop.Trace(TraceSource.External, TraceLevel.Error, LOG_MESSAGE_FAILED_TO_GET, "GetParent", "OwnerItem");
             }
 
             return parent;

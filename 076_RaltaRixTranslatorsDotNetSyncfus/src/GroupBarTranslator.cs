@@ -24,12 +24,12 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 		public override bool Supports(object o)
 		{
 			if (o == null) {
-				ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Warning, "GroupBarTranslator.Supports: Object is NULL");
+				ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, "GroupBarTranslator.Supports: Object is NULL");
 				return false;
 			}
 
 			if (o.GetType().ToString().Equals("Syncfusion.Windows.Forms.Tools.GroupBar", StringComparison.OrdinalIgnoreCase)) {
-				ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "GroupBarTranslator.Supports: {0} is a 'GroupBar'", o.GetType().ToString());
+				ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "GroupBarTranslator.Supports: {0} is a 'GroupBar'", o.GetType().ToString());
 				return true;
 			}
 
@@ -58,7 +58,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 		{
 			IList groupBarItems = GetGroupBarItems(ref o);
 			if (groupBarItems == null) {
-				ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Verbose, "GroupBarTranslator.GetGroupCount: groupBarItems is null");
+				ScoutInterop.Trace(TraceSource.External, TraceLevel.Verbose, "GroupBarTranslator.GetGroupCount: groupBarItems is null");
 				return -1;
 			}
 			return groupBarItems.Count;
@@ -66,11 +66,11 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 
 		public override void PerformClick(ref ObjectUri o, string buttonText)
 		{
-			ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "GroupBarTranslator.PerformClick on {0}", buttonText);
+			ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "GroupBarTranslator.PerformClick on {0}", buttonText);
 			object @object = VerifyGroupBar(o, "GetGroupBarItems");
 			IList groupBarItems = GetGroupBarItems(ref o);
 			if (groupBarItems == null) {
-				ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Verbose, "GroupBarTranslator.PerformClick: groupBarItems is null");
+				ScoutInterop.Trace(TraceSource.External, TraceLevel.Verbose, "GroupBarTranslator.PerformClick: groupBarItems is null");
 				return;
 			}
 			int iButtonIndex = -1;
@@ -80,13 +80,13 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 					iButtonIndex++;
 					String sButtonText = text as string;
 					if (sButtonText != null) {
-						ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "GroupBarTranslator.PerformClick: Found Button {0}", sButtonText);
+						ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "GroupBarTranslator.PerformClick: Found Button {0}", sButtonText);
 						if (String.Compare(sButtonText, buttonText, true, CultureInfo.InvariantCulture) == 0) {
 							if (!Utilities.SetProperty(@object, iButtonIndex, null, "SelectedItem")) {
-								ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Verbose, "GroupBarTranslator.PerformClick: Failed to select item");
+								ScoutInterop.Trace(TraceSource.External, TraceLevel.Verbose, "GroupBarTranslator.PerformClick: Failed to select item");
 								return;
 							} else {
-								ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "GroupBarTranslator.PerformClick: Button {0} selected", sButtonText);
+								ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "GroupBarTranslator.PerformClick: Button {0} selected", sButtonText);
 								return;
 							}
 						}
@@ -101,15 +101,15 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 			object @object = VerifyGroupBar(o, "GetGroupBarItems");
 			object groupBarItems;
 			if (!Utilities.GetProperty(@object, null, "GroupBarItems", out groupBarItems, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)) {
-				ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Verbose, "GroupBarTranslator.GetGroupBarItems: Failed to get property GroupBarItems");
+				ScoutInterop.Trace(TraceSource.External, TraceLevel.Verbose, "GroupBarTranslator.GetGroupBarItems: Failed to get property GroupBarItems");
 				return null;
 			}
 			IList items = groupBarItems as IList;
 			if (items == null) {
-				ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "GroupBarTranslator.GetGroupBarItems: groupBarItems is null");
+				ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "GroupBarTranslator.GetGroupBarItems: groupBarItems is null");
 				return null;
 			}
-			ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "GroupBarTranslator.GetGroupBarItems: GroupBarItems: Count: {0}", items.Count);
+			ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "GroupBarTranslator.GetGroupBarItems: GroupBarItems: Count: {0}", items.Count);
 			return items;
 		}
 
@@ -120,7 +120,7 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 
 			// Verify
 			if (@object == null) {
-				ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Verbose, "GroupBarTranslator.{0}: Failed to get 'GroupBar' for Object ID: {1}", methodName, o.Id);
+				ScoutInterop.Trace(TraceSource.External, TraceLevel.Verbose, "GroupBarTranslator.{0}: Failed to get 'GroupBar' for Object ID: {1}", methodName, o.Id);
 				throw new ArgumentNullException("o");
 			}
 

@@ -23,13 +23,13 @@ namespace RaltaRix.Translators.DotNet.Syncfusion
 				Assembly asm = FindSyncfusionDll(GRID_DLL);
 
 				if (asm == null) {
-					ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Info, "SyncfusionHelper.IsGridControlBase: Assembly: {0} is not loaded. Not checking it for Object: {1}", GRID_DLL, o.GetType().ToString());
+					ScoutInterop.Trace(TraceSource.External, TraceLevel.Info, "SyncfusionHelper.IsGridControlBase: Assembly: {0} is not loaded. Not checking it for Object: {1}", GRID_DLL, o.GetType().ToString());
 					return false;
 				} else {
 					tGridControlBase = asm.GetType(GRID_CONTROL_BASE);
 
 					if (tGridControlBase == null) {
-						ScoutInterop.Trace(unchecked((TraceSource)int.MinValue), TraceLevel.Warning, "SyncfusionHelper.IsGridControlBase: Failed to find Type: {0} in Assembly: {1}, for Object: {2}", GRID_CONTROL_BASE, asm.ToString(), o.GetType().ToString());
+						ScoutInterop.Trace(TraceSource.External, TraceLevel.Warning, "SyncfusionHelper.IsGridControlBase: Failed to find Type: {0} in Assembly: {1}, for Object: {2}", GRID_CONTROL_BASE, asm.ToString(), o.GetType().ToString());
 						return false;
 					}
 				}
