@@ -142,9 +142,9 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
         private void UpdateItems(ToolStrip toolStrip)
         {
-            var array = new ToolStripItem[toolStrip.Items.Count];
-            toolStrip.Items.CopyTo(array, 0);
-            foreach (var item in array)
+            var items = new ToolStripItem[toolStrip.Items.Count];
+            toolStrip.Items.CopyTo(items, 0);
+            foreach (var item in items)
             {
                 CreateChild(toolStrip, item);
             }

@@ -66,16 +66,16 @@ namespace RaltaRix.Security
 				return string.Empty;
 			}
 
-			IntPtr intPtr = IntPtr.Zero;
+			IntPtr unmanagedText = IntPtr.Zero;
 			try
 			{
-				intPtr = Marshal.SecureStringToGlobalAllocUnicode(securedText);
-				return Marshal.PtrToStringUni(intPtr);
+				unmanagedText = Marshal.SecureStringToGlobalAllocUnicode(securedText);
+				return Marshal.PtrToStringUni(unmanagedText);
 			}
 			finally
 			{
 				// The unmanaged copy is zeroed before it is freed, even if the conversion throws.
-				System.Runtime.InteropServices.Marshal.ZeroFreeGlobalAllocUnicode(intPtr);
+				System.Runtime.InteropServices.Marshal.ZeroFreeGlobalAllocUnicode(unmanagedText);
 			}
 		}
 

@@ -547,14 +547,14 @@ namespace RaltaRix.Adapters.Web
 			if (this.mMatchingDocument)
 				return true;
 
-			HtmlDocument[] array;
+			HtmlDocument[] documents;
 
 			lock(this.Documents)
 			{
-				array = this.Documents.ToArray();
+				documents = this.Documents.ToArray();
 			}
 
-			foreach (HtmlDocument doc in array)
+			foreach (HtmlDocument doc in documents)
 			{
 				if (doc.IsRematchingElements)
 					return true;
@@ -612,14 +612,14 @@ namespace RaltaRix.Adapters.Web
 
 		private void AddDocumentsToList(ICollection<HtmlDocument> list)
 		{
-			HtmlDocument[] array;
+			HtmlDocument[] documents;
 
 			lock (this.Documents)
 			{
-				array = this.Documents.ToArray();
+				documents = this.Documents.ToArray();
 			}
 
-			foreach (HtmlDocument document in array)
+			foreach (HtmlDocument document in documents)
 			{
 				try
 				{

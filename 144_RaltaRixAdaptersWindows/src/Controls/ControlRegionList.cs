@@ -123,10 +123,10 @@ namespace RaltaRix.Adapters.Windows.Controls
         {
             // Clear snapshots into an array first, because calling Remove while enumerating mList
             // would invalidate the enumerator.
-            ControlRegion[] array = new ControlRegion[mList.Count];
-            mList.CopyTo(array, 0);
+            ControlRegion[] regions = new ControlRegion[mList.Count];
+            mList.CopyTo(regions, 0);
 
-            foreach (ControlRegion region in array)
+            foreach (ControlRegion region in regions)
                 this.Remove(region);
 
             // The list is already empty after the loop. This also clears anything left over.
