@@ -37,7 +37,7 @@ namespace RaltaRix.Adapters.Siebel.SiebelCommon
                 HtmlObjectElement hoel = defaultTarget as HtmlObjectElement;
                 if (hoel != null)
                 {
-                    object com = (object)hoel.Object;
+                    object com = hoel.Object;
                     if (com != null)
                     {
                         ITypeInfo typeInfo = TypeLibraryImporter.GetTypeInfoForObject(com);

@@ -31,7 +31,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		{
 			// Casting through object compiles whatever GetControlAtIndex's static type is. A
 			// stored control that is not an Image throws InvalidCastException here.
-			get { return (Image)(object)GetControlAtIndex(index); }
+			get { return (Image)GetControlAtIndex(index); }
 		}
 		
 		/// <summary>

@@ -30,7 +30,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		{
 			// Casting through object compiles whatever GetControlAtIndex's static type is. A
 			// stored control that is not a Link throws InvalidCastException here.
-			get { return (Link)(object)GetControlAtIndex(index); }
+			get { return (Link)GetControlAtIndex(index); }
 		}
 
 		/// <summary>

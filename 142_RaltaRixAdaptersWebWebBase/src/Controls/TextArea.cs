@@ -87,7 +87,7 @@ public class TextArea : HtmlEventWebControl
                 {
                     string events, event2Events;
                     GetHtmlEvents(out events, out event2Events, "TextArea.Set_Text");
-                    ((VirtualHtmlElementTarget)(object)Element).SetStringPropertyWithEvents("value", value, events, event2Events);
+                    ((VirtualHtmlElementTarget)Element).SetStringPropertyWithEvents("value", value, events, event2Events);
                 }
                 else
                 {
@@ -235,7 +235,7 @@ public class TextArea : HtmlEventWebControl
 
             var  eventList = new HtmlEvent2List { HtmlEvent2.focus, HtmlEvent2.focusin };     
             var event2List = new HtmlEvent2List { HtmlEvent2.input, HtmlEvent2.change, HtmlEvent2.keyup, HtmlEvent2.blur, HtmlEvent2.focusout };
-            ((VirtualHtmlElementTarget)(object)Element).SetStringPropertyWithEvents("value", ConvertHelper.SafeConvert<string>(value), eventList.ToFormattedString(), event2List.ToFormattedString());
+            ((VirtualHtmlElementTarget)Element).SetStringPropertyWithEvents("value", ConvertHelper.SafeConvert<string>(value), eventList.ToFormattedString(), event2List.ToFormattedString());
         }
 
         #endregion

@@ -150,7 +150,7 @@ public class TextBox : HtmlEventInputControl, ICredentialTextBox
                 {
                     string events, event2Events;
                     GetHtmlEvents(out events, out event2Events, "TextBox.Set_Text");
-                    ((VirtualHtmlElementTarget)(object)Element).SetStringPropertyWithEvents("value", value, events, event2Events);
+                    ((VirtualHtmlElementTarget)Element).SetStringPropertyWithEvents("value", value, events, event2Events);
                 }
                 else
                 {
@@ -207,7 +207,7 @@ public class TextBox : HtmlEventInputControl, ICredentialTextBox
 
             var  eventList = new HtmlEvent2List { HtmlEvent2.focus, HtmlEvent2.focusin };     
             var event2List = new HtmlEvent2List { HtmlEvent2.input, HtmlEvent2.change, HtmlEvent2.keyup, HtmlEvent2.blur, HtmlEvent2.focusout };
-            ((VirtualHtmlElementTarget)(object)Element).SetStringPropertyWithEvents("value", ConvertHelper.SafeConvert<string>(value), eventList.ToFormattedString(), event2List.ToFormattedString());
+            ((VirtualHtmlElementTarget)Element).SetStringPropertyWithEvents("value", ConvertHelper.SafeConvert<string>(value), eventList.ToFormattedString(), event2List.ToFormattedString());
         }
 
         #endregion
