@@ -462,7 +462,7 @@ public class BrokersInterop
 		using (SharedMemory addressMem = new SharedMemory(addressBytes, processId))
 		{
 			addressMem.FreeAllOnDispose = true;
-			int moduleMem = User.SendMessage(hwnd, WM_OS_MODULE_NAME_FOR_ADDRESS, ((IntPtr)addressMem.Handle).ToInt32(), 0);
+			int moduleMem = User.SendMessage(hwnd, WM_OS_MODULE_NAME_FOR_ADDRESS, addressMem.Handle.ToInt32(), 0);
 			if (moduleMem != SharedMemory.INVALID_MEMORY.ToInt32())
 			{
 				using (SharedMemory foundName = new SharedMemory((IntPtr)moduleMem, true))
@@ -484,7 +484,7 @@ public class BrokersInterop
 		using (SharedMemory mItemDataMem = new SharedMemory(mItemData))
 		{
 			mItemDataMem.FreeAllOnDispose = true;
-			int menuNameMem = User.SendMessage(hwnd, WM_OS_GET_MSAAMENUNAME, ((IntPtr)mItemDataMem.Handle).ToInt32(), 0);
+			int menuNameMem = User.SendMessage(hwnd, WM_OS_GET_MSAAMENUNAME, mItemDataMem.Handle.ToInt32(), 0);
 			if (menuNameMem != SharedMemory.INVALID_MEMORY.ToInt32())
 			{
 				using (SharedMemory foundName = new SharedMemory((IntPtr)menuNameMem, true))
@@ -537,7 +537,7 @@ public class BrokersInterop
 
         if (!synchronous)
         {
-            User.SendMessage(hwnd, BrokersInterop.WM_OS_SIMULATE_KEYBOARD_INPUT, (IntPtr)keyStream.Handle, IntPtr.Zero);
+            User.SendMessage(hwnd, BrokersInterop.WM_OS_SIMULATE_KEYBOARD_INPUT, keyStream.Handle, IntPtr.Zero);
         }
         else
         {
@@ -556,7 +556,7 @@ public class BrokersInterop
 
             try
             {
-                User.SendMessage(hwnd, BrokersInterop.WM_OS_SIMULATE_KEYBOARD_INPUT, (IntPtr)keyStream.Handle, (IntPtr)eventNameMem.Handle);
+                User.SendMessage(hwnd, BrokersInterop.WM_OS_SIMULATE_KEYBOARD_INPUT, keyStream.Handle, eventNameMem.Handle);
                 if (!handle.WaitOne(timeout, false))
                 {
                     throw new TimeoutException(String.Format("The SimulateKeyboardInput message failed to be processed within {0} milliseconds.", timeout));
