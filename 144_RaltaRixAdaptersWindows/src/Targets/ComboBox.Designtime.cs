@@ -70,10 +70,10 @@ public class ComboBox : ListControl, IComboBoxTarget
         {
             int wParam;
             int msg = args.WindowsMessage.Msg;
-            if (msg == 0x111)
+            if (msg == WM_COMMAND)
             {
                 wParam = Conversion.HiWord(args.WindowsMessage.WParamIpcPtr.ToIntPtr().ToInt32());
-                if (wParam == 1)
+                if (wParam == IpcSupport.CBN_SELCHANGE)
                 {
                     Diagnostic.TraceVerbose(TraceCategory.WINDOWS_MESSAGE, Adapter,
                         message: string.Format("ComboBox - Received Command Message - {0}, command: CBN_SELCHANGE",
