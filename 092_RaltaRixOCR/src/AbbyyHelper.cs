@@ -430,7 +430,7 @@ namespace RaltaRix.OCR
 		}
 
 		public static bool RecognizeOpticalMarks(
-			MemoryStream inputDocument, AbbyyOpticalMark[] opticalMarks, int milliseconds = 300000)
+			MemoryStream inputDocument, AbbyyOpticalMark[] opticalMarks, int milliseconds = WORK_ITEM_TIMEOUT)
 		{
 
 			// Create a WorkItem for this request
@@ -798,7 +798,7 @@ namespace RaltaRix.OCR
 
 		private static void DoWork(
 			WorkItem workItem,
-			int timeOutMilliseconds = 300000)
+			int timeOutMilliseconds = WORK_ITEM_TIMEOUT)
 		{
 			lock (mEngineThreadLock)
 			{
