@@ -12,7 +12,7 @@ using Torrovio.Shared;
 namespace RaltaRix.Robotics
 {
     /// <summary>
-    /// The RPA robot of this runtime at the Robot Manager, through 155's <see cref="RoboticsApiHelper"/> and the server
+    /// The RPA robot of this runtime at the Robot Manager, through <see cref="RoboticsApiHelper"/> and the server
     /// connection's endpoints: the connection's operator registers it, then it signs in as itself (its name and the password it
     /// registered with), reads its profile, gets its package assignment (the package repository downloads the package), sends
     /// heartbeats while it runs and signs off.

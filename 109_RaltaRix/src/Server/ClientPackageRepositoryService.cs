@@ -15,7 +15,7 @@ namespace RaltaRix.Server
 {
     /// <summary>
     /// The packages the Robot Manager assigns to this runtime, through the server connection's endpoints: the assignments
-    /// (155's <see cref="RoboticsApiHelper"/>) and each assigned package's binary by its id and version, downloaded (when
+    /// (<see cref="RoboticsApiHelper"/>) and each assigned package's binary by its id and version, downloaded (when
     /// the copy here is not the server's) to &lt;download directory&gt;/&lt;package id&gt;/&lt;version&gt;/&lt;package name&gt;.torrovio.
     /// </summary>
     [Service(typeof(IClientPackageRepositoryService), ServiceType.Singleton, SupportedContainers.Runtime)]
