@@ -83,27 +83,27 @@ namespace RaltaRix.Reflection
     {
       if (instance == null)
         return (Type) null;
-      Type instance1;
+      Type type;
       if (instance is ComponentTypeInfo)
-        instance1 = ((ComponentTypeInfo) instance).Type;
+        type = ((ComponentTypeInfo) instance).Type;
       else if (instance is TypeProxy)
-        instance1 = ((TypeProxy) instance).ProxiedType;
+        type = ((TypeProxy) instance).ProxiedType;
       else if (instance is Type)
-        instance1 = (Type) instance;
+        type = (Type) instance;
       else
-        instance1 = instance.GetType();
-      if (!ignoreScripts && typeof (IScriptComponent).IsAssignableFrom(instance1))
+        type = instance.GetType();
+      if (!ignoreScripts && typeof (IScriptComponent).IsAssignableFrom(type))
       {
         IComponent component = instance as IComponent;
         if (component != null)
         {
           ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId(component);
-          instance1 = component.Site.GetService<IScriptTypeLoader>(true).GetScriptType(uniqueId.ToString(), true);
-          if (instance1 == (Type) null)
+          type = component.Site.GetService<IScriptTypeLoader>(true).GetScriptType(uniqueId.ToString(), true);
+          if (type == (Type) null)
             throw new ApplicationException($"Unable to resolve type for script.  Id: {uniqueId}");
         }
       }
-      return instance1;
+      return type;
     }
 
     /// <summary>
@@ -309,16 +309,16 @@ namespace RaltaRix.Reflection
         ParameterInfo[] parameters = methodInfo.GetParameters();
         if (parameters.Length == types.Length)
         {
-          bool flag = true;
+          bool typesMatch = true;
           for (int index = 0; index < parameters.Length; ++index)
           {
             if (parameters[index].ParameterType != types[index])
             {
-              flag = false;
+              typesMatch = false;
               break;
             }
           }
-          if (flag)
+          if (typesMatch)
             return methodInfo;
         }
       }
@@ -518,12 +518,12 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       Type type = Reflector.GetTypeFromInstance(instance);
-      List<PropertyInfo> list1 = new List<PropertyInfo>((IEnumerable<PropertyInfo>) type.GetProperties());
-      List<PropertyInfo> propertyInfoList = new List<PropertyInfo>(list1.Count);
+      List<PropertyInfo> typeProperties = new List<PropertyInfo>((IEnumerable<PropertyInfo>) type.GetProperties());
+      List<PropertyInfo> propertyInfoList = new List<PropertyInfo>(typeProperties.Count);
       StringCollection stringCollection = new StringCollection();
-      for (int index = 0; index < list1.Count; ++index)
+      for (int index = 0; index < typeProperties.Count; ++index)
       {
-        PropertyInfo propertyInfo = list1[index];
+        PropertyInfo propertyInfo = typeProperties[index];
         if (!stringCollection.Contains(propertyInfo.Name))
         {
           propertyInfoList.Add(propertyInfo);

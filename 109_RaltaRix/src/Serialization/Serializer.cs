@@ -3150,23 +3150,23 @@ namespace RaltaRix.Serialization
                 }
 
                 // Read value
-                object value1 = null;
+                object propertyValue = null;
 
                 if (extendedMetadata && instance is ComponentTypeInfo)
                 {
-                    value1 = data.ExtendedMetadataComponentCreator.CreateObject(extendedPropertyType);
+                    propertyValue = data.ExtendedMetadataComponentCreator.CreateObject(extendedPropertyType);
                 }
                 else
                 {
-                    value1 = prop1.GetValue(instance);
+                    propertyValue = prop1.GetValue(instance);
                 }
 
                 // Special case for ICustomSerialization
-                if (value1 is ICustomSerialization)
+                if (propertyValue is ICustomSerialization)
                 {
                     try
                     {
-                        ((ICustomSerialization)value1).Deserialize(navigator.Clone(), data.ServiceProvider);
+                        ((ICustomSerialization)propertyValue).Deserialize(navigator.Clone(), data.ServiceProvider);
                     }
                     catch (Exception ee)
                     {
@@ -3199,17 +3199,17 @@ namespace RaltaRix.Serialization
                         }
                     }
                     else if (ReadValue(navigator, componentCreator, instance, prop1.PropertyType, prop1.Converter,
-                      out value1, data))
+                      out propertyValue, data))
                     {
                         try
                         {
                             if (!extendedMetadata || !(instance is ComponentTypeInfo))
                             {
-                                prop1.SetValue(instance, value1);
+                                prop1.SetValue(instance, propertyValue);
                             }
                             else
                             {
-                                ((ComponentTypeInfo)instance).AddExtendedMetadataProperty(propertyName, value1);
+                                ((ComponentTypeInfo)instance).AddExtendedMetadataProperty(propertyName, propertyValue);
                             }
                         }
                         catch (Exception ee)
@@ -4258,12 +4258,12 @@ namespace RaltaRix.Serialization
                 {
                     Exception se = (Exception)obj;
                     bool exists = false;
-                    foreach (object obj1 in temp)
+                    foreach (object keptError in temp)
                     {
-                        if (obj1 is Exception)
+                        if (keptError is Exception)
                         {
-                            Exception se1 = (Exception)obj1;
-                            if (se1.Message == se.Message)
+                            Exception keptException = (Exception)keptError;
+                            if (keptException.Message == se.Message)
                             {
                                 exists = true;
                                 break;

@@ -335,12 +335,12 @@ namespace RaltaRix.Utils
             var newControl = new Control();
             newControl.HandleCreated += new EventHandler(InvokeControl_HandleCreated);
             newControl.HandleDestroyed += new EventHandler(InvokeControl_HandleDestroyed);
-            IntPtr ptr2 = newControl.Handle;
+            IntPtr newControlHandle = newControl.Handle;
             mInvokeControls.Add(new InvokeControlInfo(newControl, designTime));
             mInvokeControl = newControl;
             mDesignTime = designTime;
 
-            Diagnostic.TraceInfo(TraceCategory.THREADING, "Safe invoke control: created new control - " + ptr2.ToString());
+            Diagnostic.TraceInfo(TraceCategory.THREADING, "Safe invoke control: created new control - " + newControlHandle.ToString());
         }
 
         private delegate void CreateInvokeControlDelegate(bool designTime);

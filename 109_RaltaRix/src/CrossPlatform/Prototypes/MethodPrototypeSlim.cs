@@ -166,12 +166,12 @@ public class MethodPrototypeSlim : MemberPrototypeSlim, IEqualityComparer<Method
   public override string GetDescription()
   {
     string description = "(";
-    bool flag = true;
+    bool isFirst = true;
     foreach (ParamPrototypeSlim parameter in Parameters)
     {
-      if (!flag)
+      if (!isFirst)
         description += ", ";
-      flag = false;
+      isFirst = false;
       description = description + parameter.ParamTypeName + " " + parameter.Name;
     }
     string str = description + "): " + ReturnTypeName;

@@ -123,11 +123,11 @@ public class ParamPrototypeSlim : IEqualityComparer<ParamPrototypeSlim>
     if (!IsGeneric)
       return;
     GenericName = paramInfo.ParameterType.Name;
-    int num = 0;
+    int index = 0;
     foreach (System.Type genericArgument in paramInfo.ParameterType.GetGenericArguments())
     {
-      GenericParameters.Add(new GenericParamPrototypeSlim(genericArgument, num));
-      ++num;
+      GenericParameters.Add(new GenericParamPrototypeSlim(genericArgument, index));
+      ++index;
     }
   }
 

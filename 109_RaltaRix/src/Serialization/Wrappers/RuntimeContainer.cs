@@ -246,9 +246,9 @@ namespace RaltaRix.Serialization.Wrappers
 						component.Site = null;
 					}
 				}
-				foreach (IComponent component2 in comps)
+				foreach (IComponent designComponent in comps)
 				{
-					component2.Dispose();
+					designComponent.Dispose();
 				}
 				this.mComponentIndexService = null;
 			}
