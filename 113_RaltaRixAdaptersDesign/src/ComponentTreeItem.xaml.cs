@@ -67,8 +67,8 @@ namespace RaltaRix.Adapters.Design
       this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
       {
         this.imgMatch.Visibility = Visibility.Visible;
-        bool flag = this.IsClone;
-        if (flag)
+        bool isClone = this.IsClone;
+        if (isClone)
           this.UpdateCloneImageVisibility();
         InterrogationForm mForm1 = this.mForm;
         if (mForm1 != null)
@@ -79,7 +79,7 @@ namespace RaltaRix.Adapters.Design
         if (mComponentTree.SelectedItem == this)
         {
           mComponentTree.IsSelectedItemMatched = true;
-          if (flag)
+          if (isClone)
           {
             mComponentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
             mComponentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;
@@ -108,8 +108,8 @@ namespace RaltaRix.Adapters.Design
       this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
       {
         this.imgMatch.Visibility = Visibility.Collapsed;
-        bool flag = this.IsClone;
-        if (flag)
+        bool isClone = this.IsClone;
+        if (isClone)
           this.UpdateCloneImageVisibility();
         InterrogationForm mForm1 = this.mForm;
         if (mForm1 != null)
@@ -120,7 +120,7 @@ namespace RaltaRix.Adapters.Design
         if (mComponentTree.SelectedItem == this)
         {
           mComponentTree.IsSelectedItemMatched = false;
-          if (flag)
+          if (isClone)
           {
             mComponentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
             mComponentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;

@@ -53,26 +53,26 @@ namespace RaltaRix.Adapters.Design
 
     protected override void OnMouseDown(MouseButtonEventArgs arg)
     {
-      bool flag = this.IsPushed;
+      bool wasPushed = this.IsPushed;
       base.OnMouseDown(arg);
       if (arg.ChangedButton == MouseButton.Left)
       {
         this.IsPushed = true;
         this.InvalidateVisual();
       }
-      this.IsPushed = flag;
+      this.IsPushed = wasPushed;
     }
 
     protected override void OnMouseUp(MouseButtonEventArgs arg)
     {
-      bool flag = this.IsPushed;
+      bool wasPushed = this.IsPushed;
       base.OnMouseUp(arg);
       if (arg.ChangedButton == MouseButton.Left)
       {
         this.IsPushed = false;
         this.InvalidateVisual();
       }
-      this.IsPushed = flag;
+      this.IsPushed = wasPushed;
     }
   }
 }

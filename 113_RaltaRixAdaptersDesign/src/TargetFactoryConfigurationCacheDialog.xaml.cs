@@ -139,11 +139,11 @@ namespace RaltaRix.Adapters.Design
 
 				if (ex is ReflectionTypeLoadException)
 				{
-					ReflectionTypeLoadException e1 = ex as ReflectionTypeLoadException;
+					ReflectionTypeLoadException typeLoadException = ex as ReflectionTypeLoadException;
 
-					if (e1.LoaderExceptions != null)
+					if (typeLoadException.LoaderExceptions != null)
 					{
-						foreach (Exception exx in e1.LoaderExceptions)
+						foreach (Exception exx in typeLoadException.LoaderExceptions)
 						{
 							Diagnostic.PublishException(exx, null);
 						}

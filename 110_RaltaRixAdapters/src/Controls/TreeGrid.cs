@@ -736,11 +736,11 @@ namespace RaltaRix.Adapters.Controls
 					// unused. For example, three "Qty" columns in path "Orders" become "Qty",
 					// "Orders_Qty_1" and "Orders_Qty_2", because the first two aliases are already
 					// taken by the time the third column is seen.
-					int count2 = 1;
+					int suffix = 1;
 
 					do
 					{
-						aliasName = string.Format( "{0}_{1}_{2}", path, header, count2++ );
+						aliasName = string.Format( "{0}_{1}_{2}", path, header, suffix++ );
 					} while ( ColumnNameMap.ContainsKey( aliasName ) );
 
 					// Aliasing is only traced; the rebuild carries on and raises nothing.
