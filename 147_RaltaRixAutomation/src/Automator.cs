@@ -922,25 +922,25 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                     // Only the text before the first backslash of the unique id is used, so
                     // "Adapter1\Button1" and "Adapter1\Text1" count as one adapter. Different
                     // adapters with the same friendly name still each add an entry.
-                    string str = ((object)connectableHost.InstanceUniqueId).ToString().Split('\\')[0];
-                    var index = new ComponentIdentity(str);
-                    if (!dictionary.ContainsKey(index))
+                    string adapterId = ((object)connectableHost.InstanceUniqueId).ToString().Split('\\')[0];
+                    var adapterIdentity = new ComponentIdentity(adapterId);
+                    if (!dictionary.ContainsKey(adapterIdentity))
                     {
-                        IComponent instance = service.GetInstance(index);
+                        IComponent instance = service.GetInstance(adapterIdentity);
                         if (instance is ComponentTypeInfo componentTypeInfo)
                         {
                             if (typeof(IAdapterMetadata).IsAssignableFrom(componentTypeInfo.FundamentalType))
                             {
                                 // The FriendlyName metadata is used when it is a string. Otherwise
                                 // the type name is used.
-                                string str2 = componentTypeInfo.GetExtendedMetaData("FriendlyName") as string ?? componentTypeInfo.Name;
-                                dictionary[index] = str2;
+                                string friendlyName = componentTypeInfo.GetExtendedMetaData("FriendlyName") as string ?? componentTypeInfo.Name;
+                                dictionary[adapterIdentity] = friendlyName;
                             }
                         }
                         else if (instance is IAdapterMetadata adapterMetadata)
                         {
                             string friendlyName = adapterMetadata.FriendlyName;
-                            dictionary[index] = friendlyName;
+                            dictionary[adapterIdentity] = friendlyName;
                         }
                     }
                 }
@@ -963,10 +963,10 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             ExecutionEventArgs executionEventArgs = (ExecutionEventArgs)null;
             if (e is ExecutionEventArgs args)
                 executionEventArgs = ExecutionEventArgs.GetRootArgs(args);
-            string str = string.Format("Automation: {0} - ExecutionLink From: {1} To: {2}  ID: {3}", (object)Name, (object)eventLink.SourceName, (object)eventLink.TargetName, (object)(executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null"));
-            Diagnostic.Trace(TraceLevel.Info, TraceCategory.AUTOMATION, (IDesignComponent)this, str);
+            string message = string.Format("Automation: {0} - ExecutionLink From: {1} To: {2}  ID: {3}", (object)Name, (object)eventLink.SourceName, (object)eventLink.TargetName, (object)(executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null"));
+            Diagnostic.Trace(TraceLevel.Info, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
             if (mLogEvents)
-                Log(str);
+                Log(message);
             if (eventLink.RuntimeLink.LogBeforeExecution.Length <= 0)
                 return;
             Log(eventLink.RuntimeLink.LogBeforeExecution);
@@ -980,10 +980,10 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                 ExecutionEventArgs executionEventArgs = (ExecutionEventArgs)null;
                 if (e is ExecutionEventArgs args)
                     executionEventArgs = ExecutionEventArgs.GetRootArgs(args);
-                string str = string.Format("Automation: {0} - Executed From: {1} To: {2}  ID: {3}", (object)Name, (object)eventLink.SourceName, (object)eventLink.TargetName, (object)(executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null"));
-                Diagnostic.Trace(TraceLevel.Verbose, TraceCategory.AUTOMATION, (IDesignComponent)this, str);
+                string message = string.Format("Automation: {0} - Executed From: {1} To: {2}  ID: {3}", (object)Name, (object)eventLink.SourceName, (object)eventLink.TargetName, (object)(executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null"));
+                Diagnostic.Trace(TraceLevel.Verbose, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
                 if (mLogEvents)
-                    Log(str);
+                    Log(message);
                 if (eventLink.RuntimeLink.LogAfterExecution.Length <= 0)
                     return;
                 Log(eventLink.RuntimeLink.LogAfterExecution);
@@ -995,7 +995,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
         {
             if (!(sender is PropertyLink propertyLink))
                 return;
-            object obj;
+            object shownValue;
             // The value is masked when the link itself is marked sensitive or when either endpoint
             // member is sensitive. This check comes before the null check, so a sensitive null is
             // also shown as the mask text. mSensitiveDataService must have been set by Initialize
@@ -1004,16 +1004,16 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                 this.mSensitiveDataService.IsSensitive(((IComponent)propertyLink.RuntimeLink.SourcePortInfo.ConnectableHost).GetUniqueId(),
                 propertyLink.RuntimeLink.SourcePortInfo.MemberInfo)
                 || this.mSensitiveDataService.IsSensitive(((IComponent)propertyLink.RuntimeLink.TargetPortInfo.ConnectableHost).GetUniqueId(), propertyLink.RuntimeLink.TargetPortInfo.MemberInfo))
-                obj = (object)"----Sensitive----";
+                shownValue = (object)"----Sensitive----";
             else if (e.PropagatingValue == null)
-                 obj = (object)"{Source object was null!!!}";
-            else obj = e.PropagatingValue;
+                 shownValue = (object)"{Source object was null!!!}";
+            else shownValue = e.PropagatingValue;
             // The value is written through string.Format, so it appears as its ToString text.
-            string str = string.Format("Automation: {0} propagating From: {1}.{2} To {3}.{4} Value: {5}", (object)Name, (object)propertyLink.SourceName, (object)propertyLink.SourceProperty.Name, (object)propertyLink.TargetName, (object)propertyLink.TargetProperty.Name, obj);
-            Diagnostic.Trace(TraceLevel.Info, TraceCategory.AUTOMATION, (IDesignComponent)this, str);
+            string message = string.Format("Automation: {0} propagating From: {1}.{2} To {3}.{4} Value: {5}", (object)Name, (object)propertyLink.SourceName, (object)propertyLink.SourceProperty.Name, (object)propertyLink.TargetName, (object)propertyLink.TargetProperty.Name, shownValue);
+            Diagnostic.Trace(TraceLevel.Info, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
             if (!mLogData)
                 return;
-            Log(str);
+            Log(message);
         }
 
         //called whenever a property link has propagated
@@ -1021,10 +1021,10 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
         {
             if (!(sender is PropertyLink propertyLink))
                 return;
-            string str = string.Format("Automation: {0} propagated  From: {1}.{2} To: {3}.{4}", (object)Name, (object)propertyLink.SourceName, (object)propertyLink.SourceProperty.Name, (object)propertyLink.TargetName, (object)propertyLink.TargetProperty.Name);
-            Diagnostic.Trace(TraceLevel.Verbose, TraceCategory.AUTOMATION, (IDesignComponent)this, str);
+            string message = string.Format("Automation: {0} propagated  From: {1}.{2} To: {3}.{4}", (object)Name, (object)propertyLink.SourceName, (object)propertyLink.SourceProperty.Name, (object)propertyLink.TargetName, (object)propertyLink.TargetProperty.Name);
+            Diagnostic.Trace(TraceLevel.Verbose, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
             if (mLogData)
-                Log(str);
+                Log(message);
         }
         //standard idesigncomponent and extensions
         //that we use.

@@ -222,13 +222,13 @@ namespace RaltaRix.Automation
             lock (this)
             {
                 this.mCalledMode = ExtendedExecutionMode.NotSet; // Make sure this is cleared for this execution.
-                foreach (string key1 in this.mPropValueFromPropName.Keys)
+                foreach (string propName in this.mPropValueFromPropName.Keys)
                 {
-                    ExceptionTypeInfo info = (ExceptionTypeInfo)this.mPropValueFromPropName[key1];
+                    ExceptionTypeInfo info = (ExceptionTypeInfo)this.mPropValueFromPropName[propName];
                     Type exceptionType = info.ExceptionType;
                     if (exceptionType.IsAssignableFrom(exc.GetType()))
                     {
-                        EventTrigger trigger = (EventTrigger)this.mTriggerFromOutputName[key1];
+                        EventTrigger trigger = (EventTrigger)this.mTriggerFromOutputName[propName];
                         trigger.Fire(args.ExecutionEventArgs);
                     }
                 }

@@ -248,9 +248,9 @@ namespace RaltaRix.Automation
             // to fill out the pushed values hash with this data
             if(Debugger != null && Debugger.IsAttached)
             {
-                foreach(string key1 in pulledData.Keys)
-                    if(!pushedData.ContainsKey(key1))
-                        pushedData[key1] = pulledData[key1];
+                foreach(string pulledKey in pulledData.Keys)
+                    if(!pushedData.ContainsKey(pulledKey))
+                        pushedData[pulledKey] = pulledData[pulledKey];
             }
 
             // Trim out unmapped scopings

@@ -1830,10 +1830,10 @@ namespace RaltaRix.Automation
 
                         IKeyProvider nonClonedKeyProvider = (IKeyProvider)keyProvider;
 
-                        object key2 = null;
+                        object cloneKey = null;
                         if (keyInfo.KeyType == CloneKeyType.Smart)
                         {
-                            key2 = connectableHost.mSmartKeyObjectFromContext[keyInfo.CloneContextId];
+                            cloneKey = connectableHost.mSmartKeyObjectFromContext[keyInfo.CloneContextId];
                         }
                         else if (keyInfo.KeyType == CloneKeyType.Tokenized)
                         {
@@ -1851,9 +1851,9 @@ namespace RaltaRix.Automation
                                 }
                             }
 
-                            key2 = new TokenizedKeyInfo(keyInfo.TokenizedText, keyInfo.Tokens.ToArray(), tokenValues.ToArray());
+                            cloneKey = new TokenizedKeyInfo(keyInfo.TokenizedText, keyInfo.Tokens.ToArray(), tokenValues.ToArray());
                         }
-                        IComponent keyFromContext = nonClonedKeyProvider.GetKeyInstance(keyInfo.KeyName, key2);
+                        IComponent keyFromContext = nonClonedKeyProvider.GetKeyInstance(keyInfo.KeyName, cloneKey);
                         if (keyFromContext == null)
                         {
                             string message = "Could not find instance from KeyProvider.  KeyName: {0} KeyProviderName: {1}";

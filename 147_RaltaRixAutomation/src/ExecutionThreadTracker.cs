@@ -19,25 +19,25 @@ namespace RaltaRix.Automation
 
             lock (this)
             {
-                List<ExecutionEventArgs> args1;
+                List<ExecutionEventArgs> argList;
 
-                if (!this.mArgListFromThreadId.TryGetValue(managedThreadId, out args1))
+                if (!this.mArgListFromThreadId.TryGetValue(managedThreadId, out argList))
                 {
-                    args1 = new List<ExecutionEventArgs>();
-                    this.mArgListFromThreadId.Add(managedThreadId, args1);
+                    argList = new List<ExecutionEventArgs>();
+                    this.mArgListFromThreadId.Add(managedThreadId, argList);
                 }
 
-                args1.Insert(0, args);
+                argList.Insert(0, args);
 
-                Stack<int> value;
+                Stack<int> threadStack;
 
-                if (!this.mThreadStackByExecutionArgs.TryGetValue(args, out value))
+                if (!this.mThreadStackByExecutionArgs.TryGetValue(args, out threadStack))
                 {
-                    value = new Stack<int>();
-                    this.mThreadStackByExecutionArgs.Add(args, value);
+                    threadStack = new Stack<int>();
+                    this.mThreadStackByExecutionArgs.Add(args, threadStack);
                 }
 
-                value.Push(managedThreadId);
+                threadStack.Push(managedThreadId);
             }
         }
 
@@ -45,30 +45,30 @@ namespace RaltaRix.Automation
         {
             lock (this)
             {
-                Stack<int> value;
+                Stack<int> threadStack;
 
-                if (!this.mThreadStackByExecutionArgs.TryGetValue(args, out value))
+                if (!this.mThreadStackByExecutionArgs.TryGetValue(args, out threadStack))
                 {
                     throw new ApplicationException("ExecutionArgs were not registered.");
                 }
 
-                int threadId = value.Pop();
+                int threadId = threadStack.Pop();
 
-                if (value.Count == 0)
+                if (threadStack.Count == 0)
                 {
                     this.mThreadStackByExecutionArgs.Remove(args);
                 }
 
-                List<ExecutionEventArgs> args1;
+                List<ExecutionEventArgs> argList;
 
-                if (!this.mArgListFromThreadId.TryGetValue(threadId, out args1))
+                if (!this.mArgListFromThreadId.TryGetValue(threadId, out argList))
                 {
                     throw new ApplicationException("No ExecutionArgs have been registered for this thread.");
                 }
 
-                args1.Remove(args);
+                argList.Remove(args);
 
-                if (args1.Count == 0)
+                if (argList.Count == 0)
                 {
                     this.mArgListFromThreadId.Remove(threadId);
                 }
