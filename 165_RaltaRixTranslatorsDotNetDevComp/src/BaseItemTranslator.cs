@@ -148,10 +148,10 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
 
             // return bottom
-            object result1;
-            if (Utilities.GetProperty(result, null, "Bottom", out result1))
+            object bottom;
+            if (Utilities.GetProperty(result, null, "Bottom", out bottom))
             {
-                if (result1 == null)
+                if (bottom == null)
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetBottom", "'Bottom'"});
                     throw new ArgumentNullException("o");
@@ -163,7 +163,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 throw new ArgumentNullException("o");
             }
 
-            return (int)result1;
+            return (int)bottom;
         }
         #endregion
 
@@ -343,10 +343,10 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
 
             // return height
-            object result1;
-            if (Utilities.GetProperty(result, null, "Height", out result1))
+            object height;
+            if (Utilities.GetProperty(result, null, "Height", out height))
             {
-                if (result1 == null)
+                if (height == null)
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetHeight", "'Height'"});
                     throw new ArgumentNullException("o");
@@ -358,7 +358,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 throw new ArgumentNullException("o");
             }
 
-            return (int)result1;
+            return (int)height;
         }
 
         #endregion
@@ -405,10 +405,10 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
 
             // return left
-            object result1;
-            if (Utilities.GetProperty(result, null, "Left", out result1))
+            object left;
+            if (Utilities.GetProperty(result, null, "Left", out left))
             {
-                if (result1 == null)
+                if (left == null)
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetLeft", "'Left'"});
                     throw new ArgumentNullException("o");
@@ -420,7 +420,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 throw new ArgumentNullException("o");
             }
 
-            return (int)result1;
+            return (int)left;
         }
 
         #endregion
@@ -487,10 +487,10 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
 
             // return right
-            object result1;
-            if (Utilities.GetProperty(result, null, "Right", out result1))
+            object right;
+            if (Utilities.GetProperty(result, null, "Right", out right))
             {
-                if (result1 == null)
+                if (right == null)
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetRight", "'Right'"});
                     throw new ArgumentNullException("o");
@@ -502,7 +502,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 throw new ArgumentNullException("o");
             }
 
-            return (int)result1;
+            return (int)right;
         }
 
         #endregion
@@ -537,15 +537,15 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             Control controlParent = parent as Control;
 
             // get the underlying Bounds property
-            object result1;
-            if (!Utilities.GetProperty(o1, null, "Bounds", out result1) || result1 == null)
+            object boundsValue;
+            if (!Utilities.GetProperty(o1, null, "Bounds", out boundsValue) || boundsValue == null)
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] { "GetScreenRectangle", "'Bounds'" });
                 return Rectangle.Empty;
             }
 
             // item -relative coords
-            Rectangle bounds = (Rectangle)result1;
+            Rectangle bounds = (Rectangle)boundsValue;
 
             // simple screen rectangle for controls (per MSDN tips)
             Point pt = controlParent.PointToScreen(new Point(bounds.X, bounds.Y));
@@ -615,10 +615,10 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
 
             // return top
-            object result1;
-            if (Utilities.GetProperty(result, null, "Top", out result1))
+            object top;
+            if (Utilities.GetProperty(result, null, "Top", out top))
             {
-                if (result1 == null)
+                if (top == null)
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetTop", "'Top'"});
                     throw new ArgumentNullException("o");
@@ -630,7 +630,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 throw new ArgumentNullException("o");
             }
 
-            return (int)result1;
+            return (int)top;
         }
 
         #endregion
@@ -696,10 +696,10 @@ namespace RaltaRix.Translators.DotNet.DevComponents
             }
 
             // return width
-            object result1;
-            if (Utilities.GetProperty(result, null, "Width", out result1))
+            object width;
+            if (Utilities.GetProperty(result, null, "Width", out width))
             {
-                if (result1 == null)
+                if (width == null)
                 {
                     ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,  LOG_MESSAGE_FAILED_TO_GET, new object[] {"GetWidth", "'Width'"});
                     throw new ArgumentNullException("o");
@@ -711,7 +711,7 @@ namespace RaltaRix.Translators.DotNet.DevComponents
                 throw new ArgumentNullException("o");
             }
 
-            return (int)result1;
+            return (int)width;
         }
 
         #endregion

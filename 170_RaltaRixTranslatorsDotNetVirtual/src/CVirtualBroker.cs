@@ -329,18 +329,18 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 message.NativeType = nativeTypeName;
                 message.NativeVersion = nativeVersion;
 
-                var parameter1 = new SharedMemory(message);
-                var container = new InvokeTransportContainer(parameter1.Handle,
+                var messageMemory = new SharedMemory(message);
+                var container = new InvokeTransportContainer(messageMemory.Handle,
                     IPCTranslatorMessageId.IPCTranslatorMessageId_VirtualControlCreated);
-                var parameter2 = new SharedMemory(container);
+                var containerMemory = new SharedMemory(container);
                 Windows.User.SendMessage(mResponseWindow, 0x8007, containerWindow,
-                    parameter2.Handle);
+                    containerMemory.Handle);
                 ScoutInterop.Trace(
                     TraceSource.Broker, TraceLevel.Info,
                     $"CVirtualBroker.SendControlCreatedNotification(B={BrokerId}): Sent ControlCreated message for control uri={uri}," +
                     $" parent uri={parentUri} to virtual control container {HwndToString(containerWindow)}");
-                parameter2.DeallocateAll();
-                parameter1.DeallocateAll();
+                containerMemory.DeallocateAll();
+                messageMemory.DeallocateAll();
             }
         }
 
@@ -357,18 +357,18 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 VirtualControlReparentedMessage reparentedMessage = new VirtualControlReparentedMessage();
                 reparentedMessage.Uri = controlUri;
                 reparentedMessage.NewParentUri = parentUri;
-                var parameter1 = new SharedMemory(reparentedMessage);
-                var container = new InvokeTransportContainer(parameter1.Handle,
+                var messageMemory = new SharedMemory(reparentedMessage);
+                var container = new InvokeTransportContainer(messageMemory.Handle,
                     IPCTranslatorMessageId.IPCTranslatorMessageId_VirtualControlReparented);
-                var parameter2 = new SharedMemory(container);
+                var containerMemory = new SharedMemory(container);
                 Windows.User.SendMessage(mResponseWindow, 0x8007, containerWindow,
-                    parameter2.Handle);
+                    containerMemory.Handle);
                 ScoutInterop.Trace(
                     TraceSource.Broker, TraceLevel.Warning,
                     $"CVirtualBroker.SendControlReparentedNotification(B={BrokerId}): Send ControlReparented message for control uri={controlUri}, " +
                     $"parent uri={parentUri} to virtual control container {HwndToString(containerWindow)}");
-                parameter2.DeallocateAll();
-                parameter1.DeallocateAll();
+                containerMemory.DeallocateAll();
+                messageMemory.DeallocateAll();
             }
         }
 
@@ -390,17 +390,17 @@ namespace RaltaRix.Translators.DotNet.Virtual
                 IpcHandle ipcHandle = new IpcHandle(containerWindow);
                 message.ContainerHwnd = ipcHandle;
                 message.Uri = uri;
-                SharedMemory parameter1 = new SharedMemory(message);
-                InvokeTransportContainer container = new InvokeTransportContainer(parameter1.Handle,
+                SharedMemory messageMemory = new SharedMemory(message);
+                InvokeTransportContainer container = new InvokeTransportContainer(messageMemory.Handle,
                     IPCTranslatorMessageId.IPCTranslatorMessageId_VirtualControlDestroyed);
-                SharedMemory parameter2 = new SharedMemory(container);
+                SharedMemory containerMemory = new SharedMemory(container);
                 Windows.User.SendMessage(mResponseWindow, 0x8007, containerWindow,
-                    parameter2.Handle);
+                    containerMemory.Handle);
                 ScoutInterop.Trace(
                     TraceSource.Broker, TraceLevel.Info,
                     $"CVirtualBroker.SendControlDestroyedNotification(B={BrokerId}): Sent ControlDestroyed message for control uri={uri} to virtual control container {HwndToString(containerWindow)}");
-                parameter2.DeallocateAll();
-                parameter1.DeallocateAll();
+                containerMemory.DeallocateAll();
+                messageMemory.DeallocateAll();
             }
         }
 

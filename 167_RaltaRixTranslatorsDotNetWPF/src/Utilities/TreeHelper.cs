@@ -54,7 +54,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
             var child = default(T);
             // Counts hits at this level only. A hit is a child that is a T, or a child whose
             // subtree gave back a T.
-            var index2 = 0;
+            var hitCount = 0;
             var numVisuals = VisualTreeHelper.GetChildrenCount(parent);
 
             for (var i = 0; i < numVisuals; i++)
@@ -72,12 +72,12 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
                 {
                     // For example, with index 1 and children A (a T) and B (a T), A is counted as
                     // 0 and B is returned.
-                    if (index2 == index)
+                    if (hitCount == index)
                     {
                         break;
                     }
 
-                    index2 += 1;
+                    hitCount += 1;
                 }
             }
 
@@ -124,7 +124,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
         public static T GetVisualChildLast<T>(Visual parent, int index) where T : Visual
         {
             var child = default(T);
-            var index2 = 0;
+            var hitCount = 0;
             var numVisuals = VisualTreeHelper.GetChildrenCount(parent);
             for (var i = 0; i < numVisuals; i++)
             {
@@ -137,12 +137,12 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
 
                 if (child != null)
                 {
-                    if (index2 == index)
+                    if (hitCount == index)
                     {
                         break;
                     }
 
-                    index2 += 1;
+                    hitCount += 1;
                 }
             }
 
