@@ -28,7 +28,7 @@ namespace RaltaRix.Reflection
     /// <returns>Returns an array of PropertyInfo objects (derived)</returns>
     public static PropertyInfo[] GetSystemProperties(object instance) => new PropertyInfo[1]
     {
-      (PropertyInfo) new ThisPropertyInfo(instance)
+      new ThisPropertyInfo(instance)
     };
 
     /// <summary>
@@ -38,7 +38,7 @@ namespace RaltaRix.Reflection
     /// <returns>Returns an array of PropertyInfo objects (derived)</returns>
     public static PropertyInfo[] GetSystemProperties(Type type) => new PropertyInfo[1]
     {
-      (PropertyInfo) new ThisPropertyInfo(type)
+      new ThisPropertyInfo(type)
     };
 
     /// <summary>
@@ -54,7 +54,7 @@ namespace RaltaRix.Reflection
         if (systemProperty.Name == name)
           return systemProperty;
       }
-      return (PropertyInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ namespace RaltaRix.Reflection
         if (systemProperty.Name == name)
           return systemProperty;
       }
-      return (PropertyInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ namespace RaltaRix.Reflection
     public static Type GetTypeFromInstance(object instance, bool ignoreScripts = false)
     {
       if (instance == null)
-        return (Type) null;
+        return null;
       Type type;
       if (instance is ComponentTypeInfo)
         type = ((ComponentTypeInfo) instance).Type;
@@ -99,7 +99,7 @@ namespace RaltaRix.Reflection
         {
           ComponentIdentity uniqueId = ExtendedProperty.GetUniqueId(component);
           type = component.Site.GetService<IScriptTypeLoader>(true).GetScriptType(uniqueId.ToString(), true);
-          if (type == (Type) null)
+          if (type == null)
             throw new ApplicationException($"Unable to resolve type for script.  Id: {uniqueId}");
         }
       }
@@ -184,10 +184,10 @@ namespace RaltaRix.Reflection
         foreach (MemberInfo memberInfo in ((IDynamicMemberProvider) instance).DynamicMembers)
         {
           if (memberInfo.MemberType == memberType)
-            arrayList.Add((object) memberInfo);
+            arrayList.Add(memberInfo);
         }
         array = new MemberInfo[arrayList.Count];
-        arrayList.CopyTo((Array) array, 0);
+        arrayList.CopyTo(array, 0);
       }
       return array;
     }
@@ -202,7 +202,7 @@ namespace RaltaRix.Reflection
     {
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
-      DynamicMethodInfo dynamicMethod = (DynamicMethodInfo) null;
+      DynamicMethodInfo dynamicMethod = null;
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
       {
         MemberInfo[] member = ((IDynamicMemberProvider) instance).DynamicMembers.GetMember(name, MemberTypes.Method);
@@ -222,14 +222,14 @@ namespace RaltaRix.Reflection
     {
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
-      PropertyInfo dynamicProperty = (PropertyInfo) null;
+      PropertyInfo dynamicProperty = null;
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
       {
         MemberInfo[] member = ((IDynamicMemberProvider) instance).DynamicMembers.GetMember(name, MemberTypes.Property);
         if (member.Length != 0)
           dynamicProperty = member[0] as PropertyInfo;
       }
-      if (dynamicProperty == (PropertyInfo) null && instance is IDynamicPropertyProvider)
+      if (dynamicProperty == null && instance is IDynamicPropertyProvider)
         dynamicProperty = ((IDynamicPropertyProvider) instance).GetDynamicProperty(name);
       return dynamicProperty;
     }
@@ -249,10 +249,10 @@ namespace RaltaRix.Reflection
         foreach (DynamicPropertyInfo property in ((IDynamicMemberProvider) instance).DynamicMembers.GetProperties())
         {
           if (property.AliasName == aliasName)
-            return (PropertyInfo) property;
+            return property;
         }
       }
-      return (PropertyInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -265,7 +265,7 @@ namespace RaltaRix.Reflection
     {
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
-      EventInfo dynamicEvent = (EventInfo) null;
+      EventInfo dynamicEvent = null;
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
       {
         MemberInfo[] member = ((IDynamicMemberProvider) instance).DynamicMembers.GetMember(name, MemberTypes.Event);
@@ -286,23 +286,23 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       if (name == string.Empty)
-        return (MethodInfo) null;
+        return null;
       Type type = Reflector.GetTypeFromInstance(instance);
       MethodInfo method = type.GetMethod(name, types);
-      if (method != (MethodInfo) null)
+      if (method != null)
         return method;
       foreach (Type extensionType in instance.GetExtensionTypes())
       {
         method = extensionType.GetMethod(name, types);
-        if (method != (MethodInfo) null)
+        if (method != null)
           return method;
       }
       List<MethodInfo> methodInfoList = new List<MethodInfo>();
       MethodInfo dynamicMethod = Reflector.GetDynamicMethod(name, instance);
-      if (dynamicMethod != (MethodInfo) null)
+      if (dynamicMethod != null)
         methodInfoList.Add(dynamicMethod);
       MethodInfo systemMethod = Reflector.GetSystemMethod(name, instance);
-      if (systemMethod != (MethodInfo) null)
+      if (systemMethod != null)
         methodInfoList.Add(systemMethod);
       foreach (MethodInfo methodInfo in methodInfoList)
       {
@@ -322,7 +322,7 @@ namespace RaltaRix.Reflection
             return methodInfo;
         }
       }
-      return (MethodInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -336,7 +336,7 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       if (name == string.Empty)
-        return (MethodInfo) null;
+        return null;
       Type type = Reflector.GetTypeFromInstance(instance);
       foreach (MethodInfo method in type.GetMethods())
       {
@@ -354,7 +354,7 @@ namespace RaltaRix.Reflection
         if (systemMethod.Name == name)
           return systemMethod;
       }
-      return (MethodInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -369,13 +369,13 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       if (name == string.Empty)
-        return (MethodInfo) null;
+        return null;
       foreach (MethodInfo memberInfo in Reflector.GetMember(name, MemberTypes.Method, instance))
       {
         if (signature.Matches(memberInfo))
           return memberInfo;
       }
-      return (MethodInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -389,26 +389,26 @@ namespace RaltaRix.Reflection
       if (name == null)
         throw new ArgumentNullException(nameof (name));
       if (instance == null)
-        return (PropertyInfo) null;
+        return null;
       if (name == string.Empty)
-        return (PropertyInfo) null;
+        return null;
       Type type;
       if (instance is TypeProxy && name == "Instance")
         type = instance.GetType();
       else
         type = Reflector.GetTypeFromInstance(instance);
       PropertyInfo property = Reflector.GetProperty(name, type);
-      if (property != (PropertyInfo) null)
+      if (property != null)
         return property;
       foreach (Type extensionType in instance.GetExtensionTypes())
       {
         property = Reflector.GetProperty(name, extensionType);
-        if (property != (PropertyInfo) null)
+        if (property != null)
           return property;
       }
       if (instance is IDynamicPropertyProvider)
         property = ((IDynamicPropertyProvider) instance).GetDynamicProperty(name);
-      if (property != (PropertyInfo) null)
+      if (property != null)
         return property;
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
       {
@@ -421,7 +421,7 @@ namespace RaltaRix.Reflection
         if (systemProperty.Name == name)
           return systemProperty;
       }
-      return (PropertyInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -435,15 +435,15 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       if (name == string.Empty)
-        return (EventInfo) null;
+        return null;
       Type type = Reflector.GetTypeFromInstance(instance);
       EventInfo event1 = type.GetEvent(name, BindingFlags.Instance | BindingFlags.Public);
-      if (event1 != (EventInfo) null)
+      if (event1 != null)
         return event1;
       foreach (Type extensionType in instance.GetExtensionTypes())
       {
         event1 = extensionType.GetEvent(name, BindingFlags.Instance | BindingFlags.Public);
-        if (event1 != (EventInfo) null)
+        if (event1 != null)
           return event1;
       }
       if (instance is IDynamicMemberProvider dynamicMemberProvider && dynamicMemberProvider.DynamicMembers != null)
@@ -452,7 +452,7 @@ namespace RaltaRix.Reflection
         if (member.Length != 0)
           return member[0] as EventInfo;
       }
-      return (EventInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -465,7 +465,7 @@ namespace RaltaRix.Reflection
     {
       if (name == null)
         throw new ArgumentNullException(nameof (name));
-      if (type == (Type) null)
+      if (type == null)
         throw new ArgumentNullException(nameof (type));
       PropertyInfo property;
       try
@@ -479,14 +479,14 @@ namespace RaltaRix.Reflection
           return properties[0];
         throw;
       }
-      if (property != (PropertyInfo) null)
+      if (property != null)
         return property;
       foreach (PropertyInfo systemProperty in Reflector.GetSystemProperties(type))
       {
         if (systemProperty.Name == name)
           return systemProperty;
       }
-      return (PropertyInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -499,12 +499,12 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       Type type = Reflector.GetTypeFromInstance(instance);
-      List<MethodInfo> methodInfoList = new List<MethodInfo>((IEnumerable<MethodInfo>) type.GetMethods(BindingFlags.Instance | BindingFlags.Public));
-      methodInfoList.AddRange((IEnumerable<MethodInfo>) Reflector.GetSystemMethods(instance));
+      List<MethodInfo> methodInfoList = new List<MethodInfo>(type.GetMethods(BindingFlags.Instance | BindingFlags.Public));
+      methodInfoList.AddRange(Reflector.GetSystemMethods(instance));
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
-        methodInfoList.AddRange((IEnumerable<MethodInfo>) ((IDynamicMemberProvider) instance).DynamicMembers.GetMethods());
+        methodInfoList.AddRange(((IDynamicMemberProvider) instance).DynamicMembers.GetMethods());
       foreach (Type extensionType in instance.GetExtensionTypes())
-        methodInfoList.AddRange((IEnumerable<MethodInfo>) extensionType.GetMethods(BindingFlags.Instance | BindingFlags.Public));
+        methodInfoList.AddRange(extensionType.GetMethods(BindingFlags.Instance | BindingFlags.Public));
       return methodInfoList.ToArray();
     }
 
@@ -518,7 +518,7 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       Type type = Reflector.GetTypeFromInstance(instance);
-      List<PropertyInfo> typeProperties = new List<PropertyInfo>((IEnumerable<PropertyInfo>) type.GetProperties());
+      List<PropertyInfo> typeProperties = new List<PropertyInfo>(type.GetProperties());
       List<PropertyInfo> propertyInfoList = new List<PropertyInfo>(typeProperties.Count);
       StringCollection stringCollection = new StringCollection();
       for (int index = 0; index < typeProperties.Count; ++index)
@@ -531,10 +531,10 @@ namespace RaltaRix.Reflection
         }
       }
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
-        propertyInfoList.AddRange((IEnumerable<PropertyInfo>) ((IDynamicMemberProvider) instance).DynamicMembers.GetProperties());
-      propertyInfoList.AddRange((IEnumerable<PropertyInfo>) Reflector.GetSystemProperties(instance));
+        propertyInfoList.AddRange(((IDynamicMemberProvider) instance).DynamicMembers.GetProperties());
+      propertyInfoList.AddRange(Reflector.GetSystemProperties(instance));
       foreach (Type extensionType in instance.GetExtensionTypes())
-        propertyInfoList.AddRange((IEnumerable<PropertyInfo>) extensionType.GetProperties(BindingFlags.Instance | BindingFlags.Public));
+        propertyInfoList.AddRange(extensionType.GetProperties(BindingFlags.Instance | BindingFlags.Public));
       return propertyInfoList.ToArray();
     }
 
@@ -548,18 +548,18 @@ namespace RaltaRix.Reflection
     {
       if (name == null)
         throw new ArgumentNullException(nameof (name));
-      if (type == (Type) null)
+      if (type == null)
         throw new ArgumentNullException(nameof (type));
-      ArrayList properties = new ArrayList((ICollection) type.GetProperties());
+      ArrayList properties = new ArrayList(type.GetProperties());
       ArrayList arrayList = new ArrayList();
       for (int index = 0; index < properties.Count; ++index)
       {
         PropertyInfo propertyInfo = (PropertyInfo) properties[index];
         if (propertyInfo.Name == name)
-          arrayList.Add((object) propertyInfo);
+          arrayList.Add(propertyInfo);
       }
       PropertyInfo[] array = new PropertyInfo[arrayList.Count];
-      arrayList.CopyTo((Array) array, 0);
+      arrayList.CopyTo(array, 0);
       return array;
     }
 
@@ -573,11 +573,11 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       Type type = Reflector.GetTypeFromInstance(instance);
-      List<EventInfo> eventInfoList = new List<EventInfo>((IEnumerable<EventInfo>) type.GetEvents(BindingFlags.Instance | BindingFlags.Public));
+      List<EventInfo> eventInfoList = new List<EventInfo>(type.GetEvents(BindingFlags.Instance | BindingFlags.Public));
       if (instance is IDynamicMemberProvider dynamicMemberProvider && dynamicMemberProvider.DynamicMembers != null)
-        eventInfoList.AddRange((IEnumerable<EventInfo>) dynamicMemberProvider.DynamicMembers.GetEvents());
+        eventInfoList.AddRange(dynamicMemberProvider.DynamicMembers.GetEvents());
       foreach (Type extensionType in instance.GetExtensionTypes())
-        eventInfoList.AddRange((IEnumerable<EventInfo>) extensionType.GetEvents(BindingFlags.Instance | BindingFlags.Public));
+        eventInfoList.AddRange(extensionType.GetEvents(BindingFlags.Instance | BindingFlags.Public));
       return eventInfoList.ToArray();
     }
 
@@ -612,9 +612,9 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       ArrayList arrayList = new ArrayList();
-      arrayList.AddRange((ICollection) Reflector.GetProperties(instance));
-      arrayList.AddRange((ICollection) Reflector.GetMethods(instance));
-      arrayList.AddRange((ICollection) Reflector.GetEvents(instance));
+      arrayList.AddRange(Reflector.GetProperties(instance));
+      arrayList.AddRange(Reflector.GetMethods(instance));
+      arrayList.AddRange(Reflector.GetEvents(instance));
       return (MemberInfo[]) arrayList.ToArray(typeof (MemberInfo));
     }
 
@@ -640,14 +640,14 @@ namespace RaltaRix.Reflection
         throw new ArgumentNullException(nameof (instance));
       Type type = Reflector.GetTypeFromInstance(instance);
       List<MemberInfo> memberInfoList = new List<MemberInfo>();
-      memberInfoList.AddRange((IEnumerable<MemberInfo>) type.GetMember(name));
+      memberInfoList.AddRange(type.GetMember(name));
       if (!excludeDynamicMembers && instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
-        memberInfoList.AddRange((IEnumerable<MemberInfo>) ((IDynamicMemberProvider) instance).DynamicMembers.GetMember(name));
+        memberInfoList.AddRange(((IDynamicMemberProvider) instance).DynamicMembers.GetMember(name));
       PropertyInfo systemProperty = Reflector.GetSystemProperty(name, instance);
-      if (systemProperty != (PropertyInfo) null)
-        memberInfoList.Add((MemberInfo) systemProperty);
+      if (systemProperty != null)
+        memberInfoList.Add(systemProperty);
       foreach (Type extensionType in instance.GetExtensionTypes())
-        memberInfoList.AddRange((IEnumerable<MemberInfo>) extensionType.GetMember(name));
+        memberInfoList.AddRange(extensionType.GetMember(name));
       return memberInfoList.ToArray();
     }
 
@@ -688,22 +688,22 @@ namespace RaltaRix.Reflection
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
       Type type = Reflector.GetTypeFromInstance(instance);
-      List<MemberInfo> memberInfoList = new List<MemberInfo>((IEnumerable<MemberInfo>) type.GetMember(name, memberType, bindingFlags));
+      List<MemberInfo> memberInfoList = new List<MemberInfo>(type.GetMember(name, memberType, bindingFlags));
       if (!excludeDynamicMembers && instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
-        memberInfoList.AddRange((IEnumerable<MemberInfo>) ((IDynamicMemberProvider) instance).DynamicMembers.GetMember(name, memberType));
+        memberInfoList.AddRange(((IDynamicMemberProvider) instance).DynamicMembers.GetMember(name, memberType));
       if (memberType == MemberTypes.Property)
       {
         PropertyInfo systemProperty = Reflector.GetSystemProperty(name, instance);
-        if (systemProperty != (PropertyInfo) null)
-          memberInfoList.AddRange((IEnumerable<MemberInfo>) new MemberInfo[1]
+        if (systemProperty != null)
+          memberInfoList.AddRange(new MemberInfo[1]
           {
-            (MemberInfo) systemProperty
+            systemProperty
           });
       }
       if (memberType == MemberTypes.Method)
-        memberInfoList.AddRange((IEnumerable<MemberInfo>) Reflector.GetSystemMethods(name, instance));
+        memberInfoList.AddRange(Reflector.GetSystemMethods(name, instance));
       foreach (Type extensionType in instance.GetExtensionTypes())
-        memberInfoList.AddRange((IEnumerable<MemberInfo>) extensionType.GetMember(name, memberType, bindingFlags));
+        memberInfoList.AddRange(extensionType.GetMember(name, memberType, bindingFlags));
       return memberInfoList.ToArray();
     }
 
@@ -732,8 +732,8 @@ namespace RaltaRix.Reflection
     /// <returns>Returns an array of MethodInfo objects (derived)</returns>
     public static MethodInfo[] GetSystemMethods(object instance)
     {
-      List<MethodInfo> list = new List<MethodInfo>((IEnumerable<MethodInfo>) GetItemMethodInfo.GetIndexerMethodsForType(Reflector.GetTypeFromInstance(instance)));
-      list.Add((MethodInfo) new ResetStateMethodInfo(instance));
+      List<MethodInfo> list = new List<MethodInfo>(GetItemMethodInfo.GetIndexerMethodsForType(Reflector.GetTypeFromInstance(instance)));
+      list.Add(new ResetStateMethodInfo(instance));
       return list.ToArray();
     }
 
@@ -781,10 +781,10 @@ namespace RaltaRix.Reflection
     /// <returns>Returns an array of MethodInfo objects (derived)</returns>
     public static MethodInfo[] GetSystemMethods(Type type)
     {
-      if (type == (Type) null)
+      if (type == null)
         throw new ArgumentNullException(nameof (type));
-      List<MethodInfo> list = new List<MethodInfo>((IEnumerable<MethodInfo>) GetItemMethodInfo.GetIndexerMethodsForType(type));
-      list.Add((MethodInfo) new ResetStateMethodInfo(type));
+      List<MethodInfo> list = new List<MethodInfo>(GetItemMethodInfo.GetIndexerMethodsForType(type));
+      list.Add(new ResetStateMethodInfo(type));
       return list.ToArray();
     }
 
@@ -803,7 +803,7 @@ namespace RaltaRix.Reflection
         if (systemMethod.Name == name)
           return systemMethod;
       }
-      return (MethodInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -817,14 +817,14 @@ namespace RaltaRix.Reflection
     {
       if (string.IsNullOrEmpty(name))
         throw new ArgumentNullException(nameof (name));
-      if (type == (Type) null)
+      if (type == null)
         throw new ArgumentNullException(nameof (type));
       foreach (MethodInfo systemMethod in Reflector.GetSystemMethods(type))
       {
         if (systemMethod.Name == name)
           return systemMethod;
       }
-      return (MethodInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -837,18 +837,18 @@ namespace RaltaRix.Reflection
     /// <returns>property</returns>
     public static PropertyInfo GetLowestProperty(Type type, string propertyName)
     {
-      if (type == (Type) null)
+      if (type == null)
         throw new ArgumentNullException(nameof (type));
       if (string.IsNullOrEmpty(propertyName))
         throw new ArgumentNullException(nameof (propertyName));
-      while (type != (Type) null)
+      while (type != null)
       {
         PropertyInfo property = type.GetProperty(propertyName, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public);
-        if (property != (PropertyInfo) null)
+        if (property != null)
           return property;
         type = type.BaseType;
       }
-      return (PropertyInfo) null;
+      return null;
     }
 
     /// <summary>
@@ -862,15 +862,15 @@ namespace RaltaRix.Reflection
     /// <returns>True when the property is the lowest property of the given type.</returns>
     public static bool IsLowestProperty(Type type, PropertyInfo propInfo)
     {
-      if (type == (Type) null)
+      if (type == null)
         throw new ArgumentNullException(nameof (type));
-      if (propInfo == (PropertyInfo) null)
+      if (propInfo == null)
         throw new ArgumentNullException(nameof (propInfo));
       int length = type.GetMember(propInfo.Name, MemberTypes.Property, BindingFlags.Instance | BindingFlags.Public).Length;
       if (length == 1)
         return true;
       PropertyInfo lowestProperty = Reflector.GetLowestProperty(type, propInfo.Name);
-      return !(lowestProperty != (PropertyInfo) null) || !(lowestProperty.DeclaringType != propInfo.DeclaringType);
+      return !(lowestProperty != null) || !(lowestProperty.DeclaringType != propInfo.DeclaringType);
     }
 
     /// <summary>
@@ -881,14 +881,14 @@ namespace RaltaRix.Reflection
     /// <returns>True when the property is of type auto-implemented and has a public get method.</returns>
     public static bool CanRead(PropertyInfo propInfo)
     {
-      if (propInfo == (PropertyInfo) null)
+      if (propInfo == null)
         throw new ArgumentNullException(nameof (propInfo));
       if (!Reflector.IsAutoProperty(propInfo))
         return propInfo.CanRead;
       if (!propInfo.CanRead)
         return false;
       MethodInfo getMethod = propInfo.GetGetMethod();
-      return !(getMethod == (MethodInfo) null) && getMethod.IsPublic;
+      return !(getMethod == null) && getMethod.IsPublic;
     }
 
     /// <summary>
@@ -899,14 +899,14 @@ namespace RaltaRix.Reflection
     /// <returns>True when the property is of type auto-implemented and has a public get method.</returns>
     public static bool CanWrite(PropertyInfo propInfo)
     {
-      if (propInfo == (PropertyInfo) null)
+      if (propInfo == null)
         throw new ArgumentNullException(nameof (propInfo));
       if (!Reflector.IsAutoProperty(propInfo))
         return propInfo.CanWrite;
       if (!propInfo.CanWrite)
         return false;
       MethodInfo setMethod = propInfo.GetSetMethod();
-      return !(setMethod == (MethodInfo) null) && setMethod.IsPublic;
+      return !(setMethod == null) && setMethod.IsPublic;
     }
 
     /// <summary>
@@ -917,11 +917,11 @@ namespace RaltaRix.Reflection
     /// <returns>True when the property is of type auto-implemented.</returns>
     public static bool IsAutoProperty(PropertyInfo propInfo)
     {
-      if (propInfo == (PropertyInfo) null)
+      if (propInfo == null)
         throw new ArgumentNullException(nameof (propInfo));
-      if (propInfo.DeclaringType == (Type) null)
+      if (propInfo.DeclaringType == null)
         return false;
-      return ((IEnumerable<FieldInfo>) propInfo.DeclaringType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic)).Any<FieldInfo>((Func<FieldInfo, bool>) (f => f.Name.Contains("<" + propInfo.Name + ">")));
+      return propInfo.DeclaringType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Any<FieldInfo>(f => f.Name.Contains("<" + propInfo.Name + ">"));
     }
   }
 }

@@ -27,10 +27,10 @@ public static class MemberPrototypeSlimExtension
     ITypeResolutionService typeResolutionService)
   {
     if (prototype is MethodPrototypeSlim methodPrototype)
-      return (MemberInfo) methodPrototype.CreateDynamicMethod(typeResolutionService);
+      return methodPrototype.CreateDynamicMethod(typeResolutionService);
     if (prototype is PropertyPrototypeSlim propertyPrototype)
-      return (MemberInfo) propertyPrototype.CreateDynamicProperty(typeResolutionService);
-    return prototype is EventPrototypeSlim eventPrototype ? (MemberInfo) eventPrototype.CreateDynamicEvent(typeResolutionService) : (MemberInfo) null;
+      return propertyPrototype.CreateDynamicProperty(typeResolutionService);
+    return prototype is EventPrototypeSlim eventPrototype ? eventPrototype.CreateDynamicEvent(typeResolutionService) : null;
   }
 
   /// <summary>
@@ -49,19 +49,19 @@ public static class MemberPrototypeSlimExtension
     if (typeResolutionService == null)
       throw new ArgumentNullException(nameof (typeResolutionService));
     System.Type type = typeResolutionService.GetType(prototype.ReturnTypeName);
-    if (type == (System.Type) null)
+    if (type == null)
     {
-      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicMethod"}() - Cannot create dynamic method for {(object) prototype}.  Cannot resolve return type: {prototype.ReturnTypeName}");
-      return (DynamicMethodInfo) null;
+      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicMethod"}() - Cannot create dynamic method for {prototype}.  Cannot resolve return type: {prototype.ReturnTypeName}");
+      return null;
     }
     List<DynamicParameterInfo> parameters = new List<DynamicParameterInfo>();
     foreach (ParamPrototypeSlim parameter in prototype.Parameters)
     {
       System.Type paramType = typeResolutionService.GetType(parameter.ParamTypeName);
-      if (paramType == (System.Type) null)
+      if (paramType == null)
       {
-        Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicMethod"}() - Cannot create dynamic method for {(object) prototype}.  Cannot resolve param type: {parameter.ParamTypeName}");
-        return (DynamicMethodInfo) null;
+        Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicMethod"}() - Cannot create dynamic method for {prototype}.  Cannot resolve param type: {parameter.ParamTypeName}");
+        return null;
       }
       parameters.Add(new DynamicParameterInfo(parameter.Name, paramType, parameter.IsIn, parameter.IsOut, parameter.Position));
     }
@@ -84,10 +84,10 @@ public static class MemberPrototypeSlimExtension
     if (typeResolutionService == null)
       throw new ArgumentNullException(nameof (typeResolutionService));
     System.Type type = typeResolutionService.GetType(prototype.TypeName);
-    if (type == (System.Type) null)
+    if (type == null)
     {
-      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicProperty"}() - Cannot create dynamic property for {(object) prototype}.  Cannot resolve type: {prototype.TypeName}");
-      return (DynamicPropertyInfo) null;
+      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicProperty"}() - Cannot create dynamic property for {prototype}.  Cannot resolve type: {prototype.TypeName}");
+      return null;
     }
     return new DynamicPropertyInfo(prototype.Name, type, prototype.CanRead, prototype.CanWrite, false, MemberVisibilityLevel.DefaultOn);
   }
@@ -126,7 +126,7 @@ public static class MemberPrototypeSlimExtension
     this MemberPrototypeSlim prototype,
     System.Type type)
   {
-    return !(type == (System.Type) null) ? prototype.GetMatchingMember((IEnumerable<MemberInfo>) type.GetMember(prototype.Name)) : throw new ArgumentNullException(nameof (type));
+    return !(type == null) ? prototype.GetMatchingMember(type.GetMember(prototype.Name)) : throw new ArgumentNullException(nameof (type));
   }
 
   /// <summary>
@@ -149,7 +149,7 @@ public static class MemberPrototypeSlimExtension
       if (prototype.Matches(member))
         return member;
     }
-    return members.FirstOrDefault<MemberInfo>((Func<MemberInfo, bool>) (member => member.Name == prototype.Name && member.MemberType == prototype.MemberType));
+    return members.FirstOrDefault<MemberInfo>(member => member.Name == prototype.Name && member.MemberType == prototype.MemberType);
   }
 
   /// <summary>
@@ -161,7 +161,7 @@ public static class MemberPrototypeSlimExtension
   /// <returns>True if the specified prototype is a match, otherwise false.</returns>
   public static bool Matches(this MemberPrototypeSlim prototype, MemberInfo memberInfo)
   {
-    if (memberInfo == (MemberInfo) null)
+    if (memberInfo == null)
       throw new ArgumentException(nameof (memberInfo));
     if (prototype == null)
       throw new ArgumentNullException(nameof (prototype));

@@ -28,7 +28,7 @@ public class PrototypeHelperService : IPrototypeHelperService
   /// <returns>MemberInfo</returns>
   public MemberInfo CreateDynamicMember(MemberPrototypeSlim prototype)
   {
-    return !(prototype == (MemberPrototypeSlim) null) ? prototype.CreateDynamicMember(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
+    return !(prototype == null) ? prototype.CreateDynamicMember(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
   }
 
   /// <summary>
@@ -38,7 +38,7 @@ public class PrototypeHelperService : IPrototypeHelperService
   /// <returns>DynamicMethodInfo</returns>
   public DynamicMethodInfo CreateDynamicMethod(MethodPrototypeSlim prototype)
   {
-    return !(prototype == (MemberPrototypeSlim) null) ? prototype.CreateDynamicMethod(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
+    return !(prototype == null) ? prototype.CreateDynamicMethod(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
   }
 
   /// <summary>
@@ -48,7 +48,7 @@ public class PrototypeHelperService : IPrototypeHelperService
   /// <returns>DynamicPropertyInfo</returns>
   public DynamicPropertyInfo CreateDynamicProperty(PropertyPrototypeSlim prototype)
   {
-    return !(prototype == (MemberPrototypeSlim) null) ? prototype.CreateDynamicProperty(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
+    return !(prototype == null) ? prototype.CreateDynamicProperty(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
   }
 
   /// <summary>
@@ -58,7 +58,7 @@ public class PrototypeHelperService : IPrototypeHelperService
   /// <returns>DynamicEventInfo</returns>
   public DynamicEventInfo CreateDynamicEvent(EventPrototypeSlim prototype)
   {
-    return !(prototype == (MemberPrototypeSlim) null) ? prototype.CreateDynamicEvent(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
+    return !(prototype == null) ? prototype.CreateDynamicEvent(mTypeResolutionService) : throw new ArgumentNullException(nameof (prototype));
   }
 
   /// <summary>
@@ -70,7 +70,7 @@ public class PrototypeHelperService : IPrototypeHelperService
   /// <returns>MemberInfo</returns>
   public MemberInfo GetMatchingMember(MemberPrototypeSlim prototype, System.Type type)
   {
-    if (prototype == (MemberPrototypeSlim) null)
+    if (prototype == null)
       throw new ArgumentNullException(nameof (prototype));
     return !(type == (System.Type) null) ? prototype.GetMatchingMember(type) : throw new ArgumentNullException(nameof (type));
   }
@@ -86,7 +86,7 @@ public class PrototypeHelperService : IPrototypeHelperService
     MemberPrototypeSlim prototype,
     IEnumerable<MemberInfo> members)
   {
-    if (prototype == (MemberPrototypeSlim) null)
+    if (prototype == null)
       throw new ArgumentNullException(nameof (prototype));
     return members != null ? prototype.GetMatchingMember(members) : throw new ArgumentNullException(nameof (members));
   }
