@@ -32,51 +32,51 @@ internal class AdapterServiceContainer : IServiceContainer, IServiceProvider, ID
     this.mSyncObject = new object();
     this.mServiceFromType = new System.Collections.Hashtable(20);
     this.mServiceInfoFromType = new Dictionary<System.Type, ServiceInfo>();
-    this.mUnsupportedServices = new List<System.Type>((IEnumerable<System.Type>) this.UNSUPPORTED_SERVICES);
+    this.mUnsupportedServices = new List<System.Type>(this.UNSUPPORTED_SERVICES);
     foreach (System.Type type in this.SERVICE_TYPES)
     {
       object service = container.GetService(type);
       if (service == null && !RaltaRix.Design.ComponentSite.InBuildMode((IComponent) adapter))
         throw new RaltaRix.ServiceNotAvailableException(type);
-      this.mServiceFromType.Add((object) type, service);
+      this.mServiceFromType.Add(type, service);
     }
   }
 
   public void Dispose()
   {
-    this.mAdapter = (IAdapter) null;
-    this.mContainer = (IServiceContainer) null;
-    this.mServiceFromType = (System.Collections.Hashtable) null;
-    this.mServiceInfoFromType = (Dictionary<System.Type, ServiceInfo>) null;
+    this.mAdapter = null;
+    this.mContainer = null;
+    this.mServiceFromType = null;
+    this.mServiceInfoFromType = null;
   }
 
   public object GetService(System.Type serviceType)
   {
     if (serviceType == typeof (IServiceContainer))
-      return (object) this;
-    object service = this.mServiceFromType[(object) serviceType];
+      return this;
+    object service = this.mServiceFromType[serviceType];
     if (service == null && this.mUnsupportedServices.Contains(serviceType))
-      return (object) null;
+      return null;
     if (service == null && this.mServiceInfoFromType.ContainsKey(serviceType))
     {
       AdapterServiceContainer.ServiceInfo serviceInfo = this.mServiceInfoFromType[serviceType];
-      service = serviceInfo.Callback((IServiceContainer) this, serviceType);
+      service = serviceInfo.Callback(this, serviceType);
       if (service != null)
       {
         lock (this.mSyncObject)
         {
-          if (this.mServiceFromType[(object) serviceType] == null)
+          if (this.mServiceFromType[serviceType] == null)
           {
             this.mContainer.AddService(serviceType, service, serviceInfo.Promote);
             this.mServiceInfoFromType.Remove(serviceType);
-            this.mServiceFromType.Add((object) serviceType, service);
+            this.mServiceFromType.Add(serviceType, service);
           }
         }
       }
     }
     if (service == null)
     {
-      service = SafeInvokeHelper.GetService(serviceType, (IServiceProvider) this.mContainer);
+      service = SafeInvokeHelper.GetService(serviceType, this.mContainer);
       if (service != null)
         this.AddService(serviceType, service, false);
     }
@@ -85,12 +85,12 @@ internal class AdapterServiceContainer : IServiceContainer, IServiceProvider, ID
 
   public void RemoveService(System.Type serviceType, bool promote)
   {
-    if (serviceType == (System.Type) null)
+    if (serviceType == null)
       throw new ArgumentNullException(nameof (serviceType));
     lock (this.mSyncObject)
     {
       this.mServiceInfoFromType.Remove(serviceType);
-      this.mServiceFromType.Remove((object) serviceType);
+      this.mServiceFromType.Remove(serviceType);
       this.mContainer.RemoveService(serviceType, promote);
     }
   }
@@ -105,7 +105,7 @@ internal class AdapterServiceContainer : IServiceContainer, IServiceProvider, ID
     ServiceCreatorCallback callback,
     bool promote)
   {
-    if (serviceType == (System.Type) null)
+    if (serviceType == null)
       throw new ArgumentNullException(nameof (serviceType));
     if (callback == null)
       throw new ArgumentNullException(nameof (callback));
@@ -120,7 +120,7 @@ internal class AdapterServiceContainer : IServiceContainer, IServiceProvider, ID
 
   public void AddService(System.Type serviceType, ServiceCreatorCallback callback)
   {
-    if (serviceType == (System.Type) null)
+    if (serviceType == null)
       throw new ArgumentNullException(nameof (serviceType));
     if (callback == null)
       throw new ArgumentNullException(nameof (callback));
@@ -135,20 +135,20 @@ internal class AdapterServiceContainer : IServiceContainer, IServiceProvider, ID
 
   public void AddService(System.Type serviceType, object serviceInstance, bool promote)
   {
-    if (serviceType == (System.Type) null)
+    if (serviceType == null)
       throw new ArgumentNullException(nameof (serviceType));
     if (serviceInstance == null)
       throw new ArgumentNullException(nameof (serviceInstance));
     lock (this.mSyncObject)
     {
-      if (this.mServiceFromType.Contains((object) serviceType))
+      if (this.mServiceFromType.Contains(serviceType))
       {
-        if (this.mServiceFromType[(object) serviceType] != serviceInstance)
-          throw new ArgumentException(nameof (serviceType), string.Format("service of type {0} already exists.", (object) serviceType.Name));
+        if (this.mServiceFromType[serviceType] != serviceInstance)
+          throw new ArgumentException(nameof (serviceType), string.Format("service of type {0} already exists.", serviceType.Name));
       }
       else
       {
-        this.mServiceFromType.Add((object) serviceType, serviceInstance);
+        this.mServiceFromType.Add(serviceType, serviceInstance);
         if (promote)
           this.mContainer.AddService(serviceType, serviceInstance, promote);
       }
@@ -157,20 +157,20 @@ internal class AdapterServiceContainer : IServiceContainer, IServiceProvider, ID
 
   public void AddService(System.Type serviceType, object serviceInstance)
   {
-    if (serviceType == (System.Type) null)
+    if (serviceType == null)
       throw new ArgumentNullException(nameof (serviceType));
     if (serviceInstance == null)
       throw new ArgumentNullException(nameof (serviceInstance));
     lock (this.mSyncObject)
     {
-      if (this.mServiceFromType.Contains((object) serviceType))
+      if (this.mServiceFromType.Contains(serviceType))
       {
-        if (this.mServiceFromType[(object) serviceType] != serviceInstance)
-          throw new ArgumentException(nameof (serviceType), string.Format("service of type {0} already exists.", (object) serviceType.Name));
+        if (this.mServiceFromType[serviceType] != serviceInstance)
+          throw new ArgumentException(nameof (serviceType), string.Format("service of type {0} already exists.", serviceType.Name));
       }
       else
       {
-        this.mServiceFromType.Add((object) serviceType, serviceInstance);
+        this.mServiceFromType.Add(serviceType, serviceInstance);
         this.mContainer.AddService(serviceType, serviceInstance, false);
       }
     }

@@ -64,7 +64,7 @@ namespace RaltaRix.Adapters.Design
 
     private void MatchControl_Created(object sender, EventArgs e)
     {
-      this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
+      this.Dispatcher.BeginInvoke(new Action(() =>
       {
         this.imgMatch.Visibility = Visibility.Visible;
         bool isClone = this.IsClone;
@@ -94,7 +94,7 @@ namespace RaltaRix.Adapters.Design
 
     private void MatchControl_Initialized(object sender, EventArgs e)
     {
-      this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
+      this.Dispatcher.BeginInvoke(new Action(() =>
       {
         InterrogationForm mForm = this.mForm;
         if (mForm == null)
@@ -105,7 +105,7 @@ namespace RaltaRix.Adapters.Design
 
     private void MatchControl_Destroyed(object sender, ControlDestroyedEventArgs e)
     {
-      this.Dispatcher.BeginInvoke((Delegate) new Action(() =>
+      this.Dispatcher.BeginInvoke(new Action(() =>
       {
         this.imgMatch.Visibility = Visibility.Collapsed;
         bool isClone = this.IsClone;
@@ -190,21 +190,21 @@ namespace RaltaRix.Adapters.Design
         this.mControlBase.Created -= new EventHandler(this.MatchControl_Created);
         this.mControlBase.Initialized -= new EventHandler(this.MatchControl_Initialized);
         this.mControlBase.Destroyed -= new EventHandler<ControlDestroyedEventArgs>(this.MatchControl_Destroyed);
-        this.mControlBase = (ControlBase) null;
+        this.mControlBase = null;
       }
-      this.mForm = (InterrogationForm) null;
-      this.mComponentTree = (ComponentTree) null;
+      this.mForm = null;
+      this.mComponentTree = null;
     }
 
     private BitmapImage ConvertToBitmapImage(System.Drawing.Image img)
     {
       using (MemoryStream memoryStream = new MemoryStream())
       {
-        img.Save((Stream) memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+        img.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
         memoryStream.Position = 0L;
         BitmapImage bitmapImage = new BitmapImage();
         bitmapImage.BeginInit();
-        bitmapImage.StreamSource = (Stream) memoryStream;
+        bitmapImage.StreamSource = memoryStream;
         bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
         bitmapImage.EndInit();
         return bitmapImage;
@@ -214,7 +214,7 @@ namespace RaltaRix.Adapters.Design
     private MatchControl GetMatchControl(IControl control)
     {
       if (control == null)
-        return (MatchControl) null;
+        return null;
       return control is MatchControl matchControl ? matchControl : this.GetMatchControl(control.Parent);
     }
   }

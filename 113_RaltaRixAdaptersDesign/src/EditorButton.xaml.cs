@@ -19,9 +19,9 @@ namespace RaltaRix.Adapters.Design
       {
         this.mPushed = value;
         if (this.mPushed)
-          this.Background = (Brush) System.Windows.Media.Brushes.DarkGray;
+          this.Background = System.Windows.Media.Brushes.DarkGray;
         else
-          this.Background = (Brush) System.Windows.Media.Brushes.White;
+          this.Background = System.Windows.Media.Brushes.White;
       }
     }
 
@@ -48,7 +48,7 @@ namespace RaltaRix.Adapters.Design
     {
       this.InitializeComponent();
       this.mDialog = false;
-      this.Cursor = (Cursor) null;
+      this.Cursor = null;
     }
 
     protected override void OnMouseDown(MouseButtonEventArgs arg)
