@@ -381,7 +381,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                         l = this.CreatePropertyLink(runtimeLink);
                         break;
                     case ConnectionType.BadLink:
-                        l = (BaseLink)null;
+                        l = null;
                         break;
                     default:
                         throw new ApplicationException("Impossible Case");
@@ -522,7 +522,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                 this.mEventLinksFromTarget.Add(runtimeLink.TargetPortInfo.ConnectableHost, eventLinkList);
             }
             this.mEventLinksFromTarget[runtimeLink.TargetPortInfo.ConnectableHost].Add(eventLink);
-            return (BaseLink)eventLink;
+            return eventLink;
         }
 
         //Creates decision links...
@@ -535,8 +535,8 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             // the per-host event link maps, so GetOutputEventLinks and GetInputEventLinks do not
             // return them.
             ConnectableHost.AddDecisionLink((ConnectableHost)runtimeLink.SourcePortInfo.ConnectableHost, decisionEventLink);
-            this.mEventLinkFromPartID[decisionEventLink.RuntimeLink.PartId] = (EventLink)decisionEventLink;
-            return (BaseLink)decisionEventLink;
+            this.mEventLinkFromPartID[decisionEventLink.RuntimeLink.PartId] = decisionEventLink;
+            return decisionEventLink;
         }
         //creates data links...
         private BaseLink CreatePropertyLink(RuntimeLink runtimeLink)
@@ -566,7 +566,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             }
             if (runtimeLink.SourcePortInfo.MemberInfo is PropertyConnectionInfo memberInfo)
                 memberInfo.ValueChanged += new EventHandler(this.OnPropertyConnectionInfoValueChanged);
-            return (BaseLink)propertyLink;
+            return propertyLink;
         }
 
         //Determines what sort of connection we have here...for example, we may have an EventLink, a
@@ -590,7 +590,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             try
             {
                 this.mFile = new FileStream(logFilePath, FileMode.Create, FileAccess.Write);
-                this.mWriter = new StreamWriter((Stream)this.mFile);
+                this.mWriter = new StreamWriter(this.mFile);
             }
             catch (Exception ex)
             {
@@ -608,12 +608,12 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             {
                 this.mWriter.Flush();
                 this.mWriter.Close();
-                this.mWriter = (StreamWriter)null;
+                this.mWriter = null;
             }
             if (this.mFile == null)
                 return;
             this.mFile.Close();
-            this.mFile = (FileStream)null;
+            this.mFile = null;
         }
 
         //the actual method that writes the a log line to the open log file
@@ -628,7 +628,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             {
                 if (this.mWriter != null)
                 {
-                    this.mWriter.WriteLine("{0}\t{1}", (object)DateTime.Now.ToLongTimeString(), (object)logLine);
+                    this.mWriter.WriteLine("{0}\t{1}", DateTime.Now.ToLongTimeString(), logLine);
                     this.mWriter.Flush();
                 }
             }
@@ -802,7 +802,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                     {
                         // The rethrown exception names both endpoints, for example "Invalid link
                         // connecting Adapter1.Click to Flow.Run".
-                        string message = string.Format("Invalid link connecting {0}.{1} to {2}.{3}", (object)runtimeLink.SourcePortInfo.ConnectableHost.InstanceName, (object)runtimeLink.SourcePortInfo.MemberName, (object)runtimeLink.TargetPortInfo.ConnectableHost.InstanceName, (object)runtimeLink.TargetPortInfo.MemberName);
+                        string message = string.Format("Invalid link connecting {0}.{1} to {2}.{3}", runtimeLink.SourcePortInfo.ConnectableHost.InstanceName, runtimeLink.SourcePortInfo.MemberName, runtimeLink.TargetPortInfo.ConnectableHost.InstanceName, runtimeLink.TargetPortInfo.MemberName);
                         throw new InvalidLinkException(message);
                     }
                     if (l != null)
@@ -815,7 +815,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             // LinksConnected is raised even when no new link was added.
             if (this.LinksConnected == null)
                 return;
-            this.LinksConnected((object)this, EventArgs.Empty);
+            this.LinksConnected(this, EventArgs.Empty);
         }
 
         [MemberVisibility(MemberVisibilityLevel.Editor)]
@@ -830,7 +830,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             }
             if (this.LinksDisconnected == null)
                 return;
-            this.LinksDisconnected((object)this, EventArgs.Empty);
+            this.LinksDisconnected(this, EventArgs.Empty);
         }
         //launch and complete flow events for entry points, mostly for ATF
         [MemberVisibility(MemberVisibilityLevel.Editor)]
@@ -881,7 +881,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             EntryPoint entryPoint = this.GetEntryPoint();
             // This returns null when there is no entry point to take a method name from.
             if (entryPoint == null)
-                return (MethodInfo)null;
+                return null;
             return Reflector.GetDynamicMethod(entryPoint.MethodName, (object)this);
         }
 
@@ -898,13 +898,13 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
         {
             var exitPointList = new List<ExitPoint>();
             if (Container == null)
-                return (ICollection<ExitPoint>)exitPointList;
+                return exitPointList;
             foreach (var c in Container.Components)
             {
                 if (c is ExitPoint exitPoint)
                     exitPointList.Add(exitPoint);
             }
-            return (ICollection<ExitPoint>)exitPointList;
+            return exitPointList;
         }
 
         [MemberVisibility(MemberVisibilityLevel.Editor)]
@@ -922,7 +922,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                     // Only the text before the first backslash of the unique id is used, so
                     // "Adapter1\Button1" and "Adapter1\Text1" count as one adapter. Different
                     // adapters with the same friendly name still each add an entry.
-                    string adapterId = ((object)connectableHost.InstanceUniqueId).ToString().Split('\\')[0];
+                    string adapterId = connectableHost.InstanceUniqueId.ToString().Split('\\')[0];
                     var adapterIdentity = new ComponentIdentity(adapterId);
                     if (!dictionary.ContainsKey(adapterIdentity))
                     {
@@ -945,7 +945,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                     }
                 }
             }
-            return Enumerable.ToArray<string>((IEnumerable<string>)dictionary.Values);
+            return Enumerable.ToArray<string>(dictionary.Values);
         }
         //event handlers for whenever values changed in our inputmap...so this is assigned to and ideally is null in release mode for
         //speed
@@ -960,10 +960,10 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             // still requires LogToFile.
             if (!(sender is EventLink eventLink))
                 return;
-            ExecutionEventArgs executionEventArgs = (ExecutionEventArgs)null;
+            ExecutionEventArgs executionEventArgs = null;
             if (e is ExecutionEventArgs args)
                 executionEventArgs = ExecutionEventArgs.GetRootArgs(args);
-            string message = string.Format("Automation: {0} - ExecutionLink From: {1} To: {2}  ID: {3}", (object)Name, (object)eventLink.SourceName, (object)eventLink.TargetName, (object)(executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null"));
+            string message = string.Format("Automation: {0} - ExecutionLink From: {1} To: {2}  ID: {3}", Name, eventLink.SourceName, eventLink.TargetName, executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null");
             Diagnostic.Trace(TraceLevel.Info, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
             if (mLogEvents)
                 Log(message);
@@ -977,10 +977,10 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
         {
             if (sender is EventLink eventLink)
             {
-                ExecutionEventArgs executionEventArgs = (ExecutionEventArgs)null;
+                ExecutionEventArgs executionEventArgs = null;
                 if (e is ExecutionEventArgs args)
                     executionEventArgs = ExecutionEventArgs.GetRootArgs(args);
-                string message = string.Format("Automation: {0} - Executed From: {1} To: {2}  ID: {3}", (object)Name, (object)eventLink.SourceName, (object)eventLink.TargetName, (object)(executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null"));
+                string message = string.Format("Automation: {0} - Executed From: {1} To: {2}  ID: {3}", Name, eventLink.SourceName, eventLink.TargetName, executionEventArgs != null ? executionEventArgs.SessionId.ToString() : "null");
                 Diagnostic.Trace(TraceLevel.Verbose, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
                 if (mLogEvents)
                     Log(message);
@@ -1004,12 +1004,12 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
                 this.mSensitiveDataService.IsSensitive(((IComponent)propertyLink.RuntimeLink.SourcePortInfo.ConnectableHost).GetUniqueId(),
                 propertyLink.RuntimeLink.SourcePortInfo.MemberInfo)
                 || this.mSensitiveDataService.IsSensitive(((IComponent)propertyLink.RuntimeLink.TargetPortInfo.ConnectableHost).GetUniqueId(), propertyLink.RuntimeLink.TargetPortInfo.MemberInfo))
-                shownValue = (object)"----Sensitive----";
+                shownValue = "----Sensitive----";
             else if (e.PropagatingValue == null)
-                 shownValue = (object)"{Source object was null!!!}";
+                 shownValue = "{Source object was null!!!}";
             else shownValue = e.PropagatingValue;
             // The value is written through string.Format, so it appears as its ToString text.
-            string message = string.Format("Automation: {0} propagating From: {1}.{2} To {3}.{4} Value: {5}", (object)Name, (object)propertyLink.SourceName, (object)propertyLink.SourceProperty.Name, (object)propertyLink.TargetName, (object)propertyLink.TargetProperty.Name, shownValue);
+            string message = string.Format("Automation: {0} propagating From: {1}.{2} To {3}.{4} Value: {5}", Name, propertyLink.SourceName, propertyLink.SourceProperty.Name, propertyLink.TargetName, propertyLink.TargetProperty.Name, shownValue);
             Diagnostic.Trace(TraceLevel.Info, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
             if (!mLogData)
                 return;
@@ -1021,7 +1021,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
         {
             if (!(sender is PropertyLink propertyLink))
                 return;
-            string message = string.Format("Automation: {0} propagated  From: {1}.{2} To: {3}.{4}", (object)Name, (object)propertyLink.SourceName, (object)propertyLink.SourceProperty.Name, (object)propertyLink.TargetName, (object)propertyLink.TargetProperty.Name);
+            string message = string.Format("Automation: {0} propagated  From: {1}.{2} To: {3}.{4}", Name, propertyLink.SourceName, propertyLink.SourceProperty.Name, propertyLink.TargetName, propertyLink.TargetProperty.Name);
             Diagnostic.Trace(TraceLevel.Verbose, TraceCategory.AUTOMATION, (IDesignComponent)this, message);
             if (mLogData)
                 Log(message);
@@ -1040,7 +1040,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             {
                 var service = (IAutomationDocumentCreator)Site.GetService(typeof(IAutomationDocumentCreator));
                 if (service != null)
-                    this.mAutomationDocument = service.CreateAutomationDocument((Automator)this, Site);
+                    this.mAutomationDocument = service.CreateAutomationDocument(this, Site);
             }
             this.mSensitiveDataService = this.Site.GetService<ISensitiveDataService>(true);
         }
@@ -1234,7 +1234,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             // runs, and this throws whenever RegisterEntryPoint has not been called, even at
             // design time.
             if (this.mEntryPoint == null)
-                throw new AutomationException(string.Format("Automation: '{0}' does not have an Entry Point named '{1}'", (object)this.Site.Name, (object)methodName));
+                throw new AutomationException(string.Format("Automation: '{0}' does not have an Entry Point named '{1}'", this.Site.Name, methodName));
             return mEntryPoint.InvokeMethod(parameters, (ComponentIdentity)null, (ExecutionEventArgs)null, out entryPointArgs, preferLinkExceptions);
         }
 
