@@ -437,14 +437,14 @@ namespace RaltaRix.Reflection
       if (name == string.Empty)
         return null;
       Type type = Reflector.GetTypeFromInstance(instance);
-      EventInfo event1 = type.GetEvent(name, BindingFlags.Instance | BindingFlags.Public);
-      if (event1 != null)
-        return event1;
+      EventInfo eventInfo = type.GetEvent(name, BindingFlags.Instance | BindingFlags.Public);
+      if (eventInfo != null)
+        return eventInfo;
       foreach (Type extensionType in instance.GetExtensionTypes())
       {
-        event1 = extensionType.GetEvent(name, BindingFlags.Instance | BindingFlags.Public);
-        if (event1 != null)
-          return event1;
+        eventInfo = extensionType.GetEvent(name, BindingFlags.Instance | BindingFlags.Public);
+        if (eventInfo != null)
+          return eventInfo;
       }
       if (instance is IDynamicMemberProvider dynamicMemberProvider && dynamicMemberProvider.DynamicMembers != null)
       {
