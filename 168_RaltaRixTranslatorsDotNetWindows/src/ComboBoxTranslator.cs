@@ -80,8 +80,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
       if( control == null )
         throw new System.ArgumentNullException("o");
 
-      int i = control.Items.Count;
-      return i;
+      return control.Items.Count;
     }
     #endregion
 

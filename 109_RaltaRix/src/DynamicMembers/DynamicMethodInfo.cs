@@ -187,8 +187,7 @@ namespace RaltaRix.DynamicMembers
         public override ParameterInfo[] GetParameters()
         {
 
-            ParameterInfo[] pList = mParamList;
-            return pList;
+            return mParamList;
         }
         /// <summary>
         /// Returns underlying BaseDefinition - DynamicMethodInfo does not have a base.
@@ -218,8 +217,7 @@ namespace RaltaRix.DynamicMembers
         {
             if (mMemberProvider == null || mMemberProvider.DynamicMembers == null)
             {
-                Attribute[] atts = new Attribute[0];
-                return atts;
+                return new Attribute[0];
             }
 
             return mMemberProvider.DynamicMembers.GetCustomAttributes(this);
@@ -231,8 +229,7 @@ namespace RaltaRix.DynamicMembers
         {
             if (mMemberProvider == null || mMemberProvider.DynamicMembers == null)
             {
-                Attribute[] atts = new Attribute[0];
-                return atts;
+                return new Attribute[0];
             }
 
             return mMemberProvider.DynamicMembers.GetCustomAttributes(this, attributeType);

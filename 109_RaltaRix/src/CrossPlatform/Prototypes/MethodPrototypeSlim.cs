@@ -174,8 +174,7 @@ public class MethodPrototypeSlim : MemberPrototypeSlim, IEqualityComparer<Method
       isFirst = false;
       description = description + parameter.ParamTypeName + " " + parameter.Name;
     }
-    string str = description + "): " + ReturnTypeName;
-    return str;
+    return description + "): " + ReturnTypeName;
   }
 
   /// <summary>

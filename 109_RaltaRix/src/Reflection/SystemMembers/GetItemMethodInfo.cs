@@ -260,8 +260,7 @@ namespace RaltaRix.Reflection.SystemMembers
         public override object[] GetCustomAttributes(bool inherit)
         {
             // A new empty array is made on each call, so callers never share one instance.
-            Attribute[] attributeArray = new Attribute[0];
-            return attributeArray;
+            return new Attribute[0];
         }
 
         /// <summary>
@@ -272,8 +271,7 @@ namespace RaltaRix.Reflection.SystemMembers
         /// <returns>And empty array.</returns>
         public override object[] GetCustomAttributes(Type attributeType, bool inherit)
         {
-            Attribute[] attributeArray = new Attribute[0];
-            return attributeArray;
+            return new Attribute[0];
         }
     }
 }

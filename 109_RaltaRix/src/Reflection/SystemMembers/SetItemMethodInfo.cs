@@ -223,8 +223,7 @@ namespace RaltaRix.Reflection.SystemMembers
         /// <returns>And empty array.</returns>
         public override object[] GetCustomAttributes(bool inherit)
         {
-            Attribute[] attributeArray = new Attribute[0];
-            return attributeArray;
+            return new Attribute[0];
         }
 
         /// <summary>
@@ -235,8 +234,7 @@ namespace RaltaRix.Reflection.SystemMembers
         /// <returns>And empty array.</returns>
         public override object[] GetCustomAttributes(Type attributeType, bool inherit)
         {
-            Attribute[] attributeArray = new Attribute[0];
-            return attributeArray;
+            return new Attribute[0];
         }
     }
 }
