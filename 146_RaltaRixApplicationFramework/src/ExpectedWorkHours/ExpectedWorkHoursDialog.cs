@@ -23,7 +23,7 @@ namespace RaltaRix.ApplicationFramework.ExpectedWorkHours
         /// <summary>
         /// Widths of the five columns in COL_HEAD_TEXT order: start, stop, breaks, lunch, total.
         /// </summary>
-        private static readonly int[] CELL_WIDTH = { 75, 75, 50, 50, 35 };
+        private static readonly int[] CELL_WIDTH = { CELL_TIME_WIDTH, CELL_TIME_WIDTH, CELL_DURATION_WIDTH, CELL_DURATION_WIDTH, CELL_TOTAL_WIDTH };
         private const int SIDE_PADDING = 5;
         private const int BOTTOM_PADDING = 5;
         private const int ABOVE_TITLE_PADDING = 8;
