@@ -253,18 +253,18 @@ namespace RaltaRix.ApplicationFramework.ExpectedWorkHours
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 // Values are written back only on OK. Cancel or Escape leaves the week untouched.
-                for (System.DayOfWeek cell = System.DayOfWeek.Sunday; cell <= DayOfWeek.Saturday; cell++)
+                for (System.DayOfWeek day = System.DayOfWeek.Sunday; day <= DayOfWeek.Saturday; day++)
                 {
                     // Maps a day of the week to its row, counting forward from mWeek.DOW. With DOW
                     // Wednesday (3), Sunday (0) gives (7 + 0 - 3) % 7 = 4, the fifth row. The
                     // extra 7 keeps the left side non-negative, so % never returns a negative
                     // index. This only matches the rows built in InitializeHoursForm when DOW is
                     // the day of week of mWeek.Date.
-                    int index = (7 + (int)cell - (int)mWeek.DOW) % 7;
-                    mWeek[(int)cell].StartTime = tpStartCells[index].Text;
-                    mWeek[(int)cell].EndTime = tpEndCells[index].Text;
-                    mWeek[(int)cell].BreakElapsed = npBreakCells[index].Value;
-                    mWeek[(int)cell].LunchElapsed = npLunchCells[index].Value;
+                    int index = (7 + (int)day - (int)mWeek.DOW) % 7;
+                    mWeek[(int)day].StartTime = tpStartCells[index].Text;
+                    mWeek[(int)day].EndTime = tpEndCells[index].Text;
+                    mWeek[(int)day].BreakElapsed = npBreakCells[index].Value;
+                    mWeek[(int)day].LunchElapsed = npLunchCells[index].Value;
                 }
             }
             // Close after a modal ShowDialog only hides the form. The form is disposed by Dispose
