@@ -851,7 +851,7 @@ namespace RaltaRix.ApplicationFramework.ExpectedWorkHours
                 // Same day-to-row mapping as PromptForHours. Every one of the seven rows is
                 // totalled and validated, including rows hidden by the mini view, so a hidden row
                 // can keep OK disabled.
-                int index = (7 + (int)day - (int)mWeek.DOW) % 7;
+                int index = (7 + day - (int)mWeek.DOW) % 7;
                 DateTime startDT = tpStartCells[index].Value;
                 DateTime endDT = tpEndCells[index].Value;
                 // A stop time earlier than the start time counts as the next day. For example,
