@@ -70,24 +70,24 @@ namespace RaltaRix.Adapters.Design
         bool isClone = this.IsClone;
         if (isClone)
           this.UpdateCloneImageVisibility();
-        InterrogationForm mForm1 = this.mForm;
-        if (mForm1 != null)
-          mForm1.CacheTargetType();
-        ComponentTree mComponentTree = this.mComponentTree;
-        if (mComponentTree == null)
+        InterrogationForm form = this.mForm;
+        if (form != null)
+          form.CacheTargetType();
+        ComponentTree componentTree = this.mComponentTree;
+        if (componentTree == null)
           return;
-        if (mComponentTree.SelectedItem == this)
+        if (componentTree.SelectedItem == this)
         {
-          mComponentTree.IsSelectedItemMatched = true;
+          componentTree.IsSelectedItemMatched = true;
           if (isClone)
           {
-            mComponentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
-            mComponentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;
+            componentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
+            componentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;
           }
-          InterrogationForm mForm2 = this.mForm;
-          if (mForm2 == null)
+          InterrogationForm formToRefresh = this.mForm;
+          if (formToRefresh == null)
             return;
-          mForm2.RefreshFormTarget();
+          formToRefresh.RefreshFormTarget();
         }
       }));
     }
@@ -96,10 +96,10 @@ namespace RaltaRix.Adapters.Design
     {
       this.Dispatcher.BeginInvoke(new Action(() =>
       {
-        InterrogationForm mForm = this.mForm;
-        if (mForm == null)
+        InterrogationForm form = this.mForm;
+        if (form == null)
           return;
-        mForm.CacheTargetType();
+        form.CacheTargetType();
       }));
     }
 
@@ -111,24 +111,24 @@ namespace RaltaRix.Adapters.Design
         bool isClone = this.IsClone;
         if (isClone)
           this.UpdateCloneImageVisibility();
-        InterrogationForm mForm1 = this.mForm;
-        if (mForm1 != null)
-          mForm1.CacheTargetType();
-        ComponentTree mComponentTree = this.mComponentTree;
-        if (mComponentTree == null)
+        InterrogationForm form = this.mForm;
+        if (form != null)
+          form.CacheTargetType();
+        ComponentTree componentTree = this.mComponentTree;
+        if (componentTree == null)
           return;
-        if (mComponentTree.SelectedItem == this)
+        if (componentTree.SelectedItem == this)
         {
-          mComponentTree.IsSelectedItemMatched = false;
+          componentTree.IsSelectedItemMatched = false;
           if (isClone)
           {
-            mComponentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
-            mComponentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;
+            componentTree.IsSelectedItemCloneFilled = this.imgCloneFilled.Visibility == Visibility.Visible;
+            componentTree.IsSelectedItemClone = this.imgClone.Visibility == Visibility.Visible;
           }
-          InterrogationForm mForm2 = this.mForm;
-          if (mForm2 == null)
+          InterrogationForm formToRefresh = this.mForm;
+          if (formToRefresh == null)
             return;
-          mForm2.RefreshFormTarget();
+          formToRefresh.RefreshFormTarget();
         }
       }));
     }
