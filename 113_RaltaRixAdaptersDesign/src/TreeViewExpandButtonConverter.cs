@@ -26,7 +26,7 @@ namespace RaltaRix.Adapters.Design
       object parameter,
       CultureInfo culture)
     {
-      return !(value is TreeViewItem treeViewItem) || treeViewItem.Items.Count != 0 ? (object) STANDARD_WIDTH : (object) 0;
+      return !(value is TreeViewItem treeViewItem) || treeViewItem.Items.Count != 0 ? STANDARD_WIDTH : 0;
     }
 
     public object ConvertBack(
@@ -35,7 +35,7 @@ namespace RaltaRix.Adapters.Design
       object parameter,
       CultureInfo culture)
     {
-      return (object) STANDARD_WIDTH;
+      return STANDARD_WIDTH;
     }
   }
 }

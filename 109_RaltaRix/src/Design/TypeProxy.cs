@@ -247,7 +247,7 @@ namespace RaltaRix.Design
 		/// <returns>The instance being wrapped</returns>
 		public object GetInstance()
 		{
-			return (object)this.mInstance;
+			return this.mInstance;
 		}
 
 		/// <summary>

@@ -72,7 +72,7 @@ public class PrototypeHelperService : IPrototypeHelperService
   {
     if (prototype == null)
       throw new ArgumentNullException(nameof (prototype));
-    return !(type == (System.Type) null) ? prototype.GetMatchingMember(type) : throw new ArgumentNullException(nameof (type));
+    return !(type == null) ? prototype.GetMatchingMember(type) : throw new ArgumentNullException(nameof (type));
   }
 
   /// <summary>
