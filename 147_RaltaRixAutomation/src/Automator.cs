@@ -882,7 +882,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
             // This returns null when there is no entry point to take a method name from.
             if (entryPoint == null)
                 return null;
-            return Reflector.GetDynamicMethod(entryPoint.MethodName, (object)this);
+            return Reflector.GetDynamicMethod(entryPoint.MethodName, this);
         }
 
         [MemberVisibility(MemberVisibilityLevel.Editor)]

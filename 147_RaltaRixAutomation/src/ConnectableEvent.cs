@@ -774,7 +774,7 @@ namespace RaltaRix.Automation
 			}
 			if (instance == null)
 			{
-                IDynamicEventInfo dynamicEventInfo = (object)mPrimaryEventInfo as IDynamicEventInfo;
+                IDynamicEventInfo dynamicEventInfo = mPrimaryEventInfo as IDynamicEventInfo;
                 if (dynamicEventInfo != null)
                 {
                     dynamicEventInfo.AddEventHandler(instance, this.mEventHandler);
@@ -789,7 +789,7 @@ namespace RaltaRix.Automation
 				EventInfo instanceEventInfo;
 				if (this.mEventInfoDictionary.TryGetValue(instance.GetType(), out instanceEventInfo))
 				{
-                    IDynamicEventInfo dynamicEventInfo = (object)instanceEventInfo as IDynamicEventInfo;
+                    IDynamicEventInfo dynamicEventInfo = instanceEventInfo as IDynamicEventInfo;
                     if (dynamicEventInfo != null)
                     {
                         dynamicEventInfo.AddEventHandler(instance, this.mEventHandler);
@@ -806,7 +806,7 @@ namespace RaltaRix.Automation
 
                     if (eventInfo != null)
                     {
-                        IDynamicEventInfo dynamicEventInfo = (object)eventInfo as IDynamicEventInfo;
+                        IDynamicEventInfo dynamicEventInfo = eventInfo as IDynamicEventInfo;
                         if (dynamicEventInfo != null)
                         {
                             dynamicEventInfo.AddEventHandler(instance, this.mEventHandler);
@@ -848,7 +848,7 @@ namespace RaltaRix.Automation
 			EventInfo instanceEventInfo;
 			if (this.mEventInfoDictionary.TryGetValue(instance.GetType(), out instanceEventInfo))
 			{
-                IDynamicEventInfo dynamicEventInfo = (object)instanceEventInfo as IDynamicEventInfo;
+                IDynamicEventInfo dynamicEventInfo = instanceEventInfo as IDynamicEventInfo;
                 if (dynamicEventInfo != null)
                 {
                     dynamicEventInfo.RemoveEventHandler(instance, this.mEventHandler);

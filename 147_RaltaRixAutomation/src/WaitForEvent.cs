@@ -373,7 +373,7 @@ namespace RaltaRix.Automation
             if (result == 0 || // event was raised
                 result == 1)// user manually canceled wait
             {
-                mWaitForEvent.DetachFromInstanceEvent((object)mWaitForEvent.GetInstance(e));
+                mWaitForEvent.DetachFromInstanceEvent(mWaitForEvent.GetInstance(e));
                 return result == 0;
             }
             else //result == 2 // timed out
