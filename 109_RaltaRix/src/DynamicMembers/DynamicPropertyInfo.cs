@@ -498,7 +498,7 @@ namespace RaltaRix.DynamicMembers
       if (MemberChanged != null)
       {
         ComponentIdentity instanceUid = ExtendedProperty.GetUniqueId(mMemberProvider);
-        MemberChanged(this, new MemberChangedEventArgs(this, instanceUid, (IDynamicMemberProvider)mMemberProvider));
+        MemberChanged(this, new MemberChangedEventArgs(this, instanceUid, mMemberProvider));
         //Inform dynamic member collection that a member was changed.
         MemberProvider.DynamicMembers.OnMemberChanged(this);
       }
@@ -527,7 +527,7 @@ namespace RaltaRix.DynamicMembers
       if (MemberRenamed != null)
       {
         ComponentIdentity instanceUid = ExtendedProperty.GetUniqueId(mMemberProvider);
-        MemberRenamed(this, new MemberRenameEventArgs(oldName, newName, this, instanceUid, (IDynamicMemberProvider)mMemberProvider));
+        MemberRenamed(this, new MemberRenameEventArgs(oldName, newName, this, instanceUid, mMemberProvider));
       }
     }
     #endregion

@@ -136,7 +136,7 @@ namespace RaltaRix.Reflection.SystemMembers
         /// <returns>Type requested or null.</returns>
         public Type GetType(string type)
         {
-            return (Type)mTypeResolutionService.GetType(type);
+            return mTypeResolutionService.GetType(type);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace RaltaRix.Reflection.SystemMembers
             // AssemblyName throws on a malformed name, and an unresolved assembly gives null.
             AssemblyName assemblyName = new AssemblyName(assembly);
 
-            Assembly o = ((ITypeResolutionService)mTypeResolutionService).GetAssembly(assemblyName);
+            Assembly o = mTypeResolutionService.GetAssembly(assemblyName);
             if (o != null)
             {
                 return o.GetType(type);
