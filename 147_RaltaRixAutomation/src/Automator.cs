@@ -889,7 +889,7 @@ public class Automator : DesignComponent, IAutomator, IExceptionPublisher, IDyna
         public bool HasConnectableEvent()
         {
             if (Container != null)
-                return Container.Components.Cast<IComponent>().Any<IComponent>((Func<IComponent, bool>)(c => c is IConnectableEvent));
+                return Container.Components.Cast<IComponent>().Any<IComponent>(c => c is IConnectableEvent);
             return false;
         }
 
