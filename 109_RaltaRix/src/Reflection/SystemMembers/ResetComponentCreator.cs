@@ -150,10 +150,10 @@ namespace RaltaRix.Reflection.SystemMembers
             // AssemblyName throws on a malformed name, and an unresolved assembly gives null.
             AssemblyName assemblyName = new AssemblyName(assembly);
 
-            Assembly o = mTypeResolutionService.GetAssembly(assemblyName);
-            if (o != null)
+            Assembly resolvedAssembly = mTypeResolutionService.GetAssembly(assemblyName);
+            if (resolvedAssembly != null)
             {
-                return o.GetType(type);
+                return resolvedAssembly.GetType(type);
             }
             return null;
         }
