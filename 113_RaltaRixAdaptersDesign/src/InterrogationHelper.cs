@@ -9,14 +9,14 @@ public class InterrogationHelper
 	private const int HIGHLIGHT_SIZE = 3;
 
 	public static Point PointToScreen(nint hwnd, Point pt) {
-			var valret = (Point)pt;
+			var valret = pt;
 			// A zero handle maps to screen coordinates.
 			User.MapWindowPoints(hwnd, IntPtr.Zero, ref valret, 1);
 			return valret;
 		}
 
 	public static Point PointToClient(nint hwnd, Point pt) {
-			var valret = (Point)pt;
+			var valret = pt;
 			User.MapWindowPoints(IntPtr.Zero, hwnd, ref valret, 1);
 			return valret;
 		}

@@ -281,7 +281,7 @@ namespace RaltaRix.Automation
         {
             EditableFitting editableFitting = (EditableFitting)sender;
             string memberName = editableFitting.InMember.Name;
-            var parameterRec = (ParameterRec)this.mParamRecFromParamName[(string)memberName];
+            var parameterRec = (ParameterRec)this.mParamRecFromParamName[memberName];
             if (this.Site.DesignMode)
             {
                 if (parameterRec != null)
@@ -298,12 +298,12 @@ namespace RaltaRix.Automation
                         newVal = paramPtyeConverter.ConvertToInvariantString(e.NewValue);
                     }
 
-                    if (!mParamsDefaultValueFromName.ContainsKey((string)memberName))
+                    if (!mParamsDefaultValueFromName.ContainsKey(memberName))
                     {
                         AddParamsParameter();
                     }
 
-                    mParamsDefaultValueFromName[(string)memberName] = newVal;
+                    mParamsDefaultValueFromName[memberName] = newVal;
 
                 }
             }

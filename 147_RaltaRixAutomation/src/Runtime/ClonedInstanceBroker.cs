@@ -718,7 +718,7 @@ namespace RaltaRix.Automation.Runtime
 			{
         if (HierarchyHelper.IsCloneableRoot(comp))
         {
-          clonedRoot = (IComponent)comp;
+          clonedRoot = comp;
           break;
         }
 			}
