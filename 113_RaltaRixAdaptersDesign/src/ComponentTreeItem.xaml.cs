@@ -48,9 +48,9 @@ namespace RaltaRix.Adapters.Design
       this.InitializeComponent();
       this.mForm = form;
       this.mComponentTree = owner;
-      string str = component.Site?.Name;
-      this.txtControl.Text = str;
-      this.txtControl.ToolTip = str;
+      string componentName = component.Site?.Name;
+      this.txtControl.Text = componentName;
+      this.txtControl.ToolTip = componentName;
       this.imgControl.Source = (System.Windows.Media.ImageSource)this.ConvertToBitmapImage(RaltaRix.ImageHelper.GetSmallImageFromAttribute(component.GetType()));
       this.Component = component;
       this.UpdateCloneImageVisibility();

@@ -44,14 +44,14 @@ namespace RaltaRix.Automation
 			if ( sig == null )
 				throw new InvalidCastException( "Object is not of type MethodSignature." );
 
-			string str = "";
+			string signatureText = "";
 			foreach ( ParameterPrototype prototype in sig.ParameterPrototype )
 			{
-				str += string.Format( "{0}:{1}|", prototype.TypeName, prototype.Position );
+				signatureText += string.Format( "{0}:{1}|", prototype.TypeName, prototype.Position );
 			}
 
-			str += sig.ReturnType;
-			return str;
+			signatureText += sig.ReturnType;
+			return signatureText;
 		}
 
 		/// <summary>

@@ -256,7 +256,7 @@ namespace RaltaRix.ComponentModel
 
         public object GetEventHandler(EventInfo eventInfo, object instance)
         {
-            object obj = null;
+            object handler = null;
 
             {
                 Type handlerType = mEmitter.GetEventHandlerType(eventInfo);
@@ -265,10 +265,10 @@ namespace RaltaRix.ComponentModel
                 //	delegate helper type.
                 ConstructorInfo c = handlerType.GetConstructor(new Type[] { typeof(EventInfo), typeof(object) });
                 object[] parms = new object[] { eventInfo, instance };
-                obj = c.Invoke(parms);
+                handler = c.Invoke(parms);
             }
 
-            return obj;
+            return handler;
         }
 
         #endregion
