@@ -294,8 +294,8 @@ namespace RaltaRix.Automation
         {
             string defaultValue = "(None Chosen)";
             bool propStillValid = false;
-            object obj = propInfo.GetValue(this, null);
-            ExceptionTypeInfo info = obj as ExceptionTypeInfo;
+            object propValue = propInfo.GetValue(this, null);
+            ExceptionTypeInfo info = propValue as ExceptionTypeInfo;
             if (info != null)
             {
                 info.ResolveExceptionType(this.ServiceProvider);

@@ -44,9 +44,9 @@ namespace RaltaRix.Automation
         {
             get 
             { 
-                object obj = this.GetInstance(null);
-                if(obj is IComponent)
-                    return ((IComponent)obj).Site.Name;
+                object instance = this.GetInstance(null);
+                if(instance is IComponent)
+                    return ((IComponent)instance).Site.Name;
                 return string.Empty; 
             }
         }

@@ -909,13 +909,13 @@ namespace RaltaRix.Automation
                         ParameterRec childParamRec = (ParameterRec)paramRec.ChildParamRecFromParamName[name];
                         if (childParamRec.Position != paramRec.ChildParamRecFromParamName.Count - 1)
                         {
-                            object obj = this.mParamsValueFromName[name];
-                            if(obj == null)
+                            object paramValue = this.mParamsValueFromName[name];
+                            if(paramValue == null)
                             {
-                                obj = inputValueHash[name];
+                                paramValue = inputValueHash[name];
                             }
-                            values[childParamRec.Position] = obj;
-                            if (!isList && (obj != null && !(obj is string) && obj is System.Collections.IEnumerable))
+                            values[childParamRec.Position] = paramValue;
+                            if (!isList && (paramValue != null && !(paramValue is string) && paramValue is System.Collections.IEnumerable))
                                 isList = true;
                         }
                     }

@@ -360,13 +360,13 @@ namespace RaltaRix.Connectors.Citrix.WFAPI
         #region GetLoginUserName
 		public static string GetLoginUserName()
 		{
-			string str = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+			string userName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
 
-			if (str.IndexOf(@"\") > -1)
+			if (userName.IndexOf(@"\") > -1)
 			{
-				str = str.Substring(str.IndexOf(@"\") + 1);
+				userName = userName.Substring(userName.IndexOf(@"\") + 1);
 			}
-			return str;
+			return userName;
 		}
 
         #endregion
