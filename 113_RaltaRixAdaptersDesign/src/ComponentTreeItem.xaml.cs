@@ -51,7 +51,7 @@ namespace RaltaRix.Adapters.Design
       string componentName = component.Site?.Name;
       this.txtControl.Text = componentName;
       this.txtControl.ToolTip = componentName;
-      this.imgControl.Source = (System.Windows.Media.ImageSource)this.ConvertToBitmapImage(RaltaRix.ImageHelper.GetSmallImageFromAttribute(component.GetType()));
+      this.imgControl.Source = this.ConvertToBitmapImage(RaltaRix.ImageHelper.GetSmallImageFromAttribute(component.GetType()));
       this.Component = component;
       this.UpdateCloneImageVisibility();
       this.mControlBase = this.Component as ControlBase;

@@ -41,7 +41,7 @@ namespace RaltaRix.Serialization.Wrappers
          MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(designCompXml));
          using (memoryStream)
          {
-            XPathDocument document = new XPathDocument((Stream)memoryStream);
+            XPathDocument document = new XPathDocument(memoryStream);
             return Serializer.Deserialize(document, compCreator, serviceProvider, "", new System.Collections.ArrayList(), "", "");
          }
       }
