@@ -1458,21 +1458,21 @@ namespace RaltaRix.Serialization
                         }
 
                         // Call ConvertTo to ensure that the string will always be invariant culture
-                        string str = (string)propConverter.ConvertTo(context,
+                        string valueText = (string)propConverter.ConvertTo(context,
                           CultureInfo.InvariantCulture, obj, typeof(string));
 
                         if (useCompression)
                         {
-                            str = Compressor.CompressToString(str);
+                            valueText = Compressor.CompressToString(valueText);
                             isCompressed = true;
                         }
                         else if (encryptionMethod != EncryptionMethod.None)
                         {
-                            str = Encryptor.Encrypt(str, name, encryptionMethod);
+                            valueText = Encryptor.Encrypt(valueText, name, encryptionMethod);
                             isEncrypted = true;
                         }
 
-                        attr.InnerText = str;
+                        attr.InnerText = valueText;
 
                         if (extended)
                         {
