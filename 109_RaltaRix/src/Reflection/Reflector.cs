@@ -157,13 +157,13 @@ namespace RaltaRix.Reflection
     {
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
-      MemberInfo[] array = new MemberInfo[0];
+      MemberInfo[] dynamicMembers = new MemberInfo[0];
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
       {
-        array = new MemberInfo[((IDynamicMemberProvider) instance).DynamicMembers.Count];
-        ((IDynamicMemberProvider) instance).DynamicMembers.CopyTo(array, 0);
+        dynamicMembers = new MemberInfo[((IDynamicMemberProvider) instance).DynamicMembers.Count];
+        ((IDynamicMemberProvider) instance).DynamicMembers.CopyTo(dynamicMembers, 0);
       }
-      return array;
+      return dynamicMembers;
     }
 
     /// <summary>
@@ -177,19 +177,19 @@ namespace RaltaRix.Reflection
     {
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
-      MemberInfo[] array = new MemberInfo[0];
+      MemberInfo[] dynamicMembers = new MemberInfo[0];
       if (instance is IDynamicMemberProvider && ((IDynamicMemberProvider) instance).DynamicMembers != null)
       {
-        ArrayList arrayList = new ArrayList();
+        ArrayList matchingMembers = new ArrayList();
         foreach (MemberInfo memberInfo in ((IDynamicMemberProvider) instance).DynamicMembers)
         {
           if (memberInfo.MemberType == memberType)
-            arrayList.Add(memberInfo);
+            matchingMembers.Add(memberInfo);
         }
-        array = new MemberInfo[arrayList.Count];
-        arrayList.CopyTo(array, 0);
+        dynamicMembers = new MemberInfo[matchingMembers.Count];
+        matchingMembers.CopyTo(dynamicMembers, 0);
       }
-      return array;
+      return dynamicMembers;
     }
 
     /// <summary>
@@ -551,16 +551,16 @@ namespace RaltaRix.Reflection
       if (type == null)
         throw new ArgumentNullException(nameof (type));
       ArrayList properties = new ArrayList(type.GetProperties());
-      ArrayList arrayList = new ArrayList();
+      ArrayList matchingProperties = new ArrayList();
       for (int index = 0; index < properties.Count; ++index)
       {
         PropertyInfo propertyInfo = (PropertyInfo) properties[index];
         if (propertyInfo.Name == name)
-          arrayList.Add(propertyInfo);
+          matchingProperties.Add(propertyInfo);
       }
-      PropertyInfo[] array = new PropertyInfo[arrayList.Count];
-      arrayList.CopyTo(array, 0);
-      return array;
+      PropertyInfo[] namedProperties = new PropertyInfo[matchingProperties.Count];
+      matchingProperties.CopyTo(namedProperties, 0);
+      return namedProperties;
     }
 
     /// <summary>
@@ -611,11 +611,11 @@ namespace RaltaRix.Reflection
     {
       if (instance == null)
         throw new ArgumentNullException(nameof (instance));
-      ArrayList arrayList = new ArrayList();
-      arrayList.AddRange(Reflector.GetProperties(instance));
-      arrayList.AddRange(Reflector.GetMethods(instance));
-      arrayList.AddRange(Reflector.GetEvents(instance));
-      return (MemberInfo[]) arrayList.ToArray(typeof (MemberInfo));
+      ArrayList members = new ArrayList();
+      members.AddRange(Reflector.GetProperties(instance));
+      members.AddRange(Reflector.GetMethods(instance));
+      members.AddRange(Reflector.GetEvents(instance));
+      return (MemberInfo[]) members.ToArray(typeof (MemberInfo));
     }
 
     /// <summary>
@@ -732,9 +732,9 @@ namespace RaltaRix.Reflection
     /// <returns>Returns an array of MethodInfo objects (derived)</returns>
     public static MethodInfo[] GetSystemMethods(object instance)
     {
-      List<MethodInfo> list = new List<MethodInfo>(GetItemMethodInfo.GetIndexerMethodsForType(Reflector.GetTypeFromInstance(instance)));
-      list.Add(new ResetStateMethodInfo(instance));
-      return list.ToArray();
+      List<MethodInfo> systemMethods = new List<MethodInfo>(GetItemMethodInfo.GetIndexerMethodsForType(Reflector.GetTypeFromInstance(instance)));
+      systemMethods.Add(new ResetStateMethodInfo(instance));
+      return systemMethods.ToArray();
     }
 
     /// <summary>
@@ -783,9 +783,9 @@ namespace RaltaRix.Reflection
     {
       if (type == null)
         throw new ArgumentNullException(nameof (type));
-      List<MethodInfo> list = new List<MethodInfo>(GetItemMethodInfo.GetIndexerMethodsForType(type));
-      list.Add(new ResetStateMethodInfo(type));
-      return list.ToArray();
+      List<MethodInfo> systemMethods = new List<MethodInfo>(GetItemMethodInfo.GetIndexerMethodsForType(type));
+      systemMethods.Add(new ResetStateMethodInfo(type));
+      return systemMethods.ToArray();
     }
 
     /// <summary>
