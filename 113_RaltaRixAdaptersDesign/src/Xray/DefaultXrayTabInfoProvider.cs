@@ -64,7 +64,7 @@ namespace RaltaRix.Adapters.Design.Xray
                     Lines =
                         new[]
                         {
-                            $"{"TorrovioId"}: {ghost.TorrovioId}"
+                            $"TorrovioId: {ghost.TorrovioId}"
                         }
                 }
             };
@@ -233,10 +233,10 @@ namespace RaltaRix.Adapters.Design.Xray
                 {
                     $"Before: " + beforeGhostStr,
                     $"After: " + afterGhostStr,
-                    $"{"LeftRelativePosition"}: {ghost.LeftRelativePosition.Value}",
-                    $"{"RightRelativePosition"}: {ghost.RightRelativePosition.Value}",
-                    $"{"TopRelativePosition"}: {ghost.TopRelativePosition.Value}",
-                    $"{"BottomRelativePosition"}: {ghost.BottomRelativePosition.Value}"
+                    $"LeftRelativePosition: {ghost.LeftRelativePosition.Value}",
+                    $"RightRelativePosition: {ghost.RightRelativePosition.Value}",
+                    $"TopRelativePosition: {ghost.TopRelativePosition.Value}",
+                    $"BottomRelativePosition: {ghost.BottomRelativePosition.Value}"
                 }
             });
         }

@@ -51,7 +51,7 @@ public static class MemberPrototypeSlimExtension
     System.Type type = typeResolutionService.GetType(prototype.ReturnTypeName);
     if (type == null)
     {
-      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicMethod"}() - Cannot create dynamic method for {prototype}.  Cannot resolve return type: {prototype.ReturnTypeName}");
+      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"MemberPrototypeSlimExtension.CreateDynamicMethod() - Cannot create dynamic method for {prototype}.  Cannot resolve return type: {prototype.ReturnTypeName}");
       return null;
     }
     List<DynamicParameterInfo> parameters = new List<DynamicParameterInfo>();
@@ -60,7 +60,7 @@ public static class MemberPrototypeSlimExtension
       System.Type paramType = typeResolutionService.GetType(parameter.ParamTypeName);
       if (paramType == null)
       {
-        Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicMethod"}() - Cannot create dynamic method for {prototype}.  Cannot resolve param type: {parameter.ParamTypeName}");
+        Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"MemberPrototypeSlimExtension.CreateDynamicMethod() - Cannot create dynamic method for {prototype}.  Cannot resolve param type: {parameter.ParamTypeName}");
         return null;
       }
       parameters.Add(new DynamicParameterInfo(parameter.Name, paramType, parameter.IsIn, parameter.IsOut, parameter.Position));
@@ -86,7 +86,7 @@ public static class MemberPrototypeSlimExtension
     System.Type type = typeResolutionService.GetType(prototype.TypeName);
     if (type == null)
     {
-      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"{"MemberPrototypeSlimExtension"}.{"CreateDynamicProperty"}() - Cannot create dynamic property for {prototype}.  Cannot resolve type: {prototype.TypeName}");
+      Diagnostic.TraceWarning(TraceCategory.REFLECTION, $"MemberPrototypeSlimExtension.CreateDynamicProperty() - Cannot create dynamic property for {prototype}.  Cannot resolve type: {prototype.TypeName}");
       return null;
     }
     return new DynamicPropertyInfo(prototype.Name, type, prototype.CanRead, prototype.CanWrite, false, MemberVisibilityLevel.DefaultOn);
