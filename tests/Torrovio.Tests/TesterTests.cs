@@ -131,7 +131,7 @@ namespace Torrovio.Tests
         }
 
         [Fact(Skip = "The tester's runtime container (COMMON) loads (given the common configuration, /usr/share/Dalrera/CommonConfig.xml, "
-            + "which its security initializer reads), but the package's runtime container has no IRuntime: 235's Runtime "
+            + "which its security initializer reads), but the package's runtime container has no IRuntime: the runtime core's Runtime "
             + "(235_TorrovioRuntimeCore/src/Services/Runtime.cs:34, [Service(typeof(IRuntime))]) implements IRuntimeWindowService, whose "
             + "GetMainWindow (Runtime.cs:1202) returns WPF's Window; Mono cannot load the class (TypeLoadException 'Could not resolve the "
             + "signature of a virtual method'), the container loader leaves it out ('Error loading service class type: "
