@@ -101,12 +101,12 @@ namespace Torrovio.Studio.Debugging.Services
             lock (mLock)
             {
                 IEnumerable<BreakpointInfo> breakpoints = GetBreakpoints(automationId);
-                bool num = breakpoints.Count() > 0;
+                bool hasBreakpoints = breakpoints.Count() > 0;
                 foreach (BreakpointInfo item in breakpoints.ToList())
                 {
                     InternalRemoveBreakpoint(item);
                 }
-                if (num)
+                if (hasBreakpoints)
                 {
                     mBreakpointLoader.Save(mBreakpoints);
                 }
@@ -275,44 +275,44 @@ namespace Torrovio.Studio.Debugging.Services
                 mBreakpoints.Clear();
                 mBreakpoints.AddRange(mBreakpointLoader.Load());
                 mLoaded = true;
-                bool flag = false;
-                for (int num = mBreakpoints.Count - 1; num >= 0; num--)
+                bool changed = false;
+                for (int index = mBreakpoints.Count - 1; index >= 0; index--)
                 {
-                    BreakpointInfo breakpointInfo = mBreakpoints[num];
-                    bool flag2 = ComponentIdentity.IsNullOrEmpty(breakpointInfo.FromComponentId);
-                    bool flag3 = ComponentIdentity.IsNullOrEmpty(breakpointInfo.ToComponentId);
-                    if ((!flag2 && !mComponentDictionaryService.TryGet(breakpointInfo.FromComponentId, out var _)) || (!flag3 && !mComponentDictionaryService.TryGet(breakpointInfo.ToComponentId, out var _)))
+                    BreakpointInfo breakpointInfo = mBreakpoints[index];
+                    bool noFromComponent = ComponentIdentity.IsNullOrEmpty(breakpointInfo.FromComponentId);
+                    bool noToComponent = ComponentIdentity.IsNullOrEmpty(breakpointInfo.ToComponentId);
+                    if ((!noFromComponent && !mComponentDictionaryService.TryGet(breakpointInfo.FromComponentId, out var _)) || (!noToComponent && !mComponentDictionaryService.TryGet(breakpointInfo.ToComponentId, out var _)))
                     {
                         InternalRemoveBreakpoint(breakpointInfo);
-                        flag = true;
+                        changed = true;
                     }
                     else
                     {
-                        if (flag2 && flag3)
+                        if (noFromComponent && noToComponent)
                         {
                             continue;
                         }
-                        if (!flag2 && !string.IsNullOrEmpty(breakpointInfo.FromComponentName))
+                        if (!noFromComponent && !string.IsNullOrEmpty(breakpointInfo.FromComponentName))
                         {
                             string fromComponentName = mComponentInfoService.GetName(breakpointInfo.FromComponentId);
                             if (breakpointInfo.FromComponentName != fromComponentName)
                             {
                                 breakpointInfo.FromComponentName = fromComponentName;
-                                flag = true;
+                                changed = true;
                             }
                         }
-                        if (!flag3 && !string.IsNullOrEmpty(breakpointInfo.ToComponentName))
+                        if (!noToComponent && !string.IsNullOrEmpty(breakpointInfo.ToComponentName))
                         {
                             string toComponentName = mComponentInfoService.GetName(breakpointInfo.ToComponentId);
                             if (breakpointInfo.ToComponentName != toComponentName)
                             {
                                 breakpointInfo.ToComponentName = toComponentName;
-                                flag = true;
+                                changed = true;
                             }
                         }
                     }
                 }
-                if (flag)
+                if (changed)
                 {
                     mBreakpointLoader.Save(mBreakpoints);
                 }

@@ -48,7 +48,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
     [ExcludeFromCodeCoverage]
     public BreakpointsViewModel()
     {
-      mBreakpoints = new DisposableCollectionView((IList) new ObservableCollection<Breakpoint>(new Breakpoint[2]
+      mBreakpoints = new DisposableCollectionView(new ObservableCollection<Breakpoint>(new Breakpoint[2]
       {
         new Breakpoint("Test1", new BreakpointInfo()
         {
@@ -99,7 +99,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
       DeleteAllCommand = commandFactory.CreateCommand(new Action<object>(DeleteAllExecute));
       SelectionChangedCommand = commandFactory.CreateCommand(new Action<object>(SelectionChangedExecute));
       BreakpointsModel = GetBreakpoints();
-      mBreakpoints = new DisposableCollectionView((IList) BreakpointsModel);
+      mBreakpoints = new DisposableCollectionView(BreakpointsModel);
       mBreakpoints.SortDescriptions.Add(new SortDescription("AutomationName", ListSortDirection.Ascending));
       SearchText = string.Empty;
       mBreakpoints.Filter = new Predicate<object>(OnBreakpointsFilter);
@@ -123,7 +123,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
     {
       get
       {
-        return (ICollectionView) mBreakpoints;
+        return mBreakpoints;
       }
     }
 
@@ -197,7 +197,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
       {
         if (SelectedBreakpoints.Count > 0)
           return SelectedBreakpoints.Last<Breakpoint>();
-        return (Breakpoint) null;
+        return null;
       }
     }
 
@@ -242,7 +242,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
       if (mBreakpoints == null)
         return;
       mBreakpoints.Dispose();
-      mBreakpoints = (DisposableCollectionView) null;
+      mBreakpoints = null;
     }
 
     protected internal void BreakpointExecute(object parameter)
@@ -274,7 +274,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
         BreakpointService.BreakpointRemoved -= new BreakpointEventHandler(BreakpointRemoved);
         BreakpointService.BreakpointsAdded -= new EventHandler(BreakpointsAdded);
         BreakpointService.BreakpointsRemoved -= new EventHandler(BreakpointsRemoved);
-        BreakpointService = (IBreakpointService) null;
+        BreakpointService = null;
       }
 
       mComponentChangeService.ComponentChanged -= new ComponentChangedEventHandler(OnComponentChanged);
@@ -285,7 +285,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     protected internal void BreakpointEnabled(object sender, BreakpointEventArgs e)
     {
-      Breakpoint breakpoint = BreakpointsModel.Where<Breakpoint>((Func<Breakpoint, bool>) (b => b.Info == e.Breakpoint)).FirstOrDefault<Breakpoint>();
+      Breakpoint breakpoint = BreakpointsModel.Where<Breakpoint>(b => b.Info == e.Breakpoint).FirstOrDefault<Breakpoint>();
       if (breakpoint == null)
         mLogger.LogError<BreakpointsViewModel>(StudioLoggerConsts.DEBUGGING, $"{"BreakpointEnabled"}: Error enabling breakpoint - breakpoint not found for link '{e.Breakpoint.LinkPartId}'");
       else
@@ -294,7 +294,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     protected internal void BreakpointDisabled(object sender, BreakpointEventArgs e)
     {
-      Breakpoint breakpoint = BreakpointsModel.Where<Breakpoint>((Func<Breakpoint, bool>) (b => b.Info == e.Breakpoint)).FirstOrDefault<Breakpoint>();
+      Breakpoint breakpoint = BreakpointsModel.Where<Breakpoint>(b => b.Info == e.Breakpoint).FirstOrDefault<Breakpoint>();
       if (breakpoint == null)
         mLogger.LogError<BreakpointsViewModel>(StudioLoggerConsts.DEBUGGING, $"{"BreakpointDisabled"}: Error disabling breakpoint - breakpoint not found for link '{e.Breakpoint.LinkPartId}'");
       else
@@ -314,7 +314,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     protected internal void BreakpointRemoved(object sender, BreakpointEventArgs e)
     {
-      Breakpoint breakpoint = BreakpointsModel.Where<Breakpoint>((Func<Breakpoint, bool>) (b => b.Info == e.Breakpoint)).FirstOrDefault<Breakpoint>();
+      Breakpoint breakpoint = BreakpointsModel.Where<Breakpoint>(b => b.Info == e.Breakpoint).FirstOrDefault<Breakpoint>();
       if (breakpoint == null)
       {
         mLogger.LogError<BreakpointsViewModel>(StudioLoggerConsts.DEBUGGING, $"{"BreakpointRemoved"}: Error removing breakpoint - breakpoint not found for link '{e.Breakpoint.LinkPartId}'");
@@ -437,21 +437,21 @@ namespace Torrovio.Studio.Debugging.ViewModels
       DebuggerShowComponentNameAttribute customAttribute = component.GetType().GetCustomAttribute<DebuggerShowComponentNameAttribute>();
       if (customAttribute != null && !customAttribute.ShowComponentName)
         newName = string.Empty;
-      bool flag = false;
-      foreach (Breakpoint breakpoint in (IEnumerable) mBreakpoints)
+      bool changed = false;
+      foreach (Breakpoint breakpoint in mBreakpoints)
       {
         if (uniqueId == breakpoint.Info.FromComponentId)
         {
           breakpoint.FromComponentName = newName;
-          flag = true;
+          changed = true;
         }
         if (uniqueId == breakpoint.Info.ToComponentId)
         {
           breakpoint.ToComponentName = newName;
-          flag = true;
+          changed = true;
         }
       }
-      if (!flag)
+      if (!changed)
         return;
       BreakpointService.Save();
     }
@@ -461,21 +461,21 @@ namespace Torrovio.Studio.Debugging.ViewModels
       ComponentIdentity uniqueId = mComponentInfoService.GetUniqueId(component);
       if (ComponentIdentity.IsNullOrEmpty(uniqueId))
         return;
-      bool flag = false;
-      foreach (Breakpoint breakpoint in (IEnumerable) mBreakpoints)
+      bool changed = false;
+      foreach (Breakpoint breakpoint in mBreakpoints)
       {
         if (uniqueId == breakpoint.Info.FromBlockId)
         {
           breakpoint.FromBlockName = newName;
-          flag = true;
+          changed = true;
         }
         if (uniqueId == breakpoint.Info.ToBlockId)
         {
           breakpoint.ToBlockName = newName;
-          flag = true;
+          changed = true;
         }
       }
-      if (!flag)
+      if (!changed)
         return;
       BreakpointService.Save();
     }
@@ -505,11 +505,11 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     private void OnFileRenamed(object sender, FileRenamedEventArgs e)
     {
-      if (((FileInformationEventArgs) e).FileInfo == null || ((FileInformationEventArgs) e).FileInfo.Type != DesignerType.Automation || string.IsNullOrWhiteSpace(((FileInformationEventArgs) e).FileInfo.Id) || Path.GetFileName(e.OldPath).Equals(Path.GetFileName(e.NewPath), StringComparison.OrdinalIgnoreCase))
+      if (e.FileInfo == null || e.FileInfo.Type != DesignerType.Automation || string.IsNullOrWhiteSpace(e.FileInfo.Id) || Path.GetFileName(e.OldPath).Equals(Path.GetFileName(e.NewPath), StringComparison.OrdinalIgnoreCase))
         return;
-      ComponentIdentity componentIdentity = new ComponentIdentity(((FileInformationEventArgs) e).FileInfo.Id);
+      ComponentIdentity componentIdentity = new ComponentIdentity(e.FileInfo.Id);
       string name = mComponentInfoService.GetName(componentIdentity);
-      foreach (Breakpoint breakpoint in (IEnumerable) mBreakpoints)
+      foreach (Breakpoint breakpoint in mBreakpoints)
       {
         if (componentIdentity == breakpoint.Info.AutomationId)
           breakpoint.AutomationName = name;
