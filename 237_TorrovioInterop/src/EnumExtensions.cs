@@ -17,9 +17,9 @@ namespace Torrovio.Interop
               throw new System.ArgumentException("mismatched enum types");
           }
 
-          ulong num = (ulong)System.Convert.ToUInt64(value);
-          ulong num2 = (ulong)System.Convert.ToUInt64(variable);
-          return (num2 & num) == num;
+          ulong valueBits = System.Convert.ToUInt64(value);
+          ulong variableBits = System.Convert.ToUInt64(variable);
+          return (variableBits & valueBits) == valueBits;
       }
       #endregion
    }
