@@ -25,9 +25,9 @@ namespace Torrovio.Studio.UI.Converters
             ThemeType themeType;
             // The parameter has to be a ThemeType instance, because a plain string from XAML
             // yields DoNothing.
-            if (parameter is ThemeType type1)
+            if (parameter is ThemeType parameterTheme)
             {
-                themeType = type1;
+                themeType = parameterTheme;
             }
             else
             {

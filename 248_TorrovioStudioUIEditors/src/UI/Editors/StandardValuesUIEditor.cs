@@ -73,9 +73,9 @@ namespace Torrovio.Studio.UI.Editors.UI.Editors
                     {
                         if (standardValue != null && !mListbox.Items.Contains(standardValue))
                         {
-                            string value1 = mEditorService.GetValueAsText(standardValue);
-                            largestItemWidth = (int)Math.Max(largestItemWidth, g.MeasureString(value1, objFont).Width);
-                            listBoxHeight += (int)g.MeasureString(value1, objFont).Height;
+                            string valueText = mEditorService.GetValueAsText(standardValue);
+                            largestItemWidth = (int)Math.Max(largestItemWidth, g.MeasureString(valueText, objFont).Width);
+                            listBoxHeight += (int)g.MeasureString(valueText, objFont).Height;
                             mListbox.Items.Add(standardValue);
                         }
                     }
