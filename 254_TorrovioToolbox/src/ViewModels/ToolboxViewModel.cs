@@ -86,15 +86,15 @@ namespace Torrovio.Toolbox.ViewModels
                 Filter = ToolboxCategoryFilter.Decisions | ToolboxCategoryFilter.Link | ToolboxCategoryFilter.Model | ToolboxCategoryFilter.OnEntry | ToolboxCategoryFilter.OnExit | ToolboxCategoryFilter.Toolbox | ToolboxCategoryFilter.Viewer
             };
 
-            ToolboxItemModel item1 = new ToolboxItemModel() { DisplayName = "Component", MemberType = ToolboxMemberType.Component, IsVisible = true };
-            ToolboxItemModel item2 = new ToolboxItemModel() { DisplayName = "Method", MemberType = ToolboxMemberType.Method, IsVisible = true };
-            ToolboxItemModel item3 = new ToolboxItemModel() { DisplayName = "Property", MemberType = ToolboxMemberType.Property, IsVisible = true };
-            ToolboxItemModel item4 = new ToolboxItemModel() { DisplayName = "Event", MemberType = ToolboxMemberType.Event, IsVisible = true };
+            ToolboxItemModel componentItem = new ToolboxItemModel() { DisplayName = "Component", MemberType = ToolboxMemberType.Component, IsVisible = true };
+            ToolboxItemModel methodItem = new ToolboxItemModel() { DisplayName = "Method", MemberType = ToolboxMemberType.Method, IsVisible = true };
+            ToolboxItemModel propertyItem = new ToolboxItemModel() { DisplayName = "Property", MemberType = ToolboxMemberType.Property, IsVisible = true };
+            ToolboxItemModel eventItem = new ToolboxItemModel() { DisplayName = "Event", MemberType = ToolboxMemberType.Event, IsVisible = true };
 
-            category.Items.Add(item1);
-            category.Items.Add(item2);
-            category.Items.Add(item3);
-            category.Items.Add(item4);
+            category.Items.Add(componentItem);
+            category.Items.Add(methodItem);
+            category.Items.Add(propertyItem);
+            category.Items.Add(eventItem);
 
             items.Add(category);
             mCategories = new DisposableCollectionView(items);
