@@ -345,9 +345,9 @@ namespace RaltaRix.Translators.DotNet.WPF
             DependencyObject container = dataGrid.ItemContainerGenerator.ContainerFromItem(cellInfo.Item);
             if (container == null)
                 return;
-            Int32 index1 = dataGrid.ItemContainerGenerator.IndexFromContainer(container);
-            Int32 index2 = cellInfo.Column.DisplayIndex;
-            ThrowEvent(Broker.GetIdFromObject(sender), "GridCellSelected", index1, index2);
+            Int32 rowIndex = dataGrid.ItemContainerGenerator.IndexFromContainer(container);
+            Int32 columnIndex = cellInfo.Column.DisplayIndex;
+            ThrowEvent(Broker.GetIdFromObject(sender), "GridCellSelected", rowIndex, columnIndex);
         }
         private void OnMouseLeftButtonUp(Object sender, MouseButtonEventArgs e)
         {
@@ -370,12 +370,12 @@ namespace RaltaRix.Translators.DotNet.WPF
                 DataGridRow dataGridRow = d as DataGridRow;
                 if (dataGridRow == null)
                     return;
-                DataGrid dataGrid2 = ItemsControl.ItemsControlFromItemContainer(dataGridRow) as DataGrid;
-                if (dataGrid2 == null)
+                DataGrid rowDataGrid = ItemsControl.ItemsControlFromItemContainer(dataGridRow) as DataGrid;
+                if (rowDataGrid == null)
                     return;
-                Int32 index1 = dataGrid2.ItemContainerGenerator.IndexFromContainer(dataGridRow);
-                Int32 index2 = dataGridCell.Column.DisplayIndex;
-                ThrowEvent(Broker.GetIdFromObject(dataGrid2), "GridCellClicked", index1, index2);
+                Int32 rowIndex = rowDataGrid.ItemContainerGenerator.IndexFromContainer(dataGridRow);
+                Int32 columnIndex = dataGridCell.Column.DisplayIndex;
+                ThrowEvent(Broker.GetIdFromObject(rowDataGrid), "GridCellClicked", rowIndex, columnIndex);
             }
         }
         #endregion

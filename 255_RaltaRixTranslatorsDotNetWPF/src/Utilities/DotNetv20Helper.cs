@@ -102,25 +102,25 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
             {
                 throw new ArgumentNullException("source");
             }
-            ICollection<TSource> is2 = source as ICollection<TSource>;
-            if (is2 != null)
+            ICollection<TSource> genericCollection = source as ICollection<TSource>;
+            if (genericCollection != null)
             {
-                return is2.Count;
+                return genericCollection.Count;
             }
-            ICollection is3 = source as ICollection;
-            if (is3 != null)
+            ICollection collection = source as ICollection;
+            if (collection != null)
             {
-                return is3.Count;
+                return collection.Count;
             }
-            int num = 0;
+            int count = 0;
             using (IEnumerator<TSource> enumerator = source.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    num = checked(num+1);
+                    count = checked(count+1);
                 }
             }
-            return num;
+            return count;
         }
     }
 }
