@@ -31,8 +31,8 @@ namespace Torrovio.Xray.Cryptography.TorrovioMessageDigest
 
     protected ushort RemainSum( uint i )
     {
-      var num = i % 4;
-      return (ushort)( ( ( num + 3 ) * ( num + 4 ) ) / 2 );
+      var position = i % 4;
+      return (ushort)( ( ( position + 3 ) * ( position + 4 ) ) / 2 );
     }
   }
 }

@@ -21,8 +21,8 @@ namespace Torrovio.Xray.Cryptography.TorrovioMessageDigest
       var paddedBuffer = CreatePaddedBuffer( bytes );
       var digest = new Digest();
       {
-        var num = (uint)( ( paddedBuffer.Length * 8 ) / 0x20 );
-        for( uint i = 0; i < ( num / 0x10 ); i++ )
+        var wordCount = (uint)( ( paddedBuffer.Length * 8 ) / 0x20 );
+        for( uint i = 0; i < ( wordCount / 0x10 ); i++ )
         {
           digest.CopyBlock( paddedBuffer, i );
           digest.PerformTransFunctions();

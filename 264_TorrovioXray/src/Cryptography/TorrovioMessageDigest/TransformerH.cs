@@ -11,9 +11,9 @@ namespace Torrovio.Xray.Cryptography.TorrovioMessageDigest
     {
       K = ( 3 * i + 5 ) % 0x10;
       I = i + 0x21;
-      var num = i % 4;
-      S = (ushort)( ( num * 7 ) + 4 );
-      if( num > 1 )
+      var position = i % 4;
+      S = (ushort)( ( position * 7 ) + 4 );
+      if( position > 1 )
       {
         S -= 2;
       }
