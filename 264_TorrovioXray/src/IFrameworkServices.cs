@@ -22,7 +22,7 @@ namespace Torrovio.Xray
         ContainerChild      = 512,
         Intrinsic           = 1024,
 
-        // The sets 267's identification engine updates.
+        // The sets the ControlIdentificationEngine updates.
         NotIntrinsics             = ControlTypeName | Event | Field | Synthetic | Property | TypeInfo | Custom | NestedType | Container | ContainerChild,
         NotInRuntimeCacheExtended = Field | Synthetic | Property | Custom | Intrinsic   // read again from the instance, not the cached type data
     };
@@ -32,7 +32,7 @@ namespace Torrovio.Xray
         Static              = 0,
         Relative            = 1,
         Dynamic             = 2,
-        Extra_Children      = 3     // 267's engine: the container has more children than ghosts
+        Extra_Children      = 3     // ControlIdentificationEngine: the container has more children than ghosts
     }
 
     public delegate bool GetAttributeValueDelegate(IFrameworkServices frameworkServices, object o, out object attributeValue);

@@ -20,8 +20,8 @@ namespace Torrovio.Xray
         EmptyAttributePath = 7,
         ControlIndex    = 8,
         Unidentified    = 9,
-        Combinatorial   = 10,    // 267's attribute graph: a leaf ghost assigned from the attributes combined along its path
-        MANUAL_CONTAINER_DATA = 11 // 267's engine: the container data were set by hand and are kept
+        Combinatorial   = 10,    // the AttributeGraphEngine: a leaf ghost assigned from the attributes combined along its path
+        MANUAL_CONTAINER_DATA = 11 // ControlIdentificationEngine: the container data were set by hand and are kept
     }
 
     /// <summary>

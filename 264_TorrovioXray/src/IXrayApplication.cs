@@ -19,14 +19,14 @@ namespace Torrovio.Xray
         SelfHealing      = 3,    // should always be discovery and monitoring
         Design           = 7,
 
-        // The names the brokers of other versions give the same modes (182, 185).
+        // The names the brokers of other versions give the same modes (the WinForms and WPF brokers).
         Designer           = Design,
         IsDesign           = Design,
         SelfHealPerSession = SelfHealing,                     // heal while the application runs, not saved
         SelfHealPerApp     = SelfHealing | DatabaseUpdate,    // heal and save the changes for the application
         Attribute          = Monitoring,                      // attribute changes are tracked
         Ghost              = Discovery,                       // controls get ghosts as they are found
-        // ... and the names 267's identification engine gives them.
+        // ... and the names the .NET identification engines (ControlIdentificationEngine, AttributeGraphEngine) give them.
         ControlIdentification   = Discovery,                  // controls are identified to their ghosts
         AttributeIdentification = Monitoring,                 // their attributes are learnt as they change
         Graph                   = Discovery,                  // new ghosts are made at the leaves of the attribute graph

@@ -6,9 +6,9 @@ using Torrovio.Xray.Cryptography;
 namespace Torrovio.Xray.DotNet
 {
     /// <summary>
-    /// The Xray-vision side of a .NET framework broker (written from its callers: 182's WinformsBrokerMain, 185's
-    /// WpfBrokerMain and FrameworkBrokerBase, 186's BrokerMain). The broker reports the target's forms and controls
-    /// as they load, change and go; XrayMain keeps a ghost a control (264's <see cref="Ghost"/>, held in
+    /// The Xray-vision side of a .NET framework broker (called by the WinForms broker's WinformsBrokerMain, the WPF
+    /// broker's WpfBrokerMain and FrameworkBrokerBase, and the .NET platform broker's BrokerMain). The broker reports
+    /// the target's forms and controls as they load, change and go; XrayMain keeps a ghost a control (a <see cref="Ghost"/>, held in
     /// <see cref="GhostList"/>), whose attributes are the cached attribute values, and saves the ghosts as the
     /// master's identification database.
     /// </summary>
