@@ -13,7 +13,7 @@ using Torrovio.Remoting;
 namespace Torrovio.Xray.Service
 {
     /// <summary>
-    /// The Xray content of the package the robot runtime runs, read from the runtime (written from its callers: the
+    /// The Xray content of the package the robot runtime runs, read from the runtime (used by the
     /// framework brokers and the web messaging host, when no package path is given to them). Each file is asked of
     /// the runtime's response window by an <see cref="AdapterRequestMessage"/> naming its path (the text, the bytes
     /// of a compressed file, or the package manifest), answered with the shared memory holding it. Like

@@ -10,7 +10,7 @@ using Torrovio.Web.MessagingHost.Messaging;
 namespace Torrovio.Web.MessagingHost
 {
     /// <summary>
-    /// The messaging host's side of the IPC with the web adapter (written from VirtualControlMessageHandler's use):
+    /// The messaging host's side of the IPC with the web adapter (as VirtualControlMessageHandler uses it):
     /// a call the adapter sends as WM_OS_IPC_INVOKE to the synchronization window goes to the virtual control in the
     /// page as an InvokeMethodMessage, and its reply goes back as the call's return (JSONHelper.ProcessInvokeResult); the adapter's event
     /// subscriptions are kept, so that only subscribed events are sent on.

@@ -2,8 +2,8 @@ namespace Torrovio.Xray.DotNet.IdentificationTechniques
 {
     /// <summary>
     /// "Control Id": the instance is the ghost of its container whose container identifier (the value of the native
-    /// property the configuration names) is the instance's (written from IdentificationTechniqueFactory and the
-    /// Ghost/GhostList members this technique stands on).
+    /// property the configuration names) is the instance's (made by IdentificationTechniqueFactory, and standing on
+    /// the Ghost/GhostList members).
     /// </summary>
     public class ControlIdTechnique : IIdentificationTechnique
     {
