@@ -34,10 +34,10 @@ namespace Torrovio.Testing.Design.Services
 			global::System.Reflection.MethodInfo entryPoint = mTestAutomationInformationService.GetEntryPoint(automationId);
 			if (!(entryPoint == null))
 			{
-				object[] array = new object[entryPoint.GetParameters().Length];
-				global::System.Collections.Generic.IEnumerable<ParamTestData> enumerable = mTestDataFactory.CreateTestData(automationId, array, null, out var _, entryPoint);
-				((RangeObservableCollection<ParamTestData>)Model.InputParameters).AddRange(enumerable.Where((ParamTestData td) => td.IsIn));
-				((RangeObservableCollection<ParamTestData>)Model.OutputParameters).AddRange(enumerable.Where((ParamTestData td) => !td.IsIn));
+				object[] parameterValues = new object[entryPoint.GetParameters().Length];
+				global::System.Collections.Generic.IEnumerable<ParamTestData> testData = mTestDataFactory.CreateTestData(automationId, parameterValues, null, out var _, entryPoint);
+				Model.InputParameters.AddRange(testData.Where((ParamTestData td) => td.IsIn));
+				Model.OutputParameters.AddRange(testData.Where((ParamTestData td) => !td.IsIn));
 			}
 		}
 	}

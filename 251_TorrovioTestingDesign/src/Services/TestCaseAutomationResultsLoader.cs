@@ -36,7 +36,7 @@ namespace Torrovio.Testing.Design.Services
 			if (testCase != null && automationResult != null)
 			{
 				testCase.LastRunAutomationResults = new Dictionary<string, object>();
-				((BaseTestData)testCase).ParamTestDataEntries.Where((ParamTestData param) => !param.IsIn).ForEach(delegate(ParamTestData param)
+				testCase.ParamTestDataEntries.Where((ParamTestData param) => !param.IsIn).ForEach(delegate(ParamTestData param)
 				{
 					if (!testCase.LastRunAutomationResults.Keys.Contains(param.Name) && automationResult.ParameterValues != null && automationResult.ParameterValues.Count() - 1 >= param.Position)
 					{

@@ -141,44 +141,44 @@ namespace Torrovio.Testing.Design.Services
 
 		private void RepairTestCase(TestCase testCase, ComponentIdentity automationId, MethodInfo methodInfo)
 		{
-			List<ParamTestData> list = new List<ParamTestData>();
-			List<ParamTestData> paramTestDatas = new List<ParamTestData>(((BaseTestData)testCase).ParamTestDataEntries.Select((ParamTestData p) => p.Clone()).Cast<ParamTestData>());
-			if (((BaseTestData)testCase).ReturnTestData != null)
+			List<ParamTestData> repairedParams = new List<ParamTestData>();
+			List<ParamTestData> oldParams = new List<ParamTestData>(testCase.ParamTestDataEntries.Select((ParamTestData p) => p.Clone()).Cast<ParamTestData>());
+			if (testCase.ReturnTestData != null)
 			{
-				paramTestDatas.Add((ParamTestData)((BaseTestData)testCase).ReturnTestData.Clone());
+				oldParams.Add((ParamTestData)testCase.ReturnTestData.Clone());
 			}
 			ParameterInfo[] parameters = methodInfo.GetParameters();
 			foreach (ParameterInfo parameterInfo in parameters)
 			{
 				DynamicParameterInfo paramInfo = (DynamicParameterInfo)parameterInfo;
 				ParamTestData paramTestData = GetMatchingParamTestData(automationId, testCase, paramInfo, out var needsRepairing);
-				ParamTestData item = ((paramTestData == null) ? mTestDataFactory.CreateParamTestData(paramInfo) : (needsRepairing ? RepairParamTestData(paramTestData, paramInfo) : paramTestData));
-				list.Add(item);
+				ParamTestData repairedParam = ((paramTestData == null) ? mTestDataFactory.CreateParamTestData(paramInfo) : (needsRepairing ? RepairParamTestData(paramTestData, paramInfo) : paramTestData));
+				repairedParams.Add(repairedParam);
 			}
-			((BaseTestData)testCase).ParamTestDataEntries.Clear();
-			((BaseTestData)testCase).ParamTestDataEntries.AddRange(list);
-			if (((BaseTestData)testCase).ReturnTestData != null)
+			testCase.ParamTestDataEntries.Clear();
+			testCase.ParamTestDataEntries.AddRange(repairedParams);
+			if (testCase.ReturnTestData != null)
 			{
-				((BaseTestData)testCase).ReturnTestData = RepairReturnParamTestData(((BaseTestData)testCase).ReturnTestData, methodInfo);
+				testCase.ReturnTestData = RepairReturnParamTestData(testCase.ReturnTestData, methodInfo);
 			}
 			else if (methodInfo.ReturnType != typeof(void))
 			{
-				((BaseTestData)testCase).ReturnTestData = mTestDataFactory.CreateReturnParamTestData(methodInfo.ReturnType);
+				testCase.ReturnTestData = mTestDataFactory.CreateReturnParamTestData(methodInfo.ReturnType);
 			}
 			mTestDataHelper.ResolveValueText(testCase);
-			IEnumerable<ParamTestData> enumerable = list.Where((ParamTestData p) => !p.IsIn);
+			IEnumerable<ParamTestData> outputParams = repairedParams.Where((ParamTestData p) => !p.IsIn);
 			foreach (OutcomeCondition condition in testCase.OutcomeConditions)
 			{
 				if (condition.Field == null || condition.Field.Name == "Automation exception" || condition.Field.Name == "Exit point")
 				{
 					continue;
 				}
-				ParamTestData paramTestData2 = ((!(condition.Field.Name == "Result")) ? enumerable.FirstOrDefault((ParamTestData param) => condition.Field.Name == param.Name) : ((BaseTestData)testCase).ReturnTestData);
-				if (paramTestData2 != null)
+				ParamTestData field = ((!(condition.Field.Name == "Result")) ? outputParams.FirstOrDefault((ParamTestData param) => condition.Field.Name == param.Name) : testCase.ReturnTestData);
+				if (field != null)
 				{
-					condition.Field = paramTestData2;
-					ParamTestData paramTestData3 = paramTestDatas.FirstOrDefault((ParamTestData p) => p.Name == condition.Field.Name);
-					if (paramTestData3 != null && mTypeConversionService.CanConvert(paramTestData3.Type, condition.Field.Type))
+					condition.Field = field;
+					ParamTestData oldField = oldParams.FirstOrDefault((ParamTestData p) => p.Name == condition.Field.Name);
+					if (oldField != null && mTypeConversionService.CanConvert(oldField.Type, condition.Field.Type))
 					{
 						try
 						{
@@ -187,7 +187,7 @@ namespace Torrovio.Testing.Design.Services
 						}
 						catch
 						{
-							mLogger.LogWarning<TestCaseChangeService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{paramTestData3.Type.FullName}' to '{condition.Field.Type.FullName}' for parameter: {condition.Field.Name}");
+							mLogger.LogWarning<TestCaseChangeService>(StudioLoggerConsts.UNIT_TESTS, $"Error converting value from '{oldField.Type.FullName}' to '{condition.Field.Type.FullName}' for parameter: {condition.Field.Name}");
 							condition.ExpectedValue = null;
 							continue;
 						}
