@@ -131,8 +131,7 @@ namespace Torrovio.Scripting.Design.CodeGenerators
             codeRoot = codeRoot.ReplaceNodes(new[] {firstClass, rootClass}, (original, _) => original == firstClass ? rootClass : firstClass);
 
             // Return source code
-            var classes2 = codeRoot.ToFullString();
-            return classes2;
+            return codeRoot.ToFullString();
         }
         #endregion
     }
