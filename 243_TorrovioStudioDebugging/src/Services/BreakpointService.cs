@@ -330,12 +330,12 @@ namespace Torrovio.Studio.Debugging.Services
             {
                 throw new ApplicationException($"Automation with id: {automationId} does not exist");
             }
-            IAutomationDesigner? obj = component.Site?.GetService<IAutomationDesigner>(false);
-            if (obj == null)
+            IAutomationDesigner? automationDesigner = component.Site?.GetService<IAutomationDesigner>(false);
+            if (automationDesigner == null)
             {
                 throw new ApplicationException($"Error - Cannot toggle breakpoint for the closed automation '{automationId}'");
             }
-            IAutomationLink link = obj.GetLink(linkPartId);
+            IAutomationLink link = automationDesigner.GetLink(linkPartId);
             if (link == null)
             {
                 throw new ApplicationException($"Link with id: {linkPartId} cannot be null");
