@@ -74,8 +74,8 @@ namespace Torrovio.Studio.Runtime.Services
                 return false;
             }
 
-            IDesignComponent comp2 = mCompInfoService.GetDesignComponent(uniqueId);
-            if (!mCompInfoService.IsDesignComponentKind(comp2, DesignComponentKind.Adapter))
+            IDesignComponent designComponent = mCompInfoService.GetDesignComponent(uniqueId);
+            if (!mCompInfoService.IsDesignComponentKind(designComponent, DesignComponentKind.Adapter))
             {
                 return false;
             }
@@ -89,27 +89,27 @@ namespace Torrovio.Studio.Runtime.Services
             TestRunConfig config = runtimeContainer.GetService<ITestRunConfigService>(false)?.Configuration;
             if (config != null && !config.StartApplications)
             {
-                if (mCompInfoService.IsTypeInfo(comp2))
+                if (mCompInfoService.IsTypeInfo(designComponent))
                 {
                     return false;
                 }
-                if (!comp2.IsRunning)
+                if (!designComponent.IsRunning)
                 {
                     return false;
                 }
             }
 
-            ComponentIdentity designCompId = mCompInfoService.GetUniqueId(comp2);
+            ComponentIdentity designCompId = mCompInfoService.GetUniqueId(designComponent);
 
             AdapterInfo info = mAdapterInfos.SingleOrDefault(i => i.Adapter.UniqueId == designCompId);
             if (info == null)
             {
                 info = new AdapterInfo
                 {
-                    Adapter = comp2
+                    Adapter = designComponent
                 };
                 mAdapterInfos.Add(info);
-                comp2.Stopped += Adapter_Stopped;
+                designComponent.Stopped += Adapter_Stopped;
             }
 
             if (!info.Stopped && mInterrogationStarter.EnsureInterrogating(designCompId, false, out var dummyContext) == InterrogationStartType.StartedAndFailed)

@@ -99,8 +99,8 @@ namespace Torrovio.Studio.Runtime.Services
 
             IEnumerable<string> dependencies = mDesignComponentDependenciesService.GetDependencies(automator);
 
-            IEnumerable<string> dependencies2 = dependencies.Where(d => !mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(d), DesignComponentKind.Object) && !mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(d), DesignComponentKind.Adapter));
-            startupIds.AddRange(dependencies2.Select(d => new ComponentIdentity(d)));
+            IEnumerable<string> startupDependencies = dependencies.Where(d => !mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(d), DesignComponentKind.Object) && !mComponentInfoService.IsDesignComponentKind(new ComponentIdentity(d), DesignComponentKind.Adapter));
+            startupIds.AddRange(startupDependencies.Select(d => new ComponentIdentity(d)));
 
             IEnumerable<ComponentIdentity> contexts = dependencies.Select(d => mContextHelperService.GetContextId(d)).Distinct().Where(contextId => !string.IsNullOrEmpty(contextId)).Select(d => new ComponentIdentity(d));
             startupIds.AddRange(contexts);
