@@ -82,15 +82,15 @@ namespace Torrovio.Studio.UI.Editors.Utils
             }
 
             // Handle Type Converter conversion
-            TypeConverter converter1 = TypeDescriptor.GetConverter(fromType);
+            TypeConverter sourceConverter = TypeDescriptor.GetConverter(fromType);
             // The source type's converter is tried first, then the target's; either one is enough.
-            if (converter1 != null && converter1.CanConvertTo(context, toType))
+            if (sourceConverter != null && sourceConverter.CanConvertTo(context, toType))
             {
                 return true;
             }
 
-            TypeConverter converter2 = TypeDescriptor.GetConverter(toType);
-            if (converter2 != null && converter2.CanConvertFrom(context, fromType))
+            TypeConverter targetConverter = TypeDescriptor.GetConverter(toType);
+            if (targetConverter != null && targetConverter.CanConvertFrom(context, fromType))
             {
                 return true;
             }

@@ -37,8 +37,8 @@ namespace Torrovio.Toolbox.Services
 				var type = (containerFile != null) ? mComponentInfoService.GetComponentType(new RaltaRixDesign.ComponentIdentity (containerFile.Id)) : null;
 
 				// CBO/CAI 'User components' filter override (scoped only).
-				var attribute2 = type?.GetCustomAttribute<ScopedContainerAttribute>();
-				if (attribute2 != null) {
+				var scopedContainerAttribute = type?.GetCustomAttribute<ScopedContainerAttribute>();
+				if (scopedContainerAttribute != null) {
 					filter = ToolboxCategoryFilter.ContainerScoped;
 
 					// Also able to choose another category if applicable;
