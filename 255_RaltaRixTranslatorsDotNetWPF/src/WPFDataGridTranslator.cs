@@ -117,16 +117,16 @@ namespace RaltaRix.Translators.DotNet.WPF
             String value = String.Empty;
 			DataGridCell cell = GetCell(dataGrid, row, column);
 			if (cell == null) return value;
-			DataGridColumn column2 = dataGrid.ColumnFromDisplayIndex(column);
-            if (column2 is DataGridTextColumn)
+			DataGridColumn gridColumn = dataGrid.ColumnFromDisplayIndex(column);
+            if (gridColumn is DataGridTextColumn)
                 value = TextHelper.GetPrimaryTextFromItem(dataGrid, cell);
-            else if (column2 is DataGridCheckBoxColumn)
+            else if (gridColumn is DataGridCheckBoxColumn)
             {
                 CheckBox checkBox = cell.Content as CheckBox;
                 if (checkBox != null)
                     value = checkBox.IsChecked.ToString();
             }
-            else if (column2 is DataGridComboBoxColumn)
+            else if (gridColumn is DataGridComboBoxColumn)
             {
                 ComboBox comboBox = cell.Content as ComboBox;
                 if (comboBox == null)
@@ -137,11 +137,11 @@ namespace RaltaRix.Translators.DotNet.WPF
                 if (String.IsNullOrEmpty(value))
                     value = TextHelper.GetTextFromFirstTextBlock(comboBox);
             }
-			else if (column2 is DataGridHyperlinkColumn) {
+			else if (gridColumn is DataGridHyperlinkColumn) {
                 FrameworkElement frameworkElement = cell.Content as FrameworkElement;
                 return TextHelper.GetTextFromFirstTextBlock(frameworkElement);
-			} else if (column2 is DataGridTemplateColumn) {
-                ContentPresenter contentPresenter = column2.GetCellContent(cell.DataContext) as ContentPresenter;
+			} else if (gridColumn is DataGridTemplateColumn) {
+                ContentPresenter contentPresenter = gridColumn.GetCellContent(cell.DataContext) as ContentPresenter;
                 Control control = TreeHelper.FindVisualChild<Control>(contentPresenter);
                 if (control != null)
                     return control.ToString();
@@ -410,15 +410,15 @@ namespace RaltaRix.Translators.DotNet.WPF
             if(dataGridRow != null)
             {
                 DataGridCellsPresenter visualChild = TreeHelper.GetVisualChild<DataGridCellsPresenter>(dataGridRow);
-                DataGridColumn column2 = dataGrid.ColumnFromDisplayIndex(column);
+                DataGridColumn gridColumn = dataGrid.ColumnFromDisplayIndex(column);
                 if(visualChild == null)
                 {
-                    dataGrid.ScrollIntoView(dataGrid.Items[row], column2);
+                    dataGrid.ScrollIntoView(dataGrid.Items[row], gridColumn);
                     visualChild = TreeHelper.GetVisualChild<DataGridCellsPresenter>(dataGridRow);
                 }
                 if (visualChild == null)
                     return null;
-                Int32 index = dataGrid.Columns.IndexOf(column2);
+                Int32 index = dataGrid.Columns.IndexOf(gridColumn);
                 return visualChild.ItemContainerGenerator.ContainerFromIndex(index) as DataGridCell;
             }
             return null;

@@ -544,11 +544,11 @@ namespace RaltaRix.Translators.DotNet.WPF
                 return false;
             }
 
-            object o2 = cm.Items.GetItemAt(index);
-            FrameworkElement fxElement = o2 as FrameworkElement;
+            object menuEntry = cm.Items.GetItemAt(index);
+            FrameworkElement fxElement = menuEntry as FrameworkElement;
             if (fxElement == null)
             {
-                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Item # {0} is not a FrameworkElement and can't be clicked. It's a {1}", index, o2!=null?o2.GetType().FullName:"<null>");
+                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Item # {0} is not a FrameworkElement and can't be clicked. It's a {1}", index, menuEntry!=null?menuEntry.GetType().FullName:"<null>");
 
                 // Close the menu so something doesn't get clicked in a weird state
                 if (cm.IsOpen)
@@ -614,12 +614,12 @@ namespace RaltaRix.Translators.DotNet.WPF
                 return false;
             }
 
-            foreach (object o2 in cm.Items)
+            foreach (object menuEntry in cm.Items)
             {
-                MenuItem mi = o2 as MenuItem;
+                MenuItem mi = menuEntry as MenuItem;
                 if (mi == null)
                 {
-                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.ClickContextMenuByText: Skipping non-MenuItem type: {0}", o2!=null?o2.GetType().FullName:"<null>");
+                    ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Verbose, "WPFListViewTranslator.ClickContextMenuByText: Skipping non-MenuItem type: {0}", menuEntry!=null?menuEntry.GetType().FullName:"<null>");
                     continue;
                 }
 
