@@ -251,7 +251,7 @@ namespace Torrovio.Studio.Plugin.Imports
                     }
 
                     var component = this.mComponentInfoService.GetDesignComponent(uid);
-                    var siblings = ((IComponent)component).Site.Container?.Components;
+                    var siblings = component.Site.Container?.Components;
                     if (siblings != null)
                     {
                         foreach (var comp in siblings.Cast<IComponent>().Where(comp => !string.IsNullOrEmpty(comp.Site.Name)))

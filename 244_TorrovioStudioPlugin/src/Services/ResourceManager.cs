@@ -68,7 +68,7 @@ namespace Torrovio.Studio.Plugin.Services
 
             lock (mLock)
             {
-                mResourceHelper.Add(resourceName, (object)resourceValue);
+                mResourceHelper.Add(resourceName, resourceValue);
                 // With AutoSave off the change stays in memory until Save() or a matching designer
                 // save.
                 SaveResources(AutoSave);
@@ -85,7 +85,7 @@ namespace Torrovio.Studio.Plugin.Services
 
             lock (mLock)
             {
-                mResourceHelper.Add(resourceName, (object)resourceValue);
+                mResourceHelper.Add(resourceName, resourceValue);
                 SaveResources(AutoSave);
             }
         }
