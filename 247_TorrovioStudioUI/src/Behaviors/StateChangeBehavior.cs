@@ -237,7 +237,7 @@ namespace Torrovio.Studio.UI.Behaviors
             var bindingExpression = BindingOperations.GetBinding(control, property);
             if (bindingExpression != null)
             {
-                ((DependencyObject)control).SetValue(StoredBindingProperty, bindingExpression);
+                control.SetValue(StoredBindingProperty, bindingExpression);
                 BindingOperations.ClearBinding(control, property);
             }
         }
@@ -254,10 +254,10 @@ namespace Torrovio.Studio.UI.Behaviors
                 return;
             }
 
-            if (((DependencyObject)control).GetValue(StoredBindingProperty) is BindingBase bindingExpression)
+            if (control.GetValue(StoredBindingProperty) is BindingBase bindingExpression)
             {
                 BindingOperations.SetBinding(control, property, bindingExpression);
-                ((DependencyObject)control).ClearValue(StoredBindingProperty);
+                control.ClearValue(StoredBindingProperty);
             }
         }
 
