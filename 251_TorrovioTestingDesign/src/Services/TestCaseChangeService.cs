@@ -262,7 +262,7 @@ namespace Torrovio.Testing.Design.Services
 
 		private bool ParameterNamesMatch(DynamicMethodInfo methodInfo, MethodPrototypeSlim prototype)
 		{
-			ParameterInfo[] parameters = ((MethodBase)methodInfo).GetParameters();
+			ParameterInfo[] parameters = methodInfo.GetParameters();
 			foreach (ParameterInfo parameterInfo in parameters)
 			{
 				DynamicParameterInfo dynamicParameterInfo = (DynamicParameterInfo)parameterInfo;
