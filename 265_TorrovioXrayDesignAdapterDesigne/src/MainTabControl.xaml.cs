@@ -616,7 +616,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
                                 cBoxProcesses.SelectedItem =
                                     cBoxProcesses.Items.Cast<ComboBoxItem>()
                                                  .FirstOrDefault(
-                                                     item => (((FrameworkElement)item).Tag as XrayMaster).FileName == masterFileName);
+                                                     item => (item.Tag as XrayMaster).FileName == masterFileName);
                         }));
                 }
                 if (!xrayApplication.IsApplicationInitialized)
@@ -1769,7 +1769,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
                 var matchingFile = validMasterFiles.FirstOrDefault(p => p.Contains(guid));
                 if (matchingFile == null)
                 {
-                    var processToRemove = cBoxProcesses.Items.Cast<ComboBoxItem>().FirstOrDefault(item => (((FrameworkElement)item).Tag as XrayMaster).XrayGuid == guid);
+                    var processToRemove = cBoxProcesses.Items.Cast<ComboBoxItem>().FirstOrDefault(item => (item.Tag as XrayMaster).XrayGuid == guid);
                     if (processToRemove != null)
                         cBoxProcesses.Items.Remove(processToRemove);
                     continue;
