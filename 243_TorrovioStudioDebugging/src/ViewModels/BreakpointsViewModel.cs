@@ -330,7 +330,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
     protected internal void BreakpointsAdded(object sender, EventArgs e)
     {
       BreakpointsModel.Clear();
-      GetBreakpoints().ForEach<Breakpoint>((Action<Breakpoint>) (b => BreakpointsModel.Add(b)), false);
+      GetBreakpoints().ForEach<Breakpoint>(b => BreakpointsModel.Add(b), false);
     }
 
     protected internal void BreakpointsRemoved(object sender, EventArgs e)
@@ -353,7 +353,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
         ComponentIdentity id = LastSelectedBreakpoint.Info.AutomationId;
         mDesignerIndexService.OpenDesigner(id.ToString(), true);
       }
-      mUIThreadInvoker.Invoke((Action) (() => ScrollToVisible(adapter as Automator, LastSelectedBreakpoint)));
+      mUIThreadInvoker.Invoke(() => ScrollToVisible(adapter as Automator, LastSelectedBreakpoint));
     }
 
     protected internal bool SelectLinkCanExecute(object parameter)
@@ -373,7 +373,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
     protected internal void DeleteExecute(object parameter)
     {
-      SelectedBreakpoints.ToList<Breakpoint>().ForEach((Action<Breakpoint>) (s => BreakpointService.RemoveBreakpoint(s.Info.AutomationId, s.Info.LinkPartId)));
+      SelectedBreakpoints.ToList<Breakpoint>().ForEach(s => BreakpointService.RemoveBreakpoint(s.Info.AutomationId, s.Info.LinkPartId));
     }
 
     protected internal void DeleteAllExecute(object parameter)
@@ -386,7 +386,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
       if (parameter == null || !(parameter is IEnumerable))
         throw new ArgumentException($"Error: {nameof (parameter)} must be of type {typeof (IEnumerable)}.");
       SelectedBreakpoints.Clear();
-      ((IEnumerable) parameter).ForEach<Breakpoint>((Action<Breakpoint>) (b => SelectedBreakpoints.Add(b)), false);
+      ((IEnumerable) parameter).ForEach<Breakpoint>(b => SelectedBreakpoints.Add(b), false);
       RaisePropertyChanged("SelectLinkVisibility");
       RaisePropertyChanged("DeleteVisibility");
       RaisePropertyChanged("AllBreakpointsVisibility");
