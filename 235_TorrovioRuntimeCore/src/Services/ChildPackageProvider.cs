@@ -23,36 +23,36 @@ public class ChildPackageProvider(IRuntimePackage runtimePackage, IPackageLoader
 	public IEnumerable<IRuntimePackage> GetChildPackages()
 	{
 		PackageManifest manifest = mRuntimePackage.GetManifest(throwIfNotFound: false);
-		IEnumerable<FileManifest> enumerable = manifest?.Files.Where((FileManifest f) => f.FileType == PackageFileType.Package);
-		if (enumerable == null || !enumerable.Any())
+		IEnumerable<FileManifest> packageFiles = manifest?.Files.Where((FileManifest f) => f.FileType == PackageFileType.Package);
+		if (packageFiles == null || !packageFiles.Any())
 		{
 			return Enumerable.Empty<IRuntimePackage>();
 		}
-		List<IRuntimePackage> list = new List<IRuntimePackage>();
-		foreach (FileManifest item in enumerable)
+		List<IRuntimePackage> childPackages = new List<IRuntimePackage>();
+		foreach (FileManifest packageFile in packageFiles)
 		{
 			Stream stream;
-			if (!mRuntimePackage.TryGetStreamById(item.Id, out stream))
+			if (!mRuntimePackage.TryGetStreamById(packageFile.Id, out stream))
 			{
-				throw new ApplicationException("Unable to get stream for File ID: " + item.Id);
+				throw new ApplicationException("Unable to get stream for File ID: " + packageFile.Id);
 			}
-			if (!mPackageLoader.TryLoadPackage(stream, item.File, out var package))
+			if (!mPackageLoader.TryLoadPackage(stream, packageFile.File, out var package))
 			{
-				throw new ApplicationException("Failed to load child package: '" + item.File + "'");
+				throw new ApplicationException("Failed to load child package: '" + packageFile.File + "'");
 			}
-			list.Add(package);
+			childPackages.Add(package);
 		}
-		return list;
+		return childPackages;
 	}
 
 	public IEnumerable<IRuntimePackage> GetAllChildPackages()
 	{
-		List<IRuntimePackage> list = new List<IRuntimePackage>();
+		List<IRuntimePackage> allChildPackages = new List<IRuntimePackage>();
 		foreach (IRuntimePackage childPackage in GetChildPackages())
 		{
-			CollectChildPackages(childPackage, list);
+			CollectChildPackages(childPackage, allChildPackages);
 		}
-		return list;
+		return allChildPackages;
 	}
 
 	private void CollectChildPackages(IRuntimePackage package, List<IRuntimePackage> collectedPackages)
