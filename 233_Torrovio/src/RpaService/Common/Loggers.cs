@@ -53,8 +53,7 @@ namespace Torrovio.RpaService.Common
             var threadId = Thread.CurrentThread.ManagedThreadId.ToString().PadRight(MAX_CURRENT_THREAD_LENGTH);
             var state = Thread.CurrentThread.GetApartmentState().ToString().PadRight(MAX_CURRENT_THREADSTATE_LENGTH);
 
-            var formattedMessage = string.Format(MESSAGE_FORMAT, level, timestamp, threadId, state, ComponentName, message);
-            return formattedMessage;
+            return string.Format(MESSAGE_FORMAT, level, timestamp, threadId, state, ComponentName, message);
         }
 
         public static void Info(string message)
