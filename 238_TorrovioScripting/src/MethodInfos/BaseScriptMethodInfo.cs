@@ -88,14 +88,12 @@ namespace Torrovio.Scripting.MethodInfos
 
 		public override object[] GetCustomAttributes(bool inherit)
 		{
-			var result = new Attribute[] { };
-			return result;
+			return new Attribute[] { };
 		}
 
 		public override object[] GetCustomAttributes(Type attributeType, bool inherit)
 		{
-			var result = new Attribute[] { };
-			return result;
+			return new Attribute[] { };
 		}
 
 		public override bool IsDefined(Type attributeType, bool inherit)
@@ -140,8 +138,7 @@ namespace Torrovio.Scripting.MethodInfos
 
 		public override ParameterInfo[] GetParameters()
 		{
-			var parameters = new DynamicParameterInfo[] { new DynamicParameterInfo(ScriptParamName, typeof(string), true, false, 0) };
-			return parameters;
+			return new DynamicParameterInfo[] { new DynamicParameterInfo(ScriptParamName, typeof(string), true, false, 0) };
 		}
 
 		public override object Invoke(object obj, BindingFlags invokeAttr, Binder binder, object[] parameters,

@@ -156,8 +156,7 @@ namespace Torrovio.Scripting.MethodInfos
 
             parameters.Insert(0, lfParam);
 
-            ParameterInfo[] parameterInfos = parameters.ToArray();
-            return parameterInfos;
+            return parameters.ToArray();
         }
 
         private string GetParameterTypeName(Type type)

@@ -166,8 +166,7 @@ namespace Torrovio.Scripting.Services
                     mInMemoryAssemblyRegistrationService.RegisterInMemoryAssembly(assemblyName, assemblyData);
                 }
 
-                var result = new CompileResult(emitResult.Success, diagnosticInfoList, assemblyData);
-                return result;
+                return new CompileResult(emitResult.Success, diagnosticInfoList, assemblyData);
             }
         }
 
