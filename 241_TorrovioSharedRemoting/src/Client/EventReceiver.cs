@@ -98,8 +98,7 @@ namespace Torrovio.Shared.Remoting.Client
                 eventFiredReturnInfo.ModifiedEventArgProperties.Add(new EventArgPropertyInfo(item.Key, objInfo));
             }
 
-            var data = mSerializerService.Serialize(eventFiredReturnInfo);
-            return data;
+            return mSerializerService.Serialize(eventFiredReturnInfo);
         }
     }
 }

@@ -54,9 +54,7 @@ namespace Torrovio.Shared.Remoting.Client
 
             container.ResolveDependencies();
             
-            var client = container.GetInstance<IRemotingClient>();
-
-            return client;
+            return container.GetInstance<IRemotingClient>();
         }
 
         private void AddSingleton<TInterface, TImplementation>(IDIContainer container)

@@ -116,8 +116,7 @@ namespace Torrovio.Shared.Remoting.Server
 		{
 			try
 			{
-				var message = mMessageDeserializer.Deserialize(data);
-				return message;
+				return mMessageDeserializer.Deserialize(data);
 			}
 			catch (Exception exception)
 			{

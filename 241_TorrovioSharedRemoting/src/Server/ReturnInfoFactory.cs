@@ -56,8 +56,7 @@ namespace Torrovio.Shared.Remoting.Server
             }
 
             ObjectInfo returnObjectInfo = mObjectInfoFactory.CreateObjectInfo(returnValue, returnType);
-            var returnInfo = new ReturnInfo { ResultObjectInfo = returnObjectInfo, Status = ResultStatus.Success };
-            return returnInfo;
+            return new ReturnInfo { ResultObjectInfo = returnObjectInfo, Status = ResultStatus.Success };
         }
 
         /// <summary>
@@ -97,8 +96,7 @@ namespace Torrovio.Shared.Remoting.Server
             {
                 throw new ArgumentNullException("exception");
             }
-            var returnInfo = new ReturnInfo { Status = ResultStatus.Error, ErrorMessage = exception.Message, ErrorDetails = exception.ToString(), ExceptionType = exception.GetType().FullName };
-            return returnInfo;
+            return new ReturnInfo { Status = ResultStatus.Error, ErrorMessage = exception.Message, ErrorDetails = exception.ToString(), ExceptionType = exception.GetType().FullName };
         }
     }
 }

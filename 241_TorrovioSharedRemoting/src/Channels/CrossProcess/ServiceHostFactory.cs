@@ -71,8 +71,7 @@ namespace Torrovio.Shared.Remoting.Channels.CrossProcess
             string               addressString  = "net.pipe://" + CrossProcessConstants.Port + "/" + serverName;
             EndpointAddress      endpointAddress = new EndpointAddress(addressString);
             ChannelFactory<ICrossProcessPipe> factory         = new ChannelFactory<ICrossProcessPipe>(CreateBinding(), endpointAddress);
-            ICrossProcessPipe    channel         = factory.CreateChannel();
-            return channel;
+            return factory.CreateChannel();
         }
 
         public ICrossProcessChannel CreateChannelToClient(string clientId)
@@ -86,9 +85,7 @@ namespace Torrovio.Shared.Remoting.Channels.CrossProcess
             EndpointAddress         endpointAddress = new EndpointAddress(addressString);
             ChannelFactory<ICrossProcessChannel> factory         = new ChannelFactory<ICrossProcessChannel>(CreateBinding(), endpointAddress);
 
-            ICrossProcessChannel channel = factory.CreateChannel();
-
-            return channel;
+            return factory.CreateChannel();
         }
 
         private Binding CreateBinding()
