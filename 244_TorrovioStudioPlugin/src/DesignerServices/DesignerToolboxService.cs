@@ -99,8 +99,7 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 				idata = d.GetData("CF_TOOLBOXITEMCONTAINER_CONTENTS") as string;
 			}
 			var simpleToolboxItem = mSerializerService.Deserialize<SerializableToolboxItem>(idata);
-			var toolboxItem = simpleToolboxItem.GetToolboxItem();
-			return toolboxItem;
+			return simpleToolboxItem.GetToolboxItem();
 		}
 
 		public ToolboxItem GetSelectedToolboxItem()

@@ -38,8 +38,7 @@ namespace Torrovio.Studio.Plugin.Services
       }
 
       var designerHost = ((System.ComponentModel.IComponent)designComponent).Site.GetService<System.ComponentModel.Design.IDesignerHost>(true);
-      var document = Serializer.Serialize(designerHost, TraceCategory.STUDIO, null);
-      return document;
+      return Serializer.Serialize(designerHost, TraceCategory.STUDIO, null);
     }
 
     public string Serialize(System.Xml.XmlDocument document)

@@ -69,7 +69,6 @@ public class MethodDescriptorFactory : IMethodDescriptorFactory
 			}
 		}
 
-		var descriptor = new MethodDescriptor(paramDescriptors, resultDescriptor);
-		return descriptor;
+		return new MethodDescriptor(paramDescriptors, resultDescriptor);
 	}
 }
