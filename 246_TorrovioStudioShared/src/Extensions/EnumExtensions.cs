@@ -26,9 +26,7 @@ namespace Torrovio.Studio.Shared.Extensions
 
             if (descriptionAttribute is null && Enum.GetNames(enumType).Contains(description))
             {
-                var value = (T?)Enum.Parse(enumType, description);
-
-                return value;
+                return (T?)Enum.Parse(enumType, description);
             }
 
             if (descriptionAttribute is not null)

@@ -33,8 +33,7 @@ namespace Torrovio.Studio.UI.Utils
                 return false;
             }
 
-            bool result = propertyDescriptor.Attributes.Cast<Attribute>().Any(a => a.GetType().Name == "SensitiveAttribute");
-            return result;
+            return propertyDescriptor.Attributes.Cast<Attribute>().Any(a => a.GetType().Name == "SensitiveAttribute");
         }
         #endregion
     }

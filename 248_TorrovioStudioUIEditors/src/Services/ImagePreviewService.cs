@@ -53,8 +53,7 @@ namespace Torrovio.Studio.UI.Editors.Services
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.EndInit();
             }
-            var imageBrush = new ImageBrush {Stretch = Stretch.Fill, ImageSource = bitmapImage };
-            return imageBrush;
+            return new ImageBrush {Stretch = Stretch.Fill, ImageSource = bitmapImage };
         }
     }
 }
