@@ -239,8 +239,7 @@ namespace Torrovio.Testing.Services
 
         private ParamTestData GetMatchingParamTestData(BaseTestData testData, ParamTestData paramTestData)
         {
-            ParamTestData match = testData.ParamTestDataEntries.FirstOrDefault(p => p.Name == paramTestData.Name && p.IsIn);
-            return match;
+            return testData.ParamTestDataEntries.FirstOrDefault(p => p.Name == paramTestData.Name && p.IsIn);
         }
 
         private void SetValueText(ParamTestData paramTestData)

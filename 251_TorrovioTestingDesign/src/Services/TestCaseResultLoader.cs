@@ -29,8 +29,7 @@ namespace Torrovio.Testing.Design.Services
             }
 
             IResourceManager resourceManager = mTestDataResourceHelper.GetResourceManager(automationId, TestingConsts.TEST_RESULT_RESOURCE_NAME, false);
-            AutomationTestResultSet result = resourceManager?.Get<AutomationTestResultSet>(TestingConsts.TEST_RESULT_RESOURCE_NAME);
-            return result;
+            return resourceManager?.Get<AutomationTestResultSet>(TestingConsts.TEST_RESULT_RESOURCE_NAME);
         }
 
         /// <summary>

@@ -156,8 +156,7 @@ namespace Torrovio.Testing.Design.Services
             // fire event
             RuntimeStarted?.Invoke(this, null);
 
-            var runtime = mRuntimeService.GetRuntimeService<IRuntime>();
-            return runtime;
+            return mRuntimeService.GetRuntimeService<IRuntime>();
         }
 
         protected internal void InternalStopRun(bool forceStop)

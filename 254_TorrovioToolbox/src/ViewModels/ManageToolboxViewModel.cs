@@ -448,8 +448,7 @@ namespace Torrovio.Toolbox.ViewModels
                 return null;
             }
 
-            IAssembly lAssembly = this.mAssemblyLoaderService.LoadFile(lFilePath);
-            return lAssembly;
+            return this.mAssemblyLoaderService.LoadFile(lFilePath);
         }
 
         protected internal void DoneExecute(object parameter)
