@@ -198,9 +198,7 @@ namespace RaltaRix.Translators.DotNet.WPF
         {
             System.Drawing.Rectangle r = GetScreenRectangle(ref o);
 
-            System.Drawing.Rectangle r1 = new System.Drawing.Rectangle(0, 0, r.Width, r.Height);
-
-            return r1;
+            return new System.Drawing.Rectangle(0, 0, r.Width, r.Height);
         }
 
         /// <summary>
@@ -370,9 +368,7 @@ namespace RaltaRix.Translators.DotNet.WPF
                 System.Windows.Rect r = VisualTreeHelper.GetDescendantBounds(visual);
                 System.Windows.Point tl = visual.PointToScreen(new System.Windows.Point(r.X, r.Y));
                 System.Windows.Point dr = visual.PointToScreen(new System.Windows.Point(r.X + r.Width, r.Y + r.Height));
-                Rectangle rect = new System.Drawing.Rectangle((int)tl.X, (int)tl.Y, (int)(dr.X - tl.X), (int)(dr.Y - tl.Y));
-
-                return rect;
+                return new System.Drawing.Rectangle((int)tl.X, (int)tl.Y, (int)(dr.X - tl.X), (int)(dr.Y - tl.Y));
             }
             else
             {

@@ -19,8 +19,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
         public static int TransformXToPixels(Visual visual, double x)
         {
             Matrix transform = GetMatrix(visual);
-            int retValue = (int)(transform.M11 * x);
-            return retValue;
+            return (int)(transform.M11 * x);
         }
 
         /// <summary>
@@ -32,8 +31,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
         public static int TransformYToPixels(Visual visual, double y)
         {
             Matrix transform = GetMatrix(visual);
-            int retValue = (int)(transform.M22 * y);
-            return retValue;
+            return (int)(transform.M22 * y);
         }
 
         /// <summary>
@@ -69,8 +67,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Utilities
         {
             Matrix transform = GetMatrix(element);
             Vector vectorInIndependentUnits = new Vector(element.ActualWidth, element.ActualHeight);
-            Size sizeInPixels = (Size)transform.Transform(vectorInIndependentUnits);
-            return sizeInPixels; 
+            return (Size)transform.Transform(vectorInIndependentUnits); 
         }
 
         public static int GetActualWidthInPixels(FrameworkElement element)
