@@ -1574,8 +1574,7 @@ namespace Torrovio.Xray
                 return null;
             }
 
-            Ghost resolvedNeighborGhost = GhostList.GetGhost(neighbor);
-            return resolvedNeighborGhost;
+            return GhostList.GetGhost(neighbor);
         }
 
         /// <summary>

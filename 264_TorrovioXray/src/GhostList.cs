@@ -104,8 +104,7 @@ namespace Torrovio.Xray
             {
                 // Reports whether a child list is registered, not whether it holds entries. The
                 // root always has one, and a parent keeps its list after its children are removed.
-                bool foundGhosts = s_GhostChildren.Keys.Contains(parent);
-                return foundGhosts;
+                return s_GhostChildren.Keys.Contains(parent);
             }
         }
 
@@ -139,8 +138,7 @@ namespace Torrovio.Xray
         {
             lock (s_Lock)
             {
-                List<Ghost> output = new List<Ghost>(s_Ghosts.Values);
-                return output;
+                return new List<Ghost>(s_Ghosts.Values);
             }
         }
 
@@ -186,8 +184,7 @@ namespace Torrovio.Xray
                 // GetChildren takes the same lock. Monitor locks are reentrant on one thread, so
                 // nesting here does not block. Find returns the first match, or null.
                 List<Ghost> children = GetChildren(parent);
-                Ghost child = children.Find(searcher.GhostByContainerUniqueIdentifier);
-                return child;
+                return children.Find(searcher.GhostByContainerUniqueIdentifier);
             }
         }
 
@@ -202,8 +199,7 @@ namespace Torrovio.Xray
             lock (s_Lock)
             {
                 List<Ghost> children = GetChildren(parent);
-                Ghost child = children.Find(searcher.GhostByUnderlyingTypeName);
-                return child;
+                return children.Find(searcher.GhostByUnderlyingTypeName);
             }
         }
 
@@ -219,8 +215,7 @@ namespace Torrovio.Xray
             {
                 List<Ghost> children = GetChildren(parent);
                 // Only children whose position in that direction is unchanged can match.
-                Ghost child = children.Find(searcher.GhostByRelativePositionIndex);
-                return child;
+                return children.Find(searcher.GhostByRelativePositionIndex);
             }
         }
 

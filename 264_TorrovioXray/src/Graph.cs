@@ -233,8 +233,7 @@ namespace Torrovio.Xray
 
             if (typeVertex == null) { return false; }
 
-            bool output = FindAttribute(typeVertex, attributeName);
-            return output;
+            return FindAttribute(typeVertex, attributeName);
         }
 
         public Ghost FindCollision(Ghost newGhost)
@@ -278,8 +277,7 @@ namespace Torrovio.Xray
             }
 
             // Trim strips root markers from both ends only. For example, "↨A♦B" gives ["A", "B"].
-            string[] output = attributePath.Trim(attributeRoot).Split(attributeSeperator);
-            return output;
+            return attributePath.Trim(attributeRoot).Split(attributeSeperator);
         }
 
         public Ghost GetGhost(string attributePath)

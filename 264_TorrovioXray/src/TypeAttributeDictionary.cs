@@ -380,8 +380,7 @@ namespace Torrovio.Xray
                     return null;
                 }
 
-                TypeAttribute attribute = attributes.AttributeCollectionDictionary[attributeName];
-                return attribute;
+                return attributes.AttributeCollectionDictionary[attributeName];
             }
         }
 

@@ -127,8 +127,7 @@ namespace Torrovio.Xray.Service
         throw new ArgumentNullException( "path" );
       }
 
-      var fileNames = Directory.GetFiles( path );
-      return fileNames;
+      return Directory.GetFiles( path );
     }
 
 

@@ -115,8 +115,7 @@ namespace Torrovio.Xray.Service
 
             string filePath = GetFullPath(relativePath);
             var filesUnderPath = mLoadedPackage.GetManifest().Files.Where(f => f.File.StartsWith(filePath + "/")).ToList();
-            var paths = filesUnderPath.Select(file => file.File).ToList();
-            return paths;
+            return filesUnderPath.Select(file => file.File).ToList();
         }
         /// <summary>
         /// Get full import path
