@@ -355,13 +355,13 @@ namespace Torrovio.Studio.Debugging.Services
                 FromComponentName = link.FromBlock.ConnectableHost.ComponentName,
                 ToComponentName = link.ToBlock.ConnectableHost.ComponentName
             };
-            DebuggerShowComponentNameAttribute customAttribute = link.FromBlock.ConnectableHost.InstanceType?.GetCustomAttribute<DebuggerShowComponentNameAttribute>();
-            DebuggerShowComponentNameAttribute customAttribute2 = link.ToBlock.ConnectableHost.InstanceType?.GetCustomAttribute<DebuggerShowComponentNameAttribute>();
-            if (customAttribute != null && !customAttribute.ShowComponentName)
+            DebuggerShowComponentNameAttribute fromNameAttribute = link.FromBlock.ConnectableHost.InstanceType?.GetCustomAttribute<DebuggerShowComponentNameAttribute>();
+            DebuggerShowComponentNameAttribute toNameAttribute = link.ToBlock.ConnectableHost.InstanceType?.GetCustomAttribute<DebuggerShowComponentNameAttribute>();
+            if (fromNameAttribute != null && !fromNameAttribute.ShowComponentName)
             {
                 breakpointInfo.FromComponentName = string.Empty;
             }
-            if (customAttribute2 != null && !customAttribute2.ShowComponentName)
+            if (toNameAttribute != null && !toNameAttribute.ShowComponentName)
             {
                 breakpointInfo.ToComponentName = string.Empty;
             }
