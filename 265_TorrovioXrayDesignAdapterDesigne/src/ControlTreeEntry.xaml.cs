@@ -200,16 +200,16 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
                 imageContent = "ProcessIcon.png";
 
                 var imageLocation = @"pack://application:,,,/Torrovio.Product;component//265_TorrovioXrayDesignAdapterDesigne/src/Images/" + imageContent;
-                var img2 = new BitmapImage();
+                var processImage = new BitmapImage();
                 var resourceStreamInfo = Application.GetResourceStream(new Uri(imageLocation));
                 using (Stream s = resourceStreamInfo?.Stream)
                 {
-                    img2.BeginInit();
-                    img2.CacheOption = BitmapCacheOption.OnLoad;
-                    img2.StreamSource = s;
-                    img2.EndInit();
+                    processImage.BeginInit();
+                    processImage.CacheOption = BitmapCacheOption.OnLoad;
+                    processImage.StreamSource = s;
+                    processImage.EndInit();
                 }
-                imgIcon.Source = img2;
+                imgIcon.Source = processImage;
             }
         }
 

@@ -83,9 +83,9 @@ namespace Torrovio.Toolbox.Services
 				if (mConfigurationService.Load( out ToolboxCustomConfiguration model )) {
 
 					// Add filters to the "User components" category
-					var category4 = model.Items.FirstOrDefault( c => c.Name == "User components" );
-					if ((category4 != null) && !category4.Filter.HasFlag( ToolboxCategoryFilter.Macro )) {
-						category4.Filter = category4.Filter | ToolboxCategoryFilter.Macro;
+					var userComponentsCategory = model.Items.FirstOrDefault( c => c.Name == "User components" );
+					if ((userComponentsCategory != null) && !userComponentsCategory.Filter.HasFlag( ToolboxCategoryFilter.Macro )) {
+						userComponentsCategory.Filter = userComponentsCategory.Filter | ToolboxCategoryFilter.Macro;
 						mConfigurationService.Save( model );
 					}
 
