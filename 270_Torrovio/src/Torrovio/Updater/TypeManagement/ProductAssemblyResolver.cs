@@ -583,10 +583,10 @@ namespace Torrovio.Updater.TypeManagement
                                             }
                                         }
 
-                                        var productAssemblyFileSubPath2 = Path.Combine(cachePath.Path, subFolder, assemblyName);
-                                        if (File.Exists(productAssemblyFileSubPath2))
+                                        var productAssemblyFileCachePath = Path.Combine(cachePath.Path, subFolder, assemblyName);
+                                        if (File.Exists(productAssemblyFileCachePath))
                                         {
-                                            productAssemblyFilePath = productAssemblyFileSubPath2;
+                                            productAssemblyFilePath = productAssemblyFileCachePath;
                                             break;
                                         }
                                     }

@@ -264,7 +264,7 @@ namespace Torrovio.Updater.TypeManagement
                     return null;
                 }
 
-                var states2 = new List<Version>(10);
+                var stateVersions = new List<Version>(10);
 
                 foreach (var state in states)
                 {
@@ -272,16 +272,16 @@ namespace Torrovio.Updater.TypeManagement
 
                     if (System.Version.TryParse(dir, out Version stateVersion))
                     {
-                        states2.Add(stateVersion);
+                        stateVersions.Add(stateVersion);
                     }
                 }
 
-                states2.Sort((x, y) => y.CompareTo(x));
+                stateVersions.Sort((x, y) => y.CompareTo(x));
 
                 int startIndex = -1;
-                for (int i = 0; i < states2.Count; i++)
+                for (int i = 0; i < stateVersions.Count; i++)
                 {
-                    Version ver = states2[i];
+                    Version ver = stateVersions[i];
 
                     if (version != null && version < ver)
                     {
@@ -312,10 +312,10 @@ namespace Torrovio.Updater.TypeManagement
                     return null;
                 }
 
-                products = new List<Version>(states2.Count);
-                for (var i = startIndex; i < states2.Count; i++)
+                products = new List<Version>(stateVersions.Count);
+                for (var i = startIndex; i < stateVersions.Count; i++)
                 {
-                    products.Add(states2[i]);
+                    products.Add(stateVersions[i]);
                 }
 
                 return products;
