@@ -65,7 +65,7 @@ namespace SharedMemoryMonitor
                 }
                 else
                 {
-                    // the stand-in keeps every block in the pool of a normal process
+                    // SharedMemoryInterop keeps every block in the pool of a normal process
                     mPages[block.Key] = new SharedMemoryPageInfo(block.Key, block.Value.Length, block.Value, IntegrityPool.Medium);
                 }
             }

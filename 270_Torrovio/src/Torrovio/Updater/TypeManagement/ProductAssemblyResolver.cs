@@ -165,7 +165,7 @@ namespace Torrovio.Updater.TypeManagement
         }
 
         /// <summary>
-        /// The product's assemblies now stand in one library, the one holding this class: a product assembly
+        /// The product's assemblies stand in one library, the one holding this class: a product assembly
         /// name (RaltaRix, RaltaRix.*, Torrovio.*) that no handler answered with a file resolves to it.
         /// </summary>
         private static System.Reflection.Assembly? ProductLibraryResolve(object sender, ResolveEventArgs args)
