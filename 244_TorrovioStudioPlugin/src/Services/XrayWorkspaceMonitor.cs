@@ -202,12 +202,12 @@ namespace Torrovio.Studio.Plugin.Services
             // a property could be either a single name (simple property case) or a list of names, ex: 'Operation1,Operation2,Operation3'
             string[] namesArray = xrayMasterNames.Split(',');
             List<string> namesList = new List<string>();
-            foreach (string str in namesArray)
+            foreach (string name in namesArray)
             {
-                int dotIndex = str.IndexOf(".", StringComparison.OrdinalIgnoreCase);
+                int dotIndex = name.IndexOf(".", StringComparison.OrdinalIgnoreCase);
                 if (dotIndex == -1)
                 {
-                    namesList.Add(str);
+                    namesList.Add(name);
                 }
                 else
                 {
@@ -216,7 +216,7 @@ namespace Torrovio.Studio.Plugin.Services
                     // "RemoteActions.Class1.file.design.xml,RemoteActions.Class2.file2.design.xml"
                     // in this case we need to remove extension parts, for example:
                     // Class1.file.design.xml => Class1
-                    namesList.Add(str.Substring(0, dotIndex));
+                    namesList.Add(name.Substring(0, dotIndex));
                 }
             }
 
