@@ -415,8 +415,8 @@ namespace Torrovio.Xray
         {
             bool changed = false;
             JObject jsonTad = null;
-            string str = service.GetContent(tadFileName);
-            jsonTad = JObject.Parse(str);
+            string tadContent = service.GetContent(tadFileName);
+            jsonTad = JObject.Parse(tadContent);
             if (jsonTad != null)
             {
                 var checksums = jsonTad["AdapterChecksums"];

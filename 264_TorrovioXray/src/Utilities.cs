@@ -25,8 +25,8 @@ namespace Torrovio.Xray
                 Log.Error($"Type:    {inner.GetType()}");
                 Log.Error($"Message: {inner.Message}");
                 Log.Error($"Stack Trace:");
-                string str = inner.StackTrace ?? string.Empty;
-                string[] lines = str.Split('\n');
+                string stackTrace = inner.StackTrace ?? string.Empty;
+                string[] lines = stackTrace.Split('\n');
                 foreach (var line in lines)
                 {
                     Log.Error($"   {line}");
