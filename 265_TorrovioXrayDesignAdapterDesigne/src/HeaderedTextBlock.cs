@@ -39,12 +39,11 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
           return;
         }
 
-        foreach (string str in this.mLines)
+        foreach (string line in this.mLines)
         {
-          var block = new TextBlock {Text = str, TextWrapping = TextWrapping.Wrap};
+          var block = new TextBlock {Text = line, TextWrapping = TextWrapping.Wrap};
           block.Margin = new Thickness(0, 0, 0, 2);
-          TextBlock control = block;
-          this.pnlContent.Children.Add(control);
+          this.pnlContent.Children.Add(block);
         }
       }
     }
