@@ -136,8 +136,8 @@ namespace Torrovio.Updater.TypeManagement
             {
                 try
                 {
-                    var str = string.Join(", ", mProducts.Select(p => p.ProductName).ToArray());
-                    Trace.WriteLine("Resolver: assembly resolution is required for '" + str + "' product(s)");
+                    var productNames = string.Join(", ", mProducts.Select(p => p.ProductName).ToArray());
+                    Trace.WriteLine("Resolver: assembly resolution is required for '" + productNames + "' product(s)");
                     mAssemblyLoader.SubscribeToDomainEvents(AssemblyResolve, AssemblyLoad);
                 }
                 catch (Exception ex)
@@ -347,8 +347,8 @@ namespace Torrovio.Updater.TypeManagement
                 }
             }
 
-            var str = string.Join(", ", mProducts.Select(p => p.ProductName).ToArray());
-            Trace.WriteLine("Resolver: assembly resolution is required for " + str + " product(s)");
+            var productNames = string.Join(", ", mProducts.Select(p => p.ProductName).ToArray());
+            Trace.WriteLine("Resolver: assembly resolution is required for " + productNames + " product(s)");
             mProducts.ForEach(p => Trace.WriteLine($"Resolver: product {p.ProductName} - path '{p.ProductPath}'"));
 
             mSetupLogged = true;
