@@ -30,12 +30,12 @@ public class PluginService : IPluginService
         // Obtains the appropriate instance of IBootstrapServiceLoader
         // and if missing, builds it from the container
         IBootstrapServiceLoader bootstrapServiceLoader =
-            ((IDIProvider)mContainer).TryGetInstance<IBootstrapServiceLoader>();
+            mContainer.TryGetInstance<IBootstrapServiceLoader>();
 
         if (bootstrapServiceLoader == null)
         {
             container.AddSingleton<IBootstrapServiceLoader, BootstrapServiceLoader>();
-            bootstrapServiceLoader = ((IDIProvider)container).GetInstance<IBootstrapServiceLoader>();
+            bootstrapServiceLoader = container.GetInstance<IBootstrapServiceLoader>();
         }
 
         mContainerLoader = bootstrapServiceLoader.LoadBootstrapServices(container);
@@ -89,7 +89,7 @@ public class PluginService : IPluginService
     /// </returns>
     private ILogger InitializeLegacyLogger()
     {
-        ILogger studioLogger = ((IDIProvider)mContainer).GetInstance<ILogger>();
+        ILogger studioLogger = mContainer.GetInstance<ILogger>();
 
         // As Studio uses the legacy logger in places, bridge the interface and keep same logger instance
         global::RaltaRix.Diagnostics.Diagnostic.Initialize(studioLogger);

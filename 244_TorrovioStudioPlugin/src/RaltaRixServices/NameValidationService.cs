@@ -40,7 +40,7 @@ namespace Torrovio.Studio.Plugin.RaltaRixServices
             if (serviceProvider == null) throw new ArgumentNullException("serviceProvider");
             if (container == null) throw new ArgumentNullException("container");
 
-            return IsValidContainerName(container, name, false) && ((INameCreationService)mNamingService).IsValidName(name);
+            return IsValidContainerName(container, name, false) && mNamingService.IsValidName(name);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Torrovio.Studio.Plugin.RaltaRixServices
         {
             if (container == null) throw new ArgumentNullException("container");
 
-            return IsValidContainerName(container, name, false) && ((INameCreationService)mNamingService).IsValidName(name);
+            return IsValidContainerName(container, name, false) && mNamingService.IsValidName(name);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Torrovio.Studio.Plugin.RaltaRixServices
         /// <returns>True if the name is a valid language identifier</returns>
         public bool IsValidName(string name)
         {
-            return ((INameCreationService)mNamingService).IsValidName(name);
+            return mNamingService.IsValidName(name);
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Torrovio.Studio.Plugin.RaltaRixServices
             if (container == null) throw new ArgumentNullException("container");
 
             IsValidContainerName(container, name, true);
-            ((INameCreationService)mNamingService).ValidateName(name);
+            mNamingService.ValidateName(name);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Torrovio.Studio.Plugin.RaltaRixServices
             if (container == null) throw new ArgumentNullException("container");
 
             IsValidContainerName(container, name, true);
-            ((INameCreationService)mNamingService).ValidateName(name);
+            mNamingService.ValidateName(name);
         }
 
         private bool IsValidContainerName(IContainer container, string name, bool raiseException)

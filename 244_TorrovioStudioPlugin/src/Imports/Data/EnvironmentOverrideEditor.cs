@@ -25,7 +25,7 @@ namespace Torrovio.Studio.Plugin.Imports.Data
 				return value;
 			}
 
-			IWindowsFormsEditorService edSvc = (IWindowsFormsEditorService)provider.GetService<IWindowsFormsEditorService>();
+			IWindowsFormsEditorService edSvc = provider.GetService<IWindowsFormsEditorService>();
 
 			IEnvironmentOverrideService environmentService = provider.GetService<IEnvironmentOverrideService>();
 
