@@ -258,7 +258,7 @@ namespace Torrovio.Studio.Runtime.Services
 
             RuntimeContainer = containerFactory.CreateContainer(null, startupIdResolver, false);
 
-            var runtimeLogger = ((IDIProvider) RuntimeContainer).GetInstance<ILogger>();
+            var runtimeLogger = RuntimeContainer.GetInstance<ILogger>();
             mLegacyLogger = Diagnostic.Logger;
             Diagnostic.Logger = runtimeLogger;
 
@@ -267,13 +267,13 @@ namespace Torrovio.Studio.Runtime.Services
                 mDebugger.Attach();
             }
 
-            mRuntime = ((IDIProvider) RuntimeContainer).GetInstance<IRuntime>();
+            mRuntime = RuntimeContainer.GetInstance<IRuntime>();
             if (runningTest)
             {
                 mTestStatusService.SetStatus(TestStatus.Testing, TestMode.None);
             }
 
-            var optsSvc = ((IDIProvider) RuntimeContainer).GetInstance<IRuntimeOptionsService>();
+            var optsSvc = RuntimeContainer.GetInstance<IRuntimeOptionsService>();
             var options = optsSvc.GetOptions();
             options.StartedByStudio = true;
             options.RunLocal = GetRunLocal();

@@ -58,8 +58,8 @@ namespace Torrovio.Studio.Runtime.Services
                     var childRuntimeId = mDIProvider.GetInstance<IChildStartupIdResolver>();
                     childRuntimeId.Initialize(package);
                     var container = containerFactory.CreateContainer(null, childRuntimeId, false, parentRuntime, package);
-                    var runtime = ((IDIProvider) container).GetInstance<IRuntime>();
-                    var optsSvc = ((IDIProvider) container).GetInstance<IRuntimeOptionsService>();
+                    var runtime = container.GetInstance<IRuntime>();
+                    var optsSvc = container.GetInstance<IRuntimeOptionsService>();
                     var options = optsSvc.GetOptions();
                     options.StartedByStudio = true;
                     optsSvc.SetOptions(options);
