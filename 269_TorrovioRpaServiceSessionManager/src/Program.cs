@@ -19,7 +19,7 @@ namespace Torrovio.RpaService.SessionManager
 			{
 				return new ContainerRegistrationService(container);
 			});
-			var containerRegService = ((IDIProvider)container).GetInstance<ContainerRegistrationService>();
+			var containerRegService = container.GetInstance<ContainerRegistrationService>();
 			containerRegService.RegisterCommonServices();
 
 			using (var options = new SessionManagerOptions())

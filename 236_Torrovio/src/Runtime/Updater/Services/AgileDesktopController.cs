@@ -130,7 +130,7 @@ namespace Torrovio.Runtime.Updater.Services
             var serviceLibrary = mServiceLibraryCreator.CreateLibraryForAssembly(reflectionOnlyAssembly);
             mContainerLoader.LoadContainerServices(diContainer, serviceLibrary, SupportedContainers.WorkstationProduction);
             diContainer.ResolveDependencies();
-            return ((IDIProvider)diContainer).GetInstance<IAgileDesktopService>();
+            return diContainer.GetInstance<IAgileDesktopService>();
         }
         
         [ExcludeFromCodeCoverage]
