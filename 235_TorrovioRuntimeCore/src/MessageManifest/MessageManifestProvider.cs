@@ -103,7 +103,7 @@ namespace Torrovio.Runtime.Core.MessageManifest
 
             foreach (IRuntime runtime in parentRuntime.ChildRuntimes)
             {
-                IMessageManifestContentService contentService = ((IDIProvider)runtime).GetInstance<IMessageManifestContentService>();
+                IMessageManifestContentService contentService = runtime.GetInstance<IMessageManifestContentService>();
                 string jsonContent = contentService.GetMessageManifestJson();
                 if (!string.IsNullOrEmpty(jsonContent))
                 {

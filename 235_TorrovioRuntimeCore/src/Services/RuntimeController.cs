@@ -343,7 +343,7 @@ public class RuntimeController
 		{
 			try
 			{
-				((IDisposable)mRuntime).Dispose();
+				mRuntime.Dispose();
 			}
 			catch (Exception ex)
 			{
