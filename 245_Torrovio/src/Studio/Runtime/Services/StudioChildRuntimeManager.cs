@@ -50,7 +50,7 @@ namespace Torrovio.Studio.Runtime.Services
 
                 var childPackageProvider = parentRuntime.ParentRuntime == null
                     ? mChildPackageProvider
-                    : ((IDIProvider)parentRuntime).GetInstance<IChildPackageProvider>();
+                    : parentRuntime.GetInstance<IChildPackageProvider>();
             
                 var packages = childPackageProvider.GetChildPackages();
                 foreach (var package in packages)
