@@ -51,7 +51,7 @@ namespace Torrovio.Studio.UI.Behaviors
 				this.AssociatedObject.Focusable = false;
 			}
 			if (this.Context == null) { return; }
-			this.Context.PreviewedItem = ((FrameworkElement)this.AssociatedObject).DataContext;
+			this.Context.PreviewedItem = this.AssociatedObject.DataContext;
 		}
 
 		private void OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
