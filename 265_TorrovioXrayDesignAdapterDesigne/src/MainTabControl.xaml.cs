@@ -103,7 +103,7 @@ namespace Torrovio.Xray.Design.AdapterDesignerTab
             {
                 if (mMatchRuleDebuggerService == null)
                 {
-                    mMatchRuleDebuggerService = ((IServiceProvider)((IDesignComponent)mAdapter).ServiceContainer).GetService<IMatchRuleDebuggerService>();
+                    mMatchRuleDebuggerService = ((IDesignComponent)mAdapter).ServiceContainer.GetService<IMatchRuleDebuggerService>();
                 }
                 return mMatchRuleDebuggerService;
             }
