@@ -123,7 +123,7 @@ namespace Torrovio.Studio.Plugin.Services
 						explorerInfo.Content = contentControl;
 						// Selection changes are forwarded only from view models implementing
 						// IExplorerSelectionProvider.
-						if (((FrameworkElement)explorerInfo.Content).DataContext is IExplorerSelectionProvider explorerContentViewModel)
+						if (explorerInfo.Content.DataContext is IExplorerSelectionProvider explorerContentViewModel)
 						{
 							explorerContentViewModel.SelectionChanged += OnSelectionChanged;
 						}
@@ -177,7 +177,7 @@ namespace Torrovio.Studio.Plugin.Services
 		private void OnSelectionChanged(object sender, EventArgs args)
 		{
 			// The sending view model is matched to its explorer through the content's DataContext.
-			ExplorerInfo explorerInfo = mExplorerControls?.FirstOrDefault(e => ((FrameworkElement)e.Content)?.DataContext == sender);
+			ExplorerInfo explorerInfo = mExplorerControls?.FirstOrDefault(e => e.Content?.DataContext == sender);
 
 			// Forward event to client passing the known explorer type.
 			if (explorerInfo != null)
