@@ -22,7 +22,7 @@ namespace Torrovio.Remoting
 
         /// <summary>
         /// Asks the adapter for a file of the running package (its text, its bytes, or the package manifest): the
-        /// path goes in the message's FilePath (written for 264's RemoteRuntimeFileContentBridgeService).
+        /// path goes in the message's FilePath (the Xray's RemoteRuntimeFileContentBridgeService asks through it).
         /// </summary>
         public static IntPtr SendAdapterRequest(AdapterRequestMessage.RequestType request, string filePath, IntPtr responseWindow)
         {

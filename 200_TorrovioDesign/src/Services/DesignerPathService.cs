@@ -3,9 +3,9 @@ using Torrovio.Core;
 namespace Torrovio.Design.Services;
 
 /// <summary>
-/// The file one designer opens, in that designer's container (232's ContentProvider puts one there): its path, the file on
+/// The file one designer opens, in that designer's container (the Studio's ContentProvider puts one there): its path, the file on
 /// disk its component is read from; or, for a new file not yet on disk, no path and the file type whose loader makes it
-/// (244's DesignerHostLoaderFactory).
+/// (the studio plug-in's DesignerHostLoaderFactory).
 /// </summary>
 public class DesignerPathService : IDesignerPathService
 {

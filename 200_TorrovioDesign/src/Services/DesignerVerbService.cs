@@ -10,7 +10,7 @@ using Torrovio.Studio.Shared.Extensions;
 namespace Torrovio.Design.Services;
 
 /// <summary>
-/// The verbs of the component selected in one designer (232's ContentProvider puts one into that designer's container and
+/// The verbs of the component selected in one designer (the Studio's ContentProvider puts one into that designer's container and
 /// initializes it with its design component): those of the component's designer and of its debug editors, as the
 /// <see cref="IDesignerVerbLoader"/> gives them, read again when the designer's selection changes (Initialized; no selection
 /// is the design component) and on OnRefresh (Refreshed). A verb's number is its place in Verbs, counted from 1.

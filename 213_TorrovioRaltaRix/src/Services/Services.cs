@@ -18,7 +18,7 @@ namespace Torrovio.RaltaRix.Services
     {
         EntryPoint,
         ExitPoint,
-        // the toolbox's action change service (254) names these
+        // the toolbox's action change service names these
         Action,
         Macro
     }

@@ -14,7 +14,7 @@ public enum ToolboxActionType
     AddComment,
     AddToDo,
     AddPlaceholder,
-    // the toolbox's action items (254) name these
+    // the toolbox's action items name these
     ClassView,
     Ping,
     StaticMember,
