@@ -230,7 +230,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         if (this.SelectionChangesSuspended())
           return;
         this.mSelectedComponent = value;
-        this.mSelectedComponentModel = this.mPropertyViewerService.Model.Components.FirstOrDefault<PropertyViewerItemModel>((Func<PropertyViewerItemModel, bool>) (c => c.Component == value));
+        this.mSelectedComponentModel = this.mPropertyViewerService.Model.Components.FirstOrDefault<PropertyViewerItemModel>(c => c.Component == value);
         this.RaisePropertyChanged("SelectedComponent");
         this.RaisePropertyChanged("SelectedComponentName");
         this.RaisePropertyChanged("SelectedComponentModel");
@@ -312,7 +312,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         if (this.SelectedProperty == null)
           return Visibility.Collapsed;
         IEnumerable<StandardPropertyModel> properties = this.mStandardMembersService.GetProperties(type);
-        return properties != null ? (properties.Any<StandardPropertyModel>((Func<StandardPropertyModel, bool>) (p => p.Name == this.SelectedProperty.PropertyDescriptor.Name)) ? Visibility.Collapsed : Visibility.Visible) : Visibility.Collapsed;
+        return properties != null ? (properties.Any<StandardPropertyModel>(p => p.Name == this.SelectedProperty.PropertyDescriptor.Name) ? Visibility.Collapsed : Visibility.Visible) : Visibility.Collapsed;
       }
     }
 
@@ -340,7 +340,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         IEnumerable<StandardPropertyModel> properties = this.mStandardMembersService.GetProperties(type);
         if (properties == null)
           return Visibility.Collapsed;
-        StandardPropertyModel standardPropertyModel = properties.FirstOrDefault<StandardPropertyModel>((Func<StandardPropertyModel, bool>) (p => p.Name == this.SelectedProperty.PropertyDescriptor.Name));
+        StandardPropertyModel standardPropertyModel = properties.FirstOrDefault<StandardPropertyModel>(p => p.Name == this.SelectedProperty.PropertyDescriptor.Name);
         return standardPropertyModel == null || !standardPropertyModel.IsUserDefined ? Visibility.Collapsed : Visibility.Visible;
       }
     }
@@ -405,12 +405,12 @@ namespace Torrovio.PropertyViewer.ViewModels
       if (this.ComponentChangeService != null)
         this.ComponentChangeService.ComponentRename += new ComponentRenameEventHandler(this.ComponentChangeService_ComponentRename);
       this.Initialized = true;
-      this.UpdateSettings((IDictionary<string, object>) this.mWorkspaceSettingsManager.RegisterProvider((IWorkspaceSettingsProvider) this));
+      this.UpdateSettings(this.mWorkspaceSettingsManager.RegisterProvider(this));
       this.IsStandardViewSaved = this.IsStandardView;
       this.EnableGroupingSaved = this.EnableGrouping;
       this.UpdateVisibleProperties();
-      this.Component.Site?.GetService<IDesignerHost>(false)?.AddService(typeof (IPropertyViewerUIService), (object) this);
-      ((IServiceContainer) this.Container).AddService(typeof (IPropertyViewerUIService), (object) this);
+      this.Component.Site?.GetService<IDesignerHost>(false)?.AddService(typeof (IPropertyViewerUIService), this);
+      ((IServiceContainer) this.Container).AddService(typeof (IPropertyViewerUIService), this);
       if (this.mStateChangeService == null)
         return;
       this.mStateChangeService.StateChanged += new Torrovio.Studio.Shared.StateChangeEventHandler(this.StateChangeService_StateChanged);
@@ -433,7 +433,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     {
       VisibilityChanged?.Invoke(this, new VisibilityChangedEventArgs(true));
       this.Mode = PropertyGridMode.DesignComponent;
-      this.ComponentLabel = (string) null;
+      this.ComponentLabel = null;
       this.IsStandardView = this.IsStandardViewSaved;
       this.EnableGrouping = this.EnableGroupingSaved;
       this.ExpandFirstLevelFields = false;
@@ -487,15 +487,15 @@ namespace Torrovio.PropertyViewer.ViewModels
 
     public string DesignerId => this.Id;
 
-    public IDictionary<string, object> GetSettings() => (IDictionary<string, object>) new Dictionary<string, object>()
+    public IDictionary<string, object> GetSettings() => new Dictionary<string, object>()
     {
       {
         "StandardView",
-        (object) this.IsStandardView
+        this.IsStandardView
       },
       {
         "EnableGrouping",
-        (object) this.EnableGrouping
+        this.EnableGrouping
       }
     };
 
@@ -505,8 +505,8 @@ namespace Torrovio.PropertyViewer.ViewModels
         this.InitialIsEnabled = this.IsEnabled;
       if (this.Visibility != Visibility.Visible)
         return;
-      bool flag = this.SelectedComponent?.Site != null && this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.PropertyGridEditor);
-      this.IsEnabled = this.InitialIsEnabled && flag;
+      bool canEditProperties = this.SelectedComponent?.Site != null && this.mObjectExplorerCapabilitiesService.SupportsFeature(this.SelectedComponent, ObjectExplorerFeature.PropertyGridEditor);
+      this.IsEnabled = this.InitialIsEnabled && canEditProperties;
     }
 
     protected internal void AddToStandardExecute(object parameter)
@@ -531,7 +531,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     protected internal void ViewExecute(object parameter)
     {
       if (!(parameter is bool))
-        throw new ArgumentException(string.Format("{0} must be of {1} type.", (object) nameof (parameter), (object) typeof (bool)));
+        throw new ArgumentException(string.Format("{0} must be of {1} type.", nameof (parameter), typeof (bool)));
       this.IsStandardView = Convert.ToBoolean(parameter);
       this.IsStandardViewSaved = this.IsStandardView;
       this.UpdateVisibleProperties();
@@ -540,7 +540,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     protected internal void SortExecute(object parameter)
     {
       if (!(parameter is bool))
-        throw new ArgumentException(string.Format("{0} must be of {1} type.", (object) nameof (parameter), (object) typeof (bool)));
+        throw new ArgumentException(string.Format("{0} must be of {1} type.", nameof (parameter), typeof (bool)));
       this.EnableGrouping = Convert.ToBoolean(parameter);
       this.EnableGroupingSaved = this.EnableGrouping;
       this.UpdateVisibleProperties();
@@ -588,7 +588,7 @@ namespace Torrovio.PropertyViewer.ViewModels
       foreach (PropertyDescriptor propertyDescriptor in properties1)
       {
         PropertyDescriptor descriptor = propertyDescriptor;
-        if (!this.HiddenProperties.Contains(descriptor.Name) && !properties.Any<StandardPropertyModel>((Func<StandardPropertyModel, bool>) (p => p.Name == descriptor.Name)))
+        if (!this.HiddenProperties.Contains(descriptor.Name) && !properties.Any<StandardPropertyModel>(p => p.Name == descriptor.Name))
           this.HiddenProperties.Add(descriptor.Name);
       }
     }
@@ -618,7 +618,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     protected internal void InvokeVerbExecute(object parameter)
     {
       if (!(parameter is DesignerVerb designerVerb))
-        throw new ArgumentException(string.Format("{0} must be of {1} type.", (object) nameof (parameter), (object) typeof (DesignerVerb)));
+        throw new ArgumentException(string.Format("{0} must be of {1} type.", nameof (parameter), typeof (DesignerVerb)));
       this.DesignerVerbService?.InvokeVerb(this.DesignerVerbService.Verbs.IndexOf<DesignerVerb>(designerVerb) + 1);
     }
 
@@ -651,7 +651,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         {
           if (this.DesignerVerbService?.GetVerbVisibility(index + 1) == Visibility.Visible)
           {
-            verbs[index].Properties[(object) "Text"] = (object) this.DesignerVerbService?.GetVerbText(index + 1);
+            verbs[index].Properties["Text"] = this.DesignerVerbService?.GetVerbText(index + 1);
             this.Verbs.Add(verbs[index]);
           }
         }
