@@ -220,7 +220,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
 
         private bool UpdateLinkBlocks(string oldParamName, string newParamName, IEnumerable<XElement> linkBlocks, string connectableId)
         {
-            var flag = false;
+            var portRenamed = false;
             foreach (var linkBlock in linkBlocks)
             {
                 var targetGuid = linkBlock.Descendants().FirstOrDefault(n => n.Name.LocalName == DesignCompXmlConsts.TO_NODE);
@@ -242,10 +242,10 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                 }
 
                 portNameAttribute.SetValue(newParamName);
-                flag = true;
+                portRenamed = true;
             }
 
-            return flag;
+            return portRenamed;
         }
 
         private void UpdateParamsLength(XElement method, bool linkOrDefaultValue)
