@@ -53,12 +53,12 @@ namespace Torrovio.ProjectOverview.Services
         this.mWorkspaceIndexService.FileRenamed -= new FileRenamedEventHandler(this.WorkspaceIndexService_FileRenamed);
         this.mWorkspaceIndexService.FileRemoved -= new FileInformationEventHandler(this.WorkspaceIndexService_FileRemoved);
         this.mWorkspaceIndexService.Closed -= new EventHandler(this.WorkspaceIndexService_Closed);
-        this.mWorkspaceIndexService = (IWorkspaceIndexService) null;
+        this.mWorkspaceIndexService = null;
       }
       if (this.mProjectModelService == null)
         return;
       this.mProjectModelService.CacheUpdated -= new CacheUpdatedEventHandler(this.ProjectModelService_CacheUpdated);
-      this.mProjectModelService = (IProjectModelService) null;
+      this.mProjectModelService = null;
     }
 
     public EventExplorerItemModel SelectedItem { get; private set; }
@@ -71,7 +71,7 @@ namespace Torrovio.ProjectOverview.Services
       EventHandler selectionChanged = this.SelectionChanged;
       if (selectionChanged == null)
         return;
-      selectionChanged((object) this, EventArgs.Empty);
+      selectionChanged(this, EventArgs.Empty);
     }
 
     public EventExplorerModel Model
@@ -101,7 +101,7 @@ namespace Torrovio.ProjectOverview.Services
       this.RemoveEmptyFoldersRecursive(e.FileInfo.Path);
     }
 
-    private void WorkspaceIndexService_Closed(object sender, EventArgs e) => this.Model = (EventExplorerModel) null;
+    private void WorkspaceIndexService_Closed(object sender, EventArgs e) => this.Model = null;
 
     private void ProjectModelService_CacheUpdated(object sender, CacheUpdatedEventArgs e)
     {
@@ -111,11 +111,11 @@ namespace Torrovio.ProjectOverview.Services
       {
         if (this.mModel == null)
           return;
-        e.UpdatedFiles.ForEach<FileInformation>((Action<FileInformation>) (fileInfo =>
+        e.UpdatedFiles.ForEach<FileInformation>(fileInfo =>
         {
           this.UpdateEvents(fileInfo, fileInfo.Path, true);
           this.RemoveEmptyFoldersRecursive(fileInfo.Path);
-        }), false);
+        }, false);
       }));
     }
 
@@ -130,12 +130,12 @@ namespace Torrovio.ProjectOverview.Services
         if (this.mFileSupportService.GetFileType(fileInfo.Path) == KnownFileType.Automation)
         {
           source = this.GetEventsByAutomationId(fileInfo.Id);
-          source.ForEach<EventItemModel>((Action<EventItemModel>) (eventItemModel => eventItemModel.AutomationName = updatedName), false);
+          source.ForEach<EventItemModel>(eventItemModel => eventItemModel.AutomationName = updatedName, false);
         }
         else
         {
           source = this.GetEventsByContainerId(fileInfo.Id);
-          source.ForEach<EventItemModel>((Action<EventItemModel>) (eventItemModel => eventItemModel.ContainerName = updatedName), false);
+          source.ForEach<EventItemModel>(eventItemModel => eventItemModel.ContainerName = updatedName, false);
         }
       }
       else if (this.mFileSupportService.GetFileType(fileInfo.Path) == KnownFileType.Automation)
@@ -152,7 +152,7 @@ namespace Torrovio.ProjectOverview.Services
       IEnumerable<EventItemModel> eventsByContainerId = this.GetEventsByContainerId(containerId);
       if (eventsByContainerId == null || !eventsByContainerId.Any<EventItemModel>())
         return;
-      foreach (ComponentIdentity componentIdentity in eventsByContainerId.Select<EventItemModel, ComponentIdentity>((Func<EventItemModel, ComponentIdentity>) (item => item.AutomationId)).Distinct<ComponentIdentity>())
+      foreach (ComponentIdentity componentIdentity in eventsByContainerId.Select<EventItemModel, ComponentIdentity>(item => item.AutomationId).Distinct<ComponentIdentity>())
       {
         FileInformation fileById = this.mWorkspaceIndexService.GetFileById(componentIdentity.ToString());
         if (fileById != null)
@@ -169,19 +169,19 @@ namespace Torrovio.ProjectOverview.Services
       FolderItemModel folderByPath = this.GetFolderByPath(this.mFileService.GetDirectoryName(path));
       if (folderByPath == null)
       {
-        eventsByAutomationId.ForEach<EventItemModel>((Action<EventItemModel>) (eventItemModel => ((Collection<EventExplorerItemModel>) this.mModel.Items).Remove((EventExplorerItemModel) eventItemModel)), false);
+        eventsByAutomationId.ForEach<EventItemModel>(eventItemModel => ((Collection<EventExplorerItemModel>) this.mModel.Items).Remove(eventItemModel), false);
       }
       else
       {
-        eventsByAutomationId.ForEach<EventItemModel>((Action<EventItemModel>) (eventItemModel => ((Collection<EventExplorerItemModel>) folderByPath.Items).Remove((EventExplorerItemModel) eventItemModel)), false);
+        eventsByAutomationId.ForEach<EventItemModel>(eventItemModel => ((Collection<EventExplorerItemModel>) folderByPath.Items).Remove(eventItemModel), false);
       }
     }
 
-    private FolderItemModel GetFolderByPath(string path) => this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>((Func<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>) (i => i.Items)).OfType<FolderItemModel>().FirstOrDefault<FolderItemModel>((Func<FolderItemModel, bool>) (item => item.Path == path));
+    private FolderItemModel GetFolderByPath(string path) => this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>(i => i.Items).OfType<FolderItemModel>().FirstOrDefault<FolderItemModel>(item => item.Path == path);
 
-    private IEnumerable<EventItemModel> GetEventsByAutomationId(string id) => this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>((Func<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>) (i => i.Items)).OfType<EventItemModel>().Where<EventItemModel>((Func<EventItemModel, bool>) (item => item.AutomationId == new ComponentIdentity(id)));
+    private IEnumerable<EventItemModel> GetEventsByAutomationId(string id) => this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>(i => i.Items).OfType<EventItemModel>().Where<EventItemModel>(item => item.AutomationId == new ComponentIdentity(id));
 
-    private IEnumerable<EventItemModel> GetEventsByContainerId(string id) => this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>((Func<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>) (i => i.Items)).OfType<EventItemModel>().Where<EventItemModel>((Func<EventItemModel, bool>) (item => item.ContainerId == new ComponentIdentity(id)));
+    private IEnumerable<EventItemModel> GetEventsByContainerId(string id) => this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>(i => i.Items).OfType<EventItemModel>().Where<EventItemModel>(item => item.ContainerId == new ComponentIdentity(id));
 
     private void RemoveEmptyFoldersRecursive(string path)
     {
@@ -189,13 +189,13 @@ namespace Torrovio.ProjectOverview.Services
       FolderItemModel folderByPath = this.GetFolderByPath(directoryName);
       if (folderByPath == null || folderByPath.Items.Any<EventExplorerItemModel>())
         return;
-      if (((Collection<EventExplorerItemModel>) this.mModel.Items).Contains((EventExplorerItemModel) folderByPath))
+      if (((Collection<EventExplorerItemModel>) this.mModel.Items).Contains(folderByPath))
       {
-        ((Collection<EventExplorerItemModel>) this.mModel.Items).Remove((EventExplorerItemModel) folderByPath);
+        ((Collection<EventExplorerItemModel>) this.mModel.Items).Remove(folderByPath);
       }
       else
       {
-        this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>((Func<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>) (i => i.Items)).ForEach<EventExplorerItemModel>((Action<EventExplorerItemModel>) (i => ((Collection<EventExplorerItemModel>) i.Items).Remove((EventExplorerItemModel) folderByPath)), false);
+        this.mModel.Items.Flatten<EventExplorerItemModel, SortedObservableCollection<EventExplorerItemModel>>(i => i.Items).ForEach<EventExplorerItemModel>(i => ((Collection<EventExplorerItemModel>) i.Items).Remove(folderByPath), false);
         this.RemoveEmptyFoldersRecursive(directoryName);
       }
     }

@@ -27,11 +27,11 @@ namespace Torrovio.ProjectOverview.Services
         {
           typeof (IOperationCreator)
         }).Cast<IOperationCreator>();
-        this.mOperationCreators = (IEnumerable<IOperationCreator>) source.OfType<IOperationCreator>().ToList<IOperationCreator>();
+        this.mOperationCreators = source.OfType<IOperationCreator>().ToList<IOperationCreator>();
       }
-      IOperationCreator operationCreator = this.mOperationCreators.FirstOrDefault<IOperationCreator>((Func<IOperationCreator, bool>) (op => !(op is IGenericOperationCreator) && op.CanHandleBlock(block)));
+      IOperationCreator operationCreator = this.mOperationCreators.FirstOrDefault<IOperationCreator>(op => !(op is IGenericOperationCreator) && op.CanHandleBlock(block));
       if (operationCreator == null)
-        operationCreator = (IOperationCreator) this.mOperationCreators.OfType<IGenericOperationCreator>().FirstOrDefault<IGenericOperationCreator>();
+        operationCreator = this.mOperationCreators.OfType<IGenericOperationCreator>().FirstOrDefault<IGenericOperationCreator>();
       return operationCreator?.CreateOperationModel(block);
     }
   }

@@ -60,8 +60,8 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
             if (operationModel == null)
                 throw new ArgumentNullException(nameof (operationModel));
             MemberPrototype memberPrototype = operationModel.MemberPrototypes.FirstOrDefault();
-            IComponent obj;
-            if (!this.mComponentDictionary.TryGet(block.InstanceUniqueId, out obj))
+            IComponent component;
+            if (!this.mComponentDictionary.TryGet(block.InstanceUniqueId, out component))
             {
                 operationModel.InstanceName = block.ComponentName;
                 operationModel.Description = memberPrototype?.MemberName;
@@ -69,13 +69,13 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
             }
             if (!this.mComponentInfoService.IsDesignComponent(block.InstanceUniqueId))
             {
-                operationModel.InstanceName = string.IsNullOrWhiteSpace(block.InstanceName) ? this.mComponentInfoService.GetAlias(obj) : block.InstanceName;
+                operationModel.InstanceName = string.IsNullOrWhiteSpace(block.InstanceName) ? this.mComponentInfoService.GetAlias(component) : block.InstanceName;
                 return operationModel;
             }
-            System.Reflection.MemberInfo memberInfo = (System.Reflection.MemberInfo) null;
+            System.Reflection.MemberInfo memberInfo = null;
             if (memberPrototype != null)
             {
-                memberInfo = this.mMemberService.GetMember(memberPrototype.MemberName, memberPrototype.MemberType, (object) obj, MemberFlags.All).FirstOrDefault<System.Reflection.MemberInfo>();
+                memberInfo = this.mMemberService.GetMember(memberPrototype.MemberName, memberPrototype.MemberType, component, MemberFlags.All).FirstOrDefault<System.Reflection.MemberInfo>();
                 if (memberPrototype.MatchingMember == (System.Reflection.MemberInfo) null)
                     memberPrototype.MatchingMember = memberInfo;
             }
@@ -95,9 +95,9 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
                 }
                 if (memberInfo is ScopedPropertyInfo scopedPropertyInfo)
                 {
-                    if (block.InputLinks.Any<LinkModel>((System.Func<LinkModel, bool>) (l => l.IsExecutionLink)))
+                    if (block.InputLinks.Any<LinkModel>(l => l.IsExecutionLink))
                         operationModel.AutomationId = scopedPropertyInfo.SetterAutomationId;
-                    else if (block.OutputLinks.Any<LinkModel>((System.Func<LinkModel, bool>) (l => l.IsExecutionLink)))
+                    else if (block.OutputLinks.Any<LinkModel>(l => l.IsExecutionLink))
                         operationModel.AutomationId = scopedPropertyInfo.GetterAutomationId;
                 }
             }
