@@ -83,7 +83,7 @@ namespace Torrovio.ProjectAnalysis.Services
         {
             if (this.IsRunning)
                 return;
-            this.mTaskRunner.Run(() => this.SafeInternalAnalyze(true, (IEnumerable<string>)null,
+            this.mTaskRunner.Run(() => this.SafeInternalAnalyze(true, null,
                 showCompletionStatus));
         }
 
@@ -92,8 +92,8 @@ namespace Torrovio.ProjectAnalysis.Services
             if (ComponentIdentity.IsNullOrEmpty(assetId))
                 throw new ArgumentNullException(nameof(assetId));
             var file = this.mWorkspaceIndexService.GetFileById(assetId.ToString());
-            var containerFileIds = (IEnumerable<string>)(from f in this.mWorkspaceIndexService.GetContainerFiles(file.Path)
-                                                         select f.Id);
+            var containerFileIds = from f in this.mWorkspaceIndexService.GetContainerFiles(file.Path)
+                                   select f.Id;
             this.mTaskRunner.Run(() => this.SafeInternalAnalyze(false, containerFileIds));
         }
 
@@ -104,7 +104,7 @@ namespace Torrovio.ProjectAnalysis.Services
             if (!this.mComponentInfoService.IsDesignComponentKind(automationId, DesignComponentKind.Automation))
                 throw new ApplicationException($"Not an automation. Id: {automationId}");
             this.mTaskRunner.Run(() => this.SafeInternalAnalyze(false,
-                (IEnumerable<string>)new[]
+                new[]
                 {
                     automationId.ToString()
                 }));
@@ -242,7 +242,7 @@ namespace Torrovio.ProjectAnalysis.Services
             {
                 StartTime = DateTime.Now,
                 RunDuration = new TimeSpan(0L),
-                Violations = (IEnumerable<Violation>)Enumerable.Empty<Violation>()
+                Violations = Enumerable.Empty<Violation>()
             };
             AnalysisCompleted?.Invoke(this, new ProjectAnalysisEventArgs(analysisResult));
         }
@@ -255,12 +255,12 @@ namespace Torrovio.ProjectAnalysis.Services
             if (idsToProcess != null)
             {
                 foreach (var automation in projectAsXml.Automations.Values.Where<AutomationModel>(
-                             (Func<AutomationModel, bool>)(a =>
-                                 idsToProcess.Contains<string>(a.Id.ToString()))))
+                             a =>
+                                 idsToProcess.Contains<string>(a.Id.ToString())))
                 {
                     projectAnalysisInfo.AutomationModels.Add(automation);
                     automation.DependencyIds.ForEach(
-                        (Action<ComponentIdentity>)(d => relevantDependencies.Add(d)));
+                        d => relevantDependencies.Add(d));
                 }
             }
             else
@@ -276,7 +276,7 @@ namespace Torrovio.ProjectAnalysis.Services
             foreach (var automation in projectAsXml.Automations.Values)
             {
                 projectAnalysisInfo.HostedIds.AddRange<ComponentIdentity>(
-                    (IEnumerable<ComponentIdentity>)automation.HostedComponentIds);
+                    automation.HostedComponentIds);
             }
 
             foreach (var nonAutomation in projectAsXml.NonAutomations.Values)
@@ -286,17 +286,17 @@ namespace Torrovio.ProjectAnalysis.Services
                     idsToProcess.Contains<string>(nonAutomation.Id.ToString()) ||
                     relevantDependencies.Contains(nonAutomation.Id))
                     projectAnalysisInfo.NonLocalCompIds.AddRange<ComponentIdentity>(
-                        (IEnumerable<ComponentIdentity>)nonAutomation.ComponentIds);
+                        nonAutomation.ComponentIds);
             }
 
             projectAnalysisInfo.NonLocalCompIds.AddRange<ComponentIdentity>(
                 projectAnalysisInfo.AutomationModels.Select<AutomationModel, ComponentIdentity>(
-                    (Func<AutomationModel, ComponentIdentity>)(a => a.Id)));
+                    a => a.Id));
             projectAnalysisInfo.NonLocalCompIds.AddRange<ComponentIdentity>(
-                relevantDependencies.Where<ComponentIdentity>((Func<ComponentIdentity, bool>)(
-                    id => projectAsXml.Automations.ContainsKey(id))));
+                relevantDependencies.Where<ComponentIdentity>(
+                    id => projectAsXml.Automations.ContainsKey(id)));
             projectAnalysisInfo.NonLocalCompIds.AddRange<ComponentIdentity>(
-                (IEnumerable<ComponentIdentity>)projectAnalysisInfo.GlobalContainerCompIds);
+                projectAnalysisInfo.GlobalContainerCompIds);
             return projectAnalysisInfo;
         }
     }
