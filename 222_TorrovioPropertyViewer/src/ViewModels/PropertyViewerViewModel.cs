@@ -97,18 +97,18 @@ namespace Torrovio.PropertyViewer.ViewModels
       if (this.SelectionService != null)
       {
         this.SelectionService.SelectionChanged -= new EventHandler(this.OnSelectionChanged);
-        this.SelectionService = (ISelectionService) null;
+        this.SelectionService = null;
       }
       if (this.DesignerVerbService != null)
       {
         this.DesignerVerbService.Initialized -= new EventHandler(this.DesignerVerbService_Initialized);
         this.DesignerVerbService.Refreshed -= new EventHandler(this.DesignerVerbService_Refreshed);
-        this.DesignerVerbService = (IDesignerVerbService) null;
+        this.DesignerVerbService = null;
       }
       if (this.ComponentChangeService != null)
       {
         this.ComponentChangeService.ComponentRename -= new ComponentRenameEventHandler(this.ComponentChangeService_ComponentRename);
-        this.ComponentChangeService = (IComponentChangeService) null;
+        this.ComponentChangeService = null;
       }
       if (this.mPropertyViewerService != null)
       {
@@ -116,20 +116,20 @@ namespace Torrovio.PropertyViewer.ViewModels
         this.mPropertyViewerService.ComponentRemoved -= new ComponentEventHandler(this.PropertyViewerService_ComponentRemoved);
         if (this.mPropertyViewerService is IDisposable propertyViewerService)
           propertyViewerService.Dispose();
-        this.mPropertyViewerService = (IPropertyViewerService) null;
+        this.mPropertyViewerService = null;
       }
       if (this.mStateChangeService != null)
       {
         this.mStateChangeService.StateChanged -= new Torrovio.Studio.Shared.StateChangeEventHandler(this.StateChangeService_StateChanged);
-        this.mStateChangeService = (IStateChangeService) null;
+        this.mStateChangeService = null;
       }
       if (this.mComponents != null)
       {
         this.mComponents.Dispose();
-        this.mComponents = (DisposableCollectionView) null;
+        this.mComponents = null;
       }
-      this.mSelectedComponent = (IComponent) null;
-      this.mSelectedComponentModel = (PropertyViewerItemModel) null;
+      this.mSelectedComponent = null;
+      this.mSelectedComponentModel = null;
       this.HiddenProperties.Clear();
       base.Dispose();
     }
@@ -242,13 +242,11 @@ namespace Torrovio.PropertyViewer.ViewModels
       get => this.mSelectedComponentModel;
       set
       {
-        IComponent component1 = value == null ? (IComponent) null : value.Component;
-        PropertyViewerItemModel componentModel = this.mSelectedComponentModel;
-        IComponent component2 = componentModel == null ? (IComponent) null : componentModel.Component;
-        if (component1 == component2)
+        IComponent newComponent = value == null ? null : value.Component;
+        IComponent currentComponent = this.mSelectedComponentModel == null ? null : this.mSelectedComponentModel.Component;
+        if (newComponent == currentComponent)
           return;
-        IComponent component3 = value == null ? (IComponent) null : value.Component;
-        this.mSelectedComponent = component3;
+        this.mSelectedComponent = value == null ? null : value.Component;
         this.mSelectedComponentModel = value;
         this.RaisePropertyChanged("SelectedComponent");
         this.RaisePropertyChanged("SelectedComponentName");
@@ -307,7 +305,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         if (this.IsStandardView)
           return Visibility.Collapsed;
         Type type = this.SelectedComponent?.GetType();
-        if (type == (Type) null)
+        if (type == null)
           return Visibility.Collapsed;
         if (this.SelectedProperty == null)
           return Visibility.Collapsed;
@@ -333,7 +331,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         if (!this.Initialized)
           return Visibility.Collapsed;
         Type type = this.SelectedComponent?.GetType();
-        if (type == (Type) null)
+        if (type == null)
           return Visibility.Collapsed;
         if (this.SelectedProperty == null)
           return Visibility.Collapsed;
@@ -512,7 +510,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     protected internal void AddToStandardExecute(object parameter)
     {
       Type type = this.SelectedComponent?.GetType();
-      if (type == (Type) null || this.SelectedProperty == null)
+      if (type == null || this.SelectedProperty == null)
         return;
       this.mStandardMembersService.AddProperty(type, this.SelectedProperty.PropertyDescriptor.Name);
     }
@@ -520,7 +518,7 @@ namespace Torrovio.PropertyViewer.ViewModels
     protected internal void RemoveFromStandardExecute(object parameter)
     {
       Type type = this.SelectedComponent?.GetType();
-      if (type == (Type) null || this.SelectedProperty == null)
+      if (type == null || this.SelectedProperty == null)
         return;
       this.mStandardMembersService.RemoveProperty(type, this.SelectedProperty.PropertyDescriptor.Name);
       if (!this.IsStandardView)
@@ -579,7 +577,7 @@ namespace Torrovio.PropertyViewer.ViewModels
       if (!this.IsStandardView)
         return;
       Type type = this.SelectedComponent?.GetType();
-      if (type == (Type) null)
+      if (type == null)
         return;
       IEnumerable<StandardPropertyModel> properties = this.mStandardMembersService.GetProperties(type);
       if (properties == null)
