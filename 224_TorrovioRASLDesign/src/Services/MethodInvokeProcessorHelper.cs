@@ -117,8 +117,8 @@ namespace Torrovio.RASL.Design.Services
                     throw new ApplicationException("Parameter " + methodParameters[position].Name + " not found on component.");
 
                 var param = syntax.Parameters.Parameters.ElementAt(position);
-                if (param is ICastTypeNameSyntax castParam2 && !string.IsNullOrWhiteSpace(castParam2.CastTypeName))
-                    SetCastTypeOnParameterPrototype(block, methodParameters[position].Position, castParam2.CastTypeName!, connectionPort.FittingBlock);
+                if (param is ICastTypeNameSyntax castParam && !string.IsNullOrWhiteSpace(castParam.CastTypeName))
+                    SetCastTypeOnParameterPrototype(block, methodParameters[position].Position, castParam.CastTypeName!, connectionPort.FittingBlock);
 
                 //only set values if placeholder is not set as NotConnected
                 if (param is not NotConnectedSyntax)

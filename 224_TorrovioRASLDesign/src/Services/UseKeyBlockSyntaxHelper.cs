@@ -89,10 +89,10 @@ namespace Torrovio.RASL.Design.Services
                 return;
             }
 
-            var bodySyntax2 = new BodySyntax();
-            mBlockSyntaxHelper.CreateChildSyntax(exceptionThrowingPort, bodySyntax2);
+            var exceptionBodySyntax = new BodySyntax();
+            mBlockSyntaxHelper.CreateChildSyntax(exceptionThrowingPort, exceptionBodySyntax);
 
-            var onSyntax = new OnSyntax(new IdentifierSyntax("KeyNotFoundException"), bodySyntax2);
+            var onSyntax = new OnSyntax(new IdentifierSyntax("KeyNotFoundException"), exceptionBodySyntax);
             var catchSyntax = new CatchSyntax();
             catchSyntax.Body.Add(onSyntax);
             bodySyntax.Add(catchSyntax);
@@ -132,8 +132,8 @@ namespace Torrovio.RASL.Design.Services
                 var left = new IdentifierSyntax("Value");
                 string value = incomingBlockIdentifier;
                 Syntax.Syntax right = new IdentifierSyntax(value);
-                var assignment2 = new AssignmentSyntax(left, right);
-                useKeySyntax.AddAssignment(assignment2);
+                var assignment = new AssignmentSyntax(left, right);
+                useKeySyntax.AddAssignment(assignment);
             }
         }
     }

@@ -255,7 +255,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
           hasPropertyMatch = true;
         }
       }
-      var isNotLiteralAssignment = !(identifierSyntax.Parent is AssignmentSyntax as1 && as1.Right is LiteralSyntax);
+      var isNotLiteralAssignment = !(identifierSyntax.Parent is AssignmentSyntax parentAssignment && parentAssignment.Right is LiteralSyntax);
       var isDistinctAssignmentRight = true;
       if (identifierSyntax.Parent is AssignmentSyntax assignmentSyntax && assignmentSyntax.Right is IdentifierSyntax rightIdentifierSyntax && !ReferenceEquals(identifierSyntax, rightIdentifierSyntax))
       {

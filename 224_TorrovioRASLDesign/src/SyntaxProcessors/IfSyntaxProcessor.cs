@@ -30,33 +30,32 @@ public class IfSyntaxProcessor : BaseSyntaxProcessor<IfSyntax>, IIfSyntaxProcess
       throw new ApplicationException("If left clause does not return data");
     }
     string dataMemberName = dataReferenceProcessor.GetDataMemberName(syntax.LeftClause);
-    IConnectionBlock connectionBlock1 = this.SyntaxProcessorHelper.ProcessChildSyntax((Syntax) syntax.LeftClause);
-    if (connectionBlock1 is IExpressionBlock expressionBlock)
+    IConnectionBlock leftClauseBlock = this.SyntaxProcessorHelper.ProcessChildSyntax(syntax.LeftClause);
+    if (leftClauseBlock is IExpressionBlock expressionBlock)
     {
       this.Session.Designer.CreateDataLink(expressionBlock.DataOutputPort, destBlock.DataPort);
     }
     else
     {
-      this.Session.Designer.CreateDataLink((IDataBlock) connectionBlock1, dataMemberName, destBlock.DataPort);
+      this.Session.Designer.CreateDataLink((IDataBlock) leftClauseBlock, dataMemberName, destBlock.DataPort);
     }
     if (syntax.RightClause is LiteralSyntax literalSyntax)
     {
-      object obj = literalSyntax.Value;
-      destBlock.SetCompareValue(obj);
+      destBlock.SetCompareValue(literalSyntax.Value);
     }
-    IConnectionBlock connectionBlock2 = this.Session.LastExecutingBlock;
-    BlockLinkHelperService.CreateExecutionLink(connectionBlock2, (IConnectionBlock) destBlock, (Syntax) syntax);
-    this.Session.SetLastBlock((IConnectionBlock) destBlock);
-    this.Session.SetBlockExecutionOutPort((IConnectionBlock) destBlock, destBlock.TruePort);
+    IConnectionBlock previousBlock = this.Session.LastExecutingBlock;
+    BlockLinkHelperService.CreateExecutionLink(previousBlock, destBlock, syntax);
+    this.Session.SetLastBlock(destBlock);
+    this.Session.SetBlockExecutionOutPort(destBlock, destBlock.TruePort);
     this.SyntaxProcessorHelper.ProcessChildSyntax(syntax.IfBody);
     if (syntax.ElseBody != null)
     {
-      this.Session.SetLastBlock((IConnectionBlock) destBlock);
-      this.Session.SetBlockExecutionOutPort((IConnectionBlock) destBlock, destBlock.FalsePort);
+      this.Session.SetLastBlock(destBlock);
+      this.Session.SetBlockExecutionOutPort(destBlock, destBlock.FalsePort);
       this.SyntaxProcessorHelper.ProcessChildSyntax(syntax.ElseBody);
     }
-    this.Session.SetLastBlock(connectionBlock2);
-    return (IConnectionBlock) destBlock;
+    this.Session.SetLastBlock(previousBlock);
+    return destBlock;
   }
 
   private Type GetConnectableHostType(ComparisonToken comparisonToken)

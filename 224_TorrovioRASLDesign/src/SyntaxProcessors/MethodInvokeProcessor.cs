@@ -120,13 +120,13 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
                         component = block.Connectable;
                     }
 
-                    string className2 = String.Empty;
+                    string subPropertyClassName = String.Empty;
                     string subMemberName = String.Empty;
 
                     if (memberName != null)
                     {
                         PropertyInfo property;
-                        if (SyntaxIdentifierResolutionService.IsSubProperty(component, memberName, out property, out className2, out subMemberName))
+                        if (SyntaxIdentifierResolutionService.IsSubProperty(component, memberName, out property, out subPropertyClassName, out subMemberName))
                         {
                             methods = MemberService.GetMethods(property.PropertyType, MemberFlags.None);
                         }
@@ -172,7 +172,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
 
                         if (block == null)
                         {
-                            block = Session.Designer.CreateComponentBlock(component, method, className2);
+                            block = Session.Designer.CreateComponentBlock(component, method, subPropertyClassName);
                         }
                     }
                 }

@@ -52,8 +52,8 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
             }
 
 
-            if (assignFromSyntax is IdentifierSyntax inputIdentifier1) {
-                port = GetPortForIdentifierSyntax(assignFromBlock, inputIdentifier1);
+            if (assignFromSyntax is IdentifierSyntax assignFromIdentifier) {
+                port = GetPortForIdentifierSyntax(assignFromBlock, assignFromIdentifier);
             }
             else if (assignFromSyntax is MethodInvokeSyntax methodIdentifier) {
                 port = GetPortForMethodInvokeSyntax(assignFromBlock, syntax);
