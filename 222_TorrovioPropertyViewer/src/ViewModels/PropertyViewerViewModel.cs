@@ -582,10 +582,8 @@ namespace Torrovio.PropertyViewer.ViewModels
       IEnumerable<StandardPropertyModel> properties = this.mStandardMembersService.GetProperties(type);
       if (properties == null)
         return;
-      PropertyDescriptorCollection properties1 = TypeDescriptor.GetProperties(type);
-      foreach (PropertyDescriptor propertyDescriptor in properties1)
+      foreach (PropertyDescriptor descriptor in TypeDescriptor.GetProperties(type))
       {
-        PropertyDescriptor descriptor = propertyDescriptor;
         if (!this.HiddenProperties.Contains(descriptor.Name) && !properties.Any<StandardPropertyModel>(p => p.Name == descriptor.Name))
           this.HiddenProperties.Add(descriptor.Name);
       }
