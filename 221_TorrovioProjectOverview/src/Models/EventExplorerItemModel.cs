@@ -44,13 +44,13 @@ namespace Torrovio.ProjectOverview.Models
 
         public int CompareTo(EventExplorerItemModel item)
         {
-            if (this is FolderItemModel folderItemModel1 && item is FolderItemModel folderItemModel2)
+            if (this is FolderItemModel thisFolder && item is FolderItemModel otherFolder)
             {
-                if (folderItemModel1.IsSpecialFolder && folderItemModel2.IsSpecialFolder || folderItemModel1.IsFileContainer && folderItemModel2.IsFileContainer || !folderItemModel1.IsSpecialFolder && !folderItemModel2.IsSpecialFolder && !folderItemModel1.IsFileContainer && !folderItemModel2.IsFileContainer)
-                    return string.Compare(folderItemModel1.Name, folderItemModel2.Name, StringComparison.OrdinalIgnoreCase);
-                if (folderItemModel1.IsSpecialFolder || folderItemModel2.IsSpecialFolder)
-                    return folderItemModel2.IsSpecialFolder ? 1 : -1;
-                return !folderItemModel1.IsFileContainer ? -1 : 1;
+                if (thisFolder.IsSpecialFolder && otherFolder.IsSpecialFolder || thisFolder.IsFileContainer && otherFolder.IsFileContainer || !thisFolder.IsSpecialFolder && !otherFolder.IsSpecialFolder && !thisFolder.IsFileContainer && !otherFolder.IsFileContainer)
+                    return string.Compare(thisFolder.Name, otherFolder.Name, StringComparison.OrdinalIgnoreCase);
+                if (thisFolder.IsSpecialFolder || otherFolder.IsSpecialFolder)
+                    return otherFolder.IsSpecialFolder ? 1 : -1;
+                return !thisFolder.IsFileContainer ? -1 : 1;
             }
             if (this.ItemType == EventExplorerItemType.Folder || item.ItemType == EventExplorerItemType.Folder)
                 return item.ItemType != EventExplorerItemType.Folder ? -1 : 1;
