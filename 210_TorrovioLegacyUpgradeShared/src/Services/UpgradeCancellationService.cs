@@ -51,8 +51,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Services
             if (!mMessageService.ShowMessageConfirmation(CLOSE_UPGRADE_WINDOW_PROMPT))
                 return false;
 
-            var upgradeStatus1 = upgradeResultFunc.Invoke();
-            if (upgradeStatus1 == UpgradeStatus.Complete)
+            if (upgradeResultFunc.Invoke() == UpgradeStatus.Complete)
                 return true;
 
             if (mCancellationTokenSource.IsCancellationRequested)

@@ -352,8 +352,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         if (displayValue == "ResetState")
                         {
                             LogMessage($"Updating Deprecated Id for '{displayValue}()' ConnectionBlock");
-                            var connectableId1 = memberConnectableId.Replace(DesignCompXmlConsts.CONNECTABLE_METHOD_NODE, DesignCompXmlConsts.DEPRECATED_NODE);
-                            connectableId.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, connectableId1);
+                            connectableId.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, memberConnectableId.Replace(DesignCompXmlConsts.CONNECTABLE_METHOD_NODE, DesignCompXmlConsts.DEPRECATED_NODE));
                         }
                         else
                         {
@@ -374,8 +373,7 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                             continue;
                         //Updating Deprecated properties
                         LogMessage($"Updating Deprecated Id for 'This {displayValue}' ConnectionBlock");
-                        var connectableId1 = memberConnectableId.Replace(DesignCompXmlConsts.CONNECTABLE_PROPERTIES_NODE, DesignCompXmlConsts.DEPRECATED_NODE);
-                        connectableId.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, connectableId1);
+                        connectableId.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, memberConnectableId.Replace(DesignCompXmlConsts.CONNECTABLE_PROPERTIES_NODE, DesignCompXmlConsts.DEPRECATED_NODE));
                         //Processed connectionBlock will be removed from the list to avoid item lookup for each of the ConnectionBlock
                         manifestConnectableProperties.Remove(connectablePropertyId);
                         break;

@@ -317,13 +317,13 @@ public class UpdateScriptStep : BaseStep, IUpdateScriptStep
                             continue;
                         }
 
-                        var temp1 = raltaRixAutomationNode.Element("InstanceUniqueId")?.Attribute("Value")?.Value;
-                        if (temp1 == null)
+                        var instanceUniqueId = raltaRixAutomationNode.Element("InstanceUniqueId")?.Attribute("Value")?.Value;
+                        if (instanceUniqueId == null)
                         {
                             continue;
                         }
 
-                        var scriptName = temp1.Substring(temp1.LastIndexOf("\\", StringComparison.Ordinal) + 1);
+                        var scriptName = instanceUniqueId.Substring(instanceUniqueId.LastIndexOf("\\", StringComparison.Ordinal) + 1);
 
                         if (!scriptMethodsInfo.ContainsKey(scriptName))
                         {
