@@ -131,10 +131,10 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 				if(mStopCollection) { break; }
 				// If the file is in the Rx folder, copy it to where we start to collect our logs
 				var dir = mPathService.SafeDirectoryName(filePath);
-				var dir2 = mPathService.SafeDirectoryName(dir);
+				var parentDir = mPathService.SafeDirectoryName(dir);
 
 				// If its R25, we need to create a new directory
-				if (mPathService.GetFileName(dir) == VERSION_25 || mPathService.GetFileName(dir2) == VERSION_25)
+				if (mPathService.GetFileName(dir) == VERSION_25 || mPathService.GetFileName(parentDir) == VERSION_25)
 				{
 					if(!mFileSystemService.DirectoryExists(r25FilePath))
 					{

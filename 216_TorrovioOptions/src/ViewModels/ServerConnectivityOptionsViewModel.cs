@@ -879,8 +879,7 @@ namespace Torrovio.Options.ViewModels
                         break;
                 }
 
-                var xml2 = xDocument.Serialize();
-                mFileService.WriteAllText(path, xml2);
+                mFileService.WriteAllText(path, xDocument.Serialize());
 
                 mCommonConfigService.ReloadCommonConfigModel();
             }

@@ -375,9 +375,9 @@ namespace Torrovio.Core.ComponentServices
         }
         public T Get<T>(ComponentIdentity uniqueId, bool throwIfNotFound = true) where T : IComponent
         {
-            if (TryGet(uniqueId, out T ret1))
+            if (TryGet(uniqueId, out T component))
             {
-                return ret1;
+                return component;
             }
 
             if (throwIfNotFound)
