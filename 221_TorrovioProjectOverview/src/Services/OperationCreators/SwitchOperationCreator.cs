@@ -59,17 +59,17 @@ namespace Torrovio.ProjectOverview.Services.OperationCreators
             }
             catch (XmlException ex)
             {
-                this.mLogger.LogError<SwitchOperationCreator>(Torrovio.Design.StudioLoggerConsts.AUTOMATION_OVERVIEW, (Exception) ex, "Error parsing Member Prototypes for Switch component: " + operationModel.InstanceId);
+                this.mLogger.LogError<SwitchOperationCreator>(Torrovio.Design.StudioLoggerConsts.AUTOMATION_OVERVIEW, ex, "Error parsing Member Prototypes for Switch component: " + operationModel.InstanceId);
                 return operationModel;
             }
             operationModel.MemberPrototypes.Clear();
-            foreach (XElement xelement in xdocument.Descendants().Where<XElement>((Func<XElement, bool>) (e => (XName) e.Name == (XName) typeof (DynamicPropertyInfo).FullName)))
+            foreach (XElement xelement in xdocument.Descendants().Where<XElement>(e => e.Name == typeof (DynamicPropertyInfo).FullName))
             {
-                string str = xelement.Elements().FirstOrDefault<XElement>()?.Elements().FirstOrDefault<XElement>()?.Attribute((XName) "Value")?.Value;
-                if (!string.IsNullOrWhiteSpace(str))
+                string memberName = xelement.Elements().FirstOrDefault<XElement>()?.Elements().FirstOrDefault<XElement>()?.Attribute("Value")?.Value;
+                if (!string.IsNullOrWhiteSpace(memberName))
                     operationModel.MemberPrototypes.Add(new MemberPrototype()
                     {
-                        MemberName = str
+                        MemberName = memberName
                     });
             }
             return operationModel;
