@@ -51,20 +51,20 @@ namespace Torrovio.ProjectAnalysis.Services
                     if (block.ConnectableType == typeof (EntryPoint))
                     {
                         List<DynamicMethodInfo> methodInfoList = new List<DynamicMethodInfo>();
-                        this.mLegacySerializer.ReadList(navigator, (object)methodInfoList);
+                        this.mLegacySerializer.ReadList(navigator, methodInfoList);
                         DynamicMethodInfo dynamicMethodInfo = methodInfoList.FirstOrDefault<DynamicMethodInfo>();
-                        if (dynamicMethodInfo != (MethodInfo) null)
-                            block.MemberPrototypes.Add(new MemberPrototype((System.Reflection.MemberInfo) dynamicMethodInfo));
+                        if (dynamicMethodInfo != null)
+                            block.MemberPrototypes.Add(new MemberPrototype(dynamicMethodInfo));
                     }
                     else if (block.ConnectableType == typeof (ExitPoint) || block.ConnectableType == typeof (LabelHost) || (block.ConnectableType != null && block.ConnectableType.IsSubclassOf(typeof (BaseSwitch))))
                     {
                         List<System.Reflection.MemberInfo> memberInfoList = new List<System.Reflection.MemberInfo>();
-                        this.mLegacySerializer.ReadList(navigator, (object)memberInfoList);
+                        this.mLegacySerializer.ReadList(navigator, memberInfoList);
                         foreach (System.Reflection.MemberInfo member in memberInfoList)
                             block.MemberPrototypes.Add(new MemberPrototype(member));
                     }
                     else
-                        this.mLegacySerializer.ReadList(navigator, (object)block.MemberPrototypes);
+                        this.mLegacySerializer.ReadList(navigator, block.MemberPrototypes);
                 }
             }
         }

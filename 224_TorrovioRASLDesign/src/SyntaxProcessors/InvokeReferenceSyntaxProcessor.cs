@@ -127,10 +127,10 @@ public class InvokeReferenceSyntaxProcessor : BaseSyntaxProcessor<InvokeReferenc
     /// <param name="parameterIdentifier">Parameter Identifier Syntax</param>
     private void SetCastTypeOnParameterPrototype(IConnectionBlock block, IdentifierSyntax parameterIdentifier)
     {
-        string? castTypeName = (((Syntax) parameterIdentifier).Parent as InvokeReferenceSyntax)?.CastTypeName;
+        string? castTypeName = (parameterIdentifier.Parent as InvokeReferenceSyntax)?.CastTypeName;
         Type? castType = mCastTypeResolutionService.ResolveCastType(castTypeName);
 
-        if (castType == (Type)null)
+        if (castType == null)
         {
             return;
         }
@@ -144,7 +144,7 @@ public class InvokeReferenceSyntaxProcessor : BaseSyntaxProcessor<InvokeReferenc
             return;
         }
 
-        ProcessParamAndFinalMemberNames((InvokeReferenceSyntax)((Syntax) parameterIdentifier).Parent!, out string paramName, out _);
+        ProcessParamAndFinalMemberNames((InvokeReferenceSyntax)parameterIdentifier.Parent!, out string paramName, out _);
 
         foreach (ParameterPrototype? prototype in methodPrototype.Signature.ParameterPrototype)
         {
