@@ -136,8 +136,7 @@ namespace Torrovio.Interop
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
                 memoryStream.Write(arrBytes, 0, arrBytes.Length);
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                object obj = (object)binaryFormatter.Deserialize(memoryStream);
-                return obj;
+                return binaryFormatter.Deserialize(memoryStream);
             }
         }
 

@@ -169,7 +169,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
 
         private Syntax.Syntax CreateLinqLambdaParameter(IConnectionBlock block, string linqQuery)
         {
-            StringLiteralSyntax queryStringSyntax = new StringLiteralSyntax((object)linqQuery);
+            StringLiteralSyntax queryStringSyntax = new StringLiteralSyntax(linqQuery);
             IConnectableMethod connectableMethod = (IConnectableMethod)block.ConnectableHost;
             ParameterCollection queryParameters = connectableMethod.LinqMethodInfo?.Parameters;
             if (queryParameters == null || queryParameters.Count == 0)
