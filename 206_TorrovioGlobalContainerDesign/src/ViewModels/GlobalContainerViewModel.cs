@@ -803,9 +803,9 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
             return false;
         }
 
-        DataObject obj = data as DataObject;
+        DataObject dataObject = data as DataObject;
 
-        if (obj == null)
+        if (dataObject == null)
         {
             return false;
         }
@@ -817,7 +817,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
 
         // drop from toolbox to another dropzone course be either Option List Control, Success/Fail and Global Container
         // others will return false
-        ToolboxItem toolboxItem = GetToolboxItem(obj.GetData("TORROVIO_TB_ITEM"));
+        ToolboxItem toolboxItem = GetToolboxItem(dataObject.GetData("TORROVIO_TB_ITEM"));
 
         if (toolboxItem != null)
         {
@@ -830,7 +830,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
         }
 
         // Drag Drop
-        if (obj.GetData("TORROVIO_GLOBAL_CONTAINER") is not GlobalContainerComponentModel dropped)
+        if (dataObject.GetData("TORROVIO_GLOBAL_CONTAINER") is not GlobalContainerComponentModel dropped)
         {
             return false;
         }
@@ -894,8 +894,8 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
     {
         // DropData does not re-check read-only state or the move rules. It relies on CanDropData
         // having accepted the same context and data.
-        DataObject obj = data as DataObject;
-        if (obj == null)
+        DataObject dataObject = data as DataObject;
+        if (dataObject == null)
         {
             return;
         }
@@ -905,7 +905,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
             return;
         }
 
-        if (GetToolboxItem(obj.GetData("TORROVIO_TB_ITEM")) is ToolboxItem toolboxItem)
+        if (GetToolboxItem(dataObject.GetData("TORROVIO_TB_ITEM")) is ToolboxItem toolboxItem)
         {
             try
             {
@@ -942,7 +942,7 @@ public class GlobalContainerViewModel : DesignComponentViewModel, IDragDropTarge
         }
         else
         {
-            GlobalContainerComponentModel droppedComponent = obj.GetData("TORROVIO_GLOBAL_CONTAINER") as GlobalContainerComponentModel;
+            GlobalContainerComponentModel droppedComponent = dataObject.GetData("TORROVIO_GLOBAL_CONTAINER") as GlobalContainerComponentModel;
             if (droppedComponent == null)
             {
                 return;

@@ -214,12 +214,12 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
         {
             var globalsNode = rootNode.Descendants().FirstOrDefault(n => n.Name.LocalName == DesignCompXmlConsts.COMPONENT_NODE);
 
-            var obj = globalsNode?.Descendants().Where(n => n.Name.LocalName == STRING_UTILS).ToArray();
-            if (obj?.Any() != true)
+            var stringUtilsNodes = globalsNode?.Descendants().Where(n => n.Name.LocalName == STRING_UTILS).ToArray();
+            if (stringUtilsNodes?.Any() != true)
             {
                 return;
             }
-            foreach (var item in obj)
+            foreach (var item in stringUtilsNodes)
             {
                 // Get the name of the StringUtils block to be deleted.
                 var blockName = item.Attribute(DesignCompXmlConsts.NAME_ATTRIBUTE)?.Value;
@@ -365,12 +365,12 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
         }
         private void RemoveStringUtilsBlock( XElement rootNode, string projectFile)
         {
-            var obj = rootNode.Descendants().Where(n => n.Name.LocalName == STRING_UTILS_BLOCK).ToArray();
-            if (obj?.Any() != true)
+            var stringUtilsBlocks = rootNode.Descendants().Where(n => n.Name.LocalName == STRING_UTILS_BLOCK).ToArray();
+            if (stringUtilsBlocks?.Any() != true)
             {
                 return;
             }
-            foreach (var item in obj)
+            foreach (var item in stringUtilsBlocks)
             {
                 // Get the name of the StringUtils block to be deleted.
                 var blockName = item.Attribute(DesignCompXmlConsts.NAME_ATTRIBUTE)?.Value;
