@@ -40,8 +40,7 @@ namespace Torrovio.Design.Models
 
         public object Clone()
         {
-            var model = new ViolationTypeModel { Code = this.Code, Severity = this.Severity, Name = this.Name, Description = this.Description, DefaultSeverity = this.DefaultSeverity, CustomValues = this.CustomValues, Group = this.Group, IsReadOnly = this.IsReadOnly };
-            return model;
+            return new ViolationTypeModel { Code = this.Code, Severity = this.Severity, Name = this.Name, Description = this.Description, DefaultSeverity = this.DefaultSeverity, CustomValues = this.CustomValues, Group = this.Group, IsReadOnly = this.IsReadOnly };
         }
 
         public bool ShouldSerializeCustomValues()

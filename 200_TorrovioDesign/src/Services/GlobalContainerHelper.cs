@@ -100,9 +100,8 @@ namespace Torrovio.Design.Services
             var container = this.mWorkspaceContainerService.GetContainerFileByPath(dcValue.Path);
             if (container != null && this.mCapabilitiesService.ContainerSupportsAssets(container.Path))
             {
-                var dcIdAsset = this.mWorkspaceIndexService.GetAllFiles(container.Path)
+                return this.mWorkspaceIndexService.GetAllFiles(container.Path)
                     .Select(f => new ComponentIdentity(f.Id)).FirstOrDefault(dcId => this.mComponentInfoService.IsDesignComponentKind(dcId, DesignComponentKind.AssetGlobalContainer));
-                return dcIdAsset;
             }
 
             return GetGlobalContainerId(throwOnError: true);

@@ -366,8 +366,7 @@ namespace Torrovio.Design.ViewModels
         protected internal IMethodDescriptor GetMethodDescriptor(SubPropertyItemModel param)
         {
             var pmi = new DynamicMethodInfo(VALUE_FIELD_NAME, new[] { new DynamicParameterInfo(VALUE_FIELD_NAME, param.Property.PropertyType, false, false, 0) }, typeof(string), MemberVisibilityLevel.Public);
-            var methodDescriptor = this.mMethodDescriptorFactory.GetDescriptor(pmi, false, false);
-            return methodDescriptor;
+            return this.mMethodDescriptorFactory.GetDescriptor(pmi, false, false);
         }
 
         /// <summary>Performs validation</summary>
@@ -390,10 +389,9 @@ namespace Torrovio.Design.ViewModels
 
         private object? GetValue()
         {
-            var result = this.ValueSource == ValueSource.Constant
+            return this.ValueSource == ValueSource.Constant
                 ? this.SelectedFieldDescriptor?.GetValue(0)
                 : this.ParameterName;
-            return result;
         }
 
         private void GetSubPropertiesRecursive(SubPropertyItemModel? parent, ICollection<SubPropertyItemModel> items, Type type, string? name, int currentLevel, int maxLevel)

@@ -150,10 +150,8 @@ namespace Torrovio.Core.ComponentServices
         return null;
       }
 
-      var ilist = controlListProp.GetValue(component) as System.Collections.IList;
-      var list = ilist?.Cast<IComponent>();
-
-      return list;
+      var controls = controlListProp.GetValue(component) as System.Collections.IList;
+      return controls?.Cast<IComponent>();
     }
 
     public System.Collections.IList GetHierarchyControlList(IComponent component)
@@ -178,8 +176,7 @@ namespace Torrovio.Core.ComponentServices
         {
           if (cl.IsHierarchy)
           {
-            var val = descriptor.GetValue(component) as System.Collections.IList;
-            return val;
+            return descriptor.GetValue(component) as System.Collections.IList;
           }
         }
       }
