@@ -771,10 +771,9 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
         /// <returns>The script file name, or null when no script file matches.</returns>
         private string GetScriptFileName(string parent, string itemName, string itemId)
         {
-            var scriptFile = mScriptFileInformationService.GetScriptFiles().FirstOrDefault(kvp => !string.IsNullOrWhiteSpace(parent) && kvp.Key.IndexOf(parent, StringComparison.OrdinalIgnoreCase) >= 0 &&
+            return mScriptFileInformationService.GetScriptFiles().FirstOrDefault(kvp => !string.IsNullOrWhiteSpace(parent) && kvp.Key.IndexOf(parent, StringComparison.OrdinalIgnoreCase) >= 0 &&
                                                                                !string.IsNullOrWhiteSpace(itemName) && itemName.IndexOf(itemName, StringComparison.OrdinalIgnoreCase) >= 0 &&
                                                                                itemId.EndsWith(kvp.Value, StringComparison.OrdinalIgnoreCase)).Key;
-            return scriptFile;
         }
 
         /// <summary>

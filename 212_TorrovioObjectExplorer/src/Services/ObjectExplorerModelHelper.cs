@@ -69,8 +69,7 @@ namespace Torrovio.ObjectExplorer.Services
 
 			mComponentInfoService.TryGetUniqueId(designComponent, out var id);
 
-			var model = new ObjectExplorerModel(id, fileType);
-			return model;
+			return new ObjectExplorerModel(id, fileType);
 		}
 
 		/// <summary>
@@ -105,7 +104,7 @@ namespace Torrovio.ObjectExplorer.Services
 
 			var name = mComponentInfoService.GetAlias(component);
 
-			var itemModel = new ObjectExplorerItemModel(id)
+			return new ObjectExplorerItemModel(id)
 			{
 				ComponentId = componentId,
 				ComponentType = mComponentInfoService.GetComponentType(component),
@@ -117,7 +116,6 @@ namespace Torrovio.ObjectExplorer.Services
 				UseQuery = mComponentInfoService.IsUseQuery(component),
 				MatchCount = mMatchingStatusService.GetMatchCount(componentId.ToString())
 			};
-			return itemModel;
 		}
 
 		/// <summary>
@@ -131,7 +129,7 @@ namespace Torrovio.ObjectExplorer.Services
 		{
 			var description = mEnumService.GetDescription(type);
 
-			var model = new ObjectExplorerCategoryModel
+			return new ObjectExplorerCategoryModel
 			{
 				Name = string.IsNullOrWhiteSpace(description) ? type.ToString() : description,
 				Type = type,
@@ -140,7 +138,6 @@ namespace Torrovio.ObjectExplorer.Services
 				Parent = null,
 				SupportsHiddenItems = false
 			};
-			return model;
 		}
 
 		/// <summary>
