@@ -434,8 +434,7 @@ namespace Torrovio.ProductLoader.Services
         using (Stream zipStream = zipEntry.Open())
         using (var sr = new StreamReader(zipStream))
         {
-          var manifestContent = sr.ReadToEnd();
-          return manifestContent;
+          return sr.ReadToEnd();
         }
       }
     }

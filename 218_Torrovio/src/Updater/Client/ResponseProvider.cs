@@ -127,8 +127,7 @@ namespace Torrovio.Updater.Client
 
             // Plain concatenation: the server URL must end with a separator, or the action must
             // begin with one.
-            var server_action = server_url + action;
-            return server_action;
+            return server_url + action;
         }
 
         private void LogException(string action, Exception ex)
@@ -322,8 +321,7 @@ namespace Torrovio.Updater.Client
             var tasks = actions.Select(action =>
                 this.GetServerResponseWithHeadersAsync<T>(action, compression, header, value, null));
 
-            var data = await Task.WhenAll(tasks).ConfigureAwait(false);
-            return data;
+            return await Task.WhenAll(tasks).ConfigureAwait(false);
         }
 
         /// <summary>
