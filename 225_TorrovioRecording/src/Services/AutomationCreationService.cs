@@ -149,8 +149,7 @@ namespace Torrovio.Recording.Services
 
             // Already opened
             var info = mWorkspaceIndexService.GetFile(fileId);
-            var automationId = new ComponentIdentity(info.Id);
-            return automationId;
+            return new ComponentIdentity(info.Id);
         }
     }
 }

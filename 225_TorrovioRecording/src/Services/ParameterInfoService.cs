@@ -301,8 +301,7 @@ namespace Torrovio.Recording.Services
             {
                 throw new InvalidOperationException("parameter with alias " + alias + " not found");
             }
-            var info = new InputParameterInfo(entryPointId, parameterName, alias, parameterType);
-            return info;
+            return new InputParameterInfo(entryPointId, parameterName, alias, parameterType);
         }
 
         public OutputParameterInfo GetExitPointParameterInfoFromAlias(string alias)
@@ -330,8 +329,7 @@ namespace Torrovio.Recording.Services
             {
                 throw new InvalidOperationException("parameter with alias " + alias + " not found");
             }
-            var info = new OutputParameterInfo(exitPointId, parameterName, alias, parameterType);
-            return info;
+            return new OutputParameterInfo(exitPointId, parameterName, alias, parameterType);
         }
 
         #region Implementation

@@ -29,8 +29,7 @@ namespace Torrovio.Recording.UI.Converters
             }
             else if (value is InputTypes type)
             {
-                var strConverted = type.GetEnumDescription();
-                return strConverted;
+                return type.GetEnumDescription();
             }
             return Binding.DoNothing;
         }
