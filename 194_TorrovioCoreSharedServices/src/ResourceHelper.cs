@@ -153,8 +153,7 @@ namespace Torrovio.Core.Shared.Services
 
             if (value is T)
             {
-                T returnValue = (T)value;
-                return returnValue;
+                return (T)value;
             }
 
             return mSerializerService.Deserialize<T>(value.ToString());

@@ -29,8 +29,7 @@ namespace Torrovio.Core.UI.Converters
             }
 
             var myEnum = (Enum)value;
-            string description = GetEnumDescription(myEnum);
-            return description;
+            return GetEnumDescription(myEnum);
         }
 
         object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

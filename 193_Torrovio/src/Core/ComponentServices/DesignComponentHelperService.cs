@@ -565,8 +565,7 @@ namespace Torrovio.Core.ComponentServices
 
             ITypeResolutionService mTypeResolutionService = mDiProvider.GetInstance<ITypeResolutionService>();
 
-            Type type = mTypeResolutionService.GetType(componentName, throwOnError);
-            return type;
+            return mTypeResolutionService.GetType(componentName, throwOnError);
         }
 
         public Version GetDesignComponentVersion(string uri)
@@ -598,8 +597,7 @@ namespace Torrovio.Core.ComponentServices
                 if (string.IsNullOrWhiteSpace(vers))
                     return null;
 
-                Version version = new Version(vers);
-                return version;
+                return new Version(vers);
             }
         }
 

@@ -53,14 +53,12 @@ namespace Torrovio.Core.ScopedMembers.MemberInfos
 
         public override object[] GetCustomAttributes(bool inherit)
         {
-            Attribute[] attrs = Array.Empty<Attribute>();
-            return attrs;
+            return Array.Empty<Attribute>();
         }
 
         public override object[] GetCustomAttributes(Type attributeType, bool inherit)
         {
-            Attribute[] attrs = Array.Empty<Attribute>();
-            return attrs;
+            return Array.Empty<Attribute>();
         }
 
         public override MethodInfo GetAddMethod(bool nonPublic)

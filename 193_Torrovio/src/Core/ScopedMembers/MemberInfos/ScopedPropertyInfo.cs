@@ -54,8 +54,7 @@ namespace Torrovio.Core.ScopedMembers.MemberInfos
             var targetObj = mComponentDictionary.Get(GetterAutomationId, true);
 
             // Reading the property's value.
-            object result = mGetMethodInfo.Invoke(targetObj, Array.Empty<object>());
-            return result;
+            return mGetMethodInfo.Invoke(targetObj, Array.Empty<object>());
         }
 
         public override void SetValue(object obj, object? value, BindingFlags invokeAttr, Binder? binder, object[] index, CultureInfo? culture)
