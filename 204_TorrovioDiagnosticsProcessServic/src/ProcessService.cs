@@ -374,8 +374,7 @@ public class ProcessService : BaseDiagnosticsService, Common.Services.IProcessSe
         string outputFile = GenerateTempDirName();
 
 
-        List<string> artifactFiles = null;
-        return artifactFiles;
+        return null;
     }
 
     public List<string> DumpHungProcesses()

@@ -279,8 +279,7 @@ namespace Torrovio.Diagnostics.EnvironmentService.Services
                 using (System.Net.Http.HttpClientHandler clientHandler = new System.Net.Http.HttpClientHandler())
                 using (System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient(clientHandler))
                 {
-                    string response = httpClient.GetStringAsync(new Uri(this.BaseUpdaterURL + path)).Result;
-                    return response;
+                    return httpClient.GetStringAsync(new Uri(this.BaseUpdaterURL + path)).Result;
                 }
             }
             catch (Exception e)

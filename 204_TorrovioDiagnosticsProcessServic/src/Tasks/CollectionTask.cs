@@ -325,8 +325,7 @@ namespace Torrovio.Diagnostics.ProcessService.Tasks
 		
 			// ZipFiles is a blocking call that will later call Close on the window when completed
 			// Make sure that the progress window's dispatcher gets control back
-			bool didZip = await System.Threading.Tasks.Task.Run(() => zipFileViewModel.ZipFiles());
-			return didZip;
+			return await System.Threading.Tasks.Task.Run(() => zipFileViewModel.ZipFiles());
 		}
 
 		private List<string> AdditionalFileCollection()
