@@ -123,8 +123,7 @@ namespace Torrovio.Interop
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 binaryFormatter.Serialize(memoryStream, obj);
-                byte[] objectDataAsByteArray = memoryStream.ToArray();
-                return objectDataAsByteArray;
+                return memoryStream.ToArray();
             }
         }
 

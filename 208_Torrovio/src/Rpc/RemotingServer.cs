@@ -59,8 +59,7 @@ namespace Torrovio.Rpc
 		{
 			try
 			{
-				uint returnValue = HandleMessage(methodId, request, out response);
-				return returnValue;
+				return HandleMessage(methodId, request, out response);
 			}
 			catch (Exception ex)
 			{

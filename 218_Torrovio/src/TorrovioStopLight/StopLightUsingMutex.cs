@@ -45,8 +45,7 @@ namespace Torrovio.TorrovioStopLight
                     ms);
             }
 
-            StopLightUsingMutex stop = new StopLightUsingMutex(mutexes);
-            return stop;
+            return new StopLightUsingMutex(mutexes);
         }
 
         /// <summary>
