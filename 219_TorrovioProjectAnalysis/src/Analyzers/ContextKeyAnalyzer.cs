@@ -191,8 +191,7 @@ namespace Torrovio.ProjectAnalysis.Analyzers
             if (has_IsCreated)
                 return true;
 
-            bool has_WaitForCreate = memberPrototypes.OfType<MemberPrototype>().Any(m => m.MemberType == MemberTypes.Method && m.MemberName == nameof(IWaitControl.WaitForCreate));
-            return has_WaitForCreate;
+            return memberPrototypes.OfType<MemberPrototype>().Any(m => m.MemberType == MemberTypes.Method && m.MemberName == nameof(IWaitControl.WaitForCreate));
         }
 
         private bool TryGetBlockProperties(ConnectionBlockModel block, IComponent instance, out MemberPrototypeCollection memberPrototypes, out IEnumerable<string> dynamicMemberNames)

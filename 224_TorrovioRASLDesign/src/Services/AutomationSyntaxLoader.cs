@@ -44,8 +44,7 @@ public class AutomationSyntaxLoader : IAutomationSyntaxLoader
         string fileText = mFileService.ReadAllText(raslPath);
         try
         {
-            AutomationSyntax syntax = mParser.Parse(fileText, true);
-            return syntax;
+            return mParser.Parse(fileText, true);
         }
         catch
         {

@@ -178,8 +178,7 @@ public class BlockIdentifierResolutionService : IBlockIdentifierResolutionServic
             IComponent component = mComponentDictionary.Get(host.InstanceUniqueId, throwIfNotFound: true);
             if (component is IComponentAlias componentWithAlias && (component is EntryPoint || component is LabelHost))
             {
-                string name = componentWithAlias.AliasName + subProperty + "." + memberName;
-                return name;
+                return componentWithAlias.AliasName + subProperty + "." + memberName;
             }
 
             string compNameFromCommonBase = host.RootConnectableHost is IParamHost ? host.ComponentName : RaslMemberNameEncoder.Encode(mComponentInfoService.GetRaslName(host.InstanceUniqueId));
