@@ -62,9 +62,9 @@ namespace Torrovio.PropertyViewer.ViewModels
     [ExcludeFromCodeCoverage]
     public PropertyViewerViewModel(IObjectExplorerCapabilitiesService objectExplorerCapabilitiesService)
     {
-      this.mComponents = new DisposableCollectionView((IList) new ObservableCollection<IComponent>()
+      this.mComponents = new DisposableCollectionView(new ObservableCollection<IComponent>()
       {
-        (IComponent) new System.ComponentModel.Component()
+        new System.ComponentModel.Component()
       });
     }
 
@@ -93,7 +93,7 @@ namespace Torrovio.PropertyViewer.ViewModels
 
     public override void Dispose()
     {
-      this.mWorkspaceSettingsManager.UnregisterProvider((IWorkspaceSettingsProvider) this);
+      this.mWorkspaceSettingsManager.UnregisterProvider(this);
       if (this.SelectionService != null)
       {
         this.SelectionService.SelectionChanged -= new EventHandler(this.OnSelectionChanged);
@@ -253,14 +253,14 @@ namespace Torrovio.PropertyViewer.ViewModels
         this.RaisePropertyChanged("SelectedComponentModel");
         if (this.mSelectedComponent == null)
           return;
-        this.SelectionService?.SetSelectedComponents((ICollection) new IComponent[1]
+        this.SelectionService?.SetSelectedComponents(new IComponent[1]
         {
           this.mSelectedComponent
         });
       }
     }
 
-    public ICollectionView Components => (ICollectionView) this.mComponents;
+    public ICollectionView Components => this.mComponents;
 
     public bool EnableGrouping
     {
@@ -386,7 +386,7 @@ namespace Torrovio.PropertyViewer.ViewModels
       this.mPropertyViewerService.Initialize(this.Component);
       this.IsStandardView = this.mStandardMembersService.DefaultToStandardView;
       this.DescriptionPanelVisibility = Visibility.Visible;
-      this.mComponents = new DisposableCollectionView((IList) this.mPropertyViewerService.Model.Components);
+      this.mComponents = new DisposableCollectionView(this.mPropertyViewerService.Model.Components);
       this.RaisePropertyChanged("Components");
       this.RaisePropertyChanged("IsEnabled");
       this.SelectedComponent = this.Component;
