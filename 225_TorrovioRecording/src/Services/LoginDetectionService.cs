@@ -64,7 +64,7 @@ namespace Torrovio.Recording.Services
       }
       else
       {
-        last6Steps = steps.Where((e, i) => (i >= steps.Count() - 6)).Reverse();
+        last6Steps = steps.Where((e, i) => (i >= steps.Count() - STEPS_TO_LOOK_BACK)).Reverse();
       }
 
       Step ps = last6Steps.ElementAt(1);
