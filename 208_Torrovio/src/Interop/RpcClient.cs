@@ -206,9 +206,8 @@ namespace Torrovio.Interop
             ArrayList aList = new ArrayList();
             for (int count = 0; count + Marshal.SizeOf(elementType) <= buf.Length; count += Marshal.SizeOf(elementType))
             {
-                IntPtr currentPos = new IntPtr(source.ToInt64() + (long)count);
-                object val = Marshal.PtrToStructure(currentPos, elementType);
-                aList.Add(val);
+                IntPtr currentPos = new IntPtr(source.ToInt64() + count);
+                aList.Add(Marshal.PtrToStructure(currentPos, elementType));
             }
 
             pinnedBuffer.Free();

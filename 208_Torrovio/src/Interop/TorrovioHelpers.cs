@@ -74,8 +74,7 @@ namespace Torrovio.Interop
             for (int offset = 0; offset + Marshal.SizeOf(elementType) <= buf.Length; offset += Marshal.SizeOf(elementType))
             {
                 System.IntPtr cur = new System.IntPtr(buffer.ToInt64() + offset);
-                object obj = Marshal.PtrToStructure(cur, elementType);
-                list.Add(obj);
+                list.Add(Marshal.PtrToStructure(cur, elementType));
             }
 
             stealthHandle.Free();
@@ -90,10 +89,10 @@ namespace Torrovio.Interop
             GCHandle stealthHandle = GCHandle.Alloc(buf, GCHandleType.Pinned);
             IntPtr buffer = stealthHandle.AddrOfPinnedObject();
 
-            object obj = Marshal.PtrToStructure(buffer, objectType);
+            object structure = Marshal.PtrToStructure(buffer, objectType);
 
             stealthHandle.Free();
-            return obj;
+            return structure;
         }
 
         // Allow the use of the BinaryFormatter for array serialization (see ObjectToByteArray and BytearrayToObject)
