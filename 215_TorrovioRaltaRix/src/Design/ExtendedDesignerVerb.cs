@@ -10,7 +10,7 @@ public class ExtendedDesignerVerb : DesignerVerb
     /// All verbs built without startCommandID share this single CommandID: an empty GUID with ID
     /// VerbLast.ID + 1000.
     /// </summary>
-    private static readonly CommandID mCommandID = new(Guid.Empty, (int)StandardCommands.VerbLast.ID + 1000);
+    private static readonly CommandID mCommandID = new(Guid.Empty, StandardCommands.VerbLast.ID + 1000);
 
     public ExtendedDesignerVerb(string text,
                                 EventHandler handler) : base(text, handler, mCommandID)
