@@ -76,9 +76,7 @@ namespace Torrovio.Design.CompareOperators
             
             var inverseComparisonBool = (!IsInverseComparison).ToString().ToLowerInvariant();
 
-            var generatedExpression = $"({leftOperand.ToStringCode}?.{CodeExpressionMethod}{GetIgnoreCaseString(compareOptions)}({rightOperandStr}) == {inverseComparisonBool})";
-
-            return generatedExpression;
+            return $"({leftOperand.ToStringCode}?.{CodeExpressionMethod}{GetIgnoreCaseString(compareOptions)}({rightOperandStr}) == {inverseComparisonBool})";
         }
 
         /// <inheritdoc />

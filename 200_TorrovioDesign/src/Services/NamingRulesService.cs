@@ -77,9 +77,7 @@ namespace Torrovio.Design.Services
 
             // Get the valid base name
 
-            string validName = ValidateName(GetBaseName(type));
-
-            return validName;
+            return ValidateName(GetBaseName(type));
         }
 
         /// <summary>

@@ -48,12 +48,10 @@ public class WhatsNewSettingsService : IWhatsNewSettingsService, ISettingsProvid
     /// </summary>
     public IDictionary<string, object> GetSettings()
     {
-        var dictionary = new Dictionary<string, object>
+        return new Dictionary<string, object>
         {
             [VERSION] = mPreviousVersion
         };
-
-        return dictionary;
     }
 
     /// <summary>

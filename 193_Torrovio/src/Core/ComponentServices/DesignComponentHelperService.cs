@@ -541,9 +541,7 @@ namespace Torrovio.Core.ComponentServices
 
             IComponentInfoReader mComponentInfoReader = mDiProvider.GetInstance<IComponentInfoReader>();
 
-            string typeName = mComponentInfoReader.GetTypeName(designComponentId);
-
-            return typeName;
+            return mComponentInfoReader.GetTypeName(designComponentId);
         }
 
         public string GetDesignComponentFullTypeName(global::RaltaRix.Design.ComponentIdentity designComponentId)

@@ -366,9 +366,7 @@ namespace Torrovio.Core.ServiceManagement
         {
             try
             {
-                var assm = mAssemblyLoader.LoadByName(assemblyName);
-
-                return assm;
+                return mAssemblyLoader.LoadByName(assemblyName);
             }
             catch (Exception ex)
             {
