@@ -364,9 +364,7 @@ public class ProcessService : BaseDiagnosticsService, Common.Services.IProcessSe
         string outputFile = GenerateTempDirName();
 
 
-        string artifactFilePath = null;
-
-        return artifactFilePath;
+        return null;
     }
 
     public List<string> CaptureDump(string processName)
@@ -381,9 +379,7 @@ public class ProcessService : BaseDiagnosticsService, Common.Services.IProcessSe
     {
         string outputFile = GenerateTempDirName();
 
-        List<string> result = null;
-
-        return result;
+        return null;
     }
 
     private string GenerateTempDirName()

@@ -272,9 +272,7 @@ public class AnalysisService : IAnalysisService
 
             string fullPath = mPathService.CombinePath(resultsDirectory, loadedModule.Name);
             
-            bool result = String.Equals(fullPath, loadedModule.Path, StringComparison.OrdinalIgnoreCase);
-            
-            return result;
+            return String.Equals(fullPath, loadedModule.Path, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -145,9 +145,7 @@ namespace Torrovio.Interop
                 message = TorrovioHelpers.ObjectToByteArray(o);
             }
 
-            uint answerReceivedLen = Send(method, message, answer);
-
-            return answerReceivedLen;
+            return Send(method, message, answer);
         }
 
 
