@@ -92,13 +92,11 @@ namespace Torrovio.RaltaRix.Settings
         public override object ReadJson(global::Newtonsoft.Json.JsonReader reader, global::System.Type objectType, object existingValue, global::Newtonsoft.Json.JsonSerializer serializer)
         {
             global::Newtonsoft.Json.Linq.JArray jProjectSettings = global::Newtonsoft.Json.Linq.JArray.Load(reader);
-            ProjectSetting ps = new ProjectSetting()
+            return new ProjectSetting()
             {
                 Name = (string)jProjectSettings[0],
                 ValueText = jProjectSettings[1] != null && jProjectSettings[1].Type == global::Newtonsoft.Json.Linq.JTokenType.Boolean ? jProjectSettings[1].ToString().ToLower() : jProjectSettings[1]?.ToString(),
             };
-
-            return ps;
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ public class AutomationDesignerOptionsModel : ICloneable
     /// </summary>
     public object Clone()
     {
-        var output = new AutomationDesignerOptionsModel
+        return new AutomationDesignerOptionsModel
         {
             ArrangeHorizontalMargin = ArrangeHorizontalMargin,
             ArrangeVerticalMargin = ArrangeVerticalMargin,
@@ -108,8 +108,6 @@ public class AutomationDesignerOptionsModel : ICloneable
             ArrangeEntryBlockPosition = ArrangeEntryBlockPosition,
             ArrangeExitLabelPosition = ArrangeExitLabelPosition
         };
-
-        return output;
     }
 }
 
