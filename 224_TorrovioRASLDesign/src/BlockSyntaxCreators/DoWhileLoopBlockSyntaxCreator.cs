@@ -18,9 +18,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
         /// <param name="body">The body.</param>
         protected override BaseBranchingSyntax CreateBranchingSyntax(ParameterListSyntax inputs, BodySyntax body)
         {
-            var loopSyntax = new DoWhileLoopSyntax(body);
-
-            return loopSyntax;
+            return new DoWhileLoopSyntax(body);
         }
     }
 }

@@ -42,9 +42,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
         /// <param name="body">The body.</param>
         protected override BaseBranchingSyntax CreateBranchingSyntax(ParameterListSyntax inputs, BodySyntax body)
         {
-            var loopSyntax = new ForLoopSyntax(inputs, body);
-
-            return loopSyntax;
+            return new ForLoopSyntax(inputs, body);
         }
 
         /// <summary>

@@ -377,12 +377,10 @@ namespace Torrovio.RASL.Design.Services
                 return null;
             }
 
-            var block = this.Designer.CreateToDoMethodBlock(
+            return this.Designer.CreateToDoMethodBlock(
                 identifier,
                 this.mDescriptionFromToDoIdentifier[identifier],
                 method);
-
-            return block;
         }
 
         public void RegisterCommentBlockSyntax(CommentBlockSyntax syntax, ICommentBlock block)

@@ -62,9 +62,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors
             }
 
             // Create a constructor block for the type.
-            IConnectionBlock variable = Session.Designer.CreateConstructorBlock(type, ((TokenSyntax)syntax.NameIdentifier).Value, argTypes);
-
-            return variable;
+            return Session.Designer.CreateConstructorBlock(type, ((TokenSyntax)syntax.NameIdentifier).Value, argTypes);
         }
     }
 }
