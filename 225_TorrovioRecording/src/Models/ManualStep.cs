@@ -6,7 +6,7 @@ namespace Torrovio.Recording.Models
 
         public override object Clone()
         {
-            ManualStep clone = new ManualStep(Id)
+            return new ManualStep(Id)
             {
                 ActionDescription = ActionDescription,
                 Application = Application,
@@ -23,8 +23,6 @@ namespace Torrovio.Recording.Models
                 LoginControlType = LoginControlType,
                 TestStatus = TestStatus
             };
-
-            return clone;
         }
     }
 }

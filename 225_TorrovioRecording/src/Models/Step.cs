@@ -103,7 +103,7 @@ namespace Torrovio.Recording.Models
 
         public virtual object Clone()
         {
-            Step clone = new Step(Id)
+            return new Step(Id)
             {
                 ActionDescription = ActionDescription,
                 Application = Application,
@@ -120,8 +120,6 @@ namespace Torrovio.Recording.Models
                 LoginControlType = LoginControlType,
                 TestStatus = TestStatus
             };
-
-            return clone;
         }
     }
 }

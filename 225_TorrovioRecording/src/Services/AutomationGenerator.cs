@@ -403,9 +403,7 @@ namespace Torrovio.Recording.Services
 
         private IConnectionBlock AddExitBlock(GenerationInfo generationInfo, ref List<IConnectionBlock> inputBlocks)
         {
-            var exitPoint = generationInfo.AutomationDesigner.CreateExitPointBlock(10000, 10000, null);
-
-            return exitPoint;
+            return generationInfo.AutomationDesigner.CreateExitPointBlock(10000, 10000, null);
         }
 
 		private IConnectionBlock AddBlock(Step step, GenerationInfo generationInfo, ref List<IConnectionBlock> inputBlocks, ref List<IConnectionBlock> outputBlocks)

@@ -97,9 +97,7 @@ namespace Torrovio.RobotManager.Services
 
             ServerConfigurationItem serverItem = mServerConnectionService.GetServerConfigurationItem(ServerType.RobotManager);
             string urlPath = mRobotManagerEndpointsService.GetEndpoint(serverItem?.BaseUrl, endPoint, true);            
-            string url = RESTClient.UrlCombine(serverItem?.BaseUrl, urlPath);
-
-            return url;
+            return RESTClient.UrlCombine(serverItem?.BaseUrl, urlPath);
         }
 
         /// <summary>
