@@ -204,7 +204,7 @@ namespace Torrovio.Recording.Services
             {
                 generationInfo.EntryPointBlock = generationInfo.AutomationDesigner.CreateEntryPointBlock(60, 40);
                 previousBlock = generationInfo.EntryPointBlock ?? throw new ApplicationException("Unable to create EntryPointBlock");
-                generationInfo.TempExitPointBlock = generationInfo.AutomationDesigner.CreateExitPointBlock(10000, 10000, "TempExitPoint");
+                generationInfo.TempExitPointBlock = generationInfo.AutomationDesigner.CreateExitPointBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, "TempExitPoint");
             }
             else if (automationGeneration == AutomationGeneration.Overwrite)
             {
@@ -284,7 +284,7 @@ namespace Torrovio.Recording.Services
             if (outputParams.Count > 0)
             {
                 generationInfo.TempExitPointBlock = generationInfo.TempExitPointBlock 
-                                                    ?? generationInfo.AutomationDesigner.CreateExitPointBlock(10000, 10000, "TempExitPoint");
+                                                    ?? generationInfo.AutomationDesigner.CreateExitPointBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, "TempExitPoint");
 
                 var exitBlock = generationInfo.TempExitPointBlock as IExitPointBlock;
 
@@ -372,7 +372,7 @@ namespace Torrovio.Recording.Services
 
 			AddAutomation(remoteIdAutomation, generationInfo);
 			
-			var newBlock = generationInfo.BlockCreator.CreateComponentBlock(10000, 10000, remoteAutomation, new[] { methodInfo }).FirstOrDefault();
+			var newBlock = generationInfo.BlockCreator.CreateComponentBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, remoteAutomation, new[] { methodInfo }).FirstOrDefault();
 
 			if (newBlock != null && parameters != null && parameters.Length > 0)
 			{
@@ -403,7 +403,7 @@ namespace Torrovio.Recording.Services
 
         private IConnectionBlock AddExitBlock(GenerationInfo generationInfo, ref List<IConnectionBlock> inputBlocks)
         {
-            return generationInfo.AutomationDesigner.CreateExitPointBlock(10000, 10000, null);
+            return generationInfo.AutomationDesigner.CreateExitPointBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, null);
         }
 
 		private IConnectionBlock AddBlock(Step step, GenerationInfo generationInfo, ref List<IConnectionBlock> inputBlocks, ref List<IConnectionBlock> outputBlocks)
@@ -441,7 +441,7 @@ namespace Torrovio.Recording.Services
 
 		private IConnectionBlock AddActionBlockForManualStep(Step step, GenerationInfo generationInfo, ref List<IConnectionBlock> inputBlocks, ref List<IConnectionBlock> outputBlocks)
 		{
-			var newBlock = generationInfo.BlockCreator.CreateMethodBlock(10000, 10000, step.MemberData.DisplayName, step.MemberData.MemberInfo.DeclaringType);
+			var newBlock = generationInfo.BlockCreator.CreateMethodBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, step.MemberData.DisplayName, step.MemberData.MemberInfo.DeclaringType);
 			if (newBlock == null)
 				return null;
 
@@ -504,11 +504,11 @@ namespace Torrovio.Recording.Services
 			IConnectionBlock newBlock = null;
 			if (step is ManualStep)
 			{
-				newBlock = generationInfo.BlockCreator.CreateMethodBlock(10000, 10000, step.MemberData.DisplayName, step.MemberData.MemberInfo.DeclaringType);
+				newBlock = generationInfo.BlockCreator.CreateMethodBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, step.MemberData.DisplayName, step.MemberData.MemberInfo.DeclaringType);
 			}
 			else
 			{
-				newBlock = generationInfo.BlockCreator.CreateMethodBlock(10000, 10000, step.ControlId, methodInfo.Name);
+				newBlock = generationInfo.BlockCreator.CreateMethodBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, step.ControlId, methodInfo.Name);
 			}
 
 			if (newBlock == null)
@@ -554,7 +554,7 @@ namespace Torrovio.Recording.Services
 
 			AddApplication(step.ControlId, generationInfo);
 
-			var newBlock = generationInfo.BlockCreator.CreatePropertyBlock(10000, 10000, step.ControlId, propertyInfo.Name);
+			var newBlock = generationInfo.BlockCreator.CreatePropertyBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, step.ControlId, propertyInfo.Name);
 
 			if (newBlock == null)
 				return null;
@@ -587,7 +587,7 @@ namespace Torrovio.Recording.Services
 		{
 			var propertyInfo = step.MemberData.MemberInfo as System.Reflection.PropertyInfo;
 			AddApplication(step.ControlId, generationInfo);
-			var newBlock = generationInfo.BlockCreator.CreatePropertyBlock(10000, 10000, step.ControlId, propertyInfo.Name);
+			var newBlock = generationInfo.BlockCreator.CreatePropertyBlock(AutomationLayout.OFFSCREEN_X, AutomationLayout.OFFSCREEN_Y, step.ControlId, propertyInfo.Name);
 
 			if (newBlock == null)
 				return null;
