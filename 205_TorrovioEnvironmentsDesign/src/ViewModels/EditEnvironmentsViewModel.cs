@@ -263,10 +263,10 @@ public class EditEnvironmentsViewModel : BindableBase, IDialogResultProvider<boo
                     continue;
                 }
 
-                var value1 = EnvironmentItemModels[i];
-                var value2 = EnvironmentItemModels[j];
+                var environment = EnvironmentItemModels[i];
+                var otherEnvironment = EnvironmentItemModels[j];
 
-                if (string.Compare(value1.DisplayName, value2.DisplayName, StringComparison.OrdinalIgnoreCase) == 0)
+                if (string.Compare(environment.DisplayName, otherEnvironment.DisplayName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return false;
                 }
