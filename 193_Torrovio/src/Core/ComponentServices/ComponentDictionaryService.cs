@@ -315,8 +315,8 @@ namespace Torrovio.Core.ComponentServices
 
         public bool TryGet<T>(ComponentIdentity uniqueId, out T comp) where T : IComponent
         {
-            bool ret = TryGetInternal(uniqueId, false, out IComponent temp);
-            if (temp is T t)
+            bool ret = TryGetInternal(uniqueId, false, out IComponent component);
+            if (component is T t)
             {
                 comp = t;
             }

@@ -40,8 +40,8 @@ namespace Torrovio.Core.ComponentServices
                         if (typeof(IDelayedInitialization).IsAssignableFrom(serviceInformation.ImplementingType))
                         {
                             //API is called for each Service that IDelayedInitialization
-                            IDelayedInitialization temp = (IDelayedInitialization)mDIProvider.GetInstance(serviceInformation.ServiceType);
-                            temp.Initialize();
+                            IDelayedInitialization delayedService = (IDelayedInitialization)mDIProvider.GetInstance(serviceInformation.ServiceType);
+                            delayedService.Initialize();
                         }
                     }
 
