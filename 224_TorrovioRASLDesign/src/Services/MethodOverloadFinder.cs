@@ -150,10 +150,10 @@ namespace Torrovio.RASL.Design.Services
                         continue;
                     }
 
-                    PropertyInfo temp = returnBlock?.Connectable?.MemberInfo as PropertyInfo;
-                    if (temp != null)
+                    PropertyInfo connectableProperty = returnBlock?.Connectable?.MemberInfo as PropertyInfo;
+                    if (connectableProperty != null)
                     {
-                        info.InputType = temp.PropertyType;
+                        info.InputType = connectableProperty.PropertyType;
                         continue;
                     }
                 }

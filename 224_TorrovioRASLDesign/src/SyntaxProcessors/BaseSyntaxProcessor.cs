@@ -108,12 +108,12 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
         public IConnectionBlock ProcessSyntax(Syntax.Syntax syntax) {
             // Callers must check HandlesSyntax first. Any other syntax fails this cast with
             // InvalidCastException.
-            IConnectionBlock b = this.InternalProcessSyntax((T)syntax);
+            IConnectionBlock block = this.InternalProcessSyntax((T)syntax);
 
-            if (b != null) {
+            if (block != null) {
                 // Registered before comments are processed, so comment and parameter-comment
                 // processing can find this block for the syntax.
-                this.Session.AddBlock(b, syntax);
+                this.Session.AddBlock(block, syntax);
 
                 // Comments written beside a call argument belong to that argument's block.
                 if (syntax.Parent is ParameterListSyntax parameterListSyntax) {
@@ -122,10 +122,10 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
                     }
                 }
 
-                this.SyntaxProcessorHelper.ProcessComments(b.PartID);
+                this.SyntaxProcessorHelper.ProcessComments(block.PartID);
             }
 
-            return b;
+            return block;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
             List<CommentBlockSyntax> freeFloatingCommentBlockSyntax = new List<CommentBlockSyntax>();
             // Captured so the body leaves the session's last block as it found it. This prior
             // block is also what gets returned.
-            IConnectionBlock b = this.Session.LastBlock;
+            IConnectionBlock priorBlock = this.Session.LastBlock;
 
             // Trivia and tokens are dropped. Identifiers are kept even if they are one of those
             // types.
@@ -55,8 +55,8 @@ namespace Torrovio.RASL.Design.SyntaxProcessors {
                 }
             }
 
-            this.Session.SetLastBlock(b);
-            return b;
+            this.Session.SetLastBlock(priorBlock);
+            return priorBlock;
         }
 
         #endregion
