@@ -265,16 +265,16 @@ namespace Torrovio.Diagnostics.ProcessService.ViewModels
                     return null;
                 }
 
-                var temp = parentProcess;
-                while (temp != null)
+                var ancestor = parentProcess;
+                while (ancestor != null)
                 {
-                    temp = this.mApplicationProcessService.GetParentProcess(parentProcess);
-                    if (!this.IsValidParentProcess(temp))
+                    ancestor = this.mApplicationProcessService.GetParentProcess(parentProcess);
+                    if (!this.IsValidParentProcess(ancestor))
                     {
                         break;
                     }
 
-                    parentProcess = temp;
+                    parentProcess = ancestor;
                 }
             }
             catch (Exception e)

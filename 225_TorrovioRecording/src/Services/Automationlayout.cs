@@ -51,10 +51,10 @@ namespace Torrovio.Recording.Services
       }
       else
       {
-        var temp = GetLowest(newBlock, lastChildBounds);
-        if (temp > lowestY)
+        var lowest = GetLowest(newBlock, lastChildBounds);
+        if (lowest > lowestY)
         {
-          lowestY = temp;
+          lowestY = lowest;
         }
 
         rightmostX = GetMostRight(newBlock, lastChildBounds);
