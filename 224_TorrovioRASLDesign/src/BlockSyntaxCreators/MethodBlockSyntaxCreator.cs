@@ -202,7 +202,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                 parameters.Add(new ParameterDeclarationSyntax(Torrovio.RASL.Syntax.ParameterModifier.None, queryParameter.TypeName, queryParameter.Name, assignment));
             }
 
-            return (Syntax.Syntax)new LambdaExpressionSyntax((IReadOnlyList<ParameterDeclarationSyntax>)parameters, (Syntax.Syntax)queryStringSyntax);
+            return new LambdaExpressionSyntax(parameters, queryStringSyntax);
         }
 
         private string GetLinqQueryString(IConnectionBlock block)
