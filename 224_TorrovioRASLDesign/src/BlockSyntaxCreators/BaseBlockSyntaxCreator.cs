@@ -50,7 +50,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                 {
                     if (this is IPropertyBlockSyntaxCreator)
                     {
-                        bodySyntax.AddBefore(blockSyntax, (Syntax)commentBlockSyntax);
+                        bodySyntax.AddBefore(blockSyntax, commentBlockSyntax);
                         continue;
                     }
 
@@ -60,7 +60,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
                     }
                     else if (blockSyntax is SyntaxNode node)
                     {
-                        node.AddBefore(node.SyntaxParts[0], (Syntax)commentBlockSyntax);
+                        node.AddBefore(node.SyntaxParts[0], commentBlockSyntax);
                     }
                 }
             }

@@ -174,7 +174,7 @@ namespace Torrovio.RASL.Design.BlockSyntaxCreators
             ParameterCollection queryParameters = connectableMethod.LinqMethodInfo?.Parameters;
             if (queryParameters == null || queryParameters.Count == 0)
             {
-                return (Syntax.Syntax)new LambdaExpressionSyntax((Syntax.Syntax)queryStringSyntax);
+                return new LambdaExpressionSyntax(queryStringSyntax);
             }
 
             var sourceByParameterName = new Dictionary<string, IConnectionPort>();

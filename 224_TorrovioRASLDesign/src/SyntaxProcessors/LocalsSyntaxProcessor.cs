@@ -21,6 +21,6 @@ public class LocalsSyntaxProcessor : BaseSyntaxProcessor<LocalsSyntax>, ILocalsS
     /// <inheritdoc />
     protected internal override IConnectionBlock InternalProcessSyntax(LocalsSyntax syntax)
     {
-        return this.SyntaxProcessorHelper.ProcessChildSyntax((Syntax) syntax.Body);
+        return this.SyntaxProcessorHelper.ProcessChildSyntax(syntax.Body);
     }
 }
