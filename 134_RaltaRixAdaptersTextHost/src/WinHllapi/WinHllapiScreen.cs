@@ -44,9 +44,9 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
                     Utilities.TextScreenDefinition defined = GetScreenDefinition();
                     // set the length to be sure it's large enough for the current screen
                     length = (short)(defined.Rows * defined.Columns);
-                    StringBuilder largerBuffer = new StringBuilder(new string('\0', length));
+                    StringBuilder screenSizedBuffer = new StringBuilder(new string('\0', length));
                     Diagnostic.TraceInfo(TraceCategory.TEXT, this.Session.Adapter, null, string.Format("GetScreenText: Previous screen dimensions: {0} x {1}.  New screen dimensions: {2} x {3}", mSession.Rows, mSession.Columns, defined.Rows, defined.Columns));
-                    screenText = ((WinHllapiSession)mSession).WinHLLAPI_S(ref func, largerBuffer, ref length, ref position);
+                    screenText = ((WinHllapiSession)mSession).WinHLLAPI_S(ref func, screenSizedBuffer, ref length, ref position);
                 }
                 catch (IndexOutOfRangeException)
                 {

@@ -29,8 +29,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <returns></returns>
 		public new Image this[int index]
 		{
-			// Casting through object compiles whatever GetControlAtIndex's static type is. A
-			// stored control that is not an Image throws InvalidCastException here.
+			// A stored control that is not an Image throws InvalidCastException here.
 			get { return (Image)GetControlAtIndex(index); }
 		}
 		

@@ -28,8 +28,7 @@ namespace RaltaRix.Adapters.Web.Controls
 		/// <returns></returns>
 		public new Link this[int index]
 		{
-			// Casting through object compiles whatever GetControlAtIndex's static type is. A
-			// stored control that is not a Link throws InvalidCastException here.
+			// A stored control that is not a Link throws InvalidCastException here.
 			get { return (Link)GetControlAtIndex(index); }
 		}
 

@@ -246,7 +246,7 @@ namespace Torrovio.PropertyViewer.ViewModels
         IComponent currentComponent = this.mSelectedComponentModel == null ? null : this.mSelectedComponentModel.Component;
         if (newComponent == currentComponent)
           return;
-        this.mSelectedComponent = value == null ? null : value.Component;
+        this.mSelectedComponent = newComponent;
         this.mSelectedComponentModel = value;
         this.RaisePropertyChanged("SelectedComponent");
         this.RaisePropertyChanged("SelectedComponentName");
