@@ -73,6 +73,15 @@ namespace Torrovio.Tests
             Assert.Equal(11, info.GetValue(handler, null));
         }
 
+        [Fact]
+        public void PlainSerializablePropertyHoldsNoValue()
+        {
+            var info = new SerializablePropertyInfo("Count", typeof(int), true, true);
+
+            Assert.Throws<NotSupportedException>(() => info.GetValue(new object(), null));
+            Assert.Throws<NotSupportedException>(() => info.SetValue(new object(), 1, null));
+        }
+
         private class PropertyHandler : IDynamicPropertyHandler
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();

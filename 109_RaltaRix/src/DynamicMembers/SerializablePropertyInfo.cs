@@ -56,7 +56,8 @@ namespace RaltaRix.DynamicMembers
 
     #region Public Overrides
     /// <summary>
-    /// Forwards to GetValue with indexer parameter
+    /// Forwards to GetValue with indexer parameter, which a subclass holding a value overrides;
+    /// a plain instance holds none.
     /// </summary>
     /// <param name="obj"></param>
     /// <param name="invokeAttr"></param>
@@ -65,11 +66,14 @@ namespace RaltaRix.DynamicMembers
     /// <param name="culture"></param>
     public override object GetValue(object obj, BindingFlags invokeAttr, Binder binder, object[] index, System.Globalization.CultureInfo culture)
     {
+      if (GetType() == typeof(SerializablePropertyInfo))
+      { throw new NotSupportedException(); }
       return (GetValue(obj, null));
     }
 
     /// <summary>
-    /// Forwards to SetValue with indexer parameter
+    /// Forwards to SetValue with indexer parameter, which a subclass holding a value overrides;
+    /// a plain instance holds none.
     /// </summary>
     /// <param name="obj"></param>
     /// <param name="value"></param>
@@ -79,6 +83,8 @@ namespace RaltaRix.DynamicMembers
     /// <param name="culture"></param>
     public override void SetValue(object obj, object value, BindingFlags invokeAttr, Binder binder, object[] index, System.Globalization.CultureInfo culture)
     {
+      if (GetType() == typeof(SerializablePropertyInfo))
+      { throw new NotSupportedException(); }
       SetValue(obj, value, null);
     }
 
