@@ -59,20 +59,21 @@ namespace RaltaRix.SSO.ADFS
 
             if (!string.IsNullOrWhiteSpace(proxyUrl))
             {
-                if (securityTokenService.Endpoint.Binding is BasicHttpBinding)
+                if (securityTokenService.Endpoint.Binding is WSHttpBindingBase)
                 {
                     if (DISABLE_DEFAULT_PROXY_VALUE.Equals(proxyUrl, StringComparison.OrdinalIgnoreCase))
                     {
-                        ((HttpBindingBase)securityTokenService.Endpoint.Binding).UseDefaultWebProxy = false;
+                        ((WSHttpBindingBase)securityTokenService.Endpoint.Binding).UseDefaultWebProxy = false;
 
-                        ((HttpBindingBase)securityTokenService.Endpoint.Binding).ProxyAddress = null;
+                        ((WSHttpBindingBase)securityTokenService.Endpoint.Binding).ProxyAddress = null;
 
                         Diagnostic.TraceVerbose(TraceCategory.OSS, "Disabled default proxy for requesting SAML token from STS.");
                     }
                     // Only if positive statement (explicit proxy available), configure proxy details
                     else
                     {
-                        ((HttpBindingBase)securityTokenService.Endpoint.Binding).ProxyAddress = new Uri(proxyUrl);
+                        ((WSHttpBindingBase)securityTokenService.Endpoint.Binding).UseDefaultWebProxy = false;
+                        ((WSHttpBindingBase)securityTokenService.Endpoint.Binding).ProxyAddress = new Uri(proxyUrl);
                         Diagnostic.TraceVerbose(TraceCategory.OSS, $"Successfully set proxy '{proxyUrl}' for requesting SAML token from STS");
                     }
                 }
