@@ -22,7 +22,7 @@ namespace RaltaRix.Connectors.Citrix.WFAPI
 		} 
 
 		[DllImport("kernel32", EntryPoint = "GetComputerName", CharSet = CharSet.Unicode)]
-		public static extern bool GetComputerName([MarshalAs(UnmanagedType.LPWStr)] string name, ref int len);
+		public static extern bool GetComputerName([MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder name, ref int len);
 		#endregion 
 
 		#region WF_CLIENT_ADDRESS 

@@ -325,15 +325,15 @@ namespace RaltaRix.Connectors.Citrix.WFAPI
 			bool returnValue = false;
 			int buffLen			= 100;
 			ulong serverHandle = 0;
-			string svrName = new string(' ', buffLen);
+			StringBuilder nameBuffer = new StringBuilder(buffLen);
 
 			try
 			{
-				WFAPIInteropBase.GetComputerName(svrName, ref buffLen);
+				WFAPIInteropBase.GetComputerName(nameBuffer, ref buffLen);
 			
 				if (buffLen > 0)
 				{
-					svrName = svrName.Substring(0, buffLen);
+					string svrName = nameBuffer.ToString(0, buffLen);
 					if (CTXOpenServer(ref serverHandle, ref svrName))
 						returnValue = true;
 					else
