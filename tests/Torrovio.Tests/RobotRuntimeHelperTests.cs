@@ -121,6 +121,22 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void ShowFormStartsTheHelperAgainOnceItsThreadHasEnded()
+        {
+            AddAutomation("Run", "/p/Run.rta");
+            var helper = CreateHelper();
+            helper.ShowForm();
+            var first = (Thread)Member(helper, "mFormThread");
+            Assert.True(first.Join(10000));
+
+            // here the window cannot be built, so the first thread has ended: the next show starts another
+            helper.ShowForm();
+            var second = (Thread)Member(helper, "mFormThread");
+            Assert.NotSame(first, second);
+            Assert.True(second.Join(10000));
+        }
+
+        [Fact]
         public void WhileTestingTheHelperNeitherReadsTheProjectNorOpens()
         {
             AddAutomation("Run", "/p/Run.rta");

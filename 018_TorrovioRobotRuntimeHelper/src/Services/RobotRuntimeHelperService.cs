@@ -52,8 +52,8 @@ namespace Torrovio.RobotRuntimeHelper.Services
 
         /// <summary>
         /// Closing the form ends its message loop on the UI thread, after which TestHarnessProc
-        /// disposes it. The lists and the flag are reset so the next initialization rediscovers the
-        /// project.
+        /// disposes it. The thread, the lists and the flag are reset so the next show starts the helper
+        /// again and rediscovers the project.
         /// </summary>
         public void Dispose()
         {
@@ -72,6 +72,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
 
                     mHostForm = null;
                     mWindow = null;
+                    mFormThread = null;
                 }
 
                 // Dereferencing other instances
@@ -276,7 +277,7 @@ namespace Torrovio.RobotRuntimeHelper.Services
                     ShowMessage("Torrovio Robot Runtime Helper is not supported for Citrix environment", false);
                     return;
                 }
-                if (mFormThread == null)
+                if (mFormThread == null || !mFormThread.IsAlive)
                 {
                     // Create a new thread. The thread will then create the hidden windows form which will then instantiate the RobotRuntimeHelperWindow and set to be the only window that is visible.
                     // This thread will take care of he runtime helper UI and run independently of any automation or object thread invocation is using spawn.
