@@ -317,7 +317,7 @@ namespace Torrovio.RpaService.Service
         {
             string authorizedGroup = AppSettings.Settings.ContainsKey(AUTHORIZED_GROUP)
                 ? AppSettings.Settings[AUTHORIZED_GROUP]
-                : string.Empty;
+                : null;
 
             Loggers.Debug($"RPA Service '{AUTHORIZED_GROUP}': '{authorizedGroup}'");
 
