@@ -266,6 +266,16 @@ namespace Torrovio.Tests
             Assert.Null(tree.FindNode("/"));
         }
 
+        [Fact]
+        public void ATopLevelTreeNodeHasNoParent()
+        {
+            var target = new Mock<global::RaltaRix.Adapters.Targets.ITreeViewTarget>();
+            target.Setup(t => t.Nodes).Returns(new System.Collections.ArrayList { TreeNode("Orders") });
+            var tree = new TestTreeView { TreeViewTarget = target.Object };
+
+            Assert.Null(tree.Nodes[0].Parent);
+        }
+
         private class TestListView : global::RaltaRix.Adapters.Controls.ListView
         {
             public global::RaltaRix.Adapters.Targets.IListViewTarget ListViewTarget;

@@ -1956,7 +1956,8 @@ namespace RaltaRix.Adapters.Controls
             get
             {
                 mView.VerifyTreeViewTarget();
-                return new TreeNode(mView, mNode.Parent);
+                ITreeViewTargetNode parent = mNode.Parent;
+                return parent == null ? null : new TreeNode(mView, parent);
             }
         }
 
