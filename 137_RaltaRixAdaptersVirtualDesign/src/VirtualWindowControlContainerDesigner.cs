@@ -6,7 +6,7 @@ namespace RaltaRix.Adapters.Virtual.Design
 {
     public class VirtualWindowControlContainerDesigner : VirtualControlContainerWindowDesigner
     {
-        VirtualControlContainer mVirtualWindowControlContainer;
+        VirtualControlContainer mVirtualWindowControlContainer => (VirtualControlContainer)Component;
 
         protected override IList<IBasicControlTarget> GetControlTargets()
         {

@@ -317,5 +317,37 @@ namespace Torrovio.Tests
             designer.Initialize(page);
             Assert.Equal("Invoice42", designer.UniqueName());
         }
+
+        private sealed class EmptyContainer : global::RaltaRix.Adapters.Virtual.VirtualControlContainer
+        {
+            public override System.Collections.Generic.IList<ITarget> VirtualTargets => new System.Collections.Generic.List<ITarget>();
+        }
+
+        private sealed class ContainerDesigner : global::RaltaRix.Adapters.Virtual.Design.VirtualWindowControlContainerDesigner
+        {
+            public IAdapter TestAdapter;
+            protected override IAdapter Adapter => TestAdapter;
+        }
+
+        [Fact]
+        public void AnEmptyVirtualWindowContainerIsItsOwnDesignerAtAnyPoint()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(ITargetContainer), Mock.Of<ITargetContainer>());
+            services.AddService(typeof(IDynamicTabController), Mock.Of<IDynamicTabController>());
+            var site = new Mock<ISite>();
+            site.Setup(s => s.GetService(It.IsAny<Type>())).Returns((Type t) => services.GetService(t));
+            var adapter = new Mock<IAdapter>();
+            adapter.As<global::RaltaRix.Adapters.Xray.IXrayHost>();
+            adapter.As<IComponent>().Setup(a => a.Site).Returns(site.Object);
+            var container = (EmptyContainer)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(EmptyContainer));
+            GC.SuppressFinalize(container);
+            container.Site = site.Object;
+
+            var designer = new ContainerDesigner { TestAdapter = adapter.Object };
+            designer.Initialize(container);
+
+            Assert.Same(designer, designer.GetDesignerAtPoint(new Point(5, 5), InterrogationTargetDesigner.DEFAULT_MODE));
+        }
     }
 }
