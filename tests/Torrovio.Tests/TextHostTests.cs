@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.Reflection;
 using RaltaRix.Adapters.Text.Host;
+using RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common;
 using RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi;
 using RaltaRix.Adapters.Text.Host.WinHllapi;
 using RaltaRix.Adapters.Text.Host.WinHllapi.HllapiDataParsers;
@@ -68,6 +71,29 @@ namespace Torrovio.Tests
 
             Assert.Equal("@E", converter.ConvertToString('\r'));
             Assert.Equal("@0", converter.ConvertToString(System.Windows.Forms.Keys.Home));
+        }
+
+        private sealed class PowerTermWithEmulator : PowerTermCOMBase
+        {
+            public PowerTermWithEmulator(Process emulator) : base("payroll.ptc", "ptw32.exe", 0)
+            {
+                typeof(PowerTermCOMBase).GetField("mPowerTerm", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this, emulator);
+                mIApplicationInstance = new object();
+                mISessionInstance = new object();
+            }
+        }
+
+        [Fact]
+        public void PowerTermDisconnectWaitsForTheEmulatorToClose()
+        {
+            // an emulator that does not close at once when asked to
+            var emulator = Process.Start(new ProcessStartInfo("sh", "-c \"trap '' TERM; echo ready; exec sleep 2\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            emulator.StandardOutput.ReadLine();
+            var watched = Process.GetProcessById(emulator.Id);
+
+            new PowerTermWithEmulator(emulator).InternalDisconnect();
+
+            Assert.True(watched.HasExited);
         }
 
         // A text adapter registers the code pages provider for its whole domain (see TextAdapterTests): a domain of its own.

@@ -191,11 +191,11 @@ namespace RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common
                     if (mPowerTerm != null && mPowerTerm.HasExited == false)
                     {
                         mPowerTerm.CloseMainWindow();
-                        mPowerTerm.Close();
                         mPowerTerm.WaitForExit(10000);
                         if (mPowerTerm.HasExited == false)
                             mPowerTerm.Kill();
 
+                        mPowerTerm.Close();
                         mPowerTerm.Dispose();
                     }
                     return;
