@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
 using RaltaRix.Adapters.Text.Host;
 using RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common;
 using RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi;
@@ -71,6 +73,26 @@ namespace Torrovio.Tests
 
             Assert.Equal("@E", converter.ConvertToString('\r'));
             Assert.Equal("@0", converter.ConvertToString(System.Windows.Forms.Keys.Home));
+        }
+
+        [Fact]
+        public void SessionMonitorStartedRightAfterAStopKeepsPolling()
+        {
+            var adapter = (WinHllapiAdapter)FormatterServices.GetUninitializedObject(typeof(WinHllapiAdapter));
+            var session = (WinHllapiSession)FormatterServices.GetUninitializedObject(typeof(WinHllapiSession));
+            GC.SuppressFinalize(adapter);
+            GC.SuppressFinalize(session);
+            session.Adapter = adapter;   // no emulator: the poll finds no sessions
+            var monitor = new WinHllapiSessionMonitor(session, 50);
+
+            monitor.StartMonitoring();
+            monitor.Stop();
+            monitor.StartMonitoring();
+            Thread.Sleep(300);
+
+            var thread = (Thread)typeof(WinHllapiSessionMonitor).GetField("mSessionMonitorThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(monitor);
+            monitor.Stop();
+            Assert.True(thread != null && thread.IsAlive);
         }
 
         private sealed class PowerTermWithEmulator : PowerTermCOMBase

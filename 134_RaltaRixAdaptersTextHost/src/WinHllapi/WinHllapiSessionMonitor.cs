@@ -133,6 +133,9 @@ namespace RaltaRix.Adapters.Text.Host.WinHllapi
         {
             lock (mThreadStartLock)
             {
+                if (mThreadStopEvent.IsSet)
+                    mSessionMonitorThread?.Join();   // a stopped thread may still be polling: let it end first
+
                 if (mSessionMonitorThread == null)
                 {
                     mThreadStopEvent.Reset();
