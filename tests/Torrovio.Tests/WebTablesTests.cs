@@ -119,5 +119,25 @@ namespace Torrovio.Tests
             Assert.False(matcher.PerformMatching(OrderSchema()));
             Assert.Contains(matcher.MatchFailureDetails, f => f.Message.Contains("more unmatched table schema"));
         }
+
+        private sealed class RowlessTableElement : HtmlTableElement
+        {
+            protected override HtmlElementCollection GetRows() => new HtmlElementCollection();
+        }
+
+        // The page's flat match results (schema id, then the section's first and last row): a section that no
+        // control of the table takes is stepped over whole.
+        [Fact]
+        public void AttachResultsStepsOverASectionNoControlTakes()
+        {
+            var schema = OrderSchema();
+            var table = new global::RaltaRix.Adapters.Web.Controls.Table { Schema = schema };
+            var results = new List<object> { schema.Layout[1].Id.ToString(), 1, 2 };
+            var args = new object[] { new RowlessTableElement(), results, 0 };
+
+            typeof(global::RaltaRix.Adapters.Web.Controls.Table).GetMethod("AttachResults",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(table, args);
+            Assert.Equal(3, args[2]);
+        }
     }
 }

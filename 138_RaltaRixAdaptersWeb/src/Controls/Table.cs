@@ -964,6 +964,7 @@ namespace RaltaRix.Adapters.Web.Controls
 				else
 				{
 					TableSchemaSection tableSchemaSection = (TableSchemaSection)matchedTableSchemaPart;
+					int sectionIndex = index;
 
 					foreach (IControl control in Controls)
 					{
@@ -976,6 +977,10 @@ namespace RaltaRix.Adapters.Web.Controls
 							break;
 						}
 					}
+
+					// no section took the results: step over the section's first and last row index
+					if (index == sectionIndex)
+						index += 2;
 				}
 			}
 		}

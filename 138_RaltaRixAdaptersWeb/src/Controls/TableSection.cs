@@ -260,6 +260,7 @@ namespace RaltaRix.Adapters.Web.Controls
                         }
 
                         var schemaPartSection = (TableSchemaSection)schemaPart;
+                        var sectionIndex = index;
 
                         foreach (var control in parent.Controls)
                         {
@@ -279,6 +280,10 @@ namespace RaltaRix.Adapters.Web.Controls
                                 break;
                             }
                         }
+
+                        // no section took the results: step over the section's first and last row index
+                        if (index == sectionIndex)
+                            index += 2;
                     }
                     else
                     {
