@@ -118,5 +118,25 @@ namespace Torrovio.Tests
             undo.Call("SaveUndoPoint", null, cache, schema, false);
             Assert.False(undo.Is("CanRedo"));
         }
+
+        // Defining a table section marks the last save point as the one a roll back returns to.
+        [Fact]
+        public void SetRollBackPointMarksTheLastSavePointAndKeepsIt()
+        {
+            var schema = new TableSchema("Order");
+            var cache = new TableMatchCache(Parse(OrderTable));
+            var undo = new Undo();
+
+            undo.Call("SetRevertPoint", null, cache, schema);
+            DefineMatchRow(schema, cache, 0, "Item", "Price");
+            undo.Call("SaveUndoPoint", null, cache, schema, false);
+            undo.Call("SetRollBackPoint");
+            DefineMatchRow(schema, cache, 2, "Total");
+            undo.Call("SaveUndoPoint", null, cache, schema, false);
+
+            undo.Call("RollBack");
+            Assert.Single(undo.Loaded.Schema.Layout);
+            Assert.True(undo.Loaded.RollBackPoint);
+        }
     }
 }

@@ -121,6 +121,7 @@ namespace RaltaRix.Adapters.Web.Design.TableDesign
             {
                 TableDesignSavePointDetails details = DeserializeSavePointDetails(mUndoCache.Pop());
                 details.RollBackPoint = true;
+                mUndoCache.Push(CreateSavePoint(details));
             }
 
 		}
