@@ -796,7 +796,7 @@ namespace RaltaRix.Automation
                     }
                     else
                     {
-                        instanceEventInfo.AddEventHandler(instance, this.mEventHandler);
+                        instanceEventInfo?.AddEventHandler(instance, this.mEventHandler);
                     }
 				}
 				else
@@ -855,7 +855,7 @@ namespace RaltaRix.Automation
                 }
                 else
                 {
-                    instanceEventInfo.RemoveEventHandler(instance, this.mEventHandler);
+                    instanceEventInfo?.RemoveEventHandler(instance, this.mEventHandler);
                 }
 			}
 			this.mAttachedInstances.Remove(instance);

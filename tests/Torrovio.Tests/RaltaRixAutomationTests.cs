@@ -204,6 +204,27 @@ namespace Torrovio.Tests
             Assert.True(execution.WaitHandle.WaitOne(5000));
         }
 
+        // An event block for a component's Disposed event.
+        private class DisposedBlock : ConnectableEvent
+        {
+            public DisposedBlock() => mPrimaryEventInfo = typeof(System.ComponentModel.Component).GetEvent("Disposed");
+        }
+
+        [Fact]
+        public void AnEventBlockAttachesAndDetachesSourcesWhoseTypeLacksItsEvent()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(global::RaltaRix.Reflection.IMemberService), Moq.Mock.Of<global::RaltaRix.Reflection.IMemberService>());
+            var block = new DisposedBlock();
+            block.Site = new ComponentSite(block, "Disposed1", services, null);
+            object first = new object(), second = new object();
+
+            block.AttachToInstanceEvent(first);
+            block.AttachToInstanceEvent(second);
+            block.DetachFromInstanceEvent(first);
+            block.Dispose();
+        }
+
         // An aggregating event (IBeforeRaiseEvent) hands back the handlers to run instead of its own.
         private class Bubbler : IBeforeRaiseEvent
         {
