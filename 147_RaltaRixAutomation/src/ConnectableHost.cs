@@ -1730,11 +1730,11 @@ namespace RaltaRix.Automation
             {
                 return;
             }
-            PullSmartKeyData(connectableHost, executionArgs);
-            PullTokenizedKeyData(connectableHost, executionArgs);
-
             lock (connectableHost.mSmartKeyObjectFromContext)
             {
+                PullSmartKeyData(connectableHost, executionArgs);
+                PullTokenizedKeyData(connectableHost, executionArgs);
+
                 lock (connectableHost.mTokenValueFromPropName)
                 {
                     KeyInfo lastInfo = null;
