@@ -258,6 +258,9 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, LOG_MESSAGE, "ClickCellInternal", "UIElement.Rect");
 				return;
 			}
+			Rect rect = (Rect)elementRect;
+			Point center = _mControl.PointToScreen(new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2));
+			System.Windows.Forms.Cursor.Position = new System.Drawing.Point((int)center.X, (int)center.Y);
 			Translator.MouseSimulator.ClickLeftMouseButton(1);
 		}
 
