@@ -595,11 +595,11 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
         /// </summary>
         private void SetTextAsync(ToolStripItem control, string value)
         {
-            var ownerStrip = control.Owner ?? control.GetCurrentParent();
+            var ownerStrip = GetToolStripControl(control);
             if (ownerStrip == null)
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning,
-                    $"ToolStripItem.SetTextAsync: {control} has no Owner or CurrentParent. Cannot SetText async");
+                    $"ToolStripItem.SetTextAsync: Failed to find a usable owner control for {control}. Cannot SetText async");
                 return;
             }
 

@@ -402,15 +402,11 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
         private void SetTextAsync(ToolStripItem control, string value)
         {
-            var toolStrip = control.Owner;
+            var toolStrip = GetToolStripControl(control);
             if (toolStrip == null)
             {
-                toolStrip = control.GetCurrentParent();
-                if (toolStrip == null)
-                {
-                    ScoutInterop.Trace(TraceSource.WindowsTranslators, TraceLevel.Warning, $"ToolStripItem.SetTextAsync: {control} has no Owner or CurrentParent. Cannot SetText async");
-                    return;
-                }
+                ScoutInterop.Trace(TraceSource.WindowsTranslators, TraceLevel.Warning, $"ToolStripItem.SetTextAsync: Failed to find a usable owner control for {control}. Cannot SetText async");
+                return;
             }
 
             ThreadStart starter = delegate
