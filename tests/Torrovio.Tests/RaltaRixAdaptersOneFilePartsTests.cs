@@ -48,5 +48,19 @@ namespace Torrovio.Tests
             Assert.Null(factory.CreateTarget(typeof(IWindow), edit.Object));
             Assert.Null(factory.CreateTarget(typeof(ITarget), edit.Object));
         }
+
+        private delegate string CellValue(ref global::RaltaRix.Virtual.Interfaces.ObjectUri o, int row, int column);
+
+        [Fact]
+        public void MauiTableAsksItsGridForACellByTheTablesOwnId()
+        {
+            var grid = new Mock<global::RaltaRix.Virtual.Interfaces.IVirtualGrid>();
+            grid.Setup(g => g.GetCellValue(ref It.Ref<global::RaltaRix.Virtual.Interfaces.ObjectUri>.IsAny, 1, 2))
+                .Returns(new CellValue((ref global::RaltaRix.Virtual.Interfaces.ObjectUri o, int row, int column) => o.Id == 42 ? "Ann" : "none"));
+            var table = new global::RaltaRix.Adapters.QuickBooks.Targets.MauiTableTagTarget();
+            table.Initialize(new global::Torrovio.Remoting.IpcUri(1, 2, 42), new object[] { grid.Object }, new Mock<global::RaltaRix.Adapters.Virtual.IVirtualControlContainer>().Object);
+
+            Assert.Equal("Ann", table.GetCellValue(1, 2));
+        }
     }
 }

@@ -13,8 +13,6 @@ namespace RaltaRix.Adapters.QuickBooks.Targets;
 [Designer("RaltaRix.Adapters.QuickBooks.Design.MauiTableTagDesigner,RaltaRix.Adapters.QuickBooks.Design", "RaltaRix.Adapters.Design.ITargetDesigner,RaltaRix.Adapters.Design")]
 public class MauiTableTagTarget : VirtualGrid
 {
-    protected ObjectUri mObjectId;
-
     readonly List<object> mSubscribedEvents = [];
 
     IVirtualGrid mVirtualGrid;
