@@ -47,6 +47,7 @@ namespace RaltaRix.Controls.Design
             if (table == null)
                 throw new ArgumentException("Instance must be LookupTable.");
 
+            mCancelled = false;
             UndoMonitor.BeginIgnoreChanges();
             string schema = table.TableSchema;
             String newSchema;
@@ -54,7 +55,8 @@ namespace RaltaRix.Controls.Design
             {
                 object clone = (value as LookupFieldCollection).Clone();
                 base.EditValue(context, provider, clone);
-                (value as LookupFieldCollection).ReplaceItems(clone);
+                if (!mCancelled)
+                    (value as LookupFieldCollection).ReplaceItems(clone);
             }
             finally 
             {
@@ -80,6 +82,14 @@ namespace RaltaRix.Controls.Design
 
             return value;
 		}
+
+        protected override void CancelChanges()
+        {
+            mCancelled = true;
+            base.CancelChanges();
+        }
+
+        private bool mCancelled;
 	}
 
     /// <summary>

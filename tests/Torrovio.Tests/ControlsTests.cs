@@ -94,6 +94,31 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void LookupTableEditorKeepsTheFieldsWhenTheDialogIsCancelled()
+        {
+            LookupTable table = MakeTable();
+            var context = new Mock<System.ComponentModel.ITypeDescriptorContext>();
+            context.Setup(c => c.Instance).Returns(table);
+            var dialogs = new Mock<System.Windows.Forms.Design.IWindowsFormsEditorService>();
+            // The user renames a field in the dialog, then presses Cancel.
+            dialogs.Setup(d => d.ShowDialog(It.IsAny<System.Windows.Forms.Form>())).Returns((System.Windows.Forms.Form form) =>
+            {
+                var edited = (LookupFieldCollection)form.GetType().GetProperty("EditValue").GetValue(form);
+                edited[0].FieldName = "Renamed";
+                form.Show();
+                ((System.Windows.Forms.Button)form.CancelButton).PerformClick();
+                return System.Windows.Forms.DialogResult.Cancel;
+            });
+            var provider = new Mock<IServiceProvider>();
+            provider.Setup(p => p.GetService(typeof(System.Windows.Forms.Design.IWindowsFormsEditorService))).Returns(dialogs.Object);
+            provider.Setup(p => p.GetService(typeof(IComponentChangeService))).Returns(Mock.Of<IComponentChangeService>());
+
+            new global::RaltaRix.Controls.Design.LookupTableEditor(typeof(LookupFieldCollection)).EditValue(context.Object, provider.Object, table.Fields);
+
+            Assert.Equal(new[] { "Id", "Name" }, new[] { table.Fields[0].FieldName, table.Fields[1].FieldName });
+        }
+
+        [Fact]
         public void LookupFieldsKeepOneKeyAndRefuseADuplicateName()
         {
             var fields = new LookupFieldCollection(null);
