@@ -360,14 +360,14 @@ namespace RaltaRix.Design
 
         private void mCache_ConnectableRemoved(object sender, ConnectableEventArgs e)
         {
-            if (this.ConnectableAdded != null)
-                this.ConnectableAdded(this, e);
+            if (this.ConnectableRemoved != null)
+                this.ConnectableRemoved(this, e);
         }
 
         private void mCache_ConnectableAdded(object sender, ConnectableEventArgs e)
         {
-            if (this.ConnectableRemoved != null)
-                this.ConnectableRemoved(this, e);
+            if (this.ConnectableAdded != null)
+                this.ConnectableAdded(this, e);
         }
 
         private void mCache_Added(object sender, EventArgs e)

@@ -83,5 +83,25 @@ namespace Torrovio.Tests
             Assert.Equal(2, global::RaltaRix.Utils.HierarchyHelper.GetProvidesKeyAttributes(typeof(KeyedBase)).Length);
             Assert.Throws<ApplicationException>(() => global::RaltaRix.Utils.HierarchyHelper.GetProvidesKeyAttributes(typeof(KeyedTwice)));
         }
+
+        [Fact]
+        public void ConnectableIndexServiceReportsARemovedConnectableAsRemoved()
+        {
+            var provider = new Moq.Mock<IServiceProvider>();
+            provider.Setup(p => p.GetService(typeof(IComponentIndexService))).Returns(Moq.Mock.Of<IComponentIndexService>());
+            provider.Setup(p => p.GetService(typeof(IDesignerShell))).Returns(Moq.Mock.Of<IDesignerShell>());
+            var service = new ConnectableIndexService(provider.Object);
+            var reported = new System.Collections.Generic.List<string>();
+            service.ConnectableAdded += (s, e) => reported.Add("added");
+            service.ConnectableRemoved += (s, e) => reported.Add("removed");
+
+            // The index service's reload hooks the cache, and its component removal goes to the cache.
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            typeof(ConnectableIndexService).GetMethod("mComponentIndexService_Reloaded", flags).Invoke(service, new object[] { null, EventArgs.Empty });
+            typeof(ConnectableIndexService).GetMethod("ComponentIndexService_ComponentRemoved", flags).Invoke(service,
+                new object[] { null, new System.ComponentModel.Design.ComponentEventArgs(Moq.Mock.Of<global::RaltaRix.Automation.IConnectableHost>()) });
+
+            Assert.Equal(new[] { "removed" }, reported);
+        }
     }
 }
