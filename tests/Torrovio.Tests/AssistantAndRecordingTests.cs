@@ -233,5 +233,22 @@ namespace Torrovio.Tests
             Assert.Same(application, step.Application);
             Assert.Same(click, step.MemberData);
         }
+
+        // two handlers subscribed to one event on two targets of one type: each target's event goes to its own handler
+        [Fact]
+        public void ASecondHandlerOnTheSameEventOfATargetTypeIsNotified()
+        {
+            var provider = new EventProxyProvider();
+            var first = new Mock<IAdapterEventHandler>();
+            var second = new Mock<IAdapterEventHandler>();
+            var button = new ButtonTarget();
+            provider.SubscribeToEvent(new ButtonTarget(), "Reparented", first.Object);
+            provider.SubscribeToEvent(button, "Reparented", second.Object);
+
+            button.OnReparented();
+
+            second.Verify(h => h.HandleEventProxyEvent(It.Is<TargetEventOccurredEventArgs>(a => a.Target == button)), Times.Once());
+            first.Verify(h => h.HandleEventProxyEvent(It.IsAny<TargetEventOccurredEventArgs>()), Times.Never());
+        }
     }
 }

@@ -1,6 +1,7 @@
 using RaltaRix;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using RaltaRix.Adapters;
 using RaltaRix.Adapters.Events;
@@ -30,11 +31,11 @@ namespace Torrovio.Applications.Recording.Services
                 throw new ApplicationException($"{nameof(RecorderEventSubscriber)} was unable to find event '{eventName}' for type '{objectType}'");
             }
 
-            if (!mEventProxyCache.TryGetValue(eventInfo, out var eventProxy))
+            if (!mEventProxyCache.TryGetValue((eventInfo, eventHandler), out var eventProxy))
             {
                 eventProxy = new EventServiceEventProxy(eventHandler, eventInfo, eventInfo.Name);
 
-                mEventProxyCache.Add(eventInfo, eventProxy);
+                mEventProxyCache.Add((eventInfo, eventHandler), eventProxy);
             }
 
             eventProxy.SubscribeToEvent(target);
@@ -54,16 +55,16 @@ namespace Torrovio.Applications.Recording.Services
                 return;
             }
 
-            if (mEventProxyCache.TryGetValue(eventInfo, out var eventProxy))
+            foreach (var cached in mEventProxyCache.Where(entry => entry.Key.EventInfo == eventInfo).ToList())
             {
-                mEventProxyCache.Remove(eventInfo);
-                eventProxy.UnsubscribeFromEvent(target);
+                mEventProxyCache.Remove(cached.Key);
+                cached.Value.UnsubscribeFromEvent(target);
             }
         }
 
         /// <summary>
-        /// Dictionary used for quick lookup of proxies when subscribing/unsubscribing
+        /// Dictionary used for quick lookup of proxies when subscribing/unsubscribing, one per event and handler
         /// </summary>
-        private readonly Dictionary<EventInfo, EventServiceEventProxy> mEventProxyCache = [];
+        private readonly Dictionary<(EventInfo EventInfo, IAdapterEventHandler EventHandler), EventServiceEventProxy> mEventProxyCache = [];
     }
 }
