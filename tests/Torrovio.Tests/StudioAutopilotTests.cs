@@ -241,5 +241,23 @@ namespace Torrovio.Tests
             Assert.Equal("", history.GetNext("log the greeting"));
             Assert.Equal("log the greeting", history.GetPrevious(""));
         }
+
+        [Fact]
+        public void AnExistingItemPickedOnTheSecondRowIsSetOnThatRow()
+        {
+            var review = new Torrovio.Autopilot.Design.ViewModels.ReviewTasksViewModel(
+                new Torrovio.Core.Shared.Services.CommandFactory(Mock.Of<IMessageService>(), Mock.Of<ILogger>()), null, null, null, null, null, null);
+            var portal = new ProjectComponent("Customer Portal", new ComponentIdentity(Guid.NewGuid().ToString()), ComponentTaskType.Application, null);
+            review.InitializeControl(new Torrovio.Autopilot.Design.UI.TasksHubUI.ReviewTasksData(
+                new Torrovio.Autopilot.Design.Capabilities.Automate.ComponentTaskResult { Tasks = new List<ComponentTask>() }, new[] { portal }, Mock.Of<ISyncEvent>()));
+            review.AddNewTaskCommand.Execute(null);
+            review.AddNewTaskCommand.Execute(null);
+            var item = review.AvailableProjectItems.Single(p => p.Name == "Customer Portal");
+
+            review.SelectExistingItemCommand.Execute((review.Tasks[1], item));
+
+            Assert.Same(item, review.Tasks[1].SelectedProjectItem);
+            Assert.Null(review.Tasks[0].SelectedProjectItem);
+        }
     }
 }

@@ -339,12 +339,13 @@ namespace Torrovio.Autopilot.Design.ViewModels
 
         private void SelectExistingItemExecute(object? parameter)
         {
-            if (parameter is not ReviewProjectItemModel selectedItem)
+            // The row comes with the item: every row's list holds the same shared items.
+            if (parameter is not (ReviewTaskItemModel pickingRow, ReviewProjectItemModel selectedItem))
             {
                 return;
             }
 
-            var row = Tasks.FirstOrDefault(t => t.AvailableProjectItems.Contains(selectedItem));
+            var row = Tasks.FirstOrDefault(t => ReferenceEquals(t, pickingRow) && t.AvailableProjectItems.Contains(selectedItem));
             if (row == null)
             {
                 return;
