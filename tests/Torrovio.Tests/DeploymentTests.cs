@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Moq;
 using RaltaRix.Design;
@@ -365,6 +366,21 @@ namespace Torrovio.Tests
             projectScript = null;
             Assert.True(validation.IsValidAsset(assetFile, out error));
             Assert.Null(error);
+        }
+
+        [Fact]
+        public void ReadersOfTwoAssetsEachKeepTheirOwnPackageWhenTheOtherIsDisposed()
+        {
+            // the reader registered as its [Service] attribute says; AssetManager reads one asset while it checks a nested one
+            var kind = typeof(AssetReader).GetCustomAttribute<Torrovio.RaltaRix.ServiceAttribute>().ServiceType;
+            if (kind == Torrovio.RaltaRix.ServiceType.Singleton) mContainer.AddSingleton<IAssetReader, AssetReader>(); else mContainer.AddTransient<IAssetReader, AssetReader>();
+            var factory = new AssetReaderFactory(mContainer);
+
+            var first = factory.CreateReader(WritePackage("First"));
+            factory.CreateReader(WritePackage("Second")).Dispose();
+
+            Assert.Equal(new[] { "Automations/Main.xml" }, first.GetFiles());
+            first.Dispose();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Torrovio.Deployment.Design.Services
     /// <summary>
     /// Provides methods to get asset package information.
     /// </summary>
-    [Service(typeof(IAssetReader), ServiceType.Singleton, SupportedContainers.All)]
+    [Service(typeof(IAssetReader), ServiceType.Transient, SupportedContainers.All)]
 	public class AssetReader: IAssetReader, IDisposable, IAssetReaderInitialization
 	{
         private IRuntimePackage mAssetPackage;
