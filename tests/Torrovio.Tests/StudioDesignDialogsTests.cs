@@ -301,6 +301,22 @@ namespace Torrovio.Tests
             Assert.True(dialog.CloseWindow);
         }
 
+        // The LINQ editor's condition: Parameter with no parameter chosen is refused; switched to Value, the constant is submitted.
+        [Fact]
+        public void LinqCondition_SubmitsAValueAfterAParameterWasRefused()
+        {
+            var dialog = new LinqConditionViewModel(Commands, null, null, null, null, Mock.Of<IDIProvider>());
+
+            dialog.ValueSource = ValueSource.Parameter;
+            dialog.SubmitCommand.Execute(null);
+            Assert.False(dialog.CloseWindow);
+
+            dialog.ValueSource = ValueSource.Constant;
+            dialog.SubmitCommand.Execute(null);
+            Assert.True(dialog.CloseWindow);
+            Assert.Equal(ValueSource.Constant, dialog.Result.ValueSource);
+        }
+
         // WhatsNewSettingsService shows the dialog for the configured what's-new version.
         [Fact]
         public void WhatsNew_ShowsTheConfiguredVersion()

@@ -374,6 +374,7 @@ namespace Torrovio.Design.ViewModels
         {
             if (this.ValueSource == ValueSource.Constant)
             {
+                this.ClearErrors(nameof(this.ParameterName));
                 return !this.HasErrors;
             }
 
