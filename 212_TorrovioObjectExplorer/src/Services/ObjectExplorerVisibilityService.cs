@@ -56,9 +56,9 @@ namespace Torrovio.ObjectExplorer.Services
          switch (paletteVisibility)
          {
             case PaletteVisibility.AlwaysHide:
-               return false;
-            case PaletteVisibility.AlwaysShow:
                return true;
+            case PaletteVisibility.AlwaysShow:
+               return false;
          }
 
          // Key components are always invisible.
