@@ -166,6 +166,27 @@ namespace Torrovio.Tests
             }
         }
 
+        // Two connections to the same MessageManifest ResetState method: both point to its deprecated id.
+        [Fact]
+        public void ConvertToMessageManifest_UpdatesEveryConnectionToTheSameMethod()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "Main-" + Guid.NewGuid().ToString("N") + ".pAutomation");
+            string connection = "<ConnectionBlock><ConnectableUniqueId Value=\"Automator-1\\ConnectableMethod-1\" /><DisplayName Value=\"ResetState\" /></ConnectionBlock>";
+            File.WriteAllText(file, "<Automation><RaltaRix.Automation.ConnectableMethod Id=\"ConnectableMethod-1\"><InstanceTypeName Value=\"RaltaRix.ApplicationFramework.MessageManifest.MessageManifest\" /><DisplayName Value=\"ResetState\" />" +
+                "</RaltaRix.Automation.ConnectableMethod><RaltaRix.Automation.Automator Id=\"Automator-1\">" + connection + connection + "</RaltaRix.Automation.Automator></Automation>");
+            try
+            {
+                var step = new ConvertToMessageManifestStep(Mock.Of<IProjectHelper>(p => p.GetDesignComponentProjectFiles() == new[] { file }), Persistence, Mock.Of<IConsoleLogger>());
+
+                Assert.Equal(StepResult.Success, step.Run());
+                Assert.Equal(new[] { "Automator-1\\Deprecated-1", "Automator-1\\Deprecated-1" }, XElement.Load(file).Descendants("ConnectableUniqueId").Select(n => n.Attribute("Value").Value));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void Step_RunsOnlyWhenItsFlagOrRunAllIsSet()
         {

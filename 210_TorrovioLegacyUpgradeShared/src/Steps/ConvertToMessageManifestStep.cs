@@ -359,8 +359,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                             LogMessage($"Updating InstanceName for '{displayValue}()' ConnectionBlock to '{INSTANCE_NAME}'");
                             instanceNameObj?.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, INSTANCE_NAME);
                         }
-                        //Processed connectionBlock will be removed from the list to avoid item lookup for each of the ConnectionBlock
-                        manifestConnectableMethods.Remove(connectableMethodId);
                         break;
                     }
                 }
@@ -374,8 +372,6 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                         //Updating Deprecated properties
                         LogMessage($"Updating Deprecated Id for 'This {displayValue}' ConnectionBlock");
                         connectableId.SetAttributeValue(DesignCompXmlConsts.VALUE_ATTRIBUTE, memberConnectableId.Replace(DesignCompXmlConsts.CONNECTABLE_PROPERTIES_NODE, DesignCompXmlConsts.DEPRECATED_NODE));
-                        //Processed connectionBlock will be removed from the list to avoid item lookup for each of the ConnectionBlock
-                        manifestConnectableProperties.Remove(connectablePropertyId);
                         break;
                     }
                 }
