@@ -187,6 +187,30 @@ namespace Torrovio.Tests
             }
         }
 
+        // An application with a windows adapter: its xray master keeps the checksum of the application file as the step saved it.
+        [Fact]
+        public void UpdateAdapterProperties_StoresTheChecksumOfTheSavedApplication()
+        {
+            string master = Guid.NewGuid().ToString("N");
+            var application = Path.Combine(Path.GetTempPath(), "App-" + Guid.NewGuid().ToString("N") + ".pApplication");
+            var xray = Path.Combine(Path.GetTempPath(), master + ".app.xray");
+            File.WriteAllText(application, "<Application><RaltaRix.Adapters.Windows.WindowsAdapter Id=\"WindowsAdapter-1\"><XrayMasterNames Value=\"" + master + ".app.xray\" /></RaltaRix.Adapters.Windows.WindowsAdapter></Application>");
+            File.WriteAllText(xray, "{\"AdapterChecksums\":{\"WindowsAdapter-1\":\"OLD\"}}");
+            try
+            {
+                var step = new UpdateAdapterPropertiesStep(Mock.Of<IProjectHelper>(p => p.GetProjectFiles() == new[] { application, xray }), Persistence, Mock.Of<IConsoleLogger>(),
+                    new FileService(new Mock<ILogger>().Object), new ChecksumService());
+
+                Assert.Equal(StepResult.Success, step.Run());
+                Assert.Equal(new ChecksumService().GenerateFileChecksum(application), (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(xray))["AdapterChecksums"]["WindowsAdapter-1"]);
+            }
+            finally
+            {
+                File.Delete(application);
+                File.Delete(xray);
+            }
+        }
+
         [Fact]
         public void Step_RunsOnlyWhenItsFlagOrRunAllIsSet()
         {

@@ -67,9 +67,9 @@ namespace Torrovio.LegacyUpgrade.Shared.Steps
                     var fileDocument = new XDocument().Parse(content);
                     var rootNode = fileDocument.Root;
                     MigrateUniversalWebAdapterProperty(rootNode);
-                    MigrateWindowsAdapter(rootNode, file);
                     var updatedFile = fileDocument.Serialize();
                     mPersistenceService.Save(file, updatedFile);
+                    MigrateWindowsAdapter(rootNode, file);
                 }
             }
             catch (System.Exception ex){                
