@@ -62,12 +62,12 @@ namespace Torrovio.RASL.Design.Recording.Services
                 {
                     if (CheckForSpecialCharacters(elementName, item))
                         return item;
-                    if (System.Text.RegularExpressions.Regex.IsMatch(elementName, @"\d$"))
-                    {
-                        string elementWithoutLastDigit = elementName.Substring(0, elementName.Length - 1);
-                        return FindUIElement(elementWithoutLastDigit, uiElements);
-                    }
                 }
+            }
+            if (System.Text.RegularExpressions.Regex.IsMatch(elementName, @"\d$"))
+            {
+                string elementWithoutLastDigit = elementName.Substring(0, elementName.Length - 1);
+                return FindUIElement(elementWithoutLastDigit, uiElements);
             }
             mLogger.LogError<RecordingImportSession>(StudioLoggerConsts.AI, $"FindUIElement Unable to find UIElement for elementName: {elementName}");
             return null;
