@@ -175,6 +175,11 @@ namespace Torrovio.Recording.ViewModels
 
         protected internal override void UpdateExecute(object parameter)
         {
+            if (!this.Validate())
+            {
+                return;
+            }
+
             try
             {
                 this.stepModelService.UpdateManualStep(this.Name, this.Action, this.MethodDescriptor, this.ValueTarget, this.ExitPointParameter, this.Variable);

@@ -856,6 +856,9 @@ namespace Torrovio.Recording.ViewModels
 
         protected internal virtual void UpdateExecute(Object parameter)
         {
+            if (!Validate())
+                return;
+
             try
             {
                 mLogger.LogInformation<StepViewModel>(StudioLoggerConsts.RECORDING, $"Step created - editor invoked - saving step {Name}: {Action.DisplayName}.");
