@@ -41,7 +41,7 @@ namespace Torrovio.Studio.ViewModels
         private IDebuggerService mDebuggerService;
 
         /// <summary>
-        /// Not readonly: NotifyWorkspaceClosed unsubscribes from it and sets it to null.
+        /// Not readonly: Dispose unsubscribes from it and sets it to null.
         /// </summary>
         private IWorkspaceMonitorService mWorkspaceMonitorService;
 
@@ -168,9 +168,8 @@ namespace Torrovio.Studio.ViewModels
             // showing the control.
             if (mStateChangeService != null)
             {
-                // This handler, the monitor handler and the debugger handler are removed in
-                // NotifyWorkspaceClosed; the index and content provider handlers are removed in
-                // Dispose.
+                // This handler, the monitor, debugger, index and content provider handlers are
+                // removed in Dispose.
                 mStateChangeService.StateChanged += StateChangeService_StateChanged;
             }
 
@@ -484,29 +483,8 @@ namespace Torrovio.Studio.ViewModels
         /// <inheritdoc/>
         public override void NotifyWorkspaceClosed(string workspace)
         {
-            // Each handler is removed before its field is nulled, so a later close finds null and
-            // skips it; afterwards the getters fall back to their null-service results.
-            if (mStateChangeService is not null)
-            {
-                mStateChangeService.StateChanged -= StateChangeService_StateChanged;
-                mStateChangeService = null;
-            }
-
-            if (mWorkspaceMonitorService != null)
-            {
-                mWorkspaceMonitorService.WorkspaceFileChanged -= WorkspaceMonitorService_WorkspaceFileChanged;
-                mWorkspaceMonitorService = null;
-            }
-
-            if (mDebuggerService is not null)
-            {
-                mDebuggerService.StateChanged -= DebuggerService_StateChanged;
-                mDebuggerService = null;
-            }
-
-            // The base notification runs last, after this class has let go of its own
-            // subscriptions.
-            base.NotifyWorkspaceClosed(workspace);
+            // The studio window keeps this view model for the next workspace it opens, so nothing
+            // is let go here; Dispose releases the services and subscriptions.
         }
 
         /// <inheritdoc/>
@@ -847,11 +825,32 @@ namespace Torrovio.Studio.ViewModels
         #endregion Private methods
 
         /// <summary>
-        /// Removes the two subscriptions NotifyWorkspaceClosed leaves in place; a second call finds
-        /// the fields null and does nothing.
+        /// Removes the subscriptions; each handler is removed before its field is nulled, so a
+        /// second call finds the fields null and does nothing.
         /// </summary>
         public void Dispose()
         {
+            if (mStateChangeService is not null)
+            {
+                mStateChangeService.StateChanged -= StateChangeService_StateChanged;
+                mStateChangeService = null;
+            }
+
+            if (mWorkspaceMonitorService != null)
+            {
+                mWorkspaceMonitorService.WorkspaceFileChanged -= WorkspaceMonitorService_WorkspaceFileChanged;
+                mWorkspaceMonitorService = null;
+            }
+
+            if (mDebuggerService is not null)
+            {
+                mDebuggerService.StateChanged -= DebuggerService_StateChanged;
+                mDebuggerService = null;
+            }
+
+            // The base lets go of its workspace events subscription in its close notification.
+            base.NotifyWorkspaceClosed(null);
+
             if (mExplorerContentProvider != null)
             {
                 mExplorerContentProvider.SelectionChanged -= ExplorerContentProvider_SelectionChanged;
