@@ -264,6 +264,20 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void ContextNamedOnTheCommandLineIsTheOneOfThatNameAmongSeveral()
+        {
+            var package = Package("p",
+                new FileManifest { Id = "prod", File = "Contexts/Production.context", FileType = PackageFileType.Context },
+                new FileManifest { Id = "test", File = "Contexts/Test.context", FileType = PackageFileType.Context });
+            var fileService = Fake.Of<IFileService>(out var fileServiceFake);
+            fileServiceFake.On("GetFileNameWithoutExtension", args => Path.GetFileNameWithoutExtension((string)args[0]));
+            var options = Fake.Of<IRuntimeOptionsService>(out var optionsFake);
+            optionsFake.Returns("GetOptions", new RuntimeOptions { ContextName = "test" });
+
+            Assert.Equal("test", new RuntimeContextIdResolver(fileService, options, Fake.Of<ILogger>()).GetContextId(package));
+        }
+
+        [Fact]
         public void NestedChildPackageThatFailsIsSkippedButATopLevelOneThrows()
         {
             var nested = Package("nested");

@@ -65,7 +65,7 @@ namespace Torrovio.Runtime.Core.Services
             // try and find a context that matches the context name, ignoring case.
             var manifest = runtimePackage.GetManifest(true);
             var contextFile = manifest.Files.FirstOrDefault(f => f.FileType == PackageFileType.Context
-                    && mFileService.GetFileNameWithoutExtension(options.ContextName).Equals(options.ContextName, StringComparison.OrdinalIgnoreCase));
+                    && mFileService.GetFileNameWithoutExtension(f.File).Equals(options.ContextName, StringComparison.OrdinalIgnoreCase));
 
             if (contextFile == null)
             {
