@@ -240,5 +240,24 @@ namespace Torrovio.Tests
             debugger.RunToLink("main", 2);
             Assert.Equal(new[] { 1, 2 }, stops);
         }
+
+        [Fact]
+        public void ATestThatStartsTheRuntimeAsksForItToBeStoppedAfterwards()
+        {
+            bool running = false;
+            var runtime = new Mock<Torrovio.Design.Services.IRuntimeService>();
+            runtime.Setup(r => r.IsRunning).Returns(() => running);
+            runtime.Setup(r => r.Start(It.IsAny<IEnumerable<ComponentIdentity>>(), It.IsAny<ComponentIdentity>(), false, true, false)).Callback(() => running = true);
+            bool hasEntryPoint = true;
+            string error = null;
+            var helper = new Mock<Torrovio.Design.Services.IAutomationTestHelper>();
+            helper.Setup(h => h.CanTest(It.IsAny<IAutomator>(), out hasEntryPoint, out error)).Returns(true);
+            var debugger = new StandardAutomationDebugger(runtime.Object, null, null, null, null, new Mock<IMessageService>().Object, new Mock<IComponentDictionaryService>().Object,
+                new Mock<IAutomationDebugger>().Object, helper.Object, new Mock<ILogger>().Object, null, null, null, new Mock<Torrovio.RaltaRix.Services.IRuntimeStatusService>().Object);
+
+            debugger.TestAutomation("main", false, new object[0], false);
+
+            runtime.Verify(r => r.RunTest(It.IsAny<ComponentIdentity>(), It.Is<Torrovio.Runtime.Core.TestRunConfig>(c => c.StopAfterExecute), It.IsAny<object[]>(), false));
+        }
     }
 }

@@ -722,6 +722,8 @@ namespace Torrovio.Studio.Debugging.Services
 
             try
             {
+                // Read before Start: a runtime started for this test is stopped after it.
+                bool wasRunning = mRuntimeService.IsRunning;
                 mRuntimeService.Start( startupIds, automationId, attach, runningTest: true, startExternalRuntime: false );
                 // The flag always has a value here, so this is true only for automations without
                 // an entry point, which are run as event tests.
@@ -735,7 +737,7 @@ namespace Torrovio.Studio.Debugging.Services
 
                 mRuntimeService.RunTest(
                     automationId,
-                    new TestRunConfig { AutomationId = automationId,  StartApplications = startApplications, IsEventTest = hasEntryPoint == false, StopAfterExecute = !mRuntimeService.IsRunning },
+                    new TestRunConfig { AutomationId = automationId,  StartApplications = startApplications, IsEventTest = hasEntryPoint == false, StopAfterExecute = !wasRunning },
                     paramValues,
                     showUI);
 
