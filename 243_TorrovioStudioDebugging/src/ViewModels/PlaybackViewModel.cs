@@ -508,8 +508,7 @@ namespace Torrovio.Studio.Debugging.ViewModels
 
         private ExceptionDetailsModel GetExceptionDetailsModel(PlaybackStepModel step)
         {
-            var lastException = SelectedSession?.Steps.LastOrDefault(x => x.StepType == PlaybackStepType.Exception);
-            if(lastException is PlaybackExceptionStepModel playbackExceptionStepModel)
+            if(step is PlaybackExceptionStepModel playbackExceptionStepModel)
             {
                 return new ExceptionDetailsModel
                        {
