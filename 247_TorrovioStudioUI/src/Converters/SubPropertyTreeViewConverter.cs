@@ -33,8 +33,8 @@ namespace Torrovio.Studio.UI.Converters
                     if (itemParentTraverser.Template != null)
                     {
                         diff += (itemParentTraverser.Template.FindName("HeaderRow", itemParentTraverser) as FrameworkElement).Margin.Left;
-                        itemParentTraverser = itemParentTraverser.Parent as RadTreeViewItem;
                     }
+                    itemParentTraverser = itemParentTraverser.Parent as RadTreeViewItem;
                 }
                 diff = diff == 0 ? 14 : diff + 14;
                 (item.Template.FindName("HeaderRow", item) as FrameworkElement).Margin = new Thickness(diff, 0, 0, 0);
