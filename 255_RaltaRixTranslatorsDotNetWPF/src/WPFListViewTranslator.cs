@@ -519,7 +519,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (lstView == null)
                 throw new ArgumentNullException("o", string.Format(ARG_NULL_EX_LOG_MSG, o.Id));
 
-            ListViewItem item = GetListViewItemForIndex(index, lstView);
+            ListViewItem item = GetListViewItemForIndex(lstView.SelectedIndex, lstView);
             if (item == null)
             {
                 ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Warning, "WPFListViewTranslator.ClickContextMenuByIndex: Failed to get ListViewItem");
