@@ -202,6 +202,20 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void CheckingAPackageLeavesItsFileFreeToBeReplaced()
+        {
+            var loader = mContainer.GetInstance<IPackageLoader>();
+            var current = WritePackage("current");
+            var plain = Path.Combine(mFolder, "plain" + DeploymentConsts.PACKAGE_EXTENSION);
+            File.WriteAllText(plain, "not a package");
+            Assert.True(loader.IsValidPackage(current));
+            Assert.False(loader.IsValidPackage(plain));
+            // the check holds no handle: the file opens for writing with no sharing
+            using (new FileStream(current, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            using (new FileStream(plain, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        [Fact]
         public void LocalCacheCopiesThePackageIntoTheFolderOfItsRuntimeVersionAndRenewsAChangedCopy()
         {
             var downloads = Path.Combine(mFolder, "Downloads");

@@ -78,9 +78,9 @@ public class PackageLoader : IPackageLoader {
         try {
             var packageStreamProvider = mStreamProviderFactory.CreateFileStreamProvider(packageUri);
             string packageName = Path.GetFileNameWithoutExtension(packageUri);
-            Stream packageStream = packageStreamProvider.OpenStream();
+            using Stream packageStream = packageStreamProvider.OpenStream();
 
-            var runtimePackage = mRuntimePackageFactory.Create(packageName, packageUri, packageStream);
+            using var runtimePackage = mRuntimePackageFactory.Create(packageName, packageUri, packageStream);
             var runtimeVersion = runtimePackage.GetManifest(throwIfNotFound: true).RuntimeVersion;
 
             return runtimeVersion?.Major == 25; // Return true if the package matches the supported runime.
