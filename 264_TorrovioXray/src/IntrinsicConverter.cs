@@ -15,6 +15,10 @@ namespace Torrovio.Xray
             {
                 serializer.Serialize(writer, value);
             }
+            else
+            {
+                writer.WriteNull();
+            }
         }
     }
 }

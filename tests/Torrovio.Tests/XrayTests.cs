@@ -297,5 +297,22 @@ namespace Torrovio.Tests
 
             Assert.Equal(new[] { "Name", "Text" }, merged.TypeAttributes[typeof(XrayButton).FullName].AttributeCollectionDictionary.Keys.OrderBy(k => k));
         }
+
+        /// <summary>An object with an intrinsic written by the intrinsic converter, and a property after it.</summary>
+        private sealed class IntrinsicHolder
+        {
+            [Newtonsoft.Json.JsonConverter(typeof(IntrinsicConverter<int>))]
+            public Intrinsic<int> Position { get; set; }
+
+            public int Index { get; set; }
+        }
+
+        [Fact]
+        public void AChangedIntrinsicIsWrittenAsNullAndTheObjectStaysValidJson()
+        {
+            var holder = new IntrinsicHolder { Position = new Intrinsic<int> { Value = 3, Changed = true }, Index = 1 };
+
+            Assert.Equal("{\"Position\":null,\"Index\":1}", Newtonsoft.Json.JsonConvert.SerializeObject(holder));
+        }
     }
 }
