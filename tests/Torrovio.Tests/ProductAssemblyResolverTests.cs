@@ -53,5 +53,16 @@ namespace Torrovio.Tests
                 Assert.Equal("Moq", Assembly.Load("Torrovio.Extra").GetName().Name);
             }
         }
+
+        [Fact]
+        public void ACachePathSetInTheConfigurationHoldsTheCacheOfEachProduct()
+        {
+            var configuration = new Moq.Mock<Torrovio.Updater.Configuration.IConfiguration>();
+            configuration.Setup(c => c.GetValue("cachePath")).Returns(mTemp);
+            var environmentType = typeof(ProductAssemblyResolver).Assembly.GetType("Torrovio.Updater.TypeManagement.ProductEnvironment");
+            var environment = (IProductEnvironment)Activator.CreateInstance(environmentType, configuration.Object);
+
+            Assert.Equal(Path.Combine(mTemp, "Runtime3"), environment.GetCachePath("Runtime3"));
+        }
     }
 }

@@ -214,8 +214,9 @@ namespace Torrovio.Updater.TypeManagement
 
 		/// <summary>
 		/// Gets the product cache folder for the given product, which doesn't 
-		/// end with '/'. The path name is created from the product folder
-		/// and the standard relative cache path.
+		/// end with '/'. The path name is created from the configured cache path
+		/// and the product name, or else from the product folder and the standard
+		/// relative cache path.
 		/// </summary>
 		/// <param name="productName"></param>
 		/// <returns></returns>
@@ -225,7 +226,7 @@ namespace Torrovio.Updater.TypeManagement
 			{
 				throw new ArgumentNullException("productName");
 			}
-			string path = string.Empty;
+			string path = mConfiguration.GetValue(CONFIG_CACHE_PATH);
 
 			if (string.IsNullOrEmpty(path))
 			{

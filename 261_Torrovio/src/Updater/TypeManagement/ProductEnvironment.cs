@@ -211,7 +211,7 @@ namespace Torrovio.Updater.TypeManagement
         {
             if (string.IsNullOrEmpty(productName)) throw new ArgumentNullException("productName");
 
-            string cachePath = String.Empty;
+            string cachePath = mConfiguration.GetValue(CONFIG_CACHE_PATH);
             if (string.IsNullOrEmpty(cachePath))
             {
                 cachePath = Path.Combine(GetProductPath(productName, true), EMPTY_CACHE_PATH);

@@ -297,7 +297,7 @@ namespace Torrovio.Updater.TypeManagement
                 throw new ArgumentNullException(nameof(productName));
             }
 
-            string cache = string.Empty;
+            string cache = this.mConfiguration.GetValue(CONFIG_CACHE_PATH);
 
             if (string.IsNullOrEmpty(cache))
             {
