@@ -673,14 +673,13 @@ namespace RaltaRix.Translators.DotNet.Virtual
                         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
                             $"{nameof(BaseDotNetTranslator)}.{nameof(RemoveEventSink)}: Stop listening for event:{eventName}");
                         sink.StopListening();
+
+                        // The sink leaves the dictionary only once it no longer listens.
+                        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
+                            $"{nameof(BaseDotNetTranslator)}.{nameof(RemoveEventSink)}: Remove sink with key:{sinkKey} and control ID:{virtualControlUri.Id}");
+                        mEventSinkFromKey.Remove(sinkKey);
                     }
                 }
-
-                // Clean out the reference count whether we were
-                // greater than 0 or not.
-                ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info,
-                    $"{nameof(BaseDotNetTranslator)}.{nameof(RemoveEventSink)}: Remove sink with key:{sinkKey} and control ID:{virtualControlUri.Id}");
-                mEventSinkFromKey.Remove(sinkKey);
             }
         }
 

@@ -178,6 +178,30 @@ namespace Torrovio.Tests
 
             Assert.IsType<TextBoxTranslator>(manager.GetTranslator(new TextBox()));
         }
+
+        private class Ticker
+        {
+            public event EventHandler Ticked;
+            public int Listeners => Ticked?.GetInvocationList().Length ?? 0;
+        }
+
+        [Fact]
+        public void AnEventSubscribedTwiceIsHeardUntilItIsUnsubscribedTwice()
+        {
+            TranslatorManager manager = LoadTranslators(out ObjectCollectionManager objects);
+            CVirtualControlTranslator translator = manager.GetTranslator(new TextBox());
+            var ticker = new Ticker();
+            ulong handle = objects.GetObjectId(ticker);
+            var uri = new ObjectUri(handle);
+
+            translator.SubscribeToEvent(ref uri, handle, "Ticked");
+            translator.SubscribeToEvent(ref uri, handle, "Ticked");
+            translator.UnsubscribeFromEvent(ref uri, handle, "Ticked");
+            Assert.Equal(1, ticker.Listeners);
+            translator.UnsubscribeFromEvent(ref uri, handle, "Ticked");
+            Assert.Equal(0, ticker.Listeners);
+        }
+
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.Bool)]
         private delegate bool RegisterHandlerMethod(IntPtr hwnd, uint message, IntPtr handler, uint timing);
