@@ -202,6 +202,11 @@ namespace RaltaRix.Translators.DotNet.Infragistics
       {
         ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(EnsureVisible), "'Visible'");
       }
+
+      if (!global::Translators.DotNet.Common.Utilities.InvokeOverloadedMethod(item, null, "BringIntoView", Type.EmptyTypes, out _))
+      {
+        ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, nameof(EnsureVisible), "'BringIntoView'");
+      }
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Moq;
+using RaltaRix.Translators.DotNet.Infragistics;
 using RaltaRix.Translators.DotNet.Virtual;
 using RaltaRix.Translators.DotNet.WindowsForms;
 using RaltaRix.Virtual.Interfaces;
@@ -200,6 +201,38 @@ namespace Torrovio.Tests
             Assert.Equal(1, ticker.Listeners);
             translator.UnsubscribeFromEvent(ref uri, handle, "Ticked");
             Assert.Equal(0, ticker.Listeners);
+        }
+
+        // a vendor list view as its translator reaches it: the items collection and an item that scrolls into view
+        private class ListItem
+        {
+            public bool Visible { get; set; } = true;
+            public bool InView { get; private set; }
+            public void BringIntoView() => InView = true;
+        }
+
+        private class ListItems
+        {
+            public readonly ListItem[] All = { new ListItem(), new ListItem() };
+            public ListItem GetItem(int index) => All[index];
+        }
+
+        private class VendorListView
+        {
+            public ListItems Items { get; } = new ListItems();
+        }
+
+        [Fact]
+        public void AVendorListViewsItemMadeVisibleIsScrolledIntoView()
+        {
+            TranslatorManager manager = LoadTranslators(out ObjectCollectionManager objects);
+            var items = new UltraListViewTranslator(manager.GetTranslator(new TextBox()).Broker, null);
+            var list = new VendorListView();
+            var uri = new ObjectUri(objects.GetObjectId(list));
+
+            items.EnsureVisible(ref uri, 1);
+            Assert.True(list.Items.All[1].InView);
+            Assert.False(list.Items.All[0].InView);
         }
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
