@@ -77,5 +77,24 @@ namespace Torrovio.Tests
             Assert.Null(new UltraGridFactory().CreateTarget(typeof(ITarget), Window("UltraGrid")));
             Assert.Null(new ActiveBar2TargetFactory().CreateTarget(typeof(ITarget), Window("ABSDynaBarCls")));
         }
+
+        // An assigned selection replaces the one before: what it leaves out is deselected, what it keeps is left as it is.
+        [Fact]
+        public void RendabexListsTakeAnAssignedSelectionInPlaceOfTheOldOne()
+        {
+            void Check(global::RaltaRix.Adapters.Targets.IListBoxTarget list)
+            {
+                var box = new Mock<global::RaltaRix.Virtual.Interfaces.IVirtualListBox>();
+                box.Setup(b => b.GetSelectedIndices(ref It.Ref<global::RaltaRix.Virtual.Interfaces.ObjectUri>.IsAny)).Returns(new[] { 0, 2 });
+                list.GetType().GetField("mVirtualListBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(list, box.Object);
+
+                list.SelectedIndices = new[] { 2, 3 };
+                box.Verify(b => b.SetSelected(ref It.Ref<global::RaltaRix.Virtual.Interfaces.ObjectUri>.IsAny, 0, false), Times.Once());
+                box.Verify(b => b.SetSelected(ref It.Ref<global::RaltaRix.Virtual.Interfaces.ObjectUri>.IsAny, 2, false), Times.Never());
+                box.Verify(b => b.SetSelected(ref It.Ref<global::RaltaRix.Virtual.Interfaces.ObjectUri>.IsAny, 3, true), Times.Once());
+            }
+            Check(new global::RaltaRix.Adapters.RENDABEX.Targets.RENDABEXListCtrlTarget());
+            Check(new global::RaltaRix.Adapters.RENDABEX.Targets.RENDABEXCommonListCtrlTarget());
+        }
     }
 }

@@ -99,6 +99,11 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 			get { return mVirtualListBox.GetSelectedIndices(ref mObjectId); }
 			set
 			{
+				foreach (int index in mVirtualListBox.GetSelectedIndices(ref mObjectId))
+				{
+					if (Array.IndexOf(value, index) < 0)
+						mVirtualListBox.SetSelected(ref mObjectId, index, false);
+				}
 				foreach (int index in value)
 				{
 					mVirtualListBox.SetSelected(ref mObjectId, index, true);

@@ -61,9 +61,14 @@ namespace RaltaRix.Adapters.RENDABEX.Targets
 		public int[] SelectedIndices
 		{
 			get => mVirtualListBox.GetSelectedIndices( ref mObjectId );
-			// Only ever selects. Indices already selected but missing from the new array stay
-			// selected, and a null array throws.
-			set{ foreach ( var i in value ) mVirtualListBox.SetSelected( ref mObjectId, i, true ); }
+			// Deselects the selected indices missing from the new array, then selects the new
+			// ones; a null array throws.
+			set
+			{
+				foreach ( var i in mVirtualListBox.GetSelectedIndices( ref mObjectId ) )
+					if ( Array.IndexOf( value, i ) < 0 ) mVirtualListBox.SetSelected( ref mObjectId, i, false );
+				foreach ( var i in value ) mVirtualListBox.SetSelected( ref mObjectId, i, true );
+			}
 		}
 
 		/// <summary>
