@@ -233,7 +233,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetCellValue", "'Value'");
 				return null;
 			}
-			return (string)value;
+			return value.ToString();
 		}
 
 		/// <summary>
