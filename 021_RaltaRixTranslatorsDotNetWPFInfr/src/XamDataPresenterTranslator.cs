@@ -281,7 +281,7 @@ namespace RaltaRix.Translators.DotNet.WPF.Infragistics
 
 			object[] val = { header };
 			Type[] arguments = { Type.GetType("System.String") };
-			if (!Utilities.GetProperty(fields, val, "IndexOf", out object index, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, arguments) || index == null)
+			if (!Utilities.InvokeOverloadedMethod(fields, val, "IndexOf", arguments, out object index) || index == null)
 			{
 				ScoutInterop.Trace(TraceSource.Framework, TraceLevel.Info, LOG_MESSAGE, "GetColumnIndexByHeader", "'IndexOf'");
 				return -1;
