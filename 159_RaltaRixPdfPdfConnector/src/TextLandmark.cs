@@ -122,11 +122,11 @@ namespace RaltaRix.Pdf.PdfConnector
             DocumentType type = this.Connector.DetectedDocumentType;
             if (type == null)
                 return false;
+            if (!ForRedaction)
+                return false;
             try
             {
                 this.Connector.SyncFusionStart();
-                if (!ForRedaction)
-                    return false;
                 // This uses the current value rectangle, not the stored one.
                 var rect = this.GetValueRect(false);
                 Connector.RedactOne(this.PageNumber, (float)rect.Left, (float)rect.Top, (float)rect.Right, (float)rect.Bottom, color);

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using PdfSharp.Drawing;
 using PdfSharp.Fonts;
@@ -137,6 +138,29 @@ namespace Torrovio.Tests
                     // No document type is loaded, so none is detected.
                     Assert.False(connector.GetValues(out DataTable values, out string documentType));
                     Assert.Equal(string.Empty, documentType);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // A landmark not marked for redaction redacts nothing and leaves no Syncfusion copy open behind it.
+        [Fact]
+        public void ALandmarkNotForRedactionLeavesNoSyncfusionCopyOpen()
+        {
+            string file = MakeForm();
+            try
+            {
+                using (var connector = Open(file))
+                {
+                    typeof(PdfConnector).GetProperty("DetectedDocumentTypes").SetValue(connector, new[] { new DocumentType() });
+                    var landmark = new TextLandmark { ForRedaction = false };
+                    typeof(DocumentTypeValue).GetField("mConnector", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(landmark, connector);
+
+                    Assert.False(landmark.Redact());
+                    Assert.Null(typeof(PdfConnector).GetField("mSfDoc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connector));
                 }
             }
             finally
