@@ -565,6 +565,8 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
             try
             {
                 returnCode = WinHllapiInterop.WinHLLAPICancelAsyncRequest(asyncTaskID, function);
+                if (returnCode == Constants.ReturnCodes.WHLLOK)
+                    FreeAsyncDataBuffer(asyncTaskID);
             }
             catch (InvalidOperationException ex)
             {
@@ -625,7 +627,12 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
             }
             finally
             {
-                Marshal.FreeHGlobal(ptrToData);
+                // A started request still writes into the buffer until it completes or is cancelled, so it is freed then.
+                if (ret == IntPtr.Zero)
+                    Marshal.FreeHGlobal(ptrToData);
+                else
+                    lock (mAsyncDataBuffers)
+                        mAsyncDataBuffers[ret] = ptrToData;
             }
             return ret.ToInt32();
             }
@@ -1016,7 +1023,28 @@ namespace RaltaRix.Adapters.Text.Host.WinHLLAPIHost
         /// </param>
         private void mMonitorForm_WinHLLAPIAsyncNotificationDelegate(IntPtr wparam)
         {
+            FreeAsyncDataBuffer(wparam);
             ThreadPool.QueueUserWorkItem(new WaitCallback(MakeAsyncNotificationRemotingCall), wparam);
+        }
+
+        /// <summary>
+        /// The native data buffers of started byte-array async requests, by task handle.
+        /// </summary>
+        private readonly Dictionary<IntPtr, IntPtr> mAsyncDataBuffers = new Dictionary<IntPtr, IntPtr>();
+
+        /// <summary>
+        /// Frees the native data buffer of an async request that completed or was cancelled.
+        /// </summary>
+        private void FreeAsyncDataBuffer(IntPtr asyncTaskID)
+        {
+            lock (mAsyncDataBuffers)
+            {
+                if (mAsyncDataBuffers.TryGetValue(asyncTaskID, out IntPtr buffer))
+                {
+                    mAsyncDataBuffers.Remove(asyncTaskID);
+                    Marshal.FreeHGlobal(buffer);
+                }
+            }
         }
 
         private ManualResetEvent mInboundCallPending = new ManualResetEvent(true);
