@@ -4,10 +4,12 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using RaltaRix.Adapters.Text.Host;
+using RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.COM;
 using RaltaRix.Adapters.Text.Host.Ericom.PowerTerm.Common;
 using RaltaRix.Adapters.Text.Host.NetManage.RUMBA.WinHllapi;
 using RaltaRix.Adapters.Text.Host.WinHllapi;
 using RaltaRix.Adapters.Text.Host.WinHllapi.HllapiDataParsers;
+using RaltaRix.Adapters.Text.Utilities;
 using Xunit;
 
 namespace Torrovio.Tests
@@ -73,6 +75,14 @@ namespace Torrovio.Tests
 
             Assert.Equal("@E", converter.ConvertToString('\r'));
             Assert.Equal("@0", converter.ConvertToString(System.Windows.Forms.Keys.Home));
+        }
+
+        [Fact]
+        public void ExtraKeysConverterGivesNewLineItsOwnToken()
+        {
+            var converter = new EXTRACOMHostKeysConverter();
+
+            Assert.Equal("<newline>", converter.ConvertToString(HostKeys.ExhostkeyNewLine));
         }
 
         [Fact]

@@ -98,7 +98,7 @@ namespace RaltaRix.Adapters.Text.Host.AttachmateWRQ.EXTRA.COM
             mHostKeysDictionary.Add(HostKeys.ExhostkeyHome, Keys.Home);
             mHostKeysDictionary.Add(HostKeys.ExhostkeyInsert, Keys.Insert);
             mHostKeysDictionary.Add(HostKeys.ExhostkeyMultiply, Keys.Print);
-            mHostKeysDictionary.Add(HostKeys.ExhostkeyNewLine, Keys.Shift | Keys.Tab);
+            mHostKeysDictionary.Add(HostKeys.ExhostkeyNewLine, "<newline>");
             mHostKeysDictionary.Add(HostKeys.ExhostkeyPrint, Keys.Print);
             mHostKeysDictionary.Add(HostKeys.ExhostkeyReset, Keys.Escape);
             mHostKeysDictionary.Add(HostKeys.ExhostkeyShiftOn, Keys.Shift);
