@@ -126,7 +126,7 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.COM
             if (value is string)
             {
                 if(((string)value).StartsWith("@"))
-                    return Text.Utilities.HostKeys.AtSign;
+                    return Enum.TryParse(((string)value).Substring(1), out Text.Utilities.HostKeys named) ? named : Text.Utilities.HostKeys.AtSign;
                 else
                     return (Text.Utilities.HostKeys)((string)value)[0];
             }
@@ -140,10 +140,11 @@ namespace RaltaRix.Adapters.Text.Host.Eltera.Drift.COM
                if (value is Text.Utilities.HostKeys)
                 {
                     Text.Utilities.HostKeys keyValue = (Text.Utilities.HostKeys)value;
+                    // A mapped host key lies above the character range, so it is written as "@" and its
+                    // name, which ConvertFrom reads back.
                     if (mHostKeysDictionary.Contains(keyValue))
                     {
-                        Keys mappedKey = (Keys)mHostKeysDictionary[keyValue];
-                        return new string((Char)mappedKey, 1);
+                        return "@" + keyValue;
                     }
                     else
                         return new string((Char)keyValue, 1);
