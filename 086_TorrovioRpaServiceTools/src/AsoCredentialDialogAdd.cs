@@ -103,12 +103,13 @@ namespace Torrovio.RpaService.Tools
                         Loaded = true
                     };
 
-                    // Only rows with a group can join an existing entry; an ungrouped row always
-                    // takes the else branch, even if a group named after its AppKey exists.
-                    if (!string.IsNullOrWhiteSpace(newApp.Group) && updatedCredsByGroup.ContainsKey(newApp.Group))
+                    // An ungrouped row's entry is named after its AppKey, so such a row joins an
+                    // existing entry of that name rather than replacing it.
+                    string groupName = string.IsNullOrWhiteSpace(newApp.Group) ? newApp.AppKey : newApp.Group;
+                    if (updatedCredsByGroup.ContainsKey(groupName))
                     {
                         // Update existing group
-                        var updatedCreds = updatedCredsByGroup[newApp.Group];
+                        var updatedCreds = updatedCredsByGroup[groupName];
                         updatedCreds.Applications.Add(newAppItem);
                         // Each row of a group overwrites the group's credentials in turn.
                         // CheckGroupCredsConsistency has already required every row of a group to
@@ -133,8 +134,7 @@ namespace Torrovio.RpaService.Tools
                                 { newAppItem },
                             DatePasswordChanged = DateTime.Now
                         };
-                        // An ungrouped row is keyed by its AppKey, and the indexer assignment
-                        // replaces any existing group with that name rather than adding to it.
+                        // An ungrouped row is keyed by its AppKey.
                         updatedCredsByGroup[credsItem.Name] = credsItem;
                     }
                 }

@@ -107,6 +107,23 @@ namespace Torrovio.Tests
             }
         }
 
+        [Fact]
+        public void UngroupedRowNamedLikeAnExistingGroupJoinsIt()
+        {
+            var office = new AsoCredentials { Name = "Office", UserName = "old" };
+            office.Applications.Add(new CredentialApplication { Name = "Mail" });
+            var existing = new Dictionary<string, AsoCredentials> { ["Office"] = office };
+            using (var dialog = NewDialog(existing, out var rows))
+            {
+                rows.Add(new NewApp { AppKey = "Office", UserName = "ann" });
+
+                var groups = (List<AsoCredentials>)dialog.GetType().GetProperty("UpdatedApplications", PRIVATE).GetValue(dialog);
+
+                Assert.Same(office, Assert.Single(groups));
+                Assert.Equal(new[] { "Mail", "Office" }, office.Applications.Select(a => a.Name));
+            }
+        }
+
         private static AsoCredentialDialogAdd NewDialog(Dictionary<string, AsoCredentials> existing, out BindingList<NewApp> rows)
         {
             var dialog = (AsoCredentialDialogAdd)Activator.CreateInstance(typeof(AsoCredentialDialogAdd), PRIVATE, null, new object[] { existing }, null);
