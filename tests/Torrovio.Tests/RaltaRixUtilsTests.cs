@@ -233,5 +233,34 @@ namespace Torrovio.Tests
             Assert.True(ConvertHelper.CanConvert(typeof(Greeter), typeof(IGreeter)));
             Assert.True(global::Torrovio.Studio.UI.Editors.Utils.ConvertHelper.CanConvert(typeof(Greeter), typeof(IGreeter)));
         }
+
+        [Fact]
+        public void StateSavedDuringAManifestUpdateIsWrittenWhenTheUpdateEnds()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            var scope = System.Security.Cryptography.DataProtectionScope.CurrentUser;
+            var state = new Moq.Mock<global::RaltaRix.Serialization.ICustomSerialization>();
+            state.Setup(s => s.Serialize(Moq.It.IsAny<System.Xml.XmlDocument>(), "Window", Moq.It.IsAny<IServiceProvider>()))
+                .Returns((System.Xml.XmlDocument d, string n, IServiceProvider p) => { var e = d.CreateElement(n); e.SetAttribute("width", "640"); return e; });
+            string width = null;
+            var read = new Moq.Mock<global::RaltaRix.Serialization.ICustomSerialization>();
+            read.Setup(s => s.Deserialize(Moq.It.IsAny<System.Xml.XPath.XPathNavigator>(), Moq.It.IsAny<IServiceProvider>()))
+                .Callback((System.Xml.XPath.XPathNavigator n, IServiceProvider p) => width = n.GetAttribute("width", ""));
+            try
+            {
+                var manifest = new global::RaltaRix.TypeManagement.SecureManifest(new ServiceContainer(), global::RaltaRix.TypeManagement.ManifestFile.Common, file, scope);
+                manifest.BeginUpdate();
+                manifest.SaveState("Window", state.Object);
+                Assert.False(System.IO.File.Exists(file));
+                manifest.EndUpdate();
+
+                new global::RaltaRix.TypeManagement.SecureManifest(new ServiceContainer(), global::RaltaRix.TypeManagement.ManifestFile.Common, file, scope).LoadState("Window", read.Object);
+                Assert.Equal("640", width);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
     }
 }

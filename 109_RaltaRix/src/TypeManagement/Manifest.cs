@@ -159,7 +159,7 @@ namespace RaltaRix.TypeManagement
             mLoaded = true;
         }
 
-        private void Save()
+        protected virtual void Save()
         {
             if (!EnvironmentProperties.WebEnvironment && mDocument != null)
             {
@@ -393,9 +393,12 @@ namespace RaltaRix.TypeManagement
         /// </remarks>
         public void EndUpdate()
         {
-            // Only decrements; a save deferred meanwhile stays recorded in mUpdatePending and is
-            // not written here.
+            // A save deferred meanwhile is written once the outermost update ends.
             mUpdateCount--;
+            if (mUpdateCount == 0 && mUpdatePending)
+            {
+                Save();
+            }
         }
 
         /// <remarks>

@@ -117,7 +117,7 @@ namespace RaltaRix.TypeManagement
 		/// <summary>
 		/// Persists to disk the actual manifest data.
 		/// </summary>
-		private void Save()
+		protected override void Save()
 		{
 			if (mDocument != null)
 			{
