@@ -177,8 +177,12 @@ namespace RaltaRix.Controls.CallScripting
 				PackagePart bitmapPart = pkg.GetPart(PackUriHelper.CreatePartUri(new Uri(Path.ChangeExtension(fileName,".bmp"), UriKind.Relative)));
 				if(bitmapPart != null)
 				{
-					Bitmap image = new Bitmap(bitmapPart.GetStream());
-					this.BackgroundImage = image;
+					// A copy keeps no hold on the part's stream, which closes with the package.
+					using(Stream bitmapStream = bitmapPart.GetStream())
+					using(Bitmap image = new Bitmap(bitmapStream))
+					{
+						this.BackgroundImage = new Bitmap(image);
+					}
 				}		
 			}
 		}
