@@ -46,6 +46,24 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void AnAutomationChangedByDetailsAloneHasTheDetailsInItsPrompt()
+        {
+            var assemblies = Mock.Of<IAssemblyLoaderService>(l => l.LoadByName("Torrovio.Autopilot.Design") == new AssemblyWrapper(typeof(PromptHelper).Assembly));
+            var map = new PromptMapService(new PromptMapResourceLoaderService(new Torrovio.Shared.Persistence.SerializerService()),
+                new PromptHelper(Mock.Of<Torrovio.Shared.IFileService>(), assemblies, Mock.Of<ILogger>()), Mock.Of<ILogger>());
+            Torrovio.AI.Models.PromptData sent = null;
+            var engine = new Mock<IAutopilotPromptEngine>();
+            engine.Setup(e => e.ExecutePrompt(It.IsAny<Torrovio.AI.Models.PromptData>())).Callback<Torrovio.AI.Models.PromptData>(p => sent = p);
+            var generator = new RaslGenerator(engine.Object, Mock.Of<IAutomationAIHelper>(), Mock.Of<ISerializerService>(), Mock.Of<Torrovio.Core.ComponentServices.IComponentInfoService>(),
+                Mock.Of<Torrovio.RaltaRix.Design.IStudioScopedAutomationHelper>(), Mock.Of<IControlTypePromptService>(), Mock.Of<IPromptClassifierService>(), Mock.Of<Torrovio.RASL.Parser.Services.IParser>(), Mock.Of<ILogger>());
+
+            // the summary is kept, only the details say what to change
+            generator.UpdateRasl(new global::RaltaRix.Design.ComponentIdentity[0], "entryPoint Main\n{\n}", "Greets the user.", "", "Log the greeting before showing it.");
+
+            Assert.Contains("Log the greeting before showing it.", map.GetUserPrompt(sent.Area, sent.PromptKey, sent.Placeholders));
+        }
+
+        [Fact]
         public void ARaslReplyIsCleanedOfStrayBracesAndOutParameters()
         {
             var helper = new PromptHelper(Mock.Of<Torrovio.Shared.IFileService>(), Mock.Of<IAssemblyLoaderService>(), Mock.Of<ILogger>());

@@ -131,7 +131,8 @@ namespace Torrovio.Autopilot.Design.Services
                     { "oldSummary", originalDescription }, //$NON-NLS-1$ //$NON-NLS-2$
                     { "newSummary", newDescription }, //$NON-NLS-1$ //$NON-NLS-2$
                     { "applicationsJson", applicationsJson }, //$NON-NLS-1$ //$NON-NLS-2$
-                    { "controlTypePrompt", controlTypePrompt } //$NON-NLS-1$ //$NON-NLS-2$
+                    { "controlTypePrompt", controlTypePrompt }, //$NON-NLS-1$ //$NON-NLS-2$
+                    { "newDetails", newDetails } //$NON-NLS-1$ //$NON-NLS-2$
                 }
             };
 
