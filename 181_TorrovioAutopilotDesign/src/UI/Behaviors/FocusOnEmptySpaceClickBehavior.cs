@@ -56,11 +56,8 @@ public class FocusOnEmptySpaceClickBehavior : Behavior<System.Windows.Controls.P
     }
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
-        // After an unload every handler is removed, including Loaded, so reloading the panel does
-        // not hook the host root again.
-        AssociatedObject.MouseDown -= OnMouseDown;
-        AssociatedObject.Loaded -= OnLoaded;
-        AssociatedObject.Unloaded -= OnUnloaded;
+        // Only the host root is released; the panel's own handlers stay until detaching, so
+        // reloading the panel hooks the host root again.
         UnhookHostRoot();
     }
     private void HookHostRoot()
