@@ -89,7 +89,7 @@ namespace Torrovio.Controls
 			fitting.HideOutPort = true;
 			this.BodyFittings.Add(fitting);
 			dataInfo = typeof(StringSwitch).GetProperty("MatchMode");
-			EditableFitting editableFitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.Boolean, "MatchMode", "MatchMode", this.MatchMode != null, base.Site);
+			EditableFitting editableFitting = new EditableFitting(this.InstanceUniqueId, dataInfo, FittingEditStyle.EditableDropDown, "MatchMode", "MatchMode", this.MatchMode != null, base.Site);
 			editableFitting.ShowEditedPrefix = true;
 			editableFitting.HideOutPort = true;
 			this.BodyFittings.Add(editableFitting);
