@@ -103,8 +103,7 @@ namespace Torrovio.Design.UI.Controls
 
 		private void SeeMoreTextBoxControl_Unloaded(object sender, RoutedEventArgs e)
 		{
-			// Loaded is detached too, so this setup runs at most once per instance.
-			Loaded -= SeeMoreTextBoxControl_Loaded;
+			// Loaded stays attached, so loading the control again (e.g. its tab shown again) subscribes anew.
 			SizeChanged -= SeeMoreTextBoxControl_SizeChanged;
 			Unloaded -= SeeMoreTextBoxControl_Unloaded;
 		}
