@@ -1212,7 +1212,7 @@ namespace Torrovio.Recording.ViewModels
 
         private string GetVariableName()
         {
-            if (mAction?.MemberUsage == MemberUsage.PropertySet)
+            if (mAction?.MemberUsage == MemberUsage.PropertySet || (mAction?.MemberUsage == MemberUsage.Method && !(Step is ManualStep)))
             {
                 if (Step.PrimaryInput.VariableInputInfo != null && !String.IsNullOrWhiteSpace(Step.PrimaryInput.VariableInputInfo.Name))
                     return Step.PrimaryInput.VariableInputInfo.Name;
