@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using Torrovio.RaltaRix;
 using Torrovio.Shared;
+using Torrovio.Shared.Persistence;
 
 namespace Torrovio.Studio.Plugin.DesignerServices
 {
@@ -40,6 +41,7 @@ namespace Torrovio.Studio.Plugin.DesignerServices
 		/// read back.
 		/// </summary>
 		private DesignerToolboxItemSerializer(SerializationInfo info, StreamingContext context)
+			: this(new SerializerService())
 		{
 			var assemblyName = (AssemblyName)info.GetValue(ASSEMBLY_NAME_KEY, typeof(AssemblyName));
 			var stream = (byte[])info.GetValue(STREAM_KEY, typeof(byte[]));
