@@ -151,9 +151,11 @@ namespace RaltaRix.Utils
                     if (unknownPtr != IntPtr.Zero)
                     {
                         Marshal.QueryInterface(unknownPtr, ref iid, out IntPtr intPtr);
+                        Marshal.Release(unknownPtr);
 
                         if (intPtr != IntPtr.Zero)
                         {
+                            Marshal.Release(intPtr);
                             return true;
                         }
                     }
