@@ -60,6 +60,27 @@ namespace Torrovio.Tests
             Assert.Same(aggregate, aggregate.GetRealException());
         }
 
+        private class Failing : System.ComponentModel.Component
+        {
+            public void Fail() { throw new FormatException("bad"); }
+        }
+
+        private class OtherThread : ISynchronizeInvoke
+        {
+            public bool InvokeRequired => true;
+            public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
+            public IAsyncResult BeginInvoke(Delegate method, object[] args) => throw new NotSupportedException();
+            public object EndInvoke(IAsyncResult result) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void MarshalledCallOnAnUnsitedComponentRaisesTheMembersOwnException()
+        {
+            global::RaltaRix.DynamicMembers.Extensions.ExtensionHelper.Initialize(new global::Moq.Mock<global::Torrovio.Shared.IDIContainer>().Object);
+            var ex = Record.Exception(() => SafeInvokeHelper.Invoke(new OtherThread(), new Failing(), typeof(Failing).GetMethod("Fail"), null));
+            Assert.IsType<FormatException>(ex.GetRealException());
+        }
+
         [Fact]
         public void SecureStringsKeepNullAndEmptyApart()
         {

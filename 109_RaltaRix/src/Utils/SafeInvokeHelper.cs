@@ -218,11 +218,11 @@ namespace RaltaRix.Utils
                 var designComponent = HierarchyHelper.GetDesignComponentForInstance(component);
                 if (designComponent != null)
                 {
-                    designComponentName = designComponent.Site.Name + "." + component.Site.Name;
+                    designComponentName = designComponent.Site?.Name + "." + component.Site?.Name;
                 }
                 else
                 {
-                    designComponentName = "Unknown DesignComp." + component.Site.Name;
+                    designComponentName = "Unknown DesignComp." + component.Site?.Name;
                 }
 
                 designComponentId = ExtendedProperty.GetUniqueId(component).ToString();
