@@ -168,5 +168,17 @@ namespace Torrovio.Tests
             plain.ReadOldestBatch(out read);
             Assert.Equal(data, read);
         }
+
+        [Fact]
+        public void CopiedEventKeepsItsUserAndHasMetadataOfItsOwn()
+        {
+            var original = new EventDataArgs("a", EventSource.Runtime) { UserId = "bob" };
+            var copy = new EventDataArgs(original);
+            copy.AddData(EventMetadataInstance.Create("step", EventMetadataType.Attribute, "1"));
+
+            Assert.Equal("bob", copy.UserId);
+            Assert.True(copy.Data.ContainsMetadataName("step"));
+            Assert.False(original.Data.ContainsMetadataName("step"));
+        }
     }
 }

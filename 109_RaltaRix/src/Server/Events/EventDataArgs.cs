@@ -294,13 +294,15 @@ namespace RaltaRix.Server.Events
             mContextLastEventName = eventDataArgs.ContextLastEventName;
             mContextLastEventTimeStamp = eventDataArgs.ContextLastEventTimeStamp;
             mContextTimeSinceLastEvent = eventDataArgs.ContextTimeSinceLastEvent;
-            mMetadata = eventDataArgs.Data;
+            mMetadata = new EventMetadata(eventDataArgs.Data);
             mProcessKey = eventDataArgs.ProcessKey;
             mProcessName = eventDataArgs.ProcessName;
             mProcessState = eventDataArgs.ProcessState;
             mSessionId = eventDataArgs.SessionId;
             mProcessId = eventDataArgs.ProcessId;
             mOperationId = eventDataArgs.OperationId;
+            mUserId = eventDataArgs.mUserId;
+            ParentOperationId = eventDataArgs.ParentOperationId;
             mAssociatedOperationIds.AddRange(eventDataArgs.AssociatedOperationIds);
             mAutomatedFlag = eventDataArgs.Automated;
         }
