@@ -2,6 +2,7 @@ using System;
 using Torrovio.Interop;
 using System.Runtime.InteropServices;
 using System.Reflection;
+using System.IO;
 
 namespace Torrovio.Interop
 {
@@ -86,7 +87,9 @@ namespace Torrovio.Interop
                         sIs64Bit = true;
                     }
 
-                    UnmanagedLibrary.LoadNativeLibrary(Assembly.GetExecutingAssembly(), sIs64Bit ? UTILITIES_MODULE_NAME64 : UTILITIES_MODULE_NAME32, out sUtilitiesLibrary);
+                    string moduleName = sIs64Bit ? UTILITIES_MODULE_NAME64 : UTILITIES_MODULE_NAME32;
+                    string folder = Array.Find(searchPath.Split(';'), f => File.Exists(Path.Combine(f, moduleName)));
+                    UnmanagedLibrary.LoadNativeLibrary(folder ?? Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), moduleName, out sUtilitiesLibrary);
 
                     sGetMainWindow = sUtilitiesLibrary.GetUnmanagedFunction<GetMainWindowDelegate>("GetMainWindow");
                     sGetVisibleMainWindow = sUtilitiesLibrary.GetUnmanagedFunction<GetVisibleMainWindowDelegate>("GetVisibleMainWindow");

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
@@ -95,7 +96,9 @@ namespace Torrovio.Interop
                   sIs64Bit = true;
                }
 
-               UnmanagedLibrary.LoadNativeLibrary(Assembly.GetExecutingAssembly(), sIs64Bit ? WINQUEUE_MODULE_NAME64 : WINQUEUE_MODULE_NAME32, out sWinQueueLibrary);
+               string moduleName = sIs64Bit ? WINQUEUE_MODULE_NAME64 : WINQUEUE_MODULE_NAME32;
+               string folder = Array.Find(searchPath.Split(';'), f => File.Exists(Path.Combine(f, moduleName)));
+               UnmanagedLibrary.LoadNativeLibrary(folder ?? Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), moduleName, out sWinQueueLibrary);
 
                sCreateQueue = sWinQueueLibrary.GetUnmanagedFunction<CreateQueueDelegate>("CreateQueue");
                sRegisterQueue = sWinQueueLibrary.GetUnmanagedFunction<RegisterQueueDelegate>("RegisterQueue");

@@ -182,5 +182,23 @@ namespace Torrovio.Tests
                 System.IO.File.Delete(notAnImage);
             }
         }
+
+        [Fact]
+        public void UtilitiesLibraryIsLookedForInTheSearchPath()
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            try
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(folder, IntPtr.Size == 8
+                    ? UtilitiesInterop.UTILITIES_MODULE_NAME64 : UtilitiesInterop.UTILITIES_MODULE_NAME32), "not a library");
+                var ex = Record.Exception(() => UtilitiesInterop.Initialize("missing;" + folder));
+                Assert.False(ex is System.IO.FileNotFoundException, ex?.Message);
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }
