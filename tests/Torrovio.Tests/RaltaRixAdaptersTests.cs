@@ -306,6 +306,21 @@ namespace Torrovio.Tests
             Assert.Equal(new[] { "12,Client,Appl", "13,Server,Core" }, list.GetFullTextList());
         }
 
+        [Fact]
+        public void AProgressBarHeardOnlyForItsMaximumRaisesMaximumValueReached()
+        {
+            var target = new Mock<global::RaltaRix.Adapters.Targets.IProgressBarTarget>();
+            target.Setup(t => t.ValueAsInt).Returns(100);
+            target.Setup(t => t.Maximum).Returns(100);
+            var bar = new global::RaltaRix.Adapters.Controls.ProgressBar();
+            var reached = new System.Threading.ManualResetEventSlim();
+            bar.MaximumValueReached += (s, e) => reached.Set();
+            bar.Initialize(target.Object);
+
+            target.Raise(t => t.ValueChanged += null, EventArgs.Empty);
+            Assert.True(reached.Wait(5000));
+        }
+
         [Theory]
         [InlineData("Ca*", "Cat", true)]
         [InlineData("C?t", "Cut", true)]

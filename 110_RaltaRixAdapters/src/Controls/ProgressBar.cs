@@ -16,13 +16,13 @@ namespace RaltaRix.Adapters.Controls
 	public class ProgressBar : Control
 	{
 		/// <summary>
-		/// Identity key whose presence in Events decides whether the target's ValueChanged is
-		/// hooked.
+		/// Identity key whose presence in Events, or that of MaximumValueReachedEvent, decides
+		/// whether the target's ValueChanged is hooked.
 		/// </summary>
 		[EventName("ValueChanged")]
 		protected static readonly object ValueChangedEvent = new object();
 		/// <summary>
-		/// This key has no target hookup of its own. It is raised only from OnValueChanged.
+		/// This key shares the target's ValueChanged hookup. It is raised only from OnValueChanged.
 		/// </summary>
 		[EventName("MaximumValueReached")]
 		protected static readonly object MaximumValueReachedEvent = new object();
@@ -100,9 +100,9 @@ namespace RaltaRix.Adapters.Controls
         {
             // Here the base call comes first, the opposite order from MonthCalendar.
             base.RegisterEvents();
-            // Only a ValueChanged handler hooks the target. MaximumValueReached arrives solely
-            // through this hookup, because it is raised from OnValueChanged.
-            if (this.Events[ValueChangedEvent] != null)
+            // A ValueChanged or a MaximumValueReached handler hooks the target. MaximumValueReached
+            // arrives solely through this hookup, because it is raised from OnValueChanged.
+            if (this.Events[ValueChangedEvent] != null || this.Events[MaximumValueReachedEvent] != null)
             {
                 this.ProgressBarTarget.ValueChanged += new EventHandler(this.OnValueChanged);
             }
@@ -111,7 +111,7 @@ namespace RaltaRix.Adapters.Controls
         protected override void UnregisterEvents()
         {
             base.UnregisterEvents();
-            if (this.Events[ValueChangedEvent] != null)
+            if (this.Events[ValueChangedEvent] != null || this.Events[MaximumValueReachedEvent] != null)
             {
                 this.ProgressBarTarget.ValueChanged -= new EventHandler(this.OnValueChanged);
             }
@@ -139,12 +139,12 @@ namespace RaltaRix.Adapters.Controls
 		{
 			add
 			{
-				// Same lazy target hookup as MonthCalendar.DateChanged.
-				this.AddEventHandler(ValueChangedEvent, value, new MethodInvoker(() => this.ProgressBarTarget.ValueChanged += new EventHandler(this.OnValueChanged)));
+				// Same lazy target hookup as MonthCalendar.DateChanged, unless a MaximumValueReached handler hooked it already.
+				this.AddEventHandler(ValueChangedEvent, value, new MethodInvoker(() => { if (this.Events[MaximumValueReachedEvent] == null) this.ProgressBarTarget.ValueChanged += new EventHandler(this.OnValueChanged); }));
 			}
 			remove 
 			{
-				this.RemoveEventHandler(ValueChangedEvent, value, new MethodInvoker(() => this.ProgressBarTarget.ValueChanged -= new EventHandler(this.OnValueChanged)));
+				this.RemoveEventHandler(ValueChangedEvent, value, new MethodInvoker(() => { if (this.Events[MaximumValueReachedEvent] == null) this.ProgressBarTarget.ValueChanged -= new EventHandler(this.OnValueChanged); }));
 			}
 		}
 		
@@ -153,12 +153,12 @@ namespace RaltaRix.Adapters.Controls
 		{
 			add
 			{
-				// No invoker is passed, so adding this handler alone does not hook the target.
-				this.AddEventHandler(MaximumValueReachedEvent, value);
+				// The target is hooked here unless a ValueChanged handler hooked it already.
+				this.AddEventHandler(MaximumValueReachedEvent, value, new MethodInvoker(() => { if (this.Events[ValueChangedEvent] == null) this.ProgressBarTarget.ValueChanged += new EventHandler(this.OnValueChanged); }));
 			}
 			remove 
 			{
-				this.RemoveEventHandler(MaximumValueReachedEvent, value);
+				this.RemoveEventHandler(MaximumValueReachedEvent, value, new MethodInvoker(() => { if (this.Events[ValueChangedEvent] == null) this.ProgressBarTarget.ValueChanged -= new EventHandler(this.OnValueChanged); }));
 			}
 		}
 
