@@ -75,7 +75,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 				DataTable table = GetTable(c as DataGrid);
 
 				if (table != null)
-					return table.Rows.Count;
+					return GetView(c as DataGrid).Count;
 
 				return -1;
 			}
@@ -201,9 +201,10 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 			else if (c is DataGrid)
 			{
 				DataTable table = GetTable(c as DataGrid);
+				DataView view = GetView(c as DataGrid);
 
-				if (table != null && row >= 0 && row < table.Rows.Count && column >= 0 && column < table.Columns.Count)
-					return table.Rows[row][column] == null ? string.Empty : table.Rows[row][column].ToString();
+				if (table != null && row >= 0 && row < view.Count && column >= 0 && column < table.Columns.Count)
+					return view[row].Row[column] == null ? string.Empty : view[row].Row[column].ToString();
 			}
 			else
 			{
@@ -308,8 +309,9 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 			else if (c is DataGrid)
 			{
 				DataTable table = GetTable(c as DataGrid);
+				DataView view = GetView(c as DataGrid);
 
-				if (row >= 0 && row < table.Rows.Count && column >= 0 && column < table.Columns.Count)
+				if (row >= 0 && row < view.Count && column >= 0 && column < table.Columns.Count)
 				{
 					string val = value;
 
@@ -320,7 +322,7 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 						ScoutInterop.Trace(TraceSource.All, TraceLevel.Error, failureReason);
 					}					
 					else
-						table.Rows[row][column] = newValue;
+						view[row].Row[column] = newValue;
 				}
 			}
 			else
@@ -986,6 +988,22 @@ namespace RaltaRix.Translators.DotNet.WindowsForms
 
             return null;
         }
+
+		/// <summary>
+		/// Returns the view whose row order the grid shows: the bound view, else the table's default view.
+		/// </summary>
+		private DataView GetView(DataGrid dataGrid)
+		{
+			DataTable table = GetTable(dataGrid);
+
+			if (table == null)
+				return null;
+
+			if (dataGrid.DataSource is DataView)
+				return (DataView)dataGrid.DataSource;
+
+			return table.DefaultView;
+		}
 		
 		private bool ConvertCellValue(Type cellDataType, string str, out object convertedValue, out string reason)
 		{

@@ -130,6 +130,28 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void AGridBoundToASortedViewIsReadAndWrittenInTheOrderItShows()
+        {
+            using (var form = new Form())
+            {
+                var table = new System.Data.DataTable();
+                table.Columns.Add("Item");
+                table.Rows.Add("Ink");
+                table.Rows.Add("Pens");
+                var grid = new DataGrid { DataSource = new System.Data.DataView(table) { Sort = "Item DESC" } };
+                form.Controls.Add(grid);
+                form.Show();
+
+                TranslatorManager manager = LoadTranslators(out ObjectCollectionManager objects);
+                var cells = Assert.IsType<DataGridTranslator>(manager.GetTranslator(grid));
+                var gridUri = new ObjectUri(objects.GetObjectId(grid));
+                Assert.Equal("Pens", cells.GetCellValue(ref gridUri, 0, 0));
+                cells.SetCellValue(ref gridUri, 1, 0, "Ink pots");
+                Assert.Equal(new object[] { "Ink pots", "Pens" }, new[] { table.Rows[0][0], table.Rows[1][0] });
+            }
+        }
+
+        [Fact]
         public void AListViewsItemsAreReadAsTheirText()
         {
             using (var form = new Form())
