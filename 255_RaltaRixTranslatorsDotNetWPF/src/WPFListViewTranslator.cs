@@ -372,7 +372,7 @@ namespace RaltaRix.Translators.DotNet.WPF
             object item = lstView.Items[index];
             ListViewItem lvi = lstView.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
 
-            return lvi != null && lvi.IsSelected;
+            return lvi != null ? lvi.IsSelected : lstView.SelectedItems.Contains(item);
         }
 
         /// <summary>
