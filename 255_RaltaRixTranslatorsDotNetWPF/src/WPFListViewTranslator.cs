@@ -430,6 +430,8 @@ namespace RaltaRix.Translators.DotNet.WPF
             if (lstView == null)
                 throw new ArgumentNullException("o", string.Format(ARG_NULL_EX_LOG_MSG, o.Id));
 
+            EnsureVisible(ref o, index);
+
             object item = lstView.Items.GetItemAt(index);
             ListViewItem listViewItem = lstView.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
 
