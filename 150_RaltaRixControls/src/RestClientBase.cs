@@ -957,7 +957,7 @@ namespace RaltaRix.Controls
             string value = string.Empty;
             foreach (RESTClientParameter item in mUriQueries)
             {
-                value += $"{item.Key}={item.Value}&";
+                value += $"{item.Key}={Uri.EscapeDataString(item.Value ?? string.Empty)}&";
             }
 
             return value.TrimEnd('&');

@@ -310,5 +310,15 @@ namespace Torrovio.Tests
                 loop.Loop();
             return completed ? iterations : -1;
         }
+
+        [Fact]
+        public void RestClientQueryStringFromItsParametersKeepsEachValueWhole()
+        {
+            var client = new RestClientBase();
+            client.UriQueryParameters.Add(new RestClientBase.RESTClientParameter { Key = "q", Value = "a b&c=d" });
+            client.UriQueryParameters.Add(new RestClientBase.RESTClientParameter { Key = "page", Value = "2" });
+
+            Assert.Equal("q=a%20b%26c%3Dd&page=2", client.SetUriQueryWithParameters());
+        }
     }
 }
