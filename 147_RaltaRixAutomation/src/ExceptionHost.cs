@@ -195,12 +195,12 @@ namespace RaltaRix.Automation
                             {
                                 try
                                 {
-                                    mExecutionTracker.RegisterArgs(mInitialArgs);
-                                    EventsHelper.Fire(NoExceptions, this, mInitialArgs);
+                                    mExecutionTracker.RegisterArgs(args);
+                                    EventsHelper.Fire(NoExceptions, this, args);
                                 }
                                 finally
                                 {
-                                    mExecutionTracker.UnregisterArgs(mInitialArgs);
+                                    mExecutionTracker.UnregisterArgs(args);
                                 }
                             }
                         }
@@ -223,11 +223,11 @@ namespace RaltaRix.Automation
 
 			if (mHasContext)
 			{
-				key = this.mInitialArgs.KeyContainer.GetKeyForContextId(this.CloneContextId);
+				key = args.KeyContainer.GetKeyForContextId(this.CloneContextId);
 			}
 			else
 			{
-				key = this.mInitialArgs.SessionId;
+				key = args.SessionId;
 			}
 
 			var val = this.mValuesFromKey[key] as Hashtable;
@@ -287,7 +287,7 @@ namespace RaltaRix.Automation
 				val["Exception"] = ex;
 				val["Message"] = ex.Message;
 
-				trigger.Fire(mInitialArgs);
+				trigger.Fire(args);
 
 				return true;
 			}

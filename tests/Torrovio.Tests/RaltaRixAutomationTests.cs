@@ -174,6 +174,33 @@ namespace Torrovio.Tests
             Assert.Throws<ApplicationException>(() => tracker.UnregisterArgs(inner));
         }
 
+        // Two runs of one flow reach the same Try block; the first one's exception is caught in the first one's run.
+        [Fact]
+        public void ATryBlockCatchesAnExceptionInTheRunItWasThrownIn()
+        {
+            var services = new ServiceContainer();
+            services.AddService(typeof(IComponentIndexService), new Torrovio.Core.RaltaRixServices.ComponentIndexService(null, null));
+            var broker = new global::RaltaRix.Automation.Runtime.ClonedInstanceBroker(services, null);
+            services.AddService(typeof(IClonedInstanceBroker), broker);
+            var automator = new Automator();
+            automator.Site = new ComponentSite(automator, "Automation", services, null);
+            var host = new ExceptionHost();
+            host.Site = new ComponentSite(host, "IfException", services, null);
+            host.SetPropertyValue(CatchHost.FIRST_EXCEPTION_EVENT_NAME, null, null);
+            host.GetInitialServicingEvent(CatchHost.FIRST_EXCEPTION_EVENT_NAME, out object trigger, out System.Reflection.EventInfo fired, null);
+            var caughtIn = new List<Guid>();
+            ((EventTrigger)trigger).Fired += (sender, e) => caughtIn.Add(e.SessionId);
+            var doCustomWork = typeof(ExceptionHost).GetMethod("DoCustomWork", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var first = new ExecutionEventArgs(new KeyContainer(broker), new LocalStack(automator), null);
+            var second = new ExecutionEventArgs(new KeyContainer(broker), new LocalStack(automator), null);
+
+            doCustomWork.Invoke(host, new object[] { null, new System.Collections.Hashtable(), new System.Collections.Hashtable(), first });
+            doCustomWork.Invoke(host, new object[] { null, new System.Collections.Hashtable(), new System.Collections.Hashtable(), second });
+            Assert.True(host.HandleException(new InvalidOperationException("first run"), new ExecutionEventArgs(first.KeyContainer, first.LocalStack, first)));
+
+            Assert.Equal(new[] { first.SessionId }, caughtIn);
+        }
+
         // An event block's handler: FireEvent queues it on a pool thread and tracks the execution it starts.
         private class QueuedListener : ConnectableEvent
         {
