@@ -321,9 +321,9 @@ namespace Torrovio.RobotRuntimeHelper.Services
         {
             // Discovery runs on the new UI thread before the window is built, so the caller of the
             // first show doesn't wait for it.
-            InitializeTestHarness();
             try
             {
+                InitializeTestHarness();
                 RunHostForm();
             }
             catch (ThreadAbortException)
