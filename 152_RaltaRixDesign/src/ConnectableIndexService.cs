@@ -32,6 +32,33 @@ namespace RaltaRix.Design
                 throw new RaltaRix.ServiceNotAvailableException(typeof(IDesignerShell));
 
             this.mCache = new ConnectableIndexServiceCache(mComponentIndexService);
+
+            IExtendedComponentIndexService extendedIndexService = this.mComponentIndexService as IExtendedComponentIndexService;
+            if (extendedIndexService != null)
+            {
+                extendedIndexService.Reloaded += new EventHandler(mComponentIndexService_Reloaded);
+                extendedIndexService.Cleared += new EventHandler(mComponentIndexService_Cleared);
+            }
+
+            IExtendedDesignerEventService designerShell = shell as IExtendedDesignerEventService;
+            if (designerShell != null)
+            {
+                designerShell.DesignerCreated += new System.ComponentModel.Design.DesignerEventHandler(designerShell_DesignerCreated);
+                designerShell.DesignerChangesDiscarded += new System.ComponentModel.Design.DesignerEventHandler(designerShell_DesignerChangesDiscarded);
+                designerShell.DesignerSaved += new DesignerEventExHandler(designerShell_DesignerSaved);
+                designerShell.DesignerDisposed += new System.ComponentModel.Design.DesignerEventHandler(designerShell_DesignerDisposed);
+            }
+
+            ISolutionService solutionService = serviceProvider.GetService(typeof(ISolutionService)) as ISolutionService;
+            if (solutionService != null)
+                solutionService.SolutionItemRemoving += new SolutionItemCancelEventHandler(solutionService_SolutionItemRemoving);
+
+            System.ComponentModel.Design.IComponentChangeService componentChangeService = serviceProvider.GetService(typeof(System.ComponentModel.Design.IComponentChangeService)) as System.ComponentModel.Design.IComponentChangeService;
+            if (componentChangeService != null)
+            {
+                componentChangeService.ComponentRemoving += new System.ComponentModel.Design.ComponentEventHandler(componentChangeService_ComponentRemoving);
+                componentChangeService.ComponentRename += new System.ComponentModel.Design.ComponentRenameEventHandler(componentChangeService_ComponentRename);
+            }
         }
 
         private bool CanRemove(ComponentIdentity uniqueId, string name, bool selfReferenceCheck)

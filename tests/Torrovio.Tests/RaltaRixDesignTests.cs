@@ -103,5 +103,25 @@ namespace Torrovio.Tests
 
             Assert.Equal(new[] { "removed" }, reported);
         }
+
+        [Fact]
+        public void ConnectableIndexServiceReportsARenameAndAClearedIndexAsChanges()
+        {
+            var index = new Moq.Mock<IExtendedComponentIndexService>();
+            var changes = new Moq.Mock<System.ComponentModel.Design.IComponentChangeService>();
+            var provider = new Moq.Mock<IServiceProvider>();
+            provider.Setup(p => p.GetService(typeof(IComponentIndexService))).Returns(index.Object);
+            provider.Setup(p => p.GetService(typeof(IDesignerShell))).Returns(Moq.Mock.Of<IDesignerShell>());
+            provider.Setup(p => p.GetService(typeof(System.ComponentModel.Design.IComponentChangeService))).Returns(changes.Object);
+            var service = new ConnectableIndexService(provider.Object);
+            int changed = 0;
+            service.Changed += (s, e) => changed++;
+
+            changes.Raise(c => c.ComponentRename += null, new System.ComponentModel.Design.ComponentRenameEventArgs(new System.ComponentModel.Component(), "old", "new"));
+            index.Raise(i => i.Reloaded += null, EventArgs.Empty);
+            index.Raise(i => i.Cleared += null, EventArgs.Empty);
+
+            Assert.Equal(2, changed);
+        }
     }
 }
