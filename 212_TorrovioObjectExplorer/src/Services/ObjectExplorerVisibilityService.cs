@@ -96,7 +96,7 @@ namespace Torrovio.ObjectExplorer.Services
          }
 
          // If this is a leaf element and the control supports hiding, allow it to be hidden
-         return itemModel.Items.Count == 1 &&
+         return itemModel.Items.Count == 0 &&
                 mObjectExplorerCapabilitiesService.SupportsFeature(component, ObjectExplorerFeature.HideShow);
       }
    }
