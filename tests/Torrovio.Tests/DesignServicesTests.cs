@@ -120,5 +120,37 @@ namespace Torrovio.Tests
 
             Assert.Equal(new[] { "Test", "Production" }, shown.Cast<PropertyDescriptor>().Select(p => p.Name));
         }
+
+        [Fact]
+        public void AStandardTypeCopiedToANewTypeKeepsItsMembersAfterARestart()
+        {
+            object saved = null;
+            StandardMembersService Start()
+            {
+                var standard = new StandardMembersConfig();
+                standard.Types.Add(new StandardTypeConfig
+                {
+                    FullName = typeof(System.Windows.Forms.Control).FullName,
+                    Properties = { new StandardPropertyConfig { Name = "Text" } },
+                    Methods = { new StandardMethodConfig { Name = "Focus" } },
+                });
+                var configuration = new Mock<Torrovio.Shared.IConfigurationService>();
+                configuration.Setup(c => c.Load(out standard)).Returns(true);
+                var persistence = new Mock<Torrovio.Shared.IPersistenceService>();
+                persistence.Setup(p => p.Save(It.IsAny<string>(), It.IsAny<object>())).Callback<string, object>((f, o) => saved = o).Returns(true);
+                persistence.Setup(p => p.Load<StandardMembersConfig>(It.IsAny<string>())).Returns(() => (StandardMembersConfig)saved);
+                var files = Mock.Of<Torrovio.Shared.IFileService>(f => f.FileExists(It.IsAny<string>()) == (saved != null));
+                return new StandardMembersService(Mock.Of<Torrovio.Shared.ILogger>(), configuration.Object, persistence.Object,
+                    Mock.Of<Torrovio.Shared.IConfigurationLocationService>(), files);
+            }
+
+            var first = Start();
+            first.CopyType(typeof(System.Windows.Forms.Control), typeof(System.Windows.Forms.Button));
+            first.AddProperty(typeof(System.Windows.Forms.Button), "FlatStyle");
+
+            var restarted = Start();
+            Assert.Equal(new[] { "Text", "FlatStyle" }, restarted.GetProperties(typeof(System.Windows.Forms.Button)).Select(p => p.Name));
+            Assert.Equal(new[] { "Focus" }, restarted.GetMethods(typeof(System.Windows.Forms.Button)).Select(m => m.Name));
+        }
     }
 }

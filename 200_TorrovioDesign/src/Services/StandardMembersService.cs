@@ -23,6 +23,7 @@ namespace Torrovio.Design.Services
         private readonly IFileService mFileService;
         private StandardMembersModel mModel;
         private string mCustomFilePath;
+        private HashSet<string> mStandardTypeNames = new HashSet<string>();
 
 
         #endregion
@@ -231,6 +232,7 @@ namespace Torrovio.Design.Services
                 return model;
             }
 
+            mStandardTypeNames = new HashSet<string>(standardMembersConfig.Types.Select(t => t.FullName));
             LoadCustomProperties(standardMembersConfig);
 
             model.DefaultToStandardView = standardMembersConfig.DefaultToStandardView;
@@ -308,7 +310,7 @@ namespace Torrovio.Design.Services
 
             if (modified)
             {
-                customStandardMembersConfig.Types = customStandardMembersConfig.Types.Where(t => t.Properties.Count > 0).ToList();
+                customStandardMembersConfig.Types = customStandardMembersConfig.Types.Where(t => t.Properties.Count > 0 || !mStandardTypeNames.Contains(t.FullName)).ToList();
                 mPersistenceService.Save(CustomFilePath, customStandardMembersConfig);
             }
         }
@@ -323,7 +325,9 @@ namespace Torrovio.Design.Services
                     FullName = typeModel.FullName
                 };
 
-                typeModel.Properties.Where(property => property.IsUserDefined).ForEach(property =>
+                // A type the standard configuration lacks is kept whole: its copied properties and methods too.
+                bool isStandardType = mStandardTypeNames.Contains(typeModel.FullName);
+                typeModel.Properties.Where(property => property.IsUserDefined || !isStandardType).ForEach(property =>
                 {
                     typeConfig.Properties.Add(new StandardPropertyConfig
                     {
@@ -332,7 +336,17 @@ namespace Torrovio.Design.Services
                     });
                 });
 
-                if (typeConfig.Properties.Count > 0)
+                typeModel.Methods.Where(method => !isStandardType).ForEach(method =>
+                {
+                    typeConfig.Methods.Add(new StandardMethodConfig
+                    {
+                        Name = method.Name,
+                        Parameters = method.Parameters,
+                        Return = method.Return
+                    });
+                });
+
+                if (typeConfig.Properties.Count > 0 || !isStandardType)
                 {
                     standardTypeConfigs.Add(typeConfig);
                 }
