@@ -27,12 +27,11 @@ namespace Torrovio.Studio.UI.Editors.UI.Views
         public PickTypeEditorView()
         {
             InitializeComponent();
-            // The source is the DataContext at construction, and it is not rebound later.
+            // The source is the DataContext, rebound when it is inherited or changes.
             // OneWayToSource sends FilterType from the view to the view model only.
             SetBinding(FilterTypeProperty, new Binding()
             {
                 Path = new System.Windows.PropertyPath("FilterType"),
-                Source = DataContext,
                 Mode = BindingMode.OneWayToSource
             });
         }
