@@ -86,6 +86,14 @@ namespace Torrovio.Tests
         }
 
         [Fact]
+        public void HostExplorerKeysConverterGivesTheMnemonicOfACursorKey()
+        {
+            var converter = new global::RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM.HostExplorerCOMHostKeysConverter();
+
+            Assert.Equal("@L", converter.ConvertToString(HostKeys.CursorLeft));
+        }
+
+        [Fact]
         public void SessionMonitorStartedRightAfterAStopKeepsPolling()
         {
             var adapter = (WinHllapiAdapter)FormatterServices.GetUninitializedObject(typeof(WinHllapiAdapter));

@@ -15,6 +15,13 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM
 			mHostKeysDictionary = new System.Collections.Hashtable();
 
 			mKeyFormDictionary.Add( Keys.Enter, "@E" );
+			mKeyFormDictionary.Add( Keys.Down, "@V" );
+			mKeyFormDictionary.Add( Keys.Left, "@L" );
+			mKeyFormDictionary.Add( Keys.Right, "@Z" );
+			mKeyFormDictionary.Add( Keys.Up, "@U" );
+			mKeyFormDictionary.Add( Keys.Delete, "@D" );
+			mKeyFormDictionary.Add( Keys.End, "@q" );
+			mKeyFormDictionary.Add( Keys.Home, "@0" );
 
 			mHostKeysDictionary.Add( HostKeys.Attn, Keys.Attn );
 			mHostKeysDictionary.Add( HostKeys.Backspace, Keys.Back );
@@ -84,8 +91,10 @@ namespace RaltaRix.Adapters.Text.Host.Hummingbird.HostExplorer.COM
 						if(mHostKeysDictionary[key] is Keys)
 						{
 							Keys k = (Keys)mHostKeysDictionary[key];
-							// The Keys value becomes a single character, for example Keys.Back (8)
-							// gives "\b".
+							// A key with a mnemonic, such as Keys.Left, gives it ("@L"); any other Keys
+							// value becomes a single character, for example Keys.Back (8) gives "\b".
+							if(mKeyFormDictionary.Contains(k))
+								return mKeyFormDictionary[k];
 							return new string((char)(int)k, 1);
 						}
 						else if (mHostKeysDictionary[key] is string)
