@@ -322,8 +322,8 @@ namespace RaltaRix.SiebelAdapterConverter
                                     if (title.EndsWith(" page", StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         // Drops the trailing five characters, case-insensitively:
-                                        // "Profile Page" becomes "Profile". This applies only when
-                                        // the rule element itself carries a Text attribute.
+                                        // "Profile Page" becomes "Profile". A Text attribute on the
+                                        // rule element itself is handled here, a nested one below.
                                         title = title.Substring(0, title.Length - 5);
                                         attr.Value = title;
                                     }
@@ -334,12 +334,25 @@ namespace RaltaRix.SiebelAdapterConverter
                                 siebelMatchRule.Attributes.Append(attr);
                             }
 
+                            // An HI title rule keeps its text in the nested TextMatchRule, as shown
+                            // above; the same trailing ' page' is dropped there.
+                            XmlNode nestedText = titleNode.SelectSingleNode("./Content[@Name=\"firstRule\"]/Items/*/Attribute[@Name=\"Text\"]/@Value");
+                            if (title == null && nestedText != null)
+                            {
+                                title = nestedText.Value;
+                                if (title.EndsWith(" page", StringComparison.InvariantCultureIgnoreCase))
+                                {
+                                    title = title.Substring(0, title.Length - 5);
+                                    nestedText.Value = title;
+                                }
+                            }
+
                             if (title != null)
                                 LogItemProcessed($"   Replaced DocumentTitleMatchRule with SiebelOpenUITitleMatchRule.  New title match string=\"{title}\"");
 
                             // AppendChild moves the node, so FirstChild advances each pass and the
-                            // loop ends once titleNode is empty. Child elements, including any
-                            // nested TextMatchRule text, are moved unchanged.
+                            // loop ends once titleNode is empty. Child elements, including the
+                            // nested TextMatchRule text trimmed above, are moved as they are.
                             while (titleNode.HasChildNodes)
                             {
                                 siebelMatchRule.AppendChild(titleNode.FirstChild);
