@@ -450,8 +450,11 @@ namespace Torrovio.Studio.Debugging.ViewModels
             if (e.PlaybackLastSession)
             {
                 StartSession();
-                var lastStep = lastSession.Steps.Last(x => x.IsReplayable);
-                mPlaybackDebugger.JumpToStep(lastStep);
+                var lastStep = lastSession.Steps.LastOrDefault(x => x.IsReplayable);
+                if (lastStep != null)
+                {
+                    mPlaybackDebugger.JumpToStep(lastStep);
+                }
             }
 
             SetLineNumberVisibility(false);
