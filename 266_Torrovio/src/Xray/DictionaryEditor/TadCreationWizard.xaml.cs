@@ -92,9 +92,8 @@ public partial class TadCreationWizard
         originalWithoutImports = wizard.mOutputTadWithoutImports;
         rawImports = wizard.mRawImports;
 
-        // Only the Cancel button sets mCanceled. Closing the window any other way returns true
-        // with whatever outputs were reached.
-        return !wizard.mCanceled;
+        // Only Finish sets the raw imports, so closing the window any other way returns false.
+        return !wizard.mCanceled && wizard.mRawImports != null;
     }
 
     /// <summary>
