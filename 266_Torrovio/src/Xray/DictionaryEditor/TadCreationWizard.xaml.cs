@@ -46,7 +46,7 @@ public partial class TadCreationWizard
     }
 
     private bool mCanceled;
-    private TypeAttributeDictionary mOutputTad;
+    private TypeAttributeDictionary mOutputTad = new TypeAttributeDictionary();
     private TypeAttributeDictionary mOutputTadWithoutImports;
     private TypeAttributeDictionary[] mRawImports;
 
